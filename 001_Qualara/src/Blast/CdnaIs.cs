@@ -1,0 +1,10 @@
+namespace Qualara.Blast
+{
+    /// <summary>
+    /// Whether the cDNA is the query or the subject of an alignment.
+    /// </summary>
+    public enum CdnaIs
+    {
+        Query, Subject
+    }
+}

@@ -1,0 +1,7 @@
+namespace Qualara.Blast
+{
+    /// <summary>
+    /// Callback that receives each alignment.
+    /// </summary>
+    public delegate void OcdnaHandler(OcdnaAlignment alignment);
+}

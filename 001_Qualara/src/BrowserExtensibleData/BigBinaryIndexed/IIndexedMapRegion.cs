@@ -1,0 +1,13 @@
+using System;
+using Qualara.Common.IO;
+
+namespace Qualara.BrowserExtensibleData.BigBinaryIndexed
+{
+	/// <summary>
+	/// A region that carries a read-only index.
+	/// </summary>
+	public interface IIndexedMapRegion : IRegion
+    {
+        int Index { get; }
+    }
+}

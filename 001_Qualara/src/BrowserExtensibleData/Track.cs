@@ -1,0 +1,27 @@
+using EvvoLia;
+using Qualara.BrowserExtensibleData.BigBinaryIndexed;
+using Qualara.Common;
+using Qualara.Common.IO;
+using Qualara.Common.SearchTree;
+using Qualara.DataStore;
+using Qualara.Db;
+
+namespace Qualara.BrowserExtensibleData
+{
+    /// <summary>
+    /// Encodings a wiggle track can use; Unknown is the default value.
+    /// </summary>
+    public enum WigFormat : byte
+    {
+        Unknown, BedGraph, FixedStep, VariableStep
+    }
+
+
+    /// <summary>
+    /// How much detail a track is drawn with, from hidden to full.
+    /// </summary>
+    public enum TrackDisplayMode
+    {
+        Hide, Dense, Pack, Squish, Full
+    }
+}

@@ -1,0 +1,10 @@
+namespace Qualara.Common
+{
+    /// <summary>
+    /// Anything that reports how many items it holds.
+    /// </summary>
+    public interface ICountable
+    {
+        int Count { get; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Qualara.Common
+{
+    /// <summary>
+    /// Visible only inside this assembly.
+    /// </summary>
+    internal interface IFlushable
+    {
+        void Flush();
+    }
+}

@@ -1,0 +1,23 @@
+using System;
+
+namespace Qualara.Common.SearchTree
+{
+    /// <summary>
+    /// Carries the node involved in a tree event.
+    /// </summary>
+    public class SearchTreeNodeEventArgs : EventArgs
+    {
+        public ISearchTreeNode Node { get; set; }
+
+        /// <summary>
+        /// Leaves Node null until it is set.
+        /// </summary>
+        public SearchTreeNodeEventArgs()
+        { }
+
+        public SearchTreeNodeEventArgs(ISearchTreeNode node)
+        {
+            Node = node;
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using System;
+
+namespace Qualara.Common.SearchTree
+{
+	/// <summary>
+	/// Carries the node that was visited or unvisited to event handlers.
+	/// </summary>
+	public class SearchTreeNodeEventArgs : EventArgs
+	{
+		public ISearchTreeNode TreeNode { get; private set; }
+
+		public SearchTreeNodeEventArgs(ISearchTreeNode treeNode)
+		{
+			TreeNode = treeNode;
+		}
+	}
+}

@@ -1,0 +1,64 @@
+using System;
+using Qualara.Cache;
+
+namespace Qualara.Db.Factory
+{
+    /// <summary>
+    /// Hands every caller the same CrsDb; connections wrap it so that disposing a connection never
+    /// closes the shared database.
+    /// </summary>
+    public class PassthroughDbFactory : ICrsDbFactory
+    {
+        private readonly CrsDb db;
+
+        public string ProviderName
+        {
+            get { return db.ProviderName;  }
+        }
+
+        public SqlCommandCache CommandTextCache
+        {
+            get { return db.CommandTextCache;  }
+        }
+
+        public PassthroughDbFactory(CrsDb db)
+        {
+            this.db = db;
+        }
+
+        #region IDisposable Members
+
+        public void Dispose()
+        {
+            Dispose(true);
+        }
+
+        protected void Dispose(bool disposing)
+        {
+            // The factory owns the wrapped CrsDb and disposes it once; an already disposed db is
+            // left alone.
+            if (disposing && !db.IsDisposed)
+                db.Dispose();
+        }
+
+        #endregion
+
+        #region ICrsDbFactory Members
+
+        public ICrsDbConnection OpenConnection(bool readOnly = false)
+        {
+            // A read-only db cannot serve writes, so asking for a writable connection fails rather
+            // than silently downgrading.
+            if (db.ReadOnly && !readOnly)
+                throw new CrsDbException("Cannot creates a writable db since a read-only db exists.");
+            return new NonDisposingCrsDbConnection(db);
+        }
+
+        public bool CanOpenConnection()
+        {
+            return db != null;
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,17 @@
+using System;
+using System.IO;
+
+namespace Qualara.IO
+{
+  /// <summary>
+  /// Always writes 8 bytes; a null value throws at the unboxing cast, and reads always return a
+  /// value, never null.
+  /// </summary>
+  public class SimpleNullableDoubleSerializer : SimpleTemplateTypeSerializer<double?>
+  {
+    public SimpleNullableDoubleSerializer()
+      : base((Func<Stream, double?>) (stream => new double?(SerializationUtils.ReadDouble(stream))), (Action<double?, Stream>) ((doubleObj, stream) => SerializationUtils.WriteDouble(stream, (object) doubleObj)))
+    {
+    }
+  }
+}

@@ -1,0 +1,16 @@
+using System;
+using System.IO;
+
+namespace Qualara.IO
+{
+  /// <summary>
+  /// Always writes 8 bytes; a null value throws at the unboxing cast, and reads never give null.
+  /// </summary>
+  public class SimpleNullableLongSerializer : SimpleTemplateTypeSerializer<long?>
+  {
+    public SimpleNullableLongSerializer()
+      : base((Func<Stream, long?>) (stream => new long?(SerializationUtils.ReadInt64(stream))), (Action<long?, Stream>) ((longObj, stream) => SerializationUtils.WriteInt64(stream, (object) longObj)))
+    {
+    }
+  }
+}

@@ -1,0 +1,51 @@
+using System.Collections.Generic;
+using Qualara.Common;
+using Qualara.Db;
+
+namespace NorveRel.Bed
+{
+    /// <summary>
+    /// Signal-tile data source that forwards each read to a chain of underlying sources through
+    /// Execute. Every call uses the NotWriteable handling level.
+    /// </summary>
+    public class ChainedBedGraphDao : ChainedDao<IBedGraphDao>, IBedGraphDao
+    {
+        public ChainedBedGraphDao()
+        {
+        }
+
+        public ChainedBedGraphDao(params IBedGraphDao[] daos) : base(daos)
+        {
+        }
+
+        public CompressedBedGraphTile LoadBlock(NumId trackId, int tileStartNucs)
+        {
+            return Execute(d => d.LoadBlock(trackId, tileStartNucs), ExceptionHandlingLevel.NotWriteable);
+        }
+
+        public ICollection<CompressedBedGraphTile> LoadBlocks(NumId trackId, NumId quantRunId, string originalFileName, string originalMapName, ICollection<int> tileStartNucs)
+        {
+            return Execute(d => d.LoadBlocks(trackId, quantRunId, originalFileName, originalMapName, tileStartNucs), ExceptionHandlingLevel.NotWriteable);
+        }
+
+        public CompressedBedGraphTile LoadBlock(NumId quantRunId, string originalFileName, string originalMapName, int tileStartNucs)
+        {
+            return Execute(d => d.LoadBlock(quantRunId, originalFileName, originalMapName, tileStartNucs), ExceptionHandlingLevel.NotWriteable);
+        }
+
+        public NumId GetPairId(NumId quantRunId, NumId trackId, string originalMapName)
+        {
+            return Execute(d => d.GetPairId(quantRunId, trackId, originalMapName), ExceptionHandlingLevel.NotWriteable);
+        }
+
+        public byte[] LoadBedGraphIntermediateData(NumId trackId)
+        {
+            return Execute(d => d.LoadBedGraphIntermediateData(trackId), ExceptionHandlingLevel.NotWriteable);
+        }
+
+        public System.Tuple<double, double> GetMaxValueOnMapSet(NumId mapSetId, string trackName)
+        {
+            return Execute(d => d.GetMaxValueOnMapSet(mapSetId, trackName), ExceptionHandlingLevel.NotWriteable);
+        }
+    }
+}

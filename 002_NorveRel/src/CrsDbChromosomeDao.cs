@@ -1,0 +1,17 @@
+using EvvoLia.Genetic;
+using Qualara.Db;
+using NorveRel.CommonModels;
+using NorveRel.Genetic.Chromosomes;
+using log4net;
+using JetBrains.Annotations;
+
+namespace NorveRel
+{
+    /// <summary>
+    /// Holds no members of its own and only inherits connection handling from CrsDbDao.
+    /// </summary>
+    public class CrsDbChromosomeDao : CrsDbDao
+    {
+        
+    }
+}

@@ -1,0 +1,37 @@
+using System.Collections.Generic;
+using System.Data.SQLite;
+using Utf8Json;
+using Crs.Extensions;
+using log4net;
+using Crs.Semantics;
+using EvvoLia;
+using EvvoLia.Extensions;
+using System.Runtime;
+using Crs.Classification;
+
+namespace NorveRel
+{
+	public class DataStore
+	{
+
+        /// <summary>
+        /// Immutable pair returned by a split: gene coordinates plus exon sequences keyed by exon
+        /// number. Readonly fields stop reassignment, but the dictionary contents stay mutable.
+        /// </summary>
+        public struct SplitProteinResult
+        {
+            public readonly EvvoLia.Annotation.GeneCoords GeneCoords;
+            public readonly IDictionary<int, string> ExonSeqs;
+
+            /// <summary>
+            /// Stores both references as given, with no null checks or copying.
+            /// </summary>
+            public SplitProteinResult(EvvoLia.Annotation.GeneCoords geneCoords, IDictionary<int, string> exonSeqs)
+            {
+                this.GeneCoords = geneCoords;
+                this.ExonSeqs = exonSeqs;
+            }
+        }
+
+    }
+}

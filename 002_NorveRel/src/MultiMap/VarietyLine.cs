@@ -1,0 +1,110 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Qualara.Collections.Generic;
+using Qualara.Common;
+using Qualara.Db;
+using NorveRel.CommonModels.Maps;
+using NorveRel.Orth;
+using Utf8Json;
+
+namespace NorveRel.MultiMap {
+    public class VarietyLineState {
+        public double X { get; set; }
+        public double Y { get; set; }
+        public float Level { get; set; }
+        public double Zoom { get; set; }
+        public bool IsInverted { get; set; }
+        public NumId LineId { get; set; }
+        public bool ConnectToReference { get; set; }
+        public bool ConnectToNeighbour { get; set; }
+    }
+
+    public class MultiMapClusteringOptions {
+        public const int LATEST_VERSION = 1;
+
+        public bool EnableRibbons { get; set; }
+        public IDictionary<TrackType, double> RibbonDensity { get; set; }
+        public int Version { get; set; }
+    }
+
+    public class MultiMapOptions : MultiMapClusteringOptions {
+        public double ConnectorAlphaFactor { get; set; }
+        public double RedBlueRatio { get; set; }
+        public double ConnectorSlopeSensitivity { get; set; }
+    }
+
+    public static class MultiMapControllerExtensions {
+        public static void LoadLineMetadata(this IMultiMapController controller,
+                Action<IEnumerable<IVarietyLine>> completionHandler, params NumId[] lineIds) {
+            controller.LoadLineMetadata(completionHandler, lineIds);
+        }
+
+        public static void AddLine(this IMultiMapController controller, IVarietyLine line) {
+            controller.AddLines(new[] { line });
+        }
+
+        public static void RemoveLine(this IMultiMapController controller, IVarietyLine line) {
+            controller.RemoveLines(new[] { line });
+        }
+
+        public static bool CanDisplay(this IMultiMapControllerConfig config, string organismName, string trackName) {
+            if (config == null) return false;
+            // A line is displayable only if both its track name and its organism are configured;
+            // with no config, nothing is.
+            return config.LineTrackNames.Contains(trackName) && config.LineOrganismNames.Contains(organismName);
+        }
+
+        public static bool CanDisplay(this IMultiMapControllerConfig config, IVarietyLine line) {
+            return line != null && CanDisplay(config, line.OrganismName, line.TrackName);
+        }
+    }
+
+    public static class VarietyLineExtensions {
+        public static bool IsLoaded(this IVarietyLine line) {
+            // A line counts as loaded once its feature list is set, even if that list is empty.
+            return line.Features != null;
+        }
+
+        public static int CompareByName(this IVarietyLine line, IVarietyLine otherLine) {
+            // Null lines sort before all non-null lines; two nulls compare equal.
+            if (line == null) return otherLine == null ? 0 : -1;
+            if (otherLine == null) return 1;
+            // Natural comparison, so "Line 2" sorts before "Line 10".
+            return CrsUtil.NaturalCompare(line.DisplayName, otherLine.DisplayName, true);
+        }
+
+        public static int CompareByLineName(this RelatedLinePair line, RelatedLinePair otherLine) {
+            if (line == null) return otherLine == null ? 0 : -1;
+            if (otherLine == null) return 1;
+            return CrsUtil.NaturalCompare(line.Line.DisplayName, otherLine.Line.DisplayName, true);
+        }
+
+        public static int CompareByConnectorCount(this RelatedLinePair line, RelatedLinePair otherLine) {
+            if (line == null) return otherLine == null ? 0 : -1;
+            if (otherLine == null) return 1;
+            // Pairs with a related count come first, in descending order of that count. Pairs
+            // without one follow, ordered ascending by their line's own feature count, with
+            // unknown counts last.
+            if (line.RelatedFeatureCount == null) {
+                if (otherLine.RelatedFeatureCount == null) {
+                    if (line.Line.FeatureCount == null) {
+                        return otherLine.Line.FeatureCount == null ? 0 : 1;
+                    }
+                    return otherLine.Line.FeatureCount != null
+                            ? line.Line.FeatureCount.Value.CompareTo(otherLine.Line.FeatureCount.Value) : -1;
+                }
+                return 1;
+            } else if (otherLine.RelatedFeatureCount == null) {
+                return -1;
+            } else {
+                return otherLine.RelatedFeatureCount.Value.CompareTo(line.RelatedFeatureCount.Value);
+            }
+        }
+
+        public static double GetCenter(this ILineFeature feature) {
+            // If Left and Right are integers, the division truncates, e.g. 3 and 6 give 4.
+            return (feature.Left + feature.Right) / 2;
+        }
+    }
+}

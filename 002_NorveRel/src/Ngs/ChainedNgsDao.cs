@@ -1,0 +1,182 @@
+using System;
+using System.Collections.Generic;
+using Qualara.Common;
+using Qualara.Db;
+using NorveRel.CommonModels;
+using NorveRel.SnpModels;
+
+namespace NorveRel.Ngs
+{
+
+    /// <summary>
+    /// This class chains together multiple NGS data access objects, executing each in turn until
+    /// the data is successfully retrieved.
+    /// </summary>
+    public class ChainedNgsDao : ChainedDao<INgsDaoInternal>, INgsDaoInternal
+    {
+        /// <summary>
+        /// Does nothing.
+        /// </summary>
+        public ChainedNgsDao()
+        {
+        }
+
+        /// <summary>
+        /// Initialize this DAO with multiple underlying DAOs.
+        /// </summary>
+        public ChainedNgsDao(params INgsDaoInternal[] daos)
+            : base(daos)
+        {
+        }
+        
+        /// <summary>
+        /// Executes daos in order.
+        /// </summary>
+        public IList<NgsMapSet> GetNgsMapSets()
+        {
+            // Every method delegates to the base class Execute, which tries each DAO in turn as
+            // the class summary describes.
+            return Execute(d => d.GetNgsMapSets(), ChainedClass.Ngs);
+        }
+
+        /// <summary>
+        /// Executes daos in order.
+        /// </summary>
+        public FetchGenotypesResult FetchGenotypes(NumId mapSetId)
+        {
+            return Execute(d => d.FetchGenotypes(mapSetId), ChainedClass.Ngs);
+        }
+
+        /// <summary>
+        /// Executes daos in order.
+        /// </summary>
+        public IDictionary<NumId, int> GetSnpCounts(NumId mapSetId, ICollection<NumId> dnaLibIds)
+        {
+            return Execute(d => d.GetSnpCounts(mapSetId, dnaLibIds), ChainedClass.Ngs);
+        }
+
+        /// <summary>
+        /// Executes daos in order.
+        /// </summary>
+        public LoadTilesResult LoadLowResTiles(NumId genomeDnaId, NumId dnaLibId, bool loadSnps,
+            bool loadCoverage)
+        {
+            return Execute(d => d.LoadLowResTiles(genomeDnaId, dnaLibId, loadSnps, loadCoverage), ChainedClass.Ngs);
+        }
+
+        /// <summary>
+        /// Executes daos in order.
+        /// </summary>
+        public IList<SnpTile> LoadHighResTiles(NumId genomeDnaId, ICollection<NumId> dnaLibIds, int tileStartPos, ICollection<SnpPloidFormat> ploidFormats)
+        {
+            return Execute(d => d.LoadHighResTiles(genomeDnaId, dnaLibIds, tileStartPos, ploidFormats), ChainedClass.Ngs);
+        }
+
+        /// <summary>
+        /// Executes daos in order.
+        /// </summary>
+        public ContigsWithSnps LoadContigsWithSnps(NumId mapSetId, IList<NumId> dnaLibraryIds)
+        {
+            return Execute(d => d.LoadContigsWithSnps(mapSetId, dnaLibraryIds), ChainedClass.Ngs);
+        }
+
+        /// <summary>
+        /// Executes daos in order.
+        /// </summary>
+        public IList<NgsBaseChromModel> LoadContigs(ICollection<NumId> genomeDnaIds)
+        {
+            return Execute(d => d.LoadContigs(genomeDnaIds), ChainedClass.Ngs);
+        }
+
+        /// <summary>
+        /// Explicit interface implementation that forwards to the public method, so both ways of
+        /// calling behave the same.
+        /// </summary>
+        IDictionary<string, NumId> INgsDaoInternal.GetIdsForDnaLibraryNames(ICollection<string> dnaLibraryNames)
+        {
+            return GetIdsForDnaLibraryNames(dnaLibraryNames);
+        }
+
+        /// <summary>
+        /// Executes daos in order.
+        /// </summary>
+        public IDictionary<NumId, Tuple<byte[], bool>> LoadCompressedCoverage(NumId genomeDnaId, IEnumerable<NumId> dnaLibraryIds, int startNuc, int endNuc)
+        {
+            return Execute(d => d.LoadCompressedCoverage(genomeDnaId, dnaLibraryIds, startNuc, endNuc), ChainedClass.Ngs);
+        }
+
+        /// <summary>
+        /// Executes daos in order.
+        /// </summary>
+        public SumMaxBin LoadGlobalMaxCoverage(NumId genomeDnaId, ICollection<NumId> dnaLibIds)
+        {
+            return Execute(d => d.LoadGlobalMaxCoverage(genomeDnaId, dnaLibIds), ChainedClass.Ngs);
+        }
+
+        /// <summary>
+        /// Executes daos in order.
+        /// </summary>
+        public LoadScoresResult LoadAssociationScores(NumId genomeDnaId, IEnumerable<NumId> dnaLibraryIds, string qualifierName, Type qualifierDataType, int minGenotypesCount, float minPValue, float maxPValue)
+        {
+            return Execute(d => d.LoadAssociationScores(genomeDnaId, dnaLibraryIds, qualifierName, qualifierDataType, minGenotypesCount, minPValue, maxPValue), ChainedClass.Ngs);
+        }
+
+        /// <summary>
+        /// Executes daos in order.
+        /// </summary>
+        public IDictionary<NumId, ICollection<SnpTile>> LoadSnpTilesInRegion(NumId genomeDnaId, Interval region, ICollection<NumId> dnaLibsToSkip = null)
+        {
+            // These calls cast to INgsDao, so every chained DAO has to implement INgsDao as well;
+            // otherwise the cast throws InvalidCastException.
+            return Execute(d => ((INgsDao)d).LoadSnpTilesInRegion(genomeDnaId, region, dnaLibsToSkip), ChainedClass.Ngs);
+        }
+
+        /// <summary>
+        /// Executes daos in order.
+        /// </summary>
+        public IEnumerable<KeyValuePair<NumId, SnpTile>> StreamSnpTilesInRegion(NumId genomeDnaId, Interval region, ICollection<NumId> dnaLibsToSkip = null)
+        {
+            // The lazy sequence is returned by whichever DAO Execute picks, so errors during
+            // enumeration happen after the chain has already made its choice.
+            return Execute(d => ((INgsDao)d).StreamSnpTilesInRegion(genomeDnaId, region, dnaLibsToSkip), ChainedClass.Ngs);
+        }
+
+        /// <summary>
+        /// Executes daos in order.
+        /// 
+        /// Extract variants in the given genome region across all the specified DNA libraries.
+        /// 
+        /// The result is a dictionary of (start position -> list of distinct variant strings).
+        /// </summary>
+        public IDictionary<int, ICollection<string>> ExtractVariantsInRegion(NumId genomeDnaId, Interval region, ICollection<NumId> dnaLibsToSkip = null, char deletionSymbol = '-')
+        {
+            return Execute(d => ((INgsDao)d).ExtractVariantsInRegion(genomeDnaId, region, dnaLibsToSkip, deletionSymbol), ChainedClass.Ngs);
+        }
+
+        /// <summary>
+        /// Executes daos in order.
+        /// 
+        /// Returns all available genotype qualifiers.
+        /// </summary>
+        public IList<QualifierInfo> GetGenotypeQualifiers()
+        {
+            return Execute(d => d.GetGenotypeQualifiers(), ChainedClass.Ngs);
+        }
+
+        /// <summary>
+        /// Executes daos in order.
+        /// </summary>
+        public IList<NgsBaseChromModel> GetChromosomesForMapSet(NumId mapSetId, ICollection<NumId> dnaLibIds = null)
+        {
+            return Execute(d => ((INgsDao)d).GetChromosomesForMapSet(mapSetId, dnaLibIds), ChainedClass.Ngs);
+        }
+
+        /// <summary>
+        /// Executes daos in order.
+        /// </summary>
+        public IDictionary<string, NumId> GetIdsForDnaLibraryNames(ICollection<string> dnaLibraryNames)
+        {
+            return Execute(d => d.GetIdsForDnaLibraryNames(dnaLibraryNames), ChainedClass.Ngs);
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using Qualara.Linq;
+using NorveRel.CommonModels.Reader;
+
+namespace NorveRel.Plate
+{
+    /// <summary>
+    /// Heat tracks reuse the generic marker storage and format unchanged.
+    /// </summary>
+    public class HeatTrackData : GenericBpTrackData
+    {
+    }
+}

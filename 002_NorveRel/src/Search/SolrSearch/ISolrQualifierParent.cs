@@ -1,0 +1,25 @@
+using Qualara.Db;
+using NorveRel.CommonModels.Maps;
+
+namespace NorveRel.Search.SolrSearch
+{
+    /// <summary>
+    /// Fields a qualifier item copies from the item it belongs to.
+    /// </summary>
+    public interface ISolrQualifierParent
+    {
+        string UniqueId { get; }
+
+        int ItemType { get; }
+
+        string MapSetId { get; }
+
+        string OrganismId { get; }
+
+        MapType MapType { get; }
+
+        string TrackName { get; }
+
+        string TrackId { get; }
+    }
+}

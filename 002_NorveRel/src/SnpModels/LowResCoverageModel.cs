@@ -1,0 +1,23 @@
+using Qualara.Db;
+using NorveRel.QuantModels;
+
+namespace NorveRel.SnpModels
+{
+    public class LowResCoverageModel : LowResQuantModel
+    {
+        public NumId DnaLibraryId { get; set; }
+
+        /// <summary>
+        /// 64000 is passed to the base model as a fixed argument for every coverage built this way;
+        /// the empty constructor passes 0.
+        /// </summary>
+        public LowResCoverageModel(NumId dnaLibraryId, System.Collections.Generic.Dictionary<int, SumMaxBin> coverage) : base(coverage, 64000)
+        {
+            DnaLibraryId = dnaLibraryId;
+        }
+
+        public LowResCoverageModel() : base(new System.Collections.Generic.Dictionary<int, SumMaxBin>(), 0)
+        {
+        }
+    }
+}

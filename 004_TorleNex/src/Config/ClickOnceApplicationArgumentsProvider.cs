@@ -1,0 +1,40 @@
+using System.Collections.Specialized;
+using Qualara.Common;
+using Qualara.Config;
+using JetBrains.Annotations;
+
+namespace TorleNex.Config
+{
+    /// <summary>
+    /// Provides the argument from the ClickOnce-deployment URI query.
+    /// </summary>
+    public class ClickOnceApplicationArgumentsProvider : CommandLineApplicationArgumentsProvider
+    {
+        /// <summary>
+        /// Provides the arguments (name-value pairs) from the ClickOnce-deployment URI query.
+        /// </summary>
+        [System.Diagnostics.DebuggerNonUserCode]
+        [CanBeNull]
+        public override NameValueCollection GetApplicationArguments()
+        {
+            // Take ClickOnce activation arguments if available
+            try
+            {
+                var deployment = System.Deployment.Application.ApplicationDeployment.CurrentDeployment;
+                // The activation arguments come from the query string of the URI the app was
+                // launched with.
+                if (deployment != null)
+                {
+                    var uri = deployment.ActivationUri;
+                    if (uri != null && !string.IsNullOrEmpty(uri.Query))
+                    {
+                        return ArgumentUtils.ParseQueryString(uri.Query);
+                    }
+                }
+            } catch {}
+
+            // Capture failed: fall back on base implementation
+            return base.GetApplicationArguments();
+        }
+    }
+}

@@ -1,0 +1,44 @@
+using Qualara.GUI;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.Windows.Forms;
+
+namespace TorleNex.GraphicsDX
+{
+    public class BitmapGraphicsDXGDI : GraphicsDXGDI
+    {
+        private readonly BitmapGDI bitmap;
+
+        public BitmapGraphicsDXGDI(int width, int height)
+            : base((Control)null)
+        {
+            Width = width;
+            Height = height;
+            // Premultiplied 32-bit ARGB is the format GDI+ draws fastest, and it keeps alpha for
+            // blending later.
+            bitmap = new BitmapGDI(new Bitmap(width, height, PixelFormat.Format32bppPArgb));
+            FrameGraphics = Graphics.FromImage(bitmap.Bitmap);
+        }
+
+        public override IBitmapDX GetBitmap()
+        {
+            return bitmap;
+        }
+
+        public override void DrawFilledRectangleWithShadow(IPenDX pen, IBrushDX brush, Rectangle rect, int offset = 3, int cornerRadius = 0)
+        {
+            // Unlike the base version, casts directly, so a null or non-solid pen or brush throws.
+            FrameGraphics.DrawFilledRectangleWithShadow(((PenDXGDI)pen).Pen, ((ColorBrushDxgdi)brush).Brush, rect, offset, cornerRadius);
+        }
+
+        /// <summary>
+        /// Disposes only the Graphics; the bitmap stays alive so it can be handed out through
+        /// GetBitmap.
+        /// </summary>
+        public override void Dispose()
+        {
+            base.Dispose();
+            FrameGraphics.Dispose();
+        }
+    }
+}

@@ -1,0 +1,82 @@
+using System.Collections.Generic;
+using System.Windows.Forms;
+using Qualara.Common;
+using Qualara.Db;
+using Qualara.GUI;
+using NorveRel.Common;
+using NorveRel.CommonModels.Maps;
+using NorveRel.Export;
+using NorveRel.Plate;
+using Garvanor.Export;
+using Garvanor.Tracks;
+
+namespace Garvanor.Forms.Export
+{
+    /// <summary>
+    /// Keeps at most one export form, reusing it through the base singleton controller. Each
+    /// overload builds an ExportInitRequest of the matching kind.
+    /// </summary>
+    public class ExportFormLauncher : SingletonFormController<ExportForm>
+    {
+        public ExportFormLauncher() : base() { }
+
+        public void Show(ExportInitRequest request, Control customParent = null)
+        {
+            var parent = customParent ?? MainForm.MainFormInstance;
+            base.Show(request, () => new ExportForm(request), null, parent);
+        }
+
+        public void Show(MapModel mapModel, string trackName, IntervalD selectedMapRegion, Control customParent = null)
+        {
+            // Nucleotide maps shift both ends by one. For example, coordinates 0 to 999 give the
+            // bounds 1 to 1000. Other unit types are used unchanged.
+            var mapBounds = mapModel.DistanceUnitType == DistanceUnitTypes.Nucleotide 
+                            ? new IntervalD(mapModel.MinCoord + 1, mapModel.MaxCoord + 1)
+                            : new IntervalD(mapModel.MinCoord, mapModel.MaxCoord);
+
+            var request = new ExportInitRequest(mapModel.MapId,
+                                                ((NorveRel.CommonModels.IMapSortable)mapModel.MapItem).MapName, 
+                                                mapModel.MapItem.MapSetName, 
+                                                 trackName,
+                                                mapBounds, selectedMapRegion);
+
+            this.Show(request, customParent);
+        }
+
+        public void Show(NumId mapId, string mapName, string mapSetName, string selectedTrackName, 
+                         IntervalD mapBounds = null, IntervalD exportInterval = null, Control customParent = null)
+        {
+            // Here mapBounds is not used. exportInterval goes into the bounds argument and null
+            // goes into the selected region.
+            var request = new ExportInitRequest(mapId, mapName, mapSetName, selectedTrackName, exportInterval, null);
+            this.Show(request, customParent);
+        }
+
+        public void Show(NumId mapSetId, string mapSetName, string selectedTrackName = null, Control customParent = null)
+        {
+            var request = new ExportInitRequest(mapSetId, mapSetName, selectedTrackName);
+            this.Show(request, customParent);
+        }
+
+        public void Show(SubjectTypes subjectTypes, IList<string> identifierList, Control customParent = null)
+        {
+            // A null identifier list becomes an empty list, so the form takes the identifier
+            // branch and waits for the user to enter identifiers.
+            var request = new ExportInitRequest(identifierList ?? new List<string>(), subjectTypes);
+            this.Show(request, customParent);
+        }
+        public void Show(IDictionary<SubjectTypes, ICollection<ResolvedExportElement>> resolvedElementsBySubjectType, 
+                            Control customParent = null)
+        {
+            var request = new ExportInitRequest(resolvedElementsBySubjectType);
+            this.Show(request, customParent);
+        }
+
+        public void Show(BlastRun blastRun, IList<NorveRel.Blast.BlastHspResult> hsps)
+        {
+            var request = new ExportInitRequest(ExportSourceType.RealTimeBlast, new BlastHspExportArgs(blastRun.BlastType, hsps));
+            // BLAST exports always use the default parent.
+            this.Show(request, null);
+        }
+    }
+}

@@ -1,0 +1,49 @@
+using NorveRel.BlockData;
+using NorveRel.CommonModels;
+using NorveRel.CommonModels.Maps;
+using NorveRel.Plate;
+using NorveRel.Studies;
+using NorveRel.Tracks;
+using LandaNor.Balloon;
+using Garvanor.Elements;
+using Util = Qualara.Common.Util;
+
+namespace Garvanor.Tracks
+{
+    /// <summary>
+    /// Built-in track with fixed name and order; it needs no data load, hence IsLoaded is set at
+    /// construction.
+    /// </summary>
+    [TrackType(TrackType.GcPercent)]
+    public class GcTrackModel : TrackModel
+    {
+        public const TrackType TRACK_TYPE = TrackType.GcPercent;
+        /// <summary>
+        /// Negative order numbers place built-in tracks ahead of data tracks; GC-content at -999
+        /// sorts before the ruler at -100.
+        /// </summary>
+        public const int TRACK_ORDER_NO = -999;
+        public const string TRACK_NAME = @"GC-content";
+
+        public GcTrackModel(TrackInfo info, MapModel mapModel)
+            : base(info, mapModel)
+        {
+            Name = TRACK_NAME;
+            TrackType = TRACK_TYPE;
+            OrderNo = TRACK_ORDER_NO;
+            DisplayMode = DisplayMode.ForceHeat;
+            IsLoaded = true;
+        }
+
+        public static TrackInfo GetTrackInfo()
+        {
+            return new TrackInfo
+            {
+                TrackType = TRACK_TYPE.ToString(),
+                Name = TRACK_NAME,
+                OrderNo = TRACK_ORDER_NO,
+                IsShownFirst = true
+            };
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using NorveRel.CommonModels.Maps;
+using NorveRel.Dao;
+
+namespace Garvanor.Tracks
+{
+    /// <summary>
+    /// Map laid out in centimorgans instead of bases.
+    /// </summary>
+    public class GeneticMapModel : MapModel
+    {
+        public GeneticMapModel()
+        {
+            MapType = MapType.Genetic;
+            DistanceUnitType = DistanceUnitTypes.CentiMorgan;
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using NorveRel.CommonModels.Maps;
+
+namespace Garvanor.Tracks {
+
+	/// <summary>
+	/// Scaffold maps have no distance unit.
+	/// </summary>
+	public class ScaffoldMapModel : MapModel {
+		public ScaffoldMapModel() {
+			MapType = MapType.SCAFFOLD_MAP;
+			DistanceUnitType = DistanceUnitTypes.NONE;
+		}
+	}
+}

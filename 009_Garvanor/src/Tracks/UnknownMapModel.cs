@@ -1,0 +1,16 @@
+using NorveRel.CommonModels.Maps;
+
+namespace Garvanor.Tracks
+{
+  /// <summary>
+  /// Default map for unknown map types, measured in megabases.
+  /// </summary>
+  public class UnknownMapModel : MapModel
+  {
+    public UnknownMapModel()
+    {
+      MapType = MapType.UNKNOWN;
+      DistanceUnitType = DistanceUnitTypes.MEGABASES;
+    }
+  }
+}
