@@ -121,7 +121,7 @@ namespace Qualara.Common {
         }
 
         //Useful to display a shorter stack trace
-        public static string FilterStackTrace(string stackTrace, string[] packagesToIgnore = null, bool skipFirstLine = false, int maxLineCount = int.MaxValue, string[] customPrefixToIgnore = null) {
+        public static string FilterStackTrace(this string stackTrace, string[] packagesToIgnore = null, bool skipFirstLine = false, int maxLineCount = int.MaxValue, string[] customPrefixToIgnore = null) {
             if(string.IsNullOrEmpty(stackTrace)) {
                 return stackTrace;
             }

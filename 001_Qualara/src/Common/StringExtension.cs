@@ -228,7 +228,7 @@ public static class StringExtension
       return str;
 
     char res;
-    if (CrsUtil.SPECIAL_CHARS.TryGetValue(char.ToLower(str[1]), out res))
+    if (QualaraUtil.SPECIAL_CHARS.TryGetValue(char.ToLower(str[1]), out res))
       return new string(res, 1);
 
     return str;
@@ -244,7 +244,7 @@ public static class StringExtension
       for (var i = 0; i < indent; ++i)
         sb.Append(" ");
 
-    for (var m = CrsUtil.RX_WORD.Match(text); m.Success; m = m.NextMatch())
+    for (var m = QualaraUtil.RX_WORD.Match(text); m.Success; m = m.NextMatch())
     {
       var word = m.Groups[2].Value;
       var format = m.Groups[1].Value;
@@ -457,7 +457,7 @@ public static class StringExtension
   {
     // Nothing is written for a null or empty collection.
     if (ids != null && ids.Count > 0)
-      buf.AppendFormat("{0}: [{1}]", what, CrsUtil.JoinString(ids, ", "));
+      buf.AppendFormat("{0}: [{1}]", what, QualaraUtil.JoinString(ids, ", "));
   }
   public static void AppendCollection(this StringBuilder buf, string what, object item)
   {

@@ -61,7 +61,7 @@ namespace Qualara.Threading
 					default:
 						// This exception is caught by the handler below and only logged, like a
 						// failed release.
-						throw new CrsProgrammerException("Unknown mode " + mode.ToString());
+						throw new QualaraProgrammerException("Unknown mode " + mode.ToString());
 				}
 			}
 			catch (Exception xx)

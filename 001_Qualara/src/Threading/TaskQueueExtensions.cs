@@ -62,8 +62,7 @@ namespace Qualara.Threading
         /// <returns>Configured bucket object</returns>
         public static IBucket CreateBucket(this ITaskQueue queue, int maxThreads, string name = null, [CanBeNull] Func<object> createUserData = null)
         {
-            // The user data is typed as object, so CreateBucket<object> is used.
-            return queue.CreateBucket<object>(maxThreads, name, createUserData);
+            return queue.CreateBucket(maxThreads, name, createUserData);
         }
 
         /// <summary>

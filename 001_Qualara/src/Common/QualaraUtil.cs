@@ -1,0 +1,475 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Windows.Forms;
+using Qualara.Collections.Generic;
+
+namespace Qualara.Common
+{
+    /// <summary>
+    /// Shared helpers: collection casts and copies, string joins and natural order, number parsing,
+    /// stream compression and program paths.
+    /// </summary>
+    public static class QualaraUtil
+    {
+        #region Collections
+
+        public static void AddRange<T>(ICollection<T> to, IEnumerable<T> from)
+        {
+            var list = to as List<T>;
+            if (list != null)
+            {
+                list.AddRange(from);
+                return;
+            }
+            foreach (var item in from)
+                to.Add(item);
+        }
+
+        public static void AddRange<T>(ICollection<T> to, IEnumerable from)
+        {
+            foreach (var item in from)
+                to.Add((T) item);
+        }
+
+        public static void RemoveRange<T>(ICollection<T> from, IEnumerable<T> items)
+        {
+            foreach (var item in items)
+                from.Remove(item);
+        }
+
+        public static void RemoveRange<T>(ICollection<T> from, IEnumerable items)
+        {
+            foreach (var item in items)
+                from.Remove((T) item);
+        }
+
+        /// <summary>
+        /// Walks a list backwards by index; any other sequence is copied and reversed.
+        /// </summary>
+        public static IEnumerable<T> FastReverse<T>(IEnumerable<T> e)
+        {
+            var list = e as IList<T> ?? e.ToList();
+            for (var i = list.Count - 1; i >= 0; i--)
+                yield return list[i];
+        }
+
+        /// <summary>
+        /// The same list when it already is one, else a new list of the items cast to T; null stays null.
+        /// </summary>
+        public static IList<T> CastList<T>(IEnumerable items)
+        {
+            if (items == null)
+                return null;
+            return items as IList<T> ?? items.Cast<T>().ToList();
+        }
+
+        public static ISet<T> CastSet<T>(IEnumerable items)
+        {
+            if (items == null)
+                return null;
+            return items as ISet<T> ?? new HashSet<T>(items.Cast<T>());
+        }
+
+        public static LinkedSet<T> CastLinkedSet<T>(IEnumerable<T> items)
+        {
+            if (items == null)
+                return null;
+            return items as LinkedSet<T> ?? new LinkedSet<T>(items);
+        }
+
+        public static ICollection<TTo> CastCollection<TFrom, TTo>(IEnumerable<TFrom> items) where TFrom : TTo
+        {
+            if (items == null)
+                return null;
+            return items as ICollection<TTo> ?? items.Cast<TTo>().ToList();
+        }
+
+        public static IEnumerable<T> CastEnumerable<T>(IEnumerable items)
+        {
+            return items as IEnumerable<T> ?? items?.Cast<T>();
+        }
+
+        public static bool ContainsSameElements<T>(ICollection<T> a, ICollection<T> b)
+        {
+            if (ReferenceEquals(a, b)) return true;
+            if (a == null || b == null) return false;
+            return a.ContainsSameElements(b);
+        }
+
+        public static bool SetsEqual<T>(ISet<T> a, ISet<T> b)
+        {
+            if (ReferenceEquals(a, b)) return true;
+            if (a == null || b == null) return false;
+            return a.SetEquals(b);
+        }
+
+        public static bool DisctionariesEqual<TK, TV>(IDictionary<TK, TV> a, IDictionary<TK, TV> b)
+        {
+            if (ReferenceEquals(a, b)) return true;
+            if (a == null || b == null || a.Count != b.Count) return false;
+            foreach (var kv in a)
+            {
+                TV other;
+                if (!b.TryGetValue(kv.Key, out other) || !Equals(kv.Value, other))
+                    return false;
+            }
+            return true;
+        }
+
+        #endregion
+
+        #region Strings
+
+        public static string JoinString(IEnumerable items, string separator)
+        {
+            if (items == null)
+                return "";
+            return string.Join(separator, items.Cast<object>());
+        }
+
+        public static string JoinString<T>(IEnumerable<T> items, string separator, Func<T, string> toString)
+        {
+            if (items == null)
+                return "";
+            return string.Join(separator, items.Select(toString));
+        }
+
+        public static string JoinLines(IEnumerable<string> lines)
+        {
+            return string.Join(Environment.NewLine, lines);
+        }
+
+        public static bool IsStringEmpty(string s)
+        {
+            return string.IsNullOrWhiteSpace(s);
+        }
+
+        /// <summary>
+        /// The character that each escape letter stands for after a backslash.
+        /// </summary>
+        public static readonly IDictionary<char, char> SPECIAL_CHARS = new Dictionary<char, char>
+        {
+            {'n', '\n'}, {'r', '\r'}, {'t', '\t'}, {'0', '\0'}, {'a', '\a'}, {'b', '\b'}, {'f', '\f'}, {'v', '\v'},
+            {'\\', '\\'}, {'\'', '\''}, {'"', '"'}
+        };
+
+        /// <summary>
+        /// One word of text: group 1 holds the line breaks before it, group 2 the word.
+        /// </summary>
+        public static readonly Regex RX_WORD = new Regex(@"([\r\n]*)[ \t]*(\S+)", RegexOptions.Compiled);
+
+        public static string WordWrap(string text, int width, int indent, bool indentFirstLine)
+        {
+            return text.WordWrap(width, indent, indentFirstLine);
+        }
+
+        public static readonly IComparer<string> NATURAL_STRING_COMPARER = new NaturalStringComparer();
+
+        private class NaturalStringComparer : IComparer<string>
+        {
+            public int Compare(string x, string y)
+            {
+                return NaturalCompare(x, y);
+            }
+        }
+
+        /// <summary>
+        /// Orders strings so that runs of digits compare by their value: "chr2" comes before "chr10".
+        /// </summary>
+        public static int NaturalCompare(string a, string b, bool ignoreCase = false)
+        {
+            if (ReferenceEquals(a, b)) return 0;
+            if (a == null) return -1;
+            if (b == null) return 1;
+
+            var comparison = ignoreCase ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal;
+            int i = 0, j = 0;
+            while (i < a.Length && j < b.Length)
+            {
+                if (char.IsDigit(a[i]) && char.IsDigit(b[j]))
+                {
+                    int si = i, sj = j;
+                    while (si < a.Length && a[si] == '0') si++;
+                    while (sj < b.Length && b[sj] == '0') sj++;
+                    int ei = si, ej = sj;
+                    while (ei < a.Length && char.IsDigit(a[ei])) ei++;
+                    while (ej < b.Length && char.IsDigit(b[ej])) ej++;
+                    // More significant digits is the larger number; equal lengths compare digit by digit.
+                    if (ei - si != ej - sj)
+                        return (ei - si).CompareTo(ej - sj);
+                    var c = string.CompareOrdinal(a, si, b, sj, ei - si);
+                    if (c != 0)
+                        return c;
+                    i = ei;
+                    j = ej;
+                }
+                else
+                {
+                    var c = string.Compare(a, i, b, j, 1, comparison);
+                    if (c != 0)
+                        return c;
+                    i++;
+                    j++;
+                }
+            }
+            return (a.Length - i).CompareTo(b.Length - j);
+        }
+
+        public static string SecondsToString(double seconds)
+        {
+            var span = TimeSpan.FromSeconds(seconds);
+            if (span.TotalHours >= 1)
+                return $"{(int) span.TotalHours}h {span.Minutes:00}m {span.Seconds:00}s";
+            if (span.TotalMinutes >= 1)
+                return $"{span.Minutes}m {span.Seconds:00}s";
+            return $"{span.Seconds}s";
+        }
+
+        #endregion
+
+        #region Parsing
+
+        public static bool ParseBoolean(string s)
+        {
+            s = s?.Trim();
+            if (string.IsNullOrEmpty(s))
+                return false;
+            switch (s.ToLowerInvariant())
+            {
+                case "true":
+                case "t":
+                case "yes":
+                case "y":
+                case "1":
+                case "on":
+                    return true;
+                case "false":
+                case "f":
+                case "no":
+                case "n":
+                case "0":
+                case "off":
+                    return false;
+            }
+            throw new FormatException("Not a boolean: \"" + s + "\"");
+        }
+
+        /// <summary>
+        /// Parses in the invariant culture; with trim, surrounding white space is ignored.
+        /// </summary>
+        public static double ParseDouble(string s, bool trim = false)
+        {
+            return double.Parse(trim ? s.Trim() : s, NumberStyles.Float, CultureInfo.InvariantCulture);
+        }
+
+        public static int ParseInt(string s, bool trim = false)
+        {
+            return int.Parse(trim ? s.Trim() : s, NumberStyles.Integer, CultureInfo.InvariantCulture);
+        }
+
+        public static bool TryParseInt(string s, out int value, bool trim = false)
+        {
+            return int.TryParse(trim ? s?.Trim() : s, NumberStyles.Integer, CultureInfo.InvariantCulture, out value);
+        }
+
+        public static bool TryParseDouble(string s, ref double value, bool trim = false)
+        {
+            double d;
+            if (!double.TryParse(trim ? s?.Trim() : s, NumberStyles.Float, CultureInfo.InvariantCulture, out d))
+                return false;
+            value = d;
+            return true;
+        }
+
+        public static bool TryParseDouble(string s, char decimalSeparator, ref double value)
+        {
+            var format = new NumberFormatInfo { NumberDecimalSeparator = decimalSeparator.ToString() };
+            double d;
+            if (!double.TryParse(s?.Trim(), NumberStyles.Float, format, out d))
+                return false;
+            value = d;
+            return true;
+        }
+
+        /// <summary>
+        /// Reads an E-value as BLAST prints it, where "e-100" stands for "1e-100".
+        /// </summary>
+        public static double ParseEValue(string s)
+        {
+            s = s.Trim().TrimEnd(',');
+            if (s.StartsWith("e", StringComparison.OrdinalIgnoreCase))
+                s = "1" + s;
+            return double.Parse(s, NumberStyles.Float, CultureInfo.InvariantCulture);
+        }
+
+        public static bool IsNumeric(Type type)
+        {
+            if (type == null)
+                return false;
+            type = Nullable.GetUnderlyingType(type) ?? type;
+            switch (Type.GetTypeCode(type))
+            {
+                case TypeCode.Byte:
+                case TypeCode.SByte:
+                case TypeCode.Int16:
+                case TypeCode.UInt16:
+                case TypeCode.Int32:
+                case TypeCode.UInt32:
+                case TypeCode.Int64:
+                case TypeCode.UInt64:
+                case TypeCode.Single:
+                case TypeCode.Double:
+                case TypeCode.Decimal:
+                    return true;
+            }
+            return false;
+        }
+
+        public static bool IsNumeric(string s, bool allowDecimals = false)
+        {
+            if (string.IsNullOrWhiteSpace(s))
+                return false;
+            if (allowDecimals)
+            {
+                double d;
+                return double.TryParse(s.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out d);
+            }
+            long l;
+            return long.TryParse(s.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out l);
+        }
+
+        /// <summary>
+        /// ',' when the values read as numbers with a decimal comma and not with a decimal point,
+        /// else '.'.
+        /// </summary>
+        public static char GuessDecimalSeparator(IEnumerable<string> values)
+        {
+            int points = 0, commas = 0;
+            foreach (var s in values)
+            {
+                double d;
+                if (double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out d))
+                    points++;
+                else if (double.TryParse(s, NumberStyles.Float, new NumberFormatInfo { NumberDecimalSeparator = "," }, out d))
+                    commas++;
+            }
+            return commas > points ? ',' : '.';
+        }
+
+        #endregion
+
+        #region Streams and compression
+
+        public static void CopyStream(Stream from, Stream to)
+        {
+            from.CopyTo(to);
+        }
+
+        /// <summary>
+        /// A stream that gzip-compresses what is written to it into the given stream.
+        /// </summary>
+        public static Stream CompressBinaryStream(Stream output)
+        {
+            return new GZipStream(output, CompressionMode.Compress, true);
+        }
+
+        /// <summary>
+        /// A stream that reads the gzip-compressed data of the given stream uncompressed.
+        /// </summary>
+        public static Stream DecompressBinaryStream(Stream input)
+        {
+            return new GZipStream(input, CompressionMode.Decompress);
+        }
+
+        public static byte[] Compress(string text)
+        {
+            var buffer = new MemoryStream();
+            using (var zip = CompressBinaryStream(buffer))
+            {
+                var bytes = Encoding.UTF8.GetBytes(text);
+                zip.Write(bytes, 0, bytes.Length);
+            }
+            return buffer.ToArray();
+        }
+
+        public static string Decompress(byte[] data)
+        {
+            return data == null ? null : DecompressStream(new MemoryStream(data));
+        }
+
+        /// <summary>
+        /// Reads a gzip-compressed BLOB, given as bytes or as a stream, back into its text.
+        /// </summary>
+        public static string DecompressStream(object data)
+        {
+            var bytes = data as byte[];
+            var stream = bytes != null ? new MemoryStream(bytes) : (Stream) data;
+            using (var reader = new StreamReader(DecompressBinaryStream(stream), Encoding.UTF8))
+                return reader.ReadToEnd();
+        }
+
+        #endregion
+
+        #region Program
+
+        public static string GetExePath()
+        {
+            return (Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()).Location;
+        }
+
+        public static string GetExeName()
+        {
+            return Path.GetFileName(GetExePath());
+        }
+
+        public static string GetExeDirectory()
+        {
+            return Path.GetDirectoryName(GetExePath());
+        }
+
+        public static void PrintProgramHeader(string greeting, string subTitle, Type parametersType)
+        {
+            var assembly = Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly();
+            Console.WriteLine("{0} {1}", Path.GetFileNameWithoutExtension(GetExePath()), assembly.GetName().Version);
+            if (!string.IsNullOrEmpty(greeting))
+                Console.WriteLine(greeting);
+            if (!string.IsNullOrEmpty(subTitle))
+                Console.WriteLine(subTitle);
+        }
+
+        public static void PrintError(string message)
+        {
+            Console.Error.Write(message);
+        }
+
+        public static TextWriter CreateLogFile(FileInfo file)
+        {
+            if (file.Directory != null && !file.Directory.Exists)
+                file.Directory.Create();
+            return new StreamWriter(file.FullName, true) { AutoFlush = true };
+        }
+
+        /// <summary>
+        /// The names of a control and its parents, outermost first, joined with dots.
+        /// </summary>
+        public static string FullyQualifiedControlName(Control control)
+        {
+            var names = new List<string>();
+            for (var c = control; c != null; c = c.Parent)
+                names.Add(string.IsNullOrEmpty(c.Name) ? c.GetType().Name : c.Name);
+            names.Reverse();
+            return string.Join(".", names);
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,10 @@
+namespace Qualara.Threading
+{
+    internal enum WorkTaskItemStatus
+    {
+        IDLE,
+        RUNNING,
+        DONE,
+        CANCELLED
+    }
+}
