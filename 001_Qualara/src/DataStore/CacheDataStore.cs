@@ -146,7 +146,7 @@ namespace Qualara.DataStore
             }
             catch (Exception ex)
             {
-                ThrowIfNeeded(new CrsException(ex.Message, ex));
+                ThrowIfNeeded(new QualaraException(ex.Message, ex));
             }
             return default(TValue);
         }
@@ -159,7 +159,7 @@ namespace Qualara.DataStore
             }
             catch (Exception ex)
             {
-                ThrowIfNeeded(new CrsException(ex.Message, ex));
+                ThrowIfNeeded(new QualaraException(ex.Message, ex));
             }
             value = default(TValue);
             return false;
@@ -173,7 +173,7 @@ namespace Qualara.DataStore
             }
             catch (Exception ex)
             {
-                ThrowIfNeeded(new CrsException(ex.Message, ex));
+                ThrowIfNeeded(new QualaraException(ex.Message, ex));
             }
 
             return false;
@@ -187,7 +187,7 @@ namespace Qualara.DataStore
             }
             catch (Exception ex)
             {
-                ThrowIfNeeded(new CrsException(ex.Message, ex));
+                ThrowIfNeeded(new QualaraException(ex.Message, ex));
             }
 
             return false;
@@ -213,7 +213,7 @@ namespace Qualara.DataStore
             }
             catch (Exception ex)
             {
-                ThrowIfNeeded(new CrsException(ex.Message, ex));
+                ThrowIfNeeded(new QualaraException(ex.Message, ex));
             }
 
             // Reached only in lenient mode after an exception; keys is enumerated again here, so a
@@ -266,7 +266,7 @@ namespace Qualara.DataStore
             }
 
             // Any other key type, including null, ends here; the generic methods turn this into a
-            // CrsException or a logged error.
+            // QualaraException or a logged error.
             throw new UnsupportedKeyException("Key \"" + (key != null
                 ? key.GetType().FullName
                 : null) + "\" is not a NumId, string, " +
@@ -278,14 +278,14 @@ namespace Qualara.DataStore
         #endregion
 
         /// <summary>
-        /// In strict mode every caught failure is rethrown wrapped as CrsException; in lenient mode
+        /// In strict mode every caught failure is rethrown wrapped as QualaraException; in lenient mode
         /// it is only logged and the caller gets the default result.
         /// </summary>
         private void ThrowIfNeeded(Exception ex)
         {
             if (!Lenient)
             {
-                throw new CrsException(ex.Message, ex);
+                throw new QualaraException(ex.Message, ex);
             }
             LogException(ex);
         }

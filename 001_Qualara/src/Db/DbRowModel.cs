@@ -128,7 +128,7 @@ namespace Qualara.Db
                 return ResultSet.GetString(colName.ToString());
             }
             // Reached when no row was attached, or after CloseRow.
-            throw new QualaraDbException("resultSet is null");
+            throw new CrsDbException("resultSet is null");
         }
 
         protected int GetInt32(object colName)
@@ -137,7 +137,7 @@ namespace Qualara.Db
             {
                 return ResultSet.GetInt32(colName.ToString());
             }
-            throw new QualaraDbException("resultSet is null");
+            throw new CrsDbException("resultSet is null");
         }
 
         protected int? GetInt32Nullable(object colName)
@@ -146,7 +146,7 @@ namespace Qualara.Db
             {
                 return ResultSet.GetInt32Nullable(colName.ToString());
             }
-            throw new QualaraDbException("resultSet is null");
+            throw new CrsDbException("resultSet is null");
         }
 
         protected NumId GetNumId(object colName)
@@ -155,7 +155,7 @@ namespace Qualara.Db
             {
                 return ResultSet.GetNumId(colName.ToString());
             }
-            throw new QualaraDbException("resultSet is null");
+            throw new CrsDbException("resultSet is null");
         }
 
         protected NumId? GetNumIdNullable(object colName)
@@ -164,7 +164,7 @@ namespace Qualara.Db
             {
                 return ResultSet.GetNumIdNullable(colName.ToString());
             }
-            throw new QualaraDbException("resultSet is null");
+            throw new CrsDbException("resultSet is null");
         }
 
         protected double GetDouble(object colName)
@@ -173,7 +173,7 @@ namespace Qualara.Db
             {
                 return ResultSet.GetDouble(colName.ToString());
             }
-            throw new QualaraDbException("resultSet is null");
+            throw new CrsDbException("resultSet is null");
         }
     }
 }

@@ -304,7 +304,7 @@ namespace Qualara.Db
                 : connectionProvider.CreateDbConnection(connectionString);
             if (ret == null)
             {
-                throw new QualaraDbException("Cannot create connection.");
+                throw new CrsDbException("Cannot create connection.");
             }
             return ret;
         }
@@ -433,7 +433,7 @@ namespace Qualara.Db
 		{
 			if (ReadOnly)
 			{
-                throw new QualaraDbException("Database connection is read only");
+                throw new CrsDbException("Database connection is read only");
             }
 		}
 
@@ -545,7 +545,7 @@ namespace Qualara.Db
                 int inCnt = inParameters.Count;
                 if (inCnt % 2 != 0)
                 {
-                    throw new QualaraDbException("Parameter dimension mismatches.", new ArgumentException(nameof(inParameters)));
+                    throw new CrsDbException("Parameter dimension mismatches.", new ArgumentException(nameof(inParameters)));
                 }
                 List<DbParameter> parameters = new List<DbParameter>(inCnt / 2);
                 for (int i = 0; i < inCnt; i += 2)
@@ -634,7 +634,7 @@ namespace Qualara.Db
                         }
                         catch
                         {
-                            throw new QualaraDbException($"Cannot map a valid db type for {outParameter.Value}");
+                            throw new CrsDbException($"Cannot map a valid db type for {outParameter.Value}");
                         }
                     }
                     // ReturnValue direction is what DoInsertScalarB and InsertReaderB rely on to
@@ -651,7 +651,7 @@ namespace Qualara.Db
             int inCnt = inParameters.Count;
             if (inCnt % 2 != 0)
             {
-                throw new QualaraDbException("Parameter dimension mismatches.", new ArgumentOutOfRangeException(nameof(inParameters)));
+                throw new CrsDbException("Parameter dimension mismatches.", new ArgumentOutOfRangeException(nameof(inParameters)));
             }
             for (int i = 0; i < inCnt; i += 2)
             {
@@ -801,7 +801,7 @@ namespace Qualara.Db
                 case QualaraDbProvider.Oracle:
                     break;
                 default:
-                    throw new QualaraDbException("Cannot translate command text.",
+                    throw new CrsDbException("Cannot translate command text.",
                         new NotSupportedException("Selected provider is not supported or unknown."));
             }
             if (CommandHelper != null)
@@ -843,7 +843,7 @@ namespace Qualara.Db
             IDbCommand newCommand = ((ICloneable)command).Clone() as IDbCommand;
             if (newCommand == null)
             {
-                throw new QualaraDbException("Cannot clone command.");
+                throw new CrsDbException("Cannot clone command.");
             }
             return DoParseCollectionParameter(dbProvider, commandHelper, newCommand, collectionName, collectionValue);
         }
@@ -895,7 +895,7 @@ namespace Qualara.Db
                     listElementTypeName = regexCollectionType.Match(tempCommandText).Groups["listElementType"].Value;
                     if (!TypeStringMap.TryGetValue(listElementTypeName, out listElementType))
                     {
-                        throw new QualaraDbException($"Cannot find a matching db type, var name '{collectionName}'.",
+                        throw new CrsDbException($"Cannot find a matching db type, var name '{collectionName}'.",
                             new KeyNotFoundException("The given list element type, "
                                                      + listElementTypeName
                                                      + ", was not present in the type mapping dictionary."));
@@ -934,13 +934,13 @@ namespace Qualara.Db
                 // If we pass a huge list, this exception is thrown even though normally we wouldn't want to split the list into smaller ranges.
                 if (collectionCount > maxInClauseCount)
                 {
-                    throw new QualaraDbException(
+                    throw new CrsDbException(
                         $"IN clause limit is exceeded({collectionCount} > {maxInClauseCount}).");
                 }
 
                 if (collectionCount == 0)
                 {
-                    throw new QualaraDbException("List for the \"IN\" clause shouldn't be empty.");
+                    throw new CrsDbException("List for the \"IN\" clause shouldn't be empty.");
                 }
             }
 
@@ -950,7 +950,7 @@ namespace Qualara.Db
             listElementTypeName = matchTempCommandText.Groups["listElementType"].Value;
             if (!TypeStringMap.TryGetValue(listElementTypeName, out listElementType))
             {
-                throw new QualaraDbException($"Cannot find a matching db type, var name '{collectionName}'.",
+                throw new CrsDbException($"Cannot find a matching db type, var name '{collectionName}'.",
                     new KeyNotFoundException("The given list element type, " + listElementTypeName
                                             + ", was not present in the type mapping dictionary."));
             }
@@ -1229,7 +1229,7 @@ namespace Qualara.Db
                 return SqlHelper.TranslateMySqlLimitClause(baseQuery, rowCount, rowOffset);
             }
 
-            throw new QualaraDbException("Provider does not support LIMIT clause: " + ProviderName);
+            throw new CrsDbException("Provider does not support LIMIT clause: " + ProviderName);
         }
 
         private string EscapedIdentifierTranslator(string identifier)
@@ -1245,7 +1245,7 @@ namespace Qualara.Db
                 case QualaraDbProvider.MySQL:
                     return '`' + identifier.ToLowerInvariant() + '`';
                 default:
-                    throw new QualaraDbException("Provider is not supported: " + ProviderName);
+                    throw new CrsDbException("Provider is not supported: " + ProviderName);
             }
         }
 
@@ -1675,7 +1675,7 @@ namespace Qualara.Db
             CheckReadOnly();
             if (!RegexInsertStatement.IsMatch(commandText))
             {
-                throw new QualaraDbException("Not a valid INSERT statement.");
+                throw new CrsDbException("Not a valid INSERT statement.");
             }
 
             var insertMatch = RegexInsertStatement.Match(commandText);
@@ -1700,7 +1700,7 @@ namespace Qualara.Db
                 .ToArray();
             if (returningColumnNames.Length == 0)
             {
-                throw new QualaraDbException("Not a valid INSERT RETURNING statement.");
+                throw new CrsDbException("Not a valid INSERT RETURNING statement.");
             }
             if (returningColumnNames.Length > 1)
             {
@@ -1729,7 +1729,7 @@ namespace Qualara.Db
             CheckReadOnly();
             if (!RegexInsertStatement.IsMatch(commandText))
             {
-                throw new QualaraDbException("Not a valid INSERT statement.");
+                throw new CrsDbException("Not a valid INSERT statement.");
             }
 
             var insertMatch = RegexInsertStatement.Match(commandText);
@@ -1767,7 +1767,7 @@ namespace Qualara.Db
             CheckReadOnly();
             if (!RegexInsertStatement.IsMatch(commandText))
             {
-                throw new QualaraDbException("Not a valid INSERT statement.");
+                throw new CrsDbException("Not a valid INSERT statement.");
             }
 
             var insertMatch = RegexInsertStatement.Match(commandText);
@@ -1831,11 +1831,11 @@ namespace Qualara.Db
         {
             if (ProviderName != PROV_NAME_MANAGED_ORACLE)
             {
-                throw new QualaraDbException("This function is supported only by ODP.NET");
+                throw new CrsDbException("This function is supported only by ODP.NET");
             }
             if (CommandHelper == null)
             {
-                throw new QualaraDbException("To use this feature, add the ManagedOracle extension to solution.");
+                throw new CrsDbException("To use this feature, add the ManagedOracle extension to solution.");
             }
 
             CheckOwningThread();
@@ -1893,7 +1893,7 @@ namespace Qualara.Db
                 }
                 else
                 {
-                    throw new QualaraDbException($"Cannot automatically convert the value \"{value}\" to type {typeof(T)}: {ex.Message}.", ex);
+                    throw new CrsDbException($"Cannot automatically convert the value \"{value}\" to type {typeof(T)}: {ex.Message}.", ex);
                 }
             }
             if (isNumIdOverride)
@@ -1929,13 +1929,13 @@ namespace Qualara.Db
             var command = PrepareCommand(commandText, inParameters, out var outParameters);
             if (outParameters == null)
             {
-                throw new QualaraDbException("Invalid RETURNING INTO expression. Use RETURNING column INTO :bindVariableName<dbType,out>.");
+                throw new CrsDbException("Invalid RETURNING INTO expression. Use RETURNING column INTO :bindVariableName<dbType,out>.");
             }
 
             var outParametersList = outParameters.ToList();
             if (outParametersList.Count == 0)
             {
-                throw new QualaraDbException("Invalid out variable format. Use :bindVariableName<dbType,out>.");
+                throw new CrsDbException("Invalid out variable format. Use :bindVariableName<dbType,out>.");
             }
 
             object retObject = null;
@@ -2156,7 +2156,7 @@ namespace Qualara.Db
             public IEnumerable<KeyValuePair<string, string>> CollectionParameters { get; set; }
         }
 
-        public class QualaraDbThreadException : QualaraDbException
+        public class QualaraDbThreadException : CrsDbException
         {
             public QualaraDbThreadException(int owningThreadId, int currentThreadId)
                 : base($"Cross-thread operation detected in QualaraDb: created on thread {owningThreadId}, invoked on thread {currentThreadId}.")

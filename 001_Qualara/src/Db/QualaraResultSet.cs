@@ -242,7 +242,7 @@ namespace Qualara.Db
       public bool GetBoolean(int ordinal)
       {
          if (Reader.IsDBNull(ordinal))
-            throw new QualaraDbException(string.Format("Column {0} is null", ordinal));
+            throw new CrsDbException(string.Format("Column {0} is null", ordinal));
          return QualaraUtil.ParseBoolean(Reader.GetValue(ordinal).ToString());
       }
 
@@ -266,7 +266,7 @@ namespace Qualara.Db
       public byte GetByte(int ordinal)
       {
          if (Reader.IsDBNull(ordinal))
-            throw new QualaraDbException(string.Format("Column {0} is null", ordinal));
+            throw new CrsDbException(string.Format("Column {0} is null", ordinal));
          return Reader.GetByte(ordinal);
       }
 
@@ -325,7 +325,7 @@ namespace Qualara.Db
       public Char GetChar(int ordinal)
       {
          if (Reader.IsDBNull(ordinal))
-            throw new QualaraDbException(string.Format("Column {0} is null", ordinal));
+            throw new CrsDbException(string.Format("Column {0} is null", ordinal));
          return Reader.GetChar(ordinal);
       }
 
@@ -353,7 +353,7 @@ namespace Qualara.Db
       public long GetChars(int ordinal, long dataOffset, char[] buffer, int bufferOffset, int length)
       {
          if (Reader.IsDBNull(ordinal))
-            throw new QualaraDbException(string.Format("Column {0} is null", ordinal));
+            throw new CrsDbException(string.Format("Column {0} is null", ordinal));
          return Reader.GetChars(ordinal, dataOffset, buffer, bufferOffset, length);
       }
 
@@ -377,7 +377,7 @@ namespace Qualara.Db
       public DateTime GetDateTime(int ordinal)
       {
          if (Reader.IsDBNull(ordinal))
-            throw new QualaraDbException(string.Format("Column {0} is null", ordinal));
+            throw new CrsDbException(string.Format("Column {0} is null", ordinal));
          return Reader.GetDateTime(ordinal);
       }
 
@@ -410,7 +410,7 @@ namespace Qualara.Db
       public decimal GetDecimal(int ordinal)
       {
          if (Reader.IsDBNull(ordinal))
-            throw new QualaraDbException(string.Format("Column {0} is null", ordinal));
+            throw new CrsDbException(string.Format("Column {0} is null", ordinal));
          return Reader.GetDecimal(ordinal);
       }
 
@@ -432,7 +432,7 @@ namespace Qualara.Db
       public double GetDouble(int ordinal)
       {
          if (Reader.IsDBNull(ordinal))
-            throw new QualaraDbException(string.Format("Column {0} is null", ordinal));
+            throw new CrsDbException(string.Format("Column {0} is null", ordinal));
          return Reader.GetDouble(ordinal);
       }
 
@@ -468,7 +468,7 @@ namespace Qualara.Db
       public float GetFloat(int ordinal)
       {
          if (Reader.IsDBNull(ordinal))
-            throw new QualaraDbException(string.Format("Column {0} is null", ordinal));
+            throw new CrsDbException(string.Format("Column {0} is null", ordinal));
          return Reader.GetFloat(ordinal);
       }
 
@@ -490,7 +490,7 @@ namespace Qualara.Db
       public Guid GetGuid(int ordinal)
       {
          if (Reader.IsDBNull(ordinal))
-            throw new QualaraDbException(string.Format("Column {0} is null", ordinal));
+            throw new CrsDbException(string.Format("Column {0} is null", ordinal));
          return Reader.GetGuid(ordinal);
       }
 
@@ -512,7 +512,7 @@ namespace Qualara.Db
       public Int16 GetInt16(int ordinal)
       {
          if (Reader.IsDBNull(ordinal))
-            throw new QualaraDbException(string.Format("Column {0} is null", ordinal));
+            throw new CrsDbException(string.Format("Column {0} is null", ordinal));
          return Reader.GetInt16(ordinal);
       }
 
@@ -534,7 +534,7 @@ namespace Qualara.Db
       public Int32 GetInt32(int ordinal)
       {
          if (Reader.IsDBNull(ordinal))
-            throw new QualaraDbException(string.Format("Column {0} is null", ordinal));
+            throw new CrsDbException(string.Format("Column {0} is null", ordinal));
          return Reader.GetInt32(ordinal);
       }
 
@@ -556,7 +556,7 @@ namespace Qualara.Db
       public Int64 GetInt64(int ordinal)
       {
          if (Reader.IsDBNull(ordinal))
-            throw new QualaraDbException(string.Format("Column {0} is null", ordinal));
+            throw new CrsDbException(string.Format("Column {0} is null", ordinal));
          return Reader.GetInt64(ordinal);
       }
 
@@ -662,7 +662,7 @@ namespace Qualara.Db
       public NumId GetNumId(int ordinal)
       {
          if (Reader.IsDBNull(ordinal))
-            throw new QualaraDbException(string.Format("Column {0} is null", ordinal));
+            throw new CrsDbException(string.Format("Column {0} is null", ordinal));
          return new NumId(Reader.GetInt64(ordinal));
       }
 

@@ -11,7 +11,7 @@ namespace NorveRel
 {
     public class AceContigDao
     {
-        public static void InsertContig(CrsDb crsDb, AceContig aceContig)
+        public static void InsertContig(QualaraDb crsDb, AceContig aceContig)
         {
             if (crsDb == null)
             {
@@ -29,7 +29,7 @@ namespace NorveRel
 
             // The new CONTIG_ID comes back through the out bind and is used as the foreign key for
             // every read.
-            var contigId = (int)CrsDbHelper.InsertReturningB(crsDb, insContig, "contigId", 
+            var contigId = (int)QualaraDbHelper.InsertReturningB(crsDb, insContig, "contigId", 
                 "name", aceContig.Name, 
                 "length", aceContig.Length,
                 "seq", aceContig.Sequence);
@@ -41,7 +41,7 @@ namespace NorveRel
                 // Null entries are skipped rather than failing the whole insert.
                 if(read == null) continue;
 
-                CrsDbHelper.DmlB(
+                QualaraDbHelper.DmlB(
                     crsDb, insRead,
                     "contigId", contigId,
                     "name", read.Name,
@@ -60,7 +60,7 @@ namespace NorveRel
         /// Returns null when no CONTIG row matches; with loadRefSeq false the contig keeps an empty
         /// sequence.
         /// </summary>
-        public static AceContig LoadContig(CrsDb crsDb, int contigId, bool loadRefSeq)
+        public static AceContig LoadContig(QualaraDb crsDb, int contigId, bool loadRefSeq)
         {
 
             if (crsDb == null)
@@ -70,7 +70,7 @@ namespace NorveRel
 
             AceContig aceContig;
 
-            using (var rsContig = CrsDbHelper.SelectB(
+            using (var rsContig = QualaraDbHelper.SelectB(
                 crsDb, "select * from CONTIG where CONTIG_ID = :contigId", "contigId", contigId))
             {
                 if (!rsContig.NextRow()) return null;
@@ -81,7 +81,7 @@ namespace NorveRel
                 }
             }
 
-            using (var rsContigRead = CrsDbHelper.SelectB(
+            using (var rsContigRead = QualaraDbHelper.SelectB(
                 crsDb, "select * from CONTIG_READ where CONTIG_ID = :contigId", "contigId", contigId))
             {
                 while (rsContigRead.NextRow())

@@ -14,7 +14,7 @@ namespace NorveRel
         /// Returns null both when db is null and when no reads align to the map for the experiment,
         /// so callers cannot tell the two apart.
         /// </summary>
-        public static Coverage LoadCoverage(CrsDb db, int mapId, int expId)
+        public static Coverage LoadCoverage(QualaraDb db, int mapId, int expId)
         {
             const string qryCoverage =
                 @"select map_start_pos, align_start_pos, align_end_pos, is_complemented
@@ -33,7 +33,7 @@ namespace NorveRel
             // last row's bounds win.
             var coverage = new Coverage(mapId);
 
-            using (var rs = CrsDbHelper.SelectB(db, qryCoverage, 
+            using (var rs = QualaraDbHelper.SelectB(db, qryCoverage, 
                 "mapId", mapId, "expId", expId))
             {
                 while (rs.NextRow())
@@ -50,7 +50,7 @@ namespace NorveRel
                 }
             }
 
-            using (var rs = CrsDbHelper.SelectB(db, qryMapStartCoord, "mapId", mapId))
+            using (var rs = QualaraDbHelper.SelectB(db, qryMapStartCoord, "mapId", mapId))
             {
                 while (rs.NextRow())
                 {

@@ -381,7 +381,7 @@ namespace NorveRel {
                     // Values of 4000 characters or more are rejected before anything is inserted
                     // for this feature.
                     if (qualifiers[key].Length >= 4000) {
-                        throw new QualaraDbException(string.Format("Qualifier length for {0}.{1} exceeds 4000 char limit", featureName, key));
+                        throw new CrsDbException(string.Format("Qualifier length for {0}.{1} exceeds 4000 char limit", featureName, key));
                     }
                     otherQuals[key] = qualifiers[key];
                 }
@@ -404,7 +404,7 @@ namespace NorveRel {
         public static void UpdateChromosomeLength(QualaraDb db, int chromId, int newLength) {
             // Throws when no row was updated, so an unknown id is never silently ignored.
             if (QualaraDbHelper.DmlB(db, "update chromosome set chrom_length = :newLength where chromosome_id = :chromId", "chromId", chromId, "newLength", newLength) < 1) {
-                throw new QualaraDbException("Chromosome id " + chromId + " not found");
+                throw new CrsDbException("Chromosome id " + chromId + " not found");
             }
         }
 
@@ -417,7 +417,7 @@ namespace NorveRel {
                 if (lenient) {
                     return -1;
                 }
-                throw new QualaraDbException("Cannot get length for genome_dna:" + genomeDnaId);
+                throw new CrsDbException("Cannot get length for genome_dna:" + genomeDnaId);
             }
             return result;
         }

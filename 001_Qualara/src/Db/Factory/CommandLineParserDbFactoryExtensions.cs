@@ -4,7 +4,7 @@ namespace Qualara.Db.Factory
 {
     public static class CommandLineParserDbFactoryExtensions
     {
-        public static ICrsDbFactory CreateCrsDbFactory(this CommandLineParserDb p)
+        public static IQualaraDbFactory CreateCrsDbFactory(this CommandLineParserDb p)
         {
             var provider = p.GetProvider();
 

@@ -8,7 +8,7 @@ using Qualara.Common;
 namespace Qualara.Db.Factory
 {
     /// <summary>
-    /// A simple factory that creates new CrsDb instances, each with their own independent connection.
+    /// A simple factory that creates new QualaraDb instances, each with their own independent connection.
     /// </summary>
     public class ConcurrentDbFactory : CrsDbByCredentialManagerFactoryBase, IDisposable
     {
@@ -44,7 +44,7 @@ namespace Qualara.Db.Factory
         /// <summary>
         /// Creates an instance of the ConcurrentDbFactory.
         /// </summary>
-        /// <param name="connectionString">Connection string to use when creating CrsDb's.</param>
+        /// <param name="connectionString">Connection string to use when creating QualaraDb's.</param>
         /// <param name="poolSize">The number of connections available for borrowing. 
         /// Use a value of 0 to disable the pool and allow unlimited connections (not recommended).</param>
         /// <param name="provider"></param>
@@ -62,9 +62,9 @@ namespace Qualara.Db.Factory
         {
         }
 
-        #region ICrsDbFactory Members
+        #region IQualaraDbFactory Members
 
-        public override ICrsDbConnection OpenConnection(bool readOnly = false)
+        public override IQualaraDbConnection OpenConnection(bool readOnly = false)
         {
             return OpenPooledConnection(readOnly, false);
         }
@@ -87,7 +87,7 @@ namespace Qualara.Db.Factory
         /// Polls the database through a new read-only connection; returns long.MaxValue if polling fails.
         /// </summary>
         /// <param name="name">The name of the connection.</param>
-        /// <param name="connectionString">Connection string to use when creating CrsDb's.</param>
+        /// <param name="connectionString">Connection string to use when creating QualaraDb's.</param>
         /// <param name="providerName">Provider name, usually Oracle.ManagedDataAccess.Client</param>
         public override long Poll(string connectionString, string providerName, string name = null)
         {
@@ -98,7 +98,7 @@ namespace Qualara.Db.Factory
             // any failure is reported as long.MaxValue instead of thrown.
             try
             {
-                using (var crsDb = new CrsDb(connectionString, true, providerName))
+                using (var crsDb = new QualaraDb(connectionString, true, providerName))
                     return DbConnectionCredentials.Poll(crsDb, name);
             }
             catch (Exception e)
@@ -168,7 +168,7 @@ namespace Qualara.Db.Factory
 
         #region Private Members
 
-        protected internal CrsDb CreateDb(bool readOnly)
+        protected internal QualaraDb CreateDb(bool readOnly)
         {
             // Throws if CredentialsManager is null; an absent or non-IDbConnectionCredentials
             // result becomes a no-connection error.
@@ -182,19 +182,19 @@ namespace Qualara.Db.Factory
 
             // A blank provider on the credentials falls back to the factory's provider; all dbs
             // share the factory's command cache.
-            return new CrsDb(info.ConnectionString, readOnly, string.IsNullOrEmpty(info.ProviderName) ? ProviderName : info.ProviderName, CommandTextCache, info.AutoParallel)
+            return new QualaraDb(info.ConnectionString, readOnly, string.IsNullOrEmpty(info.ProviderName) ? ProviderName : info.ProviderName, CommandTextCache, info.AutoParallel)
             {
                 SlowLobFix = info.SlowLobFix
             };
         }
 
-        protected internal sealed class PooledCrsDbConnection : ICrsDbConnection
+        protected internal sealed class PooledCrsDbConnection : IQualaraDbConnection
         {
             public readonly bool AutoDispose;
             private readonly ConcurrentDbFactory parent;
-            public CrsDb Db { get; private set; }
+            public QualaraDb Db { get; private set; }
 
-            public PooledCrsDbConnection(CrsDb db, ConcurrentDbFactory parent, bool autoDispose)
+            public PooledCrsDbConnection(QualaraDb db, ConcurrentDbFactory parent, bool autoDispose)
             {
                 Db = db;
                 this.parent = parent;

@@ -1,8 +1,8 @@
 namespace Qualara.Db.Factory
 {
     /// <summary>
-    /// A base class for ICrsDbFactories that generate CrsDb's from a connection string.  Used
-    /// when CrsDb's can be generated on the fly from the same connection string, since CrsDb
+    /// A base class for ICrsDbFactories that generate QualaraDb's from a connection string.  Used
+    /// when QualaraDb's can be generated on the fly from the same connection string, since QualaraDb
     /// takes a connection string as an argument in the constructor.
     /// </summary>
     public abstract class CrsDbByConnectionStringFactoryBase : CrsDbFactoryBase
@@ -20,7 +20,7 @@ namespace Qualara.Db.Factory
         /// it like the other constructor.
         /// </summary>
         protected CrsDbByConnectionStringFactoryBase(string user, string password, string database, string server, int? port, string providerName)
-            : this(CrsDb.CreateDbConnectionString(providerName, user, password, 
+            : this(QualaraDb.CreateDbConnectionString(providerName, user, password, 
                 database, server, port), providerName)
         {
         }

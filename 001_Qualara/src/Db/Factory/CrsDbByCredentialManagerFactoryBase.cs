@@ -3,8 +3,8 @@ using Qualara.Config;
 namespace Qualara.Db.Factory
 {
     /// <summary>
-    /// A class for ICrsDbFactories that generate CrsDb's from the connection information provided by an
-    /// IDbCredentialsManager.  Used when CrsDb's can be generated on the fly, given a credential key.
+    /// A class for ICrsDbFactories that generate QualaraDb's from the connection information provided by an
+    /// IDbCredentialsManager.  Used when QualaraDb's can be generated on the fly, given a credential key.
     /// </summary>
     public abstract class CrsDbByCredentialManagerFactoryBase : CrsDbFactoryBase
     {

@@ -6,7 +6,7 @@ namespace Qualara.Db.Factory
     /// <summary>
     /// A base class for ICrsDbFactories.  Defines basic top-level functionality for all ICrsDbFactories.
     /// </summary>
-    public abstract class CrsDbFactoryBase : ICrsDbFactory
+    public abstract class CrsDbFactoryBase : IQualaraDbFactory
     {
         public SqlCommandCache CommandTextCache { get; private set; }
 
@@ -21,7 +21,7 @@ namespace Qualara.Db.Factory
             CommandTextCache = new SqlCommandCache();
         }
 
-        public abstract ICrsDbConnection OpenConnection(bool readOnly = false);
+        public abstract IQualaraDbConnection OpenConnection(bool readOnly = false);
 
         /// <summary>
         /// Explicit implementation forwards to the public overload so both interfaces share one

@@ -64,7 +64,7 @@ namespace Qualara.Db.Factory {
                 string providerName,
                 string filePath,
                 bool readOnly = false) {
-            if (!Exists(filePath)) throw new QualaraDbException("Db file is not found.");
+            if (!Exists(filePath)) throw new CrsDbException("Db file is not found.");
 
             IQualaraDbConnection connection;
             var threadId = Thread.CurrentThread.ManagedThreadId;

@@ -4,12 +4,12 @@ using Qualara.Cache;
 namespace Qualara.Db.Factory
 {
     /// <summary>
-    /// Hands every caller the same CrsDb; connections wrap it so that disposing a connection never
+    /// Hands every caller the same QualaraDb; connections wrap it so that disposing a connection never
     /// closes the shared database.
     /// </summary>
-    public class PassthroughDbFactory : ICrsDbFactory
+    public class PassthroughDbFactory : IQualaraDbFactory
     {
-        private readonly CrsDb db;
+        private readonly QualaraDb db;
 
         public string ProviderName
         {
@@ -21,7 +21,7 @@ namespace Qualara.Db.Factory
             get { return db.CommandTextCache;  }
         }
 
-        public PassthroughDbFactory(CrsDb db)
+        public PassthroughDbFactory(QualaraDb db)
         {
             this.db = db;
         }
@@ -35,7 +35,7 @@ namespace Qualara.Db.Factory
 
         protected void Dispose(bool disposing)
         {
-            // The factory owns the wrapped CrsDb and disposes it once; an already disposed db is
+            // The factory owns the wrapped QualaraDb and disposes it once; an already disposed db is
             // left alone.
             if (disposing && !db.IsDisposed)
                 db.Dispose();
@@ -43,9 +43,9 @@ namespace Qualara.Db.Factory
 
         #endregion
 
-        #region ICrsDbFactory Members
+        #region IQualaraDbFactory Members
 
-        public ICrsDbConnection OpenConnection(bool readOnly = false)
+        public IQualaraDbConnection OpenConnection(bool readOnly = false)
         {
             // A read-only db cannot serve writes, so asking for a writable connection fails rather
             // than silently downgrading.

@@ -6,7 +6,7 @@ using Qualara.Cache;
 namespace Qualara.Db.Factory
 {
     // class SingleThreadDbFactory
-    public sealed class SingleThreadDbFactory : QualaraDbByConnectionStringFactoryBase, IDisposable
+    public sealed class SingleThreadDbFactory : CrsDbByConnectionStringFactoryBase, IDisposable
     {
         /// <summary>
         /// Static, so it is shared by every instance and holds only the most recently created

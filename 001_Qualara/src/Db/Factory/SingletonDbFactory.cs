@@ -6,7 +6,7 @@ using Qualara.Cache;
 namespace Qualara.Db.Factory
 {
     // class SingletonDbFactory
-    public sealed class SingletonDbFactory : QualaraDbByConnectionStringFactoryBase, IDisposable
+    public sealed class SingletonDbFactory : CrsDbByConnectionStringFactoryBase, IDisposable
     {
         private static volatile NonDisposingQualaraDbConnection _connection;
         private static readonly object SyncRoot = new object();
@@ -39,7 +39,7 @@ namespace Qualara.Db.Factory
             }
             // A read-only request may reuse a writable connection, but once the shared connection
             // is read-only a writable request always fails.
-            if (_connection.Db.ReadOnly && !readOnly) throw new QualaraDbException("Cannot creates a writable connection since a read-only connection exists.");
+            if (_connection.Db.ReadOnly && !readOnly) throw new CrsDbException("Cannot creates a writable connection since a read-only connection exists.");
             return _connection;
         }
 

@@ -8,7 +8,7 @@ using Qualara.Threading;
 namespace Qualara.Db.Factory
 {
     /// <summary>
-    /// A factory for CrsDb's that will reuse Db connections on the same thread.
+    /// A factory for QualaraDb's that will reuse Db connections on the same thread.
     /// </summary>
     public sealed class ThreadLocalDbFactory : ConcurrentDbFactory, IRequestManager
     {
@@ -19,7 +19,7 @@ namespace Qualara.Db.Factory
         private class ThreadConnectionInfo
         {
             public readonly int ThreadId;
-            public ICrsDbConnection Connection;
+            public IQualaraDbConnection Connection;
             internal int Count;
 
             public ThreadConnectionInfo(int threadId)
@@ -134,9 +134,9 @@ namespace Qualara.Db.Factory
 
         #endregion
 
-        #region ICrsDbFactory Members
+        #region IQualaraDbFactory Members
 
-        public override ICrsDbConnection OpenConnection(bool readOnly = false)
+        public override IQualaraDbConnection OpenConnection(bool readOnly = false)
         {
             var tci = readOnly ? readOnlyConnection : writableConnection;
             // Null only after Dispose; a direct, unpooled db is returned then.

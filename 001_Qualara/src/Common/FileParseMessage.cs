@@ -1,0 +1,25 @@
+namespace Qualara.Common
+{
+    /// <summary>
+    /// A message about one line of a file being read: its line number, how serious it is and the
+    /// text, formatted from a format string and arguments when arguments are given.
+    /// </summary>
+    public class FileParseMessage
+    {
+        public int LineNo { get; }
+        public ErrorSeverity Severity { get; }
+        public string Message { get; }
+
+        public FileParseMessage(int lineNo, ErrorSeverity severity, string message, params object[] args)
+        {
+            LineNo = lineNo;
+            Severity = severity;
+            Message = args == null || args.Length == 0 ? message : string.Format(message, args);
+        }
+
+        public override string ToString()
+        {
+            return $"{Severity} at line {LineNo}: {Message}";
+        }
+    }
+}
