@@ -1,0 +1,615 @@
+// Stand-in for the DevExpress WinForms suite (DevExpress.XtraEditors): forms, labels, buttons,
+// panels and the text, check and number editors, each a subclass of the Windows Forms control
+// that does the same work. Skins, appearance and look-and-feel only keep their values.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Drawing;
+using System.Text.RegularExpressions;
+using System.Windows.Forms;
+using DevExpress.LookAndFeel;
+using DevExpress.Utils;
+using DevExpress.XtraEditors.Controls;
+using DevExpress.XtraEditors.Repository;
+
+namespace DevExpress.XtraEditors
+{
+    public enum ImageLocation { Default, TopLeft, TopCenter, TopRight, MiddleLeft, MiddleCenter, MiddleRight, BottomLeft, BottomCenter, BottomRight }
+    public enum ImageAlignToText { None, LeftTop, LeftCenter, LeftBottom, RightTop, RightCenter, RightBottom, TopLeft, TopCenter, TopRight, BottomLeft, BottomCenter, BottomRight }
+    public enum LabelAutoSizeMode { Default, None, Horizontal, Vertical }
+    public enum SplitCollapsePanel { None, Panel1, Panel2 }
+    public enum SplitFixedPanel { None, Panel1, Panel2 }
+    public enum SplitPanelVisibility { Both, Panel1, Panel2 }
+
+    /// <summary>Shares a style between editors. Only keeps it.</summary>
+    public interface IStyleController { }
+
+    public class StyleController : Component, IStyleController
+    {
+        public StyleController() { }
+        public StyleController(IContainer container) { container?.Add(this); }
+        public AppearanceObject Appearance { get; } = new AppearanceObject();
+        public UserLookAndFeel LookAndFeel { get; } = new UserLookAndFeel(null);
+        public BorderStyles BorderStyle { get; set; }
+    }
+
+    /// <summary>What the editors share: a tool tip per control and the plain text of HTML-like markup.</summary>
+    internal static class EditorHelper
+    {
+        private static ToolTip toolTip;
+
+        public static void SetToolTip(Control control, string text)
+        {
+            if (toolTip == null) toolTip = new ToolTip { ShowAlways = true };
+            toolTip.SetToolTip(control, text);
+        }
+
+        private static readonly Regex Tags = new Regex(@"<\s*/?\s*(b|i|u|s|br|color|backcolor|size|href|font|image|r|nbsp)\b[^>]*>", RegexOptions.IgnoreCase);
+
+        public static string StripTags(string text)
+        {
+            if (string.IsNullOrEmpty(text)) return text;
+            return Tags.Replace(text.Replace("<br>", Environment.NewLine).Replace("<br/>", Environment.NewLine), "");
+        }
+
+        public static ContentAlignment ToContentAlignment(HorzAlignment h, VertAlignment v)
+        {
+            int col = h == HorzAlignment.Center ? 1 : h == HorzAlignment.Far ? 2 : 0;
+            int row = v == VertAlignment.Top ? 0 : v == VertAlignment.Bottom ? 2 : 1;
+            return (ContentAlignment)(1 << (row * 4 + col));
+        }
+
+        public static ContentAlignment ToContentAlignment(ImageLocation location)
+        {
+            switch (location)
+            {
+                case ImageLocation.TopLeft: return ContentAlignment.TopLeft;
+                case ImageLocation.TopCenter: return ContentAlignment.TopCenter;
+                case ImageLocation.TopRight: return ContentAlignment.TopRight;
+                case ImageLocation.MiddleLeft: return ContentAlignment.MiddleLeft;
+                case ImageLocation.MiddleRight: return ContentAlignment.MiddleRight;
+                case ImageLocation.BottomLeft: return ContentAlignment.BottomLeft;
+                case ImageLocation.BottomCenter: return ContentAlignment.BottomCenter;
+                case ImageLocation.BottomRight: return ContentAlignment.BottomRight;
+                default: return ContentAlignment.MiddleCenter;
+            }
+        }
+
+        public static HorizontalAlignment ToHorizontal(HorzAlignment h) =>
+            h == HorzAlignment.Center ? HorizontalAlignment.Center : h == HorzAlignment.Far ? HorizontalAlignment.Right : HorizontalAlignment.Left;
+
+        public static bool ValueEquals(object a, object b) => Equals(a, b) || (a != null && b != null && a.Equals(b));
+    }
+
+    public static class XtraMessageBox
+    {
+        public static bool AllowHtmlText { get; set; }
+        public static DialogResult Show(string text) => MessageBox.Show(EditorHelper.StripTags(text));
+        public static DialogResult Show(string text, string caption) => MessageBox.Show(EditorHelper.StripTags(text), caption);
+        public static DialogResult Show(string text, string caption, MessageBoxButtons buttons) => MessageBox.Show(EditorHelper.StripTags(text), caption, buttons);
+        public static DialogResult Show(string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon) => MessageBox.Show(EditorHelper.StripTags(text), caption, buttons, icon);
+        public static DialogResult Show(string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon, MessageBoxDefaultButton defaultButton) => MessageBox.Show(EditorHelper.StripTags(text), caption, buttons, icon, defaultButton);
+        public static DialogResult Show(IWin32Window owner, string text) => MessageBox.Show(owner, EditorHelper.StripTags(text));
+        public static DialogResult Show(IWin32Window owner, string text, string caption) => MessageBox.Show(owner, EditorHelper.StripTags(text), caption);
+        public static DialogResult Show(IWin32Window owner, string text, string caption, MessageBoxButtons buttons) => MessageBox.Show(owner, EditorHelper.StripTags(text), caption, buttons);
+        public static DialogResult Show(IWin32Window owner, string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon) => MessageBox.Show(owner, EditorHelper.StripTags(text), caption, buttons, icon);
+        public static DialogResult Show(IWin32Window owner, string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon, MessageBoxDefaultButton defaultButton) => MessageBox.Show(owner, EditorHelper.StripTags(text), caption, buttons, icon, defaultButton);
+        public static DialogResult Show(UserLookAndFeel lookAndFeel, string text) => Show(text);
+        public static DialogResult Show(UserLookAndFeel lookAndFeel, string text, string caption) => Show(text, caption);
+        public static DialogResult Show(UserLookAndFeel lookAndFeel, string text, string caption, MessageBoxButtons buttons) => Show(text, caption, buttons);
+        public static DialogResult Show(UserLookAndFeel lookAndFeel, string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon) => Show(text, caption, buttons, icon);
+        public static DialogResult Show(UserLookAndFeel lookAndFeel, IWin32Window owner, string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon) => Show(owner, text, caption, buttons, icon);
+    }
+
+    public class XtraForm : Form
+    {
+        public UserLookAndFeel LookAndFeel { get; }
+        public AppearanceObject Appearance { get; } = new AppearanceObject();
+        public bool AllowFormSkin { get; set; } = true;
+        public DefaultBoolean FormBorderEffect { get; set; }
+        public XtraForm() { LookAndFeel = new UserLookAndFeel(this); }
+    }
+
+    public class XtraUserControl : UserControl
+    {
+        public UserLookAndFeel LookAndFeel { get; }
+        public AppearanceObject Appearance { get; } = new AppearanceObject();
+        public XtraUserControl() { LookAndFeel = new UserLookAndFeel(this); }
+    }
+
+    public class XtraScrollableControl : Panel
+    {
+        public XtraScrollableControl() { AutoScroll = true; }
+        public UserLookAndFeel LookAndFeel { get; } = new UserLookAndFeel(null);
+        public AppearanceObject Appearance { get; } = new AppearanceObject();
+        public bool AlwaysScrollActiveControlIntoView { get; set; } = true;
+        public bool FireScrollEventOnMouseWheel { get; set; }
+    }
+
+    public class PanelControl : Panel
+    {
+        private BorderStyles borderStyle;
+        public PanelControl()
+        {
+            base.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
+            Appearance.Changed += (s, e) => Appearance.ApplyTo(this);
+        }
+        public new BorderStyles BorderStyle
+        {
+            get => borderStyle;
+            set { borderStyle = value; base.BorderStyle = value == BorderStyles.NoBorder ? System.Windows.Forms.BorderStyle.None : System.Windows.Forms.BorderStyle.FixedSingle; }
+        }
+        public AppearanceObject Appearance { get; } = new AppearanceObject();
+        public UserLookAndFeel LookAndFeel { get; } = new UserLookAndFeel(null);
+        public bool ContentImage { get; set; }
+    }
+
+    public class GroupControl : GroupBox
+    {
+        private string caption = "";
+        private bool showCaption = true;
+        public GroupControl() { Appearance.Changed += (s, e) => Appearance.ApplyTo(this); }
+        public override string Text { get => caption; set { caption = value ?? ""; base.Text = showCaption ? caption : ""; } }
+        public bool ShowCaption { get => showCaption; set { showCaption = value; base.Text = value ? caption : ""; } }
+        public BorderStyles BorderStyle { get; set; }
+        public AppearanceObject Appearance { get; } = new AppearanceObject();
+        public AppearanceObject AppearanceCaption { get; } = new AppearanceObject();
+        public UserLookAndFeel LookAndFeel { get; } = new UserLookAndFeel(null);
+        public Locations CaptionLocation { get; set; }
+    }
+
+    public class SimpleButtonImageOptions
+    {
+        private readonly SimpleButton owner;
+        private ImageLocation location;
+        internal SimpleButtonImageOptions(SimpleButton owner) { this.owner = owner; }
+        public Image Image { get => owner.Image; set => owner.Image = value; }
+        public int ImageIndex { get => owner.ImageIndex; set => owner.ImageIndex = value; }
+        public object ImageList { get => owner.ImageList; set => owner.ImageList = value as ImageList; }
+        public ImageLocation Location { get => location; set { location = value; owner.ApplyImageLayout(); } }
+        public int ImageToTextIndent { get; set; }
+        public ImageAlignToText ImageToTextAlignment { get => owner.ImageToTextAlignment; set => owner.ImageToTextAlignment = value; }
+    }
+
+    public class SimpleButton : Button
+    {
+        private ImageAlignToText imageToText;
+        private string toolTip;
+
+        public SimpleButton()
+        {
+            ImageOptions = new SimpleButtonImageOptions(this);
+            Appearance.Changed += (s, e) => Appearance.ApplyTo(this);
+        }
+
+        public SimpleButtonImageOptions ImageOptions { get; }
+        public AppearanceObject Appearance { get; } = new AppearanceObject();
+        public AppearanceObject AppearanceHovered { get; } = new AppearanceObject();
+        public AppearanceObject AppearancePressed { get; } = new AppearanceObject();
+        public UserLookAndFeel LookAndFeel { get; } = new UserLookAndFeel(null);
+        public IStyleController StyleController { get; set; }
+        public bool AllowFocus { get => GetStyle(ControlStyles.Selectable); set => SetStyle(ControlStyles.Selectable, value); }
+        public BorderStyles ButtonStyle { get; set; }
+        public DefaultBoolean AllowGlyphSkinning { get; set; }
+        public DefaultBoolean AllowHtmlDraw { get; set; }
+        public SuperToolTip SuperTip { get; set; }
+        public string ToolTip { get => toolTip; set { toolTip = value; EditorHelper.SetToolTip(this, value); } }
+        public ImageLocation ImageLocation { get => ImageOptions.Location; set => ImageOptions.Location = value; }
+        public ImageAlignToText ImageToTextAlignment { get => imageToText; set { imageToText = value; ApplyImageLayout(); } }
+
+        /// <summary>Puts the image beside the text as ImageToTextAlignment asks, else where ImageLocation says.</summary>
+        internal void ApplyImageLayout()
+        {
+            switch (imageToText)
+            {
+                case ImageAlignToText.LeftTop: case ImageAlignToText.LeftCenter: case ImageAlignToText.LeftBottom:
+                    TextImageRelation = TextImageRelation.ImageBeforeText; ImageAlign = ContentAlignment.MiddleLeft; return;
+                case ImageAlignToText.RightTop: case ImageAlignToText.RightCenter: case ImageAlignToText.RightBottom:
+                    TextImageRelation = TextImageRelation.TextBeforeImage; ImageAlign = ContentAlignment.MiddleRight; return;
+                case ImageAlignToText.TopLeft: case ImageAlignToText.TopCenter: case ImageAlignToText.TopRight:
+                    TextImageRelation = TextImageRelation.ImageAboveText; return;
+                case ImageAlignToText.BottomLeft: case ImageAlignToText.BottomCenter: case ImageAlignToText.BottomRight:
+                    TextImageRelation = TextImageRelation.TextAboveImage; return;
+            }
+            var loc = ImageOptions.Location;
+            if (loc == ImageLocation.Default || loc == ImageLocation.MiddleLeft)
+            {
+                TextImageRelation = string.IsNullOrEmpty(Text) ? TextImageRelation.Overlay : TextImageRelation.ImageBeforeText;
+                ImageAlign = string.IsNullOrEmpty(Text) ? ContentAlignment.MiddleCenter : ContentAlignment.MiddleLeft;
+            }
+            else
+            {
+                TextImageRelation = TextImageRelation.Overlay;
+                ImageAlign = EditorHelper.ToContentAlignment(loc);
+            }
+        }
+    }
+
+    public class LabelControl : Label
+    {
+        private string rawText;
+        private LabelAutoSizeMode autoSizeMode;
+        private string toolTip;
+        private bool allowHtml;
+
+        public LabelControl()
+        {
+            AutoSize = true;
+            Appearance.Changed += (s, e) => ApplyAppearance();
+        }
+
+        public AppearanceObject Appearance { get; } = new AppearanceObject();
+        public AppearanceObject AppearanceHovered { get; } = new AppearanceObject();
+        public AppearanceObject AppearancePressed { get; } = new AppearanceObject();
+        public AppearanceObject AppearanceDisabled { get; } = new AppearanceObject();
+        public UserLookAndFeel LookAndFeel { get; } = new UserLookAndFeel(null);
+        public IStyleController StyleController { get; set; }
+        public ImageAlignToText ImageAlignToText { get; set; }
+        public LineLocation LineLocation { get; set; }
+        public bool LineVisible { get; set; }
+        public SuperToolTip SuperTip { get; set; }
+        public string ToolTip { get => toolTip; set { toolTip = value; EditorHelper.SetToolTip(this, value); } }
+        public ToolTipIconType ToolTipIconType { get; set; }
+        public string ToolTipTitle { get; set; }
+
+        public bool AllowHtmlString { get => allowHtml; set { allowHtml = value; Text = Text; } }
+
+        /// <summary>The text as set; with AllowHtmlString the label shows it without its tags.</summary>
+        public override string Text
+        {
+            get => rawText ?? base.Text;
+            set { rawText = value; base.Text = allowHtml ? EditorHelper.StripTags(value) : value; FitHeight(); }
+        }
+
+        public new LabelAutoSizeMode AutoSizeMode
+        {
+            get => autoSizeMode;
+            set { autoSizeMode = value; AutoSize = value == LabelAutoSizeMode.Default || value == LabelAutoSizeMode.Horizontal; FitHeight(); }
+        }
+
+        /// <summary>With AutoSizeMode Vertical the label keeps its width and takes the height of its wrapped text.</summary>
+        private void FitHeight()
+        {
+            if (autoSizeMode != LabelAutoSizeMode.Vertical || Width <= 0) return;
+            var size = TextRenderer.MeasureText(base.Text ?? "", Font, new Size(Width - Padding.Horizontal, int.MaxValue), TextFormatFlags.WordBreak);
+            Height = size.Height + Padding.Vertical;
+        }
+
+        protected override void OnSizeChanged(EventArgs e) { base.OnSizeChanged(e); if (autoSizeMode == LabelAutoSizeMode.Vertical) FitHeight(); }
+        protected override void OnFontChanged(EventArgs e) { base.OnFontChanged(e); FitHeight(); }
+        protected override void OnCreateControl() { base.OnCreateControl(); ApplyAppearance(); }
+
+        protected virtual void ApplyAppearance()
+        {
+            Appearance.ApplyTo(this);
+            if (Appearance.Image != null) { Image = Appearance.Image; ImageAlign = ContentAlignment.MiddleLeft; }
+            if (Appearance.Options.UseTextOptions)
+                TextAlign = EditorHelper.ToContentAlignment(Appearance.TextOptions.HAlignment, Appearance.TextOptions.VAlignment);
+            if (Appearance.TextOptions.Trimming == Trimming.EllipsisCharacter) AutoEllipsis = true;
+        }
+    }
+
+    public enum LineLocation { Default, Left, Top, Right, Bottom, Center }
+
+    public class HyperlinkClickEventArgs : EventArgs
+    {
+        public string Link { get; set; }
+        public string Text { get; set; }
+        public MouseEventArgs MouseArgs { get; set; }
+    }
+    public delegate void HyperlinkClickEventHandler(object sender, HyperlinkClickEventArgs e);
+
+    public class HyperlinkLabelAppearance : AppearanceObject
+    {
+        public Color LinkColor { get; set; } = Color.Empty;
+        public Color VisitedColor { get; set; } = Color.Empty;
+        public Color PressedColor { get; set; } = Color.Empty;
+        public Color DisabledColor { get; set; } = Color.Empty;
+    }
+
+    /// <summary>A label that shows a link and raises HyperlinkClick on a click; the link is the
+    /// href of &lt;href=...&gt; markup in the text, else the text itself.</summary>
+    public class HyperlinkLabelControl : LabelControl
+    {
+        private static readonly Regex Href = new Regex(@"<href\s*=?\s*([^>]*)>(.*?)</href>", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+        private LinkBehavior linkBehavior = LinkBehavior.SystemDefault;
+
+        public HyperlinkLabelControl()
+        {
+            AllowHtmlString = true;
+            Cursor = Cursors.Hand;
+            base.Appearance.Changed += (s, e) => ApplyAppearance();
+        }
+
+        public event HyperlinkClickEventHandler HyperlinkClick;
+
+        public new HyperlinkLabelAppearance Appearance { get; } = new HyperlinkLabelAppearance();
+
+        public LinkBehavior LinkBehavior
+        {
+            get => linkBehavior;
+            set
+            {
+                linkBehavior = value;
+                var style = value == LinkBehavior.NeverUnderline ? Font.Style & ~FontStyle.Underline : Font.Style | FontStyle.Underline;
+                if (style != Font.Style) Font = new Font(Font, style);
+            }
+        }
+
+        protected override void ApplyAppearance()
+        {
+            base.ApplyAppearance();
+            var a = Appearance;
+            if (a == null) return;
+            a.ApplyTo(this);
+            if (!a.LinkColor.IsEmpty) ForeColor = a.LinkColor;
+        }
+
+        protected override void OnMouseClick(MouseEventArgs e)
+        {
+            base.OnMouseClick(e);
+            if (e.Button != MouseButtons.Left) return;
+            var m = Href.Match(Text ?? "");
+            var args = new HyperlinkClickEventArgs
+            {
+                Link = m.Success ? m.Groups[1].Value.Trim('"', '\'', ' ') : Text,
+                Text = m.Success ? m.Groups[2].Value : base.Text,
+                MouseArgs = e
+            };
+            HyperlinkClick?.Invoke(this, args);
+        }
+    }
+
+    // ---------------------------------------------------------------- text editors
+
+    /// <summary>A text box whose Properties are a RepositoryItemTextEdit and whose EditValue is the value it shows.</summary>
+    public class TextEdit : TextBox
+    {
+        private readonly RepositoryItem properties;
+        private object editValue;
+        private bool settingText;
+        private string toolTip;
+
+        public TextEdit()
+        {
+            properties = CreateRepositoryItem();
+            properties.OwnerEdit = this;
+            properties.PropertiesChanged += (s, e) => ApplyProperties();
+            properties.Appearance.Changed += (s, e) => properties.Appearance.ApplyTo(this);
+            editValue = "";
+            ApplyProperties();
+        }
+
+        protected virtual RepositoryItem CreateRepositoryItem() => new RepositoryItemTextEdit();
+
+        public RepositoryItemTextEdit Properties => (RepositoryItemTextEdit)properties;
+
+        public event EventHandler EditValueChanged;
+        public event ChangingEventHandler EditValueChanging;
+
+        public UserLookAndFeel LookAndFeel => properties.LookAndFeel;
+        public IStyleController StyleController { get; set; }
+        public bool EnterMoveNextControl { get; set; }
+        public bool IsModified { get => Modified; set => Modified = value; }
+        public SuperToolTip SuperTip { get; set; }
+        public string ToolTip { get => toolTip; set { toolTip = value; EditorHelper.SetToolTip(this, value); } }
+        public bool IsEditorActive => Focused;
+        public virtual string EditorTypeName => GetType().Name;
+
+        /// <summary>The value; set, the box shows it through the display format, and a change raises EditValueChanged.</summary>
+        public virtual object EditValue
+        {
+            get => editValue;
+            set
+            {
+                if (EditorHelper.ValueEquals(editValue, value) && Text == GetDisplayText(value)) return;
+                var changing = new ChangingEventArgs(editValue, value);
+                EditValueChanging?.Invoke(this, changing);
+                if (changing.Cancel || !properties.RaiseEditValueChanging(this, changing)) { ShowValue(); return; }
+                editValue = changing.NewValue;
+                ShowValue();
+                OnEditValueChanged();
+            }
+        }
+
+        public bool ReadOnlyEdit => Properties.ReadOnly;
+
+        protected virtual string GetDisplayText(object value) => properties.GetDisplayText(value);
+
+        protected void ShowValue()
+        {
+            settingText = true;
+            try { base.Text = GetDisplayText(editValue); }
+            finally { settingText = false; }
+        }
+
+        protected virtual void OnEditValueChanged()
+        {
+            EditValueChanged?.Invoke(this, EventArgs.Empty);
+            properties.RaiseEditValueChanged(this, EventArgs.Empty);
+        }
+
+        protected override void OnTextChanged(EventArgs e)
+        {
+            base.OnTextChanged(e);
+            if (settingText) return;
+            var old = editValue;
+            var parsed = ParseText(base.Text);
+            if (EditorHelper.ValueEquals(old, parsed)) return;
+            var changing = new ChangingEventArgs(old, parsed);
+            EditValueChanging?.Invoke(this, changing);
+            if (changing.Cancel) { ShowValue(); return; }
+            editValue = changing.NewValue;
+            OnEditValueChanged();
+        }
+
+        /// <summary>The value of typed text: a number for a numeric mask or where the value was a number.</summary>
+        protected virtual object ParseText(string text)
+        {
+            if (Properties.Mask.MaskType == Mask.MaskType.Numeric || (editValue != null && IsNumber(editValue)))
+            {
+                if (string.IsNullOrWhiteSpace(text)) return null;
+                if (decimal.TryParse(text, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.CurrentCulture, out var d))
+                {
+                    if (editValue != null && IsNumber(editValue))
+                        try { return Convert.ChangeType(d, editValue.GetType()); } catch (OverflowException) { }
+                    return d;
+                }
+            }
+            return text;
+        }
+
+        private static bool IsNumber(object v) => v is int || v is long || v is double || v is float || v is decimal || v is short || v is byte;
+
+        protected virtual void ApplyProperties()
+        {
+            var p = properties as RepositoryItemTextEdit;
+            ReadOnly = properties.ReadOnly;
+            if (p == null) return;
+            MaxLength = p.MaxLength > 0 ? p.MaxLength : 32767;
+            CharacterCasing = p.CharacterCasing;
+            if (p.PasswordChar != '\0') PasswordChar = p.PasswordChar;
+            UseSystemPasswordChar = p.UseSystemPasswordChar;
+            HideSelection = p.HideSelection;
+            if (properties.Appearance.Options.UseTextOptions) TextAlign = EditorHelper.ToHorizontal(properties.Appearance.TextOptions.HAlignment);
+            BorderStyle = properties.BorderStyle == BorderStyles.NoBorder ? System.Windows.Forms.BorderStyle.None : System.Windows.Forms.BorderStyle.Fixed3D;
+        }
+
+        protected override void OnKeyDown(KeyEventArgs e)
+        {
+            base.OnKeyDown(e);
+            if (EnterMoveNextControl && e.KeyCode == Keys.Enter && !Multiline) { Parent?.SelectNextControl(this, true, true, true, true); e.Handled = true; }
+        }
+
+        protected override void OnLostFocus(EventArgs e)
+        {
+            base.OnLostFocus(e);
+            if (!settingText && editValue != null && !(editValue is string)) ShowValue();
+        }
+
+        public void DoValidate() => OnValidating(new CancelEventArgs());
+        public void Reset() { EditValue = null; }
+        public void SelectAll(bool _) => SelectAll();
+    }
+
+    public class MemoEdit : TextEdit
+    {
+        public MemoEdit() { Multiline = true; AcceptsReturn = true; ApplyProperties(); }
+        protected override RepositoryItem CreateRepositoryItem() => new RepositoryItemMemoEdit();
+        public new RepositoryItemMemoEdit Properties => (RepositoryItemMemoEdit)base.Properties;
+
+        protected override void ApplyProperties()
+        {
+            base.ApplyProperties();
+            var p = base.Properties as RepositoryItemMemoEdit;
+            if (p == null || !Multiline) return;
+            ScrollBars = p.ScrollBars;
+            WordWrap = p.WordWrap;
+            AcceptsTab = p.AcceptsTab;
+        }
+
+        /// <summary>The length of a line, in characters.</summary>
+        public int CalculateLineLength(int line) => line >= 0 && line < Lines.Length ? Lines[line].Length : 0;
+        public void DeselectAll() { SelectionLength = 0; }
+    }
+
+    /// <summary>A text editor with buttons beside the text; a click on a button raises ButtonClick.</summary>
+    public class ButtonEdit : TextEdit
+    {
+        private readonly List<Button> buttonControls = new List<Button>();
+
+        public ButtonEdit() { ApplyProperties(); }
+
+        protected override RepositoryItem CreateRepositoryItem() => new RepositoryItemButtonEdit();
+        public new RepositoryItemButtonEdit Properties => (RepositoryItemButtonEdit)base.Properties;
+
+        public event ButtonPressedEventHandler ButtonClick;
+        public event ButtonPressedEventHandler ButtonPressed;
+
+        protected override void ApplyProperties()
+        {
+            base.ApplyProperties();
+            if (!(base.Properties is RepositoryItemButtonEdit p)) return;
+            if (p.TextEditStyle != TextEditStyles.Standard) ReadOnly = true;
+            SyncButtons(p);
+        }
+
+        private void SyncButtons(RepositoryItemButtonEdit p)
+        {
+            foreach (var b in buttonControls) { Controls.Remove(b); b.Dispose(); }
+            buttonControls.Clear();
+            foreach (var editorButton in p.Buttons)
+            {
+                if (!editorButton.Visible) continue;
+                var eb = editorButton;
+                var b = new Button
+                {
+                    Text = eb.Image == null ? eb.GetCaption() : "",
+                    Image = eb.Image,
+                    Enabled = eb.Enabled,
+                    Dock = eb.IsLeft ? DockStyle.Left : DockStyle.Right,
+                    Width = eb.Width > 0 ? eb.Width : 18,
+                    FlatStyle = FlatStyle.Flat,
+                    TabStop = false,
+                    Cursor = Cursors.Default,
+                    Tag = eb
+                };
+                b.FlatAppearance.BorderSize = 0;
+                b.MouseDown += (s, e) => { if (e.Button == MouseButtons.Left) OnButtonPressed(eb); };
+                b.Click += (s, e) => PerformClick(eb);
+                if (!string.IsNullOrEmpty(eb.ToolTip)) EditorHelper.SetToolTip(b, eb.ToolTip);
+                buttonControls.Add(b);
+                Controls.Add(b);
+            }
+        }
+
+        protected virtual void OnButtonPressed(EditorButton button)
+        {
+            var e = new ButtonPressedEventArgs(button);
+            ButtonPressed?.Invoke(this, e);
+            Properties.RaiseButtonPressed(this, e);
+        }
+
+        public virtual void PerformClick(EditorButton button)
+        {
+            if (button == null || !button.Enabled) return;
+            var e = new ButtonPressedEventArgs(button);
+            ButtonClick?.Invoke(this, e);
+            Properties.RaiseButtonClick(this, e);
+        }
+    }
+
+    public class HScrollBar : ScrollBarBase { public HScrollBar() : base(new System.Windows.Forms.HScrollBar()) { } }
+    public class VScrollBar : ScrollBarBase { public VScrollBar() : base(new System.Windows.Forms.VScrollBar()) { } }
+
+    /// <summary>A scroll bar: holds the Windows Forms scroll bar of its direction and passes its range, value and events on.</summary>
+    public abstract class ScrollBarBase : Control
+    {
+        private readonly ScrollBar bar;
+
+        protected ScrollBarBase(ScrollBar bar)
+        {
+            this.bar = bar;
+            bar.Dock = DockStyle.Fill;
+            bar.ValueChanged += (s, e) => OnValueChanged(e);
+            bar.Scroll += (s, e) => OnScroll(e);
+            Controls.Add(bar);
+            Size = bar.Size;
+        }
+
+        public event EventHandler ValueChanged;
+        public event ScrollEventHandler Scroll;
+
+        public int Minimum { get => bar.Minimum; set => bar.Minimum = value; }
+        public int Maximum { get => bar.Maximum; set => bar.Maximum = value; }
+        public int SmallChange { get => bar.SmallChange; set => bar.SmallChange = value; }
+        public int LargeChange { get => bar.LargeChange; set => bar.LargeChange = value; }
+        public int Value { get => bar.Value; set => bar.Value = Math.Max(bar.Minimum, Math.Min(bar.Maximum, value)); }
+        public UserLookAndFeel LookAndFeel { get; } = new UserLookAndFeel(null);
+        public ScrollBar ScrollBar => bar;
+
+        protected virtual void OnValueChanged(EventArgs e) => ValueChanged?.Invoke(this, e);
+        protected virtual void OnScroll(ScrollEventArgs e) => Scroll?.Invoke(this, e);
+    }
+}
