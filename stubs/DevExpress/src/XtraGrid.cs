@@ -86,11 +86,8 @@ namespace DevExpress.XtraGrid
             {
                 dataSource = value;
                 (mainView as ColumnView)?.SetDataSource(value);
-                DataSourceChanged2?.Invoke(this, EventArgs.Empty);
             }
         }
-
-        internal event EventHandler DataSourceChanged2;
 
         public ToolTipController ToolTipController
         {

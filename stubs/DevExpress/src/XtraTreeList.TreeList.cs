@@ -1,0 +1,627 @@
+// Stand-in for the DevExpress WinForms suite (DevExpress.XtraTreeList.TreeList): a TreeView whose
+// nodes are TreeListNodes, filled from a data source or by hand. See XtraTreeList.cs for its parts.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Drawing;
+using System.Linq;
+using System.Windows.Forms;
+using DevExpress.Data;
+using DevExpress.LookAndFeel;
+using DevExpress.Utils;
+using DevExpress.XtraEditors.Repository;
+using DevExpress.XtraTreeList.Columns;
+using DevExpress.XtraTreeList.Nodes;
+using DevExpress.XtraTreeList.Nodes.Operations;
+using DevExpress.XtraTreeList.ViewInfo;
+
+namespace DevExpress.XtraTreeList
+{
+    public class TreeList : TreeView
+    {
+        private object dataSource;
+        private IList list = new object[0];
+        private readonly Dictionary<object, TreeListNode> nodesByKey = new Dictionary<object, TreeListNode>();
+        private TreeListNode focusedNode;
+        private bool syncing;
+        private int sortUpdating;
+        private string findText = "";
+        private object selectImageList, stateImageList;
+        private ToolTipController toolTipController;
+
+        public TreeList()
+        {
+            Nodes = new TreeListNodes(this);
+            Columns = new TreeListColumnCollection(this);
+            Selection = new TreeListMultiSelection(this);
+            NodesIterator = new TreeListNodesIterator(this);
+            Data = new Data.TreeListData(this);
+            ViewInfo = CreateViewInfo();
+            HideSelection = false;
+            FullRowSelect = true;
+            OptionsView.Changed += (s, e) => ApplyOptions();
+        }
+
+        protected virtual TreeListViewInfo CreateViewInfo() => new TreeListViewInfo(this);
+
+        public new TreeListNodes Nodes { get; }
+        internal TreeNodeCollection BaseNodes => base.Nodes;
+        public TreeListColumnCollection Columns { get; }
+        public TreeListMultiSelection Selection { get; }
+        public TreeListNodesIterator NodesIterator { get; }
+        public Data.TreeListData Data { get; }
+        public TreeListViewInfo ViewInfo { get; }
+        public TreeListOptionsView OptionsView { get; } = new TreeListOptionsView();
+        public TreeListOptionsBehavior OptionsBehavior { get; } = new TreeListOptionsBehavior();
+        public TreeListOptionsSelection OptionsSelection { get; } = new TreeListOptionsSelection();
+        public TreeListOptionsFind OptionsFind { get; } = new TreeListOptionsFind();
+        public TreeListOptionsFilter OptionsFilter { get; } = new TreeListOptionsFilter();
+        public TreeListOptionsCustomization OptionsCustomization { get; } = new TreeListOptionsCustomization();
+        public TreeListAppearanceCollection Appearance { get; } = new TreeListAppearanceCollection();
+        public UserLookAndFeel LookAndFeel { get; } = new UserLookAndFeel(null);
+        public RepositoryItemCollection RepositoryItems { get; } = new RepositoryItemCollection();
+        public string KeyFieldName { get; set; } = "ID";
+        public string ParentFieldName { get; set; } = "ParentID";
+        public string ImageIndexFieldName { get; set; } = "";
+        public string CheckBoxFieldName { get; set; } = "";
+        public object RootValue { get; set; }
+        public string DataMember { get; set; }
+        public TreeListColumn FocusedColumn { get; set; }
+        public IList<TreeListColumn> VisibleColumns => Columns.Where(c => c.Visible).OrderBy(c => c.VisibleIndex).ToList();
+        public int SortedColumnCount => SortedColumns.Count;
+
+        public event FocusedNodeChangedEventHandler FocusedNodeChanged;
+        public new event EventHandler SelectionChanged;
+        public event CheckNodeEventHandler BeforeCheckNode;
+        public event NodeEventHandler AfterCheckNode;
+        public event NodeEventHandler NodeChanged;
+        public event FilterNodeEventHandler FilterNode;
+        public event GetNodeDisplayValueEventHandler GetNodeDisplayValue;
+        public event GetCustomNodeCellStyleEventHandler NodeCellStyle;
+        public event GetCustomNodeCellEditEventHandler CustomNodeCellEdit;
+        public event CompareNodeValuesEventHandler CompareNodeValues;
+        public event ColumnWidthChangedEventHandler ColumnWidthChanged;
+        public event CustomDrawNodeCheckBoxEventHandler CustomDrawNodeCheckBox;
+        public event CustomDrawNodeImagesEventHandler CustomDrawNodeImages;
+        public event CustomDrawColumnHeaderEventHandler CustomDrawColumnHeader;
+        public event CustomColumnDataEventHandler CustomUnboundColumnData;
+        public event CancelEventHandler ShowingEditor;
+        public event EventHandler NodesReloaded;
+        public event EventHandler Load;
+
+        public object SelectImageList { get => selectImageList; set { selectImageList = value; ImageList = ToImageList(value); } }
+        public new object StateImageList { get => stateImageList; set => stateImageList = value; }
+
+        private static ImageList ToImageList(object images)
+        {
+            if (images is ImageList l) return l;
+            if (images is ImageCollection c) { var il = new ImageList { ImageSize = c.ImageSize, ColorDepth = ColorDepth.Depth32Bit }; foreach (var i in c.Images) il.Images.Add(i); return il; }
+            return null;
+        }
+
+        public ToolTipController ToolTipController
+        {
+            get => toolTipController;
+            set { toolTipController?.RemoveClientControl(this); toolTipController = value; value?.AddClientControl(this); }
+        }
+
+        protected override void OnCreateControl()
+        {
+            base.OnCreateControl();
+            ApplyOptions();
+            Load?.Invoke(this, EventArgs.Empty);
+        }
+
+        private void ApplyOptions()
+        {
+            CheckBoxes = OptionsView.ShowCheckBoxes;
+            ShowRootLines = OptionsView.ShowRoot;
+            ShowPlusMinus = OptionsView.ShowButtons;
+            ShowLines = OptionsView.ShowTreeLines;
+            if (CheckBoxes) foreach (var n in TreeListNodesIterator.All(Nodes)) ShowCheck(n);
+        }
+
+        // ---------------------------------------------------------------- data
+
+        public object DataSource
+        {
+            get => dataSource;
+            set
+            {
+                if (dataSource is IBindingList old) old.ListChanged -= OnListChanged;
+                dataSource = value;
+                if (dataSource is IBindingList b) b.ListChanged += OnListChanged;
+                RefreshDataSource();
+            }
+        }
+
+        private void OnListChanged(object sender, ListChangedEventArgs e)
+        {
+            if (e.ListChangedType == ListChangedType.ItemChanged && e.NewIndex >= 0 && e.NewIndex < list.Count)
+            {
+                var node = TreeListNodesIterator.All(Nodes).FirstOrDefault(n => n.Record == list[e.NewIndex]);
+                if (node != null) { RefreshNode(node); return; }
+            }
+            RefreshDataSource();
+        }
+
+        /// <summary>Builds the nodes from the data source again, keeping the expanded, checked and focused nodes by key.</summary>
+        public void RefreshDataSource()
+        {
+            if (dataSource == null && Nodes.Count > 0 && list.Count == 0) return;
+            var expanded = new HashSet<object>(TreeListNodesIterator.All(Nodes).Where(n => n.Expanded).Select(KeyOf).Where(k => k != null));
+            var focusedKey = focusedNode == null ? null : KeyOf(focusedNode);
+            var selectedKeys = new HashSet<object>(Selection.Select(KeyOf).Where(k => k != null));
+
+            BeginUpdate();
+            syncing = true;
+            try
+            {
+                Selection.Clear();
+                focusedNode = null;
+                Nodes.Clear();
+                nodesByKey.Clear();
+                list = dataSource == null ? new object[0] : dataSource is IListSource ls ? ls.GetList() : dataSource as IList ?? (dataSource as IEnumerable)?.Cast<object>().ToList() ?? (IList)new object[0];
+                if (OptionsBehavior.AutoPopulateColumns && Columns.Count == 0 && dataSource != null) PopulateColumns();
+                bool hierarchical = HasField(KeyFieldName) && HasField(ParentFieldName);
+                var created = new List<TreeListNode>();
+                foreach (var record in list)
+                {
+                    var node = new TreeListNode(this, record);
+                    created.Add(node);
+                    var key = hierarchical || HasField(KeyFieldName) ? XtraEditors.Repository.DataMembers.GetValue(record, KeyFieldName) : null;
+                    if (key != null && !nodesByKey.ContainsKey(key)) nodesByKey[key] = node;
+                }
+                foreach (var node in created)
+                {
+                    TreeListNode parent = null;
+                    if (hierarchical)
+                    {
+                        var parentKey = XtraEditors.Repository.DataMembers.GetValue(node.Record, ParentFieldName);
+                        if (parentKey != null && !Equals(parentKey, RootValue) && nodesByKey.TryGetValue(parentKey, out var p) && p != node && !IsAncestor(node, p)) parent = p;
+                    }
+                    (parent?.Nodes ?? Nodes).Add(node);
+                    if (HasField(ImageIndexFieldName) && XtraEditors.Repository.DataMembers.GetValue(node.Record, ImageIndexFieldName) is int image) node.ImageIndex = node.SelectedImageIndex = image;
+                    if (HasField(CheckBoxFieldName) && XtraEditors.Repository.DataMembers.GetValue(node.Record, CheckBoxFieldName) is bool check) node.SetCheckStateSilently(check ? CheckState.Checked : CheckState.Unchecked);
+                }
+                SortNodes();
+                FilterNodes();
+                foreach (var n in TreeListNodesIterator.All(Nodes))
+                {
+                    var key = KeyOf(n);
+                    if (key == null) continue;
+                    if (expanded.Contains(key)) n.Expand();
+                    if (selectedKeys.Contains(key)) Selection.Add(n);
+                }
+                RefreshTexts();
+            }
+            finally { syncing = false; EndUpdate(); }
+            var focus = focusedKey != null && nodesByKey.TryGetValue(focusedKey, out var f) ? f : null;
+            if (focus != null) FocusedNode = focus;
+            NodesReloaded?.Invoke(this, EventArgs.Empty);
+        }
+
+        private static bool IsAncestor(TreeListNode node, TreeListNode candidate)
+        {
+            for (var p = candidate; p != null; p = p.ParentNode) if (p == node) return true;
+            return false;
+        }
+
+        private bool HasField(string field)
+        {
+            if (string.IsNullOrEmpty(field) || list.Count == 0) return false;
+            var first = list[0];
+            if (first is System.Data.DataRowView drv) return drv.Row.Table.Columns.Contains(field);
+            return TypeDescriptor.GetProperties(first).Find(field.Split('.')[0], false) != null;
+        }
+
+        private object KeyOf(TreeListNode node) => node.Record != null && HasField(KeyFieldName) ? XtraEditors.Repository.DataMembers.GetValue(node.Record, KeyFieldName) : (object)node.Id;
+
+        public void PopulateColumns()
+        {
+            Columns.Clear();
+            int i = 0;
+            foreach (var name in XtraEditors.Repository.DataMembers.GetNames(dataSource))
+            {
+                bool service = name == KeyFieldName || name == ParentFieldName || name == ImageIndexFieldName;
+                var c = Columns.AddField(name);
+                if (!service || OptionsBehavior.PopulateServiceColumns) c.VisibleIndex = i++;
+            }
+        }
+
+        public object GetDataRecordByNode(TreeListNode node) => node?.Record ?? node?.values;
+        public TreeListNode FindNodeByKeyID(object key) => key != null && nodesByKey.TryGetValue(key, out var n) ? n : TreeListNodesIterator.All(Nodes).FirstOrDefault(x => Equals(KeyOf(x), key));
+        public TreeListNode FindNodeByID(int id) => TreeListNodesIterator.All(Nodes).FirstOrDefault(n => n.Id == id);
+        public TreeListNode FindNodeByFieldValue(string fieldName, object value) => TreeListNodesIterator.All(Nodes).FirstOrDefault(n => Equals(n.GetValue(fieldName), value));
+        public TreeListNode FindNode(Predicate<TreeListNode> match) => TreeListNodesIterator.All(Nodes).FirstOrDefault(n => match(n));
+
+        /// <summary>Adds a node with these values (an object[] of column values, or a record) under a parent.</summary>
+        public TreeListNode AppendNode(object nodeData, TreeListNode parentNode)
+        {
+            var nodes = parentNode?.Nodes ?? Nodes;
+            return nodes.Add(nodeData);
+        }
+
+        public TreeListNode AppendNode(object nodeData, int parentNodeId) => AppendNode(nodeData, FindNodeByID(parentNodeId));
+        public void DeleteNode(TreeListNode node) => node?.Owner?.Remove(node);
+        public void ClearNodes() => Nodes.Clear();
+
+        internal object GetNodeValue(TreeListNode node, TreeListColumn column, string field)
+        {
+            if (column != null && column.UnboundType != UnboundColumnType.Bound)
+            {
+                var e = new CustomColumnDataEventArgs(column, node, node.Record, null, true);
+                CustomUnboundColumnData?.Invoke(this, e);
+                return e.Value;
+            }
+            if (node.values != null)
+            {
+                int i = column?.AbsoluteIndex ?? -1;
+                return i >= 0 && i < node.values.Length ? node.values[i] : null;
+            }
+            return XtraEditors.Repository.DataMembers.GetValue(node.Record, column?.FieldName ?? field);
+        }
+
+        internal void SetNodeValue(TreeListNode node, TreeListColumn column, object value)
+        {
+            if (column == null) return;
+            if (node.values != null)
+            {
+                int i = column.AbsoluteIndex;
+                if (i >= node.values.Length) Array.Resize(ref node.values, Columns.Count);
+                node.values[i] = value;
+            }
+            else if (column.UnboundType != UnboundColumnType.Bound) CustomUnboundColumnData?.Invoke(this, new CustomColumnDataEventArgs(column, node, node.Record, value, false));
+            else XtraEditors.Repository.DataMembers.SetValue(node.Record, column.FieldName, value);
+            RefreshNode(node);
+            NodeChanged?.Invoke(this, new NodeEventArgs(node));
+        }
+
+        /// <summary>A cell's text: the value from GetNodeDisplayValue, through the cell's editor or the column's format.</summary>
+        internal string GetNodeDisplayText(TreeListNode node, TreeListColumn column)
+        {
+            var value = GetNodeValue(node, column, null);
+            if (GetNodeDisplayValue != null)
+            {
+                var e = new GetNodeDisplayValueEventArgs(node, column, value);
+                GetNodeDisplayValue(this, e);
+                value = e.Value;
+            }
+            var edit = column?.ColumnEdit;
+            if (CustomNodeCellEdit != null && column != null)
+            {
+                var e = new GetCustomNodeCellEditEventArgs(node, column, edit);
+                CustomNodeCellEdit(this, e);
+                edit = e.RepositoryItem;
+            }
+            if (edit != null && !(edit is RepositoryItemCheckEdit)) return edit.GetDisplayText(value);
+            return column == null ? Convert.ToString(value) : column.Format.GetDisplayText(value);
+        }
+
+        /// <summary>The node shows the texts of the visible columns.</summary>
+        private void ShowNode(TreeListNode node)
+        {
+            var columns = VisibleColumns;
+            string text;
+            if (columns.Count == 0) text = node.values != null ? string.Join("  ", node.values.Select(Convert.ToString)) : Convert.ToString(node.Record);
+            else text = string.Join("  ", columns.Select(c => GetNodeDisplayText(node, c)).Where(t => !string.IsNullOrEmpty(t)));
+            if (node.Text != text) node.Text = text;
+            if (NodeCellStyle != null && columns.Count > 0)
+            {
+                var appearance = new AppearanceObject();
+                NodeCellStyle(this, new GetCustomNodeCellStyleEventArgs(node, columns[0], appearance));
+                node.ForeColor = appearance.Options.UseForeColor ? appearance.ForeColor : Color.Empty;
+                if (!Selection.Contains(node) || !OptionsSelection.MultiSelect) node.BackColor = appearance.Options.UseBackColor ? appearance.BackColor : Color.Empty;
+                node.NodeFont = appearance.Options.UseFont ? appearance.Font : null;
+            }
+            ShowCheck(node);
+        }
+
+        internal void RefreshTexts()
+        {
+            if (syncing && Nodes.Count == 0) return;
+            BeginUpdate();
+            try { foreach (var n in TreeListNodesIterator.All(Nodes)) ShowNode(n); }
+            finally { EndUpdate(); }
+        }
+
+        public void RefreshNode(TreeListNode node) { if (node != null) ShowNode(node); }
+        public void RefreshCell(TreeListNode node, TreeListColumn column) => RefreshNode(node);
+        public void LayoutChanged() => RefreshTexts();
+        public void InvalidateColumnHeader(TreeListColumn column) => Invalidate();
+        public void InvalidateNode(TreeListNode node) => RefreshNode(node);
+        public void BestFitColumns() { foreach (var c in VisibleColumns) c.Width = Math.Max(c.MinWidth, TextRenderer.MeasureText(c.Caption, Font).Width + 16); }
+        public void ForceInitialize() => RefreshDataSource();
+        public void PostEditor() { }
+        public void CloseEditor() { }
+
+        // ---------------------------------------------------------------- nodes in the TreeView
+
+        internal void OnNodeAdded(TreeListNode node)
+        {
+            foreach (var n in new[] { node }.Concat(TreeListNodesIterator.All(node.Nodes))) n.TreeListOwner = this;
+            if (node.Visible) InsertVisual(node);
+            foreach (var n in new[] { node }.Concat(TreeListNodesIterator.All(node.Nodes))) if (!syncing) ShowNode(n);
+        }
+
+        internal void OnNodeRemoved(TreeListNode node)
+        {
+            foreach (var n in new[] { node }.Concat(TreeListNodesIterator.All(node.Nodes)))
+            {
+                Selection.RemoveSilently(n);
+                if (n == focusedNode) focusedNode = null;
+            }
+        }
+
+        internal void OnNodesCleared(TreeListNodes nodes)
+        {
+            if (nodes == Nodes) { base.Nodes.Clear(); Selection.Clear(); focusedNode = null; }
+            else ((TreeNode)nodes.ParentNode).Nodes.Clear();
+        }
+
+        /// <summary>Puts a node into its parent's TreeNode collection, after its visible siblings before it.</summary>
+        private void InsertVisual(TreeListNode node)
+        {
+            var owner = node.Owner;
+            var view = node.ParentNode != null ? ((TreeNode)node.ParentNode).Nodes : base.Nodes;
+            if (owner == null || node.TreeView == this || (node.ParentNode != null && ((TreeNode)node).Parent == node.ParentNode)) return;
+            int index = 0;
+            foreach (var sibling in owner) { if (sibling == node) break; if (sibling.Visible) index++; }
+            view.Insert(Math.Min(index, view.Count), node);
+        }
+
+        internal void OnNodeVisibilityChanged(TreeListNode node)
+        {
+            if (node.Visible) InsertVisual(node);
+            else ((TreeNode)node).Remove();
+        }
+
+        internal void ShowCheck(TreeListNode node)
+        {
+            bool check = node.CheckState == CheckState.Checked;
+            if (((TreeNode)node).Checked == check) return;
+            bool old = syncing;
+            syncing = true;
+            try { ((TreeNode)node).Checked = check; }
+            finally { syncing = old; }
+        }
+
+        protected override void OnAfterCheck(TreeViewEventArgs e)
+        {
+            base.OnAfterCheck(e);
+            if (syncing || !(e.Node is TreeListNode node)) return;
+            var prev = node.CheckState;
+            var next = ((TreeNode)node).Checked ? CheckState.Checked : CheckState.Unchecked;
+            var before = new CheckNodeEventArgs(node, prev, next);
+            BeforeCheckNode?.Invoke(this, before);
+            if (!before.CanCheck) { ShowCheck(node); return; }
+            SetNodeCheckState(node, before.State, OptionsBehavior.AllowRecursiveNodeChecking);
+            AfterCheckNode?.Invoke(this, new NodeEventArgs(node));
+        }
+
+        /// <summary>Sets a node's check state; recursive, its children take it and its parents follow their children.</summary>
+        public void SetNodeCheckState(TreeListNode node, CheckState state, bool recursive)
+        {
+            if (node == null) return;
+            node.CheckState = state;
+            if (!recursive) return;
+            foreach (var child in TreeListNodesIterator.All(node.Nodes)) child.CheckState = state;
+            for (var p = node.ParentNode; p != null; p = p.ParentNode)
+            {
+                bool all = p.Nodes.All(c => c.CheckState == CheckState.Checked), none = p.Nodes.All(c => c.CheckState == CheckState.Unchecked);
+                p.CheckState = all ? CheckState.Checked : none ? CheckState.Unchecked : CheckState.Indeterminate;
+            }
+        }
+
+        public void SetNodeCheckState(TreeListNode node, CheckState state) => SetNodeCheckState(node, state, false);
+        public void CheckAll() { foreach (var n in TreeListNodesIterator.All(Nodes)) n.CheckState = CheckState.Checked; }
+        public void UncheckAll() { foreach (var n in TreeListNodesIterator.All(Nodes)) n.CheckState = CheckState.Unchecked; }
+        public IList<TreeListNode> GetAllCheckedNodes() => TreeListNodesIterator.All(Nodes).Where(n => n.CheckState == CheckState.Checked).ToList();
+
+        // ---------------------------------------------------------------- focus and selection
+
+        public TreeListNode FocusedNode
+        {
+            get => focusedNode;
+            set
+            {
+                if (value == focusedNode) return;
+                var old = focusedNode;
+                focusedNode = value;
+                bool was = syncing;
+                syncing = true;
+                try { SelectedNode = value; }
+                finally { syncing = was; }
+                if (!OptionsSelection.MultiSelect || (ModifierKeys & (Keys.Control | Keys.Shift)) == 0) Selection.Set(value);
+                FocusedNodeChanged?.Invoke(this, new FocusedNodeChangedEventArgs(old, value));
+            }
+        }
+
+        protected override void OnAfterSelect(TreeViewEventArgs e)
+        {
+            base.OnAfterSelect(e);
+            if (syncing) return;
+            var node = e.Node as TreeListNode;
+            if (OptionsSelection.MultiSelect && node != null && (ModifierKeys & Keys.Control) != 0)
+            {
+                if (Selection.Contains(node)) Selection.Remove(node); else Selection.Add(node);
+            }
+            FocusedNode = node;
+        }
+
+        internal void OnSelectionChangedInternal(TreeListNode node, bool selected)
+        {
+            if (node != null) ShowSelection(node);
+            else foreach (var n in Selection) ShowSelection(n);
+            if (!syncing) SelectionChanged?.Invoke(this, EventArgs.Empty);
+        }
+
+        internal void ShowSelection(TreeListNode node)
+        {
+            if (!OptionsSelection.MultiSelect) return;
+            bool selected = Selection.Contains(node);
+            node.BackColor = selected ? SystemColors.Highlight : Color.Empty;
+            node.ForeColor = selected ? SystemColors.HighlightText : Color.Empty;
+        }
+
+        public void SelectNode(TreeListNode node) => Selection.Add(node);
+        public void SelectNodes(IEnumerable<TreeListNode> nodes) => Selection.Add(nodes);
+        public void SelectAll() { foreach (var n in TreeListNodesIterator.All(Nodes)) Selection.Add(n); }
+        public void UnselectNode(TreeListNode node) => Selection.Remove(node);
+        public void MoveFirst() => FocusedNode = GetNodeByVisibleIndex(0);
+
+        // ---------------------------------------------------------------- visible order
+
+        private IEnumerable<TreeListNode> VisibleNodes()
+        {
+            for (var n = base.Nodes.Count > 0 ? base.Nodes[0] : null; n != null; n = n.NextVisibleNode)
+                if (n is TreeListNode t) yield return t;
+        }
+
+        public int VisibleNodesCount => VisibleNodes().Count();
+        public TreeListNode GetNodeByVisibleIndex(int index) => index < 0 ? null : VisibleNodes().Skip(index).FirstOrDefault();
+        public int GetVisibleIndexByNode(TreeListNode node) { int i = 0; foreach (var n in VisibleNodes()) { if (n == node) return i; i++; } return -1; }
+        public int GetNodeIndex(TreeListNode node) => node?.Owner?.IndexOf(node) ?? -1;
+        public void MakeNodeVisible(TreeListNode node) => node?.EnsureVisible();
+
+        public int TopVisibleNodeIndex
+        {
+            get => TopNode is TreeListNode t ? GetVisibleIndexByNode(t) : 0;
+            set { var n = GetNodeByVisibleIndex(value); if (n != null) TopNode = n; }
+        }
+
+        /// <summary>What is at a point: the node's text is its cell, in the first visible column.</summary>
+        public TreeListHitInfo CalcHitInfo(Point pt)
+        {
+            var hit = HitTest(pt);
+            var result = new TreeListHitInfo { HitPoint = pt, Node = hit.Node as TreeListNode };
+            switch (hit.Location)
+            {
+                case TreeViewHitTestLocations.Label:
+                case TreeViewHitTestLocations.Image:
+                case TreeViewHitTestLocations.RightOfLabel:
+                    result.HitInfoType = HitInfoType.Cell; result.Column = VisibleColumns.FirstOrDefault() ?? Columns.FirstOrDefault(); break;
+                case TreeViewHitTestLocations.StateImage: result.HitInfoType = HitInfoType.NodeCheckBox; break;
+                case TreeViewHitTestLocations.PlusMinus: result.HitInfoType = HitInfoType.Button; break;
+                case TreeViewHitTestLocations.Indent: result.HitInfoType = HitInfoType.Row; break;
+                default: result.HitInfoType = result.Node != null ? HitInfoType.Row : ClientRectangle.Contains(pt) ? HitInfoType.Empty : HitInfoType.None; break;
+            }
+            if (result.Node != null) result.RowInfo = ViewInfo.CalcRowInfo(result.Node);
+            return result;
+        }
+
+        // ---------------------------------------------------------------- sort and filter
+
+        private List<TreeListColumn> SortedColumns => Columns.Where(c => c.SortOrder != ColumnSortOrder.None).OrderBy(c => c.SortIndex < 0 ? int.MaxValue : c.SortIndex).ToList();
+        public TreeListColumn GetSortColumn(int index) { var s = SortedColumns; return index >= 0 && index < s.Count ? s[index] : null; }
+        public void BeginSort() => sortUpdating++;
+        public void EndSort() { if (--sortUpdating <= 0) { sortUpdating = 0; ApplySort(); } }
+        public void ClearSorting() { foreach (var c in Columns) c.SortOrder = ColumnSortOrder.None; ApplySort(); }
+
+        private void ApplySort()
+        {
+            if (sortUpdating > 0) return;
+            BeginUpdate();
+            try { SortNodes(); RebuildView(); }
+            finally { EndUpdate(); }
+        }
+
+        private void SortNodes()
+        {
+            var sorts = SortedColumns;
+            if (sorts.Count == 0) return;
+            Sort(Nodes, sorts);
+        }
+
+        private void Sort(TreeListNodes nodes, List<TreeListColumn> sorts)
+        {
+            nodes.Sort((a, b) =>
+            {
+                foreach (var c in sorts)
+                {
+                    var va = a.GetValue(c); var vb = b.GetValue(c);
+                    int r = CompareValues(va, vb);
+                    if (CompareNodeValues != null && c.SortMode == XtraGrid.ColumnSortMode.Custom)
+                    {
+                        var e = new CompareNodeValuesEventArgs(a, b, va, vb, c, c.SortOrder == ColumnSortOrder.Descending ? SortOrder.Descending : SortOrder.Ascending) { Result = r };
+                        CompareNodeValues(this, e);
+                        r = e.Result;
+                    }
+                    if (c.SortOrder == ColumnSortOrder.Descending) r = -r;
+                    if (r != 0) return r;
+                }
+                return a.Id.CompareTo(b.Id);
+            });
+            foreach (var n in nodes) Sort(n.Nodes, sorts);
+        }
+
+        private static int CompareValues(object a, object b)
+        {
+            if (a == null || a == DBNull.Value) return b == null || b == DBNull.Value ? 0 : -1;
+            if (b == null || b == DBNull.Value) return 1;
+            if (a is IComparable ca && a.GetType() == b.GetType()) return ca.CompareTo(b);
+            return string.Compare(a.ToString(), b.ToString(), StringComparison.CurrentCulture);
+        }
+
+        /// <summary>Puts every visible node into the TreeView again in the nodes' order, keeping expansion.</summary>
+        private void RebuildView()
+        {
+            var expanded = TreeListNodesIterator.All(Nodes).Where(n => n.IsExpanded).ToList();
+            bool was = syncing;
+            syncing = true;
+            try
+            {
+                base.Nodes.Clear();
+                foreach (var n in TreeListNodesIterator.All(Nodes)) ((TreeNode)n).Nodes.Clear();
+                AddVisual(Nodes, base.Nodes);
+                foreach (var n in expanded) n.Expand();
+                if (focusedNode != null && focusedNode.TreeView == this) SelectedNode = focusedNode;
+            }
+            finally { syncing = was; }
+        }
+
+        private static void AddVisual(TreeListNodes nodes, TreeNodeCollection view)
+        {
+            foreach (var n in nodes)
+            {
+                if (!n.Visible) continue;
+                view.Add(n);
+                AddVisual(n.Nodes, ((TreeNode)n).Nodes);
+            }
+        }
+
+        /// <summary>Shows only the nodes that hold the text, with their parents.</summary>
+        public void ApplyFindFilter(string text)
+        {
+            findText = text ?? "";
+            BeginUpdate();
+            try { FilterNodes(); RebuildView(); }
+            finally { EndUpdate(); }
+        }
+
+        public void FilterNodes() => FilterNodes(Nodes);
+
+        private bool FilterNodes(TreeListNodes nodes)
+        {
+            bool any = false;
+            foreach (var n in nodes)
+            {
+                bool childVisible = FilterNodes(n.Nodes);
+                bool visible;
+                var e = new FilterNodeEventArgs(n);
+                if (OptionsBehavior.EnableFiltering && FilterNode != null) FilterNode(this, e);
+                if (e.Handled) visible = n.Visible;
+                else
+                {
+                    visible = string.IsNullOrEmpty(findText) || childVisible
+                        || (n.Text ?? "").IndexOf(findText, StringComparison.CurrentCultureIgnoreCase) >= 0
+                        || Columns.Any(c => (GetNodeDisplayText(n, c) ?? "").IndexOf(findText, StringComparison.CurrentCultureIgnoreCase) >= 0);
+                    n.SetVisibleSilently(visible);
+                }
+                any |= visible;
+            }
+            return any;
+        }
+    }
+}
