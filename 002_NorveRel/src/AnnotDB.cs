@@ -26,7 +26,6 @@ using Qualara.Collections.Generic;
 using Qualara.Exceptions;
 using NorveRel.CommonModels;
 using NorveRel.Plate;
-using Qualara.IO.TinyJson;
 using Db = Qualara.Db;
 using Common = Qualara.Common;
 

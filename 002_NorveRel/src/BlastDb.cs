@@ -14,7 +14,7 @@ namespace NorveRel
     /// </summary>
     public static class BlastDb
     {
-        private static IList<BlastGenome> QueryBlastGenome(CrsDb db, bool hasMapSetIdColumn)
+        private static IList<BlastGenome> QueryBlastGenome(QualaraDb db, bool hasMapSetIdColumn)
         {
             // With MAP_SET_ID present, map sets are joined by id and rows without a map set are
             // dropped. Otherwise they are matched by organism and genome DNA run, so one genome
@@ -32,7 +32,7 @@ namespace NorveRel
                         "ORDER BY o.name, bg.genome_dna_run_id";
 
             var blastGenomes = new List<BlastGenome>();
-            using (var rs = CrsDbHelper.SelectB(db, sql))
+            using (var rs = QualaraDbHelper.SelectB(db, sql))
             {
                 foreach (var r in rs)
                 {
@@ -72,7 +72,7 @@ namespace NorveRel
         }
 
         [Obsolete("Use GetBlastGenomeInfo")]
-        public static IList<BlastGenome> GetBlastGenome(CrsDb crsDb)
+        public static IList<BlastGenome> GetBlastGenome(QualaraDb crsDb)
         {
             bool hasMapSetIdColumn = MapSetIdColumnExistsInBlastGenome(crsDb);
             return QueryBlastGenome(crsDb, hasMapSetIdColumn);
@@ -82,7 +82,7 @@ namespace NorveRel
         /// The flag tells callers whether BLAST database names carry the map set accession. It
         /// comes from the same column check that picks the query shape.
         /// </summary>
-        public static BlastGenomeInfo GetBlastGenomeInfo(CrsDb crsDb)
+        public static BlastGenomeInfo GetBlastGenomeInfo(QualaraDb crsDb)
         {
             bool hasMapSetIdColumn = MapSetIdColumnExistsInBlastGenome(crsDb);
             return new BlastGenomeInfo
@@ -96,7 +96,7 @@ namespace NorveRel
         /// Only the first matching row is used. Returns null when the organism (and map set, if
         /// given) has no BLAST genome row.
         /// </summary>
-        public static string GetNameForBlastSubject(CrsDb db, NumId organismId, NumId? mapSetId = null)
+        public static string GetNameForBlastSubject(QualaraDb db, NumId organismId, NumId? mapSetId = null)
         {
             string mapSql = mapSetId != null ? " and ms.map_set_id=:mapSetId" : "";
             string blastSql =
@@ -136,17 +136,17 @@ namespace NorveRel
             return null;
         }
 
-        public static bool MapSetIdColumnExistsInBlastGenome(CrsDb db)
+        public static bool MapSetIdColumnExistsInBlastGenome(QualaraDb db)
         {
             const string tableName = "BLAST_GENOME";
             string[] columnNames = new[] { "MAP_SET_ID" };
-            bool exists = CrsDbHelper.ColumnsExist(db, tableName, columnNames);
+            bool exists = QualaraDbHelper.ColumnsExist(db, tableName, columnNames);
             return exists;
         }
 
         public static List<ChromosomeInfo> GetChromosomes(NumId organismId, NumId genomeDnaRunId)
         {
-            using (CrsDb crsDb = new CrsDb(MapDb.ConnectionString))
+            using (QualaraDb crsDb = new QualaraDb(MapDb.ConnectionString))
             {
                 return GetChromosomes(crsDb, organismId, genomeDnaRunId);
             }
@@ -156,9 +156,9 @@ namespace NorveRel
         /// Only maps tied to a chromosome are returned, in map order_no order. Short names are
         /// assigned only after the whole list is built.
         /// </summary>
-        public static List<ChromosomeInfo> GetChromosomes(CrsDb crsDb, NumId organismId, NumId genomeDnaRunId)
+        public static List<ChromosomeInfo> GetChromosomes(QualaraDb crsDb, NumId organismId, NumId genomeDnaRunId)
         {
-            using (var rs = CrsDbHelper.SelectB(crsDb, @"select map_name,mk.end_pos
+            using (var rs = QualaraDbHelper.SelectB(crsDb, @"select map_name,mk.end_pos
                from mk_map mk
                join genome_dna_vw gdv using(genome_dna_id)
                join map_set ms using(map_set_id)
@@ -175,7 +175,7 @@ namespace NorveRel
         
         public static void GetGenomeDnaInfo(List<BlastResult> blastResults)
         {
-            using (CrsDb crsDb = new CrsDb(MapDb.ConnectionString))
+            using (QualaraDb crsDb = new QualaraDb(MapDb.ConnectionString))
             {
                 GetGenomeDnaInfo(crsDb, blastResults);
             }
@@ -185,7 +185,7 @@ namespace NorveRel
         /// Fills map details into the hits in place. An empty list needs no query. A null list
         /// throws.
         /// </summary>
-        public static void GetGenomeDnaInfo(CrsDb crsDb, IList<BlastResult> blastResults)
+        public static void GetGenomeDnaInfo(QualaraDb crsDb, IList<BlastResult> blastResults)
         {
             if (blastResults == null)
             {
@@ -221,10 +221,10 @@ namespace NorveRel
             }
         }
         
-        public static IList<BlastGenomeDnaInfo> GetGenomeDnaInfoForDnaId(CrsDb crsDb, IList<NumId> distinctIds)
+        public static IList<BlastGenomeDnaInfo> GetGenomeDnaInfoForDnaId(QualaraDb crsDb, IList<NumId> distinctIds)
         {
             IList<BlastGenomeDnaInfo> genomeDnaInfoList = new List<BlastGenomeDnaInfo>();
-            using (var rs = CrsDbHelper.SelectB(crsDb, @"select map_name, map_id, map_set_id, end_pos AS map_length, genome_dna_id
+            using (var rs = QualaraDbHelper.SelectB(crsDb, @"select map_name, map_id, map_set_id, end_pos AS map_length, genome_dna_id
                    from mk_map
                    join map_set ms using(map_set_id)
                    WHERE genome_dna_id in (:genDnaIds<list(numid)>) AND ms.is_active = 1", "genDnaIds", distinctIds))
@@ -246,7 +246,7 @@ namespace NorveRel
 
         public static void GetAnnotationInfo(List<BlastResult> blastResults)
         {
-            using (CrsDb crsDb = new CrsDb(MapDb.ConnectionString))
+            using (QualaraDb crsDb = new QualaraDb(MapDb.ConnectionString))
             {
                 GetAnnotationInfo(crsDb, blastResults);
             }
@@ -256,7 +256,7 @@ namespace NorveRel
         /// Unlike GetGenomeDnaInfo, this returns a new filtered and sorted list. The list passed in
         /// is only modified in place.
         /// </summary>
-        public static IList<BlastResult> GetAnnotationInfo(CrsDb crsDb, IList<BlastResult> blastResults)
+        public static IList<BlastResult> GetAnnotationInfo(QualaraDb crsDb, IList<BlastResult> blastResults)
         {
             if (blastResults == null)
             {
@@ -305,13 +305,13 @@ namespace NorveRel
             return lobr.OrderByDescending(nr => nr.Score).ToList();
         }
 
-        public static IList<BlastAnnotationInfo> GetAnnotInfoForAnnotId(CrsDb crsDb, IList<NumId> distinctAnnotIds)
+        public static IList<BlastAnnotationInfo> GetAnnotInfoForAnnotId(QualaraDb crsDb, IList<NumId> distinctAnnotIds)
         {
             IList<BlastAnnotationInfo> annotationInfoList = new List<BlastAnnotationInfo>();
             // The gene name comes from the qualifier named in organism_config under
             // ANNOTATION_SEARCH/GeneName. That config matches by organism, optionally limited by
             // genome version, or by map set. gname is null when no config or qualifier row exists.
-            using (var rs = CrsDbHelper.SelectB(crsDb, @"select (annot_start) as startPos,
+            using (var rs = QualaraDbHelper.SelectB(crsDb, @"select (annot_start) as startPos,
                   (annot_end) as endPos, method,
                   map_name,ms.map_set_id,mp.end_pos as map_Length,
                   map_id,
@@ -349,7 +349,7 @@ namespace NorveRel
             return annotationInfoList;
         }
 
-        public static bool DeleteBlastGenomeByRunId(CrsDb db, NumId runId)
+        public static bool DeleteBlastGenomeByRunId(QualaraDb db, NumId runId)
         {
             // True only when exactly one row is deleted. Zero rows or several rows for the run
             // both give false.

@@ -23,7 +23,7 @@ namespace NorveRel
         private readonly IList<T> daos;
         public string Name { get; set; }
 
-        private ICrsDbFactory dbFactory;
+        private IQualaraDbFactory dbFactory;
         
         /// <summary>
         /// If log4net setup fails, LOG stays null and LogError writes to Trace instead.
@@ -42,7 +42,7 @@ namespace NorveRel
             }
         }
 
-        public ICrsDbFactory CrsDbFactory
+        public IQualaraDbFactory CrsDbFactory
         {
             get { return dbFactory; }
             set
@@ -186,7 +186,7 @@ namespace NorveRel
             
             if (mostRelevantException != null)
             {
-                throw new CrsException(message + "\nCaused by: " + mostRelevantException.Message, mostRelevantException);
+                throw new QualaraException(message + "\nCaused by: " + mostRelevantException.Message, mostRelevantException);
             }
             throw new DaoNotAvailableException(message);
         }
@@ -246,7 +246,7 @@ namespace NorveRel
         }
     }
 
-    public class DaoNotAvailableException : CrsException
+    public class DaoNotAvailableException : QualaraException
     {
         public DaoNotAvailableException(Exception innerException)
             : base(innerException.Message, innerException)

@@ -1,7 +1,5 @@
-using EvvoLia.Genetic;
 using Qualara.Db;
 using NorveRel.CommonModels;
-using NorveRel.Genetic.Chromosomes;
 using log4net;
 using JetBrains.Annotations;
 

@@ -11,7 +11,7 @@ namespace NorveRel
     /// <summary>
     /// Carries the empty result value alongside the exception.
     /// </summary>
-    public class NoResultException:CrsException
+    public class NoResultException:QualaraException
     {
         public readonly Object EmptyResult;
 
@@ -21,7 +21,7 @@ namespace NorveRel
 
     public abstract class CrsDbDao : NorveRelBase, IDbFactoryAware
     {
-        public ICrsDbFactory CrsDbFactory { get; set; }
+        public IQualaraDbFactory CrsDbFactory { get; set; }
 
         /// <summary>
         /// Unavailable when no factory is set or the factory reports that it cannot open a
@@ -34,10 +34,10 @@ namespace NorveRel
         /// <summary>
         /// Throws NullReferenceException when CrsDbFactory has not been set.
         /// </summary>
-        public ICrsDbConnection OpenConnection(bool readOnly = true) => CrsDbFactory.OpenConnection(readOnly);
+        public IQualaraDbConnection OpenConnection(bool readOnly = true) => CrsDbFactory.OpenConnection(readOnly);
 
 
-        public static bool StorageConfigTableExists(CrsDb db) => CrsDbHelper.TablesExist(db, "storage_config");
+        public static bool StorageConfigTableExists(QualaraDb db) => QualaraDbHelper.TablesExist(db, "storage_config");
 
         /// <summary>
         /// Called by reflection, hence UsedImplicitly. Falls back to the Oracle managed provider
@@ -50,8 +50,8 @@ namespace NorveRel
             try
             {
                 using (var db = string.IsNullOrEmpty(cfg.ProviderName) 
-                    ? new CrsDb(cfg.ConnectionString, false, "Oracle.ManagedDataAccess.Client", null, false)
-                    : new CrsDb(cfg.ConnectionString, false, cfg.ProviderName, null, false))
+                    ? new QualaraDb(cfg.ConnectionString, false, "Oracle.ManagedDataAccess.Client", null, false)
+                    : new QualaraDb(cfg.ConnectionString, false, cfg.ProviderName, null, false))
                 {
                     return PollDb(db, cfg.Name);
                 }
@@ -66,7 +66,7 @@ namespace NorveRel
         /// <summary>
         /// Test database connection. This operation is rather lightweight and doesn't depend on schemas and tables present.
         /// </summary>
-        public static ResourcePollResult PollDb(CrsDb db, string name=null)
+        public static ResourcePollResult PollDb(QualaraDb db, string name=null)
         {
             // dual is Oracle-specific, so this probe needs an Oracle connection.
             const string sql = "select 1 from dual";
@@ -87,7 +87,7 @@ namespace NorveRel
             }
 
             return new ResourcePollResult(ResourcePollResult.Status.Error,
-                new CrsException($"Test query for DB connection {name} failed"), long.MaxValue);
+                new QualaraException($"Test query for DB connection {name} failed"), long.MaxValue);
         }
     }
 }

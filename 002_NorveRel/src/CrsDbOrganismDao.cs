@@ -25,7 +25,7 @@ namespace NorveRel
 
             using (var connection = OpenConnection()) 
             {
-                foreach (CrsResultSet rs in CrsDbHelper.SelectB(connection.Db, sql))
+                foreach (QualaraResultSet rs in QualaraDbHelper.SelectB(connection.Db, sql))
                 {
                     NumId Id = rs.GetNumId("ID");
                     int taxNum = rs.GetInt32("TAXONOMY_NUM");
@@ -47,7 +47,7 @@ namespace NorveRel
 
                 // Returning from inside the loop still disposes the connection through the using
                 // block.
-                foreach (CrsResultSet rs in CrsDbHelper.SelectB(connection.Db, sql,
+                foreach (QualaraResultSet rs in QualaraDbHelper.SelectB(connection.Db, sql,
                     "organismId", organismId))
                 {
                     int taxNum = rs.GetInt32("TAXONOMY_NUM");
@@ -69,7 +69,7 @@ namespace NorveRel
 
             using (var connection = OpenConnection()) {
 
-                foreach (CrsResultSet rs in CrsDbHelper.SelectB(connection.Db, sql,
+                foreach (QualaraResultSet rs in QualaraDbHelper.SelectB(connection.Db, sql,
                     "mapSetId", mapSetId))
                 {
                     NumId organismId = rs.GetNumId("ORGANISM_ID");
@@ -93,7 +93,7 @@ namespace NorveRel
             using (var connection = OpenConnection()) {
 
                 // The connection stays open for as long as the caller is enumerating.
-                foreach (CrsResultSet rs in CrsDbHelper.SelectB(connection.Db, sql,
+                foreach (QualaraResultSet rs in QualaraDbHelper.SelectB(connection.Db, sql,
                     "taxId", taxId))
                 {
                     var id = rs.GetNumId("ID");
@@ -121,7 +121,7 @@ namespace NorveRel
             using (var connection = OpenConnection(false))
             {
                 foreach (Organism organism in organisms)
-                    i += CrsDbHelper.DmlB(connection.Db, sql, "taxonomyId", organism.TaxonomyId, "name", 
+                    i += QualaraDbHelper.DmlB(connection.Db, sql, "taxonomyId", organism.TaxonomyId, "name", 
                         organism.Name, "commonName", organism.CommonName);
             }
             return i;

@@ -13,7 +13,7 @@ namespace NorveRel
         /// Returns Color.Empty when any component is null or all three are zero, so black stored as
         /// 0,0,0 reads as no colour.
         /// </summary>
-        public static Color GetColor(this CrsResultSet rs, string rColumn, string gColumn, string bColumn)
+        public static Color GetColor(this QualaraResultSet rs, string rColumn, string gColumn, string bColumn)
         {
             int? red = rs.GetInt32Nullable(rColumn);
             int? green = rs.GetInt32Nullable(gColumn);
@@ -33,7 +33,7 @@ namespace NorveRel
             return Math.Min(255, Math.Max(0, value));
         }
 
-        public static ColorRGB GetColorRGB(this CrsResultSet rs, string columnName)
+        public static ColorRGB GetColorRGB(this QualaraResultSet rs, string columnName)
         {
             return ColorRGB.FromString(rs.GetString(columnName));
         }

@@ -1,13 +1,9 @@
 using System.Collections.Generic;
 using System.Data.SQLite;
 using Utf8Json;
-using Crs.Extensions;
 using log4net;
-using Crs.Semantics;
 using EvvoLia;
-using EvvoLia.Extensions;
 using System.Runtime;
-using Crs.Classification;
 
 namespace NorveRel
 {

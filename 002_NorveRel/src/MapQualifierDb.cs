@@ -11,7 +11,7 @@ namespace NorveRel
 {
     public static class MapQualifierDb
     {
-        public static IList<QualifierContent> GetMapQualifier(CrsDb crsDb, NumId mapId)
+        public static IList<QualifierContent> GetMapQualifier(QualaraDb crsDb, NumId mapId)
         {
             if (crsDb == null)
             {
@@ -25,14 +25,14 @@ namespace NorveRel
                 return null; // Intentional!!!
             }
 
-            using (var rs = CrsDbHelper.SelectB(crsDb, "select qual_name, qual_value from map_qualifier where map_id=:mapId",
+            using (var rs = QualaraDbHelper.SelectB(crsDb, "select qual_name, qual_value from map_qualifier where map_id=:mapId",
                                           "mapId", mapId))
             {
-                return rs.Cast<CrsResultSet>().Select(rs1 => CreateMapQualifier(rs1)).ToList();
+                return rs.Cast<QualaraResultSet>().Select(rs1 => CreateMapQualifier(rs1)).ToList();
             }
         }
 
-        private static QualifierContent CreateMapQualifier(CrsResultSet rs)
+        private static QualifierContent CreateMapQualifier(QualaraResultSet rs)
         {
             if (rs == null)
             {

@@ -21,7 +21,7 @@ namespace NorveRel
       if (markerTypes == null) 
         markerTypes = new Dictionary<string, string>();
 
-      using (var db = new CrsDb(ConnectionString))
+      using (var db = new QualaraDb(ConnectionString))
       {
         NumId msId;
         if (!GetMapSetId(db, mapId, out msId))
@@ -62,7 +62,7 @@ namespace NorveRel
     /// <returns>List of marker types.</returns>
     public static IList<string> GetMapSetMarkerTypes(NumId mapSetId)
     {
-      using (var db = new CrsDb(ConnectionString))
+      using (var db = new QualaraDb(ConnectionString))
         return GetMapSetMarkerTypes(db, mapSetId);
     }
 
@@ -71,7 +71,7 @@ namespace NorveRel
     /// </summary>
     /// <param name="mapSetId">Map Set Id to search.</param>
     /// <returns>List of marker types.</returns>
-    public static List<string> GetMapSetMarkerTypes(CrsDb db, NumId mapSetId)
+    public static List<string> GetMapSetMarkerTypes(QualaraDb db, NumId mapSetId)
     {
       var ls = new List<string>();
       // Unlike the dictionary overload, this one counts mappings on all tracks, not only the main
@@ -101,7 +101,7 @@ namespace NorveRel
       if (assayTypes == null)
         assayTypes = new Dictionary<string, string>();
 
-      using (var db = new CrsDb(ConnectionString))
+      using (var db = new QualaraDb(ConnectionString))
       {
         NumId msId;
         if (!GetMapSetId(db, mapId, out msId))
@@ -140,7 +140,7 @@ namespace NorveRel
       if (dictionary == null)
         dictionary = new Dictionary<NumId, string>();
 
-      using (var db = new CrsDb(ConnectionString))
+      using (var db = new QualaraDb(ConnectionString))
       {
         NumId msId;
         if (!GetMapSetId(db, mapId, out msId))
@@ -275,7 +275,7 @@ namespace NorveRel
       parameters.Add("mapId");
       parameters.Add(mapId);
 
-      using (var db = new CrsDb(ConnectionString))
+      using (var db = new QualaraDb(ConnectionString))
       using (var rs = db.SelectB(query, parameters.ToArray()))
       {
         foreach (var record in rs)
@@ -299,7 +299,7 @@ namespace NorveRel
     }
 
     //Method returns a distinct list of all markers that have a connection to a specified track, including connections to itself.
-    public static List<NumId> GetConnectedMarkers(CrsDb db, NumId trackId1, NumId trackId2)
+    public static List<NumId> GetConnectedMarkers(QualaraDb db, NumId trackId1, NumId trackId2)
     {
       // A set, because each pair contributes both ids and the same marker can appear in many
       // pairs.
@@ -339,11 +339,11 @@ namespace NorveRel
 
     public static IList<string> GetMarkerQualifierNamesForMapSet(NumId mapSetId)
     {
-      using (var db = new CrsDb(ConnectionString))
+      using (var db = new QualaraDb(ConnectionString))
         return GetMarkerQualifierNamesForMapSet(db, mapSetId);
     }
 
-    public static List<string> GetMarkerQualifierNamesForMapSet(CrsDb db, NumId mapSetId)
+    public static List<string> GetMarkerQualifierNamesForMapSet(QualaraDb db, NumId mapSetId)
     {
       var ls = new List<string>();
       const string sql = @"select distinct qual_name from marker_qualifier 
@@ -357,7 +357,7 @@ namespace NorveRel
       return ls;
     }
 
-    public static List<Plate.MarkerAnnotLink> GetLinkedMarkers(CrsDb db, NumId annotMapId, NumId genTrackId)
+    public static List<Plate.MarkerAnnotLink> GetLinkedMarkers(QualaraDb db, NumId annotMapId, NumId genTrackId)
     {
             var query = "select from_marker_id marker_id, annot_id, mr.log10_pvalue \r\n" +
                         "            from marker_relation mr\r\n" +
@@ -370,7 +370,7 @@ namespace NorveRel
       return FindLinkedMarkers(db, query, "mapId", annotMapId, "trackId", genTrackId);
     }
 
-    public static List<Plate.MarkerAnnotLink> GetLinkedMarkersForTracks(CrsDb db, NumId annotTrackId, NumId markerTrackId)
+    public static List<Plate.MarkerAnnotLink> GetLinkedMarkersForTracks(QualaraDb db, NumId annotTrackId, NumId markerTrackId)
     {
       string query = "select from_marker_id marker_id, annot_id, mr.log10_pvalue \r\n" +
                     "            from marker_relation mr\r\n" +
@@ -391,7 +391,7 @@ namespace NorveRel
     /// Groups all returned links by marker. For each marker only the first link after sorting is
     /// kept, and only if its log10 p-value is below -20, meaning a p-value smaller than 1e-20.
     /// </summary>
-    private static List<Plate.MarkerAnnotLink> FindLinkedMarkers(CrsDb db, string query, params object[] p)
+    private static List<Plate.MarkerAnnotLink> FindLinkedMarkers(QualaraDb db, string query, params object[] p)
     {
       var tempMarkToLinks =
               new Qualara.Collections.Generic.CrsDictionary<NumId, List<Plate.MarkerAnnotLink>>();
@@ -422,7 +422,7 @@ namespace NorveRel
       return markToLinks;
     }
 
-    public static IList<Plate.AnnotAnnotLink> PopulateAnnotAnnotLinks(CrsResultSet rs)
+    public static IList<Plate.AnnotAnnotLink> PopulateAnnotAnnotLinks(QualaraResultSet rs)
     {
       var result = new List<Plate.AnnotAnnotLink>();
 
@@ -469,7 +469,7 @@ namespace NorveRel
     /// Returns every track of the map ordered by order_no. Throws if none of them has order_no 0,
     /// which marks the main track.
     /// </summary>
-    public static IEnumerable<NumId> GetTrackIds(CrsDb db, NumId mapId)
+    public static IEnumerable<NumId> GetTrackIds(QualaraDb db, NumId mapId)
     {
       var track = new List<NumId>();
 
@@ -488,7 +488,7 @@ namespace NorveRel
             foundGeneticTrack = true;
         }
         if (!foundGeneticTrack)
-          throw new Qualara.Exceptions.CrsException("No main track for mapId " + mapId);
+          throw new Qualara.Exceptions.QualaraException("No main track for mapId " + mapId);
       }
       return track;
     }
@@ -497,7 +497,7 @@ namespace NorveRel
     /// Ordering by start+end gives the same order as ordering by midpoint. A missing end counts as
     /// the start, so a point at 5 sorts as 10.
     /// </summary>
-    public static IEnumerable<CommonModels.MarkerIntervalModel> StreamTrackMarkers(CrsDb db, NumId trackId)
+    public static IEnumerable<CommonModels.MarkerIntervalModel> StreamTrackMarkers(QualaraDb db, NumId trackId)
     {
       List<CommonModels.MarkerIntervalModel> result = new List<CommonModels.MarkerIntervalModel>();
       using (var rs = db.SelectB("select \r\n" +
@@ -535,7 +535,7 @@ namespace NorveRel
       // false when the track has none.
       intervals.Clear();
 
-      using (var db = new CrsDb(ConnectionString))
+      using (var db = new QualaraDb(ConnectionString))
       {
         intervals.AddRange(StreamTrackMarkers(db, trackId));
       }
@@ -543,7 +543,7 @@ namespace NorveRel
       return intervals.Count > 0;
     }
 
-    public static bool FillCytobandTrackModel(CrsDb db, NumId trackId, List<CommonModels.Cytoband> cytobands)
+    public static bool FillCytobandTrackModel(QualaraDb db, NumId trackId, List<CommonModels.Cytoband> cytobands)
     {
       cytobands.Clear();
       // Only markers that have a FULL_NAME name and a GieStain qualifier are loaded. Positions are
@@ -581,11 +581,11 @@ namespace NorveRel
 
     public static string GetGiemsaStainFromMarkerId(NumId markerId)
     {
-      using (var db = new CrsDb(ConnectionString))
+      using (var db = new QualaraDb(ConnectionString))
         return GetGiemsaStainFromMarkerId(db, markerId);
     }
 
-    public static string GetGiemsaStainFromMarkerId(CrsDb db, NumId markerId)
+    public static string GetGiemsaStainFromMarkerId(QualaraDb db, NumId markerId)
     {
       string giemsaStain;
       db.SelectScalarStringB(@"SELECT QUAL_VALUE FROM MARKER_QUALIFIER WHERE QUAL_NAME = 'GieStain' AND MARKER_ID = :markerId"
@@ -595,7 +595,7 @@ namespace NorveRel
 
     public static bool FillCytobandTrackModel(NumId trackId, List<CommonModels.Cytoband> cytobands)
     {
-      using (var db = new CrsDb(ConnectionString))
+      using (var db = new QualaraDb(ConnectionString))
       {
         return FillCytobandTrackModel(db, trackId, cytobands);
       }
@@ -605,7 +605,7 @@ namespace NorveRel
     /// A null track id returns false without querying. Only scaffolds with more than one connection
     /// are loaded, most connected first. The distances are truncated to whole numbers.
     /// </summary>
-    public static bool FillScaffoldTrackModel(CrsDb db, NumId? trackId,
+    public static bool FillScaffoldTrackModel(QualaraDb db, NumId? trackId,
       IList<CommonModels.ScaffoldMapping> scaffolds)
     {
       if (!trackId.HasValue)
@@ -635,7 +635,7 @@ namespace NorveRel
 
     public static bool FillScaffoldTrackModel(NumId? trackId, IList<CommonModels.ScaffoldMapping> scaffolds)
     {
-      using (var db = new CrsDb(ConnectionString))
+      using (var db = new QualaraDb(ConnectionString))
       {
         return FillScaffoldTrackModel(db, trackId, scaffolds);
       }
@@ -643,11 +643,11 @@ namespace NorveRel
 
     public static IEnumerable<CommonModels.MapMapping> GetMainTracksForMapSet(NumId mapSetId)
     {
-      using (var db = new CrsDb(ConnectionString))
+      using (var db = new QualaraDb(ConnectionString))
         return GetMainTracksForMapSet(db, mapSetId);
     }
 
-    public static IEnumerable<CommonModels.MapMapping> GetMainTracksForMapSet(CrsDb db, NumId mapSetId)
+    public static IEnumerable<CommonModels.MapMapping> GetMainTracksForMapSet(QualaraDb db, NumId mapSetId)
     {
       var result = new List<CommonModels.MapMapping>();
       var trackMarkerMap = new Dictionary<NumId, CommonModels.MapMapping>();
@@ -717,7 +717,7 @@ namespace NorveRel
     public static IList<NumId> GetMarkersWithQualifiers([JetBrains.Annotations.NotNull] List<NumId> markerIds,
             string qualName)
     {
-      using (var db = new CrsDb(ConnectionString))
+      using (var db = new QualaraDb(ConnectionString))
         return GetMarkersWithQualifiers(db, markerIds, qualName);
     }
 
@@ -727,7 +727,7 @@ namespace NorveRel
     /// <param name="markerIds">Source list of marker ids.</param>
     /// <param name="qualName">Qualifier name.</param>
     /// <returns>List of marker ids that have given qualifier.</returns>
-    public static IList<NumId> GetMarkersWithQualifiers(CrsDb db, [JetBrains.Annotations.NotNull] List<NumId> markerIds,
+    public static IList<NumId> GetMarkersWithQualifiers(QualaraDb db, [JetBrains.Annotations.NotNull] List<NumId> markerIds,
       string qualName)
     {
       var list = new List<NumId>();
@@ -761,7 +761,7 @@ namespace NorveRel
     /// <returns>List of marker ids that have given type.</returns>
     public static IList<NumId> GetMarkersOfType(List<NumId> markerIds, string markerType)
     {
-      using (var db = new CrsDb(ConnectionString))
+      using (var db = new QualaraDb(ConnectionString))
         return GetMarkersOfType(db, markerIds, markerType);
     }
 
@@ -771,7 +771,7 @@ namespace NorveRel
     /// <param name="markerIds">Source list of marker ids.</param>
     /// <param name="markerType">Marker type.</param>
     /// <returns>List of marker ids that have given type.</returns>
-    public static IList<NumId> GetMarkersOfType(CrsDb db, List<NumId> markerIds, string markerType)
+    public static IList<NumId> GetMarkersOfType(QualaraDb db, List<NumId> markerIds, string markerType)
     {
       var list = new List<NumId>();
       // Ids are queried in batches and only the matching ones are returned.
@@ -790,14 +790,14 @@ namespace NorveRel
       return list;
     }
 
-    public static NumId InsertMarker(CrsDb db, MarkerDetailsDb marker)
+    public static NumId InsertMarker(QualaraDb db, MarkerDetailsDb marker)
     {
       // Rejects the marker before anything is inserted, so a missing field never leaves a partial
       // marker behind.
       var missing = marker.GetMissingFields();
       if (missing.Count > 0)
       {
-        throw new Qualara.Exceptions.CrsException(
+        throw new Qualara.Exceptions.QualaraException(
           $"Cannot save the marker; the following required fields are missing: [{Qualara.Common.CrsUtil.JoinString(missing, ", ")}]");
       }
 
@@ -861,7 +861,7 @@ namespace NorveRel
       return markerId;
     }
 
-    private static void InsertMarkerName(CrsDb db, NumId markerId, CommonModels.MarkerName markerName,
+    private static void InsertMarkerName(QualaraDb db, NumId markerId, CommonModels.MarkerName markerName,
             bool isPrimary)
     {
       db.DmlB(@"insert into marker_name(marker_name_id, marker_id, name_type, display_name, is_primary)values (id_seq.nextval, :markerId, :nameType, :displayName, :isPrimary)",
@@ -871,7 +871,7 @@ namespace NorveRel
         "isPrimary", isPrimary);
     }
 
-    public static NumId InsertMarkerMapping(CrsDb db, NumId trackId, NumId markerId,
+    public static NumId InsertMarkerMapping(QualaraDb db, NumId trackId, NumId markerId,
             string displayName, string analysis, Qualara.Common.Interval mapPosition, Qualara.Common.Interval markerPosition)
     {
       // Positions are stored one higher than given, so a zero-based start of 0 is saved as 1.
@@ -910,7 +910,7 @@ namespace NorveRel
           "markerEnd", markerPosition != null ? (int?)markerPosition.End + 1 : null));
     }
 
-    public static void InsertMappingQualifiers(CrsDb db, NumId mappingId,
+    public static void InsertMappingQualifiers(QualaraDb db, NumId mappingId,
       IEnumerable<CommonModels.MappingQualifier> qualifiers)
     {
       foreach (var qual in qualifiers)
@@ -922,7 +922,7 @@ namespace NorveRel
       }
     }
 
-    public static bool MarkerExists(CrsDb db, MarkerDetailsDb marker)
+    public static bool MarkerExists(QualaraDb db, MarkerDetailsDb marker)
     {
       NumId markerId = new NumId();
       if (db.SelectScalarNumIdB(
@@ -942,7 +942,7 @@ namespace NorveRel
       return false;
     }
 
-    public static bool MappingExists(CrsDb db, NumId trackId, NumId markerId,
+    public static bool MappingExists(QualaraDb db, NumId trackId, NumId markerId,
         string analysis, Qualara.Common.Interval mapLocation, out NumId mappingId)
     {
       mappingId = new NumId();
@@ -966,7 +966,7 @@ namespace NorveRel
 
 
 
-    public static CommonModels.MarkerBasicDetails GetMarkerBasicDetails(CrsDb db, NumId markerId)
+    public static CommonModels.MarkerBasicDetails GetMarkerBasicDetails(QualaraDb db, NumId markerId)
     {
       using (var resultSet = db.SelectB(GET_MARKER_BASIC_DETAILS_QUERY, "markerId", markerId))
       {
@@ -979,7 +979,7 @@ namespace NorveRel
       return null;
     }
 
-    private static CommonModels.MarkerBasicDetails PopulateMarkerBasicDetails(CrsResultSet resultSet)
+    private static CommonModels.MarkerBasicDetails PopulateMarkerBasicDetails(QualaraResultSet resultSet)
     {
       return new CommonModels.MarkerBasicDetails
       {
@@ -1007,7 +1007,7 @@ left outer join assay_type at on at.assay_type_name = m.assay_type
 inner join marker_type mt on mt.type_name = m.marker_type 
 where m.marker_id = :markerId".Trim();
 
-    public static IDictionary<string, NumId> SelectMarkerIdsForMap(CrsDb db, NumId mapId, IList<string> markerNames, bool searchAliases)
+    public static IDictionary<string, NumId> SelectMarkerIdsForMap(QualaraDb db, NumId mapId, IList<string> markerNames, bool searchAliases)
     {
       // MAX picks the highest marker id when several markers share a name. GROUP BY gives one row
       // per name, so Add never sees a duplicate key. Names are matched exactly.
@@ -1035,7 +1035,7 @@ WHERE T.MAP_ID=:mapId AND M.PRIMARY_NAME IN (:markerNames<list(varchar)>) GROUP 
       return result;
     }
 
-    public static IDictionary<string, NumId> SelectMarkerIdsForOrganism(CrsDb db, NumId sourceOrganismId, IList<string> markerNames, bool searchAliases)
+    public static IDictionary<string, NumId> SelectMarkerIdsForOrganism(QualaraDb db, NumId sourceOrganismId, IList<string> markerNames, bool searchAliases)
     {
       var result = new Dictionary<string, NumId>(markerNames.Count);
       var query = searchAliases
@@ -1057,7 +1057,7 @@ WHERE SOURCE_ORGANISM_ID=:sourceOrganismId AND PRIMARY_NAME IN (:markerNames<lis
       return result;
     }
 
-    public static IDictionary<string, NumId> SelectMarkerIdsGlobally(CrsDb db, IList<string> markerNames, bool searchAliases)
+    public static IDictionary<string, NumId> SelectMarkerIdsGlobally(QualaraDb db, IList<string> markerNames, bool searchAliases)
     {
       var result = new Dictionary<string, NumId>(markerNames.Count);
       var query = searchAliases
@@ -1085,7 +1085,7 @@ WHERE PRIMARY_NAME IN (:markerNames<list(varchar)>) GROUP BY PRIMARY_NAME";
     /// everywhere. A name found at an earlier step is not searched again, so the narrowest scope
     /// wins.
     /// </summary>
-    public static IDictionary<string, NumId> SelectMarkerIds(CrsDb db, IEnumerable<string> markerNames, bool searchAliases, NumId? mapId, NumId? sourceOrganismId, bool lookThroughAllmarkers)
+    public static IDictionary<string, NumId> SelectMarkerIds(QualaraDb db, IEnumerable<string> markerNames, bool searchAliases, NumId? mapId, NumId? sourceOrganismId, bool lookThroughAllmarkers)
     {
       var result = new Dictionary<string, NumId>();
       foreach (var batch in markerNames.SplitSequence(db.CommandHelper.MaxTermsCount))

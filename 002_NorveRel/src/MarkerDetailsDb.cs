@@ -59,7 +59,7 @@ from marker m  left outer join organism o on m.source_organism_id = o.id left ou
             Score = score;
             using (var crsDb = CreateCrsDb())
             {
-                using (var rs = CrsDbHelper.SelectB(crsDb, selectMarker, "markerId", MarkerId))
+                using (var rs = QualaraDbHelper.SelectB(crsDb, selectMarker, "markerId", MarkerId))
                 {
                     // No matching marker is not an error: the properties keep their defaults and
                     // the other lists are still loaded.
@@ -79,7 +79,7 @@ from marker m  left outer join organism o on m.source_organism_id = o.id left ou
 
                 int scalarInt;
                 // If the count query yields no value, MarkerLocationCount stays 0.
-                if (CrsDbHelper.SelectScalarIntB(crsDb, "select count(*) from mk_mapping where marker_id = :markerId", out scalarInt, "markerId", MarkerId))
+                if (QualaraDbHelper.SelectScalarIntB(crsDb, "select count(*) from mk_mapping where marker_id = :markerId", out scalarInt, "markerId", MarkerId))
                 {
                     MarkerLocationCount = scalarInt;
                 }
@@ -88,7 +88,7 @@ from marker m  left outer join organism o on m.source_organism_id = o.id left ou
                 MarkerQualifiers = GetMarkerQualifiers(crsDb, MarkerId);
                 if (mapId.HasValue)
                 {
-                    using (var rs = CrsDbHelper.SelectB(crsDb, selectMap, "mapId", mapId))
+                    using (var rs = QualaraDbHelper.SelectB(crsDb, selectMap, "mapId", mapId))
                     {
                         if (rs.NextRow())
                         {
@@ -104,12 +104,12 @@ from marker m  left outer join organism o on m.source_organism_id = o.id left ou
             }
         }
 
-        public static IList<MarkerName> GetMarkerNames(CrsDb crsDb, NumId markerId)
+        public static IList<MarkerName> GetMarkerNames(QualaraDb crsDb, NumId markerId)
         {
             // is_primary desc puts the primary name first; ties among the rest have no set order.
-            using (var rs = CrsDbHelper.SelectB(crsDb, "select name_type, display_name from marker_name where marker_id = :markerId order by is_primary desc", "markerId", markerId))
+            using (var rs = QualaraDbHelper.SelectB(crsDb, "select name_type, display_name from marker_name where marker_id = :markerId order by is_primary desc", "markerId", markerId))
             {
-                return rs.Select(delegate(CrsResultSet row)
+                return rs.Select(delegate(QualaraResultSet row)
                 {
                     return new MarkerName(row.GetString("name_type"), row.GetString("display_name"));
                 }).ToList();
@@ -117,24 +117,24 @@ from marker m  left outer join organism o on m.source_organism_id = o.id left ou
         }
 
 
-        public static IList<QualifierContent> GetMarkerQualifiers(CrsDb crsDb, NumId markerId)
+        public static IList<QualifierContent> GetMarkerQualifiers(QualaraDb crsDb, NumId markerId)
         {
             // nvl falls back to the raw qualifier name when no display name is joined in.
             string query = @"select nvl(qd.display_name,mq.qual_name) as display_text, mq.qual_value, mq.qual_name, qd.qual_table  from marker_qualifier mq " +
                 QualifierDb.JoinQualifierDisplay(crsDb, "mq.qual_name", QualifierTables.MARKER_QUALIFIER, "qd") +
                 " where marker_id = :markerId";
-            using (var rs = CrsDbHelper.SelectB(crsDb, query, "markerId", markerId))
+            using (var rs = QualaraDbHelper.SelectB(crsDb, query, "markerId", markerId))
             {
                 return QualifierDb.GetQualifiersList(rs);
             }
         }
 
-        public static IList<MarkerSequence> GetMarkerSequences(CrsDb crsDb, NumId markerId)
+        public static IList<MarkerSequence> GetMarkerSequences(QualaraDb crsDb, NumId markerId)
         {
             // The inner join drops sequences whose seq_type has no marker_sequence_type row.
-            using (var rs = CrsDbHelper.SelectB(crsDb, "select ms.seq_type, ms.seq, mst.display_text from marker_sequence ms, marker_sequence_type mst where ms.seq_type=mst.seq_type and marker_id = :markerId order by seq_type", "markerId", markerId))
+            using (var rs = QualaraDbHelper.SelectB(crsDb, "select ms.seq_type, ms.seq, mst.display_text from marker_sequence ms, marker_sequence_type mst where ms.seq_type=mst.seq_type and marker_id = :markerId order by seq_type", "markerId", markerId))
             {
-                return rs.Select(delegate(CrsResultSet row)
+                return rs.Select(delegate(QualaraResultSet row)
                 {
                     return new MarkerSequence()
                     {
@@ -146,7 +146,7 @@ from marker m  left outer join organism o on m.source_organism_id = o.id left ou
             }
         }
 
-        public static IList<MappingQualifier> GetMarkerMappingQualifiers(CrsDb crsDb, NumId markerId)
+        public static IList<MappingQualifier> GetMarkerMappingQualifiers(QualaraDb crsDb, NumId markerId)
         {
             // Checked up front because crsDb is used to build the join before any query runs.
             if (crsDb == null)
@@ -159,7 +159,7 @@ from marker m  left outer join organism o on m.source_organism_id = o.id left ou
 @"select mq.qual_name, nvl(mqn.display_name, mq.qual_name) as display_text, mq.qual_value, mm.mapping_id, mqn.qual_table  from mk_mapping mm inner join mapping_qualifier mq on mm.mapping_id = mq.mapping_id " +
 QualifierDb.JoinQualifierDisplay(crsDb, "mq.qual_name", QualifierTables.MAPPING_QUALIFIER, "mqn") +
                 " where mm.marker_id = :markerId";
-            using (CrsResultSet rs = CrsDbHelper.SelectB(crsDb, query, "markerId", markerId))
+            using (QualaraResultSet rs = QualaraDbHelper.SelectB(crsDb, query, "markerId", markerId))
             {
                 return QualifierDb.GetMappingQualifiersList(rs);
             }
@@ -168,11 +168,11 @@ QualifierDb.JoinQualifierDisplay(crsDb, "mq.qual_name", QualifierTables.MAPPING_
         /// <summary>
         /// The provider name is passed so the provider is not looked up from configuration.
         /// </summary>
-        private static CrsDb CreateCrsDb()
+        private static QualaraDb CreateCrsDb()
         {
             // Oracle data provider could get confused about how to load in sandboxed plugin.
             // We specify the provider name manually.
-            return new CrsDb(MapDb.ConnectionString, false, "Oracle.ManagedDataAccess.Client");
+            return new QualaraDb(MapDb.ConnectionString, false, "Oracle.ManagedDataAccess.Client");
         }
 
         public MarkerDetailsDb()

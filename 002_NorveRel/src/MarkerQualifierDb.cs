@@ -18,7 +18,7 @@ namespace NorveRel
         public static Dictionary<string, string> GetMapSetQualifiers(NumId mapId)
         {
             Dictionary<string, string> markerQualDisplay = new Dictionary<string, string>();
-            using (var crsDb = new CrsDb(MapDb.ConnectionString, false, "Oracle.ManagedDataAccess.Client"))
+            using (var crsDb = new QualaraDb(MapDb.ConnectionString, false, "Oracle.ManagedDataAccess.Client"))
             {
                 // The nvl keeps display_text non-empty in SQL; the check below also covers an
                 // empty display name.
@@ -37,7 +37,7 @@ QualifierDb.JoinQualifierDisplay(crsDb, "mq.qual_name", QualifierTables.MARKER_Q
                 {
                     return markerQualDisplay;
                 }
-                using (var rs = CrsDbHelper.SelectB(crsDb, query, "mapSetId", mapSetId))
+                using (var rs = QualaraDbHelper.SelectB(crsDb, query, "mapSetId", mapSetId))
                 {
                     while (rs.NextRow())
                     {
@@ -59,7 +59,7 @@ QualifierDb.JoinQualifierDisplay(crsDb, "mq.qual_name", QualifierTables.MARKER_Q
         public static List<string> GetQualifierValues(string qualifier, NumId mapId)
         {
             List<string> values = new List<string>();
-            using (var crsDb = new CrsDb(MapDb.ConnectionString, false, "Oracle.ManagedDataAccess.Client"))
+            using (var crsDb = new QualaraDb(MapDb.ConnectionString, false, "Oracle.ManagedDataAccess.Client"))
             {
                 NumId mapSetId;
                 if (!MapDb.GetMapSetId(crsDb, mapId, out mapSetId))
@@ -73,7 +73,7 @@ inner join mk_map m on m.map_id = t.map_id
 inner join marker_qualifier mq on mq.marker_id = mg.marker_id 
 where mq.qual_name = :qualifier and t.order_no = 0 and m.map_set_id = :mapSetId
 order by mq.qual_value";
-                using (var rs = CrsDbHelper.SelectB(crsDb, query, "qualifier", qualifier, "mapSetId", mapSetId))
+                using (var rs = QualaraDbHelper.SelectB(crsDb, query, "qualifier", qualifier, "mapSetId", mapSetId))
                 {
                     while (rs.NextRow())
                     {

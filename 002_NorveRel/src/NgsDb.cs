@@ -14,12 +14,9 @@ using Qualara.Db;
 using Qualara.Db.Query;
 using Qualara.Threading;
 using NorveRel.Common;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Snp;
 using NorveRel.SnpModels;
-using NorveRel.Stat;
-using Qualara.Common.Resources;
-using Qualara.Common.Serialization;
 
 namespace NorveRel
 {

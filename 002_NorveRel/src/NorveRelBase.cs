@@ -14,7 +14,7 @@ namespace NorveRel
     /// <summary>
     /// Exception that carries the name of the method that refused the call.
     /// </summary>
-    public class MethodDisabledException:CrsException
+    public class MethodDisabledException:QualaraException
     {
         public readonly string MethodName;
 
@@ -24,7 +24,7 @@ namespace NorveRel
         public MethodDisabledException(string methodName, string message, System.Exception innerException) : base(message, innerException) { MethodName = methodName; }
     }
 
-    public class UnsupportedArgumentException:CrsException
+    public class UnsupportedArgumentException:QualaraException
     {
         public readonly string MethodName;
         public UnsupportedArgumentException() { }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using EvvoLia.BioIndex;
 using Qualara.Db;
 using Qualara.Exceptions;
 using NorveRel.Qualifier;

@@ -15,7 +15,7 @@ namespace NorveRel
         /// Lazy iterator: the query runs only when the result is enumerated, and the db must stay
         /// open until then.
         /// </summary>
-        public static IEnumerable<Organism> GetLimsOrganisms(CrsDb db)
+        public static IEnumerable<Organism> GetLimsOrganisms(QualaraDb db)
         {
             const string sql = @"SELECT ID, TAXONOMY_NUM, NAME, COMMON_NAME
                     FROM ORGANISM
@@ -23,7 +23,7 @@ namespace NorveRel
                     ORDER BY NAME";
 
 
-            foreach (CrsResultSet rs in CrsDbHelper.SelectB(db, sql))
+            foreach (QualaraResultSet rs in QualaraDbHelper.SelectB(db, sql))
             {
                 NumId Id = rs.GetNumId("ID");
                 int taxNum = rs.GetInt32("TAXONOMY_NUM");
@@ -34,14 +34,14 @@ namespace NorveRel
             }
         }
 
-        public static Organism GetOrganismFromOrganismId(CrsDb db, NumId organismId)
+        public static Organism GetOrganismFromOrganismId(QualaraDb db, NumId organismId)
         {
             const string sql = @"SELECT TAXONOMY_NUM, NAME, COMMON_NAME
                     FROM ORGANISM 
                     WHERE ID = :organismId";
 
             // Only the first row is read. Null means no organism has that id.
-            foreach (CrsResultSet rs in CrsDbHelper.SelectB(db, sql,
+            foreach (QualaraResultSet rs in QualaraDbHelper.SelectB(db, sql,
                 "organismId", organismId))
             {
                 int taxNum = rs.GetInt32("TAXONOMY_NUM");
@@ -52,14 +52,14 @@ namespace NorveRel
             }
             return null;
         }
-        public static Organism GetOrganismFromMapSetId(CrsDb db, NumId mapSetId)
+        public static Organism GetOrganismFromMapSetId(QualaraDb db, NumId mapSetId)
         {
             const string sql = @"SELECT ORGANISM_ID, TAXONOMY_NUM, NAME, COMMON_NAME
                     FROM MAP_SET
                     JOIN ORGANISM ON ID = ORGANISM_ID
                     WHERE MAP_SET_ID = :mapSetId";
 
-            foreach (CrsResultSet rs in CrsDbHelper.SelectB(db, sql,
+            foreach (QualaraResultSet rs in QualaraDbHelper.SelectB(db, sql,
                 "mapSetId", mapSetId))
             {
                 NumId organismId = rs.GetNumId("ORGANISM_ID");
@@ -76,13 +76,13 @@ namespace NorveRel
         /// Lazy iterator. The query filters on TAXONOMY_ID, while the insert methods write
         /// TAXONOMY_NUM.
         /// </summary>
-        public static IEnumerable<Organism> GetOrganismFromTaxId(CrsDb db, int taxId)
+        public static IEnumerable<Organism> GetOrganismFromTaxId(QualaraDb db, int taxId)
         {
             const string sql = @"SELECT ID, NAME, COMMON_NAME
                     FROM ORGANISM
                     WHERE TAXONOMY_ID = :taxId";
 
-            foreach (CrsResultSet rs in CrsDbHelper.SelectB(db, sql,
+            foreach (QualaraResultSet rs in QualaraDbHelper.SelectB(db, sql,
                 "taxId", taxId))
             {
                 var id = rs.GetNumId("ID");
@@ -99,7 +99,7 @@ namespace NorveRel
         /// <param name="db">database connection</param>
         /// <param name="organisms">list of orgaisms that has to be added to database</param>
         /// <returns> Number of rows inserted into ORGANISM table</returns>
-        public static int InsertOrganisms(CrsDb db, IEnumerable<Organism> organisms)
+        public static int InsertOrganisms(QualaraDb db, IEnumerable<Organism> organisms)
         {
             int i = 0;
             const string sql =
@@ -108,7 +108,7 @@ namespace NorveRel
                     VALUES (ID_SEQ.NEXTVAL, :taxonomyId, :name, :commonName)";
 
             foreach (Organism organism in organisms)
-                i += CrsDbHelper.DmlB(db, sql, "taxonomyId", organism.TaxonomyId, "name", 
+                i += QualaraDbHelper.DmlB(db, sql, "taxonomyId", organism.TaxonomyId, "name", 
                     organism.Name, "commonName", organism.CommonName);
             return i;
         }
@@ -116,8 +116,8 @@ namespace NorveRel
         /// <summary>
         ///  Insert new organism into ORGANISM table
         /// </summary>
-        public static NumId InsertOrganism(CrsDb db, Organism organism) => 
-            (NumId) CrsDbHelper.InsertReturningB(db,
+        public static NumId InsertOrganism(QualaraDb db, Organism organism) => 
+            (NumId) QualaraDbHelper.InsertReturningB(db,
                 @"INSERT 
                     INTO ORGANISM (ID, TAXONOMY_NUM, NAME, COMMON_NAME)
                     VALUES (ID_SEQ.NEXTVAL, :taxonomyId, :name, :commonName)

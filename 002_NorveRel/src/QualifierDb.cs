@@ -20,13 +20,13 @@ namespace NorveRel
         public const string QualifierTabTableName = "QUALIFIER_TAB";
 
         public const string QualifierTabMapTableName = "QUALIFIER_TAB_MAP";
-        public static bool QualifierTabTablesExist(CrsDb db) => CrsDbHelper.TablesExist(db, QualifierTabTableName, QualifierTabMapTableName);
+        public static bool QualifierTabTablesExist(QualaraDb db) => QualaraDbHelper.TablesExist(db, QualifierTabTableName, QualifierTabMapTableName);
 
         /// <summary>
         /// When either tab table is missing, this returns an empty configuration rather than
         /// failing.
         /// </summary>
-        public static QualifierTabConfig GetTabsInfo(CrsDb db)
+        public static QualifierTabConfig GetTabsInfo(QualaraDb db)
         {
             var tabList = new List<QualifierTabInfo>();
             var tabMapList = new List<QualifierTabMapping>();
@@ -35,10 +35,10 @@ namespace NorveRel
             // the reverse.
             if (QualifierTabTablesExist(db))
             {
-                using (CrsResultSet tabRs = CrsDbHelper.SelectB(db,
+                using (QualaraResultSet tabRs = QualaraDbHelper.SelectB(db,
                     @"select * from QUALIFIER_TAB"))
                 {
-                    foreach (CrsResultSet rs in tabRs)
+                    foreach (QualaraResultSet rs in tabRs)
                     {
                         tabList.Add(new QualifierTabInfo
                         {
@@ -49,10 +49,10 @@ namespace NorveRel
                     }
                 }
 
-                using (CrsResultSet mapRs = CrsDbHelper.SelectB(db,
+                using (QualaraResultSet mapRs = QualaraDbHelper.SelectB(db,
                     @"select * from QUALIFIER_TAB_MAP"))
                 {
-                    foreach (CrsResultSet rs in mapRs)
+                    foreach (QualaraResultSet rs in mapRs)
                     {
                         QualifierTables? table = null;
 
@@ -81,10 +81,10 @@ namespace NorveRel
 
         }
 
-        public static bool QualifierDisplayQualTableExists(CrsDb db) =>
-            CrsDbHelper.ColumnsExist(db, QualifierDisplayTableName, "QUAL_TABLE");
+        public static bool QualifierDisplayQualTableExists(QualaraDb db) =>
+            QualaraDbHelper.ColumnsExist(db, QualifierDisplayTableName, "QUAL_TABLE");
 
-        public static string JoinQualifierDisplay(CrsDb db, string mainTableJoinField,
+        public static string JoinQualifierDisplay(QualaraDb db, string mainTableJoinField,
             QualifierTables mainTable, string qualDispAlias = "qd") =>
             JoinQualifierDisplay(mainTableJoinField, mainTable, qualDispAlias,
                 QualifierDisplayQualTableExists(db));
@@ -126,7 +126,7 @@ namespace NorveRel
         /// ReadQualifierDbRecords already keeps one record per name, so this dictionary only guards
         /// against repeats. The first record for each name wins.
         /// </summary>
-        public static IList<QualifierContent> GetQualifiersList(IEnumerable<CrsResultSet> dbResults)
+        public static IList<QualifierContent> GetQualifiersList(IEnumerable<QualaraResultSet> dbResults)
         {
             var qualifierDbRecords = ReadQualifierDbRecords(dbResults);
             var qualifierContents = new Dictionary<string, QualifierContent>();
@@ -148,7 +148,7 @@ namespace NorveRel
         /// <param name="annotIds">List of annotation ids of features</param>
         /// <returns></returns>
         public static IDictionary<NumId, List<QualifierContent>>
-            GetQualifiersListPerAnnotId(IEnumerable<CrsResultSet> dbResults, IList<NumId> annotIds)
+            GetQualifiersListPerAnnotId(IEnumerable<QualaraResultSet> dbResults, IList<NumId> annotIds)
         {
             var qualifierDbRecords = ReadQualifierDbRecordsPerAnnotId(dbResults,annotIds);
             var retVal = new Dictionary<NumId, List<QualifierContent>>();
@@ -175,7 +175,7 @@ namespace NorveRel
         
 
 
-        public static IList<MappingQualifier> GetMappingQualifiersList(IEnumerable<CrsResultSet> dbResults)
+        public static IList<MappingQualifier> GetMappingQualifiersList(IEnumerable<QualaraResultSet> dbResults)
         {
             var qualifierDbRecords = ReadQualifierDbRecords(dbResults);
             var retVal = new Dictionary<string, MappingQualifier>();
@@ -195,7 +195,7 @@ namespace NorveRel
         /// mapping_id is read only when requested, because the column is absent from some result
         /// sets.
         /// </summary>
-        private static QualifierDbRecord CreateQualifierDbRecord(CrsResultSet rs, bool withMappingId = false)
+        private static QualifierDbRecord CreateQualifierDbRecord(QualaraResultSet rs, bool withMappingId = false)
         {
             QualifierTables? qualTableFilter = null;
 
@@ -218,12 +218,12 @@ namespace NorveRel
         /// therefore does not depend on row order, except among several table-specific rows, where
         /// the last one wins.
         /// </summary>
-        private static IList<QualifierDbRecord> ReadQualifierDbRecords(IEnumerable<CrsResultSet> dbResults)
+        private static IList<QualifierDbRecord> ReadQualifierDbRecords(IEnumerable<QualaraResultSet> dbResults)
         {
             bool? withMappingId = null;
             List<QualifierDbRecord> retVal = new List<QualifierDbRecord>();
 
-            foreach (CrsResultSet rs in dbResults)
+            foreach (QualaraResultSet rs in dbResults)
             {
                 // The column check runs once, on the first row, on the assumption that every row
                 // has the same columns.
@@ -264,7 +264,7 @@ namespace NorveRel
         /// <param name="annotIds">The annotation ids to create groupings for</param>
         /// <returns>a Dictionary representing the Anot ids and their linked qualifier Db Records</returns>
         private static IDictionary<NumId, List<QualifierDbRecord>>
-            ReadQualifierDbRecordsPerAnnotId(IEnumerable<CrsResultSet> dbResults, IList<NumId> annotIds)
+            ReadQualifierDbRecordsPerAnnotId(IEnumerable<QualaraResultSet> dbResults, IList<NumId> annotIds)
         {
             bool? withMappingId = null;
             Dictionary<NumId, List<QualifierDbRecord>> retVal = new Dictionary<NumId, List<QualifierDbRecord>>();
@@ -276,7 +276,7 @@ namespace NorveRel
                 retVal[annotId] = new List<QualifierDbRecord>();
             }
 
-            foreach (CrsResultSet rs in dbResults)
+            foreach (QualaraResultSet rs in dbResults)
             {
                 if (withMappingId == null)
                     withMappingId = rs.HasColumn("mapping_id");
@@ -313,7 +313,7 @@ namespace NorveRel
         /// Returns display info keyed by qualifier name. When filterType is given and the
         /// QUAL_TABLE column exists, a row specific to that table is preferred over a general one.
         /// </summary>
-        public static IDictionary<string, QualifierInfo> GetQualifierInfos(CrsDb db, IList<string> qualNames, QualifierTables? filterType = null)
+        public static IDictionary<string, QualifierInfo> GetQualifierInfos(QualaraDb db, IList<string> qualNames, QualifierTables? filterType = null)
         {
             string sql = "select distinct qual_name, display_name, is_shown_first, data_type, value_format";
 
@@ -334,7 +334,7 @@ namespace NorveRel
             }
 
             IList<QualifierInfo> data;
-            using (CrsResultSet rs = db.SelectB(sql + fromAndWhereClause,
+            using (QualaraResultSet rs = db.SelectB(sql + fromAndWhereClause,
                 "qualNames", qualNames))
             {
                 data = CollectQualifierInfos(rs, true);
@@ -367,7 +367,7 @@ namespace NorveRel
         /// Type names are parsed once per distinct name and cached, so a type that fails to parse
         /// is cached as null too.
         /// </summary>
-        public static IList<QualifierInfo> CollectQualifierInfos(CrsResultSet rs, bool getQualTable = false)
+        public static IList<QualifierInfo> CollectQualifierInfos(QualaraResultSet rs, bool getQualTable = false)
         {
             var keyType = new Dictionary<string, Type>();
             var retVal = new List<QualifierInfo>();

@@ -1,7 +1,6 @@
 using EvvoLia;
 using EvvoLia.Annotation;
 using EvvoLia.Sequence;
-using EvvoLia.Sequence.Allele;
 using Qualara.Common;
 using NorveRel.DataStore;
 using System;

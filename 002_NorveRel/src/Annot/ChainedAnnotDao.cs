@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Data.Common;
 using EvvoLia;
 using EvvoLia.Annotation;
-using EvvoLia.Sequence.Allele;
 using Qualara.Common;
 using Qualara.Db;
 using NorveRel.Common;

@@ -13,7 +13,7 @@ using Qualara.Db.Query;
 using Qualara.IO;
 using Qualara.Threading;
 using JetBrains.Annotations;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 
 namespace NorveRel.Annot {
     /// <summary>
@@ -430,8 +430,8 @@ left outer join genbank_annot_qualifier gaq on (gaq.annot_id = ga.annot_id" +
                     // New ids continue from the current maximum of each table, read inside this
                     // transaction. For example, if the max GROUP_ID is 120, the first stored group
                     // gets 121. Name ids follow the same rule independently.
-                    var maxGroupId = CrsDbHelper.GetMaxFieldValue(conn.Db, GetTableName(AnnotGroupTable.TABLE_GDNA_ANNOT_GROUP), "GROUP_ID");
-                    var maxGroupNameId = CrsDbHelper.GetMaxFieldValue(conn.Db, GetTableName(AnnotGroupTable.TABLE_GDNA_ANNOT_GROUP_NAME), "GROUP_NAME_ID");
+                    var maxGroupId = QualaraDbHelper.GetMaxFieldValue(conn.Db, GetTableName(AnnotGroupTable.TABLE_GDNA_ANNOT_GROUP), "GROUP_ID");
+                    var maxGroupNameId = QualaraDbHelper.GetMaxFieldValue(conn.Db, GetTableName(AnnotGroupTable.TABLE_GDNA_ANNOT_GROUP_NAME), "GROUP_NAME_ID");
                     var grOperation = new BulkInsertSqlOperation(
                         conn.Db, "gdna_annot_group",
                         new[] { "GROUP_ID", "PRIMARY_NAME", "PRIMARY_ANNOT_ID", "START_POS", "END_POS", "TRACK_ID" }) {

@@ -4,29 +4,20 @@ using System.Linq;
 using System.Text;
 using log4net;
 using Qualara.Db;
-using Qualara.Diag;
 using Qualara.Common;
-using Qualara.Core;
 using EvvoLia.Annotation;
 using Qualara.Collections.Generic;
 using EvvoLia.Sequence;
-using EvvoLia.Factory;
-using Qualara.App.Config;
-using Qualara.Common.Http;
 using Qualara.IO;
 using Qualara.Blast;
-using Qualara.Plugins;
 
 using NorveRel.CommonModels;
 using NorveRel.Common;
 using NorveRel.Expression;
-using NorveRel.ImageCache;
 using NorveRel.Plate;
 using NorveRel.Qualifier;
 using NorveRel.Sequence;
-using Qualara.Common.Exceptions;
 using NorveRel.Search;
-using EvvoLia.BioTrack;
 using JetBrains.Annotations;
 
 namespace NorveRel.Annot

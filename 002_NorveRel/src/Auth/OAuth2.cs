@@ -4,7 +4,6 @@ using System.Text;
 using System.Web;
 using Qualara.Exceptions;
 using Qualara.Net;
-using Qualara.IO.TinyJson;
 using JetBrains.Annotations;
 
 namespace NorveRel.Auth

@@ -4,8 +4,6 @@ using System.Linq;
 using NorveRel.Config;
 using Qualara.Exceptions;
 using Qualara.IO;
-using Qualara.IO.OS;
-using Qualara.Log;
 using JetBrains.Annotations;
 
 namespace NorveRel.Auth

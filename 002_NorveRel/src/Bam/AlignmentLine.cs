@@ -1,7 +1,6 @@
 using Qualara.Common;
 using Qualara.Db;
 using NorveRel.CommonModels;
-using NorveRel.Coverage;
 using NorveRel.Tiles;
 
 namespace NorveRel.Bam {

@@ -9,7 +9,6 @@ using Qualara.Db;
 using Qualara.Exceptions;
 using Qualara.IO;
 using Qualara.Threading;
-using Qualara.Utils;
 using JetBrains.Annotations;
 
 namespace NorveRel.Bed

@@ -1,8 +1,5 @@
 using Qualara.Collections.Generic;
-using Qualara.Common.CrsSpan;
-using Qualara.Common.Threading;
 using Qualara.Db;
-using Crs.Integration;
 using Qualara.Threading;
 using NorveRel.CommonModels;
 using System.Collections.Generic;

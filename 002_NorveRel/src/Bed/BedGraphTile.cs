@@ -196,7 +196,7 @@ namespace NorveRel.Bed
                 if (compressionMethod == CompressionMethod.DELTA_GZIP)
                 {
                     using (var decompressedStream = CrsUtil.DecompressBinaryStream(compressedStream))
-                    using (var bis = new CrsInBitStream(decompressedStream, false))
+                    using (var bis = new QualaraInBitStream(decompressedStream, false))
                     {
                         var last = bis.ReadBitsSigned(INT_BITS);
                         var minValue = bis.ReadDouble();
@@ -286,7 +286,7 @@ namespace NorveRel.Bed
         /// </summary>
         /// <param name="items">items.</param>
         /// <param name="outStream">bit output stream.</param>
-        private static void WriteRectList(IList<BedRectangle> items, CrsOutBitStream outStream)
+        private static void WriteRectList(IList<BedRectangle> items, QualaraOutBitStream outStream)
         {
             var startBitCounter = new DeltaBitDistribution(true, false);
             var lengthBitCounter = new FlatBitDistribution(false);
@@ -335,7 +335,7 @@ namespace NorveRel.Bed
         /// </summary>
         /// <param name="inStream">in stream.</param>
         [NotNull]
-        private static IList<BedRectangle> ReadRectList(CrsInBitStream inStream)
+        private static IList<BedRectangle> ReadRectList(QualaraInBitStream inStream)
         {
             // ReadRectList mirrors WriteRectList field for field; the first start is absolute in
             // 16 bits and later ones are deltas from the previous end.

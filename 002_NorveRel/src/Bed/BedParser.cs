@@ -126,7 +126,7 @@ namespace NorveRel.Bed
                             var msg = string.Format(
                                 "Line {0}: Number of columns is inconsistent " +
                                 "(expected {1} but found {2})", lineNo, fieldCount, columns.Length);
-                            throw new CrsException(msg);
+                            throw new QualaraException(msg);
                         }
                     }
 

@@ -23,8 +23,8 @@ namespace NorveRel.Bed {
         /// Looks up the tile whose stored start_pos equals tileStartNucs + 1 for the given track.
         /// Returns null when no row matches, and only the first row is used if several match.
         /// </summary>
-        public static CompressedBedGraphTile LoadBlock(CrsDb db, NumId trackId, int tileStartNucs) {
-            using (CrsResultSet rs = db.SelectB(
+        public static CompressedBedGraphTile LoadBlock(QualaraDb db, NumId trackId, int tileStartNucs) {
+            using (QualaraResultSet rs = db.SelectB(
                 $"{SELECT_TILE_BASE}join quant_run_pair using (quant_pair_id) " +
                 $"where track_id = :pairId and start_pos = :tileStart",
                 "pairId", trackId, "tileStart", tileStartNucs + 1)) {
@@ -45,7 +45,7 @@ namespace NorveRel.Bed {
         /// Returns null, not an empty list, when trackId is invalid. quantRunId, originalFileName
         /// and originalMapName do not narrow the query; only track_id and the tile starts do.
         /// </summary>
-        public static ICollection<CompressedBedGraphTile> LoadBlocks(CrsDb db, NumId trackId, NumId quantRunId, string originalFileName, string originalMapName, ICollection<int> tileStartNucs) {
+        public static ICollection<CompressedBedGraphTile> LoadBlocks(QualaraDb db, NumId trackId, NumId quantRunId, string originalFileName, string originalMapName, ICollection<int> tileStartNucs) {
             if (!trackId.IsValid) {
                 return null;
             }
@@ -58,7 +58,7 @@ namespace NorveRel.Bed {
             // all batches are gathered into one list, in the order the database returns them, not
             // the order of tileStartNucs.
             foreach (var blockSubset in QueryUtils.SplitInClause(tileStartNucs.Select(nuc => nuc + 1))) {
-                using (CrsResultSet rs = db.SelectWithFetchSizeB(
+                using (QualaraResultSet rs = db.SelectWithFetchSizeB(
                     $"{SELECT_TILE_BASE}join quant_run_pair using (quant_pair_id) where track_id = :trackId and start_pos in (:tileStart<list(int)>)",
                     oneMbInRows, "trackId", trackId, "tileStart", blockSubset.CastList<int>())) {
                     while (rs.NextRow()) {
@@ -83,11 +83,11 @@ namespace NorveRel.Bed {
         /// file name, map name or tile start. Throws when quantRunId is invalid instead of
         /// returning null.
         /// </summary>
-        public static CompressedBedGraphTile LoadBlock(CrsDb db, NumId quantRunId, string originalFileName, string originalMapName, int tileStartNucs) {
+        public static CompressedBedGraphTile LoadBlock(QualaraDb db, NumId quantRunId, string originalFileName, string originalMapName, int tileStartNucs) {
             if (!quantRunId.IsValid) {
                 throw new ArgumentException("quantRunId must be valid", "quantRunId");
             }
-            using (CrsResultSet rs = db.SelectB(
+            using (QualaraResultSet rs = db.SelectB(
                 $"{SELECT_TILE_BASE}join quant_run_pair using (quant_pair_id) " +
                 $"where quant_run_id = :quantRunId",
                 "quantRunId", quantRunId)) {
@@ -112,7 +112,7 @@ namespace NorveRel.Bed {
         /// read subtracts 1 and every write adds 1. For example a tile starting at nucleotide 0 is
         /// stored with start_pos 1. A null min_value or max_value column comes back as NaN.
         /// </summary>
-        private static CompressedBedGraphTile CreateTile(CrsResultSet rs) {
+        private static CompressedBedGraphTile CreateTile(QualaraResultSet rs) {
             return new CompressedBedGraphTile(
                     rs.GetInt32("start_pos") - 1,
                     rs.GetInt32("end_pos") - 1,
@@ -129,7 +129,7 @@ namespace NorveRel.Bed {
         /// <param name="quantPairId">the quant_pair.id foreign key.</param>
         /// <param name="blocks">block to insert</param>
         /// <returns>rows affected (should be same as count)</returns>
-        public static int InsertBlocks(CrsDb db, NumId quantPairId, IEnumerable<CompressedBedGraphTile> blocks) {
+        public static int InsertBlocks(QualaraDb db, NumId quantPairId, IEnumerable<CompressedBedGraphTile> blocks) {
             int result = 0;
             foreach (CompressedBedGraphTile block in blocks) {
                 result += db.DmlB(
@@ -163,7 +163,7 @@ namespace NorveRel.Bed {
         /// Rows are matched by quant_pair_id and the 1-based start position. end_pos is left
         /// unchanged, and a block with no matching row adds 0 to the returned count.
         /// </summary>
-        public static int UpdateBlocks(CrsDb db, NumId quantPairId, IEnumerable<CompressedBedGraphTile> blocks) {
+        public static int UpdateBlocks(QualaraDb db, NumId quantPairId, IEnumerable<CompressedBedGraphTile> blocks) {
             int result = 0;
             foreach (CompressedBedGraphTile block in blocks) {
                 result += db.DmlB(
@@ -195,11 +195,11 @@ namespace NorveRel.Bed {
         /// is invalid, and last run plus map name. A track lookup that finds nothing falls through
         /// to the map-name lookup. Returns null when every lookup misses.
         /// </summary>
-        public static QuantRunPair LoadPair(CrsDb db, NumId quantRunId, NumId trackId, string originalMapName) {
+        public static QuantRunPair LoadPair(QualaraDb db, NumId quantRunId, NumId trackId, string originalMapName) {
             // Query by track ID?
             if (trackId.IsValid) {
                 if (quantRunId.IsValid) {
-                    using (CrsResultSet rs = db.SelectB(
+                    using (QualaraResultSet rs = db.SelectB(
                         "select quant_pair_id, original_map_name, track_id from quant_run_pair "
                         + "where quant_run_id = :quantRunId and track_id = :trackId",
                         "quantRunId", quantRunId, "trackId", trackId)) {
@@ -209,7 +209,7 @@ namespace NorveRel.Bed {
                     }
                 }
                 else {
-                    using (CrsResultSet rs = db.SelectB(
+                    using (QualaraResultSet rs = db.SelectB(
                     "select quant_pair_id, original_map_name, track_id from quant_run_pair "
                     + "where track_id = :trackId",
                     "trackId", trackId)) {
@@ -222,7 +222,7 @@ namespace NorveRel.Bed {
 
             // Query by quant run and nuc map name?
             if (!String.IsNullOrEmpty(originalMapName)) {
-                using (CrsResultSet rs = db.SelectB(
+                using (QualaraResultSet rs = db.SelectB(
                     "select quant_pair_id, original_map_name, track_id from quant_run_pair "
                     + "where quant_run_id = :quantRunId and original_map_name = :mapName",
                     "quantRunId", quantRunId, "mapName", originalMapName)) {
@@ -251,7 +251,7 @@ namespace NorveRel.Bed {
             return (pair != null) ? pair.QuantPairId : NumId.INVALID_ID;
         }
 
-        private static QuantRunPair GetPair(CrsResultSet rs) {
+        private static QuantRunPair GetPair(QualaraResultSet rs) {
             return new QuantRunPair {
                 QuantPairId = rs.GetNumId("quant_pair_id"),
                 OriginalMapName = rs.GetString("original_map_name"),
@@ -263,7 +263,7 @@ namespace NorveRel.Bed {
         /// An invalid trackId is stored as null so that pairs can exist before they are linked to a
         /// track.
         /// </summary>
-        public static NumId CreatePair(CrsDb db, NumId quantRunId, NumId trackId, string originalMapName) {
+        public static NumId CreatePair(QualaraDb db, NumId quantRunId, NumId trackId, string originalMapName) {
             return (NumId)db.InsertScalarB(
                 "insert into quant_run_pair " +
                 "  (quant_run_id, track_id, original_map_name) " +
@@ -281,7 +281,7 @@ namespace NorveRel.Bed {
             }
         }
 
-        public static NumId CreateQuantRun(CrsDb db, QuantRun model, IExternalFileRecord metaData = null) {
+        public static NumId CreateQuantRun(QualaraDb db, QuantRun model, IExternalFileRecord metaData = null) {
             if (!model.RunId.IsValid) {
                 throw new ArgumentException("Supplied process run id for creating Quant Run is invalid.", "model.RunId");
             }
@@ -332,7 +332,7 @@ namespace NorveRel.Bed {
         /// <summary>
         /// Updates every quant_run_pair row that carries this track id.
         /// </summary>
-        public static void SaveTrackMiddleData(CrsDb db, NumId trackId, byte[] scalerBinary) {
+        public static void SaveTrackMiddleData(QualaraDb db, NumId trackId, byte[] scalerBinary) {
             db.DmlB(@"
 update 
    quant_run_pair 
@@ -350,13 +350,13 @@ where
             }
         }
 
-        public static byte[] LoadTrackMiddleData(CrsDb db, NumId trackId) {
+        public static byte[] LoadTrackMiddleData(QualaraDb db, NumId trackId) {
             // Returns null instead of failing when the lowres_data column is not present in the
             // schema.
-            if(!CrsDbHelper.ColumnsExist(db, "quant_run_pair", MIDDLE_DATA_COLUMN_NAME)) {
+            if(!QualaraDbHelper.ColumnsExist(db, "quant_run_pair", MIDDLE_DATA_COLUMN_NAME)) {
                 return null;
             }
-            using (CrsResultSet rs = db.SelectB(@"
+            using (QualaraResultSet rs = db.SelectB(@"
 select
    lowres_data
 from
@@ -382,10 +382,10 @@ where
         /// with a non-null maximum yields one in the max list, so the two lists can differ in
         /// length. Both lists are sorted by start position after reading.
         /// </summary>
-        public static void GetLowResolutionTiles(CrsDb db, NumId trackId, out IList<BedRectangleInt> minLowResRectangles, out IList<BedRectangleInt> maxLowResRectangles) {
+        public static void GetLowResolutionTiles(QualaraDb db, NumId trackId, out IList<BedRectangleInt> minLowResRectangles, out IList<BedRectangleInt> maxLowResRectangles) {
             minLowResRectangles = new List<BedRectangleInt>();
             maxLowResRectangles = new List<BedRectangleInt>();
-            using (CrsResultSet rs = db.SelectB(@"
+            using (QualaraResultSet rs = db.SelectB(@"
 select 
    start_pos, 
    end_pos, 
@@ -396,7 +396,7 @@ from
    quant_tile 
    join quant_run_pair using (quant_pair_id) 
 where track_id = :trackId", "trackId", trackId)) {
-                foreach(CrsResultSet r in rs) {
+                foreach(QualaraResultSet r in rs) {
                     int startPos = r.GetInt32("start_pos") - 1;
                     int endPos = r.GetInt32("end_pos") - 1;
                     double minValue = r.GetDoubleNullable("min_value") ?? double.NaN;
@@ -425,7 +425,7 @@ where track_id = :trackId", "trackId", trackId)) {
         /// Item1 is the largest stored min_value and Item2 the largest max_value. Missing
         /// aggregates become 0.0, so a track with no tiles yields (0, 0).
         /// </summary>
-        private static Tuple<double, double> GetMaxMinFromResultSet(CrsResultSet rs) {
+        private static Tuple<double, double> GetMaxMinFromResultSet(QualaraResultSet rs) {
 
             // Note the order: the negative maximum comes first, then the positive maximum.
             var negativeMax = (rs.GetDoubleNullable("max_negative") ?? 0.0);
@@ -439,8 +439,8 @@ where track_id = :trackId", "trackId", trackId)) {
         /// An aggregate with no GROUP BY returns one row even when no tiles match, so this yields
         /// (0, 0) from GetMaxMinFromResultSet rather than null.
         /// </summary>
-        public static Tuple<double, double> GetMaxValueOnMapSet(CrsDb db, NumId mapSetId, string trackName) {
-            using (CrsResultSet rs = db.SelectB(@"
+        public static Tuple<double, double> GetMaxValueOnMapSet(QualaraDb db, NumId mapSetId, string trackName) {
+            using (QualaraResultSet rs = db.SelectB(@"
 select 
   max(qt.max_value) as max_positive,
   max(qt.min_value) as max_negative
@@ -467,8 +467,8 @@ where
             }
         }
 
-        public static Tuple<double, double> GetMaxValueOnTrack(CrsDb db, NumId trackId) {
-            using (CrsResultSet rs = db.SelectB(@"
+        public static Tuple<double, double> GetMaxValueOnTrack(QualaraDb db, NumId trackId) {
+            using (QualaraResultSet rs = db.SelectB(@"
 select 
   max(qt.max_value) as max_positive,
   max(qt.min_value) as max_negative

@@ -2,11 +2,9 @@ using System.Collections.Generic;
 using Qualara.Common;
 using Qualara.Db;
 using NorveRel.Files;
-using NorveRel.MapRun;
 using NorveRel.QuantModels;
 using NorveRel.Tiles;
 using Qualara.IO;
-using NorveRel.CompressedList.Formatted;
 
 namespace NorveRel.Bed {
     /// <summary>

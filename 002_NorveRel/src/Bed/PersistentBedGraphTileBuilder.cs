@@ -37,7 +37,7 @@ namespace NorveRel.Bed {
 
         /// <summary>
         /// Uses the cached pair id when one exists. Otherwise it looks the pair up by run and map
-        /// name, and creates it only when the run id is valid. Throws CrsException when no valid id
+        /// name, and creates it only when the run id is valid. Throws QualaraException when no valid id
         /// can be obtained.
         /// </summary>
         NumId ResolvePair(string mapName) {
@@ -56,7 +56,7 @@ namespace NorveRel.Bed {
                 }
             }
             if (!quantPairId.IsValid) {
-                throw new CrsException("Could not create QUANT_PAIR_ID for " + mapName);
+                throw new QualaraException("Could not create QUANT_PAIR_ID for " + mapName);
             }
             pairIds[mapName] = quantPairId;
             return quantPairId;

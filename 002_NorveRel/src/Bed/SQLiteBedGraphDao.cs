@@ -6,16 +6,11 @@ using System.Text;
 using Qualara.Collections.Generic;
 using Qualara.Common;
 using Qualara.Db;
-using Qualara.Model;
-using Qualara.Model.Session;
-using Qualara.Model.Track.Track;
 using NorveRel.CommonModels;
 using NorveRel.Files;
 using NorveRel.Plate;
 using NorveRel.QuantModels;
-using NorveRel.Track;
 using Utf8Json;
-using Qualara.Plate.Track;
 using NorveRel.SQLite;
 using System.Data.SQLite;
 

@@ -17,9 +17,9 @@ namespace NorveRel.Blast
       "   score, log10_evalue, log10_pvalue, percent_identity" +
       " from blast_hsp join blast_hit using (blast_hit_id) ";
 
-    private BlastHit LoadHitAndHsps(CrsDb db, NumId hitId)
+    private BlastHit LoadHitAndHsps(QualaraDb db, NumId hitId)
     {
-      using (var result = CrsDbHelper.SelectB(db, "select /*+ first_rows */ " + QUERY_BASE + "where blast_hit_id = :hitId", "hitId", hitId))
+      using (var result = QualaraDbHelper.SelectB(db, "select /*+ first_rows */ " + QUERY_BASE + "where blast_hit_id = :hitId", "hitId", hitId))
       {
         if (result.MoveNext())
         {
@@ -36,8 +36,8 @@ namespace NorveRel.Blast
           do
           {
             var blastHsp = new BlastHsp();
-            CrsDbBlastRunTrackDao.PopulateHspBase(blastHsp, result);
-            CrsDbBlastRunTrackDao.PopulateHspScore(blastHsp, result);
+            QualaraDbBlastRunTrackDao.PopulateHspBase(blastHsp, result);
+            QualaraDbBlastRunTrackDao.PopulateHspScore(blastHsp, result);
             hit.Hsps.Add(blastHsp);
           } while (result.MoveNext());
           return hit;
@@ -48,11 +48,11 @@ namespace NorveRel.Blast
       return null;
     }
 
-    private IDictionary<NumId, BlastHitInfo> LoadMapHits(CrsDb db, NumId alSeqId)
+    private IDictionary<NumId, BlastHitInfo> LoadMapHits(QualaraDb db, NumId alSeqId)
     {
       var mapHits = new Dictionary<NumId, BlastHitInfo>();
 
-      using (var result = CrsDbHelper.SelectB(db,
+      using (var result = QualaraDbHelper.SelectB(db,
         "select /*+ first_rows */ " +
         "  map_id, " +
         QUERY_BASE +
@@ -100,8 +100,8 @@ namespace NorveRel.Blast
           }
 
           var hsp = new BlastHsp();
-          CrsDbBlastRunTrackDao.PopulateHspBase(hsp, result);
-          CrsDbBlastRunTrackDao.PopulateHspScore(hsp, result);
+          QualaraDbBlastRunTrackDao.PopulateHspBase(hsp, result);
+          QualaraDbBlastRunTrackDao.PopulateHspScore(hsp, result);
           hit.Hsps.Add(hsp);
         }
       }
@@ -138,14 +138,14 @@ namespace NorveRel.Blast
       return update;
     }
 
-    private static IList<BlastAnnotInfo> LoadAnnotHits(CrsDb db, ICollection<NumId> annotIds)
+    private static IList<BlastAnnotInfo> LoadAnnotHits(QualaraDb db, ICollection<NumId> annotIds)
     {
       var annotInfoList = new List<BlastAnnotInfo>();
 
       // Ids are queried in batches so each in-list stays within the size the splitter allows;
       // results from all batches are appended in order.
       foreach (var batchedAnnotIds in QueryUtils.SplitInClause(annotIds))
-        using (var result = CrsDbHelper.SelectB(db,
+        using (var result = QualaraDbHelper.SelectB(db,
           "select" +
             "   (annot_start) as startPos," +
             "   (annot_end) as endPos," +

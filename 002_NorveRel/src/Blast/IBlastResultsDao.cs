@@ -4,7 +4,6 @@ namespace NorveRel.Blast {
     using System.Collections.Generic;
     using Qualara.Db;
     using IdType = System.Int32;
-    using NorveRel.UserSettings;
 
     /// <summary>WebDAO interface for the BLAST RESULT object
     /// </summary>

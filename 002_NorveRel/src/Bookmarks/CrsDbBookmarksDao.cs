@@ -24,7 +24,7 @@ namespace NorveRel.Bookmarks
         /// Double-checked lock: the first result, even false, is cached for the object's lifetime.
         /// Tables created later are not seen until a new instance is made.
         /// </summary>
-        private bool BookmarkTablesExist(ICrsDbConnection connection = null)
+        private bool BookmarkTablesExist(IQualaraDbConnection connection = null)
         {
             if (!_tableExist.HasValue)
                 lock (lockerTableExist)
@@ -231,7 +231,7 @@ where BOOKMARK_ID_HASH=:bookmarkIdHash and USER_HASH = :userHash", "userHash", u
         /// Matching on both id hash and user hash limits updates to the owner. It returns true when
         /// at least one row changed.
         /// </summary>
-        private static bool DoUpdateBookmark(CrsDb db, IBookmark bookmark, string userHash)
+        private static bool DoUpdateBookmark(QualaraDb db, IBookmark bookmark, string userHash)
         {
             return db.DmlB(@"
 update BOOKMARK bk  

@@ -13,7 +13,7 @@ namespace NorveRel.CommandLine
         /// </summary>
         public const int CONNECTION_POOL_SIZE = 10;
 
-        public ICrsDbFactory DbFactory { get; private set; }
+        public IQualaraDbFactory DbFactory { get; private set; }
 
         public CommandLineDbTool(string greetingsMessage = null) : base(greetingsMessage)
         {
@@ -78,7 +78,7 @@ namespace NorveRel.CommandLine
             DbFactory = CreateDbFactory(Parameters.ConnectionName);
         }
 
-        protected virtual ICrsDbFactory CreateDbFactory(string connectionString)
+        protected virtual IQualaraDbFactory CreateDbFactory(string connectionString)
         {
             // The application config is searched first; a JSON connection with the same name is
             // used only when the config has none.

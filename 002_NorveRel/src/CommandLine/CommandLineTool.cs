@@ -15,11 +15,6 @@ using Qualara.Exceptions;
 using Qualara.IO;
 using NorveRel.Config;
 using NorveRel.Config.ConfigParser;
-using NorveRel.DataAccess;
-using NorveRel.DataAccess.CurrentOrganism;
-using NorveRel.DataAccess.Sql;
-using NorveRel.DataAccess.Sql.Generators.Query;
-using NorveRel.DataAccess.Sql.Generators.Statement;
 using log4net;
 using Mono.Options;
 using ICSharpCode.SharpZipLib.Zip;
@@ -149,7 +144,7 @@ namespace NorveRel.CommandLine
 					parseValue = v => ParseNumericParameter(v, mi.ValueType, mi.Name);
 				else if (typeof(ICollection<string>).IsAssignableFrom(mi.ValueType))
 					parseValue = v => ParseDistinctStringCollectionParameter(v, mi.Name, "values");
-				else throw new CrsException("Unknown value type for parameter " + mi.Name + ": " + ReflectionUtils.ToReadableTypeName(mi.ValueType));
+				else throw new QualaraException("Unknown value type for parameter " + mi.Name + ": " + ReflectionUtils.ToReadableTypeName(mi.ValueType));
 
 				Action<TParameters, string> action;
 
@@ -159,7 +154,7 @@ namespace NorveRel.CommandLine
 					action = (config, value) => mi.Property.SetMethod.Invoke(config, new[] { parseValue(value) });
 				else if (mi.Field != null)
 					action = (config, value) => mi.Field.SetValue(config, parseValue(value));
-				else throw new CrsException(string.Format("Unsupported class member {0}; expected a property or a field, but got {1}", mi.Name, mi.Member.MemberType));
+				else throw new QualaraException(string.Format("Unsupported class member {0}; expected a property or a field, but got {1}", mi.Name, mi.Member.MemberType));
 
 				AddParameter(mi.Name, action);
 
@@ -623,7 +618,7 @@ namespace NorveRel.CommandLine
 				{
 					string json = new StreamReader(configSource.CurrentFileStream).ReadToEnd();
 					if (json.Length == 0)
-						throw new CrsException("JSON file is empty");
+						throw new QualaraException("JSON file is empty");
 
 					ConfigParser<TParameters> configParser = new ConfigParser<TParameters>(false);
 					var result = configParser.Parse(json);

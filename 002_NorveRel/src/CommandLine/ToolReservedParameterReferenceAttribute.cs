@@ -1,6 +1,5 @@
 using System;
 using Qualara.Common;
-using Qualara.Gov;
 
 namespace NorveRel.CommandLine
 {

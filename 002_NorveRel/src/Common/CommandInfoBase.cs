@@ -18,7 +18,7 @@ using Qualara.IO;
 
 using NorveRel.Tracks;
 using JetBrains.Annotations;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 
 using NorveRel.Sequence;
 using NorveRel.Storage;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.IO;
-using Qualara.IO.Block.Tile;
 using NorveRel.Tiles;
 using JetBrains.Annotations;
 

@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel;
 using NorveRel.Tracks;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 
 namespace NorveRel.Common {
     /// <summary>

@@ -6,7 +6,6 @@ using Qualara.IO;
 using Qualara.IO.Block;
 using System.Linq;
 using Qualara.Common;
-using Qualara.IO.FileData;
 
 namespace NorveRel.Common
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Qualara.Db;
 using NorveRel.Tiles;
-using NorveRel.CollectionBinding;
 
 namespace NorveRel.Common {
     /// <summary>

@@ -75,7 +75,7 @@ namespace NorveRel.Common
             // rejected before any pair is produced.
             if (keys.Count != expectedElementsCount)
             {
-                throw new CrsCompressionFormatException(
+                throw new QualaraCompressionFormatException(
                     $"Expected keys count is {expectedElementsCount}, but got {keys.Count}");
             }
 
@@ -88,7 +88,7 @@ namespace NorveRel.Common
                 // check runs on the first element.
                 if ((index == 0) && (expectedElementsCount != expectedValuesCount))
                 {
-                    throw new CrsCompressionFormatException(
+                    throw new QualaraCompressionFormatException(
                         $"Expected values count is {expectedElementsCount}, but decompressor going to read {expectedValuesCount}");
                 }
 

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using Qualara.Common;
 using Qualara.Common.ByteString;
-using Qualara.IO.Compression.LZ4;
 using Qualara.IO.Block;
 using JetBrains.Annotations;
 
@@ -400,7 +399,7 @@ namespace NorveRel.Common
                         }
 
                         // Disposing the bit stream is expected to flush the final partial byte.
-                        using (CrsOutBitStream bitStream = new CrsOutBitStream(ms))
+                        using (QualaraOutBitStream bitStream = new QualaraOutBitStream(ms))
                         {
                             foreach (T t in dataList)
                             {

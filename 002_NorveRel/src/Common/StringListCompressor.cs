@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Qualara.IO;
-using Qualara.Util;
-using Qualara.Util.Diagnostics;
 using JetBrains.Annotations;
 
 namespace NorveRel.Common

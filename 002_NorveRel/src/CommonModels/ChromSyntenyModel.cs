@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Drawing;
-using Maps;
+using static NorveRel.CommonModels.Maps;
 
 namespace NorveRel.CommonModels
 {

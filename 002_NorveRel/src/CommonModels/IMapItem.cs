@@ -1,7 +1,6 @@
 using System;
 using Qualara.Db;
-using NorveRel.CommonModels.Maps;
-using NorveRel.CommonModels.Maps.Extensions;
+using static NorveRel.CommonModels.Maps;
 
 namespace NorveRel.CommonModels {
     /// <summary>

@@ -1,8 +1,7 @@
 using System;
 using JetBrains.Annotations;
 using Qualara.Db;
-using Maps;
-using Model.Basic;
+using static NorveRel.CommonModels.Maps;
 
 namespace NorveRel.CommonModels
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Qualara.Db;
 using Qualara.Common;
-using Qualara.Db.Dao;
 
 namespace NorveRel.CommonModels
 {

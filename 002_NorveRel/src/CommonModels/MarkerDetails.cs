@@ -4,7 +4,6 @@ using JetBrains.Annotations;
 using Qualara.Db;
 using Qualara.DataStore;
 using NorveRel.Qualifier;
-using Model.Basic;
 
 namespace NorveRel.CommonModels
 {

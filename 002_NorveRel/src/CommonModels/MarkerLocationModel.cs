@@ -1,5 +1,5 @@
 using Qualara.Db;
-using Maps;
+using static NorveRel.CommonModels.Maps;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

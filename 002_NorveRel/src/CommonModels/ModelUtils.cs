@@ -1,5 +1,5 @@
 using Qualara.Common;
-using Maps;
+using static NorveRel.CommonModels.Maps;
 using System.Globalization;
 
 namespace NorveRel.CommonModels

@@ -148,7 +148,7 @@ namespace NorveRel.CommonModels
             if (dataType == typeof(string)) return "string";
             if (dataType == typeof(int)) return "int";
             if (dataType == typeof(long)) return "long";
-            throw new CrsException("Can't translate data type '" + dataType.Name + "' into shorthand sql string");
+            throw new QualaraException("Can't translate data type '" + dataType.Name + "' into shorthand sql string");
 
         }
     }
@@ -423,7 +423,7 @@ namespace NorveRel.CommonModels
             {
                 // Every parse failure inside the try, including Int32.Parse errors, is rethrown
                 // wrapped around the original exception, with the qualifier name in the message.
-                throw new CrsException($"Qualifier name '{qualiferNameString}' is wrongly formatted.", e);
+                throw new QualaraException($"Qualifier name '{qualiferNameString}' is wrongly formatted.", e);
             }
         }
     }
@@ -458,7 +458,7 @@ namespace NorveRel.CommonModels
                 }
                 else
                 {
-                    throw new CrsException("New Qualifier should start with New.");
+                    throw new QualaraException("New Qualifier should start with New.");
                 }
 
                 if (oldname is string s)
@@ -497,19 +497,19 @@ namespace NorveRel.CommonModels
 
                 // A feature-type prefix such as "gene:" is required in every form.
                 if (FeatureKey == null)
-                    throw new CrsException(string.Format("New qualifier ({0}) should have the type prefix for the source qualifier, such as 'gene:' or 'mRNA:'", oldname));
+                    throw new QualaraException(string.Format("New qualifier ({0}) should have the type prefix for the source qualifier, such as 'gene:' or 'mRNA:'", oldname));
 
                 // GetGroupNumbers always includes group 0, so a length of 1 or less means the
                 // regex has no capture group. When there is no regex at all, the comparison with
                 // null is false and passes.
                 if (ConversionRegex?.GetGroupNumbers().Length <= 1)
-                    throw new CrsException(string.Format("The regular expression {0} for new qualifier must have a capture group, e.g., (.+)", ConversionRegex));
+                    throw new QualaraException(string.Format("The regular expression {0} for new qualifier must have a capture group, e.g., (.+)", ConversionRegex));
             }
             catch (Exception ex)
             {
                 // Every failure, including the checks above, is rewrapped here with the expected
                 // syntax added to the message.
-                throw new CrsException(
+                throw new QualaraException(
                     "Cannot parse info on new qualifier. It should be New.newqualname=qualtype:oldqualname,regex. " +
                     ex.FullMessage());
             }

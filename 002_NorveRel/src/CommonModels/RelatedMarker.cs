@@ -2,7 +2,6 @@ using System.Diagnostics.CodeAnalysis;
 using Qualara;
 using Qualara.Common;
 using Qualara.Db;
-using Qualara.Gov;
 
 namespace NorveRel.CommonModels
 {

@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using Qualara.Common;
 using Qualara.Db;
-using NorveRel.GenomicOpsExtension;
 using NorveRel.Version;
 using log4net;
 

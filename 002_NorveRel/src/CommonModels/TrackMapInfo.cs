@@ -1,7 +1,6 @@
 using Qualara;
 using Qualara.Common;
 using Qualara.Db;
-using NorveRel.GenomicOpsExtension;
 using log4net;
 
 namespace NorveRel.CommonModels

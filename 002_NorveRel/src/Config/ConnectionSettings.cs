@@ -48,7 +48,7 @@ namespace NorveRel.Config
                         System.Environment.NewLine + 
                     "<ConnectionSettings>\r\n    <Connection Name=\"" + connectionName + "\">\r\n        <FileStorage Path=\"filepath\"/>\r\n    </Connection>\r\n</ConnectionSettings> ";
                 }
-                throw new CrsException(message);
+                throw new QualaraException(message);
             }
         }
     }

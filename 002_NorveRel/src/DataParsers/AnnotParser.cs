@@ -5,7 +5,6 @@ using System.IO;
 using System.Collections.Specialized;
 using System.Text.RegularExpressions;
 using EvvoLia.Features;
-using EvvoLia.Tools;
 using Qualara.Db;
 using Qualara.BrowserExtensibleData;
 using Qualara.Collections.Generic;
@@ -13,9 +12,8 @@ using Qualara.Common;
 using Qualara.Common.ByteString;
 using Qualara.Exceptions;
 using log4net;
-using Qualara.Globalization;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 
 namespace NorveRel.DataParsers
 {

@@ -69,7 +69,7 @@ namespace NorveRel.DataParsers
             else
             {
                 if (stream == null)
-                    throw new CrsProgrammerException("Stream should exist for parsing in the main thread");
+                    throw new QualaraProgrammerException("Stream should exist for parsing in the main thread");
                 foreach (var crsItem in Parse())
                 {
                     yield return crsItem;

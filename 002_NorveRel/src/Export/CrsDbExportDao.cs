@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using Qualara.Threading;
 
 namespace NorveRel.Export {

@@ -5,7 +5,7 @@ using NorveRel.Sequence;
 namespace NorveRel.Export {
 	public class DbAnnotSequenceLoaderFactory : IAnnotSequenceLoaderFactory {
 		
-		public ICrsDbFactory CrsDbFactory { get; set; }
+		public IQualaraDbFactory CrsDbFactory { get; set; }
 		
 		public SequenceStore SequenceStore { get; set; }
 		

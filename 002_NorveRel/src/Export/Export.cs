@@ -3,7 +3,7 @@ using Qualara.Db;
 using Qualara.Threading;
 
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 
 using Humanizer;
 

@@ -153,7 +153,7 @@ namespace NorveRel.Export
         public override int GetHashCode()
         {
             if (fieldIndexes == null) return 0;
-            return CrsLinqExtensions.GetOrderedHashCode(fieldIndexes);
+            return QualaraLinqExtensions.GetOrderedHashCode(fieldIndexes);
         }
 
         public bool Equals(ExportContext other)
@@ -272,7 +272,7 @@ namespace NorveRel.Export
             {
                 // Hashes both the context and the values to match Equals, which needs both to be
                 // equal.
-                return Context.GetHashCode() * (4691 ^ CrsLinqExtensions.GetOrderedHashCode(RowData.ColumnValues));
+                return Context.GetHashCode() * (4691 ^ QualaraLinqExtensions.GetOrderedHashCode(RowData.ColumnValues));
             }
 
             public bool Equals(IndexedRow other)

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Qualara.Db;
-using Crs.Export;
 using Qualara.Threading;
 
 using JetBrains.Annotations;

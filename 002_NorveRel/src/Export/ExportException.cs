@@ -3,9 +3,9 @@ using Qualara.Exceptions;
 namespace NorveRel.Export
 {
     /// <summary>
-    /// An export failure that keeps the CrsException type.
+    /// An export failure that keeps the QualaraException type.
     /// </summary>
-    public class ExportException : CrsException
+    public class ExportException : QualaraException
     {
         public ExportException (string message) : base (message) { }
     }

@@ -5,7 +5,7 @@ using System.IO;
 using System.Linq;
 using Qualara.Db;
 using Qualara.Threading;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.ExportEngine.IO;
 using JetBrains.Annotations;
 
@@ -627,7 +627,7 @@ namespace NorveRel.Export
                                                         task_Progress,
                                                         task_Complete,
                                                         task_Error,
-                                                        CrsTaskQueue.SyncContext,
+                                                        QualaraTaskQueue.SyncContext,
                                                         isUnique, task_Cancelled);
         }
 

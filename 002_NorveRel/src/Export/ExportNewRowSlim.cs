@@ -1,10 +1,6 @@
 using System.Collections.Generic;
-using Crs.Annotations;
 using Qualara.Db;
-using Crs.StringConversion;
-using NorveRel.Annot.Track.Dao;
-using NorveRel.CommonModels.Maps;
-using NorveRel.CommonModels.Qtls;
+using static NorveRel.CommonModels.Maps;
 
 namespace NorveRel.Export
 {

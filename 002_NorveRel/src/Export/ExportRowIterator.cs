@@ -89,13 +89,13 @@ namespace NorveRel.Export
             var keyColumnValue = currentRow[keyColumn];
             if (keyColumnValue == null)
             {
-                throw new CrsException("Local row ID is null at " + name + " row #" + rowCount);
+                throw new QualaraException("Local row ID is null at " + name + " row #" + rowCount);
             }
 
             currentRowId = keyColumnValue as CompositeExportRowKey;
             if (currentRowId == null)
             {
-                throw new CrsException("Local row ID at " + name + " row #" + rowCount + " is not "
+                throw new QualaraException("Local row ID at " + name + " row #" + rowCount + " is not "
                     + nameof(CompositeExportRowKey) + ", but " + keyColumnValue.GetType().FullName);
             }
 

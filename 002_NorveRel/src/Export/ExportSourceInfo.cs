@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Qualara.Collections.Generic;
 using Qualara.Db;
 using Qualara.Common;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using JetBrains.Annotations;
 
 

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Qualara.Common;
 using Qualara.Threading;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.DataStore;
 using Qualara.DataStore;
 

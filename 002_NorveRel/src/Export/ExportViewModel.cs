@@ -5,7 +5,7 @@ using System.Linq;
 using Qualara.Collections.Generic;
 using Qualara.Common;
 using Qualara.Threading;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 
 namespace NorveRel.Export
 {

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Qualara;
 using Qualara.Common;
 using Qualara.Db;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 
 namespace NorveRel.Export {
 	/// <summary>

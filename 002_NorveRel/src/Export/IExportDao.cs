@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 using Qualara.Threading;
 
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 
 using JetBrains.Annotations;
 

@@ -3,10 +3,9 @@ using System.Linq;
 using Qualara.Collections.Generic;
 using Qualara.Db;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Export.QueryBuilder;
 using NorveRel.Tracks;
-using Crs.Export;
 using Qualara.Threading;
 
 using JetBrains.Annotations;
@@ -107,7 +106,7 @@ namespace NorveRel.Export
 		/// A missing, null or invalid mapping_id gives a key with the marker id alone, so queries
 		/// without mappings still produce keys.
 		/// </summary>
-		protected override CompositeExportRowKey GetItemId(CrsResultSet rs)
+		protected override CompositeExportRowKey GetItemId(QualaraResultSet rs)
 		{
 			var markerId = rs.GetNumId("marker_id");
 			if (!rs.HasColumn("mapping_id"))

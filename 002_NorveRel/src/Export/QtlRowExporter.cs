@@ -6,7 +6,7 @@ using Qualara.Common;
 using Qualara.Db;
 using NorveRel.Common;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Export.QueryBuilder;
 using NorveRel.Sequence;
 using NorveRel.Session;
@@ -264,7 +264,7 @@ where qtl_id in (:ids<list(numid)>)";
         /// Queries that do not select mapping_id produce a key with the QTL id alone; a null or
         /// invalid mapping id does the same.
         /// </summary>
-        protected override CompositeExportRowKey GetItemId(CrsResultSet rs) {
+        protected override CompositeExportRowKey GetItemId(QualaraResultSet rs) {
             NumId qtlId = rs.GetNumId("qtl_id");
 
             if (!rs.HasColumn("mapping_id")) {
@@ -295,7 +295,7 @@ where qtl_id in (:ids<list(numid)>)";
         protected override ICollection<ResolvedNameData> ResolveNumIds(ICollection<NumId> ids, ICancellableTask status = null) {
             List<ResolvedNameData> resolvedNames = new List<ResolvedNameData>();
 
-            using (ICrsDbConnection connection = CrsDbFactory.OpenConnection(false)) {
+            using (IQualaraDbConnection connection = CrsDbFactory.OpenConnection(false)) {
                 // Ids are split into groups so each IN list stays within the size the database
                 // accepts; cancellation is checked before each group.
                 foreach (IList<NumId> idGroup in ids.SplitInClause().Select(CrsUtil.CastList<NumId>)) {
@@ -305,7 +305,7 @@ where qtl_id in (:ids<list(numid)>)";
                     // The counter restarts for each group, so the first row of every group
                     // triggers a cancellation check.
                     int countRecords = 0;
-                    using (CrsResultSet rs = CrsDbHelper.SelectB(connection.Db,
+                    using (QualaraResultSet rs = QualaraDbHelper.SelectB(connection.Db,
                                                                     SEARCH_BY_QTL_ID_QUERY,
                                                                     "ids", idGroup)) {
                         while (rs.MoveNext()) {
@@ -336,13 +336,13 @@ where qtl_id in (:ids<list(numid)>)";
         protected override ICollection<ResolvedNameData> ResolveNames(ICollection<string> names, ICancellableTask status = null) {
             List<ResolvedNameData> resolvedNames = new List<ResolvedNameData>();
 
-            using (ICrsDbConnection connection = CrsDbFactory.OpenConnection(false)) {
+            using (IQualaraDbConnection connection = CrsDbFactory.OpenConnection(false)) {
                 foreach (IList<string> nameGroup in names.SplitInClause().Select(CrsUtil.CastList<string>)) {
                     if (status != null && status.IsCancelled()) {
                         return null;
                     }
                     int countRecords = 0;
-                    using (CrsResultSet rs = CrsDbHelper.SelectB(connection.Db,
+                    using (QualaraResultSet rs = QualaraDbHelper.SelectB(connection.Db,
                                                                     SEARCH_BY_QTL_NAME_QUERY,
                                                                     "keywords", nameGroup)) {
                         while (rs.MoveNext()) {

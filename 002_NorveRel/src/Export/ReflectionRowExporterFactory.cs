@@ -5,7 +5,7 @@ using System.Reflection;
 using Qualara.Common;
 using Qualara.Db.Factory;
 using Qualara.IO;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Sequence;
 using NorveRel.Session;
 using NorveRel.Tracks;
@@ -23,7 +23,7 @@ namespace NorveRel.Export {
         public ReflectionRowExporterFactory() {
         }
 
-        public ICrsDbFactory CrsDbFactory { get; set; }
+        public IQualaraDbFactory CrsDbFactory { get; set; }
         public SequenceStore SequenceStore { get; set; }
         public PropertyStore PropertyStore { get; set; }
         public ISessionLogger SessionLogger { get; set; }

@@ -8,10 +8,9 @@ using Qualara.Common;
 using Qualara.Db;
 using Qualara.Db.Factory;
 using Qualara.Exceptions;
-using Crs.Models;
 using Qualara.Threading;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Export.QueryBuilder;
 
 namespace NorveRel.Export
@@ -157,7 +156,7 @@ namespace NorveRel.Export
         /// <summary>
         /// Factory used to open database connections.
         /// </summary>
-        virtual public ICrsDbFactory CrsDbFactory { get; set; }
+        virtual public IQualaraDbFactory CrsDbFactory { get; set; }
 
         /// <summary>
         /// Returns the metadata for the columns that the exporter knows how to export.
@@ -187,7 +186,7 @@ namespace NorveRel.Export
         /// <summary>
         /// Extract the composite item id from query results.
         /// </summary>
-        protected abstract CompositeExportRowKey GetItemId(CrsResultSet rs);
+        protected abstract CompositeExportRowKey GetItemId(QualaraResultSet rs);
 
         /// <summary>
         /// Creates a query handler for a specific column category.
@@ -323,7 +322,7 @@ namespace NorveRel.Export
                 // are only merged into its rows.
                 if (mainCursor == null)
                 {
-                    throw new CrsException("Could not find any columns for category " + ExportDataColumnCategory.BASIC);
+                    throw new QualaraException("Could not find any columns for category " + ExportDataColumnCategory.BASIC);
                 }
 
                 // On cancellation both execute methods return null. That is why the finally block
@@ -1050,7 +1049,7 @@ namespace NorveRel.Export
 
                 // Labels, visibility and data types are read only when the display column exists.
                 // Otherwise every qualifier is exported as a string with no label.
-                var useQualifierDisplay = CrsDbHelper.ColumnsExist(conn.Db, "QUALIFIER_DISPLAY", "QUAL_TABLE");
+                var useQualifierDisplay = QualaraDbHelper.ColumnsExist(conn.Db, "QUALIFIER_DISPLAY", "QUAL_TABLE");
 
                 var sqlQuery = qualifierLogic.BuildDistinctQualifierQuery(request.ExportSourceInfo, useQualifierDisplay ? qualifierLogic.GetQualifierTableName() : null);
                 var parameters = qualifierLogic.BuildBindVars();
@@ -1095,7 +1094,7 @@ namespace NorveRel.Export
             return qualifiers;
         }
 
-        private void LoadQualifierInfos(ICollection<QualifierInfo> qualifiers, CrsResultSet rs, bool useQualifierDisplay, string qualifierNameColumn)
+        private void LoadQualifierInfos(ICollection<QualifierInfo> qualifiers, QualaraResultSet rs, bool useQualifierDisplay, string qualifierNameColumn)
         {
             if (useQualifierDisplay)
             {

@@ -4,7 +4,7 @@ using System.Linq;
 using Qualara.Common;
 using Qualara.Db;
 using Qualara.Threading;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Tracks;
 using JetBrains.Annotations;
 
@@ -107,7 +107,7 @@ where map_name in (:keywords<list(string)>)".Trim();
             return new List<IExportDataColumn> { SCAFFOLD_MAP_ID_COLUMN };
         }
 
-        protected override CompositeExportRowKey GetItemId(CrsResultSet rs)
+        protected override CompositeExportRowKey GetItemId(QualaraResultSet rs)
         {
             return new ScaffoldExportRowKey(rs.GetNumId("scaffold_map_id"));
         }
@@ -124,7 +124,7 @@ where map_name in (:keywords<list(string)>)".Trim();
         protected override ICollection<ResolvedNameData> ResolveNumIds(ICollection<NumId> ids, ICancellableTask status = null)
         {
             List<ResolvedNameData> nameList = new List<ResolvedNameData>();
-            using (ICrsDbConnection conn = CrsDbFactory.OpenConnection(false)) {
+            using (IQualaraDbConnection conn = CrsDbFactory.OpenConnection(false)) {
                 // The ids are split into chunks that fit an IN clause. Cancellation is checked
                 // before each chunk's query, besides the row checks inside it.
                 foreach (IList<NumId> inClauseParameters in ids.SplitInClause().Select(CrsUtil.CastList<NumId>)) {
@@ -132,7 +132,7 @@ where map_name in (:keywords<list(string)>)".Trim();
                         return null;
                     }
                     int recordsRead = 0;
-                    using (CrsResultSet rs = CrsDbHelper.SelectB(conn.Db, SEARCH_BY_SCAFFOLD_MAP_ID, new object[]{"ids", inClauseParameters})) {
+                    using (QualaraResultSet rs = QualaraDbHelper.SelectB(conn.Db, SEARCH_BY_SCAFFOLD_MAP_ID, new object[]{"ids", inClauseParameters})) {
                         while (rs.MoveNext()) {
         		            NumId id = rs.GetNumId("scaffold_map_id");
                             nameList.Add(new ResolvedNameData(id.ToString(), new ScaffoldExportRowKey(id), id));
@@ -157,13 +157,13 @@ where map_name in (:keywords<list(string)>)".Trim();
         protected override ICollection<ResolvedNameData> ResolveNames(ICollection<string> names, ICancellableTask status = null)
         {
             List<ResolvedNameData> nameList = new List<ResolvedNameData>();
-            using (ICrsDbConnection conn = CrsDbFactory.OpenConnection(false)) {
+            using (IQualaraDbConnection conn = CrsDbFactory.OpenConnection(false)) {
                 foreach (IList<string> inClauseParameters in names.SplitInClause().Select(CrsUtil.CastList<string>)) {
                     if (status != null && status.IsCancelled()) {
                         return null;
                     }
                     int recordsRead = 0;
-                    using (CrsResultSet rs = CrsDbHelper.SelectB(conn.Db, SEARCH_BY_MAP_NAME, new object[]{"keywords", inClauseParameters})) {
+                    using (QualaraResultSet rs = QualaraDbHelper.SelectB(conn.Db, SEARCH_BY_MAP_NAME, new object[]{"keywords", inClauseParameters})) {
             	        while (rs.MoveNext()) {
      		                NumId id = rs.GetNumId("scaffold_map_id");
                             nameList.Add(new ResolvedNameData(rs.GetString("map_name"), new ScaffoldExportRowKey(id), id));
@@ -181,11 +181,11 @@ where map_name in (:keywords<list(string)>)".Trim();
 
         private bool DoesMapQualifierTableExists()
         {
-            using (ICrsDbConnection conn = CrsDbFactory.OpenConnection(false)) {
+            using (IQualaraDbConnection conn = CrsDbFactory.OpenConnection(false)) {
                 bool exists;
                 // Queries Oracle's sys.all_tables, where unquoted table names are stored in upper
                 // case, hence 'MAP_QUALIFIER'.
-                return CrsDbHelper.SelectScalarBoolB(conn.Db, "select 1 from sys.all_tables where table_name = 'MAP_QUALIFIER'", out exists);
+                return QualaraDbHelper.SelectScalarBoolB(conn.Db, "select 1 from sys.all_tables where table_name = 'MAP_QUALIFIER'", out exists);
             }
         }
 

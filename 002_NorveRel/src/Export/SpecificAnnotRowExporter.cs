@@ -4,7 +4,7 @@ using JetBrains.Annotations;
 using Qualara.Common;
 using Qualara.Db;
 using Qualara.Threading;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Tracks;
 
 namespace NorveRel.Export
@@ -21,7 +21,7 @@ namespace NorveRel.Export
         /// </summary>
         public override IDictionary<string, bool> LoadMethodTable()
         {
-            using (ICrsDbConnection rsCvs = CrsDbFactory.OpenConnection(true)) {
+            using (IQualaraDbConnection rsCvs = CrsDbFactory.OpenConnection(true)) {
                 Dictionary<string, bool> annotMethodCdsDict = new Dictionary<string, bool>();
                 foreach (AnnotMethod annotMethod in AnnotDb.LoadAnnotMethods(rsCvs.Db)) {
                     annotMethodCdsDict[annotMethod.Method] = annotMethod.IsCds;

@@ -7,7 +7,7 @@ using JetBrains.Annotations;
 namespace NorveRel.Expression
 {
     /// <summary>
-    /// Static query helpers; each overload without a CrsDb opens its own Oracle managed connection
+    /// Static query helpers; each overload without a QualaraDb opens its own Oracle managed connection
     /// and delegates to the overload that takes one.
     /// </summary>
     public class ExprDb : MapDb
@@ -17,7 +17,7 @@ namespace NorveRel.Expression
         public static IList<SampleItem> LoadSamples()
         {
             var result = new List<SampleItem>();
-            using (var db = new CrsDb(ConnectionString, false, "Oracle.ManagedDataAccess.Client")) {
+            using (var db = new QualaraDb(ConnectionString, false, "Oracle.ManagedDataAccess.Client")) {
                 using (var rs = db.SelectB("select sample_id, sample_name,tissue,stage,individual_id from sample order by sample_id")) {
                     while (rs.NextRow()) {
                         // The expression value is set to 0 because this query does not read any
@@ -32,12 +32,12 @@ namespace NorveRel.Expression
 
         public static IList<SampleItem> LoadSamples(NumId mapSetId)
         {
-            using (var db = new CrsDb(ConnectionString, false, "Oracle.ManagedDataAccess.Client")) {
+            using (var db = new QualaraDb(ConnectionString, false, "Oracle.ManagedDataAccess.Client")) {
                 return LoadSamples(db, mapSetId);
             }
         }
 
-        public static IList<SampleItem> LoadSamples(CrsDb db, NumId mapSetId)
+        public static IList<SampleItem> LoadSamples(QualaraDb db, NumId mapSetId)
         {
             var result = new List<SampleItem>();
             // Distinct is needed because the joins repeat a sample once per expression row in the
@@ -62,12 +62,12 @@ where mp.map_set_id=:mapSetId
 
         public static IList<GeneExpressionFeature> LoadExpressionForSample(NumId sampleId, NumId genomeDnaId)
         {
-            using (var db = new CrsDb(ConnectionString, false, "Oracle.ManagedDataAccess.Client")) {
+            using (var db = new QualaraDb(ConnectionString, false, "Oracle.ManagedDataAccess.Client")) {
                 return LoadExpressionForSample(db, sampleId, genomeDnaId);
             }
         }
 
-        public static IList<GeneExpressionFeature> LoadExpressionForSample(CrsDb db, NumId sampleId, NumId genomeDnaId)
+        public static IList<GeneExpressionFeature> LoadExpressionForSample(QualaraDb db, NumId sampleId, NumId genomeDnaId)
         {
             var result = new List<GeneExpressionFeature>();
             // Values are rounded to PRECISION (8) decimal places in the query before being
@@ -86,7 +86,7 @@ where mp.map_set_id=:mapSetId
             return result;
         }
 
-        public static IEnumerable<GeneExpressionFeature> LoadAllExpressionForSample(CrsDb db, NumId sampleId)
+        public static IEnumerable<GeneExpressionFeature> LoadAllExpressionForSample(QualaraDb db, NumId sampleId)
         {
             var result = new List<GeneExpressionFeature>();
             // Here rounding is to 3 places, not PRECISION, and columns are read by position, so
@@ -106,7 +106,7 @@ where mp.map_set_id=:mapSetId
         
         public static IEnumerable<GeneExpressionFeature> LoadAllExpressionForSample(NumId sampleId)
         {
-            using (var db = new CrsDb(ConnectionString, false, "Oracle.ManagedDataAccess.Client")) {
+            using (var db = new QualaraDb(ConnectionString, false, "Oracle.ManagedDataAccess.Client")) {
                 return LoadAllExpressionForSample(db, sampleId);
             }
         }
@@ -114,13 +114,13 @@ where mp.map_set_id=:mapSetId
         [NotNull]
         public static IList<SampleItem> GetExpressionValues(NumId annotId)
         {
-            using (var db = new CrsDb(ConnectionString, false, "Oracle.ManagedDataAccess.Client")) {
+            using (var db = new QualaraDb(ConnectionString, false, "Oracle.ManagedDataAccess.Client")) {
                 return GetExpressionValues(db, annotId);
             }
         }
 
         [NotNull]
-        public static List<SampleItem> GetExpressionValues(CrsDb db, NumId annotId)
+        public static List<SampleItem> GetExpressionValues(QualaraDb db, NumId annotId)
         {
             var result = new List<SampleItem>();
             using (var rs = db.SelectB(@"select sample_id, sample_name, s.tissue, s.stage, round(norm_value,10) norm_value
@@ -155,7 +155,7 @@ where mp.map_set_id=:mapSetId
             }
         }
 
-        public static IDictionary<NumId, AverageBin> GetAvgGeneExpressionForSamples(CrsDb db, ICollection<NumId> sampleIds)
+        public static IDictionary<NumId, AverageBin> GetAvgGeneExpressionForSamples(QualaraDb db, ICollection<NumId> sampleIds)
         {
             var result = new Dictionary<NumId, AverageBin>();
             // Returns the sum and row count per annotation rather than an average, so AverageBin
@@ -179,19 +179,19 @@ where mp.map_set_id=:mapSetId
 
         public static IDictionary<NumId, AverageBin> GetAvgGeneExpressionForSamples(ICollection<NumId> sampleIds)
         {
-            using (var db = new CrsDb(ConnectionString, false, "Oracle.ManagedDataAccess.Client")) {
+            using (var db = new QualaraDb(ConnectionString, false, "Oracle.ManagedDataAccess.Client")) {
                 return GetAvgGeneExpressionForSamples(db, sampleIds);
             }
         }
 
         public static List<NgsMapSet> GetExpressionMapSets()
         {
-            using (var db = new CrsDb(ConnectionString, false, "Oracle.ManagedDataAccess.Client")) {
+            using (var db = new QualaraDb(ConnectionString, false, "Oracle.ManagedDataAccess.Client")) {
                 return GetExpressionMapSets(db);
             }
         }
 
-        public static List<NgsMapSet> GetExpressionMapSets(CrsDb db) {
+        public static List<NgsMapSet> GetExpressionMapSets(QualaraDb db) {
             var result = new List<NgsMapSet>();
             var stmt = @"select /*+leading(gdna_annot)*/ distinct display_name, o.name, ms.map_set_id  
                   from map_set ms 

@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using Qualara.Collections.Generic;
-using Crs.Concurrent;
 using Qualara.Exceptions;
 using Qualara.IO;
 using Utf8Json;
@@ -543,7 +542,7 @@ namespace NorveRel.Files
 	}
 
 	#region EXCEPTIONS
-	public class FileStorageException : CrsException
+	public class FileStorageException : QualaraException
 	{
 		public FileStorageException(string message) : base(message)
 		{

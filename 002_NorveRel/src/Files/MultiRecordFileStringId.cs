@@ -34,7 +34,7 @@ namespace NorveRel.Files
         /// Null when auto flush is disabled (timeout of 0 or less); every use goes through a null
         /// check.
         /// </summary>
-        private readonly CrsTimer autoFlushTimer;
+        private readonly QualaraTimer autoFlushTimer;
         private bool disposed;
 
         private readonly SortedDictionary<string,Record> records;
@@ -83,7 +83,7 @@ namespace NorveRel.Files
                 this.AutoFlushTimeout = autoFlushTimeout;
                 // AutoReset is off so one change burst gives one flush; FlushOnChange starts it
                 // again on the next change.
-                this.autoFlushTimer = new CrsTimer(autoFlushTimeout, "AutoFlush for " + filePath) { AutoReset = false };
+                this.autoFlushTimer = new QualaraTimer(autoFlushTimeout, "AutoFlush for " + filePath) { AutoReset = false };
                 this.autoFlushTimer.Elapsed += this.AutoFlushTimerElapsed;
             }
 

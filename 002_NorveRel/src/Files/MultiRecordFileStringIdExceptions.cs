@@ -6,7 +6,7 @@ namespace NorveRel.Files
     /// <summary>
     /// Base type for every error this file store raises, so callers can catch them all together.
     /// </summary>
-    public class MultiRecordFileException : CrsException
+    public class MultiRecordFileException : QualaraException
     {
         public MultiRecordFileException(string message) : base(message) { }
         public MultiRecordFileException(string message, Exception innerException) : base(message, innerException) { }

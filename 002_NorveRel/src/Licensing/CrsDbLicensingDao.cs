@@ -5,7 +5,7 @@ using System.Linq;
 namespace NorveRel.Licensing
 {
   /// <summary>
-  /// Licensing DAO over one CrsDb connection per call. Lookups return the INVALID or Default value
+  /// Licensing DAO over one QualaraDb connection per call. Lookups return the INVALID or Default value
   /// when no row matches, not null.
   /// </summary>
   public class CrsDbLicensingDao : CrsDbDao, ILicensingDao
@@ -17,9 +17,9 @@ namespace NorveRel.Licensing
       License.Customer customer = License.Customer.INVALID;
       // The true passed to OpenConnection marks read-only use; write methods pass false and manage
       // their own transaction.
-      using (Qualara.Db.ICrsDbConnection connection = this.OpenConnection(true))
+      using (Qualara.Db.IQualaraDbConnection connection = this.OpenConnection(true))
       {
-        using (Qualara.Db.CrsResultSet dataReader = connection.Db.SelectB(script, LicenseViewerSchemaInfo.CUSTOMER_ID_BIND_VARIABLE_NAME, customerId))
+        using (Qualara.Db.QualaraResultSet dataReader = connection.Db.SelectB(script, LicenseViewerSchemaInfo.CUSTOMER_ID_BIND_VARIABLE_NAME, customerId))
         {
           // Only the first row is used; any further matches are ignored.
           if (dataReader.Read())
@@ -36,9 +36,9 @@ namespace NorveRel.Licensing
       Qualara.Db.Script script = LicenseViewerScriptManager.GetCustomerDataByUserNameScript;
 
       License.Customer customer = License.Customer.INVALID;
-      using (Qualara.Db.ICrsDbConnection connection = this.OpenConnection(true))
+      using (Qualara.Db.IQualaraDbConnection connection = this.OpenConnection(true))
       {
-        using (Qualara.Db.CrsResultSet dataReader = connection.Db.SelectB(script, LicenseViewerSchemaInfo.CUSTOMER_USER_NAME_BIND_VARIABLE_NAME, userName))
+        using (Qualara.Db.QualaraResultSet dataReader = connection.Db.SelectB(script, LicenseViewerSchemaInfo.CUSTOMER_USER_NAME_BIND_VARIABLE_NAME, userName))
         {
           if (dataReader.Read())
           {
@@ -58,9 +58,9 @@ namespace NorveRel.Licensing
 
       License.Customer customer = License.Customer.INVALID;
       List<License.CustomerQualifier> customerQualifiers = new List<License.CustomerQualifier>();
-      using (Qualara.Db.ICrsDbConnection connection = this.OpenConnection(true))
+      using (Qualara.Db.IQualaraDbConnection connection = this.OpenConnection(true))
       {
-        using (Qualara.Db.CrsResultSet dataReader = connection.Db.SelectB(script, LicenseViewerSchemaInfo.CUSTOMER_CONTACT_EMAIL_BIND_VARIABLE_NAME, email))
+        using (Qualara.Db.QualaraResultSet dataReader = connection.Db.SelectB(script, LicenseViewerSchemaInfo.CUSTOMER_CONTACT_EMAIL_BIND_VARIABLE_NAME, email))
         {
           if (dataReader.Read())
           {
@@ -70,7 +70,7 @@ namespace NorveRel.Licensing
         // An unknown email leaves customer as INVALID, and the qualifier query is skipped.
         if (customer.CustomerId.IsValid)
         {
-          using (Qualara.Db.CrsResultSet dataReader2 = connection.Db.SelectB(script2, LicenseViewerSchemaInfo.CUSTOMER_ID_BIND_VARIABLE_NAME, customer.CustomerId))
+          using (Qualara.Db.QualaraResultSet dataReader2 = connection.Db.SelectB(script2, LicenseViewerSchemaInfo.CUSTOMER_ID_BIND_VARIABLE_NAME, customer.CustomerId))
           {
             // The qualifiers built here are collected into a local list that is not put on the
             // returned customer.
@@ -91,7 +91,7 @@ namespace NorveRel.Licensing
       Qualara.Db.Script insertCustomerQualifierScript = LicenseViewerScriptManager.InsertCustomerQualifierScript;
 
       License.Customer customer = License.Customer.INVALID;
-      using (Qualara.Db.ICrsDbConnection connection = this.OpenConnection(false))
+      using (Qualara.Db.IQualaraDbConnection connection = this.OpenConnection(false))
       {
         try
         {
@@ -100,7 +100,7 @@ namespace NorveRel.Licensing
           connection.Db.BeginTransaction();
           // The new customer id comes back from the insert through the CUSTOMER_ID bind variable
           // and is then passed as the foreign key for each qualifier.
-          Qualara.Db.NumId customerId = new Qualara.Db.NumId(Qualara.Db.CrsDbHelper.InsertReturningB(connection.Db, script, LicenseViewerSchemaInfo.CUSTOMER_ID_BIND_VARIABLE_NAME
+          Qualara.Db.NumId customerId = new Qualara.Db.NumId(Qualara.Db.QualaraDbHelper.InsertReturningB(connection.Db, script, LicenseViewerSchemaInfo.CUSTOMER_ID_BIND_VARIABLE_NAME
             , LicenseViewerSchemaInfo.CUSTOMER_CONTACT_NAME_BIND_VARIABLE_NAME, contactName
             , LicenseViewerSchemaInfo.CUSTOMER_COMPANY_NAME_BIND_VARIABLE_NAME, companyName
             , LicenseViewerSchemaInfo.CUSTOMER_CONTACT_EMAIL_BIND_VARIABLE_NAME, contactEmail
@@ -147,9 +147,9 @@ namespace NorveRel.Licensing
       Qualara.Db.Script script = LicenseViewerScriptManager.GetCustomerQualifierTypeFromCodeScript;
 
       License.CustomerQualifierType customerQualifierType = License.CustomerQualifierType.INVALID;
-      using (Qualara.Db.ICrsDbConnection connection = this.OpenConnection(true))
+      using (Qualara.Db.IQualaraDbConnection connection = this.OpenConnection(true))
       {
-        using (Qualara.Db.CrsResultSet dataReader = connection.Db.SelectB(script, LicenseViewerSchemaInfo.CUSTOMER_QUALIFIER_TYPE_CODE_BIND_VARIABLE_NAME, customerQualifierTypeCode))
+        using (Qualara.Db.QualaraResultSet dataReader = connection.Db.SelectB(script, LicenseViewerSchemaInfo.CUSTOMER_QUALIFIER_TYPE_CODE_BIND_VARIABLE_NAME, customerQualifierTypeCode))
         {
           if (dataReader.Read())
           {
@@ -165,9 +165,9 @@ namespace NorveRel.Licensing
       Qualara.Db.Script script = LicenseViewerScriptManager.GetCustomerQualifiersByCustomerIdScript;
 
       List<License.CustomerQualifier> customerQualifiers = new List<License.CustomerQualifier>();
-      using (Qualara.Db.ICrsDbConnection connection = this.OpenConnection(true))
+      using (Qualara.Db.IQualaraDbConnection connection = this.OpenConnection(true))
       {
-        using (Qualara.Db.CrsResultSet dataReader = connection.Db.SelectB(script, LicenseViewerSchemaInfo.CUSTOMER_ID_BIND_VARIABLE_NAME, customerId))
+        using (Qualara.Db.QualaraResultSet dataReader = connection.Db.SelectB(script, LicenseViewerSchemaInfo.CUSTOMER_ID_BIND_VARIABLE_NAME, customerId))
         {
           // One qualifier is built from the reader, with no Read loop, so the result always holds
           // exactly one entry whatever the row count.
@@ -182,9 +182,9 @@ namespace NorveRel.Licensing
       Qualara.Db.Script script = LicenseViewerScriptManager.GetCustomerTrialLicenseByUsernameScript;
 
       License.License license = License.License.Default;
-      using (Qualara.Db.ICrsDbConnection connection = this.OpenConnection(true))
+      using (Qualara.Db.IQualaraDbConnection connection = this.OpenConnection(true))
       {
-        using (Qualara.Db.CrsResultSet dataReader = connection.Db.SelectB(script, LicenseViewerSchemaInfo.CUSTOMER_USER_NAME_BIND_VARIABLE_NAME, userName))
+        using (Qualara.Db.QualaraResultSet dataReader = connection.Db.SelectB(script, LicenseViewerSchemaInfo.CUSTOMER_USER_NAME_BIND_VARIABLE_NAME, userName))
         {
           if (dataReader.Read())
           {
@@ -204,9 +204,9 @@ namespace NorveRel.Licensing
       Qualara.Db.Script script = LicenseViewerScriptManager.GetCustomerTrialLicenseByCustomerIdScript;
 
       License.License license = License.License.Default;
-      using (Qualara.Db.ICrsDbConnection connection = this.OpenConnection(true))
+      using (Qualara.Db.IQualaraDbConnection connection = this.OpenConnection(true))
       {
-        using (Qualara.Db.CrsResultSet dataReader = connection.Db.SelectB(script, LicenseViewerSchemaInfo.CUSTOMER_USER_NAME_BIND_VARIABLE_NAME, customerId))
+        using (Qualara.Db.QualaraResultSet dataReader = connection.Db.SelectB(script, LicenseViewerSchemaInfo.CUSTOMER_USER_NAME_BIND_VARIABLE_NAME, customerId))
         {
           if (dataReader.Read())
           {
@@ -222,9 +222,9 @@ namespace NorveRel.Licensing
       Qualara.Db.Script script = LicenseViewerScriptManager.GetLicenseDataFromSignatureScript;
 
       License.License license = License.License.Default;
-      using (Qualara.Db.ICrsDbConnection connection = this.OpenConnection(true))
+      using (Qualara.Db.IQualaraDbConnection connection = this.OpenConnection(true))
       {
-        using (Qualara.Db.CrsResultSet dataReader = connection.Db.SelectB(script, LicenseViewerSchemaInfo.LICENSE_SIGNATURE_BIND_VARIABLE_NAME, licenseSignature))
+        using (Qualara.Db.QualaraResultSet dataReader = connection.Db.SelectB(script, LicenseViewerSchemaInfo.LICENSE_SIGNATURE_BIND_VARIABLE_NAME, licenseSignature))
         {
           if (dataReader.Read())
           {
@@ -240,9 +240,9 @@ namespace NorveRel.Licensing
       Qualara.Db.Script script = LicenseViewerScriptManager.GetLicenseDataFromSubscriptionReferenceScript;
 
       License.License license = License.License.Default;
-      using (Qualara.Db.ICrsDbConnection connection = this.OpenConnection(true))
+      using (Qualara.Db.IQualaraDbConnection connection = this.OpenConnection(true))
       {
-        using (Qualara.Db.CrsResultSet dataReader = connection.Db.SelectB(script, LicenseViewerSchemaInfo.LICENSE_SUBSCRIPTION_REFERENCE_BIND_VARIABLE_NAME, subscriptionReference))
+        using (Qualara.Db.QualaraResultSet dataReader = connection.Db.SelectB(script, LicenseViewerSchemaInfo.LICENSE_SUBSCRIPTION_REFERENCE_BIND_VARIABLE_NAME, subscriptionReference))
         {
           if (dataReader.Read())
           {
@@ -258,9 +258,9 @@ namespace NorveRel.Licensing
       Qualara.Db.Script script = LicenseViewerScriptManager.GetLicenseQualifiersByLicenseIdScript;
 
       List<License.LicenseQualifier> licenseQualifiers = new List<License.LicenseQualifier>();
-      using (Qualara.Db.ICrsDbConnection connection = this.OpenConnection(true))
+      using (Qualara.Db.IQualaraDbConnection connection = this.OpenConnection(true))
       {
-        using (Qualara.Db.CrsResultSet dataReader = connection.Db.SelectB(script, LicenseViewerSchemaInfo.LICENSE_ID_BIND_VARIABLE_NAME, licenseId))
+        using (Qualara.Db.QualaraResultSet dataReader = connection.Db.SelectB(script, LicenseViewerSchemaInfo.LICENSE_ID_BIND_VARIABLE_NAME, licenseId))
         {
           // As with customer qualifiers, one entry is built without calling Read, so the array
           // always has length one.
@@ -283,14 +283,14 @@ namespace NorveRel.Licensing
       Qualara.Db.Script insertLicenseSubscriptionPeriodScript = LicenseViewerScriptManager.InsertLicenseSubscriptionPeriodScript;
 
       License.LicenseSubscriptionPeriod licenseSubscriptionPeriod = License.LicenseSubscriptionPeriod.INVALID;
-      using (Qualara.Db.ICrsDbConnection connection = this.OpenConnection(false))
+      using (Qualara.Db.IQualaraDbConnection connection = this.OpenConnection(false))
       {
         try
         {
           connection.Db.BeginTransaction();
           // The created date is stamped here in UTC, not taken from the caller or the database
           // clock.
-          Qualara.Db.NumId licenseId = new Qualara.Db.NumId(Qualara.Db.CrsDbHelper.InsertReturningB(connection.Db, insertLicenseScript, LicenseViewerSchemaInfo.LICENSE_ID_BIND_VARIABLE_NAME
+          Qualara.Db.NumId licenseId = new Qualara.Db.NumId(Qualara.Db.QualaraDbHelper.InsertReturningB(connection.Db, insertLicenseScript, LicenseViewerSchemaInfo.LICENSE_ID_BIND_VARIABLE_NAME
             , LicenseViewerSchemaInfo.LICENSE_SIGNATURE_BIND_VARIABLE_NAME, licenseSignature
             , LicenseViewerSchemaInfo.LICENSE_CREATED_DATE_BIND_VARIABLE_NAME, DateTime.UtcNow
             , LicenseViewerSchemaInfo.LICENSE_COUNT_BIND_VARIABLE_NAME, licenseCount
@@ -310,7 +310,7 @@ namespace NorveRel.Licensing
             }
             // The period is inserted last so that it is only committed together with a license and
             // its complete qualifier set.
-            object resultObject = Qualara.Db.CrsDbHelper.InsertReturningB(connection.Db, insertLicenseSubscriptionPeriodScript, LicenseViewerSchemaInfo.LICENSE_SUBSCRIPTION_PERIOD_ID_BIND_VARIABLE_NAME
+            object resultObject = Qualara.Db.QualaraDbHelper.InsertReturningB(connection.Db, insertLicenseSubscriptionPeriodScript, LicenseViewerSchemaInfo.LICENSE_SUBSCRIPTION_PERIOD_ID_BIND_VARIABLE_NAME
               , LicenseViewerSchemaInfo.LICENSE_ID_BIND_VARIABLE_NAME, licenseId
               , LicenseViewerSchemaInfo.LICENSE_SUBSCRIPTION_PERIOD_START_DATE_BIND_VARIABLE_NAME, periodStartDate
               , LicenseViewerSchemaInfo.LICENSE_SUBSCRIPTION_PERIOD_END_DATE_BIND_VARIABLE_NAME, periodEndDate
@@ -351,13 +351,13 @@ namespace NorveRel.Licensing
       Qualara.Db.Script insertLicenseSubscriptionPeriodScript = LicenseViewerScriptManager.InsertLicenseSubscriptionPeriodScript;
 
       License.LicenseSubscriptionPeriod licenseSubscriptionPeriod = License.LicenseSubscriptionPeriod.INVALID;
-      using (Qualara.Db.ICrsDbConnection connection = this.OpenConnection(false))
+      using (Qualara.Db.IQualaraDbConnection connection = this.OpenConnection(false))
       {
         try
         {
           connection.Db.BeginTransaction();
 
-          object resultObject = Qualara.Db.CrsDbHelper.InsertReturningB(connection.Db, insertLicenseSubscriptionPeriodScript, LicenseViewerSchemaInfo.LICENSE_SUBSCRIPTION_PERIOD_ID_BIND_VARIABLE_NAME
+          object resultObject = Qualara.Db.QualaraDbHelper.InsertReturningB(connection.Db, insertLicenseSubscriptionPeriodScript, LicenseViewerSchemaInfo.LICENSE_SUBSCRIPTION_PERIOD_ID_BIND_VARIABLE_NAME
             , LicenseViewerSchemaInfo.LICENSE_ID_BIND_VARIABLE_NAME, licenseId
             , LicenseViewerSchemaInfo.LICENSE_SUBSCRIPTION_PERIOD_START_DATE_BIND_VARIABLE_NAME, periodStartDate
             , LicenseViewerSchemaInfo.LICENSE_SUBSCRIPTION_PERIOD_END_DATE_BIND_VARIABLE_NAME, periodEndDate
@@ -387,9 +387,9 @@ namespace NorveRel.Licensing
     public License.LicenseSubscriptionPeriod GetMostRecentLicenseSubscriptionPeriod(string licenseSignature)
     {
       License.LicenseSubscriptionPeriod licenseSubscriptionPeriod = License.LicenseSubscriptionPeriod.INVALID;
-      using (Qualara.Db.ICrsDbConnection connection = this.OpenConnection(true))
+      using (Qualara.Db.IQualaraDbConnection connection = this.OpenConnection(true))
       {
-        using (Qualara.Db.CrsResultSet dataReader = Qualara.Db.CrsDbHelper.SelectB(connection.Db, LicenseViewerScriptManager.GetMostRecentSubscriptionPeriodForLicense
+        using (Qualara.Db.QualaraResultSet dataReader = Qualara.Db.QualaraDbHelper.SelectB(connection.Db, LicenseViewerScriptManager.GetMostRecentSubscriptionPeriodForLicense
           , LicenseViewerSchemaInfo.LICENSE_SIGNATURE_BIND_VARIABLE_NAME, licenseSignature))
         {
           if (dataReader.Read())

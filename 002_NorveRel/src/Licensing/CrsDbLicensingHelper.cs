@@ -22,7 +22,7 @@ namespace NorveRel.Licensing
         /// Qualifiers are not read here, so the customer always starts with an empty qualifier
         /// array and callers must attach them separately.
         /// </summary>
-        public static Customer GenerateCustomerFromDataReader(CrsResultSet resultSet)
+        public static Customer GenerateCustomerFromDataReader(QualaraResultSet resultSet)
         {
             NumId id = ReadIdField(resultSet, LicenseViewerSchemaInfo.CUSTOMER_TABLE_PREFIX + LicenseViewerSchemaInfo.CUSTOMER_ID_COLUMN_NAME);
             string contactName = ReadStringField(resultSet, LicenseViewerSchemaInfo.CUSTOMER_TABLE_PREFIX + LicenseViewerSchemaInfo.CUSTOMER_CONTACT_NAME_COLUMN_NAME);
@@ -47,7 +47,7 @@ namespace NorveRel.Licensing
         /// Reads a qualifier type from columns prefixed "CQT_". Missing code or description values
         /// come back as empty strings, not null.
         /// </summary>
-        public static CustomerQualifierType GenerateCustomerQualifierTypeFromDataReader(CrsResultSet resultSet)
+        public static CustomerQualifierType GenerateCustomerQualifierTypeFromDataReader(QualaraResultSet resultSet)
         {
             NumId id = ReadIdField(resultSet, LicenseViewerSchemaInfo.CUSTOMER_QUALIFIER_TYPE_TABLE_PREFIX + LicenseViewerSchemaInfo.CUSTOMER_QUALIFIER_TYPE_ID_COLUMN_NAME);
             string code = ReadStringField(resultSet, LicenseViewerSchemaInfo.CUSTOMER_QUALIFIER_TYPE_TABLE_PREFIX + LicenseViewerSchemaInfo.CUSTOMER_QUALIFIER_TYPE_CODE_COLUMN_NAME);
@@ -60,7 +60,7 @@ namespace NorveRel.Licensing
         /// The type id and customer id are read under the "CQ_" prefix, so the query must alias
         /// those columns from the CUSTOMER_QUALIFIER table, not from the type or customer tables.
         /// </summary>
-        public static CustomerQualifier GenerateCustomerQualifierFromDataReader(CrsResultSet resultSet)
+        public static CustomerQualifier GenerateCustomerQualifierFromDataReader(QualaraResultSet resultSet)
         {
             NumId                customerQualifierTypeId     = ReadIdField(resultSet, LicenseViewerSchemaInfo.CUSTOMER_QUALIFIER_TABLE_PREFIX + LicenseViewerSchemaInfo.CUSTOMER_QUALIFIER_TYPE_ID_COLUMN_NAME);
             string               value                       = ReadStringField(resultSet, LicenseViewerSchemaInfo.CUSTOMER_QUALIFIER_TABLE_PREFIX + LicenseViewerSchemaInfo.CUSTOMER_QUALIFIER_VALUE_COLUMN_NAME);
@@ -78,7 +78,7 @@ namespace NorveRel.Licensing
         /// columns, but the owning customer id comes from the "C_" column. The query therefore has
         /// to join CUSTOMER and select its id with that prefix.
         /// </summary>
-        public static NorveRel.License.License GenerateLicenseFromDataReader(CrsResultSet resultSet)
+        public static NorveRel.License.License GenerateLicenseFromDataReader(QualaraResultSet resultSet)
         {
             NumId licenseId = ReadIdField(resultSet, LicenseViewerSchemaInfo.LICENSE_TABLE_PREFIX + LicenseViewerSchemaInfo.LICENSE_ID_COLUMN_NAME);
             string licenseSig = ReadStringField(resultSet, LicenseViewerSchemaInfo.LICENSE_TABLE_PREFIX + LicenseViewerSchemaInfo.LICENSE_SIGNATURE_COLUMN_NAME);
@@ -102,7 +102,7 @@ namespace NorveRel.Licensing
         /// The licence id is read under the "LQ_" prefix, so it must be the qualifier table's own
         /// foreign key column.
         /// </summary>
-        public static LicenseQualifier GenerateLicenseQualifierFromDataReader(CrsResultSet resultSet)
+        public static LicenseQualifier GenerateLicenseQualifierFromDataReader(QualaraResultSet resultSet)
         {
             string qualifierCode    = ReadStringField(resultSet, LicenseViewerSchemaInfo.LICENSE_QUALIFIER_TABLE_PREFIX + LicenseViewerSchemaInfo.LICENSE_QUALIFIER_CODE_COLUMN_NAME);
             string qualifierValue   = ReadStringField(resultSet, LicenseViewerSchemaInfo.LICENSE_QUALIFIER_TABLE_PREFIX + LicenseViewerSchemaInfo.LICENSE_QUALIFIER_VALUE_COLUMN_NAME);
@@ -117,7 +117,7 @@ namespace NorveRel.Licensing
         /// "L_" and the dates use "LSP_". All three aliases must appear in the query exactly this
         /// way.
         /// </summary>
-        public static LicenseSubscriptionPeriod GenerateLicenseSubscriptionPeriodFromDataReader(CrsResultSet resultSet)
+        public static LicenseSubscriptionPeriod GenerateLicenseSubscriptionPeriodFromDataReader(QualaraResultSet resultSet)
         {
             NumId periodId      = ReadIdField(resultSet, string.Empty + LicenseViewerSchemaInfo.LICENSE_SUBSCRIPTION_PERIOD_ID_COLUMN_NAME);
             NumId licenseId     = ReadIdField(resultSet, LicenseViewerSchemaInfo.LICENSE_TABLE_PREFIX + LicenseViewerSchemaInfo.LICENSE_ID_COLUMN_NAME);
@@ -138,7 +138,7 @@ namespace NorveRel.Licensing
         /// The raw column value goes straight to NumId, so any null or DBNull handling depends on
         /// NumId.
         /// </summary>
-        private static NumId ReadIdField(CrsResultSet resultSet, string columnName)
+        private static NumId ReadIdField(QualaraResultSet resultSet, string columnName)
         {
             return new NumId((object)resultSet[columnName]);
         }
@@ -149,7 +149,7 @@ namespace NorveRel.Licensing
         /// parses still give 0 because int.TryParse sets its out value to 0 on failure. Negative
         /// text such as "-5" parses to -5.
         /// </summary>
-        private static int ReadPositiveInteger(CrsResultSet resultSet, string columnName)
+        private static int ReadPositiveInteger(QualaraResultSet resultSet, string columnName)
         {
             int result = 0;
             object fieldValue = resultSet[columnName];
@@ -169,7 +169,7 @@ namespace NorveRel.Licensing
         /// <summary>
         /// Never returns null. A null value becomes "", and DBNull converts to "" through ToString.
         /// </summary>
-        private static string ReadStringField(CrsResultSet resultSet, string columnName)
+        private static string ReadStringField(QualaraResultSet resultSet, string columnName)
         {
             string result = string.Empty;
             object fieldValue = resultSet[columnName];
@@ -185,7 +185,7 @@ namespace NorveRel.Licensing
         /// DateTime.TryParse sets the out value to default(DateTime) on failure, which equals the
         /// MinValue start value. So null, DBNull and unparsable text all give MinValue.
         /// </summary>
-        private static DateTime ReadDateTimeField(CrsResultSet resultSet, string columnName)
+        private static DateTime ReadDateTimeField(QualaraResultSet resultSet, string columnName)
         {
             DateTime result = DateTime.MinValue;
             object fieldValue = resultSet[columnName];

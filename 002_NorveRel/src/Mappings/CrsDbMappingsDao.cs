@@ -9,7 +9,7 @@ namespace NorveRel.Mappings
 {
   public class CrsDbMappingsDao : NorveRelBase, IMappingsDao, IMappingsWriterDao
   {
-    readonly CrsDb db;
+    readonly QualaraDb db;
     readonly BulkInsertSqlOperation qtlMappingBulkInsert;
     readonly BulkInsertSqlOperation mappingQualifierBulkInsert;
     readonly BulkUpdateMultiWhereClauseSqlOperation mappingQualifierBulkUpdate;
@@ -20,7 +20,7 @@ namespace NorveRel.Mappings
     /// for that latest mapping.
     /// </summary>
     Dictionary<string, NumId> lastInsertedMappingIdAssignedToQualifierNameDict;
-    public CrsDbMappingsDao(CrsDb db)
+    public CrsDbMappingsDao(QualaraDb db)
     {
       this.db = db;
       // Bulk insert runs only on MySQL, where mapping ids are allocated here from the current
@@ -68,7 +68,7 @@ namespace NorveRel.Mappings
       {
         switch (addMode)
         {
-          case AddMode.AddOrDie: throw new CrsException(
+          case AddMode.AddOrDie: throw new QualaraException(
             "The marker qualifier of " + qualifierName + " already exists.");
           case AddMode.AddOrUpdate:
             // The update is queued and takes effect only on CommitInsertedRecords, after the

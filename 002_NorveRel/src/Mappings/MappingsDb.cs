@@ -9,7 +9,7 @@ namespace NorveRel.Mappings
 {
   public static class MappingsDb
   {
-    public static void RebuildMappingIndex(CrsDb db)
+    public static void RebuildMappingIndex(QualaraDb db)
     {
       // USER_INDEXES and CTXSYS.CONTEXT are Oracle features; this path assumes an Oracle database.
       if (db.ExistsB("SELECT * FROM USER_INDEXES WHERE INDEX_NAME = 'MAPPING_QUALIFIER_CTX_IDX'"))
@@ -22,7 +22,7 @@ namespace NorveRel.Mappings
       }
     }
 
-    public static string InsertOrSelectMappingMethod(CrsDb db, string mappingMethod,
+    public static string InsertOrSelectMappingMethod(QualaraDb db, string mappingMethod,
       string analysisType = null, string description = null)
     {
       string result;
@@ -36,7 +36,7 @@ namespace NorveRel.Mappings
         "mappingMethod", mappingMethod, "analysisType", analysisType, "description", description);
       return mappingMethod;
     }
-    public static NumId InsertMarkerMapping(CrsDb db, NumId trackId, NumId markerId, string displayName, string analysis, double startPos, double? endPos,
+    public static NumId InsertMarkerMapping(QualaraDb db, NumId trackId, NumId markerId, string displayName, string analysis, double startPos, double? endPos,
       double? score, AddMode addMode = AddMode.AddAnyway)
     {
       // The existence check runs only when a duplicate would matter, so AddAnyway never queries
@@ -47,7 +47,7 @@ namespace NorveRel.Mappings
       {
         switch (addMode)
         {
-          case AddMode.AddOrDie: throw new CrsException(
+          case AddMode.AddOrDie: throw new QualaraException(
             $"The mapping of {displayName} for marker:{markerId} at track:{trackId} already exists.");
           case AddMode.AddOrUpdate:
             // The UPDATE uses RETURNING so the existing mapping's id is returned just as an insert
@@ -64,7 +64,7 @@ namespace NorveRel.Mappings
         "analysis", analysis, "startPos", startPos, "endPos", endPos, "score", score);
     }
 
-    public static NumId InsertQtlMapping(CrsDb db, NumId trackId, NumId qtlId, string displayName, string analysis, double startPos,
+    public static NumId InsertQtlMapping(QualaraDb db, NumId trackId, NumId qtlId, string displayName, string analysis, double startPos,
       double? endPos, double? lod, string lodCode, AddMode addMode = AddMode.AddAnyway)
     {
       // Duplicates are keyed on track and QTL, not on analysis or position.
@@ -74,7 +74,7 @@ namespace NorveRel.Mappings
       {
         switch (addMode)
         {
-          case AddMode.AddOrDie: throw new CrsException(
+          case AddMode.AddOrDie: throw new QualaraException(
             $"The mapping of {displayName} for qtl:{qtlId} at track:{trackId} already exists.");
           case AddMode.AddOrUpdate:
             return db.InsertScalarB<NumId>(
@@ -90,7 +90,7 @@ namespace NorveRel.Mappings
         "analysis", analysis, "startPos", startPos, "endPos", endPos, "lod", lod, "lodCode", lodCode);
     }
 
-    public static void InsertMappingQualifier(CrsDb db, NumId mappingId, string qualifierName, string qualifierValue,
+    public static void InsertMappingQualifier(QualaraDb db, NumId mappingId, string qualifierName, string qualifierValue,
       AddMode addMode = AddMode.AddAnyway)
     {
       if (string.IsNullOrEmpty(qualifierValue))
@@ -106,7 +106,7 @@ namespace NorveRel.Mappings
       {
         switch (addMode)
         {
-          case AddMode.AddOrDie: throw new CrsException(
+          case AddMode.AddOrDie: throw new QualaraException(
             "The marker qualifier of " + qualifierName + " already exists.");
           case AddMode.AddOrUpdate:
             // The WHERE clause binds the original-case name against LOWER(QUAL_NAME), so a
@@ -123,7 +123,7 @@ namespace NorveRel.Mappings
        , "qualifierName", qualifierName, "qualifierValue", qualifierValue, "mappingId", mappingId);
     }
 
-    public static IList<NumId> SelectMappingIds(CrsDb db, IList<NumId> markerIds)
+    public static IList<NumId> SelectMappingIds(QualaraDb db, IList<NumId> markerIds)
     {
       var mappingIds = new List<NumId>();
       if (markerIds.Count == 0)
@@ -145,7 +145,7 @@ FROM mk_mapping WHERE MARKER_ID IN (:markerIds<list(numid)>)", "markerIds", mark
       return mappingIds;
     }
 
-    public static IList<NumId> SelectMappingIdsByQtlIds(CrsDb db, IList<NumId> qtlIds)
+    public static IList<NumId> SelectMappingIdsByQtlIds(QualaraDb db, IList<NumId> qtlIds)
     {
       var mappingIds = new List<NumId>();
       if (qtlIds.Count == 0)
@@ -164,7 +164,7 @@ FROM mk_mapping WHERE MARKER_ID IN (:markerIds<list(numid)>)", "markerIds", mark
       return mappingIds;
     }
 
-    public static IList<NumId> SelectMappingIdsByRunId(CrsDb db, NumId runId, ISet<NumId> foundMarkers = null, ISet<NumId> foundTracks = null)
+    public static IList<NumId> SelectMappingIdsByRunId(QualaraDb db, NumId runId, ISet<NumId> foundMarkers = null, ISet<NumId> foundTracks = null)
     {
       // Extra columns are selected only for the sets the caller passed, and each set is filled as
       // rows are read.
@@ -192,7 +192,7 @@ FROM mk_mapping WHERE MARKER_ID IN (:markerIds<list(numid)>)", "markerIds", mark
       return mappingIds;
     }
 
-    public static IList<NumId> SelectMappingIdsByTrackIds(CrsDb db, IList<NumId> trackIds, ISet<NumId> foundMarkers = null)
+    public static IList<NumId> SelectMappingIdsByTrackIds(QualaraDb db, IList<NumId> trackIds, ISet<NumId> foundMarkers = null)
     {
       var mappingIds = new List<NumId>();
       if (trackIds.Count == 0)
@@ -220,7 +220,7 @@ FROM mk_mapping WHERE MARKER_ID IN (:markerIds<list(numid)>)", "markerIds", mark
       }
       return mappingIds;
     }
-    public static IList<NumId> SelectMarkerIds(CrsDb db, IList<NumId> mappingIds)
+    public static IList<NumId> SelectMarkerIds(QualaraDb db, IList<NumId> mappingIds)
     {
       var markerIds = new List<NumId>();
       // Returns the caller's empty list itself rather than a new one.
@@ -246,7 +246,7 @@ FROM mk_mapping WHERE MARKER_ID IN (:markerIds<list(numid)>)", "markerIds", mark
       return markerIds;
     }
 
-    public static int DeleteMappings(CrsDb db, IList<NumId> mappingIds)
+    public static int DeleteMappings(QualaraDb db, IList<NumId> mappingIds)
     {
       if (mappingIds.Count == 0)
         return 0;

@@ -12,7 +12,7 @@ namespace NorveRel.Mappings
     /// </summary>
     public static class MappingsQualifierDb
     {
-        public static IList<MappingQualifier> GetQtlMappingQualifiers(CrsDb crsDb, NumId qtlId)
+        public static IList<MappingQualifier> GetQtlMappingQualifiers(QualaraDb crsDb, NumId qtlId)
         {
             if (crsDb == null)
                 throw new ArgumentNullException(nameof(crsDb));
@@ -27,13 +27,13 @@ namespace NorveRel.Mappings
 
             // The reader is disposed once the list is built, so GetMappingQualifiersList must read
             // it fully before returning.
-            using (var dataReader = CrsDbHelper.SelectB(crsDb, sql, "qtlId", qtlId))
+            using (var dataReader = QualaraDbHelper.SelectB(crsDb, sql, "qtlId", qtlId))
             {
                 return QualifierDb.GetMappingQualifiersList(dataReader);
             }
         }
 
-        public static IList<MappingQualifier> GetMarkerMappingQualifiers(CrsDb crsDb, NumId markerId)
+        public static IList<MappingQualifier> GetMarkerMappingQualifiers(QualaraDb crsDb, NumId markerId)
         {
             if (crsDb == null)
                 throw new ArgumentNullException(nameof(crsDb));
@@ -47,7 +47,7 @@ namespace NorveRel.Mappings
                 QualifierDb.JoinQualifierDisplay(crsDb, "mq.qual_name", NorveRel.Common.QualifierTables.MAPPING_QUALIFIER, "qd") +
                 @" where mm.marker_id = :markerId";
 
-            using (var dataReader = CrsDbHelper.SelectB(crsDb, sql, "markerId", markerId))
+            using (var dataReader = QualaraDbHelper.SelectB(crsDb, sql, "markerId", markerId))
             {
                 return QualifierDb.GetMappingQualifiersList(dataReader);
             }

@@ -51,17 +51,17 @@ namespace NorveRel.Marker {
         /// </summary>
         /// <param name="db">Crs database object</param>
         /// <returns>Whether the table exist</returns>
-        public static bool TableExist(CrsDb db) {
+        public static bool TableExist(QualaraDb db) {
             // Only checks that the table is there; it does not check for MAPPING_ID_MAX, which
             // MappingIdMaxColumnExist handles.
-            return CrsDbHelper.TablesExist(db, new[] { DB_MARKER_TRACK_TABLE });
+            return QualaraDbHelper.TablesExist(db, new[] { DB_MARKER_TRACK_TABLE });
         }
 
         /// <summary>
         /// Create the marker compressed track table if it does not exist already
         /// </summary>
         /// <param name="db">Crs database object</param>
-        public static bool CreateTable(CrsDb db) {
+        public static bool CreateTable(QualaraDb db) {
             // Returns true both when the table already exists and when it has just been created,
             // so the caller cannot tell which case happened.
             if (TableExist(db)) {
@@ -71,7 +71,7 @@ namespace NorveRel.Marker {
             // Any provider other than MySql or Oracle adds no commands, and the method still
             // returns true without creating anything.
             switch (db.DbProvider) {
-                case CrsDbProvider.MySql:
+                case QualaraDbProvider.MySql:
                     cmds.Add(@"
 CREATE TABLE `MARKER_TRACK` (
   MARKER_TRACK_ID BIGINT NOT NULL AUTO_INCREMENT COMMENT '" + markerTrackIdComment + @"',
@@ -92,7 +92,7 @@ COMMENT = '" + tableComment + "';"
                 // Oracle has no AUTO_INCREMENT here, so the trigger added below fills
                 // MARKER_TRACK_ID from ID_SEQ. That sequence has to exist already, or inserts will
                 // fail.
-                case CrsDbProvider.Oracle:
+                case QualaraDbProvider.Oracle:
                     cmds.Add(@"
 CREATE TABLE MARKER_TRACK (
   MARKER_TRACK_ID NUMBER(20) NOT NULL,
@@ -141,13 +141,13 @@ CREATE TABLE MARKER_TRACK (
         /// </summary>
         /// <param name="db">Crs database object</param>
         /// <returns>Whether it exist</returns>
-        public static bool MappingIdMaxColumnExist(CrsDb db) {
+        public static bool MappingIdMaxColumnExist(QualaraDb db) {
             // Only a positive result is cached. While the column is missing, every query goes back
             // to the database.
             if (mappingIdMaxColumnExist) {
                 return true;
             }
-            if (CrsDbHelper.ColumnsExist(db, DB_MARKER_TRACK_TABLE, new[] { DB_MAPPING_ID_MAX_COLUMN })) {
+            if (QualaraDbHelper.ColumnsExist(db, DB_MARKER_TRACK_TABLE, new[] { DB_MAPPING_ID_MAX_COLUMN })) {
                 mappingIdMaxColumnExist = true;
                 return true;
             }
@@ -158,16 +158,16 @@ CREATE TABLE MARKER_TRACK (
         /// Create table for MAPPING_ID_MAX column
         /// </summary>
         /// <param name="db">Crs database object</param>
-        public static void CreateMappingIdMaxColumn(CrsDb db) {
+        public static void CreateMappingIdMaxColumn(QualaraDb db) {
             // There is no check that the column already exists. Calling this a second time fails
             // on the duplicate column, and mappingIdMaxColumnExist is set only after every command
             // has succeeded.
             List<string> cmds = new List<string>();
             switch (db.DbProvider) {
-                case CrsDbProvider.MySql:
+                case QualaraDbProvider.MySql:
                     cmds.Add("ALTER TABLE MARKER_TRACK ADD COLUMN MAPPING_ID_MAX BIGINT NOT NULL DEFAULT 0 COMMENT '" + columnMappingIdMaxComment + "'");
                     break;
-                case CrsDbProvider.Oracle:
+                case QualaraDbProvider.Oracle:
                     // Unlike the MySQL form, the Oracle column is nullable, so a row can hold NULL
                     // in MAPPING_ID_MAX.
                     cmds.Add("ALTER TABLE MARKER_TRACK ADD MAPPING_ID_MAX NUMBER(20) DEFAULT 0");
@@ -189,7 +189,7 @@ CREATE TABLE MARKER_TRACK (
         /// <param name="excludePackIds">List of CompressedDataBlocksPack::Id to be excluded</param>
         /// <returns>List of CompressedDataBlocksPack</returns>
         public static IList<CompressedDataBlocksPack>
-            GetCompressedTrackData(CrsDb db, NumId mapSetId, string trackName = null,
+            GetCompressedTrackData(QualaraDb db, NumId mapSetId, string trackName = null,
                 IList<NumId> excludePackIds = null) {
             var data = new List<CompressedDataBlocksPack>();
             string selectColumns = "TRACK_DATA, MARKER_TRACK_ID, MAP_SET_ID, TRACK_NAME, TRACK_MIN_ID, TRACK_MAX_ID";
@@ -213,7 +213,7 @@ CREATE TABLE MARKER_TRACK (
             if (excludePackIds != null && excludePackIds.Count > 0) {
                 cmd += " and MARKER_TRACK_ID not in (:excludePackIds<list(numid)>)";
             }
-            using (CrsResultSet rs = db.SelectB(cmd, "mapSetId", mapSetId, "trackName", trackName, "excludePackIds", excludePackIds)) {
+            using (QualaraResultSet rs = db.SelectB(cmd, "mapSetId", mapSetId, "trackName", trackName, "excludePackIds", excludePackIds)) {
                 while (rs.NextResult()) {
                     data.Add(ReadTrackData(rs));
                 }
@@ -231,7 +231,7 @@ CREATE TABLE MARKER_TRACK (
         /// <param name="trackId">Track id inside the track range</param>
         /// <returns>List of CompressedDataBlocksPack</returns>
         public static IList<CompressedDataBlocksPack>
-            GetCompressedTrackData(CrsDb db, NumId mapSetId, NumId trackId, string trackName = null,
+            GetCompressedTrackData(QualaraDb db, NumId mapSetId, NumId trackId, string trackName = null,
                 IList<NumId> excludePackIds = null) {
             var data = new List<CompressedDataBlocksPack>();
             string selectColumns = "TRACK_DATA, MARKER_TRACK_ID, MAP_SET_ID, TRACK_NAME, TRACK_MIN_ID, TRACK_MAX_ID";
@@ -251,7 +251,7 @@ CREATE TABLE MARKER_TRACK (
             if (excludePackIds != null && excludePackIds.Count > 0) {
                 cmd += " and MARKER_TRACK_ID not in (:excludePackIds<list(numid)>)";
             }
-            using (CrsResultSet rs = db.SelectB(cmd, "mapSetId", mapSetId, "trackId", trackId, "trackName", trackName, "excludePackIds", excludePackIds)) {
+            using (QualaraResultSet rs = db.SelectB(cmd, "mapSetId", mapSetId, "trackId", trackId, "trackName", trackName, "excludePackIds", excludePackIds)) {
                 while (rs.NextResult()) {
                     data.Add(ReadTrackData(rs));
                 }
@@ -266,7 +266,7 @@ CREATE TABLE MARKER_TRACK (
         /// <param name="mapSetId">Map set id</param>
         /// <param name="trackName">Track name</param>
         /// <returns>List of CompressedDataBlocksPack</returns>
-        public static IList<CompressedDataBlocksPack> GetCompressedTrackMetaData(CrsDb db, NumId mapSetId, string trackName = null) {
+        public static IList<CompressedDataBlocksPack> GetCompressedTrackMetaData(QualaraDb db, NumId mapSetId, string trackName = null) {
             var data = new List<CompressedDataBlocksPack>();
             // The literal NULL keeps the TRACK_DATA column in place so ReadTrackData can be
             // shared, but no blob is read, so CompressedBytes comes back null.
@@ -282,7 +282,7 @@ CREATE TABLE MARKER_TRACK (
             if (!string.IsNullOrEmpty(trackName)) {
                 cmd += " and TRACK_NAME = :trackName";
             }
-            using (CrsResultSet rs = db.SelectB(cmd, "mapSetId", mapSetId, "trackName", trackName)) {
+            using (QualaraResultSet rs = db.SelectB(cmd, "mapSetId", mapSetId, "trackName", trackName)) {
                 while (rs.NextResult()) {
                     data.Add(ReadTrackData(rs));
                 }
@@ -299,7 +299,7 @@ CREATE TABLE MARKER_TRACK (
         /// <param name="trackData">Track data</param>
         /// <param name="mappingCount">Number of mappings</param>
         /// <param name="maxMappingId">Maximum entry mapping id in the database</param>
-        public static void InsertMarkerTrack(CrsDb db, NumId mapSetId, string trackName, DataBlocksPack trackData,
+        public static void InsertMarkerTrack(QualaraDb db, NumId mapSetId, string trackName, DataBlocksPack trackData,
             int mappingCount, NumId maxMappingId) {
             // The name is required on insert even though the column allows NULL. The name filters
             // above compare against this value.
@@ -338,7 +338,7 @@ CREATE TABLE MARKER_TRACK (
         /// <param name="mapSetId">Map set id</param>
         /// <param name="trackName">Track name</param>
         /// <returns>Number of rows deleted</returns>
-        public static int DeleteMarkerTracks(CrsDb db, NumId mapSetId, string trackName = null) {
+        public static int DeleteMarkerTracks(QualaraDb db, NumId mapSetId, string trackName = null) {
             // With no trackName, every row of the map set is deleted. Rows are also removed by the
             // cascading foreign key when their MAP_SET row is deleted.
             string cmd = "MAP_SET_ID = :mapSetId";
@@ -355,7 +355,7 @@ CREATE TABLE MARKER_TRACK (
         /// Column names must match the select lists above, including the MAPPING_ID_MAX alias used
         /// when the column is missing.
         /// </summary>
-        private static CompressedDataBlocksPack ReadTrackData(CrsResultSet rs) {
+        private static CompressedDataBlocksPack ReadTrackData(QualaraResultSet rs) {
             CompressedDataBlocksPack cbp = new CompressedDataBlocksPack();
             cbp.Id = rs.GetNumId("MARKER_TRACK_ID");
             cbp.MapSetId = rs.GetNumId("MAP_SET_ID");

@@ -19,7 +19,7 @@ namespace NorveRel.Marker {
         /// </summary>
         private bool TableExist() {
             if (!tableExist.HasValue) {
-                using (ICrsDbConnection conn = OpenConnection(true)) {
+                using (IQualaraDbConnection conn = OpenConnection(true)) {
                     tableExist = CrsDbMarkerCompressed.TableExist(conn.Db);
                 }
             }
@@ -47,7 +47,7 @@ namespace NorveRel.Marker {
                 return null;
             }
             var data = new List<CompressedDataBlocksPack>();
-            using (ICrsDbConnection conn = OpenConnection(true)) {
+            using (IQualaraDbConnection conn = OpenConnection(true)) {
                 // A null trackName is passed, so packs are matched only by map set and track id
                 // range.
                 foreach (CompressedDataBlocksPack cdp in CrsDbMarkerCompressed.GetCompressedTrackData(conn.Db, mapSetId, trackId, null, excludePackIds)) {
@@ -69,7 +69,7 @@ namespace NorveRel.Marker {
                 return null;
             }
             var data = new List<CompressedDataBlocksPack>();
-            using (ICrsDbConnection conn = OpenConnection(true)) {
+            using (IQualaraDbConnection conn = OpenConnection(true)) {
                 // This calls the overload without trackId. An empty trackName drops the name
                 // filter and returns all packs of the map set.
                 foreach (CompressedDataBlocksPack cdp in CrsDbMarkerCompressed.GetCompressedTrackData(conn.Db, mapSetId, trackName, excludePackIds)) {

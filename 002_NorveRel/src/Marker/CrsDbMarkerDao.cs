@@ -7,7 +7,7 @@ using Qualara.Db;
 using Qualara.Threading;
 using NorveRel.Common;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Qualifier;
 using JetBrains.Annotations;
 
@@ -68,11 +68,11 @@ where m.marker_id = :markerId".Trim();
             // not carry over.
             markerDetails.MarkerQualifierModel = new QualifierFormattingModel();
 
-            using (ICrsDbConnection conn = OpenConnection())
+            using (IQualaraDbConnection conn = OpenConnection())
             {
                 if ((infoToLoad & MarkerLoadInfo.Marker) > 0)
                 {
-                    using (CrsResultSet rs = CrsDbHelper.SelectB(conn.Db, SELECT_MARKER, "markerId", markerId))
+                    using (QualaraResultSet rs = QualaraDbHelper.SelectB(conn.Db, SELECT_MARKER, "markerId", markerId))
                     {
                         if (rs.NextRow())
                         {
@@ -112,7 +112,7 @@ where m.marker_id = :markerId".Trim();
 
                 if ((infoToLoad & MarkerLoadInfo.Mapping) > 0)
                 {
-                    using (var rs = CrsDbHelper.SelectB(conn.Db, GET_MARKER_MAPPING_QUERY, "markerId", 
+                    using (var rs = QualaraDbHelper.SelectB(conn.Db, GET_MARKER_MAPPING_QUERY, "markerId", 
                         markerId, "mappingId", mappingId))
                     {
                         if (!rs.NextRow())
@@ -161,7 +161,7 @@ where m.marker_id = :markerId".Trim();
         /// </summary>
         public MarkerLocationInfo GetMarkerLocationInfo(NumId markerId)
         {
-            using (ICrsDbConnection conn = OpenConnection())
+            using (IQualaraDbConnection conn = OpenConnection())
             {
                 return new MarkerLocationInfo
                 {
@@ -176,12 +176,12 @@ where m.marker_id = :markerId".Trim();
         /// Only mappings on active map sets are returned, ordered by organism, map set and map
         /// name. The list is empty when the marker has no such mapping.
         /// </summary>
-        public static IList<MarkerLocation> GetMarkerLocations(CrsDb crsDb, NumId markerId)
+        public static IList<MarkerLocation> GetMarkerLocations(QualaraDb crsDb, NumId markerId)
         {
-            using (CrsResultSet rs = CrsDbHelper.SelectB(crsDb, @"select o.name as organism_name, o.id as o_id, ms.chrom_version as genome_version, ms.display_name as map_set_name, t.map_id, ms.map_set_id, m.map_name, mm.map_start_pos, mm.map_end_pos, mm.mapping_id, ms.distance_unit, mm.score, abs(m.end_pos - m.start_pos) as map_length, mm.accession_no, mm.mapping_type, mm.analysis, mm.pct_identity, mm.pct_coverage, mm.alignment_length, mm.description, mm.date_created, mm.pvalue, mm.log10_pvalue, mm.is_best, mm.lod_score, mm.lod_code, mm.date_modified, t.track_name, t.track_type, t.track_id, m.start_pos as min_coord from mk_mapping mm inner join track t on mm.track_id = t.track_id inner join mk_map m on m.map_id = t.map_id inner join map_set ms on ms.map_set_id = m.map_set_id inner join organism o on o.id = ms.organism_id where ms.is_active = 1 and mm.marker_id = :markerId order by organism_name, map_set_name, map_name",
+            using (QualaraResultSet rs = QualaraDbHelper.SelectB(crsDb, @"select o.name as organism_name, o.id as o_id, ms.chrom_version as genome_version, ms.display_name as map_set_name, t.map_id, ms.map_set_id, m.map_name, mm.map_start_pos, mm.map_end_pos, mm.mapping_id, ms.distance_unit, mm.score, abs(m.end_pos - m.start_pos) as map_length, mm.accession_no, mm.mapping_type, mm.analysis, mm.pct_identity, mm.pct_coverage, mm.alignment_length, mm.description, mm.date_created, mm.pvalue, mm.log10_pvalue, mm.is_best, mm.lod_score, mm.lod_code, mm.date_modified, t.track_name, t.track_type, t.track_id, m.start_pos as min_coord from mk_mapping mm inner join track t on mm.track_id = t.track_id inner join mk_map m on m.map_id = t.map_id inner join map_set ms on ms.map_set_id = m.map_set_id inner join organism o on o.id = ms.organism_id where ms.is_active = 1 and mm.marker_id = :markerId order by organism_name, map_set_name, map_name",
                 "markerId", markerId))
             {
-                return rs.Cast<CrsResultSet>().Select(row => CreateMarkerLocation(row)).ToList();
+                return rs.Cast<QualaraResultSet>().Select(row => CreateMarkerLocation(row)).ToList();
             }
         }
 
@@ -190,7 +190,7 @@ where m.marker_id = :markerId".Trim();
         /// Builds one location from the current row. On "bp" maps, the position and the map's start
         /// are shifted to 0-based, and the map length is made inclusive of both ends.
         /// </summary>
-        private static MarkerLocation CreateMarkerLocation(CrsResultSet rs)
+        private static MarkerLocation CreateMarkerLocation(QualaraResultSet rs)
         {
             double startPos = rs.GetDouble("map_start_pos");
             double? endPos = rs.GetDoubleNullable("map_end_pos");
@@ -266,7 +266,7 @@ where m.marker_id = :markerId".Trim();
             var relatedAnnotations = new List<RelatedAnnotation>();
 
             using (var conn = OpenConnection())
-            using (var rs = CrsDbHelper.SelectB(conn.Db, @"SELECT mr.to_annot_id,
+            using (var rs = QualaraDbHelper.SelectB(conn.Db, @"SELECT mr.to_annot_id,
          ga.method,
          map_set_id,
          mm.map_id,
@@ -294,7 +294,7 @@ ORDER BY o.name,
          MM.MAP_NAME,
          mr.to_annot_id", "markerId", markerId))
             {
-                foreach (CrsResultSet rs2 in rs)
+                foreach (QualaraResultSet rs2 in rs)
                 {
                     var r = new RelatedAnnotation
                     {
@@ -353,7 +353,7 @@ ORDER BY o.name,
                 // SplitInClause allows.
                 foreach (var sublist in QueryUtils.SplitInClause(names))
                 {
-                    using (var rs = CrsDbHelper.SelectB(conn.Db, @"select 
+                    using (var rs = QualaraDbHelper.SelectB(conn.Db, @"select 
                       marker_id, marker_type, source_id, common_name, display_name
                    from marker_name 
                       join marker m using(marker_id)
@@ -392,7 +392,7 @@ ORDER BY o.name,
                 var markerIdLists = QueryUtils.SplitInClause(markerIds).Select(CrsUtil.CastList<NumId>).Cast<IList<NumId>>().ToList();
                 foreach (var idList in markerIdLists)
                 {
-                    using (var rs = CrsDbHelper.SelectB(conn.Db, @"select marker_id, qual_name,qual_value from marker_qualifier where marker_id in (:idList<list(numid)>)", "idList", idList))
+                    using (var rs = QualaraDbHelper.SelectB(conn.Db, @"select marker_id, qual_name,qual_value from marker_qualifier where marker_id in (:idList<list(numid)>)", "idList", idList))
                     {
                         while (rs.NextRow())
                         {
@@ -420,7 +420,7 @@ ORDER BY o.name,
 
                 foreach (var idList in markerIdLists)
                 {
-                    using (var rs = CrsDbHelper.SelectB(conn.Db, @"select marker_id, seq_type, seq from marker_sequence where marker_id in (:idList<list(numid)>)", "idList", idList))
+                    using (var rs = QualaraDbHelper.SelectB(conn.Db, @"select marker_id, seq_type, seq from marker_sequence where marker_id in (:idList<list(numid)>)", "idList", idList))
                     {
                         while (rs.NextRow())
                         {
@@ -451,7 +451,7 @@ ORDER BY o.name,
 
                 foreach (var idList in markerIdLists)
                 {
-                    using (var rs = CrsDbHelper.SelectB(conn.Db, @"select marker_id, display_name from marker_name where marker_id in (:idList<list(numid)>) order by is_primary desc", "idList", idList))
+                    using (var rs = QualaraDbHelper.SelectB(conn.Db, @"select marker_id, display_name from marker_name where marker_id in (:idList<list(numid)>) order by is_primary desc", "idList", idList))
                     {
                         while (rs.NextRow())
                         {
@@ -507,7 +507,7 @@ ORDER BY o.name,
 
                 foreach (var idList in QueryUtils.SplitInClause(markerIds))
                 {
-                    using (var rs = CrsDbHelper.SelectB(conn.Db, @"select   marker_id, round(map_start_pos, 11) as start_pos, round(map_end_pos, 11) as end_pos from mk_mapping join track using (track_id) where map_id = :mapId  and marker_id in (:markerIds<list(numid)>) ", "mapId", mapId, "markerIds", idList.ToList()))
+                    using (var rs = QualaraDbHelper.SelectB(conn.Db, @"select   marker_id, round(map_start_pos, 11) as start_pos, round(map_end_pos, 11) as end_pos from mk_mapping join track using (track_id) where map_id = :mapId  and marker_id in (:markerIds<list(numid)>) ", "mapId", mapId, "markerIds", idList.ToList()))
                     {
                         while (rs.NextRow())
                         {
@@ -541,7 +541,7 @@ ORDER BY o.name,
                 foreach (var idList in QueryUtils.SplitInClause(markerIds))
                 {
 
-                    using (var rs = CrsDbHelper.SelectB(conn.Db, @"select distinct map_set_id, map_id from map_set join mk_map using (map_set_id) join track using(map_id) join mk_mapping using (track_id) where marker_id in (:markerIds<list(numid)>) and is_active = 1 order by map_set_id", "markerIds", idList.ToList()))
+                    using (var rs = QualaraDbHelper.SelectB(conn.Db, @"select distinct map_set_id, map_id from map_set join mk_map using (map_set_id) join track using(map_id) join mk_mapping using (track_id) where marker_id in (:markerIds<list(numid)>) and is_active = 1 order by map_set_id", "markerIds", idList.ToList()))
                     {
                         while (rs.NextRow())
                         {
@@ -600,7 +600,7 @@ ORDER BY o.name,
 
 
             using (var conn = OpenConnection())
-            using (var resultSet = CrsDbHelper.SelectB(conn.Db, queryString, "trackId", trackId))
+            using (var resultSet = QualaraDbHelper.SelectB(conn.Db, queryString, "trackId", trackId))
             {
                 while (resultSet.NextRow())
                 {
@@ -647,7 +647,7 @@ ORDER BY o.name,
    order by mq.qual_name";
                 }
 
-                using (var resultSet = CrsDbHelper.SelectB(conn.Db, queryString, "trackId", trackId))
+                using (var resultSet = QualaraDbHelper.SelectB(conn.Db, queryString, "trackId", trackId))
                 {
                     while (resultSet.NextRow())
                     {
@@ -721,7 +721,7 @@ ORDER BY o.name,
             var markerMappings = new Dictionary<NumId, string>();
 
             using (var conn = OpenConnection())
-            using (var rs = CrsDbHelper.SelectB(conn.Db, @"select /*+ rule */ mapping_id, nvl(display_name, primary_name) marker_name
+            using (var rs = QualaraDbHelper.SelectB(conn.Db, @"select /*+ rule */ mapping_id, nvl(display_name, primary_name) marker_name
   from mk_mapping join marker using (marker_id)
  where track_id = :trackId
    and ((:startPos <= map_start_pos and map_start_pos <= :endPos) or
@@ -741,12 +741,12 @@ ORDER BY o.name,
         /// Loads bp mappings in the given 0-based range, ordered by start. Positions are shifted by
         /// +1 for the query and by -1 on return. The values are then cut to int.
         /// </summary>
-        public static IList<LightMarkerIntervalModel> LoadBpMappings(CrsDb db, NumId trackId, Interval mapRange)
+        public static IList<LightMarkerIntervalModel> LoadBpMappings(QualaraDb db, NumId trackId, Interval mapRange)
         {
 
             var markers = new List<LightMarkerIntervalModel>();
 
-            using (CrsResultSet rs = CrsDbHelper.SelectB(db, @"select /*+ rule */
+            using (QualaraResultSet rs = QualaraDbHelper.SelectB(db, @"select /*+ rule */
     mapping_id, map_start_pos, map_end_pos,
     nvl(display_name, primary_name) marker_name
 from mk_mapping join marker using (marker_id)
@@ -813,7 +813,7 @@ order by map_start_pos ",
             using (var conn = OpenConnection())
             {
                 NumId mkrId;
-                if (CrsDbHelper.SelectScalarNumIdB(conn.Db, 
+                if (QualaraDbHelper.SelectScalarNumIdB(conn.Db, 
                     "select /*+ first_rows */ marker_id from mk_mapping where mapping_id = :mappingId", out mkrId, 
                     "mappingId", mappingId))
                 {

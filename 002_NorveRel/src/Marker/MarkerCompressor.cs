@@ -11,7 +11,6 @@ using Qualara.Exceptions;
 using Qualara.IO;
 using Qualara.IO.Block;
 using Qualara.IO.Compression;
-using Qualara.IO.Msgpack;
 using Qualara.Statistics;
 using NorveRel.CommonModels;
 using JetBrains.Annotations;
@@ -547,7 +546,7 @@ namespace NorveRel.Marker
             Stream decompressedStream = inStream.DecompressBinaryStream();
             using (decompressedStream)
             {
-                var br = new CrsInBitStream(decompressedStream, false);
+                var br = new QualaraInBitStream(decompressedStream, false);
                 using (br)
                 {
                     // The first marker has fixed widths: 64 bits for the mapping ID, 32 for left,
@@ -603,7 +602,7 @@ namespace NorveRel.Marker
         /// The mapping delta is signed, but the left delta and the length are read unsigned. This
         /// format therefore only decodes non-decreasing left coordinates and non-negative lengths.
         /// </summary>
-        private static LightMarkerIntervalModel ReadMarker(CrsInBitStream inBitStream,
+        private static LightMarkerIntervalModel ReadMarker(QualaraInBitStream inBitStream,
             ref long prevMappingId, ref int prevLeft, 
             int mappingIdBits, int leftCoordBits, int lengthBits)
         {
@@ -679,7 +678,7 @@ namespace NorveRel.Marker
                 var markerCountBytes = BitConverter.GetBytes(markerCount);
                 if (markerCountBytes.Length != sizeof (Int32))
                 {
-                    throw new CrsException("Expected " + sizeof (Int32) + " bytes but got " + markerCountBytes.Length);
+                    throw new QualaraException("Expected " + sizeof (Int32) + " bytes but got " + markerCountBytes.Length);
                 }
                 outStream.Write(markerCountBytes, 0, markerCountBytes.Length);
             }
@@ -738,7 +737,7 @@ namespace NorveRel.Marker
             switch (method)
             {
                 case CompressionMethod.AUTO:
-                    throw new CrsException("The compressed block says its compression method is " + CompressionMethod.AUTO + ", but we need to know what the real method is !");
+                    throw new QualaraException("The compressed block says its compression method is " + CompressionMethod.AUTO + ", but we need to know what the real method is !");
                 case CompressionMethod.BP_DELTA_BLOCK:
                     return new List<IBpMarkerIntervalModel>(DecompressBpMappingsDeltaBlock_Old(inStream, markerCount));
                 case CompressionMethod.PLAIN_GZ:
@@ -757,7 +756,7 @@ namespace NorveRel.Marker
                     return DecompresssMappingsSectioned(inStream, out duplicateMarkerIds, method, markerCount);
 
                 default:
-                    throw new CrsException("Unknown compression method " + method);
+                    throw new QualaraException("Unknown compression method " + method);
             }
         }
 
@@ -901,7 +900,7 @@ namespace NorveRel.Marker
             int leftActual = 0;
             int lengthActual = 0;
 
-            using (var bws = new CrsOutBitStream(outStream, false))
+            using (var bws = new QualaraOutBitStream(outStream, false))
             {
                 bool first = true;
                 foreach (var mk in markers)
@@ -1041,7 +1040,7 @@ namespace NorveRel.Marker
             long mappingActual = 0;
             long markerActual = 0;
 
-            using (var bws = new CrsOutBitStream(outStream, false))
+            using (var bws = new QualaraOutBitStream(outStream, false))
             {
                 bool first = true;
                 foreach (var mk in markers.OfType<MarkerIntervalModel>())
@@ -1188,7 +1187,7 @@ namespace NorveRel.Marker
             int leftActual = 0;
             int lengthActual = 0;
 
-            using (var br = new CrsInBitStream(inStream, false))
+            using (var br = new QualaraInBitStream(inStream, false))
             {
                 for (int i = 0; i < count; ++i)
                 {
@@ -1311,7 +1310,7 @@ namespace NorveRel.Marker
             long mappingActual = 0;
             long markerActual = 0;
 
-            using (var br = new CrsInBitStream(inStream, false))
+            using (var br = new QualaraInBitStream(inStream, false))
             {
                 for (int i = 0; i < count; ++i)
                 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Data.SQLite;
 using Qualara.Db;
-using Crs.Files;
 using NorveRel.Common;
 using NorveRel.Files;
 using NorveRel.SQLite;

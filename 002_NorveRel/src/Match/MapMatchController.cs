@@ -244,7 +244,7 @@ namespace NorveRel.Match
 			ExternalMapMatchStrategy strategy = null;
 			// A strategy configured on a database map dao is reused; otherwise a default one is
 			// created.
-			CrsDbMapDao dbMapDao = mapDao as CrsDbMapDao;
+			QualaraDbMapDao dbMapDao = mapDao as QualaraDbMapDao;
 			if (dbMapDao != null) 
 			{
 				strategy = dbMapDao.Strategy;

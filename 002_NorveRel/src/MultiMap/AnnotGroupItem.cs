@@ -1,5 +1,5 @@
 using Qualara.Db;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 
 namespace NorveRel.MultiMap
 {

@@ -1,7 +1,6 @@
 using System.Diagnostics.Contracts;
 using NorveRel.Highlight;
 using Qualara.Db;
-using Crs.Util;
 
 namespace NorveRel.MultiMap
 {

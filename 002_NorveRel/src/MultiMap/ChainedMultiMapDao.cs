@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Qualara.Common;
 using Qualara.Db;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Highlight;
 using NorveRel.Orth;
 

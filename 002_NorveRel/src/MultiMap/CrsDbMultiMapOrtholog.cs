@@ -15,7 +15,7 @@ namespace NorveRel.MultiMap {
         private const int MAX_ITEMS_IN_BATCH = 500;
 
         public static ICollection<MultiMapRelationResult> GetMultiMapOrthologs(
-                ICrsDbConnection conn,
+                IQualaraDbConnection conn,
                 MapSetTrackKey fromMapSetTrack = null,
                 MapSetTrackKey toMapSetTrack = null,
                 bool loadMetaOnly = false,
@@ -23,7 +23,7 @@ namespace NorveRel.MultiMap {
             return DoGetMultiMapOrthologs(conn, loadMetaOnly, fromMapSetTrack, toMapSetTrack, excludeRecords);
         }
         
-        public static ICollection<MultiMapRelationResult> GetMultiMapOrthologs(ICrsDbConnection conn,
+        public static ICollection<MultiMapRelationResult> GetMultiMapOrthologs(IQualaraDbConnection conn,
                 IList<NumId> recordIds) {
             var results = new List<MultiMapRelationResult>();
             foreach (var recordIdsPart in QueryUtils.SplitInClause(recordIds)) {
@@ -33,7 +33,7 @@ namespace NorveRel.MultiMap {
         }
 
         public static int InsertGroupedSets(
-                ICrsDbConnection conn,
+                IQualaraDbConnection conn,
                 MapSetTrackKey from,
                 MapSetTrackKey to,
                 IList<CompressedTrackRelationSet> sets,
@@ -58,14 +58,14 @@ namespace NorveRel.MultiMap {
         }
 
         public static int InsertSets(
-                ICrsDbConnection conn,
+                IQualaraDbConnection conn,
                 IEnumerable<KeyValuePair<OrthSetKey, CompressedTrackRelationSet>> trackOrthSets,
                 string idSequenceName = null) {
             return InsertIndividualSetsInBatch(conn, trackOrthSets, idSequenceName);
         }
 
         public static void DeleteRecords(
-                ICrsDbConnection conn, MapSetTrackToMapSetTrackKey key) {
+                IQualaraDbConnection conn, MapSetTrackToMapSetTrackKey key) {
             conn.Db.DmlB(
 @"DELETE FROM multi_map_ortholog
    WHERE FROM_MAP_SET_ID=:fm AND FROM_TRACK_NAME=:ft AND TO_MAP_SET_ID=:tm AND TO_TRACK_NAME=:tt",
@@ -94,7 +94,7 @@ namespace NorveRel.MultiMap {
             DeleteRecords(conn, recordIds);
         }
 
-        public static void DeleteRecords(ICrsDbConnection conn, ICollection<NumId> recordIds) {
+        public static void DeleteRecords(IQualaraDbConnection conn, ICollection<NumId> recordIds) {
             foreach (var recordIdsPart in QueryUtils.SplitInClause(recordIds)) {
                 conn.Db.DmlB(@"delete from multi_map_ortholog where multi_map_ortholog_id in (:ids<list(numid)>)", "ids", recordIdsPart.ToList());
             }
@@ -102,7 +102,7 @@ namespace NorveRel.MultiMap {
 
 
         private static int DoInsertGroupedOrthSets(
-                ICrsDbConnection conn,
+                IQualaraDbConnection conn,
                 MapSetTrackKey from,
                 MapSetTrackKey to,
                 string analysis,
@@ -152,7 +152,7 @@ namespace NorveRel.MultiMap {
         }
 
         private static ICollection<MultiMapRelationResult> DoGetMultiMapOrthologs(
-                ICrsDbConnection conn,
+                IQualaraDbConnection conn,
                 bool loadMetaOnly,
                 MapSetTrackKey fromMapSetTrack = null,
                 MapSetTrackKey toMapSetTrack = null,
@@ -200,7 +200,7 @@ namespace NorveRel.MultiMap {
         }
 
         private static ICollection<MultiMapRelationResult> DoGetMultiMapOrthologs(
-                ICrsDbConnection conn, IList<NumId> recordIds) {
+                IQualaraDbConnection conn, IList<NumId> recordIds) {
             var resQuery = "multi_map_ortholog_id, from_track_id, to_track_id, ortholog_count, analysis, " +
                 "hash_from, hash_to, from_map_set_id, to_map_set_id, from_track_name, to_track_name, " +
                 "from_track_id_max, to_track_id_max, meta_block, compressed_block";
@@ -212,7 +212,7 @@ namespace NorveRel.MultiMap {
         }
 
         private static IList<MultiMapRelationResult> DoSelectQueryMultiMapOrthologs(
-                ICrsDbConnection conn, string query, object[] args, bool loadMetaOnly) {
+                IQualaraDbConnection conn, string query, object[] args, bool loadMetaOnly) {
             var res = new List<MultiMapRelationResult>();
             using (var resSet = conn.Db.SelectB(
                     new CommandOptions { InitialLobFetchSize = -1 }, query, args)) {
@@ -262,7 +262,7 @@ namespace NorveRel.MultiMap {
         }
 
         private static int InsertIndividualSetsInBatch(
-                ICrsDbConnection conn,
+                IQualaraDbConnection conn,
                 IEnumerable<KeyValuePair<OrthSetKey, CompressedTrackRelationSet>> trackOrthSets,
                 string idSequenceName = null) {
             var res = 0;
@@ -361,7 +361,7 @@ namespace NorveRel.MultiMap {
                 key.FromMapSetId, key.FromTrackName, key.ToMapSetId, key.ToTrackName);
         }
 
-        private static int ExecuteBatch(ICrsDbConnection conn, BulkInsertSqlOperation insert) {
+        private static int ExecuteBatch(IQualaraDbConnection conn, BulkInsertSqlOperation insert) {
             int res = 0;
             if (!insert.IsEmpty) {
                 res += insert.Execute(conn.Db, true);

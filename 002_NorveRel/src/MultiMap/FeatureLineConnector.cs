@@ -1,4 +1,3 @@
-using NorveRel.Dao;
 using Qualara.Statistics.Clustering;
 
 namespace NorveRel.MultiMap

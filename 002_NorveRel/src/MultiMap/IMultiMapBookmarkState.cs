@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Qualara.Common;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Highlight;
 
 namespace NorveRel.MultiMap {

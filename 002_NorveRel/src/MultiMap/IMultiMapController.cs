@@ -5,7 +5,7 @@ using Qualara.Common;
 using Qualara.Db;
 using Qualara.Statistics.Clustering;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Highlight;
 using NorveRel.Orth;
 using JetBrains.Annotations;

@@ -1,8 +1,7 @@
 using Qualara.Common;
 using Qualara.Db;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.AnalysisModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Highlight;
 using NorveRel.Orth;
 using JetBrains.Annotations;

@@ -3,7 +3,7 @@ using System.Linq;
 using NorveRel.CommonModels;
 using Qualara.Common;
 using NorveRel.Orth;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using Qualara.Db;
 using Qualara.Cache.Object;
 using Qualara.DataStore;

@@ -7,8 +7,7 @@ using Qualara.Collections.Generic;
 using Qualara.Common;
 using Qualara.Db;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
-using NorveRel.CommonModels.Orth;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Highlight;
 using NorveRel.Plate;
 

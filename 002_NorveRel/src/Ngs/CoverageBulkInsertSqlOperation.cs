@@ -6,9 +6,9 @@ namespace NorveRel.Ngs {
 	/// MaxSqlByteSize.
 	/// </summary>
 	public class CoverageBulkInsertSqlOperation : BulkInsertSqlOperation {
-		public readonly CrsDb DB;
+		public readonly QualaraDb DB;
 
-		public CoverageBulkInsertSqlOperation(CrsDb db) : base(db, "COVERAGE_BIN",
+		public CoverageBulkInsertSqlOperation(QualaraDb db) : base(db, "COVERAGE_BIN",
 			"LIB_GENOME_PAIR_ID", "POS", "BLOCK", "MAX_VALUE", "SUM_VALUE") {
 
 			DB = db;

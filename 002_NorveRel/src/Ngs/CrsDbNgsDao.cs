@@ -7,13 +7,12 @@ using Qualara.Common;
 using Qualara.Db;
 using Qualara.Diagnostics;
 using Qualara.GUI.QuickSearchGrid;
-using Qualara.GUI.QuickSearchGrid.Models;
 using NorveRel.CommonModels;
 using NorveRel.QuantModels;
 using NorveRel.Snp;
 using NorveRel.SnpModels;
 using JetBrains.Annotations;
-using static Qualara.Db.CrsDbHelper;
+using static Qualara.Db.QualaraDbHelper;
 
 namespace NorveRel.Ngs
 {
@@ -27,7 +26,7 @@ namespace NorveRel.Ngs
       public IList<NgsMapSet> GetNgsMapSets()
       {
          List<NgsMapSet> all = new List<NgsMapSet>();
-         using (ICrsDbConnection db = OpenConnection(alwaysUseIndex: true))
+         using (IQualaraDbConnection db = OpenConnection(alwaysUseIndex: true))
          {
             all.AddRange(NgsDb.GetNgsMapSets(db.Db));
          }
@@ -37,7 +36,7 @@ namespace NorveRel.Ngs
 
       public FetchGenotypesResult FetchGenotypes(NumId mapSetId)
       {
-         using (ICrsDbConnection db = OpenConnection(alwaysUseIndex: true))
+         using (IQualaraDbConnection db = OpenConnection(alwaysUseIndex: true))
          {
             IList<GenotypeItem> genotypes = NgsDb.GetGenotypesJoin(db.Db, mapSetId, out ICollection<string> fieldNames);
             IList<NgsBaseChromModel> chromosomes = NgsDb.GetChromosomesForMapSet(db.Db, mapSetId, null);
@@ -62,7 +61,7 @@ from qualifier_display_node
    left outer join qualifier_display_node_vis using (node_id)
 where
    nvl(map_set_id, :mapSetId) = :mapSetId";
-                  using (CrsResultSet rs = CrsDbHelper.SelectB(db.Db, fieldTreeQuery, "mapSetId", mapSetId))
+                  using (QualaraResultSet rs = QualaraDbHelper.SelectB(db.Db, fieldTreeQuery, "mapSetId", mapSetId))
                   {
                      result.FieldTree = new FieldTree
                      {
@@ -99,7 +98,7 @@ where
 
       public IDictionary<NumId, int> GetSnpCounts(NumId mapSetId, ICollection<NumId> dnaLibIds)
       {
-         using (ICrsDbConnection db = OpenConnection(alwaysUseIndex: true))
+         using (IQualaraDbConnection db = OpenConnection(alwaysUseIndex: true))
          {
             // The map set id is not passed on; counts depend only on the library ids.
             return NgsDb.GetGenotypeSnpCounts(db.Db, dnaLibIds);
@@ -112,7 +111,7 @@ where
          // array and its entry picked out of the result.
          NumId[] singleLib = {dnaLibId};
 
-         using (ICrsDbConnection db = OpenConnection(alwaysUseIndex: true))
+         using (IQualaraDbConnection db = OpenConnection(alwaysUseIndex: true))
          {
             LowResSnpModel lowResSnpModel = null;
             if (loadSnps)
@@ -153,7 +152,7 @@ where
       public IList<SnpTile> LoadHighResTiles(NumId genomeDnaId, ICollection<NumId> dnaLibIds, int tileStartPos,
          ICollection<SnpPloidFormat> ploidFormats)
       {
-         using (ICrsDbConnection db = OpenConnection(alwaysUseIndex: true))
+         using (IQualaraDbConnection db = OpenConnection(alwaysUseIndex: true))
          {
             return SnpDao.GetHighResTiles(db.Db, genomeDnaId, dnaLibIds, tileStartPos, ploidFormats);
          }
@@ -161,7 +160,7 @@ where
 
       public IDictionary<NumId, Tuple<byte[], bool>> LoadCompressedCoverage(NumId genomeDnaId, IEnumerable<NumId> dnaLibraryIds, int startNuc, int endNuc)
       {
-         using (ICrsDbConnection db = OpenConnection(alwaysUseIndex: true))
+         using (IQualaraDbConnection db = OpenConnection(alwaysUseIndex: true))
          {
             return SnpDao.GetCompressedCoverage(db.Db, genomeDnaId, new Interval(startNuc, endNuc), dnaLibraryIds);
          }
@@ -169,7 +168,7 @@ where
 
       public SumMaxBin LoadGlobalMaxCoverage(NumId genomeDnaId, ICollection<NumId> dnaLibraryIds)
       {
-         using (ICrsDbConnection db = OpenConnection(alwaysUseIndex: true))
+         using (IQualaraDbConnection db = OpenConnection(alwaysUseIndex: true))
          {
             return CoverageDb.GetGlobalMaxCoverage(db.Db, genomeDnaId, dnaLibraryIds);
          }
@@ -177,7 +176,7 @@ where
 
       public ContigsWithSnps LoadContigsWithSnps(NumId mapSetId, IList<NumId> dnaLibraryIds)
       {
-         using (ICrsDbConnection db = OpenConnection(alwaysUseIndex: true))
+         using (IQualaraDbConnection db = OpenConnection(alwaysUseIndex: true))
          {
             List<NgsBaseChromModel> contigs = new List<NgsBaseChromModel>();
             Dictionary<NumId, BitArray> genotypes = new Dictionary<NumId, BitArray>();
@@ -230,7 +229,7 @@ WHERE vlh.genome_dna_id = gdv.genome_dna_id
             // appended to selectContig.
             string existQuery = " AND EXISTS (" + ponyExistsQuery + ")";
 
-            using (CrsResultSet rs = CrsDbHelper.SelectB(db.Db, selectContig + existQuery, "mapSetId", mapSetId, "dnaLibIds", dnaLibraryIds))
+            using (QualaraResultSet rs = QualaraDbHelper.SelectB(db.Db, selectContig + existQuery, "mapSetId", mapSetId, "dnaLibIds", dnaLibraryIds))
             {
                while (rs.NextRow())
                {
@@ -271,7 +270,7 @@ WHERE genome_dna_id IN (:genomeDnaIds<list(numid)>)
                // Ordering by library keeps each library's rows together, so one BitArray is built
                // per library as the id changes. Without the ordering a library seen again would
                // get a fresh array, losing earlier bits.
-               using (CrsResultSet rs = CrsDbHelper.SelectB(db.Db, query + " ORDER BY dna_library_id", "genomeDnaIds", genomeDnaIndex.Keys.ToList(), "dnaLibIds", dnaLibraryIds))
+               using (QualaraResultSet rs = QualaraDbHelper.SelectB(db.Db, query + " ORDER BY dna_library_id", "genomeDnaIds", genomeDnaIndex.Keys.ToList(), "dnaLibIds", dnaLibraryIds))
                {
                   NumId prevDnaId = NumId.INVALID_ID;
                   BitArray bitArray = null;
@@ -311,7 +310,7 @@ WHERE genome_dna_id IN (:genomeDnaIds<list(numid)>)
          // returned with the given scale.
          if (dnaLibIds.Count >= minGenotypesCount)
          {
-            using (ICrsDbConnection db = OpenConnection(alwaysUseIndex: true))
+            using (IQualaraDbConnection db = OpenConnection(alwaysUseIndex: true))
             {
                trait = NgsDb.GetGenotypeScores(db.Db, genomeDnaId, qualifierName, dnaLibIds, !isQualitative, minGenotypesCount);
             }
@@ -335,7 +334,7 @@ WHERE genome_dna_id IN (:genomeDnaIds<list(numid)>)
       /// </summary>
       public IEnumerable<KeyValuePair<NumId, SnpTile>> StreamSnpTilesInRegion(NumId genomeDnaId, Interval region, ICollection<NumId> dnaLibsToSkip = null)
       {
-         using (ICrsDbConnection conn = OpenConnection(alwaysUseIndex: true))
+         using (IQualaraDbConnection conn = OpenConnection(alwaysUseIndex: true))
          {
             string query = @"
 select
@@ -363,7 +362,7 @@ join lib_genome_pair lgp on sb.lib_genome_pair_id=lgp.lib_genome_pair_id where g
             }
 
             bool any = false;
-            using (CrsResultSet rs = Qualara.Db.CrsDbHelper.SelectB(conn.Db, query, param.ToArray()))
+            using (QualaraResultSet rs = Qualara.Db.QualaraDbHelper.SelectB(conn.Db, query, param.ToArray()))
             {
                while (rs.NextRow())
                {
@@ -393,7 +392,7 @@ join lib_genome_pair lgp on sb.lib_genome_pair_id=lgp.lib_genome_pair_id where g
                   ploidParams.Add(dnaLibsToSkip.ToArray());
                }
 
-               using (CrsResultSet rs = Qualara.Db.CrsDbHelper.SelectB(conn.Db, ploidQuery, ploidParams.ToArray()))
+               using (QualaraResultSet rs = Qualara.Db.QualaraDbHelper.SelectB(conn.Db, ploidQuery, ploidParams.ToArray()))
                {
                   while (rs.NextRow())
                   {
@@ -422,7 +421,7 @@ join lib_genome_pair lgp on sb.lib_genome_pair_id=lgp.lib_genome_pair_id where g
 
       public IList<NgsBaseChromModel> LoadContigs(ICollection<NumId> genomeDnaIds)
       {
-         using (ICrsDbConnection conn = OpenConnection(alwaysUseIndex: true))
+         using (IQualaraDbConnection conn = OpenConnection(alwaysUseIndex: true))
          {
             return NgsDb.LoadContigs(conn.Db, genomeDnaIds);
          }
@@ -445,7 +444,7 @@ join lib_genome_pair lgp on sb.lib_genome_pair_id=lgp.lib_genome_pair_id where g
 
       public IList<QualifierInfo> GetGenotypeQualifiers()
       {
-         using (ICrsDbConnection db = OpenConnection(alwaysUseIndex: true))
+         using (IQualaraDbConnection db = OpenConnection(alwaysUseIndex: true))
          {
             return NgsDb.GetGenotypeQualifiers(db.Db);
          }
@@ -453,7 +452,7 @@ join lib_genome_pair lgp on sb.lib_genome_pair_id=lgp.lib_genome_pair_id where g
 
       public IList<NgsBaseChromModel> GetChromosomesForMapSet(NumId mapSetId, ICollection<NumId> dnaLibIds = null)
       { 
-         using (ICrsDbConnection db = OpenConnection(alwaysUseIndex: true))
+         using (IQualaraDbConnection db = OpenConnection(alwaysUseIndex: true))
          {
             return NgsDb.GetChromosomesForMapSet(db.Db, mapSetId, dnaLibIds);
          }
@@ -461,7 +460,7 @@ join lib_genome_pair lgp on sb.lib_genome_pair_id=lgp.lib_genome_pair_id where g
 
       public IDictionary<string, NumId> GetIdsForDnaLibraryNames(ICollection<string> dnaLibraryNames)
       {
-         using (ICrsDbConnection db = OpenConnection(alwaysUseIndex: true))
+         using (IQualaraDbConnection db = OpenConnection(alwaysUseIndex: true))
          {
             return NgsDb.GetIdsForDnaLibraryNames(db.Db, dnaLibraryNames);
          }
@@ -469,7 +468,7 @@ join lib_genome_pair lgp on sb.lib_genome_pair_id=lgp.lib_genome_pair_id where g
 
       public IList<DnaLibraryQualifierInfo> GetDnaLibraryQualifiersForDnaLibrary(string dnaLibraryName)
       {
-         using (ICrsDbConnection db = OpenConnection(alwaysUseIndex: true))
+         using (IQualaraDbConnection db = OpenConnection(alwaysUseIndex: true))
          {
             return NgsDb.GetDnaLibraryQualifiersForDnaLibrary(db.Db, dnaLibraryName);
          }
@@ -477,7 +476,7 @@ join lib_genome_pair lgp on sb.lib_genome_pair_id=lgp.lib_genome_pair_id where g
 
       public IList<DnaLibraryQualifierInfo> GetDnaLibraryQualifiersForDnaLibrary(NumId dnaLibraryId)
       {
-         using (ICrsDbConnection db = OpenConnection(alwaysUseIndex: true))
+         using (IQualaraDbConnection db = OpenConnection(alwaysUseIndex: true))
          {
             return NgsDb.GetDnaLibraryQualifiersForDnaLibrary(db.Db, dnaLibraryId);
          }
@@ -489,7 +488,7 @@ join lib_genome_pair lgp on sb.lib_genome_pair_id=lgp.lib_genome_pair_id where g
          // expects, whatever the caller's qualifier carries.
          string dataType = QualifierInfo.TranslateDataTypeToDBCompatibleString(qualifier.DataType); // do not trust that extensions are handling this properly
          // Inserts open the connection without forcing the index, unlike the reads above.
-         using (ICrsDbConnection db = OpenConnection(false))
+         using (IQualaraDbConnection db = OpenConnection(false))
          {
             db.Db.DmlB(INSERT_QUALIFIER_SCRIPT,
                "QualifierName", qualifier.Name,
@@ -503,7 +502,7 @@ join lib_genome_pair lgp on sb.lib_genome_pair_id=lgp.lib_genome_pair_id where g
 
       public void InsertDnaLibraryQualifier(NumId dnaLibraryId, string qualifierName, string qualifierValue)
       {
-         using (ICrsDbConnection db = OpenConnection(false))
+         using (IQualaraDbConnection db = OpenConnection(false))
          {
             // The parameter name spelling must match the placeholder in the insert script exactly.
             db.Db.DmlB(INSERT_DNA_LIBRARY_QUALIFIER_SCRIPT,

@@ -10,9 +10,9 @@ namespace NorveRel.Ngs
     /// </summary>
     public class Coverage4BulkInsertSqlOperation : BulkInsertSqlOperation
     {
-        private readonly CrsDb db;
+        private readonly QualaraDb db;
 
-        public Coverage4BulkInsertSqlOperation(CrsDb db)
+        public Coverage4BulkInsertSqlOperation(QualaraDb db)
             : base(db, "VCF_COVERAGE", "VCF_ID", "GENOME_DNA_ID", "DNA_LIBRARY_ID", "POS", "BLOCK", "MAX_VALUE", "SUM_VALUE")
         {
             this.db = db;
@@ -68,9 +68,9 @@ namespace NorveRel.Ngs
     /// </summary>
     public class SNPBulkInsertSqlOperation : BulkInsertSqlOperation
     {
-        private readonly CrsDb DB;
+        private readonly QualaraDb DB;
 
-        public SNPBulkInsertSqlOperation(CrsDb db)
+        public SNPBulkInsertSqlOperation(QualaraDb db)
             : base(db, "SNP_BIN", "LIB_GENOME_PAIR_ID", "POS", "BLOCK", "SNP_COUNT", "SAMPLED_BLOCK")
         {
             DB = db;
@@ -113,9 +113,9 @@ namespace NorveRel.Ngs
     /// </summary>
     public class SNP4BulkInsertSqlOperation : BulkInsertSqlOperation
     {
-        private readonly CrsDb db;
+        private readonly QualaraDb db;
 
-        public SNP4BulkInsertSqlOperation(CrsDb db)
+        public SNP4BulkInsertSqlOperation(QualaraDb db)
             : base(db, "VCF_TILE", "HEAD_ID", "DNA_LIBRARY_ID", "BLOCK", "SAMPLED_BLOCK", "SNP_COUNT")
         {
             this.db = db;
@@ -157,9 +157,9 @@ namespace NorveRel.Ngs
     /// </summary>
     public class SampleInfoBulkInsertSqlOperation : BulkInsertSqlOperation
     {
-        private readonly CrsDb db;
+        private readonly QualaraDb db;
 
-        public SampleInfoBulkInsertSqlOperation(CrsDb db)
+        public SampleInfoBulkInsertSqlOperation(QualaraDb db)
             : base(db, "VCF_SAMPLE_INFO", "DNA_LIBRARY_ID", "MAP_ID", "SNP_COUNT", "DISTANCES")
         {
             this.db = db;

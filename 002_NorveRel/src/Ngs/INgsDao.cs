@@ -6,7 +6,6 @@ using Qualara.Db;
 using Qualara.Common;
 using NorveRel.SnpModels;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.NgsModels;
 
 
 

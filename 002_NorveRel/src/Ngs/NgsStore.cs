@@ -5,10 +5,8 @@ using Qualara.GUI.QuickSearchGrid;
 using NorveRel.CommonModels;
 using NorveRel.DataStore;
 using NorveRel.Expression;
-using NorveRel.GeneFeature;
 using NorveRel.Snp;
 using NorveRel.SnpModels;
-using NorveRel.Stats;
 
 namespace NorveRel.Ngs
 {

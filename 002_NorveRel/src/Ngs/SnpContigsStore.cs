@@ -1,7 +1,6 @@
 using Qualara.Common;
 using Qualara.Db;
 using Qualara.Threading;
-using Qualara.WinUtil;
 using NorveRel.CommonModels;
 using NorveRel.SnpModels;
 using System;

@@ -5,7 +5,6 @@ using Qualara.Common;
 using Qualara.Common.ByteString;
 using Qualara.Db;
 using Qualara.Exceptions;
-using Qualara.IO.TinyJson;
 using NorveRel.Snp;
 using Dao.Ngs;
 using System.Diagnostics;
@@ -64,7 +63,7 @@ namespace NorveRel.Ngs {
 		/// Each step checks for its own object first, so running this again on an upgraded schema
 		/// changes nothing.
 		/// </summary>
-		public static void UpdateSchema(CrsDb db) {
+		public static void UpdateSchema(QualaraDb db) {
 			CreateHeadPosEndColumn(db);
 			CreateSampleInfoTable(db);
 		}
@@ -73,16 +72,16 @@ namespace NorveRel.Ngs {
 		/// True only when both the POS_END column and the sample info table exist, matching the two
 		/// steps of UpdateSchema.
 		/// </summary>
-		public static bool IsSchemaUpToDate(CrsDb db) {
+		public static bool IsSchemaUpToDate(QualaraDb db) {
 			return HeadPosEndColumnExist(db)
-				&& CrsDbHelper.TablesExist(db, DB_VCF_SAMPLE_INFO);
+				&& QualaraDbHelper.TablesExist(db, DB_VCF_SAMPLE_INFO);
 		}
 
 		/// <summary>
 		/// Returns the existing VCF_ID when a record with the same FULL_PATH already exists,
 		/// otherwise inserts one; the id is also written back to vi.VcfId.
 		/// </summary>
-		public static NumId InsertOrSelectVcfRecord(CrsDb db, VcfFileInfo vi) {
+		public static NumId InsertOrSelectVcfRecord(QualaraDb db, VcfFileInfo vi) {
 			try {
 				vi.VcfId = db.InsertOrSelectScalarB<NumId>(@"INSERT INTO VCF_RECORD(RUN_ID,MAP_SET_ID,FILE_TIME,FULL_PATH,VERSION) 
                                                VALUES (:runId,:mapSetId,:fileTime,:fullPath,:version) returning vcf_id into :vcfId<numid,out>", "FULL_PATH",
@@ -97,7 +96,7 @@ namespace NorveRel.Ngs {
 
 				return vi.VcfId.Value;
 			} catch (Exception e) {
-				throw new CrsException("Problem inserting VCF_RECORD." + e.FullMessage());
+				throw new QualaraException("Problem inserting VCF_RECORD." + e.FullMessage());
 			}
 		}
 
@@ -105,7 +104,7 @@ namespace NorveRel.Ngs {
 		/// Inserts one block per sample and tile. Rows are flushed and committed once per
 		/// chromosome, so a failure or cancellation keeps the chromosomes committed before it.
 		/// </summary>
-		public static void InsertSnps(CrsDb db, VcfTiler tiler, NumId vcfId, IDictionary<string, NumId> samples,
+		public static void InsertSnps(QualaraDb db, VcfTiler tiler, NumId vcfId, IDictionary<string, NumId> samples,
 			IDictionary<string, NumId> fileMapNameGenomeDnaIdMapping, CancellationToken token, Action<string> progress = null) {
 
 			if (progress != null)
@@ -120,12 +119,12 @@ namespace NorveRel.Ngs {
 				// Every chromosome in the file must map to a GENOME_DNA_ID; a single unmapped name
 				// aborts the whole insert.
 				if (!fileMapNameGenomeDnaIdMapping.ContainsKey(chromName.ToString()))
-					throw new CrsException($"Cannot derive GENOME_DNA_ID from chromosome name {chromName}");
+					throw new QualaraException($"Cannot derive GENOME_DNA_ID from chromosome name {chromName}");
 
 				var genomeDnaId = fileMapNameGenomeDnaIdMapping[chromName.ToString()];
 
 				if (!tiler.AllSampleTileNos.ContainsKey(chromOrderNo))
-					throw new CrsProgrammerException($"Cannot get list of tiles for chromosome {chromName}");
+					throw new QualaraProgrammerException($"Cannot get list of tiles for chromosome {chromName}");
 
 				foreach (var tileN in tiler.AllSampleTileNos[chromOrderNo]) {
 					// Each tile covers 6,400,000 positions, so tile 2 starts at 12,800,000 (0
@@ -139,7 +138,7 @@ namespace NorveRel.Ngs {
 					if (tiler.PloidNumber == 0) {
 						tiler.PloidNumber = tiler.GetPloidNumberFromSnpTileBlock(chromName, (ByteString) samples.First().Key, tileN);
 						if (tiler.PloidNumber == 0)
-							throw new CrsException("Ploid number is not defined yet");
+							throw new QualaraException("Ploid number is not defined yet");
 					}
 
 					// The head is stored in the new format; headV0 is kept because each sample
@@ -190,7 +189,7 @@ namespace NorveRel.Ngs {
 				progress($"  Total: {rowCount:N0} sample blocks are inserted.");
 		}
 
-		public static void InsertSampleInfos(CrsDb db, VcfTiler tiler, IDictionary<string, NumId> samples,
+		public static void InsertSampleInfos(QualaraDb db, VcfTiler tiler, IDictionary<string, NumId> samples,
 	   IDictionary<string, NumId> fileMapNameMapIdMapping, CancellationToken token, Action<string> progress = null) {
 
 			// With no ploidy set the statistics were never gathered, and the alleles ratio below
@@ -211,12 +210,12 @@ namespace NorveRel.Ngs {
 				var chromOrderNo = kv.Value;
 
 				if (!fileMapNameMapIdMapping.ContainsKey(chromName.ToString()))
-					throw new CrsException($"Cannot derive MAP_ID from chromosome name {chromName}");
+					throw new QualaraException($"Cannot derive MAP_ID from chromosome name {chromName}");
 
 				var mapId = fileMapNameMapIdMapping[chromName.ToString()];
 
 				if (!tiler.AllSampleTileNos.ContainsKey(chromOrderNo))
-					throw new CrsProgrammerException($"Cannot get list of tiles for chromosome {chromName}");
+					throw new QualaraProgrammerException($"Cannot get list of tiles for chromosome {chromName}");
 
 				foreach (var sampleInfo in samples) {
 					var sampleId = sampleInfo.Value;
@@ -264,7 +263,7 @@ namespace NorveRel.Ngs {
 				progress($"  Total: {rowCount:N0} sample infos are inserted. Time spent {sw.Elapsed.TotalSeconds:N2} sec");
 		}
 
-		private static void InsertVcfCoverageTile(CrsDb db, VcfTiler tiler, NumId vcfId, ByteString chromName, NumId genomeDnaId, KeyValuePair<string, NumId> sample, uint tileN) {
+		private static void InsertVcfCoverageTile(QualaraDb db, VcfTiler tiler, NumId vcfId, ByteString chromName, NumId genomeDnaId, KeyValuePair<string, NumId> sample, uint tileN) {
 			try {
 				var tile = tiler.ReadCoverageBlockToMemory(chromName, new ByteString(sample.Key), tileN);
 				// POS here is tileN*64000 and 0 based, unlike the 1-based positions of
@@ -278,7 +277,7 @@ namespace NorveRel.Ngs {
 					"max_value", tile.MaxCoverage,
 					"sum_value", tile.SumCoverage);
 			} catch (Exception e) {
-				throw new CrsException("Problem inserting VCF_COVERAGE. " + e.FullMessage());
+				throw new QualaraException("Problem inserting VCF_COVERAGE. " + e.FullMessage());
 			}
 		}
 
@@ -286,7 +285,7 @@ namespace NorveRel.Ngs {
 		/// Uses the same per-chromosome flush and commit pattern as InsertSnps, but reads coverage
 		/// serially.
 		/// </summary>
-		public static void InsertCoverageTiles(CrsDb db, VcfTiler tiler, NumId vcfId,
+		public static void InsertCoverageTiles(QualaraDb db, VcfTiler tiler, NumId vcfId,
 			IDictionary<string, NumId> fileMapNameGenomeDnaIdMapping, IDictionary<string, NumId> samples,
 			CancellationToken token, Action<string> progress = null) {
 
@@ -300,7 +299,7 @@ namespace NorveRel.Ngs {
 				var chromOrderNo = kv.Value;
 
 				if (!fileMapNameGenomeDnaIdMapping.ContainsKey(chromName.ToString()))
-					throw new CrsException($"Cannot derive GENOME_DNA_ID from chromosome name {chromName}");
+					throw new QualaraException($"Cannot derive GENOME_DNA_ID from chromosome name {chromName}");
 
 				var genomeDnaId = fileMapNameGenomeDnaIdMapping[chromName.ToString()];
 
@@ -337,7 +336,7 @@ namespace NorveRel.Ngs {
 		/// Before the POS_END upgrade every head counts as lacking an end position, so the null
 		/// filter is added only when the column exists.
 		/// </summary>
-		public static IDictionary<NumId, IList<NumId>> SelectHeadIdWithoutEndPosGroupedByMapId(CrsDb db) {
+		public static IDictionary<NumId, IList<NumId>> SelectHeadIdWithoutEndPosGroupedByMapId(QualaraDb db) {
 			var mapIdHeadIdDict = new Dictionary<NumId, IList<NumId>>();
 			string q =
 				@"SELECT mm.map_id, vh.head_id
@@ -358,7 +357,7 @@ JOIN mk_map mm ON mm.genome_dna_id=vh.genome_dna_id";
 			return mapIdHeadIdDict;
 		}
 
-		public static int SelectNumberOfTilesForHeads(CrsDb db, IList<NumId> headIds) {
+		public static int SelectNumberOfTilesForHeads(QualaraDb db, IList<NumId> headIds) {
 			int tilesCount = 0;
 
 			// The id list is split into chunks that fit an IN clause, and the counts are summed.
@@ -371,7 +370,7 @@ JOIN mk_map mm ON mm.genome_dna_id=vh.genome_dna_id";
 			return tilesCount;
 		}
 
-		public static IDictionary<NumId, VcfHeadRecord> SelectHeadRecords(CrsDb db, IList<NumId> headIds) {
+		public static IDictionary<NumId, VcfHeadRecord> SelectHeadRecords(QualaraDb db, IList<NumId> headIds) {
 			var recordsDict = new Dictionary<NumId, VcfHeadRecord>();
 			// Reading pos_end before the upgrade would fail, so the column is selected only when
 			// it exists.
@@ -417,7 +416,7 @@ JOIN mk_map mm ON mm.genome_dna_id=vh.genome_dna_id";
 			public bool V0Format;
 		}
 
-		public static VcfHeadRecord SelectHeadRecord(CrsDb db, NumId headId) {
+		public static VcfHeadRecord SelectHeadRecord(QualaraDb db, NumId headId) {
 			var records = SelectHeadRecords(db, new[] { headId });
 
 			// Returns null when the id matches no row.
@@ -432,7 +431,7 @@ JOIN mk_map mm ON mm.genome_dna_id=vh.genome_dna_id";
 			public int SnpCount; // statistics
 		}
 
-		public static IList<VcfTileRecord> SelectTileRecords(CrsDb db, IList<NumId> headIds) {
+		public static IList<VcfTileRecord> SelectTileRecords(QualaraDb db, IList<NumId> headIds) {
 			var tiles = new List<VcfTileRecord>();
 
 			foreach (var headIdList in QueryUtils.SplitInClause(headIds)) {
@@ -454,17 +453,17 @@ JOIN mk_map mm ON mm.genome_dna_id=vh.genome_dna_id";
 			return tiles;
 		}
 
-		public static void UpdateHeadRecord(CrsDb db, NumId headId, byte[] block, int posEnd) {
+		public static void UpdateHeadRecord(QualaraDb db, NumId headId, byte[] block, int posEnd) {
 			db.DmlB("UPDATE vcf_line_head SET block=:block, pos_end=:posEnd WHERE head_id=:headId",
 				"headId", headId, "block", block, "posEnd", posEnd);
 		}
 
-		public static void UpdateTileBlocks(CrsDb db, NumId headId, NumId dnaLibId, byte[] block, byte[] sampledBlock) {
+		public static void UpdateTileBlocks(QualaraDb db, NumId headId, NumId dnaLibId, byte[] block, byte[] sampledBlock) {
 			db.DmlB("UPDATE vcf_tile SET block=:block, sampled_block=:sampledBlock WHERE head_id=:headId AND dna_library_id=:dnaLibId",
 				"headId", headId, "dnaLibId", dnaLibId, "block", block, "sampledBlock", sampledBlock);
 		}
 
-		public static int DeleteHeadRecords(CrsDb db, ICollection<NumId> headIds) {
+		public static int DeleteHeadRecords(QualaraDb db, ICollection<NumId> headIds) {
 			int headsCount = 0;
 
 			foreach (var headIdList in QueryUtils.SplitInClause(headIds)) {
@@ -479,7 +478,7 @@ JOIN mk_map mm ON mm.genome_dna_id=vh.genome_dna_id";
 			return headsCount;
 		}
 
-		public static int DeleteTileRecords(CrsDb db, NumId headId, ICollection<NumId> dnaLibIds) {
+		public static int DeleteTileRecords(QualaraDb db, NumId headId, ICollection<NumId> dnaLibIds) {
 			int tilesCount = 0;
 
 			foreach (var dnaLibIdList in QueryUtils.SplitInClause(dnaLibIds)) {
@@ -491,12 +490,12 @@ WHERE head_id=:headId AND dna_library_id IN (:dnaLibIds<list(numid)>)",
 			return tilesCount;
 		}
 
-		private static NumId InsertOrSelectVcfLineHead(CrsDb db, NumId vcfId, int pos, int posEnd, byte[] head, NumId genomeDnaId) {
+		private static NumId InsertOrSelectVcfLineHead(QualaraDb db, NumId vcfId, int pos, int posEnd, byte[] head, NumId genomeDnaId) {
 			try {
 				// Lookup and insert both use pos + 1 so that the lookup finds heads stored by this
 				// method. Calling it again for the same VCF, genome DNA and tile returns the
 				// existing head.
-				using (var rs = CrsDbHelper.SelectB(db, @"
+				using (var rs = QualaraDbHelper.SelectB(db, @"
 SELECT
    HEAD_ID
 FROM
@@ -516,7 +515,7 @@ WHERE
 
 				// Stored positions are 1 based: a tile starting at 0 is stored with POS 1 and
 				// POS_END 6,400,000.
-				return (NumId) CrsDbHelper.InsertReturningB(db, @"
+				return (NumId) QualaraDbHelper.InsertReturningB(db, @"
 INSERT INTO VCF_LINE_HEAD(VCF_ID,GENOME_DNA_ID,POS, POS_END,BLOCK)
 VALUES(:vcfId,:genomeDnaId,:pos, :posEnd,:head)
 returning head_id into :headId<numid,out>", "headId",
@@ -527,15 +526,15 @@ returning head_id into :headId<numid,out>", "headId",
 					"head", head
 				);
 			} catch (Exception e) {
-				throw new CrsException("Problem inserting VCF_LINE_HEAD." + e.FullMessage());
+				throw new QualaraException("Problem inserting VCF_LINE_HEAD." + e.FullMessage());
 			}
 		}
 
-		private static bool HeadPosEndColumnExist(CrsDb db) {
-			return CrsDbHelper.ColumnsExist(db, "VCF_LINE_HEAD", "POS_END");
+		private static bool HeadPosEndColumnExist(QualaraDb db) {
+			return QualaraDbHelper.ColumnsExist(db, "VCF_LINE_HEAD", "POS_END");
 		}
 
-		private static void CreateHeadPosEndColumn(CrsDb db) {
+		private static void CreateHeadPosEndColumn(QualaraDb db) {
 			if (HeadPosEndColumnExist(db))
 				return;
 
@@ -543,12 +542,12 @@ returning head_id into :headId<numid,out>", "headId",
 			// Only Oracle and MariaDB get commands; any other provider runs nothing and the column
 			// stays missing.
 			switch (db.DbProvider) {
-				case CrsDbProvider.Oracle:
+				case QualaraDbProvider.Oracle:
 					cmds.Add("ALTER TABLE VCF_LINE_HEAD ADD POS_END NUMBER NULL");
 					cmds.Add($"COMMENT on column VCF_LINE_HEAD.POS_END is '{POS_END_COLUMN_DESCRIPTION}'");
 					break;
 
-				case CrsDbProvider.MariaDb:
+				case QualaraDbProvider.MariaDb:
 					cmds.Add($"ALTER TABLE VCF_LINE_HEAD ADD COLUMN POS_END INT(10) NULL DEFAULT NULL COMMENT '{POS_END_COLUMN_DESCRIPTION}'");
 					break;
 			}
@@ -562,13 +561,13 @@ returning head_id into :headId<numid,out>", "headId",
 			db.CommandTextCache.FlushAll();
 		}
 
-		private static void CreateSampleInfoTable(CrsDb db) {
-			if (CrsDbHelper.TablesExist(db, DB_VCF_SAMPLE_INFO))
+		private static void CreateSampleInfoTable(QualaraDb db) {
+			if (QualaraDbHelper.TablesExist(db, DB_VCF_SAMPLE_INFO))
 				return;
 
 			var cmds = new List<string>();
 			switch (db.DbProvider) {
-				case CrsDbProvider.Oracle:
+				case QualaraDbProvider.Oracle:
 					cmds.Add($@"
 CREATE TABLE VCF_SAMPLE_INFO (
   DNA_LIBRARY_ID NUMBER(20) NOT NULL,
@@ -588,7 +587,7 @@ CREATE TABLE VCF_SAMPLE_INFO (
 					cmds.Add("CREATE INDEX VCF_SAMPLE_INFO_DNALIB_ID_IX ON VCF_SAMPLE_INFO(DNA_LIBRARY_ID)");
 					break;
 
-				case CrsDbProvider.MariaDb:
+				case QualaraDbProvider.MariaDb:
 					cmds.Add($@"
 CREATE TABLE `VCF_SAMPLE_INFO` (
   DNA_LIBRARY_ID BIGINT NOT NULL COMMENT '{DB_VCF_SAMPLE_INFO_COL_SAMPLEID_COMMENT}',

@@ -203,7 +203,7 @@ namespace NorveRel.Ngs
 
                 // A truncated stream is rejected rather than leaving trailing bins at zero.
                 if (bytesRead < buffer.Length)
-                    throw new CrsException("Failed to read requested amount of bytes from stream");
+                    throw new QualaraException("Failed to read requested amount of bytes from stream");
 
                 Buffer.BlockCopy(buffer, 0, instance.HistogramR, 0, count * 4);
                 Buffer.BlockCopy(buffer, count * 4, instance.HistogramG, 0, count * 4);

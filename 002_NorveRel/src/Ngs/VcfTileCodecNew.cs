@@ -9,12 +9,9 @@ using Qualara.Common.ByteString;
 using Qualara.Exceptions;
 using Qualara.IO;
 using Qualara.IO.Block;
-using Qualara.IO.Compression.LZ4;
-using Qualara.Logging;
 using NorveRel.Common;
 using NorveRel.SnpModels;
 using Dao.Ngs;
-using Dao.Sys;
 
 namespace NorveRel.Ngs {
 	public static class VcfTileCodecNew {

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Reflection;
 using Qualara.Db;
 using Qualara.IO;
-using Qualara.IO.Compression.LZ4;
 using NorveRel.Common;
 using NorveRel.MultiMap;
 

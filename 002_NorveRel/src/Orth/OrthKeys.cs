@@ -2,7 +2,7 @@ using JetBrains.Annotations;
 using Qualara.Db;
 using Qualara.DataStore;
 using System;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.MultiMap;
 
 namespace NorveRel.Orth

@@ -1,6 +1,4 @@
 using Qualara;
-using EvvoLia.ArrayDesign;
-using EvvoLia.Track;
 using Qualara.Common;
 using Qualara.Db;
 using Qualara.IO;
@@ -10,7 +8,6 @@ using NorveRel.Common;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using EvvoLia.Alignment;
 using EvvoLia.Annotation;
 using System.IO;
 using System.Collections.Concurrent;

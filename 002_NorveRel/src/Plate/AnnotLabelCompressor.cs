@@ -10,8 +10,6 @@ using Qualara.Common;
 using Qualara.Common.ByteString;
 using Qualara.Exceptions;
 using Qualara.IO;
-using Qualara.IO.Compression.LZ4;
-using Crs.Util;
 using NorveRel.Annot;
 
 namespace NorveRel.Plate
@@ -124,7 +122,7 @@ namespace NorveRel.Plate
                var bytes = encode( func );
                // Lengths are stored as UInt16, and 65535 is rejected as well as longer strings.
                if ( bytes.Length >= UInt16.MaxValue )
-                  throw new CrsException( "Gene function string is too long" );
+                  throw new QualaraException( "Gene function string is too long" );
                funcStream.WriteUInt16( (UInt16) bytes.Length );
                funcStream.WriteBuffer( bytes );
             }
@@ -171,7 +169,7 @@ namespace NorveRel.Plate
                {
                   var bytes = encode( label.GeneName );
                   if ( bytes.Length >= UInt16.MaxValue )
-                     throw new CrsException( "Gene name string is too long" );
+                     throw new QualaraException( "Gene name string is too long" );
                   nameStream.WriteUInt16( (UInt16) bytes.Length );
                   nameStream.WriteBuffer( bytes );
                }

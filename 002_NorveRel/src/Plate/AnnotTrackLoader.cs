@@ -11,9 +11,7 @@ using Qualara.DataStore;
 using Qualara.Db;
 using Qualara.Db.Factory;
 using Qualara.Db.Query;
-using Crs.Text;
 using NorveRel.CommonModels;
-using NorveRel.Helpers;
 
 namespace NorveRel.Plate {
 	public class AnnotTrackLoader : ITrackLoader {
@@ -36,7 +34,7 @@ namespace NorveRel.Plate {
 		/// no track id is set, the database cannot load by track, or no fragments come back. Start
 		/// and end data run on a second connection in parallel with the fragment query.
 		/// </summary>
-		public ITrackData LoadHighRes(Qualara.Db.ICrsDbConnection conn, ICrsDbFactory connFactory, IMapItem mapItem, TrackInfo trackInfo, Interval nucRange = null) {
+		public ITrackData LoadHighRes(Qualara.Db.IQualaraDbConnection conn, IQualaraDbFactory connFactory, IMapItem mapItem, TrackInfo trackInfo, Interval nucRange = null) {
 			IList<GeneCoords> genCoordsList = null;
 			bool loadJson = AnnotDb.JsonColumnExist(conn.Db);
 
@@ -118,7 +116,7 @@ JOIN gdna_annot_frag gaf ON GAF.ANNOT_ID = GA.ANNOT_Id");
 		/// Null when the method name is not found in the cached method list; otherwise every method
 		/// but a cDNA one counts as coding.
 		/// </summary>
-		private bool? IsCdsMethod(CrsDb db, string methodName) {
+		private bool? IsCdsMethod(QualaraDb db, string methodName) {
 			if (DataStore == null) {
 				return AnnotDb.IsCdsMethod(db, methodName);
 			} else {
@@ -193,7 +191,7 @@ JOIN gdna_annot_frag gaf ON GAF.ANNOT_ID = GA.ANNOT_Id");
 				orfClause += ", JSON";
 			return string.Format(format, orfClause).Trim();
 		}
-		private IDictionary<NumId, AnnotInfo> RetrieveAnnotsStartEnd(NumId trackId, ICrsDbConnection conn, bool loadJson) {
+		private IDictionary<NumId, AnnotInfo> RetrieveAnnotsStartEnd(NumId trackId, IQualaraDbConnection conn, bool loadJson) {
 			string query = FormatOrfClause(@"
 select annot_id, annot_start, annot_end {0}
 from gdna_annot
@@ -209,7 +207,7 @@ where track_id = :trackId", loadJson);
 			}
 			return annots;
 		}
-		private IDictionary<NumId, AnnotInfo> RetrieveAnnotsStartEnd(NumId mapId, string method, ICrsDbConnection conn, bool loadJson) {
+		private IDictionary<NumId, AnnotInfo> RetrieveAnnotsStartEnd(NumId mapId, string method, IQualaraDbConnection conn, bool loadJson) {
 			string query = FormatOrfClause(@"
 select annot_id, annot_start, annot_end {0}
 FROM   gdna_annot ga
@@ -231,7 +229,7 @@ AND MM.MAP_ID = :mapId", loadJson);
 		/// Turns 1-based database positions into 0-based ones, e.g. annot_start 101 becomes 100.
 		/// Coding ends stay -1 unless both are present, and a zero colour becomes Color.Empty.
 		/// </summary>
-		private KeyValuePair<NumId, AnnotInfo> ReadAnnotInterval(CrsResultSet resultSet, bool loadJson) {
+		private KeyValuePair<NumId, AnnotInfo> ReadAnnotInterval(QualaraResultSet resultSet, bool loadJson) {
 			var start = resultSet.GetInt32("annot_start") - 1;
 			var end = resultSet.GetInt32("annot_end") - 1;
 			var orfStart = -1;

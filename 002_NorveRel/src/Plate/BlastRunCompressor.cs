@@ -5,9 +5,7 @@ using JetBrains.Annotations;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Qualara.Db.Util;
 using NorveRel.CommonModels;
-using NorveRel.ToolModel;
 using Qualara.Collections.Generic;
 using Qualara.Db;
 using Qualara.IO;
@@ -53,7 +51,7 @@ namespace NorveRel.Plate
             return inter.End - inter.Start;
         }
 
-        private void PackInterval(Interval inter, CrsOutBitStream ocdata, int bitstart, int bitdiff) {
+        private void PackInterval(Interval inter, QualaraOutBitStream ocdata, int bitstart, int bitdiff) {
             // Start and length are written as fixed widths, so each must fit in the widths
             // AnalyzeHits measured.
             int start, diff = IntervalDiff(inter, out start);
@@ -61,7 +59,7 @@ namespace NorveRel.Plate
             ocdata.WriteBits(diff, bitdiff);
         }
 
-        private Interval UnpackInterval(CrsInBitStream icdata, int bitstart, int bitdiff) {
+        private Interval UnpackInterval(QualaraInBitStream icdata, int bitstart, int bitdiff) {
             Interval res = null;
             // Fields are read signed, so a stored -1 start returns as -1 and not as an all-ones
             // unsigned value.
@@ -147,7 +145,7 @@ namespace NorveRel.Plate
         /// The write order here has to match DecompressHsps field for field. A count of -1 in place
         /// of a collection marks it null, not empty.
         /// </summary>
-        private void CompressHits(CrsOutBitStream ocdata) {
+        private void CompressHits(QualaraOutBitStream ocdata) {
             // Only 32 bits are kept for the base, so the base id has to fit in a 32-bit signed
             // value.
             ocdata.WriteBits(iidstart, 32);
@@ -199,7 +197,7 @@ namespace NorveRel.Plate
         /// Reads the fields in exactly the order CompressHits wrote them and restores Hits and
         /// AlignedSequencesMap.
         /// </summary>
-        private void DecompressHsps(CrsInBitStream icdata) {
+        private void DecompressHsps(QualaraInBitStream icdata) {
             iidstart = icdata.ReadBitsSigned(32);
             bitsPerNumId = icdata.ReadBitsSigned(16);
             bitsPerDeltaGenom = icdata.ReadBitsSigned(16);
@@ -332,7 +330,7 @@ namespace NorveRel.Plate
                     AnalyzeHits();
                     using (MemoryStream msh = new MemoryStream()) {
                         byte[] buf;
-                        using (CrsOutBitStream os = new CrsOutBitStream(msh, false)) {
+                        using (QualaraOutBitStream os = new QualaraOutBitStream(msh, false)) {
                             CompressHits(os);
                         }
                         msh.Close();
@@ -371,7 +369,7 @@ namespace NorveRel.Plate
                     byte[] buf = new byte[blen];
                     br.Read(buf, 0, blen);
                     using (MemoryStream ms2 = new MemoryStream(buf)) {
-                        var b = new CrsInBitStream(ms2, true);
+                        var b = new QualaraInBitStream(ms2, true);
                         // The bit block is decoded first because the text that follows needs to
                         // know how many hits there are and the dictionary keys.
                         DecompressHsps(b);

@@ -3,7 +3,6 @@ using NorveRel.CommonModels;
 using JetBrains.Annotations;
 using System.Collections.Generic;
 using NorveRel.Blast;
-using NorveRel.ToolModel;
 
 namespace NorveRel.Plate
 {

@@ -7,7 +7,6 @@ using Qualara.Db;
 using Qualara.Db.Factory;
 using NorveRel.CommonModels;
 using NorveRel.Blast;
-using NorveRel.Helpers;
 
 namespace NorveRel.Plate {
 	public class BlastRunTrackLoader : ITrackLoader {
@@ -19,7 +18,7 @@ namespace NorveRel.Plate {
 				throw new ArgumentException("Name should not be empty", nameof(trackInfo));
 		}
 
-		public ITrackData LoadHighRes(ICrsDbConnection conn, ICrsDbFactory connFactory, IMapItem mapItem, TrackInfo trackInfo, Interval nucRange = null) {
+		public ITrackData LoadHighRes(IQualaraDbConnection conn, IQualaraDbFactory connFactory, IMapItem mapItem, TrackInfo trackInfo, Interval nucRange = null) {
 			// A track without an id yields no data at all.
 			if (!trackInfo.TrackId.HasValue) return null;
 			FillBlastRunTrackData(conn.Db, trackInfo.TrackId.Value, out BlastRun blastRun, out var alignedSequenceMap, out var hits);
@@ -40,10 +39,10 @@ namespace NorveRel.Plate {
 		/// Fills the run, its hits and their aligned sequences for one track, returning the hit
 		/// count. Only the first run found is used; every hit gets that run's id.
 		/// </summary>
-		private int FillBlastRunTrackData(CrsDb db, NumId trackId, out BlastRun blastRun, out IDictionary<NumId, BlastAlignedSequence> alignedSequenceMap, out IList<BlastHit> hits) {
+		private int FillBlastRunTrackData(QualaraDb db, NumId trackId, out BlastRun blastRun, out IDictionary<NumId, BlastAlignedSequence> alignedSequenceMap, out IList<BlastHit> hits) {
 			NumId lastRunId = NumId.INVALID_ID;
 			blastRun = null;
-			using (var result = CrsDbHelper.SelectB(db,
+			using (var result = QualaraDbHelper.SelectB(db,
 				@"select /*+ first_rows*/ blast_run_id, display_name, description, seq_type, is_partitioned, aligned_seq_url "+
 				 " from blast_run br "+
 				 " where exists(select 1 from blast_hit where track_id = :trackId and blast_run_id = br.blast_run_id)",
@@ -63,7 +62,7 @@ namespace NorveRel.Plate {
 			var alignedSeqIds = new HashSet<NumId>();
 
 			alignedSequenceMap = new Dictionary<NumId, BlastAlignedSequence>();
-			using (var result = CrsDbHelper.SelectB(db, @"SELECT /*+ rule */ 
+			using (var result = QualaraDbHelper.SelectB(db, @"SELECT /*+ rule */ 
   BLAST_ALIGNED_SEQ_ID,
   BLAST_HIT_ID,
   T.DISPLAY_NAME AS HIT_NAME,
@@ -96,8 +95,8 @@ ORDER BY BLAST_HIT_ID, BLAST_HSP_ID",
 						});
 					}
 					var hsp = new BlastHsp();
-					CrsDbBlastRunTrackDao.PopulateHspBase(hsp, entryResult);
-					CrsDbBlastRunTrackDao.PopulateHspScore(hsp, entryResult);
+					QualaraDbBlastRunTrackDao.PopulateHspBase(hsp, entryResult);
+					QualaraDbBlastRunTrackDao.PopulateHspScore(hsp, entryResult);
 					hsps.Add(hsp);
 					lastHitId = hitId;
 				}

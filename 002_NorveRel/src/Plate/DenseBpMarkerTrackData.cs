@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Qualara.Collections.Generic;
-using Qualara.Common.Exceptions;
 using Qualara.Db;
 using NorveRel.CommonModels;
 using NorveRel.CompressedDataBlock;

@@ -2,7 +2,7 @@ using Qualara.Common;
 using Qualara.Db;
 using Qualara.Db.Factory;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.CompressedDataBlock;
 using NorveRel.CompressedDataBlock.Marker;
 using System.Collections.Generic;
@@ -20,7 +20,7 @@ namespace NorveRel.Plate
         {
         }
 
-        public override ITrackData LoadHighRes(ICrsDbConnection conn, ICrsDbFactory connFactory,
+        public override ITrackData LoadHighRes(IQualaraDbConnection conn, IQualaraDbFactory connFactory,
             IMapItem mapItem, TrackInfo trackInfo, Interval nucRange = null)
         {
             var trackId = trackInfo.TrackId.Value;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.IO;
 using Qualara.Cache.Object;
-using Qualara.Common.Misc;
 using Qualara.Collections.Generic;
 using Qualara.Db;
 using NorveRel;

@@ -1,5 +1,3 @@
-using Qualara.Linq;
-using NorveRel.CommonModels.Reader;
 
 namespace NorveRel.Plate
 {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Qualara.Common;
 using Qualara.Db;
 using Qualara.Threading;
-using NorveRel.CommonModels.NgsModels;
 using NorveRel.MultiMap;
 using JetBrains.Annotations;
 

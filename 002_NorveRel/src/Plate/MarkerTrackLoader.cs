@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Qualara.Common;
-using Qualara.Common.Misc;
 using Qualara.Db;
 using Qualara.Db.Factory;
 using Qualara.IO;

@@ -19,7 +19,7 @@ namespace NorveRel.Plate
             this.ValidateTrackId(trackInfo);
         }
 
-        public ITrackData LoadHighRes(ICrsDbConnection conn, ICrsDbFactory connFactory,
+        public ITrackData LoadHighRes(IQualaraDbConnection conn, IQualaraDbFactory connFactory,
             IMapItem mapItem, TrackInfo trackInfo, Interval nucRange = null)
         {
             var db = conn.Db;
@@ -52,14 +52,14 @@ namespace NorveRel.Plate
         /// Leaves the caller's refs untouched unless a row is found, so existing values survive a
         /// miss.
         /// </summary>
-        public void GetQuantRun(CrsDb db, NumId trackId, ref QuantRun quantRun, ref QuantRunPair quantRunPair)
+        public void GetQuantRun(QualaraDb db, NumId trackId, ref QuantRun quantRun, ref QuantRunPair quantRunPair)
         {
             QuantRun quantRunTmp = null;
             QuantRunPair quantRunPairTmp = null;
 
             // Note that this query cannot return more than one row because there 
             // can be only one quant run pair for a particular track ID.
-            using (var rs = CrsDbHelper.SelectB(db,
+            using (var rs = QualaraDbHelper.SelectB(db,
                 "SELECT " +
                 "  QUANT_RUN_ID, QUANT_PAIR_ID, ORIGINAL_MAP_NAME, " +
                 "  RUN_ID, RENDER_TYPE, LOG_BASE, DISPLAY_NAME, " +
@@ -114,13 +114,13 @@ namespace NorveRel.Plate
             if (quantRunTmp != null)
             {
                 var qualifiers = new Dictionary<string, string>();
-                using (var rs = CrsDbHelper.SelectB(db,
+                using (var rs = QualaraDbHelper.SelectB(db,
                            "SELECT QUAL_NAME, QUAL_VALUE " +
                            "FROM QUANT_RUN_QUALIFIER " +
                            "WHERE QUANT_RUN_ID = :quantRunId",
                            "quantRunId", quantRunTmp.QuantRunId))
                 {
-                    foreach (CrsResultSet rsRow in rs)
+                    foreach (QualaraResultSet rsRow in rs)
                     {
                         var qualName = rsRow.GetString("QUAL_NAME");
                         var qualValue = rsRow.GetString("QUAL_VALUE");

@@ -19,7 +19,7 @@ namespace NorveRel.Plate {
 		/// Without a track id no ribbons are read, and the result carries an empty list rather than
 		/// null so HasHighRes stays true.
 		/// </summary>
-		public ITrackData LoadHighRes(Qualara.Db.ICrsDbConnection conn, ICrsDbFactory connFactory, IMapItem mapItem, TrackInfo trackInfo, Interval nucRange = null) {
+		public ITrackData LoadHighRes(Qualara.Db.IQualaraDbConnection conn, IQualaraDbFactory connFactory, IMapItem mapItem, TrackInfo trackInfo, Interval nucRange = null) {
 			IList<TrackRibbonList> syntenies = null;
 			if (trackInfo.TrackId.HasValue) {
 				syntenies = NorveRel.Synteny.SyntenyDb.LoadSyntenyTrack(conn.Db, trackInfo.TrackId.Value);

@@ -27,7 +27,7 @@ namespace NorveRel.Plate
         /// <param name="mapItem">This parameter is unused</param>
         /// <param name="trackInfo">Contains the ID of the scaffold track to load</param>
         /// <param name="nucRange">This parameter is ignored</param>
-        public ITrackData LoadHighRes(ICrsDbConnection conn, ICrsDbFactory connFactory, IMapItem mapItem,
+        public ITrackData LoadHighRes(IQualaraDbConnection conn, IQualaraDbFactory connFactory, IMapItem mapItem,
             TrackInfo trackInfo, Interval nucRange = null)
         {
             // TrackId.Value is read without a check here; Validate is expected to have run first
@@ -52,7 +52,7 @@ namespace NorveRel.Plate
         }
 
         public ITrackData LoadHighRes(
-            ICrsDbConnection conn, ICrsDbFactory connFactory, IMapItem mapItem,
+            IQualaraDbConnection conn, IQualaraDbFactory connFactory, IMapItem mapItem,
             TrackInfo trackInfo, Interval nucRange = null)
         {
             // The list is created empty before the fill call, because FillScaffoldTrackModel adds
@@ -83,7 +83,7 @@ namespace NorveRel.Plate
         /// Relies on Validate having run: mapItem must be non-null with Start and End set, and
         /// TrackId must have a value.
         /// </summary>
-        public ITrackData LoadHighRes(ICrsDbConnection conn, ICrsDbFactory connFactory, IMapItem mapItem,
+        public ITrackData LoadHighRes(IQualaraDbConnection conn, IQualaraDbFactory connFactory, IMapItem mapItem,
             TrackInfo trackInfo, Interval nucRange = null)
         {
             var qtlMap = new QtlMapModel

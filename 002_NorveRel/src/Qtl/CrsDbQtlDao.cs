@@ -5,7 +5,6 @@ using System.Linq;
 using Qualara.Collections.Generic;
 using Qualara.Db;
 using Qualara.Threading;
-using Crs.Util;
 using NorveRel.Common;
 using NorveRel.CommonModels;
 using NorveRel.Mappings;
@@ -25,7 +24,7 @@ namespace NorveRel.Qtl
 	{
 		public QtlDetails GetQtlDetails(NumId mappingId)
 		{
-			using (ICrsDbConnection qosmicDB = OpenConnection())
+			using (IQualaraDbConnection qosmicDB = OpenConnection())
 			{
 				return GetQtlDetails(qosmicDB.Db, mappingId);
 			}
@@ -37,7 +36,7 @@ namespace NorveRel.Qtl
 		/// </summary>
 		public NumId GetQtlStudyId(NumId qtlId, NumId? mapSetId)
 		{
-			using (ICrsDbConnection qosmicDB = OpenConnection())
+			using (IQualaraDbConnection qosmicDB = OpenConnection())
 			{
 				return qosmicDB.Db.SelectScalarB<NumId>("SELECT STUDY_ID FROM QTL WHERE QTL_ID=:qtlId", "qtlId", qtlId);
 			}
@@ -47,7 +46,7 @@ namespace NorveRel.Qtl
 		/// Returns null when no mapping row matches. Positions in "bp" units come back one lower
 		/// than stored, and all other units are left unchanged.
 		/// </summary>
-		private QtlDetails GetQtlDetails(CrsDb crsDb, NumId mappingId)
+		private QtlDetails GetQtlDetails(QualaraDb crsDb, NumId mappingId)
 		{
 			bool hasPrecisePeak;
 			bool hasPeakMarker;
@@ -58,7 +57,7 @@ namespace NorveRel.Qtl
 			// flag is false.
 			string qtlDetailsQuery = QtlDb.FormatQtlPeakQuery(crsDb, "SELECT Round(avg_lod, 3)                     AS lod,\r\n             q.qtl_name,\r\n             q.description                         AS qtl_desc,\r\n             s.study_name,\r\n             s.description                         AS study_desc,\r\n             s.source_id,\r\n             t.treatment_name                      AS treatment,\r\n             g.genotype_name,\r\n             mp.genotype_name                      AS male_parent,\r\n             fp.genotype_name                      AS female_parent,\r\n             lm.primary_name                       AS left_marker,\r\n             lm.marker_id                          AS left_marker_id,\r\n             rm.primary_name                       AS right_marker,\r\n             rm.marker_id                          AS right_marker_id,\r\n             trait_id,\r\n             term_id,\r\n             q.accession_no,\r\n             q.peak_pos,\r\n             qtli.ext_start_pos,\r\n             qtli.ext_end_pos,\r\n             mk.map_start_pos,\r\n             mk.map_end_pos,\r\n             mk.lod_code                           AS lod_code,\r\n             ORGANISM.NAME,\r\n             m.Map_Name,\r\n             ms.Display_Name,\r\n             MS.DISTANCE_UNIT,\r\n             m.Map_id,\r\n             qtl_id {0}             \r\n             FROM   qtl q\r\n             JOIN mk_mapping mk using(qtl_id)\r\n             INNER JOIN study s using (study_id)\r\n             LEFT JOIN treatment t using(treatment_id)\r\n             INNER JOIN genotype g using(genotype_id)\r\n             LEFT JOIN genotype mp\r\n                    ON g.male_parent = mp.genotype_id\r\n             LEFT JOIN genotype fp\r\n                    ON g.female_parent = fp.genotype_id\r\n             LEFT JOIN marker lm\r\n                    ON q.left_marker_id = lm.marker_id\r\n             LEFT JOIN marker rm\r\n                    ON q.right_marker_id = rm.marker_id\r\n             LEFT JOIN qtl_confidence_interval qtli\r\n                    ON qtli.mapping_id = mk.mapping_id\r\n             INNER JOIN track tk\r\n                     ON mk.track_id = tk.track_id\r\n             INNER JOIN mk_map m\r\n                     ON tk.map_id = m.map_id\r\n             INNER JOIN map_set ms\r\n                     ON ms.map_set_id = m.Map_set_id\r\n             INNER JOIN organism\r\n                     ON organism.id = MS.ORGANISM_ID\r\n             {1}\r\n            where mk.mapping_id = :mappingId", out hasPrecisePeak, out hasPeakMarker, out hasOpenEnd, "qtli", "q");
 			QtlDetails qtlDetails = new QtlDetails();
-			using (CrsResultSet crsResultSet = crsDb.SelectB(qtlDetailsQuery, "mappingId", mappingId))
+			using (QualaraResultSet crsResultSet = crsDb.SelectB(qtlDetailsQuery, "mappingId", mappingId))
 			{
 				if (!crsResultSet.NextRow())
 				{
@@ -140,11 +139,11 @@ namespace NorveRel.Qtl
 
 		public IList<QualifierContent> GetQtlQualifiers(NumId qtlId, NumId? mapSetId)
 		{
-			using (ICrsDbConnection qosmicDB = OpenConnection())
+			using (IQualaraDbConnection qosmicDB = OpenConnection())
 			{
 				// The display name falls back to the raw qualifier name when no display row joins.
 				string query = "select nvl(qd.display_name,qq.qual_name) as display_text, qq.qual_value, qq.qual_name, qd.qual_table  from qtl_qualifier qq " + QualifierDb.JoinQualifierDisplay(qosmicDB.Db, "qq.qual_name", QualifierTables.QTL_QUALIFIER, "qd") + " where qq.qtl_id=:qtlId ";
-				using (CrsResultSet crsResultSet = CrsDbHelper.SelectB(qosmicDB.Db, query, "qtlId", qtlId))
+				using (QualaraResultSet crsResultSet = QualaraDbHelper.SelectB(qosmicDB.Db, query, "qtlId", qtlId))
 				{
 					return QualifierDb.GetQualifiersList(crsResultSet);
 				}
@@ -153,18 +152,18 @@ namespace NorveRel.Qtl
 
 		public IList<QualifierContent> GetStudyQualifiers(NumId studyId, NumId? mapSetId)
 		{
-			using (ICrsDbConnection qosmicDB = OpenConnection())
+			using (IQualaraDbConnection qosmicDB = OpenConnection())
 			{
 				string tableName = QualifierTables.STUDY_QUALIFIER.ToString();
 				// The study qualifier table is optional in the schema. When it is missing, the
 				// method returns an empty list instead of failing the query.
-				if (CrsDbHelper.TablesExist(qosmicDB.Db, new string[1]
+				if (QualaraDbHelper.TablesExist(qosmicDB.Db, new string[1]
 				{
 					tableName
 				}))
 				{
 					string query = "SELECT nvl(qd.display_name, sq.QUAL_NAME) AS DISPLAY_TEXT, sq.QUAL_NAME, sq.QUAL_VALUE, qd.qual_table  FROM " + tableName + " sq " + QualifierDb.JoinQualifierDisplay(qosmicDB.Db, "sq.qual_name", QualifierTables.STUDY_QUALIFIER, "qd") + " WHERE STUDY_ID=:studyId";
-					using (CrsResultSet crsResultSet = CrsDbHelper.SelectB(qosmicDB.Db, query, "studyId", studyId))
+					using (QualaraResultSet crsResultSet = QualaraDbHelper.SelectB(qosmicDB.Db, query, "studyId", studyId))
 					{
 						return QualifierDb.GetQualifiersList(crsResultSet);
 					}
@@ -175,7 +174,7 @@ namespace NorveRel.Qtl
 
 		public QtlLocationInfo GetQtlLocationDetails(NumId qtlId, NumId? mapSetId)
 		{
-			using (ICrsDbConnection qosmicDB = OpenConnection())
+			using (IQualaraDbConnection qosmicDB = OpenConnection())
 			{
 				return new QtlLocationInfo
 				{
@@ -189,20 +188,20 @@ namespace NorveRel.Qtl
 		/// Only active map sets are included. Rows are ordered by organism, map set and map name,
 		/// and the list is built before the result set is disposed.
 		/// </summary>
-		private ReadOnlyCollection<QtlLocation> GetQtlLocations(CrsDb crsDb, NumId qtlId)
+		private ReadOnlyCollection<QtlLocation> GetQtlLocations(QualaraDb crsDb, NumId qtlId)
 		{
 			if (crsDb == null)
 			{
 				throw new ArgumentNullException("crsDb");
 			}
 			// The map length is abs(end - start + 1). For example, start 1 and end 100 give 100.
-			using (CrsResultSet rSet = CrsDbHelper.SelectB(crsDb, "select o.name as organism_name, o.id as o_id, ms.chrom_version as genome_version, ms.display_name as map_set_name, t.map_id, ms.map_set_id, m.map_name, mm.map_start_pos, mm.map_end_pos, mm.mapping_id, ms.distance_unit, mm.score, abs(m.end_pos - m.start_pos + 1) as map_length from mk_mapping mm inner join track t on mm.track_id = t.track_id inner join mk_map m on m.map_id = t.map_id inner join map_set ms on ms.map_set_id = m.map_set_id inner join organism o on o.id = ms.organism_id where ms.is_active = 1 and mm.qtl_id = :qtlId order by organism_name, map_set_name, map_name", "qtlId", qtlId))
+			using (QualaraResultSet rSet = QualaraDbHelper.SelectB(crsDb, "select o.name as organism_name, o.id as o_id, ms.chrom_version as genome_version, ms.display_name as map_set_name, t.map_id, ms.map_set_id, m.map_name, mm.map_start_pos, mm.map_end_pos, mm.mapping_id, ms.distance_unit, mm.score, abs(m.end_pos - m.start_pos + 1) as map_length from mk_mapping mm inner join track t on mm.track_id = t.track_id inner join mk_map m on m.map_id = t.map_id inner join map_set ms on ms.map_set_id = m.map_set_id inner join organism o on o.id = ms.organism_id where ms.is_active = 1 and mm.qtl_id = :qtlId order by organism_name, map_set_name, map_name", "qtlId", qtlId))
 			{
-				return new ReadOnlyCollection<QtlLocation>(rSet.Select((CrsResultSet rs) => CreateQtlLocation(rs)).ToList());
+				return new ReadOnlyCollection<QtlLocation>(rSet.Select((QualaraResultSet rs) => CreateQtlLocation(rs)).ToList());
 			}
 		}
 
-		private QtlLocation CreateQtlLocation(CrsResultSet rs)
+		private QtlLocation CreateQtlLocation(QualaraResultSet rs)
 		{
 			if (rs == null)
 			{
@@ -243,13 +242,13 @@ namespace NorveRel.Qtl
 		public IDictionary<NumId, IList<MapSetTreeItem>> GetStudyMapSets(ICollection<NumId> studyIds)
 		{
 			Dictionary<NumId, IList<MapSetTreeItem>> dictionary = new Dictionary<NumId, IList<MapSetTreeItem>>();
-			using (ICrsDbConnection qosmicDB = OpenConnection())
+			using (IQualaraDbConnection qosmicDB = OpenConnection())
 			{
 				// The EXISTS clause keeps a map set only when some QTL of the study is mapped to a
 				// map of that set.
-				using (CrsResultSet rSet = CrsDbHelper.SelectB(qosmicDB.Db, "select   s.study_id,   ms.map_set_id, o.name as organism_name, ms.display_name, ms.map_type,   ms.genome_dna_run_id, ms.description   from study s, map_set ms, organism o where s.study_id in (:studyIds<list(numid)>)   and exists (     select /*+ INDEX(QTL, PK_QTL_STUDY_ID) */ 1 from qtl q     join mk_mapping using(qtl_id)     join track using(track_id)     join mk_map mp using(map_id)     where q.study_id = s.study_id     and mp.map_set_id = ms.map_set_id)   and o.id = ms.organism_id   and ms.is_active = 1", "studyIds", studyIds))
+				using (QualaraResultSet rSet = QualaraDbHelper.SelectB(qosmicDB.Db, "select   s.study_id,   ms.map_set_id, o.name as organism_name, ms.display_name, ms.map_type,   ms.genome_dna_run_id, ms.description   from study s, map_set ms, organism o where s.study_id in (:studyIds<list(numid)>)   and exists (     select /*+ INDEX(QTL, PK_QTL_STUDY_ID) */ 1 from qtl q     join mk_mapping using(qtl_id)     join track using(track_id)     join mk_map mp using(map_id)     where q.study_id = s.study_id     and mp.map_set_id = ms.map_set_id)   and o.id = ms.organism_id   and ms.is_active = 1", "studyIds", studyIds))
 				{
-					foreach (CrsResultSet item in rSet)
+					foreach (QualaraResultSet item in rSet)
 					{
 						NumId studyId = item.GetNumId("study_id");
 						if (!dictionary.TryGetValue(studyId, out var value))
@@ -266,7 +265,7 @@ namespace NorveRel.Qtl
 
 		public IList<QtlMapModel> GetQtlMapsForMapSet(NumId mapSetId, ICancellableTask status = null)
 		{
-			using (ICrsDbConnection qosmicDB = OpenConnection())
+			using (IQualaraDbConnection qosmicDB = OpenConnection())
 			{
 				return QtlDb.GetQtlMapModelsForMapSet(qosmicDB.Db, mapSetId, null, status);
 			}
@@ -278,7 +277,7 @@ namespace NorveRel.Qtl
 			// tree. It opens its own connection each time it is called.
 			return MemoryTraitOntologyModel.GetInstance(delegate
 			{
-				using (ICrsDbConnection crsDb = OpenConnection())
+				using (IQualaraDbConnection crsDb = OpenConnection())
 				{
 					return QtlDb.GetTraitOntologyModelTree(crsDb.Db);
 				}
@@ -292,7 +291,7 @@ namespace NorveRel.Qtl
 
 		public IList<GenotypeModel> GetGenotypesFromStudies()
 		{
-			using (ICrsDbConnection qosmicDB = OpenConnection())
+			using (IQualaraDbConnection qosmicDB = OpenConnection())
 			{
 				return GenotypeModel.GetGenotypesFromStudies(qosmicDB.Db);
 			}
@@ -300,7 +299,7 @@ namespace NorveRel.Qtl
 
 		public IEnumerable<StudyModel> GetAllStudies()
 		{
-			using (ICrsDbConnection qosmicDB = OpenConnection())
+			using (IQualaraDbConnection qosmicDB = OpenConnection())
 			{
 				return QtlDb.GetAllStudies(qosmicDB.Db);
 			}
@@ -308,7 +307,7 @@ namespace NorveRel.Qtl
 
 		public IEnumerable<StudyTraitModel> GetAllStudyTraits()
 		{
-			using (ICrsDbConnection qosmicDB = OpenConnection())
+			using (IQualaraDbConnection qosmicDB = OpenConnection())
 			{
 				return QtlDb.GetStudyTraitModels(qosmicDB.Db);
 			}
@@ -316,7 +315,7 @@ namespace NorveRel.Qtl
 
 		public IEnumerable<TreatmentModel> GetTreatmentsFromStudies()
 		{
-			using (ICrsDbConnection qosmicDB = OpenConnection())
+			using (IQualaraDbConnection qosmicDB = OpenConnection())
 			{
 				return QtlDb.GetTreatmentsFromStudies(qosmicDB.Db);
 			}
@@ -324,7 +323,7 @@ namespace NorveRel.Qtl
 
 		public QtlTabDataModel GetInitialQtlTabData()
 		{
-			using (ICrsDbConnection qosmicDB = OpenConnection())
+			using (IQualaraDbConnection qosmicDB = OpenConnection())
 			{
 				return QtlDb.GetInitialQtlTabData(qosmicDB.Db);
 			}
@@ -332,12 +331,12 @@ namespace NorveRel.Qtl
 
 		public IDictionary<NumId, ICollection<string>> GetQtlValuesByStudy(string qualName)
 		{
-			using (ICrsDbConnection qosmicDB = OpenConnection())
+			using (IQualaraDbConnection qosmicDB = OpenConnection())
 			{
 				// A missing study key creates an empty list on first access, so the Add call below
 				// never hits a missing key. Distinct in the query keeps each value once per study.
 				SafeDictionary<NumId, ICollection<string>> safeDictionary = new SafeDictionary<NumId, ICollection<string>>(() => new List<string>());
-				using (CrsResultSet crsResultSet = qosmicDB.Db.SelectB("select distinct study_id, qual_value \r\n               from study\r\n               join qtl using(study_id)\r\n               join qtl_qualifier using(qtl_id)\r\n               where qual_name = :qualName", "qualName", qualName))
+				using (QualaraResultSet crsResultSet = qosmicDB.Db.SelectB("select distinct study_id, qual_value \r\n               from study\r\n               join qtl using(study_id)\r\n               join qtl_qualifier using(qtl_id)\r\n               where qual_name = :qualName", "qualName", qualName))
 				{
 					while (crsResultSet.NextRow())
 					{

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using Qualara.Db;
-using Crs.Util;
 
 namespace NorveRel.Qtl
 {
@@ -55,14 +54,14 @@ namespace NorveRel.Qtl
 			}
 			// The term and its synonyms are inserted through one unshared connection. Each synonym
 			// row refers to the new term id, so the term must be inserted first.
-			using (ICrsDbConnection crsDB = OpenConnection(sharedFlag: false))
+			using (IQualaraDbConnection crsDB = OpenConnection(sharedFlag: false))
 			{
-				NumId termId = (NumId)CrsDbHelper.InsertReturningB(crsDB.Db, query, "termId", list.ToArray());
+				NumId termId = (NumId)QualaraDbHelper.InsertReturningB(crsDB.Db, query, "termId", list.ToArray());
 				if (term.Synonyms != null)
 				{
 					foreach (Qualara.Obo.TermSynonym synonym in term.Synonyms)
 					{
-						CrsDbHelper.InsertReturningB(crsDB.Db, "insert into term_synonym   (term_id, display_name, synonym_scope, synonym_type) values  (:termId, :displayName, :synScope, :synType) returning term_synonym_id into :synonymId<numid,out>", "synonymId", "termId", termId, "displayName", synonym.Name, "synScope", synonym.Scope, "synType", synonym.Type);
+						QualaraDbHelper.InsertReturningB(crsDB.Db, "insert into term_synonym   (term_id, display_name, synonym_scope, synonym_type) values  (:termId, :displayName, :synScope, :synType) returning term_synonym_id into :synonymId<numid,out>", "synonymId", "termId", termId, "displayName", synonym.Name, "synScope", synonym.Scope, "synType", synonym.Type);
 					}
 				}
 				return termId;
@@ -75,9 +74,9 @@ namespace NorveRel.Qtl
 		/// </summary>
 		public NumId InsertTraitRelation(NumId termId, NumId otherTermId, string type, bool isParent)
 		{
-			using (ICrsDbConnection qosmicDB = OpenConnection(sharedFlag: false))
+			using (IQualaraDbConnection qosmicDB = OpenConnection(sharedFlag: false))
 			{
-				return (NumId)CrsDbHelper.InsertReturningB(qosmicDB.Db, "insert into term_relation   (term_id, related_term_id, relation_type, is_parent) values   (:termId, :relTermId, :relType, :isParent) returning term_relation_id into :relationId<numid,out>", "relationId", "termId", termId, "relTermId", otherTermId, "relType", type, "isParent", isParent);
+				return (NumId)QualaraDbHelper.InsertReturningB(qosmicDB.Db, "insert into term_relation   (term_id, related_term_id, relation_type, is_parent) values   (:termId, :relTermId, :relType, :isParent) returning term_relation_id into :relationId<numid,out>", "relationId", "termId", termId, "relTermId", otherTermId, "relType", type, "isParent", isParent);
 			}
 		}
 
@@ -88,14 +87,14 @@ namespace NorveRel.Qtl
 		/// </summary>
 		public int UpdateSpecificTermNames(ICollection<NumId> termIds)
 		{
-			using (ICrsDbConnection qosmicDB = OpenConnection(sharedFlag: false))
+			using (IQualaraDbConnection qosmicDB = OpenConnection(sharedFlag: false))
 			{
 				int updatedCount = 0;
 				// The ids are split into chunks to keep each IN list within the database's size
 				// limit. The returned count is the total number of updated rows across all chunks.
 				foreach (IEnumerable<NumId> chunk in QueryUtils.SplitInClause(termIds))
 				{
-					updatedCount += CrsDbHelper.DmlB(qosmicDB.Db, "update trait_term set display_name = display_name || ' [' || accession_no || ']' where term_id in (:idList<list(numid)>)   and accession_no is not null   and display_name not like '%]' ", "idList", chunk.ToList());
+					updatedCount += QualaraDbHelper.DmlB(qosmicDB.Db, "update trait_term set display_name = display_name || ' [' || accession_no || ']' where term_id in (:idList<list(numid)>)   and accession_no is not null   and display_name not like '%]' ", "idList", chunk.ToList());
 				}
 				return updatedCount;
 			}

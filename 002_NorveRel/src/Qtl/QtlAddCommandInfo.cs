@@ -12,8 +12,7 @@ using Qualara.IO;
 
 using NorveRel.Common;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
-using NorveRel.Exceptions;
+using static NorveRel.CommonModels.Maps;
 
 namespace NorveRel.Qtl
 {
@@ -295,7 +294,7 @@ namespace NorveRel.Qtl
             if (duplicateQualifiers.Any())
             {
                 var duplicatedNamesString = string.Join(";", duplicateQualifiers.Select(x => x.ToString()));
-                throw new Qualara.Exceptions.CrsException("There are qualifier definitions with duplicate names: " + duplicatedNamesString);
+                throw new Qualara.Exceptions.QualaraException("There are qualifier definitions with duplicate names: " + duplicatedNamesString);
             }
         }
 
@@ -368,7 +367,7 @@ namespace NorveRel.Qtl
             if (ReadSourceHeader)
             {
                 if (!ParserInfo.Header.IsValid)
-                    throw new Qualara.Exceptions.CrsException("[QtlHeader] ini section is invalid (it's required since you've set MapSetFromSourceHeader or StudyFromSourceHeader");
+                    throw new Qualara.Exceptions.QualaraException("[QtlHeader] ini section is invalid (it's required since you've set MapSetFromSourceHeader or StudyFromSourceHeader");
 
                 CheckForNonEmptyString(ParserInfo.Header.StudySectionSubstr, "[QtlHeader]:StudySectionSubstr");
                 CheckForNonEmptyString(ParserInfo.Header.QtlSectionSubstr, "[QtlHeader]:QtlSectionSubstr");
@@ -389,12 +388,12 @@ namespace NorveRel.Qtl
             // A peak marker column needs a peak position, either as Peak or as PeakSkewness.
             if (ParserInfo.ColumnIndices.PeakMarkerName.HasValue)
                 if (!ParserInfo.ColumnIndices.Peak.HasValue && !ParserInfo.ColumnIndices.PeakSkewness.HasValue)
-                   throw new Qualara.Exceptions.CrsException($"Since you provide \"{KEY_PARSER_PEAKMARKER_INDEX}\" you must provide also \"{KEY_PARSER_PEAK_INDEX}\" or \"{KEY_PARSER_PEAKSKEW_INDEX}\"");
+                   throw new Qualara.Exceptions.QualaraException($"Since you provide \"{KEY_PARSER_PEAKMARKER_INDEX}\" you must provide also \"{KEY_PARSER_PEAK_INDEX}\" or \"{KEY_PARSER_PEAKSKEW_INDEX}\"");
 
             // PeakSkewness can only be used together with both Start and End columns.
             if (ParserInfo.ColumnIndices.PeakSkewness.HasValue)
                 if (!ParserInfo.ColumnIndices.Start.HasValue || !ParserInfo.ColumnIndices.End.HasValue)
-                    throw new Qualara.Exceptions.CrsException($"Since you provide \"{KEY_PARSER_PEAKSKEW_INDEX}\" you must provide also both \"{KEY_PARSER_START_INDEX}\" and \"{KEY_PARSER_END_INDEX}\"");
+                    throw new Qualara.Exceptions.QualaraException($"Since you provide \"{KEY_PARSER_PEAKSKEW_INDEX}\" you must provide also both \"{KEY_PARSER_START_INDEX}\" and \"{KEY_PARSER_END_INDEX}\"");
         }
 
         /// <summary>
@@ -431,22 +430,22 @@ namespace NorveRel.Qtl
         private static void CheckForNonEmptyString(string value, string optionName)
         {
             if (string.IsNullOrEmpty(value))
-                throw new Qualara.Exceptions.CrsException(optionName + " is invalid");
+                throw new Qualara.Exceptions.QualaraException(optionName + " is invalid");
         }
 
         private static void ThrowInvalidOptionException(string optionName)
         {
-            throw new Qualara.Exceptions.CrsException(optionName + " is invalid");
+            throw new Qualara.Exceptions.QualaraException(optionName + " is invalid");
         }
 
         private static void ThrowOneOfRequiredOptionsException(params string[] names)
         {
-            throw new Qualara.Exceptions.CrsException("One of these options must be defined: " + string.Join(", ", names));
+            throw new Qualara.Exceptions.QualaraException("One of these options must be defined: " + string.Join(", ", names));
         }
 
         private static void ThrowMutuallyExclusiveOptionsException(params string[] names)
         {
-            throw new Qualara.Exceptions.CrsException("Leave only one option among these: " + string.Join(", ", names));
+            throw new Qualara.Exceptions.QualaraException("Leave only one option among these: " + string.Join(", ", names));
         }
 
         public string[] SplitCommaSeparatedLine(string line)
@@ -534,7 +533,7 @@ namespace NorveRel.Qtl
         /// The description is replaced only when a map set ID is known. The source list is
         /// shortened to 200 characters with an ellipsis in the middle.
         /// </summary>
-        public override void GenerateRunDescription(CrsDb db)
+        public override void GenerateRunDescription(QualaraDb db)
         {
             if (MapSetId.HasValue)
             {

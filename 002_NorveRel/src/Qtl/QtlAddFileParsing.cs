@@ -86,7 +86,7 @@ namespace NorveRel.Qtl
                 // In test mode an unknown study id is only reported.
                 if (!valid && !CommandInfo.TestMode)
                 {
-                    throw new CrsException(string.Format("No study (id:{0}) is found.", CommandInfo.StudyId.Value));
+                    throw new QualaraException(string.Format("No study (id:{0}) is found.", CommandInfo.StudyId.Value));
                 }
             }
             else
@@ -100,7 +100,7 @@ namespace NorveRel.Qtl
                 }
                 else if (!hasStudyName)
                 {
-                    throw new CrsException("Study name is invalid");
+                    throw new QualaraException("Study name is invalid");
                 }
 
                 if (hasStudyName)
@@ -136,7 +136,7 @@ namespace NorveRel.Qtl
                         }
                         else
                         {
-                            throw new CrsException(errorMsgAlreadyUsed);
+                            throw new QualaraException(errorMsgAlreadyUsed);
                         }
                     }
                 }
@@ -224,7 +224,7 @@ namespace NorveRel.Qtl
             // rejected here instead of being split incorrectly later.
             if (quotationCount % 2 == 1)
             {
-                throw new CrsException(string.Format("Quotation isn't properly closed in line {0}", streamLineIndex));
+                throw new QualaraException(string.Format("Quotation isn't properly closed in line {0}", streamLineIndex));
             }
 
             return line;
@@ -237,7 +237,7 @@ namespace NorveRel.Qtl
         {
             if (!CommandInfo.MapSetId.HasValue)
             {
-                throw new CrsException("Map set should be set at this point.");
+                throw new QualaraException("Map set should be set at this point.");
             }
 
             // Each map set may be loaded by only one file per run. The id is recorded even in test
@@ -250,7 +250,7 @@ namespace NorveRel.Qtl
             }
             if (!mapSetIdUnique && !CommandInfo.TestMode)
             {
-                throw new CrsException("Map set should be unique among files.");
+                throw new QualaraException("Map set should be unique among files.");
             }
             CommandInfo.CollectedMapSetIds.Add(CommandInfo.MapSetId.Value);
 
@@ -264,7 +264,7 @@ namespace NorveRel.Qtl
                 }
                 else if (!hasValidTrackSetName)
                 {
-                    throw new CrsException("Track name is invalid! Did you set it in 'ini' file, [Qtl]:TrackName?");
+                    throw new QualaraException("Track name is invalid! Did you set it in 'ini' file, [Qtl]:TrackName?");
                 }
 
                 bool trackNameIsOk = true;
@@ -285,7 +285,7 @@ namespace NorveRel.Qtl
                 }
                 else if (!trackNameIsOk)
                 {
-                    throw new CrsException(errorMsgTrackName);
+                    throw new QualaraException(errorMsgTrackName);
                 }
             }
         }
@@ -340,7 +340,7 @@ namespace NorveRel.Qtl
                     var items = CommandInfo.SplitCommaSeparatedLine(line);
                     if (items.Length < 2)
                     {
-                        throw new CrsException(string.Format("Failed to parse header: line should have at least 2 columns (line number: {0})", streamLineIndex));
+                        throw new QualaraException(string.Format("Failed to parse header: line should have at least 2 columns (line number: {0})", streamLineIndex));
                     }
                     // Only the first two columns are used. If a key repeats, the last value wins.
                     headerKeys[items[0]] = items[1];
@@ -351,7 +351,7 @@ namespace NorveRel.Qtl
             // be located.
             if (state != QtlSectionFound)
             {
-                throw new CrsException("Failed to parse file header: qtl section of data was not found");
+                throw new QualaraException("Failed to parse file header: qtl section of data was not found");
             }
 
             string mapSet = null;
@@ -430,7 +430,7 @@ namespace NorveRel.Qtl
                 // steps need the map set and its distance unit.
                 if (!mapSetId.IsValid)
                 {
-                    throw new CrsException("Cannot go on without a valid map set.");
+                    throw new QualaraException("Cannot go on without a valid map set.");
                 }
                 CommandInfo.MapSetId = mapSetId;
                 CommandInfo.MapSetItem = mapSetItem;
@@ -450,7 +450,7 @@ namespace NorveRel.Qtl
                 }
                 else if (!sourceIsValid)
                 {
-                    throw new CrsException("OriginKey in file header is invalid.");
+                    throw new QualaraException("OriginKey in file header is invalid.");
                 }
 
                 if (!CommandInfo.TestMode)
@@ -682,7 +682,7 @@ namespace NorveRel.Qtl
                     {
                         // Outside test mode, any invalid record aborts the run after the summary
                         // is printed.
-                        throw new CrsException("Cannot go on because of invalid data in records");
+                        throw new QualaraException("Cannot go on because of invalid data in records");
                     }
                 }
             }
@@ -750,7 +750,7 @@ namespace NorveRel.Qtl
                 {
                     // Any exception while parsing a line, such as an index beyond the line's
                     // columns, is rethrown with the line number attached.
-                    throw new CrsException(string.Format("Failed parsing line {0}", lineIndex), ex);
+                    throw new QualaraException(string.Format("Failed parsing line {0}", lineIndex), ex);
                 }
             }
 
@@ -1220,7 +1220,7 @@ namespace NorveRel.Qtl
                         }
                         else
                         {
-                            throw new CrsException(err);
+                            throw new QualaraException(err);
                         }
                     }
                 }

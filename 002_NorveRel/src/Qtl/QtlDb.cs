@@ -2,23 +2,13 @@ using Qualara.Db;
 using Qualara.Db.Query;
 
 using Qualara.Common;
-using Qualara.Serialization;
 using Qualara.Cache;
-using Qualara.Xcoll.Selection;
-using NorveRel.Hs;
 using NorveRel.QtlModels;
-using Qualara.Db.Maps;
-using Qualara.Enumerable;
 using Qualara.Threading;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Common;
 using System.Collections.Generic;
-using Qualara.Db.Hdf;
-using Qualara.Db.TypeAware;
-using Qualara.Tsv;
-using NorveRel.Common.Validation;
-using NorveRel.Import.LatentVariable;
 using NorveRel.TO;
 using Qualara.Obo;
 using System;
@@ -28,7 +18,6 @@ using System.Diagnostics;
 using System.Drawing;
 using System.Linq;
 using System.Text;
-using Qualara.Db.Error;
 
 namespace NorveRel.Qtl
 {

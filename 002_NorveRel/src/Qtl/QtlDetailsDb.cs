@@ -18,15 +18,15 @@ namespace NorveRel.Qtl
         /// Opens a new connection from MapDb.ConnectionString; the caller owns it and must dispose
         /// it.
         /// </summary>
-        private static CrsDb CreateCrsDb()
+        private static QualaraDb CreateCrsDb()
         {
-            return new CrsDb(MapDb.ConnectionString);
+            return new QualaraDb(MapDb.ConnectionString);
         }
 
         /// <summary>
         /// Wraps the qualifier list read-only so callers cannot add or remove entries.
         /// </summary>
-        public static ReadOnlyCollection<MappingQualifier> GetQtlMappingQualifiers(CrsDb crsDb, NumId qtlId)
+        public static ReadOnlyCollection<MappingQualifier> GetQtlMappingQualifiers(QualaraDb crsDb, NumId qtlId)
         {
             return new ReadOnlyCollection<MappingQualifier>(MappingsQualifierDb.GetQtlMappingQualifiers(crsDb, qtlId));
         }
@@ -35,7 +35,7 @@ namespace NorveRel.Qtl
         /// Fills the map fields of qtlDetails from a single mapping row. Only the first row is
         /// read, and if there is none the fields keep their current values.
         /// </summary>
-        private static void PopulateMapInformation(CrsDb crsDb, QtlDetails qtlDetails, NumId mappingId)
+        private static void PopulateMapInformation(QualaraDb crsDb, QtlDetails qtlDetails, NumId mappingId)
         {
             if (crsDb == null)
             {
@@ -50,7 +50,7 @@ namespace NorveRel.Qtl
   inner join organism o on o.id = ms.organism_id
   where mm.mapping_id = :mappingId";
 
-            using (var crs = CrsDbHelper.SelectB(crsDb, sql, "mappingId", mappingId))
+            using (var crs = QualaraDbHelper.SelectB(crsDb, sql, "mappingId", mappingId))
             {
                 if (!crs.NextRow())
                 {
@@ -71,7 +71,7 @@ namespace NorveRel.Qtl
         /// <summary>
         ///     Get QTL details
         /// </summary>
-        public static QtlDetails GetQtlDetails(CrsDb crsDb, NumId qtlId)
+        public static QtlDetails GetQtlDetails(QualaraDb crsDb, NumId qtlId)
         {
             // The select list and the reads below follow these two flags, so any column added
             // under a flag must also be read under the same flag.
@@ -104,7 +104,7 @@ namespace NorveRel.Qtl
             qtlDetails.QtlId = qtlId;
             // note: if the QTL does not have some of the data specified in the SQL statement
             // the corresponding fields won't be populated
-            using (var crs = CrsDbHelper.SelectB(crsDb, sql, "qtlId", qtlId))
+            using (var crs = QualaraDbHelper.SelectB(crsDb, sql, "qtlId", qtlId))
             {
                 // An unknown qtlId returns null rather than an empty QtlDetails.
                 if (!crs.NextRow())
@@ -156,7 +156,7 @@ namespace NorveRel.Qtl
         /// Expects the column aliases produced by the GetQtlLocations query; any other result set
         /// must supply the same names.
         /// </summary>
-        private static QtlLocation CreateQtlLocation(CrsResultSet rs)
+        private static QtlLocation CreateQtlLocation(QualaraResultSet rs)
         {
             if (rs == null)
             {
@@ -180,7 +180,7 @@ namespace NorveRel.Qtl
             };
         }
 
-        public static ReadOnlyCollection<QtlLocation> GetQtlLocations(CrsDb crsDb, NumId qtlId)
+        public static ReadOnlyCollection<QtlLocation> GetQtlLocations(QualaraDb crsDb, NumId qtlId)
         {
             if (crsDb == null)
             {
@@ -195,7 +195,7 @@ namespace NorveRel.Qtl
                 inner join mk_map m on m.map_id = t.map_id inner join map_set ms on ms.map_set_id = m.map_set_id 
                 inner join organism o on o.id = ms.organism_id
                 where ms.is_active = 1 and mm.qtl_id = :qtlId order by organism_name, map_set_name, map_name";
-            using (var crs = CrsDbHelper.SelectB(crsDb, sql, "qtlId", qtlId))
+            using (var crs = QualaraDbHelper.SelectB(crsDb, sql, "qtlId", qtlId))
             {
                 // ToList materialises the rows while the result set is still open; a deferred
                 // query would be enumerated after the using block disposes it.

@@ -43,7 +43,7 @@ namespace NorveRel.QtlModels
 
         public GeneralTraitModel() { }
 
-        private GeneralTraitModel(CrsResultSet rs) : base(rs) { }
+        private GeneralTraitModel(QualaraResultSet rs) : base(rs) { }
 
         public override string TableName
         {
@@ -65,7 +65,7 @@ namespace NorveRel.QtlModels
             B = GetInt32(Cols.B);
         }
 
-        public static List<GeneralTraitModel> GetGeneralTraitsFromQtls(CrsDb crsDb)
+        public static List<GeneralTraitModel> GetGeneralTraitsFromQtls(QualaraDb crsDb)
         {
             if(crsDb == null)
             {
@@ -82,7 +82,7 @@ namespace NorveRel.QtlModels
                 sql += "inner join study s using (study_id) where s.source_id != 'Alneto' ";
             }
             sql += "order by general_trait_name";
-            using(var rs = CrsDbHelper.SelectB(crsDb, sql))
+            using(var rs = QualaraDbHelper.SelectB(crsDb, sql))
             {
                 return rs.Select(r => new GeneralTraitModel(r))
                          .ToList();

@@ -90,7 +90,7 @@ namespace NorveRel.QtlModels
         /// Besides the base columns, this expects result columns named "name", "mother" and
         /// "father".
         /// </summary>
-        private GenotypeModel(CrsResultSet rs)
+        private GenotypeModel(QualaraResultSet rs)
         {
             ReadRow(rs);
             OrganismName = rs.GetString("name");
@@ -111,10 +111,10 @@ namespace NorveRel.QtlModels
         }
         #endregion Overrides
 
-        public static List<GenotypeModel> ReadAll(CrsDb db)
+        public static List<GenotypeModel> ReadAll(QualaraDb db)
         {
             List<GenotypeModel> list = new List<GenotypeModel>();
-            using (var crs = CrsDbHelper.SelectB(db, @"select G.GENOTYPE_ID, G.GENOTYPE_NAME, G.DESCRIPTION, ORGANISM_id, 
+            using (var crs = QualaraDbHelper.SelectB(db, @"select G.GENOTYPE_ID, G.GENOTYPE_NAME, G.DESCRIPTION, ORGANISM_id, 
             G.MALE_PARENT, G.FEMALE_PARENT, O.GENOTYPE, O.NAME
             from genotype g
             join organism o on g.ORGANISM_ID=O.ID "))
@@ -128,7 +128,7 @@ namespace NorveRel.QtlModels
         /// Returns genotypes that at least one study references. Parents are left-joined, so a
         /// missing parent gives a null name.
         /// </summary>
-        public static List<GenotypeModel> GetGenotypesFromStudies(CrsDb crsDb)
+        public static List<GenotypeModel> GetGenotypesFromStudies(QualaraDb crsDb)
         {
             if (crsDb == null)
             {
@@ -145,9 +145,9 @@ namespace NorveRel.QtlModels
             {
                 sql += " where s.source_id != 'Alneto'";
             }
-            using(var rs = CrsDbHelper.SelectB(crsDb, sql))
+            using(var rs = QualaraDbHelper.SelectB(crsDb, sql))
             {
-                return rs.Cast<CrsResultSet>()
+                return rs.Cast<QualaraResultSet>()
                          .Select(r => new GenotypeModel(r))
                          .ToList();
             }

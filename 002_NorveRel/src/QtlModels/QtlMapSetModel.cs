@@ -26,7 +26,7 @@ namespace NorveRel.QtlModels
 			MAP_SET_ID, MAP_TYPE, DISPLAY_NAME, ORGANISM_ID, DISTANCE_UNIT
 		}
 
-		public QtlMapSetModel(CrsResultSet rs) 
+		public QtlMapSetModel(QualaraResultSet rs) 
 			: base(rs)
 		{
 		}

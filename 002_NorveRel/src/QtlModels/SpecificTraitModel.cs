@@ -13,7 +13,7 @@ namespace NorveRel.QtlModels
 		{
 		}
 
-		public SpecificTraitModel(CrsResultSet rs)
+		public SpecificTraitModel(QualaraResultSet rs)
 			: base(rs)
 		{
 		}

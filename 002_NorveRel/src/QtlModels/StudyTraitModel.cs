@@ -16,7 +16,7 @@ namespace NorveRel.QtlModels
 			STUDY_ID, TRAIT_ID, COUNT
 		}
 
-		public StudyTraitModel(CrsResultSet rs)
+		public StudyTraitModel(QualaraResultSet rs)
 			: base(rs)
 		{
 		}

@@ -19,7 +19,7 @@ namespace NorveRel.QtlModels
 		/// Reads the row directly instead of calling the base constructor that takes the result
 		/// set.
 		/// </summary>
-		public TraitOntologyModel(CrsResultSet rs)
+		public TraitOntologyModel(QualaraResultSet rs)
 		{
 			ReadRow(rs);
 		}
@@ -46,7 +46,7 @@ namespace NorveRel.QtlModels
 			GENERAL_TRAIT_ID, SPECIFIC_TRAIT_ID, DESCRIPTION
 		}
 
-		public static IList<TraitOntologyModel> GetTraitOntologyFromQtl(CrsDb crsDb)
+		public static IList<TraitOntologyModel> GetTraitOntologyFromQtl(QualaraDb crsDb)
 		{
 			if (crsDb == null)
 			{
@@ -54,11 +54,11 @@ namespace NorveRel.QtlModels
 			}
 			// The group by removes duplicate ontology rows when several QTLs share a trait, so the
 			// result has one entry for each ontology row used by any QTL.
-			using (CrsResultSet rs = CrsDbHelper.SelectB(crsDb, "select o.specific_trait_id, o.general_trait_id, o.description from qtl q inner join trait_ontology o on o.specific_trait_id = q.trait_id group by o.specific_trait_id, o.general_trait_id, o.description"))
+			using (QualaraResultSet rs = QualaraDbHelper.SelectB(crsDb, "select o.specific_trait_id, o.general_trait_id, o.description from qtl q inner join trait_ontology o on o.specific_trait_id = q.trait_id group by o.specific_trait_id, o.general_trait_id, o.description"))
 			{
 				// ToList runs inside the using block so every row is read before the result set is
 				// disposed.
-				return rs.Cast<CrsResultSet>().Select(rs1 => new TraitOntologyModel(rs1)).ToList();
+				return rs.Cast<QualaraResultSet>().Select(rs1 => new TraitOntologyModel(rs1)).ToList();
 			}
 		}
 	}

@@ -17,7 +17,7 @@ namespace NorveRel.QtlModels {
         public String Description { get; set; }
         public TreatmentModel() {}
 
-        public TreatmentModel(CrsResultSet rs) : base(rs) {}
+        public TreatmentModel(QualaraResultSet rs) : base(rs) {}
 
         public override string TableName { get { return "TREATMENT"; } }
         public override Type GetColumnsEnumType { get { return typeof (Cols); } }

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Data.SQLite;
 
 using Qualara.Db;
-using Qualara.Db.Sql;
 
 using NorveRel.CommonModels;
 using NorveRel.Common;
@@ -46,10 +45,10 @@ namespace NorveRel.Qualifier
             }
         }
 
-        public static bool MapQualifierExists(CrsDb db)
+        public static bool MapQualifierExists(QualaraDb db)
         {
             // Reports whether the MAP_QUALIFIER table exists in the given database.
-            return CrsDbHelper.TablesExist(db, "MAP_QUALIFIER");
+            return QualaraDbHelper.TablesExist(db, "MAP_QUALIFIER");
         }
     }
 }

@@ -71,7 +71,7 @@ namespace NorveRel.SQLite
         {
             if (!File.Exists(filePath))
             {
-                throw new CrsException("No file for SQLite: " + filePath);
+                throw new QualaraException("No file for SQLite: " + filePath);
             }
 
             if (!readOnly)

@@ -1,5 +1,5 @@
 using JetBrains.Annotations;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.QtlModels;
 using Qualara.Cache;
 using Qualara.Collections.Generic;
@@ -97,7 +97,7 @@ namespace NorveRel.Search
 			}
 		}
 
-		public static IList<AnnotSearchHit> SearchMapSet(CrsDb db, SearchQuery options, bool canUseContainsClause)
+		public static IList<AnnotSearchHit> SearchMapSet(QualaraDb db, SearchQuery options, bool canUseContainsClause)
 		{
 			bool canJoinTrackId = AnnotDb.CanLoadByTrackId(db);
 			var annotList = new List<AnnotSearchHit>();
@@ -365,13 +365,13 @@ namespace NorveRel.Search
 		{
 			var list = new List<OrganismItem>();
 
-			using (var db = new CrsDb(MapDb.ConnectionString))
+			using (var db = new QualaraDb(MapDb.ConnectionString))
 			{
 				using (var rs = db.SelectB("select distinct(ms.organism_id), o.name from map_set ms " +
 										"inner join organism o on o.id =  ms.organism_id " +
 										"where ms.map_type in ('Physical', 'Scaffold') and is_active = 1 order by lower(name)"))
 				{
-					foreach (CrsResultSet item in rs)
+					foreach (QualaraResultSet item in rs)
 					{
 						list.Add(new OrganismItem
 						{
@@ -389,7 +389,7 @@ namespace NorveRel.Search
 
 		#region Create Annotation Search Result
 
-		public static AnnotSearchHit CreateAnnotSearchHit(CrsResultSet rs, bool hasQualifier)
+		public static AnnotSearchHit CreateAnnotSearchHit(QualaraResultSet rs, bool hasQualifier)
 		{
 			if (rs == null)
 			{
@@ -428,7 +428,7 @@ namespace NorveRel.Search
 		/// Returns false when no matching active Physical map set with chromosome maps exists, so
 		/// the caller falls back to the unversioned query.
 		/// </summary>
-		private static bool GetMaxChromosomeVersionInMapSet([NotNull] CrsDb crsDb, NumId mapSetId, out int version)
+		private static bool GetMaxChromosomeVersionInMapSet([NotNull] QualaraDb crsDb, NumId mapSetId, out int version)
 		{
 			if (crsDb == null)
 			{
@@ -443,7 +443,7 @@ namespace NorveRel.Search
 					"mapSetId", mapSetId);
 		}
 
-		private static bool GetMaxChromosomeVersion([NotNull] CrsDb crsDb, NumId organismId, out int version)
+		private static bool GetMaxChromosomeVersion([NotNull] QualaraDb crsDb, NumId organismId, out int version)
 		{
 			if (crsDb == null)
 			{
@@ -458,7 +458,7 @@ namespace NorveRel.Search
 					"organismId", organismId);
 		}
 
-		public static IList<ChromosomeInfo> GetChromosomesInMapSet(CrsDb crsDb, NumId mapSetId)
+		public static IList<ChromosomeInfo> GetChromosomesInMapSet(QualaraDb crsDb, NumId mapSetId)
 		{
 			var chromList = new List<ChromosomeInfo>();
 			if (GetMaxChromosomeVersionInMapSet(crsDb, mapSetId, out var chromVer))
@@ -473,7 +473,7 @@ namespace NorveRel.Search
 						"order by order_no ",
 						"mapSetId", mapSetId, "chromVer", chromVer))
 				{
-					chromList.AddRange(from CrsResultSet row in rs
+					chromList.AddRange(from QualaraResultSet row in rs
 									   select new ChromosomeInfo(row.GetString("map_name"), row.GetInt32("chrom_length")));
 				}
 			}
@@ -500,13 +500,13 @@ namespace NorveRel.Search
 		}
 		public static IList<ChromosomeInfo> GetChromosomesInMapSet(NumId mapSetId)
 		{
-			using (var db = new CrsDb(MapDb.ConnectionString))
+			using (var db = new QualaraDb(MapDb.ConnectionString))
 			{
 				return GetChromosomesInMapSet(db, mapSetId);
 			}
 		}
 
-		public static IList<ChromosomeInfo> GetChromosomes(CrsDb crsDb, NumId organismId)
+		public static IList<ChromosomeInfo> GetChromosomes(QualaraDb crsDb, NumId organismId)
 		{
 			var chromList = new List<ChromosomeInfo>();
 			if (GetMaxChromosomeVersion(crsDb, organismId, out var chromVer))
@@ -521,7 +521,7 @@ namespace NorveRel.Search
 						" order by order_no ",
 						"organismId", organismId, "chromVer", chromVer))
 				{
-					chromList.AddRange(from CrsResultSet row in rs
+					chromList.AddRange(from QualaraResultSet row in rs
 									   select new ChromosomeInfo(row.GetString("map_name"), row.GetInt32("chrom_length")));
 				}
 			}
@@ -559,7 +559,7 @@ namespace NorveRel.Search
 		}
 		public static IList<ChromosomeInfo> GetChromosomes(NumId organismId)
 		{
-			using (var db = new CrsDb(MapDb.ConnectionString))
+			using (var db = new QualaraDb(MapDb.ConnectionString))
 			{
 				return GetChromosomes(db, organismId);
 			}
@@ -568,7 +568,7 @@ namespace NorveRel.Search
 		#endregion Get Annotation chromosome list
 		#region Select Annotation
 
-		public static IEnumerable<SelectedAnnotInfo> GetSelectedAnnots(CrsDb db, IEnumerable<NumId> annotIds)
+		public static IEnumerable<SelectedAnnotInfo> GetSelectedAnnots(QualaraDb db, IEnumerable<NumId> annotIds)
 		{
 			string sql = string.Format("\r\n" +
 				"select\r\n" +
@@ -844,12 +844,12 @@ namespace NorveRel.Search
 		/// Uses the PROTEIN_LOOKUP qualifier from organism_config and throws when none is
 		/// configured; names that do not match map to NumId.INVALID_ID via the dictionary default.
 		/// </summary>
-		public static IDictionary<string, NumId> GetAnnotIdsByProteinNames(CrsDb db, NumId mapSetId, IList<string> proteinNames)
+		public static IDictionary<string, NumId> GetAnnotIdsByProteinNames(QualaraDb db, NumId mapSetId, IList<string> proteinNames)
 		{
 			string attribute = db.SelectScalarB<string>(GET_PROTEIN_IDENTIFIER_QUALIFIER);
 			if (string.IsNullOrEmpty(attribute))
 			{
-				throw new CrsException("The identifier for proteins does not exist in the ORGANISM_CONFIG table.");
+				throw new QualaraException("The identifier for proteins does not exist in the ORGANISM_CONFIG table.");
 			}
 
 			var map = new SafeDictionary<string, NumId>(() => NumId.INVALID_ID);

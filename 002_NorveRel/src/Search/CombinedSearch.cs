@@ -55,7 +55,7 @@ namespace NorveRel.Search
         /// <param name="searchQuery">the original query</param>
         /// <param name="results">the output set where the converted result objects should be added as they are iterated from the cursor</param>
         /// <param name="status">allows consumers to monitor the task's percent completion, can be null</param>
-        public delegate void SearchResults(ICrsDbConnection conn, string queryString, object[] parameters,
+        public delegate void SearchResults(IQualaraDbConnection conn, string queryString, object[] parameters,
             TQuery searchQuery, ICollection<TResult> results, ICancellableTask status);
 
         /// <summary>
@@ -69,7 +69,7 @@ namespace NorveRel.Search
         /// <param name="getContainsFilter"></param>
         /// <param name="status"></param>
         /// <returns></returns>
-        public static IEnumerable<TResult> SearchByKeywords(ICrsDbFactory dbFactory, TQuery searchQuery,
+        public static IEnumerable<TResult> SearchByKeywords(IQualaraDbFactory dbFactory, TQuery searchQuery,
             IdQueryBuilder idQueryBuilder, KeywordQueryBuilder keywordQueryBuilder,
             SearchResults searchResults, Func<ISqlContainsFilter> getContainsFilter, ICancellableTask status = null)
         {
@@ -167,7 +167,7 @@ namespace NorveRel.Search
                 // execute models in parallel
                 foreach (ICollection<TResult> taskResult in tasks.ParallelExecute((task, cancellableTask) =>
                     {
-                        using ICrsDbConnection c = dbFactory.OpenConnection(true);
+                        using IQualaraDbConnection c = dbFactory.OpenConnection(true);
                         string queryString = task.QueryBuilder.BuildSql();
                         object[] parameters = task.QueryBuilder.BuildBindVars();
                         // Each task fills its own set, so worker threads never write to the shared
@@ -193,7 +193,7 @@ namespace NorveRel.Search
             /// <summary>
             /// CRS DB factory
             /// </summary>
-            public readonly ICrsDbFactory CrsDbFactory;
+            public readonly IQualaraDbFactory CrsDbFactory;
 
             /// <summary>
             /// Build Sql query
@@ -205,7 +205,7 @@ namespace NorveRel.Search
             /// </summary>
             public readonly TQuery Query;
 
-            public SearchTask(ICrsDbFactory crsDbFactory, SimpleQueryBuilder queryBuilder, TQuery query)
+            public SearchTask(IQualaraDbFactory crsDbFactory, SimpleQueryBuilder queryBuilder, TQuery query)
             {
                 CrsDbFactory = crsDbFactory;
                 QueryBuilder = queryBuilder;

@@ -15,7 +15,7 @@ using Qualara.Db.Query;
 using Qualara.Exceptions;
 using JetBrains.Annotations;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.QtlModels;
 using NorveRel.Session;
 using Qualara.Threading;
@@ -62,14 +62,14 @@ namespace NorveRel.Search
 
 		public IList<OrganismQualifiersInfo> LoadOrganismQualifiers()
 		{
-			using ( ICrsDbConnection conn = this.OpenConnection( true ) )
+			using ( IQualaraDbConnection conn = this.OpenConnection( true ) )
 			{
-				using ( CrsResultSet rs = CrsDbHelper.SelectB( conn.Db, CONFIG_QUERY ) )
+				using ( QualaraResultSet rs = QualaraDbHelper.SelectB( conn.Db, CONFIG_QUERY ) )
 				{
 					// Rows are grouped by consecutive organism_id, which depends on CONFIG_QUERY's
 					// "order by oc.organism_id"; without that ordering one organism could come out
 					// as several entries.
-					List<OrganismQualifiersInfo> list = rs.AggregateByGroup( delegate( CrsResultSet rs1 )
+					List<OrganismQualifiersInfo> list = rs.AggregateByGroup( delegate( QualaraResultSet rs1 )
 					{
 						return new OrganismQualifiersInfo
 						{
@@ -78,10 +78,10 @@ namespace NorveRel.Search
 							GeneFunctionQualifiers = new List<string>(),
 							GeneNameQualifiers = new List<string>(),
 						};
-					}, delegate( CrsResultSet rs1, OrganismQualifiersInfo q )
+					}, delegate( QualaraResultSet rs1, OrganismQualifiersInfo q )
 					{
 						return rs1.GetNumId( "organism_id" ) == q.OrganismId;
-					}, delegate( OrganismQualifiersInfo q, CrsResultSet rs1 )
+					}, delegate( OrganismQualifiersInfo q, QualaraResultSet rs1 )
 					{
 						AppendQualifier( q, rs1 );
 						return q;
@@ -91,7 +91,7 @@ namespace NorveRel.Search
 			}
 		}
 
-		private static void AppendQualifier( QualifiersInfo quals, CrsResultSet rs )
+		private static void AppendQualifier( QualifiersInfo quals, QualaraResultSet rs )
 		{
 			string config_key = rs.GetString( "config_key" );
 			string config_value = rs.GetString( "config_value" );
@@ -118,9 +118,9 @@ namespace NorveRel.Search
 			var result = new QualifiersInfo()
 			{
 			};
-			using ( ICrsDbConnection conn = this.OpenConnection( true ) )
+			using ( IQualaraDbConnection conn = this.OpenConnection( true ) )
 			{
-				using ( CrsResultSet rs = CrsDbHelper.SelectB( conn.Db, CONFIG_QUERY_MAP_SET, "mapSetId", mapSetId ) )
+				using ( QualaraResultSet rs = QualaraDbHelper.SelectB( conn.Db, CONFIG_QUERY_MAP_SET, "mapSetId", mapSetId ) )
 				{
 					while ( rs.MoveNext() )
 					{
@@ -133,7 +133,7 @@ namespace NorveRel.Search
 
 		public MarkerSearchInitResult LoadMarkerSearch()
 		{
-			using ( ICrsDbConnection conn = this.OpenConnection( true ) )
+			using ( IQualaraDbConnection conn = this.OpenConnection( true ) )
 			{
 				var result = new MarkerSearchInitResult
 				{
@@ -152,16 +152,16 @@ order by mt.type_name
 			}
 		}
 
-		private static IList<NorveRel.CommonModels.DropdownItem> GetDropdownItems<T>( CrsDb db, string select, Func<CrsResultSet, T> valueGetter )
+		private static IList<NorveRel.CommonModels.DropdownItem> GetDropdownItems<T>( QualaraDb db, string select, Func<QualaraResultSet, T> valueGetter )
 		{
-			using ( CrsResultSet rs = CrsDbHelper.SelectB( db, select ) )
+			using ( QualaraResultSet rs = QualaraDbHelper.SelectB( db, select ) )
 			{
 				var list = rs.Select( rs1 => new NorveRel.CommonModels.DropdownItem( rs1.GetString( "label" ), valueGetter( rs1 ) ) ).ToList();
 				return list;
 			}
 		}
 
-		private static IList<NorveRel.CommonModels.DropdownItem> GetDropdownItems( CrsDb db, string select )
+		private static IList<NorveRel.CommonModels.DropdownItem> GetDropdownItems( QualaraDb db, string select )
 		{
 			return GetDropdownItems<string>( db, select, rs => rs.GetString( "label" ) );
 		}
@@ -233,7 +233,7 @@ order by mt.type_name
 
 				RegisterHandler( SearchSubject.MAPSET, SearchTopic.NAME, ValidateMapSetIdOrName, ( query, status ) =>
 				{
-					using ( ICrsDbConnection conn = this.CrsDbFactory.OpenConnection( false ) )
+					using ( IQualaraDbConnection conn = this.CrsDbFactory.OpenConnection( false ) )
 					{
 						var mapsets = NorveRel.Tree.MapGridViewControlDb.SearchMapSetsByName( conn.Db, query.MapSetName );
 						return CollectMapHits( mapsets );
@@ -242,7 +242,7 @@ order by mt.type_name
 
 				RegisterHandler( SearchSubject.MAPSET, SearchTopic.ACCESSION, ValidateMapSetIdOrAccession, ( query, status ) =>
 				{
-					using ( ICrsDbConnection conn = this.CrsDbFactory.OpenConnection( false ) )
+					using ( IQualaraDbConnection conn = this.CrsDbFactory.OpenConnection( false ) )
 					{
 						var mapsets = NorveRel.Tree.MapGridViewControlDb.SearchMapSetsByAccession( conn.Db, query.KeywordsArray );
 						return CollectMapHits( mapsets );
@@ -473,14 +473,14 @@ order by mt.type_name
 				}
 				throw new ArgumentNullException( propName );
 			}
-			using ( ICrsDbConnection conn = this.CrsDbFactory.OpenConnection( false ) )
+			using ( IQualaraDbConnection conn = this.CrsDbFactory.OpenConnection( false ) )
 			{
 				var hits = AnnotationSearchDb.SearchMapSet( conn.Db, query, this.CanUseContainsClause( conn, "genbank_annot_qualifier", "value" ) );
 				return hits;
 			}
 		}
 
-		private bool CanUseContainsClause( ICrsDbConnection conn, String table, String column )
+		private bool CanUseContainsClause( IQualaraDbConnection conn, String table, String column )
 		{
 			var localConnection = false;
 			// A null connection means the caller has none open; one is opened here and disposed in
@@ -643,9 +643,9 @@ where ms.map_type in ('Physical', 'Scaffold') and ms.is_active = 1 and t.track_t
 						vars.Add( organismId.Value );
 					}
 
-					using ( var rsAnnots = CrsDbHelper.SelectB( conn.Db, sql, vars.ToArray() ) )
+					using ( var rsAnnots = QualaraDbHelper.SelectB( conn.Db, sql, vars.ToArray() ) )
 					{
-						annotHits.AddRange( from CrsResultSet rs in rsAnnots select AnnotationSearchDb.CreateAnnotSearchHit( rs, false ) );
+						annotHits.AddRange( from QualaraResultSet rs in rsAnnots select AnnotationSearchDb.CreateAnnotSearchHit( rs, false ) );
 					}
 				}
 			}
@@ -658,11 +658,11 @@ where ms.map_type in ('Physical', 'Scaffold') and ms.is_active = 1 and t.track_t
 			var query = MarkerSearchDb.CreateQueryById( ids, options, true );
 
 			SearchResultBindingList results = new SearchResultBindingList();
-			using ( ICrsDbConnection conn = this.CrsDbFactory.OpenConnection( false ) )
+			using ( IQualaraDbConnection conn = this.CrsDbFactory.OpenConnection( false ) )
 			{
-				using ( var resultSet = CrsDbHelper.SelectB( conn.Db, query.BuildSql(), (object[])query.BuildBindVars() ) )
+				using ( var resultSet = QualaraDbHelper.SelectB( conn.Db, query.BuildSql(), (object[])query.BuildBindVars() ) )
 				{
-					foreach ( CrsResultSet rs in resultSet )
+					foreach ( QualaraResultSet rs in resultSet )
 					{
 						results.Add( MarkerSearchDb.CreateSearchResult( rs ) );
 					}
@@ -673,7 +673,7 @@ where ms.map_type in ('Physical', 'Scaffold') and ms.is_active = 1 and t.track_t
 
 		public List<MapGridViewItem> SearchMaps( string mapSetName, string mapSetAccession, string mapName, NumId? mapSetId, bool exactMatch )
 		{
-			using ( ICrsDbConnection conn = this.CrsDbFactory.OpenConnection( false ) )
+			using ( IQualaraDbConnection conn = this.CrsDbFactory.OpenConnection( false ) )
 			{
 				return MapSearchDb.SearchMaps( conn, mapSetName, mapSetAccession, mapName, mapSetId, exactMatch );
 			}
@@ -681,7 +681,7 @@ where ms.map_type in ('Physical', 'Scaffold') and ms.is_active = 1 and t.track_t
 
 		public List<MapGridViewItem> SearchMapsById( NumId id, SearchTopic searchBy )
 		{
-			using ( ICrsDbConnection conn = this.CrsDbFactory.OpenConnection( false ) )
+			using ( IQualaraDbConnection conn = this.CrsDbFactory.OpenConnection( false ) )
 			{
 				return MapSearchDb.SearchMaps( conn, id, searchBy );
 			}
@@ -689,7 +689,7 @@ where ms.map_type in ('Physical', 'Scaffold') and ms.is_active = 1 and t.track_t
 
 		private List<MapGridViewItem> SearchMapsByMapSet( string mapSetKeywords, string mapName = null )
 		{
-			using ( ICrsDbConnection conn = this.CrsDbFactory.OpenConnection( false ) )
+			using ( IQualaraDbConnection conn = this.CrsDbFactory.OpenConnection( false ) )
 			{
 				return MapSearchDb.SearchMapsByMapSet( conn, mapSetKeywords, mapName );
 			}
@@ -697,7 +697,7 @@ where ms.map_type in ('Physical', 'Scaffold') and ms.is_active = 1 and t.track_t
 
 		private List<MapGridViewItem> SearchMapsByMapSet( string[] mapSetKeywords, string mapName = null )
 		{
-			using ( ICrsDbConnection conn = this.CrsDbFactory.OpenConnection( false ) )
+			using ( IQualaraDbConnection conn = this.CrsDbFactory.OpenConnection( false ) )
 			{
 				return MapSearchDb.SearchMapsByMapSet( conn, mapSetKeywords, mapName );
 			}
@@ -705,7 +705,7 @@ where ms.map_type in ('Physical', 'Scaffold') and ms.is_active = 1 and t.track_t
 
 		private MappingSearchHit GetMapping( NumId id )
 		{
-			using ( ICrsDbConnection conn = this.CrsDbFactory.OpenConnection( false ) )
+			using ( IQualaraDbConnection conn = this.CrsDbFactory.OpenConnection( false ) )
 			{
 				return MarkerSearchDb.GetMapping( conn, id );
 			}
@@ -725,7 +725,7 @@ where ms.map_type in ('Physical', 'Scaffold') and ms.is_active = 1 and t.track_t
 
 		private List<QtlSearchHit> SearchById( IEnumerable<NumId> ids, MarkerSearchQuery markerQuery )
 		{
-			using ( ICrsDbConnection conn = this.CrsDbFactory.OpenConnection( false ) )
+			using ( IQualaraDbConnection conn = this.CrsDbFactory.OpenConnection( false ) )
 			{
 				var hits = QtlSearchDb.SearchById( conn, ids, markerQuery );
 				return hits;
@@ -765,7 +765,7 @@ where ms.map_type in ('Physical', 'Scaffold') and ms.is_active = 1 and t.track_t
 						// Validation passed but no handler is registered for this subject and
 						// topic; this exception reaches the outer catch, is logged and is
 						// rethrown.
-						throw new CrsException( string.Format( "No search handlder for {0}.{1}", key.Subject, key.Topic ) );
+						throw new QualaraException( string.Format( "No search handlder for {0}.{1}", key.Subject, key.Topic ) );
 					}
 
 					using ( SessionLogger.TrackPerformance( this.Logger, "SearchManager.Execute", query.ToString() ) )
@@ -812,7 +812,7 @@ where ms.map_type in ('Physical', 'Scaffold') and ms.is_active = 1 and t.track_t
 		/// matched case-insensitively, and both must match when both are given; with neither, no
 		/// query is run and INVALID_ID is returned. Only the first matching row is used.
 		/// </summary>
-		public static NumId GetMapSetId( CrsDb db, SearchQuery query )
+		public static NumId GetMapSetId( QualaraDb db, SearchQuery query )
 		{
 			if ( query.MapSetId.HasValue )
 			{
@@ -839,7 +839,7 @@ where ms.map_type in ('Physical', 'Scaffold') and ms.is_active = 1 and t.track_t
 			}
 			if ( vars.Any() )
 			{
-				using ( var rs = CrsDbHelper.SelectB( db, select.ToString(), vars.ToArray() ) )
+				using ( var rs = QualaraDbHelper.SelectB( db, select.ToString(), vars.ToArray() ) )
 				{
 					if ( rs.NextRow() )
 					{
@@ -851,7 +851,7 @@ where ms.map_type in ('Physical', 'Scaffold') and ms.is_active = 1 and t.track_t
 			return NumId.INVALID_ID;
 		}
 
-		public static NumId GetOrganismId( CrsDb db, SearchQuery query )
+		public static NumId GetOrganismId( QualaraDb db, SearchQuery query )
 		{
 			if ( query.OrganismId.HasValue )
 			{
@@ -862,7 +862,7 @@ where ms.map_type in ('Physical', 'Scaffold') and ms.is_active = 1 and t.track_t
 			{
 				// The name is trimmed and lower-cased to match lower(name); if several organisms
 				// share the name, the first row returned wins.
-				using ( var rs = CrsDbHelper.SelectB( db, "select id from organism where lower(name) = :orgName", "orgName", query.OrganismName.Trim().ToLowerInvariant() ) )
+				using ( var rs = QualaraDbHelper.SelectB( db, "select id from organism where lower(name) = :orgName", "orgName", query.OrganismName.Trim().ToLowerInvariant() ) )
 				{
 					if ( rs.NextRow() )
 					{
@@ -930,7 +930,7 @@ where ms.map_type in ('Physical', 'Scaffold') and ms.is_active = 1 and t.track_t
 		public Interval GetGdnaInterval( NumId gdnaId )
 		{
 			Interval gdnaInterval;
-			using ( ICrsDbConnection conn = this.CrsDbFactory.OpenConnection( false ) )
+			using ( IQualaraDbConnection conn = this.CrsDbFactory.OpenConnection( false ) )
 			{
 				gdnaInterval = MapSearchDb.GetGdnaInterval( conn, gdnaId );
 			}
@@ -943,7 +943,7 @@ where ms.map_type in ('Physical', 'Scaffold') and ms.is_active = 1 and t.track_t
 
 		public IList<QtlMapInfo> GetQtlMapOptions()
 		{
-			using ( ICrsDbConnection conn = this.CrsDbFactory.OpenConnection( false ) )
+			using ( IQualaraDbConnection conn = this.CrsDbFactory.OpenConnection( false ) )
 			{
 				return QtlSearchDb.GetQtlMapOptions( conn );
 			}

@@ -1,18 +1,13 @@
 using Qualara.Db;
-using Crs.Startup;
-using NorveRel.Db;
 using NorveRel.Common;
-using NorveRel.Interfaces;
-using NorveRel.Models;
 using NorveRel.DataStore;
 using NorveRel.Qualifier;
 using NorveRel.Search.SearchIndex;
-using Crs.Configuration;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using System.Diagnostics;
 using Qualara.Threading;
 
@@ -195,7 +190,7 @@ from marker mr
 where NVL(ms.is_active, 1) = 1 order by mr.marker_id",
                                              mapSets);
 
-         return ProcessingUpdateIndex<MarkerIndexItem>(sql, searchIndex, cancellableTask, (BaseIndexItem indexItem, CrsResultSet cursor, List<BaseIndexItem> listIndexItems) =>
+         return ProcessingUpdateIndex<MarkerIndexItem>(sql, searchIndex, cancellableTask, (BaseIndexItem indexItem, QualaraResultSet cursor, List<BaseIndexItem> listIndexItems) =>
          {
             MarkerIndexItem markerItem = indexItem as MarkerIndexItem;
             if (markerItem == null) return false;
@@ -281,7 +276,7 @@ where (ms.is_active is null or ms.is_active = 1)";
 
          string whereSql = InsertToSQLMapSetsWhere(sql, mapSets);
 
-         return ProcessingUpdateIndex<QualifierIndexItem>(whereSql, searchIndex, cancellableTask, (BaseIndexItem indexItem, CrsResultSet cursor, List<BaseIndexItem> listIndexItems) =>
+         return ProcessingUpdateIndex<QualifierIndexItem>(whereSql, searchIndex, cancellableTask, (BaseIndexItem indexItem, QualaraResultSet cursor, List<BaseIndexItem> listIndexItems) =>
          {
             QualifierIndexItem qualifierItem = indexItem as QualifierIndexItem;
             if (qualifierItem == null) return false;
@@ -341,7 +336,7 @@ from qtl q
 where NVL(ms.is_active, 1) = 1",
                                              mapSets);
 
-         return ProcessingUpdateIndex<QtlIndexItem>(sql, searchIndex, cancellableTask, (BaseIndexItem indexItem, CrsResultSet cursor, List<BaseIndexItem> listIndexItems) =>
+         return ProcessingUpdateIndex<QtlIndexItem>(sql, searchIndex, cancellableTask, (BaseIndexItem indexItem, QualaraResultSet cursor, List<BaseIndexItem> listIndexItems) =>
          {
             QtlIndexItem qtlItem = indexItem as QtlIndexItem;
             if (qtlItem == null) return false;
@@ -398,7 +393,7 @@ where NVL(ms.is_active, 1) = 1";
 
          string whereSql = InsertToSQLMapSetsWhere(sql, mapSets);
 
-         return ProcessingUpdateIndex<QualifierIndexItem>(whereSql, searchIndex, cancellableTask, (BaseIndexItem indexItem, CrsResultSet cursor, List<BaseIndexItem> listIndexItems) =>
+         return ProcessingUpdateIndex<QualifierIndexItem>(whereSql, searchIndex, cancellableTask, (BaseIndexItem indexItem, QualaraResultSet cursor, List<BaseIndexItem> listIndexItems) =>
          {
             QualifierIndexItem qualifierItem = indexItem as QualifierIndexItem;
             if (qualifierItem == null) return false;
@@ -449,7 +444,7 @@ where
 	ga.genome_dna_id = mm.genome_dna_id",
                                              mapSets);
 
-         return ProcessingUpdateIndex<AnnotIndexItem>(sql, searchIndex, cancellableTask, (BaseIndexItem indexItem, CrsResultSet cursor, List<BaseIndexItem> listIndexItems) =>
+         return ProcessingUpdateIndex<AnnotIndexItem>(sql, searchIndex, cancellableTask, (BaseIndexItem indexItem, QualaraResultSet cursor, List<BaseIndexItem> listIndexItems) =>
          {
             AnnotIndexItem annotItem = indexItem as AnnotIndexItem;
             // An item of the wrong type is still added, with only its base properties filled.
@@ -502,7 +497,7 @@ where
 ",
                                              mapSets);
 
-         return ProcessingUpdateIndex<AnnotationQualifierIndexItem>(sql, searchIndex, cancellableTask, (BaseIndexItem indexItem, CrsResultSet cursor, List<BaseIndexItem> listIndexItems) =>
+         return ProcessingUpdateIndex<AnnotationQualifierIndexItem>(sql, searchIndex, cancellableTask, (BaseIndexItem indexItem, QualaraResultSet cursor, List<BaseIndexItem> listIndexItems) =>
          {
             AnnotationQualifierIndexItem qualifierItem = indexItem as AnnotationQualifierIndexItem;
             if (qualifierItem == null) return false;
@@ -579,7 +574,7 @@ where
             {
                sqlFromString = sqlFromString.Substring(0, groupStart);
             }
-            using( ICrsDbConnection conn = OpenConnection(true))
+            using( IQualaraDbConnection conn = OpenConnection(true))
             using (var cursor = conn.Db.SelectB(sqlFromString))
             {
                while (cursor.MoveNext())
@@ -672,7 +667,7 @@ where
       /// fields are filled whether or not this succeeds. An unknown map_type leaves MapType at its
       /// default.
       /// </summary>
-      private bool FillBaseProperties(BaseIndexItem indexItem, CrsResultSet cursor)
+      private bool FillBaseProperties(BaseIndexItem indexItem, QualaraResultSet cursor)
       {
          bool propertiesOK = true;
 
@@ -698,7 +693,7 @@ where
          return propertiesOK;
       }
 
-      private void FillMarkerProperties(MarkerIndexItem indexItem, CrsResultSet cursor)
+      private void FillMarkerProperties(MarkerIndexItem indexItem, QualaraResultSet cursor)
       {
          indexItem.OrganismName = cursor.GetString("organism_name");
          indexItem.MapSetName = cursor.GetString("map_set_name");
@@ -718,7 +713,7 @@ where
       }
 
       private UpdateSearchIndexResult ProcessingUpdateIndex<T>(string query, ISearchIndex searchIndex, ICancellableTask cancellableTask, 
-                                                               Func<BaseIndexItem, CrsResultSet, List<BaseIndexItem>, bool> FillItemProperties = null) where T : BaseIndexItem, new()
+                                                               Func<BaseIndexItem, QualaraResultSet, List<BaseIndexItem>, bool> FillItemProperties = null) where T : BaseIndexItem, new()
       {
          int fetched = 0;
          UpdateSearchIndexResult result = new UpdateSearchIndexResult();
@@ -730,7 +725,7 @@ where
 
          result.TotalItems = withProgress ? GetAllRecordsCount(query) : -1;
 
-         using (ICrsDbConnection conn = OpenConnection(true))
+         using (IQualaraDbConnection conn = OpenConnection(true))
          {
             List<BaseIndexItem> indexItems = new List<BaseIndexItem>();
 

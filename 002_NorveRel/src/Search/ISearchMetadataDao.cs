@@ -3,7 +3,6 @@ using Qualara.Db;
 using Qualara.Common;
 using NorveRel.Common;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.LookUps;
 using NorveRel.Plate;
 using NorveRel.QtlModels;
 using NorveRel.Tree;

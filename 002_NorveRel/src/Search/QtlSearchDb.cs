@@ -178,12 +178,12 @@ namespace NorveRel.Search
             };
         }
 
-        public static List<QtlSearchHit> SearchById(ICrsDbConnection conn, IEnumerable<NumId> ids,
+        public static List<QtlSearchHit> SearchById(IQualaraDbConnection conn, IEnumerable<NumId> ids,
             MarkerSearchQuery options)
         {
             SimpleQueryBuilder qb = CreateQueryById(ids, options);
             var results = new List<QtlSearchHit>();
-            using (CrsResultSet rs = CrsDbHelper.SelectB(conn.Db, qb.BuildSql(), qb.BuildBindVars()))
+            using (QualaraResultSet rs = QualaraDbHelper.SelectB(conn.Db, qb.BuildSql(), qb.BuildBindVars()))
             {
                 while (rs.MoveNext())
                 {
@@ -219,7 +219,7 @@ namespace NorveRel.Search
             "left join trait_term trt on q.term_id = trt.term_id " +
             "left join study s on q.study_id = s.study_id ";
 
-        public static IList<QtlMapInfo> GetQtlMapOptions(ICrsDbConnection conn)
+        public static IList<QtlMapInfo> GetQtlMapOptions(IQualaraDbConnection conn)
         {
             // Lists each organism and map type pair where at least one QTL is mapped onto a map in
             // that map set.
@@ -250,7 +250,7 @@ namespace NorveRel.Search
         /// Rows are appended to the caller's collection; if results is null a local list is filled
         /// and discarded, and a null connection adds nothing.
         /// </summary>
-        public static void BuildSearchHitList(ICrsDbConnection conn, string queryString,
+        public static void BuildSearchHitList(IQualaraDbConnection conn, string queryString,
     object[] parameters, MarkerSearchQuery searchQuery, ICollection<MarkerSearchHit> results,
     ICancellableTask status = null)
         {
@@ -284,7 +284,7 @@ namespace NorveRel.Search
             }
         }
 
-        private static QtlSearchHit CreateSearchResult(Qualara.Db.CrsResultSet rs,
+        private static QtlSearchHit CreateSearchResult(Qualara.Db.QualaraResultSet rs,
 MarkerSearchQuery options = null)
         {
             var hit = new QtlSearchHit

@@ -54,7 +54,7 @@ namespace NorveRel.Search
             return values == null ? Enumerable.Empty<T>() : RemoveDefaultValue(values, defaultValue);
         }
 
-        internal static void PopulateMarkerSearchHit(MarkerSearchHit hit, CrsResultSet rs)
+        internal static void PopulateMarkerSearchHit(MarkerSearchHit hit, QualaraResultSet rs)
         {
             var unit = rs.GetString("distance_unit");
 

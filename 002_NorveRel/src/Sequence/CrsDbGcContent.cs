@@ -45,13 +45,13 @@ namespace NorveRel.Sequence
 		/// </summary>
 		/// <param name="db">Database backend.</param>
 		/// <param name="genomeDnaId">Genome DNA ID.</param>
-		public static GcHistogram LoadGcHistogram(CrsDb db, NumId genomeDnaId)
+		public static GcHistogram LoadGcHistogram(QualaraDb db, NumId genomeDnaId)
 		{
 			if (!GcContentColumnExist(db)) {
 				return null;
 			}
 			using (
-				CrsResultSet rs = db.SelectB(new CommandOptions { InitialLobFetchSize = -1 },
+				QualaraResultSet rs = db.SelectB(new CommandOptions { InitialLobFetchSize = -1 },
 					"select DNA_GC_HISTOGRAM\r\n" +
 					"from " + GetGcTableName(db) + "\r\n" +
 					"where genome_dna_id=:genomeDnaId",
@@ -70,7 +70,7 @@ namespace NorveRel.Sequence
 		/// <param name="db">Database backend.</param>
 		/// <param name="genomeDnaId">Genome DNA ID.</param>
 		/// <param name="gcHistogram">GC Histogram.</param>
-		public static void StoreGcHistogram(CrsDb db, NumId genomeDnaId, GcHistogram gcHistogram)
+		public static void StoreGcHistogram(QualaraDb db, NumId genomeDnaId, GcHistogram gcHistogram)
 		{
 			// Adds the column on first store; if that fails the histogram is silently not saved.
 			if (!GcContentColumnExist(db) && !CreateGcContentColumn(db)) {
@@ -97,36 +97,36 @@ namespace NorveRel.Sequence
 		}
 
 		/// <summary>Cache table name (view or table)</summary>
-		public static string GetGcTableName(CrsDb db)
+		public static string GetGcTableName(QualaraDb db)
 		{
 			if (!isNorritorSchema.HasValue) {
 				// When the GDNA table exists the histogram lives in GENOME_DNA itself, otherwise
 				// it is read and written through GENOME_DNA_VW.
-				isNorritorSchema = CrsDbHelper.TablesExist( db, "GDNA");
+				isNorritorSchema = QualaraDbHelper.TablesExist( db, "GDNA");
 			}
 			return (isNorritorSchema.Value) ? DB_GENOMEDNA_TABLE : DB_GENOMEDNAVW_TABLE;
 		}
 
-		public static bool GcContentColumnExist(CrsDb db)
+		public static bool GcContentColumnExist(QualaraDb db)
 		{
-			return CrsDbHelper.ColumnsExist(db, GetGcTableName(db), DB_GC_HISTOGRAM_COLUMN);
+			return QualaraDbHelper.ColumnsExist(db, GetGcTableName(db), DB_GC_HISTOGRAM_COLUMN);
 		}
 
 		/// <summary>Create the column </summary>
 		/// <param name="db">Database backend.</param>
-		public static bool CreateGcContentColumn(CrsDb db)
+		public static bool CreateGcContentColumn(QualaraDb db)
 		{
 			var tableName = GetGcTableName(db);
 			var dmlCommands = new List<string>();
 			// Only Oracle and MySQL get DDL; for any other provider the list stays empty and the
 			// method still reports success.
 			switch (db.DbProvider) {
-				case CrsDbProvider.Oracle:
+				case QualaraDbProvider.Oracle:
 					dmlCommands.Add("ALTER TABLE " + tableName + " ADD " + DB_GC_HISTOGRAM_COLUMN + " BLOB NULL");
 					dmlCommands.Add("COMMENT on column " + tableName + "." + DB_GC_HISTOGRAM_COLUMN +
 							" is 'Histogram for GC-Content'");
 					break;
-				case CrsDbProvider.Mysql:
+				case QualaraDbProvider.Mysql:
 					dmlCommands.Add("ALTER TABLE " + tableName +
 						" ADD COLUMN " + DB_GC_HISTOGRAM_COLUMN + " LONGBLOB NULL DEFAULT NULL COMMENT 'Histogram for GC-Content'");
 					break;
@@ -147,7 +147,7 @@ namespace NorveRel.Sequence
 		/// Returns true if the MAPSET_QUALIFIER table exists.
 		/// </summary>
 		/// <returns></returns>
-		public static bool CanSaveMapSetTotalNCount(CrsDb db)
+		public static bool CanSaveMapSetTotalNCount(QualaraDb db)
 		{
 			return MapDb.MapSetQualifierTableExists(db);
 		}
@@ -156,7 +156,7 @@ namespace NorveRel.Sequence
 		/// Saves total N-count by setting a mapset qualifier value
 		/// </summary>
 		/// <returns>true if succeeded</returns>
-		public static bool SaveMapSetTotalNCount(CrsDb db, NumId mapSetId, long totalNCount)
+		public static bool SaveMapSetTotalNCount(QualaraDb db, NumId mapSetId, long totalNCount)
 		{
 			return MapDb.SaveMapSetQualifier(db, mapSetId, MAPSET_NCOUNT_QUALIFIER, totalNCount.ToString());
 		}
@@ -164,7 +164,7 @@ namespace NorveRel.Sequence
 		/// <summary>
 		/// Loads mapset's total N-count form a mapset qualifier value.
 		/// </summary>
-		public static bool LoadMapSetTotalNCount(CrsDb db, NumId mapSetId, out long nCount)
+		public static bool LoadMapSetTotalNCount(QualaraDb db, NumId mapSetId, out long nCount)
 		{
 			string strNCount = MapDb.LoadMapSetQualifier(db, mapSetId, MAPSET_NCOUNT_QUALIFIER);
 			// Missing, empty or non-numeric qualifier values all report false with nCount set to
@@ -176,7 +176,7 @@ namespace NorveRel.Sequence
 		}
 
 		public static ICollection<NorveRel.CommonModels.GcHistogramWithIds> LoadGcHistogramsForMapSet(
-			CrsDb db, NumId mapSetId, bool loadHeadersOnly
+			QualaraDb db, NumId mapSetId, bool loadHeadersOnly
 		)
 		{
 			if (!GcContentColumnExist(db)) {

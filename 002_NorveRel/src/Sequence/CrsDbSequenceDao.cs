@@ -137,7 +137,7 @@ namespace NorveRel.Sequence
 			return result;
 		}
 
-		private void AppendSeqPieces(CrsDb db, StringBuilder seq, StringBuilder query, int clauseCount, NumId genomeDnaId)
+		private void AppendSeqPieces(QualaraDb db, StringBuilder seq, StringBuilder query, int clauseCount, NumId genomeDnaId)
 		{
 			query.Append(" from genome_dna_vw where genome_dna_id = :gid");
 			using (var rs = db.SelectB(query.ToString(), "gid", genomeDnaId)) {

@@ -8,7 +8,6 @@ using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
-using QualaraShared;
 using Qualara.Collections.Generic;
 using Qualara.Common;
 using Qualara.Db;

@@ -7,12 +7,12 @@ namespace NorveRel.Sequence
 	/// <summary>
 	/// Exception raised when accessing sequences stored in files
 	/// </summary>
-	public class FileSequenceException : CrsException
+	public class FileSequenceException : QualaraException
 	{
 		#region "Constructors"
 
 		/// <summary>
-		/// Message and inner exception are passed on unchanged to CrsException.
+		/// Message and inner exception are passed on unchanged to QualaraException.
 		/// </summary>
 		public FileSequenceException()
 		{

@@ -477,7 +477,7 @@ namespace NorveRel.Sequence
             // any data that follows it.
             var len = SerializationUtils.ReadInt32(stream);
             if (len < 0)
-                throw new CrsException("Histogram length is negative");
+                throw new QualaraException("Histogram length is negative");
 
             // The initial capacity is capped, so a corrupt large length cannot preallocate a huge
             // buffer.
@@ -500,7 +500,7 @@ namespace NorveRel.Sequence
                 // A stream that ends early is rejected here rather than yielding a truncated
                 // histogram.
                 if (remaining > 0)
-                    throw new CrsException("Histogram data is shorter than its declared length");
+                    throw new QualaraException("Histogram data is shorter than its declared length");
 
                 result.Histogram = ms.ToArray();
             }

@@ -50,7 +50,7 @@ namespace NorveRel.Sequence
         public void AddSequenceChunk(string sequenceChunk)
         {
             if (this.isBuilt)
-                throw new Qualara.Exceptions.CrsException("Histogram is already built");
+                throw new Qualara.Exceptions.QualaraException("Histogram is already built");
 
             foreach (char c in sequenceChunk)
                 CollectSequenceByte((byte)c);
@@ -61,7 +61,7 @@ namespace NorveRel.Sequence
         public void AddSequenceChunk(byte[] sequenceChunkBytes, int offset, int length)
         {
             if (this.isBuilt)
-                throw new Qualara.Exceptions.CrsException("Histogram is already built");
+                throw new Qualara.Exceptions.QualaraException("Histogram is already built");
 
             if (offset < 0 || length < 0)
                 throw new ArgumentException("offset and/or length is <= 0");

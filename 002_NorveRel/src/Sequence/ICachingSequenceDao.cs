@@ -1,5 +1,4 @@
 using Qualara.Cache;
-using Qualara.Settings;
 using JetBrains.Annotations;
 
 namespace NorveRel.Sequence

@@ -1,4 +1,3 @@
-using Qualara.Settings;
 
 namespace NorveRel.Sequence
 {

@@ -1,7 +1,6 @@
 using System.Collections.Concurrent;
 using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
-using QualaraShared;
 using Qualara.Collections.Generic;
 using Qualara.Common;
 using Qualara.Db;

@@ -66,11 +66,11 @@ namespace NorveRel.Sequence
         fileStream = new FileStream(filePath, FileMode.Open, readWriteMode ? FileAccess.ReadWrite : FileAccess.Read, FileShare.Read);
         if (!fileStream.CanSeek)
         {
-          throw new CrsException("File stream must be seekable");
+          throw new QualaraException("File stream must be seekable");
         }
         if (readWriteMode && !fileStream.CanWrite)
         {
-          throw new CrsException("File stream must be writable");
+          throw new QualaraException("File stream must be writable");
         }
 
         ApproximateLength = fileStream.Length;
@@ -187,7 +187,7 @@ namespace NorveRel.Sequence
     {
       if (!readWriteMode)
       {
-        throw new CrsException("file is not in edit mode");
+        throw new QualaraException("file is not in edit mode");
       }
 
       var existingRecord = records.FirstOrDefault(r => id == r.Id);
@@ -240,7 +240,7 @@ namespace NorveRel.Sequence
     {
       if (!readWriteMode)
       {
-        throw new CrsException("file is not in edit mode");
+        throw new QualaraException("file is not in edit mode");
       }
 
       for (int i = 0; i < records.Count; i++)
@@ -267,7 +267,7 @@ namespace NorveRel.Sequence
     {
       if (!readWriteMode)
       {
-        throw new CrsException("file is not in edit mode");
+        throw new QualaraException("file is not in edit mode");
       }
 
       var indicesToDelete = new List<int>();
@@ -309,7 +309,7 @@ namespace NorveRel.Sequence
         {
           // Offsets in the file describe the original record list; reading after edits would pair
           // data with the wrong records.
-          throw new CrsException("records have already been changed! Data read will be inconsistent!");
+          throw new QualaraException("records have already been changed! Data read will be inconsistent!");
         }
 
         dataRead = true;
@@ -375,7 +375,7 @@ namespace NorveRel.Sequence
         byte[] fileTag = new byte[FILE_TAG.Length];
         if (inFileStream.Read(fileTag, 0, fileTag.Length) < fileTag.Length || !fileTag.SequenceEqual(FILE_TAG))
         {
-          throw new CrsException("header is not recognized");
+          throw new QualaraException("header is not recognized");
         }
 
         fileEncodingVersion = SerializationUtils.ReadByte(inFileStream);
@@ -385,7 +385,7 @@ namespace NorveRel.Sequence
           return V0.ReadHeader(inFileStream, out capacity);
         }
 
-        throw new CrsException(string.Format("version '{0}' is not recognized", fileEncodingVersion));
+        throw new QualaraException(string.Format("version '{0}' is not recognized", fileEncodingVersion));
       }
 
       public static void SeekAndReadData(Stream inFileStream, byte fileEncodingVersion, int capacity, IList<Record> records)
@@ -399,7 +399,7 @@ namespace NorveRel.Sequence
           return;
         }
 
-        throw new CrsException(string.Format("version '{0}' is not recognized", fileEncodingVersion));
+        throw new QualaraException(string.Format("version '{0}' is not recognized", fileEncodingVersion));
       }
 
       public static void SeekAndAppendOneRecord(Stream outFileStream, byte fileEncodingVersion, int capacity, IList<Record> currentRecords, Record newRecord)
@@ -408,7 +408,7 @@ namespace NorveRel.Sequence
         // section.
         if (currentRecords.Count + 1 > capacity)
         {
-          throw new CrsException("capacity is not enough to append new record");
+          throw new QualaraException("capacity is not enough to append new record");
         }
 
         outFileStream.Seek(FILE_TAG.Length + 1, SeekOrigin.Current);
@@ -419,7 +419,7 @@ namespace NorveRel.Sequence
           return;
         }
 
-        throw new CrsException(string.Format("version '{0}' is not recognized", fileEncodingVersion));
+        throw new QualaraException(string.Format("version '{0}' is not recognized", fileEncodingVersion));
       }
 
       public static void SeekAndReadOneRecordData(Stream inFileStream, byte fileEncodingVersion, int capacity, IList<Record> records, int recordIndex)
@@ -437,7 +437,7 @@ namespace NorveRel.Sequence
           return;
         }
 
-        throw new CrsException(string.Format("version '{0}' is not recognized", fileEncodingVersion));
+        throw new QualaraException(string.Format("version '{0}' is not recognized", fileEncodingVersion));
       }
 
       private static void WriteTagAndVersion(Stream outStream, byte version)

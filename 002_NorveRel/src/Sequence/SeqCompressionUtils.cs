@@ -23,7 +23,7 @@ namespace NorveRel.Sequence
 
             try
             {
-                using (var bitStream = new CrsOutBitStream(compressedOut, false))
+                using (var bitStream = new QualaraOutBitStream(compressedOut, false))
                 {
                     bitStream.WriteBits(dna.Length, 32);
                     // An empty input writes only the length, and DecompressDna returns the empty
@@ -117,7 +117,7 @@ namespace NorveRel.Sequence
 
             try
             {
-                using (var bStream = new CrsInBitStream(compressedIn, false))
+                using (var bStream = new QualaraInBitStream(compressedIn, false))
                 {
                     var len = bStream.ReadBits(32);
                     if (len == 0)

@@ -16,7 +16,7 @@ namespace NorveRel.Session
 		public void RecordServicePerformance(ServiceRequestPerformance perf)
 		{}
 
-		private NumId? CreateSession(ICrsDbConnection conn)
+		private NumId? CreateSession(IQualaraDbConnection conn)
 		{
 			return null;
 		}

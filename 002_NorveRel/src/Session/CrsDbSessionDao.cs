@@ -53,8 +53,8 @@ namespace NorveRel.Session
 
 				try
 				{
-					using (ICrsDbConnection conn = OpenConnection(false))
-					using (CrsResultSet rs = CrsDbHelper.SelectB(conn.Db, "select count(expiration_time) from user_session where expiration_time is not null"))
+					using (IQualaraDbConnection conn = OpenConnection(false))
+					using (QualaraResultSet rs = QualaraDbHelper.SelectB(conn.Db, "select count(expiration_time) from user_session where expiration_time is not null"))
 					{
 						rs.NextRow();
 					}
@@ -108,7 +108,7 @@ namespace NorveRel.Session
 			{
 				try
 				{
-					using (ICrsDbConnection conn = OpenConnection(false))
+					using (IQualaraDbConnection conn = OpenConnection(false))
 					{
 						conn.Db.BeginTransaction();
 						currentTime = clock.UtcNow;
@@ -129,7 +129,7 @@ namespace NorveRel.Session
 									{
 										// EXPIRATION_TIME starts equal to the start time.
 										// KeepAlive moves it forward on each heartbeat.
-										sessionId = new NumId(CrsDbHelper.InsertReturningB(conn.Db, INSERT_SESSION_CONCURRENT_LICENSE, "sessionId", "username", token.UserName, "currentTime", currentTime, "expirationTime", currentTime));
+										sessionId = new NumId(QualaraDbHelper.InsertReturningB(conn.Db, INSERT_SESSION_CONCURRENT_LICENSE, "sessionId", "username", token.UserName, "currentTime", currentTime, "expirationTime", currentTime));
 									}
 									else
 									{
@@ -137,17 +137,17 @@ namespace NorveRel.Session
 										// must check LicenseStatus as well as SessionId.
 										licenseStatus = LicenseStatus.Denied;
 										//still need to insert a record for logging purposes
-										sessionId = new NumId(CrsDbHelper.InsertReturningB(conn.Db, INSERT_SESSION_CONCURRENT_LICENSE, "sessionId", "username", token.UserName, "currentTime", currentTime, "expirationTime", null));
+										sessionId = new NumId(QualaraDbHelper.InsertReturningB(conn.Db, INSERT_SESSION_CONCURRENT_LICENSE, "sessionId", "username", token.UserName, "currentTime", currentTime, "expirationTime", null));
 									}
 									break;
 								case LicenseInfo.EnumLicenseType.Permanent:
 								case LicenseInfo.EnumLicenseType.Demo:
-									sessionId = new NumId(CrsDbHelper.InsertReturningB(conn.Db, INSERT_SESSION_PERMANENT_LICENSE, "sessionId", "username", token.UserName, "currentTime", currentTime));
+									sessionId = new NumId(QualaraDbHelper.InsertReturningB(conn.Db, INSERT_SESSION_PERMANENT_LICENSE, "sessionId", "username", token.UserName, "currentTime", currentTime));
 									break;
 								default:
 									// Any other licence type is stored with its status appended to
 									// the user name, e.g. "bob (Valid)".
-									sessionId = new NumId(CrsDbHelper.InsertReturningB(conn.Db, INSERT_SESSION_PERMANENT_LICENSE, "sessionId", "username", token.UserName + " (" + licenseStatus + ")", "currentTime", currentTime));
+									sessionId = new NumId(QualaraDbHelper.InsertReturningB(conn.Db, INSERT_SESSION_PERMANENT_LICENSE, "sessionId", "username", token.UserName + " (" + licenseStatus + ")", "currentTime", currentTime));
 									break;
 							}
 							conn.Db.Commit();
@@ -200,7 +200,7 @@ namespace NorveRel.Session
 			// the returned status.
 			try
 			{
-				using (ICrsDbConnection conn = OpenConnection(false))
+				using (IQualaraDbConnection conn = OpenConnection(false))
 				{
 					conn.Db.BeginTransaction();
 					try
@@ -336,7 +336,7 @@ AND      EXPIRATION_TIME IS NOT NULL
 			LicenseStatus licenseStatus = LicenseStatus.Unknown;
 			try
 			{
-				using (ICrsDbConnection conn = OpenConnection(false))
+				using (IQualaraDbConnection conn = OpenConnection(false))
 				{
 					try
 					{
@@ -344,14 +344,14 @@ AND      EXPIRATION_TIME IS NOT NULL
 						// Extends the session only while it is still active and its last heartbeat
 						// is newer than the cut-off. Zero rows means the session was released or
 						// had gone stale.
-						if (CrsDbHelper.DmlB(conn.Db, scrpt, parameters) > 0)
+						if (QualaraDbHelper.DmlB(conn.Db, scrpt, parameters) > 0)
 						{
 							conn.Db.Commit();
 							licenseStatus = LicenseStatus.Valid;
 						}
 						else if (InvalidateExpiredSessions(conn.Db, licenseToken.GetLicenseCount(), expirationTime, licenseToken))
 						{
-							if (CrsDbHelper.DmlB(conn.Db, UPDATE_SESSION_COMMAND_TEXT_AFTER_INVALIDATE_SESSION, "expirationTime", clock.UtcNow, "sessionId", sessionId) == 1)
+							if (QualaraDbHelper.DmlB(conn.Db, UPDATE_SESSION_COMMAND_TEXT_AFTER_INVALIDATE_SESSION, "expirationTime", clock.UtcNow, "sessionId", sessionId) == 1)
 							{
 								licenseStatus = LicenseStatus.Valid;
 								conn.Db.Commit();
@@ -409,10 +409,10 @@ AND      EXPIRATION_TIME IS NOT NULL
 				return true;
 			}
 			bool ret = false;
-			using (ICrsDbConnection conn = OpenConnection(false))
+			using (IQualaraDbConnection conn = OpenConnection(false))
 			{
 				conn.Db.BeginTransaction();
-				if (CrsDbHelper.DmlB(conn.Db, RELEASE_SESSION_SCRIPT, "sessionId", sessionId) > 0)
+				if (QualaraDbHelper.DmlB(conn.Db, RELEASE_SESSION_SCRIPT, "sessionId", sessionId) > 0)
 				{
 					conn.Db.Commit();
 					ret = true;
@@ -425,7 +425,7 @@ AND      EXPIRATION_TIME IS NOT NULL
 		/// Returns true when there is room for one more session. For example, with a licence count
 		/// of 5 and 4 active sessions it returns true, and with 5 it returns false.
 		/// </summary>
-		private bool InvalidateExpiredSessions(CrsDb db, int maxActiveSessions, DateTime expiredTime, LicenseInfo license)
+		private bool InvalidateExpiredSessions(QualaraDb db, int maxActiveSessions, DateTime expiredTime, LicenseInfo license)
 		{
 			//Removes any expired user sessions.
 			ExpireOldSessionsForLicense(db, license, expiredTime);
@@ -434,7 +434,7 @@ AND      EXPIRATION_TIME IS NOT NULL
 			return GetActiveSessionCountForLicense(db, license) < maxActiveSessions;
 		}
 
-		private void ExpireOldSessionsForLicense(CrsDb db, LicenseInfo license, DateTime expirationTime)
+		private void ExpireOldSessionsForLicense(QualaraDb db, LicenseInfo license, DateTime expirationTime)
 		{
 			object[] parameters = new object[] {};
 			String cmdText = string.Empty;
@@ -448,7 +448,7 @@ AND      EXPIRATION_TIME IS NOT NULL
 			db.DmlB(cmdText, parameters);
 		}
 
-		private int GetActiveSessionCountForLicense(CrsDb db, LicenseInfo license)
+		private int GetActiveSessionCountForLicense(QualaraDb db, LicenseInfo license)
 		{
 			int activeSessionCount = 0;
 			object[] parameters = new object[] {};
@@ -459,20 +459,20 @@ AND      EXPIRATION_TIME IS NOT NULL
 			}
 
 			// A failed scalar read throws, and CreateSession turns that into LicenseStatus.Error.
-			if (!CrsDbHelper.SelectScalarIntB(db, cmdText, out activeSessionCount, parameters))
+			if (!QualaraDbHelper.SelectScalarIntB(db, cmdText, out activeSessionCount, parameters))
 			{
-				throw new CrsException("Unable to get the number of active sessions for license signature " + license.Signature + " (Type: " + license.LicenseType + ')');
+				throw new QualaraException("Unable to get the number of active sessions for license signature " + license.Signature + " (Type: " + license.LicenseType + ')');
 			}
 			return activeSessionCount;
 		}
 
-		private LicenseSessionInfo LoadSession(CrsDb db, NumId sessionId)
+		private LicenseSessionInfo LoadSession(QualaraDb db, NumId sessionId)
 		{
 			if (IsOldDatabaseSchema)
 			{
 				throw new CrsLicenseException("Not supported");
 			}
-			using (CrsResultSet rs = CrsDbHelper.SelectB(db, "select session_id, datetime_start,expiration_time,license_signature from user_session where session_id = :sessionId", "sessionId", sessionId))
+			using (QualaraResultSet rs = QualaraDbHelper.SelectB(db, "select session_id, datetime_start,expiration_time,license_signature from user_session where session_id = :sessionId", "sessionId", sessionId))
 			{
 				if (rs.NextRow())
 				{
@@ -482,7 +482,7 @@ AND      EXPIRATION_TIME IS NOT NULL
 			return null;
 		}
 
-		private static LicenseSessionInfo PopulateLicenseSession(CrsResultSet rs)
+		private static LicenseSessionInfo PopulateLicenseSession(QualaraResultSet rs)
 		{
 			return new LicenseSessionInfo
 			{
@@ -497,17 +497,17 @@ AND      EXPIRATION_TIME IS NOT NULL
 		/// Rows are only written for a valid session id. Otherwise the call returns false without
 		/// touching the database.
 		/// </summary>
-		private static bool LogException(CrsDb db, NumId sessionId, ExceptionLogItem item)
+		private static bool LogException(QualaraDb db, NumId sessionId, ExceptionLogItem item)
 		{
 			if (!sessionId.IsValid)
 				return false;
-			int count = CrsDbHelper.DmlB(db, "insert into app_exception(session_id, message, stack_trace_top, stack_trace_full) values(:sessionId, :message, :stackTop, :stackFull)", "sessionId", sessionId, "message", item.ErrorMessage, "stackTop", item.StackTop, "stackFull", item.StackTrace);
+			int count = QualaraDbHelper.DmlB(db, "insert into app_exception(session_id, message, stack_trace_top, stack_trace_full) values(:sessionId, :message, :stackTop, :stackFull)", "sessionId", sessionId, "message", item.ErrorMessage, "stackTop", item.StackTop, "stackFull", item.StackTrace);
 			return count > 0;
 		}
 
 		private const int MAX_EVENT_TEXT = 100;
 
-		private static bool LogUserEvent(CrsDb db, NumId sessionId, [NotNull] UserEvent eEvent)
+		private static bool LogUserEvent(QualaraDb db, NumId sessionId, [NotNull] UserEvent eEvent)
 		{
 			if (!sessionId.IsValid)
 				return false;
@@ -521,11 +521,11 @@ AND      EXPIRATION_TIME IS NOT NULL
 			if (obj.Length > MAX_EVENT_TEXT)
 				obj = obj.Substring(0, MAX_EVENT_TEXT);
 
-			int count = CrsDbHelper.DmlB(db, "insert into event(event_type_code, session_id, object) values (:type, :sessionId, :object)", "type", eEvent.Type.ToString(), "sessionId", sessionId, "object", obj);
+			int count = QualaraDbHelper.DmlB(db, "insert into event(event_type_code, session_id, object) values (:type, :sessionId, :object)", "type", eEvent.Type.ToString(), "sessionId", sessionId, "object", obj);
 			return count > 0;
 		}
 
-		private static bool LogOperationPeformance(CrsDb db, NumId sessionId, PerformanceItem item)
+		private static bool LogOperationPeformance(QualaraDb db, NumId sessionId, PerformanceItem item)
 		{
 			if (!sessionId.IsValid)
 				return false;
@@ -556,12 +556,12 @@ AND      EXPIRATION_TIME IS NOT NULL
 				return 0;
 
 			int count = 0;
-			using (ICrsDbConnection conn = OpenConnection(false))
+			using (IQualaraDbConnection conn = OpenConnection(false))
 			{
 				conn.Db.BeginTransaction();
 				foreach (KeyValuePair<string, string> var in vars)
 				{
-					count += CrsDbHelper.DmlB(conn.Db, "insert into environment_variable(session_id, variable_name, value) values(:sessionId, :variable, :value)", "sessionId", sessionId, "variable", var.Key, "value", (!String.IsNullOrEmpty(var.Value) && var.Value.Length > MAX_EVENT_TEXT) ? var.Value.Substring(0, MAX_EVENT_TEXT) : var.Value);
+					count += QualaraDbHelper.DmlB(conn.Db, "insert into environment_variable(session_id, variable_name, value) values(:sessionId, :variable, :value)", "sessionId", sessionId, "variable", var.Key, "value", (!String.IsNullOrEmpty(var.Value) && var.Value.Length > MAX_EVENT_TEXT) ? var.Value.Substring(0, MAX_EVENT_TEXT) : var.Value);
 				}
 				conn.Db.Commit();
 			}
@@ -579,7 +579,7 @@ AND      EXPIRATION_TIME IS NOT NULL
 			if (batch == null || batch.Count == 0)
 				return false;
 
-			using (ICrsDbConnection conn = OpenConnection(false))
+			using (IQualaraDbConnection conn = OpenConnection(false))
 			{
 				conn.Db.BeginTransaction();
 				foreach (ILogItem item in batch.Where(it => it != null))

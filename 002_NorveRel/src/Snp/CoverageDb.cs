@@ -17,7 +17,7 @@ namespace NorveRel.Snp
             // never equals the non-null new one, so the first call always reads.
             if (object.Equals(oldRegionNucs, newRegionNucs)) return;
 
-            using(var db = new CrsDb(ConnectionString))
+            using(var db = new QualaraDb(ConnectionString))
             {
                 var libGenomePairId = NgsDb.GetLibGenomePairId(genomeDnaId, dnaLibraryId);
                 // Decoded values go into the caller's dictionary. The old region is used only for
@@ -29,7 +29,7 @@ namespace NorveRel.Snp
         public static IDictionary<NumId, LowResCoverageModel> GetLowResCoverage(IEnumerable<NumId> dnaLibraryIds, NumId genomeDnaId)
         {
             // This is the only reader here that opens the connection read-only.
-            using (var db = new CrsDb(ConnectionString, readOnly: true))
+            using (var db = new QualaraDb(ConnectionString, readOnly: true))
             {
                 return GetLowResCoverage(db, dnaLibraryIds, genomeDnaId);
             }
@@ -39,7 +39,7 @@ namespace NorveRel.Snp
         /// Uses the caller's connection and leaves it open. Libraries with no low-res bins are left
         /// out, so a missing key means no coverage.
         /// </summary>
-        public static IDictionary<NumId, LowResCoverageModel> GetLowResCoverage(CrsDb db, IEnumerable<NumId> dnaLibraryIds, NumId genomeDnaId)
+        public static IDictionary<NumId, LowResCoverageModel> GetLowResCoverage(QualaraDb db, IEnumerable<NumId> dnaLibraryIds, NumId genomeDnaId)
         {
             var coverage = new Dictionary<NumId, LowResCoverageModel>();
 
@@ -61,7 +61,7 @@ namespace NorveRel.Snp
         /// </summary>
         public static LowResCoverageModel GetLowResCoverage(NumId dnaLibraryId, NumId genomeDnaId)
         {
-            using(var db = new CrsDb(ConnectionString))
+            using(var db = new QualaraDb(ConnectionString))
             {
                 return new LowResCoverageModel(dnaLibraryId, SnpDao.GetLowResCoverage(db, dnaLibraryId, genomeDnaId));
             }
@@ -69,7 +69,7 @@ namespace NorveRel.Snp
 
         public static LowResCoverageModel GetLowResCoverage(NumId libGenomePairId)
         {
-            using(var db = new CrsDb(ConnectionString))
+            using(var db = new QualaraDb(ConnectionString))
             {
                 // The model needs the library id, but the coverage itself is read by pair id.
                 var dnaLibraryId = NgsDb.GetDnaLibraryId(libGenomePairId);
@@ -82,7 +82,7 @@ namespace NorveRel.Snp
         /// </summary>
         public static SumMaxBin GetGlobalMaxCoverage(NumId libGenomePairId)
         {
-            using (var db = new CrsDb(ConnectionString))
+            using (var db = new QualaraDb(ConnectionString))
             {
                 SumMaxBin maxBin;
                 return SnpDao.GetMaxCoverage(db, libGenomePairId, out maxBin) ? maxBin : null;
@@ -91,7 +91,7 @@ namespace NorveRel.Snp
 
         public static SumMaxBin GetGlobalMaxCoverage(NumId dnaLibraryId, NumId genomeDnaId)
         {
-            using (var db = new CrsDb(ConnectionString))
+            using (var db = new QualaraDb(ConnectionString))
             {
                 SumMaxBin maxBin;
                 return SnpDao.GetMaxCoverage(db, dnaLibraryId, genomeDnaId, out maxBin) ? maxBin : null;
@@ -100,7 +100,7 @@ namespace NorveRel.Snp
 
         public static byte[] GetCompressedCoverage(NumId genomeDnaId, NumId dnaLibraryId, Interval nucRange)
         {
-            using(var db = new CrsDb(ConnectionString))
+            using(var db = new QualaraDb(ConnectionString))
             {
                 return SnpDao.GetCompressedCoverage(db, genomeDnaId, dnaLibraryId, nucRange);
             }
@@ -109,7 +109,7 @@ namespace NorveRel.Snp
         /// <summary>(covResult, forFullNucRange) Tuple</summary>
         public static IDictionary<NumId, Tuple<byte[],bool>> GetCompressedCoverage(NumId genomeDnaId, Interval nucRange, IEnumerable<NumId> dnaLibraryIds)
         {
-            using (var db = new CrsDb(ConnectionString))
+            using (var db = new QualaraDb(ConnectionString))
             {
                 return SnpDao.GetCompressedCoverage(db, genomeDnaId, nucRange, dnaLibraryIds);
             }
@@ -120,7 +120,7 @@ namespace NorveRel.Snp
         /// </summary>
         public static byte GetLocalMaxCoverage(NumId genomeDnaId, IList<NumId> dnaLibraryIds, Interval nucRange)
         {
-            using(var db = new CrsDb(ConnectionString))
+            using(var db = new QualaraDb(ConnectionString))
             {
                 return SnpDao.GetMultiMaxCoverage(db, genomeDnaId, dnaLibraryIds, nucRange);
             }
@@ -130,7 +130,7 @@ namespace NorveRel.Snp
         /// Uses the caller's connection without disposing it. Returns null when no maximum is
         /// found.
         /// </summary>
-        public static SumMaxBin GetGlobalMaxCoverage(CrsDb db, NumId genomeDnaId, ICollection<NumId> dnaLibraryIds)
+        public static SumMaxBin GetGlobalMaxCoverage(QualaraDb db, NumId genomeDnaId, ICollection<NumId> dnaLibraryIds)
         {
             SumMaxBin maxBin;
             if (!SnpDao.GetMaxCoverage(db, dnaLibraryIds, genomeDnaId, out maxBin)) return null;

@@ -5,8 +5,6 @@ using Qualara;
 using Qualara.Db;
 using Qualara.Db.Factory;
 using Qualara.IO;
-using Qualara.IO.Vcf;
-using Crs.Linq;
 using log4net;
 
 namespace NorveRel.Snp
@@ -66,11 +64,11 @@ namespace NorveRel.Snp
         /// </summary>
         public const int COV_COMMIT_LIMIT = 1000, SNP_COMMIT_LIMIT = 1000;
 
-        readonly ICrsDbFactory dbFactory;
+        readonly IQualaraDbFactory dbFactory;
 
         readonly IDictionary<string, long> genomDnaIdMapping;
 
-        public CrsDbVcfParseHandler(ICrsDbFactory dbFactory, IDictionary<string, long> genomDnaIdMapping)
+        public CrsDbVcfParseHandler(IQualaraDbFactory dbFactory, IDictionary<string, long> genomDnaIdMapping)
         {
             this.dbFactory = dbFactory;
             this.genomDnaIdMapping = genomDnaIdMapping;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Qualara.IO;
-using Qualara.IO.Vcf;
 using Qualara.Threading;
 
 namespace NorveRel.Snp

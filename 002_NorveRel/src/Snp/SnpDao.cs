@@ -4,7 +4,6 @@ using Qualara.Common.ByteString;
 using Qualara.Db;
 using Qualara.Db.Query;
 using Qualara.Threading;
-using NorveRel.Dao.Ngs;
 using NorveRel.SnpModels;
 using NorveRel.VCF;
 using System;
@@ -161,15 +160,15 @@ join lib_genome_pair lgp on sb.lib_genome_pair_id=lgp.lib_genome_pair_id ";
         /// Fills dic, or a new sparse sorted list, with coverage for one library/genome pair. A
         /// caller may pass the same dic across calls to gather several pairs.
         /// </summary>
-        public static IDictionary<int, byte> DecodeCoverage(CrsDb db, NumId libGenomePairId, Interval region = null, IDictionary<int, byte> dic = null)
+        public static IDictionary<int, byte> DecodeCoverage(QualaraDb db, NumId libGenomePairId, Interval region = null, IDictionary<int, byte> dic = null)
         {
             if (dic == null)
                 dic = new SparseSortedList<byte>();
 
             // The start is rounded down to a bin boundary so the bin holding region.Left is
             // fetched. Binary comparison with endPos assumes the stored bin position is its start.
-            using (CrsResultSet rs = (region != null && region.IsValid)
-                ? CrsDbHelper.SelectB(db,
+            using (QualaraResultSet rs = (region != null && region.IsValid)
+                ? QualaraDbHelper.SelectB(db,
                     @"select block, pos from coverage_bin where lib_genome_pair_id=:pairId 
               and pos between :startPos and :endPos
               order by pos",
@@ -178,7 +177,7 @@ join lib_genome_pair lgp on sb.lib_genome_pair_id=lgp.lib_genome_pair_id ";
                       "endPos", region.Right
                   )
                 :
-            CrsDbHelper.SelectB(db, "select block, pos from coverage_bin where lib_genome_pair_id=:pairId order by pos", "pairId", libGenomePairId))
+            QualaraDbHelper.SelectB(db, "select block, pos from coverage_bin where lib_genome_pair_id=:pairId order by pos", "pairId", libGenomePairId))
             {
                 while (rs.NextRow())
                 {
@@ -199,13 +198,13 @@ join lib_genome_pair lgp on sb.lib_genome_pair_id=lgp.lib_genome_pair_id ";
         /// range is 0-based and is shifted to the stored 1-based positions.
         /// </summary>
         public static byte[] GetCompressedCoverage(
-            CrsDb db,
+            QualaraDb db,
             NumId genomeDnaId,
             NumId dnaLibraryId,
             Interval nucRange
         )
         {
-            using (var rs = CrsDbHelper.SelectB(db,
+            using (var rs = QualaraDbHelper.SelectB(db,
                 @"select block from coverage_bin 
               join lib_genome_pair using (lib_genome_pair_id)
               where genome_dna_id = :genomeDnaId and dna_library_id = :dnaLibraryId
@@ -227,7 +226,7 @@ join lib_genome_pair lgp on sb.lib_genome_pair_id=lgp.lib_genome_pair_id ";
         /// a library with several blocks in range keeps only its last.
         /// </summary>
         public static IDictionary<NumId, Tuple<byte[], bool>> GetCompressedCoverage(
-            CrsDb db,
+            QualaraDb db,
             NumId genomeDnaId,
             Interval nucRange,
             IEnumerable<NumId> dnaLibraryIds
@@ -238,7 +237,7 @@ join lib_genome_pair lgp on sb.lib_genome_pair_id=lgp.lib_genome_pair_id ";
             // size.
             foreach (var ids in dnaLibraryIds.SplitInClause())
             {
-                using (var rs = CrsDbHelper.SelectB(db,
+                using (var rs = QualaraDbHelper.SelectB(db,
                        @"select dna_library_id, block from coverage_bin 
               join lib_genome_pair using (lib_genome_pair_id)
               where genome_dna_id = :genomeDnaId and dna_library_id in (:dnaLibraryIds<list(numid)>)
@@ -262,7 +261,7 @@ join lib_genome_pair lgp on sb.lib_genome_pair_id=lgp.lib_genome_pair_id ";
             {
                 foreach (var ids in dnaLibraryIds.SplitInClause())
                 {
-                    using (var rs = CrsDbHelper.SelectB(db,
+                    using (var rs = QualaraDbHelper.SelectB(db,
                         @"
 SELECT
    DNA_LIBRARY_ID AS DNA_LIBRARY_ID
@@ -296,7 +295,7 @@ ORDER BY VC.POS"
         /// result is cast to byte, so values above 255 wrap.
         /// </summary>
         public static byte GetMultiMaxCoverage(
-            CrsDb db,
+            QualaraDb db,
             NumId genomeDnaId,
             IEnumerable<NumId> dnaLibraryIds,
             Interval nucRange
@@ -326,7 +325,7 @@ ORDER BY VC.POS"
                 parms.Add(ids.ToList());
                 // The scalar is false when the batch has no rows, or when max() is null; then the
                 // batch is skipped.
-                if (CrsDbHelper.SelectScalarIntB(db,
+                if (QualaraDbHelper.SelectScalarIntB(db,
                    query, out int v
                    , parms.ToArray()
                ))
@@ -345,13 +344,13 @@ ORDER BY VC.POS"
         /// vcf_coverage only when coverage_bin has no rows for this library and genome.
         /// </summary>
         public static Dictionary<int, SumMaxBin> GetLowResCoverage(
-            CrsDb db,
+            QualaraDb db,
             NumId dnaLibraryId,
             NumId genomeDnaId
         )
         {
             var result = new Dictionary<int, SumMaxBin>();
-            using (var rs = CrsDbHelper.SelectB(db,
+            using (var rs = QualaraDbHelper.SelectB(db,
                 @"
 select
    cb.pos
@@ -379,7 +378,7 @@ order by cb.pos"
             }
             if (result.Count == 0 && VCFTablesExists(db))
             {
-                using (var rs = CrsDbHelper.SelectB(db, @"
+                using (var rs = QualaraDbHelper.SelectB(db, @"
 select
    pos
    , sum_value
@@ -407,13 +406,13 @@ order by pos"
             return result;
         }
         public static Dictionary<int, SumMaxBin> GetLowResCoverage(
-            CrsDb db,
+            QualaraDb db,
             NumId libGenomePairId
         )
         {
             var result = new Dictionary<int, SumMaxBin>();
 
-            using (var rs = CrsDbHelper.SelectB(db,
+            using (var rs = QualaraDbHelper.SelectB(db,
                 @"select pos, sum_value,max_value from coverage_bin 
               where lib_genome_pair_id=:pairId order by pos"
                     , "pairId", libGenomePairId
@@ -437,12 +436,12 @@ order by pos"
         /// pair has no bins.
         /// </summary>
         public static bool GetMaxCoverage(
-            CrsDb db,
+            QualaraDb db,
             NumId libGenomePairId,
             out SumMaxBin max
         )
         {
-            using (var rs = CrsDbHelper.SelectB(db,
+            using (var rs = QualaraDbHelper.SelectB(db,
                 @"select nvl(max(max_value), 0) as max_value, nvl(max(sum_value), 0) as sum_value from coverage_bin where lib_genome_pair_id = :libGenomePairId",
                 "libGenomePairId", libGenomePairId
             ))
@@ -458,13 +457,13 @@ order by pos"
         }
 
         public static bool GetMaxCoverage(
-            CrsDb db,
+            QualaraDb db,
             NumId dnaLibraryId,
             NumId genomeDnaId,
             out SumMaxBin max
         )
         {
-            using (var rs = CrsDbHelper.SelectB(db, MAX_COVERAGE_QUERY_SINGLE, "dnaLibraryId", dnaLibraryId, "genomeDnaId", genomeDnaId))
+            using (var rs = QualaraDbHelper.SelectB(db, MAX_COVERAGE_QUERY_SINGLE, "dnaLibraryId", dnaLibraryId, "genomeDnaId", genomeDnaId))
             {
                 if (rs.MoveNext())
                 {
@@ -481,7 +480,7 @@ order by pos"
         /// when IsEmpty stays true after all batches.
         /// </summary>
         public static bool GetMaxCoverage(
-            CrsDb db,
+            QualaraDb db,
             ICollection<NumId> dnaLibraryIds,
             NumId genomeDnaId,
             out SumMaxBin max
@@ -490,7 +489,7 @@ order by pos"
             max = new SumMaxBin();
             foreach (var ids in dnaLibraryIds.SplitInClause())
             {
-                using (var rs = CrsDbHelper.SelectB(db, MAX_COVERAGE_QUERY_MULTI, 
+                using (var rs = QualaraDbHelper.SelectB(db, MAX_COVERAGE_QUERY_MULTI, 
                     "dnaLibraryIds", ids.ToList(),
                     "genomeDnaId", genomeDnaId
                 ))
@@ -561,10 +560,10 @@ order by pos"
         #endregion
 
         #region SNP methods
-        public static bool HasCompression(CrsDb db, NumId libGenomePairId)
+        public static bool HasCompression(QualaraDb db, NumId libGenomePairId)
         {
             // True if any snp_bin row exists for the pair; the query selects a constant 1.
-            using (CrsResultSet rs = CrsDbHelper.SelectB(db, "select 1 from snp_bin where lib_genome_pair_id=:libGenomePairId"
+            using (QualaraResultSet rs = QualaraDbHelper.SelectB(db, "select 1 from snp_bin where lib_genome_pair_id=:libGenomePairId"
                     , "libGenomePairId", libGenomePairId))
             {
                 if (rs.NextRow() && rs.GetInt32(0) > 0)
@@ -579,9 +578,9 @@ order by pos"
         /// for each non-empty tile. nSnps is added to, not reset. It returns false on cancel or
         /// load failure; rows already inserted stay.
         /// </summary>
-        public static bool DbCompressSnps(CrsDb db, NumId libGenomePairId, ref int nSnps, ICancellableTask reporter = null)
+        public static bool DbCompressSnps(QualaraDb db, NumId libGenomePairId, ref int nSnps, ICancellableTask reporter = null)
         {
-            using (CrsResultSet rs = CrsDbHelper.SelectB(db,
+            using (QualaraResultSet rs = QualaraDbHelper.SelectB(db,
                 @"select end_pos from genome_dna_vw
                join lib_genome_pair using(genome_dna_id)
                where lib_genome_pair_id=:libGenomePairId", "libGenomePairId", libGenomePairId))
@@ -635,7 +634,7 @@ order by pos"
                             reporter.Progress = new ProgressInfo(0, 100)
                             { UserObject = string.Format("Snps encoded: {0}", nSnps) };
                         }
-                            CrsDbHelper.DmlB(db,
+                            QualaraDbHelper.DmlB(db,
                                 @"insert into snp_bin
                            (lib_genome_pair_id,pos,block,snp_count, sampled_block)
                           values
@@ -717,10 +716,10 @@ order by pos"
         /// <summary>
         /// Only for sampling optimization
         /// </summary>
-        public static void DecodeSnpsForOneLibPair(CrsDb db, NumId libGenomePairId, out IDictionary<int, SnpModel> dic, ICancellableTask reporter = null)
+        public static void DecodeSnpsForOneLibPair(QualaraDb db, NumId libGenomePairId, out IDictionary<int, SnpModel> dic, ICancellableTask reporter = null)
         {
             dic = new Dictionary<int, SnpModel>();
-            using (var crs = CrsDbHelper.SelectB(db, "select pos, block, sampled_block, snp_count from snp_bin where lib_genome_pair_id=:libGenomePairId order by pos"
+            using (var crs = QualaraDbHelper.SelectB(db, "select pos, block, sampled_block, snp_count from snp_bin where lib_genome_pair_id=:libGenomePairId order by pos"
                 , "libGenomePairId", libGenomePairId))
             {
                 while (crs.NextRow())
@@ -757,7 +756,7 @@ order by pos"
         /// reports whether it had to fall back to the full block. The model is flagged high-res
         /// when lowRes is off or every tile was full.
         /// </summary>
-        public static LowResSnpModel GetTiles(CrsDb db, NumId dnaLibId, NumId genomeDnaId, bool lowRes = false, Interval region = null)
+        public static LowResSnpModel GetTiles(QualaraDb db, NumId dnaLibId, NumId genomeDnaId, bool lowRes = false, Interval region = null)
         {
             bool allHighRes = true;
             IList<SnpTile> tiles = GetSnpTiles(
@@ -777,7 +776,7 @@ select
    , vt.snp_count
    , vlh.block as headBlock";
                 s += (lowRes? ", nvl(vt.sampled_block, vt.block) as block, (case when vt.sampled_block is null then 1 else 0 end) as is_high_res ": ", vt.block");
-                if (CrsDbHelper.ColumnsExist(db, "vcf_line_head", "pos_end"))
+                if (QualaraDbHelper.ColumnsExist(db, "vcf_line_head", "pos_end"))
                 {
                     s += ", vlh.pos_end as pos_end";
                 }
@@ -795,9 +794,9 @@ join vcf_line_head vlh on vt.head_id=vlh.head_id ";
         /// Returns OldDiploidOnly if snp_bin has any row for the library, else Multiploid if the
         /// VCF tiles do, else Undefined. The while loops return on their first row.
         /// </summary>
-        private static NorveRel.SnpModels.SnpPloidFormat GetListPloidFormat(CrsDb db, NumId genomeDnaId, NumId dnaLibId)
+        private static NorveRel.SnpModels.SnpPloidFormat GetListPloidFormat(QualaraDb db, NumId genomeDnaId, NumId dnaLibId)
         {
-            using (var rs = CrsDbHelper.SelectB(db, @"
+            using (var rs = QualaraDbHelper.SelectB(db, @"
 select
    sb.pos
 from snp_bin sb
@@ -814,7 +813,7 @@ where lgp.genome_dna_id = :genomeDnaId
                 }
             }
 
-            using (var rs = CrsDbHelper.SelectB(db, @"
+            using (var rs = QualaraDbHelper.SelectB(db, @"
 select
    vlh.pos
 from vcf_tile vt
@@ -835,7 +834,7 @@ where vlh.genome_dna_id = :genomeDnaId
         }
 
         #region high res tiles
-        private static IList<SnpTile> GetSnpTiles(string selectSql, NorveRel.SnpModels.SnpPloidFormat ploid, CrsDb db, NumId dnaLibId, NumId genomeDnaId, ref bool allHighRes, bool lowRes = false, Interval region = null)
+        private static IList<SnpTile> GetSnpTiles(string selectSql, NorveRel.SnpModels.SnpPloidFormat ploid, QualaraDb db, NumId dnaLibId, NumId genomeDnaId, ref bool allHighRes, bool lowRes = false, Interval region = null)
         {
             var result = new List<SnpTile>();
             var b = new SimpleQueryBuilder(selectSql);
@@ -853,7 +852,7 @@ where vlh.genome_dna_id = :genomeDnaId
 
             // The Multiploid path reads is_high_res without checking lowRes, so that column must
             // be in selectSql.
-            using (var rs = CrsDbHelper.SelectB(db
+            using (var rs = QualaraDbHelper.SelectB(db
                 , b.BuildSql()
                 , b.BuildBindVars()
             ))
@@ -880,7 +879,7 @@ where vlh.genome_dna_id = :genomeDnaId
             return result;
         }
 
-        public static string GetSnpTileMultiploidQuery(CrsDb db)
+        public static string GetSnpTileMultiploidQuery(QualaraDb db)
         {
             string s = @"select
    vlh.pos as pos
@@ -888,7 +887,7 @@ where vlh.genome_dna_id = :genomeDnaId
    , vt.snp_count as snp_count
    , vt.block as block
    , vlh.block as headBlock";
-            if (CrsDbHelper.ColumnsExist(db, "vcf_line_head", "pos_end"))
+            if (QualaraDbHelper.ColumnsExist(db, "vcf_line_head", "pos_end"))
             {
                 s += ", vlh.pos_end as pos_end";
             }
@@ -903,7 +902,7 @@ join vcf_line_head vlh on vt.head_id=vlh.head_id ";
         /// are paired by order and must have the same count, otherwise the result is empty.
         /// Undefined formats are first looked up in the database.
         /// </summary>
-        public static IList<SnpTile> GetHighResTiles(CrsDb db, NumId genomeDnaId, IEnumerable<NumId> dnaLibIds, int regionStartNucs, ICollection<NorveRel.SnpModels.SnpPloidFormat> ploids)
+        public static IList<SnpTile> GetHighResTiles(QualaraDb db, NumId genomeDnaId, IEnumerable<NumId> dnaLibIds, int regionStartNucs, ICollection<NorveRel.SnpModels.SnpPloidFormat> ploids)
         {
             var result = new List<SnpTile>();
             if (dnaLibIds == null || dnaLibIds.Count() == 0 || ploids == null || ploids.Count() == 0 || dnaLibIds.Count() != ploids.Count())
@@ -947,7 +946,7 @@ where genome_dna_id = :genomeDnaId
 
                 foreach (var ids in dnaList.SplitInClause())
                 {
-                    using (var rs = CrsDbHelper.SelectB(db
+                    using (var rs = QualaraDbHelper.SelectB(db
                                                         , s
                                                         , "genomeDnaId", genomeDnaId
                                                         , "pos", regionStartNucs + 1
@@ -980,7 +979,7 @@ where genome_dna_id = :genomeDnaId
    and pos = :pos
    and dna_library_id = :dnaLibId ";
 
-                    using (var rs = CrsDbHelper.SelectB(db
+                    using (var rs = QualaraDbHelper.SelectB(db
                                                         , s
                                                         , "genomeDnaId", genomeDnaId
                                                         , "pos", regionStartNucs + 1
@@ -1005,7 +1004,7 @@ where genome_dna_id = :genomeDnaId
         }
 #endregion
 
-        public static SnpTile PopulateSnpTile(CrsResultSet rs, NumId genomeDnaId, NumId? dnaLibId = null)
+        public static SnpTile PopulateSnpTile(QualaraResultSet rs, NumId genomeDnaId, NumId? dnaLibId = null)
         {
             var m = new SnpTile(rs.GetBytes("block"))
             {
@@ -1017,7 +1016,7 @@ where genome_dna_id = :genomeDnaId
             return m;
         }
 
-        public static SnpTile PopulateSnpTileMultiploid(CrsResultSet rs, NumId genomeDnaId, NumId? dnaLibId = null)
+        public static SnpTile PopulateSnpTileMultiploid(QualaraResultSet rs, NumId genomeDnaId, NumId? dnaLibId = null)
         {
             // pos_end exists only on some schemas. When present, it is made 0-based like pos.
             int? pos_end = rs.HasColumn("pos_end") ? rs.GetInt32Nullable("pos_end") : null;
@@ -1032,7 +1031,7 @@ where genome_dna_id = :genomeDnaId
             return rec;
         }
 
-        public static bool VCFTablesExists(CrsDb db)
+        public static bool VCFTablesExists(QualaraDb db)
         {
             return true;
         }

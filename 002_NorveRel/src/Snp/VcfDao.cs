@@ -15,7 +15,7 @@ namespace NorveRel.Snp
         /// Removes every LIB_GENOME_PAIR row that no SNP_BIN row references; pairs holding only
         /// COVERAGE_BIN rows are removed as well.
         /// </summary>
-        public static void DeleteEmptyPairs(Qualara.Db.CrsDb db)
+        public static void DeleteEmptyPairs(Qualara.Db.QualaraDb db)
         {
             db.DmlB(@"DELETE FROM LIB_GENOME_PAIR WHERE LIB_GENOME_PAIR_ID IN (SELECT LIB_GENOME_PAIR_ID FROM LIB_GENOME_PAIR LGP WHERE NOT EXISTS (SELECT 1 FROM SNP_BIN SB WHERE SB.LIB_GENOME_PAIR_ID = LGP.LIB_GENOME_PAIR_ID))");
         }
@@ -24,14 +24,14 @@ namespace NorveRel.Snp
         /// POS is stored exactly as given, so callers pass a one-based start. sampledBytes may be
         /// null and is then written as a null SAMPLED_BLOCK.
         /// </summary>
-        public static void SaveSnpTile(Qualara.Db.CrsDb db, long libGenomePairId, byte[] tileBytes, [JetBrains.Annotations.CanBeNull] byte[] sampledBytes, int snpCount, int tileStart)
+        public static void SaveSnpTile(Qualara.Db.QualaraDb db, long libGenomePairId, byte[] tileBytes, [JetBrains.Annotations.CanBeNull] byte[] sampledBytes, int snpCount, int tileStart)
         {
             db.DmlB(
                 @"INSERT INTO SNP_BIN(LIB_GENOME_PAIR_ID, POS, BLOCK, SNP_COUNT, SAMPLED_BLOCK) VALUES (:libGenomePairId, :pos, :block, :snpCount, :sampledBlock)",
                 "libGenomePairId", libGenomePairId, "pos", tileStart, "block", tileBytes, "snpCount", snpCount, "sampledBlock", sampledBytes);
         }
 
-        public static void SaveSnpTile(Qualara.Db.CrsDb db, long libGenomePairId, CrsDbVcfParseHandler.SnpTileInfo tile)
+        public static void SaveSnpTile(Qualara.Db.QualaraDb db, long libGenomePairId, CrsDbVcfParseHandler.SnpTileInfo tile)
         {
             // TileStart is zero-based while POS is one-based, so a tile starting at 0 is stored
             // with POS 1.
@@ -43,7 +43,7 @@ namespace NorveRel.Snp
         /// per tile through its selector. Positions shift to one-based the same way as in the
         /// single-row insert.
         /// </summary>
-        public static void BulkSaveSnpBin(Qualara.Db.CrsDb db, ICollection<CrsDbVcfParseHandler.SnpTileInfo> snpBlocks)
+        public static void BulkSaveSnpBin(Qualara.Db.QualaraDb db, ICollection<CrsDbVcfParseHandler.SnpTileInfo> snpBlocks)
         {
             db.BulkInsertB(
                 "INSERT INTO SNP_BIN(LIB_GENOME_PAIR_ID, POS, BLOCK, SNP_COUNT, SAMPLED_BLOCK) VALUES (:libGenomePairId<list(long)>, :pos<list(int)>, :block<list(byte[])>, :snpCount<list(int)>, :sampledBlock<list(byte[])>)", snpBlocks,
@@ -58,7 +58,7 @@ namespace NorveRel.Snp
         /// Maps each sample column to a DNA_LIBRARY id, reusing a library with the same name under
         /// the same organism. An existing library keeps its original RUN_ID.
         /// </summary>
-        public static void CreateGenotypes(Qualara.Db.CrsDb db, long organismId, long runId, Vcf vcf)
+        public static void CreateGenotypes(Qualara.Db.QualaraDb db, long organismId, long runId, Vcf vcf)
         {
             // Counts the sample's column position, so OrderToDnaLibId is keyed 0, 1, 2... in
             // header order.
@@ -86,7 +86,7 @@ namespace NorveRel.Snp
         /// Finds or creates one pair per library for a single genome DNA id. A repeated library id
         /// yields one entry, and the last value written wins.
         /// </summary>
-        public static IDictionary<long, long> CreatePairs(Qualara.Db.CrsDb db, long genomeDnaId, IEnumerable<long> dnaLibraryIds)
+        public static IDictionary<long, long> CreatePairs(Qualara.Db.QualaraDb db, long genomeDnaId, IEnumerable<long> dnaLibraryIds)
         {
             var pairIdsByLibrary = new Dictionary<long, long>();
             foreach (long dnaLibraryId in dnaLibraryIds)
@@ -105,7 +105,7 @@ namespace NorveRel.Snp
         /// Builds per-chromosome pair tables for every declared contig and stores them on
         /// vcf.AllPairs, replacing any earlier value.
         /// </summary>
-        public static void CreateAllPairs(Qualara.Db.CrsDb db, IDictionary<string, long> genomeDnaMapping, Vcf vcf)
+        public static void CreateAllPairs(Qualara.Db.QualaraDb db, IDictionary<string, long> genomeDnaMapping, Vcf vcf)
         {
             var dictionaryByChromosome = new Qualara.Collections.Generic.CrsDictionary<string, VcfContigPairs>();
             foreach (var chromosome in vcf.Contigs.Select(c=>c.Id).ToArray())
@@ -137,7 +137,7 @@ namespace NorveRel.Snp
         /// Lists one library's tiles ordered by genome DNA and then position. Only the block's byte
         /// length is read, not its contents.
         /// </summary>
-        public static IList<VcfSnpTile> GetTiles(Qualara.Db.CrsDb db, long dnaLibraryId)
+        public static IList<VcfSnpTile> GetTiles(Qualara.Db.QualaraDb db, long dnaLibraryId)
         {
             var tiles = new List<VcfSnpTile>();
             // The inner join to MK_MAP leaves out tiles whose genome DNA has no map row and
@@ -161,7 +161,7 @@ namespace NorveRel.Snp
         /// <summary>
         /// binStart is zero-based; POS stores binStart+1.
         /// </summary>
-        public static void SaveCoverageBin(Qualara.Db.CrsDb db, long libGenomePairId, int binStart, int sum, int max, byte[] outBytes)
+        public static void SaveCoverageBin(Qualara.Db.QualaraDb db, long libGenomePairId, int binStart, int sum, int max, byte[] outBytes)
         {
             db.DmlB(@"INSERT INTO COVERAGE_BIN(LIB_GENOME_PAIR_ID, POS, BLOCK, MAX_VALUE, SUM_VALUE) VALUES (:libGenomePairId, :pos, :block, :maxValue, :sumValue)", "libGenomePairId", libGenomePairId, "pos", binStart+1, "block", outBytes, "maxValue", max, "sumValue", sum);
         }
@@ -169,7 +169,7 @@ namespace NorveRel.Snp
         /// <summary>
         /// Bulk form of SaveCoverageBin, with the same one-based POS shift.
         /// </summary>
-        public static void BulkSaveCoverageBin(Qualara.Db.CrsDb db, ICollection<CrsDbVcfParseHandler.CoverageTileInfo> coverageBlocks)
+        public static void BulkSaveCoverageBin(Qualara.Db.QualaraDb db, ICollection<CrsDbVcfParseHandler.CoverageTileInfo> coverageBlocks)
         {
             db.BulkInsertB(
                 "INSERT INTO COVERAGE_BIN(LIB_GENOME_PAIR_ID, POS, BLOCK, MAX_VALUE, SUM_VALUE) VALUES (:libGenomePairId<list(long)>, :pos<list(int)>, :block<list(byte[])>, :maxValue<list(int)>, :sumValue<list(int)>)", coverageBlocks,

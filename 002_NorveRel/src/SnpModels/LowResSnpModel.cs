@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using NorveRel.Models;
 
 namespace NorveRel.SnpModels
 {

@@ -1,4 +1,3 @@
-using Utf8Json.Formatters;
 
 namespace NorveRel.SnpModels
 {

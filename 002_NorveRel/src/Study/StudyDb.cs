@@ -8,7 +8,7 @@ namespace NorveRel.Study
 {
     /// <summary>
     /// Static data access for the STUDY table and its STUDY_QUALIFIER rows. Every method runs on
-    /// the CrsDb passed in, and none of them opens or commits a transaction.
+    /// the QualaraDb passed in, and none of them opens or commits a transaction.
     /// </summary>
     public static class StudyDb
     {
@@ -20,7 +20,7 @@ namespace NorveRel.Study
         /// <param name="db">The database object.</param>
         /// <param name="studyId">The study ID.</param>
         /// <returns></returns>
-        public static bool StudyExists(CrsDb db, NumId studyId)
+        public static bool StudyExists(QualaraDb db, NumId studyId)
         {
             // Named parameters are passed as pairs of name and value after the SQL text. The same
             // pattern is used throughout this class.
@@ -33,7 +33,7 @@ namespace NorveRel.Study
         /// <param name="db">The database object.</param>
         /// <param name="studyName">Name of the study.</param>
         /// <returns></returns>
-        public static bool StudyExists(CrsDb db, string studyName)
+        public static bool StudyExists(QualaraDb db, string studyName)
         {
             // Study names are matched exactly as stored. Whether the match ignores case is up to
             // the database collation.
@@ -44,16 +44,16 @@ namespace NorveRel.Study
         /// Older data files may not have the STUDY_QUALIFIER table yet. Callers should check this
         /// before calling InsertStudyQualifiers.
         /// </summary>
-        public static bool IsStudyQualifiersSupported(CrsDb db)
+        public static bool IsStudyQualifiersSupported(QualaraDb db)
         {
-            return CrsDbHelper.TablesExist(db, "STUDY_QUALIFIER");
+            return QualaraDbHelper.TablesExist(db, "STUDY_QUALIFIER");
         }
 
         /// <summary>
         /// Returns NumId.INVALID_ID when no study has this name. If several studies share the name,
         /// the first row the reader returns wins.
         /// </summary>
-        public static NumId GetStudyIdByName(CrsDb db, string studyName)
+        public static NumId GetStudyIdByName(QualaraDb db, string studyName)
         {
             using (var reader = db.SelectB("SELECT STUDY_ID FROM STUDY WHERE STUDY_NAME = :studyName", "studyName", studyName))
             {
@@ -71,7 +71,7 @@ namespace NorveRel.Study
         /// <param name="db">The database object.</param>
         /// <param name="runId">The run ID.</param>
         /// <returns>A list of study IDs.</returns>
-        public static IList<NumId> SelectStudyIdsByRunId(CrsDb db, NumId runId)
+        public static IList<NumId> SelectStudyIdsByRunId(QualaraDb db, NumId runId)
         {
             // Returns an empty list, never null, when the run has no studies.
             var studyIds = new List<NumId>();
@@ -119,7 +119,7 @@ namespace NorveRel.Study
         /// <param name="mapSetId">Map set ID.</param>
         /// <param name="runId">The run ID.</param>
         /// <returns></returns>
-        public static NumId InsertStudy(CrsDb db, string studyName, string studyDescription,
+        public static NumId InsertStudy(QualaraDb db, string studyName, string studyDescription,
             string treatmentName, string treatmentDescription, string sourceId, string genotype,
             NumId mapSetId, NumId runId)
         {
@@ -170,7 +170,7 @@ namespace NorveRel.Study
 
             // Reached when the map set has no organism row, or when the general genotype name came
             // back empty.
-            throw new CrsException(string.Format("Cannot create a general genotype for the map set (id={0})", mapSetId));
+            throw new QualaraException(string.Format("Cannot create a general genotype for the map set (id={0})", mapSetId));
         }
         #endregion
 
@@ -181,7 +181,7 @@ namespace NorveRel.Study
         /// and an empty list writes nothing. The caller must make sure the STUDY_QUALIFIER table
         /// exists.
         /// </summary>
-        public static void InsertStudyQualifiers(CrsDb db, NumId studyId,
+        public static void InsertStudyQualifiers(QualaraDb db, NumId studyId,
             IList<KeyValuePair<string, string>> qualifiers)
         {
             foreach (var qualifier in qualifiers)
@@ -200,10 +200,10 @@ namespace NorveRel.Study
         /// <param name="db">The database object.</param>
         /// <param name="studyIds">The study IDs to be deleted.</param>
         /// <returns>Number of study records deleted</returns>
-        public static int DeleteStudies(CrsDb db, IList<NumId> studyIds)
+        public static int DeleteStudies(QualaraDb db, IList<NumId> studyIds)
         {
             // Check to see if table STUDY_QUALIFIER exists, if not then skip it (can happen at times such as before migration of an existing data file).
-            if (CrsDbHelper.TablesExist(db, "STUDY_QUALIFIER"))
+            if (QualaraDbHelper.TablesExist(db, "STUDY_QUALIFIER"))
                 db.DmlB("DELETE FROM STUDY_QUALIFIER WHERE STUDY_ID IN (:studyIds<list(numid)>)", "studyIds", studyIds);
 
             // Qualifiers are deleted before their studies, so no qualifier row is left pointing at
@@ -217,7 +217,7 @@ namespace NorveRel.Study
         /// <param name="db">The database object.</param>
         /// <param name="runId">The run ID.</param>
         /// <returns>Number of study records deleted</returns>
-        public static int DeleteStudyByRunId(CrsDb db, NumId runId)
+        public static int DeleteStudyByRunId(QualaraDb db, NumId runId)
         {
             // Only STUDY rows are deleted here; any STUDY_QUALIFIER rows for these studies are
             // left in place.
@@ -231,7 +231,7 @@ namespace NorveRel.Study
         /// Updates only the name and description. The other StudyWithTreatment fields are ignored.
         /// Returns the number of rows changed, which is 0 if the id is unknown.
         /// </summary>
-        public static int Update(CrsDb db, StudyWithTreatment study)
+        public static int Update(QualaraDb db, StudyWithTreatment study)
         {
             return db.DmlB("UPDATE STUDY SET STUDY_NAME=:studyName, DESCRIPTION=:description WHERE STUDY_ID=:studyId",
                 "studyName", study.Name, "description", study.Description, "studyId", study.Id);
@@ -242,7 +242,7 @@ namespace NorveRel.Study
         /// Collects every non-null map set id from the three columns. The result can hold
         /// duplicates, and holds up to three entries per study.
         /// </summary>
-        public static IList<NumId> SelectMapSetIdsByStudyIds(CrsDb db, IList<NumId> studyIds)
+        public static IList<NumId> SelectMapSetIdsByStudyIds(QualaraDb db, IList<NumId> studyIds)
         {
             var list = new List<NumId>();
 
@@ -276,7 +276,7 @@ namespace NorveRel.Study
         /// <summary>
         /// Returns null when no study has this id. The loop returns on the first row it reads.
         /// </summary>
-        public static StudyWithTreatment FromId(CrsDb db, NumId id)
+        public static StudyWithTreatment FromId(QualaraDb db, NumId id)
         {
             // The study and treatment tables both have a DESCRIPTION column. The treatment one is
             // aliased so the two can be read apart.

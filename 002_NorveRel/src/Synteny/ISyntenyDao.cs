@@ -1,6 +1,5 @@
 using EvvoLia.Annotation;
 using Qualara.Db;
-using Qualara.Qtl;
 using System.Collections.Generic;
 
 namespace NorveRel.Synteny

@@ -2,15 +2,11 @@ using System.Collections.Generic;
 using System.Linq;
 using NorveRel.Tree;
 using EvvoLia.Annotation;
-using EvvoLia.Types;
 using Qualara.Collections.Generic;
 using Qualara.Common;
-using Qualara.Common.App;
-using Qualara.Common.Modeling;
 using Qualara.Db;
 using Qualara.Exceptions;
-using NorveRel.CommonModels.Database;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using JetBrains.Annotations;
 
 namespace NorveRel.Synteny

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Qualara.Collections.Generic;
 using Qualara.Db;
 using NorveRel.CommonModels;
-using NorveRel.Markers;
 using static NorveRel.CommonModels.Maps;
 
 namespace NorveRel.Tracks

@@ -44,7 +44,7 @@ namespace NorveRel.Tracks
                     @"select distinct(mq.qual_value) from mk_mapping mg inner join track t on mg.track_id = t.track_id inner join marker mr on mg.marker_id = mr.marker_id inner join marker_qualifier mq on mq.marker_id = mr.marker_id where mq.qual_name = :qualifier and t.track_id = :trackId order by mq.qual_value",
                     "qualifier", qualifier, "trackId", trackId))
                 {
-                    ret.AddRange(resultSet.Cast<CrsResultSet>().Select(rs => rs.GetString("qual_value")));
+                    ret.AddRange(resultSet.Cast<QualaraResultSet>().Select(rs => rs.GetString("qual_value")));
                 }
             }
             return ret;
@@ -69,7 +69,7 @@ namespace NorveRel.Tracks
                 }
                 using (var resultSet = connection.Db.SelectB(query, "qualifier", qualifier, "trackId", trackId))
                 {
-                    return resultSet.Cast<CrsResultSet>().Select(rs => rs.GetString("qual_value")).ToList();
+                    return resultSet.Cast<QualaraResultSet>().Select(rs => rs.GetString("qual_value")).ToList();
                 }
             }
         }
@@ -285,7 +285,7 @@ namespace NorveRel.Tracks
         /// Returns null when the track id has no row; the inner joins also give null when the track
         /// lacks a map, map set or organism, while the track style is optional.
         /// </summary>
-        public static TrackMapInfo LoadTrackMapInfo(CrsDb db, NumId trackId)
+        public static TrackMapInfo LoadTrackMapInfo(QualaraDb db, NumId trackId)
         {
             using (var rs = db.SelectB(LOAD_TRACK_MAP_INFO_QUERY, "TrackId", trackId))
             {

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Qualara.Db;
-using Crs.Extensions;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
-using NorveRel.Miscellaneous;
+using static NorveRel.CommonModels.Maps;
 using JetBrains.Annotations;
 
 namespace NorveRel.Tracks
@@ -20,7 +18,7 @@ namespace NorveRel.Tracks
 
         private static bool isSeachOptionPresent = false;
 
-        public static bool IsSearchOptionPresent(CrsDb db)
+        public static bool IsSearchOptionPresent(QualaraDb db)
         {
             // hmm, maybe we should check against database version in the future, but for now
             // checking for the table presence should be enough (table is always added in a single
@@ -39,12 +37,12 @@ namespace NorveRel.Tracks
             return false;
         }
 
-        private static bool CreateSearchOptionsTable(CrsDb db)
+        private static bool CreateSearchOptionsTable(QualaraDb db)
         {
             var sqlQueries = new List<string>();
             switch (db.DbProvider)
             {
-                case CrsDbProvider.Oracle:
+                case QualaraDbProvider.Oracle:
                 {
                     sqlQueries.Add(@"
 CREATE TABLE SEARCH_OPTIONS (
@@ -63,7 +61,7 @@ CREATE TABLE SEARCH_OPTIONS (
                     sqlQueries.Add("CREATE INDEX SEARCH_OPTIONS_TRACK_NAME_IX ON SEARCH_OPTIONS (TRACK_NAME)");
                     break;
                 }
-                case CrsDbProvider.MySql:
+                case QualaraDbProvider.MySql:
                 {
                     sqlQueries.Add(@"
 CREATE TABLE `SEARCH_OPTIONS` (
@@ -98,7 +96,7 @@ COMMENT = 'Enables specific features for searching tracks (by name, and optional
         }
 
         public static bool UpdateTrackOptionsWithSkipIndex(
-            CrsDb db, 
+            QualaraDb db, 
             Action<string> printSuccess)
         {
             if (IsSearchOptionPresent(db))
@@ -121,7 +119,7 @@ COMMENT = 'Enables specific features for searching tracks (by name, and optional
         /// </summary>
         /// <param name="db"></param>
         /// <returns></returns>
-        public static IList<SearchOptions> GetSearchOptions([NotNull] CrsDb db)
+        public static IList<SearchOptions> GetSearchOptions([NotNull] QualaraDb db)
         {
             var res = new List<SearchOptions>();
             if (db.TablesExist(DB_TABLE_NAME))
@@ -148,7 +146,7 @@ COMMENT = 'Enables specific features for searching tracks (by name, and optional
 
 
         public static bool UpdateSkipIndexing(
-                CrsDb db,
+                QualaraDb db,
                 NumId mapSetId,
                 string trackName,
                 bool skipIndexing = true)
@@ -197,7 +195,7 @@ WHERE
         }
 
         public static bool UpdateSkipIndexingInGeneral(
-                CrsDb db,
+                QualaraDb db,
                 string trackName,
                 bool skipIndexing = true)
         {
@@ -250,7 +248,7 @@ WHERE
         /// <param name="mapSetId"></param>
         /// <returns></returns>
         public static IDictionary<int, SearchOptions> GetSkipIndexingOptions(
-            CrsDb db,
+            QualaraDb db,
             NumId mapSetId)
         {
             var query = new Qualara.Db.Query.SimpleQueryBuilder(@"
@@ -269,7 +267,7 @@ FROM track t
         /// Returns IDictionary with Id -> options
         /// </summary>
         /// <param name="db"></param>
-        public static IDictionary<int, SearchOptions> GetSkipIndexingOptions(CrsDb db)
+        public static IDictionary<int, SearchOptions> GetSkipIndexingOptions(QualaraDb db)
         {
             var query = new Qualara.Db.Query.SimpleQueryBuilder(@"
 SELECT
@@ -284,7 +282,7 @@ FROM track t
         }
 
         private static IDictionary<int, SearchOptions> CollectSkipIndexingOptions(
-            CrsDb db,
+            QualaraDb db,
             Qualara.Db.Query.SimpleQueryBuilder query)
         {
 
@@ -318,7 +316,7 @@ FROM track t
             return result;
         }
 
-        public static int DeleteMapsetRecords(CrsDb db, NumId mapSetId)
+        public static int DeleteMapsetRecords(QualaraDb db, NumId mapSetId)
         {
             return db.TablesExist(DB_TABLE_NAME)
                 ? db.DmlB(@"delete from SEARCH_OPTIONS where map_set_id=:mapSetId", "mapSetId", mapSetId)

@@ -1,5 +1,5 @@
 using System;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 
 namespace NorveRel.Tracks
 {

@@ -3,7 +3,7 @@ using System.Data;
 using Qualara.Collections.Generic;
 using Qualara.Db;
 using JetBrains.Annotations;
-using static Qualara.Db.CrsDbHelper;
+using static Qualara.Db.QualaraDbHelper;
 
 namespace NorveRel.Tracks
 {
@@ -25,15 +25,15 @@ namespace NorveRel.Tracks
         /// Only SQLite and MySQL get a statement; for other providers nothing runs and true is
         /// returned. Any failure is swallowed and reported as false.
         /// </summary>
-        public static bool DropPrimaryKeyForTrackOptions(CrsDb db)
+        public static bool DropPrimaryKeyForTrackOptions(QualaraDb db)
         {
             var queries = new List<string>();
             switch (db.DbProvider)
             {
-                case CrsDbProvider.SQLite:
+                case QualaraDbProvider.SQLite:
                     queries.Add("ALTER TABLE TRACK_OPTIONS DROP PRIMARY KEY");
                     break;
-                case CrsDbProvider.MySQL:
+                case QualaraDbProvider.MySQL:
                     queries.Add("DROP INDEX IF EXISTS `PRIMARY` ON TRACK_OPTIONS");
                     break;
             }
@@ -52,7 +52,7 @@ namespace NorveRel.Tracks
         }
 
         [NotNull]
-        public static IList<TrackOptions> GetTrackOptions([NotNull] CrsDb db)
+        public static IList<TrackOptions> GetTrackOptions([NotNull] QualaraDb db)
         {
             var options = new List<TrackOptions>();
             // When the options table is absent an empty list is returned instead of failing, so
@@ -61,7 +61,7 @@ namespace NorveRel.Tracks
             {
                 using (var rs = db.SelectB($"select * from {TRACK_OPTIONS_TABLE_NAME}"))
                 {
-                    foreach (CrsResultSet rec in rs)
+                    foreach (QualaraResultSet rec in rs)
                     {
                         options.Add(new TrackOptions
                         {
@@ -78,7 +78,7 @@ namespace NorveRel.Tracks
         }
 
         [NotNull]
-        public static IList<string> GetTrackNamesForMapset([NotNull] CrsDb db, NumId mapSetId)
+        public static IList<string> GetTrackNamesForMapset([NotNull] QualaraDb db, NumId mapSetId)
         {
             var ret = new List<string>();
             using (var rs = db.SelectB(
@@ -93,13 +93,13 @@ namespace NorveRel.Tracks
             return ret;
         }
 
-        public static bool ParentGroupExists(CrsDb db, string parentGroupName)
+        public static bool ParentGroupExists(QualaraDb db, string parentGroupName)
         {
             return db.ExistsB(
                 "select 1 from track_tree where display_name=:groupName", "groupName", parentGroupName);
         }
 
-        public static NumId GetParentGroupNodeId(CrsDb db, string parentGroupName)
+        public static NumId GetParentGroupNodeId(QualaraDb db, string parentGroupName)
         {
             NumId ret;
             using (var rs = db.SelectB(
@@ -111,7 +111,7 @@ namespace NorveRel.Tracks
             return ret;
         }
 
-        public static NumId InsertParentGroup(CrsDb db, string parentGroupName, out string reason)
+        public static NumId InsertParentGroup(QualaraDb db, string parentGroupName, out string reason)
         {
             // The name length is checked against the column's defined length before inserting; a
             // longer name returns INVALID_ID with the reason set and no row written.

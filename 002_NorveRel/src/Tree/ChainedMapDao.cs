@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Match;
 using NorveRel.Plate;
 using NorveRel.Search;

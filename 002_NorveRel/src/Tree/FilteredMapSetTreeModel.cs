@@ -1,7 +1,6 @@
 using Qualara.Collections.Generic;
 using Qualara.Db;
 using Qualara.Exceptions;
-using Qualara.Layer.Mapsets;
 using NorveRel.CommonModels;
 using log4net;
 using System;

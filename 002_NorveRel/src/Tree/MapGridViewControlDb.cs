@@ -3,7 +3,6 @@ using Qualara.Db;
 using Qualara.Db.Query;
 using Qualara.Exceptions;
 using NorveRel.CommonModels;
-using NorveRel.Project;
 using NorveRel.Storage;
 using System;
 using System.Collections;

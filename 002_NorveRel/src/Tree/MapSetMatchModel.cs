@@ -8,7 +8,7 @@ using Qualara.Exceptions;
 using Qualara.IO;
 using Qualara.Threading;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Match;
 using NorveRel.Plate;
 using JetBrains.Annotations;
@@ -878,7 +878,7 @@ namespace NorveRel.Tree
         /// <param name="missingMapIds">The IDs of the maps that we don't have outright.</param>
         /// <param name="selectedMapSetId">The ID of the selected mapset.</param>
         /// <returns>An updated dictionary of map id --> IMapItem, which contains all of the maps that we now know about</returns>
-        /// <exception cref="CrsException">Thrown if no map could be found for matching</exception>
+        /// <exception cref="QualaraException">Thrown if no map could be found for matching</exception>
         private IDictionary<NumId, IMapItem> LoadMapItems(IDictionary<String, ExternalMatchList> results, HashSet<NumId> missingMapIds, NumId selectedMapSetId) {
             var maps = TreeStore.GetMapsById(missingMapIds);
             // If nothing is returned the placeholders stay as they are, with ids and no names. The
@@ -891,7 +891,7 @@ namespace NorveRel.Tree
                 // A loaded override that belongs to another map set aborts the whole match instead
                 // of being shown.
                 if (mapItem.MapSetId != selectedMapSetId)
-                    throw new CrsException(String.Format("Map {0} (MAP_ID {1}) belongs to map set ID {2} instead of the selected map set ID {3}"
+                    throw new QualaraException(String.Format("Map {0} (MAP_ID {1}) belongs to map set ID {2} instead of the selected map set ID {3}"
                     , mapItem.MapName, mapItem.MapId, mapItem.MapSetId, selectedMapSetId));
             }
             // Put maps into a dictionary
@@ -910,7 +910,7 @@ namespace NorveRel.Tree
                     if (mapsMap.TryGetValue(current.MapId, out current)) { // dirties current.
                         externalMapInfo.Matches[NorveRel.Match.MatchCriteria.MANUAL] = current;
                     } else {
-                        throw new CrsException(String.Format("Map ID {0} was assigned to external map {1}, but was not found in the database", mapId, externalMapInfo.ExternalMap.MapName));
+                        throw new QualaraException(String.Format("Map ID {0} was assigned to external map {1}, but was not found in the database", mapId, externalMapInfo.ExternalMap.MapName));
                     }
                     
                 }

@@ -2,23 +2,17 @@ using Qualara.Common;
 using Qualara.Db;
 using Qualara.Collections.Generic;
 using Qualara.Db.Query;
-using Qualara.Model;
-using Qualara.Db.Exceptions;
 using NorveRel;
-using Qualara.Db.Model;
 using NorveRel.CommonModels;
 using static NorveRel.CommonModels.Maps;
 using NorveRel.Match;
 using NorveRel.Plate;
 using NorveRel.Search;
-using Qualara.Security;
 using System.Text;
 using System;
 using System.Linq;
 
 using System.Collections.Generic;
-using Qualara.Db.ConnectionPool;
-using Qualara.Db.Spec;
 using System.Drawing;
 using Humanizer;
 

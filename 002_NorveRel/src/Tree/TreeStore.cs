@@ -5,7 +5,7 @@ namespace NorveRel.Tree
 	using System.Linq;
 	using Qualara.DataStore;
 	using Qualara.Db;
-	using NorveRel.CommonModels.Maps;
+	using static NorveRel.CommonModels.Maps;
 
 	public partial class TreeStore
 	{

@@ -3,13 +3,12 @@ namespace NorveRel.Tree
 	using System;
 	using System.Collections.Generic;
 	using System.Linq;
-	using Common;
 	using Qualara;
 	using Qualara.Collections.Generic;
 	using Qualara.Common;
 	using Qualara.Db;
 	using NorveRel.CommonModels;
-	using NorveRel.CommonModels.Maps;
+	using static NorveRel.CommonModels.Maps;
 	using NorveRel.DataStore;
 	using NorveRel.Match;
 	using NorveRel.Session;

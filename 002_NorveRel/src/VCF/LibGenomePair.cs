@@ -1,7 +1,5 @@
 using Qualara.Common;
-using Crs.Crud;
 using Qualara.Db;
-using Qualara.Db.Crud.Base;
 using NorveRel.Common;
 using System;
 using System.Collections.Generic;

@@ -318,7 +318,7 @@ namespace NorveRel.Config.ConfigParser
             {
                 if (!this.typeFullNames.Values.Contains(instanceType) && !expectedType.IsAssignableFrom(instanceType))
                 {
-                    throw new CrsException($"The type '{instanceType.FullName}' is not compatible with the expected type {expectedType.FullName}. {GenerateTokenPositionMessage(obj.StartToken.Position)}");
+                    throw new QualaraException($"The type '{instanceType.FullName}' is not compatible with the expected type {expectedType.FullName}. {GenerateTokenPositionMessage(obj.StartToken.Position)}");
                 }
 
                 return instanceType;
@@ -332,12 +332,12 @@ namespace NorveRel.Config.ConfigParser
 
                     if (!this.TypeCodes.TryGetValue(typeCode, out instanceType))
                     {
-                        throw new CrsException($"The type code \"{typeCode}\" is not recognized. Please make sure you are using the correct type code. {GenerateTokenPositionMessage(typeValue.Token.Position)}");
+                        throw new QualaraException($"The type code \"{typeCode}\" is not recognized. Please make sure you are using the correct type code. {GenerateTokenPositionMessage(typeValue.Token.Position)}");
                     }
                 }
                 else
                 {
-                    throw new CrsException($"Expected property {TYPE_CODE_KEY} to be a literal. {GenerateTokenPositionMessage(json.StartToken.Position)}");
+                    throw new QualaraException($"Expected property {TYPE_CODE_KEY} to be a literal. {GenerateTokenPositionMessage(json.StartToken.Position)}");
                 }
             }
             else
@@ -357,7 +357,7 @@ namespace NorveRel.Config.ConfigParser
 
             if (!(json is Cons.ConfigJsonLiteral fullTypeValue))
             {
-                throw new CrsException($"Expected property {FULL_TYPE_KEY} to be a literal. {GenerateTokenPositionMessage(json.StartToken.Position)}");
+                throw new QualaraException($"Expected property {FULL_TYPE_KEY} to be a literal. {GenerateTokenPositionMessage(json.StartToken.Position)}");
             }
 
             if (this.typeFullNames.TryGetValue(fullTypeValue.StringValue, out var fullTypeName))
@@ -369,7 +369,7 @@ namespace NorveRel.Config.ConfigParser
 
             if (null == fullTypeName)
             {
-                throw new CrsException($"Unable to find type '{fullTypeValue.StringValue}'. {GenerateTokenPositionMessage(fullTypeValue.StartToken.Position)}");
+                throw new QualaraException($"Unable to find type '{fullTypeValue.StringValue}'. {GenerateTokenPositionMessage(fullTypeValue.StartToken.Position)}");
             }
 
             return fullTypeName;
@@ -443,7 +443,7 @@ namespace NorveRel.Config.ConfigParser
             }
             catch (Exception ex)
             {
-                throw new CrsException($"Type {expectedType.FullName} does not have a default constructor", ex);
+                throw new QualaraException($"Type {expectedType.FullName} does not have a default constructor", ex);
             }
         }
 

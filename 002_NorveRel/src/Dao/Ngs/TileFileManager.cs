@@ -2,7 +2,6 @@ using Qualara;
 using Qualara.Collections.Generic;
 using Qualara.Common;
 using Qualara.Common.ByteString;
-using Qualara.IO.Compression.LZ4;
 using NorveRel.Common;
 using NorveRel.VCF;
 using Humanizer;

@@ -6,11 +6,9 @@ using System.Linq;
 using NorveRel.SnpModels;
 using Qualara;
 using Qualara.Common;
-using Crs.Files;
 using Qualara.Collections;
 using Dao.Ngs;
 using Qualara.Common.ByteString;
-using Crs.FileFormats;
 using System.Runtime.CompilerServices;
 
 namespace Dao.Ngs

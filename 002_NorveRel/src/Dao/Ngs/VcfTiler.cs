@@ -13,7 +13,6 @@ using Qualara.Common.ByteString;
 using Qualara.Exceptions;
 using Qualara.IO;
 using Qualara.Threading;
-using Qualara.Util;
 using NorveRel.Ngs;
 using NorveRel.Snp;
 using NorveRel.VCF;

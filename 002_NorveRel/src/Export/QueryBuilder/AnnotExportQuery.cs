@@ -68,12 +68,12 @@ namespace NorveRel.Export.QueryBuilder
         /// Setup replaces all three constructor flags with values read from the connected schema
         /// and the request.
         /// </summary>
-        public override void Setup(ICrsDbConnection conn, IExportRequest req)
+        public override void Setup(IQualaraDbConnection conn, IExportRequest req)
         {
             TrackIdExistsInAnnotTable = AnnotDb.CanLoadByTrackId(conn.Db);
             //storage info exists if: 1) genome_dna_vw.storage_id exists and 2) the storage_config and storage_type tables exist
-            StorageInfoExists = CrsDbHelper.TablesExist(conn.Db, new []{"storage_config", "storage_type"}) &&
-                                CrsDbHelper.ColumnExists(conn.Db, "genome_dna_vw", "storage_id", false);
+            StorageInfoExists = QualaraDbHelper.TablesExist(conn.Db, new []{"storage_config", "storage_type"}) &&
+                                QualaraDbHelper.ColumnExists(conn.Db, "genome_dna_vw", "storage_id", false);
             // The method column is needed only to work out CdsLength, so it is selected only when
             // that column is requested.
             SelectMethod = req.Columns.Any(c => Equals(c.Name, "CdsLength"));

@@ -62,7 +62,7 @@ namespace NorveRel.Export.QueryBuilder
             RowCountMode = false;
         }
 
-        public virtual void Setup(ICrsDbConnection conn, IExportRequest req)
+        public virtual void Setup(IQualaraDbConnection conn, IExportRequest req)
         {
         }
 

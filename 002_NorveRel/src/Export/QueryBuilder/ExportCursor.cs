@@ -76,7 +76,7 @@ namespace NorveRel.Export.QueryBuilder
             // This method intentionally left blank
         }
 
-        public virtual CrsResultSet ResultSet { get; set; }
+        public virtual QualaraResultSet ResultSet { get; set; }
 
         /// <summary>
         /// Uses the first field, so Fields must not be empty when this is read.
@@ -337,7 +337,7 @@ namespace NorveRel.Export.QueryBuilder
         /// <summary>
         /// Other helper functions
         /// </summary>
-        public static object ReadExportDataColumn(string columnSqlName, Type type, CrsResultSet rs)
+        public static object ReadExportDataColumn(string columnSqlName, Type type, QualaraResultSet rs)
         {
             // Checked first so a non-nullable type uses the plain getter and a nullable one uses
             // the nullable getter.

@@ -16,7 +16,7 @@ using NorveRel.Plate;
 using NorveRel.Sequence;
 using NorveRel.Session;
 using NorveRel.Tree;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.DataStore;
 using Qualara.Collections.Generic;
 

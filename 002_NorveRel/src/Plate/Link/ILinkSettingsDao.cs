@@ -1,4 +1,3 @@
-using NorveRel.UserSettings;
 
 namespace NorveRel.Plate.Link
 {

@@ -4,7 +4,7 @@
 //
 using System;
 using Qualara.Db;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 
 namespace NorveRel.Search.SearchIndex {
     /// <summary>

@@ -1,4 +1,4 @@
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using System;
 using System.Linq.Expressions;
 using System.Collections.Generic;

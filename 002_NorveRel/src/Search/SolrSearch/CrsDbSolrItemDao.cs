@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using Qualara.Exceptions;
 using Qualara.Db;
 using System.Linq;
@@ -8,7 +8,7 @@ using System.Text;
 
 namespace NorveRel.Search.SolrSearch
 {
-    public class CrsDbSolrItemDao : CrsDbDao, ICrsDbSolrItemDao
+    public class CrsDbSolrItemDao : CrsDbDao, IQualaraDbSolrItemDao
     {
         /// <summary>
         /// 4 * 1024 * 1024 = 4,194,304, passed as the fetch size to SelectWithFetchSizeB in
@@ -22,7 +22,7 @@ namespace NorveRel.Search.SolrSearch
         /// returned every time. The connection stays open until the caller finishes or disposes the
         /// enumeration.
         /// </summary>
-        private IEnumerable<CrsResultSet> GetRecordsFromDb(string sqlString, ICollection<NumId> mapSetIds, ICollection<NumId> mapIds, ICollection<NumId> trackIds, ICollection<string> trackNames)
+        private IEnumerable<QualaraResultSet> GetRecordsFromDb(string sqlString, ICollection<NumId> mapSetIds, ICollection<NumId> mapIds, ICollection<NumId> trackIds, ICollection<string> trackNames)
         {
             // An empty or null filter becomes a single INVALID_ID entry. Each nested loop then
             // still runs exactly once, and that sentinel chunk adds no condition.
@@ -115,7 +115,7 @@ namespace NorveRel.Search.SolrSearch
                                 // any other braces in it would also be treated as format items.
                                 if (!sqlString.Contains("{0}"))
                                 {
-                                    throw new CrsProgrammerException("Use query that contains placeholder {0} for the additional 'where' clause");
+                                    throw new QualaraProgrammerException("Use query that contains placeholder {0} for the additional 'where' clause");
                                 }
 
                                 // The filter values are bound as named parameters. Only the fixed
@@ -252,7 +252,7 @@ where
             string query,
             object[] parameters,
             HashSet<string> validQualifiers,
-            Func<BaseSolrItem, CrsResultSet, bool> FillCustomProperties = null
+            Func<BaseSolrItem, QualaraResultSet, bool> FillCustomProperties = null
         ) where T : BaseSolrItem, new()
         {
             using (var conn = OpenConnection())
@@ -325,7 +325,7 @@ where
             }
         }
 
-        string ReadNumIdAsString(CrsResultSet cursor, string fieldName)
+        string ReadNumIdAsString(QualaraResultSet cursor, string fieldName)
         {
             return cursor.GetStringUnsafe(fieldName);
         }
@@ -341,7 +341,7 @@ where
             ALL = 255,
         };
 
-        void FillMapSet(BaseSolrItem indexItem, CrsResultSet cursor)
+        void FillMapSet(BaseSolrItem indexItem, QualaraResultSet cursor)
         {
             indexItem.MapSetId = ReadNumIdAsString(cursor, "map_set_id");
             indexItem.MapSetName = cursor.GetStringUnsafe("map_set_name");
@@ -349,14 +349,14 @@ where
             indexItem.OrganismName = cursor.GetString("organism_name");
         }
 
-        void FillMap(BaseSolrItem indexItem, CrsResultSet cursor)
+        void FillMap(BaseSolrItem indexItem, QualaraResultSet cursor)
         {
             if (Enum.TryParse(cursor.GetString("map_type"), out MapType mapType)) indexItem.MapType = mapType;
             indexItem.MapId = ReadNumIdAsString(cursor, "map_id");
             indexItem.MapName = cursor.GetString("map_name");
         }
 
-        void FillTrack(BaseSolrItem indexItem, CrsResultSet cursor)
+        void FillTrack(BaseSolrItem indexItem, QualaraResultSet cursor)
         {
             indexItem.TrackName = cursor.GetString("track_name");
             indexItem.TrackId = ReadNumIdAsString(cursor, "track_id");
@@ -366,7 +366,7 @@ where
         /// Returns false only when item_id is null, and the caller then skips the row. Every other
         /// column may be null.
         /// </summary>
-        bool FillBaseProperties(BaseSolrItem indexItem, CrsResultSet cursor, FillProperties fill = FillProperties.ALL)
+        bool FillBaseProperties(BaseSolrItem indexItem, QualaraResultSet cursor, FillProperties fill = FillProperties.ALL)
         {
             var properlyInitialized = true;
             indexItem.ItemId = ReadNumIdAsString(cursor, "item_id");
@@ -383,7 +383,7 @@ where
             return properlyInitialized;
         }
 
-        void FillMarkerProperties(MarkerSolrItem indexItem, CrsResultSet cursor)
+        void FillMarkerProperties(MarkerSolrItem indexItem, QualaraResultSet cursor)
         {
             indexItem.Start = cursor.GetDoubleNullable("map_start_pos");
             indexItem.End = cursor.GetDoubleNullable("map_end_pos");

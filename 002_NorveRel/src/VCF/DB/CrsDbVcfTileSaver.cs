@@ -7,14 +7,14 @@ using System.Collections.Generic;
 
 namespace NorveRel.VCF.DB
 {
-  public class CrsDbVcfTileSaver : VcfTileSaver<ICrsDbConnection, CrsDbFactoryBase>
+  public class CrsDbVcfTileSaver : VcfTileSaver<IQualaraDbConnection, CrsDbFactoryBase>
   {
-    public delegate ICollection<KeyValuePair<NumId, NumId>> DbInsertLibGenomePairsHandler(CrsDb db,
+    public delegate ICollection<KeyValuePair<NumId, NumId>> DbInsertLibGenomePairsHandler(QualaraDb db,
       ByteString contigName, IEnumerable<NumId> contigSampleIds);
 
-    public delegate ICollection<KeyValuePair<SampleInfo, NumId>> DbInsertSamplesHandler(CrsDb db,
+    public delegate ICollection<KeyValuePair<SampleInfo, NumId>> DbInsertSamplesHandler(QualaraDb db,
       IEnumerable<SampleInfo> samples);
-    public delegate void DbInsertTilesHandler<TTile>(CrsDb db,
+    public delegate void DbInsertTilesHandler<TTile>(QualaraDb db,
       IEnumerable<KeyValuePair<NumId, TTile>> tiles) where TTile : ITileInfo;
     public CrsDbVcfTileSaver([NotNull] CompressedVcf vcf,
         [NotNull] CrsDbFactoryBase connectionFactory,

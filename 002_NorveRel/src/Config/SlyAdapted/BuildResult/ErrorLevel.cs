@@ -1,5 +1,4 @@
 using NorveRel.Config.SlyAdapted.Lexer;
-using NorveRel.Config.SlyAdapted.LexerGenerator.REParser;
 
 namespace NorveRel.Config.SlyAdapted.BuildResult
 {

@@ -1,8 +1,6 @@
 using System;
 
 using NorveRel.Config.SlyAdapted.Lexer.FSM;
-using NorveRel.Config.SlyAdapted.LexerGenerator.FSM;
-using NorveRel.Config.SlyAdapted.LexerGenerator.REParser;
 
 namespace NorveRel.Config.SlyAdapted.Lexer
 {

@@ -1,4 +1,3 @@
-using NorveRel.Config.SlyAdapted.LexerGenerator.FSM;
 
 namespace NorveRel.Config.SlyAdapted.Lexer.FSM
 {
