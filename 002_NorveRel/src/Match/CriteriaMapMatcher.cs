@@ -409,7 +409,7 @@ namespace NorveRel.Match {
                 foreach (MapGridViewItem map in mapItemListFromDb.Maps) {
                     // Determine the range division unit multiplier
                     // The multiplier is 1 for the default distance unit and 0 for any other unit
-                    int bias = (Maps.DistanceUnitFromDbString(map.DistanceUnit) != default(Maps.DistanceUnitStr)) ? 0 : 1;
+                    int bias = (Maps.DistanceUnitFromDbString(map.DistanceUnit) != default(Maps.DistanceUnitTypes)) ? 0 : 1;
 
                     // The map loop keeps running after a RANGE mismatch. A later map with the same
                     // name and a fitting range replaces the mismatch cell with a real match.

@@ -470,7 +470,7 @@ AND      EXPIRATION_TIME IS NOT NULL
 		{
 			if (IsOldDatabaseSchema)
 			{
-				throw new CrsLicenseException("Not supported");
+				throw new QualaraLicenseException("Not supported");
 			}
 			using (QualaraResultSet rs = QualaraDbHelper.SelectB(db, "select session_id, datetime_start,expiration_time,license_signature from user_session where session_id = :sessionId", "sessionId", sessionId))
 			{

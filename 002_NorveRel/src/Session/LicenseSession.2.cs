@@ -103,14 +103,14 @@ namespace NorveRel.Session
         }
     }
 
-    public class CrsLicenseException : Exception
+    public class QualaraLicenseException : Exception
     {
-        public CrsLicenseException(string msg) : base(msg)
+        public QualaraLicenseException(string msg) : base(msg)
         {
 
         }
 
-        public CrsLicenseException(string msg, Exception ex) : base(msg, ex)
+        public QualaraLicenseException(string msg, Exception ex) : base(msg, ex)
         {
 
         }

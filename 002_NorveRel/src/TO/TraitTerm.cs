@@ -1,0 +1,23 @@
+using System.Drawing;
+using Qualara.Db;
+
+namespace NorveRel.TO
+{
+    /// <summary>
+    /// One term of the trait ontology, as read from its row: id, accession, display name,
+    /// description and the colour given to the trait.
+    /// </summary>
+    public class TraitTerm
+    {
+        public NumId TraitId { get; set; }
+        public string AccessionNo { get; set; }
+        public string Name { get; set; }
+        public string Description { get; set; }
+        public Color Color { get; set; }
+
+        public override string ToString()
+        {
+            return Name;
+        }
+    }
+}
