@@ -26,7 +26,7 @@ namespace NorveRel.Annot
    /// Data access object for annotation data.
    /// </summary>
    [UsedImplicitly]
-   public class QualaraDbAnnotDao : QualaraDbDao, IAnnotDaoInternal
+   public class QualaraDbAnnotDao : CrsDbDao, IAnnotDaoInternal
    {
       #region Constants
       public const string PARENT = "Parent";

@@ -10,6 +10,7 @@ using Qualara.Exceptions;
 using Qualara.IO;
 using Qualara.Threading;
 using JetBrains.Annotations;
+using NorveRel.CommonModels;
 
 namespace NorveRel.Bed
 {

@@ -16,7 +16,7 @@ namespace NorveRel.Blast
 	/// <summary>
 	/// Provides database methods for blast run tracks.
 	/// </summary>
-	public class QualaraDbBlastRunTrackDao : QualaraDbDao, IBlastRunTrackDaoInternal
+	public class QualaraDbBlastRunTrackDao : CrsDbDao, IBlastRunTrackDaoInternal
 	{
 	    #region Constants
 

@@ -26,7 +26,7 @@ using JetBrains.Annotations;
 
 namespace NorveRel.MultiMap
 {
-   public class QualaraDbMultiMapDao : QualaraDbDao, IMultiMapDao, IDao, IMultiMapConnectorDao
+   public class QualaraDbMultiMapDao : CrsDbDao, IMultiMapDao, IDao, IMultiMapConnectorDao
    {
       #region Line Queries
 

@@ -17,7 +17,7 @@ using System.Reflection;
 using static NorveRel.CommonModels.Maps;
 
 namespace NorveRel.Plate {
-    public class QualaraDbPlateDao : QualaraDbDao, IPlateDao, IDao {
+    public class QualaraDbPlateDao : CrsDbDao, IPlateDao, IDao {
         private readonly IDictionary<TrackType, ITrackLoader> trackLoaders;
         private IDataStore dataStore;
         private MarkerMappingsStore _markerMappingsStore;
@@ -107,13 +107,13 @@ namespace NorveRel.Plate {
 
         /// <summary>
         /// Registering a type again replaces its loader. Any public settable property typed as
-        /// QualaraDbDao or a subtype is set to this DAO by reflection, so the loader can share its
+        /// CrsDbDao or a subtype is set to this DAO by reflection, so the loader can share its
         /// connections.
         /// </summary>
         public void RegisterTrackLoader(TrackType trackType, ITrackLoader loader) {
             trackLoaders[trackType] = loader;
             object[] val = { this };
-            foreach (var prop in loader.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance).Where(p => typeof(QualaraDbDao).IsAssignableFrom(p.PropertyType))) {
+            foreach (var prop in loader.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance).Where(p => typeof(CrsDbDao).IsAssignableFrom(p.PropertyType))) {
                 var m = prop.GetSetMethod();
                 if (m != null) {
                     m.Invoke(loader, val);

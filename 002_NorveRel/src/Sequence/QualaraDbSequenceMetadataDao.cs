@@ -4,7 +4,7 @@ using Qualara.Db;
 using JetBrains.Annotations;
 
 namespace NorveRel.Sequence {
-   public class QualaraDbSequenceMetadataDao : QualaraDbDao, ISequenceMetadataDao {
+   public class QualaraDbSequenceMetadataDao : CrsDbDao, ISequenceMetadataDao {
       /// <summary>
       /// Load metadata for a specific sequence.
       /// </summary>

@@ -12,7 +12,7 @@ using JetBrains.Annotations;
 namespace NorveRel.Synteny
 {
     [UsedImplicitly]
-    public class QualaraDbSyntenyDao : QualaraDbDao, ISyntenyDao
+    public class QualaraDbSyntenyDao : CrsDbDao, ISyntenyDao
     {
         #region Fields
 

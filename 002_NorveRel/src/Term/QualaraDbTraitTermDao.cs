@@ -10,7 +10,7 @@ namespace NorveRel.Term {
     /// A trait term DAO that reads from the database. Each lookup opens and disposes its own
     /// read-only connection.
     /// </summary>
-    public class QualaraDbTraitTermDao : QualaraDbDao, ITraitTermDao {
+    public class QualaraDbTraitTermDao : CrsDbDao, ITraitTermDao {
 
         public TraitTermDetails GetTraitTermDetails(NumId traitTermId, bool loadXRefs = false) {
             // Synonyms and the three relation lists are read with four separate connections, not

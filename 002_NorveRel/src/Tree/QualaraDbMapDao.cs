@@ -18,7 +18,7 @@ using Humanizer;
 
 namespace NorveRel.Tree
 {
-    public class QualaraDbMapDao: QualaraDbDao,IMapDao
+    public class QualaraDbMapDao: CrsDbDao,IMapDao
     {
         private const string SelectMapGridViewItems = @"
 select
@@ -147,7 +147,7 @@ from mk_map mp
                     conn.Db,
                     mapSetId,
                     maxMaps,
-                    QualaraDbDao.StorageConfigTableExists(conn.Db) 
+                    CrsDbDao.StorageConfigTableExists(conn.Db) 
                 );
             }
         }
@@ -156,7 +156,7 @@ from mk_map mp
         {
             using (IQualaraDbConnection conn = OpenConnection())
             {
-                bool hasStorage = QualaraDbDao.StorageConfigTableExists(conn.Db);
+                bool hasStorage = CrsDbDao.StorageConfigTableExists(conn.Db);
 
                 string prefix = hasStorage
                     ? @"SELECT 
@@ -271,7 +271,7 @@ from mk_map mp
                 return MapGridViewControlDb.GetChromosomeMaps(
                     conn.Db,
                     mapSetId,
-                    QualaraDbDao.StorageConfigTableExists(conn.Db) 
+                    CrsDbDao.StorageConfigTableExists(conn.Db) 
                 );
             }
         }
@@ -312,7 +312,7 @@ from mk_map mp
                 return MapGridViewControlDb.MatchMaps(
                     conn.Db,
                     mapIndentifiers,
-                    QualaraDbDao.StorageConfigTableExists(conn.Db) 
+                    CrsDbDao.StorageConfigTableExists(conn.Db) 
                 );
             }
         }
@@ -324,7 +324,7 @@ from mk_map mp
                 return MapGridViewControlDb.GetGridViewItem(
                     conn.Db,
                     mapId,
-                    QualaraDbDao.StorageConfigTableExists(conn.Db) 
+                    CrsDbDao.StorageConfigTableExists(conn.Db) 
                 );
             }
         }
@@ -336,7 +336,7 @@ from mk_map mp
                 return MapGridViewControlDb.GetMapsById(
                     conn.Db,
                     mapIds,
-                    QualaraDbDao.StorageConfigTableExists(conn.Db) 
+                    CrsDbDao.StorageConfigTableExists(conn.Db) 
                 );
             }
         }
@@ -348,7 +348,7 @@ from mk_map mp
                 return MapGridViewControlDb.GetMapsByAccession(
                     conn.Db,
                     mapAccessions,
-                    QualaraDbDao.StorageConfigTableExists(conn.Db) 
+                    CrsDbDao.StorageConfigTableExists(conn.Db) 
                 );
             }
         }
@@ -360,7 +360,7 @@ from mk_map mp
                 return MapGridViewControlDb.GetMapsByGenomeDnaId(
                     conn.Db,
                     genomeDnaIds,
-                    QualaraDbDao.StorageConfigTableExists(conn.Db) 
+                    CrsDbDao.StorageConfigTableExists(conn.Db) 
                 );
             }
         }

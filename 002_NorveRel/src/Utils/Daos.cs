@@ -25,7 +25,7 @@ namespace NorveRel.Utils
         /// <summary>
         /// Returns the existing container if one is already set. Otherwise it scans this assembly,
         /// the NumId assembly and, if callingType is given, that type's assembly for concrete
-        /// QualaraDbDao subclasses.
+        /// CrsDbDao subclasses.
         /// </summary>
         public static IDisposable Init([NotNull] string connectionString, Type callingType = null)
         {
@@ -35,7 +35,7 @@ namespace NorveRel.Utils
                 {
                     var container = new DaoContainer(connectionString);
                     Assembly[] assemblies = callingType == null ? new Assembly[] {} : new Assembly[] { callingType.Assembly };
-                    foreach (var dao in CreateDaos<QualaraDbDao>(new ConsoleErrorLogger(), assemblies))
+                    foreach (var dao in CreateDaos<CrsDbDao>(new ConsoleErrorLogger(), assemblies))
                     {
                         // The factory must be set before the DAO is stored, so every DAO returned
                         // by Get is usable.

@@ -10,7 +10,7 @@ namespace NorveRel.Version
 	/// Both data_version tables are optional. Each operation checks that they exist and degrades
 	/// quietly when they are absent.
 	/// </summary>
-	public class QualaraDbVersionDao : QualaraDbDao, IVersionDaoInternal
+	public class QualaraDbVersionDao : CrsDbDao, IVersionDaoInternal
 	{
 		private const string DATA_VERSION_TABLE = "DATA_VERSION";
 		private const string DATA_CATEGORY_TABLE = "DATA_VERSION_CATEGORY";
