@@ -42,7 +42,7 @@ namespace NorveRel
             }
         }
 
-        public IQualaraDbFactory CrsDbFactory
+        public IQualaraDbFactory QualaraDbFactory
         {
             get { return dbFactory; }
             set
@@ -87,7 +87,7 @@ namespace NorveRel
             }
             foreach (var x in daos.OfType<IDbFactoryAware>())
             {
-                x.CrsDbFactory = dbFactory;
+                x.QualaraDbFactory = dbFactory;
             }
         }
 

@@ -21,20 +21,20 @@ namespace NorveRel
 
     public abstract class CrsDbDao : NorveRelBase, IDbFactoryAware
     {
-        public IQualaraDbFactory CrsDbFactory { get; set; }
+        public IQualaraDbFactory QualaraDbFactory { get; set; }
 
         /// <summary>
         /// Unavailable when no factory is set or the factory reports that it cannot open a
         /// connection.
         /// </summary>
-        public override bool IsAvailable => this.CrsDbFactory != null &&
-                                            this.CrsDbFactory.CanOpenConnection();
+        public override bool IsAvailable => this.QualaraDbFactory != null &&
+                                            this.QualaraDbFactory.CanOpenConnection();
         
         
         /// <summary>
-        /// Throws NullReferenceException when CrsDbFactory has not been set.
+        /// Throws NullReferenceException when QualaraDbFactory has not been set.
         /// </summary>
-        public IQualaraDbConnection OpenConnection(bool readOnly = true) => CrsDbFactory.OpenConnection(readOnly);
+        public IQualaraDbConnection OpenConnection(bool readOnly = true) => QualaraDbFactory.OpenConnection(readOnly);
 
 
         public static bool StorageConfigTableExists(QualaraDb db) => QualaraDbHelper.TablesExist(db, "storage_config");

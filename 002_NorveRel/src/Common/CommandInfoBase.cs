@@ -1258,7 +1258,7 @@ namespace NorveRel.Common
             // Each storage type gets a factory delegate, so a DAO is created per storage lookup
             // instead of being shared.
             sequenceDaoFactory.RegisterStorage(StorageType.Database,
-                (si) => new QualaraDbSequenceDao { QualaraDbFactory = factory }
+                (si) => new CrsDbSequenceDao { QualaraDbFactory = factory }
             );
             sequenceDaoFactory.RegisterStorage(StorageType.Filesystem,
                 (si) => new FileSequenceDao(si.StorageConfig, null)

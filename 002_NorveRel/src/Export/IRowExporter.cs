@@ -16,7 +16,7 @@ namespace NorveRel.Export
         /// <summary>
         /// The database factory is set on the exporter instead of being passed to each call.
         /// </summary>
-        IQualaraDbFactory CrsDbFactory { get; set; }
+        IQualaraDbFactory QualaraDbFactory { get; set; }
 
         /// <summary>
         /// Status is optional, and when it is null no task receives cancellation or progress.

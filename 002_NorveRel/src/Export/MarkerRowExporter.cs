@@ -142,7 +142,7 @@ namespace NorveRel.Export
 			var queryParams = query.BuildBindVars();
 
 			var result = new List<string>();
-			using (var dbc = CrsDbFactory.OpenConnection(false))
+			using (var dbc = QualaraDbFactory.OpenConnection(false))
 			{
 				if (request.ExportSourceInfo.SourceType == ExportSourceType.ID_LIST)
 				{
@@ -297,7 +297,7 @@ namespace NorveRel.Export
 		protected override ICollection<ResolvedNameData> ResolveNumIds(ICollection<NumId> ids, ICancellableTask status = null)
 		{
 			var results = new List<ResolvedNameData>();
-			using (var dbc = CrsDbFactory.OpenConnection(false))
+			using (var dbc = QualaraDbFactory.OpenConnection(false))
 			{
 				// Ids are split into IN-clause sized chunks; cancellation is checked before each
 				// chunk.
@@ -336,7 +336,7 @@ namespace NorveRel.Export
 		protected override ICollection<ResolvedNameData> ResolveNames(ICollection<string> names, ICancellableTask status = null)
 		{
 			var results = new List<ResolvedNameData>();
-			using (var dbc = CrsDbFactory.OpenConnection(false))
+			using (var dbc = QualaraDbFactory.OpenConnection(false))
 			{
 				foreach (var nameChunk in names.SplitInClause().Select(Qualara.Common.CrsUtil.CastList<string>))
 				{

@@ -295,7 +295,7 @@ where qtl_id in (:ids<list(numid)>)";
         protected override ICollection<ResolvedNameData> ResolveNumIds(ICollection<NumId> ids, ICancellableTask status = null) {
             List<ResolvedNameData> resolvedNames = new List<ResolvedNameData>();
 
-            using (IQualaraDbConnection connection = CrsDbFactory.OpenConnection(false)) {
+            using (IQualaraDbConnection connection = QualaraDbFactory.OpenConnection(false)) {
                 // Ids are split into groups so each IN list stays within the size the database
                 // accepts; cancellation is checked before each group.
                 foreach (IList<NumId> idGroup in ids.SplitInClause().Select(CrsUtil.CastList<NumId>)) {
@@ -336,7 +336,7 @@ where qtl_id in (:ids<list(numid)>)";
         protected override ICollection<ResolvedNameData> ResolveNames(ICollection<string> names, ICancellableTask status = null) {
             List<ResolvedNameData> resolvedNames = new List<ResolvedNameData>();
 
-            using (IQualaraDbConnection connection = CrsDbFactory.OpenConnection(false)) {
+            using (IQualaraDbConnection connection = QualaraDbFactory.OpenConnection(false)) {
                 foreach (IList<string> nameGroup in names.SplitInClause().Select(CrsUtil.CastList<string>)) {
                     if (status != null && status.IsCancelled()) {
                         return null;

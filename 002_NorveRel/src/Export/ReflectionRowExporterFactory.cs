@@ -23,7 +23,7 @@ namespace NorveRel.Export {
         public ReflectionRowExporterFactory() {
         }
 
-        public IQualaraDbFactory CrsDbFactory { get; set; }
+        public IQualaraDbFactory QualaraDbFactory { get; set; }
         public SequenceStore SequenceStore { get; set; }
         public PropertyStore PropertyStore { get; set; }
         public ISessionLogger SessionLogger { get; set; }
@@ -73,7 +73,7 @@ namespace NorveRel.Export {
         private void WireRowExporter(IRowExporter rowExporter) {
             if (rowExporter == null) return;
 
-            rowExporter.CrsDbFactory = CrsDbFactory;
+            rowExporter.QualaraDbFactory = QualaraDbFactory;
             if(rowExporter is AnnotRowExporter tmp) {
                 tmp.SequenceStore = SequenceStore;
                 tmp.PropertyStore = PropertyStore;

@@ -156,7 +156,7 @@ namespace NorveRel.Export
         /// <summary>
         /// Factory used to open database connections.
         /// </summary>
-        virtual public IQualaraDbFactory CrsDbFactory { get; set; }
+        virtual public IQualaraDbFactory QualaraDbFactory { get; set; }
 
         /// <summary>
         /// Returns the metadata for the columns that the exporter knows how to export.
@@ -732,7 +732,7 @@ namespace NorveRel.Export
                         break;
                     }
 
-                    var conn = CrsDbFactory.OpenConnection(true);
+                    var conn = QualaraDbFactory.OpenConnection(true);
                     disposables.Add(conn);
 
                     var data = conn.Db.SelectWithFetchSizeB(q.SqlQuery, FETCH_SIZE, q.Parameters);
@@ -785,7 +785,7 @@ namespace NorveRel.Export
 
                 foreach (var queryInfo in queryInfos)
                 {
-                    var conn = CrsDbFactory.OpenConnection(true);
+                    var conn = QualaraDbFactory.OpenConnection(true);
 
                     if (status != null && status.IsCancelled())
                     {
@@ -973,7 +973,7 @@ namespace NorveRel.Export
         protected ICollection<string> GetQualifierNames<T>(IExportRequest request, ICancellableTask status = null) where T: BaseExportQuery, new()
         {
             ISet<string> qualifierNames = new HashSet<string>();
-            using (var conn = CrsDbFactory.OpenConnection(false))
+            using (var conn = QualaraDbFactory.OpenConnection(false))
             {
                 if (status != null && status.IsCancelled())
                 {
@@ -1033,7 +1033,7 @@ namespace NorveRel.Export
             //If using qualname, need qualname as well.  Else, legacy databases.
             var qualifierNameColumn = qualifierLogic.GetQualifierNameColumn();
 
-            using (var conn = CrsDbFactory.OpenConnection(false))
+            using (var conn = QualaraDbFactory.OpenConnection(false))
             {
                 if (status != null && status.IsCancelled())
                 {
@@ -1128,7 +1128,7 @@ namespace NorveRel.Export
             int count = 0;
             foreach (var splitRequest in SplitRequests(request))
             {
-                using (var conn = CrsDbFactory.OpenConnection(true))
+                using (var conn = QualaraDbFactory.OpenConnection(true))
                 {
                     if (status != null && status.IsCancelled())
                     {

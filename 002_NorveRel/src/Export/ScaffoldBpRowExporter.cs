@@ -124,7 +124,7 @@ where map_name in (:keywords<list(string)>)".Trim();
         protected override ICollection<ResolvedNameData> ResolveNumIds(ICollection<NumId> ids, ICancellableTask status = null)
         {
             List<ResolvedNameData> nameList = new List<ResolvedNameData>();
-            using (IQualaraDbConnection conn = CrsDbFactory.OpenConnection(false)) {
+            using (IQualaraDbConnection conn = QualaraDbFactory.OpenConnection(false)) {
                 // The ids are split into chunks that fit an IN clause. Cancellation is checked
                 // before each chunk's query, besides the row checks inside it.
                 foreach (IList<NumId> inClauseParameters in ids.SplitInClause().Select(CrsUtil.CastList<NumId>)) {
@@ -157,7 +157,7 @@ where map_name in (:keywords<list(string)>)".Trim();
         protected override ICollection<ResolvedNameData> ResolveNames(ICollection<string> names, ICancellableTask status = null)
         {
             List<ResolvedNameData> nameList = new List<ResolvedNameData>();
-            using (IQualaraDbConnection conn = CrsDbFactory.OpenConnection(false)) {
+            using (IQualaraDbConnection conn = QualaraDbFactory.OpenConnection(false)) {
                 foreach (IList<string> inClauseParameters in names.SplitInClause().Select(CrsUtil.CastList<string>)) {
                     if (status != null && status.IsCancelled()) {
                         return null;
@@ -181,7 +181,7 @@ where map_name in (:keywords<list(string)>)".Trim();
 
         private bool DoesMapQualifierTableExists()
         {
-            using (IQualaraDbConnection conn = CrsDbFactory.OpenConnection(false)) {
+            using (IQualaraDbConnection conn = QualaraDbFactory.OpenConnection(false)) {
                 bool exists;
                 // Queries Oracle's sys.all_tables, where unquoted table names are stored in upper
                 // case, hence 'MAP_QUALIFIER'.

@@ -21,7 +21,7 @@ namespace NorveRel.Export
         /// </summary>
         public override IDictionary<string, bool> LoadMethodTable()
         {
-            using (IQualaraDbConnection rsCvs = CrsDbFactory.OpenConnection(true)) {
+            using (IQualaraDbConnection rsCvs = QualaraDbFactory.OpenConnection(true)) {
                 Dictionary<string, bool> annotMethodCdsDict = new Dictionary<string, bool>();
                 foreach (AnnotMethod annotMethod in AnnotDb.LoadAnnotMethods(rsCvs.Db)) {
                     annotMethodCdsDict[annotMethod.Method] = annotMethod.IsCds;

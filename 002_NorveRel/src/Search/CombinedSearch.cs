@@ -193,7 +193,7 @@ namespace NorveRel.Search
             /// <summary>
             /// CRS DB factory
             /// </summary>
-            public readonly IQualaraDbFactory CrsDbFactory;
+            public readonly IQualaraDbFactory QualaraDbFactory;
 
             /// <summary>
             /// Build Sql query
@@ -207,7 +207,7 @@ namespace NorveRel.Search
 
             public SearchTask(IQualaraDbFactory crsDbFactory, SimpleQueryBuilder queryBuilder, TQuery query)
             {
-                CrsDbFactory = crsDbFactory;
+                QualaraDbFactory = crsDbFactory;
                 QueryBuilder = queryBuilder;
                 Query = query;
             }

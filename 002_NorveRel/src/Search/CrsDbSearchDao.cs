@@ -233,7 +233,7 @@ order by mt.type_name
 
 				RegisterHandler( SearchSubject.MAPSET, SearchTopic.NAME, ValidateMapSetIdOrName, ( query, status ) =>
 				{
-					using ( IQualaraDbConnection conn = this.CrsDbFactory.OpenConnection( false ) )
+					using ( IQualaraDbConnection conn = this.QualaraDbFactory.OpenConnection( false ) )
 					{
 						var mapsets = NorveRel.Tree.MapGridViewControlDb.SearchMapSetsByName( conn.Db, query.MapSetName );
 						return CollectMapHits( mapsets );
@@ -242,7 +242,7 @@ order by mt.type_name
 
 				RegisterHandler( SearchSubject.MAPSET, SearchTopic.ACCESSION, ValidateMapSetIdOrAccession, ( query, status ) =>
 				{
-					using ( IQualaraDbConnection conn = this.CrsDbFactory.OpenConnection( false ) )
+					using ( IQualaraDbConnection conn = this.QualaraDbFactory.OpenConnection( false ) )
 					{
 						var mapsets = NorveRel.Tree.MapGridViewControlDb.SearchMapSetsByAccession( conn.Db, query.KeywordsArray );
 						return CollectMapHits( mapsets );
@@ -251,7 +251,7 @@ order by mt.type_name
 
 				RegisterHandler( SearchSubject.MAPSET, SearchTopic.KEYWORD, ValidateKeywords, ( query, status ) =>
 				{
-					using ( var conn = this.CrsDbFactory.OpenConnection( false ) )
+					using ( var conn = this.QualaraDbFactory.OpenConnection( false ) )
 					{
 						var mapsets = NorveRel.Tree.MapGridViewControlDb.SearchMapSetsByName( conn.Db, query.KeywordsArray );
 						return CollectMapHits( mapsets );
@@ -260,7 +260,7 @@ order by mt.type_name
 
 				RegisterHandler( SearchSubject.MAPSET, SearchTopic.ID, ValidateUniqueId, ( query, status ) =>
 				{
-					using ( var conn = this.CrsDbFactory.OpenConnection( false ) )
+					using ( var conn = this.QualaraDbFactory.OpenConnection( false ) )
 					{
 						var mapset = NorveRel.Tree.MapGridViewControlDb.LoadMapSet( conn.Db, query.Ids[0] );
 						// A missing map set gives null hits, which Execute reports as Success =
@@ -429,12 +429,12 @@ order by mt.type_name
 			SearchResultBindingList hits = new SearchResultBindingList();
 
 			foreach ( var hit in CombinedSearch<MarkerSearchQuery, MarkerSearchHit>.SearchByKeywords(
-				this.CrsDbFactory,
+				this.QualaraDbFactory,
 				searchQuery,
 				MarkerSearchDb.CreateQueryById,
 				this.CreateQueryByKeywords,
 				MarkerSearchDb.BuildSearchHitList,
-				() => QueryUtils.ResolveSqlContainsFilter( this.CrsDbFactory.ProviderName ),
+				() => QueryUtils.ResolveSqlContainsFilter( this.QualaraDbFactory.ProviderName ),
 				status ) )
 			{
 				hits.Add( hit );
@@ -473,7 +473,7 @@ order by mt.type_name
 				}
 				throw new ArgumentNullException( propName );
 			}
-			using ( IQualaraDbConnection conn = this.CrsDbFactory.OpenConnection( false ) )
+			using ( IQualaraDbConnection conn = this.QualaraDbFactory.OpenConnection( false ) )
 			{
 				var hits = AnnotationSearchDb.SearchMapSet( conn.Db, query, this.CanUseContainsClause( conn, "genbank_annot_qualifier", "value" ) );
 				return hits;
@@ -610,7 +610,7 @@ order by mt.type_name
 			}
 
 			var annotHits = new List<AnnotSearchHit>();
-			using ( var conn = this.CrsDbFactory.OpenConnection( false ) )
+			using ( var conn = this.QualaraDbFactory.OpenConnection( false ) )
 			{
 				// Annotations are matched to annotation tracks either by track_id or by method,
 				// depending on what this database supports; the select list and the join condition
@@ -658,7 +658,7 @@ where ms.map_type in ('Physical', 'Scaffold') and ms.is_active = 1 and t.track_t
 			var query = MarkerSearchDb.CreateQueryById( ids, options, true );
 
 			SearchResultBindingList results = new SearchResultBindingList();
-			using ( IQualaraDbConnection conn = this.CrsDbFactory.OpenConnection( false ) )
+			using ( IQualaraDbConnection conn = this.QualaraDbFactory.OpenConnection( false ) )
 			{
 				using ( var resultSet = QualaraDbHelper.SelectB( conn.Db, query.BuildSql(), (object[])query.BuildBindVars() ) )
 				{
@@ -673,7 +673,7 @@ where ms.map_type in ('Physical', 'Scaffold') and ms.is_active = 1 and t.track_t
 
 		public List<MapGridViewItem> SearchMaps( string mapSetName, string mapSetAccession, string mapName, NumId? mapSetId, bool exactMatch )
 		{
-			using ( IQualaraDbConnection conn = this.CrsDbFactory.OpenConnection( false ) )
+			using ( IQualaraDbConnection conn = this.QualaraDbFactory.OpenConnection( false ) )
 			{
 				return MapSearchDb.SearchMaps( conn, mapSetName, mapSetAccession, mapName, mapSetId, exactMatch );
 			}
@@ -681,7 +681,7 @@ where ms.map_type in ('Physical', 'Scaffold') and ms.is_active = 1 and t.track_t
 
 		public List<MapGridViewItem> SearchMapsById( NumId id, SearchTopic searchBy )
 		{
-			using ( IQualaraDbConnection conn = this.CrsDbFactory.OpenConnection( false ) )
+			using ( IQualaraDbConnection conn = this.QualaraDbFactory.OpenConnection( false ) )
 			{
 				return MapSearchDb.SearchMaps( conn, id, searchBy );
 			}
@@ -689,7 +689,7 @@ where ms.map_type in ('Physical', 'Scaffold') and ms.is_active = 1 and t.track_t
 
 		private List<MapGridViewItem> SearchMapsByMapSet( string mapSetKeywords, string mapName = null )
 		{
-			using ( IQualaraDbConnection conn = this.CrsDbFactory.OpenConnection( false ) )
+			using ( IQualaraDbConnection conn = this.QualaraDbFactory.OpenConnection( false ) )
 			{
 				return MapSearchDb.SearchMapsByMapSet( conn, mapSetKeywords, mapName );
 			}
@@ -697,7 +697,7 @@ where ms.map_type in ('Physical', 'Scaffold') and ms.is_active = 1 and t.track_t
 
 		private List<MapGridViewItem> SearchMapsByMapSet( string[] mapSetKeywords, string mapName = null )
 		{
-			using ( IQualaraDbConnection conn = this.CrsDbFactory.OpenConnection( false ) )
+			using ( IQualaraDbConnection conn = this.QualaraDbFactory.OpenConnection( false ) )
 			{
 				return MapSearchDb.SearchMapsByMapSet( conn, mapSetKeywords, mapName );
 			}
@@ -705,7 +705,7 @@ where ms.map_type in ('Physical', 'Scaffold') and ms.is_active = 1 and t.track_t
 
 		private MappingSearchHit GetMapping( NumId id )
 		{
-			using ( IQualaraDbConnection conn = this.CrsDbFactory.OpenConnection( false ) )
+			using ( IQualaraDbConnection conn = this.QualaraDbFactory.OpenConnection( false ) )
 			{
 				return MarkerSearchDb.GetMapping( conn, id );
 			}
@@ -714,18 +714,18 @@ where ms.map_type in ('Physical', 'Scaffold') and ms.is_active = 1 and t.track_t
 		private List<QtlSearchHit> GetQtlSearchResult( MarkerSearchQuery searchQuery )
 		{
 			return CombinedSearch<MarkerSearchQuery, MarkerSearchHit>.SearchByKeywords(
-				this.CrsDbFactory,
+				this.QualaraDbFactory,
 				searchQuery,
 				QtlSearchDb.CreateQueryById,
 				QtlSearchDb.CreateQueryByKeywords,
 				QtlSearchDb.BuildSearchHitList,
-				() => QueryUtils.ResolveSqlContainsFilter( this.CrsDbFactory.ProviderName ),
+				() => QueryUtils.ResolveSqlContainsFilter( this.QualaraDbFactory.ProviderName ),
 				null ).Cast<QtlSearchHit>().ToList();
 		}
 
 		private List<QtlSearchHit> SearchById( IEnumerable<NumId> ids, MarkerSearchQuery markerQuery )
 		{
-			using ( IQualaraDbConnection conn = this.CrsDbFactory.OpenConnection( false ) )
+			using ( IQualaraDbConnection conn = this.QualaraDbFactory.OpenConnection( false ) )
 			{
 				var hits = QtlSearchDb.SearchById( conn, ids, markerQuery );
 				return hits;
@@ -930,7 +930,7 @@ where ms.map_type in ('Physical', 'Scaffold') and ms.is_active = 1 and t.track_t
 		public Interval GetGdnaInterval( NumId gdnaId )
 		{
 			Interval gdnaInterval;
-			using ( IQualaraDbConnection conn = this.CrsDbFactory.OpenConnection( false ) )
+			using ( IQualaraDbConnection conn = this.QualaraDbFactory.OpenConnection( false ) )
 			{
 				gdnaInterval = MapSearchDb.GetGdnaInterval( conn, gdnaId );
 			}
@@ -943,7 +943,7 @@ where ms.map_type in ('Physical', 'Scaffold') and ms.is_active = 1 and t.track_t
 
 		public IList<QtlMapInfo> GetQtlMapOptions()
 		{
-			using ( IQualaraDbConnection conn = this.CrsDbFactory.OpenConnection( false ) )
+			using ( IQualaraDbConnection conn = this.QualaraDbFactory.OpenConnection( false ) )
 			{
 				return QtlSearchDb.GetQtlMapOptions( conn );
 			}

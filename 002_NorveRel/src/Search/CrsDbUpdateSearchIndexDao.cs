@@ -804,7 +804,7 @@ where
          if (propertyStore == null)
          {
             NorveRel.Qualifier.CrsDbQualifierDao qualifierDao = new NorveRel.Qualifier.CrsDbQualifierDao();
-            qualifierDao.CrsDbFactory = this.CrsDbFactory;
+            qualifierDao.QualaraDbFactory = this.QualaraDbFactory;
 
             Qualara.DataStore.CacheDataStore dataStore = new Qualara.DataStore.CacheDataStore();
             Qualara.Cache.GenericCache cache = new Qualara.Cache.GenericCache();

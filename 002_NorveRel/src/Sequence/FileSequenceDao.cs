@@ -34,7 +34,7 @@ namespace NorveRel.Sequence
         /// </summary>
         private const int SUBDIRECTORIES_NUMBER = 1000;
         [UsedImplicitly]
-        public QualaraDbSequenceDao DbSequenceDao { get; set; }
+        public CrsDbSequenceDao DbSequenceDao { get; set; }
 
         /// <summary>
         /// A collection file stops taking new records once its size reaches 10 MiB (10 * 1024 *

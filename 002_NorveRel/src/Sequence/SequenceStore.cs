@@ -349,7 +349,7 @@ namespace NorveRel.Sequence {
          };
 
          SequenceDaoFactory seqDaoFactory = new SequenceDaoFactory { StorageMapping = mapping };
-         seqDaoFactory.RegisterStorage(StorageType.Database, si => new QualaraDbSequenceDao {
+         seqDaoFactory.RegisterStorage(StorageType.Database, si => new CrsDbSequenceDao {
             QualaraDbFactory = factory
          });
          seqDaoFactory.RegisterStorage(StorageType.Filesystem,

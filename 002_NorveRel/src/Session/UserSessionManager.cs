@@ -86,7 +86,7 @@ namespace NorveRel.Session
 
     public ISessionDao SessionDao { get; set; }
 
-    public QualaraLicenseManager LicenseManager { get; set; }
+    public CrsLicenseManager LicenseManager { get; set; }
 
     public IEnvironmentVariableRetriever EnvironmentVariableRetriever { get; set; }
 

@@ -1,0 +1,47 @@
+using Qualara.Db;
+
+namespace NorveRel.CommonModels
+{
+    /// <summary>
+    /// A marker mapping on a base-pair map kept as small as it can be: mapping id, name and the
+    /// 0-based left coordinate. Subclasses say where the right end is and how long it is.
+    /// </summary>
+    public abstract class LightMarkerIntervalModel : IBpMarkerIntervalModel
+    {
+        public NumId MappingId { get; set; }
+        public NumId MarkerId { get; set; }
+        public string Name { get; set; }
+        public int Left { get; set; }
+        public abstract int Right { get; set; }
+        public abstract int Length { get; }
+
+        protected LightMarkerIntervalModel()
+        {
+        }
+
+        protected LightMarkerIntervalModel(int left)
+        {
+            Left = left;
+        }
+
+        protected LightMarkerIntervalModel(NumId mappingId, int left)
+        {
+            MappingId = mappingId;
+            Left = left;
+        }
+
+        public int BpLeft
+        {
+            get => Left;
+            set => Left = value;
+        }
+
+        public int BpRight
+        {
+            get => Right;
+            set => Right = value;
+        }
+
+        public int BpLength => Length;
+    }
+}
