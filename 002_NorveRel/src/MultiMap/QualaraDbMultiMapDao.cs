@@ -15,9 +15,8 @@ using Qualara.Common;
 using Qualara.Db;
 using Qualara.Db.Query;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Highlight;
-using NorveRel.LegacyMapDataSets;
 using NorveRel.Orth;
 using NorveRel.Plate;
 using NorveRel.Plate.Link;
@@ -27,7 +26,7 @@ using JetBrains.Annotations;
 
 namespace NorveRel.MultiMap
 {
-   public class QualaraDbMultiMapDao : QualaraDbDao, IMultiMapDao, IDao, IMultiMapConnectorDao
+   public class QualaraDbMultiMapDao : CrsDbDao, IMultiMapDao, IDao, IMultiMapConnectorDao
    {
       #region Line Queries
 
