@@ -3,11 +3,8 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using TorleNex.Data;
 using SharpDX.Direct2D1;
-using TorleNex.GUI;
 using Qualara.GUI;
-using Qualara.Graph;
 using Qualara.Collections.Generic;
 
 namespace TorleNex.GraphicsDX;

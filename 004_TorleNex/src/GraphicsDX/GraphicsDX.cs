@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Runtime.CompilerServices;
@@ -594,5 +595,120 @@ namespace TorleNex.GraphicsDX
             X = x;
             Y = y;
         }
+    }
+
+    /// <summary>
+    /// Chooses hardware Direct2D drawing or classic GDI drawing.
+    /// </summary>
+    public enum GraphicsDXMode
+    {
+        Direct2D,
+        GDI
+    }
+
+    /// <summary>
+    /// Factory for color assets, which use a list of colors.
+    /// </summary>
+    public interface IColorListDX
+    {
+        /// <summary>
+        /// List of base colors.
+        /// </summary>
+        IList<Color> Colors { get; }
+
+        /// <summary>
+        /// Number of base colors.
+        /// </summary>
+        int Count { get; }
+
+        /// <summary>
+        /// Color to be used when accessing wrong indexes.
+        /// </summary>
+        Color DefaultColor { get; }
+
+        /// <summary>
+        /// Number of alpha shades.
+        /// </summary>
+        int AlphaLevels { get; }
+
+        /// <summary>
+        /// Limit intensity of transparency.
+        /// </summary>
+        int MinAlpha { get; }
+
+        /// <summary>
+        /// The assets returned are disposable and belong to the caller.
+        /// </summary>
+        IColorAssetsDX GetColorAssets(GraphicsDX g);
+    }
+
+    public interface IColorAssetsDX : IDisposable
+    {
+        int Count { get; }
+
+        IBrushDX GetBrush(int colorIndex);
+
+        IBrushDX GetBrush(int colorIndex, double alphaRatio);
+
+        IPenDX GetPen(int colorIndex);
+
+        IList<IPenDX> GetAlphaPens(int colorIndex);
+
+        IList<IBrushDX> GetAlphaBrushes(int colorIndex);
+
+        /// <summary>
+        /// Maps a requested index onto the valid color range of the palette.
+        /// </summary>
+        int ResolveColorIndex(int colorIndex);
+    }
+
+    public interface IPolygonDX : IDisposable
+    {
+        bool ContainsPoint(Point p);
+
+        RectangleF Bounds { get; }
+    }
+
+    // ----------------------------------------------------------------------------------------------------------------
+
+    public interface IBitmapDX : IDisposable
+    {
+        int Width { get; }
+
+        int Height { get; }
+    }
+
+    // ----------------------------------------------------------------------------------------------------------------
+
+    public interface ITextDX : IDisposable
+    {
+        string Text { get; }
+
+        Font Font { get; }
+    }
+
+    // ----------------------------------------------------------------------------------------------------------------
+
+    public interface IPenDX : IDisposable, IEquatable<IPenDX>
+    {
+        IBrushDX Brush { get; }
+
+        float Width { get; }
+    }
+
+    // ----------------------------------------------------------------------------------------------------------------
+
+    /// <summary>
+    /// A brush made by a GraphicsDX back end; brushes compare equal by what they paint.
+    /// </summary>
+    public interface IBrushDX : IDisposable, IEquatable<IBrushDX>
+    {
+    }
+
+    /// <summary>
+    /// Rectangles prepared once by a GraphicsDX back end (PrepareRectangles, PreparePoints) and filled with FillRectangles.
+    /// </summary>
+    public interface IRectanglesDX : IDisposable
+    {
     }
 }

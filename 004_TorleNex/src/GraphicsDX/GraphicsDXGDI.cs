@@ -1,4 +1,3 @@
-using Qualara.Graph;
 using Qualara.GUI;
 using Qualara.Statistics;
 using System.Collections.Generic;

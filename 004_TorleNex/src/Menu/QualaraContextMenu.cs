@@ -8,7 +8,7 @@ using Qualara.Collections.Generic;
 using Qualara.Common;
 using Qualara.Threading;
 using JetBrains.Annotations;
-using ControlExtensions = Qualara.Threading.ControlExtensions;
+using ControlExtensions = Qualara.ControlExtensions;
 
 namespace TorleNex.Menu
 {
@@ -23,12 +23,12 @@ namespace TorleNex.Menu
 		{
 			public readonly string Name;
 			public readonly int OrderNo;
-			public readonly IList<IQualaraMenuItem> Items;
+			public readonly IList<ICrsMenuItem> Items;
 			public MenuGroup(string name, int orderNo)
 			{
 				Name = name;
 				OrderNo = orderNo;
-				Items = new List<IQualaraMenuItem>();
+				Items = new List<ICrsMenuItem>();
 			}
 		}
 
@@ -78,13 +78,13 @@ namespace TorleNex.Menu
 			}
 		}
 
-		private readonly IQualaraContextMenuHost host;
+		private readonly ICrsContextMenuHost host;
 
 		private ContextMenuStrip lastMenu;
 		private readonly IList<EventHandler> lastHandlers;
 		private readonly IList<CustomItemAppearanceArgs> lastCustomAppearanceHandlers;
 
-		public QualaraContextMenuController(IQualaraContextMenuHost host)
+		public QualaraContextMenuController(ICrsContextMenuHost host)
 		{
 			this.host = host;
 			lastMenu = null;
@@ -92,7 +92,7 @@ namespace TorleNex.Menu
 			lastCustomAppearanceHandlers = new List<CustomItemAppearanceArgs>();
 		}
 
-		virtual public ContextMenuStrip BuildContextMenu([CanBeNull] IQualaraContextMenuProvider clickedObject, Point mouseScreenPoint)
+		virtual public ContextMenuStrip BuildContextMenu([CanBeNull] ICrsContextMenuProvider clickedObject, Point mouseScreenPoint)
 		{
 			// Any earlier menu is closed and forgotten first, so late updates and handlers never
 			// reach a stale menu.
@@ -120,7 +120,7 @@ namespace TorleNex.Menu
 			if (!ReferenceEquals(clickedObject, host))
 				AddItems(groups, clickedObject, mouseScreenPoint);
 
-			var items = new List<IQualaraMenuItem>();
+			var items = new List<ICrsMenuItem>();
 
 			var resultMenu = new ContextMenuStrip();
 			bool empty = true;
@@ -199,7 +199,7 @@ namespace TorleNex.Menu
 		/// Returns the number of items added at this level, counted before any child items. The
 		/// menu build counts a group as non-empty only when this is above zero.
 		/// </summary>
-		private int AddItemsToMenu(ToolStripItemCollection menuItems, IList<IQualaraMenuItem> itemsWithHandlers, IEnumerable<IQualaraMenuItem> items)
+		private int AddItemsToMenu(ToolStripItemCollection menuItems, IList<ICrsMenuItem> itemsWithHandlers, IEnumerable<ICrsMenuItem> items)
 		{
 			int i = 0;
 			foreach (var menuItemInfo in items)
@@ -262,7 +262,7 @@ namespace TorleNex.Menu
 			}
 		}
 
-		virtual public ContextMenuStrip ShowContextMenu([CanBeNull] IQualaraContextMenuProvider clickedObject, Control drawingControl, int x, int y)
+		virtual public ContextMenuStrip ShowContextMenu([CanBeNull] ICrsContextMenuProvider clickedObject, Control drawingControl, int x, int y)
 		{
 			var cm = BuildContextMenu(clickedObject, drawingControl.PointToScreen(new Point(x, y)));
 			if (cm != null) cm.Show(drawingControl, x, y);
@@ -320,7 +320,7 @@ namespace TorleNex.Menu
 				.Select(item => FindMenuItem(item.DropDownItems.OfType<ToolStripMenuItem>(), name)).FirstOrDefault(foundItem => foundItem != null);
 		}
 
-		private static void AddItems(IDictionary<string, MenuGroup> groups, [CanBeNull] IQualaraContextMenuProvider clickedObject, Point mouseScreenPoint)
+		private static void AddItems(IDictionary<string, MenuGroup> groups, [CanBeNull] ICrsContextMenuProvider clickedObject, Point mouseScreenPoint)
 		{
 			var menuItems = clickedObject?.GetMenuItems(mouseScreenPoint);
 			if (menuItems == null) return;
@@ -350,13 +350,13 @@ namespace TorleNex.Menu
 		}
 
 		[NotNull]
-		public IQualaraContextMenuHost GetHost()
+		public ICrsContextMenuHost GetHost()
 		{
 			return host;
 		}
 	}
 
-	public class QualaraMenuItem : IQualaraMenuItem
+	public class QualaraMenuItem : ICrsMenuItem
 	{
 		public const string MENU_SEPARATOR = "-";
 		public static QualaraMenuItem CreateSeparator(int orderNo)
@@ -372,7 +372,7 @@ namespace TorleNex.Menu
 		public Image Icon { get; set; }
 		public bool Enabled { get; set; }
 		public EventHandler Handler { get; set; }
-		public IEnumerable<IQualaraMenuItem> ChildItems { get; set; }
+		public IEnumerable<ICrsMenuItem> ChildItems { get; set; }
 		public bool IsDropdownMenu { get; set; }
 		public CheckState CheckState { get; set; }
 		public Func<CustomItemAppearance> LoadCustomAppearanceHandler { get; set; }
@@ -405,7 +405,7 @@ namespace TorleNex.Menu
 	}
 
 	[SuppressMessage("Microsoft.Maintainability", "CA1067:OverrideObjectEqualsSuitably", Justification = "outofscope")]
-	public struct QualaraMenuGroup : IQualaraMenuGroup
+	public struct QualaraMenuGroup : ICrsMenuGroup
 	{
 		public string Name { get; private set; }
 		public int OrderNo { get; private set; }
