@@ -9,7 +9,7 @@ namespace Qualara.GUI
     /// Keeps at most one open form per key: showing a key whose form is open brings that form to the
     /// front and initializes it again instead of creating another. A closed form is forgotten.
     /// </summary>
-    public class SingletonFormController<T> where T : Form
+    public class SingletonFormController<T> : IDisposable where T : Form
     {
         /// <summary>
         /// Called with the form to show and whether it was just created.
@@ -44,11 +44,11 @@ namespace Qualara.GUI
 
         /// <summary>
         /// Shows the single form, made by the constructor's factory (or T's parameterless constructor)
-        /// and initialized by InitForm.
+        /// and initialized by InitForm, owned by formParent (else by this controller's parent).
         /// </summary>
-        public T Show()
+        public T Show(Control formParent = null)
         {
-            return Show(SINGLETON_KEY, null, null);
+            return Show(SINGLETON_KEY, null, null, formParent);
         }
 
         /// <summary>
@@ -99,6 +99,19 @@ namespace Qualara.GUI
         /// </summary>
         protected virtual void InitForm(T form, bool isNew)
         {
+        }
+
+        /// <summary>
+        /// Closes the open forms.
+        /// </summary>
+        public void Dispose()
+        {
+            foreach (var form in new List<T>(forms.Values))
+            {
+                if (!form.IsDisposed)
+                    form.Close();
+            }
+            forms.Clear();
         }
 
         /// <summary>

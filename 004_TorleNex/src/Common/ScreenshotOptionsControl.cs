@@ -17,7 +17,7 @@ namespace TorleNex.Common
     {
         internal class ValidationErrorMessage : SimpleErrorMessage
         {
-            public ValidationErrorMessage(string message, string description = null, ErrorSeverity severity = ErrorSeverity.ERROR) : base(message, description, severity)
+            public ValidationErrorMessage(string message, string description = null, ErrorSeverity severity = ErrorSeverity.Error) : base(message, description, severity)
             {
             }
         }
