@@ -1,0 +1,92 @@
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Windows.Forms;
+
+namespace Qualara.GUI
+{
+    /// <summary>
+    /// Binds the properties of a data source object to controls. Each control gets a property path
+    /// ("Parent.Hit.Id") through the DataPropertyName it provides; a control without one is not bound.
+    /// </summary>
+    [Description("Binds arbitrary objects to UI controls.")]
+    [ProvideProperty("DataPropertyName", typeof(Control))]
+    public class ObjectUiBinder : Component, IExtenderProvider
+    {
+        private readonly Dictionary<Control, string> propertyNames = new Dictionary<Control, string>();
+        private ObjectUiBindController controller;
+
+        public ObjectUiBinder()
+        {
+        }
+
+        public ObjectUiBinder(IContainer container) : this()
+        {
+            container?.Add(this);
+        }
+
+        /// <summary>
+        /// The controller that does the binding, made on first use by CreateController.
+        /// </summary>
+        [Browsable(false)]
+        [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+        public ObjectUiBindController Controller => controller ?? (controller = CreateController());
+
+        protected virtual ObjectUiBindController CreateController()
+        {
+            return new ObjectUiBindController();
+        }
+
+        /// <summary>
+        /// The object whose properties the bound controls show; setting it fills the controls.
+        /// </summary>
+        [Browsable(false)]
+        [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+        public object DataSource
+        {
+            get => Controller.DataSource;
+            set => Controller.DataSource = value;
+        }
+
+        [DefaultValue(ObjectUiBindController.PropertyUpdateTriggerType.UiValueChanged)]
+        public ObjectUiBindController.PropertyUpdateTriggerType PropertyUpdateTrigger
+        {
+            get => Controller.PropertyUpdateTrigger;
+            set => Controller.PropertyUpdateTrigger = value;
+        }
+
+        public bool CanExtend(object extendee)
+        {
+            return extendee is Control;
+        }
+
+        [DefaultValue(null)]
+        [Description("The path of the data source's property shown by this control.")]
+        public string GetDataPropertyName(Control control)
+        {
+            return control != null && propertyNames.TryGetValue(control, out var name) ? name : null;
+        }
+
+        public void SetDataPropertyName(Control control, string propertyName)
+        {
+            if (control == null)
+                return;
+            if (string.IsNullOrEmpty(propertyName))
+            {
+                propertyNames.Remove(control);
+                Controller.Unbind(control);
+            }
+            else
+            {
+                propertyNames[control] = propertyName;
+                Controller.Bind(control, propertyName);
+            }
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+                controller?.UnbindAll();
+            base.Dispose(disposing);
+        }
+    }
+}
