@@ -103,7 +103,7 @@ namespace WwwShared.Dao
 
         private static readonly ILog LOG = LogManager.GetLogger(typeof(WwwBlastDao));
 
-        public IWwwCrsDbMapDao WwwCrsDbMapDao { get; set; }
+        public IWwwQualaraDbMapDao WwwCrsDbMapDao { get; set; }
         public BlastConfigLoader BlastConfigLoader { get; set; }
 
 
@@ -402,7 +402,7 @@ namespace WwwShared.Dao
             }
 
             // Falls back to the system temp folder when no temp folder is configured.
-            return WwwBlastExecuter.ExecBlast(string.IsNullOrEmpty(TempDirectory) ? Path.GetTempPath() : CrsUtil.ExpandTempFileName(TempDirectory), BlastDbDirectory, BlastBinDirectory, sequence, blastRequestItems,
+            return WwwBlastExecuter.ExecBlast(string.IsNullOrEmpty(TempDirectory) ? Path.GetTempPath() : QualaraUtil.ExpandTempFileName(TempDirectory), BlastDbDirectory, BlastBinDirectory, sequence, blastRequestItems,
                 additionalParams, sequenceIsProtein, subjectIsProtein, streamOutput, BlastConfigLoader.Config.MaxFileSizeBytes, BlastConfigLoader.Config.TimeoutMillis, BlastConfigLoader.Config.NumThreads, LOG);
         }
 
@@ -417,7 +417,7 @@ namespace WwwShared.Dao
                 };
             }
 
-            return WwwBlastExecuter.ExecBlastSequenceVsSequence(string.IsNullOrEmpty(TempDirectory) ? Path.GetTempPath() : CrsUtil.ExpandTempFileName(TempDirectory), BlastBinDirectory,
+            return WwwBlastExecuter.ExecBlastSequenceVsSequence(string.IsNullOrEmpty(TempDirectory) ? Path.GetTempPath() : QualaraUtil.ExpandTempFileName(TempDirectory), BlastBinDirectory,
                 querySequence, subjectSequence, additionalParams, streamOutput, BlastConfigLoader.Config.MaxFileSizeBytes, BlastConfigLoader.Config.TimeoutMillis, BlastConfigLoader.Config.NumThreads, LOG, null);
         }
 

@@ -12,7 +12,7 @@ using WwwShared.Annotation;
 
 namespace WwwShared.Dao
 {
-    public class WwwCrsDbAnnotDao : CrsDbDao, IWwwCrsDbAnnotDao, IWwwAnnotDetailsProvider
+    public class WwwCrsDbAnnotDao : CrsDbDao, IWwwQualaraDbAnnotDao, IWwwAnnotDetailsProvider
     {
         public PropertyStore PropertyStore { get; set; }
 
@@ -48,7 +48,7 @@ namespace WwwShared.Dao
             }
         }
 
-        public static IList<WwwAnnotDetails> GetWwwAnnotDetails(CrsDb db, IEnumerable<NumId> annotIds)
+        public static IList<WwwAnnotDetails> GetWwwAnnotDetails(QualaraDb db, IEnumerable<NumId> annotIds)
         {
             // Decides once per call whether ", ga.JSON" is appended to the select list.
             bool includeJson = AnnotDb.JsonColumnExist(db);
@@ -159,7 +159,7 @@ where
             return list;
         }
 
-        public static void FillAnnotTrackAndNameAndFunction(CrsDb db, IEnumerable<WwwAnnotDetails> annotsDetails, bool fillTrackId = false)
+        public static void FillAnnotTrackAndNameAndFunction(QualaraDb db, IEnumerable<WwwAnnotDetails> annotsDetails, bool fillTrackId = false)
         {
             // Keyed by AnnotId, so duplicate ids are queried once. If two entries share an id,
             // only the last one is filled.
@@ -238,7 +238,7 @@ where
             }
         }
 
-        public static IList<WwwOrtholog> GetWwwOrthologs(CrsDb db, NumId annotId)
+        public static IList<WwwOrtholog> GetWwwOrthologs(QualaraDb db, NumId annotId)
         {
             var orthologs = new List<WwwOrtholog>();
             using (var rs = db.SelectB(@"
@@ -306,7 +306,7 @@ order by o.name, mr.rank_no, mr.rank_no_rev, mr.annot_id", "annotId", annotId))
             }
         }
 
-        public static WwwOrtholog CreateWwwOrtholog(CrsResultSet rs)
+        public static WwwOrtholog CreateWwwOrtholog(QualaraResultSet rs)
         {
             // When log10_pvalue exists and is not null, it takes precedence over pvalue.
             double? logPValue = null;
@@ -358,7 +358,7 @@ order by o.name, mr.rank_no, mr.rank_no_rev, mr.annot_id", "annotId", annotId))
             }
         }
 
-        public static void PopulateWwwOrthologsWithTrackIdNameFunction(CrsDb db, ICollection<WwwOrtholog> orthologs)
+        public static void PopulateWwwOrthologsWithTrackIdNameFunction(QualaraDb db, ICollection<WwwOrtholog> orthologs)
         {
             if (orthologs == null || orthologs.Count == 0)
             {
@@ -388,7 +388,7 @@ order by o.name, mr.rank_no, mr.rank_no_rev, mr.annot_id", "annotId", annotId))
         /// <summary>
         /// Get qual name for the track depending from organism and mapset
         /// </summary>
-        private KeyValuePair<List<string>, List<string>>? GetNameFunctionQualNameForTrack(CrsDb db, NumId trackId)
+        private KeyValuePair<List<string>, List<string>>? GetNameFunctionQualNameForTrack(QualaraDb db, NumId trackId)
         {
             string query = @"
 select
@@ -455,7 +455,7 @@ where
         /// <summary>
         /// Load data needed for annot track display
         /// </summary>
-        public ICollection<WwwGeneCoords> LoadAnnotTrackData(CrsDb db, NumId trackId, bool withNames = true)
+        public ICollection<WwwGeneCoords> LoadAnnotTrackData(QualaraDb db, NumId trackId, bool withNames = true)
         {
             bool jsonExists = AnnotDb.JsonColumnExist(db);
             string query = @"
@@ -843,7 +843,7 @@ order by
         /// <summary>
         /// Load annot names
         /// </summary>
-        public ICollection<KeyValuePair<NumId, string>> LoadAnnotNames(CrsDb db, NumId trackId)
+        public ICollection<KeyValuePair<NumId, string>> LoadAnnotNames(QualaraDb db, NumId trackId)
         {
             string query = @"
 select
@@ -905,7 +905,7 @@ where
         /// <summary>
         /// Load group names
         /// </summary>
-        public static ICollection<KeyValuePair<NumId, string>> LoadAnnotNamesForGroups(CrsDb db, NumId trackId)
+        public static ICollection<KeyValuePair<NumId, string>> LoadAnnotNamesForGroups(QualaraDb db, NumId trackId)
         {
             string query = @"
 select
@@ -921,7 +921,7 @@ where
 
             // The group table exists only in some schemas. Without it the result is an empty list,
             // not an error.
-            if (!CrsDbHelper.TablesExist(db, new[] { "gdna_annot_group" }))
+            if (!QualaraDbHelper.TablesExist(db, new[] { "gdna_annot_group" }))
             {
                 return list;
             }

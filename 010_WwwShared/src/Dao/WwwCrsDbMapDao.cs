@@ -9,7 +9,7 @@ using WwwShared.Common;
 using WwwShared.Map;
 
 namespace WwwShared.Dao {
-    public class WwwCrsDbMapDao : CrsDbDao, IWwwCrsDbMapDao {
+    public class WwwCrsDbMapDao : CrsDbDao, IWwwQualaraDbMapDao {
 
 		private const string GET_MAP_SET_ITEM_SELECT = @"
 select
@@ -94,7 +94,7 @@ order by
 ";
 
 
-		public static IList<WwwMapItem> GetMapItem(CrsDb db, IEnumerable<NumId> mapIds)
+		public static IList<WwwMapItem> GetMapItem(QualaraDb db, IEnumerable<NumId> mapIds)
 		{
 			string sql = String.Format(GET_MAP_ITEM_SELECT, "and map_id in (:mapIds<list(numid)>)");
 			List<WwwMapItem> ret = new List<WwwMapItem>();
@@ -103,7 +103,7 @@ order by
 			// matching row is skipped silently.
 			foreach (var part in mapIds.SplitInClause())
 			{
-				using (CrsResultSet rs = db.SelectB(sql, "mapIds", part.ToList()))
+				using (QualaraResultSet rs = db.SelectB(sql, "mapIds", part.ToList()))
 				{
 					while (rs.NextRow())
 					{
@@ -116,7 +116,7 @@ order by
 
 		public IList<WwwMapItem> GetMapItem(IEnumerable<NumId> mapIds)
 		{
-			using (ICrsDbConnection conn = OpenConnection())
+			using (IQualaraDbConnection conn = OpenConnection())
 			{
 				return GetMapItem(conn.Db, mapIds);
 			}
@@ -124,7 +124,7 @@ order by
 
 		public WwwMapItem GetMapItem(NumId mapId)
 		{
-			using (ICrsDbConnection conn = OpenConnection())
+			using (IQualaraDbConnection conn = OpenConnection())
 			{
 				var items = GetMapItem(conn.Db, new NumId[] { mapId });
 				return items.Count == 0 ? null : items[0];
@@ -132,7 +132,7 @@ order by
 		}
 
 
-		public static WwwMapItem GetMapItem(CrsDb db, NumId mapSetId, string mapName, string mapAccession = null)
+		public static WwwMapItem GetMapItem(QualaraDb db, NumId mapSetId, string mapName, string mapAccession = null)
 		{
 
 			string whereCondition = "";
@@ -159,7 +159,7 @@ order by
 			}
 			whereCondition = "mm.map_set_id=:mapSetId and (" + whereCondition + ")";
 			string sql = String.Format(GET_MAP_ITEM_SELECT, "and " + whereCondition);
-			using (CrsResultSet rs = db.SelectB(sql, "mapSetId", mapSetId, "mapName", mapName, "mapAccession", mapAccession))
+			using (QualaraResultSet rs = db.SelectB(sql, "mapSetId", mapSetId, "mapName", mapName, "mapAccession", mapAccession))
 			{
 				// Only the first matching row is returned. With several matches the choice is not
 				// defined, because the where clause is wrapped in an order by map_id.
@@ -173,14 +173,14 @@ order by
 
 		public WwwMapItem GetMapItem(NumId mapSetId, string mapName, string mapAccession = null)
 		{
-			using (ICrsDbConnection conn = OpenConnection())
+			using (IQualaraDbConnection conn = OpenConnection())
 			{
 				return GetMapItem(conn.Db, mapSetId, mapName, mapAccession);
 			}
 		}
 
 
-		public static IList<WwwMapSetItem> GetMapSetItem(CrsDb db,
+		public static IList<WwwMapSetItem> GetMapSetItem(QualaraDb db,
 			IEnumerable<NumId> mapSetIds,
 			bool getExtProperties = false)
 		{
@@ -192,14 +192,14 @@ order by
 			// Where a genome_dna table exists it replaces the view by plain text substitution.
 			// This rewrites every occurrence of the name, including aliases such as gdna_vw, which
 			// are left unchanged because only "genome_dna_vw" matches.
-			if (CrsDbHelper.TablesExist(db, "genome_dna"))
+			if (QualaraDbHelper.TablesExist(db, "genome_dna"))
 			{
 				sql = sql.Replace("genome_dna_vw", "genome_dna");
 			}
 			List<WwwMapSetItem> ret = new List<WwwMapSetItem>();
 			foreach (var part in mapSetIds.SplitInClause())
 			{
-				using (CrsResultSet rs = db.SelectB(sql, "mapSetIds", part.ToList()))
+				using (QualaraResultSet rs = db.SelectB(sql, "mapSetIds", part.ToList()))
 				{
 					while (rs.NextRow())
 					{
@@ -212,7 +212,7 @@ order by
 
 		public IList<WwwMapSetItem> GetMapSetItem(IEnumerable<NumId> mapSetIds, bool getExtProperties = false)
 		{
-			using (ICrsDbConnection conn = OpenConnection())
+			using (IQualaraDbConnection conn = OpenConnection())
 			{
 				return GetMapSetItem(conn.Db, mapSetIds, getExtProperties);
 			}
@@ -220,14 +220,14 @@ order by
 
 		public WwwMapSetItem GetMapSetItem(NumId mapSetId)
 		{
-			using (ICrsDbConnection conn = OpenConnection())
+			using (IQualaraDbConnection conn = OpenConnection())
 			{
 				var items = GetMapSetItem(conn.Db, new NumId[] { mapSetId });
 				return items.Count == 0 ? null : items[0];
 			}
 		}
 
-		public static WwwMapSetItem GetMapSetItem(CrsDb db, string mapSetName, string mapSetAccession = null)
+		public static WwwMapSetItem GetMapSetItem(QualaraDb db, string mapSetName, string mapSetAccession = null)
 		{
 
 			string whereCondition = "";
@@ -250,7 +250,7 @@ order by
 				return null;
 			}
 			string sql = String.Format(GET_MAP_SET_ITEM_SELECT, "and " + whereCondition);
-			using (CrsResultSet rs = db.SelectB(sql, "mapSetName", mapSetName, "mapSetAccession", mapSetAccession))
+			using (QualaraResultSet rs = db.SelectB(sql, "mapSetName", mapSetName, "mapSetAccession", mapSetAccession))
 			{
 				// Returns the first match in display_name order, or null if nothing matches.
 				while (rs.NextRow())
@@ -263,7 +263,7 @@ order by
 
 		public WwwMapSetItem GetMapSetItem(string mapSetName, string mapSetAccession = null)
 		{
-			using (ICrsDbConnection conn = OpenConnection())
+			using (IQualaraDbConnection conn = OpenConnection())
 			{
 				return GetMapSetItem(conn.Db, mapSetName, mapSetAccession);
 			}
@@ -279,9 +279,9 @@ from
    track
 where
    track_id=:trackId";
-			using (ICrsDbConnection conn = OpenConnection())
+			using (IQualaraDbConnection conn = OpenConnection())
 			{
-				using (CrsResultSet rs = conn.Db.SelectB(sql, "trackId", trackId))
+				using (QualaraResultSet rs = conn.Db.SelectB(sql, "trackId", trackId))
 				{
 					// If several rows match, the last one read wins. With no row the result stays
 					// NumId.INVALID_ID.
@@ -305,9 +305,9 @@ from
     left join track t on t.track_id = ga.track_id
 where
     ga.annot_id = :annotId";
-			using (ICrsDbConnection conn = OpenConnection())
+			using (IQualaraDbConnection conn = OpenConnection())
 			{
-				using (CrsResultSet rs = conn.Db.SelectB(sql, "annotId", annotId))
+				using (QualaraResultSet rs = conn.Db.SelectB(sql, "annotId", annotId))
 				{
 					while (rs.NextRow())
 					{
@@ -329,9 +329,9 @@ from
       join track t on t.track_id = mm.track_id
 where
       mm.mapping_id = :mappingId";
-			using (ICrsDbConnection conn = OpenConnection())
+			using (IQualaraDbConnection conn = OpenConnection())
 			{
-				using (CrsResultSet rs = conn.Db.SelectB(sql, "mappingId", mappingId))
+				using (QualaraResultSet rs = conn.Db.SelectB(sql, "mappingId", mappingId))
 				{
 					while (rs.NextRow())
 					{
@@ -357,11 +357,11 @@ from
    mk_map
 where
    genome_dna_id in (:genomeIds<list(numid)>)";
-			using (ICrsDbConnection conn = OpenConnection())
+			using (IQualaraDbConnection conn = OpenConnection())
 			{
 				foreach (var part in genomeIds.SplitInClause())
 				{
-					using (CrsResultSet rs = conn.Db.SelectB(sql, "genomeIds", part.ToList()))
+					using (QualaraResultSet rs = conn.Db.SelectB(sql, "genomeIds", part.ToList()))
 					{
 						while (rs.NextRow())
 						{
@@ -406,9 +406,9 @@ where
       mm.map_set_id=:mapSetId
       {0}
 ", whereCond);
-			using (ICrsDbConnection conn = OpenConnection())
+			using (IQualaraDbConnection conn = OpenConnection())
 			{
-				using (CrsResultSet rs = conn.Db.SelectB(sql, args.ToArray()))
+				using (QualaraResultSet rs = conn.Db.SelectB(sql, args.ToArray()))
 				{
 					if (rs.NextRow())
 					{
@@ -419,7 +419,7 @@ where
 			return ret;
 		}
 
-		public static IList<WwwMapItem> GetMapItemListForMapSetId(CrsDb db, NumId mapSetId, int fromOrderNumber = 0,
+		public static IList<WwwMapItem> GetMapItemListForMapSetId(QualaraDb db, NumId mapSetId, int fromOrderNumber = 0,
 			int maxCount = 0, bool chromosomeOnly = false, string nameFilter = null)
 		{
 			List<object> args = new List<object> {
@@ -439,7 +439,7 @@ where
 				args.Add(nameFilter);
 			}
 			string sql = String.Format(GET_MAP_ITEM_SELECT, whereCond);
-			if (CrsDbHelper.TablesExist(db, "genome_dna"))
+			if (QualaraDbHelper.TablesExist(db, "genome_dna"))
 			{
 				sql = sql.Replace("genome_dna_vw", "genome_dna");
 			}
@@ -449,7 +449,7 @@ where
 			// with an offset means a limit of 100000 rows, and a negative fromOrderNumber is
 			// clamped to 0. The offset is applied to the rows in map_id order before SortMapItems
 			// reorders them.
-			using (CrsResultSet rs = (maxCount == 0 && fromOrderNumber == 0) ? db.SelectB(sql, "mapSetId", mapSetId) :
+			using (QualaraResultSet rs = (maxCount == 0 && fromOrderNumber == 0) ? db.SelectB(sql, "mapSetId", mapSetId) :
 				db.SelectB(maxCount == 0 ? 100000 : maxCount, Math.Max(fromOrderNumber, 0), sql, args.ToArray())
 			)
 			{
@@ -464,7 +464,7 @@ where
 		public IList<WwwMapItem> GetMapItemListForMapSetId(NumId mapSetId, int fromOrderNumber = 0, int maxCount = 0,
 			string nameFilter = null)
 		{
-			using (ICrsDbConnection conn = OpenConnection())
+			using (IQualaraDbConnection conn = OpenConnection())
 			{
 				return GetMapItemListForMapSetId(conn.Db, mapSetId, fromOrderNumber, maxCount, false, nameFilter);
 			}
@@ -498,7 +498,7 @@ where
 				}
 				if (cmp == 0)
 				{
-					cmp = CrsUtil.NaturalCompare(x.MapName, y.MapName);
+					cmp = QualaraUtil.NaturalCompare(x.MapName, y.MapName);
 
 				}
 				return cmp;
@@ -509,21 +509,21 @@ where
 
 		public IList<WwwMapItem> GetChromosomeMapItemListForMapSetId(NumId mapSetId)
 		{
-			using (ICrsDbConnection conn = OpenConnection())
+			using (IQualaraDbConnection conn = OpenConnection())
 			{
 				return GetMapItemListForMapSetId(conn.Db, mapSetId, 0, 0, true);
 			}
 		}
 
-		public static IList<WwwMapSetItem> GetMapSetItemList(CrsDb db, bool getExtProperties = false)
+		public static IList<WwwMapSetItem> GetMapSetItemList(QualaraDb db, bool getExtProperties = false)
 		{
 			string sql = String.Format(getExtProperties ? GET_MAP_SET_ITEM_SELECT_EXT : GET_MAP_SET_ITEM_SELECT, "");
-			if (CrsDbHelper.TablesExist(db, "genome_dna"))
+			if (QualaraDbHelper.TablesExist(db, "genome_dna"))
 			{
 				sql = sql.Replace("genome_dna_vw", "genome_dna");
 			}
 			List<WwwMapSetItem> ret = new List<WwwMapSetItem>();
-			using (CrsResultSet rs = db.SelectB(sql))
+			using (QualaraResultSet rs = db.SelectB(sql))
 			{
 				while (rs.NextRow())
 				{
@@ -535,7 +535,7 @@ where
 
 		public IList<WwwMapSetItem> GetMapSetItemList(bool getExtProperties = false)
 		{
-			using (ICrsDbConnection conn = OpenConnection())
+			using (IQualaraDbConnection conn = OpenConnection())
 			{
 				return GetMapSetItemList(conn.Db, getExtProperties);
 			}
@@ -545,11 +545,11 @@ where
 		{
 			string sql = String.Format(GET_MAP_SET_ITEM_SELECT, "and ms.organism_id = :organismId");
 			List<WwwMapSetItem> ret = new List<WwwMapSetItem>();
-			using (ICrsDbConnection conn = OpenConnection())
+			using (IQualaraDbConnection conn = OpenConnection())
 			{
 
 
-				using (CrsResultSet rs = conn.Db.SelectB(sql, "organismId", organismId))
+				using (QualaraResultSet rs = conn.Db.SelectB(sql, "organismId", organismId))
 				{
 					while (rs.NextRow())
 					{
@@ -560,7 +560,7 @@ where
 			return ret;
 		}
 
-		private static WwwMapItem WebMapItemFromResultSet(CrsResultSet rs)
+		private static WwwMapItem WebMapItemFromResultSet(QualaraResultSet rs)
 		{
 			double? start = rs.GetDoubleNullable("start_pos");
 			double? end = rs.GetDoubleNullable("end_pos");
@@ -589,7 +589,7 @@ where
 			};
 		}
 
-		public static WwwMapSetItem WebMapSetItemFromResultSet(CrsResultSet rs)
+		public static WwwMapSetItem WebMapSetItemFromResultSet(QualaraResultSet rs)
 		{
 			return new WwwMapSetItem()
 			{
@@ -609,13 +609,13 @@ where
 
 		public IList<WwwMapItem> GetChromosomeMapItemList()
 		{
-			using (ICrsDbConnection conn = OpenConnection())
+			using (IQualaraDbConnection conn = OpenConnection())
 			{
 				return GetChromosomeMapItemList(conn.Db);
 			}
 		}
 
-		public static IList<WwwMapItem> GetChromosomeMapItemList(CrsDb db)
+		public static IList<WwwMapItem> GetChromosomeMapItemList(QualaraDb db)
 		{
 			string sql = @"
 select 
@@ -637,12 +637,12 @@ from
 where
    ms.is_active = 1
    and gdv.chromosome_id is not null";
-			if (CrsDbHelper.TablesExist(db, "genome_dna"))
+			if (QualaraDbHelper.TablesExist(db, "genome_dna"))
 			{
 				sql = sql.Replace("genome_dna_vw", "genome_dna");
 			}
 			List<WwwMapItem> ret = new List<WwwMapItem>();
-			using (CrsResultSet rs = db.SelectB(sql))
+			using (QualaraResultSet rs = db.SelectB(sql))
 			{
 				while (rs.NextRow())
 				{
@@ -653,13 +653,13 @@ where
 			return SortMapItems(ret);
 		}
 
-		public static IList<WwwMapItem> GetMapItemListForMapSetId(CrsDb db, IEnumerable<NumId> mapSetIds)
+		public static IList<WwwMapItem> GetMapItemListForMapSetId(QualaraDb db, IEnumerable<NumId> mapSetIds)
 		{
 			string newSql = String.Format(GET_MAP_ITEM_SELECT, "and mm.map_set_id in (:mapSetIds<list(numid)>)");
 			List<WwwMapItem> ret = new List<WwwMapItem>();
 			foreach (var part in mapSetIds.SplitInClause())
 			{
-				using (CrsResultSet rs = db.SelectB(newSql, "mapSetIds", part.ToList()))
+				using (QualaraResultSet rs = db.SelectB(newSql, "mapSetIds", part.ToList()))
 				{
 					while (rs.NextRow())
 					{
@@ -672,7 +672,7 @@ where
 
 		public IList<WwwMapItem> GetMapItemListForMapSetId(IEnumerable<NumId> mapSetIds)
 		{
-			using (ICrsDbConnection conn = OpenConnection())
+			using (IQualaraDbConnection conn = OpenConnection())
 			{
 				return GetMapItemListForMapSetId(conn.Db, mapSetIds);
 			}
@@ -683,7 +683,7 @@ where
 		/// null mapSetIds means all active sets, while an empty collection is bound as an empty
 		/// list.
 		/// </summary>
-		public static IEnumerable<NumId> GetMapIdList(CrsDb db, ICollection<NumId> mapSetIds)
+		public static IEnumerable<NumId> GetMapIdList(QualaraDb db, ICollection<NumId> mapSetIds)
 		{
 			const string sqlBase = @"
 select 
@@ -707,7 +707,7 @@ where
 				sql = String.Format(sqlBase, "");
 			}
 
-			using (CrsResultSet rs = db.SelectB (sql, args.ToArray ())) 
+			using (QualaraResultSet rs = db.SelectB (sql, args.ToArray ())) 
 			{
 				while (rs.NextRow ()) 
 				{
@@ -721,7 +721,7 @@ where
 		/// </summary>
 		public IEnumerable<NumId> GetMapIdList(ICollection<NumId> mapSetIds = null)
 		{
-			using (ICrsDbConnection conn = OpenConnection())
+			using (IQualaraDbConnection conn = OpenConnection())
 			{
 				foreach (var id in GetMapIdList (conn.Db, mapSetIds))
 				{
@@ -754,9 +754,9 @@ where
 				sql = String.Format(sqlBase, "");
 			}
 
-			using (ICrsDbConnection conn = OpenConnection())
+			using (IQualaraDbConnection conn = OpenConnection())
 			{
-				using (CrsResultSet rs = conn.Db.SelectB(sql, args.ToArray()))
+				using (QualaraResultSet rs = conn.Db.SelectB(sql, args.ToArray()))
 				{
 					if (rs.NextRow())
 					{
@@ -767,7 +767,7 @@ where
 			return 0;
 		}
 
-		public static IEnumerable<NumId> GetTrackIdList(CrsDb db, ICollection<NumId> mapSetIds)
+		public static IEnumerable<NumId> GetTrackIdList(QualaraDb db, ICollection<NumId> mapSetIds)
 		{
 			const string sqlBase = @"
 select 
@@ -792,7 +792,7 @@ where
 				sql = String.Format(sqlBase, "");
 			}
 
-			using (CrsResultSet rs = db.SelectB (sql, args.ToArray ())) 
+			using (QualaraResultSet rs = db.SelectB (sql, args.ToArray ())) 
 			{
 				while (rs.NextRow ()) 
 				{
@@ -803,7 +803,7 @@ where
 
 		public IEnumerable<NumId> GetTrackIdList(ICollection<NumId> mapSetIds = null)
 		{
-			using (ICrsDbConnection conn = OpenConnection())
+			using (IQualaraDbConnection conn = OpenConnection())
 			{
 				foreach (var id in GetTrackIdList (conn.Db, mapSetIds))
 				{
@@ -837,9 +837,9 @@ where
 				sql = String.Format(sqlBase, "");
 			}
 
-			using (ICrsDbConnection conn = OpenConnection())
+			using (IQualaraDbConnection conn = OpenConnection())
 			{
-				using (CrsResultSet rs = conn.Db.SelectB(sql, args.ToArray()))
+				using (QualaraResultSet rs = conn.Db.SelectB(sql, args.ToArray()))
 				{
 					if (rs.NextRow())
 					{
@@ -882,9 +882,9 @@ group by
 				sql = String.Format(sqlBase, "");
 			}
 
-			using (ICrsDbConnection conn = OpenConnection())
+			using (IQualaraDbConnection conn = OpenConnection())
 			{
-				using (CrsResultSet rs = conn.Db.SelectB(sql, args.ToArray()))
+				using (QualaraResultSet rs = conn.Db.SelectB(sql, args.ToArray()))
 				{
 					while (rs.NextRow())
 					{
@@ -895,7 +895,7 @@ group by
 		}
 
 
-		public static IEnumerable<TrackShortSearchInfo> GetTrackNamesList(CrsDb db, ICollection<NumId> mapSetIds)
+		public static IEnumerable<TrackShortSearchInfo> GetTrackNamesList(QualaraDb db, ICollection<NumId> mapSetIds)
 		{
 			const string sqlBase = @"
 select 
@@ -922,7 +922,7 @@ where
 				sql = String.Format(sqlBase, "");
 			}
 
-			using (CrsResultSet rs = db.SelectB (sql, args.ToArray ())) 
+			using (QualaraResultSet rs = db.SelectB (sql, args.ToArray ())) 
 			{
 				while (rs.NextRow ()) 
 				{
@@ -937,7 +937,7 @@ where
 
 		public IEnumerable<TrackShortSearchInfo> GetTrackNamesList(ICollection<NumId> mapSetIds = null)
 		{
-			using (ICrsDbConnection conn = OpenConnection())
+			using (IQualaraDbConnection conn = OpenConnection())
 			{
 				foreach (var track in GetTrackNamesList (conn.Db, mapSetIds))
 				{
@@ -948,7 +948,7 @@ where
 
 		public int GetMapTranslationCode(NumId mapId)
 		{
-			using (ICrsDbConnection conn = OpenConnection())
+			using (IQualaraDbConnection conn = OpenConnection())
 			{
 				return MapDb.GetMapTranslationCode (conn.Db, mapId);
 			}
