@@ -245,8 +245,8 @@ namespace LandaNor {
 
     void buttonVersion_Click(object sender, EventArgs e) {
       if (organismExControl1.SelectedOrganism != null) {
-        using (CrsDb db = new CrsDb(connectionString, reportException: false)) {
-          using (CrsResultSet rs = CrsDbHelper.SelectB(db, @"select max(chrom_version)+1 from map_set
+        using (QualaraDb db = new QualaraDb(connectionString, reportException: false)) {
+          using (QualaraResultSet rs = QualaraDbHelper.SelectB(db, @"select max(chrom_version)+1 from map_set
                      where organism_id=:orgId",
                      "orgId", organismExControl1.SelectedOrganism.OrganismId)) {
             if (rs.NextRow()) {
@@ -266,10 +266,10 @@ namespace LandaNor {
     /// Assumes an organism is selected; it dereferences SelectedOrganism without a null check.
     /// </summary>
     public bool CheckGenomeVersion() {
-      using (CrsDb db = new CrsDb(connectionString, reportException: false)) {
+      using (QualaraDb db = new QualaraDb(connectionString, reportException: false)) {
         // Only Physical map sets are checked for a clashing version; the user may still confirm a
         // duplicate.
-        using (CrsResultSet rs = CrsDbHelper.SelectB(db, @"select 1 from map_set where map_type='Physical' and organism_id=:orgId and chrom_version=:chromVer",
+        using (QualaraResultSet rs = QualaraDbHelper.SelectB(db, @"select 1 from map_set where map_type='Physical' and organism_id=:orgId and chrom_version=:chromVer",
             "orgId", organismExControl1.SelectedOrganism.OrganismId,
             "chromVer", this.GenomeVersion)) {
           if (rs.NextRow()) {
@@ -290,7 +290,7 @@ namespace LandaNor {
       } else {
         MapSetTreeNode node = GetSelectedNode();
         if (node != null) {
-          using (CrsDb db = new CrsDb(connectionString, reportException: false)) {
+          using (QualaraDb db = new QualaraDb(connectionString, reportException: false)) {
             EvvoLia.Organism org = OrganismDao.GetOrganism(db, node.MapSet.Organism);
             if (org != null) {
               return new OrganismLookupItem {

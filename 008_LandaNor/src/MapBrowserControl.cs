@@ -9,15 +9,12 @@ using DevExpress.XtraEditors;
 using DevExpress.XtraEditors.ViewInfo;
 using DevExpress.XtraLayout;
 using Qualara.Db;
-using Qualara.Db.Util;
 using NorveRel.Tree;
 using Qualara.Threading;
 using NorveRel.CommonModels;
 using Qualara.Collections;
 using Qualara.DataStore;
-using NorveRel.DataSystem;
 using NorveRel.Session;
-using Crs.Log;
 using Qualara.Collections.Generic;
 
 namespace LandaNor

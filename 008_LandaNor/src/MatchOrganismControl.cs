@@ -6,7 +6,6 @@ namespace LandaNor
     using NorveRel.CommonModels;
     using Qualara.GUI;
     using TorleNex.DevEx;
-    using NorveRel.CommonDao;
     using TorleNex;
 
     public partial class MatchOrganismControl : DevExpress.XtraEditors.XtraUserControl

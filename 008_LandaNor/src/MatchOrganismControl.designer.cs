@@ -4,7 +4,6 @@ namespace LandaNor
     using NorveRel.CommonModels;
     using Qualara.GUI;
     using TorleNex.DevEx;
-    using NorveRel.CommonDao;
     using TorleNex;
 
     partial class MatchOrganismControl

@@ -54,9 +54,9 @@ namespace LandaNor
         public static IList<OrganismLookupItem> LoadOrganisms(string connectionString)
         {
             var model = new List<OrganismLookupItem>();
-            using (var db = new CrsDb(connectionString))
+            using (var db = new QualaraDb(connectionString))
             {
-                using (var q = CrsDbHelper.SelectB(db, "select id,name,common_name from organism where is_lims_organism=1 order by name"))
+                using (var q = QualaraDbHelper.SelectB(db, "select id,name,common_name from organism where is_lims_organism=1 order by name"))
                 {
                     while (q.NextRow())
                     {
@@ -121,9 +121,9 @@ namespace LandaNor
                 {
                     if (f.Organism != null)
                     {
-                        using (var db = new CrsDb(connectString, false))
+                        using (var db = new QualaraDb(connectString, false))
                         {
-                            CrsDbHelper.DmlB(db,
+                            QualaraDbHelper.DmlB(db,
                                 "insert into organism(id,taxonomy_num,name,common_name,is_lims_organism) values(:id,:tax,:name,:commonName,1)",
                                 "id", f.Organism.OrganismId,
                                 "tax", f.Organism.TaxNum,

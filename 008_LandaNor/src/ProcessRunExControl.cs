@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows.Forms;
 using Qualara.Db;
-using Qualara.Db.Parameters;
 using Qualara.GUI;
 using NorveRel.CommonModels;
 using TorleNex.Grid;
@@ -48,7 +47,7 @@ namespace LandaNor
             // with the UI thread.
             bgw.DoWork += (s, ee) =>
             {
-                using (CrsDb db = new CrsDb(connectionString))
+                using (QualaraDb db = new QualaraDb(connectionString))
                 {
                     switch (type)
                     {
@@ -87,9 +86,9 @@ namespace LandaNor
         /// Lists runs whose process_type is any of the given types, newest first; Annots passes
         /// both gDNA and annotation loads.
         /// </summary>
-        private QuickSearchDataSourceEx LoadRuns(CrsDb db, params string[] types)
+        private QuickSearchDataSourceEx LoadRuns(QualaraDb db, params string[] types)
         {
-            using (CrsResultSet res = CrsDbHelper.SelectB(db, @"select distinct run_id, description, date_created
+            using (QualaraResultSet res = QualaraDbHelper.SelectB(db, @"select distinct run_id, description, date_created
                from process_run
                where run_id>200000000 and process_type in (:procTypes<list(varchar)>) order by date_created desc",
                    "procTypes", types))
@@ -125,9 +124,9 @@ namespace LandaNor
         /// gDNA runs are joined to their organism, so a run with no genome_dna_vw row or no
         /// matching organism is left out.
         /// </summary>
-        private QuickSearchDataSourceEx LoadGdnaRuns(CrsDb db)
+        private QuickSearchDataSourceEx LoadGdnaRuns(QualaraDb db)
         {
-            using (CrsResultSet res = CrsDbHelper.SelectB(db, @"select distinct run_id, pr.description, name, organism_id, date_created, source_id
+            using (QualaraResultSet res = QualaraDbHelper.SelectB(db, @"select distinct run_id, pr.description, name, organism_id, date_created, source_id
                from process_run pr 
                join genome_dna_vw gdv using(run_id)
                join organism o on o.id=gdv.organism_id

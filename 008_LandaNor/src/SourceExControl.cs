@@ -56,10 +56,10 @@ namespace LandaNor
         {
             List<string> sources = new List<string>();
 
-            using (CrsDb db = new CrsDb(connectionStr, false))
+            using (QualaraDb db = new QualaraDb(connectionStr, false))
             {
                 // Items come back in source_id order, and an empty table gives an empty list.
-                using (CrsResultSet rs = db.SelectB("select id from source order by source_id"))
+                using (QualaraResultSet rs = db.SelectB("select id from source order by source_id"))
                 {
                     while (rs.NextRow())
                         sources.Add(rs.GetString(0));
@@ -84,12 +84,12 @@ namespace LandaNor
             AddSourceForm frm = new AddSourceForm();
             if (frm.ShowDialog(this) == DialogResult.OK)
             {
-                using (CrsDb db = new CrsDb(connectionString, false))
+                using (QualaraDb db = new QualaraDb(connectionString, false))
                 {
                     string sourceStr = frm.Source;
                     // If the source already exists, the handler returns before anything is
                     // inserted.
-                    using (CrsResultSet rs = db.SelectB("select 1 from source where id=:source", "source", sourceStr))
+                    using (QualaraResultSet rs = db.SelectB("select 1 from source where id=:source", "source", sourceStr))
                     {
                         if (rs.NextRow())
                         {

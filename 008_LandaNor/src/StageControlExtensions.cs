@@ -7,8 +7,6 @@ using DevExpress.XtraEditors;
 using Qualara;
 using Qualara.Db;
 using Qualara.Cache;
-using Crs.GtCore;
-using Crs.Gt.FileExchange;
 using Qualara.GUI;
 
 namespace LandaNor

@@ -294,7 +294,7 @@ namespace LandaNor.EngineLib
     {
       // An element may belong to one parent only; it must be removed from the old parent first.
       if (child.Parent != null)
-        throw new Qualara.Exceptions.CrsProgrammerException(string.Format("Child {0} already has a parent", child));
+        throw new Qualara.Exceptions.QualaraProgrammerException(string.Format("Child {0} already has a parent", child));
 
       // The element is added first, because the ZIndex setter below moves it using its Parent and
       // expects it to be present already.
@@ -311,7 +311,7 @@ namespace LandaNor.EngineLib
     public virtual void RemoveChild(AbstractBaseElement childToRemove)
     {
       if (childToRemove.Parent != this)
-        throw new Qualara.Exceptions.CrsProgrammerException("Element " + childToRemove + " is not a child of " + this);
+        throw new Qualara.Exceptions.QualaraProgrammerException("Element " + childToRemove + " is not a child of " + this);
       // The area is invalidated while the child is still in the list, so the space it covered gets
       // repainted.
       Invalidate();

@@ -178,7 +178,7 @@ namespace LandaNor.EngineLib.PanZoom
         {
             // An element belongs to at most one parent; adding it twice throws.
             if (child.Parent != null)
-                throw new CrsProgrammerException("Child " + child + " already has a parent");
+                throw new QualaraProgrammerException("Child " + child + " already has a parent");
             zList.AddElement(child, zIndex, this);
             child.ZIndex = zIndex;
             child.DrawingControl = child.FindDrawingControl();

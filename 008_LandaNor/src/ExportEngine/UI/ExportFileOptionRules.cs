@@ -3,7 +3,7 @@ namespace LandaNor.ExportEngine.UI
     using System.Collections.Generic;
     using NorveRel.CommonModels.Maps;
     using NorveRel.Export;
-    using NorveRel.Export.ExportPreferences;
+    using static NorveRel.Export.ExportPreferences;
 
     /// <summary>
     /// Represents the rules associated with an <see cref="ExportFileOptions"/>.  This object serves

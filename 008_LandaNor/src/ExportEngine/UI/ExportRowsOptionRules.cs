@@ -2,7 +2,7 @@ namespace LandaNor.ExportEngine.UI
 {
     using System.Collections.Generic;
     using NorveRel.Export;
-    using NorveRel.Export.ExportPreferences;
+    using static NorveRel.Export.ExportPreferences;
 
     /// <summary>
     /// Represents rules surrounding the invalidation of an export UI element based on which

@@ -1,7 +1,7 @@
 namespace LandaNor.ExportEngine.UI
 {
     using NorveRel.Export;
-    using NorveRel.Export.ExportPreferences;
+    using static NorveRel.Export.ExportPreferences;
     using System;
     using System.Collections.Generic;
     using System.Linq;

@@ -7,12 +7,10 @@ namespace LandaNor.ExportEngine.UI
     /// Builds the export screens: the editor for each column, the column tree, captions, and the
     /// rules for file and row options.
     /// </summary>
-    public interface IExportUiFactory
+    public partial interface IExportUiFactory
     {
-        IExportColumnParameterUi GetParametersUi(IExportDataColumn column);
-        IList<ExportDataColumnNode> BuildExportColumnTree(IEnumerable<IExportDataColumn> columns);
-        string GetCaption(IExportDataColumn column);
-        IList<ExportFileOptionRules> CreateExportFileOptionRules(IList<ExportFileOptions> options);
-        IList<ExportRowsOptionRules> CreateExportRowsOptionsRules();
+        // Its members (GetParametersUi, BuildExportColumnTree, GetCaption,
+        // CreateExportFileOptionRules, CreateExportRowsOptionsRules) are declared in
+        // IExportUiFactory.cs.
     }
 }

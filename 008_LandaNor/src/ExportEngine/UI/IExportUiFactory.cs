@@ -7,7 +7,7 @@ namespace LandaNor.ExportEngine.UI
     /// <summary>
     /// Specifies the operations which must be supported by Export UI factories.
     /// </summary>
-    public interface IExportUiFactory
+    public partial interface IExportUiFactory
     {
         /// <summary>
         /// Registers a new organizational node, i.e. a node that does not actually represent a specific data column.

@@ -6,7 +6,7 @@ using Qualara.Threading;
 
 using NorveRel.CommonModels.Maps;
 using NorveRel.Export;
-using NorveRel.Export.ExportPreferences;
+using static NorveRel.Export.ExportPreferences;
 using NorveRel.ExportEngine.IO;
 
 using TorleNex.Common;

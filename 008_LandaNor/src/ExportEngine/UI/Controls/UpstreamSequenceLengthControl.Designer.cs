@@ -1,5 +1,4 @@
 using System.Windows.Forms;
-using TorleNex.Controls;
 namespace LandaNor.ExportEngine.UI.Controls
 {
     partial class UpstreamSequenceLengthControl

@@ -1,0 +1,25 @@
+namespace LandaNor
+{
+  partial class XtraEditConnSettingsControl
+  {
+    private System.ComponentModel.IContainer components = null;
+
+    protected override void Dispose(bool disposing)
+    {
+      if (disposing && (components != null)) {
+        components.Dispose();
+      }
+      base.Dispose(disposing);
+    }
+
+    private void InitializeComponent()
+    {
+      this.SuspendLayout();
+      this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
+      this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+      this.Name = "XtraEditConnSettingsControl";
+      this.Size = new System.Drawing.Size(400, 200);
+      this.ResumeLayout(false);
+    }
+  }
+}
