@@ -1,0 +1,81 @@
+using System;
+using System.Drawing;
+using System.Drawing.Drawing2D;
+using System.Drawing.Text;
+using System.Windows.Forms;
+
+namespace Qualara.GUI
+{
+    /// <summary>
+    /// Rectangle, LED and temporary-state helpers on <see cref="Graphics"/>. A null brush or pen
+    /// skips the fill or the outline.
+    /// </summary>
+    public static partial class GraphicsExtension
+    {
+        /// <summary>
+        /// The smallest rectangle holding both; an empty rectangle adds nothing, so the union of
+        /// an empty one and r is r rather than a rectangle reaching back to the origin.
+        /// </summary>
+        public static Rectangle SafeUnion(this Rectangle a, Rectangle b)
+        {
+            if (a.IsEmpty)
+                return b;
+            if (b.IsEmpty)
+                return a;
+            return Rectangle.Union(a, b);
+        }
+
+        public static void DrawFilledRectangle(this Graphics g, Pen pen, Brush brush, Rectangle rect)
+        {
+            if (brush != null)
+                g.FillRectangle(brush, rect);
+            if (pen != null)
+                g.DrawRectangle(pen, rect);
+        }
+
+        /// <summary>
+        /// A round LED in the rectangle: lit in the color when checked, half lit when
+        /// indeterminate, dark when unchecked, with an outline of the given width.
+        /// </summary>
+        public static void DrawSimpleLed(Graphics g, Rectangle rect, Color color, int outlineWidth, CheckState state)
+        {
+            Color fill;
+            switch (state)
+            {
+                case CheckState.Checked:
+                    fill = color;
+                    break;
+                case CheckState.Indeterminate:
+                    fill = Color.FromArgb(color.A, (color.R + 255) / 2, (color.G + 255) / 2, (color.B + 255) / 2);
+                    break;
+                default:
+                    fill = Color.FromArgb(color.A, color.R / 3, color.G / 3, color.B / 3);
+                    break;
+            }
+            using (new SmoothingPreserver(g, SmoothingMode.AntiAlias))
+            using (var brush = new SolidBrush(fill))
+            using (var pen = new Pen(Color.FromArgb(color.A, color.R / 2, color.G / 2, color.B / 2), Math.Max(outlineWidth, 0)))
+            {
+                g.FillEllipse(brush, rect);
+                if (outlineWidth > 0)
+                    g.DrawEllipse(pen, rect);
+            }
+        }
+
+        /// <summary>
+        /// Moves the origin to (x, y) until the result is disposed.
+        /// </summary>
+        public static IDisposable TemporarirlyTranslateTo(this Graphics g, int x, int y)
+        {
+            return new TranslationTransformPreserver(g, x, y);
+        }
+
+        /// <summary>
+        /// Uses the text rendering hint until the result is disposed.
+        /// </summary>
+        public static IDisposable TemporarilySwitchTo(this Graphics g, TextRenderingHint hint)
+        {
+            return new TextRenderingMode(g, hint);
+        }
+    }
+}
