@@ -245,7 +245,7 @@ namespace LandaNor {
 
     void buttonVersion_Click(object sender, EventArgs e) {
       if (organismExControl1.SelectedOrganism != null) {
-        using (QualaraDb db = new QualaraDb(connectionString, reportException: false)) {
+        using (QualaraDb db = new QualaraDb(connectionString, false)) {
           using (QualaraResultSet rs = QualaraDbHelper.SelectB(db, @"select max(chrom_version)+1 from map_set
                      where organism_id=:orgId",
                      "orgId", organismExControl1.SelectedOrganism.OrganismId)) {
@@ -266,7 +266,7 @@ namespace LandaNor {
     /// Assumes an organism is selected; it dereferences SelectedOrganism without a null check.
     /// </summary>
     public bool CheckGenomeVersion() {
-      using (QualaraDb db = new QualaraDb(connectionString, reportException: false)) {
+      using (QualaraDb db = new QualaraDb(connectionString, false)) {
         // Only Physical map sets are checked for a clashing version; the user may still confirm a
         // duplicate.
         using (QualaraResultSet rs = QualaraDbHelper.SelectB(db, @"select 1 from map_set where map_type='Physical' and organism_id=:orgId and chrom_version=:chromVer",
@@ -290,7 +290,7 @@ namespace LandaNor {
       } else {
         MapSetTreeNode node = GetSelectedNode();
         if (node != null) {
-          using (QualaraDb db = new QualaraDb(connectionString, reportException: false)) {
+          using (QualaraDb db = new QualaraDb(connectionString, false)) {
             EvvoLia.Organism org = OrganismDao.GetOrganism(db, node.MapSet.Organism);
             if (org != null) {
               return new OrganismLookupItem {

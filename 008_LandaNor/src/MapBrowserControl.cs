@@ -8,6 +8,7 @@ using DevExpress.Utils.Menu;
 using DevExpress.XtraEditors;
 using DevExpress.XtraEditors.ViewInfo;
 using DevExpress.XtraLayout;
+using Qualara;
 using Qualara.Db;
 using NorveRel.Tree;
 using Qualara.Threading;

@@ -796,7 +796,7 @@ namespace LandaNor
                 {
                     // Description keeps the full path, which SelectExternalItem matches on;
                     // DisplayName shows only the file name.
-                    CrsUtil.AddRange(nodes, items.Select(f => new MapSetTreeNode {NodeId = new NumId(++seq), DisplayName = Path.GetFileName(f), Description = f, ParentId = EXTERNAL_DATA_ID}));
+                    QualaraUtil.AddRange(nodes, items.Select(f => new MapSetTreeNode {NodeId = new NumId(++seq), DisplayName = Path.GetFileName(f), Description = f, ParentId = EXTERNAL_DATA_ID}));
                 }
             });
 

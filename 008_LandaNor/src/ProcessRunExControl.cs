@@ -7,6 +7,7 @@ using Qualara.Db;
 using Qualara.GUI;
 using NorveRel.CommonModels;
 using TorleNex.Grid;
+using QuickSearchGrid = Qualara.GUI.QuickSearchGrid;
 using JetBrains.Annotations;
 
 namespace LandaNor

@@ -72,10 +72,10 @@ namespace LandaNor
         {
           Model.IsLog = value;
           rulerX = null; rulerY = null; // Force recalculation
-          if (Model.Mode == XYChartModel.Modes.MAPLOT)
+          if (Model.Mode == XYChartModel.Modes.MA)
           {
             maPoints = null;
-          }  else if (Model.Mode == XYChartModel.Modes.MAZPLOT)
+          }  else if (Model.Mode == XYChartModel.Modes.MAZ)
           {
             Model.IsMazCalculated = false;
             maPoints = null;
@@ -169,17 +169,17 @@ namespace LandaNor
       lasso.Open();
       switch (Model.Mode)
       {
-        case XYChartModel.Modes.XYPLOT:
+        case XYChartModel.Modes.Diagonal:
           Title = "Treatment vs. Control";
           AxisTitleX = "Control";
           AxisTitleY = "Treatment";
           break;
-        case XYChartModel.Modes.MAPLOT:
+        case XYChartModel.Modes.MA:
           Title = "MA-plot";
           AxisTitleX = "Treatment+Control";
           AxisTitleY = "Treatment-Control";
           break;
-        case XYChartModel.Modes.MAZPLOT:
+        case XYChartModel.Modes.MAZ:
           Title = "Normalized MA-plot";
           AxisTitleX = "Treatment+Control";
           AxisTitleY = "Z-score";
@@ -208,7 +208,7 @@ namespace LandaNor
       // ModelToScreenX uses.
       var points = ScreenPoints().ToList();
 
-      if (Model.Mode == XYChartModel.Modes.MAZPLOT && bins!=null)
+      if (Model.Mode == XYChartModel.Modes.MAZ && bins!=null)
       {
         bool isDark = true;
         // The light fill covers the whole plot area first. The bins then alternate dark and light
@@ -262,7 +262,7 @@ namespace LandaNor
         gr.DrawLine(axisColorPenThick, AXISX, baseY, Width - EDGE_PADDING, baseY);
         gr.DrawLine(axisColorPenThickY, AXISX, EDGE_PADDING, AXISX, baseY);
         // Tick marks and labels
-        if (Model.Mode == XYChartModel.Modes.XYPLOT)
+        if (Model.Mode == XYChartModel.Modes.Diagonal)
         {
           if (Model.MinX.HasValue && Model.MaxX.HasValue)
           {
@@ -341,7 +341,7 @@ namespace LandaNor
         }
 
 
-        if (Model.Mode == XYChartModel.Modes.XYPLOT)
+        if (Model.Mode == XYChartModel.Modes.Diagonal)
         {
           if (Model.MinX != null && Model.MinY != null && Model.MaxX != null && Model.MaxY != null
               && chartWidth > 0 && chartHeight > 0)
@@ -349,18 +349,18 @@ namespace LandaNor
             // Might need to recalculate the rulers
             if (rulerX == null)
             {
-              rulerX = GraphUtil.CalcTicks((float) Model.MinX, (float) Model.Width, chartWidth);
+              rulerX = GraphUtil.CalcTicks((float) Model.MinX, (float) Model.Width, chartWidth, false);
             }
             if (rulerY == null)
             {
-              rulerY = GraphUtil.CalcTicks((float) Model.MinY, (float) Model.Height, chartHeight);
+              rulerY = GraphUtil.CalcTicks((float) Model.MinY, (float) Model.Height, chartHeight, true);
             }
 
             foreach (var pp in Model.Points)
               yield return new PointPair(new Point(ModelToScreenX(pp.X), ModelToScreenY(pp.Y)), pp);
           }
         }
-        else if (Model.Mode == XYChartModel.Modes.MAPLOT)
+        else if (Model.Mode == XYChartModel.Modes.MA)
         {
           if (chartWidth > 0 && chartHeight > 0)
           {
@@ -371,11 +371,11 @@ namespace LandaNor
 
             if (rulerX == null)
             {
-              rulerX = GraphUtil.CalcTicks(minX, fullX, chartWidth);
+              rulerX = GraphUtil.CalcTicks(minX, fullX, chartWidth, false);
             }
             if (rulerY == null)
             {
-              rulerY = GraphUtil.CalcTicks(minY, fullY, chartHeight);
+              rulerY = GraphUtil.CalcTicks(minY, fullY, chartHeight, true);
             }
 
             if (maPoints != null)
@@ -405,16 +405,16 @@ namespace LandaNor
             }
           }
         }
-        else if (Model.Mode == XYChartModel.Modes.MAZPLOT)
+        else if (Model.Mode == XYChartModel.Modes.MAZ)
         {
           CalcMAZpoints();
           if (rulerX == null)
           {
-            rulerX = GraphUtil.CalcTicks(minX, fullX, chartWidth);
+            rulerX = GraphUtil.CalcTicks(minX, fullX, chartWidth, false);
           }
           if (rulerY == null)
           {
-            rulerY = GraphUtil.CalcTicks(minY, fullY, chartHeight);
+            rulerY = GraphUtil.CalcTicks(minY, fullY, chartHeight, true);
           }
 
           foreach (var pp in maPoints)
@@ -519,7 +519,7 @@ namespace LandaNor
     public Dictionary<NumId, PointF> GetPointValues(IEnumerable<NumId> annotIds)
     {
       Dictionary<NumId, PointF> rval = new Dictionary<NumId, PointF>();
-      if (Model.Mode == XYChartModel.Modes.XYPLOT)
+      if (Model.Mode == XYChartModel.Modes.Diagonal)
       {
         foreach (NamedPoint pp in Model.Points.Where(pp => annotIds.Contains(pp.Id)))
         {
@@ -560,7 +560,7 @@ namespace LandaNor
     /// </summary>
     private int ModelToScreenX(float modelX)
     {
-      if (Model.Mode == XYChartModel.Modes.XYPLOT)
+      if (Model.Mode == XYChartModel.Modes.Diagonal)
       {
         float? model = (modelX - Model.MinX) * rulerX.Scale;
         if (model != null) return (int) model + INTERNAL_PADDING + EDGE_PADDING+AXISX;
@@ -579,7 +579,7 @@ namespace LandaNor
     /// </summary>
     private int ModelToScreenY(float modelY)
     {
-      if (Model.Mode == XYChartModel.Modes.XYPLOT)
+      if (Model.Mode == XYChartModel.Modes.Diagonal)
       {
         if (Model.MinY != null)
           return Height - BOTTOM_PADDING - (int) ((modelY - Model.MinY.Value) * rulerY.Scale) - INTERNAL_PADDING;

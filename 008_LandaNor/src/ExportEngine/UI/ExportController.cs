@@ -5,7 +5,7 @@ using System.Linq;
 using Qualara.Collections.Generic;
 using Qualara.Common;
 using Qualara.Db;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Export;
 using JetBrains.Annotations;
 
@@ -1369,7 +1369,7 @@ namespace LandaNor.ExportEngine.UI
             request.MaxStringColumnValueLength = -1;
 
             // All rows clears the id bounds and the row limit so the whole result is exported.
-            if (preferences.FileExportRows == ExportPreferences.ExportRowsOption.AllRows)
+            if (preferences.FileExportRows == ExportPreferences.ExportRowsOption.ALL_ROWS)
             {
                 request.StartId = request.EndId = null;
                 
@@ -1377,7 +1377,7 @@ namespace LandaNor.ExportEngine.UI
                 preferences.ExportRowCount = -1;
             }
             //Selected preview, we only need rows remaining that are checked
-            else if (preferences.FileExportRows == ExportPreferences.ExportRowsOption.SelectedPreviewRows)
+            else if (preferences.FileExportRows == ExportPreferences.ExportRowsOption.PREVIEW_ROWS)
             {
                 // Selected preview rows need the preview fully loaded; without it the call returns
                 // without exporting.
@@ -1456,7 +1456,7 @@ namespace LandaNor.ExportEngine.UI
 
             if (changes.RetrievedColumns != null)
             {
-                var longColumns = changes.RetrievedColumns.Where(c => c.Category == ExportDataColumnCategory.Long).ToList();
+                var longColumns = changes.RetrievedColumns.Where(c => c.Category == ExportDataColumnCategory.VALUE_LIST).ToList();
 
                 //if retrieving long columns
                 if (longColumns.Count > 0)

@@ -1,7 +1,7 @@
 namespace LandaNor.ExportEngine.UI
 {
     using System.Collections.Generic;
-    using NorveRel.CommonModels.Maps;
+    using static NorveRel.CommonModels.Maps;
     using NorveRel.Export;
     using static NorveRel.Export.ExportPreferences;
 

@@ -5,7 +5,7 @@ namespace LandaNor.ExportEngine.UI
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using NorveRel.CommonModels.Maps;
+    using static NorveRel.CommonModels.Maps;
 
     /// <summary>
     /// <para>A factory for creation of UI artifact metadata for use of validation and
@@ -16,7 +16,7 @@ namespace LandaNor.ExportEngine.UI
     public class ExportUiFactory : IExportUiFactory
     {
         /// <summary>
-        /// Caption of the fixed node that receives unregistered MapTrack columns in
+        /// Caption of the fixed node that receives unregistered QUALIFIER columns in
         /// BuildExportColumnTree.
         /// </summary>
         private const string QUALIFIER_ORG_NODE_CAPTION = "Qualifier";
@@ -99,30 +99,27 @@ namespace LandaNor.ExportEngine.UI
             // CSV file option rules
             if (csvFileOptions != null)
             {
-                // CSV allows every row scope, the widest track list (including Qualifier, TagSnp,
-                // Haplotype and RflpData) and a configuration with no sequence columns.
+                // CSV allows every row scope, every track type that has a row exporter, every
+                // source and a configuration with no sequence columns.
                 rules.Add(new ExportFileOptionRules(csvFileOptions,
                     new List<ExportRowsOption> {
-                        ExportRowsOption.DataViewOnly,
-                        ExportRowsOption.AllLocalData,
-                        ExportRowsOption.AllLocalAndServerData },
+                        ExportRowsOption.PREVIEW_ROWS,
+                        ExportRowsOption.SELECTED_ROWS,
+                        ExportRowsOption.ALL_ROWS },
                     new List<TrackType> {
-                        TrackType.SNP,
-                        TrackType.Qualifier,
-                        TrackType.StrData,
-                        TrackType.Composite,
-                        TrackType.GeneLocator,
-                        TrackType.Gene,
-                        TrackType.Allele,
-                        TrackType.TagSnp,
-                        TrackType.Haplotype,
-                        TrackType.RflpData,
-                        TrackType.Label },
+                        TrackType.ANNOT_TRACK,
+                        TrackType.MARKER_TRACK,
+                        TrackType.GENERIC_BP_TRACK,
+                        TrackType.DENSE_BP_MARKER_TRACK,
+                        TrackType.HEAT_TRACK,
+                        TrackType.CYTOBAND_TRACK,
+                        TrackType.QTL_TRACK,
+                        TrackType.SCAFFOLD_BP_TRACK },
                     new List<ExportSourceType> {
-                        ExportSourceType.Genotype,
-                        ExportSourceType.Assay,
-                        ExportSourceType.Experiment,
-                        ExportSourceType.QTL },
+                        ExportSourceType.MAP_SET,
+                        ExportSourceType.SINGLE_TRACK,
+                        ExportSourceType.ID_LIST,
+                        ExportSourceType.BLAST_HSPS },
                     true));
             }
 
@@ -130,47 +127,44 @@ namespace LandaNor.ExportEngine.UI
             if (fastaFileOptions != null)
             {
                 // FASTA passes false for the last argument, so at least one active sequence column
-                // is required, and its track list omits Qualifier, TagSnp, Haplotype and RflpData.
+                // is required.
                 rules.Add(new ExportFileOptionRules(fastaFileOptions,
                     new List<ExportRowsOption> {
-                        ExportRowsOption.DataViewOnly,
-                        ExportRowsOption.AllLocalData,
-                        ExportRowsOption.AllLocalAndServerData },
+                        ExportRowsOption.PREVIEW_ROWS,
+                        ExportRowsOption.SELECTED_ROWS,
+                        ExportRowsOption.ALL_ROWS },
                     new List<TrackType> {
-                        TrackType.SNP,
-                        TrackType.StrData,
-                        TrackType.Composite,
-                        TrackType.GeneLocator,
-                        TrackType.Gene,
-                        TrackType.Allele,
-                        TrackType.Label },
+                        TrackType.ANNOT_TRACK,
+                        TrackType.MARKER_TRACK,
+                        TrackType.GENERIC_BP_TRACK,
+                        TrackType.DENSE_BP_MARKER_TRACK,
+                        TrackType.HEAT_TRACK,
+                        TrackType.CYTOBAND_TRACK,
+                        TrackType.QTL_TRACK,
+                        TrackType.SCAFFOLD_BP_TRACK },
                     new List<ExportSourceType> {
-                        ExportSourceType.Genotype,
-                        ExportSourceType.Assay,
-                        ExportSourceType.Experiment,
-                        ExportSourceType.QTL },
+                        ExportSourceType.MAP_SET,
+                        ExportSourceType.SINGLE_TRACK,
+                        ExportSourceType.ID_LIST,
+                        ExportSourceType.BLAST_HSPS },
                     false));
             }
 
             // Genabnk file option rules
             if (genBankFileOptions != null)
             {
-                // GenBank is limited to the data view and to Experiment sources, and allows no
-                // sequence columns.
+                // GenBank is limited to the preview rows of a single annotation or marker track
+                // (the tracks its writer turns into features), and allows no sequence columns.
                 rules.Add(new ExportFileOptionRules(genBankFileOptions,
                     new List<ExportRowsOption> {
-                        ExportRowsOption.DataViewOnly
+                        ExportRowsOption.PREVIEW_ROWS
                     },
                     new List<TrackType> {
-                        TrackType.SNP,
-                        TrackType.StrData,
-                        TrackType.Composite,
-                        TrackType.GeneLocator,
-                        TrackType.Gene,
-                        TrackType.Allele
+                        TrackType.ANNOT_TRACK,
+                        TrackType.MARKER_TRACK
                     },
                     new List<ExportSourceType> {
-                        ExportSourceType.Experiment
+                        ExportSourceType.SINGLE_TRACK
                     },
                     true));
             }
@@ -180,7 +174,7 @@ namespace LandaNor.ExportEngine.UI
 
         /// <summary>
         /// The inverse view of the file rules: each row scope lists the formats it allows. GenBank
-        /// appears only under DataViewOnly, matching its single allowed row scope above. The option
+        /// appears only under PREVIEW_ROWS, matching its single allowed row scope above. The option
         /// objects are new default instances, not the ones passed to CreateExportFileOptionRules.
         /// </summary>
         public IList<ExportRowsOptionRules> CreateExportRowsOptionsRules()
@@ -188,21 +182,21 @@ namespace LandaNor.ExportEngine.UI
             var rules = new List<ExportRowsOptionRules>
             {
                 new ExportRowsOptionRules(
-                        ExportRowsOption.DataViewOnly,
+                        ExportRowsOption.PREVIEW_ROWS,
                         new List<ExportFileOptions> {
                                 new CsvExportFileOptions(),
                                 new FastaExportFileOptions(),
                                 new GenbankExportFileOptions()
                         }),
                 new ExportRowsOptionRules(
-                        ExportRowsOption.AllLocalData,
+                        ExportRowsOption.SELECTED_ROWS,
                         new List<ExportFileOptions> {
                                 new CsvExportFileOptions(),
                                 new FastaExportFileOptions()
 
                         }),
                 new ExportRowsOptionRules(
-                        ExportRowsOption.AllLocalAndServerData,
+                        ExportRowsOption.ALL_ROWS,
                         new List<ExportFileOptions> {
                                 new CsvExportFileOptions(),
                                 new FastaExportFileOptions()
@@ -351,11 +345,11 @@ namespace LandaNor.ExportEngine.UI
         /// on this object. For each node that corresponds to a column in <paramref name="columns"/>,
         /// <see cref="ExportDataColumnNode.Column"/> will be populated.</returns>
         /// <remarks>If a column is registered in a category that doesn't
-        /// belong to one of the member types of an ExportDataColumnCategory, <see cref="ExportDataColumnCategory.MapTrack"/>
+        /// belong to one of the member types of an ExportDataColumnCategory, <see cref="ExportDataColumnCategory.QUALIFIER"/>
         /// is used.  If columns are not registered and created with a specified parent, they are guaranteed to at least
-        /// have the "empty" parent.  If there are columns clearly assigned to a <see cref="ExportDataColumnCategory.MapTrack"/>
+        /// have the "empty" parent.  If there are columns clearly assigned to a <see cref="ExportDataColumnCategory.QUALIFIER"/>
         /// and at least one column that isn't, these columns are placed under the ID -1 node, which has a caption of <see cref="QUALIFIER_ORG_NODE_CAPTION"/>.
-        /// If there are columns clearly assigned to a member type of <see cref="ExportDataColumnCategory.MapTrack"/> as well as at least one column that
+        /// If there are columns clearly assigned to a member type of <see cref="ExportDataColumnCategory.QUALIFIER"/> as well as at least one column that
         /// isn't, these columns are placed under the ID -2 node, which has a caption of <see cref="OTHER_ORG_NODE_CAPTION"/>.</remarks>
         public IList<ExportDataColumnNode> BuildExportColumnTree(IEnumerable<IExportDataColumn> columns)
         {
@@ -375,7 +369,7 @@ namespace LandaNor.ExportEngine.UI
                     })
                     .ToList();
 
-                // Unregistered MapTrack columns; they go under the Qualifier node.
+                // Unregistered QUALIFIER columns; they go under the Qualifier node.
                 var additions = new List<IExportDataColumn>();
                 var returnNodes = new List<ExportDataColumnNode>(organizationalNodes);
 
@@ -387,7 +381,7 @@ namespace LandaNor.ExportEngine.UI
                     // for unregistered columns are given one.
                     if (!nodes.TryGetValue(ExportUtils.GetColumnCode(column), out var columnNode))
                     {
-                        if (column.Category == ExportDataColumnCategory.MapTrack)
+                        if (column.Category == ExportDataColumnCategory.QUALIFIER)
                         {
                             additions.Add(column);
                         }

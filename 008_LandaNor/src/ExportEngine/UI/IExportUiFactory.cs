@@ -83,11 +83,11 @@ namespace LandaNor.ExportEngine.UI
         /// on this object. For each node that corresponds to a column in <paramref name="columns"/>,
         /// <see cref="ExportDataColumnNode.Column"/> will be populated.</returns>
         /// <remarks>If a column is registered in a category that doesn't
-        /// belong to one of the member types of an ExportDataColumnCategory, <see cref="ExportDataColumnCategory.MapTrack"/>
+        /// belong to one of the member types of an ExportDataColumnCategory, <see cref="ExportDataColumnCategory.QUALIFIER"/>
         /// is used.  If columns are not registered and created with a specified parent, they are guaranteed to at least
-        /// have the "empty" parent.  If there are columns clearly assigned to a <see cref="ExportDataColumnCategory.MapTrack"/>
+        /// have the "empty" parent.  If there are columns clearly assigned to a <see cref="ExportDataColumnCategory.QUALIFIER"/>
         /// and at least one column that isn't, these columns are placed under the ID -1 node, which has a caption of <see cref="QUALIFIER_ORG_NODE_CAPTION"/>.
-        /// If there are columns clearly assigned to a member type of <see cref="ExportDataColumnCategory.MapTrack"/> as well as at least one column that
+        /// If there are columns clearly assigned to a member type of <see cref="ExportDataColumnCategory.QUALIFIER"/> as well as at least one column that
         /// isn't, these columns are placed under the ID -2 node, which has a caption of <see cref="OTHER_ORG_NODE_CAPTION"/>.</remarks>
         IList<ExportDataColumnNode> BuildExportColumnTree(IEnumerable<IExportDataColumn> columns);
 

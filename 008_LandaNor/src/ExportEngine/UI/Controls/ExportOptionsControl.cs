@@ -4,7 +4,7 @@ using Crs.Extensions;
 using Qualara.GUI;
 using Qualara.Threading;
 
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Export;
 using static NorveRel.Export.ExportPreferences;
 using NorveRel.ExportEngine.IO;
@@ -163,8 +163,8 @@ namespace LandaNor.ExportEngine.UI.Controls
             get
             {
                 var exportRowsOptions = mruEditRowsToExport.SelectedItem as ExportRowsWrapper;
-                // When no rows option is selected, this reports AllRows.
-                return exportRowsOptions == null ? ExportRowsOption.AllRows : exportRowsOptions.ExportRowsOptions;
+                // When no rows option is selected, this reports ALL_ROWS.
+                return exportRowsOptions == null ? ExportRowsOption.ALL_ROWS : exportRowsOptions.ExportRowsOptions;
             }
         }
 
@@ -725,7 +725,7 @@ namespace LandaNor.ExportEngine.UI.Controls
                 ExportSourceType sourceType = exportFileOptionsModel.ExportSourceInfo.SourceType;
 
                 // This is true when any available column is in the Sequence category.
-                bool anyNonSeqColumns = availableColumns.Any(c => c.Category == ExportDataColumnCategory.Sequence);
+                bool anyNonSeqColumns = availableColumns.Any(c => c.Category == ExportDataColumnCategory.SEQUENCE);
 
                 foreach (var ruleModel in exportFileOptionRules)
                 {
@@ -807,7 +807,7 @@ namespace LandaNor.ExportEngine.UI.Controls
 
             // Preview and selected rows depend on the loaded preview, so these choices wait for
             // it.
-            if (RowsToExport != ExportRowsOption.AllRows && !isPreviewLoaded)
+            if (RowsToExport != ExportRowsOption.ALL_ROWS && !isPreviewLoaded)
             {
                 errorMessages.Add(new SimpleErrorMessage("Preview not yet loaded",
                                                             "You must wait for the preview to load before exporting selected rows or preview rows.",
@@ -915,11 +915,11 @@ namespace LandaNor.ExportEngine.UI.Controls
             {
                 switch (exportRowsOptions)
                 {
-                    case ExportRowsOption.AllRows:
+                    case ExportRowsOption.ALL_ROWS:
                         return "All Rows";
-                    case ExportRowsOption.PreviewRows:
+                    case ExportRowsOption.PREVIEW_ROWS:
                         return "Preview Rows";
-                    case ExportRowsOption.SelectedRows:
+                    case ExportRowsOption.SELECTED_ROWS:
                         return "Selected Rows";
                     default:
                         // An unknown enum value shows as an empty label.

@@ -133,7 +133,7 @@ namespace LandaNor.ExportEngine.UI.Controls
         // even though they were passed in.
         foreach ( IExportDataColumn exportDataColumn in exportDataColumns )
         {
-          if ( exportDataColumn.Category != ExportDataColumnCategory.Sequence )
+          if ( exportDataColumn.Category != ExportDataColumnCategory.SEQUENCE )
             continue;
 
           sequenceColumnData.Add( new SequenceColumnData()

@@ -31,7 +31,7 @@ namespace LandaNor.ExportEngine.UI.Controls
             for (int i = 1; i < exportFileOptionsModel.AvailableColumns.Count; i++)
             {
                 // Any category other than Sequence is offered as a header column.
-                if (exportFileOptionsModel.AvailableColumns[i].Category != ExportDataColumnCategory.Sequence)
+                if (exportFileOptionsModel.AvailableColumns[i].Category != ExportDataColumnCategory.SEQUENCE)
                     availableHeaderColumns.Add(exportFileOptionsModel.AvailableColumns[i]);
                 else
                     availableSequenceColumns.Add(exportFileOptionsModel.AvailableColumns[i]);

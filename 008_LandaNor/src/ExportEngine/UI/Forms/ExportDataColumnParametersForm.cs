@@ -79,13 +79,29 @@ namespace LandaNor.ExportEngine.UI.Forms
             this.Text = Caption + " Parameters";
         }
 
+        private void ExportDataColumnParametersForm_Shown(object sender, EventArgs e)
+        {
+            // The caller has set the factory by now: the title gets the column's caption, and the
+            // column's editor is built, given its parameters and put above the buttons.
+            this.UpdateTitle();
+            this.uiInfo = this.ExportUiFactory?.GetParametersUi(this.column);
+            if (this.uiInfo == null)
+            {
+                return;
+            }
+            this.parameterControl = this.uiInfo.CreateControl();
+            this.uiInfo.SetValue(this.parameterControl, this.column.Parameters);
+            this.parameterControl.Dock = DockStyle.Fill;
+            this.tableLayoutMain.Controls.Add(this.parameterControl, 0, 0);
+            this.tableLayoutMain.SetColumnSpan(this.parameterControl, 2);
+        }
+
         private void buttonOK_Click(object sender, EventArgs e)
         {
             // Set before reading the value; if GetValue throws, the result is already OK but the
             // column is left unchanged and the form stays open.
             this.DialogResult = DialogResult.OK;
-            // uiInfo and parameterControl are not set in this file; a null here throws when OK is
-            // clicked.
+            // uiInfo and parameterControl are set when the form is shown.
             column.Parameters = uiInfo.GetValue(parameterControl);
             this.Close();
         }

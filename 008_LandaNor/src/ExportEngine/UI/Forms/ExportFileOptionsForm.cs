@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
+using Qualara;
 using Qualara.Common;
 using Qualara.IO;
 using Qualara.Threading;
