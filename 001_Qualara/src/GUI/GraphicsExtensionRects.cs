@@ -63,6 +63,44 @@ namespace Qualara.GUI
         }
 
         /// <summary>
+        /// Writes the text turned a quarter turn clockwise, to read downwards. With anchorTop it
+        /// starts at (x, y) and runs down, else it ends there.
+        /// </summary>
+        public static void DrawVerticalString(this Graphics g, string text, Font font, Brush brush, int x, int y, bool anchorTop)
+        {
+            var state = g.Save();
+            try
+            {
+                g.TranslateTransform(x, y);
+                g.RotateTransform(90);
+                using (var format = new StringFormat())
+                {
+                    format.Alignment = anchorTop ? StringAlignment.Near : StringAlignment.Far;
+                    format.LineAlignment = anchorTop ? StringAlignment.Near : StringAlignment.Far;
+                    g.DrawString(text, font, brush, 0, 0, format);
+                }
+            }
+            finally
+            {
+                g.Restore(state);
+            }
+        }
+
+        private static readonly Color DISABLED_VEIL_COLOR = Color.FromArgb(96, SystemColors.Control);
+
+        /// <summary>
+        /// Veils the control's client area in its disabled look when it is disabled; does nothing
+        /// when it is enabled.
+        /// </summary>
+        public static void DrawDisabledRectangle(this Graphics g, Control control)
+        {
+            if (control.Enabled)
+                return;
+            using (var brush = new SolidBrush(DISABLED_VEIL_COLOR))
+                g.FillRectangle(brush, control.ClientRectangle);
+        }
+
+        /// <summary>
         /// Moves the origin to (x, y) until the result is disposed.
         /// </summary>
         public static IDisposable TemporarirlyTranslateTo(this Graphics g, int x, int y)

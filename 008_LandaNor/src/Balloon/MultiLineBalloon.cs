@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Drawing;
+using Qualara.Collections.Generic;
 using Qualara.Common;
 
 namespace LandaNor.Balloon
