@@ -1,7 +1,6 @@
 using System.Windows.Forms;
 
 using TorleNex.DevEx;
-using DevExpress.XtraLayout;
 using DevExpress.XtraEditors;
 
 using Qualara;
