@@ -88,7 +88,7 @@ namespace NorveRel
         {
             const string sql = @"SELECT ID, NAME, COMMON_NAME
                     FROM ORGANISM
-                    WHERE TAXONOMY_ID = :taxId";
+                    WHERE TAXONOMY_NUM = :taxId";
 
             using (var connection = OpenConnection()) {
 

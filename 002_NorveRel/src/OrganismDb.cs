@@ -73,14 +73,13 @@ namespace NorveRel
         }
 
         /// <summary>
-        /// Lazy iterator. The query filters on TAXONOMY_ID, while the insert methods write
-        /// TAXONOMY_NUM.
+        /// Lazy iterator.
         /// </summary>
         public static IEnumerable<Organism> GetOrganismFromTaxId(CrsDb db, int taxId)
         {
             const string sql = @"SELECT ID, NAME, COMMON_NAME
                     FROM ORGANISM
-                    WHERE TAXONOMY_ID = :taxId";
+                    WHERE TAXONOMY_NUM = :taxId";
 
             foreach (CrsResultSet rs in CrsDbHelper.SelectB(db, sql,
                 "taxId", taxId))
