@@ -580,7 +580,7 @@ select
    , o.cultivar
    , ms.chrom_version
 from map_set ms
-   left outer join organism o on o.id = ms.organism_id where ms.is_active = 1 and ms.map_id = :mapId"  ,"mapId", mapId))
+   left outer join organism o on o.id = ms.organism_id where ms.is_active = 1 and ms.map_set_id in (select map_set_id from mk_map where map_id = :mapId)"  ,"mapId", mapId))
                     if (cursor.NextRow())
                     {
                         MapSetItem result = new MapSetItem();
