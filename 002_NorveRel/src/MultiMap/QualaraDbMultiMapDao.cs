@@ -257,7 +257,7 @@ join organism o on o.id = ms.organism_id
 
             foreach (var portion in QueryUtils.SplitInClause(groupIds))
                using (var rs = sentry.Db.SelectB(
-                  @"select g.group_id, g.annot_id, m.map_id from gdna_annot_group g
+                  @"select g.group_id, a.annot_id, m.map_id from gdna_annot_group g
  join gdna_annot a on a.annot_id = g.primary_annot_id
  join mk_map m on m.genome_dna_id = a.genome_dna_id
  where g.group_id in (:ids<list(numid)>) ",
