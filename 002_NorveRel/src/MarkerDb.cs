@@ -362,10 +362,10 @@ namespace NorveRel
             var query = "select from_marker_id marker_id, annot_id, mr.log10_pvalue \r\n" +
                         "            from marker_relation mr\r\n" +
                         "            join mk_mapping mk on MK.MARKER_ID=MR.FROM_MARKER_ID\r\n" +
-                        "            join track t using(track_id)\r\n" +
+                        "            join track t on t.track_id = mk.track_id\r\n" +
                         "            join gdna_annot ga on GA.ANNOT_ID=MR.TO_ANNOT_ID\r\n" +
                         "            join mk_map mp on mp.genome_dna_Id=ga.genome_dna_id\r\n" +
-                        "            where TRACK_ID=:trackId and mp.MAP_ID = :mapId";
+                        "            where t.TRACK_ID=:trackId and mp.MAP_ID = :mapId";
 
       return FindLinkedMarkers(db, query, "mapId", annotMapId, "trackId", genTrackId);
     }
