@@ -74,7 +74,7 @@ CREATE TABLE genome_dna (
 
 CREATE VIEW genome_dna_vw AS
   SELECT genome_dna_id, run_id, organism_id, seq, source_id, seq_len, accession_no, chromosome_id,
-         description, version_no, storage_id, dna_gc_histogram, seq_len AS end_pos
+         description, version_no, storage_id, dna_gc_histogram
   FROM genome_dna;
 
 -- the older contig schema that some DAOs still name
@@ -911,22 +911,18 @@ CREATE TABLE gene_expression (
 
 CREATE TABLE quant_run (
   quant_run_id BIGINT AUTO_INCREMENT PRIMARY KEY,
+  run_id BIGINT,
   render_type VARCHAR(32),
   log_base VARCHAR(32),
   display_name VARCHAR(255),
-  description VARCHAR(4000),
   descr_id BIGINT,
-  map_set_id BIGINT,
-  map_set_name VARCHAR(1024),
-  file_path VARCHAR(512),
-  track_style_id BIGINT
+  date_modified DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
 );
 
 CREATE TABLE quant_run_pair (
   quant_pair_id BIGINT AUTO_INCREMENT PRIMARY KEY,
   quant_run_id BIGINT NOT NULL,
   original_map_name VARCHAR(255),
-  map_id BIGINT,
   track_id BIGINT,
   lowres_data LONGBLOB
 );
@@ -967,7 +963,8 @@ CREATE TABLE blast_run (
   description VARCHAR(4000),
   seq_type VARCHAR(32),
   is_partitioned INT,
-  aligned_seq_url VARCHAR(1024)
+  aligned_seq_url VARCHAR(1024),
+  aligned_seq_view VARCHAR(1024)
 );
 
 CREATE TABLE blast_aligned_seq (
