@@ -15,7 +15,7 @@ namespace Garvanor.Tests.Db
     {
         static readonly string ConnectionString =
             Environment.GetEnvironmentVariable("GARVANOR_DB_CONNECTION")
-            ?? "Server=localhost;Port=3306;Database=garvanor;Uid=garvanor;Pwd=garvanor;SslMode=None";
+            ?? "Server=localhost;Port=3306;Database=garvanor;Uid=garvanor;Pwd=garvanor";
 
         static List<object[]> Query(string sql, params object[] namesAndValues)
         {
