@@ -582,7 +582,7 @@ order by pos"
         public static bool DbCompressSnps(CrsDb db, NumId libGenomePairId, ref int nSnps, ICancellableTask reporter = null)
         {
             using (CrsResultSet rs = CrsDbHelper.SelectB(db,
-                @"select end_pos from genome_dna_vw
+                @"select seq_len as end_pos from genome_dna_vw
                join lib_genome_pair using(genome_dna_id)
                where lib_genome_pair_id=:libGenomePairId", "libGenomePairId", libGenomePairId))
             {
