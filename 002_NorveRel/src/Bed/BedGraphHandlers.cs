@@ -9,8 +9,8 @@ using Qualara.Db;
 using Qualara.Exceptions;
 using Qualara.IO;
 using Qualara.Threading;
-using Qualara.Utils;
 using JetBrains.Annotations;
+using NorveRel.CommonModels;
 
 namespace NorveRel.Bed
 {

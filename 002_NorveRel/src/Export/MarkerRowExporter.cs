@@ -3,10 +3,9 @@ using System.Linq;
 using Qualara.Collections.Generic;
 using Qualara.Db;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Export.QueryBuilder;
 using NorveRel.Tracks;
-using Crs.Export;
 using Qualara.Threading;
 
 using JetBrains.Annotations;
@@ -107,7 +106,7 @@ namespace NorveRel.Export
 		/// A missing, null or invalid mapping_id gives a key with the marker id alone, so queries
 		/// without mappings still produce keys.
 		/// </summary>
-		protected override CompositeExportRowKey GetItemId(CrsResultSet rs)
+		protected override CompositeExportRowKey GetItemId(QualaraResultSet rs)
 		{
 			var markerId = rs.GetNumId("marker_id");
 			if (!rs.HasColumn("mapping_id"))
@@ -143,7 +142,7 @@ namespace NorveRel.Export
 			var queryParams = query.BuildBindVars();
 
 			var result = new List<string>();
-			using (var dbc = CrsDbFactory.OpenConnection(false))
+			using (var dbc = QualaraDbFactory.OpenConnection(false))
 			{
 				if (request.ExportSourceInfo.SourceType == ExportSourceType.ID_LIST)
 				{
@@ -298,7 +297,7 @@ namespace NorveRel.Export
 		protected override ICollection<ResolvedNameData> ResolveNumIds(ICollection<NumId> ids, ICancellableTask status = null)
 		{
 			var results = new List<ResolvedNameData>();
-			using (var dbc = CrsDbFactory.OpenConnection(false))
+			using (var dbc = QualaraDbFactory.OpenConnection(false))
 			{
 				// Ids are split into IN-clause sized chunks; cancellation is checked before each
 				// chunk.
@@ -337,7 +336,7 @@ namespace NorveRel.Export
 		protected override ICollection<ResolvedNameData> ResolveNames(ICollection<string> names, ICancellableTask status = null)
 		{
 			var results = new List<ResolvedNameData>();
-			using (var dbc = CrsDbFactory.OpenConnection(false))
+			using (var dbc = QualaraDbFactory.OpenConnection(false))
 			{
 				foreach (var nameChunk in names.SplitInClause().Select(Qualara.Common.CrsUtil.CastList<string>))
 				{

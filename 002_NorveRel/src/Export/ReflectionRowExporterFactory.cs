@@ -5,7 +5,7 @@ using System.Reflection;
 using Qualara.Common;
 using Qualara.Db.Factory;
 using Qualara.IO;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Sequence;
 using NorveRel.Session;
 using NorveRel.Tracks;
@@ -23,7 +23,7 @@ namespace NorveRel.Export {
         public ReflectionRowExporterFactory() {
         }
 
-        public ICrsDbFactory CrsDbFactory { get; set; }
+        public IQualaraDbFactory QualaraDbFactory { get; set; }
         public SequenceStore SequenceStore { get; set; }
         public PropertyStore PropertyStore { get; set; }
         public ISessionLogger SessionLogger { get; set; }
@@ -73,7 +73,7 @@ namespace NorveRel.Export {
         private void WireRowExporter(IRowExporter rowExporter) {
             if (rowExporter == null) return;
 
-            rowExporter.CrsDbFactory = CrsDbFactory;
+            rowExporter.QualaraDbFactory = QualaraDbFactory;
             if(rowExporter is AnnotRowExporter tmp) {
                 tmp.SequenceStore = SequenceStore;
                 tmp.PropertyStore = PropertyStore;

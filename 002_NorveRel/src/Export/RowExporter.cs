@@ -8,10 +8,9 @@ using Qualara.Common;
 using Qualara.Db;
 using Qualara.Db.Factory;
 using Qualara.Exceptions;
-using Crs.Models;
 using Qualara.Threading;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Export.QueryBuilder;
 
 namespace NorveRel.Export
@@ -157,7 +156,7 @@ namespace NorveRel.Export
         /// <summary>
         /// Factory used to open database connections.
         /// </summary>
-        virtual public ICrsDbFactory CrsDbFactory { get; set; }
+        virtual public IQualaraDbFactory QualaraDbFactory { get; set; }
 
         /// <summary>
         /// Returns the metadata for the columns that the exporter knows how to export.
@@ -187,7 +186,7 @@ namespace NorveRel.Export
         /// <summary>
         /// Extract the composite item id from query results.
         /// </summary>
-        protected abstract CompositeExportRowKey GetItemId(CrsResultSet rs);
+        protected abstract CompositeExportRowKey GetItemId(QualaraResultSet rs);
 
         /// <summary>
         /// Creates a query handler for a specific column category.
@@ -323,7 +322,7 @@ namespace NorveRel.Export
                 // are only merged into its rows.
                 if (mainCursor == null)
                 {
-                    throw new CrsException("Could not find any columns for category " + ExportDataColumnCategory.BASIC);
+                    throw new QualaraException("Could not find any columns for category " + ExportDataColumnCategory.BASIC);
                 }
 
                 // On cancellation both execute methods return null. That is why the finally block
@@ -733,7 +732,7 @@ namespace NorveRel.Export
                         break;
                     }
 
-                    var conn = CrsDbFactory.OpenConnection(true);
+                    var conn = QualaraDbFactory.OpenConnection(true);
                     disposables.Add(conn);
 
                     var data = conn.Db.SelectWithFetchSizeB(q.SqlQuery, FETCH_SIZE, q.Parameters);
@@ -786,7 +785,7 @@ namespace NorveRel.Export
 
                 foreach (var queryInfo in queryInfos)
                 {
-                    var conn = CrsDbFactory.OpenConnection(true);
+                    var conn = QualaraDbFactory.OpenConnection(true);
 
                     if (status != null && status.IsCancelled())
                     {
@@ -974,7 +973,7 @@ namespace NorveRel.Export
         protected ICollection<string> GetQualifierNames<T>(IExportRequest request, ICancellableTask status = null) where T: BaseExportQuery, new()
         {
             ISet<string> qualifierNames = new HashSet<string>();
-            using (var conn = CrsDbFactory.OpenConnection(false))
+            using (var conn = QualaraDbFactory.OpenConnection(false))
             {
                 if (status != null && status.IsCancelled())
                 {
@@ -1034,7 +1033,7 @@ namespace NorveRel.Export
             //If using qualname, need qualname as well.  Else, legacy databases.
             var qualifierNameColumn = qualifierLogic.GetQualifierNameColumn();
 
-            using (var conn = CrsDbFactory.OpenConnection(false))
+            using (var conn = QualaraDbFactory.OpenConnection(false))
             {
                 if (status != null && status.IsCancelled())
                 {
@@ -1050,7 +1049,7 @@ namespace NorveRel.Export
 
                 // Labels, visibility and data types are read only when the display column exists.
                 // Otherwise every qualifier is exported as a string with no label.
-                var useQualifierDisplay = CrsDbHelper.ColumnsExist(conn.Db, "QUALIFIER_DISPLAY", "QUAL_TABLE");
+                var useQualifierDisplay = QualaraDbHelper.ColumnsExist(conn.Db, "QUALIFIER_DISPLAY", "QUAL_TABLE");
 
                 var sqlQuery = qualifierLogic.BuildDistinctQualifierQuery(request.ExportSourceInfo, useQualifierDisplay ? qualifierLogic.GetQualifierTableName() : null);
                 var parameters = qualifierLogic.BuildBindVars();
@@ -1095,7 +1094,7 @@ namespace NorveRel.Export
             return qualifiers;
         }
 
-        private void LoadQualifierInfos(ICollection<QualifierInfo> qualifiers, CrsResultSet rs, bool useQualifierDisplay, string qualifierNameColumn)
+        private void LoadQualifierInfos(ICollection<QualifierInfo> qualifiers, QualaraResultSet rs, bool useQualifierDisplay, string qualifierNameColumn)
         {
             if (useQualifierDisplay)
             {
@@ -1129,7 +1128,7 @@ namespace NorveRel.Export
             int count = 0;
             foreach (var splitRequest in SplitRequests(request))
             {
-                using (var conn = CrsDbFactory.OpenConnection(true))
+                using (var conn = QualaraDbFactory.OpenConnection(true))
                 {
                     if (status != null && status.IsCancelled())
                     {
