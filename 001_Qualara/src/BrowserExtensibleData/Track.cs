@@ -1,7 +1,6 @@
 using EvvoLia;
 using Qualara.BrowserExtensibleData.BigBinaryIndexed;
 using Qualara.Common;
-using Qualara.Common.IO;
 using Qualara.Common.SearchTree;
 using Qualara.DataStore;
 using Qualara.Db;

@@ -1,8 +1,4 @@
 using EvvoLia.Features;
-using Qualara.Lang;
-using Qualara.Lang.AbstractSyntax;
-using Qualara.Lang.AbstractSyntax.Emission;
-using Qualara.Lang.ConcreteSyntax;
 
 namespace Qualara.BrowserExtensibleData
 {

@@ -8,7 +8,7 @@ namespace Qualara.Db
     /// Data reader with lookup by column name and Nullable getters, which return null for database
     /// nulls where the plain getters expect a value.
     /// </summary>
-    public interface IQualaraResultSet : IDataReader, IEnumerable<QualaraResultSet>
+    public interface IQualaraResultSet : IDataReader, IEnumerable<QualaraResultSet>, IEnumerator<QualaraResultSet>
     {
         int RowNum { get; }
 

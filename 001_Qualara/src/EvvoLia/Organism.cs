@@ -1,4 +1,5 @@
 using System;
+using Db = Qualara.Db;
 
 namespace EvvoLia
 {

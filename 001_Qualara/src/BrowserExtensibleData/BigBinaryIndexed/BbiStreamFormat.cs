@@ -1,4 +1,3 @@
-using Qualara.Common.IO;
 
 namespace Qualara.BrowserExtensibleData.BigBinaryIndexed
 {

@@ -33,7 +33,7 @@ namespace Qualara.BrowserExtensibleData.BigBinaryIndexed
 	/// R Tree
 	/// 48 bytes header: 4-byte magic, 4-byte block size, 8-byte item count, 8-byte start coordinates, 8-byte end coordinates, 8-byte file offset to end of the index, 4-byte items per slot, 4 bytes reserved
 	/// </summary>
-	public sealed class BbiStreamReader : IDisposable
+	public sealed partial class BbiStreamReader : IDisposable
 	{
 		private readonly BinaryReader binaryReader;
 		private readonly Stream input;

@@ -1,5 +1,4 @@
 using System;
-using Qualara.Common.IO;
 
 namespace Qualara.BrowserExtensibleData.BigBinaryIndexed
 {

@@ -5,7 +5,7 @@ namespace Qualara.Common.SearchTree
     /// <summary>
     /// Carries the node involved in a tree event.
     /// </summary>
-    public class SearchTreeNodeEventArgs : EventArgs
+    public partial class SearchTreeNodeEventArgs
     {
         public ISearchTreeNode Node { get; set; }
 
@@ -14,10 +14,5 @@ namespace Qualara.Common.SearchTree
         /// </summary>
         public SearchTreeNodeEventArgs()
         { }
-
-        public SearchTreeNodeEventArgs(ISearchTreeNode node)
-        {
-            Node = node;
-        }
     }
 }

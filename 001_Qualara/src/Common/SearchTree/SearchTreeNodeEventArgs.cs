@@ -5,13 +5,14 @@ namespace Qualara.Common.SearchTree
 	/// <summary>
 	/// Carries the node that was visited or unvisited to event handlers.
 	/// </summary>
-	public class SearchTreeNodeEventArgs : EventArgs
+	public partial class SearchTreeNodeEventArgs : EventArgs
 	{
 		public ISearchTreeNode TreeNode { get; private set; }
 
 		public SearchTreeNodeEventArgs(ISearchTreeNode treeNode)
 		{
 			TreeNode = treeNode;
+			Node = treeNode;
 		}
 	}
 }

@@ -6,7 +6,7 @@ namespace Qualara.Db.Factory
     /// <summary>
     /// A base class for ICrsDbFactories.  Defines basic top-level functionality for all ICrsDbFactories.
     /// </summary>
-    public abstract class CrsDbFactoryBase : IQualaraDbFactory
+    public abstract class CrsDbFactoryBase : IQualaraDbFactory, ITransactionFactory
     {
         public SqlCommandCache CommandTextCache { get; private set; }
 

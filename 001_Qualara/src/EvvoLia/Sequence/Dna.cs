@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
-using EvvoLia.Tables;
 using Qualara.Collections.Generic;
 using Qualara.Common;
 

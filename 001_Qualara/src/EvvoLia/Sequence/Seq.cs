@@ -4,7 +4,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using System.Linq;
 using System.Text;
-using EvvoLia.Tables;
 using Qualara.Collections.Generic;
 using Qualara.Common;
 using Qualara.Exceptions;

@@ -1,0 +1,58 @@
+using System;
+using System.Collections.Generic;
+
+namespace Qualara.Collections.Generic {
+    /// <summary>
+    /// A dictionary whose indexer does not throw for a missing key: with a factory it creates the
+    /// value, stores it and returns it; otherwise it returns the default value given to the
+    /// constructor, without storing it.
+    /// </summary>
+    public class SafeDictionary<TKey, TValue> : Dictionary<TKey, TValue> {
+        private readonly Func<TValue> factory;
+        private readonly TValue defaultValue;
+
+        public SafeDictionary() { }
+
+        public SafeDictionary(TValue defaultValue) {
+            this.defaultValue = defaultValue;
+        }
+
+        public SafeDictionary(Func<TValue> factory) {
+            this.factory = factory;
+        }
+
+        public new TValue this[TKey key] {
+            get {
+                TValue value;
+                if (TryGetValue(key, out value))
+                    return value;
+                if (factory == null)
+                    return defaultValue;
+                value = factory();
+                base[key] = value;
+                return value;
+            }
+            set { base[key] = value; }
+        }
+    }
+
+    /// <summary>
+    /// The project's list type.
+    /// </summary>
+    public class QualaraList<T> : List<T> {
+        public QualaraList() { }
+
+        public QualaraList(IEnumerable<T> items) : base(items) { }
+
+        public QualaraList(int capacity) : base(capacity) { }
+    }
+
+    /// <summary>
+    /// The project's dictionary type.
+    /// </summary>
+    public class QualaraDictionary<TKey, TValue> : Dictionary<TKey, TValue> {
+        public QualaraDictionary() { }
+
+        public QualaraDictionary(IEqualityComparer<TKey> comparer) : base(comparer) { }
+    }
+}
