@@ -129,7 +129,7 @@ namespace Qualara.Common
 
         #region Strings
 
-        public static string JoinString(IEnumerable items, string separator)
+        public static string JoinString(this IEnumerable items, string separator)
         {
             if (items == null)
                 return "";
@@ -238,7 +238,7 @@ namespace Qualara.Common
 
         #region Parsing
 
-        public static bool ParseBoolean(string s)
+        public static bool ParseBoolean(this string s)
         {
             s = s?.Trim();
             if (string.IsNullOrEmpty(s))

@@ -922,7 +922,7 @@ namespace Qualara.Db
                 return commandToBeReparsed;
             }
 
-            var splitRanges = collectionValue as QueryUtils.SplitRangeResultCollection<long> != null;
+            var splitRanges = collectionValue is QueryUtils.SplitRangeResultCollection<long>;
             if (!splitRanges)
             {
                 // A flat list must hold between 1 and the helper's MaxInClauseCount items (500

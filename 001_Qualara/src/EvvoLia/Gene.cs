@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Specialized;
 using System.Text;
+using Common = Qualara.Common;
 using EvvoLia.Sequence;
 using Qualara.Common;
 using Qualara.Db;

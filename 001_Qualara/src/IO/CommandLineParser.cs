@@ -134,7 +134,7 @@ namespace Qualara.IO
 				}
 
 				if ( valueType == typeof( NumId ) ) {
-					if ( NumId.TryParse( s, out var val ) ) {
+					if ( NumId.TryParse( s, out NumId val ) ) {
 						value = val;
 						return true;
 					}
@@ -145,7 +145,7 @@ namespace Qualara.IO
 					if ( String.IsNullOrEmpty( s ) ) {
 						value = null;
 					} else {
-						if ( NumId.TryParse( s, out var val ) ) {
+						if ( NumId.TryParse( s, out NumId val ) ) {
 							value = val;
 							return true;
 						}

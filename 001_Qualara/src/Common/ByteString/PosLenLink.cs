@@ -25,6 +25,11 @@ namespace Qualara.Common.ByteString {
 
         public int Length => PosLen.Length;
 
+        /// <summary>
+        /// True for the default value and for a part of no bytes.
+        /// </summary>
+        public bool IsEmpty => Data == null || PosLen.Length == 0;
+
         public byte this[int index] {
             get {
                 if ((uint) index >= (uint) PosLen.Length)

@@ -51,7 +51,7 @@ namespace Qualara.Db.Factory
             // than silently downgrading.
             if (db.ReadOnly && !readOnly)
                 throw new CrsDbException("Cannot creates a writable db since a read-only db exists.");
-            return new NonDisposingCrsDbConnection(db);
+            return new NonDisposingQualaraDbConnection(db);
         }
 
         public bool CanOpenConnection()

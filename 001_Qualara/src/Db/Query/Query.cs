@@ -24,7 +24,7 @@ namespace Qualara.Db.Query {
 
 		public virtual Entity GetFrom(string alias) {
 			if (! From.TryGetValue(alias, out Entity e)) {
-				throw new QualaraQueryException($"Table \"{alias}\" does not exist");
+				throw new CrsQueryException($"Table \"{alias}\" does not exist");
 			}
 
 			return e;
@@ -47,7 +47,7 @@ namespace Qualara.Db.Query {
 
             int dot = sql.IndexOf('.');
             if (dot == -1)
-                throw new QualaraQueryException("SQL must be of the form \"foo.bar\"");
+                throw new CrsQueryException("SQL must be of the form \"foo.bar\"");
 
             // Splits at the first dot only, so "a.b.c" becomes alias "a" and column "b.c". The
             // alias must already be in FROM or GetFrom throws.
@@ -91,7 +91,7 @@ namespace Qualara.Db.Query {
 			if (c is Column) {
 				var cv = c as Column;
 				if (SafeGetFrom(cv.Entity.Alias) == null) {
-					throw new QualaraQueryException($"Table \"{cv.Entity.Alias}\" for column \"{cv.Name}\" does not exist");
+					throw new CrsQueryException($"Table \"{cv.Entity.Alias}\" for column \"{cv.Name}\" does not exist");
 				}
 				Cols.Add(c as Column);
 			}
@@ -106,7 +106,7 @@ namespace Qualara.Db.Query {
 			// Aliases must be unique because FROM is keyed by alias; a second table with the same
 			// alias throws instead of replacing the first.
 			if (From.TryGetValue(e.Alias, out _)) {
-				throw new QualaraQueryException($"Entity {e.Sql} already exists");
+				throw new CrsQueryException($"Entity {e.Sql} already exists");
 			}
 			From.Add(e.Alias, e);
 		}
@@ -267,7 +267,7 @@ namespace Qualara.Db.Query {
 			// This only checks that FROM is non-empty. With no selected columns the SELECT list
 			// comes out empty.
 			if (From.Count < 1)
-				throw new QualaraQueryException("No columns selected; call SelectAll() or Select(...) before attempting to build the SQL");
+				throw new CrsQueryException("No columns selected; call SelectAll() or Select(...) before attempting to build the SQL");
 
 			var sql = new StringBuilder();
 			sql.Append("SELECT");

@@ -31,7 +31,7 @@ namespace Qualara.Db.Query {
 				: base(null, null) {
 			Match m = RX_TABLE.Match(code);
 			if (!m.Success) {
-				throw new QualaraQueryException($"Could not parse table name \"{code}\"");
+				throw new CrsQueryException($"Could not parse table name \"{code}\"");
 			}
 			this.name   = m.Groups[1].Value;
 			this.sql    = new Constant(name);

@@ -106,7 +106,7 @@ namespace Qualara.Db.QueryExecutor {
 							if (status.IsCancelled()) return null;
 							intermediateResults = new QueryResults(totalNumberOfRows, columnNames, dataRows,
 									timeToFirstRecordMillis, totalTimeMillis);
-							status.Progress = new ProgressInfo(workCompleted: 1, totalWorkNeeded: 3, intermediateResults: intermediateResults);
+							status.Progress = new ProgressInfo(1, 3, intermediateResults);
 						}
 						while (rs.MoveNext()) {
                             ++totalNumberOfRows;
@@ -121,8 +121,8 @@ namespace Qualara.Db.QueryExecutor {
 								intermediateResults = new QueryResults(totalNumberOfRows, columnNames, dataRows,
 										timeToFirstRecordMillis, totalTimeMillis);
 								if (status != null) {
-									status.Progress = new ProgressInfo(workCompleted: 2, totalWorkNeeded: 3,
-										intermediateResults: intermediateResults);
+									status.Progress = new ProgressInfo(2, 3,
+										intermediateResults);
 								}
 								break;
 							}

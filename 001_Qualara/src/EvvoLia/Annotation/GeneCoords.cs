@@ -1235,7 +1235,7 @@ namespace EvvoLia.Annotation
             // Without a CDS the whole spliced transcript is translated.
             if (CdsSpan == null || !CdsSpan.IsValid)
             {
-                return Dna.ToProtein(transcript, lenient, translationCode : TranslationCode);
+                return Dna.ToProtein(transcript, lenient, translationTableCode : TranslationCode);
             }
             string translateOnly = GetSplicedCds(transcript);
             if (string.IsNullOrEmpty(translateOnly))
@@ -1243,7 +1243,7 @@ namespace EvvoLia.Annotation
                 return null;
             }
 
-            return Dna.ToProtein(translateOnly, lenient: lenient, translationCode: TranslationCode);
+            return Dna.ToProtein(translateOnly, readAfterStop: lenient, translationTableCode: TranslationCode);
         }
 
         public static string SpliceSequence(IList<Interval> exons, string sequence)
