@@ -1,0 +1,86 @@
+using System.IO;
+using System.Linq;
+using EvvoLia.Features;
+using Qualara.Common.ByteString;
+using Qualara.GenBank;
+using Qualara.IO;
+using Xunit;
+
+namespace Garvanor.Tests.Qualara
+{
+    /// <summary>
+    /// Reading genome files the way the import does it: a parser per format, a GenomeAnnot as the
+    /// handler that collects each record.
+    /// </summary>
+    public class GenomeFileTests
+    {
+        static QualaraInFile Text(string text) => new QualaraInFile(new StringReader(text));
+
+        [Fact]
+        public void Gff3MrnaBecomesAGeneWithItsExonsOnItsSequence()
+        {
+            const string gff =
+                "##gff-version 3\n" +
+                "chr1\tsrc\tgene\t100\t400\t.\t+\t.\tID=g1;Name=ABC1\n" +
+                "chr1\tsrc\tmRNA\t100\t400\t.\t+\t.\tID=m1;Parent=g1\n" +
+                "chr1\tsrc\texon\t100\t200\t.\t+\t.\tID=e1;Parent=m1\n" +
+                "chr1\tsrc\texon\t300\t400\t.\t+\t.\tID=e2;Parent=m1\n" +
+                "chr1\tsrc\tCDS\t150\t200\t.\t+\t0\tID=c1;Parent=m1\n" +
+                "chr1\tsrc\tCDS\t300\t350\t.\t+\t1\tID=c1;Parent=m1\n" +
+                "chr2\tsrc\tmRNA\t10\t20\t.\t-\t.\tID=m2\n" +
+                "chr2\tsrc\texon\t10\t20\t.\t-\t.\tParent=m2\n";
+            var annot = new GenomeAnnot();
+            var parser = new GffParser(Text(gff), annot, GffParser.Strategy.Gff3);
+
+            Assert.True(annot.ReadNextRecord(parser));
+            Assert.Equal("chr1", annot.Accession);
+            // Each mRNA gives a transcript model from its exons and a coding model from its CDS
+            // rows, both 0-based.
+            var models = annot.GeneList.ToDictionary(g => g.GeneCoords.Method, g => g.GeneCoords);
+            Assert.Equal(2, models.Count);
+            Assert.Equal(new[] { "99-199", "299-399" }, models[GenomeAnnot.GENE_MRNA].Exons.Select(e => e.Start + "-" + e.End));
+            Assert.Equal(new[] { "149-199", "299-349" }, models[GenomeAnnot.GENE_CDS].Exons.Select(e => e.Start + "-" + e.End));
+            Assert.True(models[GenomeAnnot.GENE_MRNA].Span.IsDir);
+
+            Assert.True(annot.ReadNextRecord(parser));
+            Assert.Equal("chr2", annot.Accession);
+            Assert.False(Assert.Single(annot.GeneList).GeneCoords.Span.IsDir);
+            Assert.False(annot.ReadNextRecord(parser));
+        }
+
+        [Fact]
+        public void GffLineKeepsItsColumnsAndSplitsAndDecodesItsAttributes()
+        {
+            var item = GffItem.CreateGffFromLine(new ByteString("chr7\tsrc\texon\t5\t9\t.\t-\t2\tID=x%3By;Parent=a,b;Note=\"q\""));
+
+            Assert.Equal("chr7", (string)item.MapName);
+            Assert.Equal(5, item.Start);
+            Assert.Equal(9, item.End);
+            Assert.Null(item.Score);
+            Assert.Equal(StrandType.Negative, item.Strand);
+            Assert.Equal(FrameMode.Offset2, item.Phase);
+            Assert.True(item.IsExon);
+            Assert.Equal(new[] { "a", "b" }, item.Parents.Select(p => (string)p));
+            Assert.True(item.TryGetAttribute(new PosLenLink("ID"), out var id, true));
+            Assert.Equal("x;y", (string)id);
+            Assert.True(item.TryGetAttribute(new PosLenLink("Note"), out var note));
+            Assert.Equal("q", (string)note);
+            Assert.Throws<System.FormatException>(() => GffItem.CreateGffFromLine(new ByteString("chr7\tsrc\texon\t5")));
+        }
+
+        [Fact]
+        public void FastaRecordsGiveTheirNameAndWholeSequence()
+        {
+            var annot = new GenomeAnnot();
+            var parser = new FastaParser(Text(">seq1 first\nACGT\n\nGGcc\n>seq2\nTT\n"), annot);
+
+            Assert.True(annot.ReadNextRecord(parser));
+            Assert.Equal("seq1 first", annot.Accession);
+            Assert.Equal("ACGTGGcc", annot.DnaSeq.ToString());
+            Assert.True(annot.ReadNextRecord(parser));
+            Assert.Equal("seq2", annot.Accession);
+            Assert.Equal("TT", annot.DnaSeq.ToString());
+            Assert.False(annot.ReadNextRecord(parser));
+        }
+    }
+}
