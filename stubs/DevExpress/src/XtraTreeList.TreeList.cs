@@ -269,8 +269,9 @@ namespace DevExpress.XtraTreeList
             if (node.values != null)
             {
                 int i = column.AbsoluteIndex;
-                if (i >= node.values.Length) Array.Resize(ref node.values, Columns.Count);
-                node.values[i] = value;
+                var values = node.values;
+                if (i >= values.Length) { Array.Resize(ref values, Columns.Count); node.values = values; }
+                values[i] = value;
             }
             else if (column.UnboundType != UnboundColumnType.Bound) CustomUnboundColumnData?.Invoke(this, new CustomColumnDataEventArgs(column, node, node.Record, value, false));
             else XtraEditors.Repository.DataMembers.SetValue(node.Record, column.FieldName, value);
