@@ -1,5 +1,5 @@
 // Stand-in for the DevExpress WinForms suite (DevExpress.Data): sort orders, unbound column types,
-// selection events, filter criteria and the enumerable extensions that the project's files use.
+// selection events and filter criteria that the project's files use.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -22,13 +22,8 @@ namespace DevExpress.Data
 
 namespace DevExpress.Data.Extensions
 {
-    public static class EnumerableExtensions
-    {
-        public static void ForEach<T>(this IEnumerable<T> source, Action<T> action)
-        {
-            foreach (var item in source) action(item);
-        }
-    }
+    /// <summary>Only marks the namespace, which the project's files name in a `using` and take nothing from.</summary>
+    internal static class NamespaceMarker { }
 }
 
 namespace DevExpress.Data.Filtering

@@ -83,6 +83,9 @@ namespace DevExpress.XtraBars
 
         internal void Update() { foreach (var l in links) l.Update(); }
 
+        /// <summary>Shows the item's caption, image and state again on its links.</summary>
+        public void Refresh() => Update();
+
         public void PerformClick() => OnClick(links.FirstOrDefault());
 
         protected virtual void OnClick(BarItemLink link)
@@ -283,10 +286,15 @@ namespace DevExpress.XtraBars
 
     public class LinkPersistInfo
     {
+        private bool visible = true;
         public LinkPersistInfo(BarItem item) : this(item, false) { }
         public LinkPersistInfo(BarItem item, bool beginGroup) { Item = item; BeginGroup = beginGroup; }
         public BarItem Item { get; }
         public bool BeginGroup { get; }
+        internal BarItemLink Link { get; set; }
+
+        /// <summary>Shows or hides the link made from this entry.</summary>
+        public bool Visible { get => visible; set { visible = value; if (Link != null) Link.Visible = value; } }
     }
 
     /// <summary>The designer's list of links: adding one adds a link.</summary>
@@ -296,7 +304,7 @@ namespace DevExpress.XtraBars
         private readonly BarItemLinkCollection links;
         internal LinksInfo(BarItemLinkCollection links) { this.links = links; }
         public int Count => infos.Count;
-        public void Add(LinkPersistInfo info) { infos.Add(info); links.Add(info.Item, info.BeginGroup); }
+        public void Add(LinkPersistInfo info) { infos.Add(info); info.Link = links.Add(info.Item, info.BeginGroup); info.Link.Visible = info.Visible; }
         public void AddRange(LinkPersistInfo[] range) { foreach (var i in range) Add(i); }
         public void Clear() { infos.Clear(); links.Clear(); }
         public IEnumerator<LinkPersistInfo> GetEnumerator() => infos.GetEnumerator();

@@ -208,6 +208,13 @@ namespace DevExpress.XtraEditors.Controls
         public void EndUpdate() { if (--updating <= 0) { updating = 0; OnChanged(CollectionChangeAction.Refresh, null); } }
         public void Assign(ComboBoxItemCollection other) { BeginUpdate(); Clear(); AddRange(other); EndUpdate(); }
 
+        /// <summary>Adds an item, at the top when addToTop (as a list of recent entries does), once.</summary>
+        public void Add(object item, bool addToTop)
+        {
+            if (Contains(item)) Remove(item);
+            if (addToTop) Insert(0, item); else Add(item);
+        }
+
         protected override void InsertItem(int index, object item) { base.InsertItem(index, item); OnChanged(CollectionChangeAction.Add, item); }
         protected override void RemoveItem(int index) { var item = this[index]; base.RemoveItem(index); OnChanged(CollectionChangeAction.Remove, item); }
         protected override void SetItem(int index, object item) { base.SetItem(index, item); OnChanged(CollectionChangeAction.Refresh, item); }
@@ -235,6 +242,7 @@ namespace DevExpress.XtraEditors.Controls
     {
         public new ImageComboBoxItem this[int index] { get => (ImageComboBoxItem)base[index]; set => base[index] = value; }
         public void Add(ImageComboBoxItem item) => base.Add(item);
+        public ImageComboBoxItem Add(string description, object value, int imageIndex) { var item = new ImageComboBoxItem(description, value, imageIndex); base.Add(item); return item; }
         public ImageComboBoxItem GetItem(object value) { foreach (ImageComboBoxItem i in this) if (Equals(i.Value, value)) return i; return null; }
     }
 
@@ -318,7 +326,29 @@ namespace DevExpress.XtraEditors.ViewInfo
     }
 
     public class TextEditViewInfo : BaseEditViewInfo { public TextEditViewInfo(object owner) : base(owner) { } }
-    public class ButtonEditViewInfo : TextEditViewInfo { public ButtonEditViewInfo(object owner) : base(owner) { } }
+    /// <summary>A button of an editor as drawn.</summary>
+    public class EditorButtonObjectInfoArgs : Utils.Drawing.ObjectInfoArgs
+    {
+        public EditorButtonObjectInfoArgs(Controls.EditorButton button) { Button = button; }
+        public Controls.EditorButton Button { get; }
+    }
+
+    /// <summary>A button editor as drawn: copies of its buttons, on the right and on the left.</summary>
+    public class ButtonEditViewInfo : TextEditViewInfo
+    {
+        public ButtonEditViewInfo(object owner) : base(owner)
+        {
+            if (owner is Repository.RepositoryItemButtonEdit item)
+                foreach (var b in item.Buttons)
+                {
+                    if (!b.Visible) continue;
+                    var copy = new Controls.EditorButton(b.Kind, b.Caption, b.Width, b.Enabled, b.Visible, b.IsLeft, b.ImageLocation, b.Image, b.Shortcut, b.Appearance, b.ToolTip, b.Tag, b.SuperTip, true);
+                    (b.IsLeft ? LeftButtons : RightButtons).Add(new EditorButtonObjectInfoArgs(copy));
+                }
+        }
+        public List<EditorButtonObjectInfoArgs> RightButtons { get; } = new List<EditorButtonObjectInfoArgs>();
+        public List<EditorButtonObjectInfoArgs> LeftButtons { get; } = new List<EditorButtonObjectInfoArgs>();
+    }
     public class ComboBoxViewInfo : ButtonEditViewInfo { public ComboBoxViewInfo(object owner) : base(owner) { } }
     public class CheckEditViewInfo : BaseEditViewInfo { public CheckEditViewInfo(object owner) : base(owner) { } }
     public class ProgressBarViewInfo : BaseEditViewInfo { public ProgressBarViewInfo(object owner) : base(owner) { } }

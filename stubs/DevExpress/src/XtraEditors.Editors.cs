@@ -360,9 +360,21 @@ namespace DevExpress.XtraEditors
         public new event Controls.ItemCheckEventHandler ItemCheck;
         public UserLookAndFeel LookAndFeel { get; } = new UserLookAndFeel(null);
         public AppearanceObject Appearance { get; } = new AppearanceObject();
-        public bool AllowHtmlDraw { get; set; }
+        public DefaultBoolean AllowHtmlDraw { get; set; }
         public bool IncrementalSearch { get; set; }
         public bool HotTrackItems { get; set; }
+        public int CheckedItemsCount => Items.Count(i => i.CheckState == CheckState.Checked);
+
+        private SortOrder sortOrder;
+
+        /// <summary>Shows the items sorted by their text; None keeps their order.</summary>
+        public SortOrder SortOrder { get => sortOrder; set { sortOrder = value; SyncItems(); } }
+
+        public void SelectAll()
+        {
+            if (SelectionMode == SelectionMode.One || SelectionMode == SelectionMode.None) return;
+            for (int i = 0; i < base.Items.Count; i++) SetSelected(i, true);
+        }
 
         private void SyncItems()
         {
@@ -371,7 +383,10 @@ namespace DevExpress.XtraEditors
             {
                 BeginUpdate();
                 base.Items.Clear();
-                foreach (var item in Items) base.Items.Add(item, item.CheckState);
+                IEnumerable<CheckedListBoxItem> items = Items;
+                if (sortOrder == SortOrder.Ascending) items = items.OrderBy(i => i.ToString(), StringComparer.CurrentCulture);
+                else if (sortOrder == SortOrder.Descending) items = items.OrderByDescending(i => i.ToString(), StringComparer.CurrentCulture);
+                foreach (var item in items) base.Items.Add(item, item.CheckState);
                 EndUpdate();
             }
             finally { syncing = false; }
@@ -380,11 +395,12 @@ namespace DevExpress.XtraEditors
         protected override void OnItemCheck(System.Windows.Forms.ItemCheckEventArgs ice)
         {
             base.OnItemCheck(ice);
-            if (syncing || ice.Index < 0 || ice.Index >= Items.Count) return;
+            if (syncing || ice.Index < 0 || ice.Index >= base.Items.Count) return;
             syncing = true;
-            try { Items[ice.Index].CheckState = ice.NewValue; }
+            var item = (CheckedListBoxItem)base.Items[ice.Index];
+            try { item.CheckState = ice.NewValue; }
             finally { syncing = false; }
-            ItemCheck?.Invoke(this, new Controls.ItemCheckEventArgs(ice.Index, ice.NewValue));
+            ItemCheck?.Invoke(this, new Controls.ItemCheckEventArgs(Items.IndexOf(item), ice.NewValue));
         }
 
         public void CheckAll() { foreach (var i in Items) i.CheckState = CheckState.Checked; }
@@ -967,8 +983,11 @@ namespace DevExpress.XtraEditors
             Properties.Appearance.Changed += (s, e) => Properties.Appearance.ApplyTo(this);
         }
 
+        private string toolTip;
         public RepositoryItemHyperLinkEdit Properties { get; }
         public event OpenLinkEventHandler OpenLink;
+        public string ToolTip { get => toolTip; set { toolTip = value; EditorHelper.SetToolTip(this, value); } }
+        public ToolTipIconType ToolTipIconType { get; set; }
         public event EventHandler EditValueChanged;
         public UserLookAndFeel LookAndFeel => Properties.LookAndFeel;
 

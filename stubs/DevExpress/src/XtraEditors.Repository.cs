@@ -125,7 +125,7 @@ namespace DevExpress.XtraEditors.Repository
         public EditValueChangedFiringMode EditValueChangedFiringMode { get; set; }
         public int EditValueChangedDelay { get; set; }
         public HorzAlignment TextAlignment { get; set; }
-        public bool AllowNullInput { get; set; }
+        public DefaultBoolean AllowNullInput { get; set; }
         public DevExpress.XtraEditors.Controls.AutoCompleteMode AutoComplete { get; set; }
     }
 

@@ -100,15 +100,28 @@ namespace DevExpress.XtraEditors
         public static DialogResult Show(UserLookAndFeel lookAndFeel, string text, string caption, MessageBoxButtons buttons) => Show(text, caption, buttons);
         public static DialogResult Show(UserLookAndFeel lookAndFeel, string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon) => Show(text, caption, buttons, icon);
         public static DialogResult Show(UserLookAndFeel lookAndFeel, IWin32Window owner, string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon) => Show(owner, text, caption, buttons, icon);
+        public static DialogResult Show(UserLookAndFeel lookAndFeel, IWin32Window owner, string text, string caption) => Show(owner, text, caption);
+        public static DialogResult Show(UserLookAndFeel lookAndFeel, IWin32Window owner, string text, string caption, MessageBoxButtons buttons) => Show(owner, text, caption, buttons);
+    }
+
+    /// <summary>The icon of a form.</summary>
+    public class FormIconOptions
+    {
+        private readonly Form form;
+        internal FormIconOptions(Form form) { this.form = form; }
+        public Icon Icon { get => form.Icon; set => form.Icon = value; }
+        public bool ShowIcon { get => form.ShowIcon; set => form.ShowIcon = value; }
+        public Image Image { get; set; }
     }
 
     public class XtraForm : Form
     {
+        public FormIconOptions IconOptions { get; }
         public UserLookAndFeel LookAndFeel { get; }
         public AppearanceObject Appearance { get; } = new AppearanceObject();
         public bool AllowFormSkin { get; set; } = true;
         public DefaultBoolean FormBorderEffect { get; set; }
-        public XtraForm() { LookAndFeel = new UserLookAndFeel(this); }
+        public XtraForm() { LookAndFeel = new UserLookAndFeel(this); IconOptions = new FormIconOptions(this); }
     }
 
     public class XtraUserControl : UserControl
@@ -184,6 +197,9 @@ namespace DevExpress.XtraEditors
         }
 
         public SimpleButtonImageOptions ImageOptions { get; }
+
+        /// <summary>The size that shows the whole text and image.</summary>
+        public Size CalcBestSize() => GetPreferredSize(Size.Empty);
         public AppearanceObject Appearance { get; } = new AppearanceObject();
         public AppearanceObject AppearanceHovered { get; } = new AppearanceObject();
         public AppearanceObject AppearancePressed { get; } = new AppearanceObject();
@@ -232,6 +248,7 @@ namespace DevExpress.XtraEditors
         private LabelAutoSizeMode autoSizeMode;
         private string toolTip;
         private bool allowHtml;
+        private BorderStyles borderStyle;
 
         public LabelControl()
         {
@@ -247,6 +264,13 @@ namespace DevExpress.XtraEditors
         public IStyleController StyleController { get; set; }
         public ImageAlignToText ImageAlignToText { get; set; }
         public LineLocation LineLocation { get; set; }
+
+        /// <summary>NoBorder and Default draw no border; the others a single line.</summary>
+        public new BorderStyles BorderStyle
+        {
+            get => borderStyle;
+            set { borderStyle = value; base.BorderStyle = value == BorderStyles.NoBorder || value == BorderStyles.Default ? System.Windows.Forms.BorderStyle.None : System.Windows.Forms.BorderStyle.FixedSingle; }
+        }
         public bool LineVisible { get; set; }
         public SuperToolTip SuperTip { get; set; }
         public string ToolTip { get => toolTip; set { toolTip = value; EditorHelper.SetToolTip(this, value); } }
@@ -509,8 +533,6 @@ namespace DevExpress.XtraEditors
             AcceptsTab = p.AcceptsTab;
         }
 
-        /// <summary>The length of a line, in characters.</summary>
-        public int CalculateLineLength(int line) => line >= 0 && line < Lines.Length ? Lines[line].Length : 0;
         public void DeselectAll() { SelectionLength = 0; }
     }
 

@@ -124,8 +124,8 @@ namespace DevExpress.XtraGrid.Views.Grid
         public bool ShowIndicator { get; set; } = true;
         public bool ShowColumnHeaders { get; set; } = true;
         public bool ColumnAutoWidth { get; set; } = true;
-        public bool ShowHorizontalLines { get; set; } = true;
-        public bool ShowVerticalLines { get; set; } = true;
+        public DefaultBoolean ShowHorizontalLines { get; set; }
+        public DefaultBoolean ShowVerticalLines { get; set; }
         public bool ShowAutoFilterRow { get; set; }
         public bool EnableAppearanceEvenRow { get; set; }
         public bool EnableAppearanceOddRow { get; set; }
@@ -284,9 +284,10 @@ namespace DevExpress.XtraGrid.Views.Grid
             g.AllowUserToOrderColumns = OptionsCustomization.AllowColumnMoving;
             g.AllowUserToResizeColumns = OptionsCustomization.AllowColumnResizing;
             g.AutoSizeColumnsMode = OptionsView.ColumnAutoWidth ? DataGridViewAutoSizeColumnsMode.Fill : DataGridViewAutoSizeColumnsMode.None;
-            g.CellBorderStyle = OptionsView.ShowHorizontalLines && OptionsView.ShowVerticalLines ? DataGridViewCellBorderStyle.Single
-                : OptionsView.ShowHorizontalLines ? DataGridViewCellBorderStyle.SingleHorizontal
-                : OptionsView.ShowVerticalLines ? DataGridViewCellBorderStyle.SingleVertical : DataGridViewCellBorderStyle.None;
+            bool horz = OptionsView.ShowHorizontalLines != DefaultBoolean.False, vert = OptionsView.ShowVerticalLines != DefaultBoolean.False;
+            g.CellBorderStyle = horz && vert ? DataGridViewCellBorderStyle.Single
+                : horz ? DataGridViewCellBorderStyle.SingleHorizontal
+                : vert ? DataGridViewCellBorderStyle.SingleVertical : DataGridViewCellBorderStyle.None;
             g.ScrollBars = HorzScrollVisibility == ScrollVisibility.Never
                 ? (VertScrollVisibility == ScrollVisibility.Never ? ScrollBars.None : ScrollBars.Vertical)
                 : (VertScrollVisibility == ScrollVisibility.Never ? ScrollBars.Horizontal : ScrollBars.Both);

@@ -100,6 +100,14 @@ namespace DevExpress.XtraGrid
             }
         }
 
+        public event EventHandler Load;
+
+        protected override void OnCreateControl()
+        {
+            base.OnCreateControl();
+            Load?.Invoke(this, EventArgs.Empty);
+        }
+
         public void RefreshDataSource() => (mainView as ColumnView)?.RefreshData();
         public void ForceInitialize() { if (mainView is ColumnView v && v.Columns.Count == 0) v.PopulateColumns(); }
         public void BeginUpdate() => mainView?.BeginUpdate();
@@ -127,8 +135,7 @@ namespace DevExpress.XtraGrid.Columns
     {
         public bool AllowEdit { get; set; } = true;
         public bool ReadOnly { get; set; }
-        public bool AllowSort { get; set; } = true;
-        public DefaultBoolean AllowSortBool { get; set; }
+        public DefaultBoolean AllowSort { get; set; }
         public bool AllowSize { get; set; } = true;
         public bool AllowMove { get; set; } = true;
         public bool AllowShowHide { get; set; } = true;
@@ -512,8 +519,8 @@ namespace DevExpress.XtraGrid.Views.Base
     {
         public bool Editable { get; set; } = true;
         public bool ReadOnly { get; set; }
-        public bool AllowAddRows { get; set; }
-        public bool AllowDeleteRows { get; set; }
+        public DefaultBoolean AllowAddRows { get; set; }
+        public DefaultBoolean AllowDeleteRows { get; set; }
         public bool AutoPopulateColumns { get; set; } = true;
         public bool AllowIncrementalSearch { get; set; }
         public bool CopyToClipboardWithColumnHeaders { get; set; } = true;
@@ -988,7 +995,7 @@ namespace DevExpress.XtraGrid.Views.Base
                     gc.MinimumWidth = Math.Max(2, c.MinWidth);
                     gc.Width = Math.Max(gc.MinimumWidth, c.Width);
                     gc.ReadOnly = !OptionsBehavior.Editable || OptionsBehavior.ReadOnly || !c.OptionsColumn.AllowEdit || c.OptionsColumn.ReadOnly;
-                    gc.SortMode = c.OptionsColumn.AllowSort ? DataGridViewColumnSortMode.Programmatic : DataGridViewColumnSortMode.NotSortable;
+                    gc.SortMode = c.OptionsColumn.AllowSort != DefaultBoolean.False ? DataGridViewColumnSortMode.Programmatic : DataGridViewColumnSortMode.NotSortable;
                     gc.Frozen = false;
                     gc.Resizable = c.OptionsColumn.AllowSize ? DataGridViewTriState.True : DataGridViewTriState.False;
                     if (c.AppearanceCell.Options.UseTextOptions)
@@ -1011,7 +1018,7 @@ namespace DevExpress.XtraGrid.Views.Base
             grid.MultiSelect = OptionsSelection.MultiSelect;
             grid.ReadOnly = !OptionsBehavior.Editable || OptionsBehavior.ReadOnly;
             grid.AllowUserToAddRows = false;
-            grid.AllowUserToDeleteRows = OptionsBehavior.AllowDeleteRows && !grid.ReadOnly;
+            grid.AllowUserToDeleteRows = OptionsBehavior.AllowDeleteRows == DefaultBoolean.True && !grid.ReadOnly;
         }
 
         private void ShowSortGlyphs()
@@ -1070,7 +1077,7 @@ namespace DevExpress.XtraGrid.Views.Base
         {
             if (e.Button != MouseButtons.Left || e.ColumnIndex < 0) return;
             var c = grid.Columns[e.ColumnIndex].Tag as GridColumn;
-            if (c == null || !c.OptionsColumn.AllowSort || !AllowSort) return;
+            if (c == null || c.OptionsColumn.AllowSort == DefaultBoolean.False || !AllowSort) return;
             var order = c.SortOrder == ColumnSortOrder.Ascending ? ColumnSortOrder.Descending : ColumnSortOrder.Ascending;
             SortInfo.BeginUpdate();
             if ((ModifierKeys & Keys.Shift) == 0) SortInfo.Clear();

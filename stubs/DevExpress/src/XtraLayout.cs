@@ -41,6 +41,13 @@ namespace DevExpress.XtraLayout
         public Size TextSize { get; set; }
         public int TextToControlDistance { get; set; } = 5;
         public Size MinSize { get; set; }
+
+        /// <summary>Shows the item again after LayoutControl.HideItem.</summary>
+        public void RestoreFromCustomization()
+        {
+            Visibility = Utils.LayoutVisibility.Always;
+            Owner?.PerformLayout();
+        }
         public Size MaxSize { get; set; }
 
         /// <summary>The item's bounds less the room for its text.</summary>
@@ -112,6 +119,15 @@ namespace DevExpress.XtraLayout
         public void BeginUpdate() => SuspendLayout();
         public void EndUpdate() => ResumeLayout(true);
         public LayoutControlItem GetItemByControl(Control control) => root.AllItems().FirstOrDefault(i => i.Control == control);
+
+        /// <summary>Hides an item and its control, until RestoreFromCustomization.</summary>
+        public void HideItem(BaseLayoutItem item)
+        {
+            item.Visibility = Utils.LayoutVisibility.Never;
+            item.Owner = this;
+            PerformLayout();
+            Invalidate();
+        }
 
         protected override void OnLayout(LayoutEventArgs levent)
         {

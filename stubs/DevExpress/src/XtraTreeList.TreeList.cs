@@ -514,11 +514,11 @@ namespace DevExpress.XtraTreeList
 
         // ---------------------------------------------------------------- sort and filter
 
-        private List<TreeListColumn> SortedColumns => Columns.Where(c => c.SortOrder != ColumnSortOrder.None).OrderBy(c => c.SortIndex < 0 ? int.MaxValue : c.SortIndex).ToList();
+        private List<TreeListColumn> SortedColumns => Columns.Where(c => c.SortOrder != SortOrder.None).OrderBy(c => c.SortIndex < 0 ? int.MaxValue : c.SortIndex).ToList();
         public TreeListColumn GetSortColumn(int index) { var s = SortedColumns; return index >= 0 && index < s.Count ? s[index] : null; }
         public void BeginSort() => sortUpdating++;
         public void EndSort() { if (--sortUpdating <= 0) { sortUpdating = 0; ApplySort(); } }
-        public void ClearSorting() { foreach (var c in Columns) c.SortOrder = ColumnSortOrder.None; ApplySort(); }
+        public void ClearSorting() { foreach (var c in Columns) c.SortOrder = SortOrder.None; ApplySort(); }
 
         private void ApplySort()
         {
@@ -545,11 +545,11 @@ namespace DevExpress.XtraTreeList
                     int r = CompareValues(va, vb);
                     if (CompareNodeValues != null && c.SortMode == XtraGrid.ColumnSortMode.Custom)
                     {
-                        var e = new CompareNodeValuesEventArgs(a, b, va, vb, c, c.SortOrder == ColumnSortOrder.Descending ? SortOrder.Descending : SortOrder.Ascending) { Result = r };
+                        var e = new CompareNodeValuesEventArgs(a, b, va, vb, c, c.SortOrder) { Result = r };
                         CompareNodeValues(this, e);
                         r = e.Result;
                     }
-                    if (c.SortOrder == ColumnSortOrder.Descending) r = -r;
+                    if (c.SortOrder == SortOrder.Descending) r = -r;
                     if (r != 0) return r;
                 }
                 return a.Id.CompareTo(b.Id);

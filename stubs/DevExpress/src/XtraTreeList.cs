@@ -46,7 +46,7 @@ namespace DevExpress.XtraTreeList.Nodes
         public new TreeListNode PrevNode { get { var o = Owner; int i = o?.IndexOf(this) ?? -1; return i > 0 ? o[i - 1] : null; } }
         public TreeListNode FirstNode => Nodes.Count > 0 ? Nodes[0] : null;
         public new TreeListNode LastNode => Nodes.Count > 0 ? Nodes[Nodes.Count - 1] : null;
-        public int StateImageIndex2 { get; set; } = -1;
+        public int SelectImageIndex { get => SelectedImageIndex; set => SelectedImageIndex = value; }
 
         public bool Expanded
         {
@@ -306,7 +306,7 @@ namespace DevExpress.XtraTreeList.Columns
         public XtraGrid.ColumnSortMode SortMode { get; set; }
         public FixedStyle Fixed { get; set; }
         public int SortIndex { get; set; } = -1;
-        public ColumnSortOrder SortOrder { get; set; }
+        public SortOrder SortOrder { get; set; }
         public int AbsoluteIndex => TreeList?.Columns.IndexOf(this) ?? -1;
         public Type ColumnType { get; set; } = typeof(object);
         public string GetCaption() => Caption;
