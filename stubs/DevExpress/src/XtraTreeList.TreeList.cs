@@ -36,7 +36,6 @@ namespace DevExpress.XtraTreeList
             Columns = new TreeListColumnCollection(this);
             Selection = new TreeListMultiSelection(this);
             NodesIterator = new TreeListNodesIterator(this);
-            Data = new Data.TreeListData(this);
             ViewInfo = CreateViewInfo();
             HideSelection = false;
             FullRowSelect = true;
@@ -50,7 +49,6 @@ namespace DevExpress.XtraTreeList
         public TreeListColumnCollection Columns { get; }
         public TreeListMultiSelection Selection { get; }
         public TreeListNodesIterator NodesIterator { get; }
-        public Data.TreeListData Data { get; }
         public TreeListViewInfo ViewInfo { get; }
         public TreeListOptionsView OptionsView { get; } = new TreeListOptionsView();
         public TreeListOptionsBehavior OptionsBehavior { get; } = new TreeListOptionsBehavior();
@@ -249,7 +247,7 @@ namespace DevExpress.XtraTreeList
 
         internal object GetNodeValue(TreeListNode node, TreeListColumn column, string field)
         {
-            if (column != null && column.UnboundType != UnboundColumnType.Bound)
+            if (column != null && column.UnboundType != Data.UnboundColumnType.Bound)
             {
                 var e = new CustomColumnDataEventArgs(column, node, node.Record, null, true);
                 CustomUnboundColumnData?.Invoke(this, e);
@@ -273,7 +271,7 @@ namespace DevExpress.XtraTreeList
                 if (i >= values.Length) { Array.Resize(ref values, Columns.Count); node.values = values; }
                 values[i] = value;
             }
-            else if (column.UnboundType != UnboundColumnType.Bound) CustomUnboundColumnData?.Invoke(this, new CustomColumnDataEventArgs(column, node, node.Record, value, false));
+            else if (column.UnboundType != Data.UnboundColumnType.Bound) CustomUnboundColumnData?.Invoke(this, new CustomColumnDataEventArgs(column, node, node.Record, value, false));
             else XtraEditors.Repository.DataMembers.SetValue(node.Record, column.FieldName, value);
             RefreshNode(node);
             NodeChanged?.Invoke(this, new NodeEventArgs(node));

@@ -302,7 +302,7 @@ namespace DevExpress.XtraTreeList.Columns
         public TreeListOptionsColumnFilter OptionsFilter { get; } = new TreeListOptionsColumnFilter();
         public AppearanceObject AppearanceCell { get; } = new AppearanceObject();
         public AppearanceObject AppearanceHeader { get; } = new AppearanceObject();
-        public UnboundColumnType UnboundType { get; set; }
+        public Data.UnboundColumnType UnboundType { get; set; }
         public XtraGrid.ColumnSortMode SortMode { get; set; }
         public FixedStyle Fixed { get; set; }
         public int SortIndex { get; set; } = -1;
@@ -416,13 +416,8 @@ namespace DevExpress.XtraEditors.Repository
 
 namespace DevExpress.XtraTreeList.Data
 {
-    /// <summary>The data of a tree list: its source list.</summary>
-    public class TreeListData
-    {
-        internal TreeListData(TreeList tree) { TreeList = tree; }
-        public TreeList TreeList { get; }
-        public object DataSource => TreeList.DataSource;
-    }
+    /// <summary>The type of an unbound tree list column's values.</summary>
+    public enum UnboundColumnType { Bound, Integer, Decimal, DateTime, String, Boolean, Object }
 }
 
 namespace DevExpress.XtraTreeList
