@@ -329,8 +329,10 @@ namespace DevExpress.XtraEditors
 
     // ---------------------------------------------------------------- lists
 
-    public class ListBoxControl : ListBox
+    public class ListBoxControl : ListBox, ISupportInitialize
     {
+        public void BeginInit() => BeginUpdate();
+        public void EndInit() => EndUpdate();
         public ListBoxControl() { IntegralHeight = false; }
         public UserLookAndFeel LookAndFeel { get; } = new UserLookAndFeel(null);
         public AppearanceObject Appearance { get; } = new AppearanceObject();
@@ -344,8 +346,10 @@ namespace DevExpress.XtraEditors
     }
 
     /// <summary>A checked list whose Items are CheckedListBoxItems; ItemCheck tells of a check after it is made.</summary>
-    public class CheckedListBoxControl : CheckedListBox
+    public class CheckedListBoxControl : CheckedListBox, ISupportInitialize
     {
+        public void BeginInit() => BeginUpdate();
+        public void EndInit() => EndUpdate();
         private bool syncing;
 
         public CheckedListBoxControl()
@@ -774,8 +778,10 @@ namespace DevExpress.XtraEditors
     }
 
     /// <summary>A track bar with two ends: two Windows Forms track bars, the lower end above, the upper below, kept in order.</summary>
-    public class RangeTrackBarControl : UserControl
+    public class RangeTrackBarControl : UserControl, ISupportInitialize
     {
+        public void BeginInit() => SuspendLayout();
+        public void EndInit() => ResumeLayout(true);
         private readonly TrackBar lower = new TrackBar { Dock = DockStyle.Top, AutoSize = false, Height = 22, TickStyle = TickStyle.None };
         private readonly TrackBar upper = new TrackBar { Dock = DockStyle.Top, AutoSize = false, Height = 30 };
         private bool syncing;
@@ -1028,10 +1034,27 @@ namespace DevExpress.XtraEditors
     }
     public delegate void SplitGroupPanelCollapsedEventHandler(object sender, SplitGroupPanelCollapsedEventArgs e);
 
+    /// <summary>A panel of a split container: it fills the SplitContainer's own panel.</summary>
+    public class SplitGroupPanel : Panel, ISupportInitialize
+    {
+        private string text = "";
+        public override string Text { get => text; set => text = value ?? ""; }
+        public bool ShowCaption { get; set; }
+        public AppearanceObject Appearance { get; } = new AppearanceObject();
+        public void BeginInit() => SuspendLayout();
+        public void EndInit() => ResumeLayout(true);
+    }
+
     /// <summary>Two panels and a splitter. Horizontal puts them side by side; SplitterPosition is
     /// the size of the fixed panel (Panel1 unless FixedPanel is Panel2), applied once the control has room.</summary>
     public class SplitContainerControl : SplitContainer
     {
+        private readonly SplitGroupPanel panel1 = new SplitGroupPanel { Dock = DockStyle.Fill };
+        private readonly SplitGroupPanel panel2 = new SplitGroupPanel { Dock = DockStyle.Fill };
+
+        public new SplitGroupPanel Panel1 => panel1;
+        public new SplitGroupPanel Panel2 => panel2;
+
         private int splitterPosition = 100;
         private bool horizontal = true;
         private SplitFixedPanel fixedPanel = SplitFixedPanel.Panel1;
@@ -1044,6 +1067,8 @@ namespace DevExpress.XtraEditors
             Orientation = Orientation.Vertical;
             base.FixedPanel = System.Windows.Forms.FixedPanel.Panel1;
             SplitterMoved += OnMoved;
+            base.Panel1.Controls.Add(panel1);
+            base.Panel2.Controls.Add(panel2);
         }
 
         public event EventHandler SplitterPositionChanged;

@@ -18,7 +18,7 @@ namespace DevExpress.XtraEditors.Repository
     public enum ScrollThumbStyle { Default, Bar, ArrowDownRight, ArrowUpLeft }
 
     /// <summary>The settings of an editor. A change raises PropertiesChanged, which the editor applies.</summary>
-    public class RepositoryItem : Component
+    public class RepositoryItem : Component, ISupportInitialize
     {
         private bool readOnly;
         private int updating;

@@ -140,8 +140,10 @@ namespace DevExpress.XtraEditors
         public bool FireScrollEventOnMouseWheel { get; set; }
     }
 
-    public class PanelControl : Panel
+    public class PanelControl : Panel, ISupportInitialize
     {
+        public void BeginInit() => SuspendLayout();
+        public void EndInit() => ResumeLayout(true);
         private BorderStyles borderStyle;
         public PanelControl()
         {
@@ -158,8 +160,10 @@ namespace DevExpress.XtraEditors
         public bool ContentImage { get; set; }
     }
 
-    public class GroupControl : GroupBox
+    public class GroupControl : GroupBox, ISupportInitialize
     {
+        public void BeginInit() => SuspendLayout();
+        public void EndInit() => ResumeLayout(true);
         private string caption = "";
         private bool showCaption = true;
         public GroupControl() { Appearance.Changed += (s, e) => Appearance.ApplyTo(this); }

@@ -349,7 +349,7 @@ namespace DevExpress.XtraGrid.Views.Base
     }
 
     /// <summary>A view of a grid control: update counting, the name and the control.</summary>
-    public abstract class BaseView : Component
+    public abstract class BaseView : Component, ISupportInitialize
     {
         private int updating;
         public GridControl GridControl { get; set; }
@@ -628,7 +628,7 @@ namespace DevExpress.XtraGrid.Views.Base
         public int DataRowCount => order.Length;
         public bool IsMultiSelect => OptionsSelection.MultiSelect;
         public int SelectedRowsCount => selected.Count;
-        public IEnumerable<GridColumn> SortedColumns => SortInfo.Select(s => s.Column).ToList();
+        public IList<GridColumn> SortedColumns => SortInfo.Select(s => s.Column).ToList();
         public int SortedColumnCount => SortInfo.Count;
         public virtual GridColumn CreateColumn() => new GridColumn();
 

@@ -17,8 +17,10 @@ namespace DevExpress.XtraLayout.Utils
 
 namespace DevExpress.XtraLayout
 {
-    public abstract class BaseLayoutItem : Component
+    public abstract class BaseLayoutItem : Component, ISupportInitialize
     {
+        public void BeginInit() { }
+        public void EndInit() => Owner?.PerformLayout();
         public string Name { get; set; }
         public string Text { get; set; } = "";
         public string CustomizationFormText { get; set; }
@@ -105,8 +107,10 @@ namespace DevExpress.XtraLayout
     }
 
     /// <summary>Places each item's control in the item's bounds, and draws the items' texts.</summary>
-    public class LayoutControl : Panel, IStyleController
+    public class LayoutControl : Panel, IStyleController, ISupportInitialize
     {
+        public void BeginInit() => SuspendLayout();
+        public void EndInit() => ResumeLayout(true);
         private LayoutControlGroup root = new LayoutControlGroup();
 
         public LayoutControl() { SetStyle(ControlStyles.ResizeRedraw, true); }
@@ -134,6 +138,7 @@ namespace DevExpress.XtraLayout
             base.OnLayout(levent);
             foreach (var item in root.AllItems())
             {
+                item.Owner = this;
                 if (item.Control == null || item.Size.IsEmpty) continue;
                 item.Control.Bounds = item.ControlBounds(out _);
                 item.Control.Visible = item.Visibility != Utils.LayoutVisibility.Never;

@@ -109,8 +109,11 @@ namespace DevExpress.XtraTab
         object ICollection.SyncRoot => this;
     }
 
-    public class XtraTabControl : TabControl
+    public class XtraTabControl : TabControl, ISupportInitialize
     {
+        private XtraTabPage pendingSelection;
+        public void BeginInit() => SuspendLayout();
+        public void EndInit() => ResumeLayout(true);
         private XtraTabPage lastSelected;
         private DefaultBoolean showTabHeader = DefaultBoolean.Default;
         private bool syncing;
@@ -144,7 +147,11 @@ namespace DevExpress.XtraTab
         public XtraTabPage SelectedTabPage
         {
             get => SelectedTab as XtraTabPage;
-            set { if (value != null && value.PageVisible && base.TabPages.Contains(value)) SelectedTab = value; }
+            set
+            {
+                if (value != null && value.PageVisible && base.TabPages.Contains(value)) SelectedTab = value;
+                else pendingSelection = value;
+            }
         }
 
         /// <summary>The index of the selected page among all pages.</summary>
@@ -162,6 +169,7 @@ namespace DevExpress.XtraTab
             syncing = true;
             try { base.TabPages.Insert(Math.Min(index, base.TabPages.Count), page); }
             finally { syncing = false; }
+            if (page == pendingSelection) { pendingSelection = null; SelectedTab = page; }
             if (lastSelected == null) OnSelectedIndexChanged(EventArgs.Empty);
         }
 

@@ -18,8 +18,10 @@ using DevExpress.XtraTreeList.ViewInfo;
 
 namespace DevExpress.XtraTreeList
 {
-    public class TreeList : TreeView
+    public class TreeList : TreeView, ISupportInitialize
     {
+        public void BeginInit() => BeginUpdate();
+        public void EndInit() => EndUpdate();
         private object dataSource;
         private IList list = new object[0];
         private readonly Dictionary<object, TreeListNode> nodesByKey = new Dictionary<object, TreeListNode>();

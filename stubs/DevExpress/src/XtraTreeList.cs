@@ -88,6 +88,9 @@ namespace DevExpress.XtraTreeList.Nodes
         internal void SetCheckStateSilently(CheckState state) => checkState = state;
         internal void SetVisibleSilently(bool value) => visible = value;
 
+        /// <summary>The value of a column (or field name) in this node.</summary>
+        public object this[object columnOrField] { get => GetValue(columnOrField); set => SetValue(columnOrField, value); }
+
         public object GetValue(object columnOrField)
         {
             if (TreeListOwner == null) return null;
