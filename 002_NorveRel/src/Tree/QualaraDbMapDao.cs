@@ -2,29 +2,23 @@ using Qualara.Common;
 using Qualara.Db;
 using Qualara.Collections.Generic;
 using Qualara.Db.Query;
-using Qualara.Model;
-using Qualara.Db.Exceptions;
 using NorveRel;
-using Qualara.Db.Model;
 using NorveRel.CommonModels;
 using static NorveRel.CommonModels.Maps;
 using NorveRel.Match;
 using NorveRel.Plate;
 using NorveRel.Search;
-using Qualara.Security;
 using System.Text;
 using System;
 using System.Linq;
 
 using System.Collections.Generic;
-using Qualara.Db.ConnectionPool;
-using Qualara.Db.Spec;
 using System.Drawing;
 using Humanizer;
 
 namespace NorveRel.Tree
 {
-    public class QualaraDbMapDao: QualaraDbDao,IMapDao
+    public class QualaraDbMapDao: CrsDbDao,IMapDao
     {
         private const string SelectMapGridViewItems = @"
 select
@@ -153,7 +147,7 @@ from mk_map mp
                     conn.Db,
                     mapSetId,
                     maxMaps,
-                    QualaraDbDao.StorageConfigTableExists(conn.Db) 
+                    CrsDbDao.StorageConfigTableExists(conn.Db) 
                 );
             }
         }
@@ -162,7 +156,7 @@ from mk_map mp
         {
             using (IQualaraDbConnection conn = OpenConnection())
             {
-                bool hasStorage = QualaraDbDao.StorageConfigTableExists(conn.Db);
+                bool hasStorage = CrsDbDao.StorageConfigTableExists(conn.Db);
 
                 string prefix = hasStorage
                     ? @"SELECT 
@@ -277,7 +271,7 @@ from mk_map mp
                 return MapGridViewControlDb.GetChromosomeMaps(
                     conn.Db,
                     mapSetId,
-                    QualaraDbDao.StorageConfigTableExists(conn.Db) 
+                    CrsDbDao.StorageConfigTableExists(conn.Db) 
                 );
             }
         }
@@ -318,7 +312,7 @@ from mk_map mp
                 return MapGridViewControlDb.MatchMaps(
                     conn.Db,
                     mapIndentifiers,
-                    QualaraDbDao.StorageConfigTableExists(conn.Db) 
+                    CrsDbDao.StorageConfigTableExists(conn.Db) 
                 );
             }
         }
@@ -330,7 +324,7 @@ from mk_map mp
                 return MapGridViewControlDb.GetGridViewItem(
                     conn.Db,
                     mapId,
-                    QualaraDbDao.StorageConfigTableExists(conn.Db) 
+                    CrsDbDao.StorageConfigTableExists(conn.Db) 
                 );
             }
         }
@@ -342,7 +336,7 @@ from mk_map mp
                 return MapGridViewControlDb.GetMapsById(
                     conn.Db,
                     mapIds,
-                    QualaraDbDao.StorageConfigTableExists(conn.Db) 
+                    CrsDbDao.StorageConfigTableExists(conn.Db) 
                 );
             }
         }
@@ -354,7 +348,7 @@ from mk_map mp
                 return MapGridViewControlDb.GetMapsByAccession(
                     conn.Db,
                     mapAccessions,
-                    QualaraDbDao.StorageConfigTableExists(conn.Db) 
+                    CrsDbDao.StorageConfigTableExists(conn.Db) 
                 );
             }
         }
@@ -366,7 +360,7 @@ from mk_map mp
                 return MapGridViewControlDb.GetMapsByGenomeDnaId(
                     conn.Db,
                     genomeDnaIds,
-                    QualaraDbDao.StorageConfigTableExists(conn.Db) 
+                    CrsDbDao.StorageConfigTableExists(conn.Db) 
                 );
             }
         }
@@ -580,7 +574,7 @@ select
    , o.cultivar
    , ms.chrom_version
 from map_set ms
-   left outer join organism o on o.id = ms.organism_id where ms.is_active = 1 and ms.map_id = :mapId"  ,"mapId", mapId))
+   left outer join organism o on o.id = ms.organism_id where ms.is_active = 1 and ms.map_set_id in (select map_set_id from mk_map where map_id = :mapId)"  ,"mapId", mapId))
                     if (cursor.NextRow())
                     {
                         MapSetItem result = new MapSetItem();
