@@ -64,7 +64,6 @@ namespace DevExpress.XtraEditors
                 base.Text = Properties.Caption;
                 ThreeState = Properties.AllowGrayed;
                 AutoCheck = !Properties.ReadOnly && Properties.RadioGroupIndex < 0;
-                Appearance = Properties.CheckStyle == CheckStyles.Radio ? System.Windows.Forms.Appearance.Normal : System.Windows.Forms.Appearance.Normal;
             }
             finally { applying = false; }
         }
@@ -227,7 +226,6 @@ namespace DevExpress.XtraEditors
         {
             DropDownStyle = properties.TextEditStyle == TextEditStyles.Standard ? ComboBoxStyle.DropDown : ComboBoxStyle.DropDownList;
             MaxDropDownItems = Math.Max(1, Math.Min(100, properties.DropDownRows));
-            Enabled = Enabled;
             syncing = true;
             try
             {

@@ -347,7 +347,7 @@ namespace DevExpress.XtraEditors
         {
             AllowHtmlString = true;
             Cursor = Cursors.Hand;
-            base.Appearance.Changed += (s, e) => ApplyAppearance();
+            Appearance.Changed += (s, e) => ApplyAppearance();
         }
 
         public event HyperlinkClickEventHandler HyperlinkClick;
@@ -405,7 +405,6 @@ namespace DevExpress.XtraEditors
             properties.OwnerEdit = this;
             properties.PropertiesChanged += (s, e) => ApplyProperties();
             properties.Appearance.Changed += (s, e) => properties.Appearance.ApplyTo(this);
-            editValue = "";
             ApplyProperties();
         }
 
