@@ -46,7 +46,7 @@ namespace DevExpress.XtraTreeList.Nodes
         public new TreeListNode PrevNode { get { var o = Owner; int i = o?.IndexOf(this) ?? -1; return i > 0 ? o[i - 1] : null; } }
         public TreeListNode FirstNode => Nodes.Count > 0 ? Nodes[0] : null;
         public new TreeListNode LastNode => Nodes.Count > 0 ? Nodes[Nodes.Count - 1] : null;
-        public int StateImageIndex2 { get; set; } = -1;
+        public int SelectImageIndex { get => SelectedImageIndex; set => SelectedImageIndex = value; }
 
         public bool Expanded
         {
@@ -87,6 +87,9 @@ namespace DevExpress.XtraTreeList.Nodes
 
         internal void SetCheckStateSilently(CheckState state) => checkState = state;
         internal void SetVisibleSilently(bool value) => visible = value;
+
+        /// <summary>The value of a column (or field name) in this node.</summary>
+        public object this[object columnOrField] { get => GetValue(columnOrField); set => SetValue(columnOrField, value); }
 
         public object GetValue(object columnOrField)
         {
@@ -302,11 +305,11 @@ namespace DevExpress.XtraTreeList.Columns
         public TreeListOptionsColumnFilter OptionsFilter { get; } = new TreeListOptionsColumnFilter();
         public AppearanceObject AppearanceCell { get; } = new AppearanceObject();
         public AppearanceObject AppearanceHeader { get; } = new AppearanceObject();
-        public UnboundColumnType UnboundType { get; set; }
+        public Data.UnboundColumnType UnboundType { get; set; }
         public XtraGrid.ColumnSortMode SortMode { get; set; }
         public FixedStyle Fixed { get; set; }
         public int SortIndex { get; set; } = -1;
-        public ColumnSortOrder SortOrder { get; set; }
+        public SortOrder SortOrder { get; set; }
         public int AbsoluteIndex => TreeList?.Columns.IndexOf(this) ?? -1;
         public Type ColumnType { get; set; } = typeof(object);
         public string GetCaption() => Caption;
@@ -416,13 +419,8 @@ namespace DevExpress.XtraEditors.Repository
 
 namespace DevExpress.XtraTreeList.Data
 {
-    /// <summary>The data of a tree list: its source list.</summary>
-    public class TreeListData
-    {
-        internal TreeListData(TreeList tree) { TreeList = tree; }
-        public TreeList TreeList { get; }
-        public object DataSource => TreeList.DataSource;
-    }
+    /// <summary>The type of an unbound tree list column's values.</summary>
+    public enum UnboundColumnType { Bound, Integer, Decimal, DateTime, String, Boolean, Object }
 }
 
 namespace DevExpress.XtraTreeList
