@@ -7,7 +7,7 @@ namespace EvtaTo.Bookmarks {
 	/// Bookmark access that forwards each call as a web API request and returns the Result field of
 	/// the typed response.
 	/// </summary>
-	public class WebBookmarksDao : CrsWebDao, IBookmarksDao {
+	public class WebBookmarksDao : QualaraWebDao, IBookmarksDao {
 		public BookmarkDaoStatus GetStatus() {
 			return Send<GetBookmarksStatusResponse, GetBookmarksStatus>(new GetBookmarksStatus()).Result;
 		}

@@ -424,7 +424,7 @@ namespace EvtaTo.Marker
     /// Client-side implementation of the compressed marker track access that calls the remote
     /// service over the web instead of reading the database directly.
     /// </summary>
-    class WebMarkerCompressedTrackDao : CrsWebDao, IMarkerCompressedTrackDao
+    class WebMarkerCompressedTrackDao : QualaraWebDao, IMarkerCompressedTrackDao
     {
         /// <summary>
         /// Asks the server whether it can serve compressed marker data, so callers can check before

@@ -13,7 +13,7 @@ namespace EvtaTo.Marker {
 	/// Client-side marker DAO: every method builds one request DTO, sends it through the base Send,
 	/// and replaces a null result with an empty value so callers need no null check.
 	/// </summary>
-	public class WebMarkerDao: CrsWebDao, NorveRel.Marker.IMarkerDao {
+	public class WebMarkerDao: QualaraWebDao, NorveRel.Marker.IMarkerDao {
 		public MarkerDetails PopulateMarkerDetails(MarkerDetails markerDetails, MarkerLoadInfo infoToLoad = MarkerLoadInfo.All) {
 			PopulateMarkerDetails req = new PopulateMarkerDetails();
 			req.MarkerDetails = markerDetails;

@@ -19,7 +19,7 @@ namespace EvtaTo.Plate
 	/// PlateData, then merges the reply into that data.
 	/// </summary>
 	[UsedImplicitly]
-	public class WebPlateDao : CrsWebDao, IPlateDao
+	public class WebPlateDao : QualaraWebDao, IPlateDao
 	{
 		/// <summary>
 		/// Works out which of the required items the cache cannot supply and fetches only those.

@@ -9,7 +9,7 @@ using NorveRel.TO;
 
 namespace EvtaTo.Qtl {
     // ReSharper disable once UnusedMember.Global
-    public class WebQtlDao : CrsWebDao, IQtlDao {
+    public class WebQtlDao : QualaraWebDao, IQtlDao {
         /// <summary>
         /// Each call sends one request and maps a null Results to an empty object, so callers never
         /// see null from this method.

@@ -12,7 +12,7 @@ namespace EvtaTo.Qualifier
 	/// Client-side qualifier access that sends request DTOs to the remote service. A null result is
 	/// turned into an empty collection, so callers never receive null from these methods.
 	/// </summary>
-	public class WebQualifierDao : CrsWebDao, IQualifierDao
+	public class WebQualifierDao : QualaraWebDao, IQualifierDao
 	{
 
 		public IList<NorveRel.Qualifier.OrganismConfigRow> LoadOrganismConfig()

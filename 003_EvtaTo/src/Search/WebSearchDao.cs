@@ -13,7 +13,7 @@ using NorveRel.Tree;
 
 namespace EvtaTo.Search
 {
-    public class WebSearchDao : CrsWebDao, ISearchMetadataDao
+    public class WebSearchDao : QualaraWebDao, ISearchMetadataDao
     {
         public bool IsFast => true;
 

@@ -16,7 +16,7 @@ using NorveRel.Sequence;
 
 namespace EvtaTo.Sequence
 {
-    public class WebSequenceDao : CrsWebDao, ISequenceDao
+    public class WebSequenceDao : QualaraWebDao, ISequenceDao
     {
         /// <summary>
         /// This DAO talks to the service in JSON instead of the base client format.
@@ -76,7 +76,7 @@ namespace EvtaTo.Sequence
         }
     }
 
-    public class WebUploadSequenceDao : CrsWebDao
+    public class WebUploadSequenceDao : QualaraWebDao
     {
         public ISequenceWriter InsertSequence(ref SequenceMetadata metadata)
         {
@@ -92,7 +92,7 @@ namespace EvtaTo.Sequence
     {
         private const int PACKET_SIZE = 4 * 1024 * 1024;
 
-        private readonly ICrsWebClient client;
+        private readonly IQualaraWebClient client;
         private readonly SequenceMetadata metadata;
         private readonly List<byte> buffer;
 
@@ -105,7 +105,7 @@ namespace EvtaTo.Sequence
         /// The caller's metadata is replaced by a copy with no id and zero length, so the caller
         /// sees the id and length as the upload proceeds.
         /// </summary>
-        public WebSequenceWriter(ICrsWebClient client, ref SequenceMetadata metadata)
+        public WebSequenceWriter(IQualaraWebClient client, ref SequenceMetadata metadata)
         {
             metadata = metadata.Copy();
             metadata.GenomeDnaId = null;

@@ -10,7 +10,7 @@ namespace EvtaTo.Sequence
     /// <summary>
     /// Reads GC-content histograms from the remote service.
     /// </summary>
-    public class WebSequenceGcDao : CrsWebDao, ISequenceGcDao
+    public class WebSequenceGcDao : QualaraWebDao, ISequenceGcDao
     {
         public bool IsGcAvailable
         {

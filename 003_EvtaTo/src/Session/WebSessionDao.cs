@@ -7,7 +7,7 @@ namespace EvtaTo.Session
     /// Client-side session store that forwards every call to the remote service through the
     /// inherited Send helper.
     /// </summary>
-    public class WebSessionDao : CrsWebDao, ISessionDao
+    public class WebSessionDao : QualaraWebDao, ISessionDao
     {
         public bool LogBatch(NumId sessionId, System.Collections.Generic.IList<ILogItem> batch)
         {

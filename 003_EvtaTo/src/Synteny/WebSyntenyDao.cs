@@ -16,7 +16,7 @@ namespace EvtaTo.Synteny
   /// of typed responses.
   /// </summary>
   [UsedImplicitly]
-  public class WebSyntenyDao : CrsWebDao, ISyntenyDao
+  public class WebSyntenyDao : QualaraWebDao, ISyntenyDao
   {
     public IList<SyntenyMapItem> GetSynteny( NumId genomeDnaId, NumId targetOrganismId )
     {

@@ -7,7 +7,7 @@ namespace EvtaTo.Term
   /// <summary>
   /// Client side of the trait term DAO, reaching the service through Send.
   /// </summary>
-  public class WebTraitTermDao : CrsWebDao, ITraitTermDao
+  public class WebTraitTermDao : QualaraWebDao, ITraitTermDao
   {
     /// <summary>
     /// Cross-references are loaded only when loadXRefs is true.

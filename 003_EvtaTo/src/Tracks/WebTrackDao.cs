@@ -11,7 +11,7 @@ namespace EvtaTo.Tracks
   /// Client side of the track DAO; every call goes through Send to the remote service, and list
   /// results fall back to an empty list when the response carries none.
   /// </summary>
-  public class WebTrackDao : CrsWebDao, ITrackDao
+  public class WebTrackDao : QualaraWebDao, ITrackDao
   {
     public IList<TrackOptions> LoadTrackOptions()
     {
