@@ -176,12 +176,13 @@ namespace ServiceStack
 
         internal static WebServiceException FromResponse(HttpWebResponse response, Exception innerException)
         {
-            string body;
+            string body, contentType = response.ContentType ?? "", description = response.StatusDescription;
+            int statusCode = (int) response.StatusCode;
             using (response)
             using (var reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
                 body = reader.ReadToEnd();
             ResponseStatus status = null;
-            if ((response.ContentType ?? "").Contains("json"))
+            if (contentType.Contains("json"))
             {
                 try
                 {
@@ -192,10 +193,10 @@ namespace ServiceStack
                     // An answer that is not the server's error object keeps only its body.
                 }
             }
-            return new WebServiceException(status?.Message ?? response.StatusDescription, innerException)
+            return new WebServiceException(status?.Message ?? description, innerException)
             {
-                StatusCode = (int) response.StatusCode,
-                StatusDescription = response.StatusDescription,
+                StatusCode = statusCode,
+                StatusDescription = description,
                 ResponseBody = body,
                 ResponseStatus = status
             };

@@ -60,7 +60,7 @@ namespace EvtaTo.Search.SolrSearch
 
         public ISolrCoreClient SolrClient { get; set; }
         public ICrsDbSolrItemDao ItemDao { get; set; }
-        public IWwwCrsDbMapDao WwwCrsDbMapDao { get; set; }
+        public WwwShared.Dao.IWwwQualaraDbMapDao WwwCrsDbMapDao { get; set; }
         public TrackStore TrackStore { get; set; }
         public ICollection<IQualifierFilter> QualifierFilters { get; set; }
         public ICrsDbFactory CrsDbFactory { get; set; }
