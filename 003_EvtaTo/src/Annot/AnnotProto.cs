@@ -4,7 +4,6 @@ using NorveRel.CommonModels;
 using EvvoLia.Sequence;
 using Qualara.Blast;
 using Qualara.Db;
-using NorveRel.AlignSlice;
 using EvtaTo.Util;
 using NorveRel.Qualifier;
 

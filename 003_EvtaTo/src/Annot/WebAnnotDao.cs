@@ -65,11 +65,11 @@ namespace EvtaTo.Annot
         /// Returns qualifier formatting models keyed by annotation id, or an empty dictionary if
         /// the response has none.
         /// </summary>
-        public IDictionary<NumId, Qualifier.QualifierFormattingModel> GetQualifierDetailsDict(IList<NumId> annotIds)
+        public IDictionary<NumId, NorveRel.Qualifier.QualifierFormattingModel> GetQualifierDetailsDict(IList<NumId> annotIds)
         {
             var request = new FetchAnnotQualifierDetails() { AnnotIds = annotIds };
             var results = Send<FetchAnnotQualifierDetailsResponse, FetchAnnotQualifierDetails>(request).Results;
-            return results ?? new Dictionary<NumId, Qualifier.QualifierFormattingModel>();
+            return results ?? new Dictionary<NumId, NorveRel.Qualifier.QualifierFormattingModel>();
         }
 
         /// <summary>
@@ -657,7 +657,7 @@ namespace EvtaTo.Annot
         [DataMember(Order = 1)]
         public ResponseStatus ResponseStatus { get; set; }
         [DataMember(Order = 2)]
-        public IDictionary<NumId, Qualifier.QualifierFormattingModel> Results { get; set; }
+        public IDictionary<NumId, NorveRel.Qualifier.QualifierFormattingModel> Results { get; set; }
     }
 
     #endregion

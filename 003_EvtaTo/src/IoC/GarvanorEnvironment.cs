@@ -43,7 +43,6 @@ using NorveRel.Plate;
 using NorveRel.Search;
 using NorveRel.Search.SearchIndex;
 using NorveRel.Search.SolrSearch;
-using NorveRel.Search.SolrSearchClient;
 using NorveRel.Sequence;
 using NorveRel.Session;
 using NorveRel.Synteny;

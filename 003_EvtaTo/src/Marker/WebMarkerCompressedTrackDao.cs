@@ -13,7 +13,6 @@ using NorveRel.Marker;
 using EvtaTo.EEViz;
 using EvtaTo.Rest;
 using EvtaTo.Util;
-using ServiceStack.Auth;
 using ServiceStack.Web;
 
 namespace EvtaTo.Marker
@@ -215,7 +214,7 @@ namespace EvtaTo.Marker
     public class FetchMarkerCompressedDataForTrackResponse : IApiResponse
     {
         [DataMember(Order = 1)] public ResponseStatus ResponseStatus { get; set; }
-        [DataMember(Order = 2)] public IList<CompressedDataBlock.CompressedDataBlocksPack> Results { get; set; }
+        [DataMember(Order = 2)] public IList<NorveRel.CompressedDataBlock.CompressedDataBlocksPack> Results { get; set; }
     }
 
     /// <summary>
@@ -440,7 +439,7 @@ namespace EvtaTo.Marker
         /// listed in excludePackIds are sent to the server so it can skip data the caller already
         /// holds.
         /// </summary>
-        public IList<CompressedDataBlock.CompressedDataBlocksPack> GetCompressedDataForTrack(NumId mapSetId, NumId trackId, IList<NumId> excludePackIds)
+        public IList<NorveRel.CompressedDataBlock.CompressedDataBlocksPack> GetCompressedDataForTrack(NumId mapSetId, NumId trackId, IList<NumId> excludePackIds)
         {
             // TrackName is left unset here, so the request identifies the track only by TrackId.
             var request = new FetchMarkerCompressedDataForTrack()
@@ -451,14 +450,14 @@ namespace EvtaTo.Marker
             };
             // A null Results from the server becomes an empty list, so callers always get a list
             // and can iterate without a null check.
-            return Send<FetchMarkerCompressedDataForTrackResponse, FetchMarkerCompressedDataForTrack>(request).Results ?? new List<CompressedDataBlock.CompressedDataBlocksPack>();
+            return Send<FetchMarkerCompressedDataForTrackResponse, FetchMarkerCompressedDataForTrack>(request).Results ?? new List<NorveRel.CompressedDataBlock.CompressedDataBlocksPack>();
         }
 
         /// <summary>
         /// Same as the id-based fetch, but selects tracks by name within the map set, which can
         /// match more than one track.
         /// </summary>
-        public IList<CompressedDataBlock.CompressedDataBlocksPack> GetCompressedDataForTracksWithName(NumId mapSetId, string trackName, IList<NumId> excludePackIds)
+        public IList<NorveRel.CompressedDataBlock.CompressedDataBlocksPack> GetCompressedDataForTracksWithName(NumId mapSetId, string trackName, IList<NumId> excludePackIds)
         {
             // TrackId is left null here, so the request identifies tracks only by TrackName.
             var request = new FetchMarkerCompressedDataForTrack()
@@ -468,7 +467,7 @@ namespace EvtaTo.Marker
                 ExcludePackIds = excludePackIds
             };
             // A null Results becomes an empty list, the same as in the id-based overload.
-            return Send<FetchMarkerCompressedDataForTrackResponse, FetchMarkerCompressedDataForTrack>(request).Results ?? new List<CompressedDataBlock.CompressedDataBlocksPack>();
+            return Send<FetchMarkerCompressedDataForTrackResponse, FetchMarkerCompressedDataForTrack>(request).Results ?? new List<NorveRel.CompressedDataBlock.CompressedDataBlocksPack>();
         }
     }
 }

@@ -1,4 +1,3 @@
-using Qualara.RestHelper;
 using NorveRel.CommonModels;
 using NorveRel.Qualifier;
 using Qualara.Db;

@@ -2,7 +2,6 @@ using NorveRel.CommonModels;
 using NorveRel.Match;
 using NorveRel.Tree;
 using ServiceStack;
-using ServiceStack.Host;
 using System;
 using System.Collections.Generic;
 using Qualara.Db;

@@ -2,7 +2,6 @@ using NorveRel.Search.SearchIndex;
 using NorveRel.Search.SolrSearch;
 using Lucene.Net.Analysis;
 using ServiceStack;
-using ServiceStack.Auth;
 using System.Collections.Generic;
 using System.IO;
 using System.Runtime.Serialization;

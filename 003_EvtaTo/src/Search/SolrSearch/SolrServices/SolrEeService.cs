@@ -1,6 +1,5 @@
 using NorveRel.Search.SolrSearch;
 using ServiceStack;
-using ServiceStack.Auth;
 using ServiceStack.Text;
 using System;
 using System.Collections.Generic;
