@@ -45,7 +45,7 @@ namespace EvtaTo.Config
                 default:
                     // Any kind other than exactly "DB" or "API" throws, and the match is
                     // case-sensitive.
-                    throw new CrsException("Unknown connection kind: \"" + kind + "\"");
+                    throw new QualaraException("Unknown connection kind: \"" + kind + "\"");
             }
         }
 

@@ -20,7 +20,7 @@ namespace EvtaTo.Config
     /// ConnectionCredentials section is tried first, then standard connection strings, then
     /// features and [AppConfig] custom readers.
     /// </summary>
-    public class XmlResourceConfigDao : ResourceConfigDaoImpl<CrsConfig>
+    public class XmlResourceConfigDao : ResourceConfigDaoImpl<QualaraConfig>
     {
         [UsedImplicitly]
         public ServiceStack.Logging.ILog Log { get; set; }
@@ -36,7 +36,7 @@ namespace EvtaTo.Config
             AssemblyTypes = new List<Type>();
         }      
 
-        protected override ResourceConfigFile LoadConfigFile(CrsConfig cfg)
+        protected override ResourceConfigFile LoadConfigFile(QualaraConfig cfg)
         {
             var file = new ResourceConfigFile { Groups = new List<ResourceConfigGroup>() };
 
@@ -312,7 +312,7 @@ namespace EvtaTo.Config
             Log?.Debug("Loaded connections from web.config");
         }
 
-        private void ReadCustomResources(ResourceConfigFile file, ResourceConfigGroup group, CrsConfig cfg)
+        private void ReadCustomResources(ResourceConfigFile file, ResourceConfigGroup group, QualaraConfig cfg)
         {
             // The interface and this class are always added, so their assemblies are always
             // scanned.
@@ -331,7 +331,7 @@ namespace EvtaTo.Config
             var invokeTypeName = typeof(ReadAppConfigHandler).FullName.ToReadableTypeName();
             if (invokeMethod == null)
             {
-                throw new CrsProgrammerException("Could not find the \"Invoke\" method of type " + invokeTypeName);
+                throw new QualaraProgrammerException("Could not find the \"Invoke\" method of type " + invokeTypeName);
             }
             var invokeParamTypes = invokeMethod.GetParameters().Select(p => p.ParameterType).ToArray();
 
@@ -367,13 +367,13 @@ namespace EvtaTo.Config
                         {
                             if (!method.IsStatic)
                             {
-                                throw new CrsProgrammerException("Method " + method.ToReadableMethodName() + " must be static (as long as it's tagged with [AppConfig]");
+                                throw new QualaraProgrammerException("Method " + method.ToReadableMethodName() + " must be static (as long as it's tagged with [AppConfig]");
                             }
                             // Parameter types must match the ReadAppConfigHandler Invoke signature
                             // in order. The method is invoked with (file, group).
                             if (!invokeParamTypes.SequenceEqual(method.GetParameters().Select(p => p.ParameterType)))
                             {
-                                throw new CrsProgrammerException("Method " + method.ToReadableMethodName() + " must follow the signature of " + nameof(ReadAppConfigHandler));
+                                throw new QualaraProgrammerException("Method " + method.ToReadableMethodName() + " must follow the signature of " + nameof(ReadAppConfigHandler));
                             }
                             methods.Add(method);    // Eligible method found!
                         }

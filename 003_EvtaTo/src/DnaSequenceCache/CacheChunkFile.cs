@@ -445,7 +445,7 @@ namespace EvtaTo.DnaSequenceCache
                                 resData = DnaCompression.Decompress(resData, header.DataType);
                             }
                         } else {
-                            throw new CrsException("Bad anyfile type chunk format");
+                            throw new QualaraException("Bad anyfile type chunk format");
                         }
                     }
                 }

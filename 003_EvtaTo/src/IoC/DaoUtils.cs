@@ -198,7 +198,7 @@ namespace EvtaTo.IoC {
 					!string.IsNullOrEmpty(cacheConfigSection.CacheDirectory)) {
 					cacheConfig = new DiskBackedCacheConfig {
 						CacheFileName = Path.Combine(
-							CrsUtil.ExpandTempFileName(cacheConfigSection.CacheDirectory, "{TEMP}"), OBJECT_CACHE_FILE_NAME),
+							QualaraUtil.ExpandTempFileName(cacheConfigSection.CacheDirectory, "{TEMP}"), OBJECT_CACHE_FILE_NAME),
 						MaxDiskSizeBytes = (long) cacheConfigSection.MaxSizeOnDiskMb*1024*1024
 					};
 				}

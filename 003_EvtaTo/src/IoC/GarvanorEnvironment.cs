@@ -66,6 +66,7 @@ using EvtaTo.Sequence;
 using EvtaTo.Version;
 using Qualara;
 using Funq;
+using Container = Funq.Container;
 using ServiceStack.Caching;
 using ServiceStack.Logging;
 using WwwShared.Dao;
@@ -100,29 +101,29 @@ namespace EvtaTo.IoC {
         /// Custom DAO types that wouldn't get registered in generic ways.
         /// </summary>
         private static readonly Type[] CUSTOM_DAO_TYPES = new Type[] {
-            typeof(QualaraDbSessionDao),
+            typeof(CrsDbSessionDao),
             typeof(VcfNgsDao),
             typeof(ISearchDao),
             typeof(ChainedSearchDao),
-            typeof(QualaraDbSearchDao),
-            typeof(QualaraDbSearchIndexDao),
+            typeof(CrsDbSearchDao),
+            typeof(CrsDbSearchIndexDao),
             typeof(ISearchMetadataDao),
             typeof(IBlastRunTrackDao),
             typeof(QualaraDbBlastRunTrackDao),
             typeof(IBlastRunTrackDaoInternal),
             typeof(INgsDaoInternal),
-            typeof(QualaraDbNgsDao),
+            typeof(CrsDbNgsDao),
             typeof(INgsDao),
             typeof(QualaraDbMultiMapDao),
             typeof(IMultiMapConnectorDao),
             typeof(QualaraDbVersionDao),
             typeof(IVersionDao),
             typeof(IVersionDaoInternal),
-            typeof(QualaraDbSequenceDao),
-            typeof(QualaraDbBookmarksDao),
+            typeof(CrsDbSequenceDao),
+            typeof(CrsDbBookmarksDao),
             typeof(IBedGraphDao),
             typeof(IBedGraphDaoInternal),
-            typeof(QualaraDbBedGraphDao),
+            typeof(CrsDbBedGraphDao),
             typeof(IWwwBlastDao),
             typeof(WebManageCacheDao)
         };
@@ -1012,11 +1013,11 @@ namespace EvtaTo.IoC {
         /// <summary>
         /// Sets up the Garvanor DAOs for use by an application. If <see cref="useWeb"/> is set,
         /// acts as though WCF web services will execute the server code, depending on <see cref="QualaraWebDao"/>
-        /// instances; otherwise, treats <see cref="QualaraDbDao"/> instances as the default way to access the data.
+        /// instances; otherwise, treats <see cref="CrsDbDao"/> instances as the default way to access the data.
         /// </summary>
         private void ConfigureDao() {
             LOG?.Debug("Configuring DAOs");
-            var assemblies = ReflectionUtils.CollectAssemblies(GetType(), typeof(QualaraDbDao), typeof(QualaraWebDao));
+            var assemblies = ReflectionUtils.CollectAssemblies(GetType(), typeof(CrsDbDao), typeof(QualaraWebDao));
             Type containerType = Container.GetType();
             // Funq registration methods are generic, so they are looked up by reflection to be
             // closed over types discovered at runtime. The Register overload picked is the one
@@ -1034,7 +1035,7 @@ namespace EvtaTo.IoC {
             MethodInfo containerResolve = methods.FirstOrDefault(m => {
                 return m.Name == "Resolve" && m.GetGenericArguments().Length == 1;
             });
-            var webDaoTypes = ReflectionUtils.GetAllSubclasses(typeof(QualaraDbDao), includeAbstractClasses: false, errorLogger: setupErrorLogger, assemblies: assemblies);
+            var webDaoTypes = ReflectionUtils.GetAllSubclasses(typeof(CrsDbDao), includeAbstractClasses: false, errorLogger: setupErrorLogger, assemblies: assemblies);
             // Each concrete DB DAO is registered under its closest IDao-derived interface, except
             // those in CUSTOM_DAO_TYPES, which are wired explicitly below. In web mode, an
             // interface that has both a web implementation and a ChainedDao subclass is instead
@@ -1093,31 +1094,31 @@ namespace EvtaTo.IoC {
             LOG?.Debug("Configuring custom DAOs");
             Container.Register<IAnnotDaoInternal>(c => c.Resolve<QualaraDbAnnotDao>());
             Container.RegisterAutoWired<QualaraDbAnnotDao>();
-            Container.RegisterAutoWired<QualaraDbSearchIndexDao>();
+            Container.RegisterAutoWired<CrsDbSearchIndexDao>();
             if (useWeb) {
                 LOG?.Debug("Using chained configuration for custom DAOs");
-                Container.RegisterAutoWired<QualaraDbSearchDao>();
+                Container.RegisterAutoWired<CrsDbSearchDao>();
                 Container.RegisterAutoWired<WebSearchDao>();
                 Container.Register<ISearchMetadataDao>(c => new ChainedSearchMetadataDao(
-                                                               c.Resolve<WebSearchDao>(), c.Resolve<QualaraDbSearchDao>()));
+                                                               c.Resolve<WebSearchDao>(), c.Resolve<CrsDbSearchDao>()));
                 Container.Register<ISearchDao>(c => {
                     // TryResolve makes the offline index optional. When it is present it is placed
                     // first in the chain, ahead of the web and DB searches.
-                    var indexDao = c.TryResolve<QualaraDbSearchIndexDao>();
+                    var indexDao = c.TryResolve<CrsDbSearchIndexDao>();
                     if (indexDao == null) {
-                        return new ChainedSearchDao(c.Resolve<WebSearchDao>(), c.Resolve<QualaraDbSearchDao>());
+                        return new ChainedSearchDao(c.Resolve<WebSearchDao>(), c.Resolve<CrsDbSearchDao>());
                     }
                     // index search can be done entirely offline, so it must be available
                     // even when using the web
-                    return new ChainedSearchDao(indexDao, c.Resolve<WebSearchDao>(), c.Resolve<QualaraDbSearchDao>());
+                    return new ChainedSearchDao(indexDao, c.Resolve<WebSearchDao>(), c.Resolve<CrsDbSearchDao>());
                 });
                 Container.RegisterAutoWired<WebAnnotDao>();
                 Container.Register<IAnnotDao>(c => new ChainedAnnotDao(c.Resolve<WebAnnotDao>(),
                                                                        c.Resolve<QualaraDbAnnotDao>()));
-                Container.RegisterAutoWired<QualaraDbNgsDao>();
+                Container.RegisterAutoWired<CrsDbNgsDao>();
                 Container.RegisterAutoWired<WebNgsDao>();
                 Container.Register<INgsDaoInternal>(c => new ChainedNgsDao(
-                                                            c.Resolve<WebNgsDao>(), c.Resolve<QualaraDbNgsDao>()));
+                                                            c.Resolve<WebNgsDao>(), c.Resolve<CrsDbNgsDao>()));
                 Container.RegisterAutoWired<QualaraDbMultiMapDao>();
                 Container.RegisterAutoWired<WebMultiMapDao>();
                 Container.Register<IMultiMapDao>(c => new ChainedMultiMapDao(c.Resolve<WebMultiMapDao>(),
@@ -1125,32 +1126,32 @@ namespace EvtaTo.IoC {
                 Container.Register<IMultiMapConnectorDao>(c => new ChainedMultiMapConnectorDao(
                                                               c.Resolve<WebMultiMapDao>(), c.Resolve<QualaraDbMultiMapDao>()));
                 Container.Register(c => {
-                    var dao = new QualaraDbSessionDao {QualaraDbFactory = c.ResolveNamed<IQualaraDbFactory>(SYSTEM_DB_FACTORY)};
+                    var dao = new CrsDbSessionDao {QualaraDbFactory = c.ResolveNamed<IQualaraDbFactory>(SYSTEM_DB_FACTORY)};
                     return dao;
                 }).ReusedWithin(ReuseScope.Container);
                 Container.RegisterAutoWired<WebSessionDao>();
                 Container.Register<ISessionDao>(c => new ChainedSessionDao(
-                                                        c.Resolve<WebSessionDao>(), c.Resolve<QualaraDbSessionDao>()));
+                                                        c.Resolve<WebSessionDao>(), c.Resolve<CrsDbSessionDao>()));
                 Container.Register(c => {
-                    var dao = new QualaraDbBookmarksDao {QualaraDbFactory = c.ResolveNamed<IQualaraDbFactory>(SYSTEM_DB_FACTORY)};
+                    var dao = new CrsDbBookmarksDao {QualaraDbFactory = c.ResolveNamed<IQualaraDbFactory>(SYSTEM_DB_FACTORY)};
                     return dao;
                 });
                 Container.RegisterAutoWired<WebBookmarksDao>();
                 Container.Register<IBookmarksDao>(c => new ChainedBookmarksDao(
-                                                      c.Resolve<WebBookmarksDao>(), c.Resolve<QualaraDbBookmarksDao>()));
+                                                      c.Resolve<WebBookmarksDao>(), c.Resolve<CrsDbBookmarksDao>()));
                 Container.RegisterAutoWired<QualaraDbBlastRunTrackDao>();
                 Container.RegisterAutoWired<WebBlastRunTrackDao>();
                 Container.Register<IBlastRunTrackDaoInternal>(c => new ChainedBlastRunTrackDao(
                                                                   c.Resolve<WebBlastRunTrackDao>(), c.Resolve<QualaraDbBlastRunTrackDao>()));
                 Container.RegisterAutoWired<WebBedGraphDao>();
-                Container.RegisterAutoWired<QualaraDbBedGraphDao>();
+                Container.RegisterAutoWired<CrsDbBedGraphDao>();
                 
                 Container.Register<IBedGraphDao>(c => new ChainedBedGraphDao(
-                                                         c.Resolve<WebBedGraphDao>(), c.Resolve<QualaraDbBedGraphDao>()));
-                Container.Register<IBedGraphDaoInternal>(c => c.Resolve<QualaraDbBedGraphDao>());
+                                                         c.Resolve<WebBedGraphDao>(), c.Resolve<CrsDbBedGraphDao>()));
+                Container.Register<IBedGraphDaoInternal>(c => c.Resolve<CrsDbBedGraphDao>());
                 Container.RegisterAutoWired<WebSequenceGcDao>();
                 Container.Register<ISequenceGcDao>(c => new ChainedSequenceGcDao(
-                                                       c.Resolve<WebSequenceGcDao>(), c.Resolve<QualaraDbSequenceGcDao>()));
+                                                       c.Resolve<WebSequenceGcDao>(), c.Resolve<CrsDbSequenceGcDao>()));
                 Container.RegisterAutoWired<DedicatedWebWwwBlastDao>();
                 Container.RegisterAutoWired<WebWwwBlastDao>();
                 Container.RegisterAutoWired<WwwBlastDao>();
@@ -1161,9 +1162,9 @@ namespace EvtaTo.IoC {
             } else {
                 LOG?.Debug("Using direct DB configuration for custom DAOs");
                 Container.RegisterAutoWired<SolrSearchDao>();
-                Container.RegisterAutoWiredAs<QualaraDbSearchDao, ISearchMetadataDao>();
+                Container.RegisterAutoWiredAs<CrsDbSearchDao, ISearchMetadataDao>();
                 Container.Register<ISearchDao>(c => {
-                    var searchIndexDao = c.TryResolve<QualaraDbSearchIndexDao>();
+                    var searchIndexDao = c.TryResolve<CrsDbSearchIndexDao>();
                     var metaDao = c.Resolve<ISearchMetadataDao>();
                     var solrSearchDao = c.Resolve<SolrSearchDao>();
                     return searchIndexDao != null
@@ -1172,22 +1173,22 @@ namespace EvtaTo.IoC {
 
                 });
                 Container.Register<IAnnotDao>(c => c.Resolve<QualaraDbAnnotDao>());
-                Container.RegisterAutoWiredAs<QualaraDbNgsDao, INgsDaoInternal>();
+                Container.RegisterAutoWiredAs<CrsDbNgsDao, INgsDaoInternal>();
                 Container.RegisterAutoWired<QualaraDbMultiMapDao>();
                 Container.Register<IMultiMapDao>(c => c.Resolve<QualaraDbMultiMapDao>());
                 Container.Register<IMultiMapConnectorDao>(c => c.Resolve<QualaraDbMultiMapDao>());
                 Container.Register<ISessionDao>(c => {
-                    var dao = new QualaraDbSessionDao {QualaraDbFactory = c.ResolveNamed<IQualaraDbFactory>(SYSTEM_DB_FACTORY)};
+                    var dao = new CrsDbSessionDao {QualaraDbFactory = c.ResolveNamed<IQualaraDbFactory>(SYSTEM_DB_FACTORY)};
                     return dao;
                 }).ReusedWithin(ReuseScope.Container);
                 Container.Register<IBookmarksDao>(c => {
-                    var dao = new QualaraDbBookmarksDao {
+                    var dao = new CrsDbBookmarksDao {
                         QualaraDbFactory = c.ResolveNamed<IQualaraDbFactory>(SYSTEM_DB_FACTORY)
                     };
                     return dao;
                 });
                 Container.RegisterAutoWiredAs<QualaraDbBlastRunTrackDao, IBlastRunTrackDaoInternal>();
-                Container.RegisterAutoWiredAs<QualaraDbBedGraphDao, IBedGraphDaoInternal>();
+                Container.RegisterAutoWiredAs<CrsDbBedGraphDao, IBedGraphDaoInternal>();
                 Container.Register<IBedGraphDao>(c => c.Resolve<IBedGraphDaoInternal>());
 
                 Container.RegisterAutoWired<DedicatedWebWwwBlastDao>();
@@ -1217,12 +1218,12 @@ namespace EvtaTo.IoC {
             Container.RegisterAutoWired<WebVersionDao>();
             Container.Register<IBlastRunTrackDao>(c => c.Resolve<IBlastRunTrackDaoInternal>());
             Container.Register<INgsDao>(c => c.Resolve<INgsDaoInternal>());
-            Container.RegisterAutoWired<QualaraDbSequenceDao>();
+            Container.RegisterAutoWired<CrsDbSequenceDao>();
             if (useWeb) {
                 LOG?.Debug("Configuring DNA disk cache for Cerberus access");
                 Container.RegisterAutoWired<WebSequenceDao>();
                 Container.Register<ChainedSequenceDao>(c => new ChainedSequenceDao(
-                                                               c.Resolve<WebSequenceDao>(), c.Resolve<QualaraDbSequenceDao>()));
+                                                               c.Resolve<WebSequenceDao>(), c.Resolve<CrsDbSequenceDao>()));
                 // The chained sequence DAO is rebuilt by the factory with its caching layer in
                 // front. The tree file cache is wired only when that registration succeeds.
                 if (DaoUtils.RegisterDnaSequenceDao<ChainedSequenceDao>(Container, (c, cachingDao, backingDao) => {
@@ -1241,12 +1242,12 @@ namespace EvtaTo.IoC {
                 }
             } else {
                 LOG?.Debug("Configuring DNA disk cache for direct DB access");
-                DaoUtils.RegisterDnaSequenceDao<QualaraDbSequenceDao>(Container, errorLogger: setupErrorLogger);
+                DaoUtils.RegisterDnaSequenceDao<CrsDbSequenceDao>(Container, errorLogger: setupErrorLogger);
             }
             if (CanUploadSequence) {
                 LOG?.Debug("Enabling sequence upload");
                 Container.RegisterAutoWiredAs<QualaraDbSequenceMetadataDao, ISequenceMetadataDao>();
-                Container.RegisterAutoWired<QualaraDbUpdateSearchIndexDao>();
+                Container.RegisterAutoWired<CrsDbUpdateSearchIndexDao>();
             }
             LOG?.Debug("Done configuring memory cache");
         }
@@ -1283,7 +1284,7 @@ namespace EvtaTo.IoC {
 
             // configure 'generic' stores.
             MethodInfo containerRegisterAutoWired = ((object) Container).GetType().GetMethod("RegisterAutoWired");
-            var assemblies = ReflectionUtils.CollectAssemblies(GetType(), typeof(QualaraDbDao));
+            var assemblies = ReflectionUtils.CollectAssemblies(GetType(), typeof(CrsDbDao));
             var storeTypes = ReflectionUtils.GetAllSubclasses(typeof(CacheBackedStore), includeAbstractClasses: false, errorLogger: setupErrorLogger, assemblies: assemblies);
             foreach (var storeClass in storeTypes) {
                 string typeName = storeClass.Name;

@@ -7,7 +7,7 @@ namespace EvtaTo.NCBI
     /// An <see cref="Exception"/> thrown when something goes wrong while trying to retrieve data
     /// from NCBI servers.
     /// </summary>
-    public class NcbiWebException : CrsException
+    public class NcbiWebException : QualaraException
     {
         /// <summary>
         /// Initializes a new instance of the <see cref="NcbiWebException"/> class.

@@ -34,7 +34,7 @@ namespace EvtaTo.SearchEngine
         /// <summary>
         /// The way how to update index directory.
         /// </summary>
-        [ConfigurationProperty("UpdateMode", DefaultValue = UpdateMode.Full,IsRequired = false)]
+        [ConfigurationProperty("UpdateMode", DefaultValue = UpdateMode.OVERWRITE,IsRequired = false)]
         public UpdateMode UpdateMode{
             // When UpdateMode is not set in the config file, it comes back as Full, which makes
             // adding documents rebuild the index.

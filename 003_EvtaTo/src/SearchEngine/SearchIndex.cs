@@ -74,7 +74,7 @@ namespace EvtaTo.SearchEngine{
                 this.numberOfDocumets = -1;
                 // Full mode asks LuceneIndex to recreate the index, so only these items remain.
                 // Append keeps the existing documents.
-                result = LuceneIndex.AddToIndex(items, DataPath, UpdateMode == UpdateMode.Full, tokenSource);
+                result = LuceneIndex.AddToIndex(items, DataPath, UpdateMode == UpdateMode.OVERWRITE, tokenSource);
             }
             return result;
         }

@@ -53,10 +53,10 @@ namespace EvtaTo.Sequence
 
         public void WriteTo(Stream responseStream)
         {
-            // Compressed output goes through CrsUtil, so the reader must decompress it the same
+            // Compressed output goes through QualaraUtil, so the reader must decompress it the same
             // way.
             if (compress)
-                CrsUtil.CompressToAsciiStream(responseStream, seq);
+                QualaraUtil.CompressToAsciiStream(responseStream, seq);
             else
             {
                 // Each char is cast straight to a byte, which holds only for single-byte sequence

@@ -35,7 +35,7 @@ namespace EvtaTo.Sequence
                 return null;
             // The reader consumes fragmentStream itself; the using only scopes the decompression
             // wrapper.
-            using (CrsUtil.DecompressBinaryStream(fragmentStream))
+            using (QualaraUtil.DecompressBinaryStream(fragmentStream))
                 return SeqFragmentStreamUtils.ReadFragments(fragmentStream).ToList();
         }
 
@@ -55,7 +55,7 @@ namespace EvtaTo.Sequence
                 using (Stream responseStream = Send<Stream, SeqFragmentRequest>(request))
                 {
                     if (responseStream != null)
-                        return CrsUtil.DecompressStream(responseStream);
+                        return QualaraUtil.DecompressStream(responseStream);
                 }
             }
             catch { }
@@ -68,10 +68,10 @@ namespace EvtaTo.Sequence
             using (WebResponse webResponse = webReq.GetResponse())
             {
                 if (webResponse.IsErrorResponse())
-                    throw new CrsException("Got a response exception: " + webResponse);
+                    throw new QualaraException("Got a response exception: " + webResponse);
                 // The fallback decompresses unconditionally, so the request is expected to ask for
                 // compressed data.
-                return CrsUtil.DecompressStream(webResponse.GetResponseStream());
+                return QualaraUtil.DecompressStream(webResponse.GetResponseStream());
             }
         }
     }

@@ -28,7 +28,7 @@ namespace EvtaTo.Search.SearchIndex
         public IList<string> MapSets { get; set; }
 
         [DataMember(Order = 4)]
-        public UpdateMode UpdateMode { get; set; }
+        public NorveRel.Search.SearchIndex.UpdateMode UpdateMode { get; set; }
     }
     [DataContract]
     public class UpdateSearchIndexResponse : EvtaTo.Rest.IApiResponse, IHasResponseStatus

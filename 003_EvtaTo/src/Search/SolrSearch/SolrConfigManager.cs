@@ -10,10 +10,10 @@ namespace EvtaTo.Search.SolrSearch
     {
         private SolrCoreClient SolrClient { get; set; }
         public SolrConfig Config { get; set; }
-        public ICrsDbSolrItemDao CrsDbSolrDao { get; set; }
+        public IQualaraDbSolrItemDao CrsDbSolrDao { get; set; }
         public IMessageLogger Logger { get; set; }
 
-        public SolrConfigManager(SolrCoreClient solrClient, ICrsDbSolrItemDao solrDao) {
+        public SolrConfigManager(SolrCoreClient solrClient, IQualaraDbSolrItemDao solrDao) {
             SolrClient = solrClient;
             CrsDbSolrDao = solrDao;
             // Loads the configuration at construction, so SolrClient must be usable before this

@@ -10,7 +10,7 @@ namespace EvtaTo.Search.SolrSearch
     /// Message adds the server response body, when one is present, to the full message of the
     /// wrapped exception.
     /// </summary>
-    public class SolrCoreRequestException : CrsException
+    public class SolrCoreRequestException : QualaraException
     {
         public SolrCoreRequestException(Exception ex) : base(ex.FullMessage(), ex)
         {

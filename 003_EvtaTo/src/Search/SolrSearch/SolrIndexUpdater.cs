@@ -59,11 +59,11 @@ namespace EvtaTo.Search.SolrSearch
         private TrackSearchOptionResolver _optionResolver;
 
         public ISolrCoreClient SolrClient { get; set; }
-        public ICrsDbSolrItemDao ItemDao { get; set; }
+        public IQualaraDbSolrItemDao ItemDao { get; set; }
         public WwwShared.Dao.IWwwQualaraDbMapDao WwwCrsDbMapDao { get; set; }
         public TrackStore TrackStore { get; set; }
         public ICollection<IQualifierFilter> QualifierFilters { get; set; }
-        public ICrsDbFactory CrsDbFactory { get; set; }
+        public IQualaraDbFactory CrsDbFactory { get; set; }
 
 
         Dictionary<string, QualifierValueType> qualifierTypesDict;
@@ -271,7 +271,7 @@ namespace EvtaTo.Search.SolrSearch
                     {
                         // A full refresh first wipes every item of this type, so items whose map
                         // set no longer exists are removed too.
-                        if (updateMode == UpdateMode.REFRESH)
+                        if (updateMode == UpdateMode.OVERWRITE)
                         {
                             if (Logger != null)
                                 Logger.WriteLine("    Deleting existing items (" + itemType + ") from Solr...");
@@ -1216,7 +1216,7 @@ namespace EvtaTo.Search.SolrSearch
             Stopwatch sw = Stopwatch.StartNew();
             if (!TestMode)
             {
-                if (updateMode == UpdateMode.REFRESH)
+                if (updateMode == UpdateMode.OVERWRITE)
                 {
                     var mapSetStringIds = mapSetIds?.Select(m => m.ToString()).ToList();
                     var mapStringIds = mapIds?.Select(m => m.ToString()).ToList();
@@ -1278,7 +1278,7 @@ namespace EvtaTo.Search.SolrSearch
             }
 
             if (dbItemsEnum == null)
-                throw new CrsProgrammerException(string.Format("UpdateIndexInternal: Solr item type {0} is not supported yet", itemType));
+                throw new QualaraProgrammerException(string.Format("UpdateIndexInternal: Solr item type {0} is not supported yet", itemType));
             foreach (var item in dbItemsEnum)
             {
                 // Items of tracks marked as skipped in the search options are never indexed,
@@ -1308,16 +1308,16 @@ namespace EvtaTo.Search.SolrSearch
         /// </summary>
         private void updateAll(ICollection<NumId> mapSetIds, ICollection<NumId> mapIds, ICollection<NumId> trackIds, ICancellableTask status)
         {
-            UpdateIndexInternal(SolrItemType.ANNOTATION, UpdateMode.REFRESH, mapSetIds, mapIds, trackIds, null, status);
+            UpdateIndexInternal(SolrItemType.ANNOTATION, UpdateMode.OVERWRITE, mapSetIds, mapIds, trackIds, null, status);
             if (status != null && status.IsCancelled())
                 return;
-            UpdateIndexInternal(SolrItemType.MARKER, UpdateMode.REFRESH, mapSetIds, mapIds, trackIds, null, status);
+            UpdateIndexInternal(SolrItemType.MARKER, UpdateMode.OVERWRITE, mapSetIds, mapIds, trackIds, null, status);
             if (status != null && status.IsCancelled())
                 return;
-            UpdateIndexInternal(SolrItemType.QUANTITATIVE_TRAIT_LOCUS, UpdateMode.REFRESH, mapSetIds, mapIds, trackIds, null, status);
+            UpdateIndexInternal(SolrItemType.QUANTITATIVE_TRAIT_LOCUS, UpdateMode.OVERWRITE, mapSetIds, mapIds, trackIds, null, status);
             if (status != null && status.IsCancelled())
                 return;
-            UpdateIndexInternal(SolrItemType.MAP, UpdateMode.REFRESH, mapSetIds, mapIds, trackIds, null, status);
+            UpdateIndexInternal(SolrItemType.MAP, UpdateMode.OVERWRITE, mapSetIds, mapIds, trackIds, null, status);
         }
 
         private IEnumerable<NumId> getTracksByMapsetBuckets(IEnumerable<ICollection<NumId>> mapsetBuckets)

@@ -371,7 +371,7 @@ namespace EvtaTo.Search.SolrSearch
                 }
                 else if (itemProperty.Type == typeof(double) || itemProperty.Type == typeof(double?))
                 {
-                    if (Qualara.Common.CrsUtil.TryParseDouble(fieldValue, ref dNumber, true))
+                    if (Qualara.Common.QualaraUtil.TryParseDouble(fieldValue, ref dNumber, true))
                     {
                         itemProperty.Setter.Invoke(outputItem, new object[] { dNumber });
                     }

@@ -21,7 +21,7 @@ namespace EvtaTo.Search.SolrSearch
 
         private SolrCoreClient SolrClient { get; set; }
         public SolrSchema Schema { get; set; }
-        public ICrsDbSolrItemDao CrsDbSolrDao { get; set; }
+        public IQualaraDbSolrItemDao CrsDbSolrDao { get; set; }
 
         private IDictionary<string, SolrField> schemaFields;
         private IDictionary<string, SolrFieldType> schemaFieldTypes;
@@ -34,7 +34,7 @@ namespace EvtaTo.Search.SolrSearch
         private const string SOLR_INT_TYPE = "pint";
         private const string SOLR_LONG_TYPE = "plong";
 
-        public SolrSchemaManager(SolrCoreClient solrClient, ICrsDbSolrItemDao solrDao)
+        public SolrSchemaManager(SolrCoreClient solrClient, IQualaraDbSolrItemDao solrDao)
         {
             SolrClient = solrClient;
             CrsDbSolrDao = solrDao;
@@ -410,7 +410,7 @@ namespace EvtaTo.Search.SolrSearch
         {
             IDictionary<string, SolrField> dict = isDynamicFields ? schemaDynamicFields : schemaFields;
             // Materialized once, because the needed fields are enumerated several times below.
-            IList<SolrField> needed = CrsUtil.CastList<SolrField>(neededFields);
+            IList<SolrField> needed = QualaraUtil.CastList<SolrField>(neededFields);
 
             // Problems are logged only in check-only mode. When updating, the log lists the repair
             // actions instead.
