@@ -3,6 +3,7 @@ namespace NorveRel.Blast {
     using System.Collections;
     using System.Collections.Generic;
     using Qualara.Db;
+    using NorveRel.UserSettings;
     using IdType = System.Int32;
 
     /// <summary>WebDAO interface for the BLAST RESULT object

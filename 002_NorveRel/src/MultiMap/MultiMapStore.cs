@@ -12,6 +12,7 @@ using NorveRel.Marker;
 using NorveRel.Orth;
 using NorveRel.Plate;
 using NorveRel.Tree;
+using NorveRel.UserSettings;
 using NorveRel.Session;
 using Qualara;
 using Qualara.Collections.Generic;

@@ -1,3 +1,4 @@
+using NorveRel.UserSettings;
 
 namespace NorveRel.Plate.Link
 {
