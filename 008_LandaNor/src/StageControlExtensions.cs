@@ -1,14 +1,11 @@
 using System.Windows.Forms;
 
 using TorleNex.DevEx;
-using DevExpress.XtraLayout;
 using DevExpress.XtraEditors;
 
 using Qualara;
 using Qualara.Db;
 using Qualara.Cache;
-using Crs.GtCore;
-using Crs.Gt.FileExchange;
 using Qualara.GUI;
 
 namespace LandaNor
