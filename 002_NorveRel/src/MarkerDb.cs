@@ -740,7 +740,7 @@ namespace NorveRel
           using (var rs = db.SelectB(
             "select marker_id from marker_qualifier where qual_Name=:qualName and marker_id in (:markerIds<list(numid)>)", 
             "qualName", qualName, 
-            "markerIds", Qualara.Common.CrsUtil.CastList<NumId>(b)))
+            "markerIds", Qualara.Common.QualaraUtil.CastList<NumId>(b)))
           {
             while (rs.NextRow())
             {
@@ -778,7 +778,7 @@ namespace NorveRel
       foreach (var b in QueryUtils.SplitInClause(markerIds))
       {
         using (var rs = db.SelectB("select marker_id from marker where marker_type=:markerType and marker_id in (:markerIds<list(numid)>)",
-                 "markerType", markerType, "markerIds", Qualara.Common.CrsUtil.CastList<NumId>(b)))
+                 "markerType", markerType, "markerIds", Qualara.Common.QualaraUtil.CastList<NumId>(b)))
         {
           while (rs.NextRow())
           {
@@ -798,7 +798,7 @@ namespace NorveRel
       if (missing.Count > 0)
       {
         throw new Qualara.Exceptions.QualaraException(
-          $"Cannot save the marker; the following required fields are missing: [{Qualara.Common.CrsUtil.JoinString(missing, ", ")}]");
+          $"Cannot save the marker; the following required fields are missing: [{Qualara.Common.QualaraUtil.JoinString(missing, ", ")}]");
       }
 
       var markerId = new NumId(db.InsertReturningB(

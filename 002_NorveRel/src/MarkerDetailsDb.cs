@@ -75,7 +75,7 @@ from marker m  left outer join organism o on m.source_organism_id = o.id left ou
 
                 MarkerNames = GetMarkerNames(crsDb, MarkerId);
                 // Names follows the order of GetMarkerNames, so the primary name comes first.
-                Names = Qualara.Common.CrsUtil.JoinString(MarkerNames, ", ");
+                Names = Qualara.Common.QualaraUtil.JoinString(MarkerNames, ", ");
 
                 int scalarInt;
                 // If the count query yields no value, MarkerLocationCount stays 0.

@@ -53,7 +53,7 @@ namespace NorveRel.Annot
                                 errors.Add(new AnnotError(AnnotSegment.NONE, "Poly-N segment found in unspliced sequence at position " + FormatInterval(polyN), ErrorSeverity.WARN, polyN.Start, polyN.End));
                                 break;
                             default:
-                                var allPolyNs = CrsUtil.JoinString(polyNs.Select(FormatInterval), ", ");
+                                var allPolyNs = QualaraUtil.JoinString(polyNs.Select(FormatInterval), ", ");
                                 errors.Add(new AnnotError(AnnotSegment.NONE, "Multiple poly-N segments found in CDS, at positions " + allPolyNs + ".", ErrorSeverity.ERROR));
                                 break;
                         }
@@ -103,7 +103,7 @@ namespace NorveRel.Annot
                         errors.Add(new AnnotError(AnnotSegment.EXON, $"Exon #{zeroLengthExons[0]} has zero length", ErrorSeverity.ERROR));
                         break;
                     default:
-                        var exonNumbers = CrsUtil.JoinString(zeroLengthExons, ", ");
+                        var exonNumbers = QualaraUtil.JoinString(zeroLengthExons, ", ");
                         errors.Add(new AnnotError(AnnotSegment.EXON, "Exons # " + exonNumbers + " have zero length", ErrorSeverity.ERROR));
                         break;
                 }
@@ -167,7 +167,7 @@ namespace NorveRel.Annot
                     default:
                         // Only the first three short introns are listed, so the message stays
                         // short on badly annotated genes.
-                        var smallIntronDescriptions = CrsUtil.JoinString(smallIntrons.Take(3).Select(si => si.ToString()), ", ");
+                        var smallIntronDescriptions = QualaraUtil.JoinString(smallIntrons.Take(3).Select(si => si.ToString()), ", ");
                         errors.Add(new AnnotError(AnnotSegment.EXON, $"There are multiple introns shorter than {SMALLEST_INTRON} (e.g. {smallIntronDescriptions}).", ErrorSeverity.WARN));
                         break;
                 }
@@ -264,7 +264,7 @@ namespace NorveRel.Annot
                                 errors.Add(new AnnotError(AnnotSegment.CDS, $"Stop codon found in CDS at position {intermediateStopCodons[0] + 1}", ErrorSeverity.ERROR, intermediateStopCodons[0] + 1, intermediateStopCodons[0] + 1));
                                 break;
                             default:
-                                var stopCodonPositions = CrsUtil.JoinString(intermediateStopCodons.Take(3).Select(i => i + 1), ", ");
+                                var stopCodonPositions = QualaraUtil.JoinString(intermediateStopCodons.Take(3).Select(i => i + 1), ", ");
                                 errors.Add(new AnnotError(AnnotSegment.CDS, "Multiple stop codons found in CDS (e.g. at " + stopCodonPositions + "), possibly due to a frame shift", ErrorSeverity.ERROR));
                                 break;
                         }

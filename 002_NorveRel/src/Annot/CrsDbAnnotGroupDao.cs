@@ -601,7 +601,7 @@ left outer join genbank_annot_qualifier gaq on (gaq.annot_id = ga.annot_id" +
                                     return 1;
                                 if (bQualIndex == -1)
                                     return -1;
-                                return CrsUtil.NaturalCompare(a.Qualifiers[aQualIndex].Value, b.Qualifiers[bQualIndex].Value);
+                                return QualaraUtil.NaturalCompare(a.Qualifiers[aQualIndex].Value, b.Qualifiers[bQualIndex].Value);
                             });
                         }
 

@@ -195,7 +195,7 @@ namespace NorveRel.Bed
                 // This is an older bit-packed layout, read but never written here.
                 if (compressionMethod == CompressionMethod.DELTA_GZIP)
                 {
-                    using (var decompressedStream = CrsUtil.DecompressBinaryStream(compressedStream))
+                    using (var decompressedStream = QualaraUtil.DecompressBinaryStream(compressedStream))
                     using (var bis = new QualaraInBitStream(decompressedStream, false))
                     {
                         var last = bis.ReadBitsSigned(INT_BITS);

@@ -116,7 +116,7 @@ namespace NorveRel.Blast
                 Description = "Realtime BLAST",
                 BlastUrl = section.BlastURL,
                 ReadOnly = true,
-                BlastDbFolder = CrsUtil.ExpandTokensInFileName(section.BlastDbFolder),
+                BlastDbFolder = QualaraUtil.ExpandTokensInFileName(section.BlastDbFolder),
                 Parameters = new Dictionary<BlastProgram, IDictionary<SpeedSensitivity, string>>
                 {
                     {BlastProgram.BlastN, ConvertParameters(section.BlastN)},
@@ -125,8 +125,8 @@ namespace NorveRel.Blast
                     {BlastProgram.TBlastN, ConvertParameters(section.TBlastN)}
                 },
                 IsPlusVersion = section.IsPlusVersion,
-                ProgramDirectory = CrsUtil.ExpandTokensInFileName(section.ProgramDirectory),
-                TempDirectory = CrsUtil.ExpandTokensInFileName(section.TempDirectory),
+                ProgramDirectory = QualaraUtil.ExpandTokensInFileName(section.ProgramDirectory),
+                TempDirectory = QualaraUtil.ExpandTokensInFileName(section.TempDirectory),
                 UseNewBlastForm = true,
                 MultipleSubjects = section.MultipleSubjects,
                 WebApiUrl = section.WebApiUrl,
@@ -145,7 +145,7 @@ namespace NorveRel.Blast
             // stays.
             if (!string.IsNullOrEmpty(fileSize))
             {
-                blastConfig.MaxFileSizeBytes = CrsUtil.BytesFromShortNumberString(fileSize);
+                blastConfig.MaxFileSizeBytes = QualaraUtil.BytesFromShortNumberString(fileSize);
             }
             // Zero or negative minutes keep the default timeout. For example, 5 minutes gives
             // 300000 ms.

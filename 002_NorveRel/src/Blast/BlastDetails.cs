@@ -155,8 +155,8 @@ namespace NorveRel.Blast
             {
                 // Only Hit and Seq feed the hash; MapItem is left out, so results differing only
                 // by map share a hash.
-                var result = CrsUtil.GetHashCode(Hit);
-                result = (result * 397) ^ CrsUtil.GetHashCode(Seq);
+                var result = QualaraUtil.GetHashCode(Hit);
+                result = (result * 397) ^ QualaraUtil.GetHashCode(Seq);
                 return result;
             }
         }
@@ -186,10 +186,10 @@ namespace NorveRel.Blast
                 var result = base.GetHashCode();
                 result = (result * 397) ^ AnnotId.GetHashCode();
                 result = (result * 397) ^ GenomeDnaId.GetHashCode();
-                result = (result * 397) ^ CrsUtil.GetHashCode(MapName);
-                result = (result * 397) ^ CrsUtil.GetHashCode(SubjectName);
+                result = (result * 397) ^ QualaraUtil.GetHashCode(MapName);
+                result = (result * 397) ^ QualaraUtil.GetHashCode(SubjectName);
                 result = (result * 397) ^ MapSetId.GetHashCode();
-                result = (result * 397) ^ CrsUtil.GetHashCode(MapSetName);
+                result = (result * 397) ^ QualaraUtil.GetHashCode(MapSetName);
                 return result;
             }
         }
@@ -266,12 +266,12 @@ namespace NorveRel.Blast
         {
             unchecked
             {
-                var result = CrsUtil.GetHashCode(Parent);
-                result = (result * 397) ^ CrsUtil.GetHashCode(HspBase);
-                result = (result * 397) ^ CrsUtil.GetHashCode(TopAlignmentLine);
-                result = (result * 397) ^ CrsUtil.GetHashCode(MiddleAlignmentLine);
-                result = (result * 397) ^ CrsUtil.GetHashCode(BottomAlignmentLine);
-                result = (result * 397) ^ CrsUtil.GetHashCode(Frame);
+                var result = QualaraUtil.GetHashCode(Parent);
+                result = (result * 397) ^ QualaraUtil.GetHashCode(HspBase);
+                result = (result * 397) ^ QualaraUtil.GetHashCode(TopAlignmentLine);
+                result = (result * 397) ^ QualaraUtil.GetHashCode(MiddleAlignmentLine);
+                result = (result * 397) ^ QualaraUtil.GetHashCode(BottomAlignmentLine);
+                result = (result * 397) ^ QualaraUtil.GetHashCode(Frame);
                 result = (result * 397) ^ OrderNo.GetHashCode();
                 return result;
             }

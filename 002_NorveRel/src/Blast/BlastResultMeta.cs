@@ -57,7 +57,7 @@ namespace NorveRel.Blast
         /// </summary>
         public bool EqualsByContent(BlastResultMeta other)
         {
-            return CrsUtil.DisctionariesEqual(Queries, other.Queries) 
+            return QualaraUtil.DisctionariesEqual(Queries, other.Queries) 
                 && Equals(SubjectOrganismId, other.SubjectOrganismId)
                 && Equals(SubjectMapSetId, other.SubjectMapSetId)
                 && Equals(Parameters, other.Parameters)
@@ -87,13 +87,13 @@ namespace NorveRel.Blast
         {
             unchecked
             {
-                int hashCode = ((((((((CrsUtil.GetHashCode(Name) * 397) 
+                int hashCode = ((((((((QualaraUtil.GetHashCode(Name) * 397) 
                     ^ Temporary.GetHashCode()) * 397) 
                     ^ CreationTime.GetHashCode()) * 397) 
-                    ^ CrsUtil.GetHashCode(Queries)) * 397) 
+                    ^ QualaraUtil.GetHashCode(Queries)) * 397) 
                     ^ SubjectOrganismId.GetHashCode()) * 397;
-                hashCode = (hashCode ^ CrsUtil.GetHashCode(SubjectMapSetId)) * 397;
-                hashCode = (hashCode ^ CrsUtil.GetHashCode(Parameters)) * 397;
+                hashCode = (hashCode ^ QualaraUtil.GetHashCode(SubjectMapSetId)) * 397;
+                hashCode = (hashCode ^ QualaraUtil.GetHashCode(Parameters)) * 397;
                 hashCode = (hashCode ^ BlastType.GetHashCode());
                 return hashCode;
             }
@@ -167,7 +167,7 @@ namespace NorveRel.Blast
         {
             unchecked
             {
-                int hashCode = (base.GetHashCode() * 397) ^ CrsUtil.GetHashCode(MapSetIds);
+                int hashCode = (base.GetHashCode() * 397) ^ QualaraUtil.GetHashCode(MapSetIds);
                 return hashCode;
             }
         }

@@ -130,7 +130,7 @@ namespace NorveRel.Blast
           {
             Maps = MapGridViewControlDb.GetMapsByGenomeDnaId(
               cnx.Db, 
-              CrsUtil.CastList<NumId>(request.GenomeDnaIds), false)
+              QualaraUtil.CastList<NumId>(request.GenomeDnaIds), false)
           };
         }
       }
@@ -163,7 +163,7 @@ namespace NorveRel.Blast
           "   left join genbank_annot_qualifier gaq on gaq.annot_id=ga.annot_id and qualifier=oc.config_value" +
           "   where ga.annot_id in (:annots<list(numid)>)" +
             "   and ms.is_active = 1",
-          "annots", CrsUtil.CastList<NumId>(batchedAnnotIds)))
+          "annots", QualaraUtil.CastList<NumId>(batchedAnnotIds)))
           while (result.NextRow())
             annotInfoList.Add(new BlastAnnotInfo
             {

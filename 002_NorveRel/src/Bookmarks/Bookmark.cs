@@ -74,9 +74,9 @@ namespace NorveRel.Bookmarks
         {
             unchecked
             {
-                var hashCode = CrsUtil.GetHashCode(BookmarkFullHashId);
+                var hashCode = QualaraUtil.GetHashCode(BookmarkFullHashId);
                 hashCode = (hashCode * 397) ^ CreationTime.GetHashCode();
-                hashCode = (hashCode * 397) ^ CrsUtil.GetHashCode(BookmarkState);
+                hashCode = (hashCode * 397) ^ QualaraUtil.GetHashCode(BookmarkState);
                 return hashCode;
             }
         }

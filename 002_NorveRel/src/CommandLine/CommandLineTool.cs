@@ -92,7 +92,7 @@ namespace NorveRel.CommandLine
 
 			// The default options below are registered in the constructor, so a derived tool can
 			// remove them before Init.
-			CrsUtil.PrintProgramHeader(greetingsMessage, null, typeof(TParameters));
+			QualaraUtil.PrintProgramHeader(greetingsMessage, null, typeof(TParameters));
 
 			// default parameters
 			AddParameter(nameof(ToolParametersBase.VerboseMode), (cfg, v) => cfg.VerboseMode = true);
@@ -140,7 +140,7 @@ namespace NorveRel.CommandLine
 					parseValue = v => true; // value doesn't really matter for boolean light switches
 				else if (mi.ValueType == typeof(NumId) || mi.ValueType == typeof(NumId?))
 					parseValue = v => ParseNumIdParameter(v, mi.Name);
-				else if (CrsUtil.IsNumeric(mi.ValueType))
+				else if (QualaraUtil.IsNumeric(mi.ValueType))
 					parseValue = v => ParseNumericParameter(v, mi.ValueType, mi.Name);
 				else if (typeof(ICollection<string>).IsAssignableFrom(mi.ValueType))
 					parseValue = v => ParseDistinctStringCollectionParameter(v, mi.Name, "values");
@@ -460,7 +460,7 @@ namespace NorveRel.CommandLine
 				foreach (var patternWithPrefix in (from kv in requiredParameters select registeredParameters[kv.Key].Pattern).Where(p => p != null))
 					requiredParams += GetPatternFirstItemWithPrefix(patternWithPrefix) + "=VALUE ";
 
-				Logger.WriteLine("\nUsage: " + CrsUtil.GetProgramName() + " " + requiredUnnamed + requiredParams + "[OPTIONS]+");
+				Logger.WriteLine("\nUsage: " + QualaraUtil.GetProgramName() + " " + requiredUnnamed + requiredParams + "[OPTIONS]+");
 				Logger.WriteLine("Parameters:");
 				using (MemoryStream stream = new MemoryStream())
 				{
@@ -800,7 +800,7 @@ namespace NorveRel.CommandLine
 						// are kept out because they are enumerable too.
 						if (vt != null && vt.GetInterface("IEnumerable") != null && vt != typeof(string) && !vt.IsSubclassOf(typeof(string)))
 						{
-							var arrayOf = CrsUtil.JoinString(v as IEnumerable, ", ");
+							var arrayOf = QualaraUtil.JoinString(v as IEnumerable, ", ");
 							if (vt.IsArray)
 								return "[" + arrayOf + "]";
 							else

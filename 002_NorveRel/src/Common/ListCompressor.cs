@@ -155,10 +155,10 @@ namespace NorveRel.Common
             }
             else if (format.AdditionCompressionFormat == CompressionFormat.GZip)
             {
-                using (Stream binaryStream = CrsUtil.DecompressBinaryStream(ms))
+                using (Stream binaryStream = QualaraUtil.DecompressBinaryStream(ms))
                 using (MemoryStream unpackedStream = new MemoryStream())
                 {
-                    CrsUtil.CopyStream(unpackedStream, binaryStream, new byte[8192]);
+                    QualaraUtil.CopyStream(unpackedStream, binaryStream, new byte[8192]);
                     uncompressed = unpackedStream.ToArray();
                 }
 
@@ -430,7 +430,7 @@ namespace NorveRel.Common
                 }
                 else if (format.AdditionCompressionFormat == CompressionFormat.GZip)
                 {
-                    var tryGzip = Qualara.Common.CrsUtil.Compress(buf);
+                    var tryGzip = Qualara.Common.QualaraUtil.Compress(buf);
 
                     if (tryGzip.Length * MIN_ADDITION_COMPRESSION_RATION > buf.Length)
                         format.AdditionCompressionFormat = CompressionFormat.None;

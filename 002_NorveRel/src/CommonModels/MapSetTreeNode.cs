@@ -213,7 +213,7 @@ namespace NorveRel.CommonModels
             int result = n1.OrderNo.CompareTo(n2.OrderNo);
             if (result != 0)
                 return result;
-            return CrsUtil.NaturalCompare(n1.DisplayName, n2.DisplayName, false);
+            return QualaraUtil.NaturalCompare(n1.DisplayName, n2.DisplayName, false);
         }
 
         #endregion

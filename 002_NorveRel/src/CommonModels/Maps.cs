@@ -205,7 +205,7 @@ namespace NorveRel.CommonModels
             if (result == 0)
             {
                 // Natural ordering puts "chr2" before "chr10".
-                result = CrsUtil.NaturalCompare(x.MapName, y.MapName, false);
+                result = QualaraUtil.NaturalCompare(x.MapName, y.MapName, false);
             }
 
             return result;

@@ -80,7 +80,7 @@ namespace NorveRel.CommonModels
             double? startPos, double? endPos, string distanceUnit)
         {
             if (startPos.HasValue && endPos.HasValue &&
-                !CrsUtil.DoublesEqual(startPos.Value, endPos.Value))
+                !QualaraUtil.DoublesEqual(startPos.Value, endPos.Value))
             {
                 return GetLocationText(startPos.Value, endPos.Value, distanceUnit);
             }

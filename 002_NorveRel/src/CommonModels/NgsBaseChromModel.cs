@@ -40,8 +40,8 @@ namespace NorveRel.CommonModels
             {
                 return result;
             }
-            result = Qualara.Common.CrsUtil.NaturalCompare(a.Name, b.Name, true);
-            return result == 0 ? Qualara.Common.CrsUtil.NaturalCompare(a.Name, b.Name, false) : result;
+            result = Qualara.Common.QualaraUtil.NaturalCompare(a.Name, b.Name, true);
+            return result == 0 ? Qualara.Common.QualaraUtil.NaturalCompare(a.Name, b.Name, false) : result;
         }
     }
 }

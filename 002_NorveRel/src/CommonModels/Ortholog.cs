@@ -72,7 +72,7 @@ namespace NorveRel.CommonModels
 		{
 			if (o1 == null) return o2 == null ? 0 : -1;
 			if (o2 == null) return 1;
-			var result = Qualara.Common.CrsUtil.NaturalCompare(o1.MapSetName, o2.MapSetName, true);
+			var result = Qualara.Common.QualaraUtil.NaturalCompare(o1.MapSetName, o2.MapSetName, true);
 			if (result != 0) return result;
 
 			if (o1.CanShowMultiMap) result = o2.CanShowMultiMap ? 0 : -1;

@@ -301,7 +301,7 @@ namespace NorveRel.Export
 			{
 				// Ids are split into IN-clause sized chunks; cancellation is checked before each
 				// chunk.
-				foreach (var idChunk in ids.SplitInClause().Select(Qualara.Common.CrsUtil.CastList<NumId>))
+				foreach (var idChunk in ids.SplitInClause().Select(Qualara.Common.QualaraUtil.CastList<NumId>))
 				{
 					if (status?.IsCancelled() ?? false)
 					{
@@ -338,7 +338,7 @@ namespace NorveRel.Export
 			var results = new List<ResolvedNameData>();
 			using (var dbc = QualaraDbFactory.OpenConnection(false))
 			{
-				foreach (var nameChunk in names.SplitInClause().Select(Qualara.Common.CrsUtil.CastList<string>))
+				foreach (var nameChunk in names.SplitInClause().Select(Qualara.Common.QualaraUtil.CastList<string>))
 				{
 					if (status?.IsCancelled() ?? false)
 					{

@@ -298,7 +298,7 @@ where qtl_id in (:ids<list(numid)>)";
             using (IQualaraDbConnection connection = QualaraDbFactory.OpenConnection(false)) {
                 // Ids are split into groups so each IN list stays within the size the database
                 // accepts; cancellation is checked before each group.
-                foreach (IList<NumId> idGroup in ids.SplitInClause().Select(CrsUtil.CastList<NumId>)) {
+                foreach (IList<NumId> idGroup in ids.SplitInClause().Select(QualaraUtil.CastList<NumId>)) {
                     if (status != null && status.IsCancelled()) {
                         return null;
                     }
@@ -337,7 +337,7 @@ where qtl_id in (:ids<list(numid)>)";
             List<ResolvedNameData> resolvedNames = new List<ResolvedNameData>();
 
             using (IQualaraDbConnection connection = QualaraDbFactory.OpenConnection(false)) {
-                foreach (IList<string> nameGroup in names.SplitInClause().Select(CrsUtil.CastList<string>)) {
+                foreach (IList<string> nameGroup in names.SplitInClause().Select(QualaraUtil.CastList<string>)) {
                     if (status != null && status.IsCancelled()) {
                         return null;
                     }

@@ -127,7 +127,7 @@ where map_name in (:keywords<list(string)>)".Trim();
             using (IQualaraDbConnection conn = QualaraDbFactory.OpenConnection(false)) {
                 // The ids are split into chunks that fit an IN clause. Cancellation is checked
                 // before each chunk's query, besides the row checks inside it.
-                foreach (IList<NumId> inClauseParameters in ids.SplitInClause().Select(CrsUtil.CastList<NumId>)) {
+                foreach (IList<NumId> inClauseParameters in ids.SplitInClause().Select(QualaraUtil.CastList<NumId>)) {
                     if (status != null && status.IsCancelled()) {
                         return null;
                     }
@@ -158,7 +158,7 @@ where map_name in (:keywords<list(string)>)".Trim();
         {
             List<ResolvedNameData> nameList = new List<ResolvedNameData>();
             using (IQualaraDbConnection conn = QualaraDbFactory.OpenConnection(false)) {
-                foreach (IList<string> inClauseParameters in names.SplitInClause().Select(CrsUtil.CastList<string>)) {
+                foreach (IList<string> inClauseParameters in names.SplitInClause().Select(QualaraUtil.CastList<string>)) {
                     if (status != null && status.IsCancelled()) {
                         return null;
                     }

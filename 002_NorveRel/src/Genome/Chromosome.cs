@@ -199,7 +199,7 @@ namespace NorveRel.Genome
         #region IComparer Members
         public int Compare(string chr1, string chr2)
         {
-            return CrsUtil.NaturalCompare(chr1, chr2, true);
+            return QualaraUtil.NaturalCompare(chr1, chr2, true);
         }
         #endregion
     }

@@ -99,7 +99,7 @@ where m.marker_id = :markerId".Trim();
                 {
                     IList<MarkerName> listNames = MarkerDetailsDb.GetMarkerNames(conn.Db, markerId);
                     // A marker with no names gets an empty string, not null.
-                    markerDetails.Names = listNames != null && listNames.Count > 0 ? CrsUtil.JoinString(listNames, ", ") : string.Empty;
+                    markerDetails.Names = listNames != null && listNames.Count > 0 ? QualaraUtil.JoinString(listNames, ", ") : string.Empty;
                 }
 
                 // Mapping data needs a mapping id. Without a valid one, the method stops here even
@@ -389,7 +389,7 @@ ORDER BY o.name,
 
                 // The id chunks are built once and reused by the qualifier, sequence and name
                 // queries.
-                var markerIdLists = QueryUtils.SplitInClause(markerIds).Select(CrsUtil.CastList<NumId>).Cast<IList<NumId>>().ToList();
+                var markerIdLists = QueryUtils.SplitInClause(markerIds).Select(QualaraUtil.CastList<NumId>).Cast<IList<NumId>>().ToList();
                 foreach (var idList in markerIdLists)
                 {
                     using (var rs = QualaraDbHelper.SelectB(conn.Db, @"select marker_id, qual_name,qual_value from marker_qualifier where marker_id in (:idList<list(numid)>)", "idList", idList))

@@ -72,7 +72,7 @@ namespace NorveRel.Marker
             }
             // Two null Scores count as equal, but a null and a value do not.
             return MarkerId.Equals(other.MarkerId) && MappingId.Equals(other.MappingId) && StartPos.Equals(other.StartPos)
-                   && Length.Equals(other.Length) && string.Equals(Name, other.Name) && CrsUtil.DisctionariesEqual(MappingQualifiers, other.MappingQualifiers)
+                   && Length.Equals(other.Length) && string.Equals(Name, other.Name) && QualaraUtil.DisctionariesEqual(MappingQualifiers, other.MappingQualifiers)
                    && Score.Equals(other.Score);
         }
 

@@ -261,7 +261,7 @@ namespace NorveRel.Marker
         {
             // Pairs are ordered by display text using natural comparison, so "Chr2" comes before
             // "Chr10"; the keys play no part in the order.
-            return CrsUtil.NaturalCompare(x.Value, y.Value, false);
+            return QualaraUtil.NaturalCompare(x.Value, y.Value, false);
         }
         // }
 

@@ -100,9 +100,9 @@ namespace NorveRel.Match {
                 mapNameList.Add(map.MapName);
                 accessionList.Add(map.MapAccession);
             }
-            string commonPrefixMapName = CrsUtil.GetCommonPrefixMapMatching(mapNameList);
-            string commonPrefixMapAccession = CrsUtil.GetCommonPrefixMapMatching(accessionList);
-            String commonPrefixContigs = CrsUtil.GetCommonPrefixMapMatching(request.ExternalContigs.Select((contig) => contig.MapName).ToList());
+            string commonPrefixMapName = QualaraUtil.GetCommonPrefixMapMatching(mapNameList);
+            string commonPrefixMapAccession = QualaraUtil.GetCommonPrefixMapMatching(accessionList);
+            String commonPrefixContigs = QualaraUtil.GetCommonPrefixMapMatching(request.ExternalContigs.Select((contig) => contig.MapName).ToList());
 
             // remove any prefix (optimization) when the loaded maps match perfectly
             //   - they input a prefix
@@ -351,7 +351,7 @@ namespace NorveRel.Match {
             MatchTable r = new MatchTable();
 
             // mapNames is used for many Contains calls below, so it is handled as a set.
-            mapNames = CrsUtil.CastSet<string>(mapNames);
+            mapNames = QualaraUtil.CastSet<string>(mapNames);
 
             foreach (MapGridViewItem mapRecord in exactMaps) {
                 // for each map record we need to verify if the retrieved map's Name OR retrieved map's Accession was searched by the user

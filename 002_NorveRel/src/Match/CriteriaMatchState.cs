@@ -59,7 +59,7 @@ namespace NorveRel.Match
 			if ( request.ContigPrefix == null )
 			{
 				List<string> mapNames = RemainingExternalContigs.Select( contig => contig.Value.MapName ).ToList( );
-				ContigPrefix = CrsUtil.GetCommonPrefixMapMatching( mapNames );
+				ContigPrefix = QualaraUtil.GetCommonPrefixMapMatching( mapNames );
 			}
 			else
 			{

@@ -1098,7 +1098,7 @@ namespace NorveRel.MultiMap
         private IDictionary<VarietyLinePair, CompressedTrackRelationSet> LoadCompressedLineConnectorsWithMultiMapOrthologs(
             IEnumerable<TrackRelationKey> pairs)
         {
-            var pairList = CrsUtil.CastList<TrackRelationKey>(pairs);
+            var pairList = QualaraUtil.CastList<TrackRelationKey>(pairs);
             var trackInfosDict = this.MultiMapStore.LoadPartialTrackInfo(pairList.Select(x=>x.FromTrackId).Concat(pairList.Select(x=>x.ToTrackId)).ToList());
             if (trackInfosDict == null) return null;
 

@@ -545,7 +545,7 @@ namespace NorveRel.MultiMap {
                             if (connector.ConnectorsByFeature.TryGetValue(highlight, out IEnumerable<ILineConnector> connectorsMatch) &&
                                 connectorsMatch != null)
                             {
-                                IList<ILineConnector> lineConnectors = Qualara.Common.CrsUtil
+                                IList<ILineConnector> lineConnectors = Qualara.Common.QualaraUtil
                                                                       .CastList<ILineConnector>(connectorsMatch);
                                 int connectorsLen = lineConnectors.Count;
                                 switch (connectorsLen)

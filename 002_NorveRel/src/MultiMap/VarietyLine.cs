@@ -71,13 +71,13 @@ namespace NorveRel.MultiMap {
             if (line == null) return otherLine == null ? 0 : -1;
             if (otherLine == null) return 1;
             // Natural comparison, so "Line 2" sorts before "Line 10".
-            return CrsUtil.NaturalCompare(line.DisplayName, otherLine.DisplayName, true);
+            return QualaraUtil.NaturalCompare(line.DisplayName, otherLine.DisplayName, true);
         }
 
         public static int CompareByLineName(this RelatedLinePair line, RelatedLinePair otherLine) {
             if (line == null) return otherLine == null ? 0 : -1;
             if (otherLine == null) return 1;
-            return CrsUtil.NaturalCompare(line.Line.DisplayName, otherLine.Line.DisplayName, true);
+            return QualaraUtil.NaturalCompare(line.Line.DisplayName, otherLine.Line.DisplayName, true);
         }
 
         public static int CompareByConnectorCount(this RelatedLinePair line, RelatedLinePair otherLine) {

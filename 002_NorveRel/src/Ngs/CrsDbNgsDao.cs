@@ -301,7 +301,7 @@ WHERE genome_dna_id IN (:genomeDnaIds<list(numid)>)
       public SnpModels.LoadScoresResult LoadAssociationScores(NumId genomeDnaId, IEnumerable<NumId> dnaLibraryIds, string qualifierName, Type qualifierDataType,
          int minGenotypesCount, float minPValue, float maxPValue)
       {
-         bool isQualitative = qualifierDataType != null && !CrsUtil.IsNumeric(qualifierDataType);
+         bool isQualitative = qualifierDataType != null && !QualaraUtil.IsNumeric(qualifierDataType);
 
          IDictionary<int, float> trait;
          NormScale scale;

@@ -44,7 +44,7 @@ namespace NorveRel.Orth {
 
     public override int GetHashCode() {
       unchecked {
-        return MapSetId.GetHashCode() * 397 ^ CrsUtil.GetHashCode(TrackName);
+        return MapSetId.GetHashCode() * 397 ^ QualaraUtil.GetHashCode(TrackName);
       }
     }
 

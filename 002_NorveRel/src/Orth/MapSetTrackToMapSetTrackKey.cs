@@ -74,7 +74,7 @@ namespace NorveRel.Orth {
       unchecked {
         // The From and To values are used as stored, so the order from the constructor matters for
         // the hash.
-        return CrsUtil.GetHashCode(this.From) * 397 ^ CrsUtil.GetHashCode(this.To);
+        return QualaraUtil.GetHashCode(this.From) * 397 ^ QualaraUtil.GetHashCode(this.To);
       }
     }
 

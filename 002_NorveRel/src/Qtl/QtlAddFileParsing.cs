@@ -969,7 +969,7 @@ namespace NorveRel.Qtl
                     // peak 12 and end 20 it is (12 - 10) / (20 - 10) = 0.2. When start equals end
                     // it is set to 0, which avoids a division by zero. A computed value replaces
                     // any skewness read from the column.
-                    if (!CrsUtil.DoublesEqual(startPos.Value, endPos.Value))
+                    if (!QualaraUtil.DoublesEqual(startPos.Value, endPos.Value))
                         peakSkewness = (peakPos - startPos) / (endPos - startPos);
                     else
                         peakSkewness = 0;

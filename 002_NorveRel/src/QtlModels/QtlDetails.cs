@@ -293,7 +293,7 @@ namespace NorveRel.QtlModels
                 // peak, e.g. 5 and 5 give peak null and end 5.
                 double? start = StartPos ?? PeakPos;
                 double? end = EndPos ?? PeakPos;
-                if (start.HasValue && end.HasValue && CrsUtil.DoublesEqual(start.Value, end.Value))
+                if (start.HasValue && end.HasValue && QualaraUtil.DoublesEqual(start.Value, end.Value))
                 {
                     start = null;
                 }
@@ -307,7 +307,7 @@ namespace NorveRel.QtlModels
                 // would equal the start.
                 double? start = StartPos ?? PeakPos;
                 double? end = EndPos ?? PeakPos;
-                if (start.HasValue && end.HasValue && CrsUtil.DoublesEqual(start.Value, end.Value))
+                if (start.HasValue && end.HasValue && QualaraUtil.DoublesEqual(start.Value, end.Value))
                 {
                     end = null;
                 }

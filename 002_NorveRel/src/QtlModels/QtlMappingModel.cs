@@ -154,7 +154,7 @@ namespace NorveRel.QtlModels
 				case QtlModel.OpenEndType.OpenStart:
 					// When the peak and the known end are the same value, only the end is kept, so
 					// one point is not drawn twice.
-					if (peakOrStart != null && peakOrEnd != null && CrsUtil.DoublesEqual(peakOrStart.Value, peakOrEnd.Value))
+					if (peakOrStart != null && peakOrEnd != null && QualaraUtil.DoublesEqual(peakOrStart.Value, peakOrEnd.Value))
 					{
 						peakOrStart = null;
 					}
@@ -163,7 +163,7 @@ namespace NorveRel.QtlModels
 					end = peakOrEnd;
 					break;
 				case QtlModel.OpenEndType.OpenEnd:
-					if (peakOrStart != null && peakOrEnd != null && CrsUtil.DoublesEqual(peakOrStart.Value, peakOrEnd.Value))
+					if (peakOrStart != null && peakOrEnd != null && QualaraUtil.DoublesEqual(peakOrStart.Value, peakOrEnd.Value))
 					{
 						peakOrEnd = null;
 					}

@@ -198,7 +198,7 @@ namespace NorveRel.QuantModels
                 else if (binStart <= prevBinEnd)
                 {
                     // add to previous
-                    prevBinValue = CrsUtil.SafeMax(prevBinValue, value);
+                    prevBinValue = QualaraUtil.SafeMax(prevBinValue, value);
                     // The overlap is already merged into the previous bin, so output resumes from
                     // there.
                     binStart = prevBinEnd;

@@ -24,7 +24,7 @@ namespace NorveRel.Search {
 		public static void SetShortName(List<ChromosomeInfo> list) {
 			var names = list.Select(l => l.Name).ToList();
 			// When shortening reports failure, existing ShortName values are left untouched.
-			if (!CrsUtil.SetShortName(names)) {
+			if (!QualaraUtil.SetShortName(names)) {
 				return;
 			}
 			for (var i = 0; i < list.Count; i++) {

@@ -155,8 +155,8 @@ namespace NorveRel.Search
             var value = !string.IsNullOrEmpty(Keywords)
                 ? Keywords
                 : KeywordsArray != null
-                    ? CrsUtil.JoinString(KeywordsArray, ", ")
-                    : Ids != null ? CrsUtil.JoinString(Ids, ", ") : "";
+                    ? QualaraUtil.JoinString(KeywordsArray, ", ")
+                    : Ids != null ? QualaraUtil.JoinString(Ids, ", ") : "";
             return string.Format("{0}.{1}: \"{2}\"", Subject, Topic, value);
         }
     }

@@ -231,7 +231,7 @@ namespace NorveRel.Sequence
 							"select mm.map_id, t.genome_dna_id, t.DNA_GC_HISTOGRAM\r\n" +
 							"from " + GetGcTableName(db) + " t join mk_map mm on t.genome_dna_id=mm.genome_dna_id\r\n" +
 							"where t.genome_dna_id in (:ids<list(numid)>)",
-							"ids", CrsUtil.CastList<NumId>(ids)
+							"ids", QualaraUtil.CastList<NumId>(ids)
 						)
 					) {
 						while (rs.NextResult()) {

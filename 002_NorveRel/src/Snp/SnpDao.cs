@@ -182,7 +182,7 @@ join lib_genome_pair lgp on sb.lib_genome_pair_id=lgp.lib_genome_pair_id ";
                 while (rs.NextRow())
                 {
                     byte[] compressed = rs.GetBytes(0);
-                    byte[] bytes = CrsUtil.Decompress(compressed);
+                    byte[] bytes = QualaraUtil.Decompress(compressed);
                     // Stored bin positions are 1-based. Subtracting 1 gives the 0-based start that
                     // offsets in the block are added to.
                     int binStart = rs.GetInt32(1) - 1;
@@ -693,7 +693,7 @@ order by pos"
                         lastSnpPos = snp.Pos;
                     }
                 }
-                return CrsUtil.Compress(stream.ToArray());
+                return QualaraUtil.Compress(stream.ToArray());
             }
         }
 

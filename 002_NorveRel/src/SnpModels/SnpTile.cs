@@ -155,7 +155,7 @@ namespace NorveRel.SnpModels
             {
                 if (PloidFormat == SnpPloidFormat.OldDiploidOnly)
                 {
-                    var buffer = CrsUtil.Decompress(MemoryBlock);
+                    var buffer = QualaraUtil.Decompress(MemoryBlock);
 
                     int bufferPos = 0;
 

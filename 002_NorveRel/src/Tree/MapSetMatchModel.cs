@@ -1116,7 +1116,7 @@ namespace NorveRel.Tree
 
         private static int MapMatchComparison(MapMatch m1, MapMatch m2)
         {
-            return CrsUtil.NaturalCompare(m1.MapItem.Map.MapName, m2.MapItem.Map.MapName, false);
+            return QualaraUtil.NaturalCompare(m1.MapItem.Map.MapName, m2.MapItem.Map.MapName, false);
         }
 
         /// <summary>
@@ -1169,9 +1169,9 @@ namespace NorveRel.Tree
                 // order are equal. GetHashCode uses unordered hashes so that it stays consistent
                 // with this.
                 return MapSetId.Equals(other.MapSetId)
-                       && CrsUtil.SetsEqual<MatchCriteria>(Criteria, other.Criteria)
-                       && CrsUtil.SetsEqual<KeyValuePair<string, MapMatchOverride>>(MatchOverrides, other.MatchOverrides)
-                       && CrsUtil.SetsEqual<ExternalMapInfo>(ExternalMaps, other.ExternalMaps);
+                       && QualaraUtil.SetsEqual<MatchCriteria>(Criteria, other.Criteria)
+                       && QualaraUtil.SetsEqual<KeyValuePair<string, MapMatchOverride>>(MatchOverrides, other.MatchOverrides)
+                       && QualaraUtil.SetsEqual<ExternalMapInfo>(ExternalMaps, other.ExternalMaps);
             }
 
             public override bool Equals(object obj)

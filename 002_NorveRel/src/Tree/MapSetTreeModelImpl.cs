@@ -92,7 +92,7 @@ namespace NorveRel.Tree
 
 				// Skips the event when the membership is unchanged, so reordering the same ids
 				// does not notify listeners.
-				if (CrsUtil.ContainsSameElements(newSelectedMapSetIds, selectedMapSetIds))
+				if (QualaraUtil.ContainsSameElements(newSelectedMapSetIds, selectedMapSetIds))
 				{
 					return;
 				}

@@ -115,7 +115,7 @@ namespace NorveRel.Tree
 			{
 				// Entries are joined in their stored order, so two keys that are Equals can still
 				// produce different key strings.
-				return $"in:[{Qualara.Common.CrsUtil.JoinString(IncludedMapTypes, ", ")}],ex:[{Qualara.Common.CrsUtil.JoinString(ExcludedMapTypes, ", ")}],qual:[{MapSetQualityQualifier}]";
+				return $"in:[{Qualara.Common.QualaraUtil.JoinString(IncludedMapTypes, ", ")}],ex:[{Qualara.Common.QualaraUtil.JoinString(ExcludedMapTypes, ", ")}],qual:[{MapSetQualityQualifier}]";
 			}
 		}
 
@@ -164,7 +164,7 @@ namespace NorveRel.Tree
 			{
 				// A null TrackTypes gives just the id, while an empty array gives the id followed
 				// by a colon, so the two get different strings.
-				return MapSetId + (TrackTypes == null ? "" : ":" + Qualara.Common.CrsUtil.JoinString(TrackTypes, ","));
+				return MapSetId + (TrackTypes == null ? "" : ":" + Qualara.Common.QualaraUtil.JoinString(TrackTypes, ","));
 			}
 		}
 

@@ -94,7 +94,7 @@ namespace NorveRel.VCF
         {
             unchecked
             {
-                var var1low = CrsUtil.ToLowerByte(var1);
+                var var1low = QualaraUtil.ToLowerByte(var1);
                 // '0' as the second byte means no second allele.
                 if (var2 == (byte)'0')
                 {
@@ -102,7 +102,7 @@ namespace NorveRel.VCF
                 }
                 else
                 {
-                    NucByte = (byte)(NUC_IND[var1low] * NVAR2_VALUES + NUC_IND[CrsUtil.ToLowerByte(var2)] | SHOW_MASK);
+                    NucByte = (byte)(NUC_IND[var1low] * NVAR2_VALUES + NUC_IND[QualaraUtil.ToLowerByte(var2)] | SHOW_MASK);
                 }
                 _pos = pos;
             }

@@ -128,7 +128,7 @@ namespace Dao.Ngs
         public void SetDirsName(string vcfPath)
         {
              // Root already ends in a separator. Subfolders always use '/'.
-             DirName = Root + CrsUtil.ShortUniqueFileName(vcfPath);
+             DirName = Root + QualaraUtil.ShortUniqueFileName(vcfPath);
              DirNameSnp = DirName + "/" + SNP_FOLDER;
              DirNameSampled = DirName + "/" + SAMPLED_FOLDER;
              DirNameCoverage = DirName + "/" + COVERAGE_FOLDER;
@@ -808,7 +808,7 @@ namespace Dao.Ngs
 
         public static void DeleteVcfDirectoryAsync(string vcfRoot, string vcfPath)
         {
-            DeleteFolderAsync(Path.Combine(vcfRoot, CrsUtil.ShortUniqueFileName(vcfPath)),Path.Combine(vcfRoot, DELETE_FOLDER));
+            DeleteFolderAsync(Path.Combine(vcfRoot, QualaraUtil.ShortUniqueFileName(vcfPath)),Path.Combine(vcfRoot, DELETE_FOLDER));
         }
 
         public static void DeleteFolderAsync(string folderPath, string trashFolderPath)

@@ -203,7 +203,7 @@ namespace NorveRel.Export.QueryBuilder
         protected override void SortValueList(IList<string> valueList)
         {
             // Natural order puts "a2" before "a10".
-            valueList.Sort(CrsUtil.NATURAL_STRING_COMPARER);
+            valueList.Sort(QualaraUtil.NATURAL_STRING_COMPARER);
         }
 
         protected abstract void SetExportStringValue(IIndexedRow row, IExportDataColumn field, string value);
@@ -323,7 +323,7 @@ namespace NorveRel.Export.QueryBuilder
                     default:
                         // multiple values. sort them
                         valueList.Values.Sort(
-                            (a, b) => CrsUtil.NaturalCompare((a?.ToString() ?? string.Empty), (b?.ToString() ?? string.Empty), true));
+                            (a, b) => QualaraUtil.NaturalCompare((a?.ToString() ?? string.Empty), (b?.ToString() ?? string.Empty), true));
                         v = valueList.Values.JoinString(", ");
                         row[field] = v;
                         break;
