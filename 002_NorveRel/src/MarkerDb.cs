@@ -394,7 +394,7 @@ namespace NorveRel
     private static List<Plate.MarkerAnnotLink> FindLinkedMarkers(QualaraDb db, string query, params object[] p)
     {
       var tempMarkToLinks =
-              new Qualara.Collections.Generic.CrsDictionary<NumId, List<Plate.MarkerAnnotLink>>();
+              new Qualara.Collections.Generic.QualaraDictionary<NumId, List<Plate.MarkerAnnotLink>>();
       using (var rs = db.SelectB(query, p))
       {
         while (rs.NextRow())

@@ -42,8 +42,8 @@ namespace NorveRel.Expression
       if (AnnotMeanStd != null)
         return;
 
-      AnnotMeanStd = new CrsDictionary<NumId, MeanStdPair<float>>();
-      var dict = new CrsDictionary<NumId, List<float>>();
+      AnnotMeanStd = new QualaraDictionary<NumId, MeanStdPair<float>>();
+      var dict = new QualaraDictionary<NumId, List<float>>();
 
       foreach (var point in LaneModels.SelectMany(m => m.GeneExpression))
         dict[point.TranscriptId].Add(point.ExpressionValue);
@@ -69,7 +69,7 @@ namespace NorveRel.Expression
 
     public ExprChromsModel()
     {
-      Chroms = new CrsDictionary<NumId, ExprChromModel>();
+      Chroms = new QualaraDictionary<NumId, ExprChromModel>();
     }
   }
 }

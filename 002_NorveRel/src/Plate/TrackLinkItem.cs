@@ -12,12 +12,12 @@ namespace NorveRel.Plate {
     {
         public const string TRACK_CHECKS = "TrackChecks.";
         public string TrackName { get; private set; }
-        public readonly CrsDictionary<string, bool?> TrackChecks;
+        public readonly QualaraDictionary<string, bool?> TrackChecks;
         public event PropertyChangedEventHandler PropertyChanged;
         public TrackLinkItem(string trackName, [CanBeNull]IEnumerable<string> trackNames)
         {
             TrackName = trackName;
-            TrackChecks = new CrsDictionary<string, bool?>();
+            TrackChecks = new QualaraDictionary<string, bool?>();
             if (trackNames != null) {
                 foreach ( var columnName in trackNames) {
                     // Starts every listed column as checked and raises no event. A repeated name

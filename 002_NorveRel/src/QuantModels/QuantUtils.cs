@@ -354,7 +354,7 @@ namespace NorveRel.QuantModels
                                                                    int mapLength, 
                                                                    int numBins)
         {
-            var heatMap = new CrsDictionary<int, SumMaxBinF>();
+            var heatMap = new QualaraDictionary<int, SumMaxBinF>();
 
             if (endGetter != null)
             {
@@ -389,7 +389,7 @@ namespace NorveRel.QuantModels
                         int left = Math.Max(start, nucA);
                         int right = Math.Min(end, nucB);
                         int nucs = right - left + 1;
-                        // heatMap[i] is used without a prior insert, so CrsDictionary must create
+                        // heatMap[i] is used without a prior insert, so QualaraDictionary must create
                         // missing entries.
                         heatMap[i].Update(nucs * sum / len, max);
                     }

@@ -182,7 +182,7 @@ order by mt.type_name
 			// constructed at once can both fill it.
 			if ( SearchHandlers == null )
 			{
-				SearchHandlers = new CrsDictionary<SearchPair, SearchHandler>();
+				SearchHandlers = new QualaraDictionary<SearchPair, SearchHandler>();
 
 				RegisterHandler( SearchSubject.ANNOT, SearchTopic.NAME, ValidateKeywords, ( query, status ) => (IList)this.SearchAnnotation( query ) );
 				RegisterHandler( SearchSubject.ANNOT, SearchTopic.FUNCTION, ValidateKeywords, ( query, status ) => (IList)this.SearchAnnotation( query ) );

@@ -107,7 +107,7 @@ namespace NorveRel.Snp
         /// </summary>
         public static void CreateAllPairs(Qualara.Db.QualaraDb db, IDictionary<string, long> genomeDnaMapping, Vcf vcf)
         {
-            var dictionaryByChromosome = new Qualara.Collections.Generic.CrsDictionary<string, VcfContigPairs>();
+            var dictionaryByChromosome = new Qualara.Collections.Generic.QualaraDictionary<string, VcfContigPairs>();
             foreach (var chromosome in vcf.Contigs.Select(c=>c.Id).ToArray())
             {
                 // Each contig gets an entry even when it has no genome mapping; its PairIds then
