@@ -1,7 +1,7 @@
 using Qualara.Db;
 
 namespace NorveRel.CommonModels {
-    public interface IBpMarkerIntervalModel {
+    public partial interface IBpMarkerIntervalModel {
         NumId MappingId { get; set; }
         NumId MarkerId { get; set; }
         

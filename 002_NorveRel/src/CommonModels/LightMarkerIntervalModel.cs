@@ -4,7 +4,7 @@ namespace NorveRel.CommonModels
 {
     /// <summary>
     /// A marker mapping on a base-pair map kept as small as it can be: mapping id, name and the
-    /// 0-based left coordinate. Subclasses say where the right end is and how long it is.
+    /// 0-based left coordinate, as a base-pair marker interval. Subclasses say where the right end is and how long it is.
     /// </summary>
     public abstract class LightMarkerIntervalModel : IBpMarkerIntervalModel
     {
@@ -43,5 +43,14 @@ namespace NorveRel.CommonModels
         }
 
         public int BpLength => Length;
+
+        public bool Selected { get; set; }
+
+        double IMarkerIntervalModel.Start => Left;
+        double IMarkerIntervalModel.End => Right;
+        double IMarkerIntervalModel.Length => Length;
+
+        /// <summary>A light marker keeps no score.</summary>
+        double? IMarkerIntervalModel.Score => null;
     }
 }

@@ -17,11 +17,8 @@ namespace NorveRel.CommonModels
         bool Selected { get; set; }
     }
 
-    public interface IBpMarkerIntervalModel : IMarkerIntervalModel
+    public partial interface IBpMarkerIntervalModel : IMarkerIntervalModel
     {
-        int BpLeft { get; }
-        int BpRight { get; }
-        int BpLength { get; }
     }
 
     /// <summary>

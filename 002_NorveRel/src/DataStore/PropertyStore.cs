@@ -43,7 +43,6 @@ using NorveRel.Tracks;
 using NorveRel.Tree;
 using NorveRel;
 using NorveRel.Version;
-using DbUtils = NorveRel.Common.DbUtils;
 using JetBrains.Annotations;
 using log4net;
 
