@@ -7,7 +7,7 @@ using System.Runtime;
 
 namespace NorveRel
 {
-	public class DataStore
+	namespace DataStore
 	{
 
         /// <summary>

@@ -67,7 +67,7 @@ namespace NorveRel.SQLite
         /// Throws if the file does not exist. A writable session blocks until the write lock is
         /// free.
         /// </summary>
-        public SQLiteSession OpenSession(bool readOnly)
+        public SQLiteSession OpenSession(bool readOnly = true)
         {
             if (!File.Exists(filePath))
             {
