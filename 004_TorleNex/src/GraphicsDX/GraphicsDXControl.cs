@@ -161,7 +161,8 @@ namespace TorleNex.GraphicsDX
         public GraphicsDXControl()
         {
             InitializeComponent();
-            SetGraphicsMode(GraphicsDXMode.Direct2D);
+            // Direct2D exists on Windows only; elsewhere the GDI+ drawing is used.
+            SetGraphicsMode(Environment.OSVersion.Platform == PlatformID.Win32NT ? GraphicsDXMode.Direct2D : GraphicsDXMode.GDI);
             Disposed += this_Disposed;
             BackColorChanged += this_BackColorChanged;
 
