@@ -1,5 +1,3 @@
-using DevExpress.XtraRichEdit;
-using DevExpress.XtraRichEdit.API.Native;
 
 namespace TorleNex.Common
 {
