@@ -2,8 +2,6 @@ using Qualara.Common;
 using NorveRel.CommonModels;
 using NorveRel.Match;
 using NorveRel.MultiMap;
-using NorveRel.Req;
-using Garvanor.Data;
 using System.Collections.Generic;
 
 namespace Garvanor.Controls {

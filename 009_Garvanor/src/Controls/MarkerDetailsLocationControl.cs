@@ -14,7 +14,6 @@ using NorveRel.MultiMap;
 using NorveRel.Qualifier;
 using TorleNex.Grid;
 using DevExpress.XtraEditors;
-using LandaNor.Qualifiers;
 using Garvanor.Controls.MultiMap;
 using Garvanor.IoC;
 using VarietyLine = NorveRel.MultiMap.VarietyLine;

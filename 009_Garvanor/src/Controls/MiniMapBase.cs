@@ -1,5 +1,4 @@
 using System;
-using Crs.Misc.Metrics;
 using TorleNex.GraphicsDX;
 using EvvoLia.Annotation;
 using Qualara.Common;

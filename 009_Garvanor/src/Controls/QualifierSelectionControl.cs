@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows.Forms;
-using NorveRel.Models;
 using Garvanor.Forms;
 using Qualara.Threading;
 using Qualara.GUI;

@@ -4,11 +4,6 @@ using NorveRel.CommonModels;
 using NorveRel.QtlModels;
 using JetBrains.Annotations;
 using Garvanor.Config;
-using Garvanor.Controls.Colors;
-using Garvanor.Controls.Elements;
-using Garvanor.Controls.GenomeViewControl;
-using Garvanor.Controls.MarkerViewControl;
-using Garvanor.Customization;
 using Garvanor.Forms;
 using Garvanor.IoC;
 

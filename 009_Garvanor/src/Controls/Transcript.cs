@@ -6,10 +6,8 @@ using TorleNex.GraphicsDX;
 using EvvoLia.Annotation;
 using Qualara.Common;
 using Qualara.Db;
-using TorleNex.Grid.Layouting;
 using System.Runtime.CompilerServices;
 using GraphicsDX = TorleNex.GraphicsDX.GraphicsDX;
-using NorveRel.Annotations.Composite;
 using NorveRel.Annotations;
 using Garvanor.Annotations;
 

@@ -1,4 +1,3 @@
-using NorveRel.Trans;
 using TorleNex.GraphicsDX;
 using System;
 using System.Drawing;

@@ -9,7 +9,6 @@ using Qualara.IO;
 using NorveRel;
 using NorveRel.Bed;
 using NorveRel.CommonModels;
-using NorveRel.Database;
 using NorveRel.Plate;
 using Garvanor.Elements.Tracks;
 using Garvanor.Tracks;

@@ -4,22 +4,15 @@ using System.Drawing;
 using System.Windows.Forms;
 using EvvoLia.Annotation;
 using Qualara.Common;
-using Crs.Core;
 using Qualara.Db;
-using Crs.Em.Common;
 using Qualara.GUI;
 using Qualara.IO;
 using NorveRel;
 using NorveRel.Bed;
 using NorveRel.CommonModels;
-using NorveRel.Database;
-using NorveRel.GVarDb;
 using NorveRel.Plate;
-using NorveRel.QtlDb;
 using NorveRel.QtlModels;
 using NorveRel.SnpModels;
-using NorveRel.Writers;
-using EvtaTo.Dna;
 using TorleNex.GraphicsDX;
 using JetBrains.Annotations;
 using Garvanor.Elements.Tracks;
@@ -27,7 +20,6 @@ using Garvanor.Files;
 using Garvanor.IoC;
 using Garvanor.Tracks;
 using Garvanor.Tracks.Annot;
-using Garvanor.Tracks.GVariants;
 
 namespace Garvanor.Controls.BirdEye
 {

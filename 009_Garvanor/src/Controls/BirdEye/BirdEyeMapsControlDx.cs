@@ -10,20 +10,13 @@ using Qualara;
 using Qualara.Collections.Generic;
 using Qualara.Common;
 using Qualara.Db;
-using Crs.GVectors;
-using Crs.GVectors.Controls;
-using Crs.GVectors.ModelArea;
-using Crs.GVectors.ModelAreas;
 using Qualara.IO;
 using TorleNex.GraphicsDX;
 using DevExpress.XtraEditors;
 using log4net;
 using Garvanor.IoC;
-using Garvanor.MetaTools;
-using Garvanor.PrimaryModel;
 using Garvanor.Tracks;
 using Garvanor.Tracks.Bed;
-using Garvanor.Tracks.GVectors;
 using Qualara.GUI;
 
 #endregion

@@ -6,11 +6,9 @@ using Qualara.Db;
 using Qualara.IO;
 using NorveRel;
 using NorveRel.CommonModels;
-using NorveRel.QtlDb;
 using NorveRel.QtlModels;
 using Garvanor.Elements.Tracks;
 using Garvanor.Tracks;
-using Garvanor.Tracks.QComQtl;
 
 namespace Garvanor.Controls.BirdEye
 {

@@ -8,7 +8,6 @@ using Qualara.Common;
 using Qualara.Threading;
 
 using NorveRel.Bookmarks;
-using TorleNex.ClientSideErrorsController;
 using TorleNex.ErrorMessageController;
 
 using DevExpress.Utils;

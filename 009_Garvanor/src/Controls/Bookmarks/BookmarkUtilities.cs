@@ -7,7 +7,6 @@ using Qualara.Common;
 
 using NorveRel.Bookmarks;
 
-using TorleNex.ClientSideErrorsController;
 using TorleNex.ErrorMessageController;
 
 using DevExpress.Utils;

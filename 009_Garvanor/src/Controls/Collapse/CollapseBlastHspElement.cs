@@ -5,7 +5,6 @@ using NorveRel.CommonModels;
 using NorveRel.Plate;
 using Qualara.GUI;
 using LandaNor.Balloon;
-using Garvanor.Collapse;
 using Garvanor.Elements.Collapse;
 using Garvanor.Elements.Tracks;
 using Garvanor.Tracks;

@@ -18,9 +18,7 @@ using Garvanor.Elements.Tracks;
 using Garvanor.Forms;
 using Garvanor.IoC;
 using Garvanor.Tiles;
-using Garvanor.Tiles.Remote;
 using Garvanor.Tracks;
-using Garvanor.Tracks.Bitmap;
 using Garvanor.Tracks.Marker;
 
 namespace Garvanor.Controls.Collapse
@@ -28,8 +26,8 @@ namespace Garvanor.Controls.Collapse
     /// <summary>
     /// This class contains and manages the Blast Hit SPANs
     /// </summary>
-    [NorveRel.Tracks.SupportedDisplayModes(DisplayMode.Device)]
-    [NorveRel.Tracks.HasOverlay(true)]
+    [SupportedDisplayModes(DisplayMode.Device)]
+    [HasOverlay(true)]
     [NorveRel.Tracks.TrackType(TrackType.BlastRunTrack)]
     public class CollapseBlastRunPanel : CollapsePanel, INucCoordTransformer
     {

@@ -34,7 +34,6 @@ using Garvanor.Elements.Tracks;
 using Garvanor.Forms;
 using Garvanor.IoC;
 using Garvanor.Properties;
-using Garvanor.Settings;
 using Garvanor.Tracks;
 using Garvanor.Tracks.Colors;
 using Garvanor.UserSettings;

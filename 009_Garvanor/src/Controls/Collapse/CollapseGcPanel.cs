@@ -10,8 +10,6 @@ using Qualara.DataStore;
 using Qualara.GUI;
 using Qualara.Threading;
 using NorveRel.CommonModels;
-using Garvanor.Common.Types;
-using Garvanor.GUI;
 using Garvanor.Tracks;
 
 namespace Garvanor.Controls.Collapse

@@ -5,7 +5,6 @@ using Qualara.Common;
 using Qualara.GUI;
 using NorveRel.CommonModels;
 using JetBrains.Annotations;
-using Garvanor.Common.Types;
 using Garvanor.Elements.Collapse;
 using Garvanor.Tracks;
 

@@ -5,20 +5,15 @@ using System.Linq;
 using System.Windows.Forms;
 using Qualara.Collections.Generic;
 using Qualara.Common;
-using Crs.CommonUi;
 using Qualara.Db;
 using NorveRel;
 using NorveRel.CommonModels;
-using NorveRel.Selections;
 using NorveRel.Tracks;
 using TorleNex.Menu;
 using LandaNor.Balloon;
 using JetBrains.Annotations;
 using Garvanor.Elements;
-using Garvanor.Motifs;
-using Garvanor.Selections;
 using Garvanor.Sequence;
-using Garvanor.Tiles.Selection;
 using Garvanor.Tracks;
 
 namespace Garvanor.Controls.Collapse {

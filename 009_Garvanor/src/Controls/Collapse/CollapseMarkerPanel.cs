@@ -17,7 +17,6 @@ using Garvanor.Controls;
 using Garvanor.Elements;
 using Garvanor.Elements.Collapse;
 using Garvanor.Elements.Tracks;
-using Garvanor.Extensions;
 using Garvanor.Forms;
 using Garvanor.IoC;
 using Garvanor.Tracks;

@@ -323,7 +323,7 @@ namespace Garvanor.Controls.Collapse
 				// with a fallback to a single default(DisplayMode).
 				if (displayModes == null)
 				{
-					var attr = CollapseAttribute.GetFirstAttribute<SupportedDisplayModesAttribute>(GetType());
+					var attr = ReflectionUtils.GetFirstAttribute<SupportedDisplayModesAttribute>(GetType());
 					if (attr != null)
 					{
 						displayModes = attr.Modes;
@@ -416,7 +416,7 @@ namespace Garvanor.Controls.Collapse
 			get
 			{
 
-				var attr = CollapseAttribute.GetFirstAttribute<HasOverlayAttribute>(GetType());
+				var attr = ReflectionUtils.GetFirstAttribute<HasOverlayAttribute>(GetType());
 				return attr != null && attr.HasOverlay;
 			}
 		}

@@ -1,4 +1,3 @@
-using Garvanor.Controls.Genes;
 
 namespace Garvanor.Controls.Expression {
    partial class EditSamplesForm {

@@ -1,4 +1,3 @@
-using Garvanor.Controls.Genes;
 
 using System;
 using System.ComponentModel;

@@ -14,7 +14,6 @@ using Qualara.Collections.Generic;
 using Qualara.Common;
 using Qualara.Db;
 using Qualara.GUI;
-using Crs.LandaNor;
 using Qualara.Tree;
 using NorveRel.CommonModels;
 using NorveRel.Expression;

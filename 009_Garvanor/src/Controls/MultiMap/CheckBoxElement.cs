@@ -2,9 +2,7 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using Qualara.Common;
-using Qualara.Common.Extensions;
 using TorleNex.GraphicsDX;
-using Qualara.Common.ExtensionMethods;
 using static TorleNex.GraphicsDX.GraphicsUtils;
 
 namespace Garvanor.Controls.MultiMap

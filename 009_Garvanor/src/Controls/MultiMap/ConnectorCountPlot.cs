@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using Qualara.GUI;
 using Qualara.Statistics.Clustering;
-using Qualara.Statistics.Derivatives;
 using NorveRel.MultiMap;
 using TorleNex.GraphicsDX;
 using TorleNex.MatrixChart;

@@ -8,18 +8,12 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Runtime.CompilerServices;
 using Qualara.Common;
-using Qualara.Common.ExtensionMethods;
-using Qualara.Common.Extensions;
-using Qualara.Common.Extensions.Enum;
 using TorleNex.GraphicsDX;
 using static TorleNex.GraphicsDX.GraphicsUtils;
-using Qualara.Common.Geometry;
 using Qualara.Statistics.Clustering;
 using TorleNex.MatrixChart;
-using TorleNex.Utils;
 using Point = System.Drawing.Point;
 using Rectangle = System.Drawing.Rectangle;
-using TorleNex.HotSpot;
 
 namespace Garvanor.Controls.MultiMap
 {

@@ -7,7 +7,6 @@ using NorveRel.Highlight;
 using NorveRel.MultiMap;
 using NorveRel.Orth;
 using NorveRel.Session;
-using NorveRel.Species;
 using Qualara.Collections.Generic;
 using Qualara.Common;
 using Qualara.Db;

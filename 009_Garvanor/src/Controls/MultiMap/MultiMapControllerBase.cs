@@ -9,7 +9,6 @@ using Qualara.Threading;
 using NorveRel.MultiMap;
 using NorveRel.Session;
 using NorveRel.CommonModels.Maps;
-using NorveRel.ReferenceData.References;
 using Qualara.Statistics.Clustering;
 
 namespace Garvanor.Controls.MultiMap

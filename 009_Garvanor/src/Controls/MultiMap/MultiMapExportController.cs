@@ -10,7 +10,6 @@ using Qualara.IO;
 using Qualara.Threading;
 using NorveRel.CommonModels.Maps;
 using NorveRel.MultiMap;
-using NorveRel.Services.MultiMap;
 using JetBrains.Annotations;
 
 namespace Garvanor.Controls.MultiMap

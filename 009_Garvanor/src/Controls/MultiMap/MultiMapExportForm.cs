@@ -15,7 +15,6 @@ using NorveRel.MultiMap;
 using TorleNex.Common;
 using TorleNex.ErrorMessageController;
 using TorleNex.Grid;
-using LandaNor.Export;
 using Garvanor.IoC;
 
 namespace Garvanor.Controls.MultiMap

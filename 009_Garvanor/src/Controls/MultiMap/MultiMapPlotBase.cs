@@ -6,11 +6,9 @@ using Qualara.GUI;
 using Qualara.Common;
 using Qualara.Statistics.Clustering;
 using TorleNex.GraphicsDX;
-using Qualara.Common.ExtensionMethods;
 using NorveRel.CommonModels.Maps;
 using NorveRel.MultiMap;
 using TorleNex.MatrixChart;
-using TorleNex.Utils;
 
 namespace Garvanor.Controls.MultiMap
 {

@@ -12,7 +12,6 @@ using Qualara;
 using Qualara.Collections.Generic;
 using Qualara.Common;
 using Qualara.Db;
-using Crs.Geometry.Primitive;
 using Qualara.GUI;
 using Qualara.GUI.Animation;
 using Qualara.IO;

@@ -5,7 +5,6 @@ using Qualara.Threading;
 using System.Collections.Generic;
 using System.Linq;
 using System.Diagnostics;
-using Crs.Util.Log;
 
 namespace Garvanor.Controls.MultiMap {
     /// <summary>

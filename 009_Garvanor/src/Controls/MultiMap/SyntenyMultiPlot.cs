@@ -10,12 +10,10 @@ using System.Windows.Forms;
 
 using Qualara.Collections.Generic;
 using Qualara.Common;
-using Crs.Graphics;
 using Qualara.Statistics.Clustering;
 using Qualara.Threading;
 
 using NorveRel.MultiMap;
-using NorveRel.Setup;
 
 using TorleNex.GraphicsDX;
 using TorleNex.MatrixChart;

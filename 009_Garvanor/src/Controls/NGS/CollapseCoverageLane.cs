@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using Qualara.Db;
-using LandaNor.Interactive;
 using Garvanor.Controls.Collapse;
 using Garvanor.Elements.Tiles;
 using Garvanor.Tiles;

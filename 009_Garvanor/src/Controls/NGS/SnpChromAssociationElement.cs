@@ -1,6 +1,5 @@
 using NorveRel.SnpModels;
 using Garvanor.Elements.Bitmaps;
-using Garvanor.Elements.Layout;
 using Garvanor.Elements.Tracks;
 using Garvanor.Tiles.Snp;
 using Garvanor.Tracks.Snp;

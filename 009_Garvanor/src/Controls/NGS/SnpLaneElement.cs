@@ -2,14 +2,11 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using Qualara.Db;
-using Qualara.Dna.Snp;
-using Qualara.Util.ImageManipulation;
 using Garvanor.Elements;
 using Garvanor.Elements.Bitmaps;
 using Garvanor.Elements.Tracks;
 using Garvanor.Tiles.Snp;
 using Garvanor.Tracks.Snp;
-using Garvanor.Tracks.TiledTracks;
 
 namespace Garvanor.Controls.NGS
 {

@@ -10,7 +10,6 @@ using NorveRel.SnpModels;
 using Garvanor.IoC;
 using Garvanor.Tiles.Snp;
 using Garvanor.Tracks.Snp;
-using Garvanor.Tracks.Snp.State;
 using Garvanor.Tracks.Quant;
 using System;
 using System.Collections.Generic;
@@ -18,7 +17,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
-using Garvanor.OrderTracks;
 
 namespace Garvanor.Controls.NGS
 {

@@ -6,7 +6,6 @@ using System.Linq;
 using Qualara.Collections.Generic;
 using Qualara.Common;
 using Qualara.Db;
-using Crs.DataModeling.Criteria.QueryModels;
 using Qualara.GUI.QuickSearchGrid;
 using Qualara.OGNL;
 using NorveRel;

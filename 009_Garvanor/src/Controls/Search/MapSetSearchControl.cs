@@ -7,7 +7,6 @@ using NorveRel.Common;
 using NorveRel.Search;
 using TorleNex.Common;
 using TorleNex.ErrorMessageController;
-using TorleNex.UiController;
 using Qualara.GUI;
 
 namespace Garvanor.Controls.Search {

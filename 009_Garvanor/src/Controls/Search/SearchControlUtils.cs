@@ -8,8 +8,6 @@ using NorveRel.CommonModels.Maps;
 using System.Windows.Forms;
 using NorveRel;
 using System.Collections;
-using Garvanor.Tracks.Map;
-using Garvanor.Controls.Map;
 using Garvanor.Tiles;
 
 namespace Garvanor.Controls.Search

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Forms;
 using DevExpress.XtraEditors;
-using Crs.Model.Services;
 
 namespace Garvanor.Controls.Search
 {

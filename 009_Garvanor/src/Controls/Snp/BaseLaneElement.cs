@@ -8,7 +8,6 @@ using LandaNor.EngineLib;
 using Qualara.Db;
 using Garvanor.Elements.Bitmaps;
 using Qualara.Common;
-using Garvanor.GUI;
 
 namespace Garvanor.Controls.Snp
 {

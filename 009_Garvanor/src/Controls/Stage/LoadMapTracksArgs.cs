@@ -5,8 +5,6 @@ using NorveRel.CommonModels;
 using DevExpress.XtraWaitForm;
 using JetBrains.Annotations;
 using log4net;
-using Garvanor.Controls.Map;
-using Garvanor.Layouts.Main.Indicators;
 namespace Garvanor.Controls.Stage
 {
     /// <summary>

@@ -10,7 +10,6 @@ using LandaNor.EngineLib;
 using Garvanor.Core;
 using Garvanor.Elements;
 using Garvanor.Elements.Tracks;
-using Garvanor.General;
 using Garvanor.Tracks;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;

@@ -1,23 +1,14 @@
 using Qualara;
 using Qualara.Common;
-using Crs.Core.Tracks;
 using Qualara.Db;
 using Qualara.Diagnostics;
-using Crs.iPlate;
 using Qualara.Threading;
 using NorveRel.Plate.Link;
-using NorveRel.Plate.Sequence;
-using NorveRel.Plate.Sequence.Ex;
-using NorveRel.Plate.Setting;
 using NorveRel.Session;
 using NorveRel.Tracks;
-using NorveRel.Util;
 using Garvanor.Core;
 using Garvanor.Elements;
 using Garvanor.Elements.Tracks;
-using Garvanor.General;
-using Garvanor.Heaters;
-using Garvanor.Heaters.Tracks;
 using Garvanor.Tracks;
 using System.Collections.Generic;
 

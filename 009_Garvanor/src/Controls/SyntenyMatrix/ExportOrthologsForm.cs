@@ -15,7 +15,6 @@ using Garvanor.Properties;
 using TorleNex.Common;
 using TorleNex.DevEx;
 using DevExpress.XtraEditors;
-using Garvanor.Synteny;
 
 namespace Garvanor.Controls.SyntenyMatrix
 {

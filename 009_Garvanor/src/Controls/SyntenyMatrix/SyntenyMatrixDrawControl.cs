@@ -14,7 +14,6 @@ using Qualara.GUI;
 using LandaNor.EngineLib;
 using LandaNor.EngineLib.PanZoom;
 using JetBrains.Annotations;
-using Garvanor.Controls.CompactView;
 using Garvanor.IoC;
 
 namespace Garvanor.Controls.SyntenyMatrix

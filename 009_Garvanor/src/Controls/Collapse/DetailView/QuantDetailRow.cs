@@ -6,7 +6,6 @@ using System.Linq;
 using System.Windows.Forms;
 using Qualara.Common;
 using Qualara.GUI;
-using NorveRel.Pan;
 using NorveRel.SnpModels;
 using JetBrains.Annotations;
 using Garvanor.Elements.Tiles;
