@@ -33,7 +33,6 @@ namespace DevExpress.Data.Filtering
     {
         public CriteriaOperator(string text) { Text = text ?? ""; }
         public string Text { get; }
-        public static CriteriaOperator Parse(string text) => string.IsNullOrEmpty(text) ? null : new CriteriaOperator(text);
         public static string ToString(CriteriaOperator op) => op?.Text ?? "";
         public override string ToString() => Text;
     }

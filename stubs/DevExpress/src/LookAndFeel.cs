@@ -31,7 +31,6 @@ namespace DevExpress.LookAndFeel
         public UserLookAndFeel ActiveLookAndFeel => UseDefaultLookAndFeel && this != Default ? (ParentLookAndFeel ?? Default).ActiveLookAndFeel : this;
 
         public string ActiveSkinName => ActiveLookAndFeel.skinName;
-        public LookAndFeelStyle ActiveStyle => ActiveLookAndFeel.style;
 
         public string SkinName
         {
@@ -47,12 +46,10 @@ namespace DevExpress.LookAndFeel
 
         public LookAndFeelStyle Style { get => style; set { if (style == value) return; style = value; OnStyleChanged(); } }
 
-        public void SetSkinStyle(string name) { UseDefaultLookAndFeel = false; SkinName = name; Style = LookAndFeelStyle.Skin; }
         public void SetStyle(LookAndFeelStyle newStyle, bool useWindowsXPTheme, bool useDefaultLookAndFeel)
         {
             UseWindowsXPTheme = useWindowsXPTheme; UseDefaultLookAndFeel = useDefaultLookAndFeel; Style = newStyle;
         }
-        public void SetDefaultStyle() { UseDefaultLookAndFeel = true; OnStyleChanged(); }
         public void Assign(UserLookAndFeel other) { skinName = other.skinName; style = other.style; UseDefaultLookAndFeel = other.UseDefaultLookAndFeel; UseWindowsXPTheme = other.UseWindowsXPTheme; OnStyleChanged(); }
 
         protected void OnStyleChanged() => StyleChanged?.Invoke(this, EventArgs.Empty);
@@ -134,7 +131,6 @@ namespace DevExpress.Skins
         public static bool AllowFormSkins { get; private set; }
 
         public static void EnableFormSkins() => AllowFormSkins = true;
-        public static void DisableFormSkins() => AllowFormSkins = false;
 
         internal void RegisterSkin(string name)
         {

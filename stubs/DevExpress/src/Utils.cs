@@ -73,7 +73,6 @@ namespace DevExpress.Utils
     {
         public bool UseBackColor { get; set; }
         public bool UseForeColor { get; set; }
-        public bool UseBorderColor { get; set; }
         public bool UseFont { get; set; }
         public bool UseTextOptions { get; set; }
         public bool UseImage { get; set; }
@@ -98,12 +97,10 @@ namespace DevExpress.Utils
         public Color BackColor2 { get; set; } = Color.Empty;
         public Color ForeColor { get => foreColor; set { foreColor = value; Options.UseForeColor = !value.IsEmpty; OnChanged(); } }
         public Color BorderColor { get; set; } = Color.Empty;
-        public System.Drawing.Drawing2D.LinearGradientMode GradientMode { get; set; }
         public Image Image { get; set; }
         public ContentAlignment ImageAlign { get; set; }
         public Font Font { get => font ?? Control.DefaultFont; set { font = value; Options.UseFont = value != null; OnChanged(); } }
         public int FontHeight => Font.Height;
-        public FontStyle FontStyleDelta { get; set; }
 
         protected void OnChanged() => Changed?.Invoke(this, EventArgs.Empty);
 
@@ -125,8 +122,6 @@ namespace DevExpress.Utils
             OnChanged();
         }
 
-        public Font GetFont() => Font;
-        public Color GetBackColor() => backColor;
         public Color GetForeColor() => foreColor.IsEmpty ? SystemColors.ControlText : foreColor;
 
         public void DrawString(GraphicsCache cache, string text, Rectangle bounds)
@@ -142,7 +137,6 @@ namespace DevExpress.Utils
             using (var brush = new SolidBrush(backColor)) cache.Graphics.FillRectangle(brush, bounds);
         }
 
-        public SizeF CalcTextSize(Graphics g, string text, int width) => g.MeasureString(text, Font, width);
 
         /// <summary>Puts the colors and font that are set on a control.</summary>
         internal void ApplyTo(Control c)
@@ -161,8 +155,6 @@ namespace DevExpress.Utils
         public GraphicsCache(Graphics g) { Graphics = g; }
         public GraphicsCache(PaintEventArgs e) { Graphics = e.Graphics; }
         public Graphics Graphics { get; }
-        public Brush GetSolidBrush(Color color) => new SolidBrush(color);
-        public Pen GetPen(Color color) => new Pen(color);
         public void FillRectangle(Color color, Rectangle r) { using (var b = new SolidBrush(color)) Graphics.FillRectangle(b, r); }
         public void DrawString(string text, Font font, Brush brush, Rectangle r, StringFormat sf) => Graphics.DrawString(text, font, brush, r, sf);
         public void Dispose() { }
@@ -215,7 +207,6 @@ namespace DevExpress.Utils
     {
         public string Text { get; set; }
         public Image Image { get; set; }
-        public bool AllowHtmlText { get; set; }
     }
 
     public class ToolTipTitleItem : ToolTipItem { }
@@ -225,7 +216,6 @@ namespace DevExpress.Utils
         public ToolTipTitleItem Title { get; } = new ToolTipTitleItem();
         public ToolTipItem Contents { get; } = new ToolTipItem();
         public ToolTipTitleItem Footer { get; } = new ToolTipTitleItem();
-        public bool AllowHtmlText { get; set; }
     }
 
     public class SuperToolTip
@@ -258,11 +248,8 @@ namespace DevExpress.Utils
         public SuperToolTip SuperTip { get; set; }
         public ToolTipType ToolTipType { get; set; }
         public DefaultBoolean AllowHtmlText { get; set; }
-        public ToolTipIconType IconType { get; set; }
         public ToolTipLocation ToolTipLocation { get; set; }
         public Point ToolTipPosition { get; set; } = new Point(-10000, -10000);
-        public bool ImmediateToolTip { get; set; }
-        public int Interval { get; set; } = -1;
 
         internal string GetText() => SuperTip != null && (ToolTipType == ToolTipType.SuperTip || string.IsNullOrEmpty(Text)) ? SuperTip.ToString() : Text;
     }
@@ -287,10 +274,7 @@ namespace DevExpress.Utils
         public string Title { get; set; }
         public SuperToolTip SuperTip { get; set; }
         public ToolTipType ToolTipType { get; set; }
-        public DefaultBoolean AllowHtmlText { get; set; }
-        public ToolTipIconType IconType { get; set; }
         public ToolTipLocation ToolTipLocation { get; set; }
-        public bool ShowBeak { get; set; }
         public object SelectedObject { get; set; }
         public Control SelectedControl { get; set; }
     }
@@ -318,17 +302,14 @@ namespace DevExpress.Utils
         public bool Active { get => toolTip.Active; set => toolTip.Active = value; }
         public ToolTipType ToolTipType { get; set; }
         public ToolTipLocation ToolTipLocation { get; set; }
-        public bool Rounded { get; set; }
         public int InitialDelay { get => toolTip.InitialDelay; set => toolTip.InitialDelay = Math.Max(0, value); }
         public int ReshowDelay { get => toolTip.ReshowDelay; set => toolTip.ReshowDelay = Math.Max(0, value); }
         public int AutoPopDelay { get => toolTip.AutoPopDelay; set => toolTip.AutoPopDelay = Math.Max(0, value); }
-        public bool KeepWhileHovered { get; set; }
         public AppearanceObject Appearance { get; } = new AppearanceObject();
 
         public void SetToolTip(Control control, string text) { toolTip.SetToolTip(control, text); }
         public string GetToolTip(Control control) => toolTip.GetToolTip(control);
         public void SetTitle(Control control, string title) { toolTip.ToolTipTitle = title; }
-        public void SetSuperTip(Control control, SuperToolTip tip) { toolTip.SetToolTip(control, tip?.ToString()); }
 
         /// <summary>Hooks a control's mouse moves, to ask GetActiveObjectInfo for the hint there.</summary>
         public void AddClientControl(Control control)
@@ -376,7 +357,6 @@ namespace DevExpress.Utils
         public void ShowHint(string text, ToolTipLocation location, Point screen) => ShowHint(text, screen);
         public void ShowHint(string text, string title, Control control, ToolTipLocation location) { toolTip.ToolTipTitle = title ?? ""; ShowHint(text, Cursor.Position); }
         public void ShowHint(ToolTipControllerShowEventArgs args) { toolTip.ToolTipTitle = args.Title ?? ""; ShowHint(args.SuperTip?.ToString() ?? args.ToolTip, Cursor.Position); }
-        public ToolTipControllerShowEventArgs CreateShowArgs() => new ToolTipControllerShowEventArgs();
 
         /// <summary>Shows the text at a point of the screen, on the form under it.</summary>
         public void ShowHint(string text, Point screenPoint)

@@ -31,7 +31,6 @@ namespace DevExpress.XtraBars
         internal BarItemImageOptions(BarItem owner) { this.owner = owner; }
         public Image Image { get => image; set { image = value; owner.Update(); } }
         public int ImageIndex { get; set; } = -1;
-        public Image LargeImage { get; set; }
     }
 
     /// <summary>An item of bars and menus; its links show it.</summary>
@@ -52,12 +51,9 @@ namespace DevExpress.XtraBars
         public object Tag { get; set; }
         public string Hint { get; set; }
         public SuperToolTip SuperTip { get; set; }
-        public BarShortcut ItemShortcut { get; set; }
-        public BarItemPaintStyle PaintStyle { get; set; }
         public BarItemImageOptions ImageOptions { get; }
         public Image Glyph { get => ImageOptions.Image; set => ImageOptions.Image = value; }
         public AppearanceObject Appearance { get; } = new AppearanceObject();
-        public IEnumerable<BarItemLink> Links => links;
 
         public string Caption { get => caption; set { caption = value ?? ""; Update(); } }
         public bool Enabled { get => enabled; set { enabled = value; Update(); } }
@@ -108,8 +104,6 @@ namespace DevExpress.XtraBars
     {
         public BarButtonItem() { }
         public BarButtonItem(BarManager manager, string caption) { Manager = manager; Caption = caption; }
-        public BarButtonStyle ButtonStyle { get; set; }
-        public bool AllowAllUp { get; set; }
         public bool Down { get; set; }
     }
 
@@ -138,8 +132,6 @@ namespace DevExpress.XtraBars
         }
 
         public bool BindableChecked { get => Checked; set => Checked = value; }
-        public int GroupIndex { get; set; }
-        public DefaultBoolean CheckBoxVisibility { get; set; }
 
         internal override ToolStripItem CreateToolStripItem(BarItemLink link, bool inMenu)
         {
@@ -192,9 +184,6 @@ namespace DevExpress.XtraBars
         public LinksInfo LinksPersistInfo { get; }
         public event EventHandler Popup;
 
-        public BarItemLink AddItem(BarItem item) => ItemLinks.Add(item);
-        public void AddItems(BarItem[] items) { foreach (var i in items) ItemLinks.Add(i); }
-        public void ClearLinks() => ItemLinks.Clear();
 
         internal override ToolStripItem CreateToolStripItem(BarItemLink link, bool inMenu)
         {
@@ -315,9 +304,6 @@ namespace DevExpress.XtraBars
     {
         public bool MultiLine { get; set; }
         public bool UseWholeRow { get; set; }
-        public bool DrawDragBorder { get; set; } = true;
-        public bool AllowQuickCustomization { get; set; } = true;
-        public bool DrawBorder { get; set; } = true;
     }
 
     /// <summary>A bar: a ToolStrip in the manager's dock control of its DockStyle.</summary>
@@ -337,7 +323,6 @@ namespace DevExpress.XtraBars
         public string BarName { get; set; }
         public string Text { get => strip.Text; set => strip.Text = value; }
         public int DockCol { get; set; }
-        public int DockRow { get; set; }
         public bool Visible { get => strip.Visible; set => strip.Visible = value; }
         public ToolStrip ToolStrip => strip;
 
@@ -349,9 +334,6 @@ namespace DevExpress.XtraBars
 
         public BarDockStyle DockStyle { get => dockStyle; set { dockStyle = value; manager?.PlaceBar(this); } }
 
-        public BarItemLink AddItem(BarItem item) => ItemLinks.Add(item);
-        public void AddItems(BarItem[] items) { foreach (var i in items) ItemLinks.Add(i); }
-        public void ClearLinks() => ItemLinks.Clear();
 
         private void Rebuild() => ItemLinks.Fill(strip.Items, false);
     }
@@ -406,11 +388,7 @@ namespace DevExpress.XtraBars
         public BarItems Items { get; }
         public Control Form { get; set; }
         public int MaxItemId { get; set; }
-        public Bar MainMenu { get; set; }
-        public Bar StatusBar { get; set; }
         public object Images { get; set; }
-        public bool AllowCustomization { get; set; } = true;
-        public bool AllowQuickCustomization { get; set; } = true;
         public DevExpress.LookAndFeel.UserLookAndFeel LookAndFeel { get; } = new DevExpress.LookAndFeel.UserLookAndFeel(null);
 
         public void BeginInit() { }
@@ -447,9 +425,6 @@ namespace DevExpress.XtraBars
         public string Name { get; set; }
         public bool Visible => strip.Visible;
 
-        public BarItemLink AddItem(BarItem item) => ItemLinks.Add(item);
-        public void AddItems(BarItem[] items) { foreach (var i in items) ItemLinks.Add(i); }
-        public void ClearLinks() => ItemLinks.Clear();
         public void BeginInit() { }
         public void EndInit() { }
 
@@ -462,7 +437,6 @@ namespace DevExpress.XtraBars
         }
 
         public void ShowPopup(BarManager manager, Point screenPoint) { Manager = manager ?? Manager; ShowPopup(screenPoint); }
-        public void HidePopup() => strip.Close();
 
         protected override void Dispose(bool disposing) { if (disposing) strip.Dispose(); base.Dispose(disposing); }
     }

@@ -75,7 +75,6 @@ namespace DevExpress.XtraEditors.Controls
     {
         public event CollectionChangeEventHandler CollectionChanged;
         public void AddRange(EditorButton[] buttons) { foreach (var b in buttons) Add(b); }
-        public EditorButton VisibleButton(int index) { foreach (var b in this) if (b.Visible && index-- == 0) return b; return null; }
         protected override void InsertItem(int index, EditorButton item) { base.InsertItem(index, item); Renumber(); CollectionChanged?.Invoke(this, new CollectionChangeEventArgs(CollectionChangeAction.Add, item)); }
         protected override void RemoveItem(int index) { var item = this[index]; base.RemoveItem(index); Renumber(); CollectionChanged?.Invoke(this, new CollectionChangeEventArgs(CollectionChangeAction.Remove, item)); }
         protected override void ClearItems() { base.ClearItems(); CollectionChanged?.Invoke(this, new CollectionChangeEventArgs(CollectionChangeAction.Refresh, null)); }
@@ -302,13 +301,7 @@ namespace DevExpress.XtraEditors.Mask
         public MaskType MaskType { get; set; }
         public string EditMask { get; set; } = "";
         public bool UseMaskAsDisplayFormat { get; set; }
-        public bool IgnoreMaskBlank { get; set; } = true;
-        public bool SaveLiteral { get; set; } = true;
-        public bool ShowPlaceHolders { get; set; } = true;
-        public bool BeepOnError { get; set; }
-        public char PlaceHolder { get; set; } = '_';
         public AutoCompleteType AutoComplete { get; set; }
-        public System.Globalization.CultureInfo Culture { get; set; }
     }
 }
 
@@ -322,7 +315,6 @@ namespace DevExpress.XtraEditors.ViewInfo
         public Rectangle Bounds { get; set; }
         public object EditValue { get; set; }
         public string DisplayText { get; set; }
-        public AppearanceObject PaintAppearance { get; } = new AppearanceObject();
     }
 
     public class TextEditViewInfo : BaseEditViewInfo { public TextEditViewInfo(object owner) : base(owner) { } }

@@ -334,13 +334,8 @@ namespace DevExpress.XtraEditors
         public ListBoxControl() { IntegralHeight = false; }
         public UserLookAndFeel LookAndFeel { get; } = new UserLookAndFeel(null);
         public AppearanceObject Appearance { get; } = new AppearanceObject();
-        public bool HotTrackItems { get; set; }
-        public bool IncrementalSearch { get; set; }
-        public DefaultBoolean AllowHtmlDraw { get; set; }
-        public int ItemAutoHeight { get; set; }
         public object GetItem(int index) => index >= 0 && index < Items.Count ? Items[index] : null;
         public string GetItemText(int index) => GetItemText(GetItem(index));
-        public object GetItemValue(int index) => GetItem(index);
     }
 
     /// <summary>A checked list whose Items are CheckedListBoxItems; ItemCheck tells of a check after it is made.</summary>
@@ -364,7 +359,6 @@ namespace DevExpress.XtraEditors
         public AppearanceObject Appearance { get; } = new AppearanceObject();
         public DefaultBoolean AllowHtmlDraw { get; set; }
         public bool IncrementalSearch { get; set; }
-        public bool HotTrackItems { get; set; }
         public int CheckedItemsCount => Items.Count(i => i.CheckState == CheckState.Checked);
 
         private SortOrder sortOrder;
@@ -407,10 +401,6 @@ namespace DevExpress.XtraEditors
 
         public void CheckAll() { foreach (var i in Items) i.CheckState = CheckState.Checked; }
         public void UnCheckAll() { foreach (var i in Items) i.CheckState = CheckState.Unchecked; }
-        public object GetItemValue(int index) => index >= 0 && index < Items.Count ? Items[index].Value : null;
-        public new CheckState GetItemCheckState(int index) => Items[index].CheckState;
-        public new void SetItemCheckState(int index, CheckState state) => Items[index].CheckState = state;
-        public new bool GetItemChecked(int index) => Items[index].CheckState == CheckState.Checked;
         public new void SetItemChecked(int index, bool value) => Items[index].CheckState = value ? CheckState.Checked : CheckState.Unchecked;
     }
 
@@ -466,7 +456,6 @@ namespace DevExpress.XtraEditors
         }
 
         public void ClosePopup() { if (IsPopupOpen) dropDown.Close(ToolStripDropDownCloseReason.ItemClicked); }
-        public void CancelPopup() { if (IsPopupOpen) dropDown.Close(ToolStripDropDownCloseReason.Keyboard); }
 
         private void OnClosed(PopupCloseMode mode)
         {
@@ -518,8 +507,6 @@ namespace DevExpress.XtraEditors
             Properties.Items.EndUpdate();
         }
 
-        public void CheckAll() { foreach (var i in Properties.Items) i.CheckState = CheckState.Checked; }
-        public void RefreshEditValue() => UpdateValue();
 
         protected override Control CreatePopupControl()
         {
@@ -894,7 +881,6 @@ namespace DevExpress.XtraEditors
 
         public object EditValue { get => Position; set => Position = value == null ? Minimum : Convert.ToInt32(value); }
 
-        public new void PerformStep() => Position += Step;
         public new void Increment(int value) => Position += value;
 
         private void ApplyProperties()
@@ -1148,6 +1134,5 @@ namespace DevExpress.XtraEditors
             SplitterPositionChanged?.Invoke(this, EventArgs.Empty);
         }
 
-        public void SetPanelCollapsed(bool collapse) => Collapsed = collapse;
     }
 }

@@ -27,22 +27,16 @@ namespace DevExpress.XtraEditors.Repository
         public event EventHandler EditValueChanged;
         public event ChangingEventHandler EditValueChanging;
         public event ConvertEditValueEventHandler FormatEditValue;
-        public event ConvertEditValueEventHandler ParseEditValue;
 
         public string Name { get; set; }
         public object Tag { get; set; }
         public bool AutoHeight { get; set; } = true;
-        public bool AllowFocused { get; set; } = true;
         public BorderStyles BorderStyle { get; set; }
         public AppearanceObject Appearance { get; } = new AppearanceObject();
-        public AppearanceObject AppearanceReadOnly { get; } = new AppearanceObject();
-        public AppearanceObject AppearanceDisabled { get; } = new AppearanceObject();
-        public AppearanceObject AppearanceFocused { get; } = new AppearanceObject();
         public UserLookAndFeel LookAndFeel { get; } = new UserLookAndFeel(null);
         public FormatInfo DisplayFormat { get; } = new FormatInfo();
         public FormatInfo EditFormat { get; } = new FormatInfo();
         public string NullText { get; set; } = "";
-        public DefaultBoolean AllowHtmlDraw { get; set; }
         public string EditorTypeName => GetType().Name.Replace("RepositoryItem", "");
         public Control OwnerEdit { get; internal set; }
 
@@ -121,9 +115,7 @@ namespace DevExpress.XtraEditors.Repository
         public bool HideSelection { get => hideSelection; set { hideSelection = value; OnPropertiesChanged(); } }
         public string NullValuePrompt { get; set; }
         public bool NullValuePromptShowForEmptyValue { get; set; }
-        public bool ValidateOnEnterKey { get; set; }
         public EditValueChangedFiringMode EditValueChangedFiringMode { get; set; }
-        public int EditValueChangedDelay { get; set; }
         public HorzAlignment TextAlignment { get; set; }
         public DefaultBoolean AllowNullInput { get; set; }
         public DevExpress.XtraEditors.Controls.AutoCompleteMode AutoComplete { get; set; }
@@ -137,7 +129,6 @@ namespace DevExpress.XtraEditors.Repository
         public bool WordWrap { get => wordWrap; set { wordWrap = value; OnPropertiesChanged(); } }
         public bool AcceptsTab { get; set; }
         public bool AcceptsReturn { get; set; } = true;
-        public int LinesCount { get; set; }
     }
 
     public class RepositoryItemButtonEdit : RepositoryItemTextEdit
@@ -154,7 +145,6 @@ namespace DevExpress.XtraEditors.Repository
 
         public EditorButtonCollection Buttons { get; } = new EditorButtonCollection();
         public TextEditStyles TextEditStyle { get => textEditStyle; set { textEditStyle = value; OnPropertiesChanged(); } }
-        public BorderStyles ButtonsStyle { get; set; }
 
         internal void RaiseButtonClick(object sender, ButtonPressedEventArgs e) => ButtonClick?.Invoke(sender, e);
         internal void RaiseButtonPressed(object sender, ButtonPressedEventArgs e) => ButtonPressed?.Invoke(sender, e);
@@ -170,8 +160,6 @@ namespace DevExpress.XtraEditors.Repository
         public Size PopupFormSize { get; set; }
         public Size PopupFormMinSize { get; set; }
         public bool PopupSizeable { get; set; } = true;
-        public bool ShowPopupShadow { get; set; } = true;
-        public bool ImmediatePopup { get; set; }
 
         internal void RaiseClosed(object sender, ClosedEventArgs e) => Closed?.Invoke(sender, e);
         internal void RaiseCloseUp(object sender, CloseUpEventArgs e) => CloseUp?.Invoke(sender, e);
@@ -196,15 +184,9 @@ namespace DevExpress.XtraEditors.Repository
 
         public event EventHandler SelectedIndexChanged;
         public event EventHandler SelectedValueChanged;
-        public event DrawItemEventHandler DrawItem;
 
         public ComboBoxItemCollection Items => items;
         public int DropDownRows { get => dropDownRows; set { dropDownRows = value; OnPropertiesChanged(); } }
-        public bool Sorted { get; set; }
-        public bool CycleOnDblClick { get; set; } = true;
-        public bool UseCtrlScroll { get; set; }
-        public HighlightStyle HighlightedItemStyle { get; set; }
-        public bool AllowDropDownWhenReadOnly { get; set; }
 
         internal void RaiseSelectedIndexChanged(object sender, EventArgs e) { SelectedIndexChanged?.Invoke(sender, e); SelectedValueChanged?.Invoke(sender, e); }
 
@@ -227,8 +209,6 @@ namespace DevExpress.XtraEditors.Repository
 
         public new ImageComboBoxItemCollection Items => (ImageComboBoxItemCollection)base.Items;
         public object SmallImages { get; set; }
-        public object LargeImages { get; set; }
-        public HorzAlignment GlyphAlignment { get; set; }
 
         public override string GetDisplayText(object editValue)
         {
@@ -252,8 +232,6 @@ namespace DevExpress.XtraEditors.Repository
         public char SeparatorChar { get; set; } = ',';
         public bool SynchronizeEditValueWithCheckedItems { get; set; } = true;
         public bool AllowMultiSelect { get; set; }
-        public bool SelectAllItemVisible { get; set; } = true;
-        public string SelectAllItemCaption { get; set; } = "(Select All)";
         public int DropDownRows { get; set; } = 7;
 
         /// <summary>Fills Items from DataSource, through DisplayMember and ValueMember.</summary>
@@ -287,7 +265,6 @@ namespace DevExpress.XtraEditors.Repository
         public string ValueMember { get => valueMember; set { valueMember = value ?? ""; OnPropertiesChanged(); } }
         public bool ShowFooter { get; set; } = true;
         public BestFitMode BestFitMode { get; set; }
-        public TextEditStyles TextEditStyleDefault => TextEditStyles.Standard;
 
         /// <summary>The row of the data source whose ValueMember is the given value.</summary>
         public object GetRowByKeyValue(object keyValue)
@@ -301,7 +278,6 @@ namespace DevExpress.XtraEditors.Repository
             return null;
         }
 
-        public object GetDataSourceRowByKeyValue(object keyValue) => GetRowByKeyValue(keyValue);
 
         public object GetKeyValue(object row) => row == null ? null : string.IsNullOrEmpty(valueMember) ? row : DataMembers.GetValue(row, valueMember);
 
@@ -319,7 +295,6 @@ namespace DevExpress.XtraEditors.Repository
         public LookUpColumnInfoCollection Columns { get; } = new LookUpColumnInfoCollection();
         public bool ShowHeader { get; set; } = true;
         public int DropDownRows { get; set; } = 7;
-        public int DropDownItemHeight { get; set; }
         public SearchMode SearchMode { get; set; }
         public HighlightStyle HighlightedItemStyle { get; set; }
         public bool ShowLines { get; set; } = true;
@@ -349,7 +324,6 @@ namespace DevExpress.XtraEditors.Repository
         public decimal MaxValue { get => maxValue; set { maxValue = value; OnPropertiesChanged(); } }
         public decimal Increment { get => increment; set { increment = value; OnPropertiesChanged(); } }
         public bool IsFloatValue { get => isFloatValue; set { isFloatValue = value; OnPropertiesChanged(); } }
-        public bool AllowNullInput2 { get; set; }
 
         /// <summary>The digits after the point, from the mask or the display format ("n2", "f3", "0.00").</summary>
         internal int GetDecimalPlaces()
@@ -379,9 +353,6 @@ namespace DevExpress.XtraEditors.Repository
         public object ValueChecked { get; set; } = true;
         public object ValueUnchecked { get; set; } = false;
         public object ValueGrayed { get; set; }
-        public HorzAlignment GlyphAlignment { get; set; }
-        public StyleIndeterminate NullStyle { get; set; }
-        public bool FullFocusRect { get; set; }
     }
 
     public enum StyleIndeterminate { Unchecked, Checked, Grayed, Inactive }
@@ -390,7 +361,6 @@ namespace DevExpress.XtraEditors.Repository
     {
         public event OpenLinkEventHandler OpenLink;
         public bool StartLinkOnClickingEmptySpace { get; set; } = true;
-        public bool SingleClick { get; set; }
         public string Caption { get; set; }
         public Color LinkColor { get; set; } = Color.Empty;
         internal void RaiseOpenLink(object sender, OpenLinkEventArgs e) => OpenLink?.Invoke(sender, e);
@@ -402,16 +372,12 @@ namespace DevExpress.XtraEditors.Repository
         public PictureSizeMode SizeMode { get => sizeMode; set { sizeMode = value; OnPropertiesChanged(); } }
         public bool ShowMenu { get; set; } = true;
         public System.Drawing.Drawing2D.InterpolationMode PictureInterpolationMode { get; set; }
-        public ContentAlignment PictureAlignment { get; set; } = ContentAlignment.MiddleCenter;
-        public bool ShowZoomSubMenu { get; set; }
     }
 
     public class RepositoryItemBaseProgressBar : RepositoryItem
     {
         public ProgressViewStyle ProgressViewStyle { get; set; }
         public bool ShowTitle { get; set; }
-        public Color StartColor { get; set; } = Color.Empty;
-        public Color EndColor { get; set; } = Color.Empty;
         public ProgressKind ProgressKind { get; set; }
         public Padding ProgressPadding { get; set; }
     }
@@ -425,7 +391,6 @@ namespace DevExpress.XtraEditors.Repository
         public int Maximum { get => maximum; set { maximum = value; OnPropertiesChanged(); } }
         public int Step { get => step; set { step = value; OnPropertiesChanged(); } }
         public bool PercentView { get; set; } = true;
-        public bool FlowAnimationEnabled { get; set; }
     }
 
     public class RepositoryItemMarqueeProgressBar : RepositoryItemBaseProgressBar
@@ -480,7 +445,6 @@ namespace DevExpress.XtraEditors.Repository
         public bool ShowLabels { get; set; }
         public bool ShowValueToolTip { get; set; }
         public bool AutoSize { get; set; } = true;
-        public bool HighlightSelectedRange { get; set; } = true;
         public EditValueChangedFiringMode EditValueChangedFiringMode { get; set; }
         public int EditValueChangedDelay { get; set; }
     }
@@ -490,7 +454,6 @@ namespace DevExpress.XtraEditors.Repository
     public class RepositoryItemZoomTrackBar : RepositoryItemTrackBar
     {
         public int Middle { get; set; }
-        public bool AllowUseMiddleValue { get; set; }
         public ScrollThumbStyle ScrollThumbStyle { get; set; }
     }
 
@@ -502,9 +465,6 @@ namespace DevExpress.XtraEditors.Repository
 
         public RadioGroupItemCollection Items { get; } = new RadioGroupItemCollection();
         public int Columns { get => columns; set { columns = value; OnPropertiesChanged(); } }
-        public RadioGroupItemsLayout ItemsLayout { get; set; }
-        public bool EnableFocusRect { get; set; }
-        public HorzAlignment GlyphAlignment { get; set; }
 
         public override string GetDisplayText(object editValue)
         {

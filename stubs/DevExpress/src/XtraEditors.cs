@@ -84,7 +84,6 @@ namespace DevExpress.XtraEditors
 
     public static class XtraMessageBox
     {
-        public static bool AllowHtmlText { get; set; }
         public static DialogResult Show(string text) => MessageBox.Show(EditorHelper.StripTags(text));
         public static DialogResult Show(string text, string caption) => MessageBox.Show(EditorHelper.StripTags(text), caption);
         public static DialogResult Show(string text, string caption, MessageBoxButtons buttons) => MessageBox.Show(EditorHelper.StripTags(text), caption, buttons);
@@ -119,8 +118,6 @@ namespace DevExpress.XtraEditors
         public FormIconOptions IconOptions { get; }
         public UserLookAndFeel LookAndFeel { get; }
         public AppearanceObject Appearance { get; } = new AppearanceObject();
-        public bool AllowFormSkin { get; set; } = true;
-        public DefaultBoolean FormBorderEffect { get; set; }
         public XtraForm() { LookAndFeel = new UserLookAndFeel(this); IconOptions = new FormIconOptions(this); }
     }
 
@@ -157,7 +154,6 @@ namespace DevExpress.XtraEditors
         }
         public AppearanceObject Appearance { get; } = new AppearanceObject();
         public UserLookAndFeel LookAndFeel { get; } = new UserLookAndFeel(null);
-        public bool ContentImage { get; set; }
     }
 
     public class GroupControl : GroupBox, ISupportInitialize
@@ -171,9 +167,7 @@ namespace DevExpress.XtraEditors
         public bool ShowCaption { get => showCaption; set { showCaption = value; base.Text = value ? caption : ""; } }
         public BorderStyles BorderStyle { get; set; }
         public AppearanceObject Appearance { get; } = new AppearanceObject();
-        public AppearanceObject AppearanceCaption { get; } = new AppearanceObject();
         public UserLookAndFeel LookAndFeel { get; } = new UserLookAndFeel(null);
-        public Locations CaptionLocation { get; set; }
     }
 
     public class SimpleButtonImageOptions
@@ -185,7 +179,6 @@ namespace DevExpress.XtraEditors
         public int ImageIndex { get => owner.ImageIndex; set => owner.ImageIndex = value; }
         public object ImageList { get => owner.ImageList; set => owner.ImageList = value as ImageList; }
         public ImageLocation Location { get => location; set { location = value; owner.ApplyImageLayout(); } }
-        public int ImageToTextIndent { get; set; }
         public ImageAlignToText ImageToTextAlignment { get => owner.ImageToTextAlignment; set => owner.ImageToTextAlignment = value; }
     }
 
@@ -205,14 +198,8 @@ namespace DevExpress.XtraEditors
         /// <summary>The size that shows the whole text and image.</summary>
         public Size CalcBestSize() => GetPreferredSize(Size.Empty);
         public AppearanceObject Appearance { get; } = new AppearanceObject();
-        public AppearanceObject AppearanceHovered { get; } = new AppearanceObject();
-        public AppearanceObject AppearancePressed { get; } = new AppearanceObject();
         public UserLookAndFeel LookAndFeel { get; } = new UserLookAndFeel(null);
         public IStyleController StyleController { get; set; }
-        public bool AllowFocus { get => GetStyle(ControlStyles.Selectable); set => SetStyle(ControlStyles.Selectable, value); }
-        public BorderStyles ButtonStyle { get; set; }
-        public DefaultBoolean AllowGlyphSkinning { get; set; }
-        public DefaultBoolean AllowHtmlDraw { get; set; }
         public SuperToolTip SuperTip { get; set; }
         public string ToolTip { get => toolTip; set { toolTip = value; EditorHelper.SetToolTip(this, value); } }
         public ImageLocation ImageLocation { get => ImageOptions.Location; set => ImageOptions.Location = value; }
@@ -263,7 +250,6 @@ namespace DevExpress.XtraEditors
         public AppearanceObject Appearance { get; } = new AppearanceObject();
         public AppearanceObject AppearanceHovered { get; } = new AppearanceObject();
         public AppearanceObject AppearancePressed { get; } = new AppearanceObject();
-        public AppearanceObject AppearanceDisabled { get; } = new AppearanceObject();
         public UserLookAndFeel LookAndFeel { get; } = new UserLookAndFeel(null);
         public IStyleController StyleController { get; set; }
         public ImageAlignToText ImageAlignToText { get; set; }
@@ -275,7 +261,6 @@ namespace DevExpress.XtraEditors
             get => borderStyle;
             set { borderStyle = value; base.BorderStyle = value == BorderStyles.NoBorder || value == BorderStyles.Default ? System.Windows.Forms.BorderStyle.None : System.Windows.Forms.BorderStyle.FixedSingle; }
         }
-        public bool LineVisible { get; set; }
         public SuperToolTip SuperTip { get; set; }
         public string ToolTip { get => toolTip; set { toolTip = value; EditorHelper.SetToolTip(this, value); } }
         public ToolTipIconType ToolTipIconType { get; set; }
@@ -333,7 +318,6 @@ namespace DevExpress.XtraEditors
         public Color LinkColor { get; set; } = Color.Empty;
         public Color VisitedColor { get; set; } = Color.Empty;
         public Color PressedColor { get; set; } = Color.Empty;
-        public Color DisabledColor { get; set; } = Color.Empty;
     }
 
     /// <summary>A label that shows a link and raises HyperlinkClick on a click; the link is the
@@ -418,11 +402,8 @@ namespace DevExpress.XtraEditors
         public UserLookAndFeel LookAndFeel => properties.LookAndFeel;
         public IStyleController StyleController { get; set; }
         public bool EnterMoveNextControl { get; set; }
-        public bool IsModified { get => Modified; set => Modified = value; }
         public SuperToolTip SuperTip { get; set; }
         public string ToolTip { get => toolTip; set { toolTip = value; EditorHelper.SetToolTip(this, value); } }
-        public bool IsEditorActive => Focused;
-        public virtual string EditorTypeName => GetType().Name;
 
         /// <summary>The value; set, the box shows it through the display format, and a change raises EditValueChanged.</summary>
         public virtual object EditValue
@@ -440,7 +421,6 @@ namespace DevExpress.XtraEditors
             }
         }
 
-        public bool ReadOnlyEdit => Properties.ReadOnly;
 
         protected virtual string GetDisplayText(object value) => properties.GetDisplayText(value);
 
@@ -515,8 +495,6 @@ namespace DevExpress.XtraEditors
             if (!settingText && editValue != null && !(editValue is string)) ShowValue();
         }
 
-        public void DoValidate() => OnValidating(new CancelEventArgs());
-        public void Reset() { EditValue = null; }
         public void SelectAll(bool _) => SelectAll();
     }
 

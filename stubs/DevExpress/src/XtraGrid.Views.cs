@@ -85,11 +85,6 @@ namespace DevExpress.XtraGrid.Views.Grid.ViewInfo
         public GridColumn Column { get; internal set; }
         public bool InRow => HitTest == GridHitTest.Row || HitTest == GridHitTest.RowCell || HitTest == GridHitTest.RowIndicator;
         public bool InRowCell => HitTest == GridHitTest.RowCell;
-        public bool InDataRow => InRow && RowHandle >= 0;
-        public bool InColumn => HitTest == GridHitTest.Column;
-        public bool InColumnPanel => HitTest == GridHitTest.Column || HitTest == GridHitTest.ColumnEdge || HitTest == GridHitTest.ColumnPanel;
-        public bool InRowIndicator => HitTest == GridHitTest.RowIndicator;
-        public bool IsValid => HitTest != GridHitTest.None;
     }
 
     public class GridRowInfo
@@ -108,7 +103,6 @@ namespace DevExpress.XtraGrid.Views.Grid.ViewInfo
         public List<GridColumnInfoArgs> ColumnsInfo { get; } = new List<GridColumnInfoArgs>();
         public ScrollBarPresence VScrollBarPresence { get; internal set; }
         public ScrollBarPresence HScrollBarPresence { get; internal set; }
-        public Rectangle ViewRects { get; internal set; }
         public int ColumnRowHeight { get; internal set; }
     }
 }
@@ -129,9 +123,6 @@ namespace DevExpress.XtraGrid.Views.Grid
         public bool ShowAutoFilterRow { get; set; }
         public bool EnableAppearanceEvenRow { get; set; }
         public bool EnableAppearanceOddRow { get; set; }
-        public bool ShowFooter { get; set; }
-        public bool RowAutoHeight { get; set; }
-        public bool ShowDetailButtons { get; set; } = true;
         internal event EventHandler Changed;
         internal void Apply() => Changed?.Invoke(this, EventArgs.Empty);
     }
@@ -144,37 +135,28 @@ namespace DevExpress.XtraGrid.Views.Grid
         public bool AllowGroup { get; set; } = true;
         public bool AllowQuickHideColumns { get; set; } = true;
         public bool AllowSort { get; set; } = true;
-        public bool AllowRowSizing { get; set; }
     }
 
     public class GridOptionsMenu
     {
         public bool EnableColumnMenu { get; set; } = true;
         public bool EnableFooterMenu { get; set; } = true;
-        public bool EnableGroupPanelMenu { get; set; } = true;
     }
 
     public class GridOptionsHint
     {
         public bool ShowCellHints { get; set; } = true;
-        public bool ShowColumnHeaderHints { get; set; } = true;
     }
 
     public class GridViewAppearances
     {
         public AppearanceObject FocusedRow { get; } = new AppearanceObject();
-        public AppearanceObject FocusedCell { get; } = new AppearanceObject();
         public AppearanceObject SelectedRow { get; } = new AppearanceObject();
-        public AppearanceObject HideSelectionRow { get; } = new AppearanceObject();
         public AppearanceObject EvenRow { get; } = new AppearanceObject();
         public AppearanceObject OddRow { get; } = new AppearanceObject();
         public AppearanceObject Row { get; } = new AppearanceObject();
         public AppearanceObject HeaderPanel { get; } = new AppearanceObject();
         public AppearanceObject Empty { get; } = new AppearanceObject();
-        public AppearanceObject GroupPanel { get; } = new AppearanceObject();
-        public AppearanceObject FooterPanel { get; } = new AppearanceObject();
-        public AppearanceObject HorzLine { get; } = new AppearanceObject();
-        public AppearanceObject VertLine { get; } = new AppearanceObject();
     }
 
     public class RowCellStyleEventArgs : EventArgs
@@ -192,7 +174,6 @@ namespace DevExpress.XtraGrid.Views.Grid
         public RowStyleEventArgs(int rowHandle, AppearanceObject appearance) { RowHandle = rowHandle; Appearance = appearance; }
         public int RowHandle { get; }
         public AppearanceObject Appearance { get; }
-        public bool HighPriority { get; set; }
     }
     public delegate void RowStyleEventHandler(object sender, RowStyleEventArgs e);
 
@@ -256,7 +237,6 @@ namespace DevExpress.XtraGrid.Views.Grid
         public int ColumnPanelRowHeight { get; set; } = -1;
         public int RowHeight { get; set; } = -1;
         public int IndicatorWidth { get; set; } = -1;
-        public string GroupPanelText { get; set; }
         public DrawFocusRectStyle FocusRectStyle { get => focusRectStyle; set => focusRectStyle = value; }
         public IList<GridColumn> VisibleColumns => Columns.Where(c => c.Visible).OrderBy(c => c.VisibleIndex).ToList();
 
@@ -468,10 +448,6 @@ namespace DevExpress.XtraGrid.Views.Grid
 
         public void InvalidateColumnHeader(GridColumn column) => Grid?.InvalidateRow(-1);
         public void InvalidateRow(int rowHandle) => RefreshRow(rowHandle);
-        public void InvalidateRowIndicator(int rowHandle) => RefreshRow(rowHandle);
-        public void ExpandAllGroups() { }
-        public void CollapseAllGroups() { }
-        public void ShowCustomization() { }
     }
 }
 
@@ -486,27 +462,21 @@ namespace DevExpress.XtraGrid.Views.BandedGrid
         public bool Visible { get; set; } = true;
         public int VisibleIndex { get; set; }
         public List<BandedGridColumn> Columns { get; } = new List<BandedGridColumn>();
-        public GridBandCollection Children { get; } = new GridBandCollection();
-        public AppearanceObject AppearanceHeader { get; } = new AppearanceObject();
     }
 
     public class GridBandCollection : Collection<GridBand>
     {
         public void AddRange(GridBand[] bands) { foreach (var b in bands) Add(b); }
-        public GridBand AddBand(string caption) { var b = new GridBand { Caption = caption }; Add(b); return b; }
     }
 
     public class BandedGridColumn : GridColumn
     {
-        public GridBand OwnerBand { get; set; }
         public int RowIndex { get; set; }
-        public int ColVIndex { get; set; }
     }
 
     /// <summary>A grid view whose columns stand under bands; shown as a plain grid with the band in the caption.</summary>
     public class BandedGridView : Grid.GridView
     {
-        public GridBandCollection Bands { get; } = new GridBandCollection();
         public override GridColumn CreateColumn() => new BandedGridColumn();
     }
 

@@ -56,10 +56,7 @@ namespace DevExpress.XtraGrid
         }
 
         public ViewRepositoryCollection ViewCollection { get; }
-        public RepositoryItemCollection RepositoryItems { get; } = new RepositoryItemCollection();
         public UserLookAndFeel LookAndFeel { get; } = new UserLookAndFeel(null);
-        public bool UseEmbeddedNavigator { get; set; }
-        public bool ShowOnlyPredefinedDetails { get; set; }
 
         public BaseView MainView
         {
@@ -74,8 +71,6 @@ namespace DevExpress.XtraGrid
             }
         }
 
-        public BaseView DefaultView => mainView;
-        public BaseView FocusedView => mainView;
         public IEnumerable<BaseView> Views => ViewCollection;
 
         /// <summary>The rows; the main view reads them, and makes its columns if it has none and may.</summary>
@@ -109,7 +104,6 @@ namespace DevExpress.XtraGrid
         }
 
         public void RefreshDataSource() => (mainView as ColumnView)?.RefreshData();
-        public void ForceInitialize() { if (mainView is ColumnView v && v.Columns.Count == 0) v.PopulateColumns(); }
         public void BeginUpdate() => mainView?.BeginUpdate();
         public void EndUpdate() => mainView?.EndUpdate();
 
@@ -137,22 +131,16 @@ namespace DevExpress.XtraGrid.Columns
         public bool ReadOnly { get; set; }
         public DefaultBoolean AllowSort { get; set; }
         public bool AllowSize { get; set; } = true;
-        public bool AllowMove { get; set; } = true;
         public bool AllowShowHide { get; set; } = true;
         public bool AllowIncrementalSearch { get; set; } = true;
-        public bool AllowFocus { get; set; } = true;
         public bool ShowCaption { get; set; } = true;
         public bool TabStop { get; set; } = true;
-        public bool FixedWidth { get; set; }
-        public bool ShowInCustomizationForm { get; set; } = true;
-        public bool AllowGroup { get; set; } = true;
     }
 
     public class OptionsColumnFilter
     {
         public bool AllowFilter { get; set; } = true;
         public DevExpress.XtraGrid.Columns.AutoFilterCondition AutoFilterCondition { get; set; }
-        public bool AllowAutoFilter { get; set; } = true;
     }
 
     public enum AutoFilterCondition { Default, Like, Equals, Contains, BeginsWith, EndsWith }
@@ -171,26 +159,21 @@ namespace DevExpress.XtraGrid.Columns
         public string Name { get; set; } = "";
         public string Caption { get => caption ?? ""; set { caption = value; Changed(); } }
         public string FieldName { get => fieldName; set { fieldName = value ?? ""; Changed(); } }
-        public string CustomizationCaption { get; set; }
         public object Tag { get; set; }
         public string ToolTip { get; set; }
         public int MinWidth { get; set; } = 20;
         public int MaxWidth { get; set; }
         public FormatInfo DisplayFormat { get; } = new FormatInfo();
         public RepositoryItem ColumnEdit { get; set; }
-        public RepositoryItem RealColumnEdit => ColumnEdit;
         public OptionsColumn OptionsColumn { get; } = new OptionsColumn();
         public OptionsColumnFilter OptionsFilter { get; } = new OptionsColumnFilter();
         public AppearanceObject AppearanceCell { get; } = new AppearanceObject();
-        public AppearanceObject AppearanceHeader { get; } = new AppearanceObject();
         public UnboundColumnType UnboundType { get; set; }
-        public string UnboundExpression { get; set; }
         public ColumnSortMode SortMode { get; set; }
         public int SortIndex { get; set; } = -1;
         public FixedStyle Fixed { get; set; }
         public ShowButtonModeEnum ShowButtonMode { get; set; }
         public int AbsoluteIndex => View?.Columns.IndexOf(this) ?? -1;
-        public int ColumnHandle => AbsoluteIndex;
         public bool IsUnbound => UnboundType != UnboundColumnType.Bound;
 
         /// <summary>The type of the column's values: the unbound type, or the property's type.</summary>
@@ -212,7 +195,6 @@ namespace DevExpress.XtraGrid.Columns
         }
 
         public int Width { get => width; set { width = Math.Max(MinWidth, MaxWidth > 0 ? Math.Min(MaxWidth, value) : value); View?.OnColumnWidthSet(this); } }
-        public int VisibleWidth => Visible ? width : 0;
 
         public bool Visible
         {
@@ -243,7 +225,6 @@ namespace DevExpress.XtraGrid.Columns
         internal void SetWidthSilently(int value) => width = value;
 
         public string GetCaption() => !string.IsNullOrEmpty(caption) ? caption : SplitName(fieldName);
-        public string GetTextCaption() => GetCaption();
         public void BestFit() => View?.BestFitColumn(this);
 
         private static string SplitName(string name)
@@ -271,7 +252,6 @@ namespace DevExpress.XtraGrid.Columns
         public GridColumn this[string fieldName] => ColumnByFieldName(fieldName);
 
         public GridColumn ColumnByFieldName(string fieldName) => this.FirstOrDefault(c => c.FieldName == fieldName);
-        public GridColumn ColumnByName(string name) => this.FirstOrDefault(c => c.Name == name);
 
         public GridColumn AddField(string fieldName)
         {
@@ -312,7 +292,6 @@ namespace DevExpress.XtraGrid.Columns
 
         public GridColumnSortInfo Add(GridColumn column, ColumnSortOrder order) { var i = new GridColumnSortInfo(column, order); Add(i); return i; }
         public void ClearSorting() { Clear(); }
-        public void ClearAndAddRange(GridColumnSortInfo[] infos) { BeginUpdate(); Clear(); foreach (var i in infos) Add(i); EndUpdate(); }
         public void BeginUpdate() => updating++;
         public void EndUpdate() { if (--updating <= 0) { updating = 0; Apply(); } }
 
@@ -367,15 +346,11 @@ namespace DevExpress.XtraGrid.Views.Base
 
         public virtual void BeginUpdate() => updating++;
         public virtual void EndUpdate() { if (--updating <= 0) { updating = 0; OnEndUpdate(); } }
-        public void BeginDataUpdate() => BeginUpdate();
-        public void EndDataUpdate() => EndUpdate();
         public void BeginInit() => BeginUpdate();
         public void EndInit() => EndUpdate();
         protected virtual void OnEndUpdate() { }
-        public virtual void LayoutChanged() { }
         public void Invalidate() => GridControl?.Invalidate();
         public void Focus() => GridControl?.Focus();
-        public bool IsFocusedView => GridControl != null && GridControl.Focused;
 
         internal void HookControl(GridControl grid)
         {
@@ -524,9 +499,6 @@ namespace DevExpress.XtraGrid.Views.Base
         public bool AutoPopulateColumns { get; set; } = true;
         public bool AllowIncrementalSearch { get; set; }
         public bool CopyToClipboardWithColumnHeaders { get; set; } = true;
-        public bool AutoSelectAllInEditor { get; set; } = true;
-        public bool FocusLeaveOnTab { get; set; }
-        public bool ImmediateUpdateRowPosition { get; set; } = true;
     }
 
     public class ColumnViewOptionsSelection
@@ -535,8 +507,6 @@ namespace DevExpress.XtraGrid.Views.Base
         public bool EnableAppearanceFocusedCell { get; set; } = true;
         public bool EnableAppearanceFocusedRow { get; set; } = true;
         public bool EnableAppearanceHideSelection { get; set; } = true;
-        public GridMultiSelectMode MultiSelectMode { get; set; }
-        public bool InvertSelection { get; set; }
     }
 
     public enum GridMultiSelectMode { RowSelect, CellSelect, CheckBoxRowSelect }
@@ -545,38 +515,27 @@ namespace DevExpress.XtraGrid.Views.Base
     {
         public bool AllowFilterEditor { get; set; } = true;
         public bool AllowColumnMRUFilterList { get; set; } = true;
-        public bool AllowMRUFilterList { get; set; } = true;
-        public bool AllowFilterIncrementalSearch { get; set; } = true;
     }
 
     public class ColumnViewOptionsFind
     {
         public bool AllowFindPanel { get; set; } = true;
-        public bool AlwaysVisible { get; set; }
-        public int FindDelay { get; set; } = 1000;
-        public bool ShowClearButton { get; set; } = true;
-        public bool ShowCloseButton { get; set; } = true;
-        public bool ShowFindButton { get; set; } = true;
     }
 
     public class OptionsLayoutColumns
     {
         public bool AddNewColumns { get; set; } = true;
         public bool RemoveOldColumns { get; set; } = true;
-        public bool StoreLayout { get; set; } = true;
-        public bool StoreAppearance { get; set; }
     }
 
     public class OptionsLayoutGrid
     {
         public OptionsLayoutColumns Columns { get; } = new OptionsLayoutColumns();
-        public bool StoreAllOptions { get; set; }
     }
 
     public class ColumnViewOptionsView
     {
         public ShowFilterPanelMode ShowFilterPanelMode { get; set; }
-        public bool ShowViewCaption { get; set; }
     }
 
     /// <summary>A view of rows and columns over the control's DataGridView.</summary>
@@ -625,11 +584,9 @@ namespace DevExpress.XtraGrid.Views.Base
 
         public object DataSource => dataSource;
         public int RowCount => order.Length;
-        public int DataRowCount => order.Length;
         public bool IsMultiSelect => OptionsSelection.MultiSelect;
         public int SelectedRowsCount => selected.Count;
         public IList<GridColumn> SortedColumns => SortInfo.Select(s => s.Column).ToList();
-        public int SortedColumnCount => SortInfo.Count;
         public virtual GridColumn CreateColumn() => new GridColumn();
 
         public string ActiveFilterString
@@ -645,7 +602,6 @@ namespace DevExpress.XtraGrid.Views.Base
             set { findFilterText = value ?? ""; RefreshData(); ColumnFilterChanged?.Invoke(this, EventArgs.Empty); }
         }
 
-        public void ApplyFindFilter(string text) => FindFilterText = text;
         public void ClearColumnsFilter() { activeFilterString = ""; findFilterText = ""; RefreshData(); ColumnFilterChanged?.Invoke(this, EventArgs.Empty); }
         public void ClearSorting() => SortInfo.ClearSorting();
 
@@ -743,12 +699,6 @@ namespace DevExpress.XtraGrid.Views.Base
         }
 
         public void RefreshRow(int rowHandle) { if (grid != null && rowHandle >= 0 && rowHandle < grid.RowCount) grid.InvalidateRow(rowHandle); }
-        public void RefreshRowCell(int rowHandle, GridColumn column) => RefreshRow(rowHandle);
-        public void UpdateCurrentRow() { }
-        public void PostEditor() => grid?.EndEdit();
-        public void CloseEditor() => grid?.EndEdit();
-        public void HideEditor() => grid?.CancelEdit();
-        public void ShowEditor() => grid?.BeginEdit(true);
 
         private bool PassesFilter(int listIndex)
         {
@@ -829,18 +779,13 @@ namespace DevExpress.XtraGrid.Views.Base
         public int GetDataSourceRowIndex(int rowHandle) => rowHandle >= 0 && rowHandle < order.Length ? order[rowHandle] : GridControl.InvalidRowHandle;
         public int GetRowHandle(int dataSourceIndex) => dataSourceIndex < 0 ? GridControl.InvalidRowHandle : Array.IndexOf(order, dataSourceIndex) is int i && i >= 0 ? i : GridControl.InvalidRowHandle;
         public object GetRow(int rowHandle) => GetListRow(GetDataSourceRowIndex(rowHandle));
-        public object GetFocusedRow() => GetRow(focusedRowHandle);
         public object GetRowCellValue(int rowHandle, GridColumn column) => GetListSourceRowCellValue(GetDataSourceRowIndex(rowHandle), column);
         public object GetRowCellValue(int rowHandle, string fieldName) => GetListSourceRowCellValue(GetDataSourceRowIndex(rowHandle), fieldName);
-        public object GetFocusedRowCellValue(GridColumn column) => GetRowCellValue(focusedRowHandle, column);
-        public object GetFocusedRowCellValue(string fieldName) => GetRowCellValue(focusedRowHandle, fieldName);
         public string GetRowCellDisplayText(int rowHandle, GridColumn column) => GetDisplayText(column, GetRowCellValue(rowHandle, column));
         public string GetRowCellDisplayText(int rowHandle, string fieldName) => GetRowCellDisplayText(rowHandle, Columns[fieldName]);
         public bool IsDataRow(int rowHandle) => rowHandle >= 0 && rowHandle < order.Length;
-        public bool IsValidRowHandle(int rowHandle) => IsDataRow(rowHandle);
         public int GetVisibleIndex(int rowHandle) => IsDataRow(rowHandle) ? rowHandle : -1;
         public int GetVisibleRowHandle(int visibleIndex) => IsDataRow(visibleIndex) ? visibleIndex : GridControl.InvalidRowHandle;
-        public int GetNextVisibleRow(int visibleIndex) => visibleIndex + 1 < order.Length ? visibleIndex + 1 : GridControl.InvalidRowHandle;
 
         /// <summary>Sets a field of a row, through the row's property or CustomUnboundColumnData.</summary>
         public void SetRowCellValue(int rowHandle, GridColumn column, object value)
@@ -900,10 +845,6 @@ namespace DevExpress.XtraGrid.Views.Base
             return -1;
         }
 
-        public void MoveFirst() => FocusedRowHandle = 0;
-        public void MoveLast() => FocusedRowHandle = order.Length - 1;
-        public void MoveNext() => FocusedRowHandle = focusedRowHandle + 1;
-        public void MovePrev() => FocusedRowHandle = Math.Max(0, focusedRowHandle - 1);
 
         // ----------------------------------------------------------- selection
 
@@ -916,10 +857,8 @@ namespace DevExpress.XtraGrid.Views.Base
             for (int h = Math.Min(startRowHandle, endRowHandle); h <= Math.Max(startRowHandle, endRowHandle); h++) if (IsDataRow(h)) selected.Add(h);
             SelectionDone(CollectionChangeAction.Refresh, int.MinValue);
         }
-        public void SelectRange(int startRowHandle, int endRowHandle) => SelectRows(startRowHandle, endRowHandle);
         public void SelectAll() { for (int h = 0; h < order.Length; h++) selected.Add(h); SelectionDone(CollectionChangeAction.Refresh, int.MinValue); }
         public void ClearSelection() { if (selected.Count == 0) return; selected.Clear(); SelectionDone(CollectionChangeAction.Refresh, int.MinValue); }
-        public void InvertRowSelection(int rowHandle) { if (IsRowSelected(rowHandle)) UnselectRow(rowHandle); else SelectRow(rowHandle); }
 
         private void SelectionDone(CollectionChangeAction action, int handle)
         {
@@ -1131,7 +1070,5 @@ namespace DevExpress.XtraGrid
     public partial class GridControl
     {
         public const int InvalidRowHandle = int.MinValue + 1;
-        public const int NewItemRowHandle = int.MinValue;
-        public const int AutoFilterRowHandle = int.MinValue + 2;
     }
 }

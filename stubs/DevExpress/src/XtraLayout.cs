@@ -30,7 +30,6 @@ namespace DevExpress.XtraLayout
         public Utils.LayoutVisibility Visibility { get; set; }
         public LayoutControl Owner { get; internal set; }
         public Rectangle Bounds => new Rectangle(Location, Size);
-        public AppearanceObject AppearanceItemCaption { get; } = new AppearanceObject();
     }
 
     public class LayoutControlItem : BaseLayoutItem
@@ -42,7 +41,6 @@ namespace DevExpress.XtraLayout
         public Locations TextLocation { get; set; }
         public Size TextSize { get; set; }
         public int TextToControlDistance { get; set; } = 5;
-        public Size MinSize { get; set; }
 
         /// <summary>Shows the item again after LayoutControl.HideItem.</summary>
         public void RestoreFromCustomization()
@@ -50,7 +48,6 @@ namespace DevExpress.XtraLayout
             Visibility = Utils.LayoutVisibility.Always;
             Owner?.PerformLayout();
         }
-        public Size MaxSize { get; set; }
 
         /// <summary>The item's bounds less the room for its text.</summary>
         internal Rectangle ControlBounds(out Rectangle textBounds)
@@ -122,7 +119,6 @@ namespace DevExpress.XtraLayout
 
         public void BeginUpdate() => SuspendLayout();
         public void EndUpdate() => ResumeLayout(true);
-        public LayoutControlItem GetItemByControl(Control control) => root.AllItems().FirstOrDefault(i => i.Control == control);
 
         /// <summary>Hides an item and its control, until RestoreFromCustomization.</summary>
         public void HideItem(BaseLayoutItem item)

@@ -31,8 +31,6 @@ namespace DevExpress.XtraTab
     public class PageAppearance
     {
         public AppearanceObject PageClient { get; } = new AppearanceObject();
-        public AppearanceObject Header { get; } = new AppearanceObject();
-        public AppearanceObject HeaderActive { get; } = new AppearanceObject();
     }
 
     public class XtraTabPage : TabPage
@@ -44,9 +42,6 @@ namespace DevExpress.XtraTab
 
         public PageAppearance Appearance { get; } = new PageAppearance();
         public XtraTabControl TabControl { get; internal set; }
-        public bool PageEnabled { get => Enabled; set => Enabled = value; }
-        public bool ShowCloseButton { get; set; }
-        public string Tooltip { get; set; }
         public System.Drawing.Image Image { get; set; }
         public bool AlwaysScrollActiveControlIntoView { get; set; }
 
@@ -92,7 +87,6 @@ namespace DevExpress.XtraTab
 
         public void RemoveAt(int index) => Remove(pages[index]);
         public void Clear() { foreach (var p in pages.ToList()) Remove(p); }
-        public void Move(int newIndex, XtraTabPage page) { pages.Remove(page); pages.Insert(Math.Min(newIndex, pages.Count), page); owner.HidePage(page); owner.ShowPage(page); }
 
         public IEnumerator<XtraTabPage> GetEnumerator() => pages.ToList().GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
@@ -123,9 +117,6 @@ namespace DevExpress.XtraTab
         public new XtraTabPageCollection TabPages { get; }
         public UserLookAndFeel LookAndFeel { get; } = new UserLookAndFeel(null);
         public AppearanceObject Appearance { get; } = new AppearanceObject();
-        public PageAppearance AppearancePage { get; } = new PageAppearance();
-        public TabHeaderLocation HeaderLocation { get => (TabHeaderLocation)(int)Alignment; set => Alignment = (TabAlignment)(int)value; }
-        public DefaultBoolean ShowHeaderFocus { get; set; }
 
         public event TabPageChangedEventHandler SelectedPageChanged;
         public event TabPageChangingEventHandler SelectedPageChanging;

@@ -60,13 +60,11 @@ namespace DevExpress.XtraTreeList
         public TreeListOptionsCustomization OptionsCustomization { get; } = new TreeListOptionsCustomization();
         public TreeListAppearanceCollection Appearance { get; } = new TreeListAppearanceCollection();
         public UserLookAndFeel LookAndFeel { get; } = new UserLookAndFeel(null);
-        public RepositoryItemCollection RepositoryItems { get; } = new RepositoryItemCollection();
         public string KeyFieldName { get; set; } = "ID";
         public string ParentFieldName { get; set; } = "ParentID";
         public string ImageIndexFieldName { get; set; } = "";
         public string CheckBoxFieldName { get; set; } = "";
         public object RootValue { get; set; }
-        public string DataMember { get; set; }
         public TreeListColumn FocusedColumn { get; set; }
         public IList<TreeListColumn> VisibleColumns => Columns.Where(c => c.Visible).OrderBy(c => c.VisibleIndex).ToList();
         public int SortedColumnCount => SortedColumns.Count;
@@ -234,7 +232,6 @@ namespace DevExpress.XtraTreeList
         public TreeListNode FindNodeByKeyID(object key) => key != null && nodesByKey.TryGetValue(key, out var n) ? n : TreeListNodesIterator.All(Nodes).FirstOrDefault(x => Equals(KeyOf(x), key));
         public TreeListNode FindNodeByID(int id) => TreeListNodesIterator.All(Nodes).FirstOrDefault(n => n.Id == id);
         public TreeListNode FindNodeByFieldValue(string fieldName, object value) => TreeListNodesIterator.All(Nodes).FirstOrDefault(n => Equals(n.GetValue(fieldName), value));
-        public TreeListNode FindNode(Predicate<TreeListNode> match) => TreeListNodesIterator.All(Nodes).FirstOrDefault(n => match(n));
 
         /// <summary>Adds a node with these values (an object[] of column values, or a record) under a parent.</summary>
         public TreeListNode AppendNode(object nodeData, TreeListNode parentNode)
@@ -244,8 +241,6 @@ namespace DevExpress.XtraTreeList
         }
 
         public TreeListNode AppendNode(object nodeData, int parentNodeId) => AppendNode(nodeData, FindNodeByID(parentNodeId));
-        public void DeleteNode(TreeListNode node) => node?.Owner?.Remove(node);
-        public void ClearNodes() => Nodes.Clear();
 
         internal object GetNodeValue(TreeListNode node, TreeListColumn column, string field)
         {
@@ -328,14 +323,8 @@ namespace DevExpress.XtraTreeList
         }
 
         public void RefreshNode(TreeListNode node) { if (node != null) ShowNode(node); }
-        public void RefreshCell(TreeListNode node, TreeListColumn column) => RefreshNode(node);
-        public void LayoutChanged() => RefreshTexts();
         public void InvalidateColumnHeader(TreeListColumn column) => Invalidate();
-        public void InvalidateNode(TreeListNode node) => RefreshNode(node);
         public void BestFitColumns() { foreach (var c in VisibleColumns) c.Width = Math.Max(c.MinWidth, TextRenderer.MeasureText(c.Caption, Font).Width + 16); }
-        public void ForceInitialize() => RefreshDataSource();
-        public void PostEditor() { }
-        public void CloseEditor() { }
 
         // ---------------------------------------------------------------- nodes in the TreeView
 
@@ -416,9 +405,7 @@ namespace DevExpress.XtraTreeList
         }
 
         public void SetNodeCheckState(TreeListNode node, CheckState state) => SetNodeCheckState(node, state, false);
-        public void CheckAll() { foreach (var n in TreeListNodesIterator.All(Nodes)) n.CheckState = CheckState.Checked; }
         public void UncheckAll() { foreach (var n in TreeListNodesIterator.All(Nodes)) n.CheckState = CheckState.Unchecked; }
-        public IList<TreeListNode> GetAllCheckedNodes() => TreeListNodesIterator.All(Nodes).Where(n => n.CheckState == CheckState.Checked).ToList();
 
         // ---------------------------------------------------------------- focus and selection
 
@@ -466,11 +453,7 @@ namespace DevExpress.XtraTreeList
             node.ForeColor = selected ? SystemColors.HighlightText : Color.Empty;
         }
 
-        public void SelectNode(TreeListNode node) => Selection.Add(node);
-        public void SelectNodes(IEnumerable<TreeListNode> nodes) => Selection.Add(nodes);
         public void SelectAll() { foreach (var n in TreeListNodesIterator.All(Nodes)) Selection.Add(n); }
-        public void UnselectNode(TreeListNode node) => Selection.Remove(node);
-        public void MoveFirst() => FocusedNode = GetNodeByVisibleIndex(0);
 
         // ---------------------------------------------------------------- visible order
 

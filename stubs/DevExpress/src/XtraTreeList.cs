@@ -43,9 +43,6 @@ namespace DevExpress.XtraTreeList.Nodes
         public bool HasChildren => Nodes.Count > 0;
         public new int Level => ParentNode == null ? 0 : ParentNode.Level + 1;
         public new TreeListNode NextNode { get { var o = Owner; int i = o?.IndexOf(this) ?? -1; return i >= 0 && i + 1 < o.Count ? o[i + 1] : null; } }
-        public new TreeListNode PrevNode { get { var o = Owner; int i = o?.IndexOf(this) ?? -1; return i > 0 ? o[i - 1] : null; } }
-        public TreeListNode FirstNode => Nodes.Count > 0 ? Nodes[0] : null;
-        public new TreeListNode LastNode => Nodes.Count > 0 ? Nodes[Nodes.Count - 1] : null;
         public int SelectImageIndex { get => SelectedImageIndex; set => SelectedImageIndex = value; }
 
         public bool Expanded
@@ -112,9 +109,7 @@ namespace DevExpress.XtraTreeList.Nodes
             return TreeListOwner.GetNodeDisplayText(this, column);
         }
 
-        public bool IsFirstVisible => TreeListOwner?.GetNodeByVisibleIndex(0) == this;
         public void ExpandAll() => base.ExpandAll();
-        public void CollapseAll() => base.Collapse(false);
     }
 
     /// <summary>The child nodes of a node, or the root nodes of a tree; hidden nodes included.</summary>
@@ -133,7 +128,6 @@ namespace DevExpress.XtraTreeList.Nodes
         public int Count => items.Count;
         public TreeListNode this[int index] => items[index];
         public TreeListNode FirstNode => items.Count > 0 ? items[0] : null;
-        public TreeListNode LastNode => items.Count > 0 ? items[items.Count - 1] : null;
         public int IndexOf(TreeListNode node) => items.IndexOf(node);
         public bool Contains(TreeListNode node) => items.Contains(node);
 
@@ -209,7 +203,6 @@ namespace DevExpress.XtraTreeList.Nodes.Operations
         public abstract void Execute(TreeListNode node);
         public virtual bool NeedsVisitChildren(TreeListNode node) => true;
         public virtual bool CanContinueIteration(TreeListNode node) => true;
-        public virtual bool NeedsFullIteration => true;
         public virtual void FinalizeOperation() { }
     }
 
@@ -238,7 +231,6 @@ namespace DevExpress.XtraTreeList.Nodes.Operations
             operation.FinalizeOperation();
         }
 
-        public void DoLocalOperation(Action<TreeListNode> action, TreeListNodes nodes) { foreach (var n in nodes.ToList()) action(n); }
 
         private static bool Visit(TreeListOperation op, TreeListNodes nodes)
         {
@@ -270,10 +262,6 @@ namespace DevExpress.XtraTreeList.Columns
         public bool ReadOnly { get; set; }
         public bool AllowSort { get; set; } = true;
         public bool AllowSize { get; set; } = true;
-        public bool AllowMove { get; set; } = true;
-        public bool AllowFocus { get; set; } = true;
-        public bool ShowInCustomizationForm { get; set; } = true;
-        public bool FixedWidth { get; set; }
     }
 
     public class TreeListOptionsColumnFilter
@@ -304,7 +292,6 @@ namespace DevExpress.XtraTreeList.Columns
         public TreeListOptionsColumn OptionsColumn { get; } = new TreeListOptionsColumn();
         public TreeListOptionsColumnFilter OptionsFilter { get; } = new TreeListOptionsColumnFilter();
         public AppearanceObject AppearanceCell { get; } = new AppearanceObject();
-        public AppearanceObject AppearanceHeader { get; } = new AppearanceObject();
         public Data.UnboundColumnType UnboundType { get; set; }
         public XtraGrid.ColumnSortMode SortMode { get; set; }
         public FixedStyle Fixed { get; set; }
@@ -313,7 +300,6 @@ namespace DevExpress.XtraTreeList.Columns
         public int AbsoluteIndex => TreeList?.Columns.IndexOf(this) ?? -1;
         public Type ColumnType { get; set; } = typeof(object);
         public string GetCaption() => Caption;
-        public string GetTextCaption() => Caption;
         public void BestFit() { }
 
         public bool Visible
@@ -338,7 +324,6 @@ namespace DevExpress.XtraTreeList.Columns
 
         public TreeListColumn this[string fieldName] => this.FirstOrDefault(c => c.FieldName == fieldName);
         public TreeListColumn ColumnByFieldName(string fieldName) => this[fieldName];
-        public TreeListColumn ColumnByName(string name) => this.FirstOrDefault(c => c.Name == name);
         public TreeListColumn AddField(string fieldName) { var c = new TreeListColumn { FieldName = fieldName }; Add(c); return c; }
         public TreeListColumn AddVisible(string fieldName) { var c = AddField(fieldName); c.Visible = true; return c; }
         public TreeListColumn AddVisible(string fieldName, string caption) { var c = AddVisible(fieldName); c.Caption = caption; return c; }
@@ -534,7 +519,6 @@ namespace DevExpress.XtraTreeList
         public int SelectImageIndex { get; set; }
         public int StateImageIndex { get; set; }
         public Rectangle SelectRect { get; set; }
-        public Rectangle StateRect { get; set; }
     }
     public delegate void CustomDrawNodeImagesEventHandler(object sender, CustomDrawNodeImagesEventArgs e);
 
@@ -567,9 +551,6 @@ namespace DevExpress.XtraTreeList
         public TreeListColumn Column { get; internal set; }
         public HitInfoType HitInfoType { get; internal set; }
         public bool InRow => Node != null;
-        public bool InRowCell => HitInfoType == HitInfoType.Cell;
-        public bool InColumn => HitInfoType == HitInfoType.Column;
-        public bool InCheckBox => HitInfoType == HitInfoType.NodeCheckBox;
         public RowInfo RowInfo { get; internal set; }
     }
 
@@ -608,8 +589,6 @@ namespace DevExpress.XtraTreeList
         public bool ShowRoot { get; set; } = true;
         public bool ShowButtons { get; set; } = true;
         public bool ShowTreeLines { get; set; } = true;
-        public bool ShowFocusedFrame { get; set; } = true;
-        public bool AutoWidth { get; set; } = true;
         internal event EventHandler Changed;
         internal void Apply() => Changed?.Invoke(this, EventArgs.Empty);
     }
@@ -623,40 +602,26 @@ namespace DevExpress.XtraTreeList
         public bool EnableFiltering { get; set; }
         public bool AutoPopulateColumns { get; set; } = true;
         public bool PopulateServiceColumns { get; set; }
-        public bool AllowExpandOnDblClick { get; set; } = true;
-        public bool ExpandNodesOnIncrementalSearch { get; set; }
-        public bool AllowIncrementalSearch { get; set; }
-        public bool ImmediateEditor { get; set; } = true;
-        public bool KeepSelectedOnClick { get; set; } = true;
-        public bool AutoNodeHeight { get; set; } = true;
-        public bool AllowIndeterminateCheckState { get; set; }
     }
 
     public class TreeListOptionsSelection
     {
         public bool MultiSelect { get; set; }
         public bool EnableAppearanceFocusedCell { get; set; } = true;
-        public bool EnableAppearanceFocusedRow { get; set; } = true;
-        public bool InvertSelection { get; set; }
-        public bool UseIndicatorForSelection { get; set; }
     }
 
     public class TreeListOptionsFind
     {
-        public bool AllowFindPanel { get; set; }
         public bool AllowIncrementalSearch { get; set; }
         public int FindDelay { get; set; } = 1000;
         public bool ShowClearButton { get; set; } = true;
         public bool ShowCloseButton { get; set; } = true;
-        public bool AlwaysVisible { get; set; }
     }
 
     public class TreeListOptionsFilter
     {
         public bool AllowFilterEditor { get; set; } = true;
         public bool AllowMRUFilterList { get; set; } = true;
-        public bool AllowColumnMRUFilterList { get; set; } = true;
-        public TreeListFilterMode FilterMode { get; set; }
     }
 
     public class TreeListOptionsCustomization
