@@ -1,5 +1,5 @@
 // Stand-in for the DevExpress WinForms suite (DevExpress.Data): sort orders, unbound column types,
-// selection events and filter criteria that the project's files use.
+// and selection events that the project's files use.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -20,20 +20,3 @@ namespace DevExpress.Data
     public delegate void SelectionChangedEventHandler(object sender, SelectionChangedEventArgs e);
 }
 
-namespace DevExpress.Data.Extensions
-{
-    /// <summary>Only marks the namespace, which the project's files name in a `using` and take nothing from.</summary>
-    internal static class NamespaceMarker { }
-}
-
-namespace DevExpress.Data.Filtering
-{
-    /// <summary>A filter condition, kept as its text.</summary>
-    public class CriteriaOperator
-    {
-        public CriteriaOperator(string text) { Text = text ?? ""; }
-        public string Text { get; }
-        public static string ToString(CriteriaOperator op) => op?.Text ?? "";
-        public override string ToString() => Text;
-    }
-}

@@ -55,12 +55,6 @@ namespace DevExpress.LookAndFeel
         protected void OnStyleChanged() => StyleChanged?.Invoke(this, EventArgs.Empty);
     }
 
-    public class DefaultLookAndFeel : System.ComponentModel.Component
-    {
-        public DefaultLookAndFeel() { }
-        public DefaultLookAndFeel(System.ComponentModel.IContainer container) { container?.Add(this); }
-        public UserLookAndFeel LookAndFeel => UserLookAndFeel.Default;
-    }
 }
 
 namespace DevExpress.Skins
@@ -104,10 +98,7 @@ namespace DevExpress.Skins
             return skin;
         }
 
-        public static Skin GetSkin(ISkinProvider provider) => GetSkin(UserLookAndFeel.Default);
     }
-
-    public interface ISkinProvider { string SkinName { get; } }
 
     public class SkinContainer
     {

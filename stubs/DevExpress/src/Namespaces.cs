@@ -8,3 +8,7 @@ namespace DevExpress.XtraEditors.DXErrorProvider { internal static class Namespa
 namespace DevExpress.Utils.Menu { internal static class NamespaceMarker { } }
 namespace DevExpress.XtraGrid.Repository { internal static class NamespaceMarker { } }
 namespace DevExpress.XtraGrid.Views.Layout.ViewInfo { internal static class NamespaceMarker { } }
+namespace DevExpress.XtraGrid.Views.BandedGrid { internal static class NamespaceMarker { } }
+namespace DevExpress.XtraBars.Docking { internal static class NamespaceMarker { } }
+namespace DevExpress.Data.Filtering { internal static class NamespaceMarker { } }
+namespace DevExpress.Data.Extensions { internal static class NamespaceMarker { } }

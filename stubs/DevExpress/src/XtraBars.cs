@@ -442,7 +442,3 @@ namespace DevExpress.XtraBars
     }
 }
 
-namespace DevExpress.XtraBars.Docking
-{
-    public enum DockingStyle { Float, Top, Bottom, Left, Right, Fill }
-}

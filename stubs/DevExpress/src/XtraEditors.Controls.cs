@@ -103,13 +103,6 @@ namespace DevExpress.XtraEditors.Controls
     }
     public delegate void ClosedEventHandler(object sender, ClosedEventArgs e);
 
-    public class CloseUpEventArgs : EventArgs
-    {
-        public CloseUpEventArgs(object value, bool acceptValue) { Value = value; AcceptValue = acceptValue; }
-        public object Value { get; set; }
-        public bool AcceptValue { get; set; }
-    }
-    public delegate void CloseUpEventHandler(object sender, CloseUpEventArgs e);
 
     public class OpenLinkEventArgs : EventArgs
     {
@@ -127,21 +120,7 @@ namespace DevExpress.XtraEditors.Controls
     }
     public delegate void ItemCheckEventHandler(object sender, ItemCheckEventArgs e);
 
-    public class ItemCheckingEventArgs : CancelEventArgs
-    {
-        public ItemCheckingEventArgs(int index, CheckState newValue, CheckState oldValue) { Index = index; NewValue = newValue; OldValue = oldValue; }
-        public int Index { get; }
-        public CheckState NewValue { get; set; }
-        public CheckState OldValue { get; }
-    }
-    public delegate void ItemCheckingEventHandler(object sender, ItemCheckingEventArgs e);
 
-    public class ConvertEditValueEventArgs : EventArgs
-    {
-        public ConvertEditValueEventArgs(object value) { Value = value; }
-        public object Value { get; set; }
-        public bool Handled { get; set; }
-    }
 
     /// <summary>An item of a radio group: its value and the text it shows.</summary>
     public class RadioGroupItem
@@ -294,14 +273,12 @@ namespace DevExpress.XtraEditors.Controls
 namespace DevExpress.XtraEditors.Mask
 {
     public enum MaskType { None, DateTime, DateTimeAdvancingCaret, Numeric, RegEx, Regular, Simple, Custom }
-    public enum AutoCompleteType { Default, None, Strong, Optimistic }
 
     public class MaskProperties
     {
         public MaskType MaskType { get; set; }
         public string EditMask { get; set; } = "";
         public bool UseMaskAsDisplayFormat { get; set; }
-        public AutoCompleteType AutoComplete { get; set; }
     }
 }
 
@@ -317,7 +294,6 @@ namespace DevExpress.XtraEditors.ViewInfo
         public string DisplayText { get; set; }
     }
 
-    public class TextEditViewInfo : BaseEditViewInfo { public TextEditViewInfo(object owner) : base(owner) { } }
     /// <summary>A button of an editor as drawn.</summary>
     public class EditorButtonObjectInfoArgs : Utils.Drawing.ObjectInfoArgs
     {
@@ -326,7 +302,7 @@ namespace DevExpress.XtraEditors.ViewInfo
     }
 
     /// <summary>A button editor as drawn: copies of its buttons, on the right and on the left.</summary>
-    public class ButtonEditViewInfo : TextEditViewInfo
+    public class ButtonEditViewInfo : BaseEditViewInfo
     {
         public ButtonEditViewInfo(object owner) : base(owner)
         {
@@ -341,7 +317,4 @@ namespace DevExpress.XtraEditors.ViewInfo
         public List<EditorButtonObjectInfoArgs> RightButtons { get; } = new List<EditorButtonObjectInfoArgs>();
         public List<EditorButtonObjectInfoArgs> LeftButtons { get; } = new List<EditorButtonObjectInfoArgs>();
     }
-    public class ComboBoxViewInfo : ButtonEditViewInfo { public ComboBoxViewInfo(object owner) : base(owner) { } }
-    public class CheckEditViewInfo : BaseEditViewInfo { public CheckEditViewInfo(object owner) : base(owner) { } }
-    public class ProgressBarViewInfo : BaseEditViewInfo { public ProgressBarViewInfo(object owner) : base(owner) { } }
 }

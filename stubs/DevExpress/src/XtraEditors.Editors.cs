@@ -281,7 +281,6 @@ namespace DevExpress.XtraEditors
             var args = new ClosedEventArgs(PopupCloseMode.Normal);
             Closed?.Invoke(this, args);
             properties.RaiseClosed(this, args);
-            properties.RaiseCloseUp(this, new CloseUpEventArgs(editValue, true));
         }
 
         public void ShowPopup() => DroppedDown = true;
@@ -423,7 +422,6 @@ namespace DevExpress.XtraEditors
         public event CancelEventHandler QueryPopUp;
         public event EventHandler Popup;
         public event ClosedEventHandler Closed;
-        public event CloseUpEventHandler CloseUp;
 
         public bool IsPopupOpen => dropDown != null && dropDown.Visible;
 
@@ -463,9 +461,6 @@ namespace DevExpress.XtraEditors
             var e = new ClosedEventArgs(mode);
             Closed?.Invoke(this, e);
             Properties.RaiseClosed(this, e);
-            var c = new CloseUpEventArgs(EditValue, mode == PopupCloseMode.Normal);
-            CloseUp?.Invoke(this, c);
-            Properties.RaiseCloseUp(this, c);
         }
 
         protected override void Dispose(bool disposing)

@@ -26,7 +26,6 @@ namespace DevExpress.XtraEditors.Repository
         public event EventHandler PropertiesChanged;
         public event EventHandler EditValueChanged;
         public event ChangingEventHandler EditValueChanging;
-        public event ConvertEditValueEventHandler FormatEditValue;
 
         public string Name { get; set; }
         public object Tag { get; set; }
@@ -55,19 +54,11 @@ namespace DevExpress.XtraEditors.Repository
         internal void RaiseEditValueChanged(object sender, EventArgs e) => EditValueChanged?.Invoke(sender, e);
         internal bool RaiseEditValueChanging(object sender, ChangingEventArgs e) { EditValueChanging?.Invoke(sender, e); return !e.Cancel; }
 
-        internal object Format(object value)
-        {
-            if (FormatEditValue == null) return value;
-            var e = new ConvertEditValueEventArgs(value);
-            FormatEditValue(this, e);
-            return e.Value;
-        }
-
         /// <summary>The text that the editor shows for a value.</summary>
         public virtual string GetDisplayText(object editValue)
         {
             if (editValue == null || editValue == DBNull.Value) return NullText ?? "";
-            return DisplayFormat.GetDisplayText(Format(editValue));
+            return DisplayFormat.GetDisplayText(editValue);
         }
 
         public virtual string GetDisplayText(FormatInfo format, object editValue) => format.GetDisplayText(editValue);
@@ -87,13 +78,8 @@ namespace DevExpress.XtraEditors.Repository
             return copy;
         }
 
-        public virtual BaseEditViewInfoHolder CreateViewInfo() => new BaseEditViewInfoHolder(this);
     }
 
-    /// <summary>Holds the view info that a repository item creates.</summary>
-    public class BaseEditViewInfoHolder : ViewInfo.BaseEditViewInfo { public BaseEditViewInfoHolder(object owner) : base(owner) { } }
-
-    public delegate void ConvertEditValueEventHandler(object sender, ConvertEditValueEventArgs e);
 
     public class RepositoryItemCollection : Collection<RepositoryItem>
     {
@@ -118,7 +104,6 @@ namespace DevExpress.XtraEditors.Repository
         public EditValueChangedFiringMode EditValueChangedFiringMode { get; set; }
         public HorzAlignment TextAlignment { get; set; }
         public DefaultBoolean AllowNullInput { get; set; }
-        public DevExpress.XtraEditors.Controls.AutoCompleteMode AutoComplete { get; set; }
     }
 
     public class RepositoryItemMemoEdit : RepositoryItemTextEdit
@@ -153,7 +138,6 @@ namespace DevExpress.XtraEditors.Repository
     public class RepositoryItemPopupBase : RepositoryItemButtonEdit
     {
         public event ClosedEventHandler Closed;
-        public event CloseUpEventHandler CloseUp;
         public event CancelEventHandler QueryPopUp;
         public event EventHandler Popup;
 
@@ -162,7 +146,6 @@ namespace DevExpress.XtraEditors.Repository
         public bool PopupSizeable { get; set; } = true;
 
         internal void RaiseClosed(object sender, ClosedEventArgs e) => Closed?.Invoke(sender, e);
-        internal void RaiseCloseUp(object sender, CloseUpEventArgs e) => CloseUp?.Invoke(sender, e);
         internal bool RaiseQueryPopUp(object sender) { var e = new CancelEventArgs(); QueryPopUp?.Invoke(sender, e); return !e.Cancel; }
         internal void RaisePopup(object sender, EventArgs e) => Popup?.Invoke(sender, e);
     }
@@ -295,7 +278,6 @@ namespace DevExpress.XtraEditors.Repository
         public LookUpColumnInfoCollection Columns { get; } = new LookUpColumnInfoCollection();
         public bool ShowHeader { get; set; } = true;
         public int DropDownRows { get; set; } = 7;
-        public SearchMode SearchMode { get; set; }
         public HighlightStyle HighlightedItemStyle { get; set; }
         public bool ShowLines { get; set; } = true;
 
@@ -312,7 +294,6 @@ namespace DevExpress.XtraEditors.Repository
         public XtraGrid.Views.Grid.GridView View { get => view ?? (view = new XtraGrid.Views.Grid.GridView()); set => view = value; }
         public string KeyMember { get; set; } = "";
         public RepositoryItemCollection RepositoryItems { get; } = new RepositoryItemCollection();
-        public bool AutoComplete { get; set; } = true;
     }
 
     public class RepositoryItemSpinEdit : RepositoryItemButtonEdit
@@ -355,7 +336,6 @@ namespace DevExpress.XtraEditors.Repository
         public object ValueGrayed { get; set; }
     }
 
-    public enum StyleIndeterminate { Unchecked, Checked, Grayed, Inactive }
 
     public class RepositoryItemHyperLinkEdit : RepositoryItemTextEdit
     {
@@ -473,14 +453,6 @@ namespace DevExpress.XtraEditors.Repository
         }
     }
 
-    public class RepositoryItemDateEdit : RepositoryItemPopupBase
-    {
-        public DateTime MinValue { get; set; } = DateTime.MinValue;
-        public DateTime MaxValue { get; set; } = DateTime.MaxValue;
-    }
-
-    public class RepositoryItemColorEdit : RepositoryItemPopupBase { }
-    public class RepositoryItemImageEdit : RepositoryItemPopupBase { }
 
     /// <summary>Reads a named member (a property path like "Item.Name", or a column of a DataRowView) of a row.</summary>
     public static class DataMembers
@@ -540,7 +512,6 @@ namespace DevExpress.XtraEditors.Repository
 namespace DevExpress.XtraEditors
 {
     public enum HighlightStyle { Default, Standard, Skinned }
-    public enum SearchMode { OnlyInPopup, AutoComplete, AutoFilter, AutoSearch }
     public enum RadioGroupItemsLayout { Default, Column, Flow }
 }
 

@@ -451,34 +451,3 @@ namespace DevExpress.XtraGrid.Views.Grid
     }
 }
 
-namespace DevExpress.XtraGrid.Views.BandedGrid
-{
-    /// <summary>A band: a caption over some columns.</summary>
-    public class GridBand
-    {
-        public string Caption { get; set; }
-        public string Name { get; set; }
-        public int Width { get; set; } = 75;
-        public bool Visible { get; set; } = true;
-        public int VisibleIndex { get; set; }
-        public List<BandedGridColumn> Columns { get; } = new List<BandedGridColumn>();
-    }
-
-    public class GridBandCollection : Collection<GridBand>
-    {
-        public void AddRange(GridBand[] bands) { foreach (var b in bands) Add(b); }
-    }
-
-    public class BandedGridColumn : GridColumn
-    {
-        public int RowIndex { get; set; }
-    }
-
-    /// <summary>A grid view whose columns stand under bands; shown as a plain grid with the band in the caption.</summary>
-    public class BandedGridView : Grid.GridView
-    {
-        public override GridColumn CreateColumn() => new BandedGridColumn();
-    }
-
-    public class AdvBandedGridView : BandedGridView { }
-}

@@ -509,7 +509,6 @@ namespace DevExpress.XtraGrid.Views.Base
         public bool EnableAppearanceHideSelection { get; set; } = true;
     }
 
-    public enum GridMultiSelectMode { RowSelect, CellSelect, CheckBoxRowSelect }
 
     public class ColumnViewOptionsFilter
     {

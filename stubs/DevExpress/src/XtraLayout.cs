@@ -67,7 +67,6 @@ namespace DevExpress.XtraLayout
         }
     }
 
-    public class EmptySpaceItem : BaseLayoutItem { }
 
     public class LayoutItemCollection : Collection<BaseLayoutItem>
     {

@@ -21,12 +21,6 @@ namespace DevExpress.XtraTab
     }
     public delegate void TabPageChangedEventHandler(object sender, TabPageChangedEventArgs e);
 
-    public class TabPageChangingEventArgs : TabPageChangedEventArgs
-    {
-        public TabPageChangingEventArgs(XtraTabPage prevPage, XtraTabPage page) : base(prevPage, page) { }
-        public bool Cancel { get; set; }
-    }
-    public delegate void TabPageChangingEventHandler(object sender, TabPageChangingEventArgs e);
 
     public class PageAppearance
     {
@@ -119,7 +113,6 @@ namespace DevExpress.XtraTab
         public AppearanceObject Appearance { get; } = new AppearanceObject();
 
         public event TabPageChangedEventHandler SelectedPageChanged;
-        public event TabPageChangingEventHandler SelectedPageChanging;
 
         /// <summary>False hides the tab headers, as a wizard does.</summary>
         public DefaultBoolean ShowTabHeader
@@ -172,15 +165,6 @@ namespace DevExpress.XtraTab
         internal void OnPageVisibleChanged(XtraTabPage page)
         {
             if (page.PageVisible) ShowPage(page); else HidePage(page);
-        }
-
-        protected override void OnSelecting(TabControlCancelEventArgs e)
-        {
-            base.OnSelecting(e);
-            if (syncing || SelectedPageChanging == null) return;
-            var args = new TabPageChangingEventArgs(lastSelected, e.TabPage as XtraTabPage);
-            SelectedPageChanging(this, args);
-            e.Cancel = args.Cancel;
         }
 
         protected override void OnSelectedIndexChanged(EventArgs e)

@@ -71,7 +71,6 @@ namespace DevExpress.XtraTreeList
 
         public event FocusedNodeChangedEventHandler FocusedNodeChanged;
         public new event EventHandler SelectionChanged;
-        public event CheckNodeEventHandler BeforeCheckNode;
         public event NodeEventHandler AfterCheckNode;
         public event NodeEventHandler NodeChanged;
         public event FilterNodeEventHandler FilterNode;
@@ -381,12 +380,8 @@ namespace DevExpress.XtraTreeList
         {
             base.OnAfterCheck(e);
             if (syncing || !(e.Node is TreeListNode node)) return;
-            var prev = node.CheckState;
             var next = ((TreeNode)node).Checked ? CheckState.Checked : CheckState.Unchecked;
-            var before = new CheckNodeEventArgs(node, prev, next);
-            BeforeCheckNode?.Invoke(this, before);
-            if (!before.CanCheck) { ShowCheck(node); return; }
-            SetNodeCheckState(node, before.State, OptionsBehavior.AllowRecursiveNodeChecking);
+            SetNodeCheckState(node, next, OptionsBehavior.AllowRecursiveNodeChecking);
             AfterCheckNode?.Invoke(this, new NodeEventArgs(node));
         }
 

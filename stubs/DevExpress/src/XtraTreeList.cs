@@ -197,15 +197,6 @@ namespace DevExpress.XtraTreeList.Nodes
 
 namespace DevExpress.XtraTreeList.Nodes.Operations
 {
-    /// <summary>An operation done on each node by the nodes iterator.</summary>
-    public abstract class TreeListOperation
-    {
-        public abstract void Execute(TreeListNode node);
-        public virtual bool NeedsVisitChildren(TreeListNode node) => true;
-        public virtual bool CanContinueIteration(TreeListNode node) => true;
-        public virtual void FinalizeOperation() { }
-    }
-
     public class TreeListNodesIterator
     {
         private readonly TreeList tree;
@@ -215,32 +206,6 @@ namespace DevExpress.XtraTreeList.Nodes.Operations
         public void DoOperation(Action<TreeListNode> action)
         {
             foreach (var n in All(tree.Nodes).ToList()) action(n);
-        }
-
-        public void DoOperation(TreeListOperation operation) => DoOperation(operation, tree.Nodes);
-
-        public void DoOperation(TreeListOperation operation, TreeListNodes nodes)
-        {
-            Visit(operation, nodes);
-            operation.FinalizeOperation();
-        }
-
-        public void DoLocalOperation(TreeListOperation operation, TreeListNodes nodes)
-        {
-            foreach (var n in nodes.ToList()) { if (!operation.CanContinueIteration(n)) break; operation.Execute(n); }
-            operation.FinalizeOperation();
-        }
-
-
-        private static bool Visit(TreeListOperation op, TreeListNodes nodes)
-        {
-            foreach (var n in nodes.ToList())
-            {
-                if (!op.CanContinueIteration(n)) return false;
-                op.Execute(n);
-                if (op.NeedsVisitChildren(n) && !Visit(op, n.Nodes)) return false;
-            }
-            return true;
         }
 
         internal static IEnumerable<TreeListNode> All(TreeListNodes nodes)
@@ -427,14 +392,6 @@ namespace DevExpress.XtraTreeList
     }
     public delegate void FocusedNodeChangedEventHandler(object sender, FocusedNodeChangedEventArgs e);
 
-    public class CheckNodeEventArgs : NodeEventArgs
-    {
-        public CheckNodeEventArgs(TreeListNode node, CheckState prevState, CheckState state) : base(node) { PrevState = prevState; State = state; }
-        public CheckState PrevState { get; }
-        public CheckState State { get; set; }
-        public bool CanCheck { get; set; } = true;
-    }
-    public delegate void CheckNodeEventHandler(object sender, CheckNodeEventArgs e);
 
     public class FilterNodeEventArgs : NodeEventArgs
     {
@@ -487,7 +444,6 @@ namespace DevExpress.XtraTreeList
         public TreeListColumn Column { get; }
     }
     public delegate void ColumnWidthChangedEventHandler(object sender, ColumnChangedEventArgs e);
-    public delegate void ColumnChangedEventHandler(object sender, ColumnChangedEventArgs e);
 
     /// <summary>What a node, check box or header paints; DefaultDraw does the TreeView's own painting.</summary>
     public class CustomDrawEventArgs : EventArgs
