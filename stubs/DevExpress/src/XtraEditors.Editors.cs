@@ -710,6 +710,7 @@ namespace DevExpress.XtraEditors
     public class TrackBarControl : TrackBar
     {
         private readonly RepositoryItemTrackBar properties;
+        private int requested;
 
         public TrackBarControl()
         {
@@ -725,16 +726,26 @@ namespace DevExpress.XtraEditors
         public event ChangingEventHandler EditValueChanging;
         public UserLookAndFeel LookAndFeel => properties.LookAndFeel;
 
-        public object EditValue { get => Value; set => Value = value == null ? Minimum : Math.Max(Minimum, Math.Min(Maximum, Convert.ToInt32(value))); }
+        public object EditValue { get => Value; set => Value = value == null ? properties.Minimum : Convert.ToInt32(value); }
 
-        public new int Value { get => base.Value; set => base.Value = Math.Max(Minimum, Math.Min(Maximum, value)); }
+        /// <summary>Set, the value is kept within Properties.Minimum and Maximum; one set while they are
+        /// being initialized is shown again once they are.</summary>
+        public new int Value
+        {
+            get => base.Value;
+            set { requested = value; EnsureRange(); base.Value = Math.Max(Minimum, Math.Min(Maximum, value)); }
+        }
+
+        private void EnsureRange()
+        {
+            int min = properties.Minimum, max = Math.Max(properties.Minimum, properties.Maximum);
+            if (Minimum != min || Maximum != max) SetRange(min, max);
+        }
 
         private void ApplyProperties()
         {
-            int min = properties.Minimum, max = Math.Max(properties.Minimum, properties.Maximum);
-            int v = base.Value;
-            SetRange(min, max);
-            base.Value = Math.Max(min, Math.Min(max, v));
+            EnsureRange();
+            base.Value = Math.Max(Minimum, Math.Min(Maximum, requested));
             TickFrequency = Math.Max(1, properties.TickFrequency);
             TickStyle = properties.TickStyle;
             SmallChange = properties.SmallChange;
@@ -746,6 +757,7 @@ namespace DevExpress.XtraEditors
         protected override void OnValueChanged(EventArgs e)
         {
             base.OnValueChanged(e);
+            if (base.Value >= properties.Minimum && base.Value <= properties.Maximum) requested = base.Value;
             EditValueChanged?.Invoke(this, EventArgs.Empty);
             properties.RaiseEditValueChanged(this, EventArgs.Empty);
         }
@@ -765,6 +777,7 @@ namespace DevExpress.XtraEditors
         private readonly TrackBar lower = new TrackBar { Dock = DockStyle.Top, AutoSize = false, Height = 22, TickStyle = TickStyle.None };
         private readonly TrackBar upper = new TrackBar { Dock = DockStyle.Top, AutoSize = false, Height = 30 };
         private bool syncing;
+        private TrackBarRange requested;
 
         public RangeTrackBarControl()
         {
@@ -775,8 +788,8 @@ namespace DevExpress.XtraEditors
             Controls.Add(lower);
             lower.ValueChanged += (s, e) => OnEndMoved(true);
             upper.ValueChanged += (s, e) => OnEndMoved(false);
+            requested = new TrackBarRange(Properties.Minimum, Properties.Maximum);
             ApplyProperties();
-            upper.Value = upper.Maximum;
         }
 
         public RepositoryItemRangeTrackBar Properties { get; }
@@ -784,21 +797,35 @@ namespace DevExpress.XtraEditors
         public event ChangingEventHandler EditValueChanging;
         public UserLookAndFeel LookAndFeel => Properties.LookAndFeel;
 
+        /// <summary>The range shown, within Properties.Minimum and Maximum; a range set while they
+        /// are still being initialized is shown again once they are.</summary>
         public TrackBarRange Value
         {
             get => new TrackBarRange(lower.Value, upper.Value);
             set
             {
                 var v = Clamp(value);
-                if (v.Minimum == lower.Value && v.Maximum == upper.Value) return;
-                var changing = new ChangingEventArgs(Value, v);
+                var old = Value;
+                if (v.Minimum == old.Minimum && v.Maximum == old.Maximum) { requested = value; return; }
+                var changing = new ChangingEventArgs(old, v);
                 EditValueChanging?.Invoke(this, changing);
                 if (changing.Cancel) return;
-                syncing = true;
-                try { lower.Value = v.Minimum; upper.Value = v.Maximum; }
-                finally { syncing = false; }
+                requested = value;
+                Show(v);
                 RaiseChanged();
             }
+        }
+
+        private void Show(TrackBarRange v)
+        {
+            syncing = true;
+            try
+            {
+                int min = Properties.Minimum, max = Math.Max(Properties.Minimum, Properties.Maximum);
+                foreach (var t in new[] { lower, upper }) if (t.Minimum != min || t.Maximum != max) t.SetRange(min, max);
+                lower.Value = v.Minimum; upper.Value = v.Maximum;
+            }
+            finally { syncing = false; }
         }
 
         public object EditValue { get => Value; set { if (value is TrackBarRange r) Value = r; } }
@@ -819,6 +846,7 @@ namespace DevExpress.XtraEditors
                 if (lower.Value > upper.Value) { if (lowerMoved) upper.Value = lower.Value; else lower.Value = upper.Value; }
             }
             finally { syncing = false; }
+            requested = Value;
             RaiseChanged();
         }
 
@@ -830,20 +858,12 @@ namespace DevExpress.XtraEditors
 
         private void ApplyProperties()
         {
-            var v = Value;
-            syncing = true;
-            try
+            foreach (var t in new[] { lower, upper })
             {
-                foreach (var t in new[] { lower, upper })
-                {
-                    t.SetRange(Properties.Minimum, Math.Max(Properties.Minimum, Properties.Maximum));
-                    t.TickFrequency = Math.Max(1, Properties.TickFrequency);
-                    t.SmallChange = Properties.SmallChange; t.LargeChange = Properties.LargeChange;
-                }
-                var c = Clamp(v);
-                lower.Value = c.Minimum; upper.Value = c.Maximum;
+                t.TickFrequency = Math.Max(1, Properties.TickFrequency);
+                t.SmallChange = Properties.SmallChange; t.LargeChange = Properties.LargeChange;
             }
-            finally { syncing = false; }
+            Show(Clamp(requested));
         }
     }
 
@@ -861,11 +881,17 @@ namespace DevExpress.XtraEditors
         public event EventHandler EditValueChanged;
         public UserLookAndFeel LookAndFeel => Properties.LookAndFeel;
 
+        private int requested;
+
+        /// <summary>The value, within Properties.Minimum and Maximum; one set while they are being
+        /// initialized is shown again once they are.</summary>
         public int Position
         {
             get => Value;
             set
             {
+                requested = value;
+                EnsureRange();
                 int v = Math.Max(Minimum, Math.Min(Maximum, value));
                 if (v == Value) return;
                 Value = v;
@@ -878,13 +904,22 @@ namespace DevExpress.XtraEditors
 
         public new void Increment(int value) => Position += value;
 
+        /// <summary>Takes Properties.Minimum and Maximum, even while they are being initialized.</summary>
+        private void EnsureRange()
+        {
+            int min = Properties.Minimum, max = Math.Max(Properties.Minimum, Properties.Maximum);
+            if (Minimum == min && Maximum == max) return;
+            int v = Value;
+            Minimum = Math.Min(min, Minimum);
+            Maximum = max;
+            Minimum = min;
+            Value = Math.Max(min, Math.Min(max, v));
+        }
+
         private void ApplyProperties()
         {
-            int v = Value;
-            Minimum = Math.Min(Properties.Minimum, Minimum);
-            Maximum = Math.Max(Properties.Minimum, Properties.Maximum);
-            Minimum = Properties.Minimum;
-            Value = Math.Max(Minimum, Math.Min(Maximum, v));
+            EnsureRange();
+            Value = Math.Max(Minimum, Math.Min(Maximum, requested));
             Step = Properties.Step;
         }
     }
