@@ -620,7 +620,7 @@ namespace DevExpress.XtraEditors
     public class RadioGroup : Panel
     {
         private readonly List<RadioButton> buttons = new List<RadioButton>();
-        private int selectedIndex = -1;
+        private object editValue;
         private bool syncing;
 
         public RadioGroup()
@@ -639,34 +639,36 @@ namespace DevExpress.XtraEditors
         public bool AutoSizeInLayoutControl { get; set; }
         public IStyleController StyleController { get; set; }
 
+        /// <summary>The value; the item with this Value is checked, once there is one.</summary>
         public object EditValue
         {
-            get => selectedIndex >= 0 && selectedIndex < Properties.Items.Count ? Properties.Items[selectedIndex].Value : null;
-            set => SelectedIndex = Properties.Items.GetItemIndexByValue(value);
-        }
-
-        public int SelectedIndex
-        {
-            get => selectedIndex;
+            get => editValue;
             set
             {
-                if (value < -1 || value >= Properties.Items.Count) value = -1;
-                if (value == selectedIndex) return;
-                var changing = new ChangingEventArgs(EditValue, value >= 0 ? Properties.Items[value].Value : null);
+                if (EditorHelper.ValueEquals(editValue, value)) return;
+                var changing = new ChangingEventArgs(editValue, value);
                 EditValueChanging?.Invoke(this, changing);
                 if (changing.Cancel) { CheckButtons(); return; }
-                selectedIndex = value;
+                int oldIndex = SelectedIndex;
+                editValue = changing.NewValue;
                 CheckButtons();
-                SelectedIndexChanged?.Invoke(this, EventArgs.Empty);
+                if (SelectedIndex != oldIndex) SelectedIndexChanged?.Invoke(this, EventArgs.Empty);
                 EditValueChanged?.Invoke(this, EventArgs.Empty);
                 Properties.RaiseEditValueChanged(this, EventArgs.Empty);
             }
         }
 
+        public int SelectedIndex
+        {
+            get => Properties.Items.GetItemIndexByValue(editValue);
+            set => EditValue = value >= 0 && value < Properties.Items.Count ? Properties.Items[value].Value : null;
+        }
+
         private void CheckButtons()
         {
             syncing = true;
-            try { for (int i = 0; i < buttons.Count; i++) buttons[i].Checked = i == selectedIndex; }
+            int selected = SelectedIndex;
+            try { for (int i = 0; i < buttons.Count; i++) buttons[i].Checked = i == selected; }
             finally { syncing = false; }
         }
 
@@ -684,7 +686,6 @@ namespace DevExpress.XtraEditors
                 buttons.Add(b);
                 Controls.Add(b);
             }
-            if (selectedIndex >= buttons.Count) selectedIndex = -1;
             CheckButtons();
             ResumeLayout(true);
             LayoutButtons();

@@ -481,6 +481,7 @@ namespace DevExpress.XtraEditors
             HideSelection = p.HideSelection;
             if (properties.Appearance.Options.UseTextOptions) TextAlign = EditorHelper.ToHorizontal(properties.Appearance.TextOptions.HAlignment);
             BorderStyle = properties.BorderStyle == BorderStyles.NoBorder ? System.Windows.Forms.BorderStyle.None : System.Windows.Forms.BorderStyle.Fixed3D;
+            if (editValue != null) ShowValue();
         }
 
         protected override void OnKeyDown(KeyEventArgs e)
