@@ -332,6 +332,16 @@ namespace DevExpress.XtraGrid.Views.Grid
 
         protected override void OnColumnWidthChanged(GridColumn column) => ColumnWidthChanged?.Invoke(this, new ColumnEventArgs(column));
 
+        /// <summary>A click on a data cell raises RowCellClick, with the point in the grid.</summary>
+        protected override void OnCellMouseClick(DataGridViewCellMouseEventArgs e)
+        {
+            if (e.RowIndex < 0 || e.ColumnIndex < 0 || RowCellClick == null) return;
+            var column = Grid.Columns[e.ColumnIndex].Tag as GridColumn;
+            var cell = Grid.GetCellDisplayRectangle(e.ColumnIndex, e.RowIndex, false);
+            var args = new MouseEventArgs(e.Button, e.Clicks, cell.X + e.X, cell.Y + e.Y, e.Delta);
+            RowCellClick(this, new RowCellClickEventArgs(args, e.RowIndex, column, GetRowCellValue(e.RowIndex, column)));
+        }
+
         /// <summary>What is at a point of the grid control.</summary>
         public GridHitInfo CalcHitInfo(Point pt)
         {

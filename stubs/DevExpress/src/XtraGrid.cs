@@ -618,6 +618,7 @@ namespace DevExpress.XtraGrid.Views.Base
             control.CellPainting += (s, e) => OnCellPainting(e);
             control.ColumnHeaderMouseClick += (s, e) => OnHeaderClick(e);
             control.ColumnWidthChanged += (s, e) => OnGridColumnWidthChanged(e);
+            control.CellMouseClick += (s, e) => OnCellMouseClick(e);
             control.CellBeginEdit += (s, e) => { var c = new CancelEventArgs(); ShowingEditor?.Invoke(this, c); e.Cancel = c.Cancel; };
             ApplyOptions();
             SetDataSource(control.DataSource);
@@ -1034,6 +1035,7 @@ namespace DevExpress.XtraGrid.Views.Base
         }
 
         protected virtual void OnColumnWidthChanged(GridColumn column) { }
+        protected virtual void OnCellMouseClick(DataGridViewCellMouseEventArgs e) { }
         internal virtual void BestFitColumn(GridColumn column) { }
 
         protected virtual void OnCellFormatting(DataGridViewCellFormattingEventArgs e)

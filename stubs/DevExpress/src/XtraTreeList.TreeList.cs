@@ -18,6 +18,9 @@ using DevExpress.XtraTreeList.ViewInfo;
 
 namespace DevExpress.XtraTreeList
 {
+    /// <summary>A TreeView of TreeListNodes. The TreeView paints its nodes' images and check boxes
+    /// itself and shows no column headers, so the custom draw events of those parts and
+    /// ColumnWidthChanged are not raised.</summary>
     public class TreeList : TreeView, ISupportInitialize
     {
         public void BeginInit() => BeginUpdate();
@@ -112,6 +115,7 @@ namespace DevExpress.XtraTreeList
 
         private void ApplyOptions()
         {
+            LabelEdit = OptionsBehavior.Editable && !OptionsBehavior.ReadOnly;
             CheckBoxes = OptionsView.ShowCheckBoxes;
             ShowRootLines = OptionsView.ShowRoot;
             ShowPlusMinus = OptionsView.ShowButtons;
@@ -324,6 +328,26 @@ namespace DevExpress.XtraTreeList
         public void RefreshNode(TreeListNode node) { if (node != null) ShowNode(node); }
         public void InvalidateColumnHeader(TreeListColumn column) => Invalidate();
         public void BestFitColumns() { foreach (var c in VisibleColumns) c.Width = Math.Max(c.MinWidth, TextRenderer.MeasureText(c.Caption, Font).Width + 16); }
+
+        /// <summary>Editing a node's text edits its first visible column; ShowingEditor may cancel it.</summary>
+        protected override void OnBeforeLabelEdit(NodeLabelEditEventArgs e)
+        {
+            base.OnBeforeLabelEdit(e);
+            var column = VisibleColumns.FirstOrDefault();
+            var c = new CancelEventArgs(column == null || !column.OptionsColumn.AllowEdit || column.OptionsColumn.ReadOnly);
+            FocusedColumn = column;
+            ShowingEditor?.Invoke(this, c);
+            e.CancelEdit = c.Cancel;
+        }
+
+        protected override void OnAfterLabelEdit(NodeLabelEditEventArgs e)
+        {
+            base.OnAfterLabelEdit(e);
+            var column = VisibleColumns.FirstOrDefault();
+            if (e.CancelEdit || e.Label == null || column == null || !(e.Node is TreeListNode node)) return;
+            e.CancelEdit = true;
+            SetNodeValue(node, column, e.Label);
+        }
 
         // ---------------------------------------------------------------- nodes in the TreeView
 
