@@ -21,18 +21,10 @@ namespace DevExpress.XtraTab
     }
     public delegate void TabPageChangedEventHandler(object sender, TabPageChangedEventArgs e);
 
-    public class TabPageChangingEventArgs : TabPageChangedEventArgs
-    {
-        public TabPageChangingEventArgs(XtraTabPage prevPage, XtraTabPage page) : base(prevPage, page) { }
-        public bool Cancel { get; set; }
-    }
-    public delegate void TabPageChangingEventHandler(object sender, TabPageChangingEventArgs e);
 
     public class PageAppearance
     {
         public AppearanceObject PageClient { get; } = new AppearanceObject();
-        public AppearanceObject Header { get; } = new AppearanceObject();
-        public AppearanceObject HeaderActive { get; } = new AppearanceObject();
     }
 
     public class XtraTabPage : TabPage
@@ -44,9 +36,6 @@ namespace DevExpress.XtraTab
 
         public PageAppearance Appearance { get; } = new PageAppearance();
         public XtraTabControl TabControl { get; internal set; }
-        public bool PageEnabled { get => Enabled; set => Enabled = value; }
-        public bool ShowCloseButton { get; set; }
-        public string Tooltip { get; set; }
         public System.Drawing.Image Image { get; set; }
         public bool AlwaysScrollActiveControlIntoView { get; set; }
 
@@ -92,7 +81,6 @@ namespace DevExpress.XtraTab
 
         public void RemoveAt(int index) => Remove(pages[index]);
         public void Clear() { foreach (var p in pages.ToList()) Remove(p); }
-        public void Move(int newIndex, XtraTabPage page) { pages.Remove(page); pages.Insert(Math.Min(newIndex, pages.Count), page); owner.HidePage(page); owner.ShowPage(page); }
 
         public IEnumerator<XtraTabPage> GetEnumerator() => pages.ToList().GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
@@ -123,12 +111,8 @@ namespace DevExpress.XtraTab
         public new XtraTabPageCollection TabPages { get; }
         public UserLookAndFeel LookAndFeel { get; } = new UserLookAndFeel(null);
         public AppearanceObject Appearance { get; } = new AppearanceObject();
-        public PageAppearance AppearancePage { get; } = new PageAppearance();
-        public TabHeaderLocation HeaderLocation { get => (TabHeaderLocation)(int)Alignment; set => Alignment = (TabAlignment)(int)value; }
-        public DefaultBoolean ShowHeaderFocus { get; set; }
 
         public event TabPageChangedEventHandler SelectedPageChanged;
-        public event TabPageChangingEventHandler SelectedPageChanging;
 
         /// <summary>False hides the tab headers, as a wizard does.</summary>
         public DefaultBoolean ShowTabHeader
@@ -181,15 +165,6 @@ namespace DevExpress.XtraTab
         internal void OnPageVisibleChanged(XtraTabPage page)
         {
             if (page.PageVisible) ShowPage(page); else HidePage(page);
-        }
-
-        protected override void OnSelecting(TabControlCancelEventArgs e)
-        {
-            base.OnSelecting(e);
-            if (syncing || SelectedPageChanging == null) return;
-            var args = new TabPageChangingEventArgs(lastSelected, e.TabPage as XtraTabPage);
-            SelectedPageChanging(this, args);
-            e.Cancel = args.Cancel;
         }
 
         protected override void OnSelectedIndexChanged(EventArgs e)
