@@ -19,9 +19,9 @@ namespace EvtaTo.NCBI
 		/// </summary>
 		private static readonly KeyValuePair<string, RetMode> [] RET_MODES =
 		{
-			new KeyValuePair<string, RetMode>("asn.1", RetMode.asn_1),
-			new KeyValuePair<string, RetMode>("text", RetMode.text),
-			new KeyValuePair<string, RetMode>("xml", RetMode.xml)
+			new KeyValuePair<string, RetMode>("asn.1", EvtaTo.NCBI.RetMode.asn_1),
+			new KeyValuePair<string, RetMode>("text", EvtaTo.NCBI.RetMode.text),
+			new KeyValuePair<string, RetMode>("xml", EvtaTo.NCBI.RetMode.xml)
 		};
 
 		[ApiMember(Name = "db", Description = "Specifies the DB we want to query, as a unique identifier. For more information, " +
