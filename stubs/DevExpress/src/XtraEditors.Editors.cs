@@ -64,7 +64,6 @@ namespace DevExpress.XtraEditors
                 base.Text = Properties.Caption;
                 ThreeState = Properties.AllowGrayed;
                 AutoCheck = !Properties.ReadOnly && Properties.RadioGroupIndex < 0;
-                Appearance = Properties.CheckStyle == CheckStyles.Radio ? System.Windows.Forms.Appearance.Normal : System.Windows.Forms.Appearance.Normal;
             }
             finally { applying = false; }
         }
@@ -227,7 +226,6 @@ namespace DevExpress.XtraEditors
         {
             DropDownStyle = properties.TextEditStyle == TextEditStyles.Standard ? ComboBoxStyle.DropDown : ComboBoxStyle.DropDownList;
             MaxDropDownItems = Math.Max(1, Math.Min(100, properties.DropDownRows));
-            Enabled = Enabled;
             syncing = true;
             try
             {
@@ -329,8 +327,10 @@ namespace DevExpress.XtraEditors
 
     // ---------------------------------------------------------------- lists
 
-    public class ListBoxControl : ListBox
+    public class ListBoxControl : ListBox, ISupportInitialize
     {
+        public void BeginInit() => BeginUpdate();
+        public void EndInit() => EndUpdate();
         public ListBoxControl() { IntegralHeight = false; }
         public UserLookAndFeel LookAndFeel { get; } = new UserLookAndFeel(null);
         public AppearanceObject Appearance { get; } = new AppearanceObject();
@@ -344,8 +344,10 @@ namespace DevExpress.XtraEditors
     }
 
     /// <summary>A checked list whose Items are CheckedListBoxItems; ItemCheck tells of a check after it is made.</summary>
-    public class CheckedListBoxControl : CheckedListBox
+    public class CheckedListBoxControl : CheckedListBox, ISupportInitialize
     {
+        public void BeginInit() => BeginUpdate();
+        public void EndInit() => EndUpdate();
         private bool syncing;
 
         public CheckedListBoxControl()
@@ -360,9 +362,21 @@ namespace DevExpress.XtraEditors
         public new event Controls.ItemCheckEventHandler ItemCheck;
         public UserLookAndFeel LookAndFeel { get; } = new UserLookAndFeel(null);
         public AppearanceObject Appearance { get; } = new AppearanceObject();
-        public bool AllowHtmlDraw { get; set; }
+        public DefaultBoolean AllowHtmlDraw { get; set; }
         public bool IncrementalSearch { get; set; }
         public bool HotTrackItems { get; set; }
+        public int CheckedItemsCount => Items.Count(i => i.CheckState == CheckState.Checked);
+
+        private SortOrder sortOrder;
+
+        /// <summary>Shows the items sorted by their text; None keeps their order.</summary>
+        public SortOrder SortOrder { get => sortOrder; set { sortOrder = value; SyncItems(); } }
+
+        public void SelectAll()
+        {
+            if (SelectionMode == SelectionMode.One || SelectionMode == SelectionMode.None) return;
+            for (int i = 0; i < base.Items.Count; i++) SetSelected(i, true);
+        }
 
         private void SyncItems()
         {
@@ -371,7 +385,10 @@ namespace DevExpress.XtraEditors
             {
                 BeginUpdate();
                 base.Items.Clear();
-                foreach (var item in Items) base.Items.Add(item, item.CheckState);
+                IEnumerable<CheckedListBoxItem> items = Items;
+                if (sortOrder == SortOrder.Ascending) items = items.OrderBy(i => i.ToString(), StringComparer.CurrentCulture);
+                else if (sortOrder == SortOrder.Descending) items = items.OrderByDescending(i => i.ToString(), StringComparer.CurrentCulture);
+                foreach (var item in items) base.Items.Add(item, item.CheckState);
                 EndUpdate();
             }
             finally { syncing = false; }
@@ -380,11 +397,12 @@ namespace DevExpress.XtraEditors
         protected override void OnItemCheck(System.Windows.Forms.ItemCheckEventArgs ice)
         {
             base.OnItemCheck(ice);
-            if (syncing || ice.Index < 0 || ice.Index >= Items.Count) return;
+            if (syncing || ice.Index < 0 || ice.Index >= base.Items.Count) return;
             syncing = true;
-            try { Items[ice.Index].CheckState = ice.NewValue; }
+            var item = (CheckedListBoxItem)base.Items[ice.Index];
+            try { item.CheckState = ice.NewValue; }
             finally { syncing = false; }
-            ItemCheck?.Invoke(this, new Controls.ItemCheckEventArgs(ice.Index, ice.NewValue));
+            ItemCheck?.Invoke(this, new Controls.ItemCheckEventArgs(Items.IndexOf(item), ice.NewValue));
         }
 
         public void CheckAll() { foreach (var i in Items) i.CheckState = CheckState.Checked; }
@@ -758,8 +776,10 @@ namespace DevExpress.XtraEditors
     }
 
     /// <summary>A track bar with two ends: two Windows Forms track bars, the lower end above, the upper below, kept in order.</summary>
-    public class RangeTrackBarControl : UserControl
+    public class RangeTrackBarControl : UserControl, ISupportInitialize
     {
+        public void BeginInit() => SuspendLayout();
+        public void EndInit() => ResumeLayout(true);
         private readonly TrackBar lower = new TrackBar { Dock = DockStyle.Top, AutoSize = false, Height = 22, TickStyle = TickStyle.None };
         private readonly TrackBar upper = new TrackBar { Dock = DockStyle.Top, AutoSize = false, Height = 30 };
         private bool syncing;
@@ -967,8 +987,11 @@ namespace DevExpress.XtraEditors
             Properties.Appearance.Changed += (s, e) => Properties.Appearance.ApplyTo(this);
         }
 
+        private string toolTip;
         public RepositoryItemHyperLinkEdit Properties { get; }
         public event OpenLinkEventHandler OpenLink;
+        public string ToolTip { get => toolTip; set { toolTip = value; EditorHelper.SetToolTip(this, value); } }
+        public ToolTipIconType ToolTipIconType { get; set; }
         public event EventHandler EditValueChanged;
         public UserLookAndFeel LookAndFeel => Properties.LookAndFeel;
 
@@ -1009,10 +1032,27 @@ namespace DevExpress.XtraEditors
     }
     public delegate void SplitGroupPanelCollapsedEventHandler(object sender, SplitGroupPanelCollapsedEventArgs e);
 
+    /// <summary>A panel of a split container: it fills the SplitContainer's own panel.</summary>
+    public class SplitGroupPanel : Panel, ISupportInitialize
+    {
+        private string text = "";
+        public override string Text { get => text; set => text = value ?? ""; }
+        public bool ShowCaption { get; set; }
+        public AppearanceObject Appearance { get; } = new AppearanceObject();
+        public void BeginInit() => SuspendLayout();
+        public void EndInit() => ResumeLayout(true);
+    }
+
     /// <summary>Two panels and a splitter. Horizontal puts them side by side; SplitterPosition is
     /// the size of the fixed panel (Panel1 unless FixedPanel is Panel2), applied once the control has room.</summary>
     public class SplitContainerControl : SplitContainer
     {
+        private readonly SplitGroupPanel panel1 = new SplitGroupPanel { Dock = DockStyle.Fill };
+        private readonly SplitGroupPanel panel2 = new SplitGroupPanel { Dock = DockStyle.Fill };
+
+        public new SplitGroupPanel Panel1 => panel1;
+        public new SplitGroupPanel Panel2 => panel2;
+
         private int splitterPosition = 100;
         private bool horizontal = true;
         private SplitFixedPanel fixedPanel = SplitFixedPanel.Panel1;
@@ -1025,6 +1065,8 @@ namespace DevExpress.XtraEditors
             Orientation = Orientation.Vertical;
             base.FixedPanel = System.Windows.Forms.FixedPanel.Panel1;
             SplitterMoved += OnMoved;
+            base.Panel1.Controls.Add(panel1);
+            base.Panel2.Controls.Add(panel2);
         }
 
         public event EventHandler SplitterPositionChanged;

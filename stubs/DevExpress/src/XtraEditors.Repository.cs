@@ -18,7 +18,7 @@ namespace DevExpress.XtraEditors.Repository
     public enum ScrollThumbStyle { Default, Bar, ArrowDownRight, ArrowUpLeft }
 
     /// <summary>The settings of an editor. A change raises PropertiesChanged, which the editor applies.</summary>
-    public class RepositoryItem : Component
+    public class RepositoryItem : Component, ISupportInitialize
     {
         private bool readOnly;
         private int updating;
@@ -125,7 +125,7 @@ namespace DevExpress.XtraEditors.Repository
         public EditValueChangedFiringMode EditValueChangedFiringMode { get; set; }
         public int EditValueChangedDelay { get; set; }
         public HorzAlignment TextAlignment { get; set; }
-        public bool AllowNullInput { get; set; }
+        public DefaultBoolean AllowNullInput { get; set; }
         public DevExpress.XtraEditors.Controls.AutoCompleteMode AutoComplete { get; set; }
     }
 

@@ -18,8 +18,10 @@ using DevExpress.XtraTreeList.ViewInfo;
 
 namespace DevExpress.XtraTreeList
 {
-    public class TreeList : TreeView
+    public class TreeList : TreeView, ISupportInitialize
     {
+        public void BeginInit() => BeginUpdate();
+        public void EndInit() => EndUpdate();
         private object dataSource;
         private IList list = new object[0];
         private readonly Dictionary<object, TreeListNode> nodesByKey = new Dictionary<object, TreeListNode>();
@@ -36,7 +38,6 @@ namespace DevExpress.XtraTreeList
             Columns = new TreeListColumnCollection(this);
             Selection = new TreeListMultiSelection(this);
             NodesIterator = new TreeListNodesIterator(this);
-            Data = new Data.TreeListData(this);
             ViewInfo = CreateViewInfo();
             HideSelection = false;
             FullRowSelect = true;
@@ -50,7 +51,6 @@ namespace DevExpress.XtraTreeList
         public TreeListColumnCollection Columns { get; }
         public TreeListMultiSelection Selection { get; }
         public TreeListNodesIterator NodesIterator { get; }
-        public Data.TreeListData Data { get; }
         public TreeListViewInfo ViewInfo { get; }
         public TreeListOptionsView OptionsView { get; } = new TreeListOptionsView();
         public TreeListOptionsBehavior OptionsBehavior { get; } = new TreeListOptionsBehavior();
@@ -249,7 +249,7 @@ namespace DevExpress.XtraTreeList
 
         internal object GetNodeValue(TreeListNode node, TreeListColumn column, string field)
         {
-            if (column != null && column.UnboundType != UnboundColumnType.Bound)
+            if (column != null && column.UnboundType != Data.UnboundColumnType.Bound)
             {
                 var e = new CustomColumnDataEventArgs(column, node, node.Record, null, true);
                 CustomUnboundColumnData?.Invoke(this, e);
@@ -269,10 +269,11 @@ namespace DevExpress.XtraTreeList
             if (node.values != null)
             {
                 int i = column.AbsoluteIndex;
-                if (i >= node.values.Length) Array.Resize(ref node.values, Columns.Count);
-                node.values[i] = value;
+                var values = node.values;
+                if (i >= values.Length) { Array.Resize(ref values, Columns.Count); node.values = values; }
+                values[i] = value;
             }
-            else if (column.UnboundType != UnboundColumnType.Bound) CustomUnboundColumnData?.Invoke(this, new CustomColumnDataEventArgs(column, node, node.Record, value, false));
+            else if (column.UnboundType != Data.UnboundColumnType.Bound) CustomUnboundColumnData?.Invoke(this, new CustomColumnDataEventArgs(column, node, node.Record, value, false));
             else XtraEditors.Repository.DataMembers.SetValue(node.Record, column.FieldName, value);
             RefreshNode(node);
             NodeChanged?.Invoke(this, new NodeEventArgs(node));
@@ -513,11 +514,11 @@ namespace DevExpress.XtraTreeList
 
         // ---------------------------------------------------------------- sort and filter
 
-        private List<TreeListColumn> SortedColumns => Columns.Where(c => c.SortOrder != ColumnSortOrder.None).OrderBy(c => c.SortIndex < 0 ? int.MaxValue : c.SortIndex).ToList();
+        private List<TreeListColumn> SortedColumns => Columns.Where(c => c.SortOrder != SortOrder.None).OrderBy(c => c.SortIndex < 0 ? int.MaxValue : c.SortIndex).ToList();
         public TreeListColumn GetSortColumn(int index) { var s = SortedColumns; return index >= 0 && index < s.Count ? s[index] : null; }
         public void BeginSort() => sortUpdating++;
         public void EndSort() { if (--sortUpdating <= 0) { sortUpdating = 0; ApplySort(); } }
-        public void ClearSorting() { foreach (var c in Columns) c.SortOrder = ColumnSortOrder.None; ApplySort(); }
+        public void ClearSorting() { foreach (var c in Columns) c.SortOrder = SortOrder.None; ApplySort(); }
 
         private void ApplySort()
         {
@@ -544,11 +545,11 @@ namespace DevExpress.XtraTreeList
                     int r = CompareValues(va, vb);
                     if (CompareNodeValues != null && c.SortMode == XtraGrid.ColumnSortMode.Custom)
                     {
-                        var e = new CompareNodeValuesEventArgs(a, b, va, vb, c, c.SortOrder == ColumnSortOrder.Descending ? SortOrder.Descending : SortOrder.Ascending) { Result = r };
+                        var e = new CompareNodeValuesEventArgs(a, b, va, vb, c, c.SortOrder) { Result = r };
                         CompareNodeValues(this, e);
                         r = e.Result;
                     }
-                    if (c.SortOrder == ColumnSortOrder.Descending) r = -r;
+                    if (c.SortOrder == SortOrder.Descending) r = -r;
                     if (r != 0) return r;
                 }
                 return a.Id.CompareTo(b.Id);
