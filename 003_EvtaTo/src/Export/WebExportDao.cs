@@ -7,7 +7,7 @@ using Qualara.Threading;
 using Qualara.Collections.Generic;
 using Qualara.IO.Block;
 using Qualara.IO;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Export;
 using EvtaTo.ExportEngine.Web;
 

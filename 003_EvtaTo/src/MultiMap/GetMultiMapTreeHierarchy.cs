@@ -1,7 +1,7 @@
 namespace EvtaTo.MultiMap
 {
     using NorveRel.CommonModels;
-    using NorveRel.CommonModels.Maps;
+    using static NorveRel.CommonModels.Maps;
     using EvtaTo.Rest;
     using ServiceStack;
     using System.Collections.Generic;

@@ -1,7 +1,7 @@
 namespace EvtaTo.MultiMap
 {
     using Qualara.Db;
-    using NorveRel.CommonModels.Maps;
+    using static NorveRel.CommonModels.Maps;
     using NorveRel.MultiMap;
     using EvtaTo.Rest;
     using ServiceStack;

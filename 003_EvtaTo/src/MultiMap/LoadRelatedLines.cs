@@ -1,7 +1,7 @@
 namespace EvtaTo.MultiMap
 {
     using Qualara.Common;
-    using NorveRel.CommonModels.Maps;
+    using static NorveRel.CommonModels.Maps;
     using NorveRel.MultiMap;
     using NorveRel.Orth;
     using EvtaTo.Rest;

@@ -7,7 +7,7 @@ using Qualara.Db;
 using NorveRel;
 using NorveRel.Config;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Highlight;
 using NorveRel.MultiMap;
 using NorveRel.Orth;

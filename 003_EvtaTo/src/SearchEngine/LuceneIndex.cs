@@ -1,6 +1,6 @@
 using Qualara.Db;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Search;
 using NorveRel.Search.SearchIndex;
 using Lucene.Net.Analysis;

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using NorveRel.Common;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using Qualara.Db;
 using NorveRel.Tracks;
 using EvtaTo.Rest;

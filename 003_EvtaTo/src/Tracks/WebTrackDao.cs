@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Qualara.Db;
 using NorveRel.Common;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Tracks;
 
 namespace EvtaTo.Tracks

@@ -3,7 +3,7 @@ using System.Runtime.Serialization;
 using Qualara.Common;
 using Qualara.Db;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Tree;
 using EvtaTo.Rest;
 using JetBrains.Annotations;

@@ -4,7 +4,7 @@ using System.Linq;
 using Qualara.Collections.Generic;
 using NorveRel;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Tree;
 using Qualara.Db;
 using NorveRel.Match;

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Qualara.Db;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using ServiceStack;
 using EvtaTo.Rest;
 using System.Runtime.Serialization;

@@ -1,5 +1,5 @@
 using Qualara.Db;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Export;
 using EvtaTo.DnaSequenceCache;
 using EvtaTo.Util;

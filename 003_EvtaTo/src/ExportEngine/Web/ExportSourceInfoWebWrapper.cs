@@ -4,7 +4,7 @@ using System.Linq;
 using Qualara.Collections.Generic;
 using Qualara.Common;
 using Qualara.Db;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Export;
 
 namespace EvtaTo.ExportEngine.Web

@@ -9,7 +9,7 @@ using System.Threading.Tasks;
 using System.Globalization;
 using Qualara.Common;
 using Qualara.IO;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Search;
 using NorveRel.DataStore;
 using NorveRel.Qualifier;

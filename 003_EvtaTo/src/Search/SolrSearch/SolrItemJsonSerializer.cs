@@ -8,7 +8,7 @@ namespace EvtaTo.Search.SolrSearch
 
     using Qualara.Db;
 
-    using NorveRel.CommonModels.Maps;
+    using static NorveRel.CommonModels.Maps;
     using NorveRel.Search.SolrSearch;
 
     using ServiceStack.Text;

@@ -1,7 +1,7 @@
 using Qualara.Common;
 using Qualara.Db;
 using Qualara.IO;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Search.SolrSearch;
 using System;
 using System.Collections.Generic;
