@@ -197,7 +197,7 @@ namespace EvtaTo.DnaSequenceCache
                             if (header.Address == interval.Start && header.Count == interval.Length)
                             {
                                 resData = br.ReadBytes(header.BytesCount);
-                                if (header.DataType != DnaCompressionType.NoCompression)
+                                if (header.DataType != DnaCompressionType.SingleByte)
                                 {
                                     resData = DnaCompression.Decompress(resData, header.DataType);
                                 }
@@ -211,7 +211,7 @@ namespace EvtaTo.DnaSequenceCache
                             if (header.Address <= interval.Start && (header.Count + header.Address) > interval.End)
                             {
                                 byte[] tmpData = br.ReadBytes(header.BytesCount);
-                                if (header.DataType != DnaCompressionType.NoCompression)
+                                if (header.DataType != DnaCompressionType.SingleByte)
                                 {
                                     tmpData = DnaCompression.Decompress(tmpData, header.DataType);
                                 }
@@ -235,7 +235,7 @@ namespace EvtaTo.DnaSequenceCache
                             {
                                 // читаем и пишем
                                 byte[] tmpData = br.ReadBytes(header.BytesCount);
-                                if (header.DataType != DnaCompressionType.NoCompression)
+                                if (header.DataType != DnaCompressionType.SingleByte)
                                 {
                                     tmpData = DnaCompression.Decompress(tmpData, header.DataType);
                                 }
@@ -277,7 +277,7 @@ namespace EvtaTo.DnaSequenceCache
                 // The default argument Gzip6Compression stands for "use the configured save type",
                 // so the actual compression of a block comes from the config.
                 if (header.DataType == DnaCompressionType.Gzip6Compression) header.DataType = _config.SaveDataCompressionType;
-                if (header.DataType == DnaCompressionType.NoCompression)
+                if (header.DataType == DnaCompressionType.SingleByte)
                 {
                     // For a raw block the payload length equals the position count, and the bytes
                     // are written directly from the caller's buffer.
@@ -440,7 +440,7 @@ namespace EvtaTo.DnaSequenceCache
                         if (header.Address == 0)
                         {
                             resData = br.ReadBytes(header.BytesCount);
-                            if (header.DataType != DnaCompressionType.NoCompression)
+                            if (header.DataType != DnaCompressionType.SingleByte)
                             {
                                 resData = DnaCompression.Decompress(resData, header.DataType);
                             }

@@ -66,7 +66,7 @@ namespace EvtaTo.DnaSequenceCache
             set { this["TreeFoldersDepth"] = value; }
         }
 
-        [ConfigurationProperty("CompressionMode", DefaultValue = DnaCompressionType.QuaternaryCompressed, IsRequired = false)]
+        [ConfigurationProperty("CompressionMode", DefaultValue = DnaCompressionType.Default, IsRequired = false)]
         public DnaCompressionType CompressionMode
         {
             get { return (DnaCompressionType)this["CompressionMode"]; }

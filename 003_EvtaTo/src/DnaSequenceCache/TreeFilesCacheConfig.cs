@@ -40,7 +40,7 @@ namespace EvtaTo.DnaSequenceCache
         /// Non-positive file counts and chunk sizes, and negative depths, are ignored and the field
         /// defaults kept; depth 0 is allowed and means a flat layout.
         /// </summary>
-        public TreeFilesCacheConfig(long maxCacheSizeOnDisk, string cacheRootDirectory = "cache/", int elementsInChunk = 1000000, int maxFilesInFolder = 100, int treeFoldersDepth = 1, DnaCompressionType compressionType = DnaCompressionType.None, int maxMemoryObjectSizeMb = 1, IErrorLogger errorLogger = null)
+        public TreeFilesCacheConfig(long maxCacheSizeOnDisk, string cacheRootDirectory = "cache/", int elementsInChunk = 1000000, int maxFilesInFolder = 100, int treeFoldersDepth = 1, DnaCompressionType compressionType = DnaCompressionType.SingleByte, int maxMemoryObjectSizeMb = 1, IErrorLogger errorLogger = null)
         {
             CacheRootDirectory = cacheRootDirectory;
             MaxCacheSizeOnDisk = maxCacheSizeOnDisk;

@@ -226,7 +226,7 @@ namespace EvtaTo.Sequence
 
         private static byte[] Compress(byte[] data)
         {
-            return DnaCompression.Compress(data, DnaCompressionType.TWO_BIT);
+            return DnaCompression.Compress(data, DnaCompressionType.Default);
         }
 
         private void ThrowIfClosed()
