@@ -47,5 +47,10 @@ namespace NorveRel.Bed
         {
             return Execute(d => d.GetMaxValueOnMapSet(mapSetId, trackName), ExceptionHandlingLevel.NotWriteable);
         }
+
+        public System.Tuple<double, double> GetMaxValueOnTrack(NumId trackId)
+        {
+            return Execute(d => d.GetMaxValueOnTrack(trackId), ExceptionHandlingLevel.NotWriteable);
+        }
     }
 }

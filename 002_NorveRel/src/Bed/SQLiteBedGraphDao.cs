@@ -718,6 +718,16 @@ namespace NorveRel.Bed {
       return null;
     }
 
+    // The local file store holds no database tracks, so, as with the other track queries here,
+    // there is no value to give.
+    public Tuple<double, double> GetMaxValueOnMapSet(NumId mapSetId, string trackName) {
+      return null;
+    }
+
+    public Tuple<double, double> GetMaxValueOnTrack(NumId trackId) {
+      return null;
+    }
+
     public void SaveTrackMiddleData(NumId trackId, byte[] scalerBinary) {
     }
 

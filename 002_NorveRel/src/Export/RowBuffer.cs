@@ -7,7 +7,7 @@ using JetBrains.Annotations;
 
 namespace NorveRel.Export
 {
-    public class RowBuffer : IRowBuffer
+    public class RowBuffer : IRowBuffer, IEnumerable<ExportRow>
     {
         private readonly IList<ExportRow> rows;
         private readonly LinkedSet<VisibleColumn> columns;

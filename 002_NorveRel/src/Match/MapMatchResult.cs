@@ -104,7 +104,7 @@ namespace NorveRel.Match
 	/// <summary>
 	/// 	Interface for Map Match Results
 	/// </summary>
-	public interface IMapMatchResult
+	public partial interface IMapMatchResult
 	{
 		// ReSharper disable once UnusedMember.Global
 		MapSetItem MapSet { get; set; }

@@ -58,6 +58,22 @@ namespace NorveRel.Ngs
         /// <summary>
         /// Executes daos in order.
         /// </summary>
+        public IList<DnaLibraryQualifierInfo> GetDnaLibraryQualifiersForDnaLibrary(string dnaLibraryName)
+        {
+            return Execute(d => d.GetDnaLibraryQualifiersForDnaLibrary(dnaLibraryName), ChainedClass.Ngs);
+        }
+
+        /// <summary>
+        /// Executes daos in order.
+        /// </summary>
+        public IList<DnaLibraryQualifierInfo> GetDnaLibraryQualifiersForDnaLibrary(NumId dnaLibraryId)
+        {
+            return Execute(d => d.GetDnaLibraryQualifiersForDnaLibrary(dnaLibraryId), ChainedClass.Ngs);
+        }
+
+        /// <summary>
+        /// Executes daos in order.
+        /// </summary>
         public LoadTilesResult LoadLowResTiles(NumId genomeDnaId, NumId dnaLibId, bool loadSnps,
             bool loadCoverage)
         {

@@ -17,6 +17,7 @@ using NorveRel.Ngs;
 using NorveRel.Snp;
 using NorveRel.VCF;
 using JetBrains.Annotations;
+using CoverageRow = NorveRel.VCF.CoverageRow;
 
 namespace Dao.Ngs
 {
