@@ -16,7 +16,7 @@ using NorveRel.Sequence;
 
 namespace EvtaTo.Sequence
 {
-    public class WebSequenceDao : CrsWebDao, ISequenceDao
+    public class WebSequenceDao : QualaraWebDao, ISequenceDao
     {
         /// <summary>
         /// This DAO talks to the service in JSON instead of the base client format.
@@ -35,7 +35,7 @@ namespace EvtaTo.Sequence
                 return null;
             // The reader consumes fragmentStream itself; the using only scopes the decompression
             // wrapper.
-            using (CrsUtil.DecompressBinaryStream(fragmentStream))
+            using (QualaraUtil.DecompressBinaryStream(fragmentStream))
                 return SeqFragmentStreamUtils.ReadFragments(fragmentStream).ToList();
         }
 
@@ -55,7 +55,7 @@ namespace EvtaTo.Sequence
                 using (Stream responseStream = Send<Stream, SeqFragmentRequest>(request))
                 {
                     if (responseStream != null)
-                        return CrsUtil.DecompressStream(responseStream);
+                        return QualaraUtil.DecompressStream(responseStream);
                 }
             }
             catch { }
@@ -68,15 +68,15 @@ namespace EvtaTo.Sequence
             using (WebResponse webResponse = webReq.GetResponse())
             {
                 if (webResponse.IsErrorResponse())
-                    throw new CrsException("Got a response exception: " + webResponse);
+                    throw new QualaraException("Got a response exception: " + webResponse);
                 // The fallback decompresses unconditionally, so the request is expected to ask for
                 // compressed data.
-                return CrsUtil.DecompressStream(webResponse.GetResponseStream());
+                return QualaraUtil.DecompressStream(webResponse.GetResponseStream());
             }
         }
     }
 
-    public class WebUploadSequenceDao : CrsWebDao
+    public class WebUploadSequenceDao : QualaraWebDao
     {
         public ISequenceWriter InsertSequence(ref SequenceMetadata metadata)
         {
@@ -92,7 +92,7 @@ namespace EvtaTo.Sequence
     {
         private const int PACKET_SIZE = 4 * 1024 * 1024;
 
-        private readonly ICrsWebClient client;
+        private readonly IQualaraWebClient client;
         private readonly SequenceMetadata metadata;
         private readonly List<byte> buffer;
 
@@ -105,7 +105,7 @@ namespace EvtaTo.Sequence
         /// The caller's metadata is replaced by a copy with no id and zero length, so the caller
         /// sees the id and length as the upload proceeds.
         /// </summary>
-        public WebSequenceWriter(ICrsWebClient client, ref SequenceMetadata metadata)
+        public WebSequenceWriter(IQualaraWebClient client, ref SequenceMetadata metadata)
         {
             metadata = metadata.Copy();
             metadata.GenomeDnaId = null;
