@@ -26,7 +26,7 @@ namespace NorveRel.Annot
 
         public string Description { get; }
 
-        public AnnotError(AnnotSegment affectedSegment, string message, ErrorSeverity severity = ErrorSeverity.ERROR, int? errorStart = null, int? errorEnd = null)
+        public AnnotError(AnnotSegment affectedSegment, string message, ErrorSeverity severity = ErrorSeverity.Error, int? errorStart = null, int? errorEnd = null)
         {
             this.AffectedSegment = affectedSegment;
             this.Message = message;

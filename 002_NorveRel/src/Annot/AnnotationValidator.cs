@@ -32,7 +32,7 @@ namespace NorveRel.Annot
                 {
                     // With no exons there is nothing more to check; the later steps read Exons[0],
                     // so this early return keeps them from failing.
-                    errors.Add(new AnnotError(AnnotSegment.EXON, "There are no exons for this annotation.", ErrorSeverity.ERROR));
+                    errors.Add(new AnnotError(AnnotSegment.EXON, "There are no exons for this annotation.", ErrorSeverity.Error));
                     return false;
                 }
 
@@ -50,11 +50,11 @@ namespace NorveRel.Annot
                                 break;
                             case 1:
                                 Interval polyN = polyNs[0];
-                                errors.Add(new AnnotError(AnnotSegment.NONE, "Poly-N segment found in unspliced sequence at position " + FormatInterval(polyN), ErrorSeverity.WARN, polyN.Start, polyN.End));
+                                errors.Add(new AnnotError(AnnotSegment.NONE, "Poly-N segment found in unspliced sequence at position " + FormatInterval(polyN), ErrorSeverity.Warning, polyN.Start, polyN.End));
                                 break;
                             default:
                                 var allPolyNs = QualaraUtil.JoinString(polyNs.Select(FormatInterval), ", ");
-                                errors.Add(new AnnotError(AnnotSegment.NONE, "Multiple poly-N segments found in CDS, at positions " + allPolyNs + ".", ErrorSeverity.ERROR));
+                                errors.Add(new AnnotError(AnnotSegment.NONE, "Multiple poly-N segments found in CDS, at positions " + allPolyNs + ".", ErrorSeverity.Error));
                                 break;
                         }
                     }
@@ -72,7 +72,7 @@ namespace NorveRel.Annot
                         // is reported as starting at 1.
                         errors.Add(new AnnotError(AnnotSegment.EXON,
                             $"First exon start coordinate does not match the gene: gene starts at {annotProperties.AnnotDetails.StartPos + 1} but the exon starts at {firstExon.Start + 1}",
-                            ErrorSeverity.ERROR));
+                            ErrorSeverity.Error));
                     }
                     var lastExon = annotProperties.Exons[annotProperties.Exons.Count - 1];
 
@@ -80,7 +80,7 @@ namespace NorveRel.Annot
                     {
                         errors.Add(new AnnotError(AnnotSegment.EXON,
                             $"Last exon end coordinate does not match the gene: gene ends at {annotProperties.AnnotDetails.EndPos + 1} but the exon ends at {lastExon.End + 1}",
-                            ErrorSeverity.ERROR));
+                            ErrorSeverity.Error));
                     }
                 }
 
@@ -100,11 +100,11 @@ namespace NorveRel.Annot
                     case 1:
                         // The exon index in the message is 0-based, unlike the coordinates in the
                         // other messages.
-                        errors.Add(new AnnotError(AnnotSegment.EXON, $"Exon #{zeroLengthExons[0]} has zero length", ErrorSeverity.ERROR));
+                        errors.Add(new AnnotError(AnnotSegment.EXON, $"Exon #{zeroLengthExons[0]} has zero length", ErrorSeverity.Error));
                         break;
                     default:
                         var exonNumbers = QualaraUtil.JoinString(zeroLengthExons, ", ");
-                        errors.Add(new AnnotError(AnnotSegment.EXON, "Exons # " + exonNumbers + " have zero length", ErrorSeverity.ERROR));
+                        errors.Add(new AnnotError(AnnotSegment.EXON, "Exons # " + exonNumbers + " have zero length", ErrorSeverity.Error));
                         break;
                 }
 
@@ -120,7 +120,7 @@ namespace NorveRel.Annot
                     cdsSpan = cds;
                     if (!geneSpan.Contains(cdsSpan))
                     {
-                        errors.Add(new AnnotError(AnnotSegment.CDS, "CDS coordinates lie outside of the gene: the CDS was " + FormatInterval(cdsSpan) + ", but the gene is " + FormatInterval(geneSpan), ErrorSeverity.ERROR));
+                        errors.Add(new AnnotError(AnnotSegment.CDS, "CDS coordinates lie outside of the gene: the CDS was " + FormatInterval(cdsSpan) + ", but the gene is " + FormatInterval(geneSpan), ErrorSeverity.Error));
                         // A CDS outside the gene is cleared so that no later step treats it as
                         // usable.
                         cdsSpan = null;
@@ -131,13 +131,13 @@ namespace NorveRel.Annot
                         Interval containsCdsStart = annotProperties.Exons.FirstOrDefault(e => e.Contains(cdsSpan.Start));
                         if (containsCdsStart == null)
                         {
-                            errors.Add(new AnnotError(AnnotSegment.CDS, $"There are no exons that contain the Cds Start position of {cdsSpan.Start}", ErrorSeverity.ERROR));
+                            errors.Add(new AnnotError(AnnotSegment.CDS, $"There are no exons that contain the Cds Start position of {cdsSpan.Start}", ErrorSeverity.Error));
                         }
 
                         Interval containsCdsEnd = annotProperties.Exons.FirstOrDefault(e => e.Contains(cdsSpan.End));
                         if (containsCdsEnd == null)
                         {
-                            errors.Add(new AnnotError(AnnotSegment.CDS, $"There are no exons that contain the Cds End position of {cdsSpan.End}", ErrorSeverity.ERROR));
+                            errors.Add(new AnnotError(AnnotSegment.CDS, $"There are no exons that contain the Cds End position of {cdsSpan.End}", ErrorSeverity.Error));
                         }
                     }
                 }
@@ -149,7 +149,7 @@ namespace NorveRel.Annot
                 // overlapping exons
                 if (FindOverlappingExons(annotProperties.Exons).Count > 0)
                 {
-                    errors.Add(new AnnotError(AnnotSegment.EXON, "Annotation has overlapping exons.", ErrorSeverity.ERROR));
+                    errors.Add(new AnnotError(AnnotSegment.EXON, "Annotation has overlapping exons.", ErrorSeverity.Error));
                     // Overlapping exons also clear the CDS span, whether or not it came from the
                     // gene.
                     cdsSpan = null;
@@ -162,13 +162,13 @@ namespace NorveRel.Annot
                     case 0:
                         break;
                     case 1:
-                        errors.Add(new AnnotError(AnnotSegment.EXON, $"The intron starting at {smallIntrons[0].Start + 1} and ending at {smallIntrons[0].End + 1} is shorter than {SMALLEST_INTRON}.", ErrorSeverity.WARN, smallIntrons[0].Start, smallIntrons[0].End));
+                        errors.Add(new AnnotError(AnnotSegment.EXON, $"The intron starting at {smallIntrons[0].Start + 1} and ending at {smallIntrons[0].End + 1} is shorter than {SMALLEST_INTRON}.", ErrorSeverity.Warning, smallIntrons[0].Start, smallIntrons[0].End));
                         break;
                     default:
                         // Only the first three short introns are listed, so the message stays
                         // short on badly annotated genes.
                         var smallIntronDescriptions = QualaraUtil.JoinString(smallIntrons.Take(3).Select(si => si.ToString()), ", ");
-                        errors.Add(new AnnotError(AnnotSegment.EXON, $"There are multiple introns shorter than {SMALLEST_INTRON} (e.g. {smallIntronDescriptions}).", ErrorSeverity.WARN));
+                        errors.Add(new AnnotError(AnnotSegment.EXON, $"There are multiple introns shorter than {SMALLEST_INTRON} (e.g. {smallIntronDescriptions}).", ErrorSeverity.Warning));
                         break;
                 }
 
@@ -180,7 +180,7 @@ namespace NorveRel.Annot
                 if (string.IsNullOrEmpty(unsplicedSeq))
                 {
                     // couldn't even load unspliced sequence
-                    errors.Add(new AnnotError(AnnotSegment.DETAILS, "Could not load unspliced sequence.", ErrorSeverity.ERROR));
+                    errors.Add(new AnnotError(AnnotSegment.DETAILS, "Could not load unspliced sequence.", ErrorSeverity.Error));
                     return false;
                 }
                 // we can generate the spliced seq here if we need to
@@ -223,7 +223,7 @@ namespace NorveRel.Annot
 
                     if (size % 3 != 0)
                     {
-                        errors.Add(new AnnotError(AnnotSegment.CDS, $"CDS length ({size}) is not divisible by 3.", ErrorSeverity.ERROR));
+                        errors.Add(new AnnotError(AnnotSegment.CDS, $"CDS length ({size}) is not divisible by 3.", ErrorSeverity.Error));
                     }
                 }
 
@@ -237,7 +237,7 @@ namespace NorveRel.Annot
                     if (protein.Length == 0)
                     {
                         // proteins with just stop codon end up being zero length
-                        errors.Add(new AnnotError(AnnotSegment.CDS, "Could not translate CDS to protein.", ErrorSeverity.ERROR));
+                        errors.Add(new AnnotError(AnnotSegment.CDS, "Could not translate CDS to protein.", ErrorSeverity.Error));
                     }
                     else
                     {
@@ -245,12 +245,12 @@ namespace NorveRel.Annot
                         {
                             errors.Add(new AnnotError(AnnotSegment.CDS,
                                 $"Protein is shorter than expected: expected at least {MIN_PROTEIN_LENGTH} amino acids, but got {protein.Length}",
-                                ErrorSeverity.WARN));
+                                ErrorSeverity.Warning));
                         }
 
                         if (protein[0] != START_CODON)
                         {
-                            errors.Add(new AnnotError(AnnotSegment.CDS, $"Protein does not start with {START_CODON}", ErrorSeverity.ERROR, 1, 1));
+                            errors.Add(new AnnotError(AnnotSegment.CDS, $"Protein does not start with {START_CODON}", ErrorSeverity.Error, 1, 1));
                         }
 
                         // A stop at the last index is the normal terminator, so only stops before
@@ -261,11 +261,11 @@ namespace NorveRel.Annot
                             case 0:
                                 break;
                             case 1:
-                                errors.Add(new AnnotError(AnnotSegment.CDS, $"Stop codon found in CDS at position {intermediateStopCodons[0] + 1}", ErrorSeverity.ERROR, intermediateStopCodons[0] + 1, intermediateStopCodons[0] + 1));
+                                errors.Add(new AnnotError(AnnotSegment.CDS, $"Stop codon found in CDS at position {intermediateStopCodons[0] + 1}", ErrorSeverity.Error, intermediateStopCodons[0] + 1, intermediateStopCodons[0] + 1));
                                 break;
                             default:
                                 var stopCodonPositions = QualaraUtil.JoinString(intermediateStopCodons.Take(3).Select(i => i + 1), ", ");
-                                errors.Add(new AnnotError(AnnotSegment.CDS, "Multiple stop codons found in CDS (e.g. at " + stopCodonPositions + "), possibly due to a frame shift", ErrorSeverity.ERROR));
+                                errors.Add(new AnnotError(AnnotSegment.CDS, "Multiple stop codons found in CDS (e.g. at " + stopCodonPositions + "), possibly due to a frame shift", ErrorSeverity.Error));
                                 break;
                         }
 
@@ -281,7 +281,7 @@ namespace NorveRel.Annot
             } 
             catch(Exception ex)
             {
-                errors.Add(new AnnotError(AnnotSegment.DETAILS, ex.FullMessage(), ErrorSeverity.ERROR));
+                errors.Add(new AnnotError(AnnotSegment.DETAILS, ex.FullMessage(), ErrorSeverity.Error));
             }
 
             return errors.Count == 0;

@@ -265,17 +265,17 @@ from " + ANNOT_JOIN, ANNOT_TRACK_CLAUSE);
                 yield return rs.GetNumId("track_id");
         }
 
-        public IList<AnnotNameInfo> LoadGroupsForTrack(NumId trackId, ORI strand = ORI.none) {
+        public IList<AnnotNameInfo> LoadGroupsForTrack(NumId trackId, ORI strand = ORI.NO) {
             var query = new SimpleQueryBuilder("select primary_annot_id, primary_name from gdna_annot_group ");
             query.AddWhere("track_id = :trackId", "trackId", trackId);
             switch (strand) {
-                case ORI.FORWARD:
+                case ORI.DIR:
                     // Strand is inferred from coordinate order: start not greater than end means
-                    // forward, end less than start means reverse. ORI.none applies no strand
+                    // forward, end less than start means reverse. ORI.NO applies no strand
                     // filter.
                     query.AddWhere("start_pos <= end_pos");
                     break;
-                case ORI.REVERSE:
+                case ORI.OPP:
                     query.AddWhere("end_pos < start_pos");
                     break;
             }
@@ -569,7 +569,7 @@ left outer join genbank_annot_qualifier gaq on (gaq.annot_id = ga.annot_id" +
 					// Each track is walked twice, forward strand first (ori 0) and then reverse
 					// (ori 1), so a group never mixes strands.
 					for (var ori = 0; ori < 2; ++ori) {
-                        var positions = GetAnnotationsWithNamesForTrack(trackId, ori == 1 ? ORI.REVERSE : ORI.FORWARD, allQualNames.ToList()).ToList();
+                        var positions = GetAnnotationsWithNamesForTrack(trackId, ori == 1 ? ORI.OPP : ORI.DIR, allQualNames.ToList()).ToList();
 
                         if (positions.Count == 0)
                             continue;

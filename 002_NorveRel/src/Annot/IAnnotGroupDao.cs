@@ -33,9 +33,9 @@ namespace NorveRel.Annot {
         );
 
         /// <summary>
-        /// The default strand, Forward | Reverse, asks for groups on both strands.
+        /// The default strand, DIR | OPP, asks for groups on both strands.
         /// </summary>
-        IList<AnnotNameInfo> LoadGroupsForTrack(NumId trackId, ORI strand = ORI.Forward | ORI.Reverse);
+        IList<AnnotNameInfo> LoadGroupsForTrack(NumId trackId, ORI strand = ORI.DIR | ORI.OPP);
 
         IEnumerable<AnnotShortInfo> GetAnnotationsWithNamesForTrack(NumId trackId, ORI strand, IList<string> extraGeneNameQualifiers, bool whereGroupIsNull = true);
 

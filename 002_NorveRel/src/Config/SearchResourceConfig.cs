@@ -1,5 +1,6 @@
 using Qualara.Config;
 using NorveRel.Search;
+using SearchIndex = NorveRel.Search.SearchIndex;
 
 namespace NorveRel.Config {
 

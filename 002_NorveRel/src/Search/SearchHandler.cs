@@ -1,16 +1,6 @@
 namespace NorveRel.Search
 {
     /// <summary>
-    /// Determines if a given query can run
-    /// </summary>
-    public delegate bool ValidateDelegate(SearchQuery query);
-
-    /// <summary>
-    /// Search an index
-    /// </summary>
-    public delegate SearchResult SearchDelegate(SearchQuery query);
-
-    /// <summary>
     /// Pairs a validation check with the search that should run only when it passes; both may be
     /// null.
     /// </summary>
