@@ -2,6 +2,7 @@ using System.IO;
 using Qualara.Cache.Object;
 using Qualara.IO;
 using NorveRel.Orth;
+using Db = Qualara.Db;
 
 namespace NorveRel.MultiMap
 {
