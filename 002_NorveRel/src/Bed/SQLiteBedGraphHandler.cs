@@ -4,6 +4,7 @@ using System.Linq;
 using Qualara.Db;
 using Qualara.Exceptions;
 using Qualara.IO;
+using Qualara.Common;
 
 
 namespace NorveRel.Bed

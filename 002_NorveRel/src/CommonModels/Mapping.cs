@@ -6,6 +6,7 @@ using Qualara.Db;
 using Qualara.IO;
 using NorveRel.QtlModels;
 using NorveRel.Qualifier;
+using Qualara.Common;
 
 namespace NorveRel.CommonModels
 {

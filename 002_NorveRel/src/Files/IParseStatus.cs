@@ -6,6 +6,7 @@ using Qualara.IO;
 using Qualara.Threading;
 
 using NorveRel.CommonModels;
+using Qualara.Common;
 
 namespace NorveRel.Files
 {

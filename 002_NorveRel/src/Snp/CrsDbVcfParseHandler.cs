@@ -6,6 +6,7 @@ using Qualara.Db;
 using Qualara.Db.Factory;
 using Qualara.IO;
 using log4net;
+using Qualara.Common;
 
 namespace NorveRel.Snp
 {

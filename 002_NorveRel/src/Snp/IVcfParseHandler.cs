@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Qualara.Db;
 using Qualara.IO;
 using JetBrains.Annotations;
+using Qualara.Common;
 
 namespace NorveRel.Snp
 {

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Qualara.IO;
 using Qualara.Threading;
+using Qualara.Common;
 
 namespace NorveRel.Snp
 {

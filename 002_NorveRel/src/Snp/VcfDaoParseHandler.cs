@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Qualara.IO;
 using NorveRel.SQLite;
+using Qualara.Common;
 
 namespace NorveRel.Snp
 {

@@ -1,3 +1,4 @@
+using Qualara.Common;
 namespace NorveRel.Snp
 {
     using System.Collections.Generic;

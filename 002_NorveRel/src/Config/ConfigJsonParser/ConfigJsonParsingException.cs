@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Qualara.IO;
+using Qualara.Common;
 
 namespace NorveRel.Config.ConfigJsonParser
 {

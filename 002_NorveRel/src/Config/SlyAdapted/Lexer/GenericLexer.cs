@@ -55,7 +55,7 @@ namespace NorveRel.Config.SlyAdapted.Lexer
             int index = 0, line = 0, column = 0;
             while (index < source.Length)
             {
-                Match match = null;
+                System.Text.RegularExpressions.Match match = null;
                 TokenDefinition<IN> definition = null;
                 foreach (var d in definitions)
                 {
