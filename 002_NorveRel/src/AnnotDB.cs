@@ -38,8 +38,8 @@ namespace NorveRel
             return g1.Span.Left.CompareTo(g2.Span.Left);
         }
         
-        public static List<EvvoLia.Annotation.GeneCoords> GetChromosomeAnnots(Db.QualaraDb db, [NotNull] string method, Db.NumId chromosomeId, Db.NumId mapId, Db.NumId genomeDnaId, Common.Interval span = null) {
-      var exonsByAnnotId = new QualaraDictionary<Db.NumId, List<Common.Interval>>();
+        public static List<EvvoLia.Annotation.GeneCoords> GetChromosomeAnnots(Db.QualaraDb db, [NotNull] string method, Db.NumId chromosomeId, Db.NumId mapId, Db.NumId genomeDnaId, Qualara.Common.Interval span = null) {
+      var exonsByAnnotId = new QualaraDictionary<Db.NumId, List<Qualara.Common.Interval>>();
             string spanCond = "";
             if (span != null && span.IsValid ) {
                 // The span is 0-based while annot_start is stored 1-based, so both bounds are
@@ -67,7 +67,7 @@ join gdna_annot_frag gaf using(annot_id)
                   AND MM.MAP_ID = :mapId" + spanCond, "mapId", mapId, "method", method))
             {
                 foreach (Db.QualaraResultSet row in rs) {
-                    var iv = new Common.Interval( row.GetInt32( 0 ), row.GetInt32( 1 ) );
+                    var iv = new Qualara.Common.Interval( row.GetInt32( 0 ), row.GetInt32( 1 ) );
                     var annotId = row.GetNumId( 2 );
                     iv.Name = annotId.ToString();
 
@@ -79,7 +79,7 @@ join gdna_annot_frag gaf using(annot_id)
 
             // Each annot id becomes one gene whose exons are the collected fragments; the interval
             // name carries the annot id as text.
-            return CollectExonGroups<List<Common.Interval>>(exonsByAnnotId).Cast< EvvoLia.Annotation.GeneCoords>().ToList();
+            return CollectExonGroups<List<Qualara.Common.Interval>>(exonsByAnnotId).Cast< EvvoLia.Annotation.GeneCoords>().ToList();
         }
 
 
@@ -89,7 +89,7 @@ join gdna_annot_frag gaf using(annot_id)
         /// Builds one GeneCoords per annot id with no genome DNA, method or CDS, then sorts by left
         /// position so callers get genes in coordinate order.
         /// </summary>
-        public static IList<EvvoLia.Annotation.GeneCoords> CollectExonGroups<T>(IEnumerable<KeyValuePair<NumId, T>> exonsByAnnotId) where T : ICollection<Common.Interval>
+        public static IList<EvvoLia.Annotation.GeneCoords> CollectExonGroups<T>(IEnumerable<KeyValuePair<NumId, T>> exonsByAnnotId) where T : ICollection<Qualara.Common.Interval>
         {
             List<EvvoLia.Annotation.GeneCoords> genes = new List<EvvoLia.Annotation.GeneCoords>();
 
@@ -107,7 +107,7 @@ join gdna_annot_frag gaf using(annot_id)
         /// otherwise the stored 1-based bounds become 0-based, e.g. 101..400 gives 100..399.
         /// </summary>
         public static Interval GetOrf(NumId annotId) {
-            var ret = new Common.Interval();
+            var ret = new Qualara.Common.Interval();
             // Opens its own connection from ConnectionString rather than taking one from the
             // caller.
             using (var db = new Db.QualaraDb(ConnectionString, false)) {
@@ -478,7 +478,7 @@ order by track_name", "annotId", annotId);
         /// range becomes 1-based and an annotation matches if either end lies in it or it covers
         /// the range start.
         /// </summary>
-        public static IDictionary<Db.NumId, string> GetQualifierValuesByTrackId(QualaraDb db, string qualifierName, NumId trackId, Common.Interval nucRange) {
+        public static IDictionary<Db.NumId, string> GetQualifierValuesByTrackId(QualaraDb db, string qualifierName, NumId trackId, Qualara.Common.Interval nucRange) {
             var ret = new Dictionary<Db.NumId, string>();
             using(var rs = QualaraDbHelper.SelectB(db, @"select ga.annot_id, gaq.value
  from gdna_annot ga
@@ -1283,7 +1283,7 @@ WHERE {1}=:oldMethod";
                         lastAnnotId = newAnnotId;
                     }
 
-                    exonsList.Add(new Common.Interval(start, end));
+                    exonsList.Add(new Qualara.Common.Interval(start, end));
 
                 }
 
