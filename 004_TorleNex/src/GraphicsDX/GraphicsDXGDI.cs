@@ -395,9 +395,8 @@ namespace TorleNex.GraphicsDX
 
         public override void PopClip()
         {
-            // Intersects with the saved region instead of restoring it, so the result is the
-            // overlap of the popped clip and the current one.
-            FrameGraphics.IntersectClip(clipStack.Pop());
+            // Restores the clip saved by the matching PushClip.
+            FrameGraphics.Clip = clipStack.Pop();
         }
 
         public override void TranslateTransform(int dx, int dy)
