@@ -13,7 +13,6 @@ namespace WwwShared.Blast {
   using Qualara.Common;
   using Qualara.Db;
   using Qualara.Exceptions;
-  using Qualara.Params;
   using Dao;
   using Map;
 
