@@ -371,6 +371,8 @@ namespace DevExpress.XtraEditors.Repository
         public int Maximum { get => maximum; set { maximum = value; OnPropertiesChanged(); } }
         public int Step { get => step; set { step = value; OnPropertiesChanged(); } }
         public bool PercentView { get; set; } = true;
+        public Color StartColor { get; set; }
+        public Color EndColor { get; set; }
     }
 
     public class RepositoryItemMarqueeProgressBar : RepositoryItemBaseProgressBar
