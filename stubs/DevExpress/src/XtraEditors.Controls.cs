@@ -75,7 +75,6 @@ namespace DevExpress.XtraEditors.Controls
     {
         public event CollectionChangeEventHandler CollectionChanged;
         public void AddRange(EditorButton[] buttons) { foreach (var b in buttons) Add(b); }
-        public EditorButton VisibleButton(int index) { foreach (var b in this) if (b.Visible && index-- == 0) return b; return null; }
         protected override void InsertItem(int index, EditorButton item) { base.InsertItem(index, item); Renumber(); CollectionChanged?.Invoke(this, new CollectionChangeEventArgs(CollectionChangeAction.Add, item)); }
         protected override void RemoveItem(int index) { var item = this[index]; base.RemoveItem(index); Renumber(); CollectionChanged?.Invoke(this, new CollectionChangeEventArgs(CollectionChangeAction.Remove, item)); }
         protected override void ClearItems() { base.ClearItems(); CollectionChanged?.Invoke(this, new CollectionChangeEventArgs(CollectionChangeAction.Refresh, null)); }
@@ -104,13 +103,6 @@ namespace DevExpress.XtraEditors.Controls
     }
     public delegate void ClosedEventHandler(object sender, ClosedEventArgs e);
 
-    public class CloseUpEventArgs : EventArgs
-    {
-        public CloseUpEventArgs(object value, bool acceptValue) { Value = value; AcceptValue = acceptValue; }
-        public object Value { get; set; }
-        public bool AcceptValue { get; set; }
-    }
-    public delegate void CloseUpEventHandler(object sender, CloseUpEventArgs e);
 
     public class OpenLinkEventArgs : EventArgs
     {
@@ -128,21 +120,7 @@ namespace DevExpress.XtraEditors.Controls
     }
     public delegate void ItemCheckEventHandler(object sender, ItemCheckEventArgs e);
 
-    public class ItemCheckingEventArgs : CancelEventArgs
-    {
-        public ItemCheckingEventArgs(int index, CheckState newValue, CheckState oldValue) { Index = index; NewValue = newValue; OldValue = oldValue; }
-        public int Index { get; }
-        public CheckState NewValue { get; set; }
-        public CheckState OldValue { get; }
-    }
-    public delegate void ItemCheckingEventHandler(object sender, ItemCheckingEventArgs e);
 
-    public class ConvertEditValueEventArgs : EventArgs
-    {
-        public ConvertEditValueEventArgs(object value) { Value = value; }
-        public object Value { get; set; }
-        public bool Handled { get; set; }
-    }
 
     /// <summary>An item of a radio group: its value and the text it shows.</summary>
     public class RadioGroupItem
@@ -208,6 +186,13 @@ namespace DevExpress.XtraEditors.Controls
         public void EndUpdate() { if (--updating <= 0) { updating = 0; OnChanged(CollectionChangeAction.Refresh, null); } }
         public void Assign(ComboBoxItemCollection other) { BeginUpdate(); Clear(); AddRange(other); EndUpdate(); }
 
+        /// <summary>Adds an item, at the top when addToTop (as a list of recent entries does), once.</summary>
+        public void Add(object item, bool addToTop)
+        {
+            if (Contains(item)) Remove(item);
+            if (addToTop) Insert(0, item); else Add(item);
+        }
+
         protected override void InsertItem(int index, object item) { base.InsertItem(index, item); OnChanged(CollectionChangeAction.Add, item); }
         protected override void RemoveItem(int index) { var item = this[index]; base.RemoveItem(index); OnChanged(CollectionChangeAction.Remove, item); }
         protected override void SetItem(int index, object item) { base.SetItem(index, item); OnChanged(CollectionChangeAction.Refresh, item); }
@@ -235,6 +220,7 @@ namespace DevExpress.XtraEditors.Controls
     {
         public new ImageComboBoxItem this[int index] { get => (ImageComboBoxItem)base[index]; set => base[index] = value; }
         public void Add(ImageComboBoxItem item) => base.Add(item);
+        public ImageComboBoxItem Add(string description, object value, int imageIndex) { var item = new ImageComboBoxItem(description, value, imageIndex); base.Add(item); return item; }
         public ImageComboBoxItem GetItem(object value) { foreach (ImageComboBoxItem i in this) if (Equals(i.Value, value)) return i; return null; }
     }
 
@@ -287,20 +273,12 @@ namespace DevExpress.XtraEditors.Controls
 namespace DevExpress.XtraEditors.Mask
 {
     public enum MaskType { None, DateTime, DateTimeAdvancingCaret, Numeric, RegEx, Regular, Simple, Custom }
-    public enum AutoCompleteType { Default, None, Strong, Optimistic }
 
     public class MaskProperties
     {
         public MaskType MaskType { get; set; }
         public string EditMask { get; set; } = "";
         public bool UseMaskAsDisplayFormat { get; set; }
-        public bool IgnoreMaskBlank { get; set; } = true;
-        public bool SaveLiteral { get; set; } = true;
-        public bool ShowPlaceHolders { get; set; } = true;
-        public bool BeepOnError { get; set; }
-        public char PlaceHolder { get; set; } = '_';
-        public AutoCompleteType AutoComplete { get; set; }
-        public System.Globalization.CultureInfo Culture { get; set; }
     }
 }
 
@@ -314,12 +292,29 @@ namespace DevExpress.XtraEditors.ViewInfo
         public Rectangle Bounds { get; set; }
         public object EditValue { get; set; }
         public string DisplayText { get; set; }
-        public AppearanceObject PaintAppearance { get; } = new AppearanceObject();
     }
 
-    public class TextEditViewInfo : BaseEditViewInfo { public TextEditViewInfo(object owner) : base(owner) { } }
-    public class ButtonEditViewInfo : TextEditViewInfo { public ButtonEditViewInfo(object owner) : base(owner) { } }
-    public class ComboBoxViewInfo : ButtonEditViewInfo { public ComboBoxViewInfo(object owner) : base(owner) { } }
-    public class CheckEditViewInfo : BaseEditViewInfo { public CheckEditViewInfo(object owner) : base(owner) { } }
-    public class ProgressBarViewInfo : BaseEditViewInfo { public ProgressBarViewInfo(object owner) : base(owner) { } }
+    /// <summary>A button of an editor as drawn.</summary>
+    public class EditorButtonObjectInfoArgs : Utils.Drawing.ObjectInfoArgs
+    {
+        public EditorButtonObjectInfoArgs(Controls.EditorButton button) { Button = button; }
+        public Controls.EditorButton Button { get; }
+    }
+
+    /// <summary>A button editor as drawn: copies of its buttons, on the right and on the left.</summary>
+    public class ButtonEditViewInfo : BaseEditViewInfo
+    {
+        public ButtonEditViewInfo(object owner) : base(owner)
+        {
+            if (owner is Repository.RepositoryItemButtonEdit item)
+                foreach (var b in item.Buttons)
+                {
+                    if (!b.Visible) continue;
+                    var copy = new Controls.EditorButton(b.Kind, b.Caption, b.Width, b.Enabled, b.Visible, b.IsLeft, b.ImageLocation, b.Image, b.Shortcut, b.Appearance, b.ToolTip, b.Tag, b.SuperTip, true);
+                    (b.IsLeft ? LeftButtons : RightButtons).Add(new EditorButtonObjectInfoArgs(copy));
+                }
+        }
+        public List<EditorButtonObjectInfoArgs> RightButtons { get; } = new List<EditorButtonObjectInfoArgs>();
+        public List<EditorButtonObjectInfoArgs> LeftButtons { get; } = new List<EditorButtonObjectInfoArgs>();
+    }
 }

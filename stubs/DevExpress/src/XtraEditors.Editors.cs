@@ -64,7 +64,6 @@ namespace DevExpress.XtraEditors
                 base.Text = Properties.Caption;
                 ThreeState = Properties.AllowGrayed;
                 AutoCheck = !Properties.ReadOnly && Properties.RadioGroupIndex < 0;
-                Appearance = Properties.CheckStyle == CheckStyles.Radio ? System.Windows.Forms.Appearance.Normal : System.Windows.Forms.Appearance.Normal;
             }
             finally { applying = false; }
         }
@@ -227,7 +226,6 @@ namespace DevExpress.XtraEditors
         {
             DropDownStyle = properties.TextEditStyle == TextEditStyles.Standard ? ComboBoxStyle.DropDown : ComboBoxStyle.DropDownList;
             MaxDropDownItems = Math.Max(1, Math.Min(100, properties.DropDownRows));
-            Enabled = Enabled;
             syncing = true;
             try
             {
@@ -283,7 +281,6 @@ namespace DevExpress.XtraEditors
             var args = new ClosedEventArgs(PopupCloseMode.Normal);
             Closed?.Invoke(this, args);
             properties.RaiseClosed(this, args);
-            properties.RaiseCloseUp(this, new CloseUpEventArgs(editValue, true));
         }
 
         public void ShowPopup() => DroppedDown = true;
@@ -329,23 +326,22 @@ namespace DevExpress.XtraEditors
 
     // ---------------------------------------------------------------- lists
 
-    public class ListBoxControl : ListBox
+    public class ListBoxControl : ListBox, ISupportInitialize
     {
+        public void BeginInit() => BeginUpdate();
+        public void EndInit() => EndUpdate();
         public ListBoxControl() { IntegralHeight = false; }
         public UserLookAndFeel LookAndFeel { get; } = new UserLookAndFeel(null);
         public AppearanceObject Appearance { get; } = new AppearanceObject();
-        public bool HotTrackItems { get; set; }
-        public bool IncrementalSearch { get; set; }
-        public DefaultBoolean AllowHtmlDraw { get; set; }
-        public int ItemAutoHeight { get; set; }
         public object GetItem(int index) => index >= 0 && index < Items.Count ? Items[index] : null;
         public string GetItemText(int index) => GetItemText(GetItem(index));
-        public object GetItemValue(int index) => GetItem(index);
     }
 
     /// <summary>A checked list whose Items are CheckedListBoxItems; ItemCheck tells of a check after it is made.</summary>
-    public class CheckedListBoxControl : CheckedListBox
+    public class CheckedListBoxControl : CheckedListBox, ISupportInitialize
     {
+        public void BeginInit() => BeginUpdate();
+        public void EndInit() => EndUpdate();
         private bool syncing;
 
         public CheckedListBoxControl()
@@ -360,9 +356,20 @@ namespace DevExpress.XtraEditors
         public new event Controls.ItemCheckEventHandler ItemCheck;
         public UserLookAndFeel LookAndFeel { get; } = new UserLookAndFeel(null);
         public AppearanceObject Appearance { get; } = new AppearanceObject();
-        public bool AllowHtmlDraw { get; set; }
+        public DefaultBoolean AllowHtmlDraw { get; set; }
         public bool IncrementalSearch { get; set; }
-        public bool HotTrackItems { get; set; }
+        public int CheckedItemsCount => Items.Count(i => i.CheckState == CheckState.Checked);
+
+        private SortOrder sortOrder;
+
+        /// <summary>Shows the items sorted by their text; None keeps their order.</summary>
+        public SortOrder SortOrder { get => sortOrder; set { sortOrder = value; SyncItems(); } }
+
+        public void SelectAll()
+        {
+            if (SelectionMode == SelectionMode.One || SelectionMode == SelectionMode.None) return;
+            for (int i = 0; i < base.Items.Count; i++) SetSelected(i, true);
+        }
 
         private void SyncItems()
         {
@@ -371,7 +378,10 @@ namespace DevExpress.XtraEditors
             {
                 BeginUpdate();
                 base.Items.Clear();
-                foreach (var item in Items) base.Items.Add(item, item.CheckState);
+                IEnumerable<CheckedListBoxItem> items = Items;
+                if (sortOrder == SortOrder.Ascending) items = items.OrderBy(i => i.ToString(), StringComparer.CurrentCulture);
+                else if (sortOrder == SortOrder.Descending) items = items.OrderByDescending(i => i.ToString(), StringComparer.CurrentCulture);
+                foreach (var item in items) base.Items.Add(item, item.CheckState);
                 EndUpdate();
             }
             finally { syncing = false; }
@@ -380,19 +390,16 @@ namespace DevExpress.XtraEditors
         protected override void OnItemCheck(System.Windows.Forms.ItemCheckEventArgs ice)
         {
             base.OnItemCheck(ice);
-            if (syncing || ice.Index < 0 || ice.Index >= Items.Count) return;
+            if (syncing || ice.Index < 0 || ice.Index >= base.Items.Count) return;
             syncing = true;
-            try { Items[ice.Index].CheckState = ice.NewValue; }
+            var item = (CheckedListBoxItem)base.Items[ice.Index];
+            try { item.CheckState = ice.NewValue; }
             finally { syncing = false; }
-            ItemCheck?.Invoke(this, new Controls.ItemCheckEventArgs(ice.Index, ice.NewValue));
+            ItemCheck?.Invoke(this, new Controls.ItemCheckEventArgs(Items.IndexOf(item), ice.NewValue));
         }
 
         public void CheckAll() { foreach (var i in Items) i.CheckState = CheckState.Checked; }
         public void UnCheckAll() { foreach (var i in Items) i.CheckState = CheckState.Unchecked; }
-        public object GetItemValue(int index) => index >= 0 && index < Items.Count ? Items[index].Value : null;
-        public new CheckState GetItemCheckState(int index) => Items[index].CheckState;
-        public new void SetItemCheckState(int index, CheckState state) => Items[index].CheckState = state;
-        public new bool GetItemChecked(int index) => Items[index].CheckState == CheckState.Checked;
         public new void SetItemChecked(int index, bool value) => Items[index].CheckState = value ? CheckState.Checked : CheckState.Unchecked;
     }
 
@@ -415,7 +422,6 @@ namespace DevExpress.XtraEditors
         public event CancelEventHandler QueryPopUp;
         public event EventHandler Popup;
         public event ClosedEventHandler Closed;
-        public event CloseUpEventHandler CloseUp;
 
         public bool IsPopupOpen => dropDown != null && dropDown.Visible;
 
@@ -448,7 +454,6 @@ namespace DevExpress.XtraEditors
         }
 
         public void ClosePopup() { if (IsPopupOpen) dropDown.Close(ToolStripDropDownCloseReason.ItemClicked); }
-        public void CancelPopup() { if (IsPopupOpen) dropDown.Close(ToolStripDropDownCloseReason.Keyboard); }
 
         private void OnClosed(PopupCloseMode mode)
         {
@@ -456,9 +461,6 @@ namespace DevExpress.XtraEditors
             var e = new ClosedEventArgs(mode);
             Closed?.Invoke(this, e);
             Properties.RaiseClosed(this, e);
-            var c = new CloseUpEventArgs(EditValue, mode == PopupCloseMode.Normal);
-            CloseUp?.Invoke(this, c);
-            Properties.RaiseCloseUp(this, c);
         }
 
         protected override void Dispose(bool disposing)
@@ -500,8 +502,6 @@ namespace DevExpress.XtraEditors
             Properties.Items.EndUpdate();
         }
 
-        public void CheckAll() { foreach (var i in Properties.Items) i.CheckState = CheckState.Checked; }
-        public void RefreshEditValue() => UpdateValue();
 
         protected override Control CreatePopupControl()
         {
@@ -620,7 +620,7 @@ namespace DevExpress.XtraEditors
     public class RadioGroup : Panel
     {
         private readonly List<RadioButton> buttons = new List<RadioButton>();
-        private int selectedIndex = -1;
+        private object editValue;
         private bool syncing;
 
         public RadioGroup()
@@ -639,34 +639,36 @@ namespace DevExpress.XtraEditors
         public bool AutoSizeInLayoutControl { get; set; }
         public IStyleController StyleController { get; set; }
 
+        /// <summary>The value; the item with this Value is checked, once there is one.</summary>
         public object EditValue
         {
-            get => selectedIndex >= 0 && selectedIndex < Properties.Items.Count ? Properties.Items[selectedIndex].Value : null;
-            set => SelectedIndex = Properties.Items.GetItemIndexByValue(value);
-        }
-
-        public int SelectedIndex
-        {
-            get => selectedIndex;
+            get => editValue;
             set
             {
-                if (value < -1 || value >= Properties.Items.Count) value = -1;
-                if (value == selectedIndex) return;
-                var changing = new ChangingEventArgs(EditValue, value >= 0 ? Properties.Items[value].Value : null);
+                if (EditorHelper.ValueEquals(editValue, value)) return;
+                var changing = new ChangingEventArgs(editValue, value);
                 EditValueChanging?.Invoke(this, changing);
                 if (changing.Cancel) { CheckButtons(); return; }
-                selectedIndex = value;
+                int oldIndex = SelectedIndex;
+                editValue = changing.NewValue;
                 CheckButtons();
-                SelectedIndexChanged?.Invoke(this, EventArgs.Empty);
+                if (SelectedIndex != oldIndex) SelectedIndexChanged?.Invoke(this, EventArgs.Empty);
                 EditValueChanged?.Invoke(this, EventArgs.Empty);
                 Properties.RaiseEditValueChanged(this, EventArgs.Empty);
             }
         }
 
+        public int SelectedIndex
+        {
+            get => Properties.Items.GetItemIndexByValue(editValue);
+            set => EditValue = value >= 0 && value < Properties.Items.Count ? Properties.Items[value].Value : null;
+        }
+
         private void CheckButtons()
         {
             syncing = true;
-            try { for (int i = 0; i < buttons.Count; i++) buttons[i].Checked = i == selectedIndex; }
+            int selected = SelectedIndex;
+            try { for (int i = 0; i < buttons.Count; i++) buttons[i].Checked = i == selected; }
             finally { syncing = false; }
         }
 
@@ -684,7 +686,6 @@ namespace DevExpress.XtraEditors
                 buttons.Add(b);
                 Controls.Add(b);
             }
-            if (selectedIndex >= buttons.Count) selectedIndex = -1;
             CheckButtons();
             ResumeLayout(true);
             LayoutButtons();
@@ -710,6 +711,7 @@ namespace DevExpress.XtraEditors
     public class TrackBarControl : TrackBar
     {
         private readonly RepositoryItemTrackBar properties;
+        private int requested;
 
         public TrackBarControl()
         {
@@ -725,16 +727,26 @@ namespace DevExpress.XtraEditors
         public event ChangingEventHandler EditValueChanging;
         public UserLookAndFeel LookAndFeel => properties.LookAndFeel;
 
-        public object EditValue { get => Value; set => Value = value == null ? Minimum : Math.Max(Minimum, Math.Min(Maximum, Convert.ToInt32(value))); }
+        public object EditValue { get => Value; set => Value = value == null ? properties.Minimum : Convert.ToInt32(value); }
 
-        public new int Value { get => base.Value; set => base.Value = Math.Max(Minimum, Math.Min(Maximum, value)); }
+        /// <summary>Set, the value is kept within Properties.Minimum and Maximum; one set while they are
+        /// being initialized is shown again once they are.</summary>
+        public new int Value
+        {
+            get => base.Value;
+            set { requested = value; EnsureRange(); base.Value = Math.Max(Minimum, Math.Min(Maximum, value)); }
+        }
+
+        private void EnsureRange()
+        {
+            int min = properties.Minimum, max = Math.Max(properties.Minimum, properties.Maximum);
+            if (Minimum != min || Maximum != max) SetRange(min, max);
+        }
 
         private void ApplyProperties()
         {
-            int min = properties.Minimum, max = Math.Max(properties.Minimum, properties.Maximum);
-            int v = base.Value;
-            SetRange(min, max);
-            base.Value = Math.Max(min, Math.Min(max, v));
+            EnsureRange();
+            base.Value = Math.Max(Minimum, Math.Min(Maximum, requested));
             TickFrequency = Math.Max(1, properties.TickFrequency);
             TickStyle = properties.TickStyle;
             SmallChange = properties.SmallChange;
@@ -746,6 +758,7 @@ namespace DevExpress.XtraEditors
         protected override void OnValueChanged(EventArgs e)
         {
             base.OnValueChanged(e);
+            if (base.Value >= properties.Minimum && base.Value <= properties.Maximum) requested = base.Value;
             EditValueChanged?.Invoke(this, EventArgs.Empty);
             properties.RaiseEditValueChanged(this, EventArgs.Empty);
         }
@@ -758,11 +771,14 @@ namespace DevExpress.XtraEditors
     }
 
     /// <summary>A track bar with two ends: two Windows Forms track bars, the lower end above, the upper below, kept in order.</summary>
-    public class RangeTrackBarControl : UserControl
+    public class RangeTrackBarControl : UserControl, ISupportInitialize
     {
+        public void BeginInit() => SuspendLayout();
+        public void EndInit() => ResumeLayout(true);
         private readonly TrackBar lower = new TrackBar { Dock = DockStyle.Top, AutoSize = false, Height = 22, TickStyle = TickStyle.None };
         private readonly TrackBar upper = new TrackBar { Dock = DockStyle.Top, AutoSize = false, Height = 30 };
         private bool syncing;
+        private TrackBarRange requested;
 
         public RangeTrackBarControl()
         {
@@ -773,8 +789,8 @@ namespace DevExpress.XtraEditors
             Controls.Add(lower);
             lower.ValueChanged += (s, e) => OnEndMoved(true);
             upper.ValueChanged += (s, e) => OnEndMoved(false);
+            requested = new TrackBarRange(Properties.Minimum, Properties.Maximum);
             ApplyProperties();
-            upper.Value = upper.Maximum;
         }
 
         public RepositoryItemRangeTrackBar Properties { get; }
@@ -782,21 +798,35 @@ namespace DevExpress.XtraEditors
         public event ChangingEventHandler EditValueChanging;
         public UserLookAndFeel LookAndFeel => Properties.LookAndFeel;
 
+        /// <summary>The range shown, within Properties.Minimum and Maximum; a range set while they
+        /// are still being initialized is shown again once they are.</summary>
         public TrackBarRange Value
         {
             get => new TrackBarRange(lower.Value, upper.Value);
             set
             {
                 var v = Clamp(value);
-                if (v.Minimum == lower.Value && v.Maximum == upper.Value) return;
-                var changing = new ChangingEventArgs(Value, v);
+                var old = Value;
+                if (v.Minimum == old.Minimum && v.Maximum == old.Maximum) { requested = value; return; }
+                var changing = new ChangingEventArgs(old, v);
                 EditValueChanging?.Invoke(this, changing);
                 if (changing.Cancel) return;
-                syncing = true;
-                try { lower.Value = v.Minimum; upper.Value = v.Maximum; }
-                finally { syncing = false; }
+                requested = value;
+                Show(v);
                 RaiseChanged();
             }
+        }
+
+        private void Show(TrackBarRange v)
+        {
+            syncing = true;
+            try
+            {
+                int min = Properties.Minimum, max = Math.Max(Properties.Minimum, Properties.Maximum);
+                foreach (var t in new[] { lower, upper }) if (t.Minimum != min || t.Maximum != max) t.SetRange(min, max);
+                lower.Value = v.Minimum; upper.Value = v.Maximum;
+            }
+            finally { syncing = false; }
         }
 
         public object EditValue { get => Value; set { if (value is TrackBarRange r) Value = r; } }
@@ -817,6 +847,7 @@ namespace DevExpress.XtraEditors
                 if (lower.Value > upper.Value) { if (lowerMoved) upper.Value = lower.Value; else lower.Value = upper.Value; }
             }
             finally { syncing = false; }
+            requested = Value;
             RaiseChanged();
         }
 
@@ -828,20 +859,12 @@ namespace DevExpress.XtraEditors
 
         private void ApplyProperties()
         {
-            var v = Value;
-            syncing = true;
-            try
+            foreach (var t in new[] { lower, upper })
             {
-                foreach (var t in new[] { lower, upper })
-                {
-                    t.SetRange(Properties.Minimum, Math.Max(Properties.Minimum, Properties.Maximum));
-                    t.TickFrequency = Math.Max(1, Properties.TickFrequency);
-                    t.SmallChange = Properties.SmallChange; t.LargeChange = Properties.LargeChange;
-                }
-                var c = Clamp(v);
-                lower.Value = c.Minimum; upper.Value = c.Maximum;
+                t.TickFrequency = Math.Max(1, Properties.TickFrequency);
+                t.SmallChange = Properties.SmallChange; t.LargeChange = Properties.LargeChange;
             }
-            finally { syncing = false; }
+            Show(Clamp(requested));
         }
     }
 
@@ -859,11 +882,17 @@ namespace DevExpress.XtraEditors
         public event EventHandler EditValueChanged;
         public UserLookAndFeel LookAndFeel => Properties.LookAndFeel;
 
+        private int requested;
+
+        /// <summary>The value, within Properties.Minimum and Maximum; one set while they are being
+        /// initialized is shown again once they are.</summary>
         public int Position
         {
             get => Value;
             set
             {
+                requested = value;
+                EnsureRange();
                 int v = Math.Max(Minimum, Math.Min(Maximum, value));
                 if (v == Value) return;
                 Value = v;
@@ -874,16 +903,24 @@ namespace DevExpress.XtraEditors
 
         public object EditValue { get => Position; set => Position = value == null ? Minimum : Convert.ToInt32(value); }
 
-        public new void PerformStep() => Position += Step;
         public new void Increment(int value) => Position += value;
+
+        /// <summary>Takes Properties.Minimum and Maximum, even while they are being initialized.</summary>
+        private void EnsureRange()
+        {
+            int min = Properties.Minimum, max = Math.Max(Properties.Minimum, Properties.Maximum);
+            if (Minimum == min && Maximum == max) return;
+            int v = Value;
+            Minimum = Math.Min(min, Minimum);
+            Maximum = max;
+            Minimum = min;
+            Value = Math.Max(min, Math.Min(max, v));
+        }
 
         private void ApplyProperties()
         {
-            int v = Value;
-            Minimum = Math.Min(Properties.Minimum, Minimum);
-            Maximum = Math.Max(Properties.Minimum, Properties.Maximum);
-            Minimum = Properties.Minimum;
-            Value = Math.Max(Minimum, Math.Min(Maximum, v));
+            EnsureRange();
+            Value = Math.Max(Minimum, Math.Min(Maximum, requested));
             Step = Properties.Step;
         }
     }
@@ -967,8 +1004,11 @@ namespace DevExpress.XtraEditors
             Properties.Appearance.Changed += (s, e) => Properties.Appearance.ApplyTo(this);
         }
 
+        private string toolTip;
         public RepositoryItemHyperLinkEdit Properties { get; }
         public event OpenLinkEventHandler OpenLink;
+        public string ToolTip { get => toolTip; set { toolTip = value; EditorHelper.SetToolTip(this, value); } }
+        public ToolTipIconType ToolTipIconType { get; set; }
         public event EventHandler EditValueChanged;
         public UserLookAndFeel LookAndFeel => Properties.LookAndFeel;
 
@@ -1009,10 +1049,27 @@ namespace DevExpress.XtraEditors
     }
     public delegate void SplitGroupPanelCollapsedEventHandler(object sender, SplitGroupPanelCollapsedEventArgs e);
 
+    /// <summary>A panel of a split container: it fills the SplitContainer's own panel.</summary>
+    public class SplitGroupPanel : Panel, ISupportInitialize
+    {
+        private string text = "";
+        public override string Text { get => text; set => text = value ?? ""; }
+        public bool ShowCaption { get; set; }
+        public AppearanceObject Appearance { get; } = new AppearanceObject();
+        public void BeginInit() => SuspendLayout();
+        public void EndInit() => ResumeLayout(true);
+    }
+
     /// <summary>Two panels and a splitter. Horizontal puts them side by side; SplitterPosition is
     /// the size of the fixed panel (Panel1 unless FixedPanel is Panel2), applied once the control has room.</summary>
     public class SplitContainerControl : SplitContainer
     {
+        private readonly SplitGroupPanel panel1 = new SplitGroupPanel { Dock = DockStyle.Fill };
+        private readonly SplitGroupPanel panel2 = new SplitGroupPanel { Dock = DockStyle.Fill };
+
+        public new SplitGroupPanel Panel1 => panel1;
+        public new SplitGroupPanel Panel2 => panel2;
+
         private int splitterPosition = 100;
         private bool horizontal = true;
         private SplitFixedPanel fixedPanel = SplitFixedPanel.Panel1;
@@ -1025,6 +1082,8 @@ namespace DevExpress.XtraEditors
             Orientation = Orientation.Vertical;
             base.FixedPanel = System.Windows.Forms.FixedPanel.Panel1;
             SplitterMoved += OnMoved;
+            base.Panel1.Controls.Add(panel1);
+            base.Panel2.Controls.Add(panel2);
         }
 
         public event EventHandler SplitterPositionChanged;
@@ -1106,6 +1165,5 @@ namespace DevExpress.XtraEditors
             SplitterPositionChanged?.Invoke(this, EventArgs.Empty);
         }
 
-        public void SetPanelCollapsed(bool collapse) => Collapsed = collapse;
     }
 }

@@ -84,7 +84,6 @@ namespace DevExpress.XtraEditors
 
     public static class XtraMessageBox
     {
-        public static bool AllowHtmlText { get; set; }
         public static DialogResult Show(string text) => MessageBox.Show(EditorHelper.StripTags(text));
         public static DialogResult Show(string text, string caption) => MessageBox.Show(EditorHelper.StripTags(text), caption);
         public static DialogResult Show(string text, string caption, MessageBoxButtons buttons) => MessageBox.Show(EditorHelper.StripTags(text), caption, buttons);
@@ -100,15 +99,26 @@ namespace DevExpress.XtraEditors
         public static DialogResult Show(UserLookAndFeel lookAndFeel, string text, string caption, MessageBoxButtons buttons) => Show(text, caption, buttons);
         public static DialogResult Show(UserLookAndFeel lookAndFeel, string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon) => Show(text, caption, buttons, icon);
         public static DialogResult Show(UserLookAndFeel lookAndFeel, IWin32Window owner, string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon) => Show(owner, text, caption, buttons, icon);
+        public static DialogResult Show(UserLookAndFeel lookAndFeel, IWin32Window owner, string text, string caption) => Show(owner, text, caption);
+        public static DialogResult Show(UserLookAndFeel lookAndFeel, IWin32Window owner, string text, string caption, MessageBoxButtons buttons) => Show(owner, text, caption, buttons);
+    }
+
+    /// <summary>The icon of a form.</summary>
+    public class FormIconOptions
+    {
+        private readonly Form form;
+        internal FormIconOptions(Form form) { this.form = form; }
+        public Icon Icon { get => form.Icon; set => form.Icon = value; }
+        public bool ShowIcon { get => form.ShowIcon; set => form.ShowIcon = value; }
+        public Image Image { get; set; }
     }
 
     public class XtraForm : Form
     {
+        public FormIconOptions IconOptions { get; }
         public UserLookAndFeel LookAndFeel { get; }
         public AppearanceObject Appearance { get; } = new AppearanceObject();
-        public bool AllowFormSkin { get; set; } = true;
-        public DefaultBoolean FormBorderEffect { get; set; }
-        public XtraForm() { LookAndFeel = new UserLookAndFeel(this); }
+        public XtraForm() { LookAndFeel = new UserLookAndFeel(this); IconOptions = new FormIconOptions(this); }
     }
 
     public class XtraUserControl : UserControl
@@ -127,8 +137,10 @@ namespace DevExpress.XtraEditors
         public bool FireScrollEventOnMouseWheel { get; set; }
     }
 
-    public class PanelControl : Panel
+    public class PanelControl : Panel, ISupportInitialize
     {
+        public void BeginInit() => SuspendLayout();
+        public void EndInit() => ResumeLayout(true);
         private BorderStyles borderStyle;
         public PanelControl()
         {
@@ -142,11 +154,12 @@ namespace DevExpress.XtraEditors
         }
         public AppearanceObject Appearance { get; } = new AppearanceObject();
         public UserLookAndFeel LookAndFeel { get; } = new UserLookAndFeel(null);
-        public bool ContentImage { get; set; }
     }
 
-    public class GroupControl : GroupBox
+    public class GroupControl : GroupBox, ISupportInitialize
     {
+        public void BeginInit() => SuspendLayout();
+        public void EndInit() => ResumeLayout(true);
         private string caption = "";
         private bool showCaption = true;
         public GroupControl() { Appearance.Changed += (s, e) => Appearance.ApplyTo(this); }
@@ -154,9 +167,7 @@ namespace DevExpress.XtraEditors
         public bool ShowCaption { get => showCaption; set { showCaption = value; base.Text = value ? caption : ""; } }
         public BorderStyles BorderStyle { get; set; }
         public AppearanceObject Appearance { get; } = new AppearanceObject();
-        public AppearanceObject AppearanceCaption { get; } = new AppearanceObject();
         public UserLookAndFeel LookAndFeel { get; } = new UserLookAndFeel(null);
-        public Locations CaptionLocation { get; set; }
     }
 
     public class SimpleButtonImageOptions
@@ -168,7 +179,6 @@ namespace DevExpress.XtraEditors
         public int ImageIndex { get => owner.ImageIndex; set => owner.ImageIndex = value; }
         public object ImageList { get => owner.ImageList; set => owner.ImageList = value as ImageList; }
         public ImageLocation Location { get => location; set { location = value; owner.ApplyImageLayout(); } }
-        public int ImageToTextIndent { get; set; }
         public ImageAlignToText ImageToTextAlignment { get => owner.ImageToTextAlignment; set => owner.ImageToTextAlignment = value; }
     }
 
@@ -184,15 +194,12 @@ namespace DevExpress.XtraEditors
         }
 
         public SimpleButtonImageOptions ImageOptions { get; }
+
+        /// <summary>The size that shows the whole text and image.</summary>
+        public Size CalcBestSize() => GetPreferredSize(Size.Empty);
         public AppearanceObject Appearance { get; } = new AppearanceObject();
-        public AppearanceObject AppearanceHovered { get; } = new AppearanceObject();
-        public AppearanceObject AppearancePressed { get; } = new AppearanceObject();
         public UserLookAndFeel LookAndFeel { get; } = new UserLookAndFeel(null);
         public IStyleController StyleController { get; set; }
-        public bool AllowFocus { get => GetStyle(ControlStyles.Selectable); set => SetStyle(ControlStyles.Selectable, value); }
-        public BorderStyles ButtonStyle { get; set; }
-        public DefaultBoolean AllowGlyphSkinning { get; set; }
-        public DefaultBoolean AllowHtmlDraw { get; set; }
         public SuperToolTip SuperTip { get; set; }
         public string ToolTip { get => toolTip; set { toolTip = value; EditorHelper.SetToolTip(this, value); } }
         public ImageLocation ImageLocation { get => ImageOptions.Location; set => ImageOptions.Location = value; }
@@ -232,6 +239,7 @@ namespace DevExpress.XtraEditors
         private LabelAutoSizeMode autoSizeMode;
         private string toolTip;
         private bool allowHtml;
+        private BorderStyles borderStyle;
 
         public LabelControl()
         {
@@ -242,12 +250,17 @@ namespace DevExpress.XtraEditors
         public AppearanceObject Appearance { get; } = new AppearanceObject();
         public AppearanceObject AppearanceHovered { get; } = new AppearanceObject();
         public AppearanceObject AppearancePressed { get; } = new AppearanceObject();
-        public AppearanceObject AppearanceDisabled { get; } = new AppearanceObject();
         public UserLookAndFeel LookAndFeel { get; } = new UserLookAndFeel(null);
         public IStyleController StyleController { get; set; }
         public ImageAlignToText ImageAlignToText { get; set; }
         public LineLocation LineLocation { get; set; }
-        public bool LineVisible { get; set; }
+
+        /// <summary>NoBorder and Default draw no border; the others a single line.</summary>
+        public new BorderStyles BorderStyle
+        {
+            get => borderStyle;
+            set { borderStyle = value; base.BorderStyle = value == BorderStyles.NoBorder || value == BorderStyles.Default ? System.Windows.Forms.BorderStyle.None : System.Windows.Forms.BorderStyle.FixedSingle; }
+        }
         public SuperToolTip SuperTip { get; set; }
         public string ToolTip { get => toolTip; set { toolTip = value; EditorHelper.SetToolTip(this, value); } }
         public ToolTipIconType ToolTipIconType { get; set; }
@@ -305,7 +318,6 @@ namespace DevExpress.XtraEditors
         public Color LinkColor { get; set; } = Color.Empty;
         public Color VisitedColor { get; set; } = Color.Empty;
         public Color PressedColor { get; set; } = Color.Empty;
-        public Color DisabledColor { get; set; } = Color.Empty;
     }
 
     /// <summary>A label that shows a link and raises HyperlinkClick on a click; the link is the
@@ -319,7 +331,7 @@ namespace DevExpress.XtraEditors
         {
             AllowHtmlString = true;
             Cursor = Cursors.Hand;
-            base.Appearance.Changed += (s, e) => ApplyAppearance();
+            Appearance.Changed += (s, e) => ApplyAppearance();
         }
 
         public event HyperlinkClickEventHandler HyperlinkClick;
@@ -377,7 +389,6 @@ namespace DevExpress.XtraEditors
             properties.OwnerEdit = this;
             properties.PropertiesChanged += (s, e) => ApplyProperties();
             properties.Appearance.Changed += (s, e) => properties.Appearance.ApplyTo(this);
-            editValue = "";
             ApplyProperties();
         }
 
@@ -391,11 +402,8 @@ namespace DevExpress.XtraEditors
         public UserLookAndFeel LookAndFeel => properties.LookAndFeel;
         public IStyleController StyleController { get; set; }
         public bool EnterMoveNextControl { get; set; }
-        public bool IsModified { get => Modified; set => Modified = value; }
         public SuperToolTip SuperTip { get; set; }
         public string ToolTip { get => toolTip; set { toolTip = value; EditorHelper.SetToolTip(this, value); } }
-        public bool IsEditorActive => Focused;
-        public virtual string EditorTypeName => GetType().Name;
 
         /// <summary>The value; set, the box shows it through the display format, and a change raises EditValueChanged.</summary>
         public virtual object EditValue
@@ -413,7 +421,6 @@ namespace DevExpress.XtraEditors
             }
         }
 
-        public bool ReadOnlyEdit => Properties.ReadOnly;
 
         protected virtual string GetDisplayText(object value) => properties.GetDisplayText(value);
 
@@ -474,6 +481,7 @@ namespace DevExpress.XtraEditors
             HideSelection = p.HideSelection;
             if (properties.Appearance.Options.UseTextOptions) TextAlign = EditorHelper.ToHorizontal(properties.Appearance.TextOptions.HAlignment);
             BorderStyle = properties.BorderStyle == BorderStyles.NoBorder ? System.Windows.Forms.BorderStyle.None : System.Windows.Forms.BorderStyle.Fixed3D;
+            if (editValue != null) ShowValue();
         }
 
         protected override void OnKeyDown(KeyEventArgs e)
@@ -488,8 +496,6 @@ namespace DevExpress.XtraEditors
             if (!settingText && editValue != null && !(editValue is string)) ShowValue();
         }
 
-        public void DoValidate() => OnValidating(new CancelEventArgs());
-        public void Reset() { EditValue = null; }
         public void SelectAll(bool _) => SelectAll();
     }
 
@@ -509,8 +515,6 @@ namespace DevExpress.XtraEditors
             AcceptsTab = p.AcceptsTab;
         }
 
-        /// <summary>The length of a line, in characters.</summary>
-        public int CalculateLineLength(int line) => line >= 0 && line < Lines.Length ? Lines[line].Length : 0;
         public void DeselectAll() { SelectionLength = 0; }
     }
 

@@ -18,8 +18,13 @@ using DevExpress.XtraTreeList.ViewInfo;
 
 namespace DevExpress.XtraTreeList
 {
-    public class TreeList : TreeView
+    /// <summary>A TreeView of TreeListNodes. The TreeView paints its nodes' images and check boxes
+    /// itself and shows no column headers, so the custom draw events of those parts and
+    /// ColumnWidthChanged are not raised.</summary>
+    public class TreeList : TreeView, ISupportInitialize
     {
+        public void BeginInit() => BeginUpdate();
+        public void EndInit() => EndUpdate();
         private object dataSource;
         private IList list = new object[0];
         private readonly Dictionary<object, TreeListNode> nodesByKey = new Dictionary<object, TreeListNode>();
@@ -36,7 +41,6 @@ namespace DevExpress.XtraTreeList
             Columns = new TreeListColumnCollection(this);
             Selection = new TreeListMultiSelection(this);
             NodesIterator = new TreeListNodesIterator(this);
-            Data = new Data.TreeListData(this);
             ViewInfo = CreateViewInfo();
             HideSelection = false;
             FullRowSelect = true;
@@ -50,7 +54,6 @@ namespace DevExpress.XtraTreeList
         public TreeListColumnCollection Columns { get; }
         public TreeListMultiSelection Selection { get; }
         public TreeListNodesIterator NodesIterator { get; }
-        public Data.TreeListData Data { get; }
         public TreeListViewInfo ViewInfo { get; }
         public TreeListOptionsView OptionsView { get; } = new TreeListOptionsView();
         public TreeListOptionsBehavior OptionsBehavior { get; } = new TreeListOptionsBehavior();
@@ -60,20 +63,17 @@ namespace DevExpress.XtraTreeList
         public TreeListOptionsCustomization OptionsCustomization { get; } = new TreeListOptionsCustomization();
         public TreeListAppearanceCollection Appearance { get; } = new TreeListAppearanceCollection();
         public UserLookAndFeel LookAndFeel { get; } = new UserLookAndFeel(null);
-        public RepositoryItemCollection RepositoryItems { get; } = new RepositoryItemCollection();
         public string KeyFieldName { get; set; } = "ID";
         public string ParentFieldName { get; set; } = "ParentID";
         public string ImageIndexFieldName { get; set; } = "";
         public string CheckBoxFieldName { get; set; } = "";
         public object RootValue { get; set; }
-        public string DataMember { get; set; }
         public TreeListColumn FocusedColumn { get; set; }
         public IList<TreeListColumn> VisibleColumns => Columns.Where(c => c.Visible).OrderBy(c => c.VisibleIndex).ToList();
         public int SortedColumnCount => SortedColumns.Count;
 
         public event FocusedNodeChangedEventHandler FocusedNodeChanged;
         public new event EventHandler SelectionChanged;
-        public event CheckNodeEventHandler BeforeCheckNode;
         public event NodeEventHandler AfterCheckNode;
         public event NodeEventHandler NodeChanged;
         public event FilterNodeEventHandler FilterNode;
@@ -115,6 +115,7 @@ namespace DevExpress.XtraTreeList
 
         private void ApplyOptions()
         {
+            LabelEdit = OptionsBehavior.Editable && !OptionsBehavior.ReadOnly;
             CheckBoxes = OptionsView.ShowCheckBoxes;
             ShowRootLines = OptionsView.ShowRoot;
             ShowPlusMinus = OptionsView.ShowButtons;
@@ -234,7 +235,6 @@ namespace DevExpress.XtraTreeList
         public TreeListNode FindNodeByKeyID(object key) => key != null && nodesByKey.TryGetValue(key, out var n) ? n : TreeListNodesIterator.All(Nodes).FirstOrDefault(x => Equals(KeyOf(x), key));
         public TreeListNode FindNodeByID(int id) => TreeListNodesIterator.All(Nodes).FirstOrDefault(n => n.Id == id);
         public TreeListNode FindNodeByFieldValue(string fieldName, object value) => TreeListNodesIterator.All(Nodes).FirstOrDefault(n => Equals(n.GetValue(fieldName), value));
-        public TreeListNode FindNode(Predicate<TreeListNode> match) => TreeListNodesIterator.All(Nodes).FirstOrDefault(n => match(n));
 
         /// <summary>Adds a node with these values (an object[] of column values, or a record) under a parent.</summary>
         public TreeListNode AppendNode(object nodeData, TreeListNode parentNode)
@@ -244,12 +244,10 @@ namespace DevExpress.XtraTreeList
         }
 
         public TreeListNode AppendNode(object nodeData, int parentNodeId) => AppendNode(nodeData, FindNodeByID(parentNodeId));
-        public void DeleteNode(TreeListNode node) => node?.Owner?.Remove(node);
-        public void ClearNodes() => Nodes.Clear();
 
         internal object GetNodeValue(TreeListNode node, TreeListColumn column, string field)
         {
-            if (column != null && column.UnboundType != UnboundColumnType.Bound)
+            if (column != null && column.UnboundType != Data.UnboundColumnType.Bound)
             {
                 var e = new CustomColumnDataEventArgs(column, node, node.Record, null, true);
                 CustomUnboundColumnData?.Invoke(this, e);
@@ -269,10 +267,11 @@ namespace DevExpress.XtraTreeList
             if (node.values != null)
             {
                 int i = column.AbsoluteIndex;
-                if (i >= node.values.Length) Array.Resize(ref node.values, Columns.Count);
-                node.values[i] = value;
+                var values = node.values;
+                if (i >= values.Length) { Array.Resize(ref values, Columns.Count); node.values = values; }
+                values[i] = value;
             }
-            else if (column.UnboundType != UnboundColumnType.Bound) CustomUnboundColumnData?.Invoke(this, new CustomColumnDataEventArgs(column, node, node.Record, value, false));
+            else if (column.UnboundType != Data.UnboundColumnType.Bound) CustomUnboundColumnData?.Invoke(this, new CustomColumnDataEventArgs(column, node, node.Record, value, false));
             else XtraEditors.Repository.DataMembers.SetValue(node.Record, column.FieldName, value);
             RefreshNode(node);
             NodeChanged?.Invoke(this, new NodeEventArgs(node));
@@ -327,14 +326,28 @@ namespace DevExpress.XtraTreeList
         }
 
         public void RefreshNode(TreeListNode node) { if (node != null) ShowNode(node); }
-        public void RefreshCell(TreeListNode node, TreeListColumn column) => RefreshNode(node);
-        public void LayoutChanged() => RefreshTexts();
         public void InvalidateColumnHeader(TreeListColumn column) => Invalidate();
-        public void InvalidateNode(TreeListNode node) => RefreshNode(node);
         public void BestFitColumns() { foreach (var c in VisibleColumns) c.Width = Math.Max(c.MinWidth, TextRenderer.MeasureText(c.Caption, Font).Width + 16); }
-        public void ForceInitialize() => RefreshDataSource();
-        public void PostEditor() { }
-        public void CloseEditor() { }
+
+        /// <summary>Editing a node's text edits its first visible column; ShowingEditor may cancel it.</summary>
+        protected override void OnBeforeLabelEdit(NodeLabelEditEventArgs e)
+        {
+            base.OnBeforeLabelEdit(e);
+            var column = VisibleColumns.FirstOrDefault();
+            var c = new CancelEventArgs(column == null || !column.OptionsColumn.AllowEdit || column.OptionsColumn.ReadOnly);
+            FocusedColumn = column;
+            ShowingEditor?.Invoke(this, c);
+            e.CancelEdit = c.Cancel;
+        }
+
+        protected override void OnAfterLabelEdit(NodeLabelEditEventArgs e)
+        {
+            base.OnAfterLabelEdit(e);
+            var column = VisibleColumns.FirstOrDefault();
+            if (e.CancelEdit || e.Label == null || column == null || !(e.Node is TreeListNode node)) return;
+            e.CancelEdit = true;
+            SetNodeValue(node, column, e.Label);
+        }
 
         // ---------------------------------------------------------------- nodes in the TreeView
 
@@ -391,12 +404,8 @@ namespace DevExpress.XtraTreeList
         {
             base.OnAfterCheck(e);
             if (syncing || !(e.Node is TreeListNode node)) return;
-            var prev = node.CheckState;
             var next = ((TreeNode)node).Checked ? CheckState.Checked : CheckState.Unchecked;
-            var before = new CheckNodeEventArgs(node, prev, next);
-            BeforeCheckNode?.Invoke(this, before);
-            if (!before.CanCheck) { ShowCheck(node); return; }
-            SetNodeCheckState(node, before.State, OptionsBehavior.AllowRecursiveNodeChecking);
+            SetNodeCheckState(node, next, OptionsBehavior.AllowRecursiveNodeChecking);
             AfterCheckNode?.Invoke(this, new NodeEventArgs(node));
         }
 
@@ -415,9 +424,7 @@ namespace DevExpress.XtraTreeList
         }
 
         public void SetNodeCheckState(TreeListNode node, CheckState state) => SetNodeCheckState(node, state, false);
-        public void CheckAll() { foreach (var n in TreeListNodesIterator.All(Nodes)) n.CheckState = CheckState.Checked; }
         public void UncheckAll() { foreach (var n in TreeListNodesIterator.All(Nodes)) n.CheckState = CheckState.Unchecked; }
-        public IList<TreeListNode> GetAllCheckedNodes() => TreeListNodesIterator.All(Nodes).Where(n => n.CheckState == CheckState.Checked).ToList();
 
         // ---------------------------------------------------------------- focus and selection
 
@@ -465,11 +472,7 @@ namespace DevExpress.XtraTreeList
             node.ForeColor = selected ? SystemColors.HighlightText : Color.Empty;
         }
 
-        public void SelectNode(TreeListNode node) => Selection.Add(node);
-        public void SelectNodes(IEnumerable<TreeListNode> nodes) => Selection.Add(nodes);
         public void SelectAll() { foreach (var n in TreeListNodesIterator.All(Nodes)) Selection.Add(n); }
-        public void UnselectNode(TreeListNode node) => Selection.Remove(node);
-        public void MoveFirst() => FocusedNode = GetNodeByVisibleIndex(0);
 
         // ---------------------------------------------------------------- visible order
 
@@ -513,11 +516,11 @@ namespace DevExpress.XtraTreeList
 
         // ---------------------------------------------------------------- sort and filter
 
-        private List<TreeListColumn> SortedColumns => Columns.Where(c => c.SortOrder != ColumnSortOrder.None).OrderBy(c => c.SortIndex < 0 ? int.MaxValue : c.SortIndex).ToList();
+        private List<TreeListColumn> SortedColumns => Columns.Where(c => c.SortOrder != SortOrder.None).OrderBy(c => c.SortIndex < 0 ? int.MaxValue : c.SortIndex).ToList();
         public TreeListColumn GetSortColumn(int index) { var s = SortedColumns; return index >= 0 && index < s.Count ? s[index] : null; }
         public void BeginSort() => sortUpdating++;
         public void EndSort() { if (--sortUpdating <= 0) { sortUpdating = 0; ApplySort(); } }
-        public void ClearSorting() { foreach (var c in Columns) c.SortOrder = ColumnSortOrder.None; ApplySort(); }
+        public void ClearSorting() { foreach (var c in Columns) c.SortOrder = SortOrder.None; ApplySort(); }
 
         private void ApplySort()
         {
@@ -544,11 +547,11 @@ namespace DevExpress.XtraTreeList
                     int r = CompareValues(va, vb);
                     if (CompareNodeValues != null && c.SortMode == XtraGrid.ColumnSortMode.Custom)
                     {
-                        var e = new CompareNodeValuesEventArgs(a, b, va, vb, c, c.SortOrder == ColumnSortOrder.Descending ? SortOrder.Descending : SortOrder.Ascending) { Result = r };
+                        var e = new CompareNodeValuesEventArgs(a, b, va, vb, c, c.SortOrder) { Result = r };
                         CompareNodeValues(this, e);
                         r = e.Result;
                     }
-                    if (c.SortOrder == ColumnSortOrder.Descending) r = -r;
+                    if (c.SortOrder == SortOrder.Descending) r = -r;
                     if (r != 0) return r;
                 }
                 return a.Id.CompareTo(b.Id);

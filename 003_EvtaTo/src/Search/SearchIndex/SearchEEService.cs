@@ -2,7 +2,6 @@ using NorveRel.Search.SearchIndex;
 using NorveRel.Search.SolrSearch;
 using Lucene.Net.Analysis;
 using ServiceStack;
-using ServiceStack.Auth;
 using System.Collections.Generic;
 using System.IO;
 using System.Runtime.Serialization;
@@ -29,7 +28,7 @@ namespace EvtaTo.Search.SearchIndex
         public IList<string> MapSets { get; set; }
 
         [DataMember(Order = 4)]
-        public UpdateMode UpdateMode { get; set; }
+        public NorveRel.Search.SearchIndex.UpdateMode UpdateMode { get; set; }
     }
     [DataContract]
     public class UpdateSearchIndexResponse : EvtaTo.Rest.IApiResponse, IHasResponseStatus

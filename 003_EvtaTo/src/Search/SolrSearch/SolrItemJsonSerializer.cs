@@ -8,7 +8,7 @@ namespace EvtaTo.Search.SolrSearch
 
     using Qualara.Db;
 
-    using NorveRel.CommonModels.Maps;
+    using static NorveRel.CommonModels.Maps;
     using NorveRel.Search.SolrSearch;
 
     using ServiceStack.Text;
@@ -371,7 +371,7 @@ namespace EvtaTo.Search.SolrSearch
                 }
                 else if (itemProperty.Type == typeof(double) || itemProperty.Type == typeof(double?))
                 {
-                    if (Qualara.Common.CrsUtil.TryParseDouble(fieldValue, ref dNumber, true))
+                    if (Qualara.Common.QualaraUtil.TryParseDouble(fieldValue, ref dNumber, true))
                     {
                         itemProperty.Setter.Invoke(outputItem, new object[] { dNumber });
                     }
