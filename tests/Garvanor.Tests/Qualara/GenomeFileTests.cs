@@ -82,5 +82,45 @@ namespace Garvanor.Tests.Qualara
             Assert.Equal("TT", annot.DnaSeq.ToString());
             Assert.False(annot.ReadNextRecord(parser));
         }
+
+        [Fact]
+        public void GenBankRecordGivesItsHeaderCodingGenesAndSequence()
+        {
+            const string gb =
+                "LOCUS       AB000001                  30 bp    DNA     linear   PLN 15-JAN-2001\n" +
+                "DEFINITION  Test plant gene.\n" +
+                "ACCESSION   AB000001\n" +
+                "VERSION     AB000001.2  GI:12345\n" +
+                "SOURCE      Foo bar\n" +
+                "FEATURES             Location/Qualifiers\n" +
+                "     source          1..30\n" +
+                "                     /organism=\"Foo bar\"\n" +
+                "     CDS             join(3..8,12..20)\n" +
+                "                     /gene=\"abc\"\n" +
+                "     CDS             complement(22..27)\n" +
+                "                     /gene=\"def\"\n" +
+                "ORIGIN\n" +
+                "        1 acgtacgtac gtacgtacgt\n" +
+                "       21 acgtacgtac\n" +
+                "//\n";
+            var annot = new GenomeAnnot();
+
+            Assert.True(annot.ReadNextRecord(Text(gb)));
+            Assert.Equal("AB000001", annot.Accession);
+            Assert.Equal("Test plant gene.", annot.Definition);
+            Assert.Equal(2, annot.Version);
+            Assert.Equal(12345, annot.Gi);
+            Assert.Equal("Foo bar", annot.Qualifiers["organism"]);
+            var cds = annot.GeneList.Where(g => g.GeneCoords.Method == "CDS").ToList();
+            Assert.Equal(2, cds.Count);
+            var abc = cds[0].GeneCoords;
+            Assert.Equal(new[] { "2-7", "11-19" }, abc.Exons.Select(e => e.Start + "-" + e.End));
+            Assert.True(abc.Span.IsDir);
+            Assert.Equal("abc", cds[0].Qualifiers["gene"]);
+            var def = cds[1].GeneCoords;
+            Assert.Equal("26-21", def.Exons.Single().Start + "-" + def.Exons.Single().End);
+            Assert.Equal(30, annot.DnaSeq.Length);
+            Assert.Equal("acgtacgtacgtacgtacgtacgtacgtac", annot.DnaSeq.ToString());
+        }
     }
 }
