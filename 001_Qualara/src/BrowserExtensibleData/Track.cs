@@ -8,11 +8,12 @@ using Qualara.Db;
 namespace Qualara.BrowserExtensibleData
 {
     /// <summary>
-    /// Encodings a wiggle track can use; Unknown is the default value.
+    /// Encodings a wiggle track can use; Unknown is the default value. The numbers are the section
+    /// types of BigWig files.
     /// </summary>
     public enum WigFormat : byte
     {
-        Unknown, BedGraph, FixedStep, VariableStep
+        Unknown, BedGraph = 1, FixedStep = 3, VariableStep = 2
     }
 
 
