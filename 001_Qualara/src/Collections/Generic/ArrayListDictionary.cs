@@ -1,4 +1,3 @@
-using Qualara.Controls.DynamicGrid;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -193,7 +193,7 @@ namespace Qualara.Common.Excel
 		/// Picks the candidate that splits the first line into the most fields; on a tie the
 		/// earlier one in the list wins.
 		/// </summary>
-		private byte GuessFieldDelimiter(ByteString line)
+		private byte GuessFieldDelimiter(Qualara.Common.ByteString.ByteString line)
 		{
 			int maxFieldCount = -1;
 			byte fieldDelimiter = 0;
