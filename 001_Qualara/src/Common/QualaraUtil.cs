@@ -72,6 +72,24 @@ namespace Qualara.Common
             return items as IList<T> ?? items.Cast<T>().ToList();
         }
 
+        /// <summary>
+        /// The same list when it already is one, else a new list of the items; null stays null.
+        /// </summary>
+        public static IList<T> CastList<T>(this IEnumerable<T> items)
+        {
+            if (items == null)
+                return null;
+            return items as IList<T> ?? items.ToList();
+        }
+
+        /// <summary>
+        /// A read-only view of the items; a collection that is not a list is copied first.
+        /// </summary>
+        public static System.Collections.ObjectModel.ReadOnlyCollection<T> MakeReadOnly<T>(this ICollection<T> items)
+        {
+            return items == null ? null : new System.Collections.ObjectModel.ReadOnlyCollection<T>(items as IList<T> ?? items.ToList());
+        }
+
         public static ISet<T> CastSet<T>(IEnumerable items)
         {
             if (items == null)

@@ -26,7 +26,7 @@ namespace Qualara.Statistics.Clustering
             var scanPoints = points.Select((pt, index) => new ScanPoint(pt, GetCoords(pt), index)).ToArray();
 
             var noiseList = new List<T>();
-            clusters.Add(new PointCluster<T>(noiseList, -1));
+            clusters.Add(new PointCluster<T>((ICollection<T>) noiseList, -1));
             var cur = new List<ScanPoint>(minPointsPerCluster);
             var indexes = new HashSet<int>();
             for (int i = 0; i < scanPoints.Length; i++)
@@ -58,7 +58,7 @@ namespace Qualara.Statistics.Clustering
                 }
 
                 // Time to make a cluster
-                var cluster = new PointCluster<T>(new List<T>(), clusters.Count);
+                var cluster = new PointCluster<T>((ICollection<T>) new List<T>(), clusters.Count);
                 cluster.Points.Add(sPt.Item);
 
                 // cur grows while it is walked; indexes prevents a point from being queued twice

@@ -561,11 +561,11 @@ namespace Qualara.Statistics.Clustering
             // still reads -1 and all of them land in this noise group as well.
             var leftOvers = reachPoints.Where(p => p.ClusterNo == -1).ToList();
             if(leftOvers.Count>0)
-                results.Add(new PointCluster<T>(leftOvers.Select(p=>p.Item).ToList(),-1));
+                results.Add(new PointCluster<T>((ICollection<T>) leftOvers.Select(p=>p.Item).ToList(),-1));
 
             // Only top-level clusters are emitted; each one contains the points of its children
             // through its index slice.
-            results.AddRange(clusters.Select(c => new PointCluster<T>(c.Points?.Select(p => p.Item).ToList(), c.ClusterNo)));
+            results.AddRange(clusters.Select(c => new PointCluster<T>((ICollection<T>) c.Points?.Select(p => p.Item).ToList(), c.ClusterNo)));
             return results;
         }
 
