@@ -638,6 +638,8 @@ namespace DevExpress.XtraEditors
         public UserLookAndFeel LookAndFeel => Properties.LookAndFeel;
         public bool AutoSizeInLayoutControl { get; set; }
         public IStyleController StyleController { get; set; }
+        private string toolTip;
+        public string ToolTip { get => toolTip; set { toolTip = value; EditorHelper.SetToolTip(this, value); } }
 
         /// <summary>The value; the item with this Value is checked, once there is one.</summary>
         public object EditValue
@@ -904,6 +906,7 @@ namespace DevExpress.XtraEditors
         public object EditValue { get => Position; set => Position = value == null ? Minimum : Convert.ToInt32(value); }
 
         public new void Increment(int value) => Position += value;
+        public new void PerformStep() => Position += Step;
 
         /// <summary>Takes Properties.Minimum and Maximum, even while they are being initialized.</summary>
         private void EnsureRange()
@@ -1053,6 +1056,20 @@ namespace DevExpress.XtraEditors
     public class SplitGroupPanel : Panel, ISupportInitialize
     {
         private string text = "";
+        private int minSize = 25;
+
+        /// <summary>The least size of the panel in the direction of the split.</summary>
+        public int MinSize
+        {
+            get => minSize;
+            set
+            {
+                minSize = value;
+                if (!(Parent?.Parent is SplitContainer split)) return;
+                try { if (Parent == split.Panel1) split.Panel1MinSize = value; else split.Panel2MinSize = value; }
+                catch (Exception) { }
+            }
+        }
         public override string Text { get => text; set => text = value ?? ""; }
         public bool ShowCaption { get; set; }
         public AppearanceObject Appearance { get; } = new AppearanceObject();

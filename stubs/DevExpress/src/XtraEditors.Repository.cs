@@ -278,6 +278,7 @@ namespace DevExpress.XtraEditors.Repository
         public LookUpColumnInfoCollection Columns { get; } = new LookUpColumnInfoCollection();
         public bool ShowHeader { get; set; } = true;
         public int DropDownRows { get; set; } = 7;
+        public int DropDownItemHeight { get; set; }
         public HighlightStyle HighlightedItemStyle { get; set; }
         public bool ShowLines { get; set; } = true;
 
@@ -356,6 +357,8 @@ namespace DevExpress.XtraEditors.Repository
 
     public class RepositoryItemBaseProgressBar : RepositoryItem
     {
+        public Color StartColor { get; set; } = Color.Empty;
+        public Color EndColor { get; set; } = Color.Empty;
         public ProgressViewStyle ProgressViewStyle { get; set; }
         public bool ShowTitle { get; set; }
         public ProgressKind ProgressKind { get; set; }
@@ -445,6 +448,7 @@ namespace DevExpress.XtraEditors.Repository
 
         public RadioGroupItemCollection Items { get; } = new RadioGroupItemCollection();
         public int Columns { get => columns; set { columns = value; OnPropertiesChanged(); } }
+        public RadioGroupItemsLayout ItemsLayout { get; set; }
 
         public override string GetDisplayText(object editValue)
         {
