@@ -357,8 +357,6 @@ namespace DevExpress.XtraEditors.Repository
 
     public class RepositoryItemBaseProgressBar : RepositoryItem
     {
-        public Color StartColor { get; set; } = Color.Empty;
-        public Color EndColor { get; set; } = Color.Empty;
         public ProgressViewStyle ProgressViewStyle { get; set; }
         public bool ShowTitle { get; set; }
         public ProgressKind ProgressKind { get; set; }
