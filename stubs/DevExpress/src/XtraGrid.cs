@@ -867,9 +867,12 @@ namespace DevExpress.XtraGrid.Views.Base
             SelectionChanged?.Invoke(this, new SelectionChangedEventArgs(action, handle));
         }
 
+        /// <summary>The options and columns set while updating (as a designer does, between BeginInit
+        /// and EndInit) are shown now.</summary>
         protected override void OnEndUpdate()
         {
-            if (layoutPending) { layoutPending = false; RebuildGridColumns(); }
+            layoutPending = false;
+            RebuildGridColumns();
             SyncSelectionToGrid();
         }
 

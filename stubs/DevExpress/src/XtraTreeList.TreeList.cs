@@ -24,7 +24,7 @@ namespace DevExpress.XtraTreeList
     public class TreeList : TreeView, ISupportInitialize
     {
         public void BeginInit() => BeginUpdate();
-        public void EndInit() => EndUpdate();
+        public void EndInit() { ApplyOptions(); EndUpdate(); }
         private object dataSource;
         private IList list = new object[0];
         private readonly Dictionary<object, TreeListNode> nodesByKey = new Dictionary<object, TreeListNode>();
