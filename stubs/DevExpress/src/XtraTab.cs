@@ -100,13 +100,14 @@ namespace DevExpress.XtraTab
     public class XtraTabControl : TabControl, ISupportInitialize
     {
         private XtraTabPage pendingSelection;
-        public void BeginInit() => SuspendLayout();
-        public void EndInit() => ResumeLayout(true);
         private XtraTabPage lastSelected;
         private DefaultBoolean showTabHeader = DefaultBoolean.Default;
         private bool syncing;
 
         public XtraTabControl() { TabPages = new XtraTabPageCollection(this); }
+
+        public void BeginInit() => SuspendLayout();
+        public void EndInit() => ResumeLayout(true);
 
         public new XtraTabPageCollection TabPages { get; }
         public UserLookAndFeel LookAndFeel { get; } = new UserLookAndFeel(null);
@@ -121,12 +122,10 @@ namespace DevExpress.XtraTab
             set
             {
                 showTabHeader = value;
-                if (value == DefaultBoolean.False) { Appearance2 = TabAppearance.FlatButtons; ItemSize = new System.Drawing.Size(0, 1); SizeMode = TabSizeMode.Fixed; }
-                else { Appearance2 = TabAppearance.Normal; SizeMode = TabSizeMode.Normal; }
+                if (value == DefaultBoolean.False) { base.Appearance = TabAppearance.FlatButtons; ItemSize = new System.Drawing.Size(0, 1); SizeMode = TabSizeMode.Fixed; }
+                else { base.Appearance = TabAppearance.Normal; SizeMode = TabSizeMode.Normal; }
             }
         }
-
-        private TabAppearance Appearance2 { get => base.Appearance; set => base.Appearance = value; }
 
         public XtraTabPage SelectedTabPage
         {
