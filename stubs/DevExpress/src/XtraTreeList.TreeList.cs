@@ -18,9 +18,9 @@ using DevExpress.XtraTreeList.ViewInfo;
 
 namespace DevExpress.XtraTreeList
 {
-    /// <summary>A TreeView of TreeListNodes. The TreeView paints its nodes' images and check boxes
-    /// itself and shows no column headers, so the custom draw events of those parts and
-    /// ColumnWidthChanged are not raised.</summary>
+    /// <summary>A TreeView of TreeListNodes. It shows no column headers, so CustomDrawColumnHeader
+    /// and ColumnWidthChanged are not raised; CustomDrawNodeImages and CustomDrawNodeCheckBox are,
+    /// over the image and check box that the TreeView drew, while they have handlers.</summary>
     public class TreeList : TreeView, ISupportInitialize
     {
         public void BeginInit() => BeginUpdate();
@@ -82,8 +82,65 @@ namespace DevExpress.XtraTreeList
         public event GetCustomNodeCellEditEventHandler CustomNodeCellEdit;
         public event CompareNodeValuesEventHandler CompareNodeValues;
         public event ColumnWidthChangedEventHandler ColumnWidthChanged;
-        public event CustomDrawNodeCheckBoxEventHandler CustomDrawNodeCheckBox;
-        public event CustomDrawNodeImagesEventHandler CustomDrawNodeImages;
+        private CustomDrawNodeCheckBoxEventHandler customDrawNodeCheckBox;
+        private CustomDrawNodeImagesEventHandler customDrawNodeImages;
+
+        public event CustomDrawNodeCheckBoxEventHandler CustomDrawNodeCheckBox
+        {
+            add { customDrawNodeCheckBox += value; UpdateDrawMode(); }
+            remove { customDrawNodeCheckBox -= value; UpdateDrawMode(); }
+        }
+
+        public event CustomDrawNodeImagesEventHandler CustomDrawNodeImages
+        {
+            add { customDrawNodeImages += value; UpdateDrawMode(); }
+            remove { customDrawNodeImages -= value; UpdateDrawMode(); }
+        }
+
+        private void UpdateDrawMode() =>
+            DrawMode = customDrawNodeImages != null || customDrawNodeCheckBox != null ? TreeViewDrawMode.OwnerDrawText : TreeViewDrawMode.Normal;
+
+        /// <summary>The TreeView draws the node; then the image left of the text, and the check box
+        /// left of that, are handed to the custom draw events.</summary>
+        protected override void OnDrawNode(DrawTreeNodeEventArgs e)
+        {
+            e.DrawDefault = true;
+            base.OnDrawNode(e);
+            if (!(e.Node is TreeListNode node) || e.Bounds.IsEmpty) return;
+            var cache = new GraphicsCache(e.Graphics);
+            int right = e.Bounds.X;
+            if (ImageList != null)
+            {
+                var size = ImageList.ImageSize;
+                var rect = new Rectangle(right - size.Width - 1, e.Bounds.Y + (e.Bounds.Height - size.Height) / 2, size.Width, size.Height);
+                right = rect.X;
+                if (customDrawNodeImages != null)
+                {
+                    var args = new CustomDrawNodeImagesEventArgs(cache, rect, () => DrawNodeImage(e.Graphics, node, rect), node) { SelectRect = rect };
+                    customDrawNodeImages(this, args);
+                }
+            }
+            if (CheckBoxes && customDrawNodeCheckBox != null)
+            {
+                var rect = new Rectangle(right - 16, e.Bounds.Y + (e.Bounds.Height - 13) / 2, 13, 13);
+                CustomDrawNodeCheckBoxEventArgs args = null;
+                args = new CustomDrawNodeCheckBoxEventArgs(cache, rect, () => DrawNodeCheckBox(e.Graphics, node, rect, args.ObjectArgs.State), node);
+                customDrawNodeCheckBox(this, args);
+            }
+        }
+
+        private void DrawNodeImage(Graphics g, TreeListNode node, Rectangle rect)
+        {
+            int index = node.IsSelected && node.SelectedImageIndex >= 0 ? node.SelectedImageIndex : node.ImageIndex;
+            if (ImageList != null && index >= 0 && index < ImageList.Images.Count) g.DrawImage(ImageList.Images[index], rect);
+        }
+
+        private static void DrawNodeCheckBox(Graphics g, TreeListNode node, Rectangle rect, DevExpress.Utils.Drawing.ObjectState state)
+        {
+            var look = node.CheckState == CheckState.Checked ? ButtonState.Checked : ButtonState.Normal;
+            if ((state & DevExpress.Utils.Drawing.ObjectState.Disabled) != 0) look |= ButtonState.Inactive;
+            ControlPaint.DrawCheckBox(g, rect, look | ButtonState.Flat);
+        }
         public event CustomDrawColumnHeaderEventHandler CustomDrawColumnHeader;
         public event CustomColumnDataEventHandler CustomUnboundColumnData;
         public event CancelEventHandler ShowingEditor;
