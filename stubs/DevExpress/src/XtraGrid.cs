@@ -686,6 +686,8 @@ namespace DevExpress.XtraGrid.Views.Base
         public virtual void RefreshData()
         {
             var focusedListIndex = GetDataSourceRowIndex(focusedRowHandle);
+            int oldHandle = focusedRowHandle;
+            var oldRow = GetListRow(focusedListIndex);
             var selectedListIndexes = selected.Select(GetDataSourceRowIndex).Where(i => i >= 0).ToList();
             list = ToList(dataSource);
             properties = DataMembers.GetItemProperties(list);
@@ -695,7 +697,8 @@ namespace DevExpress.XtraGrid.Views.Base
             foreach (var i in selectedListIndexes) { int h = GetRowHandle(i); if (h >= 0) selected.Add(h); }
             int newFocused = GetRowHandle(focusedListIndex);
             if (newFocused < 0 && order.Length > 0) newFocused = 0;
-            SyncGrid(newFocused);
+            bool focusChanged = newFocused != oldHandle || !ReferenceEquals(oldRow, GetRow(newFocused));
+            SyncGrid(newFocused, focusChanged ? oldHandle : (int?)null);
         }
 
         public void RefreshRow(int rowHandle) { if (grid != null && rowHandle >= 0 && rowHandle < grid.RowCount) grid.InvalidateRow(rowHandle); }
@@ -819,7 +822,7 @@ namespace DevExpress.XtraGrid.Views.Base
             }
         }
 
-        private void SetFocusedRow(int handle, bool moveGrid)
+        private void SetFocusedRow(int handle, bool moveGrid, bool raise = true)
         {
             if (handle == focusedRowHandle) return;
             int prev = focusedRowHandle;
@@ -836,7 +839,7 @@ namespace DevExpress.XtraGrid.Views.Base
                 catch (InvalidOperationException) { }
                 finally { syncing = false; }
             }
-            FocusedRowChanged?.Invoke(this, new FocusedRowChangedEventArgs(prev, handle));
+            if (raise) FocusedRowChanged?.Invoke(this, new FocusedRowChangedEventArgs(prev, handle));
         }
 
         private int FirstVisibleGridColumn()
@@ -974,7 +977,9 @@ namespace DevExpress.XtraGrid.Views.Base
             }
         }
 
-        private void SyncGrid(int newFocused)
+        /// <summary>Shows the rows again and focuses a row; FocusedRowChanged tells of it only when
+        /// the focused row changed (prevFocused holds the handle it had then).</summary>
+        private void SyncGrid(int newFocused, int? prevFocused)
         {
             if (grid == null) { focusedRowHandle = newFocused; return; }
             syncing = true;
@@ -988,7 +993,8 @@ namespace DevExpress.XtraGrid.Views.Base
             }
             finally { syncing = false; }
             focusedRowHandle = GridControl.InvalidRowHandle;
-            SetFocusedRow(newFocused, true);
+            SetFocusedRow(newFocused, true, false);
+            if (prevFocused != null) FocusedRowChanged?.Invoke(this, new FocusedRowChangedEventArgs(prevFocused.Value, newFocused));
             SyncSelectionToGrid();
         }
 
