@@ -33,7 +33,6 @@ namespace DevExpress.XtraEditors
 
         public RepositoryItemCheckEdit Properties { get; }
         public event EventHandler EditValueChanged;
-        public event ChangingEventHandler EditValueChanging;
         public UserLookAndFeel LookAndFeel => Properties.LookAndFeel;
         public IStyleController StyleController { get; set; }
         public bool AutoSizeInLayoutControl { get; set; }
@@ -102,7 +101,6 @@ namespace DevExpress.XtraEditors
 
         public RepositoryItemSpinEdit Properties { get; }
         public event EventHandler EditValueChanged;
-        public event ChangingEventHandler EditValueChanging;
         public UserLookAndFeel LookAndFeel => Properties.LookAndFeel;
         public IStyleController StyleController { get; set; }
         public bool EnterMoveNextControl { get; set; }
@@ -726,7 +724,6 @@ namespace DevExpress.XtraEditors
         protected virtual RepositoryItem CreateRepositoryItem() => new RepositoryItemTrackBar();
         public RepositoryItemTrackBar Properties => properties;
         public event EventHandler EditValueChanged;
-        public event ChangingEventHandler EditValueChanging;
         public UserLookAndFeel LookAndFeel => properties.LookAndFeel;
 
         public object EditValue { get => Value; set => Value = value == null ? properties.Minimum : Convert.ToInt32(value); }

@@ -275,7 +275,7 @@ namespace DevExpress.XtraEditors
             set { rawText = value; base.Text = allowHtml ? EditorHelper.StripTags(value) : value; FitHeight(); }
         }
 
-        public new LabelAutoSizeMode AutoSizeMode
+        public LabelAutoSizeMode AutoSizeMode
         {
             get => autoSizeMode;
             set { autoSizeMode = value; AutoSize = value == LabelAutoSizeMode.Default || value == LabelAutoSizeMode.Horizontal; FitHeight(); }
@@ -515,7 +515,6 @@ namespace DevExpress.XtraEditors
             AcceptsTab = p.AcceptsTab;
         }
 
-        public void DeselectAll() { SelectionLength = 0; }
     }
 
     /// <summary>A text editor with buttons beside the text; a click on a button raises ButtonClick.</summary>

@@ -222,7 +222,6 @@ namespace DevExpress.XtraGrid.Views.Grid
     public class GridView : ColumnView
     {
         private DrawFocusRectStyle focusRectStyle = DrawFocusRectStyle.CellFocus;
-        private int lastWidthColumnIndex = -1;
 
         public GridView() { OptionsView.Changed += (s, e) => ApplyOptions(); }
         public GridView(GridControl grid) : this() { GridControl = grid; }

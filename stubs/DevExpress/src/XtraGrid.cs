@@ -547,7 +547,7 @@ namespace DevExpress.XtraGrid.Views.Base
         private readonly HashSet<int> selected = new HashSet<int>();
         private string activeFilterString = "", findFilterText = "";
         private int focusedRowHandle = GridControl.InvalidRowHandle;
-        private bool syncing, layoutPending;
+        private bool syncing;
         private GridControl grid;
         private bool attached;
 
@@ -874,7 +874,6 @@ namespace DevExpress.XtraGrid.Views.Base
         /// and EndInit) are shown now.</summary>
         protected override void OnEndUpdate()
         {
-            layoutPending = false;
             RebuildGridColumns();
             SyncSelectionToGrid();
         }
@@ -912,7 +911,7 @@ namespace DevExpress.XtraGrid.Views.Base
 
         // ----------------------------------------------------------- the grid's columns and cells
 
-        internal void OnColumnsChanged() { if (IsUpdating) layoutPending = true; else RebuildGridColumns(); }
+        internal void OnColumnsChanged() { if (!IsUpdating) RebuildGridColumns(); }
         internal void OnColumnChanged(GridColumn c) => OnColumnsChanged();
         internal void OnColumnWidthSet(GridColumn c)
         {

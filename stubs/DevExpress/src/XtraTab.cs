@@ -102,7 +102,6 @@ namespace DevExpress.XtraTab
         private XtraTabPage pendingSelection;
         private XtraTabPage lastSelected;
         private DefaultBoolean showTabHeader = DefaultBoolean.Default;
-        private bool syncing;
 
         public XtraTabControl() { TabPages = new XtraTabPageCollection(this); }
 
@@ -111,7 +110,7 @@ namespace DevExpress.XtraTab
 
         public new XtraTabPageCollection TabPages { get; }
         public UserLookAndFeel LookAndFeel { get; } = new UserLookAndFeel(null);
-        public AppearanceObject Appearance { get; } = new AppearanceObject();
+        public new AppearanceObject Appearance { get; } = new AppearanceObject();
 
         public event TabPageChangedEventHandler SelectedPageChanged;
 
@@ -149,9 +148,7 @@ namespace DevExpress.XtraTab
             if (!page.PageVisible || base.TabPages.Contains(page)) return;
             int index = 0;
             foreach (var p in TabPages) { if (p == page) break; if (p.PageVisible) index++; }
-            syncing = true;
-            try { base.TabPages.Insert(Math.Min(index, base.TabPages.Count), page); }
-            finally { syncing = false; }
+            base.TabPages.Insert(Math.Min(index, base.TabPages.Count), page);
             if (page == pendingSelection) { pendingSelection = null; SelectedTab = page; }
             if (lastSelected == null) OnSelectedIndexChanged(EventArgs.Empty);
         }

@@ -73,7 +73,7 @@ namespace DevExpress.XtraTreeList
         public int SortedColumnCount => SortedColumns.Count;
 
         public event FocusedNodeChangedEventHandler FocusedNodeChanged;
-        public new event EventHandler SelectionChanged;
+        public event EventHandler SelectionChanged;
         public event NodeEventHandler AfterCheckNode;
         public event NodeEventHandler NodeChanged;
         public event FilterNodeEventHandler FilterNode;

@@ -35,7 +35,7 @@ namespace DevExpress.XtraTreeList.Nodes
 
         public int Id { get; }
         public TreeList TreeListOwner { get; internal set; }
-        public new TreeList TreeList => TreeListOwner;
+        public TreeList TreeList => TreeListOwner;
         public object Record { get; internal set; }
         public new TreeListNodes Nodes { get; }
         public TreeListNode ParentNode { get; internal set; }
@@ -109,7 +109,6 @@ namespace DevExpress.XtraTreeList.Nodes
             return TreeListOwner.GetNodeDisplayText(this, column);
         }
 
-        public void ExpandAll() => base.ExpandAll();
     }
 
     /// <summary>The child nodes of a node, or the root nodes of a tree; hidden nodes included.</summary>
