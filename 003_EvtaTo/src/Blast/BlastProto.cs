@@ -10,7 +10,6 @@ using EvtaTo.Util;
 using ProtoBuf.Meta;
 using WwwShared.Blast;
 using WwwShared.Dao;
-using WwwShared.Db.Dto;
 using WwwShared.Map;
 
 namespace EvtaTo.Blast {

@@ -12,7 +12,6 @@ using NorveRel.Plate;
 using NorveRel.Tree;
 using WwwShared.Blast;
 using WwwShared.Dao;
-using WwwShared.Db.Dto;
 using WwwShared.Map;
 
 namespace EvtaTo.Blast {

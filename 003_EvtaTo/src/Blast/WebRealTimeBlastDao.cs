@@ -7,7 +7,6 @@ using NorveRel.CommonModels;
 using NorveRel.Config;
 using Qualara.Db;
 using NorveRel.Tree;
-using NorveRel.Util;
 using Qualara.Common;
 
 namespace EvtaTo.Blast

@@ -1,8 +1,6 @@
 using System.Linq;
 using NorveRel.Blast;
-using NorveRel.Props;
 using NorveRel.Session;
-using Crs.Api;
 using Qualara.Config;
 using Qualara.Db.Factory;
 using Qualara.Exceptions;

@@ -1,6 +1,5 @@
 using System;
 
-using Qualara.Collections.ObjectModel;
 using Qualara.Common;
 using Qualara.IO;
 using Qualara.IO.Compression;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using NorveRel.Plate;
-using NorveRel.Track;
 using Qualara.Db;
 using ServiceStack;
  using EvtaTo.Rest;

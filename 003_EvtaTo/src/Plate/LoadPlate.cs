@@ -8,7 +8,6 @@ using Qualara.Common;
 using Qualara.Db;
 using NorveRel.CommonModels;
 using NorveRel.Plate;
-using NorveRel.Track;
  using NorveRel.Tree;
  using ServiceStack;
 using EvtaTo.Rest;

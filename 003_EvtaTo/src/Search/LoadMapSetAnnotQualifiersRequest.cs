@@ -3,9 +3,7 @@ using Qualara.Db;
 using NorveRel.Search;
 using EvtaTo.Rest;
 using ServiceStack;
-using EvtaTo.Services;
 using Qualara.Common;
-using Crs.Prefs;
 
 namespace EvtaTo.Search
 {

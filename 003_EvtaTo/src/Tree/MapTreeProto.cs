@@ -3,7 +3,6 @@ using ProtoBuf.Meta;
 using NorveRel.Bed;
 using NorveRel.CommonModels;
 using NorveRel.Match;
-using NorveRel.MetaData;
 using NorveRel.Plate;
 using NorveRel.Search;
 using NorveRel.Tree;

@@ -19,7 +19,6 @@ using EvtaTo.Rest;
 using EvtaTo.Util;
 using JetBrains.Annotations;
 using Qualara.Exceptions;
-using Qualara.Common.Imaging;
 using System.Diagnostics;
 using ServiceStack;
 using ServiceStack.ProtoBuf;

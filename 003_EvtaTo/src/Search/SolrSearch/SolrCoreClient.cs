@@ -1,7 +1,6 @@
 using Qualara.Common;
 using Qualara.Exceptions;
 using NorveRel.Search.SolrSearch;
-using NorveRel.Search.SolrSearch.Common;
 using NorveRel.Session;
 using EvtaTo.Search.SolrSearch.SolrServices;
 using EvtaTo.Util;

@@ -12,7 +12,6 @@ using Qualara.Threading;
 using NorveRel.Common;
 using NorveRel.Session;
 using JetBrains.Annotations;
-using NorveRel.Dto;
 using ServiceStack;
 using ServiceStack.Logging;
 using EvtaTo.Search.SolrSearch.SolrServices;
