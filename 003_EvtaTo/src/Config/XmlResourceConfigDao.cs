@@ -345,7 +345,7 @@ namespace EvtaTo.Config
                 foreach (var type in assemb.GetTypes())
                 {
                     anyOther.Add(type);
-                    if (type.GetFirstAttribute<AppConfigAttribute>() != null)
+                    if (ReflectionUtils.GetFirstAttribute<AppConfigAttribute>(type) != null)
                     {
                         anyExplicit.Add(type);
                     }

@@ -41,7 +41,7 @@ namespace EvtaTo.Util {
 				// Only members with both a public getter and setter and a DataMember attribute are
 				// mapped; the DataMember Order becomes the protobuf field number.
 				if (getter == null || setter == null) continue;
-				var dcAtt = prop.GetFirstAttribute<DataMemberAttribute>();
+				var dcAtt = ReflectionUtils.GetFirstAttribute<DataMemberAttribute>(prop);
 				if (dcAtt == null) continue;
 				result.AddField(dcAtt.Order, prop.Name).IsRequired = dcAtt.IsRequired;
 			}
