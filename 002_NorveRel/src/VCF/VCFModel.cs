@@ -145,11 +145,11 @@ namespace NorveRel.VCF
 
     public bool AllSnpInOrder
     {
-      get { return ErrorCounts[VcfWarningCode.Disordered] <= 0; }
+      get { return !ErrorCounts.TryGetValue(VcfWarningCode.Disordered, out var count) || count <= 0; }
     }
     public bool AllContigsInOrder
     {
-      get { return ErrorCounts[VcfWarningCode.ContigNameRearranged] <= 0; }
+      get { return !ErrorCounts.TryGetValue(VcfWarningCode.ContigNameRearranged, out var count) || count <= 0; }
     }
 
     public IList<SampleInfo> SampleNames { get; set; }
