@@ -951,7 +951,7 @@ namespace NorveRel.Qtl
 						return ErrorSeverity.Warning;
 
 					default:
-						return ErrorSeverity.Info;
+						return ErrorSeverity.Message;
 				}
 			}
 

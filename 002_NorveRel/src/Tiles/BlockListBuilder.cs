@@ -88,9 +88,9 @@ namespace NorveRel.Tiles {
         /// <summary> Does the actual message generation </summary>
         private static FileParseMessage CreateMessage(string whats, int pos, bool outOfOrder, bool dup) {
             // Severity is only raised for out-of-order items, so a message about duplicates alone
-            // keeps Undefined. The shown position is 1-based: pos 0 prints as 1.
+            // keeps Message. The shown position is 1-based: pos 0 prints as 1.
             if (dup || outOfOrder) {
-                var severity = ErrorSeverity.Undefined;
+                var severity = ErrorSeverity.Message;
                 string message = "";
                 if (outOfOrder) {
                     message += whats + " out of order: performance will degrade. ";

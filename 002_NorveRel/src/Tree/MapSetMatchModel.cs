@@ -129,7 +129,7 @@ namespace NorveRel.Tree
                         unMatched.Remove(match.ExternalMap); // does compare fine
                 }
                 return unMatched.Select(unMatchedResult =>
-                                        new FileParseMessage(0, ErrorSeverity.Warn, String.Format("External map \"{0}\" not matched to a map within the selected map set.",
+                                        new FileParseMessage(0, ErrorSeverity.Warning, String.Format("External map \"{0}\" not matched to a map within the selected map set.",
                                                                                                    unMatchedResult.MapName))).ToList();
             }
         }

@@ -2,7 +2,6 @@ using Qualara.Db;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static Qualara.IO.DataStream;
 
 
 namespace NorveRel.Tree
