@@ -8,7 +8,6 @@ using DevExpress.XtraEditors;
 using Qualara.GUI.QuickSearchGrid;
 using Qualara.GUI;
 using Qualara.Common;
-using TorleNex.Common.DX;
 
 namespace TorleNex.Common
 {
