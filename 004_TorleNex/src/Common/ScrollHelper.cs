@@ -68,7 +68,7 @@ namespace TorleNex.Common
 			get { return virtualWidth; }
 			set
 			{
-				if (CrsUtil.DoublesEqual(virtualWidth, value))
+				if (QualaraUtil.DoublesEqual(virtualWidth, value))
 				{
 					return;
 				}
