@@ -294,12 +294,12 @@ end;  ";
                     // short or wrong list.
                     if (id.Value == 0)
                     {
-                        throw new QualaraDbException("Got 0 as id value in sequence " + seqName + ", this is most likely due to an Oracle bug");
+                        throw new CrsDbException("Got 0 as id value in sequence " + seqName + ", this is most likely due to an Oracle bug");
                     }
 
                     if (!result.TryAdd(id))
                     {
-                        throw new QualaraDbException($"Duplicate id {id} found !");
+                        throw new CrsDbException($"Duplicate id {id} found !");
                     }
                 }
             }

@@ -64,7 +64,7 @@ namespace Qualara.Db.ManagedOracle
             // https://stackoverflow.com/questions/6183829/odp-net-oraclecommand-fetchsize-doesnt-seem-to-work
             if (((OracleDataReader)reader).InitialLOBFetchSize == -1)
             {
-                throw new QualaraDbException($"{nameof(OracleDataReader)}.{nameof(OracleDataReader.GetChars)} returns invalid results when {nameof(OracleDataReader.InitialLOBFetchSize)}={-1}. Do not use this fetch size value with CLOBs.");
+                throw new CrsDbException($"{nameof(OracleDataReader)}.{nameof(OracleDataReader.GetChars)} returns invalid results when {nameof(OracleDataReader.InitialLOBFetchSize)}={-1}. Do not use this fetch size value with CLOBs.");
             }
 
             return QualaraResultSet.GetSubstring(reader, ordinal, offset, length);

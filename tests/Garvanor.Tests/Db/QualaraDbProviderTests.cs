@@ -1,0 +1,71 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Qualara.Db;
+using Xunit;
+
+namespace Garvanor.Tests.Db
+{
+    /// <summary>
+    /// QualaraDb opens a connection by provider name through the plug-ins (Qualara.Db.*.dll) that it
+    /// composes from the program's folder.
+    /// </summary>
+    public class QualaraDbProviderTests
+    {
+        [Fact]
+        public void SQLiteFileIsOpenedByProviderNameAndAnswersAParameterisedQuery()
+        {
+            var dir = Path.Combine(Path.GetTempPath(), "garvanor-tests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            try
+            {
+                var file = Path.Combine(dir, "probe.db");
+                using (var db = new QualaraDb(null, null, file, providerName: QualaraDb.PROV_NAME_SQLITE))
+                {
+                    db.DmlB("create table probe (id integer, name varchar(20))");
+                    db.DmlB("insert into probe (id, name) values (:id, :name)", "id", 7, "name", "seven");
+                    db.DmlB("insert into probe (id, name) values (:id, :name)", "id", 8, "name", "eight");
+                    db.Commit();
+                    using (var rs = db.SelectB("select name from probe where id = :id", "id", 8))
+                    {
+                        Assert.True(rs.NextRow());
+                        Assert.Equal("eight", rs.GetString(0));
+                        Assert.False(rs.NextRow());
+                    }
+                }
+                Assert.True(new FileInfo(file).Length > 0);
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        /// <summary>
+        /// The local MariaDB that db/setup.sh starts and loads; GARVANOR_DB_CONNECTION points
+        /// elsewhere (README).
+        /// </summary>
+        [Fact]
+        public void LocalMariaDbIsOpenedByProviderNameAndAnswersAParameterisedQuery()
+        {
+            var connectionString = Environment.GetEnvironmentVariable("GARVANOR_DB_CONNECTION")
+                                   ?? "Server=localhost;Port=3306;Database=garvanor;Uid=garvanor;Pwd=garvanor";
+
+            using (var db = new QualaraDb(connectionString, readOnly: true, providerName: QualaraDb.PROV_NAME_MYSQL))
+            {
+                // The MySql plug-in's command helper was composed and picked by provider name.
+                Assert.Equal(QualaraDb.PROV_NAME_MYSQL, db.CommandHelper?.ProviderName);
+                // The maps of the seed's first map set (db/seed.sql), bound by name.
+                var maps = new List<string>();
+                using (var rs = db.SelectB("select map_name from mk_map where map_set_id = :mapSetId order by order_no", "mapSetId", 1L))
+                {
+                    while (rs.NextRow())
+                    {
+                        maps.Add(rs.GetString(0));
+                    }
+                }
+                Assert.Equal(new[] { "chr1", "chr2" }, maps);
+            }
+        }
+    }
+}
