@@ -48,10 +48,7 @@ namespace Garvanor.Tests.Db
         [Fact]
         public void LocalMariaDbIsOpenedByProviderNameAndAnswersAParameterisedQuery()
         {
-            var connectionString = Environment.GetEnvironmentVariable("GARVANOR_DB_CONNECTION")
-                                   ?? "Server=localhost;Port=3306;Database=garvanor;Uid=garvanor;Pwd=garvanor";
-
-            using (var db = new QualaraDb(connectionString, readOnly: true, providerName: QualaraDb.PROV_NAME_MYSQL))
+            using (var db = OpenMariaDb())
             {
                 // The MySql plug-in's command helper was composed and picked by provider name.
                 Assert.Equal(QualaraDb.PROV_NAME_MYSQL, db.CommandHelper?.ProviderName);
@@ -66,6 +63,28 @@ namespace Garvanor.Tests.Db
                 }
                 Assert.Equal(new[] { "chr1", "chr2" }, maps);
             }
+        }
+
+        /// <summary>
+        /// A page of rows: QualaraDb's LIMIT/OFFSET as the MySql plug-in translates it.
+        /// </summary>
+        [Fact]
+        public void PagedSelectOnMariaDbSkipsAndTakesRows()
+        {
+            using (var db = OpenMariaDb())
+            using (var rs = db.SelectB(1, 1, "select map_name from mk_map where map_set_id = :mapSetId order by order_no", "mapSetId", 1L))
+            {
+                Assert.True(rs.NextRow());
+                Assert.Equal("chr2", rs.GetString(0));
+                Assert.False(rs.NextRow());
+            }
+        }
+
+        private static QualaraDb OpenMariaDb()
+        {
+            var connectionString = Environment.GetEnvironmentVariable("GARVANOR_DB_CONNECTION")
+                                   ?? "Server=localhost;Port=3306;Database=garvanor;Uid=garvanor;Pwd=garvanor";
+            return new QualaraDb(connectionString, readOnly: true, providerName: QualaraDb.PROV_NAME_MYSQL);
         }
     }
 }
