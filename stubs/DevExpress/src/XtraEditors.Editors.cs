@@ -281,7 +281,6 @@ namespace DevExpress.XtraEditors
             var args = new ClosedEventArgs(PopupCloseMode.Normal);
             Closed?.Invoke(this, args);
             properties.RaiseClosed(this, args);
-            properties.RaiseCloseUp(this, new CloseUpEventArgs(editValue, true));
         }
 
         public void ShowPopup() => DroppedDown = true;
@@ -334,13 +333,8 @@ namespace DevExpress.XtraEditors
         public ListBoxControl() { IntegralHeight = false; }
         public UserLookAndFeel LookAndFeel { get; } = new UserLookAndFeel(null);
         public AppearanceObject Appearance { get; } = new AppearanceObject();
-        public bool HotTrackItems { get; set; }
-        public bool IncrementalSearch { get; set; }
-        public DefaultBoolean AllowHtmlDraw { get; set; }
-        public int ItemAutoHeight { get; set; }
         public object GetItem(int index) => index >= 0 && index < Items.Count ? Items[index] : null;
         public string GetItemText(int index) => GetItemText(GetItem(index));
-        public object GetItemValue(int index) => GetItem(index);
     }
 
     /// <summary>A checked list whose Items are CheckedListBoxItems; ItemCheck tells of a check after it is made.</summary>
@@ -364,7 +358,6 @@ namespace DevExpress.XtraEditors
         public AppearanceObject Appearance { get; } = new AppearanceObject();
         public DefaultBoolean AllowHtmlDraw { get; set; }
         public bool IncrementalSearch { get; set; }
-        public bool HotTrackItems { get; set; }
         public int CheckedItemsCount => Items.Count(i => i.CheckState == CheckState.Checked);
 
         private SortOrder sortOrder;
@@ -407,10 +400,6 @@ namespace DevExpress.XtraEditors
 
         public void CheckAll() { foreach (var i in Items) i.CheckState = CheckState.Checked; }
         public void UnCheckAll() { foreach (var i in Items) i.CheckState = CheckState.Unchecked; }
-        public object GetItemValue(int index) => index >= 0 && index < Items.Count ? Items[index].Value : null;
-        public new CheckState GetItemCheckState(int index) => Items[index].CheckState;
-        public new void SetItemCheckState(int index, CheckState state) => Items[index].CheckState = state;
-        public new bool GetItemChecked(int index) => Items[index].CheckState == CheckState.Checked;
         public new void SetItemChecked(int index, bool value) => Items[index].CheckState = value ? CheckState.Checked : CheckState.Unchecked;
     }
 
@@ -433,7 +422,6 @@ namespace DevExpress.XtraEditors
         public event CancelEventHandler QueryPopUp;
         public event EventHandler Popup;
         public event ClosedEventHandler Closed;
-        public event CloseUpEventHandler CloseUp;
 
         public bool IsPopupOpen => dropDown != null && dropDown.Visible;
 
@@ -466,7 +454,6 @@ namespace DevExpress.XtraEditors
         }
 
         public void ClosePopup() { if (IsPopupOpen) dropDown.Close(ToolStripDropDownCloseReason.ItemClicked); }
-        public void CancelPopup() { if (IsPopupOpen) dropDown.Close(ToolStripDropDownCloseReason.Keyboard); }
 
         private void OnClosed(PopupCloseMode mode)
         {
@@ -474,9 +461,6 @@ namespace DevExpress.XtraEditors
             var e = new ClosedEventArgs(mode);
             Closed?.Invoke(this, e);
             Properties.RaiseClosed(this, e);
-            var c = new CloseUpEventArgs(EditValue, mode == PopupCloseMode.Normal);
-            CloseUp?.Invoke(this, c);
-            Properties.RaiseCloseUp(this, c);
         }
 
         protected override void Dispose(bool disposing)
@@ -518,8 +502,6 @@ namespace DevExpress.XtraEditors
             Properties.Items.EndUpdate();
         }
 
-        public void CheckAll() { foreach (var i in Properties.Items) i.CheckState = CheckState.Checked; }
-        public void RefreshEditValue() => UpdateValue();
 
         protected override Control CreatePopupControl()
         {
@@ -638,7 +620,7 @@ namespace DevExpress.XtraEditors
     public class RadioGroup : Panel
     {
         private readonly List<RadioButton> buttons = new List<RadioButton>();
-        private int selectedIndex = -1;
+        private object editValue;
         private bool syncing;
 
         public RadioGroup()
@@ -657,34 +639,36 @@ namespace DevExpress.XtraEditors
         public bool AutoSizeInLayoutControl { get; set; }
         public IStyleController StyleController { get; set; }
 
+        /// <summary>The value; the item with this Value is checked, once there is one.</summary>
         public object EditValue
         {
-            get => selectedIndex >= 0 && selectedIndex < Properties.Items.Count ? Properties.Items[selectedIndex].Value : null;
-            set => SelectedIndex = Properties.Items.GetItemIndexByValue(value);
-        }
-
-        public int SelectedIndex
-        {
-            get => selectedIndex;
+            get => editValue;
             set
             {
-                if (value < -1 || value >= Properties.Items.Count) value = -1;
-                if (value == selectedIndex) return;
-                var changing = new ChangingEventArgs(EditValue, value >= 0 ? Properties.Items[value].Value : null);
+                if (EditorHelper.ValueEquals(editValue, value)) return;
+                var changing = new ChangingEventArgs(editValue, value);
                 EditValueChanging?.Invoke(this, changing);
                 if (changing.Cancel) { CheckButtons(); return; }
-                selectedIndex = value;
+                int oldIndex = SelectedIndex;
+                editValue = changing.NewValue;
                 CheckButtons();
-                SelectedIndexChanged?.Invoke(this, EventArgs.Empty);
+                if (SelectedIndex != oldIndex) SelectedIndexChanged?.Invoke(this, EventArgs.Empty);
                 EditValueChanged?.Invoke(this, EventArgs.Empty);
                 Properties.RaiseEditValueChanged(this, EventArgs.Empty);
             }
         }
 
+        public int SelectedIndex
+        {
+            get => Properties.Items.GetItemIndexByValue(editValue);
+            set => EditValue = value >= 0 && value < Properties.Items.Count ? Properties.Items[value].Value : null;
+        }
+
         private void CheckButtons()
         {
             syncing = true;
-            try { for (int i = 0; i < buttons.Count; i++) buttons[i].Checked = i == selectedIndex; }
+            int selected = SelectedIndex;
+            try { for (int i = 0; i < buttons.Count; i++) buttons[i].Checked = i == selected; }
             finally { syncing = false; }
         }
 
@@ -702,7 +686,6 @@ namespace DevExpress.XtraEditors
                 buttons.Add(b);
                 Controls.Add(b);
             }
-            if (selectedIndex >= buttons.Count) selectedIndex = -1;
             CheckButtons();
             ResumeLayout(true);
             LayoutButtons();
@@ -728,6 +711,7 @@ namespace DevExpress.XtraEditors
     public class TrackBarControl : TrackBar
     {
         private readonly RepositoryItemTrackBar properties;
+        private int requested;
 
         public TrackBarControl()
         {
@@ -743,16 +727,26 @@ namespace DevExpress.XtraEditors
         public event ChangingEventHandler EditValueChanging;
         public UserLookAndFeel LookAndFeel => properties.LookAndFeel;
 
-        public object EditValue { get => Value; set => Value = value == null ? Minimum : Math.Max(Minimum, Math.Min(Maximum, Convert.ToInt32(value))); }
+        public object EditValue { get => Value; set => Value = value == null ? properties.Minimum : Convert.ToInt32(value); }
 
-        public new int Value { get => base.Value; set => base.Value = Math.Max(Minimum, Math.Min(Maximum, value)); }
+        /// <summary>Set, the value is kept within Properties.Minimum and Maximum; one set while they are
+        /// being initialized is shown again once they are.</summary>
+        public new int Value
+        {
+            get => base.Value;
+            set { requested = value; EnsureRange(); base.Value = Math.Max(Minimum, Math.Min(Maximum, value)); }
+        }
+
+        private void EnsureRange()
+        {
+            int min = properties.Minimum, max = Math.Max(properties.Minimum, properties.Maximum);
+            if (Minimum != min || Maximum != max) SetRange(min, max);
+        }
 
         private void ApplyProperties()
         {
-            int min = properties.Minimum, max = Math.Max(properties.Minimum, properties.Maximum);
-            int v = base.Value;
-            SetRange(min, max);
-            base.Value = Math.Max(min, Math.Min(max, v));
+            EnsureRange();
+            base.Value = Math.Max(Minimum, Math.Min(Maximum, requested));
             TickFrequency = Math.Max(1, properties.TickFrequency);
             TickStyle = properties.TickStyle;
             SmallChange = properties.SmallChange;
@@ -764,6 +758,7 @@ namespace DevExpress.XtraEditors
         protected override void OnValueChanged(EventArgs e)
         {
             base.OnValueChanged(e);
+            if (base.Value >= properties.Minimum && base.Value <= properties.Maximum) requested = base.Value;
             EditValueChanged?.Invoke(this, EventArgs.Empty);
             properties.RaiseEditValueChanged(this, EventArgs.Empty);
         }
@@ -783,6 +778,7 @@ namespace DevExpress.XtraEditors
         private readonly TrackBar lower = new TrackBar { Dock = DockStyle.Top, AutoSize = false, Height = 22, TickStyle = TickStyle.None };
         private readonly TrackBar upper = new TrackBar { Dock = DockStyle.Top, AutoSize = false, Height = 30 };
         private bool syncing;
+        private TrackBarRange requested;
 
         public RangeTrackBarControl()
         {
@@ -793,8 +789,8 @@ namespace DevExpress.XtraEditors
             Controls.Add(lower);
             lower.ValueChanged += (s, e) => OnEndMoved(true);
             upper.ValueChanged += (s, e) => OnEndMoved(false);
+            requested = new TrackBarRange(Properties.Minimum, Properties.Maximum);
             ApplyProperties();
-            upper.Value = upper.Maximum;
         }
 
         public RepositoryItemRangeTrackBar Properties { get; }
@@ -802,21 +798,35 @@ namespace DevExpress.XtraEditors
         public event ChangingEventHandler EditValueChanging;
         public UserLookAndFeel LookAndFeel => Properties.LookAndFeel;
 
+        /// <summary>The range shown, within Properties.Minimum and Maximum; a range set while they
+        /// are still being initialized is shown again once they are.</summary>
         public TrackBarRange Value
         {
             get => new TrackBarRange(lower.Value, upper.Value);
             set
             {
                 var v = Clamp(value);
-                if (v.Minimum == lower.Value && v.Maximum == upper.Value) return;
-                var changing = new ChangingEventArgs(Value, v);
+                var old = Value;
+                if (v.Minimum == old.Minimum && v.Maximum == old.Maximum) { requested = value; return; }
+                var changing = new ChangingEventArgs(old, v);
                 EditValueChanging?.Invoke(this, changing);
                 if (changing.Cancel) return;
-                syncing = true;
-                try { lower.Value = v.Minimum; upper.Value = v.Maximum; }
-                finally { syncing = false; }
+                requested = value;
+                Show(v);
                 RaiseChanged();
             }
+        }
+
+        private void Show(TrackBarRange v)
+        {
+            syncing = true;
+            try
+            {
+                int min = Properties.Minimum, max = Math.Max(Properties.Minimum, Properties.Maximum);
+                foreach (var t in new[] { lower, upper }) if (t.Minimum != min || t.Maximum != max) t.SetRange(min, max);
+                lower.Value = v.Minimum; upper.Value = v.Maximum;
+            }
+            finally { syncing = false; }
         }
 
         public object EditValue { get => Value; set { if (value is TrackBarRange r) Value = r; } }
@@ -837,6 +847,7 @@ namespace DevExpress.XtraEditors
                 if (lower.Value > upper.Value) { if (lowerMoved) upper.Value = lower.Value; else lower.Value = upper.Value; }
             }
             finally { syncing = false; }
+            requested = Value;
             RaiseChanged();
         }
 
@@ -848,20 +859,12 @@ namespace DevExpress.XtraEditors
 
         private void ApplyProperties()
         {
-            var v = Value;
-            syncing = true;
-            try
+            foreach (var t in new[] { lower, upper })
             {
-                foreach (var t in new[] { lower, upper })
-                {
-                    t.SetRange(Properties.Minimum, Math.Max(Properties.Minimum, Properties.Maximum));
-                    t.TickFrequency = Math.Max(1, Properties.TickFrequency);
-                    t.SmallChange = Properties.SmallChange; t.LargeChange = Properties.LargeChange;
-                }
-                var c = Clamp(v);
-                lower.Value = c.Minimum; upper.Value = c.Maximum;
+                t.TickFrequency = Math.Max(1, Properties.TickFrequency);
+                t.SmallChange = Properties.SmallChange; t.LargeChange = Properties.LargeChange;
             }
-            finally { syncing = false; }
+            Show(Clamp(requested));
         }
     }
 
@@ -879,11 +882,17 @@ namespace DevExpress.XtraEditors
         public event EventHandler EditValueChanged;
         public UserLookAndFeel LookAndFeel => Properties.LookAndFeel;
 
+        private int requested;
+
+        /// <summary>The value, within Properties.Minimum and Maximum; one set while they are being
+        /// initialized is shown again once they are.</summary>
         public int Position
         {
             get => Value;
             set
             {
+                requested = value;
+                EnsureRange();
                 int v = Math.Max(Minimum, Math.Min(Maximum, value));
                 if (v == Value) return;
                 Value = v;
@@ -894,16 +903,24 @@ namespace DevExpress.XtraEditors
 
         public object EditValue { get => Position; set => Position = value == null ? Minimum : Convert.ToInt32(value); }
 
-        public new void PerformStep() => Position += Step;
         public new void Increment(int value) => Position += value;
+
+        /// <summary>Takes Properties.Minimum and Maximum, even while they are being initialized.</summary>
+        private void EnsureRange()
+        {
+            int min = Properties.Minimum, max = Math.Max(Properties.Minimum, Properties.Maximum);
+            if (Minimum == min && Maximum == max) return;
+            int v = Value;
+            Minimum = Math.Min(min, Minimum);
+            Maximum = max;
+            Minimum = min;
+            Value = Math.Max(min, Math.Min(max, v));
+        }
 
         private void ApplyProperties()
         {
-            int v = Value;
-            Minimum = Math.Min(Properties.Minimum, Minimum);
-            Maximum = Math.Max(Properties.Minimum, Properties.Maximum);
-            Minimum = Properties.Minimum;
-            Value = Math.Max(Minimum, Math.Min(Maximum, v));
+            EnsureRange();
+            Value = Math.Max(Minimum, Math.Min(Maximum, requested));
             Step = Properties.Step;
         }
     }
@@ -1148,6 +1165,5 @@ namespace DevExpress.XtraEditors
             SplitterPositionChanged?.Invoke(this, EventArgs.Empty);
         }
 
-        public void SetPanelCollapsed(bool collapse) => Collapsed = collapse;
     }
 }

@@ -26,23 +26,16 @@ namespace DevExpress.XtraEditors.Repository
         public event EventHandler PropertiesChanged;
         public event EventHandler EditValueChanged;
         public event ChangingEventHandler EditValueChanging;
-        public event ConvertEditValueEventHandler FormatEditValue;
-        public event ConvertEditValueEventHandler ParseEditValue;
 
         public string Name { get; set; }
         public object Tag { get; set; }
         public bool AutoHeight { get; set; } = true;
-        public bool AllowFocused { get; set; } = true;
         public BorderStyles BorderStyle { get; set; }
         public AppearanceObject Appearance { get; } = new AppearanceObject();
-        public AppearanceObject AppearanceReadOnly { get; } = new AppearanceObject();
-        public AppearanceObject AppearanceDisabled { get; } = new AppearanceObject();
-        public AppearanceObject AppearanceFocused { get; } = new AppearanceObject();
         public UserLookAndFeel LookAndFeel { get; } = new UserLookAndFeel(null);
         public FormatInfo DisplayFormat { get; } = new FormatInfo();
         public FormatInfo EditFormat { get; } = new FormatInfo();
         public string NullText { get; set; } = "";
-        public DefaultBoolean AllowHtmlDraw { get; set; }
         public string EditorTypeName => GetType().Name.Replace("RepositoryItem", "");
         public Control OwnerEdit { get; internal set; }
 
@@ -61,19 +54,11 @@ namespace DevExpress.XtraEditors.Repository
         internal void RaiseEditValueChanged(object sender, EventArgs e) => EditValueChanged?.Invoke(sender, e);
         internal bool RaiseEditValueChanging(object sender, ChangingEventArgs e) { EditValueChanging?.Invoke(sender, e); return !e.Cancel; }
 
-        internal object Format(object value)
-        {
-            if (FormatEditValue == null) return value;
-            var e = new ConvertEditValueEventArgs(value);
-            FormatEditValue(this, e);
-            return e.Value;
-        }
-
         /// <summary>The text that the editor shows for a value.</summary>
         public virtual string GetDisplayText(object editValue)
         {
             if (editValue == null || editValue == DBNull.Value) return NullText ?? "";
-            return DisplayFormat.GetDisplayText(Format(editValue));
+            return DisplayFormat.GetDisplayText(editValue);
         }
 
         public virtual string GetDisplayText(FormatInfo format, object editValue) => format.GetDisplayText(editValue);
@@ -93,13 +78,8 @@ namespace DevExpress.XtraEditors.Repository
             return copy;
         }
 
-        public virtual BaseEditViewInfoHolder CreateViewInfo() => new BaseEditViewInfoHolder(this);
     }
 
-    /// <summary>Holds the view info that a repository item creates.</summary>
-    public class BaseEditViewInfoHolder : ViewInfo.BaseEditViewInfo { public BaseEditViewInfoHolder(object owner) : base(owner) { } }
-
-    public delegate void ConvertEditValueEventHandler(object sender, ConvertEditValueEventArgs e);
 
     public class RepositoryItemCollection : Collection<RepositoryItem>
     {
@@ -121,12 +101,9 @@ namespace DevExpress.XtraEditors.Repository
         public bool HideSelection { get => hideSelection; set { hideSelection = value; OnPropertiesChanged(); } }
         public string NullValuePrompt { get; set; }
         public bool NullValuePromptShowForEmptyValue { get; set; }
-        public bool ValidateOnEnterKey { get; set; }
         public EditValueChangedFiringMode EditValueChangedFiringMode { get; set; }
-        public int EditValueChangedDelay { get; set; }
         public HorzAlignment TextAlignment { get; set; }
         public DefaultBoolean AllowNullInput { get; set; }
-        public DevExpress.XtraEditors.Controls.AutoCompleteMode AutoComplete { get; set; }
     }
 
     public class RepositoryItemMemoEdit : RepositoryItemTextEdit
@@ -137,7 +114,6 @@ namespace DevExpress.XtraEditors.Repository
         public bool WordWrap { get => wordWrap; set { wordWrap = value; OnPropertiesChanged(); } }
         public bool AcceptsTab { get; set; }
         public bool AcceptsReturn { get; set; } = true;
-        public int LinesCount { get; set; }
     }
 
     public class RepositoryItemButtonEdit : RepositoryItemTextEdit
@@ -154,7 +130,6 @@ namespace DevExpress.XtraEditors.Repository
 
         public EditorButtonCollection Buttons { get; } = new EditorButtonCollection();
         public TextEditStyles TextEditStyle { get => textEditStyle; set { textEditStyle = value; OnPropertiesChanged(); } }
-        public BorderStyles ButtonsStyle { get; set; }
 
         internal void RaiseButtonClick(object sender, ButtonPressedEventArgs e) => ButtonClick?.Invoke(sender, e);
         internal void RaiseButtonPressed(object sender, ButtonPressedEventArgs e) => ButtonPressed?.Invoke(sender, e);
@@ -163,18 +138,14 @@ namespace DevExpress.XtraEditors.Repository
     public class RepositoryItemPopupBase : RepositoryItemButtonEdit
     {
         public event ClosedEventHandler Closed;
-        public event CloseUpEventHandler CloseUp;
         public event CancelEventHandler QueryPopUp;
         public event EventHandler Popup;
 
         public Size PopupFormSize { get; set; }
         public Size PopupFormMinSize { get; set; }
         public bool PopupSizeable { get; set; } = true;
-        public bool ShowPopupShadow { get; set; } = true;
-        public bool ImmediatePopup { get; set; }
 
         internal void RaiseClosed(object sender, ClosedEventArgs e) => Closed?.Invoke(sender, e);
-        internal void RaiseCloseUp(object sender, CloseUpEventArgs e) => CloseUp?.Invoke(sender, e);
         internal bool RaiseQueryPopUp(object sender) { var e = new CancelEventArgs(); QueryPopUp?.Invoke(sender, e); return !e.Cancel; }
         internal void RaisePopup(object sender, EventArgs e) => Popup?.Invoke(sender, e);
     }
@@ -196,15 +167,9 @@ namespace DevExpress.XtraEditors.Repository
 
         public event EventHandler SelectedIndexChanged;
         public event EventHandler SelectedValueChanged;
-        public event DrawItemEventHandler DrawItem;
 
         public ComboBoxItemCollection Items => items;
         public int DropDownRows { get => dropDownRows; set { dropDownRows = value; OnPropertiesChanged(); } }
-        public bool Sorted { get; set; }
-        public bool CycleOnDblClick { get; set; } = true;
-        public bool UseCtrlScroll { get; set; }
-        public HighlightStyle HighlightedItemStyle { get; set; }
-        public bool AllowDropDownWhenReadOnly { get; set; }
 
         internal void RaiseSelectedIndexChanged(object sender, EventArgs e) { SelectedIndexChanged?.Invoke(sender, e); SelectedValueChanged?.Invoke(sender, e); }
 
@@ -227,8 +192,6 @@ namespace DevExpress.XtraEditors.Repository
 
         public new ImageComboBoxItemCollection Items => (ImageComboBoxItemCollection)base.Items;
         public object SmallImages { get; set; }
-        public object LargeImages { get; set; }
-        public HorzAlignment GlyphAlignment { get; set; }
 
         public override string GetDisplayText(object editValue)
         {
@@ -252,8 +215,6 @@ namespace DevExpress.XtraEditors.Repository
         public char SeparatorChar { get; set; } = ',';
         public bool SynchronizeEditValueWithCheckedItems { get; set; } = true;
         public bool AllowMultiSelect { get; set; }
-        public bool SelectAllItemVisible { get; set; } = true;
-        public string SelectAllItemCaption { get; set; } = "(Select All)";
         public int DropDownRows { get; set; } = 7;
 
         /// <summary>Fills Items from DataSource, through DisplayMember and ValueMember.</summary>
@@ -287,7 +248,6 @@ namespace DevExpress.XtraEditors.Repository
         public string ValueMember { get => valueMember; set { valueMember = value ?? ""; OnPropertiesChanged(); } }
         public bool ShowFooter { get; set; } = true;
         public BestFitMode BestFitMode { get; set; }
-        public TextEditStyles TextEditStyleDefault => TextEditStyles.Standard;
 
         /// <summary>The row of the data source whose ValueMember is the given value.</summary>
         public object GetRowByKeyValue(object keyValue)
@@ -301,7 +261,6 @@ namespace DevExpress.XtraEditors.Repository
             return null;
         }
 
-        public object GetDataSourceRowByKeyValue(object keyValue) => GetRowByKeyValue(keyValue);
 
         public object GetKeyValue(object row) => row == null ? null : string.IsNullOrEmpty(valueMember) ? row : DataMembers.GetValue(row, valueMember);
 
@@ -319,8 +278,6 @@ namespace DevExpress.XtraEditors.Repository
         public LookUpColumnInfoCollection Columns { get; } = new LookUpColumnInfoCollection();
         public bool ShowHeader { get; set; } = true;
         public int DropDownRows { get; set; } = 7;
-        public int DropDownItemHeight { get; set; }
-        public SearchMode SearchMode { get; set; }
         public HighlightStyle HighlightedItemStyle { get; set; }
         public bool ShowLines { get; set; } = true;
 
@@ -337,7 +294,6 @@ namespace DevExpress.XtraEditors.Repository
         public XtraGrid.Views.Grid.GridView View { get => view ?? (view = new XtraGrid.Views.Grid.GridView()); set => view = value; }
         public string KeyMember { get; set; } = "";
         public RepositoryItemCollection RepositoryItems { get; } = new RepositoryItemCollection();
-        public bool AutoComplete { get; set; } = true;
     }
 
     public class RepositoryItemSpinEdit : RepositoryItemButtonEdit
@@ -349,7 +305,6 @@ namespace DevExpress.XtraEditors.Repository
         public decimal MaxValue { get => maxValue; set { maxValue = value; OnPropertiesChanged(); } }
         public decimal Increment { get => increment; set { increment = value; OnPropertiesChanged(); } }
         public bool IsFloatValue { get => isFloatValue; set { isFloatValue = value; OnPropertiesChanged(); } }
-        public bool AllowNullInput2 { get; set; }
 
         /// <summary>The digits after the point, from the mask or the display format ("n2", "f3", "0.00").</summary>
         internal int GetDecimalPlaces()
@@ -379,18 +334,13 @@ namespace DevExpress.XtraEditors.Repository
         public object ValueChecked { get; set; } = true;
         public object ValueUnchecked { get; set; } = false;
         public object ValueGrayed { get; set; }
-        public HorzAlignment GlyphAlignment { get; set; }
-        public StyleIndeterminate NullStyle { get; set; }
-        public bool FullFocusRect { get; set; }
     }
 
-    public enum StyleIndeterminate { Unchecked, Checked, Grayed, Inactive }
 
     public class RepositoryItemHyperLinkEdit : RepositoryItemTextEdit
     {
         public event OpenLinkEventHandler OpenLink;
         public bool StartLinkOnClickingEmptySpace { get; set; } = true;
-        public bool SingleClick { get; set; }
         public string Caption { get; set; }
         public Color LinkColor { get; set; } = Color.Empty;
         internal void RaiseOpenLink(object sender, OpenLinkEventArgs e) => OpenLink?.Invoke(sender, e);
@@ -402,16 +352,12 @@ namespace DevExpress.XtraEditors.Repository
         public PictureSizeMode SizeMode { get => sizeMode; set { sizeMode = value; OnPropertiesChanged(); } }
         public bool ShowMenu { get; set; } = true;
         public System.Drawing.Drawing2D.InterpolationMode PictureInterpolationMode { get; set; }
-        public ContentAlignment PictureAlignment { get; set; } = ContentAlignment.MiddleCenter;
-        public bool ShowZoomSubMenu { get; set; }
     }
 
     public class RepositoryItemBaseProgressBar : RepositoryItem
     {
         public ProgressViewStyle ProgressViewStyle { get; set; }
         public bool ShowTitle { get; set; }
-        public Color StartColor { get; set; } = Color.Empty;
-        public Color EndColor { get; set; } = Color.Empty;
         public ProgressKind ProgressKind { get; set; }
         public Padding ProgressPadding { get; set; }
     }
@@ -425,7 +371,8 @@ namespace DevExpress.XtraEditors.Repository
         public int Maximum { get => maximum; set { maximum = value; OnPropertiesChanged(); } }
         public int Step { get => step; set { step = value; OnPropertiesChanged(); } }
         public bool PercentView { get; set; } = true;
-        public bool FlowAnimationEnabled { get; set; }
+        public Color StartColor { get; set; }
+        public Color EndColor { get; set; }
     }
 
     public class RepositoryItemMarqueeProgressBar : RepositoryItemBaseProgressBar
@@ -480,7 +427,6 @@ namespace DevExpress.XtraEditors.Repository
         public bool ShowLabels { get; set; }
         public bool ShowValueToolTip { get; set; }
         public bool AutoSize { get; set; } = true;
-        public bool HighlightSelectedRange { get; set; } = true;
         public EditValueChangedFiringMode EditValueChangedFiringMode { get; set; }
         public int EditValueChangedDelay { get; set; }
     }
@@ -490,7 +436,6 @@ namespace DevExpress.XtraEditors.Repository
     public class RepositoryItemZoomTrackBar : RepositoryItemTrackBar
     {
         public int Middle { get; set; }
-        public bool AllowUseMiddleValue { get; set; }
         public ScrollThumbStyle ScrollThumbStyle { get; set; }
     }
 
@@ -502,9 +447,6 @@ namespace DevExpress.XtraEditors.Repository
 
         public RadioGroupItemCollection Items { get; } = new RadioGroupItemCollection();
         public int Columns { get => columns; set { columns = value; OnPropertiesChanged(); } }
-        public RadioGroupItemsLayout ItemsLayout { get; set; }
-        public bool EnableFocusRect { get; set; }
-        public HorzAlignment GlyphAlignment { get; set; }
 
         public override string GetDisplayText(object editValue)
         {
@@ -513,14 +455,6 @@ namespace DevExpress.XtraEditors.Repository
         }
     }
 
-    public class RepositoryItemDateEdit : RepositoryItemPopupBase
-    {
-        public DateTime MinValue { get; set; } = DateTime.MinValue;
-        public DateTime MaxValue { get; set; } = DateTime.MaxValue;
-    }
-
-    public class RepositoryItemColorEdit : RepositoryItemPopupBase { }
-    public class RepositoryItemImageEdit : RepositoryItemPopupBase { }
 
     /// <summary>Reads a named member (a property path like "Item.Name", or a column of a DataRowView) of a row.</summary>
     public static class DataMembers
@@ -580,7 +514,6 @@ namespace DevExpress.XtraEditors.Repository
 namespace DevExpress.XtraEditors
 {
     public enum HighlightStyle { Default, Standard, Skinned }
-    public enum SearchMode { OnlyInPopup, AutoComplete, AutoFilter, AutoSearch }
     public enum RadioGroupItemsLayout { Default, Column, Flow }
 }
 
