@@ -48,7 +48,7 @@ namespace Qualara.Common
 
             var placed = false;
             var keyInt = -1;
-            foreach (var level in levels)
+            foreach (KeyValuePair<int, IList<IntervalD>> level in levels)
             {
                 var levelList = level.Value;
                 keyInt = level.Key;

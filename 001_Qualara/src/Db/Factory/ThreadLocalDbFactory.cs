@@ -141,7 +141,7 @@ namespace Qualara.Db.Factory
             var tci = readOnly ? readOnlyConnection : writableConnection;
             // Null only after Dispose; a direct, unpooled db is returned then.
             if (tci == null)
-                return new AutoDisposingCrsDbConnection(CreateDb(readOnly));
+                return new AutoDisposingQualaraDbConnection(CreateDb(readOnly));
 
             bool isThreadRegistered = false;
 
