@@ -10,6 +10,7 @@ using Qualara.Common.ByteString;
 using Qualara.Statistics;
 using JetBrains.Annotations;
 using System.Linq;
+using Qualara.Compression;
 
 namespace NorveRel.Bed
 {

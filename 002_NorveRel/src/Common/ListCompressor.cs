@@ -6,6 +6,7 @@ using Qualara.Common;
 using Qualara.Common.ByteString;
 using Qualara.IO.Block;
 using JetBrains.Annotations;
+using Qualara.Compression;
 
 namespace NorveRel.Common
 {

@@ -7,6 +7,7 @@ using Qualara.Db;
 using Qualara.IO;
 using Qualara.Statistics;
 using JetBrains.Annotations;
+using Qualara.Compression;
 
 namespace NorveRel.Common
 {

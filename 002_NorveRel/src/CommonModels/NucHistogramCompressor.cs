@@ -54,7 +54,7 @@ namespace NorveRel.CommonModels
         public IDictionary<Int32, Int32> Decompress(Stream inputStream, out Int32 binSize)
         {
             Dictionary<Int32, Int32> histogram = new Dictionary<int, int>();
-            using (var reader = new Qualara.Common.QualaraInBitStream(inputStream, false))
+            using (var reader = new Qualara.Compression.QualaraInBitStream(inputStream, false))
             {
                 // The first 32-bit field is the number of bins stored, counted from the first
                 // nonzero bin through the last nonzero bin. Zero means nothing else follows for
@@ -129,7 +129,7 @@ namespace NorveRel.CommonModels
         /// </summary>
         void DoCompress(Stream outputStream, int binSize, IList<int> bins)
         {
-            using (var writer = new Qualara.Common.QualaraOutBitStream(outputStream, false))
+            using (var writer = new Qualara.Compression.QualaraOutBitStream(outputStream, false))
             {
                 // Skip over empty bits at the start and end, and store how many bits were ommitted
                 if (bins.Count == 0)

@@ -14,6 +14,7 @@ using Qualara.IO.Compression;
 using Qualara.Statistics;
 using NorveRel.CommonModels;
 using JetBrains.Annotations;
+using Qualara.Compression;
 
 namespace NorveRel.Marker
 {

@@ -8,6 +8,7 @@ using Qualara.Common;
 using Qualara.Common.Excel;
 using Qualara.Db;
 using Qualara.Statistics;
+using Qualara.Compression;
 
 namespace NorveRel.Plate
 {

@@ -6,6 +6,7 @@ using ICSharpCode.SharpZipLib.Zip.Compression.Streams;
 
 using Qualara.Common;
 using Qualara.Exceptions;
+using Qualara.Compression;
 
 namespace NorveRel.Sequence
 {
