@@ -63,6 +63,12 @@ namespace NorveRel
             get { return daos.Where(d => d.IsAvailable); }
         }
 
+        /// <summary>The first available DAO of the chain alone, for calls that only it answers.</summary>
+        protected IEnumerable<T> PrimaryOnly
+        {
+            get { return AvailableDaos.Take(1); }
+        }
+
         public bool IsAvailable
         {
             get { return AvailableDaos.Any(); }

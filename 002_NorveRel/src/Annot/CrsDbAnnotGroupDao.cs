@@ -523,7 +523,7 @@ left outer join genbank_annot_qualifier gaq on (gaq.annot_id = ga.annot_id" +
             // Zero matching genes is treated as success with nothing to do. The map-set lookup
             // only adds a diagnostic when the given accession does not exist.
             if (result.TotalItems <= 0) {
-                ErrorLogger?.WriteLine(MessageType.ERROR, "Could not find any genes for this combination of the map set, organism and track name");
+                ErrorLogger?.WriteLine(MessageType.Error, "Could not find any genes for this combination of the map set, organism and track name");
                 if (!string.IsNullOrWhiteSpace(mapSetAccession) ) { 
                     using (var conn = OpenConnection(true)) {
                         if (MapDb.GetMapSetByAccession(conn.Db, mapSetAccession).Value == 0)
@@ -534,7 +534,7 @@ left outer join genbank_annot_qualifier gaq on (gaq.annot_id = ga.annot_id" +
                 return result;
             }
 
-            ErrorLogger?.WriteLine(MessageType.INFO, $"Found {result.TotalItems:N0} gene models to group");
+            ErrorLogger?.WriteLine(MessageType.Info, $"Found {result.TotalItems:N0} gene models to group");
 
             //Поиск генов по map_set_accession делается только по выбранной сборке
             if (!string.IsNullOrEmpty(mapSetAccession))
@@ -714,7 +714,7 @@ left outer join genbank_annot_qualifier gaq on (gaq.annot_id = ga.annot_id" +
                 foreach (var annot in group.Annots) {
                     var end = Math.Max(annot.StartPos, annot.EndPos);
                     if (lastEnd >= 0 && lastEnd < Math.Min(annot.StartPos, annot.EndPos))
-                        ErrorLogger?.WriteLine(MessageType.ERROR, $"\nGene model \"" + group.GetName() + "\" (" + annot.AnnotId + ") is outside of group by location");
+                        ErrorLogger?.WriteLine(MessageType.Error, $"\nGene model \"" + group.GetName() + "\" (" + annot.AnnotId + ") is outside of group by location");
                     if (lastEnd < end)
                         lastEnd = end;
                 }

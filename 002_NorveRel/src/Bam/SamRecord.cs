@@ -352,7 +352,7 @@ namespace NorveRel.Bam
                 bw.Write(MapName);
                 bw.Write(POS);
                 bw.Write(CIGAR);
-                var compressedSeq = DnaCompression.CompressString(SEQ, DnaCompressionType.Normal);
+                var compressedSeq = DnaCompression.CompressString(SEQ, DnaCompressionType.Default);
                 bw.Write(compressedSeq.Length);
                 bw.Write(compressedSeq);
                 // Missing QUAL and REST are written as empty strings, so after a read they come
@@ -373,7 +373,7 @@ namespace NorveRel.Bam
                 CIGAR = br.ReadString();
                 var strLen = br.ReadInt32();
                 var compressedSeq = br.ReadBytes(strLen);
-                SEQ = DnaCompression.DecompressString(compressedSeq, DnaCompressionType.Normal);
+                SEQ = DnaCompression.DecompressString(compressedSeq, DnaCompressionType.Default);
                 QUAL = br.ReadString();
                 REST = br.ReadString();
             }

@@ -98,11 +98,11 @@ namespace NorveRel.Bed
 
                     // Any strand text other than "+", "-" or "." falls back to Plus rather than
                     // failing the line.
-                    StrandType strand = StrandType.Plus; // if strand is invalid, set it to plus
+                    StrandType strand = StrandType.Positive; // if strand is invalid, set it to plus
                     if (columns[5] == "+")
-                        strand = StrandType.Plus;
+                        strand = StrandType.Positive;
                     else if (columns[5] == "-")
-                        strand = StrandType.Minus;
+                        strand = StrandType.Negative;
                     else if (columns[5] == ".")
                         strand = StrandType.Unknown;
 
@@ -249,7 +249,7 @@ namespace NorveRel.Bed
             /// </summary>
             public GeneCoords ToGeneCoords()
             {
-                bool isForwardStrand = Strand != StrandType.Minus;
+                bool isForwardStrand = Strand != StrandType.Negative;
 
                 GeneCoords coords = new GeneCoords();
 

@@ -174,7 +174,7 @@ namespace NorveRel.Bed
             return new ParsedMapFileResult(
                 maps.Select(kvp => (ExternalMapInfo)kvp.Value).ToList(),
                 new List<FileParseMessage>(),
-                complete: complete
+                isComplete: complete
             );
         }
 

@@ -71,7 +71,7 @@ namespace NorveRel.CommonModels
             int end,
             NumId mappingId,
             GiemsaStainResult gieStain = GiemsaStainResult.Unknown)
-            : base(fullName, start, end, ORI._PLUS)
+            : base(fullName, start, end, ORI.DIR)
         {
             OrganismName = organismName;
             MarkerId = markerId;

@@ -41,7 +41,7 @@ namespace NorveRel.CommonModels
 
         public Color Color { get; set; } = Color.Empty;
 
-        public MarkerIntervalModel(NumId markerId, double start, double end, double? score)
+        public MarkerIntervalModel(NumId markerId, double start, double end, double? score = null)
             : base(start, end)
         {
             MarkerId = markerId;

@@ -128,7 +128,7 @@ namespace NorveRel.CommonModels
 
         public static string GetLocationText(double pos, DistanceUnitTypes unitType, bool isZeroBased = true)
         {
-            return GetLocationText(pos, Maps.Maps.ToString(unitType), isZeroBased);
+            return GetLocationText(pos, Maps.ToString(unitType), isZeroBased);
         }
 
         /// <summary>
@@ -152,7 +152,7 @@ namespace NorveRel.CommonModels
             var locationText = pos.ToString();
             if (pos.Unit != DistanceUnitTypes.UNKNOWN_DU)
             {
-                locationText += " " + Maps.Maps.ToString(pos.Unit);
+                locationText += " " + Maps.ToString(pos.Unit);
             }
             return locationText;
         }
@@ -165,7 +165,7 @@ namespace NorveRel.CommonModels
             var locationText = $"{startPos} - {endPos}";
             if (startPos.Unit != DistanceUnitTypes.UNKNOWN_DU)
             {
-                locationText += " " + Maps.Maps.ToString(startPos.Unit);
+                locationText += " " + Maps.ToString(startPos.Unit);
             }
             return locationText;
         }

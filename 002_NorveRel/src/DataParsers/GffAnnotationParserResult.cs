@@ -98,7 +98,7 @@ namespace NorveRel.DataParsers
                     CdsMin = Cds.Min(c => c.Start);
                     CdsMax = Cds.Max(c => c.End);
                     
-                    if (Strand == StrandType.Plus)
+                    if (Strand == StrandType.Positive)
                     {
                         // Plus-strand genes start at the lowest CDS coordinate, so a first CDS
                         // with phase Second or Third means the start codon is cut off; CdsMin
@@ -107,11 +107,11 @@ namespace NorveRel.DataParsers
                         var firstCdsItem = cdsList.FirstOrDefault();
                         switch (firstCdsItem?.Phase)
                         {
-                        case FrameMode.Second:
+                        case FrameMode.Offset1:
                             CdsMin += 1;
                             Is5UtrTruncated = true;
                             break;
-                        case FrameMode.Third:
+                        case FrameMode.Offset2:
                             CdsMin += 2;
                             Is5UtrTruncated = true;
                             break;
@@ -125,11 +125,11 @@ namespace NorveRel.DataParsers
                         var lastCdsItem = cdsList.LastOrDefault();
                         switch (lastCdsItem?.Phase)
                         {
-                        case FrameMode.Second:
+                        case FrameMode.Offset1:
                             CdsMax -= 1;
                             Is5UtrTruncated = true;
                             break;
-                        case FrameMode.Third:
+                        case FrameMode.Offset2:
                             CdsMax -= 2;
                             Is5UtrTruncated = true;
                             break;
@@ -175,9 +175,9 @@ namespace NorveRel.DataParsers
             var createdExonList = new List<GffItem>();
             // Parts are added in transcript order by coordinate: on the minus strand the 3' UTR
             // lies at the lower coordinates, so it comes before the CDS.
-            PopulateExonList(createdExonList, Strand == StrandType.Minus ? utr3List : utr5List);
+            PopulateExonList(createdExonList, Strand == StrandType.Negative ? utr3List : utr5List);
             PopulateExonList(createdExonList, cdsList, true);
-            PopulateExonList(createdExonList, Strand == StrandType.Minus ? utr5List : utr3List);
+            PopulateExonList(createdExonList, Strand == StrandType.Negative ? utr5List : utr3List);
 
             var existedExonList = new List<GffItem>();
             PopulateExonList(existedExonList, exonList);
@@ -220,7 +220,7 @@ namespace NorveRel.DataParsers
                     {
                         switch (abuttingExons)
                         {
-                        case AbuttingExonsType.Separated:
+                        case AbuttingExonsType.Error:
                             WarnError(gffItem, isCdsList, $"(items overlap or contact (abut)) in line[{gffItem.LineIndexAttr}] and line[{previousGffItem.LineIndexAttr}]");
                             break;
                         case AbuttingExonsType.Merge:
@@ -546,7 +546,7 @@ namespace NorveRel.DataParsers
                 from iv in exonList
                 select new IntLightInterval(iv.Start, iv.End)
                 into exon
-                orderby (Strand == StrandType.Plus ? e => e.Left : (Func<IntLightInterval, int>) (e => -e.Left))(exon)
+                orderby (Strand == StrandType.Positive ? e => e.Left : (Func<IntLightInterval, int>) (e => -e.Left))(exon)
                 select exon
             ).ToList();
         }

@@ -25,6 +25,10 @@ namespace NorveRel.Export
         /// <summary>
         /// A list of Blast HSPs are selected as the source of the export data.
         /// </summary>
-        BLAST_HSPS
+        BLAST_HSPS,
+        /// <summary>
+        /// A single map is selected as the source of the export data.
+        /// </summary>
+        MAP
     }
 }

@@ -138,7 +138,7 @@ namespace NorveRel.Export
 			var query = new MarkerExportQuery();
 			query.SetWhereClauseParameters(request);
 
-			var sql = query.BuildSqlForSequences(seqType: null , distinctRows:true);
+			var sql = query.BuildSqlForSequences(seqTypes: null , distinctNamesOnly:true);
 			var queryParams = query.BuildBindVars();
 
 			var result = new List<string>();
@@ -191,7 +191,7 @@ namespace NorveRel.Export
 			{
 				var query = new MarkerExportQuery();
 				query.SetWhereClauseParameters(request);
-				sql = query.BuildSqlForSequences(Fields.Where(field => field.Category == ExportDataColumnCategory.SEQUENCE).Select(field => field.Name), distinctRows: false);
+				sql = query.BuildSqlForSequences(Fields.Where(field => field.Category == ExportDataColumnCategory.SEQUENCE).Select(field => field.Name), distinctNamesOnly: false);
 				parameters = query.BuildBindVars();
 			}
 
@@ -260,7 +260,7 @@ namespace NorveRel.Export
 			{
 				var query = new MarkerExportQuery();
 				query.SetWhereClauseParameters(request);
-				sql = query.BuildSqlForQualifiers(Fields.Where(f => f.Category == ExportDataColumnCategory.QUALIFIER).Select(field => field.Name), distinctRows: false);
+				sql = query.BuildSqlForQualifiers(Fields.Where(f => f.Category == ExportDataColumnCategory.QUALIFIER).Select(field => field.Name), distinctNamesOnly: false);
 				parameters = query.BuildBindVars();
 			}
 		}

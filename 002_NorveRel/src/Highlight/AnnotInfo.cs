@@ -41,7 +41,7 @@ namespace NorveRel.Highlight
         /// <param name="annotId">Database id of the annotation.</param>
         /// <param name="mapId">Database id of the map the annotation points to.</param>
         /// <param name="method">Method to use to display the annotation.</param>
-        public AnnotInfo(NumId annotId, NumId? mapId, string method = null)
+        public AnnotInfo(NumId annotId, NumId? mapId = null, string method = null)
         {
             AnnotId = annotId;
             MapId = mapId;

@@ -59,7 +59,7 @@ where m.marker_id = :markerId".Trim();
         public MarkerDetails PopulateMarkerDetails(MarkerDetails markerDetails, MarkerLoadInfo infoToLoad = MarkerLoadInfo.All)
         {
             NumId markerId = markerDetails.MarkerId;
-            if (!markerId.IsValid || infoToLoad == MarkerLoadInfo.Nothing)
+            if (!markerId.IsValid || infoToLoad == MarkerLoadInfo.None)
             {
                 return markerDetails;
             }
@@ -70,7 +70,7 @@ where m.marker_id = :markerId".Trim();
 
             using (IQualaraDbConnection conn = OpenConnection())
             {
-                if ((infoToLoad & MarkerLoadInfo.Marker) > 0)
+                if ((infoToLoad & MarkerLoadInfo.BasicDetails) > 0)
                 {
                     using (QualaraResultSet rs = QualaraDbHelper.SelectB(conn.Db, SELECT_MARKER, "markerId", markerId))
                     {
@@ -90,12 +90,12 @@ where m.marker_id = :markerId".Trim();
                     }
                 }
 
-                if ((infoToLoad & MarkerLoadInfo.Qualifier) > 0)
+                if ((infoToLoad & MarkerLoadInfo.MarkerQualifiers) > 0)
                 {
                     markerDetails.MarkerQualifierModel.Qualifiers = MarkerDetailsDb.GetMarkerQualifiers(conn.Db, markerId);
                 }
 
-                if ((infoToLoad & MarkerLoadInfo.Name) > 0)
+                if ((infoToLoad & MarkerLoadInfo.MarkerNames) > 0)
                 {
                     IList<MarkerName> listNames = MarkerDetailsDb.GetMarkerNames(conn.Db, markerId);
                     // A marker with no names gets an empty string, not null.
@@ -110,7 +110,7 @@ where m.marker_id = :markerId".Trim();
                     return markerDetails;
                 }
 
-                if ((infoToLoad & MarkerLoadInfo.Mapping) > 0)
+                if ((infoToLoad & MarkerLoadInfo.MappingDetails) > 0)
                 {
                     using (var rs = QualaraDbHelper.SelectB(conn.Db, GET_MARKER_MAPPING_QUERY, "markerId", 
                         markerId, "mappingId", mappingId))
@@ -725,7 +725,7 @@ ORDER BY o.name,
   from mk_mapping join marker using (marker_id)
  where track_id = :trackId
    and ((:startPos <= map_start_pos and map_start_pos <= :endPos) or
-     (:startPos <= map_end_pos and map_end_pos <= :endPos))", "trackId", trackId, "startPos", mapRange.Left + (du == DistanceUnitTypes.Bp ? 1 : 0), "endPos", mapRange.Right + (du == DistanceUnitTypes.Bp ? 1 : 0)))
+     (:startPos <= map_end_pos and map_end_pos <= :endPos))", "trackId", trackId, "startPos", mapRange.Left + (du == DistanceUnitTypes.BP_DU ? 1 : 0), "endPos", mapRange.Right + (du == DistanceUnitTypes.BP_DU ? 1 : 0)))
             {
                 while (rs.NextRow())
                 {
@@ -903,7 +903,7 @@ order by map_start_pos ",
                 {
                     var mkrDetails = new MarkerDetails { MarkerId = pair.Value };
 
-                    if (infoToLoad != MarkerLoadInfo.Nothing)
+                    if (infoToLoad != MarkerLoadInfo.None)
                     {
                         // Each marker is loaded with a separate PopulateMarkerDetails call, which
                         // opens its own connection while this one stays open.

@@ -54,7 +54,7 @@ namespace NorveRel.MultiMap
         public override IItemHighlight ToItemHighlight()
         {
             // The highlight is keyed by marker id, so GlobalId must be positive here.
-            Contract.Assert(GlobalId > 0);
+            Contract.Assert(GlobalId.Value > 0);
             // GlobalId holds the marker id, because the constructors pass markerId as globalId.
             return new MarkerInfo(markerId: GlobalId);
         }

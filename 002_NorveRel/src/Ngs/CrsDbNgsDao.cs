@@ -26,7 +26,7 @@ namespace NorveRel.Ngs
       public IList<NgsMapSet> GetNgsMapSets()
       {
          List<NgsMapSet> all = new List<NgsMapSet>();
-         using (IQualaraDbConnection db = OpenConnection(alwaysUseIndex: true))
+         using (IQualaraDbConnection db = OpenConnection())
          {
             all.AddRange(NgsDb.GetNgsMapSets(db.Db));
          }
@@ -36,7 +36,7 @@ namespace NorveRel.Ngs
 
       public FetchGenotypesResult FetchGenotypes(NumId mapSetId)
       {
-         using (IQualaraDbConnection db = OpenConnection(alwaysUseIndex: true))
+         using (IQualaraDbConnection db = OpenConnection())
          {
             IList<GenotypeItem> genotypes = NgsDb.GetGenotypesJoin(db.Db, mapSetId, out ICollection<string> fieldNames);
             IList<NgsBaseChromModel> chromosomes = NgsDb.GetChromosomesForMapSet(db.Db, mapSetId, null);
@@ -98,7 +98,7 @@ where
 
       public IDictionary<NumId, int> GetSnpCounts(NumId mapSetId, ICollection<NumId> dnaLibIds)
       {
-         using (IQualaraDbConnection db = OpenConnection(alwaysUseIndex: true))
+         using (IQualaraDbConnection db = OpenConnection())
          {
             // The map set id is not passed on; counts depend only on the library ids.
             return NgsDb.GetGenotypeSnpCounts(db.Db, dnaLibIds);
@@ -111,7 +111,7 @@ where
          // array and its entry picked out of the result.
          NumId[] singleLib = {dnaLibId};
 
-         using (IQualaraDbConnection db = OpenConnection(alwaysUseIndex: true))
+         using (IQualaraDbConnection db = OpenConnection())
          {
             LowResSnpModel lowResSnpModel = null;
             if (loadSnps)
@@ -152,7 +152,7 @@ where
       public IList<SnpTile> LoadHighResTiles(NumId genomeDnaId, ICollection<NumId> dnaLibIds, int tileStartPos,
          ICollection<SnpPloidFormat> ploidFormats)
       {
-         using (IQualaraDbConnection db = OpenConnection(alwaysUseIndex: true))
+         using (IQualaraDbConnection db = OpenConnection())
          {
             return SnpDao.GetHighResTiles(db.Db, genomeDnaId, dnaLibIds, tileStartPos, ploidFormats);
          }
@@ -160,7 +160,7 @@ where
 
       public IDictionary<NumId, Tuple<byte[], bool>> LoadCompressedCoverage(NumId genomeDnaId, IEnumerable<NumId> dnaLibraryIds, int startNuc, int endNuc)
       {
-         using (IQualaraDbConnection db = OpenConnection(alwaysUseIndex: true))
+         using (IQualaraDbConnection db = OpenConnection())
          {
             return SnpDao.GetCompressedCoverage(db.Db, genomeDnaId, new Interval(startNuc, endNuc), dnaLibraryIds);
          }
@@ -168,7 +168,7 @@ where
 
       public SumMaxBin LoadGlobalMaxCoverage(NumId genomeDnaId, ICollection<NumId> dnaLibraryIds)
       {
-         using (IQualaraDbConnection db = OpenConnection(alwaysUseIndex: true))
+         using (IQualaraDbConnection db = OpenConnection())
          {
             return CoverageDb.GetGlobalMaxCoverage(db.Db, genomeDnaId, dnaLibraryIds);
          }
@@ -176,7 +176,7 @@ where
 
       public ContigsWithSnps LoadContigsWithSnps(NumId mapSetId, IList<NumId> dnaLibraryIds)
       {
-         using (IQualaraDbConnection db = OpenConnection(alwaysUseIndex: true))
+         using (IQualaraDbConnection db = OpenConnection())
          {
             List<NgsBaseChromModel> contigs = new List<NgsBaseChromModel>();
             Dictionary<NumId, BitArray> genotypes = new Dictionary<NumId, BitArray>();
@@ -310,7 +310,7 @@ WHERE genome_dna_id IN (:genomeDnaIds<list(numid)>)
          // returned with the given scale.
          if (dnaLibIds.Count >= minGenotypesCount)
          {
-            using (IQualaraDbConnection db = OpenConnection(alwaysUseIndex: true))
+            using (IQualaraDbConnection db = OpenConnection())
             {
                trait = NgsDb.GetGenotypeScores(db.Db, genomeDnaId, qualifierName, dnaLibIds, !isQualitative, minGenotypesCount);
             }
@@ -334,7 +334,7 @@ WHERE genome_dna_id IN (:genomeDnaIds<list(numid)>)
       /// </summary>
       public IEnumerable<KeyValuePair<NumId, SnpTile>> StreamSnpTilesInRegion(NumId genomeDnaId, Interval region, ICollection<NumId> dnaLibsToSkip = null)
       {
-         using (IQualaraDbConnection conn = OpenConnection(alwaysUseIndex: true))
+         using (IQualaraDbConnection conn = OpenConnection())
          {
             string query = @"
 select
@@ -421,7 +421,7 @@ join lib_genome_pair lgp on sb.lib_genome_pair_id=lgp.lib_genome_pair_id where g
 
       public IList<NgsBaseChromModel> LoadContigs(ICollection<NumId> genomeDnaIds)
       {
-         using (IQualaraDbConnection conn = OpenConnection(alwaysUseIndex: true))
+         using (IQualaraDbConnection conn = OpenConnection())
          {
             return NgsDb.LoadContigs(conn.Db, genomeDnaIds);
          }
@@ -444,7 +444,7 @@ join lib_genome_pair lgp on sb.lib_genome_pair_id=lgp.lib_genome_pair_id where g
 
       public IList<QualifierInfo> GetGenotypeQualifiers()
       {
-         using (IQualaraDbConnection db = OpenConnection(alwaysUseIndex: true))
+         using (IQualaraDbConnection db = OpenConnection())
          {
             return NgsDb.GetGenotypeQualifiers(db.Db);
          }
@@ -452,7 +452,7 @@ join lib_genome_pair lgp on sb.lib_genome_pair_id=lgp.lib_genome_pair_id where g
 
       public IList<NgsBaseChromModel> GetChromosomesForMapSet(NumId mapSetId, ICollection<NumId> dnaLibIds = null)
       { 
-         using (IQualaraDbConnection db = OpenConnection(alwaysUseIndex: true))
+         using (IQualaraDbConnection db = OpenConnection())
          {
             return NgsDb.GetChromosomesForMapSet(db.Db, mapSetId, dnaLibIds);
          }
@@ -460,7 +460,7 @@ join lib_genome_pair lgp on sb.lib_genome_pair_id=lgp.lib_genome_pair_id where g
 
       public IDictionary<string, NumId> GetIdsForDnaLibraryNames(ICollection<string> dnaLibraryNames)
       {
-         using (IQualaraDbConnection db = OpenConnection(alwaysUseIndex: true))
+         using (IQualaraDbConnection db = OpenConnection())
          {
             return NgsDb.GetIdsForDnaLibraryNames(db.Db, dnaLibraryNames);
          }
@@ -468,7 +468,7 @@ join lib_genome_pair lgp on sb.lib_genome_pair_id=lgp.lib_genome_pair_id where g
 
       public IList<DnaLibraryQualifierInfo> GetDnaLibraryQualifiersForDnaLibrary(string dnaLibraryName)
       {
-         using (IQualaraDbConnection db = OpenConnection(alwaysUseIndex: true))
+         using (IQualaraDbConnection db = OpenConnection())
          {
             return NgsDb.GetDnaLibraryQualifiersForDnaLibrary(db.Db, dnaLibraryName);
          }
@@ -476,7 +476,7 @@ join lib_genome_pair lgp on sb.lib_genome_pair_id=lgp.lib_genome_pair_id where g
 
       public IList<DnaLibraryQualifierInfo> GetDnaLibraryQualifiersForDnaLibrary(NumId dnaLibraryId)
       {
-         using (IQualaraDbConnection db = OpenConnection(alwaysUseIndex: true))
+         using (IQualaraDbConnection db = OpenConnection())
          {
             return NgsDb.GetDnaLibraryQualifiersForDnaLibrary(db.Db, dnaLibraryId);
          }

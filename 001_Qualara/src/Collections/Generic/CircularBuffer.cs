@@ -1,10 +1,13 @@
+using System.Collections;
+using System.Collections.Generic;
+
 namespace Qualara.Collections.Generic
 {
     /// <summary>
     /// A fixed-capacity buffer kept in one array: items are read by position from the oldest
     /// (index 0), and adding to a full buffer replaces the oldest item.
     /// </summary>
-    public class CircularBuffer<T>
+    public class CircularBuffer<T> : IEnumerable<T>
     {
         private readonly T[] items;
         private int start;
@@ -40,6 +43,14 @@ namespace Qualara.Collections.Generic
                 start = (start + 1) % items.Length;
             }
         }
+
+        public IEnumerator<T> GetEnumerator()
+        {
+            for (int i = 0; i < Count; i++)
+                yield return this[i];
+        }
+
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 
         public void Clear()
         {

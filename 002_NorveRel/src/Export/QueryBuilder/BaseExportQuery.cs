@@ -232,7 +232,7 @@ left outer join qualifier_display d on q.{qualifierNameColumn} = d.qual_name and
             return l.ToArray();
         }
 
-        public void SelectBasicColumn(string name, bool isSelect)
+        public void SelectBasicColumn(string name, bool isSelect = true)
         {
             if (isSelect)
                 BasicFields.Add(name);
