@@ -100,17 +100,17 @@ namespace DevExpress.XtraTab
     public class XtraTabControl : TabControl, ISupportInitialize
     {
         private XtraTabPage pendingSelection;
-        public void BeginInit() => SuspendLayout();
-        public void EndInit() => ResumeLayout(true);
         private XtraTabPage lastSelected;
         private DefaultBoolean showTabHeader = DefaultBoolean.Default;
-        private bool syncing;
 
         public XtraTabControl() { TabPages = new XtraTabPageCollection(this); }
 
+        public void BeginInit() => SuspendLayout();
+        public void EndInit() => ResumeLayout(true);
+
         public new XtraTabPageCollection TabPages { get; }
         public UserLookAndFeel LookAndFeel { get; } = new UserLookAndFeel(null);
-        public AppearanceObject Appearance { get; } = new AppearanceObject();
+        public new AppearanceObject Appearance { get; } = new AppearanceObject();
 
         public event TabPageChangedEventHandler SelectedPageChanged;
 
@@ -121,12 +121,10 @@ namespace DevExpress.XtraTab
             set
             {
                 showTabHeader = value;
-                if (value == DefaultBoolean.False) { Appearance2 = TabAppearance.FlatButtons; ItemSize = new System.Drawing.Size(0, 1); SizeMode = TabSizeMode.Fixed; }
-                else { Appearance2 = TabAppearance.Normal; SizeMode = TabSizeMode.Normal; }
+                if (value == DefaultBoolean.False) { base.Appearance = TabAppearance.FlatButtons; ItemSize = new System.Drawing.Size(0, 1); SizeMode = TabSizeMode.Fixed; }
+                else { base.Appearance = TabAppearance.Normal; SizeMode = TabSizeMode.Normal; }
             }
         }
-
-        private TabAppearance Appearance2 { get => base.Appearance; set => base.Appearance = value; }
 
         public XtraTabPage SelectedTabPage
         {
@@ -150,9 +148,7 @@ namespace DevExpress.XtraTab
             if (!page.PageVisible || base.TabPages.Contains(page)) return;
             int index = 0;
             foreach (var p in TabPages) { if (p == page) break; if (p.PageVisible) index++; }
-            syncing = true;
-            try { base.TabPages.Insert(Math.Min(index, base.TabPages.Count), page); }
-            finally { syncing = false; }
+            base.TabPages.Insert(Math.Min(index, base.TabPages.Count), page);
             if (page == pendingSelection) { pendingSelection = null; SelectedTab = page; }
             if (lastSelected == null) OnSelectedIndexChanged(EventArgs.Empty);
         }
