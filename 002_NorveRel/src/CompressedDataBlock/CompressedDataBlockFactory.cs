@@ -28,7 +28,7 @@ namespace NorveRel.CompressedDataBlock
 
         private static void CollectImplementations(params Assembly[] assemblies)
         {
-            Type[] allImpls = ReflectionUtils.GetAllSubclasses(typeof(ICompressedDataBlock), false, null, assemblies);
+            Type[] allImpls = ReflectionUtils.GetAllSubclasses(typeof(ICompressedDataBlock), false, null, assemblies).ToArray();
             CompressedDataBlockTypeAttribute[] attrs;
             CompressedDataBlockType blockType;
             ConstructorInfo ctor;

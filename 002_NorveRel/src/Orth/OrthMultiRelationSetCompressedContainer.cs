@@ -10,6 +10,7 @@ using Qualara.IO;
 using Qualara.IO.Block;
 using NorveRel.MultiMap;
 using log4net;
+using StringListCompressor = NorveRel.Common.StringListCompressor;
 
 namespace NorveRel.Orth
 {

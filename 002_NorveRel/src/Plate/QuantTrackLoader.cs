@@ -77,10 +77,10 @@ namespace NorveRel.Plate
                     var quantRunId = rs.GetNumId("QUANT_RUN_ID");
                     var quantRunPairId = rs.GetNumId("QUANT_PAIR_ID");
                     var runId = rs.GetNumId("RUN_ID");
-                    // Any render type other than ONE_VALUED, including null, maps to THREE_VALUED.
+                    // Any render type other than ONE_VALUED, including null, maps to TWO_VALUED.
                     var renderType = rs.GetString("RENDER_TYPE") == "ONE_VALUED"
                         ? RenderType.ONE_VALUED
-                        : RenderType.THREE_VALUED;
+                        : RenderType.TWO_VALUED;
                     var logBase = rs.GetString("LOG_BASE");
                     var displayName = rs.GetString("DISPLAY_NAME");
                     var descriptionId = rs.GetNumId("DESCR_ID");

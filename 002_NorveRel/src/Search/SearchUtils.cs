@@ -169,7 +169,7 @@ namespace NorveRel.Search
                 foreach (var keyword in keywords)
                 {
                     NumId id = default;
-                    if (NumId.TryParse(keyword, ref id))
+                    if (NumId.TryParse(keyword, out id))
                     {
                         list.Add(id);
                     }

@@ -55,7 +55,7 @@ namespace NorveRel.Session
     {
       get
       {
-        if (LicenseStatus == LicenseStatus.OK)
+        if (LicenseStatus == LicenseStatus.Valid)
           return true;
 
         if (LicenseInfo == null)
