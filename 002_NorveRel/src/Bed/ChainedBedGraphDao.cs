@@ -20,37 +20,37 @@ namespace NorveRel.Bed
 
         public CompressedBedGraphTile LoadBlock(NumId trackId, int tileStartNucs)
         {
-            return Execute(d => d.LoadBlock(trackId, tileStartNucs), ExceptionHandlingLevel.NotWriteable);
+            return Execute(d => d.LoadBlock(trackId, tileStartNucs));
         }
 
         public ICollection<CompressedBedGraphTile> LoadBlocks(NumId trackId, NumId quantRunId, string originalFileName, string originalMapName, ICollection<int> tileStartNucs)
         {
-            return Execute(d => d.LoadBlocks(trackId, quantRunId, originalFileName, originalMapName, tileStartNucs), ExceptionHandlingLevel.NotWriteable);
+            return Execute(d => d.LoadBlocks(trackId, quantRunId, originalFileName, originalMapName, tileStartNucs));
         }
 
         public CompressedBedGraphTile LoadBlock(NumId quantRunId, string originalFileName, string originalMapName, int tileStartNucs)
         {
-            return Execute(d => d.LoadBlock(quantRunId, originalFileName, originalMapName, tileStartNucs), ExceptionHandlingLevel.NotWriteable);
+            return Execute(d => d.LoadBlock(quantRunId, originalFileName, originalMapName, tileStartNucs));
         }
 
         public NumId GetPairId(NumId quantRunId, NumId trackId, string originalMapName)
         {
-            return Execute(d => d.GetPairId(quantRunId, trackId, originalMapName), ExceptionHandlingLevel.NotWriteable);
+            return Execute(d => d.GetPairId(quantRunId, trackId, originalMapName));
         }
 
         public byte[] LoadBedGraphIntermediateData(NumId trackId)
         {
-            return Execute(d => d.LoadBedGraphIntermediateData(trackId), ExceptionHandlingLevel.NotWriteable);
+            return Execute(d => d.LoadBedGraphIntermediateData(trackId));
         }
 
         public System.Tuple<double, double> GetMaxValueOnMapSet(NumId mapSetId, string trackName)
         {
-            return Execute(d => d.GetMaxValueOnMapSet(mapSetId, trackName), ExceptionHandlingLevel.NotWriteable);
+            return Execute(d => d.GetMaxValueOnMapSet(mapSetId, trackName));
         }
 
         public System.Tuple<double, double> GetMaxValueOnTrack(NumId trackId)
         {
-            return Execute(d => d.GetMaxValueOnTrack(trackId), ExceptionHandlingLevel.NotWriteable);
+            return Execute(d => d.GetMaxValueOnTrack(trackId));
         }
     }
 }

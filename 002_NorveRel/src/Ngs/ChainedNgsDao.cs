@@ -36,7 +36,7 @@ namespace NorveRel.Ngs
         {
             // Every method delegates to the base class Execute, which tries each DAO in turn as
             // the class summary describes.
-            return Execute(d => d.GetNgsMapSets(), ChainedClass.Ngs);
+            return Execute(d => d.GetNgsMapSets());
         }
 
         /// <summary>
@@ -44,7 +44,7 @@ namespace NorveRel.Ngs
         /// </summary>
         public FetchGenotypesResult FetchGenotypes(NumId mapSetId)
         {
-            return Execute(d => d.FetchGenotypes(mapSetId), ChainedClass.Ngs);
+            return Execute(d => d.FetchGenotypes(mapSetId));
         }
 
         /// <summary>
@@ -52,7 +52,7 @@ namespace NorveRel.Ngs
         /// </summary>
         public IDictionary<NumId, int> GetSnpCounts(NumId mapSetId, ICollection<NumId> dnaLibIds)
         {
-            return Execute(d => d.GetSnpCounts(mapSetId, dnaLibIds), ChainedClass.Ngs);
+            return Execute(d => d.GetSnpCounts(mapSetId, dnaLibIds));
         }
 
         /// <summary>
@@ -60,7 +60,7 @@ namespace NorveRel.Ngs
         /// </summary>
         public IList<DnaLibraryQualifierInfo> GetDnaLibraryQualifiersForDnaLibrary(string dnaLibraryName)
         {
-            return Execute(d => d.GetDnaLibraryQualifiersForDnaLibrary(dnaLibraryName), ChainedClass.Ngs);
+            return Execute(d => d.GetDnaLibraryQualifiersForDnaLibrary(dnaLibraryName));
         }
 
         /// <summary>
@@ -68,7 +68,7 @@ namespace NorveRel.Ngs
         /// </summary>
         public IList<DnaLibraryQualifierInfo> GetDnaLibraryQualifiersForDnaLibrary(NumId dnaLibraryId)
         {
-            return Execute(d => d.GetDnaLibraryQualifiersForDnaLibrary(dnaLibraryId), ChainedClass.Ngs);
+            return Execute(d => d.GetDnaLibraryQualifiersForDnaLibrary(dnaLibraryId));
         }
 
         /// <summary>
@@ -77,7 +77,7 @@ namespace NorveRel.Ngs
         public LoadTilesResult LoadLowResTiles(NumId genomeDnaId, NumId dnaLibId, bool loadSnps,
             bool loadCoverage)
         {
-            return Execute(d => d.LoadLowResTiles(genomeDnaId, dnaLibId, loadSnps, loadCoverage), ChainedClass.Ngs);
+            return Execute(d => d.LoadLowResTiles(genomeDnaId, dnaLibId, loadSnps, loadCoverage));
         }
 
         /// <summary>
@@ -85,7 +85,7 @@ namespace NorveRel.Ngs
         /// </summary>
         public IList<SnpTile> LoadHighResTiles(NumId genomeDnaId, ICollection<NumId> dnaLibIds, int tileStartPos, ICollection<SnpPloidFormat> ploidFormats)
         {
-            return Execute(d => d.LoadHighResTiles(genomeDnaId, dnaLibIds, tileStartPos, ploidFormats), ChainedClass.Ngs);
+            return Execute(d => d.LoadHighResTiles(genomeDnaId, dnaLibIds, tileStartPos, ploidFormats));
         }
 
         /// <summary>
@@ -93,7 +93,7 @@ namespace NorveRel.Ngs
         /// </summary>
         public ContigsWithSnps LoadContigsWithSnps(NumId mapSetId, IList<NumId> dnaLibraryIds)
         {
-            return Execute(d => d.LoadContigsWithSnps(mapSetId, dnaLibraryIds), ChainedClass.Ngs);
+            return Execute(d => d.LoadContigsWithSnps(mapSetId, dnaLibraryIds));
         }
 
         /// <summary>
@@ -101,7 +101,7 @@ namespace NorveRel.Ngs
         /// </summary>
         public IList<NgsBaseChromModel> LoadContigs(ICollection<NumId> genomeDnaIds)
         {
-            return Execute(d => d.LoadContigs(genomeDnaIds), ChainedClass.Ngs);
+            return Execute(d => d.LoadContigs(genomeDnaIds));
         }
 
         /// <summary>
@@ -118,7 +118,7 @@ namespace NorveRel.Ngs
         /// </summary>
         public IDictionary<NumId, Tuple<byte[], bool>> LoadCompressedCoverage(NumId genomeDnaId, IEnumerable<NumId> dnaLibraryIds, int startNuc, int endNuc)
         {
-            return Execute(d => d.LoadCompressedCoverage(genomeDnaId, dnaLibraryIds, startNuc, endNuc), ChainedClass.Ngs);
+            return Execute(d => d.LoadCompressedCoverage(genomeDnaId, dnaLibraryIds, startNuc, endNuc));
         }
 
         /// <summary>
@@ -126,7 +126,7 @@ namespace NorveRel.Ngs
         /// </summary>
         public SumMaxBin LoadGlobalMaxCoverage(NumId genomeDnaId, ICollection<NumId> dnaLibIds)
         {
-            return Execute(d => d.LoadGlobalMaxCoverage(genomeDnaId, dnaLibIds), ChainedClass.Ngs);
+            return Execute(d => d.LoadGlobalMaxCoverage(genomeDnaId, dnaLibIds));
         }
 
         /// <summary>
@@ -134,7 +134,7 @@ namespace NorveRel.Ngs
         /// </summary>
         public LoadScoresResult LoadAssociationScores(NumId genomeDnaId, IEnumerable<NumId> dnaLibraryIds, string qualifierName, Type qualifierDataType, int minGenotypesCount, float minPValue, float maxPValue)
         {
-            return Execute(d => d.LoadAssociationScores(genomeDnaId, dnaLibraryIds, qualifierName, qualifierDataType, minGenotypesCount, minPValue, maxPValue), ChainedClass.Ngs);
+            return Execute(d => d.LoadAssociationScores(genomeDnaId, dnaLibraryIds, qualifierName, qualifierDataType, minGenotypesCount, minPValue, maxPValue));
         }
 
         /// <summary>
@@ -144,7 +144,7 @@ namespace NorveRel.Ngs
         {
             // These calls cast to INgsDao, so every chained DAO has to implement INgsDao as well;
             // otherwise the cast throws InvalidCastException.
-            return Execute(d => ((INgsDao)d).LoadSnpTilesInRegion(genomeDnaId, region, dnaLibsToSkip), ChainedClass.Ngs);
+            return Execute(d => ((INgsDao)d).LoadSnpTilesInRegion(genomeDnaId, region, dnaLibsToSkip));
         }
 
         /// <summary>
@@ -154,7 +154,7 @@ namespace NorveRel.Ngs
         {
             // The lazy sequence is returned by whichever DAO Execute picks, so errors during
             // enumeration happen after the chain has already made its choice.
-            return Execute(d => ((INgsDao)d).StreamSnpTilesInRegion(genomeDnaId, region, dnaLibsToSkip), ChainedClass.Ngs);
+            return Execute(d => ((INgsDao)d).StreamSnpTilesInRegion(genomeDnaId, region, dnaLibsToSkip));
         }
 
         /// <summary>
@@ -166,7 +166,7 @@ namespace NorveRel.Ngs
         /// </summary>
         public IDictionary<int, ICollection<string>> ExtractVariantsInRegion(NumId genomeDnaId, Interval region, ICollection<NumId> dnaLibsToSkip = null, char deletionSymbol = '-')
         {
-            return Execute(d => ((INgsDao)d).ExtractVariantsInRegion(genomeDnaId, region, dnaLibsToSkip, deletionSymbol), ChainedClass.Ngs);
+            return Execute(d => ((INgsDao)d).ExtractVariantsInRegion(genomeDnaId, region, dnaLibsToSkip, deletionSymbol));
         }
 
         /// <summary>
@@ -176,7 +176,7 @@ namespace NorveRel.Ngs
         /// </summary>
         public IList<QualifierInfo> GetGenotypeQualifiers()
         {
-            return Execute(d => d.GetGenotypeQualifiers(), ChainedClass.Ngs);
+            return Execute(d => d.GetGenotypeQualifiers());
         }
 
         /// <summary>
@@ -184,7 +184,7 @@ namespace NorveRel.Ngs
         /// </summary>
         public IList<NgsBaseChromModel> GetChromosomesForMapSet(NumId mapSetId, ICollection<NumId> dnaLibIds = null)
         {
-            return Execute(d => ((INgsDao)d).GetChromosomesForMapSet(mapSetId, dnaLibIds), ChainedClass.Ngs);
+            return Execute(d => ((INgsDao)d).GetChromosomesForMapSet(mapSetId, dnaLibIds));
         }
 
         /// <summary>
@@ -192,7 +192,7 @@ namespace NorveRel.Ngs
         /// </summary>
         public IDictionary<string, NumId> GetIdsForDnaLibraryNames(ICollection<string> dnaLibraryNames)
         {
-            return Execute(d => d.GetIdsForDnaLibraryNames(dnaLibraryNames), ChainedClass.Ngs);
+            return Execute(d => d.GetIdsForDnaLibraryNames(dnaLibraryNames));
         }
     }
 }

@@ -14,22 +14,22 @@ namespace NorveRel.Session
         }
         public bool LogBatch(Qualara.Db.NumId sessionId, IList<ILogItem> batch)
         {
-            return Execute(d => d.LogBatch(sessionId, batch), RetryPolicy.Default);
+            return Execute(d => d.LogBatch(sessionId, batch));
         }
 
         public LicenseSession CreateSession(LicenseToken token)
         {
-            return Execute(d => d.CreateSession(token), RetryPolicy.Default);
+            return Execute(d => d.CreateSession(token));
         }
 
         public KeepAliveResult KeepAlive(LicenseToken token)
         {
-            return Execute(d => d.KeepAlive(token), RetryPolicy.Default);
+            return Execute(d => d.KeepAlive(token));
         }
 
         public bool ReleaseSession(Qualara.Db.NumId sessionId)
         {
-            return Execute(d => d.ReleaseSession(sessionId), RetryPolicy.Default);
+            return Execute(d => d.ReleaseSession(sessionId));
         }
         
     }
