@@ -1,6 +1,5 @@
 using Qualara.Collections.Generic;
 using Qualara.Common;
-using Crs.Extensions;
 using Qualara.GUI;
 using Qualara.Threading;
 
