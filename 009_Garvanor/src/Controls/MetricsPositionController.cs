@@ -3,7 +3,6 @@ using Qualara.Common;
 using TorleNex.GraphicsDX;
 using System;
 using System.Collections.Generic;
-using TranscriptHandling;
 
 namespace Garvanor.Controls
 {
