@@ -8,9 +8,8 @@ namespace Garvanor
 {
 	/// <summary>
 	/// A modal box that runs a background worker once it is shown, shows its progress (a moving bar
-	/// until a percentage comes), and lets the
-	/// user cancel it. It closes itself when the worker finishes, cancelled or not; callers may
-	/// close it first.
+	/// until a percentage comes), and lets the user cancel it. It closes itself when the worker
+	/// finishes, cancelled or not; callers may close it first.
 	/// </summary>
 	public class ThreadCancelForm : XtraForm
 	{
