@@ -18,11 +18,11 @@ namespace Garvanor.Controls.Expression
 
         public ExpressionChart BigChart;
 
-        private CrsDictionary<string, List<SampleItem>> _items;
+        private QualaraDictionary<string, List<SampleItem>> _items;
 
         private IContainer components = null;
 
-        public CrsDictionary<string, List<SampleItem>> Items
+        public QualaraDictionary<string, List<SampleItem>> Items
         {
             set
             {
@@ -44,7 +44,7 @@ namespace Garvanor.Controls.Expression
         {
             // Invalidate in the setter only queues a repaint, so the lists filled below are what
             // gets drawn.
-            Items = new CrsDictionary<string, List<SampleItem>>();
+            Items = new QualaraDictionary<string, List<SampleItem>>();
 
             // Rows are split by category only when the chart colours by category; otherwise
             // everything lands in one row keyed "all".

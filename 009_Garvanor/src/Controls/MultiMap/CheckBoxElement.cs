@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using Qualara.Common;
 using TorleNex.GraphicsDX;
-using static TorleNex.GraphicsDX.GraphicsUtils;
 
 namespace Garvanor.Controls.MultiMap
 {
