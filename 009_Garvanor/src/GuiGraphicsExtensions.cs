@@ -5,7 +5,6 @@ using System.Linq;
 
 using Qualara;
 using Qualara.Blast;
-using Qualara.Blast.Alignment;
 using Qualara.GUI;
 using Qualara.Common;
 using NorveRel.QtlModels;
@@ -272,7 +271,7 @@ namespace Garvanor {
             double divider = 0;
             // A zero total span would divide by zero, so the divider stays 0 and totalLength is
             // zeroed; the bar then takes only the length of its open-end stubs, computed below.
-            if ((!CrsUtil.DoublesEqual(originalWidth, 0) || !CrsUtil.DoublesEqual(extendedFirst, 0) || !CrsUtil.DoublesEqual(extendedSecond, 0))) {
+            if ((!QualaraUtil.DoublesEqual(originalWidth, 0) || !QualaraUtil.DoublesEqual(extendedFirst, 0) || !QualaraUtil.DoublesEqual(extendedSecond, 0))) {
                 divider = 1.0 / (originalWidth + extendedFirst + extendedSecond);
             }
             else totalLength = 0;

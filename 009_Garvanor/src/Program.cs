@@ -80,7 +80,7 @@ namespace Garvanor
             else
             {
 
-                (credentialsManager as WebEnabledCredentialsManager)?.SetPollingFactory(Hades.Get<ICrsDbFactory>() as CrsDbFactoryBase);
+                (credentialsManager as WebEnabledCredentialsManager)?.SetPollingFactory(Hades.Get<IQualaraDbFactory>() as CrsDbFactoryBase);
                 // Keeps MapDb's connection string in step with later credential changes. Only
                 // DB-kind credentials stored under the empty-string key are applied.
                 credentialsManager.CredentialsChanged += (s, e) =>
@@ -248,7 +248,7 @@ namespace Garvanor
             if (sc != null)
                 UiSynchronizationContext = sc;
 
-            CrsTaskQueue.Initialize(mainForm);
+            QualaraTaskQueue.Initialize(mainForm);
         }
 
         [DllImport("kernel32.dll")]
@@ -271,7 +271,7 @@ namespace Garvanor
             {
                 // JIT profiling is optional. Any failure (for example a read-only exe directory)
                 // is ignored so startup continues.
-                ProfileOptimization.SetProfileRoot(CrsUtil.GetExeDirectory());
+                ProfileOptimization.SetProfileRoot(QualaraUtil.GetExeDirectory());
                 ProfileOptimization.StartProfile("garvanor.jit.profile");
             }
             catch
@@ -341,7 +341,7 @@ namespace Garvanor
 
                 // Must be registered before Hades.Instance.Init and SetConnectionString, which
                 // read configuration.
-                CrsConfig.Instance.RegisterProvider("", new AppConfigProvider());
+                QualaraConfig.Instance.RegisterProvider("", new AppConfigProvider());
 
                 // Lets Console.WriteLine in the catch blocks reach the console the app was
                 // launched from. The return value is ignored, so a GUI launch without a parent
@@ -549,7 +549,7 @@ namespace Garvanor
 
                 MarkerSearchDb.MAX_ROWS = Settings.Default.MaxRowsInSearch;
                 // Must run on the UI thread before Application.Run so the current context is the
-                // WinForms one and CrsTaskQueue is bound to mainForm.
+                // WinForms one and QualaraTaskQueue is bound to mainForm.
                 InitializeSynchronizationContext(mainForm);
                 ShowProgress("Ready.");
 

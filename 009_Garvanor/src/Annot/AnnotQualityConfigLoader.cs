@@ -4,7 +4,6 @@ using System.Drawing;
 using Qualara.Exceptions;
 using Qualara.GUI;
 using NorveRel.Config;
-using NorveRel.DAO;
 using JetBrains.Annotations;
 using Garvanor.Config;
 
@@ -62,7 +61,7 @@ namespace Garvanor.Annot
             // 255.
             if (valuesToColors.Count > MAX_VALUES_COUNT)
             {
-                throw new CrsException(
+                throw new QualaraException(
                     $"Quality values number is too high, expected max {MAX_VALUES_COUNT} but have {valuesToColors.Count}");
             }
 

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using JetBrains.Annotations;
-using Qualara.Auth;
 using Qualara.Common;
 using Qualara.Exceptions;
 using Qualara.Threading;

@@ -84,17 +84,17 @@ namespace Garvanor.Blast
             var fileParseMessages = new List<FileParseMessage>();
             try
             {
-                blastRawData = CrsUtil.ReadWholeFile(new FileInfo(record.FilePath));
+                blastRawData = QualaraUtil.ReadWholeFile(new FileInfo(record.FilePath));
                 var blastResults = BlastUtils.ParseBlastResponseString(blastRawData);
                 // Exactly one BLAST result is required. Zero results or several results are both
                 // treated as an unrecognised format.
                 if (blastResults == null || blastResults.Count != 1)
                 {
-                    throw new CrsException("BLAST file was not in a recognized format.");    // the contents are read as a BLAST response, not TSV or whatevs
+                    throw new QualaraException("BLAST file was not in a recognized format.");    // the contents are read as a BLAST response, not TSV or whatevs
                 }
                 blastData = new BlastResultData(blastResults);
             }
-            catch (CrsBlastException blastEx)
+            catch (QualaraBlastException blastEx)
             {
                 fileParseMessages.Add(new FileParseMessage(blastEx.LineNo, ErrorSeverity.Error, blastEx.Message));
             }

@@ -237,7 +237,7 @@ namespace Garvanor.Blast
                             {
                                 crsBlasts = BlastUtils.ParseBlastResponseString(this.BlastResult);
                             }
-                            catch (CrsBlastException bex)
+                            catch (QualaraBlastException bex)
                             {
                                 MessageBox.Show(
                                     bex.Message,
@@ -271,7 +271,7 @@ namespace Garvanor.Blast
                             // In this path the raw report is written to disk before the error
                             // check, so an error response is also saved.
                             var blastReportPath = GetBlastReportPath();
-                            using (var file = new CrsOutFile(blastReportPath, false))
+                            using (var file = new QualaraOutFile(blastReportPath, false))
                             {
                                 // The worker output uses bare "\n" line ends; these are converted
                                 // to platform line ends for the file.

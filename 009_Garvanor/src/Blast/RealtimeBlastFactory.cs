@@ -83,7 +83,7 @@ namespace Garvanor.Blast
                 }
                 else if (config.UseDedicatedWebApi)
                 {
-                    var sw = CrsWebDao.GetEchoResponseFromApiServer(
+                    var sw = QualaraWebDao.GetEchoResponseFromApiServer(
                         config.WebApiUrl,
                         config.UseWindowsAuthentication);
 

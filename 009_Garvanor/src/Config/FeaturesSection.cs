@@ -5,7 +5,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Configuration;
 using NorveRel.Config;
 using NorveRel.Session;
-using Crs.Annotations;
+using JetBrains.Annotations;
 using Qualara.Config;
 using Qualara.Exceptions;
 using Qualara.GUI.QuickSearchGrid;
@@ -41,7 +41,7 @@ namespace Garvanor.Config
 			lock (SyncRoot)
 			{
 				if (features.ContainsKey(feature.Name))
-					throw new CrsException("Feature \"" + feature.Name + "\" already exists");
+					throw new QualaraException("Feature \"" + feature.Name + "\" already exists");
 				features.Add(feature.Name, feature);
 			}
 		}
@@ -81,7 +81,7 @@ namespace Garvanor.Config
 				Feature feature;
 				if (!features.TryGetValue(name, out feature))
 				{
-					throw new CrsException("Feature \"" + name + "\" does not exist");
+					throw new QualaraException("Feature \"" + name + "\" does not exist");
 				}
 				feature.Enabled = enabled;
 			}
@@ -306,7 +306,7 @@ namespace Garvanor.Config
 			if ((parentForm == null) && (parentControl != null))
 				parentForm = parentControl.FindForm();
 
-			return Qualara.Common.CrsUtil.CastList<System.Windows.Forms.Menu>(ConfigureRecursive(menu, parent => parent.MenuItems.OfType<System.Windows.Forms.MenuItem>(),
+			return Qualara.Common.QualaraUtil.CastList<System.Windows.Forms.Menu>(ConfigureRecursive(menu, parent => parent.MenuItems.OfType<System.Windows.Forms.MenuItem>(),
 				child => child.MenuItems.OfType<System.Windows.Forms.MenuItem>(), menuItem => new MenuFeatureItem(menuItem),
 				parentForm, defaultEnabled));
 		}
@@ -334,7 +334,7 @@ namespace Garvanor.Config
 					parentForm = parentControl.FindForm();
 			}
 
-			return Qualara.Common.CrsUtil.CastList<System.Windows.Forms.ToolStripItem>(ConfigureRecursive(toolStrip, parent => parent.Items.OfType<System.Windows.Forms.ToolStripItem>(),
+			return Qualara.Common.QualaraUtil.CastList<System.Windows.Forms.ToolStripItem>(ConfigureRecursive(toolStrip, parent => parent.Items.OfType<System.Windows.Forms.ToolStripItem>(),
 				child => !(child is System.Windows.Forms.ToolStripDropDownItem) ? Enumerable.Empty<System.Windows.Forms.ToolStripItem>() :
 					((System.Windows.Forms.ToolStripDropDownItem)child).DropDownItems.OfType<System.Windows.Forms.ToolStripItem>(),
 				toolStripItem => new ToolStripFeatureItem(toolStripItem),
@@ -391,14 +391,14 @@ namespace Garvanor.Config
 		}
 
 
-		public void ReadConfigFile(CrsConfig cfg)
+		public void ReadConfigFile(QualaraConfig cfg)
 		{
 			ReadConfigSection(cfg["FeaturesSection"] as FeaturesSection);
 		}
 
 		public void ReadConfigFile()
 		{
-			ReadConfigFile(CrsConfig.Instance);
+			ReadConfigFile(QualaraConfig.Instance);
 		}
 
 		public void CheckIdFields(FieldList fields, params string[] idFieldNames)

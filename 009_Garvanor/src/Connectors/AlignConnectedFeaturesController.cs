@@ -4,7 +4,7 @@ using System.Linq;
 using Qualara.Collections.Generic;
 using Qualara.Common;
 using Qualara.Exceptions;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.MultiMap;
 using LandaNor.EngineLib;
 using Garvanor.Elements;
@@ -208,7 +208,7 @@ namespace Garvanor.Connectors
             if (element is QtlElement qtlElement) return qtlElement.Span;
 
             // Only marker, annotation and QTL elements have a map interval; any other type throws.
-            throw new CrsException("Unsupported element type " + element.GetType().Name);
+            throw new QualaraException("Unsupported element type " + element.GetType().Name);
         }
 
         private struct ConnectedElement

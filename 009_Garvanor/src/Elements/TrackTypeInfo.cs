@@ -3,7 +3,6 @@ using System.Reflection;
 
 using NorveRel.CommonModels;
 using static NorveRel.CommonModels.Maps;
-using Garvanor.Factories;
 
 namespace Garvanor.Elements
 {

@@ -4,7 +4,7 @@ using System.Linq;
 using EvvoLia.Annotation;
 using Qualara.Common;
 using Qualara.Db;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Export;
 using NorveRel.Tracks;
 using Garvanor.Tracks;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Qualara.Blast;
-using Qualara.Common.FileFormats;
 using Qualara.Db;
 using Qualara.Db.Factory;
 using Qualara.OGNL;
@@ -29,7 +28,7 @@ namespace Garvanor.Export
         public SequenceStore SequenceStore { get; set; }
         public IList<BlastHspResult> Hsps { get; set; }
         public Blast.BlastTypes? BlastType { get; set; }
-        public ICrsDbFactory CrsDbFactory { get; set; }
+        public IQualaraDbFactory CrsDbFactory { get; set; }
 
         /// <summary>
         /// Collected by reflection over public static IExportDataColumn properties whose names end

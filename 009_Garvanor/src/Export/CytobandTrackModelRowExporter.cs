@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Qualara.Common;
 using Qualara.Db;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Export;
 using NorveRel.Tracks;
 using Garvanor.Tracks;

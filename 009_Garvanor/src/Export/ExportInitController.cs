@@ -8,7 +8,7 @@ using Qualara.Db;
 using Qualara.Exceptions;
 using Qualara.Threading;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Common;
 using NorveRel.DataStore;
 using NorveRel.Export;
@@ -54,7 +54,7 @@ namespace Garvanor.Export
 
             trackModelRowExporterFactory = new ReflectionRowExporterFactory<ITrackModelRowExporter>
                 {
-                    CrsDbFactory = Hades.Get<Qualara.Db.Factory.ICrsDbFactory>(),
+                    CrsDbFactory = Hades.Get<Qualara.Db.Factory.IQualaraDbFactory>(),
                     SearchManager = Hades.Get<SearchManager>(),
                     PropertyStore = Hades.Get<PropertyStore>(),
                     SessionLogger = Hades.Get<ISessionLogger>(),
@@ -177,7 +177,7 @@ namespace Garvanor.Export
                                 // A failure on one track is recorded and the loop continues. The
                                 // other tracks still get tabs.
                                 errors.Add(
-                                    new CrsException("Error while retrieving export info for track " + map.Name + ".", x));
+                                    new QualaraException("Error while retrieving export info for track " + map.Name + ".", x));
                             }
                         }
                         return new ExportInitResults(tabs, errors);
@@ -188,7 +188,7 @@ namespace Garvanor.Export
                         // returns no tabs at all, only the error.
                         return new ExportInitResults(null, new List<Exception>
                             {
-                                new CrsException("Error occured while initializing export for mapset " + req.MapSetName + ".", ex)
+                                new QualaraException("Error occured while initializing export for mapset " + req.MapSetName + ".", ex)
                             });
                     }
                 };
@@ -320,7 +320,7 @@ namespace Garvanor.Export
                             catch (Exception x)
                             {
                                 errors.Add(
-                                    new CrsException("Error while retrieving export info for track " + map.Name + ".", x));
+                                    new QualaraException("Error while retrieving export info for track " + map.Name + ".", x));
                             }
                         }
 
@@ -330,7 +330,7 @@ namespace Garvanor.Export
                     {
                         return new ExportInitResults(null, new List<Exception>
                             {
-                                new CrsException("Error occured while initializing export for map " + req.MapName + ".", ex)
+                                new QualaraException("Error occured while initializing export for map " + req.MapName + ".", ex)
                             });
                     }
                 };
@@ -480,7 +480,7 @@ namespace Garvanor.Export
                     {
                         return new ExportInitResults(null, new List<Exception>
                             {
-                                new CrsException("Error while retrieving export info for the Id list.", ex)
+                                new QualaraException("Error while retrieving export info for the Id list.", ex)
                             });
                     }
                 };
@@ -511,7 +511,7 @@ namespace Garvanor.Export
                         {
                             // This exception is caught by the surrounding catch and returned as an
                             // error result, not rethrown to the queue.
-                            throw new CrsException("Expected BlastHspExportArgs but got " + (req.UserData == null ? "null" : req.UserData.GetType().FullName));
+                            throw new QualaraException("Expected BlastHspExportArgs but got " + (req.UserData == null ? "null" : req.UserData.GetType().FullName));
                         }
 
                         var tabs = new List<ExportPreviewTab>();
@@ -542,7 +542,7 @@ namespace Garvanor.Export
                     {
                         return new ExportInitResults(null, new List<Exception>
                             {
-                                new CrsException("Error while loading real-time BLAST results.", ex)
+                                new QualaraException("Error while loading real-time BLAST results.", ex)
                             });
                     }
                 };

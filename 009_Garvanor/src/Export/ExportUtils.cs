@@ -1,4 +1,4 @@
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Export;
 using DevExpress.Data;
 using DevExpress.XtraGrid.Columns;

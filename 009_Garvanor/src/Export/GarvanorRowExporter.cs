@@ -1,7 +1,7 @@
 using Qualara.Db;
 using Qualara.Db.Factory;
 using Qualara.Threading;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Export;
 using System.Collections.Generic;
 

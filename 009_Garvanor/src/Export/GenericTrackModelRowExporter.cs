@@ -4,7 +4,7 @@ using Garvanor.Tracks;
 using NorveRel.Export;
 using NorveRel.Tracks;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 
 namespace Garvanor.Export
 {

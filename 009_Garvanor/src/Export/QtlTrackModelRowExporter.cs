@@ -7,7 +7,7 @@ using Garvanor.Tracks;
 using NorveRel.Export;
 using NorveRel.QtlModels;
 using NorveRel.Tracks;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 
 namespace Garvanor.Export
 {

@@ -6,7 +6,7 @@ using Garvanor.Tracks;
 using NorveRel.Export;
 using NorveRel.CommonModels;
 using NorveRel.Tracks;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 
 namespace Garvanor.Export
 {

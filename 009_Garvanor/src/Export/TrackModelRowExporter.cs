@@ -210,7 +210,7 @@ namespace Garvanor.Export
             set => exporter = value;
         }
 
-        public ICrsDbFactory CrsDbFactory { get; set; }
+        public IQualaraDbFactory CrsDbFactory { get; set; }
 
         #endregion
         public virtual void Dispose()

@@ -108,7 +108,7 @@ namespace Garvanor.Files
 		[DefaultValue(null)]
 		public string FileLabels
 		{
-			get { return fileLabels == null ? null : CrsUtil.JoinString(fileLabels, "|"); }
+			get { return fileLabels == null ? null : QualaraUtil.JoinString(fileLabels, "|"); }
 			set
 			{
 				// Clearing an already empty filter returns early so events are not reattached and
@@ -129,7 +129,7 @@ namespace Garvanor.Files
 					);
 
 					// An equal label set is a no-op, avoiding a resubscribe and full reload.
-					if(CrsUtil.SetsEqual(newLabels, fileLabels))
+					if(QualaraUtil.SetsEqual(newLabels, fileLabels))
 						return;
 					DetachEvents();
 					fileLabels = newLabels;
@@ -361,7 +361,7 @@ namespace Garvanor.Files
 			using(grid.PerformUpdate())
 			{
 				// Don't want to Clear() the grid when nothing changed.
-				if(!CrsUtil.SetsEqual(grid.DataSource.Fields, fields))
+				if(!QualaraUtil.SetsEqual(grid.DataSource.Fields, fields))
 				{
 					grid.DataSource.Fields = fields;
 				}
@@ -399,7 +399,7 @@ namespace Garvanor.Files
 			);
 
 			// Don't refresh the items in the grid if nothing changed in the items.
-			if(!CrsUtil.SetsEqual(ToItemKeys(newItems), ToItemKeys((IEnumerable) grid.Items)))
+			if(!QualaraUtil.SetsEqual(ToItemKeys(newItems), ToItemKeys((IEnumerable) grid.Items)))
 			{
 				// Suppresses grid_SelectionChanged while items are replaced, so listeners get at
 				// most one notification, below.

@@ -1,10 +1,6 @@
 using Qualara.Common;
-using Qualara.Common.Config;
 using Qualara.GUI;
-using Crs.Settings;
 using NorveRel.Files;
-using EvtaTo.DataTypes;
-using EvtaTo.Lists;
 
 namespace Garvanor.Files
 {

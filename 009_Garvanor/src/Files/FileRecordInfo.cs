@@ -90,10 +90,10 @@ namespace Garvanor.Files
 		/// </summary>
 		public static int CompareByFile(FileRecordInfo r1, FileRecordInfo r2)
 		{
-			var res = CrsUtil.NaturalCompare(r1.Record.FileName, r2.Record.FileName);
+			var res = QualaraUtil.NaturalCompare(r1.Record.FileName, r2.Record.FileName);
 			if (res != 0)
 				return res;
-			return CrsUtil.NaturalCompare(r1.Label, r2.Label);
+			return QualaraUtil.NaturalCompare(r1.Label, r2.Label);
 		}
 
 		/// <summary>

@@ -20,14 +20,14 @@ namespace Garvanor.Forms
 		VersionInfo latestVersion;
 
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-		public QualaraLicenseManager LicenseManager { get; set; }
+		public CrsLicenseManager LicenseManager { get; set; }
 
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
 		public UserSessionManager UserSessionManager { get; set; }
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
 		public PropertyStore PropertyStore { get; set; }
 
-		public AboutForm(QualaraLicenseManager licenseManager = null, UserSessionManager userSessionManager = null)
+		public AboutForm(CrsLicenseManager licenseManager = null, UserSessionManager userSessionManager = null)
 		{
 			this.InitializeComponent();
 
@@ -35,7 +35,7 @@ namespace Garvanor.Forms
 			// there and the properties stay null.
 			if (!this.IsDesignMode())
 			{
-				LicenseManager = licenseManager ?? Hades.Get<QualaraLicenseManager>();
+				LicenseManager = licenseManager ?? Hades.Get<CrsLicenseManager>();
 				UserSessionManager = userSessionManager ?? Hades.Get<UserSessionManager>();
 				PropertyStore = Hades.Get<PropertyStore>();
 			}

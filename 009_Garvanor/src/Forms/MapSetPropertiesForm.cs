@@ -12,7 +12,7 @@ using Qualara.DataStore;
 using Qualara.Db;
 using Qualara.GUI;
 using Qualara.Threading;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Sequence;
 using NorveRel.Plate;
 using NorveRel.Tree;

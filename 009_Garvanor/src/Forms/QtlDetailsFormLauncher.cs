@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using NorveRel.CommonModels;
 using NorveRel.QtlModels;
-using Crs.DataLayer;
 using Qualara.Db;
 using Qualara.GUI;
 using Garvanor.Controls;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Qualara.Db;
 using NorveRel.QtlModels;
-using Garvanor.StageUi;
 using Garvanor.Tracks;
 
 namespace Garvanor.Forms

@@ -1,4 +1,3 @@
-using TorleNex.HugeTextBoxEx;
 using DevExpress.XtraEditors;
 using DevExpress.Data.Extensions;
 using TorleNex;

@@ -11,7 +11,7 @@ using Qualara.Db;
 using Qualara.GUI;
 using Qualara.Threading;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.DataStore;
 using NorveRel.Plate;
 using NorveRel.Sequence;

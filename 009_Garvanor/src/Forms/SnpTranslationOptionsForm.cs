@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using Garvanor.Utils;
 
 namespace Garvanor.Forms
 {

@@ -8,10 +8,8 @@ namespace Garvanor.Forms
 	using Qualara.Common;
 	using Qualara.Db;
 	using Qualara.Db.Query;
-	using Crs.Diag;
 	using Qualara.GUI;
 	using Qualara.GUI.QuickSearchGrid;
-	using Qualara.GUI.QuickSearchMapper;
 	using Qualara.Threading;
 
 	using TorleNex.DevEx;
@@ -172,7 +170,7 @@ namespace Garvanor.Forms
 				// Natural compare orders keys like "a2" before "a10", where a plain string sort
 				// would put "a10" first.
 				list.Sort(
-					(kvp1, kvp2) => CrsUtil.NaturalCompare(
+					(kvp1, kvp2) => QualaraUtil.NaturalCompare(
 						kvp1.Key, kvp2.Key, false));
 
 				gridQualifiers.Items = list;

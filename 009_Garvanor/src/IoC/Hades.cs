@@ -31,7 +31,6 @@ using NorveRel.SQLite;
 using NorveRel.Tree;
 using NorveRel.UserSettings;
 using EvtaTo.Auth;
-using EvtaTo.Db;
 using EvtaTo.Debug;
 using EvtaTo.IoC;
 using EvtaTo.Search.SolrSearch;
@@ -114,7 +113,7 @@ namespace Garvanor.IoC
         /// </summary>
         public void Dispose() {
             if (Container != null) {
-                var queue = Container.TryResolve<CrsTaskQueue>();
+                var queue = Container.TryResolve<QualaraTaskQueue>();
                 if (queue != null) {
                     queue.Cancel();
                     queue.Dispose();
@@ -216,9 +215,9 @@ namespace Garvanor.IoC
                     ConnectionGroupManager = c.TryResolve<ConnectionGroupManager>()
                 };
                 // Without a connection group manager, the feature switches are read from the local
-                // CrsConfig instead.
+                // QualaraConfig instead.
                 if (fm.ConnectionGroupManager == null) {
-                    fm.ReadConfigFile(c.Resolve<CrsConfig>());
+                    fm.ReadConfigFile(c.Resolve<QualaraConfig>());
                 }
                 return fm;
             });
@@ -227,7 +226,7 @@ namespace Garvanor.IoC
                     Queue = c.Resolve<ITaskQueue>(),
                     Logger = c.Resolve<ISessionLogger>(),
                     TreeStore = c.Resolve<TreeStore>(),
-                    SyncContext = CrsTaskQueue.SyncContext
+                    SyncContext = QualaraTaskQueue.SyncContext
                 };
                 result.Configure(c.TryResolve<ConnectionGroupManager>());
                 return result;
@@ -236,14 +235,14 @@ namespace Garvanor.IoC
             Container.RegisterAutoWired<AnnotationValidator>();
             Container.RegisterAutoWiredAs<MapMatcher, IMapMatcher>();
 
-            /* Buckets use the CrsTaskQueue which has a thread pool that uses thread local DB factories when running the thrads */
+            /* Buckets use the QualaraTaskQueue which has a thread pool that uses thread local DB factories when running the thrads */
             Container.Register<IBucket>(DB_BUCKET, c => {
-                var queue = c.Resolve<CrsTaskQueue>();
+                var queue = c.Resolve<QualaraTaskQueue>();
                 var fac = c.Resolve<ThreadLocalDbFactory>();
                 return queue.CreateBucket(1, "DB", fac.BeginThread);
             }).ReusedWithin(ReuseScope.Container);
             Container.Register<IBucket>(PLATE_BUCKET, c => {
-                var queue = c.Resolve<CrsTaskQueue>();
+                var queue = c.Resolve<QualaraTaskQueue>();
                 var fac = c.Resolve<ThreadLocalDbFactory>();
                 // Plate loading runs in parallel on twice the processor count, for example 16
                 // workers on an 8-core machine. Each worker uses its own thread-local DB factory.
@@ -251,7 +250,7 @@ namespace Garvanor.IoC
             }).ReusedWithin(ReuseScope.Container);
             // The file bucket has one worker and no per-thread DB setup, so file tasks run one at
             // a time.
-            Container.Register<IBucket>(FILE_BUCKET, c => c.Resolve<CrsTaskQueue>().CreateBucket(1, "File")).ReusedWithin(ReuseScope.Container);
+            Container.Register<IBucket>(FILE_BUCKET, c => c.Resolve<QualaraTaskQueue>().CreateBucket(1, "File")).ReusedWithin(ReuseScope.Container);
             Container.Register<LineBuffer>(c => new LineBuffer(10000));
             Container.RegisterAutoWiredAs<MapSetMatchModel, IMapSetMatchModel>().ReusedWithin(ReuseScope.None);
             Container.RegisterAutoWired<ExternalMapMatchStrategy>();
@@ -260,7 +259,7 @@ namespace Garvanor.IoC
             Container.Register<IRowExporterFactory>(c => {
                 var fac = new ReflectionRowExporterFactory<RowExporter> {
                     AssembliesToLookIn = new[] { typeof(RowExporter).Assembly },
-                    CrsDbFactory = c.Resolve<ICrsDbFactory>(),
+                    CrsDbFactory = c.Resolve<IQualaraDbFactory>(),
                     SequenceStore = c.Resolve<SequenceStore>(),
                     PropertyStore = c.Resolve<PropertyStore>(),
                     SessionLogger = c.Resolve<ISessionLogger>(),
@@ -287,9 +286,9 @@ namespace Garvanor.IoC
             Container.RegisterAutoWired<SQLiteBedGraphDao>();
             Container.RegisterAutoWired<SQLiteExcelDao>();
             Container.Register<VcfNgsDao>(c => new VcfNgsDao {
-                Queue = c.Resolve<CrsTaskQueue>(),
+                Queue = c.Resolve<QualaraTaskQueue>(),
                 FileBucket = c.ResolveNamed<IBucket>(FILE_BUCKET),
-                CrsDbFactory = c.Resolve<ICrsDbFactory>(),
+                CrsDbFactory = c.Resolve<IQualaraDbFactory>(),
                 MapDao = c.Resolve<IMapDao>(),
                 SQLiteDatabaseFactory = c.Resolve<SQLiteDatabaseFactory>()
             }).ReusedWithin(ReuseScope.Container);
@@ -307,7 +306,7 @@ namespace Garvanor.IoC
             // This factory registration is replaced by the autowired SnpContigsStore registration
             // further down, because the later registration for the same type takes effect.
             Container.Register<SnpContigsStore>(c => new SnpContigsStore {
-                Queue = c.Resolve<CrsTaskQueue>(),
+                Queue = c.Resolve<QualaraTaskQueue>(),
                 Bucket = null,
                 NgsDaoInternal = c.Resolve<INgsDaoInternal>(),
                 GenotypeSnpStore = c.Resolve<GenotypeSnpStore>()
@@ -328,7 +327,7 @@ namespace Garvanor.IoC
             // SnpContigsStore is resolved.
             Container.RegisterAutoWired<SnpContigsStore>().ReusedWithin(ReuseScope.Container);
             Container.Register<GenotypeSnpStore>(c => {
-                var queue = c.Resolve<CrsTaskQueue>();
+                var queue = c.Resolve<QualaraTaskQueue>();
                 var result = new GenotypeSnpStore {
                     Queue = queue,
                     NgsDaoInternal = c.Resolve<INgsDaoInternal>(),
@@ -341,7 +340,7 @@ namespace Garvanor.IoC
                 return result;
             }).ReusedWithin(ReuseScope.Container);
             Container.Register<SnpController>(c => new SnpController {
-                Queue = c.Resolve<CrsTaskQueue>(),
+                Queue = c.Resolve<QualaraTaskQueue>(),
                 Logger = c.Resolve<ISessionLogger>(),
                 DbBucket = c.ResolveNamed<IBucket>(DB_BUCKET),
                 SnpStore = c.Resolve<GenotypeSnpStore>()

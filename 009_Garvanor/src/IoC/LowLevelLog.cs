@@ -24,7 +24,7 @@ namespace Garvanor.IoC
                 {
                     // The file is overwritten at each start. AutoFlush plus the explicit Flush
                     // below keep every line on disk even if the process dies.
-                    log = new StreamWriter(CrsUtil.GetExeDirectory() + "/garvanor.lowlevel.log");
+                    log = new StreamWriter(QualaraUtil.GetExeDirectory() + "/garvanor.lowlevel.log");
                     log.AutoFlush = true;
                 }
             }

@@ -9,7 +9,6 @@ using NorveRel.Session;
 using Qualara.Common;
 using Qualara.Db;
 using Qualara.Threading;
-using TorleNex.Report;
 using LandaNor;
 using Garvanor.Controls;
 using Garvanor.Controls.Bookmarks;

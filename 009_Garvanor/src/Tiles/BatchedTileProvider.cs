@@ -15,7 +15,7 @@ namespace Garvanor.Tiles
 		private const int DEFAULT_BATCH_TIMEOUT_MILLIS = 55;
 		
 		protected int BatchSize;
-		private readonly CrsTimer timer;
+		private readonly QualaraTimer timer;
 
 		protected long BatchTimeoutMillis { get { return timer.Interval; } set { timer.Interval = value; } }
 		
@@ -35,10 +35,10 @@ namespace Garvanor.Tiles
 
 		public event EventHandler<BatchReadyEventArgs> AnyBatchReady;
 
-		protected BatchedTileProvider(int tileSize, CrsTaskQueue queue = null, IBucket tileBucket = null, ISynchronizeInvoke uiSyncContext = null) : base(tileSize, queue, tileBucket, uiSyncContext)
+		protected BatchedTileProvider(int tileSize, QualaraTaskQueue queue = null, IBucket tileBucket = null, ISynchronizeInvoke uiSyncContext = null) : base(tileSize, queue, tileBucket, uiSyncContext)
 		{
 			BatchSize = 10;
-			timer = new CrsTimer(DEFAULT_BATCH_TIMEOUT_MILLIS, "Tiles " + typeof(T).Name);
+			timer = new QualaraTimer(DEFAULT_BATCH_TIMEOUT_MILLIS, "Tiles " + typeof(T).Name);
 			timerEvent = new WeakTimerEventAdapter(timer, this);
 			// One-shot timer: it is restarted only when queuing leaves waiting tiles, so a partial
 			// batch goes out one interval after the last queue call.

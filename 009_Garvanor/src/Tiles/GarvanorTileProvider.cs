@@ -9,11 +9,11 @@ namespace Garvanor.Tiles
 	public abstract class GarvanorTileProvider<T> : TileProvider<T> where T : TrackTile
 	{
 		protected GarvanorTileProvider(int tileSize) 
-			: base(tileSize, IoC.Hades.Get<CrsTaskQueue>(), IoC.Hades.GetDbBucket(), CrsTaskQueue.SyncContext)
+			: base(tileSize, IoC.Hades.Get<QualaraTaskQueue>(), IoC.Hades.GetDbBucket(), QualaraTaskQueue.SyncContext)
 		{ }
 
 		protected GarvanorTileProvider(int tileSize, IBucket tileBucket = null) 
-			: base(tileSize, IoC.Hades.Get<CrsTaskQueue>(), tileBucket, CrsTaskQueue.SyncContext)
+			: base(tileSize, IoC.Hades.Get<QualaraTaskQueue>(), tileBucket, QualaraTaskQueue.SyncContext)
 		{ }
 	}
 	
@@ -23,11 +23,11 @@ namespace Garvanor.Tiles
 	public abstract class GarvanorBatchedTileProvider<T> : BatchedTileProvider<T> where T : TrackTile
 	{
 		protected GarvanorBatchedTileProvider(int tileSize) 
-			: base(tileSize, IoC.Hades.Get<CrsTaskQueue>(), IoC.Hades.GetDbBucket(), CrsTaskQueue.SyncContext)
+			: base(tileSize, IoC.Hades.Get<QualaraTaskQueue>(), IoC.Hades.GetDbBucket(), QualaraTaskQueue.SyncContext)
 		{ }
 
 		protected GarvanorBatchedTileProvider(int tileSize, IBucket tileBucket = null) 
-			: base(tileSize, IoC.Hades.Get<CrsTaskQueue>(), tileBucket, CrsTaskQueue.SyncContext)
+			: base(tileSize, IoC.Hades.Get<QualaraTaskQueue>(), tileBucket, QualaraTaskQueue.SyncContext)
 		{ }
 	}
 }

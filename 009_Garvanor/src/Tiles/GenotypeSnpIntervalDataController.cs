@@ -190,7 +190,7 @@ namespace Garvanor.Tiles
                null,
                loadSnpDataTask_Complete,
                loadSnpDataTask_Error,
-               CrsTaskQueue.SyncContext);
+               QualaraTaskQueue.SyncContext);
         }
 
         /// <summary>

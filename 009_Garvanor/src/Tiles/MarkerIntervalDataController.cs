@@ -35,7 +35,7 @@ namespace Garvanor.Tiles {
         , null
         , loadMarkerDataTask_Complete
         , loadMarkerDataTask_Error
-        , CrsTaskQueue.SyncContext
+        , QualaraTaskQueue.SyncContext
       );
     }
 

@@ -22,7 +22,7 @@ namespace Garvanor.Tiles
 		/// it free to discard.
 		/// </summary>
 		protected readonly IDictionary<int, int> tileRetentionCounts;
-		protected internal readonly CrsTaskQueue Queue;
+		protected internal readonly QualaraTaskQueue Queue;
 		protected internal readonly IBucket TileBucket;
 		protected internal readonly ISynchronizeInvoke UiSyncContext;
 		protected Interval PreparedNucRange;
@@ -38,14 +38,14 @@ namespace Garvanor.Tiles
 		protected int MarginTilesCount { get { return margin / TileSize; } set { margin = TileSize * value; } }
 		public event EventHandler<TileReadyEventArgs> AnyTileReady;
 
-		protected TileProvider(int tileSize, CrsTaskQueue queue = null, IBucket tileBucket = null, ISynchronizeInvoke uiSyncContext = null)
+		protected TileProvider(int tileSize, QualaraTaskQueue queue = null, IBucket tileBucket = null, ISynchronizeInvoke uiSyncContext = null)
 		{
 			TileSize = tileSize;
 			Tiles = new Dictionary<int, T>();
 			tileRetentionCounts = new Dictionary<int, int>();
-			Queue = queue ?? new CrsTaskQueue();
+			Queue = queue ?? new QualaraTaskQueue();
 			TileBucket = tileBucket;
-			UiSyncContext = uiSyncContext ?? CrsTaskQueue.SyncContext;
+			UiSyncContext = uiSyncContext ?? QualaraTaskQueue.SyncContext;
 			PreparedNucRange = null;
 			prepareNucRangeWorker = null;
 			MarginTilesCount = 1;

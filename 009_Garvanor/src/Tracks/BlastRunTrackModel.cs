@@ -5,8 +5,7 @@ using System.Globalization;
 using System.Linq;
 using NorveRel.Blast;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
-using NorveRel.Dao;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Plate;
 using NorveRel.Tracks;
 using Qualara.Common;
@@ -15,8 +14,6 @@ using Qualara.Collections.Generic;
 using Qualara.Db;
 using Qualara.GUI;
 using LandaNor.Balloon;
-using TorleNex.Module.Maps.BlastTrack;
-using Crs.Concurrent;
 
 namespace Garvanor.Tracks {
     /// <summary>

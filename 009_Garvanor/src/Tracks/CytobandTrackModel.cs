@@ -2,18 +2,16 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Globalization;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Plate;
 using NorveRel.Tracks;
 using Qualara.Common;
 using Qualara.Collections.Generic;
-using Crs.Concurrent;
 using Qualara.GUI;
 using NorveRel.QuantModels;
 using LandaNor.Balloon;
 using JetBrains.Annotations;
 using Garvanor.Elements;
-using Garvanor.GUI.Views;
 
 namespace Garvanor.Tracks
 {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Expression;
 using EvvoLia;
 using Qualara.Common;
@@ -9,7 +9,6 @@ using NorveRel.QuantModels;
 using Qualara.Db;
 using Garvanor.Tiles.Quant;
 using Garvanor.Tracks.Quant;
-using Crs.Concurrent;
 
 namespace Garvanor.Tracks {
     /// <summary>

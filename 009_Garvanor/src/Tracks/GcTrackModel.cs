@@ -1,8 +1,6 @@
-using NorveRel.BlockData;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Plate;
-using NorveRel.Studies;
 using NorveRel.Tracks;
 using LandaNor.Balloon;
 using Garvanor.Elements;

@@ -1,5 +1,4 @@
-using NorveRel.CommonModels.Maps;
-using NorveRel.Dao;
+using static NorveRel.CommonModels.Maps;
 
 namespace Garvanor.Tracks
 {

@@ -1,11 +1,10 @@
 using System.Linq;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Tracks;
 using Qualara.GUI;
 using Qualara.Common;
 using NorveRel.Plate;
-using Crs.Concurrent;
 
 namespace Garvanor.Tracks {
     /// <summary>

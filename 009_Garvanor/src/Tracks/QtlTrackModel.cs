@@ -3,7 +3,7 @@ using Qualara.Common;
 using Qualara.Db;
 using NorveRel;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Plate;
 using NorveRel.QtlModels;
 using NorveRel.Tracks;

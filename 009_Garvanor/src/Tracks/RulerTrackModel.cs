@@ -1,5 +1,5 @@
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Tracks;
 
 namespace Garvanor.Tracks

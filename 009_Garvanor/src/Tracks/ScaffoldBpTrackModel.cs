@@ -1,7 +1,7 @@
 using NorveRel;
 using NorveRel.Annot;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Plate;
 using NorveRel.Tracks;
 using LandaNor.Balloon;

@@ -4,7 +4,7 @@ using System.Linq;
 using NorveRel.Plate;
 using NorveRel.CommonModels;
 using NorveRel.Tracks;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 
 namespace Garvanor.Tracks {
 	/// <summary>

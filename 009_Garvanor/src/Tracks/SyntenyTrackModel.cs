@@ -4,7 +4,7 @@ using System.Text;
 using EvvoLia.Annotation;
 using Qualara.Db;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Plate;
 using NorveRel.Tracks;
 using NorveRel.Tree;

@@ -2,7 +2,7 @@ using Qualara.Common;
 using Qualara.Db;
 using Qualara.GUI;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Highlight;
 using NorveRel.Plate;
 using NorveRel.Session;

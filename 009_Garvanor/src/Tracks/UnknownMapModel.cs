@@ -1,4 +1,4 @@
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 
 namespace Garvanor.Tracks
 {

@@ -7,7 +7,7 @@ using Qualara.Db;
 using Qualara.IO;
 using NorveRel.Blast;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Tracks;
 using NorveRel.UserSettings;
 using JetBrains.Annotations;

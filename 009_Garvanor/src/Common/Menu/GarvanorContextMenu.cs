@@ -1,21 +1,12 @@
 using Qualara.Blast;
 using Qualara.Common;
-using Qualara.Common.Collections;
-using Qualara.Common.JavaScript;
 using Qualara.Db;
 using NorveRel.CommonModels;
 using NorveRel.MultiMap;
-using NorveRel.QueryConditions;
-using TorleNex.Data;
-using TorleNex.EngineLib;
 using TorleNex.Menu;
-using TorleNex.Utils;
 using LandaNor.EngineLib;
 using JetBrains.Annotations;
 using Garvanor.Blast;
-using Garvanor.CMapDataService.Models;
-using Garvanor.Common.DataBinding;
-using Garvanor.Common.MultiMap;
 using Garvanor.Controls.MultiMap;
 using Garvanor.Elements;
 using Garvanor.Elements.TrackPanels;
@@ -25,9 +16,7 @@ using Garvanor.Forms.Export;
 using Garvanor.Forms.ShowHideTracks;
 using Garvanor.Forms.Synteny;
 using Garvanor.IoC;
-using Garvanor.Model;
 using Garvanor.Tracks;
-using Garvanor.Utils;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -43,7 +32,7 @@ namespace Garvanor.Common.Menu
     /// parent control are held only through weak references, so every handler must tolerate a
     /// collected target.
     /// </summary>
-    public class GarvanorContextMenu : CrsContextMenuController
+    public class GarvanorContextMenu : QualaraContextMenuController
     {
         /// <summary>
         /// Weak so that a cached menu controller does not keep a closed map alive. Read through
@@ -77,8 +66,8 @@ namespace Garvanor.Common.Menu
 
         public IEnumerable<ICrsMenuItem> GetDefaultMenuItems()
         {
-            yield return new CrsMenuItem(SHOW_HIDE_TRACKS, TRACKS_MENU_GROUP, DisplayShowHideTracksForm, 4);
-            yield return new CrsMenuItem("Map Properties...", PROPERTIES_MENU_GROUP, DisplayMapPropertiesForm, 0);
+            yield return new QualaraMenuItem(SHOW_HIDE_TRACKS, TRACKS_MENU_GROUP, DisplayShowHideTracksForm, 4);
+            yield return new QualaraMenuItem("Map Properties...", PROPERTIES_MENU_GROUP, DisplayMapPropertiesForm, 0);
         }
 
         public IEnumerable<ICrsMenuItem> GetTrackMenuItems(
@@ -112,7 +101,7 @@ namespace Garvanor.Common.Menu
             // An empty or null track name falls back to the model's name for the label only. The
             // hide action still uses the raw trackName.
             string displayName = string.IsNullOrEmpty(trackName) ? trackModel?.Name : trackName;
-            CrsMenuItem hideTrackMenuItem = new CrsMenuItem($"{HIDE_TRACK} ({displayName})", TRACKS_MENU_GROUP, (s, e) => tpc.SetTrackVisible(trackName, false), 99);
+            QualaraMenuItem hideTrackMenuItem = new QualaraMenuItem($"{HIDE_TRACK} ({displayName})", TRACKS_MENU_GROUP, (s, e) => tpc.SetTrackVisible(trackName, false), 99);
             yield return hideTrackMenuItem;
 
             // "Hide this Track" is offered even when no track model is known. Every later item
@@ -124,7 +113,7 @@ namespace Garvanor.Common.Menu
 
             if (trackModel.TrackId != null)
             {
-                yield return new CrsMenuItem("Track Properties...", PROPERTIES_MENU_GROUP, (s, e) =>
+                yield return new QualaraMenuItem("Track Properties...", PROPERTIES_MENU_GROUP, (s, e) =>
                 {
                     using (MapPropertiesForm form = new MapPropertiesForm(trackMapModel, trackModel.TrackId))
                     {
@@ -150,14 +139,14 @@ namespace Garvanor.Common.Menu
                     "(selected " + ModelUtils.GetLocationText(exportRegion.Start, exportRegion.End, Maps.ToString(trackMapModel.DistanceUnitType)) + ")" :
                     string.Empty;
 
-                yield return new CrsMenuItem($"Export track {selectedModifier}...", EXPORT_FEATURE, EXPORT_MENU_GROUP, Properties.Resources.export_icon, (s, e) => ExportTrack(trackModel, trackName, exportRegion), 5);
+                yield return new QualaraMenuItem($"Export track {selectedModifier}...", EXPORT_FEATURE, EXPORT_MENU_GROUP, Properties.Resources.export_icon, (s, e) => ExportTrack(trackModel, trackName, exportRegion), 5);
             }
 
             if (elementUnderMouse is ITrackFeature feature)
             {
                 if (canExportTrack)
                 {
-                    yield return new CrsMenuItem($"Export {feature.Label} Region ...", EXPORT_OLD_FEATURE_NAME, EXPORT_MENU_GROUP, Properties.Resources.export_icon,
+                    yield return new QualaraMenuItem($"Export {feature.Label} Region ...", EXPORT_OLD_FEATURE_NAME, EXPORT_MENU_GROUP, Properties.Resources.export_icon,
                         (s, e) => ExportTrack(trackModel, trackName, new IntervalD(feature.Span.Left, feature.Span.Right)), 3)
                     {
                         // A zero-width feature has nothing to export, so the item is shown but
@@ -185,7 +174,7 @@ namespace Garvanor.Common.Menu
 
             if (elementUnderMouse is AbstractBaseElement { } element)
             {
-                yield return new CrsMenuItem("Align connected features", MULTI_MAP_MENU_GROUP, (s, e) => MainForm.MapStage?.AlignConnectedFeatures(element), 10)
+                yield return new QualaraMenuItem("Align connected features", MULTI_MAP_MENU_GROUP, (s, e) => MainForm.MapStage?.AlignConnectedFeatures(element), 10)
                 {
                     Enabled = MainForm.MapStage?.HasConnectedFeatures(element) ?? false
                 };
@@ -196,7 +185,7 @@ namespace Garvanor.Common.Menu
             // not cover.
             if (Hades.IsFeatureEnabled(FIND_SYNTENY_NEW_FEATURE, true) && trackModelArg is not null)
             {
-                CrsMenuItem item = new CrsMenuItem("Find Synteny (New)...", FIND_SYNTENY_NEW_FEATURE, FIND_SYNTENY_GROUP, (s, e) =>
+                QualaraMenuItem item = new QualaraMenuItem("Find Synteny (New)...", FIND_SYNTENY_NEW_FEATURE, FIND_SYNTENY_GROUP, (s, e) =>
                 {
                     Hades.Get<SyntenyFormExLauncher>().Show(trackModelArg.TrackInfo, trackModelArg.MapModel?.MapItem, MainForm.MapStage, parentControl.GetTargetOrNull() ?? MainForm.MainFormInstance);
                 }, 11);
@@ -210,7 +199,7 @@ namespace Garvanor.Common.Menu
         }
 
         [CanBeNull]
-        private CrsMenuItem BuildMultiMapMenuItem([NotNull] TrackModel trackModel, [NotNull] string label, [NotNull] IntervalD span)
+        private QualaraMenuItem BuildMultiMapMenuItem([NotNull] TrackModel trackModel, [NotNull] string label, [NotNull] IntervalD span)
         {
             // MultiMap items exist only for marker-set and marker tracks, and only while MultiMap
             // is enabled. Otherwise the result is null and callers add nothing.
@@ -228,7 +217,7 @@ namespace Garvanor.Common.Menu
                         enabled = false;
                     }
                     
-                    var item = new CrsMenuItem(label, SHOW_RELATED_VARIETY_LINES, MULTI_MAP_MENU_GROUP, (s, e) => ShowRelatedVarieryLines(trackModel, span), 5)
+                    var item = new QualaraMenuItem(label, SHOW_RELATED_VARIETY_LINES, MULTI_MAP_MENU_GROUP, (s, e) => ShowRelatedVarieryLines(trackModel, span), 5)
                     {
                         Enabled = enabled
                     };
@@ -330,7 +319,7 @@ namespace Garvanor.Common.Menu
         /// </summary>
         public IEnumerable<ICrsMenuItem> CreateDisplayModeDropdownMenu(TrackModel trackModel, IEnumerable<DisplayMode> allowedDisplayModes, int orderNo = -1)
         {
-            CrsMenuItem displayModeItem = new CrsMenuItem("Display mode", "DisplayMode", null, orderNo);
+            QualaraMenuItem displayModeItem = new QualaraMenuItem("Display mode", "DisplayMode", null, orderNo);
             List<ICrsMenuItem> childItems = new List<ICrsMenuItem>();
 
             childItems.Add(CreateDisplayModeMenuItem(DisplayMode.Auto, trackModel, 0));
@@ -346,7 +335,7 @@ namespace Garvanor.Common.Menu
             yield return displayModeItem;
         }
 
-        private static CrsMenuItem CreateDisplayModeMenuItem(DisplayMode displayMode, TrackModel trackModel, int orderNo)
+        private static QualaraMenuItem CreateDisplayModeMenuItem(DisplayMode displayMode, TrackModel trackModel, int orderNo)
         {
             void ClickHandler(object s, EventArgs e)
             {
@@ -356,7 +345,7 @@ namespace Garvanor.Common.Menu
                 }
             }
 
-            CrsMenuItem menuItem = new CrsMenuItem(DisplayModeUtils.GetLabel(displayMode), null, ClickHandler, orderNo)
+            QualaraMenuItem menuItem = new QualaraMenuItem(DisplayModeUtils.GetLabel(displayMode), null, ClickHandler, orderNo)
             {
                 CheckState = trackModel?.DisplayMode == displayMode ? CheckState.Checked : CheckState.Unchecked,
             };
@@ -374,16 +363,16 @@ namespace Garvanor.Common.Menu
             // just this track.
             if (!QtlElement.ShowName)
             {
-                yield return new CrsMenuItem(SHOW_QTL_NAMES, TRACKS_MENU_GROUP, ToggleQtlNames, 1);
+                yield return new QualaraMenuItem(SHOW_QTL_NAMES, TRACKS_MENU_GROUP, ToggleQtlNames, 1);
             }
             else
             {
-                yield return new CrsMenuItem(HIDE_QTL_NAMES, TRACKS_MENU_GROUP, ToggleQtlNames, 1);
+                yield return new QualaraMenuItem(HIDE_QTL_NAMES, TRACKS_MENU_GROUP, ToggleQtlNames, 1);
             }
 
             if (filterQtls != null)
             {
-                yield return new CrsMenuItem(FILTER_QTL, TRACKS_MENU_GROUP, (s, e) => filterQtls(), 2);
+                yield return new QualaraMenuItem(FILTER_QTL, TRACKS_MENU_GROUP, (s, e) => filterQtls(), 2);
             }
         }
 
@@ -519,11 +508,11 @@ namespace Garvanor.Common.Menu
         /// </summary>
         public static readonly ICrsMenuGroup[] DEFAULT_GROUPS = new ICrsMenuGroup[]
         {
-            new CrsMenuGroup(TRACKS_MENU_GROUP, 0),
-            new CrsMenuGroup(null, 1),
-            new CrsMenuGroup(EXPORT_MENU_GROUP, 2),
-            new CrsMenuGroup(MULTI_MAP_MENU_GROUP, 3),
-            new CrsMenuGroup(PROPERTIES_MENU_GROUP, 4)
+            new QualaraMenuGroup(TRACKS_MENU_GROUP, 0),
+            new QualaraMenuGroup(null, 1),
+            new QualaraMenuGroup(EXPORT_MENU_GROUP, 2),
+            new QualaraMenuGroup(MULTI_MAP_MENU_GROUP, 3),
+            new QualaraMenuGroup(PROPERTIES_MENU_GROUP, 4)
         };
 
         public const string HIDE_TRACK = "Hide this Track";

@@ -4,7 +4,6 @@ using EvvoLia.Annotation;
 using NorveRel.CommonModels;
 using NorveRel.DataStore;
 using Qualara.Blast;
-using Qualara.Blast.Alignment;
 using EvvoLia.Sequence;
 using Qualara.Collections.Generic;
 using Qualara.Common;

@@ -9,8 +9,6 @@ namespace Garvanor.Elements.Connector
     using System.Windows.Forms;
     using NorveRel;
     using NorveRel.Plate;
-    using TorleNex.MapPainters;
-    using TorleNex.TimeTable;
     using LandaNor.EngineLib;
     using Garvanor.Elements.Tracks;
     using Settings = Garvanor.Properties.Settings;

@@ -68,7 +68,7 @@ namespace Garvanor.Elements.Connector
                 float heightStep1 = Track1.Height / SCALE;
                 float heightStep2 = Track2.Height / SCALE;
 
-                CrsDictionary<float, CrsDictionary<float, List<ConnectorElement>>> groupedConnectors = new CrsDictionary<float, CrsDictionary<float, List<ConnectorElement>>>();
+                QualaraDictionary<float, QualaraDictionary<float, List<ConnectorElement>>> groupedConnectors = new QualaraDictionary<float, QualaraDictionary<float, List<ConnectorElement>>>();
                 foreach (var c in Connectors)
                 {
                     groupedConnectors[(int)(c.StartElement.Y / heightStep1)][(int)(c.EndElement.Y / heightStep2)].Add(c);

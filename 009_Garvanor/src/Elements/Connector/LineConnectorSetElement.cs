@@ -177,7 +177,7 @@ public class LineConnectorSetElement : ConnectorSetElement<LineConnectorSet, Con
 
     public override void AddChild(AbstractBaseElement child, int zIndex)
     {
-        if (!(child is ConnectorElement)) throw new CrsProgrammerException("Only ConnectorElements may be added to this instance");
+        if (!(child is ConnectorElement)) throw new QualaraProgrammerException("Only ConnectorElements may be added to this instance");
 
         base.AddChild(child, zIndex);
         Connectors.Add((ConnectorElement)child);

@@ -56,7 +56,7 @@ namespace Garvanor.Elements.Connector
 		private readonly IList<TrackConnectorRibbon> ribbons;
 
 		private IList<TrackConnectorRibbon> clusteredRibbons;
-		private readonly CrsTimer clusterTimer;
+		private readonly QualaraTimer clusterTimer;
 		private readonly IList<ScreenRibbon> ribbonsOnScreen;
 
 		private TrackConnectorRibbon focusedRibbon;
@@ -116,7 +116,7 @@ namespace Garvanor.Elements.Connector
 			// never runs and clusteredRibbons stays null.
 			if (ribbons.Count >= MAX_RAW_RIBBONS)
 			{
-				clusterTimer = new CrsTimer( CLUSTER_INTERVAL_MILLIS ) { AutoReset = false };
+				clusterTimer = new QualaraTimer( CLUSTER_INTERVAL_MILLIS ) { AutoReset = false };
 				clusterTimer.Elapsed += clusterTimer_Elapsed;
 			}
 			else

@@ -1,8 +1,6 @@
 using Qualara.Collections.Generic;
 using Qualara.Db;
-using NorveRel.EntityDict;
 using NorveRel.Highlight;
-using LandaNor.Menu;
 using System;
 
 namespace Garvanor.Elements.Connector

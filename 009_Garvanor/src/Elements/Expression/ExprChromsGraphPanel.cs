@@ -95,7 +95,7 @@ namespace Garvanor.Elements.Expression
             // Without the graph control the bitmap stays blank white, and it is still cached.
             if (graphPanel == null) return;
             float pixPerNuc = graphPanel.PixPerNuc;
-            var expHash = new CrsDictionary<int, float>();
+            var expHash = new QualaraDictionary<int, float>();
             foreach (GeneExpressionFeature fl in LaneModel.GeneExpression)
             {
                 // Features that land on the same pixel row add their values together, e.g. 10 and

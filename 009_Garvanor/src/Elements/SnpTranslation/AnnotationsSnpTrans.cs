@@ -10,7 +10,6 @@ using Qualara.Exceptions;
 using Qualara.Collections.Generic;
 using Qualara.GUI;
 using Garvanor.Forms;
-using NorveRel.Annotations;
 using System;
 
 namespace Garvanor.Elements.SnpTranslation

@@ -9,8 +9,6 @@ using EvvoLia.Annotation;
 using Qualara.Collections.Generic;
 using Qualara.Common;
 using Qualara.GUI;
-using Qualara.Interaction.Dialogs;
-using NorveRel.Annotations;
 using JetBrains.Annotations;
 using Math = System.Math;
 

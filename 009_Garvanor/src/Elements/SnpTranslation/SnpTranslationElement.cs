@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using System.Drawing;
 using Qualara.Common;
 using Qualara.GUI;
-using NorveRel.Annotations;
 
 #endregion
 

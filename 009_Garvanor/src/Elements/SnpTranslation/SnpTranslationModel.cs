@@ -9,7 +9,6 @@ using Qualara.Common.ByteString;
 using EvvoLia.Annotation;
 using EvvoLia.Sequence;
 using Qualara.Collections.Generic;
-using NorveRel.Annotation;
 using Qualara.Db;
 using LandaNor;
 using LandaNor.Balloon;

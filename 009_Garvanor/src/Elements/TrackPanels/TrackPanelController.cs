@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using Qualara.Collections.Generic;
 using Qualara.Common;
 using Qualara.Db;
-using Qualara.Db.Linq;
 using Qualara.GUI;
 using Qualara.Tree;
 using LandaNor.Balloon;
@@ -20,7 +19,7 @@ namespace Garvanor.Elements.TrackPanels {
         public event EventHandler<MouseDragEventArgs> MouseDrag;
 
         private Pulse pulse;
-        private readonly CrsDictionary<string, int> pulseCounts;
+        private readonly QualaraDictionary<string, int> pulseCounts;
         private readonly Pulsar pulsar;
 
         public ITrackPanelNode HighlightedTrack {
@@ -130,7 +129,7 @@ namespace Garvanor.Elements.TrackPanels {
             timerDelay = new Timer { Interval = DEFAULT_DELAY_MS };
             timerDelay.Tick += TimerDelay_Tick;
             pulsar = new Pulsar();
-            pulseCounts = new CrsDictionary<string, int>();
+            pulseCounts = new QualaraDictionary<string, int>();
         }
 
         public void Dispose() {
@@ -147,7 +146,7 @@ namespace Garvanor.Elements.TrackPanels {
         /// added, and then raises no events.
         /// </summary>
         public bool AddNodes(IEnumerable<ITrackPanelNode> nodes) {
-            nodes = CrsUtil.CastList<ITrackPanelNode>(nodes);
+            nodes = QualaraUtil.CastList<ITrackPanelNode>(nodes);
             if (nodes == null || !nodes.Any()) return false;
             // A pending delayed report is stopped here; the batched changes stay in changedTracks
             // and go out with the next report.

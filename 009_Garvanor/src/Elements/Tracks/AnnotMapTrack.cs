@@ -8,7 +8,6 @@ using System.Windows.Forms;
 using EvvoLia.Annotation;
 using Qualara.Collections.Generic;
 using Qualara.Common;
-using Crs.ComponentModel;
 using Qualara.Db;
 using Qualara.Exceptions;
 using Qualara.GUI;
@@ -31,12 +30,11 @@ using Garvanor.Controls;
 using Garvanor.Controls.Collapse;
 using NorveRel.Common;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Highlight;
 using NorveRel.Plate;
 using TorleNex.GraphicsDX;
 using TorleNex.Menu;
-using Qualara.Common.Streams;
 using Rectangle = System.Drawing.Rectangle;
 
 namespace Garvanor.Elements.Tracks
@@ -119,7 +117,7 @@ namespace Garvanor.Elements.Tracks
 		{
 			if (mapModel == null || mapModel.Length <= 0)
 			{
-				throw new CrsProgrammerException("AnnotMapTrack: Load main map model first, do not know its length");
+				throw new QualaraProgrammerException("AnnotMapTrack: Load main map model first, do not know its length");
 			}
 			if (model.MapModel == null)
 			{
@@ -1074,7 +1072,7 @@ namespace Garvanor.Elements.Tracks
 			}
 
 			var result = new List<ICrsMenuItem>();
-			var trackMenu = CrsUtil.CastList<ICrsMenuItem>(base.GetMenuItems(mouseScreenPoint)) ?? new List<ICrsMenuItem>();
+			var trackMenu = QualaraUtil.CastList<ICrsMenuItem>(base.GetMenuItems(mouseScreenPoint)) ?? new List<ICrsMenuItem>();
 			result.AddRange(trackMenu);
 
 			bool isOrthVisible = IsOrthSubtrackVisible;
@@ -1084,7 +1082,7 @@ namespace Garvanor.Elements.Tracks
 				menuName += " (loading...)";
 			// The lambda captures isOrthVisible when the menu is built, so clicking the item flips
 			// the state the menu showed.
-			result.Add(new CrsMenuItem(menuName, "Tracks", (s, e) => { SetOrthSubtrackVisibility(!isOrthVisible); }, 1000) { Enabled = !isBusy });
+			result.Add(new QualaraMenuItem(menuName, "Tracks", (s, e) => { SetOrthSubtrackVisibility(!isOrthVisible); }, 1000) { Enabled = !isBusy });
 			
 			return result;
 		}

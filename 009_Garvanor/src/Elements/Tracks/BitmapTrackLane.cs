@@ -5,11 +5,8 @@ using System.Threading;
 using System.Windows.Forms;
 using Qualara;
 using Qualara.Exceptions;
-using Crs.Shared;
 using LandaNor.EngineLib;
-using LandaNor.GvUtility;
 using log4net;
-using Garvanor.Culture;
 using Garvanor.Elements.Bitmaps;
 
 namespace Garvanor.Elements.Tracks

@@ -1,6 +1,5 @@
 using Qualara.Exceptions;
 using LandaNor.EngineLib;
-using LandaNor.GvUtility;
 using Garvanor.Elements.Bitmaps;
 using System;
 using System.Drawing;
@@ -79,7 +78,7 @@ namespace Garvanor.Elements.Tracks
 
             if (element == null)
             {
-                throw new CrsException("Lane is not a BaseElement");
+                throw new QualaraException("Lane is not a BaseElement");
             }
 
             int bitmapHeight = GetInitialBitmapHeight(element);

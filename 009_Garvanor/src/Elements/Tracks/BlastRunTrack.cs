@@ -10,7 +10,7 @@ using Qualara.Common;
 using Qualara.Db;
 using Qualara.GUI;
 using Qualara.Threading;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Highlight;
 using NorveRel.Plate;
 using NorveRel.Tracks;

@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using NorveRel;
-using NorveRel.CorrespondenceSets;
 using NorveRel.Highlight;
 using NorveRel.QuantModels;
 using NorveRel.Tracks;

@@ -6,22 +6,19 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using Qualara.Common;
-using Qualara.CommonUI.Common;
 using Qualara.Db;
 using Qualara.GUI;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Highlight;
 using NorveRel.Tracks;
 using LandaNor.Balloon;
-using LandaNor.Constants;
 using LandaNor.EngineLib;
 using Garvanor.Controls;
 using Garvanor.Controls.Collapse;
 using Garvanor.Forms;
 using Garvanor.IoC;
 using Garvanor.Tracks;
-using Garvanor.Utils;
 using Color = System.Drawing.Color;
 
 namespace Garvanor.Elements.Tracks

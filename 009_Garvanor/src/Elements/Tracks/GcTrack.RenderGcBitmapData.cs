@@ -2,8 +2,7 @@ using System;
 using System.Drawing;
 
 using Qualara.Common;
-using NorveRel.Sequence.GcHistogram;
-using Garvanor.Sequence;
+using static NorveRel.Sequence.GcHistogram;
 
 namespace Garvanor.Elements.Tracks
 {

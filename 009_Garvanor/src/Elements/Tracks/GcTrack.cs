@@ -7,22 +7,16 @@ using Qualara.Db;
 using Qualara.Threading;
 using Qualara.GUI;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Events;
-using NorveRel.CommonModels.Maps;
-using NorveRel.CommonModels.Serializers;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Sequence;
-using NorveRel.Sequence.GcHistogram;
+using static NorveRel.Sequence.GcHistogram;
 using NorveRel.Tree;
 using DevExpress.Utils;
 using LandaNor.Balloon;
 using LandaNor.EngineLib; 
-using Garvanor.Balloons;
-using Garvanor.Sequence;
 using Garvanor.Controls.Collapse;
 using Garvanor.IoC;
 using Garvanor.Tracks;
-using Garvanor.Tracks.Assets;
-using Garvanor.Tracks.Strategy;
      
 namespace Garvanor.Elements.Tracks
 { 

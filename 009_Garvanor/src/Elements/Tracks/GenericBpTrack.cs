@@ -16,12 +16,10 @@ using Qualara.DataStore;
 using Qualara.Db;
 using Qualara.Exceptions;
 using Qualara.GUI;
-using Crs.Recycling;
 using Qualara.Statistics;
 using Qualara.Threading;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
-using NorveRel.CommonModels.Schema;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Highlight;
 using NorveRel.Tracks;
 using TorleNex.GraphicsDX;
@@ -36,7 +34,6 @@ using Garvanor.Controls.Collapse;
 using Garvanor.Elements.Bitmaps;
 using Garvanor.Forms;
 using Garvanor.IoC;
-using Garvanor.Loaders;
 using Garvanor.Tracks;
 using Garvanor.Tracks.Colors;
 using Garvanor.Tracks.Marker;
@@ -120,7 +117,7 @@ namespace Garvanor.Elements.Tracks {
 			// All scaling is derived from the map length, so a map of zero or negative length is
 			// rejected.
 			if (mapModel == null || mapModel.Length <= 0d) {
-				throw new CrsProgrammerException("GenericBpTrack: Load main map model first, do not know its length");
+				throw new QualaraProgrammerException("GenericBpTrack: Load main map model first, do not know its length");
 			}
 			if (model.MapModel == null) {
 				model.MapModel = mapModel;
@@ -710,7 +707,7 @@ namespace Garvanor.Elements.Tracks {
 			// search in shortElements. With no tree, all elements are searched that way.
 			if (elementsTree != null) {
 				overlappingElements =
-					CrsUtil.CastList<MarkerElement>(elementsTree.Query(Math.Min(screenTopUnit, screenBottomUnit),
+					QualaraUtil.CastList<MarkerElement>(elementsTree.Query(Math.Min(screenTopUnit, screenBottomUnit),
 							Math.Max(screenTopUnit, screenBottomUnit))) ?? new List<MarkerElement>();
 				if (overlappingElements.Count > 0) {
 					someOverlappingElementsInRange = true;

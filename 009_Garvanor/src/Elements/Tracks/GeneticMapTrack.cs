@@ -3,11 +3,9 @@ using NorveRel.CommonModels;
 using LandaNor.Balloon;
 using LandaNor.EngineLib;
 using JetBrains.Annotations;
-using Garvanor.Elements.Ruler;
 using Garvanor.Tiles;
-using Garvanor.Tiles.Ruler;
 using Garvanor.Tracks;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Tracks;
 using Garvanor.Controls.Collapse;
 

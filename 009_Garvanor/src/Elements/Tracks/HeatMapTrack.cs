@@ -6,14 +6,12 @@ using System.Windows.Forms;
 using Qualara.Collections.Generic;
 using Qualara.GUI;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Tracks;
 using TorleNex.Menu;
 using LandaNor.EngineLib;
-using LandaNor.EngineLib.ElementEngine;
 using JetBrains.Annotations;
 using Garvanor.Elements.Connector;
-using Garvanor.Tiles.Heat;
 using Garvanor.Tracks;
 using Garvanor.Controls.Collapse;
 
@@ -305,12 +303,12 @@ namespace Garvanor.Elements.Tracks
 
 	public class LinkedGenHeatMap
 	{
-		internal readonly CrsDictionary<MarkerElement, HeatMapTrack.HeatInfo> HeatMap;
+		internal readonly QualaraDictionary<MarkerElement, HeatMapTrack.HeatInfo> HeatMap;
 		internal readonly Plate LinkedGenPlate;
 
 		public LinkedGenHeatMap(Plate linkedGenPlate)
 		{
-			HeatMap = new CrsDictionary<MarkerElement, HeatMapTrack.HeatInfo>();
+			HeatMap = new QualaraDictionary<MarkerElement, HeatMapTrack.HeatInfo>();
 			LinkedGenPlate = linkedGenPlate;
 		}
 	}

@@ -1,6 +1,6 @@
 using System;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 
 namespace Garvanor.Elements.Tracks
 {

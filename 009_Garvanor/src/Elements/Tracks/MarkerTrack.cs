@@ -3,13 +3,11 @@ using Qualara.Common;
 using Qualara.Db;
 using Qualara.Exceptions;
 using NorveRel.CommonModels;
-using NorveRel.Query;
 using NorveRel.Tracks;
 using TorleNex.Menu;
 using LandaNor.Balloon;
 using LandaNor.EngineLib;
 using JetBrains.Annotations;
-using Garvanor.Log;
 using Garvanor.Tracks;
 using System;
 using System.Collections.Generic;
@@ -83,7 +81,7 @@ namespace Garvanor.Elements.Tracks
 				{
 					// Measuring label width needs a control, so a plate with intervals but no
 					// control is an error.
-					throw new CrsProgrammerException("Plate has no DrawingControl");
+					throw new QualaraProgrammerException("Plate has no DrawingControl");
 				}
 
 				return LabelElement.MaxTrackWidth(trackModel, drawingControl);
@@ -109,7 +107,7 @@ namespace Garvanor.Elements.Tracks
 				IList<ICrsMenuItem> baseMenus = base.GetMenuItems(mouseScreenPoint)?.CastList<ICrsMenuItem>() ??
 				                                new List<ICrsMenuItem>();
 				items.AddRange(baseMenus);
-				items.Add(new CrsMenuItem("Create new track...", "Tracks", CreateNewTrack_Click));
+				items.Add(new QualaraMenuItem("Create new track...", "Tracks", CreateNewTrack_Click));
 
 				return items;
 			}

@@ -5,7 +5,6 @@ using Qualara.Collections.Generic;
 using Qualara.Common;
 using LandaNor.EngineLib;
 using JetBrains.Annotations;
-using Garvanor.Elements.Ruler;
 using Garvanor.Tracks;
 using System.Collections;
 using LandaNor;

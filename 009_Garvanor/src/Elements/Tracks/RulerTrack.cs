@@ -10,7 +10,7 @@ using LandaNor.Balloon;
 using LandaNor.EngineLib;
 using JetBrains.Annotations;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Tracks;
 using TorleNex.Menu;
 using Garvanor.Controls;

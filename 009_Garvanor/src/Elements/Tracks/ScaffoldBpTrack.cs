@@ -4,7 +4,7 @@ using LandaNor.EngineLib;
 using JetBrains.Annotations;
 using Qualara.Db;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Tracks;
 using Garvanor.Controls.Collapse;
 using Garvanor.Tracks;

@@ -2,12 +2,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Tracks;
 using LandaNor.EngineLib;
 using JetBrains.Annotations;
 using Garvanor.Controls.Collapse;
-using Garvanor.Model;
 using Garvanor.Tracks;
 
 namespace Garvanor.Elements.Tracks {

@@ -50,7 +50,7 @@ namespace Garvanor.Elements.Tracks {
         private const int SCROLLBAR_H = 10;
         private const int FIRSTX = 5;
         private const int LEVELPITCH = 10;
-        protected CrsDictionary<int, List<Qualara.Common.Interval>> Levels = new CrsDictionary<int, List<Qualara.Common.Interval>>();
+        protected QualaraDictionary<int, List<Qualara.Common.Interval>> Levels = new QualaraDictionary<int, List<Qualara.Common.Interval>>();
         protected int OffsetX;
         protected readonly ScrollBarElement ScrollBar;
         protected ScrollRenderInfo currentScrollRenderInfo;

@@ -15,9 +15,6 @@ using Qualara.Collections.RangeTree;
 using Qualara.Common;
 using Qualara.Exceptions;
 using Qualara.GUI;
-using Crs.Garvanor.Forms;
-using Crs.Garvanor.Forms.Common;
-using Crs.Garvanor.Forms.GenBank;
 using Qualara.Threading;
 using LandaNor;
 using LandaNor.Balloon;
@@ -119,7 +116,7 @@ namespace Garvanor.Elements.Tracks
 			// The main map must have a positive length, because the Y scale divides by it.
 			if (mapModel == null || mapModel.Length <= 0)
 			{
-				throw new CrsProgrammerException("SyntenyTrack: Load main map model first, do not know its length");
+				throw new QualaraProgrammerException("SyntenyTrack: Load main map model first, do not know its length");
 			}
 			if (model.MapModel == null)
 			{
@@ -342,7 +339,7 @@ namespace Garvanor.Elements.Tracks
 			var elementUnder = ElementUnderMouse;
 			if (elementUnder != null)
 			{
-				itemsBuf.Add(new CrsMenuItem("Connector properties...", "Ribbon Connectors", (s, e) => {
+				itemsBuf.Add(new QualaraMenuItem("Connector properties...", "Ribbon Connectors", (s, e) => {
 					IMapItem fromMap = Model?.MapModel?.MapItem;
 					TrackConnectorDetailsForm.ShowForm(DrawingControl as MapStage, elementUnder.Model, fromMap, null);
 				}));
@@ -353,7 +350,7 @@ namespace Garvanor.Elements.Tracks
 				{
 					if (!Model.TrackInfo.TrackId.Value.IsValid)
 					{
-						itemsBuf.Add(new CrsMenuItem("Delete all external file connectors...", "Ribbon Connectors", (s, e) => {
+						itemsBuf.Add(new QualaraMenuItem("Delete all external file connectors...", "Ribbon Connectors", (s, e) => {
 							ShowDeleteForm();
 						}));
 					}

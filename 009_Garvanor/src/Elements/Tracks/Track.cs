@@ -10,7 +10,6 @@ using Qualara.Collections.Generic;
 using Qualara.Common;
 using Qualara.GUI;
 using NorveRel.Highlight;
-using NorveRel.Highlight.Domain;
 using TorleNex.Menu;
 using LandaNor.Balloon;
 using LandaNor.EngineLib;

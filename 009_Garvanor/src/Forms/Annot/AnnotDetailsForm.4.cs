@@ -14,7 +14,6 @@ using Qualara.Db;
 using Qualara.GUI;
 using Qualara.GUI.QuickSearchGrid;
 using NorveRel.Annot;
-using NorveRel.Augustus;
 using NorveRel.Bam;
 using NorveRel.CommonModels;
 using NorveRel.Expression;
@@ -24,9 +23,7 @@ using NorveRel.Qualifier;
 using NorveRel.Session;
 using DevExpress.XtraEditors;
 using DevExpress.XtraTab;
-using Garvanor.Constants;
 using NorveRel.Common;
-using Crs.Core.Gene;
 using NorveRel;
 using TorleNex;
 using TorleNex.DevEx;
@@ -36,7 +33,6 @@ using DevExpress.XtraGrid.Views.Grid;
 using LandaNor;
 using Garvanor.Config;
 using Garvanor.Controls;
-using Garvanor.Core;
 using Garvanor.IoC;
 using Garvanor.Properties;
 
@@ -57,7 +53,7 @@ namespace Garvanor.Forms.Annot
 			if (annotProperties.AnnotTrackNames != null)
 			{
 				var sortedTrackNames = annotProperties.AnnotTrackNames.ToList();
-				sortedTrackNames.Sort(CrsUtil.NATURAL_STRING_COMPARER);
+				sortedTrackNames.Sort(QualaraUtil.NATURAL_STRING_COMPARER);
 				foreach (string trackName in sortedTrackNames)
 				{
 					allTracks.Add(trackName, new List<Interval>());

@@ -12,54 +12,31 @@ using System.Resources;
 using System.Windows.Forms;
 using ClosedXML.Excel;
 using NorveRel.Annot;
-using NorveRel.Cm.Map;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Qualifier;
-using NorveRel.Dao;
 using NorveRel.DataStore;
-using NorveRel.Dse.Annot;
-using NorveRel.Dse.Annot.Edit;
-using NorveRel.Exceptions;
-using NorveRel.Fasta;
 using NorveRel.Highlight;
-using NorveRel.Link;
 using NorveRel.MultiMap;
 using NorveRel.Plate;
 using NorveRel.Qualifier;
 using NorveRel.Session;
 using NorveRel.Utils;
 using TorleNex.Common;
-using TorleNex.Replication;
 using EvvoLia.Annotation;
 using EvvoLia.Sequence;
 using Qualara.Common;
 using Qualara.Db;
 using Qualara.Exceptions;
 using Qualara.GUI;
-using Crs.Imp;
-using TorleNex.Exporters;
 using DevExpress.XtraBars;
 using DevExpress.XtraEditors;
 using DevExpress.XtraEditors.Controls;
 using DevExpress.XtraGrid.Views.Base;
 using LandaNor;
 using log4net;
-using Garvanor.BgWork;
 using Garvanor.Controls;
 using Garvanor.Controls.MultiMap;
-using Garvanor.Controls.Rnaseq;
 using Garvanor.Elements;
-using Garvanor.Forms.Annot.Edit;
-using Garvanor.Forms.Annot.Lift;
-using Garvanor.Forms.Annot.Qualifier;
-using Garvanor.Forms.Blast;
-using Garvanor.Forms.Elements;
-using Garvanor.Forms.MarkerGeneDetails;
-using Garvanor.Forms.MultiMap;
-using Garvanor.Forms.QueryResult;
-using Garvanor.Helpers;
 using Garvanor.IoC;
-using Garvanor.Plate;
 using Garvanor.Tracks;
 using Garvanor.Tracks.Annot;
 using ServiceStack;
@@ -74,9 +51,6 @@ using Font = System.Drawing.Font;
 using Process = System.Diagnostics.Process;
 using LvColoring = Garvanor.Elements.TrackLoadUtils.LvColoring;
 using FlickerFreeGroupBox = Garvanor.Controls.FlickerFreeGroupBox;
-using Garvanor.Controls.Annot;
-using NorveRel.SearchParams;
-using Garvanor.Forms.Query;
 using Clipboard = System.Windows.Forms.Clipboard;
 
 namespace Garvanor.Forms.Annot
@@ -465,7 +439,7 @@ namespace Garvanor.Forms.Annot
                 }
                 else
                 {
-                    throw new CrsProgrammerException("Cannot cast trackModel to AnnotTrackModel");
+                    throw new QualaraProgrammerException("Cannot cast trackModel to AnnotTrackModel");
                 }
             }
 

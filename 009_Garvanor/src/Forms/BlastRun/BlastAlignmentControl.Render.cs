@@ -8,7 +8,6 @@ using Qualara.Db;
 using Qualara.GUI;
 using NorveRel.CommonModels;
 using NorveRel.QuantModels;
-using Garvanor.Elements.BlastRun;
 using Garvanor.Elements.Tracks;
 
 namespace Garvanor.Forms.BlastRun

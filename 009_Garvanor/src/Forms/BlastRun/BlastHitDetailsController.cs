@@ -9,7 +9,6 @@ using Qualara.Common;
 using Qualara.Db;
 using Qualara.Exceptions;
 using Qualara.Collections.Generic;
-using Qualara.Collections.Generic.Ex;
 using Qualara.Threading;
 using NorveRel;
 using NorveRel.Blast;
@@ -20,7 +19,6 @@ using NorveRel.Session;
 using NorveRel.Tree;
 using EvtaTo.Blast;
 using Garvanor.Blast;
-using Garvanor.CasPrize;
 using Garvanor.Controls.Blast;
 using Garvanor.IoC;
 
@@ -77,15 +75,15 @@ namespace Garvanor.Forms.BlastRun {
                     value = Model.ResolveSelection(value);
                 }
 
-                if (!CrsUtil.ContainsSameElements(selection.SelectedAlignedSeqIds, value.SelectedAlignedSeqIds)){
+                if (!QualaraUtil.ContainsSameElements(selection.SelectedAlignedSeqIds, value.SelectedAlignedSeqIds)){
                    updatedItems |= Items.AlignedSeqs;
                 }
 
-                if (!CrsUtil.ContainsSameElements(selection.SelectedHspIds, value.SelectedHspIds)){
+                if (!QualaraUtil.ContainsSameElements(selection.SelectedHspIds, value.SelectedHspIds)){
                     updatedItems |= Items.Hsps;
                 }
 
-                if (!CrsUtil.ContainsSameElements(selection.SelectedMapIds, value.SelectedMapIds)){
+                if (!QualaraUtil.ContainsSameElements(selection.SelectedMapIds, value.SelectedMapIds)){
                     updatedItems |= Items.Maps;
                 }
 

@@ -3,7 +3,6 @@ using EvvoLia;
 using Qualara.Blast;
 using Qualara.Common;
 using Qualara.Db;
-using Qualara.DevEx;
 using Qualara.GUI;
 using Qualara.Threading;
 using NorveRel.CommonModels;

@@ -12,7 +12,6 @@ using Qualara.Collections.Generic;
 using Qualara.Common;
 using Qualara.Common.Axis;
 using Qualara.GUI;
-using Qualara.GUI.Ruler;
 using NorveRel.Blast;
 using NorveRel.Plate;
 using DevExpress.XtraEditors;

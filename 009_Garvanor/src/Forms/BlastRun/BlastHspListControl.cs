@@ -23,10 +23,7 @@ using DevExpress.XtraLayout;
 using DevExpress.XtraLayout.Utils;
 using Garvanor.IoC;
 using Garvanor.Config;
-using Garvanor.Data;
 using Garvanor.Forms.Annot;
-using Garvanor.Forms.Database;
-using Garvanor.Forms.Graphing;
 using NorveRel.Blast;
 using TorleNex;
 using TorleNex.Common;
@@ -116,7 +113,7 @@ namespace Garvanor.Forms.BlastRun
             var item1 = row1 as BlastHspResult;
             var item2 = row2 as BlastHspResult;
             if (item1 == null || item2 == null) return null;
-            return CrsUtil.NaturalCompare(item1.MapName, item2.MapName);
+            return QualaraUtil.NaturalCompare(item1.MapName, item2.MapName);
         }
 
         private void grid_cellWidget(ICellWidgetEventArgs e)
@@ -132,7 +129,7 @@ namespace Garvanor.Forms.BlastRun
                     : ((double)e.FieldValue - minIdentity) / (100-minIdentity);
                 // Values under the floor come out negative, and any value above 100 would exceed
                 // 1. Clamping keeps the blend factor within 0..1.
-                identity = CrsUtil.Clamp(identity, 0, 1);
+                identity = QualaraUtil.Clamp(identity, 0, 1);
                 Color identityColor = Properties.Settings.Default.BlastIdentityColorMin.BlendedWith(
                     Properties.Settings.Default.BlastIdentityColorMax, identity);
                 QuickSearchGrid.FieldInfo.WidgetSettings widgetSettings = new QuickSearchGrid.FieldInfo.WidgetSettings
@@ -188,7 +185,7 @@ namespace Garvanor.Forms.BlastRun
                     else
                     {
                         var indexes = items.IndexesWhere(item => selectedIds.Contains(item.Hsp.Id)).ToArray();
-                        var gridIndexes = CrsUtil.CastList<int>(grid.SelectedRowIndexes);
+                        var gridIndexes = QualaraUtil.CastList<int>(grid.SelectedRowIndexes);
                         // The grid selection is reassigned only when the set of indexes differs.
                         // This avoids resetting it and scrolling for no change.
                         if (!indexes.ContainsSameElements(gridIndexes))

@@ -136,7 +136,7 @@ namespace Garvanor.Forms.BlastRun
             {
                 // Null when there is no controller; otherwise the selection's ids are turned into
                 // a set.
-                return Controller == null ? null : Qualara.Common.CrsUtil.CastSet<Qualara.Db.NumId>(Controller.Selection.SelectedHspIds);
+                return Controller == null ? null : Qualara.Common.QualaraUtil.CastSet<Qualara.Db.NumId>(Controller.Selection.SelectedHspIds);
             }
             // A null value is passed on as an empty array, so setting null clears the selection
             // rather than being ignored.

@@ -4,7 +4,7 @@ using DevExpress.XtraEditors;
 
 using Qualara.Common;
 
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 
 namespace Garvanor.Forms.BlastRun
 {

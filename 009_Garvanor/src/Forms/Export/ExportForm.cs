@@ -5,8 +5,6 @@ using Qualara.GUI;
 using Qualara.Threading;
 using NorveRel.Common;
 using NorveRel.Export;
-using NorveRel.Gene;
-using NorveRel.Maps;
 using TorleNex.Common;
 using TorleNex.ErrorMessageController;
 using DevExpress.XtraEditors;

@@ -4,7 +4,7 @@ using Qualara.Common;
 using Qualara.Db;
 using Qualara.GUI;
 using NorveRel.Common;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Export;
 using NorveRel.Plate;
 using Garvanor.Export;

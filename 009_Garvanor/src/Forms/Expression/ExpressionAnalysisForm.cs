@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using Qualara.GUI;
-using Crs.Reflection;
 using NorveRel.Expression;
 using DevExpress.XtraEditors;
 using Garvanor.Controls.Expression;

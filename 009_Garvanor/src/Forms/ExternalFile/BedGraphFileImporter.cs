@@ -1,6 +1,5 @@
 using Qualara.Db;
 using Qualara.Exceptions;
-using Qualara.Exceptions.Dao;
 using Qualara.IO;
 using Qualara.Threading;
 using NorveRel.Bed;
@@ -76,7 +75,7 @@ namespace Garvanor.Forms.ExternalFile
 			ICollection<KeyValuePair<string, NumId>> loadedMatches = null;
 			if (BedGraphDao == null)
 			{
-				throw new CrsException("BedGraphDao was not injected properly");
+				throw new QualaraException("BedGraphDao was not injected properly");
 			}
 			bool flag = false;
 			IList<FileParseMessage> list;

@@ -8,7 +8,6 @@ using System.Linq;
 using System.Windows.Forms;
 using Qualara.Common;
 using Qualara.GUI;
-using Qualara.Log;
 using NorveRel.CommonModels;
 using NorveRel.Files;
 using DevExpress.Data;
@@ -24,10 +23,8 @@ using DevExpress.XtraLayout;
 using Garvanor.Controls;
 using Garvanor.Controls.BirdEye;
 using Garvanor.Files;
-using Garvanor.Forms.Highlights;
 using Garvanor.Tracks;
 using Qualara.Threading;
-using NorveRel.Markers;
 using DevExpress.XtraGrid.Views.Base;
 
 namespace Garvanor.Forms.ExternalFile

@@ -82,7 +82,7 @@ namespace Garvanor.Forms.ExternalFile
                 // Labels are set only when the form is first created; importers registered later
                 // do not reach an open form.
                 if (isNew)
-                    f.FileLabels = CrsUtil.JoinString(RegisteredLabels, "|");
+                    f.FileLabels = QualaraUtil.JoinString(RegisteredLabels, "|");
                 // The record is shown with the factory cast to IExternalFileImporter; the cast
                 // gives null if the factory is not an importer.
                 f.ShowRecord(new FileRecordInfo(record, factory as IExternalFileImporter)

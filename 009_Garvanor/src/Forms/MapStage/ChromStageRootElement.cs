@@ -1,4 +1,3 @@
-using LandaNor.Collections;
 using LandaNor.EngineLib;
 
 namespace Garvanor.Forms.MapStage

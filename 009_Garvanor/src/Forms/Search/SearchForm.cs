@@ -11,7 +11,6 @@ using NorveRel.Search;
 using NorveRel.Session;
 using Qualara.Common;
 using Garvanor.Controls;
-using NorveRel.Properties;
 using Qualara.GUI;
 
 namespace Garvanor.Forms.Search

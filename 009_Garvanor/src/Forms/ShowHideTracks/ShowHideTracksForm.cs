@@ -4,32 +4,23 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows.Forms;
-using Crs.Audit;
 using Qualara.DataStore;
 using Qualara.Db;
 using Qualara.GUI;
 using Qualara.GUI.QuickSearchGrid;
-using Crs.Interval;
-using Crs.PropertyEditor;
 using Qualara.Threading;
 using NorveRel.CommonModels;
 using static NorveRel.CommonModels.Maps;
-using NorveRel.Elements;
 using NorveRel.Tree;
 using TorleNex.Common;
 using TorleNex.DevEx;
 using LandaNor;
 using JetBrains.Annotations;
 using PageStateExtension;
-using Garvanor.Context;
-using Garvanor.Database;
 using Garvanor.Elements;
 using Garvanor.Elements.TrackPanels;
-using Garvanor.Forms.CreateTrack;
 using Garvanor.IoC;
-using Garvanor.Models.Dataflux;
 using Garvanor.UserSettings;
-using Garvanor.Utils;
 
 namespace Garvanor.Forms.ShowHideTracks
 {

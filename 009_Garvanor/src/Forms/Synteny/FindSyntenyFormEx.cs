@@ -18,7 +18,6 @@ using NorveRel.Highlight;
 using NorveRel.MultiMap;
 using NorveRel.Plate;
 using NorveRel.Plate.Link;
-using NorveRel.Products;
 using NorveRel.Session;
 using NorveRel.Tree;
 using TorleNex.Common;

@@ -1,4 +1,4 @@
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using Qualara.Db;
 
 namespace Garvanor.Forms.Synteny

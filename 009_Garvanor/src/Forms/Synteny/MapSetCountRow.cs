@@ -3,7 +3,7 @@ using System.Linq;
 using Qualara.Collections.Generic;
 using Qualara.Common;
 using Qualara.Db;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 
 namespace Garvanor.Forms.Synteny
 {
@@ -49,7 +49,7 @@ namespace Garvanor.Forms.Synteny
       // Runs only once; later calls keep the first column set even if MapRows change.
       OrderedTrackNames = MapRows.SelectMany(mr => mr.Value.Tracks.Keys).Distinct().ToList();
       // Natural order puts "chr2" before "chr10", unlike plain string order.
-      OrderedTrackNames.Sort(CrsUtil.NATURAL_STRING_COMPARER);
+      OrderedTrackNames.Sort(QualaraUtil.NATURAL_STRING_COMPARER);
 
       foreach (var mapRow in MapRows.Values)
       {

@@ -19,7 +19,6 @@ using System.Windows.Forms;
 using DevExpress.XtraEditors;
 using Qualara.Diagnostics;
 using NorveRel.CommonModels;
-using Crs.Forms;
 using Qualara.GUI.QuickSearchGrid;
 using TorleNex.Grid;
 using LandaNor;
@@ -289,7 +288,7 @@ namespace Garvanor.Forms.Tools
           // The HashSet drops qualifier keys shared by several markers, so each becomes one
           // column. The natural sort puts "q2" before "q10".
           var qualifiers = new HashSet<string>(list.SelectMany(m => m.Qualifiers.Keys, (m, k) => k)).ToList();
-          qualifiers.Sort((s1, s2) => CrsUtil.NaturalCompare(s1, s2, false));
+          qualifiers.Sort((s1, s2) => QualaraUtil.NaturalCompare(s1, s2, false));
           e.Result = new Results { Items = list, Qualifiers = qualifiers };
         }
       }
@@ -311,7 +310,7 @@ namespace Garvanor.Forms.Tools
       {
         int okCount = 0;
         int skipCount = 0;
-        using (CrsOutFile sw = new CrsOutFile(sd.FileName, false))
+        using (QualaraOutFile sw = new QualaraOutFile(sd.FileName, false))
         {
           foreach (MarkerDetailsRow item in gridMarkerResults.GetSelectedItems<MarkerDetailsRow>())
           {
@@ -448,8 +447,8 @@ namespace Garvanor.Forms.Tools
             anyCoordinates = true;
             // A single fractional Start or End switches both columns to the "N" format, so mixed
             // values line up. If every value is whole, "N0" shows them without decimals.
-            if ((row.Start != null && !CrsUtil.IsIntegerNumber(row.Start.Value) ||
-              row.End != null && !CrsUtil.IsIntegerNumber(row.End.Value)))
+            if ((row.Start != null && !QualaraUtil.IsIntegerNumber(row.Start.Value) ||
+              row.End != null && !QualaraUtil.IsIntegerNumber(row.End.Value)))
               anyDecimals = true;
           }
           else

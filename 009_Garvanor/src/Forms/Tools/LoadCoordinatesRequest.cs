@@ -25,7 +25,7 @@ namespace Garvanor.Forms.Tools
         {
             // Marker lists compare as sets, so the same markers in another order count as the same
             // request.
-            return Equals(MapId, other.MapId) && CrsUtil.SetsEqual(MarkerIds, other.MarkerIds);
+            return Equals(MapId, other.MapId) && QualaraUtil.SetsEqual(MarkerIds, other.MarkerIds);
         }
 
         public override bool Equals(object obj)

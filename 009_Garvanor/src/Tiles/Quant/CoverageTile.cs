@@ -4,7 +4,6 @@ using System.Linq;
 using Qualara.Collections.Generic;
 using Qualara.Common;
 using Qualara.Db;
-using Crs.ExceptionUtil;
 using Qualara.Exceptions;
 using Qualara.Threading;
 using NorveRel.QuantModels;
@@ -119,7 +118,7 @@ namespace Garvanor.Tiles.Quant
                     byte[] block = lane.CompressedBlock.Item1;
                     // The bool in the block says whether the bytes must be decompressed before
                     // decoding.
-                    SnpDao.DecodeCoverageBin(compressed ? Qualara.Common.CrsUtil.Decompress(block) : block,
+                    SnpDao.DecodeCoverageBin(compressed ? Qualara.Common.QualaraUtil.Decompress(block) : block,
                         (IDictionary<int, byte>)lane.Coverage.RawCoverage, NucRange.Left, NucRange, compressed);
                     BuildQuantMaps(lane);
                     lane.IsLoaded = true;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Qualara.Collections.Concurrent;
 using Qualara.Collections.Generic;
 using Qualara.Common;
 using Qualara.Db;
@@ -101,7 +100,7 @@ namespace Garvanor.Tiles.Quant
         {
             ExpressionTileProvider exprProvider = provider as ExpressionTileProvider;
             if (exprProvider == null)
-                throw new CrsProgrammerException("Expected an ExpressionTileProvider but got " + provider);
+                throw new QualaraProgrammerException("Expected an ExpressionTileProvider but got " + provider);
 
             if (ControlPeakScale == null)
             {

@@ -6,7 +6,6 @@ using Qualara.Common;
 using Qualara.Db;
 using NorveRel.SnpModels;
 using Qualara.Threading;
-using WwwShared.DaoTypes;
 
 namespace Garvanor.Tiles.Quant
 {

@@ -3,8 +3,6 @@ using System.Diagnostics.CodeAnalysis;
 using JetBrains.Annotations;
 using Qualara.Common;
 using Qualara.Db;
-using Crs.ExceptionUtil;
-using Crs.Logging;
 using NorveRel.QuantModels;
 
 namespace Garvanor.Tiles.Quant

@@ -19,7 +19,7 @@ namespace Garvanor.Tiles.Snp {
         /// <summary>
         /// Holds one distance per lane, which GetLanesByDistanceOrder uses to sort lanes.
         /// </summary>
-        public readonly CrsDictionary<NumId, float> ComboDistanceMap;
+        public readonly QualaraDictionary<NumId, float> ComboDistanceMap;
 
         public readonly IList<NgsBaseChromModel> Chromosomes;
         public readonly IList<NumId> SelectedGenomeDnaIds;
@@ -31,7 +31,7 @@ namespace Garvanor.Tiles.Snp {
             SelectedGenotypes = null;
             DelayedLanes = new LinkedSet<NumId>();
             OrderedLanes = new List<NumId>();
-            ComboDistanceMap = new CrsDictionary<NumId, float>();
+            ComboDistanceMap = new QualaraDictionary<NumId, float>();
             Chromosomes = new List<NgsBaseChromModel>();
             SelectedGenomeDnaIds = new List<NumId>();
             DistanceCollector = new KeyValueCollector<ChromLaneKey, float>();

@@ -11,7 +11,7 @@ using Qualara.Db;
 using Qualara.GUI;
 using Qualara.GUI.QuickSearchGrid;
 using Qualara.Threading;
-using NorveRel.CommonModels.Snps;
+using static NorveRel.CommonModels.Snps;
 using NorveRel.Ngs;
 using NorveRel.QuantModels;
 using NorveRel.Session;
@@ -48,7 +48,7 @@ namespace Garvanor.Tiles.Snp
 		}
 
 		public ISessionLogger Logger { get; set; }
-		public CrsTaskQueue Queue { get; set; }
+		public QualaraTaskQueue Queue { get; set; }
 		public IBucket DbBucket { get; set; }
 		public GenotypeSnpStore SnpStore { get; set; }
 		private event EventHandler<SnpRenderOptionsChangedEventArgs> snpRenderOptionsChanged;
@@ -1285,7 +1285,7 @@ namespace Garvanor.Tiles.Snp
 			PerformanceTracker tracker = Logger.TrackPerformance("SnpController.LoadAssociation", qualifier);
 			WorkTaskInfo<SnpAssocArgs, LoadScoresResult> taskInfo = new WorkTaskInfo<SnpAssocArgs, LoadScoresResult>(
 				loadAssociation_Work, null, loadAssociation_Complete, (a, e) => errorForm.AppendText(e.FullStackTrace(), "Error", "Error loading association"),
-				CrsTaskQueue.SyncContext, false, null);
+				QualaraTaskQueue.SyncContext, false, null);
 			Queue.EnqueueTask(taskInfo, new SnpAssocArgs(key, chromModel.GenomeDnaId, laneIds, qualifier, null, tracker), true, DbBucket);
 		}
 

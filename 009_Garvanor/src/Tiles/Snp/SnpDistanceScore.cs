@@ -1,10 +1,6 @@
 using ServiceStack;
 using Qualara.Db;
-using Crs.Processes;
 using Garvanor.Elements.Bitmaps;
-using Garvanor.Elements.DataProcessing;
-using Garvanor.Elements.Managers;
-using Garvanor.Tiles.IndelTiles;
 using Garvanor.Tracks;
 using Qualara.Common.ByteString;
 using NorveRel;

@@ -9,7 +9,7 @@ namespace Garvanor.Tiles.Snp {
 	using Qualara.Common;
 	using Qualara.Threading;
 	using NorveRel;
-	using NorveRel.CommonModels.Snps;
+	using static NorveRel.CommonModels.Snps;
 	using NorveRel.QuantModels;
 	using NorveRel.SnpModels;
 	using NorveRel.Snp;

@@ -1,11 +1,7 @@
 using System.Collections.Generic;
 using ServiceStack;
 using Qualara.Db;
-using Crs.Processes;
 using Garvanor.Elements.Bitmaps;
-using Garvanor.Elements.DataProcessing;
-using Garvanor.Elements.Managers;
-using Garvanor.Tiles.IndelTiles;
 using Garvanor.Tracks;
 using Garvanor.Tracks.Snp;
 using Qualara.Common.ByteString;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using NorveRel.CommonModels.Snps;
+using static NorveRel.CommonModels.Snps;
 using NorveRel.QuantModels;
 using NorveRel.SnpModels;
 using Garvanor.Tracks.Snp;

@@ -21,7 +21,7 @@ namespace TorleNex.Common
     {
         private IList<object> masterItems;
         private HashSet<object> defaultItems;
-        private readonly CrsDictionary<object, HashSet<Object>> itemsByKey;
+        private readonly QualaraDictionary<object, HashSet<Object>> itemsByKey;
 
         [NotNull]
         public IList<object> MasterItems
@@ -42,7 +42,7 @@ namespace TorleNex.Common
         {
             masterItems = new List<object>();
             defaultItems = new HashSet<object>();
-            itemsByKey = new CrsDictionary<object, HashSet<object>>();
+            itemsByKey = new QualaraDictionary<object, HashSet<object>>();
         }
 
         /// <summary>

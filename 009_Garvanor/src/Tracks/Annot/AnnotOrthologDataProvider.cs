@@ -1,7 +1,7 @@
 using System;
 using NorveRel.Annot;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Plate;
 using Qualara.Db;
 using Qualara.Threading;

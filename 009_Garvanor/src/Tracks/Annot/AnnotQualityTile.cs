@@ -74,7 +74,7 @@ namespace Garvanor.Tracks.Annot
 
                     break;
                 case TileStatus.DISCARDED:
-                    throw new CrsException("We should not discard quality tiles!");
+                    throw new QualaraException("We should not discard quality tiles!");
             }
         }
 
@@ -128,7 +128,7 @@ namespace Garvanor.Tracks.Annot
                 {
                     // Thrown when the store returned nothing or no store is set, so the load is
                     // reported as failed rather than leaving the tile empty.
-                    throw new CrsException("Compressed data is invalid");
+                    throw new QualaraException("Compressed data is invalid");
                 }
 
                 _idToQualityIndex = DecompressIndicesDictionary();

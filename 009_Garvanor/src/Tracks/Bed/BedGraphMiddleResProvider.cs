@@ -43,7 +43,7 @@ namespace Garvanor.Tracks.Bed
             }
         }
         private BedGraphTrackModel bedGraphTrackModel;
-        private readonly CrsTaskQueue queue;
+        private readonly QualaraTaskQueue queue;
         private bool isBaseDataLoded;
         /// <summary>
         /// Limits cache writes to one every 2 s; after a save at 5000 ms elapsed, the next one is
@@ -73,7 +73,7 @@ namespace Garvanor.Tracks.Bed
         {
             this.bedGraphTrackModel = model;
             // Loading happens off the UI thread through this queue; Dispose cancels it.
-            queue = new CrsTaskQueue(-1);
+            queue = new QualaraTaskQueue(-1);
             Init();
         }
 

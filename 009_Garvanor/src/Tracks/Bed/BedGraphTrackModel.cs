@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using NorveRel.Bed;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Plate;
 using NorveRel.Tracks;
 using Qualara.Common.Axis;

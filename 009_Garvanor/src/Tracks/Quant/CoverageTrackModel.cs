@@ -10,7 +10,6 @@ using NorveRel.CommonModels;
 using NorveRel.Ngs;
 using NorveRel.QuantModels;
 using NorveRel.Snp;
-using Garvanor.Controls.AnalysisWorkflow;
 using Garvanor.Elements.Tracks;
 using Garvanor.Files;
 using Garvanor.Tiles;

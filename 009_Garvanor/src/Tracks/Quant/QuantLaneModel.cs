@@ -5,7 +5,6 @@ using Qualara.Common;
 using Qualara.Db;
 using Qualara.Threading;
 using NorveRel.CommonModels;
-using NorveRel.Ngs.Files;
 using NorveRel.QuantModels;
 
 namespace Garvanor.Tracks.Quant {

@@ -4,7 +4,7 @@ using EvvoLia;
 using Qualara.Common;
 using Qualara.Db;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.QuantModels;
 using NorveRel.Tracks;
 using LandaNor.Balloon;

@@ -1,6 +1,6 @@
 using System;
 using Qualara.Db;
-using NorveRel.CommonModels.Snps;
+using static NorveRel.CommonModels.Snps;
 using Qualara.GUI.QuickSearchGrid;
 
 namespace Garvanor.Tracks.Snp {

@@ -13,7 +13,7 @@ namespace Garvanor.Tracks.Annot.Orf
       public AnnotTrackModel Model { get; private set; }
 
       public OrfTileProvider(AnnotTrackModel model, int tileSize = DEFAULT_TILE_SIZE)
-         : base(tileSize, IoC.Hades.Get<CrsTaskQueue>(), null, CrsTaskQueue.SyncContext)
+         : base(tileSize, IoC.Hades.Get<QualaraTaskQueue>(), null, QualaraTaskQueue.SyncContext)
       {
          Model = model;
       }
