@@ -7,9 +7,6 @@ using System.Linq;
 using System.Reflection;
 using Qualara.Collections.Generic;
 using Qualara.Db;
-using Qualara.Entities;
-using Qualara.Framework.Fields;
-using Qualara.Logging;
 using Qualara.OGNL;
 
 

@@ -1,4 +1,3 @@
-using Qualara.Configuration;
 
 namespace Qualara.GUI.QuickSearchGrid
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using Qualara.Configuration;
 using Qualara.GUI;
 
 namespace Qualara.GUI.QuickSearchGrid

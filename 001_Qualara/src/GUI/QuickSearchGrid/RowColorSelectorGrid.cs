@@ -1,4 +1,3 @@
-using Crs.Extentions.NetFx;
 using log4net;
 using System;
 using System.Collections.Generic;

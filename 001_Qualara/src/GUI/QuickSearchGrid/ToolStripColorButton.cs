@@ -1,5 +1,4 @@
 using Qualara.Collections.Generic;
-using Crs.Extentions.NetFx;
 using System;
 using System.Drawing;
 using System.Linq;
