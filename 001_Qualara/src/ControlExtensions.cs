@@ -65,7 +65,7 @@ namespace Qualara
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public static T OnUiThreadInvoke<T>(Control control, Func<T> code)
+        public static T OnUiThreadInvoke<T>(this Control control, Func<T> code)
         {
             // A null control means code runs directly on the calling thread.
             return control != null && control.InvokeRequired ?
@@ -73,7 +73,7 @@ namespace Qualara
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public static void OnUiThreadInvoke(ISynchronizeInvoke control, Action code)
+        public static void OnUiThreadInvoke(this ISynchronizeInvoke control, Action code)
         {
             if (control != null && control.InvokeRequired)
             {
@@ -84,7 +84,7 @@ namespace Qualara
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public static void OnUiThread(Control control, Action action)
+        public static void OnUiThread(this Control control, Action action)
         {
             if (control == null)
                 action();
@@ -93,7 +93,7 @@ namespace Qualara
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public static void OnUiThread(ISynchronizeInvoke control, Action action)
+        public static void OnUiThread(this ISynchronizeInvoke control, Action action)
         {
             if (control == null)
                 action();

@@ -48,7 +48,7 @@ namespace Qualara.Common.Excel
 			var lineNum = 0;
 			using (var sr = new ByteStringReader(stream, detectEncodingFromByteOrderMarks: false, bufferSize: 131072))
 			{
-				ByteString line;
+				Qualara.Common.ByteString.ByteString line;
 
 				while ((line = sr.ReadLine()) != null)
 				{
