@@ -150,7 +150,7 @@ namespace NorveRel.SnpModels
              *
              * So we MUST "decode" the whole tile if we want to get it right.
              */
-            if (PloidFormat == SnpPloidFormat.NoSnps) yield break;
+            if (PloidFormat == SnpPloidFormat.Undefined) yield break;
             else
             {
                 if (PloidFormat == SnpPloidFormat.OldDiploidOnly)
@@ -198,7 +198,7 @@ namespace NorveRel.SnpModels
                                     yield break;
                             }
 
-                            yield return new SnpModel(curpos, nucByte, isDiploid: true);
+                            yield return new SnpModel(curpos, nucByte, diploidFormat: true);
                         }
                     }
                 }
@@ -210,12 +210,12 @@ namespace NorveRel.SnpModels
 
                     foreach (var mutation in tileSnps.Snps)
                     {
-                        yield return new SnpModel(mutation.Pos, mutation.NucByte, isDiploid: false)
+                        yield return new SnpModel(mutation.Pos, mutation.NucByte, diploidFormat: false)
                         {
                             RefIndex = mutation.Ref,
                             Dosage = mutation.Dosage,
                             IsIndel = mutation.IsIndel,
-                            PloidFormat = mutation.IsPolyploid ? SnpPloidFormat.Multiploid : SnpPloidFormat.Diploid,
+                            PloidFormat = mutation.IsPolyploid ? SnpPloidFormat.Multiploid : SnpPloidFormat.OldDiploidOnly,
                             Phase = mutation.Phase,
                             SetRefFirstChar = mutation.RefByte
                         };
@@ -238,7 +238,7 @@ namespace NorveRel.SnpModels
                 var lowRes = !IsHighRes;
                 // Low-res tiles force a full decode because sampled streams cannot be entered
                 // mid-tile.
-                tileSnps = NorveRel.Ngs.VcfTileCodecNew.GetSnps(head, tile, forceDecodeAll: lowRes, parallelDecode: true, onlyByRange: nucRange);
+                tileSnps = NorveRel.Ngs.VcfTileCodecNew.GetSnps(head, tile, tileHasSampledEntries: lowRes, nucRange: nucRange);
                 Indels = tileSnps.Indels.ToDictionary(kv => kv.Key, kv=> kv.Value);
             } 
             else
@@ -248,11 +248,11 @@ namespace NorveRel.SnpModels
 
                 if (IsHighRes)
                 {
-                    tileSnps = VcfTilerCodec.DecodeTile(decompressedMemoryBlock, tileHead, onlyByRange: nucRange, printMe: false);
+                    tileSnps = VcfTilerCodec.DecodeTile(decompressedMemoryBlock, tileHead, nucRange: nucRange);
                     Indels = tileSnps.Indels.ToDictionary(kv => kv.Key, kv => kv.Value);
                 }
                 else
-                    tileSnps = VcfTilerCodec.DecodeSampledTile(decompressedMemoryBlock, tileHead, onlyByRange: nucRange);
+                    tileSnps = VcfTilerCodec.DecodeSampledTile(decompressedMemoryBlock, tileHead, nucRange: nucRange);
             }
 
             return tileSnps;
