@@ -4,49 +4,44 @@ using System.Diagnostics;
 namespace Qualara.IO
 {
     /// <summary>
-    /// Reports the progress of a long console job: the job's message when it starts, a running
-    /// count every given number of marks, and at the end the count and the time taken.
+    /// Progress of a long console job: the title on Start, a dot for every marksPerDot marks,
+    /// and on Finish the number of marks and the time taken.
     /// </summary>
     public class ProgressReport
     {
-        private readonly string message;
-        private readonly int markInterval;
-        private readonly Stopwatch stopwatch = new Stopwatch();
-        private long count;
+        private readonly string title;
+        private readonly int marksPerDot;
+        private readonly Stopwatch watch = new Stopwatch();
 
-        public ProgressReport(string message, int markInterval)
+        public ProgressReport(string title, int marksPerDot)
         {
-            this.message = message;
-            this.markInterval = Math.Max(1, markInterval);
+            this.title = title;
+            this.marksPerDot = Math.Max(1, marksPerDot);
         }
 
-        public long Count => count;
+        public long Count { get; private set; }
 
         public void Start()
         {
-            count = 0;
-            stopwatch.Restart();
-            Console.WriteLine(message);
+            Count = 0;
+            Console.Write(title + " ");
+            watch.Restart();
         }
 
         public void Mark()
         {
-            count++;
-            if (count % markInterval == 0)
-                Console.Write($"\r{message}: {count:N0}");
+            if (++Count % marksPerDot == 0)
+                Console.Write('.');
         }
 
-        /// <summary>
-        /// Writes the final message (the start message when none is given), with the count of
-        /// marks when reportCount is set, and the time taken.
-        /// </summary>
-        public void Finish(string finalMessage = null, bool reportCount = true)
+        public void Finish(string message = null, bool showCount = true)
         {
-            stopwatch.Stop();
-            var text = finalMessage ?? message;
-            if (reportCount)
-                text += $" {count:N0} done.";
-            Console.WriteLine($"\r{text} ({stopwatch.Elapsed.TotalSeconds:F1} s)");
+            watch.Stop();
+            Console.WriteLine();
+            if (message != null)
+                Console.WriteLine(message);
+            if (showCount)
+                Console.WriteLine("{0:N0} done in {1:N1} s", Count, watch.Elapsed.TotalSeconds);
         }
     }
 }
