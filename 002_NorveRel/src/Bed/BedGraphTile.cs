@@ -150,18 +150,18 @@ namespace NorveRel.Bed
                     new ListCompressorWriter<int>
                     {
                         UniqueFormatData = false,
-                        AdditionCompressionFormat = CompressionFormat.Gzip
+                        AdditionCompressionFormat = CompressionFormat.GZip
                     };
                 var lenList =
                     new ListCompressorWriter<int>
                     {
-                        AdditionCompressionFormat = CompressionFormat.Gzip
+                        AdditionCompressionFormat = CompressionFormat.GZip
                     };
                 var valueList =
                     new ListCompressorWriter<double>
                     {
                         UniqueFormatData = false,
-                        AdditionCompressionFormat = CompressionFormat.Gzip
+                        AdditionCompressionFormat = CompressionFormat.GZip
                     };
                 foreach (var item in allLines)
                 {

@@ -695,7 +695,7 @@ namespace NorveRel.Marker
                 case CompressionMethod.SECTIONED:
                     // Routed here, the sectioned layout always uses LZ4 and always records
                     // duplicates.
-                    CompresssMappingsSectioned(outStream, markers, CompressionFormat.Lz4, true);
+                    CompresssMappingsSectioned(outStream, markers, CompressionFormat.LZ4, true);
                     break;
                 // FLAT and AUTO cannot reach a writer here, so passing FLAT throws.
                 default:

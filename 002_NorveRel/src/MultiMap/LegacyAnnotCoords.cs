@@ -68,7 +68,7 @@ namespace NorveRel.MultiMap
                         // layout stays the same and it decodes as an empty list.
                         if (block.Points == null)
                         {
-                            var emptyList = ListCompressor.Compress(new List<int>(), Qualara.IO.Block.CompressionFormat.ZLIB_BEST);
+                            var emptyList = ListCompressor.Compress(new List<int>(), Qualara.IO.Block.CompressionFormat.GZip);
                             Qualara.IO.SerializationUtils.WriteBytesWithLengthPrefix(ms, emptyList);
                             Qualara.IO.SerializationUtils.WriteBytesWithLengthPrefix(ms, emptyList);
                         }
@@ -76,8 +76,8 @@ namespace NorveRel.MultiMap
                         {
                             // Xs and Ys are stored as two separate compressed lists, in that
                             // order; the decoder reads them back in the same order.
-                            Qualara.IO.SerializationUtils.WriteBytesWithLengthPrefix(ms, ListCompressor.Compress(block.Points.Select(p => p.X), Qualara.IO.Block.CompressionFormat.ZLIB_BEST));
-                            Qualara.IO.SerializationUtils.WriteBytesWithLengthPrefix(ms, ListCompressor.Compress(block.Points.Select(p => p.Y), Qualara.IO.Block.CompressionFormat.ZLIB_BEST));
+                            Qualara.IO.SerializationUtils.WriteBytesWithLengthPrefix(ms, ListCompressor.Compress(block.Points.Select(p => p.X), Qualara.IO.Block.CompressionFormat.GZip));
+                            Qualara.IO.SerializationUtils.WriteBytesWithLengthPrefix(ms, ListCompressor.Compress(block.Points.Select(p => p.Y), Qualara.IO.Block.CompressionFormat.GZip));
                         }
                         ms.Flush();
                         return ms.ToArray();
@@ -121,7 +121,7 @@ namespace NorveRel.MultiMap
 
             SetDefaults(
                 VERSION_SIMPLE,
-                Qualara.IO.Block.CompressionFormat.ZLIB_BEST);
+                Qualara.IO.Block.CompressionFormat.GZip);
         }
 
         /// <summary>

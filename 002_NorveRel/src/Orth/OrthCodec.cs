@@ -19,7 +19,7 @@ namespace NorveRel.Orth
 	public class OrthCodec : CodecSelector<ITrackRelationSet>
 	{
 		public const string TAG = "ORT!";
-		public const CompressionFormat PREFERRED_COMPRESSION_FORMAT = CompressionFormat.Gzip;
+		public const CompressionFormat PREFERRED_COMPRESSION_FORMAT = CompressionFormat.GZip;
 
 		public const int VERSION_SIMPLE		    = 1;
 		public const int VERSION_DUAL_LIST	    = 2;

@@ -61,10 +61,10 @@ namespace NorveRel.Orth
             SerializationUtils.WriteByte(s, (byte)source.SetsEncodingFormat);
             s.WriteInt32(source.Infos.Length);
             // The header is stored as columns: one compressed list per field, each in set order.
-            ListCompressor.Compress(s, source.Infos.Select(x => x.FromTrackId.Value), CompressionFormat.GzipWithLengthPrefix);
-            ListCompressor.Compress(s, source.Infos.Select(x => x.ToTrackId.Value), CompressionFormat.GzipWithLengthPrefix);
-            ListCompressor.Compress(s, source.Infos.Select(x => x.Count), CompressionFormat.GzipWithLengthPrefix);
-            ListCompressor.Compress(s, source.Infos.Select(x => x.SetByteNum), CompressionFormat.GzipWithLengthPrefix);
+            ListCompressor.Compress(s, source.Infos.Select(x => x.FromTrackId.Value), CompressionFormat.GZip);
+            ListCompressor.Compress(s, source.Infos.Select(x => x.ToTrackId.Value), CompressionFormat.GZip);
+            ListCompressor.Compress(s, source.Infos.Select(x => x.Count), CompressionFormat.GZip);
+            ListCompressor.Compress(s, source.Infos.Select(x => x.SetByteNum), CompressionFormat.GZip);
             if (haveAnalysis)
             {
                 StringListCompressor.Compress(s, source.Infos.Select(x => x.Analysis), true);
@@ -414,8 +414,8 @@ namespace NorveRel.Orth
             {
                 // From ids are written before to ids, and UnpackAllSmallSets reads them back in
                 // that order.
-                ListCompressor.Compress(setBytes, fromFeatureIds, CompressionFormat.Gzip);
-                ListCompressor.Compress(setBytes, toFeatureIds, CompressionFormat.Gzip);
+                ListCompressor.Compress(setBytes, fromFeatureIds, CompressionFormat.GZip);
+                ListCompressor.Compress(setBytes, toFeatureIds, CompressionFormat.GZip);
                 return CreateContainer(new Header
                 {
                     SetsEncodingFormat = SetsEncodingFormat.SmallSetsEncoding,

@@ -61,7 +61,7 @@ namespace NorveRel.Plate {
 
     public class AnnotCodec : CodecSelector<AnnotTrackData> {
         public const string TAG = "ANNOT!";
-        public const CompressionFormat PREFERRED_COMPRESSION_FORMAT = CompressionFormat.GZIP;
+        public const CompressionFormat PREFERRED_COMPRESSION_FORMAT = CompressionFormat.GZip;
         public const int VERSION_LEGACY = 0;
         public const int VERSION_SECTIONED = 1;
 

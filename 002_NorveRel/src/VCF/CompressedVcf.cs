@@ -125,8 +125,8 @@ namespace NorveRel.VCF
                 SnpCodecVersion = 0;
                 CoverageCodecVersion = 0;
             }
-            SnpCompressionFormat = CompressionFormat.GZIP_NO_HEADER;
-            CoverageCompressionFormat = CompressionFormat.GZIP_NO_HEADER;
+            SnpCompressionFormat = CompressionFormat.GZip;
+            CoverageCompressionFormat = CompressionFormat.GZip;
         }
 
         /// <summary>

@@ -12,7 +12,7 @@ namespace NorveRel.VCF
     public class CoverageCodec : CodecSelector<CoverageTileSlim>
     {
         public const string TAG = "COV!";
-        public const CompressionFormat PREFERRED_COMPRESSION_FORMAT = CompressionFormat.ZLIB;
+        public const CompressionFormat PREFERRED_COMPRESSION_FORMAT = CompressionFormat.GZip;
 
         public const int VERSION_LEGACY = 0;
         public const int VERSION_LEGACY_HEADER = 1;
@@ -113,7 +113,7 @@ namespace NorveRel.VCF
 
             // Defaults point at the legacy version even though dense and sparse codecs are
             // registered.
-            SetDefaults(VERSION_LEGACY, CompressionFormat.ZLIB);
+            SetDefaults(VERSION_LEGACY, CompressionFormat.GZip);
         }
 
         /// <summary>

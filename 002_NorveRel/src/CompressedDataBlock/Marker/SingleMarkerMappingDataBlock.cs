@@ -167,7 +167,7 @@ namespace NorveRel.CompressedDataBlock.Marker
 					mqList.Add(new ByteString(kvp.Key));
 					mqList.Add(new ByteString(kvp.Value));
 				}
-				ListCompressor.Compress(s, mqList, CompressionFormat.Sorted);
+				ListCompressor.Compress(s, mqList, CompressionFormat.None);
 			}
 			if ((serialized & CompressedFields.Score) > 0)
 				s.WriteDouble(mms.Score.Value);
