@@ -1,12 +1,12 @@
+using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 
 namespace Qualara.Collections.Generic
 {
     /// <summary>
-    /// Orders items by one of their properties in the given direction, as a sortable binding list
-    /// sorts a grid column. Subclasses compare particular properties their own way, through
-    /// CompareByDirection.
+    /// Orders items by the value of one property, ascending or descending; a missing value comes
+    /// first when ascending.
     /// </summary>
     public class PropertyComparer<T> : IComparer<T>
     {
@@ -17,28 +17,22 @@ namespace Qualara.Collections.Generic
         }
 
         public PropertyDescriptor Property { get; }
-
         public ListSortDirection Direction { get; }
 
-        /// <summary>
-        /// Compares the two items' values of Property; nulls come first when ascending, and values
-        /// that have no order of their own compare by their text.
-        /// </summary>
-        public virtual int Compare(T firstItem, T secondItem)
+        public virtual int Compare(T x, T y)
         {
-            var first = firstItem == null ? null : Property.GetValue(firstItem);
-            var second = secondItem == null ? null : Property.GetValue(secondItem);
-            if (first != null && second != null && !(first is System.IComparable))
-            {
-                return CompareByDirection(first.ToString(), second.ToString());
-            }
-            return CompareByDirection(first, second);
+            return CompareByDirection(Property.GetValue(x), Property.GetValue(y));
         }
 
-        /// <summary>Compares two values by their default order, reversed when descending.</summary>
-        protected int CompareByDirection<TValue>(TValue first, TValue second)
+        protected int CompareByDirection(object x, object y)
         {
-            int result = Comparer<TValue>.Default.Compare(first, second);
+            int result;
+            if (x == null)
+                result = y == null ? 0 : -1;
+            else if (y == null)
+                result = 1;
+            else
+                result = Comparer.Default.Compare(x, y);
             return Direction == ListSortDirection.Ascending ? result : -result;
         }
     }
