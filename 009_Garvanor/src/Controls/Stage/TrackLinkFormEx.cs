@@ -31,8 +31,6 @@ using TorleNex.Grid;
 using NorveRel;
 using NorveRel.Plate.Link;
 using NorveRel.Session;
-using PumpDrive;
-using ConfigurationSection = Garvanor.Configuration.ConfigurationSection;
 
 namespace Garvanor.Controls.Stage
 {
