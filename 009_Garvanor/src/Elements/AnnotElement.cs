@@ -20,6 +20,7 @@ using Garvanor.Tracks.Annot;
 
 namespace Garvanor.Elements
 {
+    using Balloon = LandaNor.Balloon.Balloon;
     /// <summary>
     /// One gene annotation on a track. It is drawn as a scaled box, or as exons joined by a line
     /// when the track renders directions, with an optional coding-region bar and quality marker.

@@ -15,6 +15,7 @@ using Garvanor.Forms;
 
 namespace Garvanor.Elements
 {
+	using Balloon = LandaNor.Balloon.Balloon;
 	/// <summary>
 	/// Genetic map marker model (sub)class.
 	/// </summary>

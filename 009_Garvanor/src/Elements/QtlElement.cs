@@ -13,6 +13,7 @@ using Garvanor.Tracks;
 
 namespace Garvanor.Elements
 {
+  using Balloon = LandaNor.Balloon.Balloon;
   /// <summary>
   /// The QtlElement denotes the chromosome position and the marker range.
   /// It does not override the Highlight(...) and UnHighlight(...) method for performance reason.

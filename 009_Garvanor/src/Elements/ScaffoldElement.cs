@@ -8,6 +8,7 @@ using Garvanor.Tracks;
 
 namespace Garvanor.Elements
 {
+  using Balloon = LandaNor.Balloon.Balloon;
   public abstract class AbstractScaffoldElement<TScaffoldElement> : SimpleChildElement<AbstractScaffoldTrack<TScaffoldElement>>, IBalloonEnabled 
     where TScaffoldElement : AbstractScaffoldElement<TScaffoldElement>, new()
   {

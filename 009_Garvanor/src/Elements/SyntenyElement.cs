@@ -15,6 +15,7 @@ using Garvanor.Tracks;
 
 namespace Garvanor.Elements
 {
+    using Balloon = LandaNor.Balloon.Balloon;
     /// <summary>
     /// Ribbon drawn for one connector between two maps. Sort order follows the start of the source
     /// span, so sorting a list of these orders them along the source map.

@@ -1,5 +1,6 @@
 namespace Garvanor.Forms
 {
+	using MapStage = Garvanor.Controls.MapStage;
 	using System;
 	using System.Collections.Generic;
 	using System.Linq;

@@ -13,6 +13,7 @@ namespace Garvanor.Elements.Connector;
 [Obsolete("Is now only used for static methods/properties")]
 public class TrackConnectorRibbonElement : AbstractBaseElement, IBalloonEnabled
 {
+    using Balloon = LandaNor.Balloon.Balloon;
     private static Color HighlightColor;
     private static int _alpha;
 

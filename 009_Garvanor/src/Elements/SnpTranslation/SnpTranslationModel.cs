@@ -19,6 +19,7 @@ using Garvanor.Tiles.Snp;
 
 namespace Garvanor.Elements.SnpTranslation
 {
+	using Balloon = LandaNor.Balloon.Balloon;
 	/// <summary>
 	/// Holds one gene's coding sequence, the lanes of samples with their chosen alleles, and the
 	/// mapping between nucleotide positions and screen pixels. Dispose must be called to unhook the

@@ -17,6 +17,7 @@ using System.IO;
 using System.Text;
 
 namespace Garvanor.Elements.TrackPanels {
+    using Balloon = LandaNor.Balloon.Balloon;
     public class NodeState {
         public NumId NodeId;
         public CheckState CheckState;

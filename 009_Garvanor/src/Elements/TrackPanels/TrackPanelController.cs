@@ -9,6 +9,7 @@ using Qualara.Db;
 using Qualara.GUI;
 using Qualara.Tree;
 using LandaNor.Balloon;
+using BalloonContainer = LandaNor.Balloon.BalloonContainer;
 
 namespace Garvanor.Elements.TrackPanels {
     public class TrackPanelController : ITrackPanelController, IDisposable {

@@ -39,6 +39,7 @@ using Rectangle = System.Drawing.Rectangle;
 
 namespace Garvanor.Elements.Tracks
 {
+	using Balloon = LandaNor.Balloon.Balloon;
 	[DefaultWidth(AnnotMapTrack.DEFAULT_TRACK_WIDTH)]
 	[MapType(MapType.Genomic)]
 	[SupportedDisplayModes(DisplayMode.Detail)]

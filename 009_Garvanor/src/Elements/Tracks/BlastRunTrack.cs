@@ -23,6 +23,7 @@ using Garvanor.Tracks;
 
 namespace Garvanor.Elements.Tracks
 {
+	using Balloon = LandaNor.Balloon.Balloon;
 	[DefaultWidth(DEFAULT_TRACK_WIDTH)]
 	[MapType(MapType.PlateClassic)]
 	[TrackType(TrackType.BlastRun)]

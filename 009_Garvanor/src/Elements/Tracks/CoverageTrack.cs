@@ -26,6 +26,7 @@ using Garvanor.Tracks.Snp;
 
 namespace Garvanor.Elements.Tracks
 {
+    using Balloon = LandaNor.Balloon.Balloon;
     [TrackType(NorveRel.CommonModels.Maps.TrackType.Coverage, ModelClass = typeof(CoverageTrackModel))]
     [SupportedDisplayModes(NorveRel.CommonModels.DisplayMode.Correspondences)]
     public class CoverageTrack : QuantTrack, ISnpChromView, ILaneManager

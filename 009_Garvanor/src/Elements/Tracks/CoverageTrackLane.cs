@@ -17,6 +17,7 @@ using Garvanor.Tracks.Quant;
 
 namespace Garvanor.Elements.Tracks
 {
+    using Balloon = LandaNor.Balloon.Balloon;
     public class CoverageTrackLane : QuantTrackLane, IRepaintableBitmapLane
     {
         private readonly string FullName;

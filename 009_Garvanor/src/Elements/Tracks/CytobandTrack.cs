@@ -23,6 +23,7 @@ using Color = System.Drawing.Color;
 
 namespace Garvanor.Elements.Tracks
 {
+    using Balloon = LandaNor.Balloon.Balloon;
     [DefaultWidth(80)]
     [TrackType(TrackType.CytobandTrack)]
     [SupportedDisplayModes(DisplayMode.Collapsed)]

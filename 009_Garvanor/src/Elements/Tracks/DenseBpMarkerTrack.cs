@@ -22,6 +22,7 @@ using DisplayMode = NorveRel.CommonModels.DisplayMode;
 
 namespace Garvanor.Elements.Tracks
 {
+    using Balloon = LandaNor.Balloon.Balloon;
     [DefaultWidth(DEFAULT_TRACK_WIDTH)]
     [NorveRel.Tracks.TrackType(NorveRel.CommonModels.Maps.TrackType.DenseBpMarkers)]
     [SupportedDisplayModes(DisplayMode.Transcripts)]

@@ -20,6 +20,7 @@ using Garvanor.Tracks;
      
 namespace Garvanor.Elements.Tracks
 { 
+    using Balloon = LandaNor.Balloon.Balloon;
     [DefaultWidth(10)]
     [MapType(MapType.ArtificialSequence)]
     [SupportedDisplayModes(DisplayMode.IndependentMapsDedicatedMode)]

@@ -11,6 +11,7 @@ using Garvanor.Controls.Collapse;
 
 namespace Garvanor.Elements.Tracks
 {
+	using Balloon = LandaNor.Balloon.Balloon;
 	/// <summary>
 	/// Track for genetic maps, always laid out stretched to the track; its default width comes from
 	/// the shared marker track rule.

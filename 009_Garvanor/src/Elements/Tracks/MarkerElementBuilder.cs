@@ -16,6 +16,7 @@ using Garvanor.Tracks;
 
 namespace Garvanor.Elements.Tracks
 {
+	using Balloon = LandaNor.Balloon.Balloon;
 	public struct BitmapConfig
 	{
 		public BitmapConfig(int numLayers, int bitmapWidth, bool fallThrough = true, int? bitmapHeight = null, string name = null)

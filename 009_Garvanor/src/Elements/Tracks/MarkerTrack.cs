@@ -19,6 +19,7 @@ using LandaNor;
 
 namespace Garvanor.Elements.Tracks
 {
+	using Balloon = LandaNor.Balloon.Balloon;
 	/// <summary>
 	/// A track for a sequence (accumulative length) plate that contains individual markers.
 	/// </summary>

@@ -21,6 +21,7 @@ using Garvanor.Forms;
 using Garvanor.Tracks;
 
 namespace Garvanor.Elements.Tracks {
+    using Balloon = LandaNor.Balloon.Balloon;
     [SupportedDisplayModes(new[] { DisplayMode.Vertical })]
     [DefaultWidth(DEFAULT_WIDTH)]
     public class QtlTrack : ScrollableTrack, IShowHideQtl {

@@ -12,6 +12,7 @@ using Qualara.GUI;
 using Garvanor.Tracks.Quant;
 
 namespace Garvanor.Elements.Tracks {
+    using Balloon = LandaNor.Balloon.Balloon;
     /// <summary>
     /// Coverage lane drawn from a cached heat-map bitmap rendered off the UI thread.
     /// </summary>

@@ -25,6 +25,7 @@ using static NorveRel.CommonModels.ModelUtils;
 
 
 namespace Garvanor.Elements.Tracks {
+    using Balloon = LandaNor.Balloon.Balloon;
 
     /// <summary>
     /// Fixed-width vertical ruler drawn at the map's left. It holds the selected region twice, as a

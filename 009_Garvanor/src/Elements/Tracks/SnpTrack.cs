@@ -19,6 +19,7 @@ using Qualara.Db;
 
 namespace Garvanor.Elements.Tracks
 {
+    using Balloon = LandaNor.Balloon.Balloon;
     /// <summary>
     /// The attribute names GetDefaultWidth below, so that static method must keep its name and its
     /// (TrackModel, Plate) signature.

@@ -28,6 +28,7 @@ using Garvanor.Tracks;
 
 namespace Garvanor.Elements.Tracks
 {
+	using Balloon = LandaNor.Balloon.Balloon;
 	/// <summary>
 	/// Vertical track that draws ribbons linking spans of this map to spans on other maps.
 	/// Overlapping ribbons are packed into lanes of SYNTENY_WIDTH pixels each. Elements are built

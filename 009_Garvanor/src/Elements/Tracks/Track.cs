@@ -21,6 +21,7 @@ using Garvanor.Tracks;
 
 namespace Garvanor.Elements.Tracks
 {
+    using Balloon = LandaNor.Balloon.Balloon;
     /// <summary>
     /// A column of data - genes, oligos, etc.
     /// </summary>

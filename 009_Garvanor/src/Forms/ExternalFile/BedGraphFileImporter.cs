@@ -15,6 +15,7 @@ using System.Linq;
 
 namespace Garvanor.Forms.ExternalFile
 {
+	using MapStage = Garvanor.Controls.MapStage;
 	/// <summary>
 	/// Imports BedGraph/Wiggle coverage into the SQLite store and exposes file records as overview
 	/// tracks.

@@ -17,6 +17,7 @@ using NorveRel.Plate;
 
 namespace Garvanor.Forms.ExternalFile
 {
+    using MapStage = Garvanor.Controls.MapStage;
     public class ExternalFileLauncher
     {
         /// <summary>

@@ -15,6 +15,7 @@ using Qualara.GUI;
 
 namespace Garvanor.Forms.Search
 {
+    using MapStage = Garvanor.Controls.MapStage;
     /// <summary>
     /// Form for Searching for markers and annotations
     /// To use, create an instance or register one in Hades and assign props from
