@@ -10,10 +10,11 @@ using JetBrains.Annotations;
 
 namespace Garvanor.Elements.Connector;
 
+using Balloon = LandaNor.Balloon.Balloon;
+
 [Obsolete("Is now only used for static methods/properties")]
 public class TrackConnectorRibbonElement : AbstractBaseElement, IBalloonEnabled
 {
-    using Balloon = LandaNor.Balloon.Balloon;
     private static Color HighlightColor;
     private static int _alpha;
 
