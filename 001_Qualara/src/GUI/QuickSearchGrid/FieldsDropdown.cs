@@ -127,8 +127,8 @@ namespace Qualara.GUI.QuickSearchGrid {
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
 		public string SelectedFieldName {
 			get {
-				var field = SelectedField;
-				return field == null ? null : field.PropertyName;
+				var @field = SelectedField;
+				return @field == null ? null : @field.PropertyName;
 			}
 			set {
 				if (dataSource == null) {

@@ -33,5 +33,12 @@ namespace Qualara.GUI.QuickSearchGrid
     public interface IValueColorProvider
     {
         Color? GetColor(object value);
+        IList<Color> GetAllColors();
+        bool IsGradient();
+
+        /// <summary>
+        /// How many distinct values the colours are for, when known.
+        /// </summary>
+        int? AllItemsCount { get; set; }
     }
 }
