@@ -417,9 +417,31 @@ namespace Qualara.Common
                 return reader.ReadToEnd();
         }
 
+        /// <summary>
+        /// Writes the text gzip-compressed to the stream, which stays open; DecompressStream reads
+        /// it back.
+        /// </summary>
+        public static void CompressToAsciiStream(Stream output, string text)
+        {
+            using (var zip = CompressBinaryStream(output))
+            {
+                var bytes = Encoding.ASCII.GetBytes(text);
+                zip.Write(bytes, 0, bytes.Length);
+            }
+        }
+
         #endregion
 
         #region Program
+
+        /// <summary>
+        /// The path with the placeholder, such as "{TEMP}", standing for the user's temporary
+        /// folder.
+        /// </summary>
+        public static string ExpandTempFileName(string path, string placeholder)
+        {
+            return path?.Replace(placeholder, Path.GetTempPath().TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar));
+        }
 
         public static string GetExePath()
         {
