@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using System.Threading;
+using Qualara.Common;
 
 namespace NorveRel.Bed
 {

@@ -8,6 +8,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using Qualara.Collections.Generic;
 
 namespace NorveRel.Ngs
 {

@@ -3,6 +3,7 @@ using NorveRel.Tiles;
 using System;
 using System.IO;
 using System.Linq;
+using Qualara.IO;
 
 namespace NorveRel.VCF
 {
