@@ -1,4 +1,5 @@
 using System.Windows.Forms;
+using Qualara;
 using Qualara.GUI;
 using Qualara.Threading;
 using SharpDX.Win32;

@@ -1,3 +1,4 @@
+using Qualara;
 using Qualara.GUI.Animation;
 using Qualara.IO;
 using Qualara.Threading;

@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
+using Qualara;
 using Qualara.GUI;
 using Qualara.Threading;
 

@@ -6,6 +6,7 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
+using Qualara;
 using Qualara.Collections;
 using Qualara.Collections.Generic;
 using Qualara.Common;

@@ -8,7 +8,7 @@ using Qualara.Collections.Generic;
 using Qualara.Common;
 using Qualara.Threading;
 using JetBrains.Annotations;
-using ControlExtensions = Qualara.ControlExtensions;
+using Qualara;
 
 namespace TorleNex.Menu
 {
