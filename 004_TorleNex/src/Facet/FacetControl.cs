@@ -351,7 +351,7 @@ namespace TorleNex.Facet
 			// "v1:" followed by the items joined with '|'.
 			state = Model == null || Model.SelectedItems == null || Model.SelectedItems.Count == 0
 				? null
-				: VERSION_TAG + Model.SelectedItems.JoinString(ITEM_SEPARATOR, 
+				: VERSION_TAG + QualaraUtil.JoinString(Model.SelectedItems, ITEM_SEPARATOR, 
 					it => new SavedFacetItem(it.Name, it.DockStyle).ToString());
 			// The return value is always false.
 			return false;

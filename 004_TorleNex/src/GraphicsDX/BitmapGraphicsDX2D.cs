@@ -59,7 +59,7 @@ namespace TorleNex.GraphicsDX
                                                                                    .AlphaMode.Unknown),
                                                                               imageDpi, imageDpi,
                                                                               Direct2D.RenderTargetUsage.None,
-                                                                              Direct2D.FeatureLevel.Default);
+                                                                              Direct2D.FeatureLevel.Level_DEFAULT);
 
             // The target draws straight into wicBitmap, so anything drawn shows up in the exports
             // without a separate copy step.

@@ -11,6 +11,7 @@ using SharpDX.DirectWrite;
 using SharpDX.Mathematics.Interop;
 using DXColor4 = SharpDX.Mathematics.Interop.RawColor4;
 using Factory = SharpDX.Direct2D1.Factory;
+using TextAntialiasMode = SharpDX.Direct2D1.TextAntialiasMode;
 
 namespace TorleNex.GraphicsDX
 {
@@ -197,7 +198,7 @@ namespace TorleNex.GraphicsDX
                 // The target is null after EndDraw dropped it on a lost device, so it is rebuilt
                 // here before the frame begins.
                 RecreateTarget();
-                MessageLogger?.WriteLine(MessageType.DEBUG, "ReCreate new render");
+                MessageLogger?.WriteLine(MessageType.Debug, "ReCreate new render");
             }
             // The flag must be set before onAntialiasingChanged runs, or that call does nothing.
             frameIsDrawing = true;
@@ -220,7 +221,7 @@ namespace TorleNex.GraphicsDX
             }
             catch (SharpDXException ex)
             {
-                MessageLogger?.WriteLine(MessageType.ERROR, "Exception:" + ex.Message);
+                MessageLogger?.WriteLine(MessageType.Error, "Exception:" + ex.Message);
                 // Only the lost-device result drops the target; it is disposed and set to null so
                 // the next BeginDraw rebuilds it, while any other device error is rethrown.
                 if (ex.HResult == unchecked((int)D2DERR_RECREATE_TARGET))
@@ -713,7 +714,7 @@ namespace TorleNex.GraphicsDX
             bool needsRotation = System.Math.Abs(rotationDegree) > Single.Epsilon;
             var oldTransform = Target.Transform;
             if (needsRotation)
-                Target.Transform = Matrix3x2.Rotation((float)((rotationDegree / 180.0) * Math.PI), x, y) * Target.Transform;
+                Target.Transform = Matrix3x2.Rotation((float)((rotationDegree / 180.0) * Math.PI), new Vector2(x, y)) * Target.Transform;
 
             float correctionX = 0f;
             float correctionY = 0f;

@@ -2,6 +2,7 @@ using SharpDX;
 using SharpDX.Mathematics.Interop;
 using SharpDX.Direct2D1;
 using SharpDX.DirectWrite;
+using BitmapRenderTarget = SharpDX.Direct2D1.BitmapRenderTarget;
 using Font = System.Drawing.Font;
 using RectangleF = System.Drawing.RectangleF;
 using Qualara.GUI;

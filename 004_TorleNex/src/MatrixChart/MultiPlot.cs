@@ -1539,7 +1539,7 @@ namespace TorleNex.MatrixChart
 
             // The column count is the longest row, since rows can have different lengths or be
             // null.
-            int rowMax = rows.Where(l => l != null).Select(l => l.Count).MaxOrDefault();
+            int rowMax = rows.Where(l => l != null).Select(l => l.Count).MaxOrDefault(0);
             xAxis.Spread(rowMax, leftMargin, rightMargin, cellPadding, _widthNormalization);
             yAxis.Spread(rows.Count, topMargin, bottomMargin, cellPadding, _widthNormalization);
 
