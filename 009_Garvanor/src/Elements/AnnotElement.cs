@@ -20,7 +20,6 @@ using Garvanor.Tracks.Annot;
 
 namespace Garvanor.Elements
 {
-    using Balloon = LandaNor.Balloon.Balloon;
     /// <summary>
     /// One gene annotation on a track. It is drawn as a scaled box, or as exons joined by a line
     /// when the track renders directions, with an optional coding-region bar and quality marker.
@@ -384,7 +383,7 @@ namespace Garvanor.Elements
             IsHighlighted = false;
         }
 
-        public Balloon CreateBalloon(Point mouseLocation, Balloon balloon = null)
+        public LandaNor.Balloon.Balloon CreateBalloon(Point mouseLocation, LandaNor.Balloon.Balloon balloon = null)
 		{
 		    var track = this.Parent as AnnotMapTrack;
 		    if (track == null || track.Model == null)

@@ -15,7 +15,6 @@ using Garvanor.Forms;
 
 namespace Garvanor.Elements
 {
-	using Balloon = LandaNor.Balloon.Balloon;
 	/// <summary>
 	/// Genetic map marker model (sub)class.
 	/// </summary>
@@ -389,7 +388,7 @@ namespace Garvanor.Elements
 			Cursor.Current = tmp;
 		}
 
-		public Balloon CreateBalloon(Point mouseLocation, Balloon balloon = null)
+		public LandaNor.Balloon.Balloon CreateBalloon(Point mouseLocation, LandaNor.Balloon.Balloon balloon = null)
 		{
 			var track = Parent as Track;
 			// No balloon is produced for markers outside a track or for tracks without a model.

@@ -13,7 +13,6 @@ using Garvanor.Tracks;
 
 namespace Garvanor.Elements
 {
-  using Balloon = LandaNor.Balloon.Balloon;
   /// <summary>
   /// The QtlElement denotes the chromosome position and the marker range.
   /// It does not override the Highlight(...) and UnHighlight(...) method for performance reason.
@@ -286,7 +285,7 @@ namespace Garvanor.Elements
     /// <param name="mouseLocation"></param>
     /// <param name="balloon"></param>
     /// <returns></returns>
-    public Balloon CreateBalloon(Point mouseLocation, Balloon balloon = null)
+    public LandaNor.Balloon.Balloon CreateBalloon(Point mouseLocation, LandaNor.Balloon.Balloon balloon = null)
     {
       var track = Parent as Track;
       if (track == null || track.Model == null) return null;

@@ -8,7 +8,6 @@ using Garvanor.Tracks;
 
 namespace Garvanor.Elements
 {
-  using Balloon = LandaNor.Balloon.Balloon;
   public abstract class AbstractScaffoldElement<TScaffoldElement> : SimpleChildElement<AbstractScaffoldTrack<TScaffoldElement>>, IBalloonEnabled 
     where TScaffoldElement : AbstractScaffoldElement<TScaffoldElement>, new()
   {
@@ -53,7 +52,7 @@ namespace Garvanor.Elements
 
     #region IBalloonEnabled Members
 
-    public Balloon CreateBalloon(Point mouseLocation, Balloon balloon = null)
+    public LandaNor.Balloon.Balloon CreateBalloon(Point mouseLocation, LandaNor.Balloon.Balloon balloon = null)
     {
       if (ParentTrack == null) return null;
       var trackModel = ParentTrack.Model;

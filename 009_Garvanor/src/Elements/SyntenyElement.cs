@@ -15,7 +15,6 @@ using Garvanor.Tracks;
 
 namespace Garvanor.Elements
 {
-    using Balloon = LandaNor.Balloon.Balloon;
     /// <summary>
     /// Ribbon drawn for one connector between two maps. Sort order follows the start of the source
     /// span, so sorting a list of these orders them along the source map.
@@ -218,7 +217,7 @@ namespace Garvanor.Elements
         {
             IsHighlighted = false;
         }
-        public Balloon CreateBalloon(Point mouseLocation, Balloon balloon = null)
+        public LandaNor.Balloon.Balloon CreateBalloon(Point mouseLocation, LandaNor.Balloon.Balloon balloon = null)
         {
 	        // The balloon text comes from the parent track's synteny model, so it is empty when
 	        // the element has no SyntenyTrack parent.

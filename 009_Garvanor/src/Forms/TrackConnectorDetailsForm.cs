@@ -1,6 +1,5 @@
 namespace Garvanor.Forms
 {
-	using MapStage = Garvanor.Controls.MapStage;
 	using System;
 	using System.Collections.Generic;
 	using System.Linq;
@@ -31,7 +30,7 @@ namespace Garvanor.Forms
 	public partial class TrackConnectorDetailsForm : XtraForm
 	{
 		private TrackConnectorRibbonDetails details;
-		private readonly MapStage mapStage;
+		private readonly Garvanor.Controls.MapStage mapStage;
 		private readonly SingleTaskExecutor<NumId, TrackConnectorRibbonDetails> loadExecutor;
 
 
@@ -61,7 +60,7 @@ namespace Garvanor.Forms
 
 
 		public TrackConnectorDetailsForm(
-			MapStage mapStage, TrackConnectorRibbon connector, IMapItem fromMap, IMapItem toMap) : this()
+			Garvanor.Controls.MapStage mapStage, TrackConnectorRibbon connector, IMapItem fromMap, IMapItem toMap) : this()
 		{
 			this.mapStage = mapStage;
 
@@ -74,7 +73,7 @@ namespace Garvanor.Forms
 		}
 
 
-		public static void ShowForm(MapStage mapStage, TrackConnectorRibbon connector, IMapItem fromMap, IMapItem toMap)
+		public static void ShowForm(Garvanor.Controls.MapStage mapStage, TrackConnectorRibbon connector, IMapItem fromMap, IMapItem toMap)
 		{
 			IoC.Hades.Get<TrackConnectorDetailsFormLauncher>().Show(mapStage, connector, fromMap, toMap);
 		}

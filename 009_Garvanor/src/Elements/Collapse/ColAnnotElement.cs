@@ -12,7 +12,7 @@ using Garvanor.Controls.Collapse;
 using Garvanor.Elements;
 using Garvanor.IoC;
 using Garvanor.Tracks;
-using IStackableElement = Garvanor.Elements.IStackableElement;
+using IStackableElement = Garvanor.Elements.Collapse.IStackableElement;
 using ColPanelPaintRequest = Garvanor.Controls.Collapse.ColPanelPaintRequest;
 
 namespace Garvanor.Elements.Collapse

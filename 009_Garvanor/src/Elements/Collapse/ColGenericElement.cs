@@ -4,7 +4,7 @@ using NorveRel.CommonModels;
 using Garvanor.Controls.Collapse;
 using Garvanor.Tracks;
 
-using IStackableElement = Garvanor.Elements.IStackableElement;
+using IStackableElement = Garvanor.Elements.Collapse.IStackableElement;
 
 namespace Garvanor.Elements.Collapse
 {

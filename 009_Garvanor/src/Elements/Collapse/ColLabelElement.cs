@@ -3,7 +3,7 @@ using System.Windows.Forms;
 using Qualara.GUI;
 using NorveRel.CommonModels;
 using Qualara.Common;
-using IStackableElement = Garvanor.Elements.IStackableElement;
+using IStackableElement = Garvanor.Elements.Collapse.IStackableElement;
 using JetBrains.Annotations;
 using Garvanor.Controls.Collapse;
 using Point = System.Drawing.Point;

@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Qualara.Common;
-using IStackableElement = Garvanor.Elements.IStackableElement;
-using IElementDistributor = Garvanor.Elements.IElementDistributor;
+using IStackableElement = Garvanor.Elements.Collapse.IStackableElement;
+using IElementDistributor = Garvanor.Elements.Collapse.IElementDistributor;
 
 namespace Garvanor.Elements.Collapse
 {
