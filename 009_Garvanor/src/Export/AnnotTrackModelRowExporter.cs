@@ -12,7 +12,7 @@ using Garvanor.Tracks.Annot;
 
 namespace Garvanor.Export
 {
-	[TrackType(TrackType.AnnotosRegular)]
+	[TrackType(TrackType.ANNOT_TRACK)]
 	public class AnnotTrackModelRowExporter : SimpleTrackModelRowExporter<AnnotTrackModel, GeneCoords>
 	{
 		protected override IList<GeneCoords> GetTrackElements()
@@ -49,7 +49,7 @@ namespace Garvanor.Export
 		{
 			// On bp maps the start is shifted to one-based, so Left 0 gives 1. Other unit types
 			// are exported unchanged.
-			int start = model.MapModel?.DistanceUnitType == DistanceUnitTypes.Bp ? element.Span.Left + 1 : element.Span.Left;
+			int start = model.MapModel?.DistanceUnitType == DistanceUnitTypes.BP_DU ? element.Span.Left + 1 : element.Span.Left;
 			return new AnnotExportRowKey(
 				trackModel.MapModel.MapItem.GenomeDnaId,
 				start,
@@ -67,19 +67,19 @@ namespace Garvanor.Export
 				},
 				{
 					RowExporter.START_FIELD_INT,
-					(tm, gc) => tm.MapModel?.DistanceUnitType == DistanceUnitTypes.Bp ? gc.Span.Start + 1 : gc.Span.Start
+					(tm, gc) => tm.MapModel?.DistanceUnitType == DistanceUnitTypes.BP_DU ? gc.Span.Start + 1 : gc.Span.Start
 				},
 				{
 					RowExporter.END_FIELD_INT,
-					(tm, gc) => tm.MapModel?.DistanceUnitType == DistanceUnitTypes.Bp ? gc.Span.End + 1 : gc.Span.End
+					(tm, gc) => tm.MapModel?.DistanceUnitType == DistanceUnitTypes.BP_DU ? gc.Span.End + 1 : gc.Span.End
 				},
 				{
 					RowExporter.START_FIELD_DOUBLE,
-					(tm, gc) => tm.MapModel?.DistanceUnitType == DistanceUnitTypes.Bp ? gc.Span.Start + 1 : gc.Span.Start
+					(tm, gc) => tm.MapModel?.DistanceUnitType == DistanceUnitTypes.BP_DU ? gc.Span.Start + 1 : gc.Span.Start
 				},
 				{
 					RowExporter.END_FIELD_DOUBLE,
-					(tm, gc) => tm.MapModel?.DistanceUnitType == DistanceUnitTypes.Bp ? gc.Span.End + 1 : gc.Span.End
+					(tm, gc) => tm.MapModel?.DistanceUnitType == DistanceUnitTypes.BP_DU ? gc.Span.End + 1 : gc.Span.End
 				},
 				{
 					AnnotRowExporter.STRAND_FIELD,

@@ -14,7 +14,7 @@ namespace Garvanor.Export
     /// Exports cytoband elements of a cytoband track, each keyed as a marker by marker id and
     /// mapping id.
     /// </summary>
-    [TrackType(TrackType.cytoband)]
+    [TrackType(TrackType.CYTOBAND_TRACK)]
     public class CytobandTrackModelRowExporter : SimpleTrackModelRowExporter<CytobandTrackModel, Cytoband>
     {
         protected override IList<Cytoband> GetTrackElements()

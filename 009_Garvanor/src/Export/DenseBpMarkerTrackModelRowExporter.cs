@@ -26,7 +26,7 @@ namespace Garvanor.Export
     /// checks to see if the interval region happens to be the whole map (and then null's it out).
     /// This could be modified to check for DenseBp track type and then just pass null all the time.
     /// </summary>
-    [TrackType(TrackType.markerdenseBP)]
+    [TrackType(TrackType.DENSE_BP_MARKER_TRACK)]
     public class DenseBpMarkerTrackModelRowExporter : TrackModelRowExporter<DenseBpMarkerTrackModel>
     {
         /// <summary>

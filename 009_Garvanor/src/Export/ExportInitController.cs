@@ -159,7 +159,7 @@ namespace Garvanor.Export
                                         SourceType = ExportSourceType.MapSet, 
                                         TrackName = map.Name, 
                                         MapSetId = req.MapSetId,
-                                        DistanceUnit = distanceUnit.Equals("bp") ? DistanceUnitTypes.Nucleotide : DistanceUnitTypes.Protein
+                                        DistanceUnit = distanceUnit.Equals("bp") ? DistanceUnitTypes.BP_DU : DistanceUnitTypes.CM_DU
                                     };
 
                                 var rowExporter = new GarvanorRowExporter(ExportStore, trackType.Value);
@@ -522,7 +522,7 @@ namespace Garvanor.Export
                         var sourceInfo = new ExportSourceInfo
                         {
                             SourceType = ExportSourceType.RealTimeBlast,
-                            DistanceUnit = DistanceUnitTypes.Nucleotide
+                            DistanceUnit = DistanceUnitTypes.BP_DU
                         };
 
                         var viewModel = ResolveExportViewModel("Real-time BLAST export",

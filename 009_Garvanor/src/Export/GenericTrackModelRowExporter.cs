@@ -12,9 +12,9 @@ namespace Garvanor.Export
     /// Exports marker-interval tracks for arbitrary, marker and physical track types, one row per
     /// interval.
     /// </summary>
-    [TrackType(TrackType.Arbitrary,
-         TrackType.Marker,
-         TrackType.Physical)]
+    [TrackType(TrackType.GENERIC_BP_TRACK,
+         TrackType.MARKER_TRACK,
+         TrackType.HEAT_TRACK)]
     public class GenericTrackModelRowExporter : SimpleTrackModelRowExporter<TrackModel, MarkerIntervalModel>
     {
         protected override IList<MarkerIntervalModel> GetTrackElements()

@@ -14,7 +14,7 @@ namespace Garvanor.Export
     /// <summary>
     /// Exports QTL mappings; one QTL may appear on several rows, one per mapping.
     /// </summary>
-    [TrackType(TrackType.Qtl)]
+    [TrackType(TrackType.QTL_TRACK)]
     public class QtlTrackModelRowExporter : SimpleTrackModelRowExporter<QtlTrackModel, QtlMappingModel>
     {
         protected override IList<QtlMappingModel> GetTrackElements()

@@ -13,7 +13,7 @@ namespace Garvanor.Export
     /// <summary>
     /// Exports scaffold-to-bp mappings, one row per scaffold mapping.
     /// </summary>
-    [TrackType(TrackType.ScaffoldBp)]
+    [TrackType(TrackType.SCAFFOLD_BP_TRACK)]
     public class ScaffoldBpTrackModelRowExporter : SimpleTrackModelRowExporter<ScaffoldBpTrackModel, ScaffoldBpMapping>
     {
         protected override IList<ScaffoldBpMapping> GetTrackElements()

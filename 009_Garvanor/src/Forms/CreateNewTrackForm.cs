@@ -95,7 +95,7 @@ namespace Garvanor.Forms
             TrackId = trackModel.TrackId.Value;
             // Captured once here and passed to every marker query, so the unit type cannot change
             // while the dialog is open.
-            this.isBp = trackModel.MapModel.DistanceUnitType == DistanceUnitTypes.Bp;
+            this.isBp = trackModel.MapModel.DistanceUnitType == DistanceUnitTypes.BP_DU;
 
             // InitializeComponent has already subscribed GeneticMapFilter_Load, and Load handlers
             // run in subscription order. That handler sets store, which MarkerDataExec needs, so

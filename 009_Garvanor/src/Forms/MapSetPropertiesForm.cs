@@ -121,7 +121,7 @@ namespace Garvanor.Forms
 
             // Chromosome share, chromosome count, N share and total sequence length are shown only
             // for maps measured in bases.
-            var isPhysical = result.DistanceUnit == DistanceUnitTypes.Bases;
+            var isPhysical = result.DistanceUnit == DistanceUnitTypes.BP_DU;
             textBoxChromPerc.Visible = isPhysical;
             labelChromPerc.Visible = isPhysical;
             textBoxChromCount.Visible = isPhysical;
@@ -359,7 +359,7 @@ namespace Garvanor.Forms
         {
             // The unit label and the rounding of the bin label both depend on this: bp with 1
             // digit for bases, cM with 2 otherwise.
-            var binToPhysicalDist = propertiesDb?.DistanceUnit == DistanceUnitTypes.Bases;
+            var binToPhysicalDist = propertiesDb?.DistanceUnit == DistanceUnitTypes.BP_DU;
 
             // Tooltip labels are rebuilt on every redraw so they match the item ids of the new
             // model.

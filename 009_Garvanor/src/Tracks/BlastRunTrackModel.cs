@@ -19,7 +19,7 @@ namespace Garvanor.Tracks {
     /// <summary>
     /// Track of BLAST hits on a chromosome, merged in pieces as nucleotide ranges arrive.
     /// </summary>
-    [TrackType(TrackType.ChromosomeBlast)]
+    [TrackType(TrackType.BLAST_RUN_TRACK)]
     public class BlastRunTrackModel : TrackModel {
         public static readonly Color DEFAULT_DIR_COLOR = Color.FromArgb(0, 128, 0);
 
@@ -45,7 +45,7 @@ namespace Garvanor.Tracks {
 
         public BlastRunTrackModel(TrackInfo info, MapModel mapModel) : base(info, mapModel)
         {
-            displayMode = DisplayMode.FlatAndSeq10k;
+            displayMode = DisplayMode.FLAT;
             DirColor = Color.Empty;
             OppColor = Color.Empty;
             TrackType = TrackType.ChromosomeBlast;

@@ -18,7 +18,7 @@ namespace Garvanor.Tracks
     /// <summary>
     /// Track of chromosome bands.
     /// </summary>
-    [TrackType(TrackType.FeatureCytoBand)]
+    [TrackType(TrackType.CYTOBAND_TRACK)]
     [UsedImplicitly]
     public class CytobandTrackModel : TrackModel {
 

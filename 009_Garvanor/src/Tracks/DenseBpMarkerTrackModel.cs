@@ -16,7 +16,7 @@ namespace Garvanor.Tracks
     /// <summary>
     /// Track of dense base-pair markers, drawn through a tile provider.
     /// </summary>
-    [TrackType(TrackType.BpDenseMarkers)]
+    [TrackType(TrackType.DENSE_BP_MARKER_TRACK)]
     public class DenseBpMarkerTrackModel : TrackModel
     {
         public MarkerTileProvider TileProvider { get; private set; }

@@ -12,10 +12,10 @@ namespace Garvanor.Tracks
     /// Built-in track with fixed name and order; it needs no data load, hence IsLoaded is set at
     /// construction.
     /// </summary>
-    [TrackType(TrackType.GcPercent)]
+    [TrackType(TrackType.GC_TRACK)]
     public class GcTrackModel : TrackModel
     {
-        public const TrackType TRACK_TYPE = TrackType.GcPercent;
+        public const TrackType TRACK_TYPE = TrackType.GC_TRACK;
         /// <summary>
         /// Negative order numbers place built-in tracks ahead of data tracks; GC-content at -999
         /// sorts before the ruler at -100.
@@ -29,7 +29,7 @@ namespace Garvanor.Tracks
             Name = TRACK_NAME;
             TrackType = TRACK_TYPE;
             OrderNo = TRACK_ORDER_NO;
-            DisplayMode = DisplayMode.ForceHeat;
+            DisplayMode = DisplayMode.HEAT_MAP;
             IsLoaded = true;
         }
 

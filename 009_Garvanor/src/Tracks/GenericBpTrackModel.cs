@@ -14,7 +14,7 @@ namespace Garvanor.Tracks
     /// <summary>
     /// Track of base-pair marker intervals, also the base of the heat map track.
     /// </summary>
-    [TrackType(TrackType.BpMarkers)]
+    [TrackType(TrackType.GENERIC_BP_TRACK)]
     public class GenericBpTrackModel : TrackModel {
         public GenericBpTrackModel(TrackInfo info, MapModel mapModel) : base(info, mapModel) {
             TrackType = TrackType.BpMarkers;
@@ -79,7 +79,7 @@ namespace Garvanor.Tracks
                 lock (SyncRoot) {
                     // True only when the map measures in bases; only range merges then adjust
                     // intervals through AdjustForBp.
-                    var doMegabaseConversion = MapModel?.DistanceUnitType == DistanceUnitTypes.Base;
+                    var doMegabaseConversion = MapModel?.DistanceUnitType == DistanceUnitTypes.BP_DU;
                     
                     // Full data replaces Intervals outright; both branches do the same thing.
                     if (bpTrackData.NucRange == null) {

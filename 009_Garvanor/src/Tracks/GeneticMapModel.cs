@@ -10,7 +10,7 @@ namespace Garvanor.Tracks
         public GeneticMapModel()
         {
             MapType = MapType.Genetic;
-            DistanceUnitType = DistanceUnitTypes.CentiMorgan;
+            DistanceUnitType = DistanceUnitTypes.CM_DU;
         }
     }
 }

@@ -10,7 +10,7 @@ namespace Garvanor.Tracks {
     /// <summary>
     /// Heat map intervals; discarded ranges are freed while the track is not fully loaded.
     /// </summary>
-    [TrackType(TrackType.HeatMap)]
+    [TrackType(TrackType.HEAT_TRACK)]
     public class HeatTrackModel : GenericBpTrackModel {
         public HeatTrackModel(TrackInfo trackInfo, MapModel mapModel) : base(trackInfo, mapModel) {
             TrackType = TrackType.HeatMap;

@@ -91,7 +91,7 @@ namespace Garvanor.Tracks {
 		#region MAP TYPES
 		public MapType MapType;
 
-		public DistanceUnitTypes DistanceUnitType = DistanceUnitTypes.NONE;
+		public DistanceUnitTypes DistanceUnitType = DistanceUnitTypes.UNKNOWN_DU;
 		#endregion
 
 		#region POSITION

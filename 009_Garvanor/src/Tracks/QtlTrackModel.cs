@@ -26,7 +26,7 @@ namespace Garvanor.Tracks {
 	/// Track for QTL intervals; QTLs can be hidden per track on top of each QTL's own IsVisible
 	/// flag.
 	/// </summary>
-	[TrackType(TrackType.QTL)]
+	[TrackType(TrackType.QTL_TRACK)]
 	public class QtlTrackModel : TrackModel {
 
 		#region QTL MODEL
@@ -73,7 +73,7 @@ namespace Garvanor.Tracks {
 		#endregion
 
 		public QtlTrackModel(TrackInfo info, MapModel mapModel) : base(info, mapModel) {
-			displayMode = DisplayMode.QTL_WHOLE_INTERVAL;
+			displayMode = DisplayMode.STACKED;
 			hiddenQtls = new HashSet<NumId>();
 			TrackType = TrackType.QTL;
 		}

@@ -7,10 +7,10 @@ namespace Garvanor.Tracks
     /// <summary>
     /// Built-in ruler track; always marked loaded and shown by default.
     /// </summary>
-    [TrackType(TrackType.Ruler)]
+    [TrackType(TrackType.RULER_TRACK)]
     public class RulerTrackModel : TrackModel
     {
-        public const TrackType TRACK_TYPE = TrackType.Ruler;
+        public const TrackType TRACK_TYPE = TrackType.RULER_TRACK;
         /// <summary>
         /// Sorts after GC-content (-999) but before data tracks.
         /// </summary>
@@ -23,7 +23,7 @@ namespace Garvanor.Tracks
             Name = TRACK_NAME;
             TrackType = TRACK_TYPE;
             OrderNo = TRACK_ORDER_NO;
-            DisplayMode = DisplayMode.ForceHeat;
+            DisplayMode = DisplayMode.HEAT_MAP;
             IsLoaded = true;
         }
 

@@ -16,7 +16,7 @@ namespace Garvanor.Tracks {
 	/// <summary>
 	/// Track of bp scaffold alignments; partial responses are merged, sorted by left end.
 	/// </summary>
-	[TrackType(TrackType.SCAFFOLD_BP_MAPPING)]
+	[TrackType(TrackType.SCAFFOLD_BP_TRACK)]
 	public class ScaffoldBpTrackModel : TrackModel {
 		//Bp alignment of the current track
 		private IList<ScaffoldBpMapping> scaffolds = null;
@@ -41,7 +41,7 @@ namespace Garvanor.Tracks {
 				}
 			}
 			TrackType = TrackType.SCAFFOLD_BP_MAPPING;
-			displayMode = DisplayMode.FEATURE; //Using FEATURE prevents a fallback to non-existing QtlMapModel to return a NONE displayMode
+			displayMode = DisplayMode.FLAT; //Using FLAT prevents a fallback to non-existing QtlMapModel to return a NONE displayMode
 		}
 
 		public override void MergeTrackData(ITrackData trackData) {

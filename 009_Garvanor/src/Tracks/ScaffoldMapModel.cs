@@ -8,7 +8,7 @@ namespace Garvanor.Tracks {
 	public class ScaffoldMapModel : MapModel {
 		public ScaffoldMapModel() {
 			MapType = MapType.SCAFFOLD_MAP;
-			DistanceUnitType = DistanceUnitTypes.NONE;
+			DistanceUnitType = DistanceUnitTypes.UNKNOWN_DU;
 		}
 	}
 }

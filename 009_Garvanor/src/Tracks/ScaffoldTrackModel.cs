@@ -10,7 +10,7 @@ namespace Garvanor.Tracks {
 	/// <summary>
 	/// Contains the info of a scaffold track
 	/// </summary>
-	[TrackType(TrackType.SCAFFOLD)]
+	[TrackType(TrackType.SCAFFOLD_TRACK)]
 	public class ScaffoldTrackModel : TrackModel {
 		//Info of the current track
 		private IList<ScaffoldMapping> scaffolds;

@@ -14,7 +14,7 @@ using Garvanor.IoC;
 
 namespace Garvanor.Tracks
 {
-	[TrackType(TrackType.Synteny)]
+	[TrackType(TrackType.SYNTENY_TRACK)]
 	public class SyntenyTrackModel : TrackModel
 	{
 		public readonly SyntenyMapDetailsProvider SyntenyMapDataProvider;
@@ -31,7 +31,7 @@ namespace Garvanor.Tracks
 		public SyntenyTrackModel(TrackInfo info, MapModel mapModel)
 			: base(info, mapModel)
 		{
-			displayMode = DisplayMode.Ribbon;
+			displayMode = DisplayMode.FLAT;
 
 			TrackType = TrackType.Synteny;
 

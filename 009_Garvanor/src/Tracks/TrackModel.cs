@@ -21,7 +21,7 @@ using Color = System.Drawing.Color;
 
 namespace Garvanor.Tracks
 {
-  [TrackType(TrackType.NONE)]
+  [TrackType(TrackType.Unknown)]
   public class TrackModel : ITrackModel, IDisposable
   {
     public readonly object SyncRoot = new object();
@@ -41,7 +41,7 @@ namespace Garvanor.Tracks
 
     public string OriginalFileName { get; set; }
 
-    protected DisplayMode displayMode = DisplayMode.Default;
+    protected DisplayMode displayMode = DisplayMode.DEFAULT;
 
     private bool _isLoaded;
 

@@ -10,7 +10,7 @@ namespace Garvanor.Tracks
     public UnknownMapModel()
     {
       MapType = MapType.UNKNOWN;
-      DistanceUnitType = DistanceUnitTypes.MEGABASES;
+      DistanceUnitType = DistanceUnitTypes.UNKNOWN_DU;
     }
   }
 }

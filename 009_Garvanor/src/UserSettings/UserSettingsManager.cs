@@ -398,7 +398,7 @@ namespace Garvanor.UserSettings
 		{
 			if (AssertEmptyParameters(mapSetAccession, trackName))
 			{
-				return DisplayMode.Undefined;
+				return DisplayMode.AUTO;
 			}
 
 			var mapSetPool = GetMapSetPool(mapSetAccession);
@@ -409,7 +409,7 @@ namespace Garvanor.UserSettings
 				var trackSettings = mapSetPool.AllSettingsReferenceToArray(trackName);
 				if (trackSettings.Count() == 0)
 				{
-					return DisplayMode.Undefined;
+					return DisplayMode.AUTO;
 				}
 
 				foreach (var pair in trackSettings)

@@ -322,7 +322,7 @@ namespace Garvanor.Common.Menu
             QualaraMenuItem displayModeItem = new QualaraMenuItem("Display mode", "DisplayMode", null, orderNo);
             List<ICrsMenuItem> childItems = new List<ICrsMenuItem>();
 
-            childItems.Add(CreateDisplayModeMenuItem(DisplayMode.Auto, trackModel, 0));
+            childItems.Add(CreateDisplayModeMenuItem(DisplayMode.AUTO, trackModel, 0));
             int no = 1;
             foreach (DisplayMode displayMode in allowedDisplayModes)
             {

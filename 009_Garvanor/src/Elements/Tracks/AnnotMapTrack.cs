@@ -41,8 +41,8 @@ namespace Garvanor.Elements.Tracks
 {
 	using Balloon = LandaNor.Balloon.Balloon;
 	[DefaultWidth(AnnotMapTrack.DEFAULT_TRACK_WIDTH)]
-	[MapType(MapType.Genomic)]
-	[SupportedDisplayModes(DisplayMode.Detail)]
+	[MapType(MapType.Physical)]
+	[SupportedDisplayModes(DisplayMode.STACKED)]
 	public partial class AnnotMapTrack : Track
 	{
 		private const int IMH = 800;

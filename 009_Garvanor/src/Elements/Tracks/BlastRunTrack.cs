@@ -25,10 +25,10 @@ namespace Garvanor.Elements.Tracks
 {
 	using Balloon = LandaNor.Balloon.Balloon;
 	[DefaultWidth(DEFAULT_TRACK_WIDTH)]
-	[MapType(MapType.PlateClassic)]
-	[TrackType(TrackType.BlastRun)]
+	[MapType(MapType.Unknown)]
+	[TrackType(TrackType.BLAST_RUN_TRACK)]
 	[UsedImplicitly]
-	[SupportedDisplayModes(DisplayMode.PlateDetails)]
+	[SupportedDisplayModes(DisplayMode.FLAT)]
 	public class BlastRunTrack : ScrollableTrack, INucCoordTransformer
 	{
 		public const int DEFAULT_TRACK_WIDTH = 50;

@@ -27,8 +27,8 @@ using Garvanor.Tracks.Snp;
 namespace Garvanor.Elements.Tracks
 {
     using Balloon = LandaNor.Balloon.Balloon;
-    [TrackType(NorveRel.CommonModels.Maps.TrackType.Coverage, ModelClass = typeof(CoverageTrackModel))]
-    [SupportedDisplayModes(NorveRel.CommonModels.DisplayMode.Correspondences)]
+    [TrackType(NorveRel.CommonModels.Maps.TrackType.QUANT_TRACK, ModelClass = typeof(CoverageTrackModel))]
+    [SupportedDisplayModes(NorveRel.CommonModels.DisplayMode.HEAT_MAP)]
     public class CoverageTrack : QuantTrack, ISnpChromView, ILaneManager
     {
         public const int MAX_TILES = 14;

@@ -25,8 +25,8 @@ namespace Garvanor.Elements.Tracks
 {
     using Balloon = LandaNor.Balloon.Balloon;
     [DefaultWidth(80)]
-    [TrackType(TrackType.CytobandTrack)]
-    [SupportedDisplayModes(DisplayMode.Collapsed)]
+    [TrackType(TrackType.CYTOBAND_TRACK)]
+    [SupportedDisplayModes(DisplayMode.FLAT)]
     public sealed class CytobandTrack : Track
     {
         private static readonly Color Color = Color.Black;

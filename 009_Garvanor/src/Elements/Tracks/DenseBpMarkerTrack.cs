@@ -24,8 +24,8 @@ namespace Garvanor.Elements.Tracks
 {
     using Balloon = LandaNor.Balloon.Balloon;
     [DefaultWidth(DEFAULT_TRACK_WIDTH)]
-    [NorveRel.Tracks.TrackType(NorveRel.CommonModels.Maps.TrackType.DenseBpMarkers)]
-    [SupportedDisplayModes(DisplayMode.Transcripts)]
+    [NorveRel.Tracks.TrackType(NorveRel.CommonModels.Maps.TrackType.DENSE_BP_MARKER_TRACK)]
+    [SupportedDisplayModes(DisplayMode.HEAT_MAP)]
     public class DenseBpMarkerTrack : ScrollableTrack
     {
         public const int DEFAULT_TRACK_WIDTH = 100;

@@ -22,8 +22,8 @@ namespace Garvanor.Elements.Tracks
 { 
     using Balloon = LandaNor.Balloon.Balloon;
     [DefaultWidth(10)]
-    [MapType(MapType.ArtificialSequence)]
-    [SupportedDisplayModes(DisplayMode.IndependentMapsDedicatedMode)]
+    [MapType(MapType.Unknown)]
+    [SupportedDisplayModes(DisplayMode.HEAT_MAP)]
     public partial class GcTrack : Track 
     {
         public const int TRACK_WIDTH = 10;

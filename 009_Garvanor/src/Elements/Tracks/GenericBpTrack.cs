@@ -43,8 +43,8 @@ namespace Garvanor.Elements.Tracks {
 	/// A Body Position track for the linear map.
 	/// </summary>
 	[DefaultWidth(DEFAULT_TRACK_WIDTH)]
-	[NorveRel.Tracks.TrackType(TrackType.Body_Position_Multi, TrackType.Body_Position_Single)]
-	[Garvanor.Controls.Collapse.SupportedDisplayModes(DisplayMode.Collapse)]
+	[NorveRel.Tracks.TrackType(TrackType.GENERIC_BP_TRACK)]
+	[Garvanor.Controls.Collapse.SupportedDisplayModes(DisplayMode.FLAT)]
 	public class GenericBpTrack : ScrollableTrack {
 		public const int DEFAULT_TRACK_WIDTH = 100;
 		public  const int REASONABLE_MAX_TRACK_WIDTH = 150;

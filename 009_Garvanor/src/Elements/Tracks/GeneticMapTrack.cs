@@ -17,7 +17,7 @@ namespace Garvanor.Elements.Tracks
 	/// the shared marker track rule.
 	/// </summary>
 	[DefaultWidth(nameof(GetDefaultWidth))]
-	[SupportedDisplayModes(DisplayMode.TrackStretched)]
+	[SupportedDisplayModes(DisplayMode.FLAT)]
 	[MapType(MapType.Genetic)]
 	public class GeneticMapTrack : MarkerTrack
 	{

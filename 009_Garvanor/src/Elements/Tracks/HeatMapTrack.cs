@@ -18,8 +18,8 @@ using Garvanor.Controls.Collapse;
 namespace Garvanor.Elements.Tracks
 {
 	[DefaultWidth(nameof(GetDefaultWidth))]
-	[TrackType(TrackType.CoordinateComparison)]
-	[SupportedDisplayModes(DisplayMode.IndividualTileStrip)]
+	[TrackType(TrackType.HEAT_TRACK)]
+	[SupportedDisplayModes(DisplayMode.HEAT_MAP)]
 	public class HeatMapTrack : MarkerTrack, ICrsContextMenuProvider
 	{
 		public const int HEAT_MAP_WIDTH = 8;

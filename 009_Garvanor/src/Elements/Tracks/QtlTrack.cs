@@ -22,7 +22,7 @@ using Garvanor.Tracks;
 
 namespace Garvanor.Elements.Tracks {
     using Balloon = LandaNor.Balloon.Balloon;
-    [SupportedDisplayModes(new[] { DisplayMode.Vertical })]
+    [SupportedDisplayModes(new[] { DisplayMode.STACKED })]
     [DefaultWidth(DEFAULT_WIDTH)]
     public class QtlTrack : ScrollableTrack, IShowHideQtl {
 

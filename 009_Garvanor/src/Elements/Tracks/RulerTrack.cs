@@ -183,7 +183,7 @@ namespace Garvanor.Elements.Tracks {
 
                 // Non-Bp units are floored so the readout shows whole units. Bp readouts are left
                 // as they are.
-                if (Model.MapModel.DistanceUnitType != DistanceUnitTypes.Bp) {
+                if (Model.MapModel.DistanceUnitType != DistanceUnitTypes.BP_DU) {
                     z = Math.Floor(z);
                 }
 
@@ -427,7 +427,7 @@ namespace Garvanor.Elements.Tracks {
                         return;
                     }
 
-                    bool wholeUnits = Model.MapModel.DistanceUnitType != DistanceUnitTypes.Bp;
+                    bool wholeUnits = Model.MapModel.DistanceUnitType != DistanceUnitTypes.BP_DU;
                     // Ticks are spaced about five text heights apart on screen, converted to model
                     // units and then rounded to a readable step. Whole-unit maps never step below
                     // 1.

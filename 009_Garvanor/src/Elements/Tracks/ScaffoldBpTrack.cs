@@ -14,8 +14,8 @@ namespace Garvanor.Elements.Tracks {
 
 
     [DefaultWidth(80)]
-    [MapType(MapType.Sequence)]
-    [TrackType(TrackType.ScaffoldBp)]
+    [MapType(MapType.ScaffoldBpMap)]
+    [TrackType(TrackType.SCAFFOLD_BP_TRACK)]
     [SupportedDisplayModes()]
     public class ScaffoldBpTrack : AbstractScaffoldTrack<ScaffoldBpElement> {
 

@@ -13,7 +13,7 @@ namespace Garvanor.Elements.Tracks {
 
 
     [DefaultWidth(80)]
-    [TrackType(TrackType.Scaffold)]
+    [TrackType(TrackType.SCAFFOLD_TRACK)]
     [SupportedDisplayModes()]
     public class ScaffoldTrack : AbstractScaffoldTrack<ScaffoldElement> {
 

@@ -25,8 +25,8 @@ namespace Garvanor.Elements.Tracks
     /// (TrackModel, Plate) signature.
     /// </summary>
     [DefaultWidth("GetDefaultWidth")]
-    [TrackType(TrackType.SNP, ModelClass = typeof(SnpTrackModel))]
-    [SupportedDisplayModes(DisplayMode.COLLAPSED)]
+    [TrackType(TrackType.Unknown, ModelClass = typeof(SnpTrackModel))]
+    [SupportedDisplayModes(DisplayMode.FLAT)]
     internal class SnpTrack : ScrollableTrack, ISnpChromView, ILaneManager
     {
         internal const string LANES_TO_RENDER = "stLtR";

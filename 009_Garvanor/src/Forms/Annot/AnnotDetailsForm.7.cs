@@ -81,8 +81,6 @@ namespace Garvanor.Forms.Annot
 
 		#endregion
 
-		public Garvanor.Annot.AnnotQualityConfigLoader AnnotQualityConfigLoader { get; set; }
-
 		/// <summary>
 		/// Static, so the last chosen tab is kept across every instance of this form within the
 		/// process.
@@ -116,8 +114,6 @@ namespace Garvanor.Forms.Annot
          );
 
 
-		private string method;
-		private GeneCoords geneCoords;
 
 
 		/// <summary>

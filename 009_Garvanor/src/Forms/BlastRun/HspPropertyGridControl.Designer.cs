@@ -241,7 +241,7 @@ namespace Garvanor.Forms.BlastRun
 			this.intervalAlSeq.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Left | System.Windows.Forms.AnchorStyles.Right)));
 			this.layoutGrid.SetColumnSpan(this.intervalAlSeq, 2);
 			this.binderHsp.SetDataPropertyName(this.intervalAlSeq, null);
-			this.intervalAlSeq.DistanceUnit = NorveRel.CommonModels.Maps.DistanceUnitTypes.NucleotideLetter;
+			this.intervalAlSeq.DistanceUnit = NorveRel.CommonModels.Maps.DistanceUnitTypes.BP_DU;
 			this.isInternalIdExtender.SetIsInternalIdControl(this.intervalAlSeq, false);
 			this.intervalAlSeq.Location = new System.Drawing.Point(3, 159);
 			this.intervalAlSeq.Name = "intervalAlSeq";

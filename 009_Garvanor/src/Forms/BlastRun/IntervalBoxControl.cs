@@ -18,7 +18,7 @@ namespace Garvanor.Forms.BlastRun
 		/// <summary>
 		/// The distance unit for the interval coordinates; affects formatting
 		/// </summary>
-		[Description("The distance unit for the interval coordinates; affects formatting"), DefaultValue(DistanceUnitTypes.Base)]
+		[Description("The distance unit for the interval coordinates; affects formatting"), DefaultValue(DistanceUnitTypes.BP_DU)]
 		public DistanceUnitTypes DistanceUnit
 		{
 			get { return distanceUnit; }
@@ -28,7 +28,7 @@ namespace Garvanor.Forms.BlastRun
 				switch (value)
 				{
 					// Base pairs are shown as whole numbers; centimorgans keep three decimals.
-					case DistanceUnitTypes.Base: format = "{0:N0} bp"; break;
+					case DistanceUnitTypes.BP_DU: format = "{0:N0} bp"; break;
 					case DistanceUnitTypes.Centimorgan: format = "{0:N3} cM"; break;
 					default: format = "{0:N0}"; break;
 				}
@@ -95,7 +95,7 @@ namespace Garvanor.Forms.BlastRun
 				if (value != null)
 				{
 					// Integer intervals are taken as base coordinates.
-					distanceUnit = DistanceUnitTypes.Base;
+					distanceUnit = DistanceUnitTypes.BP_DU;
 					DataSource = value.ToIntervalD();
 				}
 				else
@@ -115,7 +115,7 @@ namespace Garvanor.Forms.BlastRun
 			dataSource = null;
 			// Set through the property so the format string is built. This must follow
 			// InitializeComponent because the setter writes to the text boxes.
-			DistanceUnit = DistanceUnitTypes.Base;
+			DistanceUnit = DistanceUnitTypes.BP_DU;
 		}
 
 		/// <summary>
@@ -137,7 +137,7 @@ namespace Garvanor.Forms.BlastRun
 				double theEnd = dataSource.End;
 				// Base positions are shown one-based and the length counts both ends. Example:
 				// Start 0 and End 9 show as 1 bp and 10 bp. Centimorgans are shown unshifted.
-				if (distanceUnit == DistanceUnitTypes.Base)
+				if (distanceUnit == DistanceUnitTypes.BP_DU)
 				{
 					theStart += 1;
 					theEnd += 1;

@@ -30,7 +30,7 @@ namespace Garvanor.Forms.Export
         {
             // Nucleotide maps shift both ends by one. For example, coordinates 0 to 999 give the
             // bounds 1 to 1000. Other unit types are used unchanged.
-            var mapBounds = mapModel.DistanceUnitType == DistanceUnitTypes.Nucleotide 
+            var mapBounds = mapModel.DistanceUnitType == DistanceUnitTypes.BP_DU 
                             ? new IntervalD(mapModel.MinCoord + 1, mapModel.MaxCoord + 1)
                             : new IntervalD(mapModel.MinCoord, mapModel.MaxCoord);
 

@@ -20,7 +20,7 @@ namespace Garvanor.Tracks.Annot
         public AnnotMapModel()
         {
             MapType = MapType.Annot;
-            DistanceUnitType = DistanceUnitTypes.NtDistanceUnitType;
+            DistanceUnitType = DistanceUnitTypes.BP_DU;
             TrackModels = new List<TrackModel>();
         }
     }

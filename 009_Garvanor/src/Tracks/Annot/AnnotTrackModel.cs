@@ -25,7 +25,7 @@ using LandaNor.Balloon;
 
 namespace Garvanor.Tracks.Annot
 {
-    [TrackType(TrackType.ANNOT)]
+    [TrackType(TrackType.ANNOT_TRACK)]
     public class AnnotTrackModel : TrackModel
     {
         public readonly OrfTileProvider OrfTileProvider;
@@ -108,7 +108,7 @@ namespace Garvanor.Tracks.Annot
             : base(info, mapModel)
         {
             Genes = new List<GeneCoords>();
-            displayMode = DisplayMode.Line;
+            displayMode = DisplayMode.STACKED;
             Method = info.Method ?? this.Name;
             TrackType = TrackType.ANNOT;
             OrfTileProvider = new OrfTileProvider(this);

@@ -29,8 +29,8 @@ namespace Garvanor.Tracks.Bed
     /// </summary>
     [DefaultWidth(DEFAULT_TRACK_WIDTH)]
     [SupportedDisplayModes(DisplayMode.DEFAULT,
-        DisplayMode.BEDGRAPH, DisplayMode.XY)]
-    [TrackType(TrackType.BEDGRAPH)]
+        DisplayMode.BARS, DisplayMode.XY)]
+    [TrackType(TrackType.Unknown)]
     [UsedImplicitly]
     public class BedGraphTrack : ResizableTrack
     {

@@ -19,7 +19,7 @@ using Garvanor.Tiles.Bed;
 
 namespace Garvanor.Tracks.Bed
 {
-	[TrackType(TrackType.BedGraph)]
+	[TrackType(TrackType.Unknown)]
 	public class BedGraphTrackModel : TrackModel
 	{
 		/// <summary>
@@ -167,7 +167,7 @@ namespace Garvanor.Tracks.Bed
 
 		public BedGraphTrackModel(TrackInfo info, MapModel mapModel, IBedGraphDao bedGraphDao, IBucket bucket = null) : base(info, mapModel)
 		{
-			displayMode = DisplayMode.None;
+			displayMode = DisplayMode.AUTO;
 			TrackType = TrackType.BedGraph;
 			BedGraphDao = bedGraphDao;
 			TrackInfo = info;

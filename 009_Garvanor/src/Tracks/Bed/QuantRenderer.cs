@@ -255,7 +255,7 @@ namespace Garvanor.Tracks.Bed
                     RenderXY(graphics, ResPositive, ResNegative);
                     break;
 
-                case DisplayMode.BEDGRAPH:
+                case DisplayMode.BARS:
                     regionBars.SetHeightScale(barInfo.MapRenderInfo.DrawWidth / barInfo.MaxPeakValue);
                     RenderBars(graphics, ResPositive, ResNegative, false);
                     break;

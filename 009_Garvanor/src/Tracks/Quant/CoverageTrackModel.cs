@@ -83,7 +83,7 @@ namespace Garvanor.Tracks.Quant {
         }
 
         public CoverageTrackModel(MapModel mapModel, Snp.SnpChromModel snpChromModel, string name, object key) : base(mapModel, name) {
-            displayMode = DisplayMode.Expanded;
+            displayMode = DisplayMode.HEAT_MAP;
             Key = key;
             // The combo lane has an unknown library id and is not part of LaneModels.
             ComboModel = new SynthCoverageLaneModel(BioConstants.UNKNOWN_ID, "Max");

@@ -11,7 +11,7 @@ using LandaNor.Balloon;
 using Garvanor.Tiles;
 
 namespace Garvanor.Tracks.Quant {
-    [TrackType(TrackType.Normal)]
+    [TrackType(TrackType.QUANT_TRACK)]
     public abstract class QuantTrackModel: TrackModel {
         protected QuantTrackModel(MapModel mapModel, string name) {
             Name = name;

@@ -6,7 +6,7 @@ namespace Garvanor.Tracks.Snp {
             base(mapModel, chromModel, name, key)
         {
             // SNP tracks start collapsed, while coverage tracks start expanded.
-            displayMode = DisplayMode.Collapsed;
+            displayMode = DisplayMode.FLAT;
         }
 
         public SnpTrackModel(SnpChromModel chromModel, object key) :
