@@ -34,7 +34,7 @@ namespace NorveRel.QuantModels {
                 int bin = item.Key / BinSizeNucs;
                 // A bin that is empty always takes the value; a filled bin is replaced only when
                 // the comparer ranks the new value higher.
-                if( !bins.TryGetValue( bin, ref existing ) || ValueComparer.Compare( existing, item.Value ) < 0 ) {
+                if( !bins.TryGetValue( bin, out existing ) || ValueComparer.Compare( existing, item.Value ) < 0 ) {
                     bins[bin] = item.Value;
                 }
             }
@@ -54,7 +54,7 @@ namespace NorveRel.QuantModels {
             int lastBin = rect.EndNuc / BinSizeNucs;
             double existing = 0;
             for( int bin = firstBin; bin <= lastBin; bin++ ) {
-                if( !bins.TryGetValue( bin, ref existing ) || ValueComparer.Compare( existing, rect.Value ) < 0 ) {
+                if( !bins.TryGetValue( bin, out existing ) || ValueComparer.Compare( existing, rect.Value ) < 0 ) {
                     bins[bin] = rect.Value;
                 }
             }

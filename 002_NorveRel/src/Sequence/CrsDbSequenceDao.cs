@@ -35,7 +35,7 @@ namespace NorveRel.Sequence
 				throw new ArgumentNullException("intervals");
 			// Only DIR intervals can be served, because fragments are cut straight from the stored
 			// strand.
-			var offendNucRange = intervals.FirstOrDefault(iv => (iv.Ori == ORI.DROP));
+			var offendNucRange = intervals.FirstOrDefault(iv => (iv.Ori == ORI.OPP));
 			if (offendNucRange != null) {
 				throw new ArgumentException(
 					String.Format("All nuc ranges must be in the DIR orientation. " +

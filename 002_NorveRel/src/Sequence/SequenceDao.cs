@@ -41,7 +41,7 @@ namespace NorveRel.Sequence
 
         public static string GetSequenceFragment(this ISequenceDao dao, NumId genomeDnaId, int start, int length)
         {
-            var interval = new Interval(start, start + length - 1, ORI.Dir);
+            var interval = new Interval(start, start + length - 1, ORI.DIR);
             var result = GetSequenceFragment(dao, genomeDnaId, interval);
             return result;
         }
@@ -153,7 +153,7 @@ namespace NorveRel.Sequence
                             sequence = fragmentSequence.Substring(fragInt.Left - fragmentInterval.Left,
                                 fragInt.Length);
 
-                            if (fragInt.Ori == ORI.Com)
+                            if (fragInt.Ori == ORI.OPP)
                                 sequence = Dna.Complement(sequence);
 
                             break;

@@ -167,7 +167,7 @@ namespace NorveRel.Synteny {
                     System.Drawing.Color color = default(System.Drawing.Color);
                     // The color column, index 7, is optional; an unparsable value leaves the color
                     // at 0 instead of failing.
-                    if (a.Length >= HEADER_FIELD_COUNT && GraphUtil.TryParseRgbColor(a[HEADER_FIELD_COUNT-1], ref color, false, true)) {
+                    if (a.Length >= HEADER_FIELD_COUNT && GraphUtil.TryParseRgbColor(a[HEADER_FIELD_COUNT-1], out color, false, true)) {
                         colorArgb = color.ToArgb();
                     }
                     // Qualifier values are the columns after the color column and are null when

@@ -19,7 +19,7 @@ namespace NorveRel.VCF
     /// Reads a VCF stream into an <see cref="IVcfHandler"/>, keeping only the named samples (all
     /// of them when none are named) and the parts that the flags ask for.
     /// </summary>
-    public interface IVcfParser
+    public interface IVcfParser : IDisposable
     {
         IList<string> SampleNames { get; set; }
         bool Lenient { get; set; }

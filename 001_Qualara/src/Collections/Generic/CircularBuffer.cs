@@ -30,6 +30,9 @@ namespace Qualara.Collections.Generic
             }
         }
 
+        /// <summary>The oldest item.</summary>
+        public T First => this[0];
+
         public void Add(T item)
         {
             if (Count < items.Length)
