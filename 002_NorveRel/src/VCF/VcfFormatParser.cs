@@ -212,7 +212,7 @@ namespace NorveRel.VCF
         throw new FormatException(String.Format("Invalid: A empty column name is found after {0} in the header.",
           HEADER_COLUMN_NAMES[HEADER_COLUMN_NAMES.Length - 1]));
       }
-      if (formattedHeader != "FORMAT")
+      if (formattedHeader.ToString() != "FORMAT")
         throw new FormatException("Invalid: No FORMAT column in the header.");
       
 
@@ -241,7 +241,7 @@ namespace NorveRel.VCF
 
     private static void CheckName(ByteString colName, ByteString expectedName)
     {
-      if (expectedName != colName.ToString().Trim().ToUpper())
+      if (expectedName.ToString() != colName.ToString().Trim().ToUpper())
         throw new FormatException(String.Format("Invalid: Expected column {0} header, but found {1}.", expectedName,
           colName));
     }
@@ -272,7 +272,7 @@ namespace NorveRel.VCF
       int pos;
       try
       {
-        pos = posSt.ToInt32(0, -1, true);
+        pos = posSt.ToInt32(true);
       }
       catch
       {
