@@ -81,7 +81,7 @@ namespace Qualara.Db.Factory {
                 try {
                     connection = new AutoDisposingQualaraDbConnection(new QualaraDb(
                         user, password, filePath, readOnly,
-                        providerName, CommandTextCache, disposing: false
+                        providerName, CommandTextCache
                     ));
                     // If another thread added the same path first, Add throws, the catch releases
                     // the write lock, and the exception propagates.
@@ -112,7 +112,7 @@ namespace Qualara.Db.Factory {
                     try {
                         connection = new AutoDisposingQualaraDbConnection(new QualaraDb(
                                 user, password, filePath, false, providerName,
-                                CommandTextCache, disposing: false));
+                                CommandTextCache));
                         connections[filePath] = connection;
                     }
                     catch {
