@@ -53,6 +53,6 @@ namespace EvtaTo.HtmlTextParser.HtmlTextModel
             return text;
         }
 
-        public override string GetPlainText() => IsBr ? Environment.NewLine : Text ?? string.Empty;
+        public override string GetPlainText() => IsBr ? Environment.NewLine : (Text ?? string.Empty).Trim();
     }
 }

@@ -14,6 +14,7 @@ namespace EvtaTo.HtmlTextParser.HtmlTextModel
 
         public override string GetHtmlText() => Text;
 
-        public override string GetPlainText() => Text;
+        /// <summary>Without the spaces around it: the root puts one space between its elements.</summary>
+        public override string GetPlainText() => Text.Trim();
     }
 }

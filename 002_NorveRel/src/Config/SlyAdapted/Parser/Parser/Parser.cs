@@ -235,8 +235,10 @@ namespace NorveRel.Config.SlyAdapted.Parser.Parser
                 case SyntaxLeaf<IN> leaf:
                     return leaf.Token;
                 case SyntaxNode<IN> list when list.IsList:
-                    var typed = (IList) Activator.CreateInstance(expectedType);
                     var itemType = expectedType.IsGenericType ? expectedType.GetGenericArguments()[0] : typeof(object);
+                    // A production may take its repeated items as an interface, such as IList<T>.
+                    var typed = (IList) Activator.CreateInstance(expectedType.IsInterface || expectedType.IsAbstract
+                        ? typeof(List<>).MakeGenericType(itemType) : expectedType);
                     foreach (var child in list.Children)
                         typed.Add(Visit(child, itemType));
                     return typed;
