@@ -9,6 +9,7 @@ using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Text;
+using Qualara.Collections.Generic;
 
 namespace NorveRel
 {
@@ -61,6 +62,12 @@ namespace NorveRel
         protected IEnumerable<T> AvailableDaos
         {
             get { return daos.Where(d => d.IsAvailable); }
+        }
+
+        /// <summary>The first available DAO of the chain alone, for calls that only it answers.</summary>
+        protected IEnumerable<T> PrimaryOnly
+        {
+            get { return AvailableDaos.Take(1); }
         }
 
         public bool IsAvailable

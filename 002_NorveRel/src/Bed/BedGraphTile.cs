@@ -10,6 +10,7 @@ using Qualara.Common.ByteString;
 using Qualara.Statistics;
 using JetBrains.Annotations;
 using System.Linq;
+using Qualara.Compression;
 
 namespace NorveRel.Bed
 {
@@ -149,18 +150,18 @@ namespace NorveRel.Bed
                     new ListCompressorWriter<int>
                     {
                         UniqueFormatData = false,
-                        AdditionCompressionFormat = CompressionFormat.Gzip
+                        AdditionCompressionFormat = CompressionFormat.GZip
                     };
                 var lenList =
                     new ListCompressorWriter<int>
                     {
-                        AdditionCompressionFormat = CompressionFormat.Gzip
+                        AdditionCompressionFormat = CompressionFormat.GZip
                     };
                 var valueList =
                     new ListCompressorWriter<double>
                     {
                         UniqueFormatData = false,
-                        AdditionCompressionFormat = CompressionFormat.Gzip
+                        AdditionCompressionFormat = CompressionFormat.GZip
                     };
                 foreach (var item in allLines)
                 {

@@ -14,6 +14,7 @@ using Qualara.IO.Compression;
 using Qualara.Statistics;
 using NorveRel.CommonModels;
 using JetBrains.Annotations;
+using Qualara.Compression;
 
 namespace NorveRel.Marker
 {
@@ -694,7 +695,7 @@ namespace NorveRel.Marker
                 case CompressionMethod.SECTIONED:
                     // Routed here, the sectioned layout always uses LZ4 and always records
                     // duplicates.
-                    CompresssMappingsSectioned(outStream, markers, CompressionFormat.Lz4, true);
+                    CompresssMappingsSectioned(outStream, markers, CompressionFormat.LZ4, true);
                     break;
                 // FLAT and AUTO cannot reach a writer here, so passing FLAT throws.
                 default:

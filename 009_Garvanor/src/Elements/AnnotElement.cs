@@ -383,7 +383,7 @@ namespace Garvanor.Elements
             IsHighlighted = false;
         }
 
-        public Balloon CreateBalloon(Point mouseLocation, Balloon balloon = null)
+        public LandaNor.Balloon.Balloon CreateBalloon(Point mouseLocation, LandaNor.Balloon.Balloon balloon = null)
 		{
 		    var track = this.Parent as AnnotMapTrack;
 		    if (track == null || track.Model == null)

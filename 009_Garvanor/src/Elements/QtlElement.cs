@@ -285,7 +285,7 @@ namespace Garvanor.Elements
     /// <param name="mouseLocation"></param>
     /// <param name="balloon"></param>
     /// <returns></returns>
-    public Balloon CreateBalloon(Point mouseLocation, Balloon balloon = null)
+    public LandaNor.Balloon.Balloon CreateBalloon(Point mouseLocation, LandaNor.Balloon.Balloon balloon = null)
     {
       var track = Parent as Track;
       if (track == null || track.Model == null) return null;

@@ -52,7 +52,7 @@ namespace Garvanor.Elements
 
     #region IBalloonEnabled Members
 
-    public Balloon CreateBalloon(Point mouseLocation, Balloon balloon = null)
+    public LandaNor.Balloon.Balloon CreateBalloon(Point mouseLocation, LandaNor.Balloon.Balloon balloon = null)
     {
       if (ParentTrack == null) return null;
       var trackModel = ParentTrack.Model;

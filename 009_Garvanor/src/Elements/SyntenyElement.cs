@@ -217,7 +217,7 @@ namespace Garvanor.Elements
         {
             IsHighlighted = false;
         }
-        public Balloon CreateBalloon(Point mouseLocation, Balloon balloon = null)
+        public LandaNor.Balloon.Balloon CreateBalloon(Point mouseLocation, LandaNor.Balloon.Balloon balloon = null)
         {
 	        // The balloon text comes from the parent track's synteny model, so it is empty when
 	        // the element has no SyntenyTrack parent.

@@ -6,14 +6,14 @@ using Garvanor.Tracks;
 using NorveRel.Export;
 using NorveRel.CommonModels;
 using NorveRel.Tracks;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 
 namespace Garvanor.Export
 {
     /// <summary>
     /// Exports scaffold-to-bp mappings, one row per scaffold mapping.
     /// </summary>
-    [TrackType(TrackType.ScaffoldBp)]
+    [TrackType(TrackType.SCAFFOLD_BP_TRACK)]
     public class ScaffoldBpTrackModelRowExporter : SimpleTrackModelRowExporter<ScaffoldBpTrackModel, ScaffoldBpMapping>
     {
         protected override IList<ScaffoldBpMapping> GetTrackElements()

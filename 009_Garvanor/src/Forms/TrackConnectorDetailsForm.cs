@@ -8,10 +8,8 @@ namespace Garvanor.Forms
 	using Qualara.Common;
 	using Qualara.Db;
 	using Qualara.Db.Query;
-	using Crs.Diag;
 	using Qualara.GUI;
 	using Qualara.GUI.QuickSearchGrid;
-	using Qualara.GUI.QuickSearchMapper;
 	using Qualara.Threading;
 
 	using TorleNex.DevEx;
@@ -32,7 +30,7 @@ namespace Garvanor.Forms
 	public partial class TrackConnectorDetailsForm : XtraForm
 	{
 		private TrackConnectorRibbonDetails details;
-		private readonly MapStage mapStage;
+		private readonly Garvanor.Controls.MapStage mapStage;
 		private readonly SingleTaskExecutor<NumId, TrackConnectorRibbonDetails> loadExecutor;
 
 
@@ -62,7 +60,7 @@ namespace Garvanor.Forms
 
 
 		public TrackConnectorDetailsForm(
-			MapStage mapStage, TrackConnectorRibbon connector, IMapItem fromMap, IMapItem toMap) : this()
+			Garvanor.Controls.MapStage mapStage, TrackConnectorRibbon connector, IMapItem fromMap, IMapItem toMap) : this()
 		{
 			this.mapStage = mapStage;
 
@@ -75,7 +73,7 @@ namespace Garvanor.Forms
 		}
 
 
-		public static void ShowForm(MapStage mapStage, TrackConnectorRibbon connector, IMapItem fromMap, IMapItem toMap)
+		public static void ShowForm(Garvanor.Controls.MapStage mapStage, TrackConnectorRibbon connector, IMapItem fromMap, IMapItem toMap)
 		{
 			IoC.Hades.Get<TrackConnectorDetailsFormLauncher>().Show(mapStage, connector, fromMap, toMap);
 		}
@@ -172,7 +170,7 @@ namespace Garvanor.Forms
 				// Natural compare orders keys like "a2" before "a10", where a plain string sort
 				// would put "a10" first.
 				list.Sort(
-					(kvp1, kvp2) => CrsUtil.NaturalCompare(
+					(kvp1, kvp2) => QualaraUtil.NaturalCompare(
 						kvp1.Key, kvp2.Key, false));
 
 				gridQualifiers.Items = list;

@@ -5,8 +5,7 @@ using System.Globalization;
 using System.Linq;
 using NorveRel.Blast;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
-using NorveRel.Dao;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Plate;
 using NorveRel.Tracks;
 using Qualara.Common;
@@ -15,14 +14,12 @@ using Qualara.Collections.Generic;
 using Qualara.Db;
 using Qualara.GUI;
 using LandaNor.Balloon;
-using TorleNex.Module.Maps.BlastTrack;
-using Crs.Concurrent;
 
 namespace Garvanor.Tracks {
     /// <summary>
     /// Track of BLAST hits on a chromosome, merged in pieces as nucleotide ranges arrive.
     /// </summary>
-    [TrackType(TrackType.ChromosomeBlast)]
+    [TrackType(TrackType.BLAST_RUN_TRACK)]
     public class BlastRunTrackModel : TrackModel {
         public static readonly Color DEFAULT_DIR_COLOR = Color.FromArgb(0, 128, 0);
 
@@ -48,7 +45,7 @@ namespace Garvanor.Tracks {
 
         public BlastRunTrackModel(TrackInfo info, MapModel mapModel) : base(info, mapModel)
         {
-            displayMode = DisplayMode.FlatAndSeq10k;
+            displayMode = DisplayMode.FLAT;
             DirColor = Color.Empty;
             OppColor = Color.Empty;
             TrackType = TrackType.ChromosomeBlast;

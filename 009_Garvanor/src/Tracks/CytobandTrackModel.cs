@@ -2,25 +2,23 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Globalization;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Plate;
 using NorveRel.Tracks;
 using Qualara.Common;
 using Qualara.Collections.Generic;
-using Crs.Concurrent;
 using Qualara.GUI;
 using NorveRel.QuantModels;
 using LandaNor.Balloon;
 using JetBrains.Annotations;
 using Garvanor.Elements;
-using Garvanor.GUI.Views;
 
 namespace Garvanor.Tracks
 {
     /// <summary>
     /// Track of chromosome bands.
     /// </summary>
-    [TrackType(TrackType.FeatureCytoBand)]
+    [TrackType(TrackType.CYTOBAND_TRACK)]
     [UsedImplicitly]
     public class CytobandTrackModel : TrackModel {
 

@@ -2,11 +2,10 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Marker;
 using NorveRel.Plate;
 using NorveRel.Tracks;
-using Crs.Concurrent;
 using Qualara.Db;
 using LandaNor.Balloon;
 using Garvanor.IoC;
@@ -17,7 +16,7 @@ namespace Garvanor.Tracks
     /// <summary>
     /// Track of dense base-pair markers, drawn through a tile provider.
     /// </summary>
-    [TrackType(TrackType.BpDenseMarkers)]
+    [TrackType(TrackType.DENSE_BP_MARKER_TRACK)]
     public class DenseBpMarkerTrackModel : TrackModel
     {
         public MarkerTileProvider TileProvider { get; private set; }

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Expression;
 using EvvoLia;
 using Qualara.Common;
@@ -9,7 +9,6 @@ using NorveRel.QuantModels;
 using Qualara.Db;
 using Garvanor.Tiles.Quant;
 using Garvanor.Tracks.Quant;
-using Crs.Concurrent;
 
 namespace Garvanor.Tracks {
     /// <summary>
@@ -29,7 +28,7 @@ namespace Garvanor.Tracks {
         }
 
         public ExprChromModelAdapter(MapModel mapModel, ExprChromModel exprChromModel, bool isComboMax = true) : base(mapModel, exprChromModel.Name) {
-            displayMode = DisplayMode.Quant;
+            displayMode = DisplayMode.BARS;
             this.isComboMax = isComboMax;
             ExprChromModel = exprChromModel;
             // Synthetic combined lane; isComboMax picks whether it takes the maximum when updated.

@@ -1,5 +1,4 @@
-using NorveRel.CommonModels.Maps;
-using NorveRel.Dao;
+using static NorveRel.CommonModels.Maps;
 
 namespace Garvanor.Tracks
 {
@@ -11,7 +10,7 @@ namespace Garvanor.Tracks
         public GeneticMapModel()
         {
             MapType = MapType.Genetic;
-            DistanceUnitType = DistanceUnitTypes.CentiMorgan;
+            DistanceUnitType = DistanceUnitTypes.CM_DU;
         }
     }
 }

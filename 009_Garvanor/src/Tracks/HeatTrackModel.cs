@@ -1,17 +1,16 @@
 using System.Linq;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Tracks;
 using Qualara.GUI;
 using Qualara.Common;
 using NorveRel.Plate;
-using Crs.Concurrent;
 
 namespace Garvanor.Tracks {
     /// <summary>
     /// Heat map intervals; discarded ranges are freed while the track is not fully loaded.
     /// </summary>
-    [TrackType(TrackType.HeatMap)]
+    [TrackType(TrackType.HEAT_TRACK)]
     public class HeatTrackModel : GenericBpTrackModel {
         public HeatTrackModel(TrackInfo trackInfo, MapModel mapModel) : base(trackInfo, mapModel) {
             TrackType = TrackType.HeatMap;

@@ -4,12 +4,11 @@ using Qualara.Common;
 using Qualara.Db;
 using NorveRel;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Export;
 using NorveRel.Highlight;
 using NorveRel.QtlModels;
 using NorveRel.Tracks;
-using NorveRel.User;
 using Garvanor.Elements.Tracks;
 using System;
 using System.Collections.Generic;
@@ -92,7 +91,7 @@ namespace Garvanor.Tracks {
 		#region MAP TYPES
 		public MapType MapType;
 
-		public DistanceUnitTypes DistanceUnitType = DistanceUnitTypes.NONE;
+		public DistanceUnitTypes DistanceUnitType = DistanceUnitTypes.UNKNOWN_DU;
 		#endregion
 
 		#region POSITION

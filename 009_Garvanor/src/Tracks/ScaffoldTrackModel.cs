@@ -4,13 +4,13 @@ using System.Linq;
 using NorveRel.Plate;
 using NorveRel.CommonModels;
 using NorveRel.Tracks;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 
 namespace Garvanor.Tracks {
 	/// <summary>
 	/// Contains the info of a scaffold track
 	/// </summary>
-	[TrackType(TrackType.SCAFFOLD)]
+	[TrackType(TrackType.SCAFFOLD_TRACK)]
 	public class ScaffoldTrackModel : TrackModel {
 		//Info of the current track
 		private IList<ScaffoldMapping> scaffolds;

@@ -4,7 +4,7 @@ using System.Text;
 using EvvoLia.Annotation;
 using Qualara.Db;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Plate;
 using NorveRel.Tracks;
 using NorveRel.Tree;
@@ -14,7 +14,7 @@ using Garvanor.IoC;
 
 namespace Garvanor.Tracks
 {
-	[TrackType(TrackType.Synteny)]
+	[TrackType(TrackType.SYNTENY_TRACK)]
 	public class SyntenyTrackModel : TrackModel
 	{
 		public readonly SyntenyMapDetailsProvider SyntenyMapDataProvider;
@@ -31,7 +31,7 @@ namespace Garvanor.Tracks
 		public SyntenyTrackModel(TrackInfo info, MapModel mapModel)
 			: base(info, mapModel)
 		{
-			displayMode = DisplayMode.Ribbon;
+			displayMode = DisplayMode.FLAT;
 
 			TrackType = TrackType.Synteny;
 

@@ -1,4 +1,4 @@
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 
 namespace Garvanor.Tracks
 {
@@ -10,7 +10,7 @@ namespace Garvanor.Tracks
     public UnknownMapModel()
     {
       MapType = MapType.UNKNOWN;
-      DistanceUnitType = DistanceUnitTypes.MEGABASES;
+      DistanceUnitType = DistanceUnitTypes.UNKNOWN_DU;
     }
   }
 }

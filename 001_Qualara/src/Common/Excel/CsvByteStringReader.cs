@@ -48,7 +48,7 @@ namespace Qualara.Common.Excel
 			var lineNum = 0;
 			using (var sr = new ByteStringReader(stream, detectEncodingFromByteOrderMarks: false, bufferSize: 131072))
 			{
-				ByteString line;
+				Qualara.Common.ByteString.ByteString line;
 
 				while ((line = sr.ReadLine()) != null)
 				{
@@ -193,7 +193,7 @@ namespace Qualara.Common.Excel
 		/// Picks the candidate that splits the first line into the most fields; on a tie the
 		/// earlier one in the list wins.
 		/// </summary>
-		private byte GuessFieldDelimiter(ByteString line)
+		private byte GuessFieldDelimiter(Qualara.Common.ByteString.ByteString line)
 		{
 			int maxFieldCount = -1;
 			byte fieldDelimiter = 0;

@@ -4,7 +4,6 @@ using EvvoLia.Annotation;
 using NorveRel.CommonModels;
 using NorveRel.DataStore;
 using Qualara.Blast;
-using Qualara.Blast.Alignment;
 using EvvoLia.Sequence;
 using Qualara.Collections.Generic;
 using Qualara.Common;
@@ -13,7 +12,7 @@ using Garvanor.Controls.Collapse;
 using Garvanor.Elements;
 using Garvanor.IoC;
 using Garvanor.Tracks;
-using IStackableElement = Garvanor.Elements.IStackableElement;
+using IStackableElement = Garvanor.Elements.Collapse.IStackableElement;
 using ColPanelPaintRequest = Garvanor.Controls.Collapse.ColPanelPaintRequest;
 
 namespace Garvanor.Elements.Collapse

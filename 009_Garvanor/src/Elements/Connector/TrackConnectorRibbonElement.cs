@@ -10,6 +10,8 @@ using JetBrains.Annotations;
 
 namespace Garvanor.Elements.Connector;
 
+using Balloon = LandaNor.Balloon.Balloon;
+
 [Obsolete("Is now only used for static methods/properties")]
 public class TrackConnectorRibbonElement : AbstractBaseElement, IBalloonEnabled
 {

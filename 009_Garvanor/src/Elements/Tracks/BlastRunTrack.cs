@@ -10,7 +10,7 @@ using Qualara.Common;
 using Qualara.Db;
 using Qualara.GUI;
 using Qualara.Threading;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Highlight;
 using NorveRel.Plate;
 using NorveRel.Tracks;
@@ -23,11 +23,12 @@ using Garvanor.Tracks;
 
 namespace Garvanor.Elements.Tracks
 {
+	using Balloon = LandaNor.Balloon.Balloon;
 	[DefaultWidth(DEFAULT_TRACK_WIDTH)]
-	[MapType(MapType.PlateClassic)]
-	[TrackType(TrackType.BlastRun)]
+	[MapType(MapType.Unknown)]
+	[TrackType(TrackType.BLAST_RUN_TRACK)]
 	[UsedImplicitly]
-	[SupportedDisplayModes(DisplayMode.PlateDetails)]
+	[SupportedDisplayModes(DisplayMode.FLAT)]
 	public class BlastRunTrack : ScrollableTrack, INucCoordTransformer
 	{
 		public const int DEFAULT_TRACK_WIDTH = 50;

@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using NorveRel;
-using NorveRel.CorrespondenceSets;
 using NorveRel.Highlight;
 using NorveRel.QuantModels;
 using NorveRel.Tracks;
@@ -27,8 +26,9 @@ using Garvanor.Tracks.Snp;
 
 namespace Garvanor.Elements.Tracks
 {
-    [TrackType(NorveRel.CommonModels.Maps.TrackType.Coverage, ModelClass = typeof(CoverageTrackModel))]
-    [SupportedDisplayModes(NorveRel.CommonModels.DisplayMode.Correspondences)]
+    using Balloon = LandaNor.Balloon.Balloon;
+    [TrackType(NorveRel.CommonModels.Maps.TrackType.QUANT_TRACK, ModelClass = typeof(CoverageTrackModel))]
+    [SupportedDisplayModes(NorveRel.CommonModels.DisplayMode.HEAT_MAP)]
     public class CoverageTrack : QuantTrack, ISnpChromView, ILaneManager
     {
         public const int MAX_TILES = 14;

@@ -6,29 +6,27 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using Qualara.Common;
-using Qualara.CommonUI.Common;
 using Qualara.Db;
 using Qualara.GUI;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Highlight;
 using NorveRel.Tracks;
 using LandaNor.Balloon;
-using LandaNor.Constants;
 using LandaNor.EngineLib;
 using Garvanor.Controls;
 using Garvanor.Controls.Collapse;
 using Garvanor.Forms;
 using Garvanor.IoC;
 using Garvanor.Tracks;
-using Garvanor.Utils;
 using Color = System.Drawing.Color;
 
 namespace Garvanor.Elements.Tracks
 {
+    using Balloon = LandaNor.Balloon.Balloon;
     [DefaultWidth(80)]
-    [TrackType(TrackType.CytobandTrack)]
-    [SupportedDisplayModes(DisplayMode.Collapsed)]
+    [TrackType(TrackType.CYTOBAND_TRACK)]
+    [SupportedDisplayModes(DisplayMode.FLAT)]
     public sealed class CytobandTrack : Track
     {
         private static readonly Color Color = Color.Black;

@@ -6,7 +6,6 @@ using System.Drawing.Drawing2D;
 using System.Linq;
 using System.Windows.Forms;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Markers;
 using NorveRel.Tracks;
 using Qualara.Common;
 using Qualara.GUI;
@@ -17,16 +16,16 @@ using Garvanor.Controls;
 using Garvanor.Controls.Collapse;
 using Garvanor.Forms;
 using Garvanor.Tiles;
-using Garvanor.Tiles.Maps;
 using Garvanor.Tracks;
 using Garvanor.Tracks.Marker;
 using DisplayMode = NorveRel.CommonModels.DisplayMode;
 
 namespace Garvanor.Elements.Tracks
 {
+    using Balloon = LandaNor.Balloon.Balloon;
     [DefaultWidth(DEFAULT_TRACK_WIDTH)]
-    [NorveRel.Tracks.TrackType(NorveRel.CommonModels.Maps.TrackType.DenseBpMarkers)]
-    [SupportedDisplayModes(DisplayMode.Transcripts)]
+    [NorveRel.Tracks.TrackType(NorveRel.CommonModels.Maps.TrackType.DENSE_BP_MARKER_TRACK)]
+    [SupportedDisplayModes(DisplayMode.HEAT_MAP)]
     public class DenseBpMarkerTrack : ScrollableTrack
     {
         public const int DEFAULT_TRACK_WIDTH = 100;

@@ -16,12 +16,10 @@ using Qualara.DataStore;
 using Qualara.Db;
 using Qualara.Exceptions;
 using Qualara.GUI;
-using Crs.Recycling;
 using Qualara.Statistics;
 using Qualara.Threading;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
-using NorveRel.CommonModels.Schema;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Highlight;
 using NorveRel.Tracks;
 using TorleNex.GraphicsDX;
@@ -36,7 +34,6 @@ using Garvanor.Controls.Collapse;
 using Garvanor.Elements.Bitmaps;
 using Garvanor.Forms;
 using Garvanor.IoC;
-using Garvanor.Loaders;
 using Garvanor.Tracks;
 using Garvanor.Tracks.Colors;
 using Garvanor.Tracks.Marker;
@@ -46,8 +43,8 @@ namespace Garvanor.Elements.Tracks {
 	/// A Body Position track for the linear map.
 	/// </summary>
 	[DefaultWidth(DEFAULT_TRACK_WIDTH)]
-	[NorveRel.Tracks.TrackType(TrackType.Body_Position_Multi, TrackType.Body_Position_Single)]
-	[Garvanor.Controls.Collapse.SupportedDisplayModes(DisplayMode.Collapse)]
+	[NorveRel.Tracks.TrackType(TrackType.GENERIC_BP_TRACK)]
+	[Garvanor.Controls.Collapse.SupportedDisplayModes(DisplayMode.FLAT)]
 	public class GenericBpTrack : ScrollableTrack {
 		public const int DEFAULT_TRACK_WIDTH = 100;
 		public  const int REASONABLE_MAX_TRACK_WIDTH = 150;
@@ -120,7 +117,7 @@ namespace Garvanor.Elements.Tracks {
 			// All scaling is derived from the map length, so a map of zero or negative length is
 			// rejected.
 			if (mapModel == null || mapModel.Length <= 0d) {
-				throw new CrsProgrammerException("GenericBpTrack: Load main map model first, do not know its length");
+				throw new QualaraProgrammerException("GenericBpTrack: Load main map model first, do not know its length");
 			}
 			if (model.MapModel == null) {
 				model.MapModel = mapModel;
@@ -710,7 +707,7 @@ namespace Garvanor.Elements.Tracks {
 			// search in shortElements. With no tree, all elements are searched that way.
 			if (elementsTree != null) {
 				overlappingElements =
-					CrsUtil.CastList<MarkerElement>(elementsTree.Query(Math.Min(screenTopUnit, screenBottomUnit),
+					QualaraUtil.CastList<MarkerElement>(elementsTree.Query(Math.Min(screenTopUnit, screenBottomUnit),
 							Math.Max(screenTopUnit, screenBottomUnit))) ?? new List<MarkerElement>();
 				if (overlappingElements.Count > 0) {
 					someOverlappingElementsInRange = true;

@@ -3,22 +3,21 @@ using NorveRel.CommonModels;
 using LandaNor.Balloon;
 using LandaNor.EngineLib;
 using JetBrains.Annotations;
-using Garvanor.Elements.Ruler;
 using Garvanor.Tiles;
-using Garvanor.Tiles.Ruler;
 using Garvanor.Tracks;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Tracks;
 using Garvanor.Controls.Collapse;
 
 namespace Garvanor.Elements.Tracks
 {
+	using Balloon = LandaNor.Balloon.Balloon;
 	/// <summary>
 	/// Track for genetic maps, always laid out stretched to the track; its default width comes from
 	/// the shared marker track rule.
 	/// </summary>
 	[DefaultWidth(nameof(GetDefaultWidth))]
-	[SupportedDisplayModes(DisplayMode.TrackStretched)]
+	[SupportedDisplayModes(DisplayMode.FLAT)]
 	[MapType(MapType.Genetic)]
 	public class GeneticMapTrack : MarkerTrack
 	{

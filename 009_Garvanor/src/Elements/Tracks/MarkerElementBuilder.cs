@@ -6,11 +6,9 @@ using System.Linq;
 using System.Windows.Forms;
 using Qualara.Common;
 using Qualara.Db;
-using Crs.ExtensionEnum;
 using Qualara.GUI;
 using NorveRel.CommonModels;
 using NorveRel.Highlight;
-using NorveRel.Highlight.Consumption;
 using LandaNor.Balloon;
 using Garvanor.Tiles;
 using Garvanor.Tiles.Marker;
@@ -18,6 +16,7 @@ using Garvanor.Tracks;
 
 namespace Garvanor.Elements.Tracks
 {
+	using Balloon = LandaNor.Balloon.Balloon;
 	public struct BitmapConfig
 	{
 		public BitmapConfig(int numLayers, int bitmapWidth, bool fallThrough = true, int? bitmapHeight = null, string name = null)

@@ -5,7 +5,7 @@ using System.Drawing.Drawing2D;
 using System.Linq;
 using System.Windows.Forms;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Highlight;
 using NorveRel.QtlModels;
 using LandaNor.Balloon;
@@ -21,7 +21,8 @@ using Garvanor.Forms;
 using Garvanor.Tracks;
 
 namespace Garvanor.Elements.Tracks {
-    [SupportedDisplayModes(new[] { DisplayMode.Vertical })]
+    using Balloon = LandaNor.Balloon.Balloon;
+    [SupportedDisplayModes(new[] { DisplayMode.STACKED })]
     [DefaultWidth(DEFAULT_WIDTH)]
     public class QtlTrack : ScrollableTrack, IShowHideQtl {
 

@@ -3,7 +3,7 @@ using System.Drawing;
 using System.Threading;
 using System.Windows.Forms;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using LandaNor.Balloon;
 using Qualara.Common;
 using NorveRel.QuantModels;
@@ -12,6 +12,7 @@ using Qualara.GUI;
 using Garvanor.Tracks.Quant;
 
 namespace Garvanor.Elements.Tracks {
+    using Balloon = LandaNor.Balloon.Balloon;
     /// <summary>
     /// Coverage lane drawn from a cached heat-map bitmap rendered off the UI thread.
     /// </summary>

@@ -10,7 +10,7 @@ using LandaNor.Balloon;
 using LandaNor.EngineLib;
 using JetBrains.Annotations;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Tracks;
 using TorleNex.Menu;
 using Garvanor.Controls;
@@ -25,6 +25,7 @@ using static NorveRel.CommonModels.ModelUtils;
 
 
 namespace Garvanor.Elements.Tracks {
+    using Balloon = LandaNor.Balloon.Balloon;
 
     /// <summary>
     /// Fixed-width vertical ruler drawn at the map's left. It holds the selected region twice, as a
@@ -182,7 +183,7 @@ namespace Garvanor.Elements.Tracks {
 
                 // Non-Bp units are floored so the readout shows whole units. Bp readouts are left
                 // as they are.
-                if (Model.MapModel.DistanceUnitType != DistanceUnitTypes.Bp) {
+                if (Model.MapModel.DistanceUnitType != DistanceUnitTypes.BP_DU) {
                     z = Math.Floor(z);
                 }
 
@@ -426,7 +427,7 @@ namespace Garvanor.Elements.Tracks {
                         return;
                     }
 
-                    bool wholeUnits = Model.MapModel.DistanceUnitType != DistanceUnitTypes.Bp;
+                    bool wholeUnits = Model.MapModel.DistanceUnitType != DistanceUnitTypes.BP_DU;
                     // Ticks are spaced about five text heights apart on screen, converted to model
                     // units and then rounded to a readable step. Whole-unit maps never step below
                     // 1.

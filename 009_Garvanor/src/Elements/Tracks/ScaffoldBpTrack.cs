@@ -4,7 +4,7 @@ using LandaNor.EngineLib;
 using JetBrains.Annotations;
 using Qualara.Db;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Tracks;
 using Garvanor.Controls.Collapse;
 using Garvanor.Tracks;
@@ -14,8 +14,8 @@ namespace Garvanor.Elements.Tracks {
 
 
     [DefaultWidth(80)]
-    [MapType(MapType.Sequence)]
-    [TrackType(TrackType.ScaffoldBp)]
+    [MapType(MapType.ScaffoldBpMap)]
+    [TrackType(TrackType.SCAFFOLD_BP_TRACK)]
     [SupportedDisplayModes()]
     public class ScaffoldBpTrack : AbstractScaffoldTrack<ScaffoldBpElement> {
 

@@ -4,7 +4,7 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Tracks;
 using LandaNor.Balloon;
 using LandaNor.EngineLib;
@@ -19,13 +19,14 @@ using Qualara.Db;
 
 namespace Garvanor.Elements.Tracks
 {
+    using Balloon = LandaNor.Balloon.Balloon;
     /// <summary>
     /// The attribute names GetDefaultWidth below, so that static method must keep its name and its
     /// (TrackModel, Plate) signature.
     /// </summary>
     [DefaultWidth("GetDefaultWidth")]
-    [TrackType(TrackType.SNP, ModelClass = typeof(SnpTrackModel))]
-    [SupportedDisplayModes(DisplayMode.COLLAPSED)]
+    [TrackType(TrackType.Unknown, ModelClass = typeof(SnpTrackModel))]
+    [SupportedDisplayModes(DisplayMode.FLAT)]
     internal class SnpTrack : ScrollableTrack, ISnpChromView, ILaneManager
     {
         internal const string LANES_TO_RENDER = "stLtR";

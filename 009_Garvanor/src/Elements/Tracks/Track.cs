@@ -10,7 +10,6 @@ using Qualara.Collections.Generic;
 using Qualara.Common;
 using Qualara.GUI;
 using NorveRel.Highlight;
-using NorveRel.Highlight.Domain;
 using TorleNex.Menu;
 using LandaNor.Balloon;
 using LandaNor.EngineLib;
@@ -22,6 +21,7 @@ using Garvanor.Tracks;
 
 namespace Garvanor.Elements.Tracks
 {
+    using Balloon = LandaNor.Balloon.Balloon;
     /// <summary>
     /// A column of data - genes, oligos, etc.
     /// </summary>

@@ -4,40 +4,26 @@ using System.Drawing;
 using DevExpress.Utils;
 using System.Windows.Forms;
 using EvvoLia;
-using EvvoLia.Algo;
 using EvvoLia.Annotation;
 using Qualara.Blast;
 using Qualara.Common;
-using Qualara.Common.App;
-using Qualara.Common.DX;
-using Qualara.Common.LatestVersion;
-using Qualara.Common.Logging;
 using Qualara.Db;
-using Qualara.Flags;
 using Qualara.GUI;
 using Qualara.GUI.HugeTextBox;
 using NorveRel;
 using NorveRel.Annot;
 using NorveRel.Blast;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Exceptions;
-using NorveRel.CommonModels.Maps;
-using NorveRel.CommonModels.Reference;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Export;
-using NorveRel.Expr;
-using NorveRel.Interval;
 using NorveRel.MultiMap;
 using NorveRel.Qualifier;
-using NorveRel.SimpleDao;
 using NorveRel.Tracks;
-using NorveRel.Tracks.InformationLoader;
 using DevExpress.XtraEditors;
 using JetBrains.Annotations;
 using log4net;
-using Garvanor.AnnotProps.ConsistencyCheck;
 using Garvanor.Controls;
 using Garvanor.Export;
-using Garvanor.Forms.Annot.Related;
 using Garvanor.Tracks;
 
 namespace Garvanor.Forms.Annot
@@ -95,8 +81,6 @@ namespace Garvanor.Forms.Annot
 
 		#endregion
 
-		public Garvanor.Annot.AnnotQualityConfigLoader AnnotQualityConfigLoader { get; set; }
-
 		/// <summary>
 		/// Static, so the last chosen tab is kept across every instance of this form within the
 		/// process.
@@ -130,8 +114,6 @@ namespace Garvanor.Forms.Annot
          );
 
 
-		private string method;
-		private GeneCoords geneCoords;
 
 
 		/// <summary>

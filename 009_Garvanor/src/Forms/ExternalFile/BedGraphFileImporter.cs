@@ -1,6 +1,5 @@
 using Qualara.Db;
 using Qualara.Exceptions;
-using Qualara.Exceptions.Dao;
 using Qualara.IO;
 using Qualara.Threading;
 using NorveRel.Bed;
@@ -16,6 +15,7 @@ using System.Linq;
 
 namespace Garvanor.Forms.ExternalFile
 {
+	using MapStage = Garvanor.Controls.MapStage;
 	/// <summary>
 	/// Imports BedGraph/Wiggle coverage into the SQLite store and exposes file records as overview
 	/// tracks.
@@ -76,7 +76,7 @@ namespace Garvanor.Forms.ExternalFile
 			ICollection<KeyValuePair<string, NumId>> loadedMatches = null;
 			if (BedGraphDao == null)
 			{
-				throw new CrsException("BedGraphDao was not injected properly");
+				throw new QualaraException("BedGraphDao was not injected properly");
 			}
 			bool flag = false;
 			IList<FileParseMessage> list;

@@ -11,11 +11,11 @@ using NorveRel.Search;
 using NorveRel.Session;
 using Qualara.Common;
 using Garvanor.Controls;
-using NorveRel.Properties;
 using Qualara.GUI;
 
 namespace Garvanor.Forms.Search
 {
+    using MapStage = Garvanor.Controls.MapStage;
     /// <summary>
     /// Form for Searching for markers and annotations
     /// To use, create an instance or register one in Hades and assign props from

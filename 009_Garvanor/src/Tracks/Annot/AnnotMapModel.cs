@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Highlight;
 using NorveRel.Tracks;
 using LandaNor.Balloon;
@@ -20,7 +20,7 @@ namespace Garvanor.Tracks.Annot
         public AnnotMapModel()
         {
             MapType = MapType.Annot;
-            DistanceUnitType = DistanceUnitTypes.NtDistanceUnitType;
+            DistanceUnitType = DistanceUnitTypes.BP_DU;
             TrackModels = new List<TrackModel>();
         }
     }

@@ -8,10 +8,9 @@ using Qualara.Common;
 using Qualara.DataStore;
 using Qualara.Db;
 using Qualara.GUI;
-using Crs.Log;
 using NorveRel.Annot;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Highlight;
 using NorveRel.Plate;
 using NorveRel.Tracks;
@@ -26,7 +25,7 @@ using LandaNor.Balloon;
 
 namespace Garvanor.Tracks.Annot
 {
-    [TrackType(TrackType.ANNOT)]
+    [TrackType(TrackType.ANNOT_TRACK)]
     public class AnnotTrackModel : TrackModel
     {
         public readonly OrfTileProvider OrfTileProvider;
@@ -109,7 +108,7 @@ namespace Garvanor.Tracks.Annot
             : base(info, mapModel)
         {
             Genes = new List<GeneCoords>();
-            displayMode = DisplayMode.Line;
+            displayMode = DisplayMode.STACKED;
             Method = info.Method ?? this.Name;
             TrackType = TrackType.ANNOT;
             OrfTileProvider = new OrfTileProvider(this);

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using NorveRel.Bed;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Plate;
 using NorveRel.Tracks;
 using Qualara.Common.Axis;
@@ -19,7 +19,7 @@ using Garvanor.Tiles.Bed;
 
 namespace Garvanor.Tracks.Bed
 {
-	[TrackType(TrackType.BedGraph)]
+	[TrackType(TrackType.Unknown)]
 	public class BedGraphTrackModel : TrackModel
 	{
 		/// <summary>
@@ -167,7 +167,7 @@ namespace Garvanor.Tracks.Bed
 
 		public BedGraphTrackModel(TrackInfo info, MapModel mapModel, IBedGraphDao bedGraphDao, IBucket bucket = null) : base(info, mapModel)
 		{
-			displayMode = DisplayMode.None;
+			displayMode = DisplayMode.AUTO;
 			TrackType = TrackType.BedGraph;
 			BedGraphDao = bedGraphDao;
 			TrackInfo = info;

@@ -10,7 +10,6 @@ using NorveRel.CommonModels;
 using NorveRel.Ngs;
 using NorveRel.QuantModels;
 using NorveRel.Snp;
-using Garvanor.Controls.AnalysisWorkflow;
 using Garvanor.Elements.Tracks;
 using Garvanor.Files;
 using Garvanor.Tiles;
@@ -84,7 +83,7 @@ namespace Garvanor.Tracks.Quant {
         }
 
         public CoverageTrackModel(MapModel mapModel, Snp.SnpChromModel snpChromModel, string name, object key) : base(mapModel, name) {
-            displayMode = DisplayMode.Expanded;
+            displayMode = DisplayMode.HEAT_MAP;
             Key = key;
             // The combo lane has an unknown library id and is not part of LaneModels.
             ComboModel = new SynthCoverageLaneModel(BioConstants.UNKNOWN_ID, "Max");

@@ -4,14 +4,14 @@ using EvvoLia;
 using Qualara.Common;
 using Qualara.Db;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.QuantModels;
 using NorveRel.Tracks;
 using LandaNor.Balloon;
 using Garvanor.Tiles;
 
 namespace Garvanor.Tracks.Quant {
-    [TrackType(TrackType.Normal)]
+    [TrackType(TrackType.QUANT_TRACK)]
     public abstract class QuantTrackModel: TrackModel {
         protected QuantTrackModel(MapModel mapModel, string name) {
             Name = name;
