@@ -41,7 +41,7 @@ namespace TorleNex.Common
 		/// </summary>
 		private static readonly Dictionary<ErrorSeverity, DropdownFilterItem> DROP_DOWN_FILTER_ITEM_DICTIONARY = new Dictionary<ErrorSeverity, DropdownFilterItem>
 		{
-			{ErrorSeverity.None, new DropdownFilterItem(ErrorSeverity.None, "All messages") },
+			{ErrorSeverity.Message, new DropdownFilterItem(ErrorSeverity.Message, "All messages") },
 			{ErrorSeverity.Warning, new DropdownFilterItem(ErrorSeverity.Warning, "Warnings and errors") },
 			{ErrorSeverity.Error, new DropdownFilterItem(ErrorSeverity.Error, "Errors only")},
 		};
@@ -67,7 +67,7 @@ namespace TorleNex.Common
 		{
 			// Falls back to None (all messages) when nothing is selected or the edit value is not
 			// a filter item.
-			get => (comboBoxFilter.EditValue as DropdownFilterItem)?.Severity ?? ErrorSeverity.None;
+			get => (comboBoxFilter.EditValue as DropdownFilterItem)?.Severity ?? ErrorSeverity.Message;
 			// Throws KeyNotFoundException for any severity that has no entry in the dictionary;
 			// only None, Warning and Error are listed.
 			set => comboBoxFilter.SelectedItem = DROP_DOWN_FILTER_ITEM_DICTIONARY[value];
@@ -79,7 +79,7 @@ namespace TorleNex.Common
 			// file's messages.
 			if (_status == null || _status.Messages == null)
 			{
-				grid.Items = new List<Qualara.IO.FileParseMessage>();
+				grid.Items = new List<Qualara.Common.FileParseMessage>();
 				return;
 			}
 			// Items, column widths and sort are applied inside one update block so the grid
@@ -100,9 +100,9 @@ namespace TorleNex.Common
 			comboBoxFilter.Properties.Items.Clear();
 			comboBoxFilter.Properties.Items.AddRange(DROP_DOWN_FILTER_ITEM_DICTIONARY.Values);
 			comboBoxFilter.Properties.Items.EndUpdate();
-			// Starts on "All messages", so SeverityLevel reads None until the user picks something
+			// Starts on "All messages", so SeverityLevel reads Message until the user picks something
 			// else.
-			comboBoxFilter.SelectedItem = DROP_DOWN_FILTER_ITEM_DICTIONARY[ErrorSeverity.None];
+			comboBoxFilter.SelectedItem = DROP_DOWN_FILTER_ITEM_DICTIONARY[ErrorSeverity.Message];
 		}
 
 		public FileParseStatusControl()
@@ -111,7 +111,7 @@ namespace TorleNex.Common
 			SetupComboBoxFilter();
 			grid.DataSource = new QuickSearchDataSourceEx
 				{
-					ItemType = typeof(Qualara.IO.FileParseMessage),
+					ItemType = typeof(Qualara.Common.FileParseMessage),
 					Fields =
 					{
 						new Qualara.GUI.QuickSearchGrid.FieldInfo(LINE_NO, "Line", typeof(int), true) {ValueFormat = "N0"},

@@ -251,7 +251,7 @@ namespace TorleNex.DevEx {
             var itemType = GetItemType();
             if (ognlExpression == null
                 || !object.Equals(ognlExpression.PropertyPath, value)
-                || ognlExpression.ItemType != itemType) {
+                || ognlExpression.RootType != itemType) {
                 newOgnl = new Qualara.OGNL.OgnlExpression(GetItemType(), value, true);
                 return true;
             }

@@ -2065,7 +2065,7 @@ namespace TorleNex.MatrixChart
         private static PlotPoint ScreenToModel(EmbeddedCell embeddedCell, Point mouseLocation)
         {
             var pc = embeddedCell.Cell as PlotCell2D;
-            return pc?.ScreenToModel(mouseLocation.X, mouseLocation.Y, pc.ScreenRect) ?? PlotPoint.EMPTY;
+            return pc?.ScreenToModel(mouseLocation.X, mouseLocation.Y, pc.ScreenRect) ?? new PlotPoint(0, 0);
         }
 
         public bool MouseEnter(EventArgs e) { return false; }
