@@ -1709,7 +1709,7 @@ namespace TorleNex.Grid
 			FieldInfo.WidgetType widget = GetWidget(field, e.RowHandle);
 			// Widgets at or below TextBox, plus ProgressBar and CheckBox, are not clickable links.
 			// They are left to the grid's normal click handling.
-			if (widget <= FieldInfo.WidgetType.TextBox || widget == FieldInfo.WidgetType.ProgressBar || widget == FieldInfo.WidgetType.CheckBox)
+			if (widget <= FieldInfo.WidgetType.RtfText || widget == FieldInfo.WidgetType.Progress || widget == FieldInfo.WidgetType.Checkbox)
 			{
 				return;
 			}
@@ -2128,7 +2128,7 @@ namespace TorleNex.Grid
 			{
 				if (wtype != FieldInfo.WidgetType.Link)
 				{
-					if (wtype != FieldInfo.WidgetType.CheckBox)
+					if (wtype != FieldInfo.WidgetType.Checkbox)
 					{
 						if (grid.Cursor == Cursors.Hand)
 						{

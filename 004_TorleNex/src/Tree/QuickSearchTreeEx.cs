@@ -1479,7 +1479,7 @@ public class QuickSearchTreeEx : XtraUserControl, TorleNex.Grid.IQuickSearchCont
       {
          // The combo's text editor is disabled, so only items from OptionsList can be chosen.
          column.ColumnEdit = widget;
-         if (field.Widget == Qualara.GUI.QuickSearchGrid.FieldInfo.WidgetType.Combo)
+         if (field.Widget == Qualara.GUI.QuickSearchGrid.FieldInfo.WidgetType.ComboBox)
          {
             if (widget is DevExpress.XtraEditors.Repository.RepositoryItemComboBox comboBox)
             {
@@ -2443,9 +2443,9 @@ public class QuickSearchTreeEx : XtraUserControl, TorleNex.Grid.IQuickSearchCont
 
       // Only the link-like widgets raise CellLinkClicked; label, check, none and progress cells do
       // not.
-      if (widget == Qualara.GUI.QuickSearchGrid.FieldInfo.WidgetType.Label ||
-          widget == Qualara.GUI.QuickSearchGrid.FieldInfo.WidgetType.Check ||
-          widget == Qualara.GUI.QuickSearchGrid.FieldInfo.WidgetType.None ||
+      if (widget == Qualara.GUI.QuickSearchGrid.FieldInfo.WidgetType.Text ||
+          widget == Qualara.GUI.QuickSearchGrid.FieldInfo.WidgetType.Checkbox ||
+          widget == Qualara.GUI.QuickSearchGrid.FieldInfo.WidgetType.Unknown ||
           widget == Qualara.GUI.QuickSearchGrid.FieldInfo.WidgetType.Progress)
          return;
 
@@ -2483,7 +2483,7 @@ public class QuickSearchTreeEx : XtraUserControl, TorleNex.Grid.IQuickSearchCont
       // The hand cursor is shown only over Link, Button and Memo cells. The cursor is assigned
       // only when it actually changes.
       if (widget != Qualara.GUI.QuickSearchGrid.FieldInfo.WidgetType.Link &&
-          widget != Qualara.GUI.QuickSearchGrid.FieldInfo.WidgetType.Button && widget != Qualara.GUI.QuickSearchGrid.FieldInfo.WidgetType.Memo)
+          widget != Qualara.GUI.QuickSearchGrid.FieldInfo.WidgetType.Button && widget != Qualara.GUI.QuickSearchGrid.FieldInfo.WidgetType.RtfText)
       {
          // if we're not on a link or button, set cursor back to normal
          if (treeList.Cursor == Cursors.Hand)
@@ -3048,7 +3048,7 @@ public class QuickSearchTreeEx : XtraUserControl, TorleNex.Grid.IQuickSearchCont
 
       public InternalWidgetEventArgs(TreeListNode node, string columnName, TreeList tree) : base(node, columnName, tree)
       {
-         this.widget = Qualara.GUI.QuickSearchGrid.FieldInfo.WidgetType.None;
+         this.widget = Qualara.GUI.QuickSearchGrid.FieldInfo.WidgetType.Unknown;
          this.WidgetModified = false;
          this.IsFocused = node.Focused;
       }
