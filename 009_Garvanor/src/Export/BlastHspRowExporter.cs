@@ -28,7 +28,7 @@ namespace Garvanor.Export
         public SequenceStore SequenceStore { get; set; }
         public IList<BlastHspResult> Hsps { get; set; }
         public Blast.BlastTypes? BlastType { get; set; }
-        public IQualaraDbFactory CrsDbFactory { get; set; }
+        public IQualaraDbFactory QualaraDbFactory { get; set; }
 
         /// <summary>
         /// Collected by reflection over public static IExportDataColumn properties whose names end

@@ -4,6 +4,7 @@ using System.Linq;
 using Qualara.Common;
 using Qualara.Threading;
 using NorveRel.CommonModels;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Export;
 using NorveRel.Tracks;
 using Garvanor.Properties;

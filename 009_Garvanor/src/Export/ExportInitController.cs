@@ -54,7 +54,7 @@ namespace Garvanor.Export
 
             trackModelRowExporterFactory = new ReflectionRowExporterFactory<ITrackModelRowExporter>
                 {
-                    CrsDbFactory = Hades.Get<Qualara.Db.Factory.IQualaraDbFactory>(),
+                    QualaraDbFactory = Hades.Get<Qualara.Db.Factory.IQualaraDbFactory>(),
                     SearchManager = Hades.Get<SearchManager>(),
                     PropertyStore = Hades.Get<PropertyStore>(),
                     SessionLogger = Hades.Get<ISessionLogger>(),

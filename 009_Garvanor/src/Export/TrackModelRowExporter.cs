@@ -210,7 +210,7 @@ namespace Garvanor.Export
             set => exporter = value;
         }
 
-        public IQualaraDbFactory CrsDbFactory { get; set; }
+        public IQualaraDbFactory QualaraDbFactory { get; set; }
 
         #endregion
         public virtual void Dispose()

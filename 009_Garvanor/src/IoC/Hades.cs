@@ -259,7 +259,7 @@ namespace Garvanor.IoC
             Container.Register<IRowExporterFactory>(c => {
                 var fac = new ReflectionRowExporterFactory<RowExporter> {
                     AssembliesToLookIn = new[] { typeof(RowExporter).Assembly },
-                    CrsDbFactory = c.Resolve<IQualaraDbFactory>(),
+                    QualaraDbFactory = c.Resolve<IQualaraDbFactory>(),
                     SequenceStore = c.Resolve<SequenceStore>(),
                     PropertyStore = c.Resolve<PropertyStore>(),
                     SessionLogger = c.Resolve<ISessionLogger>(),
@@ -288,7 +288,7 @@ namespace Garvanor.IoC
             Container.Register<VcfNgsDao>(c => new VcfNgsDao {
                 Queue = c.Resolve<QualaraTaskQueue>(),
                 FileBucket = c.ResolveNamed<IBucket>(FILE_BUCKET),
-                CrsDbFactory = c.Resolve<IQualaraDbFactory>(),
+                QualaraDbFactory = c.Resolve<IQualaraDbFactory>(),
                 MapDao = c.Resolve<IMapDao>(),
                 SQLiteDatabaseFactory = c.Resolve<SQLiteDatabaseFactory>()
             }).ReusedWithin(ReuseScope.Container);

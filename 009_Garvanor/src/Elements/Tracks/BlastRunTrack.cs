@@ -10,6 +10,7 @@ using Qualara.Common;
 using Qualara.Db;
 using Qualara.GUI;
 using Qualara.Threading;
+using NorveRel.CommonModels;
 using static NorveRel.CommonModels.Maps;
 using NorveRel.Highlight;
 using NorveRel.Plate;

@@ -49,7 +49,6 @@ using DataTable = System.Data.DataTable;
 using DevTrackType = NorveRel.CommonModels.Maps.TrackType;
 using Font = System.Drawing.Font;
 using Process = System.Diagnostics.Process;
-using LvColoring = Garvanor.Elements.TrackLoadUtils.LvColoring;
 using FlickerFreeGroupBox = Garvanor.Controls.FlickerFreeGroupBox;
 using Clipboard = System.Windows.Forms.Clipboard;
 

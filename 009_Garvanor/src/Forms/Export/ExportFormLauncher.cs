@@ -72,7 +72,7 @@ namespace Garvanor.Forms.Export
             this.Show(request, customParent);
         }
 
-        public void Show(BlastRun blastRun, IList<NorveRel.Blast.BlastHspResult> hsps)
+        public void Show(NorveRel.Plate.BlastRun blastRun, IList<NorveRel.Blast.BlastHspResult> hsps)
         {
             var request = new ExportInitRequest(ExportSourceType.RealTimeBlast, new BlastHspExportArgs(blastRun.BlastType, hsps));
             // BLAST exports always use the default parent.

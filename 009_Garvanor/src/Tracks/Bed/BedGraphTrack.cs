@@ -8,6 +8,7 @@ using Qualara.Collections.Generic;
 using Qualara.Common;
 using Qualara.GUI;
 using NorveRel.CommonModels;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.QuantModels;
 using NorveRel.Tracks;
 using TorleNex.Menu;
