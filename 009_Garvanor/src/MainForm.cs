@@ -1,0 +1,143 @@
+using System;
+using System.Threading;
+using System.Windows.Forms;
+using DevExpress.XtraEditors;
+using Qualara;
+
+namespace Garvanor
+{
+	/// <summary>
+	/// The main window: the map browser on the left, and the map-align, multi-map, SNP and QTL
+	/// tabs on the right. The open window is reachable through the static members, which the
+	/// program's controls, elements and forms call from any thread.
+	/// </summary>
+	public partial class MainForm : XtraForm
+	{
+		private static readonly ManualResetEvent instanceReady = new ManualResetEvent(false);
+
+		/// <summary>The open main window, or null before it is created.</summary>
+		public static MainForm MainFormInstance { get; private set; }
+
+		/// <summary>
+		/// Set by a caller that ends the program (sign-out, update) so that closing skips the
+		/// exit confirmation.
+		/// </summary>
+		public bool ForceExit { get; set; }
+
+		public MainForm()
+		{
+			MainFormInstance = this;
+			InitializeComponent();
+		}
+
+		/// <summary>
+		/// Blocks until the main window exists and has its handle, so that the caller can invoke
+		/// on its thread.
+		/// </summary>
+		public static MainForm WaitForInstance()
+		{
+			instanceReady.WaitOne();
+			return MainFormInstance;
+		}
+
+		protected override void OnHandleCreated(EventArgs e)
+		{
+			base.OnHandleCreated(e);
+			instanceReady.Set();
+		}
+
+		protected override void OnFormClosing(FormClosingEventArgs e)
+		{
+			if (!ForceExit && e.CloseReason == CloseReason.UserClosing && Properties.Settings.Default.ConfirmExit
+				&& MessageBox.Show(this, "Do you want to exit Garvanor?", "Garvanor", MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes)
+			{
+				e.Cancel = true;
+			}
+			base.OnFormClosing(e);
+		}
+
+		protected override void OnFormClosed(FormClosedEventArgs e)
+		{
+			base.OnFormClosed(e);
+			if (MainFormInstance == this)
+			{
+				instanceReady.Reset();
+				MainFormInstance = null;
+			}
+		}
+
+		/// <summary>Shows the text in the status bar; does nothing while no main window is open.</summary>
+		public static void SetStatusText(string text)
+		{
+			MainForm form = MainFormInstance;
+			if (form == null || form.IsDisposed)
+				return;
+			form.UIThread(() => form.statusLabel.Text = text ?? string.Empty);
+		}
+
+		/// <summary>A message box over the main window.</summary>
+		public static DialogResult ShowMessage(string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon)
+		{
+			return MessageBox.Show(MainFormInstance, text, caption, buttons, icon);
+		}
+
+		/// <summary>A short notice beside the status bar, such as a change of the server connection.</summary>
+		public void ShowSignalToolTip(string text)
+		{
+			this.UIThread(() => toolTip.Show(text, statusStrip, 0, -statusStrip.Height * 2, 5000));
+		}
+
+		/// <summary>Checks the line-connectors button and shows the connectors between the maps.</summary>
+		public void ShowLineConnectors(bool show)
+		{
+			this.UIThread(() => buttonLineConnectors.Checked = show);
+		}
+
+		/// <summary>Checks the ribbons button once a synteny ribbon is shown on the stage.</summary>
+		public void EnableRibbonsVisibility()
+		{
+			this.UIThread(() => buttonRibbons.Checked = true);
+		}
+
+		/// <summary>Keeps the horizontal-view button in step with the stage's selection mode.</summary>
+		public void SetHorizontalViewButtonCheckedState(bool isChecked)
+		{
+			this.UIThread(() => buttonHorizontalView.Checked = isChecked);
+		}
+
+		#region Tabs
+
+		private static void SelectTab(Func<MainForm, DevExpress.XtraTab.XtraTabPage> page)
+		{
+			MainForm form = MainFormInstance;
+			if (form == null)
+				return;
+			form.UIThread(() => form.tabControlMain.SelectedTabPage = page(form));
+		}
+
+		public static void ActivateMapAlignTab() => SelectTab(f => f.tabPageMapAlign);
+
+		public static void ActivateMultiMapTab() => SelectTab(f => f.tabPageMultiMap);
+
+		public static void ActivateSnpTab() => SelectTab(f => f.tabPageSnp);
+
+		public static void ActivateQtlTab(bool showSearch) => SelectTab(f => f.tabPageQtl);
+
+		public static bool IsQtlTabActive()
+		{
+			MainForm form = MainFormInstance;
+			return form != null && form.tabControlMain.SelectedTabPage == form.tabPageQtl;
+		}
+
+		#endregion
+
+		#region Menu
+
+		private void menuItemExit_Click(object sender, EventArgs e)
+		{
+			Close();
+		}
+
+		#endregion
+	}
+}
