@@ -35,6 +35,9 @@ namespace Garvanor.Properties
         [UserScopedSetting, DefaultSettingValue("True")]
         public bool ShowSplashScreen { get => (bool)this[nameof(ShowSplashScreen)]; set => this[nameof(ShowSplashScreen)] = value; }
 
+        [UserScopedSetting, DefaultSettingValue("Wheel")]
+        public Qualara.GUI.TransparentSpinnerStyle SpinnerStyle { get => (Qualara.GUI.TransparentSpinnerStyle)this[nameof(SpinnerStyle)]; set => this[nameof(SpinnerStyle)] = value; }
+
         [UserScopedSetting, DefaultSettingValue("True")]
         public bool ConfirmExit { get => (bool)this[nameof(ConfirmExit)]; set => this[nameof(ConfirmExit)] = value; }
 

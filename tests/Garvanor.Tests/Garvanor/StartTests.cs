@@ -1,0 +1,93 @@
+using System.Configuration;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using DevExpress.XtraEditors;
+using DevExpress.XtraSplashScreen;
+using DevExpress.XtraTab;
+using EvtaTo.Config;
+using Garvanor.Forms;
+using Qualara.Db;
+using Qualara.Threading;
+using Xunit;
+
+namespace Garvanor.Tests.Garvanor
+{
+    /// <summary>
+    /// What the start rests on: the splash form that Main drives, the configuration that ships
+    /// with the program, and the main window's routing of the other parts' calls.
+    /// </summary>
+    public class StartTests
+    {
+        [Fact]
+        public void SplashShowsTheVersionAndTheStepThatMainSends()
+        {
+            SplashScreenManager.ShowForm(typeof(MainSplashScreen));
+            try
+            {
+                SplashScreenManager.Default.SendCommand(MainSplashScreen.SplashScreenCommand.SHOW_VERSION, "1.2.3 (demo)");
+                SplashScreenManager.Default.SendCommand(MainSplashScreen.SplashScreenCommand.SET_PROGRESS,
+                    new ProgressInfo(3, 9) { UserObject = "Checking database connection..." });
+
+                var splash = Application.OpenForms.OfType<MainSplashScreen>().Single();
+                Assert.Contains("1.2.3 (demo)", splash.Controls.Find("labelVersion", true)[0].Text);
+                Assert.Equal("Checking database connection...", splash.Controls.Find("labelStatus", true)[0].Text);
+                Assert.Equal(33, ((ProgressBarControl)splash.Controls.Find("progressBar", true)[0]).Position);
+            }
+            finally
+            {
+                SplashScreenManager.CloseForm();
+            }
+            Assert.Null(SplashScreenManager.Default);
+        }
+
+        /// <summary>
+        /// The shipped configuration reads as ReadAppConfig reads it, and names the provider that
+        /// the MySql plug-in exports, with the local database that db/setup.sh loads.
+        /// </summary>
+        [Fact]
+        public void ShippedConfigurationNamesTheLocalDatabaseThroughTheMySqlPlugIn()
+        {
+            var map = new ExeConfigurationFileMap { ExeConfigFilename = typeof(MainForm).Assembly.Location + ".config" };
+            var config = ConfigurationManager.OpenMappedExeConfiguration(map, ConfigurationUserLevel.None);
+            var section = (ConnectionCredentialsSection)config.GetSection("ConnectionCredentials");
+
+            var credentials = section.Credentials.Cast<CredentialsElement>().ToList();
+            var local = Assert.Single(credentials);
+            Assert.Equal(section.DefaultConnection, local.Name);
+            Assert.Equal(new global::Qualara.Db.MySql.MySqlConnectionProvider().ProviderName, local.ProviderName);
+            Assert.Contains("Database=garvanor", local.ConnectionString);
+        }
+
+        [Fact]
+        public void MainWindowRoutesTabsAndStatusText()
+        {
+            using (var form = new MainForm())
+            {
+                form.Show();
+                Assert.Same(form, MainForm.MainFormInstance);
+                Assert.Same(form, MainForm.WaitForInstance());
+                var tabs = (XtraTabControl)form.Controls.Find("tabControlMain", true)[0];
+
+                MainForm.ActivateMultiMapTab();
+                Assert.Same(form.tabPageMultiMap, tabs.SelectedTabPage);
+                MainForm.ActivateQtlTab(false);
+                Assert.True(MainForm.IsQtlTabActive());
+                MainForm.ActivateSnpTab();
+                Assert.Equal("tabPageSnp", tabs.SelectedTabPage.Name);
+                Assert.False(MainForm.IsQtlTabActive());
+
+                // Elements set the status text from worker threads; it reaches the status bar on
+                // the window's thread.
+                var worker = new Thread(() => MainForm.SetStatusText("Marker M1: 10-20 cM"));
+                worker.Start();
+                worker.Join();
+                Application.DoEvents();
+                var status = (StatusStrip)form.Controls.Find("statusStrip", true)[0];
+                Assert.Equal("Marker M1: 10-20 cM", status.Items["statusLabel"].Text);
+            }
+            // A disposed window takes no more text.
+            MainForm.SetStatusText("after");
+        }
+    }
+}
