@@ -1,5 +1,6 @@
 namespace Garvanor
 {
+    using Qualara;
     using Qualara.Common;
     using Qualara.Config;
     using Qualara.Db;
@@ -420,7 +421,7 @@ namespace Garvanor
                     LicenseInfo info = licenseManager.CurrentLicense;
 
                     //validate for demo version
-                    if (info != null && info.LicenseType != LicenseInfo.EnumLicenseType.demo)
+                    if (info != null && info.LicenseType != LicenseInfo.EnumLicenseType.Demo)
                     {
                         throw new DemoLicenseException(string.Format("Your {0} license is not valid for the demo version of {1}. Please contact the {1} team to resolve this issue.", info.LicenseType, GARVANOR));
                     }
@@ -455,7 +456,7 @@ namespace Garvanor
                 ShowProgress("Checking user agreement...");
                 // The agreement is asked for only once per user settings; declining it exits
                 // without saving approval.
-                if (licenseManager.CurrentLicense?.LicenseType == LicenseInfo.EnumLicenseType.demo && !Settings.Default.AgreementApproved)
+                if (licenseManager.CurrentLicense?.LicenseType == LicenseInfo.EnumLicenseType.Demo && !Settings.Default.AgreementApproved)
                 {
                     using (AgreementForm form = new AgreementForm())
                     {
@@ -537,7 +538,7 @@ namespace Garvanor
                             }
                             if (args.Count > 0)
                             {
-                                handler.OnArgumentsReceived(mainForm, new ArgumentsReceivedEventArgs(args.ToQueryString()));
+                                handler.OnArgumentsReceived(mainForm, new ArgumentsReceivedEventArgs(ArgumentUtils.ToQueryString(args)));
                             }
                         }
                         catch (Exception ex)
