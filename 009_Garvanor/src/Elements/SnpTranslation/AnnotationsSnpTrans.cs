@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
-using Bio.NextGen.DataModels;
 using EvvoLia.Annotation;
 using Qualara.Common;
 using Qualara.Exceptions;
