@@ -96,9 +96,9 @@ namespace NorveRel.Bed
                     if (columns.Length <= 5) // not asked for strand
                         return record;
 
-                    // Any strand text other than "+", "-" or "." falls back to Plus rather than
+                    // Any strand text other than "+", "-" or "." falls back to Positive rather than
                     // failing the line.
-                    StrandType strand = StrandType.Positive; // if strand is invalid, set it to plus
+                    StrandType strand = StrandType.Positive; // if strand is invalid, set it to positive
                     if (columns[5] == "+")
                         strand = StrandType.Positive;
                     else if (columns[5] == "-")
