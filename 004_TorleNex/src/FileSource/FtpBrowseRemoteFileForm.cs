@@ -123,7 +123,7 @@ namespace TorleNex.FileSource
 			// Only the Name column is shown, and it is also the sort key used by Files.
 			this.gridFiles.Fields = new FieldList
 			{
-				new FieldInfo("Name", "File Name", typeof(string)),
+				new FieldInfo("Name", "File Name", typeof(string), true),
 			};
 		}
 
