@@ -16,7 +16,6 @@ using TorleNex.Common;
 using TorleNex.DevEx;
 using LandaNor;
 using JetBrains.Annotations;
-using PageStateExtension;
 using Garvanor.Elements;
 using Garvanor.Elements.TrackPanels;
 using Garvanor.IoC;
