@@ -108,13 +108,13 @@ namespace Garvanor.Elements.Tracks
 
         public override void CreateLowResElements()
         {
-            IEnumerable<CytobandInfo> highlighted = null;
+            IEnumerable<MarkerInfo> highlighted = null;
             if (_itemHighlightManager != null)
             {
-                highlighted = _itemHighlightManager.GetHighlightedItems<CytobandInfo>();
+                highlighted = _itemHighlightManager.GetHighlightedItems<MarkerInfo>();
                 // This handler is added on every call, so repeated calls stack duplicate handlers
                 // on the shared manager. The same holds for the mouse handlers below.
-                _itemHighlightManager.ItemHighlightChanged += (s, e) => ToggleCytobandHighlight(e.Item as CytobandInfo, e.IsHighlighted);
+                _itemHighlightManager.ItemHighlightChanged += (s, e) => ToggleCytobandHighlight(e.Item as MarkerInfo, e.IsHighlighted);
             }
 
             if (!(Model is CytobandTrackModel cytobandModel))
@@ -171,11 +171,11 @@ namespace Garvanor.Elements.Tracks
         }
 
         /// <summary>
-        /// Reacts to highlight changes made elsewhere. Items that are not CytobandInfo, or that
+        /// Reacts to highlight changes made elsewhere. Items that are not MarkerInfo, or that
         /// arrive before elements exist, are ignored. Only the first element with a matching
         /// MarkerId is toggled.
         /// </summary>
-        private void ToggleCytobandHighlight(CytobandInfo item, bool isHighlighted)
+        private void ToggleCytobandHighlight(MarkerInfo item, bool isHighlighted)
         {
             if (item == null || Elements == null) { return; }
 
