@@ -189,7 +189,7 @@ namespace NorveRel
             }
 
             // The caller's stack trace is appended with ChainedDao frames filtered out.
-            message = message + " Method call was " + Environment.StackTrace.FilterStackTrace(stackTraceLinePatternsToIgnore: new[] {typeof (ChainedDao<>).FullName});
+            message = message + " Method call was " + Environment.StackTrace.FilterStackTrace(customPrefixToIgnore: new[] {typeof (ChainedDao<>).FullName});
             
             if (mostRelevantException != null)
             {

@@ -294,9 +294,52 @@ namespace Qualara.Common
             return int.Parse(trim ? s.Trim() : s, NumberStyles.Integer, CultureInfo.InvariantCulture);
         }
 
-        public static bool TryParseInt(string s, out int value, bool trim = false)
+        /// <summary>
+        /// With hexSupport, a value written as "0x..." is read as hexadecimal.
+        /// </summary>
+        public static bool TryParseInt(string s, out int value, bool trim = false, bool hexSupport = false)
         {
-            return int.TryParse(trim ? s?.Trim() : s, NumberStyles.Integer, CultureInfo.InvariantCulture, out value);
+            s = trim ? s?.Trim() : s;
+            if (hexSupport && s != null && s.StartsWith("0x", StringComparison.OrdinalIgnoreCase))
+                return int.TryParse(s.Substring(2), NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture, out value);
+            return int.TryParse(s, NumberStyles.Integer, CultureInfo.InvariantCulture, out value);
+        }
+
+        /// <summary>
+        /// True when the two values differ by no more than a billionth of the larger (or of 1).
+        /// </summary>
+        public static bool DoublesEqual(double a, double b)
+        {
+            if (a == b)
+                return true;
+            return Math.Abs(a - b) <= 1e-9 * Math.Max(1.0, Math.Max(Math.Abs(a), Math.Abs(b)));
+        }
+
+        private static readonly char[] SHORT_NAME_SEPARATORS = { '_', '.', '|', ' ', '-', ':' };
+
+        /// <summary>
+        /// Shortens the names in place by dropping the prefix that all of them share, up to and
+        /// including its last separator ("Glycine_max_chr01" gives "chr01"). Returns false and
+        /// leaves the list alone when there are fewer than two names or no such prefix.
+        /// </summary>
+        public static bool SetShortName(IList<string> names)
+        {
+            if (names == null || names.Count < 2 || names.Any(string.IsNullOrEmpty))
+                return false;
+            int common = names[0].Length;
+            foreach (var name in names)
+            {
+                int i = 0;
+                while (i < common && i < name.Length && name[i] == names[0][i])
+                    i++;
+                common = i;
+            }
+            int cut = names[0].LastIndexOfAny(SHORT_NAME_SEPARATORS, Math.Max(common - 1, 0), common) + 1;
+            if (common == 0 || cut <= 0 || names.Any(n => n.Length <= cut))
+                return false;
+            for (int i = 0; i < names.Count; i++)
+                names[i] = names[i].Substring(cut);
+            return true;
         }
 
         public static bool TryParseDouble(string s, ref double value, bool trim = false)

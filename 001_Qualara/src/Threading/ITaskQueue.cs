@@ -15,7 +15,7 @@ namespace Qualara.Threading
 
         event ErrorHandler TaskError;
 
-        bool EnqueueTask(IWorkTaskInfo task, object argument, bool inBackground, IBucket bucket);
+        bool EnqueueTask(IWorkTaskInfo task, object argument, bool inBackground, IBucket bucket = null);
         IBucket CreateBucket(int maxThreads, string name, Func<object> createUserData);
         IDisposable Suspend();
 

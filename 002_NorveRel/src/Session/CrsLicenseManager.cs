@@ -172,19 +172,19 @@ namespace NorveRel.Session
 		{
 			if (license == null)
 			{
-				throw new CrsLicenseNotFoundException();
+				throw new QualaraLicenseNotFoundException();
 			}
 
 			if (!license.IsValid())
 			{
-				throw new CrsCorruptLicenseException();
+				throw new QualaraCorruptLicenseException();
 			}
 
 			if (LicenseInfo.IsLicenseExpired(license, clock))
 			{
 				// Expects License_Expiration to be present and parseable, because StringToDate
 				// runs before the exception is thrown.
-				throw new CrsExpiredLicenseException(LicenseInfo.StringToDate(license[LicenseInfo.EnumLicenseInfo.License_Expiration]));
+				throw new QualaraExpiredLicenseException(LicenseInfo.StringToDate(license[LicenseInfo.EnumLicenseInfo.License_Expiration]));
 			}
 		}
 

@@ -9,6 +9,7 @@ using log4net.Config;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Threading;
 using System.Windows.Forms;
 
 namespace NorveRel.Session
@@ -87,11 +88,11 @@ namespace NorveRel.Session
         /// </summary>
         private void QueueLogBatch(ICollection<ILogItem> items)
         {
-            // waitUntilComplete blocks the batch callback until the task finishes, so each batch
+            // EnqueueAndWait blocks the batch callback until the task finishes, so each batch
             // is written before the next one is handed over.
-            SystemQueue.EnqueueTask(new WorkTaskInfo<ICollection<ILogItem>, bool>(
+            SystemQueue.EnqueueAndWait(new WorkTaskInfo<ICollection<ILogItem>, bool>(
                 
-                    task: (it,s) => 
+                    workHandler: (it,s) => 
                     {
                         // LOG stays null if the static initialiser failed, so file logging is
                         // skipped in that case.
@@ -117,9 +118,9 @@ namespace NorveRel.Session
                         return false;
                     }, 
 
-                    statusCallback: null, completionCallback: null, 
+                    progressHandler: null, completeHandler: null, 
 
-                    errorCallback: (it,ex) => 
+                    errorHandler: (it,ex) => 
                     {
                         try
                         {
@@ -133,7 +134,7 @@ namespace NorveRel.Session
                         catch { }
                     }
                 ),
-                items, waitUntilComplete: true
+                items, Timeout.Infinite
             );
         }
 
@@ -314,7 +315,7 @@ namespace NorveRel.Session
         /// Never returns null: without an enabled logger it returns a tracker with no factory, so
         /// callers can dispose it unconditionally.
         /// </summary>
-        public static PerformanceTracker TrackPerformance(ISessionLogger logger, string operation, object userText = null)
+        public static PerformanceTracker TrackPerformance(ISessionLogger logger, string operation, object userText)
         {
             if(logger != null && logger.PerformanceLoggingEnabled)
             {

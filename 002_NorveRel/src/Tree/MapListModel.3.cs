@@ -80,7 +80,7 @@ namespace NorveRel.Tree
             var loadTask = new LoadMapTask(mapId, DoLoadMap, this_taskComplete, syncContext ?? QualaraTaskQueue.SyncContext);
             // Tasks equal by map id, so the queue can treat repeated requests for the same map as
             // the same task.
-            queue.EnqueueTask(loadTask, mapId, dbWork:dbBucket);
+            queue.EnqueueTask(loadTask, mapId, bucket: dbBucket);
             return null;
         }
 

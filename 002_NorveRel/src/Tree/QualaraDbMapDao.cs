@@ -889,7 +889,7 @@ from map_set ms
                         {
                             foreach (var mapItem in foundMaps)
                             {
-                                bool mapIsGenomic = NorveRel.CommonModels.Maps.DistanceUnitFromDbString(mapItem.DistanceUnit) == DistanceUnit.Bp;
+                                bool mapIsGenomic = NorveRel.CommonModels.Maps.DistanceUnitFromDbString(mapItem.DistanceUnit) == DistanceUnitTypes.BP_DU;
                                 foreach (var kv in mappedMapNameMap)
                                 {
                                     // The first contig whose mapped name equals the map decides,
@@ -919,7 +919,7 @@ from map_set ms
                         {
                             foreach (var mapItem in foundMaps)
                             {
-                                bool mapIsGenomic = NorveRel.CommonModels.Maps.DistanceUnitFromDbString(mapItem.DistanceUnit) == DistanceUnit.Bp;
+                                bool mapIsGenomic = NorveRel.CommonModels.Maps.DistanceUnitFromDbString(mapItem.DistanceUnit) == DistanceUnitTypes.BP_DU;
                                 foreach (var kv in mappedAccessionMap)
                                 {
                                     if (kv.Value != null && kv.Value.Equals(mapItem.MapAccession))

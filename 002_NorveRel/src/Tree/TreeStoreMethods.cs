@@ -120,7 +120,7 @@ namespace NorveRel.Tree
 			if (trackTypes != null && trackTypes.Length > 0)
 			{
 				// With no types given, every track is kept.
-				filteredTracks = tracks.Where(t => trackTypes.Contains(MapTypeUtil.TrackTypeFromString(t.TrackType)));
+				filteredTracks = tracks.Where(t => trackTypes.Contains(Maps.TrackTypeFromString(t.TrackType)));
 			}
 
 			return filteredTracks;
