@@ -39,7 +39,7 @@ namespace Qualara.Blast
 
         #endregion
 
-        private Bio.Sequence.Seq QuerySeq = new Bio.Sequence.Seq();
+        private EvvoLia.Sequence.Seq QuerySeq = new EvvoLia.Sequence.Seq();
 
         /// <summary>
         /// Reads the query from a FASTA file at construction, so a bad path fails here and not in
@@ -58,7 +58,7 @@ namespace Qualara.Blast
         /// <summary>
         /// Takes an in-memory query; localSeqPath is left empty because no file is involved.
         /// </summary>
-        public BlastRunner(string linux_blastlib_path, Bio.Sequence.Seq querySeq, string blastn, string blast_directory, string runner_url)
+        public BlastRunner(string linux_blastlib_path, EvvoLia.Sequence.Seq querySeq, string blastn, string blast_directory, string runner_url)
         {
             this.blastLinuxDirectory = blast_directory;
             this.linuxBlastLibPath = linux_blastlib_path;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Qualara.Collections.Generic;
-using Qualara.Collections.Generic.ArrayExtension;
 using Qualara.Common;
 using Qualara.Exceptions;
 

@@ -5,6 +5,6 @@ namespace Qualara.Blast
     /// </summary>
     public enum CdnaIs
     {
-        Query, Subject
+        Query, Subject, AS_QUERY = Query
     }
 }

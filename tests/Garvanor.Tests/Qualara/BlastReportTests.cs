@@ -1,0 +1,69 @@
+using System.IO;
+using Qualara.Blast;
+using Qualara.Common;
+using Qualara.Exceptions;
+using Qualara.IO;
+using Xunit;
+
+namespace Garvanor.Tests.Qualara
+{
+    /// <summary>
+    /// Reading a pairwise BLASTN report: the query, each subject hit and its HSPs, with their
+    /// scores, spans (zero-based, in their direction) and alignment rows joined across lines.
+    /// </summary>
+    public class BlastReportTests
+    {
+        const string Report = "Data/Qualara/blastn_small.txt";
+
+        [Fact]
+        public void ReportGivesQuerySubjectsAndTheirHsps()
+        {
+            var blast = new NcbiBlastN();
+            using (var inf = new QualaraInFile(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, Report)))
+                Assert.True(blast.Parse(inf));
+
+            Assert.Equal("q1 test query", blast.QueryName);
+            Assert.Equal(80, blast.QuerySize);
+            Assert.Equal(2, blast.HspSetList.Count);
+
+            var chr1 = blast.HspSetList[0];
+            Assert.Equal("chr1 first chromosome", chr1.Name);
+            Assert.Equal(2000, chr1.SubjLength);
+            var hsp = Assert.Single(chr1.HspList);
+            Assert.Equal(124, hsp.Score);
+            Assert.Equal(3e-30, hsp.Evalue);
+            Assert.Equal(99, hsp.IdentityPct);
+            Assert.Equal(70, hsp.ConsensusLength);
+            // Two rows of 60 and 10 columns make one alignment.
+            Assert.Equal(70, hsp.QAlign.Length);
+            Assert.Equal(70, hsp.SAlign.Length);
+            Assert.Equal(' ', hsp.Alignment[9]);
+            Assert.Equal('G', hsp.SAlign[9]);
+            Assert.Equal(69 / 70.0, hsp.WildIdentity(), 6);
+            Assert.Equal(0, hsp.Query.Start);
+            Assert.Equal(69, hsp.Query.End);
+            Assert.Equal(1000, hsp.Subj.Start);
+            Assert.Equal(1069, hsp.Subj.End);
+
+            var minus = Assert.Single(blast.HspSetList[1].HspList);
+            Assert.Equal(56.5, minus.Score);
+            Assert.Equal(ORI.DIR, minus.QStrand);
+            Assert.Equal(ORI.OPP, minus.SStrand);
+            Assert.Equal(529, minus.Subj.Start);
+            Assert.Equal(500, minus.Subj.End);
+            // Rendered again, the rows carry the report's one-based positions.
+            Assert.Matches(@"Sbjct\s+530\s+" + minus.SAlign + @"\s+501", minus.ToString());
+        }
+
+        [Fact]
+        public void QueryRowWithoutItsSubjectRowIsRejected()
+        {
+            const string text =
+                "Database: db\n\nQuery= q\n\nLength=4\n\n> s\nLength=10\n\n" +
+                " Score = 8.0 bits (4),  Expect = 1.0\n Identities = 4/4 (100%), Gaps = 0/4 (0%)\n Strand=Plus/Plus\n\n" +
+                "Query  1  ACGT  4\n           ||||\n\n";
+            var blast = new NcbiBlastN();
+            Assert.Throws<QualaraBlastException>(() => blast.Parse(new QualaraInFile(new StringReader(text))));
+        }
+    }
+}
