@@ -1,5 +1,5 @@
 using DevExpress.XtraEditors;
-using Garvanor.Annotations;
+using JetBrains.Annotations;
 using Garvanor.Controls.Bookmarks;
 using Garvanor.IoC;
 using System;

@@ -1,0 +1,11 @@
+using DevExpress.XtraEditors;
+
+namespace TorleNex.DevEx
+{
+    /// <summary>
+    /// The radio button group used across the forms.
+    /// </summary>
+    public class RadioGroupEx : RadioGroup
+    {
+    }
+}
