@@ -130,70 +130,70 @@ namespace Qualara.IO
     /// <summary>
     /// A char is two bytes, the UTF-16 code unit as BitConverter lays it out.
     /// </summary>
-    public static char ReadChar(Stream s)
+    public static char ReadChar(this Stream s)
     {
       byte[] buffer = new byte[2];
       s.ReadBuffer(buffer);
       return BitConverter.ToChar(buffer, 0);
     }
 
-    public static ulong ReadUInt64(Stream s)
+    public static ulong ReadUInt64(this Stream s)
     {
       byte[] buffer = new byte[8];
       s.ReadBuffer(buffer);
       return BitConverter.ToUInt64(buffer, 0);
     }
 
-    public static long ReadInt64(Stream s)
+    public static long ReadInt64(this Stream s)
     {
       byte[] buffer = new byte[8];
       s.ReadBuffer(buffer);
       return BitConverter.ToInt64(buffer, 0);
     }
 
-    public static uint ReadUInt32(Stream s)
+    public static uint ReadUInt32(this Stream s)
     {
       byte[] buffer = new byte[4];
       s.ReadBuffer(buffer);
       return BitConverter.ToUInt32(buffer, 0);
     }
 
-    public static int ReadInt32(Stream s)
+    public static int ReadInt32(this Stream s)
     {
       byte[] buffer = new byte[4];
       s.ReadBuffer(buffer);
       return BitConverter.ToInt32(buffer, 0);
     }
 
-    public static ushort ReadUInt16(Stream s)
+    public static ushort ReadUInt16(this Stream s)
     {
       byte[] buffer = new byte[2];
       s.ReadBuffer(buffer);
       return BitConverter.ToUInt16(buffer, 0);
     }
 
-    public static short ReadInt16(Stream s)
+    public static short ReadInt16(this Stream s)
     {
       byte[] buffer = new byte[2];
       s.ReadBuffer(buffer);
       return BitConverter.ToInt16(buffer, 0);
     }
 
-    public static float ReadFloat(Stream s)
+    public static float ReadFloat(this Stream s)
     {
       byte[] buffer = new byte[4];
       s.ReadBuffer(buffer);
       return BitConverter.ToSingle(buffer, 0);
     }
 
-    public static double ReadDouble(Stream s)
+    public static double ReadDouble(this Stream s)
     {
       byte[] buffer = new byte[8];
       s.ReadBuffer(buffer);
       return BitConverter.ToDouble(buffer, 0);
     }
 
-    public static bool ReadBool(Stream s)
+    public static bool ReadBool(this Stream s)
     {
       byte[] buffer = new byte[1];
       s.ReadBuffer(buffer);
@@ -204,7 +204,7 @@ namespace Qualara.IO
     /// Stream.ReadByte returns -1 at the end; this turns that into an exception instead of a silent
     /// 255.
     /// </summary>
-    public static byte ReadByte(Stream s)
+    public static byte ReadByte(this Stream s)
     {
       int num = s.ReadByte();
       if (num < 0)
@@ -212,7 +212,7 @@ namespace Qualara.IO
       return (byte) num;
     }
 
-    public static NumId ReadNumId(Stream s)
+    public static NumId ReadNumId(this Stream s)
     {
       return new NumId(SerializationUtils.ReadInt64(s));
     }
@@ -221,7 +221,7 @@ namespace Qualara.IO
     /// Format is an Int32 byte count followed by UTF-8 bytes. A count of 0 reads back as null, so
     /// null and "" do not round-trip apart.
     /// </summary>
-    public static string ReadString(Stream stream)
+    public static string ReadString(this Stream stream)
     {
       byte[] buffer = new byte[4];
       stream.ReadBuffer(buffer);
@@ -237,7 +237,7 @@ namespace Qualara.IO
     /// <summary>
     /// Same layout as strings: a zero count gives null, so an empty ByteString reads back as null.
     /// </summary>
-    public static ByteString ReadByteString(Stream stream)
+    public static ByteString ReadByteString(this Stream stream)
     {
       byte[] buffer = new byte[4];
       stream.ReadBuffer(buffer);
@@ -252,73 +252,73 @@ namespace Qualara.IO
     /// The type name is looked up when read. If it cannot be resolved the result is null, and a
     /// null name (count 0) is passed as is.
     /// </summary>
-    public static Type ReadType(Stream stream)
+    public static Type ReadType(this Stream stream)
     {
       return Type.GetType(SerializationUtils.ReadString(stream));
     }
 
-    public static void WriteChar(Stream stream, object o)
+    public static void WriteChar(this Stream stream, object o)
     {
       byte[] bytes = BitConverter.GetBytes((char) o);
       stream.WriteBuffer(bytes);
     }
 
-    public static DateTime ReadDateTime(Stream stream)
+    public static DateTime ReadDateTime(this Stream stream)
     {
       return DateTime.FromBinary(SerializationUtils.ReadInt64(stream));
     }
 
-    public static void WriteInt64(Stream stream, object o)
+    public static void WriteInt64(this Stream stream, object o)
     {
       stream.WriteBuffer(BitConverter.GetBytes((long) o));
     }
 
-    public static void WriteUInt64(Stream stream, object o)
+    public static void WriteUInt64(this Stream stream, object o)
     {
       stream.WriteBuffer(BitConverter.GetBytes((ulong) o));
     }
 
-    public static void WriteFloat(Stream stream, object o)
+    public static void WriteFloat(this Stream stream, object o)
     {
       stream.WriteBuffer(BitConverter.GetBytes((float) o));
     }
 
-    public static void WriteDouble(Stream stream, object o)
+    public static void WriteDouble(this Stream stream, object o)
     {
       stream.WriteBuffer(BitConverter.GetBytes((double) o));
     }
 
-    public static void WriteInt32(Stream stream, object o)
+    public static void WriteInt32(this Stream stream, object o)
     {
       stream.WriteBuffer(BitConverter.GetBytes((int) o));
     }
 
-    public static void WriteUInt32(Stream stream, object o)
+    public static void WriteUInt32(this Stream stream, object o)
     {
       stream.WriteBuffer(BitConverter.GetBytes((uint) o));
     }
 
-    public static void WriteNumId(Stream stream, object o)
+    public static void WriteNumId(this Stream stream, object o)
     {
       stream.WriteBuffer(BitConverter.GetBytes(((NumId) o).Value));
     }
 
-    public static void WriteInt16(Stream stream, object o)
+    public static void WriteInt16(this Stream stream, object o)
     {
       stream.WriteBuffer(BitConverter.GetBytes((short) o));
     }
 
-    public static void WriteUInt16(Stream stream, object o)
+    public static void WriteUInt16(this Stream stream, object o)
     {
       stream.WriteBuffer(BitConverter.GetBytes((ushort) o));
     }
 
-    public static void WriteBool(Stream stream, object o)
+    public static void WriteBool(this Stream stream, object o)
     {
       stream.WriteBuffer(BitConverter.GetBytes((bool) o));
     }
 
-    public static void WriteByte(Stream stream, object b)
+    public static void WriteByte(this Stream stream, object b)
     {
       byte[] buffer = new byte[1]{ (byte) b };
       stream.WriteBuffer(buffer);
@@ -328,7 +328,7 @@ namespace Qualara.IO
     /// Null and empty both write a bare 0 prefix (4 bytes). "ab" writes 02 00 00 00 then 61 62 on a
     /// little-endian machine.
     /// </summary>
-    public static void WriteString(Stream stream, object obj)
+    public static void WriteString(this Stream stream, object obj)
     {
       string s = (string) obj;
       if (string.IsNullOrEmpty(s))
@@ -346,7 +346,7 @@ namespace Qualara.IO
       }
     }
 
-    public static void WriteByteString(Stream stream, ByteString str)
+    public static void WriteByteString(this Stream stream, ByteString str)
     {
       if (str == null || str.Length == 0)
       {
@@ -366,12 +366,12 @@ namespace Qualara.IO
     /// <summary>
     /// The assembly-qualified name is stored so ReadType can resolve the type across assemblies.
     /// </summary>
-    public static void WriteType(Stream stream, object obj)
+    public static void WriteType(this Stream stream, object obj)
     {
       SerializationUtils.WriteString(stream, ((Type) obj).AssemblyQualifiedName);
     }
 
-    public static void WriteDateTime(Stream stream, DateTime obj)
+    public static void WriteDateTime(this Stream stream, DateTime obj)
     {
       SerializationUtils.WriteInt64(stream, (object) obj.ToBinary());
     }
@@ -380,7 +380,7 @@ namespace Qualara.IO
     /// Layout is an Int32 length then the compressed bytes. leaveOpen is true so disposing the
     /// writer does not close the caller's stream.
     /// </summary>
-    public static void WriteCompressedDna(Stream stream, string dna)
+    public static void WriteCompressedDna(this Stream stream, string dna)
     {
       byte[] bytes = Qualara.IO.Compression.DnaCompression.CompressString(dna, Qualara.IO.Compression.DnaCompressionType.Default);
       using (BinaryWriter binaryWriter = new BinaryWriter(stream, Encoding.ASCII, true))
@@ -390,7 +390,7 @@ namespace Qualara.IO
       }
     }
 
-    public static string ReadCompressedDna(Stream stream)
+    public static string ReadCompressedDna(this Stream stream)
     {
       // leaveOpen keeps the stream usable. The payload is read straight from the stream, past the
       // 4 bytes this reader consumed.
@@ -404,7 +404,7 @@ namespace Qualara.IO
     /// <summary>
     /// A null array and an empty array both write a 0 prefix; the reader returns null for either.
     /// </summary>
-    public static void WriteBytesWithLengthPrefix(Stream stream, byte[] bytes)
+    public static void WriteBytesWithLengthPrefix(this Stream stream, byte[] bytes)
     {
       if (bytes == null || bytes.Length == 0)
       {
@@ -417,7 +417,7 @@ namespace Qualara.IO
       }
     }
 
-    public static byte[] ReadBytesWithLengthPrefix(Stream stream)
+    public static byte[] ReadBytesWithLengthPrefix(this Stream stream)
     {
       int length = SerializationUtils.ReadInt32(stream);
       if (length == 0)
