@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using Qualara.Blast;
 using Qualara.Common;
 using Qualara.Exceptions;
@@ -64,6 +65,29 @@ namespace Garvanor.Tests.Qualara
                 "Query  1  ACGT  4\n           ||||\n\n";
             var blast = new NcbiBlastN();
             Assert.Throws<QualaraBlastException>(() => blast.Parse(new QualaraInFile(new StringReader(text))));
+        }
+
+        [Fact]
+        public void StoredTranscriptAlignmentIsReadAndWrappedAgain()
+        {
+            const string text =
+                "top_id: chr1 len: 12\nbot_id:   77 len: 11\nidentity: 0.92\n\n" +
+                "Query: 101 ACGTAC 106\n           ||| ||\nSbjct:   1 ACGAAC 6\n\n" +
+                "Query: 107 GTACGT 112\n           || |||\nSbjct:   7 GT-CGT 11\n";
+            var alignment = new OcdnaAlignment();
+            alignment.Parse(new QualaraInFile(new StringReader(text)));
+
+            Assert.Equal("chr1", alignment.TopName);
+            Assert.Equal(new global::Qualara.Db.NumId(77L), alignment.TranscriptId);
+            Assert.Equal(0.92, alignment.RawIdentity);
+            Assert.Equal("ACGTACGTACGT", alignment.TopAlign);
+            Assert.Equal("ACGAACGT-CGT", alignment.BottomAlign);
+            Assert.Equal(10 / 12.0, alignment.ComputedIdentity, 6);
+            Assert.Equal(100, alignment.TopSpan.Start);
+            Assert.Equal(10, alignment.BottomSpan.End);
+            // At 4 columns a row the gap leaves the transcript's third row a base short.
+            var rows = alignment.Render(4).Split('\n').Where(l => l.StartsWith("Sbjct:")).ToList();
+            Assert.Equal(new[] { "Sbjct:   1 ACGA 4", "Sbjct:   5 ACGT 8", "Sbjct:   9 -CGT 11" }, rows.Select(r => r.TrimEnd('\r')));
         }
     }
 }
