@@ -65,7 +65,7 @@ namespace Qualara.Common
         /// <summary>
         /// The same list when it already is one, else a new list of the items cast to T; null stays null.
         /// </summary>
-        public static IList<T> CastList<T>(IEnumerable items)
+        public static IList<T> CastList<T>(this IEnumerable items)
         {
             if (items == null)
                 return null;
@@ -203,7 +203,7 @@ namespace Qualara.Common
         /// <summary>
         /// Orders strings so that runs of digits compare by their value: "chr2" comes before "chr10".
         /// </summary>
-        public static int NaturalCompare(string a, string b, bool ignoreCase = false)
+        public static int NaturalCompare(this string a, string b, bool ignoreCase = false)
         {
             if (ReferenceEquals(a, b)) return 0;
             if (a == null) return -1;
@@ -240,6 +240,91 @@ namespace Qualara.Common
                 }
             }
             return (a.Length - i).CompareTo(b.Length - j);
+        }
+
+        /// <summary>
+        /// The string without leading and trailing white space; null stays null.
+        /// </summary>
+        public static string SafeTrim(this string s)
+        {
+            return s?.Trim();
+        }
+
+        /// <summary>
+        /// The smaller of two values, where NaN stands for no value: it yields the other one.
+        /// </summary>
+        public static double SafeMin(double a, double b)
+        {
+            if (double.IsNaN(a)) return b;
+            if (double.IsNaN(b)) return a;
+            return Math.Min(a, b);
+        }
+
+        /// <summary>
+        /// The larger of two values, where NaN stands for no value: it yields the other one.
+        /// </summary>
+        public static double SafeMax(double a, double b)
+        {
+            if (double.IsNaN(a)) return b;
+            if (double.IsNaN(b)) return a;
+            return Math.Max(a, b);
+        }
+
+        /// <summary>
+        /// Whether two doubles are equal within a relative tolerance of 1e-9 (NaN equals NaN).
+        /// </summary>
+        public static bool DoublesEqual(double a, double b)
+        {
+            if (a.Equals(b)) return true;
+            return Math.Abs(a - b) <= 1e-9 * Math.Max(1.0, Math.Max(Math.Abs(a), Math.Abs(b)));
+        }
+
+        /// <summary>
+        /// An ASCII letter byte in lower case; other bytes stay as they are.
+        /// </summary>
+        public static byte ToLowerByte(this byte b)
+        {
+            return b >= (byte)'A' && b <= (byte)'Z' ? (byte)(b + ('a' - 'A')) : b;
+        }
+
+        /// <summary>
+        /// A hash of the value that null, strings and collections share with their equality: null is 0, a
+        /// sequence hashes its items in order.
+        /// </summary>
+        public static int GetHashCode(object o)
+        {
+            if (o == null) return 0;
+            if (o is string || !(o is IEnumerable items)) return o.GetHashCode();
+            unchecked
+            {
+                int hash = 17;
+                foreach (var item in items)
+                    hash = hash * 397 ^ GetHashCode(item);
+                return hash;
+            }
+        }
+
+        /// <summary>
+        /// Whether both sequences hold equal items in the same order; two nulls are equal, null and a
+        /// sequence are not.
+        /// </summary>
+        public static bool SequencesEqual<T>(this IEnumerable<T> a, IEnumerable<T> b)
+        {
+            if (ReferenceEquals(a, b)) return true;
+            if (a == null || b == null) return false;
+            return a.SequenceEqual(b);
+        }
+
+        /// <summary>
+        /// The string with oldPrefix, where it starts with it, put back as newPrefix: "ctg12" with new
+        /// prefix "chr" and old prefix "ctg" gives "chr12". A null or empty prefix is none.
+        /// </summary>
+        public static string ReplacePrefix(this string s, string newPrefix, string oldPrefix)
+        {
+            if (s == null) return null;
+            if (!string.IsNullOrEmpty(oldPrefix) && s.StartsWith(oldPrefix))
+                s = s.Substring(oldPrefix.Length);
+            return (newPrefix ?? string.Empty) + s;
         }
 
         public static string SecondsToString(double seconds)

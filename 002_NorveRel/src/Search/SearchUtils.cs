@@ -49,7 +49,7 @@ namespace NorveRel.Search
         }
 
 
-        public static IEnumerable<T> RemoveDefaultValueSafe<T>(IEnumerable values, T defaultValue)
+        public static IEnumerable<T> RemoveDefaultValueSafe<T>(this IEnumerable values, T defaultValue)
         {
             return values == null ? Enumerable.Empty<T>() : RemoveDefaultValue(values, defaultValue);
         }
