@@ -98,6 +98,18 @@ namespace Qualara.Common
         /// </summary>
         public int Length => Right - Left + 1;
 
+        /// <summary>
+        /// Consecutive pieces from Left to Right, each maxLength long but the last: 0..9999 chopped by
+        /// 4000 gives 0..3999, 4000..7999 and 8000..9999.
+        /// </summary>
+        public IEnumerable<Interval> Chop(int maxLength)
+        {
+            if (maxLength <= 0)
+                throw new ArgumentOutOfRangeException(nameof(maxLength));
+            for (int left = Left, right = Right; left <= right; left += maxLength)
+                yield return new Interval(left, Math.Min(right, left + maxLength - 1));
+        }
+
         public int Center => (Left + Right) / 2;
 
         /// <summary>

@@ -1261,6 +1261,14 @@ namespace Qualara.Db
             return new QualaraResultSet(PrepareCommand(commandText, inParameters).ExecuteReader(), lobProvider);
         }
 
+        /// <summary>
+        /// The rows of the query, its values bound by name as in SelectB.
+        /// </summary>
+        public QualaraResultSet Select(string commandText, params object[] inParameters)
+        {
+            return SelectB(commandText, inParameters);
+        }
+
         public QualaraResultSet SelectB(CommandOptions options, string commandText, params object[] inParameters)
         {
             CheckOwningThread();
@@ -1352,6 +1360,14 @@ namespace Qualara.Db
             return ChangeType<T>(ret, false);
         }
 
+        /// <summary>
+        /// The first column of the first row as T, as SelectScalarB gives it.
+        /// </summary>
+        public T SelectScalar<T>(string commandText, params object[] inParameters)
+        {
+            return SelectScalarB<T>(commandText, inParameters);
+        }
+
         public bool TrySelectScalarB<T>(string commandText, out T value, params object[] inParameters)
         {
             CheckOwningThread();
@@ -1415,6 +1431,14 @@ namespace Qualara.Db
             CheckOwningThread();
             CheckReadOnly();
             return PrepareCommand(commandText, inParameters).ExecuteNonQuery();
+        }
+
+        /// <summary>
+        /// Runs the statement, its values bound by name as in DmlB, and gives the count of rows it changed.
+        /// </summary>
+        public int Dml(string commandText, params object[] inParameters)
+        {
+            return DmlB(commandText, inParameters);
         }
 
         #endregion DML

@@ -97,7 +97,7 @@ namespace Qualara.Db
         /// Each SelectScalar*B overload returns false when the query yields null and sets the out
         /// value to a sentinel. Here the sentinel is -1.
         /// </summary>
-        public static bool SelectScalarIntB(QualaraDb db, string query, out int i, params object[] p)
+        public static bool SelectScalarIntB(this QualaraDb db, string query, out int i, params object[] p)
         {
             object o = db.SelectScalarB(query, p);
             if (o == null)

@@ -13,6 +13,14 @@ namespace EvvoLia
         public static readonly NumId UNKNOWN_ID = NumId.INVALID_ID;
 
         /// <summary>
+        /// The kind of a stored bio sequence: its values are the bio_sequence_type_id keys of the
+        /// bio_sequence_type table, whose description names them.
+        /// </summary>
+        public enum BioSequenceTypeId
+        {
+        }
+
+        /// <summary>
         /// The substitution matrices that BLAST scores alignments with; NONE for none.
         /// </summary>
         public enum BlastMatrixName

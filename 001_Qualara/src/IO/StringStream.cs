@@ -9,6 +9,17 @@ namespace Qualara.IO
     /// </summary>
     public class StringStream : MemoryStream
     {
+        public StringStream()
+        {
+        }
+
+        /// <summary>
+        /// A stream to read the text from, as UTF-8 bytes.
+        /// </summary>
+        public StringStream(string text) : base(Encoding.UTF8.GetBytes(text ?? string.Empty))
+        {
+        }
+
         public override string ToString()
         {
             using (var reader = new StreamReader(new MemoryStream(ToArray(), false), Encoding.UTF8, true))

@@ -278,7 +278,7 @@ namespace NorveRel.DataParsers
                             var newSplitIntervals = new HashSet<Interval>();
                             foreach (var splitInterval in splitIntervals)
                             {
-                                newSplitIntervals.AddRange(splitInterval.SplitByInterval(
+                                newSplitIntervals.AddRange(splitInterval.Minus(
                                     new Interval(ribFrameshift.Start, ribFrameshift.End)));
                             }
                             splitIntervals = newSplitIntervals;

@@ -387,7 +387,7 @@ namespace NorveRel.Files
     {
       var idSection = ini.GetSectionOrNull(ID_SECTION);
       // A missing section or key falls back to -1, the same as no file.
-      CurrentId = (idSection != null ? idSection.GetNumId("CurrentId") : null) ?? DEFAULT_METADATA.CurrentId;
+      CurrentId = (idSection != null ? idSection.GetNullableNumId("CurrentId") : null) ?? DEFAULT_METADATA.CurrentId;
     }
 
     public Ini ToIni()

@@ -132,11 +132,11 @@ namespace NorveRel.MultiMap
         {
             var codec = new LegacyAnnotCoordsCodec();
             Compress = codec.BuildPreferredCompressor();
-            // The eager decompressor reads the whole block, points included.
-            var tileDecompressor = codec.BuildDecompressor(eagerBinaryReads: true);
+            // The payload decompressor reads the whole block, points included.
+            var tileDecompressor = codec.BuildDecompressor(decodePayload: true);
             Decompress = bytes => tileDecompressor(0, bytes);
-            // The non-eager decompressor is the one used for header-only reads.
-            var headerDecompressor = codec.BuildDecompressor(eagerBinaryReads: false);
+            // The header decompressor skips the payload, for header-only reads.
+            var headerDecompressor = codec.BuildDecompressor(decodePayload: false);
             ReadHeader = bytes => headerDecompressor(0, bytes);
         }
     }

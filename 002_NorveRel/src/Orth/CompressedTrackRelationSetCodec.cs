@@ -80,7 +80,7 @@ namespace NorveRel.Orth
 					return set;
 				},
 				hasTag: hasTag,
-				headerLength: HEADER_LENGTH
+				headerLengthBytes: HEADER_LENGTH
 					);
 		}
 

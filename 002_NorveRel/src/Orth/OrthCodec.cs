@@ -68,7 +68,7 @@ namespace NorveRel.Orth
 
 						return orth;
 					},
-					headerLength: V_SIMPLE_HEADER_LENGTH,
+					headerLengthBytes: V_SIMPLE_HEADER_LENGTH,
 					hasTag: true
 						);
 
@@ -118,7 +118,7 @@ namespace NorveRel.Orth
 
 						return orth;
 					},
-					headerLength: V_DUAL_LIST_HEADER_LENGTH,
+					headerLengthBytes: V_DUAL_LIST_HEADER_LENGTH,
 					hasTag: true
 						);
 		}

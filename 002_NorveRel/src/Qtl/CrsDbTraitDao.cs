@@ -54,7 +54,7 @@ namespace NorveRel.Qtl
 			}
 			// The term and its synonyms are inserted through one unshared connection. Each synonym
 			// row refers to the new term id, so the term must be inserted first.
-			using (IQualaraDbConnection crsDB = OpenConnection(sharedFlag: false))
+			using (IQualaraDbConnection crsDB = OpenConnection(readOnly: false))
 			{
 				NumId termId = (NumId)QualaraDbHelper.InsertReturningB(crsDB.Db, query, "termId", list.ToArray());
 				if (term.Synonyms != null)
@@ -74,7 +74,7 @@ namespace NorveRel.Qtl
 		/// </summary>
 		public NumId InsertTraitRelation(NumId termId, NumId otherTermId, string type, bool isParent)
 		{
-			using (IQualaraDbConnection qosmicDB = OpenConnection(sharedFlag: false))
+			using (IQualaraDbConnection qosmicDB = OpenConnection(readOnly: false))
 			{
 				return (NumId)QualaraDbHelper.InsertReturningB(qosmicDB.Db, "insert into term_relation   (term_id, related_term_id, relation_type, is_parent) values   (:termId, :relTermId, :relType, :isParent) returning term_relation_id into :relationId<numid,out>", "relationId", "termId", termId, "relTermId", otherTermId, "relType", type, "isParent", isParent);
 			}
@@ -87,7 +87,7 @@ namespace NorveRel.Qtl
 		/// </summary>
 		public int UpdateSpecificTermNames(ICollection<NumId> termIds)
 		{
-			using (IQualaraDbConnection qosmicDB = OpenConnection(sharedFlag: false))
+			using (IQualaraDbConnection qosmicDB = OpenConnection(readOnly: false))
 			{
 				int updatedCount = 0;
 				// The ids are split into chunks to keep each IN list within the database's size

@@ -61,7 +61,7 @@ namespace NorveRel.Sequence
 			var result = new List<KeyValuePair<Interval, string>>();
 			if (intervals == null || intervals.Count == 0)
 				return result;
-			using (var docm = OpenConnection(docmData: true)) {
+			using (var docm = OpenConnection(readOnly: true)) {
 				using (var rs = docm.Db.SelectB("select seq, seq_len from genome_dna_vw where genome_dna_id = :genomeDnaId", "genomeDnaId", genomeDnaId)) {
 					if (!rs.NextRow())
 						return result;
@@ -91,7 +91,7 @@ namespace NorveRel.Sequence
 			var result = new List<KeyValuePair<Interval, string>>();
 			if (intervals == null || intervals.Count == 0)
 				return result;
-			using (var docm = OpenConnection(docmData: true)) {
+			using (var docm = OpenConnection(readOnly: true)) {
 				int seqLen;
 				using (var rs = docm.Db.SelectB("select seq_len from genome_dna_vw where genome_dna_id = :genomeDnaId", "genomeDnaId", genomeDnaId)) {
 					if (!rs.NextRow())
@@ -155,7 +155,7 @@ namespace NorveRel.Sequence
 		/// </summary>
 		public int GetSequenceLength(NumId genomeDnaId)
 		{
-			using (var docm = OpenConnection(docmData: true)) {
+			using (var docm = OpenConnection(readOnly: true)) {
 				using (var rs = docm.Db.SelectB("select seq_len from genome_dna_vw where genome_dna_id = :genomeDnaId", "genomeDnaId", genomeDnaId)) {
 					if (rs.NextRow())
 						return rs.GetInt32(0);

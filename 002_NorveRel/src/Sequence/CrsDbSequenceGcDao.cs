@@ -17,7 +17,7 @@ namespace NorveRel.Sequence
 		/// </summary>
 		public bool IsGcAvailable {
 			get {
-				using (var docm = OpenConnection(docmData: true)) {
+				using (var docm = OpenConnection(readOnly: true)) {
 					// Checks the column rather than any stored data, so it can be true while every
 					// histogram is still NULL.
 					return CrsDbGcContent.GcContentColumnExist(docm.Db);
@@ -27,14 +27,14 @@ namespace NorveRel.Sequence
 
 		public GcHistogram GetGcContent(NumId genomeDnaId)
 		{
-			using (var docm = OpenConnection(docmData: true)) {
+			using (var docm = OpenConnection(readOnly: true)) {
 				return CrsDbGcContent.LoadGcHistogram(docm.Db, genomeDnaId);
 			}
 		}
 
 		public ICollection<GcHistogramWithIds> LoadGcHistogramsForMapSet(NumId mapSetId, bool loadHeadersOnly)
 		{
-			using (var docm = OpenConnection(docmData: true)) {
+			using (var docm = OpenConnection(readOnly: true)) {
 				return CrsDbGcContent.LoadGcHistogramsForMapSet(docm.Db, mapSetId, loadHeadersOnly);
 			}
 		}

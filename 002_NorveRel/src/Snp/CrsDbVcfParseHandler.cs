@@ -105,9 +105,9 @@ namespace NorveRel.Snp
 
         private void SaveSnpBlocks()
         {
-            // commitInDispose is false, so CommitAndBegin is what commits. If a save throws before
-            // the buffer is cleared, the same tiles are written again on the next flush.
-            using (var con = this.dbFactory.OpenConnection(commitInDispose: false))
+            // Disposing a connection rolls back, so CommitAndBegin is what commits. If a save throws
+            // before the buffer is cleared, the same tiles are written again on the next flush.
+            using (var con = this.dbFactory.OpenConnection(readOnly: false))
             {
                 foreach (var s in snpTilesToSave)
                 {

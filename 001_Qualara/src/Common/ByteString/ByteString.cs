@@ -229,6 +229,26 @@ namespace Qualara.Common.ByteString {
             return ENCODING.GetString(data, 0, length);
         }
 
+        /// <summary>
+        /// The text of count bytes from start; a count of -1 runs to the end.
+        /// </summary>
+        public string ToString(int start, int count) {
+            if (count == -1)
+                count = length - start;
+            if (start < 0 || count < 0 || start + count > length)
+                throw new ArgumentOutOfRangeException(nameof(count));
+            return ENCODING.GetString(data, start, count);
+        }
+
+        /// <summary>
+        /// A copy of the bytes, Length long.
+        /// </summary>
+        public byte[] ToByteArray() {
+            var result = new byte[length];
+            Buffer.BlockCopy(data, 0, result, 0, length);
+            return result;
+        }
+
         public bool Equals(ByteString other) {
             if (ReferenceEquals(other, null))
                 return false;
