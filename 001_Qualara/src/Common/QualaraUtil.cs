@@ -390,16 +390,6 @@ namespace Qualara.Common
             return int.TryParse(s, NumberStyles.Integer, CultureInfo.InvariantCulture, out value);
         }
 
-        /// <summary>
-        /// True when the two values differ by no more than a billionth of the larger (or of 1).
-        /// </summary>
-        public static bool DoublesEqual(double a, double b)
-        {
-            if (a == b)
-                return true;
-            return Math.Abs(a - b) <= 1e-9 * Math.Max(1.0, Math.Max(Math.Abs(a), Math.Abs(b)));
-        }
-
         private static readonly char[] SHORT_NAME_SEPARATORS = { '_', '.', '|', ' ', '-', ':' };
 
         /// <summary>

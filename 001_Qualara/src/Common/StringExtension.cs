@@ -584,17 +584,6 @@ public static class StringExtension
   }
   #endregion
 
-  /// <summary>
-  /// Swaps a leading oldPrefix for newPrefix: "scaffold_12" with newPrefix "Chr" and oldPrefix
-  /// "scaffold_" gives "Chr12". Where the text does not start with oldPrefix, newPrefix is put in
-  /// front of the whole text.
-  /// </summary>
-  public static string ReplacePrefix(this string str, string newPrefix, string oldPrefix)
-  {
-    var rest = !string.IsNullOrEmpty(oldPrefix) && str.StartsWith(oldPrefix) ? str.Substring(oldPrefix.Length) : str;
-    return (newPrefix ?? "") + rest;
-  }
-
   public static string Reverse(this string str)
   {
     var charArray = str.ToCharArray();
