@@ -26,6 +26,7 @@ using Qualara.Collections.Generic;
 using Qualara.Exceptions;
 using NorveRel.CommonModels;
 using NorveRel.Plate;
+using Qualara.IO.TinyJson;
 using Db = Qualara.Db;
 using Common = Qualara.Common;
 
@@ -825,11 +826,11 @@ group by qualifier", "mapSetId", mapSetId, "trackName", trackName)) {
 
         public static char OriToChar(ORI ori) {
             switch(ori) {
-                case ORI.POS:
+                case ORI.DIR:
                     return '+';
-                case ORI.NEG:
+                case ORI.OPP:
                     return '-';
-                case ORI.UNK:
+                case ORI.NO:
                     // Unknown orientation is stored as 'M'; reading back accepts both 'M' and '0'.
                     return 'M';
                 default:
@@ -848,12 +849,12 @@ group by qualifier", "mapSetId", mapSetId, "trackName", trackName)) {
         public static ORI? TryParseCharToOri(char c) {
           switch (c) {
             case '+':
-              return ORI.POS;
+              return ORI.DIR;
             case '-':
-              return ORI.NEG;
+              return ORI.OPP;
             case '0':
             case 'M':
-              return ORI.UNK;
+              return ORI.NO;
             default:
               return null;
           }
@@ -1319,7 +1320,7 @@ WHERE {1}=:oldMethod";
                         $"COMMENT on column gdna_annot.{DB_GDNA_ANNOT_JSON_COLUMN} is '{DB_GDNA_ANNOT_JSON_COLUMN_DESCRIPTION}'");
                 break;
 
-                case QualaraDbProvider.MySql:
+                case QualaraDbProvider.MySQL:
                     statements.Add(
                         $"ALTER TABLE gdna_annot ADD COLUMN {DB_GDNA_ANNOT_JSON_COLUMN} VARCHAR(4000) NULL DEFAULT NULL COMMENT '{DB_GDNA_ANNOT_JSON_COLUMN_DESCRIPTION}'");
                 break;

@@ -227,7 +227,7 @@ WHERE mq.map_id=:mapId
                         "elementColor", elementColor,
                         "altElementColor", altElementColor))
 
-                rv = db.InsertReturningB(@"insert into track_style
+                rv = new NumId(db.InsertReturningB(@"insert into track_style
   (back_color, element_color, alt_element_color, show_label, width)
 values
   (:backColor, :elementColor, :altElementColor, :showLabels, :width)" +
@@ -236,7 +236,7 @@ values
                         "elementColor", elementColor,
                         "altElementColor", altElementColor,
                         "showLabels", style.ShowLabels,
-                        "width", style.Width);
+                        "width", style.Width));
             return rv;
         }
 
@@ -247,7 +247,7 @@ values
             if (!styleId.HasValue && trackInfo.Style != null)
                 styleId = InsertTrackStyle(db, trackInfo.Style);
 
-            return db.InsertReturningB(
+            return new NumId(db.InsertReturningB(
                 @"insert into track
                (map_id,track_type,order_no,track_name,description,is_shown_first,method,descr_id,track_style_id)
              values
@@ -261,7 +261,7 @@ values
                         "descrId", !NumId.IsNullOrInvalid(trackInfo.DescrId) ? trackInfo.DescrId : null,
                         "isShownFirst", trackInfo.IsShownFirst,
                         "method", trackInfo.Method,
-                        "styleId", styleId);
+                        "styleId", styleId));
         }
 
         public static int GetNextTrackOrderNo(QualaraDb db, NumId mapSetId)
@@ -1022,7 +1022,7 @@ where t0.track_id=:trackIdX and t1.track_id=:trackIdY
                 var distUnit = DistanceUnitFromDbString(rs.GetString("distance_unit"));
                 var start = rs.GetDouble("start_pos");
                 var end = rs.GetDoubleNullable("end_pos");
-                if (distUnit == DistanceUnitTypes.BasePairs)
+                if (distUnit == DistanceUnitTypes.BP_DU)
                 {
                     // Base-pair maps are stored one-based, so both ends are shifted down by one
                     // here. For example, a stored range of 1..5000 becomes 0..4999. A null end
@@ -1123,7 +1123,7 @@ where t0.track_id=:trackIdX and t1.track_id=:trackIdY
                 "genomeDnaRunId", mapSet.GenomeDnaRunId,
                 "chromVersion", mapSet.GenomeVersion,
                 "du", mapSet.MapType == "Genetic" ? "cM" : "bp");
-            mapSet.MapSetId = nodeId;
+            mapSet.MapSetId = new NumId(nodeId);
         }
 
         /// <summary>
@@ -1228,7 +1228,7 @@ WHERE MAP_SET_ID = :mapSetId
         {
             var accNo = map.GenomeDnaId.IsValid ? (NumId?)map.GenomeDnaId : null;
 
-            map.MapId = db.InsertReturningB(
+            map.MapId = new NumId(db.InsertReturningB(
                 @"insert into mk_map 
                     (accession_no, map_set_id, map_name, order_no, 
                      start_pos, end_pos, genome_dna_id,description) 
@@ -1243,7 +1243,7 @@ WHERE MAP_SET_ID = :mapSetId
                 "startPos", isZeroBased ? map.Start + 1 : map.Start,
                 "endPos", isZeroBased ? map.End + 1 : map.End,
                 "genomeDnaId", accNo,
-                "description", map.MapDescription);
+                "description", map.MapDescription));
         }
 
         /// <summary>
@@ -1272,7 +1272,7 @@ WHERE MAP_SET_ID = :mapSetId
                 }
             }
 
-            return db.InsertReturningB(@"insert into description (description) values (:descr) returning descr_id into :descrId<numid,out>", "descrId", "descr", text);
+            return new NumId(db.InsertReturningB(@"insert into description (description) values (:descr) returning descr_id into :descrId<numid,out>", "descrId", "descr", text));
         }
 
         /// <summary>
@@ -1284,7 +1284,7 @@ WHERE MAP_SET_ID = :mapSetId
         /// <returns>number of tracks deleted</returns>
         public static int DeleteTracks(QualaraDb db, IEnumerable<NumId> trackIds, Action<int> updateProgress = null)
         {
-            if (db.ReadOnly) throw new QualaraDbException("Database connection cannot be read only for deleting tracks");
+            if (db.ReadOnly) throw new CrsDbException("Database connection cannot be read only for deleting tracks");
             int trackCounter = 0;
             foreach (var trackId in trackIds)
             {

@@ -218,7 +218,7 @@ where gaq.annot_id = ga.annot_id
 		{
 			var result = new List<OrganismConfigRow>();
 			using (var cursor =
-				QualaraDbHelper.Select(db, "select organism_id, app_feature, config_key, config_value, genome_version, qualifier_label, link_label, map_set_id from organism_config"))
+				QualaraDbHelper.SelectB(db, "select organism_id, app_feature, config_key, config_value, genome_version, qualifier_label, link_label, map_set_id from organism_config"))
 			{
 				foreach (var record in cursor)
 				{

@@ -390,6 +390,23 @@ namespace Qualara.Common
             return int.TryParse(s, NumberStyles.Integer, CultureInfo.InvariantCulture, out value);
         }
 
+        /// <summary>
+        /// True for an optional leading minus followed by decimal digits only: no blanks, plus sign,
+        /// separators or decimals.
+        /// </summary>
+        public static bool IsIntegerStrict(this string s)
+        {
+            if (string.IsNullOrEmpty(s))
+                return false;
+            int start = s[0] == '-' ? 1 : 0;
+            if (start == s.Length)
+                return false;
+            for (int i = start; i < s.Length; i++)
+                if (s[i] < '0' || s[i] > '9')
+                    return false;
+            return true;
+        }
+
         private static readonly char[] SHORT_NAME_SEPARATORS = { '_', '.', '|', ' ', '-', ':' };
 
         /// <summary>

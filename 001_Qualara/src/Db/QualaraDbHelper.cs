@@ -111,7 +111,7 @@ namespace Qualara.Db
             return true;
         }
 
-        public static bool SelectScalarNumIdB(QualaraDb db, string query, out NumId id, params object[] p)
+        public static bool SelectScalarNumIdB(this QualaraDb db, string query, out NumId id, params object[] p)
         {
             object o = db.SelectScalarB(query, p);
             if (o == null)
@@ -153,7 +153,7 @@ namespace Qualara.Db
             return true;
         }
 
-        public static bool SelectScalarStringB(QualaraDb db, string query, out string s, params object[] p)
+        public static bool SelectScalarStringB(this QualaraDb db, string query, out string s, params object[] p)
         {
             object o = db.SelectScalarB(query, p);
             if (o == null)
@@ -169,7 +169,7 @@ namespace Qualara.Db
         /// A missing value and an empty string both come back as string.Empty from this overload.
         /// Use the out overload to tell them apart.
         /// </summary>
-        public static string SelectScalarStringB(QualaraDb db, string query, params object[] p)
+        public static string SelectScalarStringB(this QualaraDb db, string query, params object[] p)
         {
             string s;
             return SelectScalarStringB(db, query, out s, p) ? s : string.Empty;
@@ -185,7 +185,7 @@ namespace Qualara.Db
             return db.DmlB(statement, p);
         }
 
-        public static object InsertReturningB(QualaraDb db, string statement, string? returnParamName, params object[] p)
+        public static object InsertReturningB(this QualaraDb db, string statement, string? returnParamName, params object[] p)
         {
             return db.InsertScalarB(statement, p);
         }
@@ -222,7 +222,7 @@ namespace Qualara.Db
         /// <summary>
         /// Reads lobStream as text and writes it to the CLOB stream as UTF-16.
         /// </summary>
-        public static void InsertSingleClobB(QualaraDb db, string statement, string lobParamName, Stream lobStream, params object[] p)
+        public static void InsertSingleClobB(this QualaraDb db, string statement, string lobParamName, Stream lobStream, params object[] p)
         {
             using (Stream clob = (Stream)InsertReturningB(db, statement, lobParamName, p))
             {

@@ -96,7 +96,7 @@ namespace NorveRel.Search
         /// <summary>
         /// Inverse of ToDisplayCoords: a "bp" coordinate of 100 becomes 99.
         /// </summary>
-        public static double? ToZeroBased(double? coord, string distanceUnit)
+        public static double? ToZeroBased(this double? coord, string distanceUnit)
         {
             return coord == null ? null : "bp".Equals(distanceUnit) ? coord - 1.0 : coord;
         }

@@ -57,7 +57,7 @@ namespace NorveRel.Tree
 		/// <param name="orderNo">The sort order number</param>
 		/// <param name="isShownFirst">IsShownFirst value</param>
 		/// <param name="trackTypeName">Track type name</param>
-		public GroupInfo([NotNull] string name, Qualara.Db.NumId? nodeId, Qualara.Db.NumId? parentNodeId, int orderNo, bool? isShownFirst, string trackTypeName = null)
+		public GroupInfo([NotNull] string name, Qualara.Db.NumId? nodeId, Qualara.Db.NumId? parentNodeId, int orderNo, bool? isShownFirst = null, string trackTypeName = null)
 			: this()
 		{
 			// Enforced at run time as well, since the NotNull annotation alone does not stop a

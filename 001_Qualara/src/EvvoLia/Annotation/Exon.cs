@@ -18,6 +18,11 @@ namespace EvvoLia.Annotation
 
         public EXON_TYPES Type { get; set; }
 
+        /// <summary>
+        /// The exon type as stored in the fragment tables (INIT, INTERNAL, TERM, SINGLE).
+        /// </summary>
+        public string GetExonTypeName() => Type.ToString();
+
         public int ExonNo { get; set; }
 
         public Exon()
