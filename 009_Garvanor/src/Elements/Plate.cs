@@ -1,0 +1,461 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+
+using Qualara.Common;
+using Qualara.Db;
+using NorveRel.CommonModels;
+using static NorveRel.CommonModels.Maps;
+using NorveRel.Highlight;
+using NorveRel.Tree;
+using LandaNor.EngineLib;
+using Garvanor.Common.Menu;
+using Garvanor.Controls;
+using Garvanor.Elements.Connector;
+using Garvanor.Elements.TrackPanels;
+using Garvanor.Elements.Tracks;
+using Garvanor.Tracks;
+using TorleNex.Menu;
+
+namespace Garvanor.Elements
+{
+    public delegate void PlateTracksChangedHandler(Plate plate, Track track);
+
+    /// <summary>
+    /// What the map stage shows for one map: a header, the track panel and the map's tracks side
+    /// by side. The plate zooms through its ScaleY (its tracks inherit it as ParentScaleY) and
+    /// scrolls through its Y; model coordinates are read through its ruler track.
+    /// </summary>
+    public class Plate : SimpleContainerElement, ICanShowHideTracks
+    {
+        public static readonly Color HAIRLINE_COLOR = Color.FromArgb(160, Color.Red);
+
+        /// <summary>
+        /// Title colours, indexed by the map's DistanceUnitTypes.
+        /// </summary>
+        public static readonly Color[] TITLE_COLORS = Enum.GetValues(typeof(DistanceUnitTypes)).Cast<int>()
+            .Select(i => i % 2 == 0 ? Color.FromArgb(70, 90, 140) : Color.FromArgb(60, 120, 80)).ToArray();
+
+        private const int PLATE_HEADER_HEIGHT = 15;
+        private const int TRACK_GAP = 3;
+        private const int TRACK_Z_LEVEL = 10;
+        private const int PANEL_Z_LEVEL = 20;
+        private const int HEADER_Z_LEVEL = 30;
+
+        private static readonly Brush[] TITLE_BRUSHES = TITLE_COLORS.Select(c => (Brush)new SolidBrush(c)).ToArray();
+
+        private GarvanorContextMenu contextMenu;
+
+        public Plate(RectangleF rect, NumId mapId, MapType? mapType, IMapItem mapItem) : base(rect)
+        {
+            MapId = mapId;
+            MapType = mapType;
+            MapItem = mapItem;
+            AddChild(new PlateHeader(this), HEADER_Z_LEVEL);
+        }
+
+        public event PlateTracksChangedHandler TracksChanged;
+
+        public event EventHandler PlateClosed;
+
+        public NumId MapId { get; }
+
+        public NumId PlateId => MapId;
+
+        public MapType? MapType { get; }
+
+        public IMapItem MapItem { get; private set; }
+
+        public string MapSetName => MapItem?.MapSetName;
+
+        public MapModel Model { get; private set; }
+
+        public bool IsLoaded { get; set; }
+
+        /// <summary>
+        /// Groups of the map's tracks, keyed by group id; set by the plate loader.
+        /// </summary>
+        public IDictionary<NumId, GroupInfo> Groups { get; set; }
+
+        /// <summary>
+        /// The part of the plate (in its own coordinates) that the last zoom showed; empty until
+        /// the plate is zoomed to a region.
+        /// </summary>
+        public RectangleF ZoomRegion { get; private set; }
+
+        public RulerTrack RulerTrack { get; private set; }
+
+        public TrackPanelShim TrackPanelShim { get; private set; }
+
+        public ITrackPanelController TrackPanelController => TrackPanelShim?.Controller;
+
+        public ICanShowHideTracks ShowHideAdapter => this;
+
+        public DistanceUnitTypes DistanceUnit => Model?.DistanceUnitType ?? DistanceUnitTypes.UNKNOWN_DU;
+
+        public Brush HandleBrush => TITLE_BRUSHES[(int)DistanceUnit % TITLE_BRUSHES.Length];
+
+        public GarvanorContextMenu CrsContextMenu
+        {
+            get
+            {
+                if (contextMenu == null && DrawingControl is ICrsContextMenuHost host)
+                {
+                    contextMenu = new GarvanorContextMenu(DrawingControl, host, TrackPanelController, Model);
+                }
+                return contextMenu;
+            }
+        }
+
+        public GarvanorContextMenu QualaraContextMenu => CrsContextMenu;
+
+        /// <summary>
+        /// The tracks, left to right.
+        /// </summary>
+        public IList<Track> TrackList => GetTracks().OrderBy(t => t.X).ToList();
+
+        /// <summary>
+        /// Inverting the plate inverts every track, so position 1 moves to the bottom.
+        /// </summary>
+        public override bool IsInverted
+        {
+            get => base.IsInverted;
+            set
+            {
+                base.IsInverted = value;
+                foreach (Track track in GetTracks())
+                {
+                    track.IsInverted = value;
+                }
+                Invalidate();
+            }
+        }
+
+        public IEnumerable<Track> GetTracks()
+        {
+            return GetElementListCopy().OfType<Track>();
+        }
+
+        public Track GetTrack(TrackModel model)
+        {
+            return GetTracks().FirstOrDefault(t => t.Model == model);
+        }
+
+        public T GetFirstTrackOfType<T>() where T : Track
+        {
+            return TrackList.OfType<T>().FirstOrDefault();
+        }
+
+        public T GetFirstVisibleTrackOfType<T>() where T : Track
+        {
+            return TrackList.OfType<T>().FirstOrDefault(t => t.IsVisible);
+        }
+
+        public int GetPlateHeaderHeight() => PLATE_HEADER_HEIGHT;
+
+        public void CreateMapModel(IMapItem mapItem)
+        {
+            MapItem = mapItem;
+            Model = TrackLoadUtils.CreateEmptyMapModel(mapItem);
+            Model.MapItem = mapItem;
+        }
+
+        public void CreateTrackPanel()
+        {
+            if (TrackPanelShim != null)
+            {
+                return;
+            }
+            TrackPanelShim = new TrackPanelShim(this);
+            AddChild(TrackPanelShim, PANEL_Z_LEVEL);
+        }
+
+        public void AddRulerTrack()
+        {
+            if (RulerTrack != null)
+            {
+                return;
+            }
+            var rulerModel = new RulerTrackModel(RulerTrackModel.GetTrackInfo(), Model);
+            RulerTrack = (RulerTrack)TrackLoadUtils.CreateTrack(this, rulerModel);
+            AddTrack(RulerTrack);
+        }
+
+        /// <summary>
+        /// Adds a track on the right of the others.
+        /// </summary>
+        public void AddTrack(Track track)
+        {
+            track.BeforeAddedToPlate(this);
+            track.X = Width;
+            track.Y = PLATE_HEADER_HEIGHT;
+            track.IsInverted = IsInverted;
+            AddChild(track, TRACK_Z_LEVEL);
+            track.SetParentScaleY(ScaleY * ParentScaleY);
+            track.AfterAddedToPlate(this);
+            DistributeTracks(false);
+            TracksChanged?.Invoke(this, track);
+        }
+
+        /// <summary>
+        /// Replaces every track but the ruler with tracks made for the given models.
+        /// </summary>
+        public void ReplaceAllTracks(IList<TrackModel> trackModels)
+        {
+            foreach (Track old in GetTracks().Where(t => t != RulerTrack).ToList())
+            {
+                RemoveTrack(old);
+                old.Dispose();
+            }
+            if (trackModels == null)
+            {
+                return;
+            }
+            foreach (TrackModel trackModel in trackModels)
+            {
+                Track track = TrackLoadUtils.CreateTrack(this, trackModel);
+                if (track != null)
+                {
+                    AddTrack(track);
+                }
+            }
+        }
+
+        public void RemoveTrack(Track track)
+        {
+            if (track == null || track.Parent != this)
+            {
+                return;
+            }
+            RemoveChild(track);
+            if (track == RulerTrack)
+            {
+                RulerTrack = null;
+            }
+            DistributeTracks(false);
+            TracksChanged?.Invoke(this, track);
+        }
+
+        /// <summary>
+        /// Removes the track from the plate and its model from the map model.
+        /// </summary>
+        public void RemoveTrackAndModel(Track track)
+        {
+            RemoveTrack(track);
+            if (Model != null && track.Model != null)
+            {
+                lock (Model.SyncRoot)
+                {
+                    Model.TrackModels.Remove(track.Model);
+                }
+            }
+            track.Dispose();
+        }
+
+        public void RemoveHeatMap()
+        {
+            foreach (HeatMapTrack heatTrack in GetTracks().OfType<HeatMapTrack>().ToList())
+            {
+                RemoveTrackAndModel(heatTrack);
+            }
+        }
+
+        /// <summary>
+        /// Lays the visible tracks out left to right below the header and fits the plate's width
+        /// to them. Hidden tracks keep their place out of the row.
+        /// </summary>
+        public void DistributeTracks(bool silently)
+        {
+            float x = TRACK_GAP;
+            foreach (Track track in TrackList.Where(t => t.IsVisible).OrderBy(t => t == RulerTrack ? 0 : 1).ThenBy(t => t.OrderNo ?? int.MaxValue))
+            {
+                track.X = x;
+                x += track.Width + TRACK_GAP;
+            }
+            Width = Math.Max(x, PLATE_HEADER_HEIGHT * 2);
+            if (!silently)
+            {
+                Invalidate();
+            }
+        }
+
+        /// <summary>
+        /// The map interval that is on screen: the part of the ruler inside the drawing control.
+        /// </summary>
+        public IntervalD GetCurrentZoomInterval()
+        {
+            if (Model == null)
+            {
+                return new IntervalD(0, 0);
+            }
+            if (RulerTrack == null)
+            {
+                return new IntervalD(Model.MinCoord, Model.MaxCoord);
+            }
+            RectangleF sr = RulerTrack.PrecisionScreenRect;
+            double top = sr.Top;
+            double bottom = sr.Bottom;
+            if (DrawingControl != null)
+            {
+                top = Math.Max(top, 0);
+                bottom = Math.Min(bottom, DrawingControl.ClientSize.Height);
+            }
+            double a = RulerTrack.FromScreenToModelYd(top);
+            double b = RulerTrack.FromScreenToModelYd(bottom);
+            return new IntervalD(Math.Max(Math.Min(a, b), Model.MinCoord), Math.Min(Math.Max(a, b), Model.MaxCoord));
+        }
+
+        /// <summary>
+        /// Sets the plate's zoom to <paramref name="scaleY"/> and moves it so that the local Y
+        /// <paramref name="sourceY"/> of its tracks lands on the screen Y <paramref name="targetScreenY"/>.
+        /// </summary>
+        public void MoveToPosition(float sourceY, double targetScreenY, double scaleY)
+        {
+            if (RulerTrack == null || scaleY <= 0)
+            {
+                return;
+            }
+            ScaleY = (float)scaleY;
+            double current = RulerTrack.FromLocalToScreenYd(sourceY);
+            Y += (float)((targetScreenY - current) / ParentScaleY);
+            Invalidate();
+        }
+
+        /// <summary>
+        /// Zooms so that the map interval fills the plate's unzoomed height, its start at the top.
+        /// </summary>
+        public void ZoomTo(IntervalD region)
+        {
+            if (RulerTrack == null || Model == null || region == null || !region.IsValid || region.Length <= 0)
+            {
+                return;
+            }
+            float localTop = Math.Min(RulerTrack.FromModelToLocalY((float)region.Left), RulerTrack.FromModelToLocalY((float)region.Right));
+            float localBottom = Math.Max(RulerTrack.FromModelToLocalY((float)region.Left), RulerTrack.FromModelToLocalY((float)region.Right));
+            if (IsInverted)
+            {
+                float h = RulerTrack.Height;
+                float t = h - localBottom;
+                localBottom = h - localTop;
+                localTop = t;
+            }
+            double targetScreenY = PrecisionScreenRect.Top + PLATE_HEADER_HEIGHT * ParentScaleY;
+            MoveToPosition(localTop, targetScreenY, Model.Length / region.Length);
+            ZoomRegion = new RectangleF(0, RulerTrack.Y + localTop, Width, localBottom - localTop);
+        }
+
+        /// <summary>
+        /// Applies what a show-map request asks of an already loaded plate: the zoom region, the
+        /// tracks to unhide and the items to select.
+        /// </summary>
+        public void ConfigureMapOptions(ShowMapInfo info)
+        {
+            if (info == null)
+            {
+                return;
+            }
+            if (info.TracksToUnhide != null)
+            {
+                foreach (Track track in GetTracks().Where(t => t.Model?.TrackId != null && info.TracksToUnhide.Contains(t.Model.TrackId.Value)))
+                {
+                    ShowHideTrack(track.Model, true);
+                }
+            }
+            if (info.ZoomRegion != null)
+            {
+                ZoomTo(info.ZoomRegion);
+            }
+            if (info.SelectedItems != null)
+            {
+                foreach (Track track in GetTracks())
+                {
+                    track.SelectItems(info.SelectedItems);
+                }
+            }
+            Invalidate();
+        }
+
+        public void ShowHideTrack(string trackName, NumId trackId, bool showTrack)
+        {
+            Track track = GetTracks().FirstOrDefault(t => t.Model != null
+                && (t.Model.TrackId != null ? t.Model.TrackId.Value == trackId : t.Model.Name == trackName));
+            if (track != null)
+            {
+                ShowHideTrack(track.Model, showTrack);
+            }
+        }
+
+        public void ShowHideTrack(TrackModel trackModel, bool showTrack)
+        {
+            trackModel.IsShown = showTrack;
+            Track track = GetTrack(trackModel);
+            if (track == null)
+            {
+                return;
+            }
+            track.IsVisible = showTrack;
+            DistributeTracks(false);
+            TracksChanged?.Invoke(this, track);
+        }
+
+        /// <summary>
+        /// Highlights the track whose node the track panel highlights.
+        /// </summary>
+        public void OnHighlightedTracksChanged(object sender, HighlightedTrackChangedEventArgs e)
+        {
+            foreach (Track track in GetTracks())
+            {
+                string name = track.Model?.Name;
+                if (e.OldHighlightedTrack != null && name == e.OldHighlightedTrack.TrackName)
+                {
+                    track.UnHighlight();
+                }
+                if (e.NewHighlightedTrack != null && name == e.NewHighlightedTrack.TrackName)
+                {
+                    track.Highlight();
+                }
+            }
+            Invalidate();
+        }
+
+        /// <summary>
+        /// True when one plate shows a genetic map and the other a physical one, the pair whose
+        /// links are drawn as heat maps.
+        /// </summary>
+        public static bool IsGenAnnotPlates(Plate plate1, Plate plate2)
+        {
+            MapType? t1 = plate1?.Model?.MapType;
+            MapType? t2 = plate2?.Model?.MapType;
+            return (t1 == Maps.MapType.Genetic && t2 == Maps.MapType.Physical)
+                || (t1 == Maps.MapType.Physical && t2 == Maps.MapType.Genetic);
+        }
+
+        /// <summary>
+        /// Closes the plate through its map stage, or on its own when it stands outside one.
+        /// </summary>
+        public void ClosePlate(bool animation, bool autoArrange)
+        {
+            if (DrawingControl is MapStage stage && MapItem != null)
+            {
+                stage.RemovePlate(PlateKey.KeyFromMapItem(MapItem), animation, autoArrange);
+                return;
+            }
+            (Parent as BaseElement)?.RemoveChild(this);
+            OnPlateClosed();
+            Dispose();
+        }
+
+        /// <summary>
+        /// Lets every track let go of the plate, then tells the listeners.
+        /// </summary>
+        public void OnPlateClosed()
+        {
+            foreach (Track track in GetTracks().ToList())
+            {
+                track.AfterPlateClosed(this);
+            }
+            PlateClosed?.Invoke(this, EventArgs.Empty);
+        }
+    }
+}
