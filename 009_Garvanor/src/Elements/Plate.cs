@@ -7,12 +7,10 @@ using Qualara.Common;
 using Qualara.Db;
 using NorveRel.CommonModels;
 using static NorveRel.CommonModels.Maps;
-using NorveRel.Highlight;
 using NorveRel.Tree;
 using LandaNor.EngineLib;
 using Garvanor.Common.Menu;
 using Garvanor.Controls;
-using Garvanor.Elements.Connector;
 using Garvanor.Elements.TrackPanels;
 using Garvanor.Elements.Tracks;
 using Garvanor.Tracks;
@@ -32,10 +30,9 @@ namespace Garvanor.Elements
         public static readonly Color HAIRLINE_COLOR = Color.FromArgb(160, Color.Red);
 
         /// <summary>
-        /// Title colours, indexed by the map's DistanceUnitTypes.
+        /// Title colours, indexed by the map's DistanceUnitTypes: bp, cM, unknown.
         /// </summary>
-        public static readonly Color[] TITLE_COLORS = Enum.GetValues(typeof(DistanceUnitTypes)).Cast<int>()
-            .Select(i => i % 2 == 0 ? Color.FromArgb(70, 90, 140) : Color.FromArgb(60, 120, 80)).ToArray();
+        public static readonly Color[] TITLE_COLORS = { Color.FromArgb(70, 90, 140), Color.FromArgb(60, 120, 80), Color.DimGray };
 
         private const int PLATE_HEADER_HEIGHT = 15;
         private const int TRACK_GAP = 3;
@@ -94,7 +91,7 @@ namespace Garvanor.Elements
 
         public DistanceUnitTypes DistanceUnit => Model?.DistanceUnitType ?? DistanceUnitTypes.UNKNOWN_DU;
 
-        public Brush HandleBrush => TITLE_BRUSHES[(int)DistanceUnit % TITLE_BRUSHES.Length];
+        public Brush HandleBrush => TITLE_BRUSHES[(int)DistanceUnit];
 
         public GarvanorContextMenu CrsContextMenu
         {
