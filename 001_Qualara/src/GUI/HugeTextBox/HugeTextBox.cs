@@ -72,8 +72,8 @@ Control support wrap and notwrap mode for text.")
 
             // This must follow InitializeComponent, which creates both scroll bars; before that
             // call the fields are null.
-            this.core.AttachEvents(this, new QualaraWinForms.Controls.WinFormsScrollBar(this.vScrollBar),
-                new QualaraWinForms.Controls.WinFormsScrollBar(this.hScrollBar));
+            this.core.AttachEvents(this, new TorleNex.Common.WinFormsScrollBar(this.vScrollBar),
+                new TorleNex.Common.WinFormsScrollBar(this.hScrollBar));
             SetDoubleBuffered(this);
 
             // The designer Dispose does not release core, so it is disposed here together with the
