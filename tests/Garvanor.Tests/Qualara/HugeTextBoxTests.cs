@@ -1,0 +1,84 @@
+using System.Drawing;
+using System.Windows.Forms;
+using Qualara.GUI.HugeTextBox;
+using Xunit;
+
+namespace Garvanor.Tests.Qualara
+{
+    /// <summary>
+    /// The huge text box turns clicks and keys into text positions through its lines.
+    /// </summary>
+    public class HugeTextBoxTests
+    {
+        class Box : HugeTextBox
+        {
+            public void Key(Keys keys) => OnKeyDown(new KeyEventArgs(keys));
+
+            public void Click(int column, int row)
+            {
+                var cell = Core.CharSize;
+                var e = new MouseEventArgs(MouseButtons.Left, 1, (int)((column + 0.5) * cell.Width), (int)((row + 0.5) * cell.Height), 0);
+                OnMouseDown(e);
+                OnMouseUp(e);
+            }
+        }
+
+        static Box NewBox(string text)
+        {
+            var box = new Box { WordWrap = false, Size = new Size(400, 300) };
+            box.CreateControl();
+            box.SetText(text);
+            box.Core.Refresh();
+            return box;
+        }
+
+        [Fact]
+        public void ArrowsMoveTheCursorByLinesAndShiftExtendsTheSelection()
+        {
+            using (var box = NewBox("ACGTT\r\nAC\nGGGGGG"))
+            {
+                box.Key(Keys.End);
+                Assert.Equal(5, box.Core.SelectionEnd);
+
+                // Down keeps the column, or stops at the end of a shorter line.
+                box.Key(Keys.Down);
+                Assert.Equal(9, box.Core.SelectionEnd);
+                Assert.Equal(9, box.Core.SelectionStart);
+
+                box.Key(Keys.Down | Keys.Shift);
+                Assert.Equal(12, box.Core.SelectionEnd);
+                Assert.Equal(9, box.Core.SelectionStart);
+
+                // Left from a line start steps over the whole line break.
+                box.Key(Keys.Home);
+                box.Key(Keys.Up);
+                box.Key(Keys.Left);
+                Assert.Equal(5, box.Core.SelectionEnd);
+
+                box.Key(Keys.A | Keys.Control);
+                Assert.Equal(0, box.Core.SelectionStart);
+                Assert.Equal(box.TextLength, box.Core.SelectionEnd);
+            }
+        }
+
+        [Fact]
+        public void AClickPutsTheCursorOnTheCellItHits()
+        {
+            using (var box = NewBox("ACGTT\nAC\nGGGGGG"))
+            {
+                int changes = 0;
+                box.Core.SelectionChanged += (s, e) => changes++;
+
+                box.Click(3, 2);
+                Assert.Equal(12, box.Core.SelectionStart);
+                Assert.Equal(12, box.Core.SelectionEnd);
+
+                // A click past the end of a line lands at its end.
+                box.Click(30, 1);
+                Assert.Equal(8, box.Core.SelectionStart);
+                Assert.Equal(8, box.Core.SelectionEnd);
+                Assert.Equal(2, changes);
+            }
+        }
+    }
+}
