@@ -7,8 +7,6 @@ using JetBrains.Annotations;
 
 using Qualara.Collections.Generic;
 using Qualara.Common.Excel;
-using Qualara.Common.Excel.KoograDataLoader;
-using Qualara.Common.Excel.OleDbDataLoader;
 
 namespace Qualara.Common
 {

@@ -6,7 +6,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using Qualara.Collections.Generic;
-using Qualara.Extensions;
 using Qualara.IO;
 using JetBrains.Annotations;
 using LumenWorks.Framework.IO.Csv;
