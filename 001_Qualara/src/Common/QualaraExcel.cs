@@ -20,7 +20,7 @@ namespace Qualara.Common
 		/// Loaders are kept per lower-case extension, tried in order of registration.
 		/// </summary>
 		static readonly SafeDictionary<string, List<IDataLoader>>
-			DATA_LOADERS = new SafeDictionary<string, List<IDataLoader>> ();
+			DATA_LOADERS = new SafeDictionary<string, List<IDataLoader>> (() => new List<IDataLoader> ());
 
 		private readonly string fileName;
 		private readonly Stream fileStream;
