@@ -472,7 +472,10 @@ namespace Qualara.Common
 
         #region Streams and compression
 
-        public static void CopyStream(Stream from, Stream to)
+        /// <summary>
+        /// Copies what is left of <paramref name="from"/> into <paramref name="to"/>: the destination comes first.
+        /// </summary>
+        public static void CopyStream(Stream to, Stream from)
         {
             from.CopyTo(to);
         }

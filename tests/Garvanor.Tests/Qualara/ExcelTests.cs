@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using NPOI.XSSF.UserModel;
 using Qualara.Common;
@@ -69,14 +70,21 @@ namespace Garvanor.Tests.Qualara
             }
         }
 
+        /// <summary>
+        /// The stream is a gzip decompressor, which can't seek, so the loader first copies it to a temporary file.
+        /// </summary>
         [Fact]
-        public void XlsxWithoutHeaderRowGetsGeneratedColumnsAndKeepsTheFirstRow()
+        public void XlsxFromAStreamThatCantSeekAndWithoutHeaderRowGetsGeneratedColumnsAndKeepsTheFirstRow()
         {
             var path = WriteXlsx();
             try
             {
+                var zipped = new MemoryStream();
+                using (var zip = new GZipStream(zipped, CompressionMode.Compress, true))
+                    zip.Write(File.ReadAllBytes(path), 0, (int) new FileInfo(path).Length);
+                zipped.Position = 0;
                 DataTable table;
-                using (var stream = File.OpenRead(path))
+                using (var stream = new GZipStream(zipped, CompressionMode.Decompress))
                     table = new KoograDataLoader.XlsxDataLoader().LoadData(stream, "Markers", false);
                 Assert.Equal(new[] { "Col001", "Col002", "Col003" }, Columns(table));
                 Assert.Equal(new[] { new[] { "Name", null, "Name" }, new[] { "m1", "12", "a" }, new[] { "m2", "340", "b" } }, Cells(table));
