@@ -29,6 +29,26 @@ namespace Qualara.GUI
         }
 
         /// <summary>
+        /// Puts the text on the clipboard; no text leaves the clipboard as it is.
+        /// </summary>
+        public static void CopyTextToClipboard(string text)
+        {
+            if (!string.IsNullOrEmpty(text))
+                Clipboard.SetText(text);
+        }
+
+        /// <summary>
+        /// Makes the spinner the large kind: more, longer and thicker blades.
+        /// </summary>
+        public static void ConfigureLargeSpinner(AbstractTransparentSpinnerOverlay spinner)
+        {
+            spinner.BladeCount = 13;
+            spinner.InnerRadius = 12;
+            spinner.OuterRadius = 30;
+            spinner.BladeThickness = 5;
+        }
+
+        /// <summary>
         /// Shows the text in the control, which is disabled when there is no text.
         /// </summary>
         public static void SetTextOrDisable(Control control, string text)

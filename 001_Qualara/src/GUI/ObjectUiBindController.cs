@@ -157,11 +157,17 @@ namespace Qualara.GUI
             }
         }
 
+        /// <summary>
+        /// Raised after a control's value was written to the data source.
+        /// </summary>
+        public event EventHandler PropertiesUpdated;
+
         private void UpdateProperty(Control control, Binding binding)
         {
             if (updatingControls || dataSource == null)
                 return;
-            SetPropertyValue(dataSource, binding.PropertyPath, binding.Binder.GetValue(control));
+            if (SetPropertyValue(dataSource, binding.PropertyPath, binding.Binder.GetValue(control)))
+                PropertiesUpdated?.Invoke(this, EventArgs.Empty);
         }
 
         /// <summary>

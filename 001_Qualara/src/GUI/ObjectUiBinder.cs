@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Forms;
@@ -30,6 +31,15 @@ namespace Qualara.GUI
         [Browsable(false)]
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
         public ObjectUiBindController Controller => controller ?? (controller = CreateController());
+
+        /// <summary>
+        /// Raised after a bound control's value was written to the data source.
+        /// </summary>
+        public event EventHandler PropertiesUpdated
+        {
+            add => Controller.PropertiesUpdated += value;
+            remove => Controller.PropertiesUpdated -= value;
+        }
 
         protected virtual ObjectUiBindController CreateController()
         {

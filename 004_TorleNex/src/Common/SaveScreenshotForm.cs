@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
+using Qualara;
 using Qualara.GUI;
 using Qualara.Threading;
 using TorleNex.ErrorMessageController;
