@@ -1,3 +1,4 @@
+using System.Drawing;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
@@ -46,6 +47,27 @@ namespace Qualara.GUI
             spinner.InnerRadius = 12;
             spinner.OuterRadius = 30;
             spinner.BladeThickness = 5;
+        }
+
+        /// <summary>
+        /// A spinner centred over the control, hidden until shown; it is disposed with the owner
+        /// when one is given.
+        /// </summary>
+        public static TransparentSpinnerOverlay CreateSpinnerOverlay(this Control control, Control owner = null)
+        {
+            var spinner = new TransparentSpinnerOverlay(control) { AutoCenter = true };
+            if (owner != null)
+                owner.Disposed += (s, e) => spinner.Dispose();
+            return spinner;
+        }
+
+        /// <summary>
+        /// The first colour laid over the second with the given opacity (0 to 255).
+        /// </summary>
+        public static Color FromColors(Color color, Color background, int alpha)
+        {
+            int Mix(int c, int b) => (c * alpha + b * (255 - alpha)) / 255;
+            return Color.FromArgb(Mix(color.R, background.R), Mix(color.G, background.G), Mix(color.B, background.B));
         }
 
         /// <summary>

@@ -12,6 +12,7 @@ namespace NorveRel.Tree
     public interface IMapListModel
     {
         IMapItem SelectedMap { get; set; }
+        void UpdateMapCache(NumId mapSetId, MapItemList result);
 
         event EventHandler<MapPinnedEventArgs> MapPinnedChanged;
         event EventHandler<SelectedMapChangedEventArgs> SelectedMapChanged;

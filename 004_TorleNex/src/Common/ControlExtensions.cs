@@ -6,6 +6,15 @@ namespace TorleNex.Common
     public static class ControlExtensions
     {
         /// <summary>
+        /// Turns on the control's (protected) double buffering, against flicker when it repaints.
+        /// </summary>
+        public static void SetDoubleBuffered(this Control control)
+        {
+            typeof(Control).GetProperty("DoubleBuffered", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .SetValue(control, true, null);
+        }
+
+        /// <summary>
         /// The location of a control inside another, in the outer control's client coordinates, found by
         /// adding up the locations of the parents between them; null when it is not inside.
         /// </summary>
