@@ -929,7 +929,7 @@ namespace NorveRel
               @"select marker_id from marker where primary_name = :markerName
                    and source_organism_id = :organismId
                    and source_id = :sourceId",
-              ref markerId,
+              out markerId,
               "markerName", marker.PrimaryName,
               "organismId", marker.SourceOrganismId,
               "sourceId", marker.Source))
@@ -955,7 +955,7 @@ namespace NorveRel
                    and nvl(analysis, '--') = :analysis
                    and map_start_pos = :mapStart
                    and nvl(map_end_pos, map_start_pos) = :mapEnd ",
-          ref mappingId,
+          out mappingId,
           "trackId", trackId,
           "markerId", markerId,
           "analysis", analysis ?? "--",

@@ -391,6 +391,17 @@ namespace Qualara.Common
         }
 
         /// <summary>
+        /// Lists and dictionaries compared as sets of their items (a dictionary's key/value pairs):
+        /// order and repeats do not count.
+        /// </summary>
+        public static bool SetsEqual<T>(ICollection<T> a, ICollection<T> b)
+        {
+            if (ReferenceEquals(a, b)) return true;
+            if (a == null || b == null) return false;
+            return new HashSet<T>(a).SetEquals(b);
+        }
+
+        /// <summary>
         /// True for an optional leading minus followed by decimal digits only: no blanks, plus sign,
         /// separators or decimals.
         /// </summary>
