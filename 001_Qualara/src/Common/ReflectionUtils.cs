@@ -601,7 +601,7 @@ namespace Qualara.Common
     /// </summary>
     /// <param name="t">Type to change.</param>
     /// <returns>A readable representation of the type's name.</returns>
-    public static string ToReadableTypeName(Type t)
+    public static string ToReadableTypeName(this Type t)
     {
       // The cache key is the Type, but the name is built from FullName through the string parser.
       if (!readableTypeNames.TryGetValue(t, out string nameval))
@@ -697,7 +697,47 @@ namespace Qualara.Common
     /// </summary>
     /// <param name="t">Type to check if it can assume a null value.</param>
     /// <returns>Whether an instance of this type can assume a null value</returns>
-    public static bool IsNullableType(Type t)
+    /// <summary>
+    /// Whether the type is a signed integral type: sbyte, short, int or long.
+    /// </summary>
+    public static bool IsInteger(this Type t)
+    {
+      switch (Type.GetTypeCode(t))
+      {
+        case TypeCode.SByte:
+        case TypeCode.Int16:
+        case TypeCode.Int32:
+        case TypeCode.Int64:
+          return !t.IsEnum;
+      }
+      return false;
+    }
+
+    /// <summary>
+    /// Whether the type is an unsigned integral type: byte, ushort, uint or ulong.
+    /// </summary>
+    public static bool IsUnSignedInteger(this Type t)
+    {
+      switch (Type.GetTypeCode(t))
+      {
+        case TypeCode.Byte:
+        case TypeCode.UInt16:
+        case TypeCode.UInt32:
+        case TypeCode.UInt64:
+          return !t.IsEnum;
+      }
+      return false;
+    }
+
+    /// <summary>
+    /// Whether the type is a binary floating point type: float or double.
+    /// </summary>
+    public static bool IsFloatingPoint(this Type t)
+    {
+      return t == typeof(float) || t == typeof(double);
+    }
+
+    public static bool IsNullableType(this Type t)
     {
       return t.IsClass ||
              (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(Nullable<>));
@@ -793,7 +833,7 @@ namespace Qualara.Common
     /// </param>
     /// <returns>All subclasses or implementations of the specified target class.</returns>
     public static IEnumerable<Type> GetAllSubclasses(
-      Type superClass, bool includeSelf = true, IErrorLogger errorLogger = null,
+      this Type superClass, bool includeSelf = true, IErrorLogger errorLogger = null,
       params Assembly[] assemblies)
     {
       if (assemblies == null || assemblies.Length == 0)

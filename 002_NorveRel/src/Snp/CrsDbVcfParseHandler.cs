@@ -123,7 +123,7 @@ namespace NorveRel.Snp
 
         public void DeleteEmptyPairs()
         {
-            using (var con = this.dbFactory.OpenConnection(commitInDispose: false))
+            using (var con = this.dbFactory.OpenConnection(readOnly: false))
             {
                 VcfDao.DeleteEmptyPairs(con.Db);
                 con.Db.CommitAndBegin();
@@ -144,7 +144,7 @@ namespace NorveRel.Snp
 
         public IDictionary<long, long> CreatePairs(long genomeDnaId, IEnumerable<long> dnaLibraryIds)
         {
-            using (var con = this.dbFactory.OpenConnection(commitInDispose: false))
+            using (var con = this.dbFactory.OpenConnection(readOnly: false))
             {
                 var pairsByDna = VcfDao.CreatePairs(con.Db, genomeDnaId, dnaLibraryIds);
                 con.Db.CommitAndBegin();
@@ -176,7 +176,7 @@ namespace NorveRel.Snp
 
         private void SaveCoverage()
         {
-            using (var con = this.dbFactory.OpenConnection(commitInDispose: false))
+            using (var con = this.dbFactory.OpenConnection(readOnly: false))
             {
                 foreach (var t in covTilesToSave)
                 {
