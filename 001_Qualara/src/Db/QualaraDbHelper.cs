@@ -31,6 +31,14 @@ namespace Qualara.Db
         }
 
         /// <summary>
+        /// The rows of the query, its values bound by name, as SelectB gives them.
+        /// </summary>
+        public static QualaraResultSet Select(QualaraDb db, string query, params object[] p)
+        {
+            return db.Select(query, p);
+        }
+
+        /// <summary>
         /// Inserts a process_run row and returns the run_id the database produces through the
         /// RETURNING clause.
         /// </summary>

@@ -291,7 +291,7 @@ namespace NorveRel.Common
       var storedBlocks = this.StoredBlocks.ToList();
       // Contigs are ordered by natural comparison, while block indexes and sample indexes are
       // ordered numerically, so equal content produces identical bytes.
-      storedBlocks.Sort((kvp1, kvp2) => QualaraUtil.NaturalCompare(kvp1.Key, kvp2.Key, true));
+      storedBlocks.Sort((kvp1, kvp2) => ByteString.NATURAL_COMPARER.Compare(kvp1.Key, kvp2.Key));
 
       SerializationUtils.WriteInt32(stream, storedBlocks.Count);
       foreach (var nameToBlocksByIndex in storedBlocks)

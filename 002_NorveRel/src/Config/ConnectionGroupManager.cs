@@ -379,9 +379,9 @@ namespace NorveRel.Config
 				}
 
 				if (method != null) {
-					var paramExpr = Expression.Parameter(typeof(IResourceConfig), "conf");
-					var handler = Expression.Lambda<PollHandler>(
-						Expression.Call(method, Expression.Convert(paramExpr, paramType)),
+					var paramExpr = System.Linq.Expressions.Expression.Parameter(typeof(IResourceConfig), "conf");
+					var handler = System.Linq.Expressions.Expression.Lambda<PollHandler>(
+						System.Linq.Expressions.Expression.Call(method, System.Linq.Expressions.Expression.Convert(paramExpr, paramType)),
 						paramExpr).Compile();
 					pollHandlers[paramType] = handler;
 				}

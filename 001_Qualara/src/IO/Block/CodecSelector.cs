@@ -308,6 +308,13 @@ namespace Qualara.IO.Block {
 
 
         /// <summary>
+        /// The compressor of the given version in the preferred compression format.
+        /// </summary>
+        public Func<TTile, byte[]> BuildCompressor(short versionNo) {
+            return BuildCompressor(versionNo, PreferredCompressionFormat);
+        }
+
+        /// <summary>
         /// Build a function that encodes a <typeparamref name="TTile"/> as a byte array, including its codec version number and
         /// compression format in the array.  The encodes include everything it needs to
         /// unencode the byte array without any additional information about the data.
