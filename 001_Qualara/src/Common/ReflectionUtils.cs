@@ -698,15 +698,18 @@ namespace Qualara.Common
     /// <param name="t">Type to check if it can assume a null value.</param>
     /// <returns>Whether an instance of this type can assume a null value</returns>
     /// <summary>
-    /// Whether the type is a signed integral type: sbyte, short, int or long.
+    /// Whether the type is an integral type whose every value a long holds: all but ulong.
     /// </summary>
     public static bool IsInteger(this Type t)
     {
       switch (Type.GetTypeCode(t))
       {
         case TypeCode.SByte:
+        case TypeCode.Byte:
         case TypeCode.Int16:
+        case TypeCode.UInt16:
         case TypeCode.Int32:
+        case TypeCode.UInt32:
         case TypeCode.Int64:
           return !t.IsEnum;
       }
