@@ -1319,7 +1319,7 @@ WHERE {1}=:oldMethod";
                         $"COMMENT on column gdna_annot.{DB_GDNA_ANNOT_JSON_COLUMN} is '{DB_GDNA_ANNOT_JSON_COLUMN_DESCRIPTION}'");
                 break;
 
-                case QualaraDbProvider.MySql:
+                case QualaraDbProvider.MySQL:
                     statements.Add(
                         $"ALTER TABLE gdna_annot ADD COLUMN {DB_GDNA_ANNOT_JSON_COLUMN} VARCHAR(4000) NULL DEFAULT NULL COMMENT '{DB_GDNA_ANNOT_JSON_COLUMN_DESCRIPTION}'");
                 break;

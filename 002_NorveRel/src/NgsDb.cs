@@ -47,9 +47,9 @@ WHERE  DL.LIB_NAME = :DnaLibraryName".Trim();
         //Gets the QualaraDb
         private static QualaraDb CreateQualaraDb(bool readOnly = false) =>
             new QualaraDb(
-                ConnectionString: MapDb.ConnectionString,
+                connectionString: MapDb.ConnectionString,
                 readOnly: readOnly,
-                commandCache: null
+                commandTextCache: null
             );
 
         #region dna_library/snp_bin functions where getting information related to dna_library and metadata
@@ -423,9 +423,9 @@ select pos, {"stats_crosstab (var1,qual_value,'CHISQ_SIG')"} as tscore from(
         public static IList<QualifierInfo> GetGenotypeQualifiers()
         {
             using (QualaraDb db = new QualaraDb(
-                ConnectionString: MapDb.ConnectionString,
+                connectionString: MapDb.ConnectionString,
                 readOnly: false,
-                commandCache: null))
+                commandTextCache: null))
             {
                 return GetGenotypeQualifiers(db);
             }
@@ -434,7 +434,7 @@ select pos, {"stats_crosstab (var1,qual_value,'CHISQ_SIG')"} as tscore from(
         public static IList<NgsMapSet> GetNgsMapSets()
         {
             using (var db = new QualaraDb(
-                ConnectionString: MapDb.ConnectionString,
+                connectionString: MapDb.ConnectionString,
                 readOnly: false,
                 commandCache:null))
             {
@@ -510,9 +510,9 @@ from ({mapSetScript} UNION {mapSetScriptVCF}) Combined " : mapSetScript;
 
             snps = new Dictionary<int, SnpModel>();
             using (QualaraDb db = new QualaraDb(
-                ConnectionString: MapDb.ConnectionString,
+                connectionString: MapDb.ConnectionString,
                 readOnly: false,
-                commandCache: null))
+                commandTextCache: null))
             {
                 NumId libGenomePairId;
                 using (var rs = QualaraDbHelper.SelectB(db,
@@ -549,9 +549,9 @@ from ({mapSetScript} UNION {mapSetScriptVCF}) Combined " : mapSetScript;
             NumId genomeDnaId, bool lowRes = false, Interval region = null, ICancellableTask reporter = null)
         {
             using (QualaraDb db = new QualaraDb(
-                ConnectionString: MapDb.ConnectionString,
+                connectionString: MapDb.ConnectionString,
                 readOnly: true,
-                commandCache: null))
+                commandTextCache: null))
             {
                 return GetSnpTilesForGenotypes(db, dnaLibs, genomeDnaId, lowRes, region, reporter);
             }
@@ -696,9 +696,9 @@ exists (
         {
             NumId librGenomePairId;
             using (QualaraDb db = new QualaraDb(
-                ConnectionString: MapDb.ConnectionString,
+                connectionString: MapDb.ConnectionString,
                 readOnly: false,
-                commandCache: null))
+                commandTextCache: null))
             {
                 if (!QualaraDbHelper.SelectScalarNumIdB(db,
                     @"select lib_genome_pair_id from lib_genome_pair where genome_dna_id = :genomeDnaId and dna_library_id = :dnaLibraryId",
@@ -739,9 +739,9 @@ exists (
         {
             QualaraDictionary<int, HashSet<char>> results = new QualaraDictionary<int, HashSet<char>>();
             using (QualaraDb db = new QualaraDb(
-                ConnectionString: MapDb.ConnectionString,
+                connectionString: MapDb.ConnectionString,
                 readOnly: false,
-                commandCache: null))
+                commandTextCache: null))
             {
                 using (
                     var rs = QualaraDbHelper.SelectB(db,

@@ -71,7 +71,7 @@ namespace NorveRel.Marker {
             // Any provider other than MySql or Oracle adds no commands, and the method still
             // returns true without creating anything.
             switch (db.DbProvider) {
-                case QualaraDbProvider.MySql:
+                case QualaraDbProvider.MySQL:
                     cmds.Add(@"
 CREATE TABLE `MARKER_TRACK` (
   MARKER_TRACK_ID BIGINT NOT NULL AUTO_INCREMENT COMMENT '" + markerTrackIdComment + @"',
@@ -164,7 +164,7 @@ CREATE TABLE MARKER_TRACK (
             // has succeeded.
             List<string> cmds = new List<string>();
             switch (db.DbProvider) {
-                case QualaraDbProvider.MySql:
+                case QualaraDbProvider.MySQL:
                     cmds.Add("ALTER TABLE MARKER_TRACK ADD COLUMN MAPPING_ID_MAX BIGINT NOT NULL DEFAULT 0 COMMENT '" + columnMappingIdMaxComment + "'");
                     break;
                 case QualaraDbProvider.Oracle:

@@ -547,7 +547,7 @@ returning head_id into :headId<numid,out>", "headId",
 					cmds.Add($"COMMENT on column VCF_LINE_HEAD.POS_END is '{POS_END_COLUMN_DESCRIPTION}'");
 					break;
 
-				case QualaraDbProvider.MariaDb:
+				case QualaraDbProvider.MySQL:
 					cmds.Add($"ALTER TABLE VCF_LINE_HEAD ADD COLUMN POS_END INT(10) NULL DEFAULT NULL COMMENT '{POS_END_COLUMN_DESCRIPTION}'");
 					break;
 			}
@@ -587,7 +587,7 @@ CREATE TABLE VCF_SAMPLE_INFO (
 					cmds.Add("CREATE INDEX VCF_SAMPLE_INFO_DNALIB_ID_IX ON VCF_SAMPLE_INFO(DNA_LIBRARY_ID)");
 					break;
 
-				case QualaraDbProvider.MariaDb:
+				case QualaraDbProvider.MySQL:
 					cmds.Add($@"
 CREATE TABLE `VCF_SAMPLE_INFO` (
   DNA_LIBRARY_ID BIGINT NOT NULL COMMENT '{DB_VCF_SAMPLE_INFO_COL_SAMPLEID_COMMENT}',

@@ -126,7 +126,7 @@ namespace NorveRel.Sequence
 					dmlCommands.Add("COMMENT on column " + tableName + "." + DB_GC_HISTOGRAM_COLUMN +
 							" is 'Histogram for GC-Content'");
 					break;
-				case QualaraDbProvider.Mysql:
+				case QualaraDbProvider.MySQL:
 					dmlCommands.Add("ALTER TABLE " + tableName +
 						" ADD COLUMN " + DB_GC_HISTOGRAM_COLUMN + " LONGBLOB NULL DEFAULT NULL COMMENT 'Histogram for GC-Content'");
 					break;

@@ -61,7 +61,7 @@ CREATE TABLE SEARCH_OPTIONS (
                     sqlQueries.Add("CREATE INDEX SEARCH_OPTIONS_TRACK_NAME_IX ON SEARCH_OPTIONS (TRACK_NAME)");
                     break;
                 }
-                case QualaraDbProvider.MySql:
+                case QualaraDbProvider.MySQL:
                 {
                     sqlQueries.Add(@"
 CREATE TABLE `SEARCH_OPTIONS` (
