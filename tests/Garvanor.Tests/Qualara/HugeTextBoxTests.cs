@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 using System.Windows.Forms;
 using Qualara.GUI.HugeTextBox;
@@ -78,6 +79,22 @@ namespace Garvanor.Tests.Qualara
                 Assert.Equal(8, box.Core.SelectionStart);
                 Assert.Equal(8, box.Core.SelectionEnd);
                 Assert.Equal(2, changes);
+            }
+        }
+
+        [Fact]
+        public void CtrlCCopiesTheSelectedLinesWithTheHighlightingAsRtf()
+        {
+            using (var box = NewBox("ACGTT\r\nAC\nGGGGGG"))
+            {
+                box.Core.WrapCopiedLines = false;
+                box.Core.AddHighlightingRange(3, 1, Color.Red, Color.Empty, FontStyle.Bold);
+                box.Core.SetSelection(1, 12);
+
+                box.Key(Keys.C | Keys.Control);
+
+                Assert.Equal(string.Join(Environment.NewLine, "CGTT", "AC", "GG"), Clipboard.GetText());
+                Assert.Contains(@"{\cf1\b CG}TT\line", (string)Clipboard.GetData(DataFormats.Rtf));
             }
         }
     }

@@ -245,6 +245,7 @@ namespace Qualara.GUI.HugeTextBox
             if (args.StopCopy || selection.Length == 0) return;
 
             var rows = SelectedRows(args.WrapCopiedLines);
+            if (rows == null) return;
             var data = new DataObject();
             data.SetData(DataFormats.UnicodeText, string.Join(Environment.NewLine, rows.Select(r => r.Value)));
             if (args.CopyRichTextFormat)
@@ -269,6 +270,8 @@ namespace Qualara.GUI.HugeTextBox
         {
             var rows = new List<KeyValuePair<int, string>>();
             string text = TextLines.GetSubText(selection.Left, selection.Length);
+            // A part of a provider's text that is not loaded yet gives nothing to copy.
+            if (text.Length != selection.Length) return null;
             if (!wrap)
             {
                 int pos = 0;
@@ -294,20 +297,22 @@ namespace Qualara.GUI.HugeTextBox
         private void AppendRtf(RtfBuilder builder, int start, string text, IList<KeyValuePair<TextRange, TextStyle>> ranges)
         {
             int runStart = 0;
+            var style = GetStyle(start, ranges);
             for (int i = 1; i <= text.Length; i++)
             {
-                if (i < text.Length && SameStyle(GetStyle(start + i, ranges), GetStyle(start + runStart, ranges))) continue;
-                var style = GetStyle(start + runStart, ranges);
+                var next = i < text.Length ? GetStyle(start + i, ranges) : null;
+                if (next != null && SameStyle(next, style)) continue;
                 string escaped = text.Substring(runStart, i - runStart).Replace("\\", "\\\\").Replace("{", "\\{").Replace("}", "\\}");
-                builder.Append(escaped, style.TextColor == ForeColor ? (Color?)null : style.TextColor,
-                    style.BgColor == BackColor ? (Color?)null : style.BgColor, style.FontStyle);
+                builder.Append(escaped, style.TextColor.ToArgb() == ForeColor.ToArgb() ? (Color?)null : style.TextColor,
+                    style.BgColor.ToArgb() == BackColor.ToArgb() ? (Color?)null : style.BgColor, style.FontStyle);
                 runStart = i;
+                style = next;
             }
         }
 
         private static bool SameStyle(TextStyle a, TextStyle b)
         {
-            return a.TextColor == b.TextColor && a.BgColor == b.BgColor && a.FontStyle == b.FontStyle;
+            return a.TextColor.ToArgb() == b.TextColor.ToArgb() && a.BgColor.ToArgb() == b.BgColor.ToArgb() && a.FontStyle == b.FontStyle;
         }
 
         /// <summary>
@@ -487,10 +492,11 @@ namespace Qualara.GUI.HugeTextBox
                 var ranges = RangesCrossing(start, start + text.Length);
                 float y = row * ch;
                 int runStart = 0;
+                var style = CellStyle(start, ranges);
                 for (int i = 1; i <= text.Length; i++)
                 {
-                    if (i < text.Length && SameStyle(CellStyle(start + i, ranges), CellStyle(start + runStart, ranges))) continue;
-                    var style = CellStyle(start + runStart, ranges);
+                    var next = i < text.Length ? CellStyle(start + i, ranges) : null;
+                    if (next != null && SameStyle(next, style)) continue;
                     var font = GetFont(style.FontStyle);
                     using (var bg = new SolidBrush(style.BgColor))
                         g.FillRectangle(bg, runStart * cw, y, (i - runStart) * cw, ch);
@@ -503,6 +509,7 @@ namespace Qualara.GUI.HugeTextBox
                             g.DrawString(text.Substring(runStart, i - runStart).Replace('\t', ' '), font, fg, runStart * cw, y, format);
                     }
                     runStart = i;
+                    style = next;
                 }
 
                 if (row == cursorRow)
