@@ -1,5 +1,7 @@
 using System;
 using System.Drawing;
+using System.IO;
+using System.Threading;
 using System.Windows.Forms;
 using Qualara.GUI.HugeTextBox;
 using Xunit;
@@ -95,6 +97,35 @@ namespace Garvanor.Tests.Qualara
 
                 Assert.Equal(string.Join(Environment.NewLine, "CGTT", "AC", "GG"), Clipboard.GetText());
                 Assert.Contains(@"{\cf1\b CG}TT\line", (string)Clipboard.GetData(DataFormats.Rtf));
+            }
+        }
+
+        [Fact]
+        public void AFileShorterThanARowIsLoadedInTheBackgroundAndSplitIntoItsLines()
+        {
+            string path = Path.GetTempFileName();
+            File.WriteAllText(path, "ACGT\nGGCC\nTT");
+            try
+            {
+                using (var box = new Box { WordWrap = false, Size = new Size(400, 300) })
+                {
+                    box.CreateControl();
+                    box.SetText(new FileTextProvider(path));
+                    var lines = box.Core.TextLines;
+                    for (int i = 0; i < 100 && !lines.GetLineInfoInCurrentView(2).IsValid(); i++)
+                    {
+                        Application.DoEvents();
+                        Thread.Sleep(20);
+                    }
+
+                    Assert.Equal(5, lines.GetLineInfoInCurrentView(1).StartPosition);
+                    Assert.Equal(4, lines.GetLineInfoInCurrentView(1).CharactersCount);
+                    Assert.Equal("TT", lines.GetLineText(lines.GetLineInfoInCurrentView(2)));
+                }
+            }
+            finally
+            {
+                File.Delete(path);
             }
         }
     }

@@ -508,9 +508,9 @@ namespace Qualara.GUI.HugeTextBox
             {
                 _virtualLinesInfo.Clear();
                 oldTopLineNumber = -1;
-                // Without the full text, the count assumes every row is full. Line breaks are
-                // ignored here.
-                _linesCount = TextLength / CharactersInRow;
+                // Without the full text, the count assumes every row is full, and a last part row
+                // counts as one. Line breaks are ignored here.
+                _linesCount = (TextLength + CharactersInRow - 1) / CharactersInRow;
                 if (topLineNumber != 0)
                 {
                     topLineNumber = (int)(_linesCount * topInPercent);

@@ -80,7 +80,7 @@ namespace Qualara.GUI.HugeTextBox
                 return false;
             }
 
-            if (start == 0 && length == TextLength)
+            if (start == 0 && length == TextLength && ContainAllText())
             {
                 dest = buffer;
                 return true;
