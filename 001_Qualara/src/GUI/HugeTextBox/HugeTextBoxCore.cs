@@ -188,20 +188,24 @@ namespace Qualara.GUI.HugeTextBox
         /// </summary>
         public int AddHighlightingRange(int start, int end, Color textColor, Color bgColor, FontStyle fontStyle)
         {
-            int id = nextHighlightId++;
-            highlights[id] = new KeyValuePair<TextRange, TextStyle>(
-                new TextRange(Math.Min(start, end), Math.Max(start, end)), new TextStyle(textColor, bgColor, fontStyle));
-            return id;
+            // Callers may add ranges from a worker thread while the box paints.
+            lock (highlights)
+            {
+                int id = nextHighlightId++;
+                highlights[id] = new KeyValuePair<TextRange, TextStyle>(
+                    new TextRange(Math.Min(start, end), Math.Max(start, end)), new TextStyle(textColor, bgColor, fontStyle));
+                return id;
+            }
         }
 
         public void RemoveHighlightingRange(int id)
         {
-            highlights.Remove(id);
+            lock (highlights) highlights.Remove(id);
         }
 
         public void ClearHighlightingRanges()
         {
-            highlights.Clear();
+            lock (highlights) highlights.Clear();
             Refresh();
         }
 
@@ -231,7 +235,8 @@ namespace Qualara.GUI.HugeTextBox
         private List<KeyValuePair<TextRange, TextStyle>> RangesCrossing(int start, int end)
         {
             var window = new TextRange(start, end + 1);
-            return highlights.OrderBy(h => h.Key).Select(h => h.Value).Where(h => h.Key.IsCrossing(window)).ToList();
+            lock (highlights)
+                return highlights.OrderBy(h => h.Key).Select(h => h.Value).Where(h => h.Key.IsCrossing(window)).ToList();
         }
 
         /// <summary>
