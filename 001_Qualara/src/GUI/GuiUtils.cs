@@ -1,3 +1,4 @@
+using System.Drawing;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
@@ -26,6 +27,47 @@ namespace Qualara.GUI
                     return true;
             }
             return false;
+        }
+
+        /// <summary>
+        /// Puts the text on the clipboard; no text leaves the clipboard as it is.
+        /// </summary>
+        public static void CopyTextToClipboard(string text)
+        {
+            if (!string.IsNullOrEmpty(text))
+                Clipboard.SetText(text);
+        }
+
+        /// <summary>
+        /// Makes the spinner the large kind: more, longer and thicker blades.
+        /// </summary>
+        public static void ConfigureLargeSpinner(AbstractTransparentSpinnerOverlay spinner)
+        {
+            spinner.BladeCount = 13;
+            spinner.InnerRadius = 12;
+            spinner.OuterRadius = 30;
+            spinner.BladeThickness = 5;
+        }
+
+        /// <summary>
+        /// A spinner centred over the control, hidden until shown; it is disposed with the owner
+        /// when one is given.
+        /// </summary>
+        public static TransparentSpinnerOverlay CreateSpinnerOverlay(this Control control, Control owner = null)
+        {
+            var spinner = new TransparentSpinnerOverlay(control) { AutoCenter = true };
+            if (owner != null)
+                owner.Disposed += (s, e) => spinner.Dispose();
+            return spinner;
+        }
+
+        /// <summary>
+        /// The first colour laid over the second with the given opacity (0 to 255).
+        /// </summary>
+        public static Color FromColors(Color color, Color background, int alpha)
+        {
+            int Mix(int c, int b) => (c * alpha + b * (255 - alpha)) / 255;
+            return Color.FromArgb(Mix(color.R, background.R), Mix(color.G, background.G), Mix(color.B, background.B));
         }
 
         /// <summary>
