@@ -370,12 +370,11 @@ namespace Qualara.GUI.HugeTextBox
             canvas.MouseMove += processor.MouseMove;
             canvas.MouseUp += processor.MouseUp;
             canvas.MouseDoubleClick += processor.MouseDoubleClick;
-            canvas.MouseWheel += (s, e) => { processor.MouseWheel(s, e); UpdateScrollBars(); };
+            canvas.MouseWheel += processor.MouseWheel;
             canvas.KeyDown += (s, e) =>
             {
                 PreKeyDown?.Invoke(this, e);
                 if (!e.Handled) processor.KeyDown(s, e);
-                UpdateScrollBars();
             };
             vertical.ValueChanged += (s, e) =>
             {
