@@ -188,20 +188,24 @@ namespace Qualara.GUI.HugeTextBox
         /// </summary>
         public int AddHighlightingRange(int start, int end, Color textColor, Color bgColor, FontStyle fontStyle)
         {
-            int id = nextHighlightId++;
-            highlights[id] = new KeyValuePair<TextRange, TextStyle>(
-                new TextRange(Math.Min(start, end), Math.Max(start, end)), new TextStyle(textColor, bgColor, fontStyle));
-            return id;
+            // Callers may add ranges from a worker thread while the box paints.
+            lock (highlights)
+            {
+                int id = nextHighlightId++;
+                highlights[id] = new KeyValuePair<TextRange, TextStyle>(
+                    new TextRange(Math.Min(start, end), Math.Max(start, end)), new TextStyle(textColor, bgColor, fontStyle));
+                return id;
+            }
         }
 
         public void RemoveHighlightingRange(int id)
         {
-            highlights.Remove(id);
+            lock (highlights) highlights.Remove(id);
         }
 
         public void ClearHighlightingRanges()
         {
-            highlights.Clear();
+            lock (highlights) highlights.Clear();
             Refresh();
         }
 
@@ -231,7 +235,8 @@ namespace Qualara.GUI.HugeTextBox
         private List<KeyValuePair<TextRange, TextStyle>> RangesCrossing(int start, int end)
         {
             var window = new TextRange(start, end + 1);
-            return highlights.OrderBy(h => h.Key).Select(h => h.Value).Where(h => h.Key.IsCrossing(window)).ToList();
+            lock (highlights)
+                return highlights.OrderBy(h => h.Key).Select(h => h.Value).Where(h => h.Key.IsCrossing(window)).ToList();
         }
 
         /// <summary>
@@ -245,6 +250,7 @@ namespace Qualara.GUI.HugeTextBox
             if (args.StopCopy || selection.Length == 0) return;
 
             var rows = SelectedRows(args.WrapCopiedLines);
+            if (rows == null) return;
             var data = new DataObject();
             data.SetData(DataFormats.UnicodeText, string.Join(Environment.NewLine, rows.Select(r => r.Value)));
             if (args.CopyRichTextFormat)
@@ -269,6 +275,8 @@ namespace Qualara.GUI.HugeTextBox
         {
             var rows = new List<KeyValuePair<int, string>>();
             string text = TextLines.GetSubText(selection.Left, selection.Length);
+            // A part of a provider's text that is not loaded yet gives nothing to copy.
+            if (text.Length != selection.Length) return null;
             if (!wrap)
             {
                 int pos = 0;
@@ -294,20 +302,22 @@ namespace Qualara.GUI.HugeTextBox
         private void AppendRtf(RtfBuilder builder, int start, string text, IList<KeyValuePair<TextRange, TextStyle>> ranges)
         {
             int runStart = 0;
+            var style = GetStyle(start, ranges);
             for (int i = 1; i <= text.Length; i++)
             {
-                if (i < text.Length && SameStyle(GetStyle(start + i, ranges), GetStyle(start + runStart, ranges))) continue;
-                var style = GetStyle(start + runStart, ranges);
+                var next = i < text.Length ? GetStyle(start + i, ranges) : null;
+                if (next != null && SameStyle(next, style)) continue;
                 string escaped = text.Substring(runStart, i - runStart).Replace("\\", "\\\\").Replace("{", "\\{").Replace("}", "\\}");
-                builder.Append(escaped, style.TextColor == ForeColor ? (Color?)null : style.TextColor,
-                    style.BgColor == BackColor ? (Color?)null : style.BgColor, style.FontStyle);
+                builder.Append(escaped, style.TextColor.ToArgb() == ForeColor.ToArgb() ? (Color?)null : style.TextColor,
+                    style.BgColor.ToArgb() == BackColor.ToArgb() ? (Color?)null : style.BgColor, style.FontStyle);
                 runStart = i;
+                style = next;
             }
         }
 
         private static bool SameStyle(TextStyle a, TextStyle b)
         {
-            return a.TextColor == b.TextColor && a.BgColor == b.BgColor && a.FontStyle == b.FontStyle;
+            return a.TextColor.ToArgb() == b.TextColor.ToArgb() && a.BgColor.ToArgb() == b.BgColor.ToArgb() && a.FontStyle == b.FontStyle;
         }
 
         /// <summary>
@@ -360,12 +370,11 @@ namespace Qualara.GUI.HugeTextBox
             canvas.MouseMove += processor.MouseMove;
             canvas.MouseUp += processor.MouseUp;
             canvas.MouseDoubleClick += processor.MouseDoubleClick;
-            canvas.MouseWheel += (s, e) => { processor.MouseWheel(s, e); UpdateScrollBars(); };
+            canvas.MouseWheel += processor.MouseWheel;
             canvas.KeyDown += (s, e) =>
             {
                 PreKeyDown?.Invoke(this, e);
                 if (!e.Handled) processor.KeyDown(s, e);
-                UpdateScrollBars();
             };
             vertical.ValueChanged += (s, e) =>
             {
@@ -487,10 +496,11 @@ namespace Qualara.GUI.HugeTextBox
                 var ranges = RangesCrossing(start, start + text.Length);
                 float y = row * ch;
                 int runStart = 0;
+                var style = CellStyle(start, ranges);
                 for (int i = 1; i <= text.Length; i++)
                 {
-                    if (i < text.Length && SameStyle(CellStyle(start + i, ranges), CellStyle(start + runStart, ranges))) continue;
-                    var style = CellStyle(start + runStart, ranges);
+                    var next = i < text.Length ? CellStyle(start + i, ranges) : null;
+                    if (next != null && SameStyle(next, style)) continue;
                     var font = GetFont(style.FontStyle);
                     using (var bg = new SolidBrush(style.BgColor))
                         g.FillRectangle(bg, runStart * cw, y, (i - runStart) * cw, ch);
@@ -503,6 +513,7 @@ namespace Qualara.GUI.HugeTextBox
                             g.DrawString(text.Substring(runStart, i - runStart).Replace('\t', ' '), font, fg, runStart * cw, y, format);
                     }
                     runStart = i;
+                    style = next;
                 }
 
                 if (row == cursorRow)
