@@ -531,6 +531,26 @@ namespace Qualara.Common
 
         #endregion
 
+        /// <summary>
+        /// The prefix that all the names share, for matching maps by what follows it: the digits
+        /// that end the shared part are left to the names ("chr10", "chr12" give "chr"). No names give "".
+        /// </summary>
+        public static string GetCommonPrefixMapMatching(IList<string> names)
+        {
+            if (names == null || names.Count == 0)
+                return "";
+            var prefix = names[0] ?? "";
+            foreach (var name in names)
+            {
+                var n = name ?? "";
+                int i = 0;
+                while (i < prefix.Length && i < n.Length && prefix[i] == n[i])
+                    i++;
+                prefix = prefix.Substring(0, i);
+            }
+            return prefix.TrimEnd('0', '1', '2', '3', '4', '5', '6', '7', '8', '9');
+        }
+
         #region Streams and compression
 
         /// <summary>
@@ -542,9 +562,19 @@ namespace Qualara.Common
         }
 
         /// <summary>
+        /// Copies what is left of <paramref name="from"/> into <paramref name="to"/> through the given buffer.
+        /// </summary>
+        public static void CopyStream(Stream to, Stream from, byte[] buffer)
+        {
+            int count;
+            while ((count = from.Read(buffer, 0, buffer.Length)) > 0)
+                to.Write(buffer, 0, count);
+        }
+
+        /// <summary>
         /// A stream that gzip-compresses what is written to it into the given stream.
         /// </summary>
-        public static Stream CompressBinaryStream(Stream output)
+        public static Stream CompressBinaryStream(this Stream output)
         {
             return new GZipStream(output, CompressionMode.Compress, true);
         }
@@ -552,7 +582,7 @@ namespace Qualara.Common
         /// <summary>
         /// A stream that reads the gzip-compressed data of the given stream uncompressed.
         /// </summary>
-        public static Stream DecompressBinaryStream(Stream input)
+        public static Stream DecompressBinaryStream(this Stream input)
         {
             return new GZipStream(input, CompressionMode.Decompress);
         }
@@ -568,7 +598,25 @@ namespace Qualara.Common
             return buffer.ToArray();
         }
 
-        public static string Decompress(byte[] data)
+        public static byte[] Compress(byte[] data)
+        {
+            var buffer = new MemoryStream();
+            using (var zip = CompressBinaryStream(buffer))
+                zip.Write(data, 0, data.Length);
+            return buffer.ToArray();
+        }
+
+        public static byte[] Decompress(byte[] data)
+        {
+            if (data == null)
+                return null;
+            var buffer = new MemoryStream();
+            using (var zip = DecompressBinaryStream(new MemoryStream(data)))
+                zip.CopyTo(buffer);
+            return buffer.ToArray();
+        }
+
+        public static string DecompressText(this byte[] data)
         {
             return data == null ? null : DecompressStream(new MemoryStream(data));
         }

@@ -1,3 +1,4 @@
+using Qualara.IO.Compression.LZ4;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -149,7 +150,7 @@ namespace NorveRel.Common
             {
                 // LZ4 starts decompressing after the header; the other modes keep reading from the
                 // stream positioned just past it.
-                uncompressed = Lz4.Decompress(compressedData, ListCompressorHeader.Size);
+                uncompressed = LZ4Utils.DecompressLZ4(compressedData, ListCompressorHeader.Size);
 
                 ms.Dispose();
                 ms = new MemoryStream(uncompressed);
@@ -420,7 +421,7 @@ namespace NorveRel.Common
 
                 if (format.AdditionCompressionFormat == CompressionFormat.LZ4)
                 {
-                    var tryLz4 = Lz4.Compress(buf);
+                    var tryLz4 = LZ4Utils.CompressLZ4(buf);
 
                     // Keeps the compressed buffer only if it is at most two thirds of the original
                     // size. Otherwise the header is marked None and the raw bytes are written.

@@ -1,3 +1,4 @@
+using Qualara.IO.Compression.LZ4;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -844,7 +845,7 @@ namespace NorveRel.Ngs {
 					byte[] compressedBytes = null;
 					switch (compression) {
 						case CompressionType.Lz4: {
-							compressedBytes = Lz4.Compress(bytes);
+							compressedBytes = LZ4Utils.CompressLZ4(bytes);
 							break;
 						}
 						case CompressionType.Gzip: {
@@ -875,7 +876,7 @@ namespace NorveRel.Ngs {
 					
 					switch (compression) {
 						case CompressionType.Lz4: {
-							bytes = Lz4.Decompress(bytes);
+							bytes = LZ4Utils.DecompressLZ4(bytes);
 							break;
 						}
 						case CompressionType.Gzip: {

@@ -1,3 +1,4 @@
+using Qualara.IO.Compression.LZ4;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -101,14 +102,14 @@ namespace NorveRel.Orth {
                                  writer.Write(lineFeature.DisplayName ?? string.Empty);
                                }
                                ms.Flush();
-                               stream.WriteBytesWithLengthPrefix(Lz4.Compress(ms.ToArray()));
+                               stream.WriteBytesWithLengthPrefix(LZ4Utils.CompressLZ4(ms.ToArray()));
                              }
                            },
                            (stream, features) => {
                              using (BinaryReader reader =
                                  new BinaryReader(
                                      new MemoryStream(
-                                         Lz4.Decompress(stream.ReadBytesWithLengthPrefix())))) {
+                                         LZ4Utils.DecompressLZ4(stream.ReadBytesWithLengthPrefix())))) {
                                // Exactly Count strings are read from the decompressed block,
                                // matching one per feature on write.
                                for (int i = 0; i < features.Header.Count; i++) {

@@ -1,3 +1,4 @@
+using Qualara.IO.Compression.LZ4;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -128,7 +129,7 @@ namespace NorveRel.Plate
             }
             funcStream.Flush();
             var allFuncs = funcStream.ToArray();
-            allFuncs = Lz4.Compress( allFuncs );
+            allFuncs = LZ4Utils.CompressLZ4( allFuncs );
             outputStream.WriteBytesWithLengthPrefix( allFuncs );
          }
 
@@ -185,7 +186,7 @@ namespace NorveRel.Plate
             }
             nameStream.Flush();
             var allNames = nameStream.ToArray();
-            allNames = Lz4.Compress( allNames );
+            allNames = LZ4Utils.CompressLZ4( allNames );
             outputStream.WriteBytesWithLengthPrefix( allNames );
          }
       }
@@ -279,7 +280,7 @@ namespace NorveRel.Plate
          var namesAscii = encodingFlags.HasFlag( EncodingFlags.ALL_NAMES_ASCII );
          var funcCount = inputStream.ReadInt32();
 
-         using (var funcStream = new MemoryStream(Lz4.Decompress(inputStream.ReadBytesWithLengthPrefix())))
+         using (var funcStream = new MemoryStream(LZ4Utils.DecompressLZ4(inputStream.ReadBytesWithLengthPrefix())))
          {
             var uniqueGeneFunctions = new List<String>( funcCount );
             // A single buffer is reused for both blocks and only grows when a longer string shows
@@ -314,7 +315,7 @@ namespace NorveRel.Plate
             else
                indexReader = s => s.ReadUInt32();
 
-            using (var nameStream = new MemoryStream(Lz4.Decompress(inputStream.ReadBytesWithLengthPrefix())))
+            using (var nameStream = new MemoryStream(LZ4Utils.DecompressLZ4(inputStream.ReadBytesWithLengthPrefix())))
             {
                for ( var i = 0; i < labelCount; i++ )
                {

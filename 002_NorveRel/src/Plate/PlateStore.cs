@@ -606,7 +606,7 @@ namespace NorveRel.Plate
                 }
 
                 var cacheHighRes = (AutoCacheItems & LoadPlateOptions.HighResTracks) > 0;
-                var cacheToDisk = (AutoCacheItems & LoadPlateOptions.TracksToDisk) > 0;
+                var cacheToDisk = (AutoCacheItems & LoadPlateOptions.HighResTracksOnDisk) > 0;
 
                 // Only tracks that were missing from the cache are stored, so tracks that came
                 // from the cache are not saved again.
@@ -667,9 +667,9 @@ namespace NorveRel.Plate
                 return null;
 
             ITrackData data = null;
-            // Ors in TracksToDisk, so this test is always true and the disk lookup depends only on
+            // Ors in HighResTracksOnDisk, so this test is always true and the disk lookup depends only on
             // DiskBackedCache being present and enabled.
-            if (((AutoCacheItems | LoadPlateOptions.TracksToDisk) > 0) &&
+            if (((AutoCacheItems | LoadPlateOptions.HighResTracksOnDisk) > 0) &&
                 DiskBackedCache != null && DiskBackedCache.Enabled && 
                 !DiskBackedCache.TryGet(CacheDataStore.KeyToString(new HighResDataKey(trackId)), ref data))
             {

@@ -1,3 +1,4 @@
+using Qualara.IO.Compression.LZ4;
 using Qualara;
 using Qualara.Collections.Generic;
 using Qualara.Common;
@@ -741,7 +742,7 @@ namespace Dao.Ngs
 
         private static byte[] CompressBytes(byte[] rawBytes)
         {
-            return Lz4.Compress(rawBytes);
+            return LZ4Utils.CompressLZ4(rawBytes);
         }
 
         public static byte[] DecompressBytes(byte[] rawBytes)
@@ -749,7 +750,7 @@ namespace Dao.Ngs
             // Null or empty input returns null instead of calling Lz4.
             if (rawBytes == null || rawBytes.Length == 0)
                 return null;
-            return Lz4.Decompress(rawBytes);
+            return LZ4Utils.DecompressLZ4(rawBytes);
         }
 
         public void DeleteSuccessFile(string successFname = null)

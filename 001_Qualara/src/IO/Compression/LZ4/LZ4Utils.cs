@@ -16,5 +16,13 @@ namespace Qualara.IO.Compression.LZ4
         {
             return data.Length == 0 ? new byte[0] : LZ4Pickler.Unpickle(data);
         }
+
+        /// <summary>
+        /// Decompresses the compressed bytes that start at <paramref name="offset"/> and run to the end.
+        /// </summary>
+        public static byte[] DecompressLZ4(byte[] data, int offset)
+        {
+            return data.Length == offset ? new byte[0] : LZ4Pickler.Unpickle(data, offset, data.Length - offset);
+        }
     }
 }
