@@ -4,7 +4,7 @@ using System;
 using System.Collections.Generic;
 using Qualara.Common;
 using Qualara.Db;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Session;
 using NorveRel.Tree;
 using EvtaTo.HtmlTextParser;

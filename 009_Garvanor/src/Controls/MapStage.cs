@@ -41,7 +41,7 @@ using System.ComponentModel.Design.Serialization;
 using JetBrains.Annotations;
 using TorleNex.GraphicsDX;
 using Qualara.GUI;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Session;
 using Garvanor.Common;
 using Garvanor.Elements;

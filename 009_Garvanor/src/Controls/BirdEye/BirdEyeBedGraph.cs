@@ -8,7 +8,7 @@ using Qualara.GUI;
 using Qualara.IO;
 using NorveRel.Bed;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Plate;
 using NorveRel.QuantModels;
 using Garvanor.IoC;

@@ -2,7 +2,7 @@ using System.Linq;
 using Qualara.Common;
 using Qualara.Db;
 using NorveRel.Blast;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using JetBrains.Annotations;
 using Garvanor.Tracks;
 using ProtoBuf;

@@ -15,7 +15,7 @@ using Qualara.GUI;
 using Qualara.Threading;
 using NorveRel.Annot;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Highlight;
 using NorveRel.Plate;
 using NorveRel.Tracks;

@@ -5,7 +5,7 @@ using System.Windows.Forms;
 using Qualara.Common;
 using Qualara.GUI;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Tracks;
 using LandaNor.Balloon;
 using LandaNor.EngineLib;

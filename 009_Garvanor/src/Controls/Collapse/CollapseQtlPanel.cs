@@ -10,7 +10,7 @@ using Qualara.Common;
 using Qualara.GUI;
 using Qualara.Threading;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.QtlModels;
 using NorveRel.Tracks;
 using TorleNex.Menu;

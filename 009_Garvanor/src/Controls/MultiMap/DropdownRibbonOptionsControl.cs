@@ -4,7 +4,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using Qualara.Statistics.Clustering;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.MultiMap;
 using DevExpress.XtraEditors;
 using TorleNex.Common;

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Windows.Forms;
 using Qualara.Db;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Highlight;
 using NorveRel.MultiMap;
 using Garvanor.Forms.Annot;

@@ -2,7 +2,7 @@ using Qualara.Common;
 using Qualara.GUI;
 using Qualara.Statistics.Clustering;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.MultiMap;
 using TorleNex.Common;
 using DevExpress.Utils;

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.MultiMap;
 using Qualara.Statistics.Clustering;
 

@@ -2,7 +2,7 @@ using NorveRel.Highlight;
 using Qualara.GUI.Animation;
 using Qualara.Common;
 using Qualara.Db;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.MultiMap;
 using TorleNex.GraphicsDX;
 using JetBrains.Annotations;

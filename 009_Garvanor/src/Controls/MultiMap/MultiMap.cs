@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Forms;
 using NorveRel;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.MultiMap;
 using DevExpress.XtraEditors;
 using System.ComponentModel;

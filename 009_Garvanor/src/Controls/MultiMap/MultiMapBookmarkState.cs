@@ -5,7 +5,7 @@ using System.Linq;
 using Qualara.Cache.Object;
 using Qualara.Common;
 using NorveRel.Bookmarks;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Highlight;
 using NorveRel.MultiMap;
 using ServiceStack.Text;

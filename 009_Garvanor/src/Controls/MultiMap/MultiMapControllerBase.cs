@@ -8,7 +8,7 @@ using Qualara.Common;
 using Qualara.Threading;
 using NorveRel.MultiMap;
 using NorveRel.Session;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using Qualara.Statistics.Clustering;
 
 namespace Garvanor.Controls.MultiMap

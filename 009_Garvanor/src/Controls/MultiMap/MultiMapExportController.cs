@@ -8,7 +8,7 @@ using Qualara.Common.Excel;
 using Qualara.GUI.QuickSearchGrid;
 using Qualara.IO;
 using Qualara.Threading;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.MultiMap;
 using JetBrains.Annotations;
 

@@ -6,7 +6,7 @@ using Qualara.GUI;
 using Qualara.Common;
 using Qualara.Statistics.Clustering;
 using TorleNex.GraphicsDX;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.MultiMap;
 using TorleNex.MatrixChart;
 

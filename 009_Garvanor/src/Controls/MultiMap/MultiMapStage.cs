@@ -20,7 +20,7 @@ using Qualara.Threading;
 using NorveRel;
 using NorveRel.Bookmarks;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Config;
 using NorveRel.Highlight;
 using NorveRel.MultiMap;

@@ -7,7 +7,7 @@ using Qualara.Collections.Generic;
 using Qualara.Common;
 using Qualara.Db;
 using Qualara.Threading;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.MultiMap;
 using NorveRel.Orth;
 using NorveRel.Session;

@@ -6,7 +6,7 @@ using Qualara.Statistics.Clustering;
 using Qualara.Threading;
 using TorleNex.MatrixChart;
 using TorleNex.GraphicsDX;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.MultiMap;
 
 namespace Garvanor.Controls.MultiMap

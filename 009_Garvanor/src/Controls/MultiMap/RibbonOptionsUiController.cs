@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Qualara.Statistics.Clustering;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.MultiMap;
 using DevExpress.XtraEditors;
 using TorleNex.Common;

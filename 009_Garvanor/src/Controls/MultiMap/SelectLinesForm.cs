@@ -11,7 +11,7 @@ using Qualara.Db;
 using Qualara.GUI;
 using Qualara.GUI.QuickSearchGrid;
 using Qualara.Threading;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Highlight;
 using NorveRel.MultiMap;
 using NorveRel.Session;

@@ -19,7 +19,7 @@ using LandaNor;
 using Garvanor.Tiles;
 using Garvanor.Tiles.Quant;
 using Garvanor.Tracks.Quant;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.QuantModels;
 using Garvanor.Elements.Bitmaps;
 using Garvanor.Elements.Tiles;

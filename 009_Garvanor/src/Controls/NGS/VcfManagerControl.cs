@@ -12,7 +12,7 @@ using Qualara.GUI;
 using Qualara.GUI.QuickSearchGrid;
 using Qualara.IO;
 using Qualara.Threading;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Ngs;
 using NorveRel.Snp;
 using NorveRel.Tree;

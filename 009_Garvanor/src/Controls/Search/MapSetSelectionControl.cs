@@ -14,7 +14,7 @@ using Qualara.Db;
 using Qualara.GUI;
 using Qualara.Threading;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using EvtaTo.Search;
 using JetBrains.Annotations;
 using Garvanor.Forms.Search;

@@ -4,7 +4,7 @@ using System.Linq;
 using NorveRel.Search;
 using TorleNex.Grid;
 using Qualara.Common;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using System.Windows.Forms;
 using NorveRel;
 using System.Collections;

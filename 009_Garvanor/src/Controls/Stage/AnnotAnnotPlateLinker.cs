@@ -3,7 +3,7 @@ using System.Linq;
 using Qualara;
 using NorveRel;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Plate;
 using NorveRel.Plate.Link;
 using Garvanor.Elements;

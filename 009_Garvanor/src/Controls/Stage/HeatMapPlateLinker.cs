@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 
 using Garvanor.Elements;
 using Garvanor.Elements.Connector;

@@ -6,7 +6,7 @@ using Qualara.Common;
 using Qualara.Db;
 using NorveRel;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Plate.Link;
 using LandaNor.EngineLib;
 using Garvanor.Elements;

@@ -2,7 +2,7 @@ using System.Linq;
 using System.Collections.Generic;
 using NorveRel.Plate.Link;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using Garvanor.Tracks;
 using Garvanor.Elements;
 using Garvanor.Elements.Tracks;

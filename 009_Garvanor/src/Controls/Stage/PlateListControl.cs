@@ -1,5 +1,5 @@
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using TorleNex.Grid;
 using System;
 using System.Collections;

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using Garvanor.Elements;
 using Garvanor.Elements.Connector;
 using Garvanor.Elements.Tracks;

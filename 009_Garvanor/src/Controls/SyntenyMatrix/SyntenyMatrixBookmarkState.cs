@@ -7,7 +7,7 @@ using Qualara.Common;
 using Qualara.Db;
 using Qualara.IO;
 using NorveRel.Bookmarks;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using TorleNex.MatrixChart;
 
 namespace Garvanor.Controls.SyntenyMatrix {

@@ -1,6 +1,6 @@
 using System;
 using Qualara.Db;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 
 namespace Garvanor.Controls.SyntenyMatrix
 {

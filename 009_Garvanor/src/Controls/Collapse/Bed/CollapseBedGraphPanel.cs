@@ -8,7 +8,7 @@ using Qualara.Collections.Generic;
 using Qualara.Common;
 using Qualara.GUI;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Maps;
+using static NorveRel.CommonModels.Maps;
 using NorveRel.Tracks;
 using LandaNor.Balloon;
 using Garvanor.Elements;
