@@ -50,6 +50,12 @@ namespace Qualara.Blast
         public readonly List<BlastHspSet> HspSetList = new List<BlastHspSet>();
 
         public string QueryName { get => _queryName; set => _queryName = value; }
+
+        /// <summary>
+        /// The arguments the search was posted with ("param", "seq" ...), when it was run through
+        /// a form post; null otherwise.
+        /// </summary>
+        public Dictionary<string, string> PostArguments { get; set; }
         public int QuerySize => _querySize;
         public string Database => _database;
 
