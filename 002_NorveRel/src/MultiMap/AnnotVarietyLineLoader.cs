@@ -430,7 +430,7 @@ namespace NorveRel.MultiMap
                         variety,
                         info.Count,
                         null, // If the track is not already cached, store.TrackDetails has the track details needed. If not, metadata will be loaded in the second code block below.
-                        res.Analysis);
+                        res.Analysis, false);
 
                     // Waits for the background feature-id load only when a related line is about
                     // to be filtered, so the relation result load above runs alongside it.
@@ -1220,7 +1220,7 @@ namespace NorveRel.MultiMap
                         // Track details that lack the map or its names are skipped. Those tracks
                         // get their metadata from the batch load below.
                         if (variety.MapId == null || string.IsNullOrEmpty(variety.MapSetName) || string.IsNullOrEmpty(variety.MapName)) continue;
-                        alreadyLoadedTrackInfos[kv.Key] = variety.ToPartialTrackInfo();
+                        alreadyLoadedTrackInfos[kv.Key] = MultiMapStore.ToPartialTrackInfo(variety);
                     }
                 }
                 if (res.FromMapSet != null) alreadyLoadedMapSetInfos[res.FromMapSet.MapSetId] = res.FromMapSet;

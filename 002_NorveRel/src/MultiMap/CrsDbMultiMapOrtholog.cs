@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Text;
+using Qualara.Collections.Generic;
 using Qualara.Common;
 using Qualara.Db;
 using Qualara.Db.Query;

@@ -392,7 +392,7 @@ namespace NorveRel.MultiMap {
         /// </summary>
         private double ToDisplayCoordValue(IVarietyLine line, double coord)
         {
-            if (line == null || line.DistanceUnit != DistanceUnit.BPS)
+            if (line == null || line.DistanceUnit != CommonModels.Maps.DistanceUnitTypes.BP_DU)
             {
                 return coord;
             }

@@ -187,10 +187,10 @@ join organism o on o.id = ms.organism_id
       internal static IVarietyLine CreateLine(QualaraResultSet rs, bool selectCount, bool isLegacy = false)
       {
          var distanceUnit =
-            MapsCommonHelper.DistanceUnitFromDbString(rs.GetString("distance_unit"));
+            Maps.DistanceUnitFromDbString(rs.GetString("distance_unit"));
          // Base-pair maps are shifted to zero-based. Example: START_POS 1 and a length of 999 give
          // 0 and 1000.
-         var start = distanceUnit == DistanceUnitTypes.BASE_PAIRS ? 1 : 0;
+         var start = distanceUnit == DistanceUnitTypes.BP_DU ? 1 : 0;
 
          var item = new VarietyLine(
             rs.GetNumId("track_id"),
@@ -204,7 +204,7 @@ join organism o on o.id = ms.organism_id
          {
             MapId = rs.GetNumId("map_id"),
             DistanceUnit = distanceUnit,
-            TrackType = MapsCommonHelper.TrackTypeFromString(rs.GetString("track_type")),
+            TrackType = Maps.TrackTypeFromString(rs.GetString("track_type")),
             IsLegacy = isLegacy,
             OrderNo = rs.GetInt32Nullable("order_no")
          };
@@ -345,7 +345,7 @@ join organism o on o.id = ms.organism_id
                      MapSetId = rs.GetNumId("map_set_id"),
                      PrimaryAnnotId = rs.GetNumId("primary_annot_id"),
                      TrackId = rs.GetNumId("track_id"),
-                     TrackType = MapsCommonHelper.TrackTypeFromString(rs.GetString("track_type")),
+                     TrackType = Maps.TrackTypeFromString(rs.GetString("track_type")),
                      OrganismName = rs.GetString("organism_name"),
                      TrackName = rs.GetString("track_name")
                   };
@@ -1153,7 +1153,7 @@ where t0.track_id=:trackIdX and t1.track_id=:trackIdY
             var right = mapRange.Right;
             // Base-pair map positions are one-based in the database and zero-based in the view.
             // Example: a view range of 0..99 queries 1..100.
-            if (distanceUnit == DistanceUnitTypes.BASE_PAIRS)
+            if (distanceUnit == DistanceUnitTypes.BP_DU)
             {
                left++;
                right++;
@@ -1175,7 +1175,7 @@ where t0.track_id=:trackIdX and t1.track_id=:trackIdY
 
          if (distanceUnit == DistanceUnitTypes.UNKNOWN_DU)
          {
-            distanceUnit = MapsCommonHelper.DistanceUnitFromDbString(rs.GetString("distance_unit"));
+            distanceUnit = Maps.DistanceUnitFromDbString(rs.GetString("distance_unit"));
          }
 
          FeatureFlags flags = FeatureFlags.None;
@@ -1208,7 +1208,7 @@ where t0.track_id=:trackIdX and t1.track_id=:trackIdY
 
          // This is the reverse of the shift in BuildMarkerFeaturesQuery: base-pair positions are
          // made zero-based for display.
-         if (distanceUnit == DistanceUnitTypes.BASE_PAIRS)
+         if (distanceUnit == DistanceUnitTypes.BP_DU)
          {
             left--;
             right--;
@@ -1442,7 +1442,7 @@ order by common_count desc",
                // Base-pair positions are stored one-based while the view range is zero-based, so
                // one is added. An unknown unit is treated as base pairs here.
                var add = referenceDistanceUnit == DistanceUnitTypes.UNKNOWN_DU ||
-                  referenceDistanceUnit == DistanceUnitTypes.BASE_PAIRS ? 1 : 0;
+                  referenceDistanceUnit == DistanceUnitTypes.BP_DU ? 1 : 0;
 
                IdList.Add(LEFT_POS_BIND_VAR);
                IdList.Add(mapRange.Left + add);
@@ -3857,13 +3857,13 @@ TO_MAP_SET_ID=:toMs AND TO_TRACK_NAME=:toTName AND ";
          if (loadTrackAndMapSetMetaData)
          {
             var fromDistanceUnit = rs.GetString("from_ms_distance_unit");
-            var fromUnitType = MapsCommonHelper.DistanceUnitFromDbString(fromDistanceUnit);
+            var fromUnitType = Maps.DistanceUnitFromDbString(fromDistanceUnit);
             // Base-pair maps are shown zero-based. The start is shifted down by one and the length
             // up by one. Example: a start of 1 and a length of 999 become 0 and 1000.
-            int fromMapOffset = fromUnitType == DistanceUnitTypes.BASE_PAIRS ? 1 : 0;
+            int fromMapOffset = fromUnitType == DistanceUnitTypes.BP_DU ? 1 : 0;
             var toDistanceUnit = rs.GetString("to_ms_distance_unit");
-            var toUnitType = MapsCommonHelper.DistanceUnitFromDbString(toDistanceUnit);
-            int toMapOffset = toUnitType == DistanceUnitTypes.BASE_PAIRS ? 1 : 0;
+            var toUnitType = Maps.DistanceUnitFromDbString(toDistanceUnit);
+            int toMapOffset = toUnitType == DistanceUnitTypes.BP_DU ? 1 : 0;
             
             var fromMs = new MapSetItem()
             {
@@ -3892,7 +3892,7 @@ TO_MAP_SET_ID=:toMs AND TO_TRACK_NAME=:toTName AND ";
             {
                MapId = rs.GetNumId("from_map_id"),
                DistanceUnit = fromUnitType,
-               TrackType = MapsCommonHelper.TrackTypeFromString(rs.GetString("from_track_type")),
+               TrackType = Maps.TrackTypeFromString(rs.GetString("from_track_type")),
                OrderNo = rs.GetInt32Nullable("from_map_order_no"),
                FeatureCount = rs.GetInt32("from_track_feature_count")
             };
@@ -3905,7 +3905,7 @@ TO_MAP_SET_ID=:toMs AND TO_TRACK_NAME=:toTName AND ";
             {
                MapId = rs.GetNumId("to_map_id"),
                DistanceUnit = toUnitType,
-               TrackType = MapsCommonHelper.TrackTypeFromString(rs.GetString("to_track_type")),
+               TrackType = Maps.TrackTypeFromString(rs.GetString("to_track_type")),
                OrderNo = rs.GetInt32Nullable("to_map_order_no"),
                FeatureCount = rs.GetInt32("to_track_feature_count")
             };

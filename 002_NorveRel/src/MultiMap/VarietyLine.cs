@@ -4,6 +4,7 @@ using System.Linq;
 using Qualara.Collections.Generic;
 using Qualara.Common;
 using Qualara.Db;
+using NorveRel.CommonModels;
 using static NorveRel.CommonModels.Maps;
 using NorveRel.Orth;
 using Utf8Json;
@@ -57,6 +58,108 @@ namespace NorveRel.MultiMap {
 
         public static bool CanDisplay(this IMultiMapControllerConfig config, IVarietyLine line) {
             return line != null && CanDisplay(config, line.OrganismName, line.TrackName);
+        }
+    }
+
+    /// <summary>
+    /// A track shown as one line of the multi-map view, with its map set, map and extent. Lines are
+    /// equal when their LineId (track id) is equal.
+    /// </summary>
+    public class VarietyLine : IVarietyLine {
+        public VarietyLine() {
+        }
+
+        public VarietyLine(NumId lineId) {
+            LineId = lineId;
+        }
+
+        public VarietyLine(NumId lineId, NumId mapSetId, string mapSetName, string organismName, string mapName,
+                string trackName, double minCoord, double length) {
+            LineId = lineId;
+            MapSetId = mapSetId;
+            MapSetName = mapSetName;
+            OrganismName = organismName;
+            MapName = mapName;
+            TrackName = trackName;
+            MinCoord = minCoord;
+            Length = length;
+        }
+
+        public VarietyLine(NumId lineId, IMapItem map, TrackInfo track)
+            : this(lineId, map?.MapSetId ?? NumId.INVALID_ID, map?.MapSetName, map?.MapSet?.OrganismName, map?.MapName,
+                track?.Name, map?.Start ?? 0, map?.End ?? 1) {
+            if (map != null) {
+                MapId = map.MapId;
+                DistanceUnit = DistanceUnitFromDbString(map.DistanceUnit);
+            }
+            if (track != null) {
+                TrackType = TrackTypeFromString(track.TrackType);
+                TrackMethod = track.Method;
+                OrderNo = track.OrderNo;
+            }
+        }
+
+        public NumId LineId { get; set; }
+        public NumId MapSetId { get; set; }
+        public NumId? MapId { get; set; }
+        public string MapSetName { get; set; }
+        public string OrganismName { get; set; }
+        public string MapName { get; set; }
+        public string TrackName { get; set; }
+        public TrackType TrackType { get; set; }
+        public string TrackMethod { get; set; }
+        public bool ShowTrackName { get; set; }
+        public DistanceUnitTypes DistanceUnit { get; set; } = DistanceUnitTypes.UNKNOWN_DU;
+        public int? FeatureCount { get; set; }
+        public double Length { get; set; }
+        public double MinCoord { get; set; }
+        public int? CommonFeatureCount { get; set; }
+        public IList<ILineFeature> Features { get; set; }
+        public IList<ILineFeature> MissingFeatures { get; set; }
+        public IDictionary<NumId, IEnumerable<ILineFeature>> FeaturesByGlobalId { get; set; }
+        public bool EnableConnectors { get; set; }
+        public bool EnableNeighborConnectors { get; set; }
+        public bool Inverted { get; set; }
+        public bool IsLegacy { get; set; }
+        public int? OrderNo { get; set; }
+
+        /// <summary>
+        /// The features as a list, under the name that the serialized form uses.
+        /// </summary>
+        public IList<ILineFeature> LineFeatures {
+            get => Features;
+            set => Features = value;
+        }
+
+        /// <summary>
+        /// The organism and map, followed by the track name when ShowTrackName is set.
+        /// </summary>
+        public string DisplayName {
+            get {
+                string name = string.IsNullOrEmpty(OrganismName) ? (MapSetName ?? "") : OrganismName;
+                if (!string.IsNullOrEmpty(MapName)) name = name.Length > 0 ? name + " " + MapName : MapName;
+                return ShowTrackName && !string.IsNullOrEmpty(TrackName) ? name + " (" + TrackName + ")" : name;
+            }
+        }
+
+        public bool Equals(IVarietyLine other) {
+            return other != null && LineId.Equals(other.LineId);
+        }
+
+        public override bool Equals(object obj) {
+            return Equals(obj as IVarietyLine);
+        }
+
+        public override int GetHashCode() {
+            return LineId.GetHashCode();
+        }
+
+        public object Clone() {
+            return MemberwiseClone();
+        }
+
+        public override string ToString() {
+            return DisplayName;
         }
     }
 

@@ -1,5 +1,6 @@
 using System;
 using Qualara.Db;
+using Qualara.DataStore;
 using static NorveRel.CommonModels.Maps;
 
 namespace NorveRel.MultiMap
@@ -8,7 +9,7 @@ namespace NorveRel.MultiMap
     /// Identifies a variety line (a track) for loading: its id, track type, distance unit and
     /// whether legacy connector data may be used. Two keys are equal when all four agree.
     /// </summary>
-    public class VarietyLineKey : IEquatable<VarietyLineKey>
+    public class VarietyLineKey : IEquatable<VarietyLineKey>, IItemKey
     {
         public NumId LineId { get; set; }
         public TrackType TrackType { get; set; }
@@ -67,6 +68,8 @@ namespace NorveRel.MultiMap
         {
             return $"{LineId}:{TrackType}:{DistanceUnit}{(IsLegacy ? ":legacy" : "")}";
         }
+
+        public string ToKeyString() => ToString();
     }
 
     /// <summary>

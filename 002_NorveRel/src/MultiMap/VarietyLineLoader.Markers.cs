@@ -44,7 +44,7 @@ namespace NorveRel.MultiMap
                 // Plate data takes precedence over the cache and the database; a line with plate
                 // markers is never added to the remaining set.
                 var plateData = PlateStore.LoadHighResTrack<IMarkerTrackData>(line.LineId);
-                var markerData = plateData?.Markers;
+                IEnumerable<MarkerIntervalModel> markerData = plateData?.Markers;
                 if (markerData != null)
                 {
                     // Keeps only markers whose span touches the requested range; an invalid range
@@ -58,7 +58,7 @@ namespace NorveRel.MultiMap
                 {
                     // The partial-features key is tried only when names are not required, because
                     // a partial entry may lack feature names.
-                    if (DataStore.TryGetValue(line, out var loadedResult)
+                    if (DataStore.TryGetValue(line, out LoadLineFeaturesResult loadedResult)
                         || (!loadFeatureNames && DataStore.TryGetValue(new MultiMapStore.PartialLineFeaturesKey(line), out loadedResult)))
                     {
                         // The cached entry's Line is overwritten with the requested key, so the
