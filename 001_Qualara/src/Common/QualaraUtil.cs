@@ -90,7 +90,7 @@ namespace Qualara.Common
             return items == null ? null : new System.Collections.ObjectModel.ReadOnlyCollection<T>(items as IList<T> ?? items.ToList());
         }
 
-        public static ISet<T> CastSet<T>(IEnumerable items)
+        public static ISet<T> CastSet<T>(this IEnumerable items)
         {
             if (items == null)
                 return null;

@@ -72,7 +72,7 @@ namespace NorveRel.Marker
             // repeated on every call.
             return LoadIfNeeded("MarkerTrackDao.CanLoadCompressedMarkers",
                 delegate { return MarkerTrackDao.CanLoadCompressedMarkers(); },
-                IndexMisc);
+                (key, value) => IndexMisc(key, value));
         }
 
         /// <summary>

@@ -91,7 +91,7 @@ namespace NorveRel.Plate
                 exonCountDist.AddPoint(gene.Exons.Count);
                 // The appended 0 gives a gene with no exons a maximum of 0 rather than an empty
                 // sequence.
-                var maxDelta = GetExonDeltas(gene.Span.Left, gene.Exons).Concat(new[] { 0 }).MaxOrDefault();
+                var maxDelta = GetExonDeltas(gene.Span.Left, gene.Exons).Concat(new[] { 0 }).MaxOrDefault(0);
                 exonDist.AddPoint(maxDelta);
                 idMaxDist.AddPoint(gene.GeneNo.Value);
                 geneMaxDist.AddPoint(gene.Span.Left);
@@ -177,7 +177,7 @@ namespace NorveRel.Plate
                     currentDeltas.Clear();
                     long geneNoDelta = -1;
                     int coordDelta = -1, exonCount = gene.Exons.Count;
-                    var exons = gene.Exons;
+                    IList<Exon> exons = gene.Exons;
                     // Reverse-strand exons are reversed before the deltas are taken; the decoder
                     // reverses them back after reading.
                     if (!gene.Span.IsDir)
@@ -375,7 +375,7 @@ namespace NorveRel.Plate
                             coord = (int)(isIncludeLocus ? (uint)prevCoord : bits.ReadBits(geneMaxBits));
                             var qExons = (int)bits.ReadBits(exonCountMaxBits);
                             var left = coord;
-                            var dir = isDir ? ORI.forward : ORI.reverse;
+                            var dir = isDir ? ORI.DIR : ORI.OPP;
                             for (int i = 0; i < qExons; i++)
                             {
                                 if (i > 0)

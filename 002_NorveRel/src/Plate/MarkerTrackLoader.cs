@@ -60,7 +60,7 @@ namespace NorveRel.Plate
             IList<MarkerIntervalModel> intervals = LoadMarkerIntervals(conn, trackId, nucRange);
             String distanceUnit = mapItem == null ? null : mapItem.DistanceUnit;
             // Intervals are adjusted only when the map's unit is bp.
-            if (!String.IsNullOrEmpty(distanceUnit) && Maps.DistanceUnitFromDbString(distanceUnit) == Maps.DistanceUnitTypes.bp)
+            if (!String.IsNullOrEmpty(distanceUnit) && Maps.DistanceUnitFromDbString(distanceUnit) == Maps.DistanceUnitTypes.BP_DU)
             {
                 for (int i = 0; i < intervals.Count; i++)
                     intervals[i] = intervals[i].AdjustForBp();
@@ -90,9 +90,9 @@ namespace NorveRel.Plate
             {
                 try
                 {
-                    foreach (var pack in MarkerMappingsStore.LoadTrackPacks(trackId))
+                    foreach (var pack in MarkerMappingsStore.LoadTrackPacks(trackId, null))
                     {
-                        CompressedDataBlocksPack dataPack = pack.UncompressToDataBlocksPack();
+                        DataBlocksPack dataPack = pack.UncompressToDataBlocksPack();
                         if (dataPack != null)
                         {
                             IMarkerMappingCompressedDataBlock block = dataPack.GetBlockWithTrackId(trackId) as IMarkerMappingCompressedDataBlock;

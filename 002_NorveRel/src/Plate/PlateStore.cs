@@ -671,9 +671,9 @@ namespace NorveRel.Plate
             // DiskBackedCache being present and enabled.
             if (((AutoCacheItems | LoadPlateOptions.HighResTracksOnDisk) > 0) &&
                 DiskBackedCache != null && DiskBackedCache.Enabled && 
-                !DiskBackedCache.TryGet(CacheDataStore.KeyToString(new HighResDataKey(trackId)), ref data))
+                !DiskBackedCache.TryGet(CacheDataStore.KeyToString(new HighResDataKey(trackId)), out data))
             {
-                // A failed TryGet may have written to data through ref, so it is reset so that the
+                // A failed TryGet may have written to data through out, so it is reset so that the
                 // backing-store path runs.
                 data = null;
             }

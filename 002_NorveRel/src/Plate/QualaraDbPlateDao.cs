@@ -223,7 +223,7 @@ namespace NorveRel.Plate {
 
             // The type string is mapped to a TrackType; a type with no registered loader raises
             // ArgumentException instead of falling back to the Unknown loader.
-            if (!trackLoaders.TryGetValue(trackItem.TrackType.TrackTypeFromString(), out ITrackLoader loader))
+            if (!trackLoaders.TryGetValue(TrackTypeFromString(trackItem.TrackType), out ITrackLoader loader))
                 throw new ArgumentException("Unknown track type " + trackItem.TrackType, nameof(trackItem));
             if (validate) {
                 loader.Validate(mapItem, trackItem);

@@ -898,7 +898,7 @@ from map_set ms
                                     if (kv.Value != null && kv.Value.Equals(mapItem.MapName))
                                     {
                                         if (CriteriaMapMatcher.MatchRange(mapItem.Start, mapItem.End, kv.Key.StartPos, kv.Key.EndPos,
-                                            startPosTol, endPosTol, mapIsGenomic))
+                                            startPosTol, endPosTol, mapIsGenomic ? 1 : 0))
                                         {
                                             // A name match with positions outside the tolerances
                                             // is recorded as a range mismatch rather than left as
@@ -925,7 +925,7 @@ from map_set ms
                                     if (kv.Value != null && kv.Value.Equals(mapItem.MapAccession))
                                     {
                                         if (CriteriaMapMatcher.MatchRange(mapItem.Start, mapItem.End, kv.Key.StartPos, kv.Key.EndPos,
-                                            startPosTol, endPosTol, mapIsGenomic))
+                                            startPosTol, endPosTol, mapIsGenomic ? 1 : 0))
                                         {
                                             results[MatchCriteria.ACCESSION][kv.Key.MapName] = new MatchGridCell(mapItem);
                                         }

@@ -202,6 +202,13 @@ namespace Qualara.Common.ByteString {
             return ParseInt32(data, 0, length, trim);
         }
 
+        /// <summary>
+        /// Parses the len bytes from pos as <see cref="ToInt32(bool)"/> does.
+        /// </summary>
+        public int ToInt32(int pos, int len, bool trim = false) {
+            return ParseInt32(data, pos, len, trim);
+        }
+
         internal static int ParseInt32(byte[] bytes, int pos, int len, bool trim) {
             var end = pos + len;
             if (trim) {
