@@ -609,11 +609,11 @@ namespace NorveRel.Blast
 
 			// Either strand being reverse gives "-"; both forward gives "+"; any other combination
 			// gives an empty strand.
-			if (hsp.SStrand == ORI.Reverse || hsp.QStrand == ORI.Reverse)
+			if (hsp.SStrand == ORI.OPP || hsp.QStrand == ORI.OPP)
 			{
 				result.Strand = "-";
 			}
-			else if (hsp.SStrand == ORI.Forward && hsp.QStrand == ORI.Forward)
+			else if (hsp.SStrand == ORI.DIR && hsp.QStrand == ORI.DIR)
 			{
 				result.Strand = "+";
 			}

@@ -56,7 +56,7 @@ namespace NorveRel.Blast
                                                                       "runId",
                                                                       "name", run.Name,
                                                                       "description", run.Description,
-                                                                      "seqType", run.SequenceType == SequenceType.PROTEIN ? 'P' : 'N',
+                                                                      "seqType", run.SequenceType == SequenceType.Protein ? 'P' : 'N',
                                                                       "isPartitioned", run.IsPartitioned,
                                                                       "seqUrl", run.AlignedSeqUrl,
                                                                       "seqView", run.AlignedSeqViewName);
@@ -82,7 +82,7 @@ namespace NorveRel.Blast
                                            Id = runId,
                                            Name = rs.GetString("DISPLAY_NAME"),
                                            Description = rs.GetString("DESCRIPTION"),
-                                           SequenceType = dbSequenceType == "N" ? SequenceType.NUCLEOTIDE : SequenceType.PROTEIN,
+                                           SequenceType = dbSequenceType == "N" ? SequenceType.Nucleotide : SequenceType.Protein,
                                            IsPartitioned = (rs.GetInt32("IS_PARTITIONED") == 1),
                                            AlignedSeqUrl = rs.GetString("aligned_seq_url")
                                        };

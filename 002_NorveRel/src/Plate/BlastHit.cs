@@ -49,5 +49,7 @@ namespace NorveRel.Plate
         public string Accession { get; set; }
         public string Description { get; set; }
         public int? Length { get; set; }
+        /// <summary>Name/value qualifiers stored with the sequence; none unless a caller adds them.</summary>
+        public IList<KeyValuePair<string, string>> Qualifiers { get; set; } = new List<KeyValuePair<string, string>>();
     }
 }
