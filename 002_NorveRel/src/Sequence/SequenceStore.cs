@@ -101,7 +101,7 @@ namespace NorveRel.Sequence {
 
          // Offsets below assume forward coordinates, so a reversed span is refused rather than
          // converted.
-         if (!nucSpan.IsValid || nucSpan.Ori == ORI.REV) {
+         if (!nucSpan.IsValid || nucSpan.Ori == ORI.OPP) {
             throw new ArgumentException("nucSpan must be valid and in DIR orientation", nameof(nucSpan));
          }
 
@@ -396,7 +396,7 @@ namespace NorveRel.Sequence {
             dnaAnnots.Sort((x, y) => x.Span.Left - y.Span.Left);
 
             // figure out spans of chromosome sequence we need; conjoined gdnas will be cut at the interface
-            var contigs = BioUtilities.CalculateDnaContigs(dnaAnnots, 10000);
+            var contigs = GdnaDao.CalculateDnaContigs(dnaAnnots, 10000);
             contigs.Sort((x, y) => x.Left.CompareTo(y.Left));
 
             foreach (Interval span in contigs) {
@@ -424,7 +424,7 @@ namespace NorveRel.Sequence {
                }
 
                foreach (GeneCoords annot in dnaAnnots) {
-                  Interval absSpan = annot.Span.ToOri(ORI.FWD);
+                  Interval absSpan = annot.Span.ToOri(ORI.DIR);
                   // In lenient mode this only logs, and the annotation is still checked for
                   // containment below.
                   if (annot.Span.Start < 0) {
