@@ -353,6 +353,7 @@ namespace NorveRel.DataStore
             }
 
             // load from DAO
+            AnnotProperties setProperties;
             using (RequestManager?.BeginRequest())
             {
                 Task<IList<Ortholog>> orthologTask = null;
@@ -406,7 +407,7 @@ namespace NorveRel.DataStore
 
                 // A null DAO result becomes an empty object, so the merges below never need null
                 // checks on setProperties.
-                var setProperties = AnnotDao.LoadAnnotProperties(requiredProperties, 
+                setProperties = AnnotDao.LoadAnnotProperties(requiredProperties, 
                                                 optionalProperties, 
                                                 annotId, 
                                                 mapId, mapSetId, 
@@ -618,7 +619,7 @@ namespace NorveRel.DataStore
                         // the end is inclusive.
                         var cdsEnd =  sequence.SplicedCdsEnd ?? (sequence.Length - 1);
 
-                        setProperties.Protein = new Protein() {Alphabet = SeqAlphabet.PRT,
+                        setProperties.Protein = new Protein() {Alphabet = SeqAlphabet.Protein,
                             TranslationTableCode = sequence.TranslationTableCode,
                             SeqBuf = sequence.ToProtein(true, cdsStart, cdsEnd), Name = geneName
                         };
@@ -1713,20 +1714,20 @@ namespace NorveRel.DataStore
             }
 
             ExpressionData expression;
-            if ((actualOptions & LoadAnnotOptions.Expression) != 0 &&
+            if ((actualOptions & LoadAnnotOptions.ExpressionData) != 0 &&
                 DataStore.TryGetValue(annotId, out expression))
             {
-                requiredProperties &= ~LoadAnnotOptions.Expression;
-                optionalProperties &= ~LoadAnnotOptions.Expression;
+                requiredProperties &= ~LoadAnnotOptions.ExpressionData;
+                optionalProperties &= ~LoadAnnotOptions.ExpressionData;
                 returnProperties.ExpressionData = expression;
             }
 
             AnnotOverlapDto overlaps;
-            if ((actualOptions & LoadAnnotOptions.Overlaps) != 0 && extra3 == 0 && extra5 == 0 &&
+            if ((actualOptions & LoadAnnotOptions.OverlappingGenes) != 0 && extra3 == 0 && extra5 == 0 &&
                 DataStore.TryGetValue(annotId, out overlaps))
             {
-                requiredProperties &= ~LoadAnnotOptions.Overlaps;
-                optionalProperties &= ~LoadAnnotOptions.Overlaps;
+                requiredProperties &= ~LoadAnnotOptions.OverlappingGenes;
+                optionalProperties &= ~LoadAnnotOptions.OverlappingGenes;
                 returnProperties.OverlappingGenes = overlaps;
             }
 
@@ -1801,7 +1802,7 @@ namespace NorveRel.DataStore
                         var cdsStart = splicedSeq.SplicedCdsStart.GetValueOrDefault();
                         var cdsEnd = splicedSeq.SplicedCdsEnd ?? splicedSeq.Length - 1;
                         protein = new Protein()
-                        { Alphabet = SeqAlphabet.PRT, TranslationTableCode = splicedSeq.TranslationTableCode,
+                        { Alphabet = SeqAlphabet.Protein, TranslationTableCode = splicedSeq.TranslationTableCode,
                           SeqBuf = splicedSeq.ToProtein(true, cdsStart, cdsEnd)
                         };
                     }

@@ -57,7 +57,7 @@ namespace NorveRel.Tracks
             var options = new List<TrackOptions>();
             // When the options table is absent an empty list is returned instead of failing, so
             // older schemas still load.
-            if (TablesExist(db, TRACK_OPTIONS_TABLE_NAME))
+            if (QualaraDbHelper.TablesExist(db, TRACK_OPTIONS_TABLE_NAME))
             {
                 using (var rs = db.SelectB($"select * from {TRACK_OPTIONS_TABLE_NAME}"))
                 {
@@ -115,7 +115,7 @@ namespace NorveRel.Tracks
         {
             // The name length is checked against the column's defined length before inserting; a
             // longer name returns INVALID_ID with the reason set and no row written.
-            var colLength = GetColumnLength(db, "track_tree", "display_name");
+            var colLength = QualaraDbHelper.GetColumnLength(db, "track_tree", "display_name");
             if (parentGroupName.Length > colLength)
             {
                 reason = $"Parent group name is too long (>{colLength})";
@@ -124,7 +124,7 @@ namespace NorveRel.Tracks
             reason = "";
             // The new group is inserted as a root node and its generated node_id comes back
             // through the out parameter.
-            return (NumId)InsertReturningB(db, 
+            return (NumId)QualaraDbHelper.InsertReturningB(db, 
                 "insert into track_tree(parent_node_id,display_name) values(NULL,:displayName) returning node_id into :nodeId<numid,out>",
                 "nodeId", "displayName", parentGroupName);
         }
