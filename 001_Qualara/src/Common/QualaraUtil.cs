@@ -658,6 +658,39 @@ namespace Qualara.Common
             return path?.Replace(placeholder, Path.GetTempPath().TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar));
         }
 
+        /// <summary>
+        /// The file name with its "{TEMP}" token and %VARIABLE% environment tokens expanded; null
+        /// stays null.
+        /// </summary>
+        public static string ExpandTokensInFileName(string fileName)
+        {
+            if (fileName == null)
+                return null;
+            return Environment.ExpandEnvironmentVariables(ExpandTempFileName(fileName, "{TEMP}"));
+        }
+
+        /// <summary>
+        /// The byte count of a short size string such as "512", "100K", "20MB" or "1.5G"; the
+        /// suffixes count in powers of 1024.
+        /// </summary>
+        public static long BytesFromShortNumberString(string value)
+        {
+            var text = value.Trim().ToUpperInvariant();
+            if (text.EndsWith("B"))
+                text = text.Substring(0, text.Length - 1);
+            long multiplier = 1;
+            if (text.Length > 0)
+            {
+                var index = "KMGT".IndexOf(text[text.Length - 1]);
+                if (index >= 0)
+                {
+                    multiplier = 1L << (10 * (index + 1));
+                    text = text.Substring(0, text.Length - 1);
+                }
+            }
+            return (long)(double.Parse(text.Trim(), System.Globalization.CultureInfo.InvariantCulture) * multiplier);
+        }
+
         public static string GetExePath()
         {
             return (Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()).Location;
