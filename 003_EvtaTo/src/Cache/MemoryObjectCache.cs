@@ -75,7 +75,7 @@ namespace EvtaTo.Cache
         /// </summary>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         private static string Disambiguate<V>(string key) =>
-            typeof(V).FullName.ToReadableTypeName() + TYPE_SEPARATOR + key;
+            ReflectionUtils.ToReadableTypeName(typeof(V).FullName) + TYPE_SEPARATOR + key;
 
         /// <summary>
         /// Temporarily fix for bad infrastructure of Project access (mostly via Remote/CRSWS).

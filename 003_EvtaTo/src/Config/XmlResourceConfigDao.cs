@@ -7,6 +7,7 @@ using System.Reflection;
 using System.Text;
 using Qualara.Collections.Generic;
 using Qualara.Common;
+using Qualara;
 using Qualara.Config;
 using Qualara.Exceptions;
 using NorveRel.Config;
@@ -328,7 +329,7 @@ namespace EvtaTo.Config
             var assemblies = types.Select(type => type.Assembly).ToArray();
 
             var invokeMethod = typeof(ReadAppConfigHandler).GetMethod("Invoke");
-            var invokeTypeName = typeof(ReadAppConfigHandler).FullName.ToReadableTypeName();
+            var invokeTypeName = ReflectionUtils.ToReadableTypeName(typeof(ReadAppConfigHandler).FullName);
             if (invokeMethod == null)
             {
                 throw new QualaraProgrammerException("Could not find the \"Invoke\" method of type " + invokeTypeName);
@@ -367,13 +368,13 @@ namespace EvtaTo.Config
                         {
                             if (!method.IsStatic)
                             {
-                                throw new QualaraProgrammerException("Method " + method.ToReadableMethodName() + " must be static (as long as it's tagged with [AppConfig]");
+                                throw new QualaraProgrammerException("Method " + ReflectionUtils.ToReadableMethodName(method) + " must be static (as long as it's tagged with [AppConfig]");
                             }
                             // Parameter types must match the ReadAppConfigHandler Invoke signature
                             // in order. The method is invoked with (file, group).
                             if (!invokeParamTypes.SequenceEqual(method.GetParameters().Select(p => p.ParameterType)))
                             {
-                                throw new QualaraProgrammerException("Method " + method.ToReadableMethodName() + " must follow the signature of " + nameof(ReadAppConfigHandler));
+                                throw new QualaraProgrammerException("Method " + ReflectionUtils.ToReadableMethodName(method) + " must follow the signature of " + nameof(ReadAppConfigHandler));
                             }
                             methods.Add(method);    // Eligible method found!
                         }
@@ -382,7 +383,7 @@ namespace EvtaTo.Config
                 }
                 catch (Exception ex)
                 {
-                    var text = "Error scanning type " + type.FullName.ToReadableTypeName() + " for [AppConfig]";
+                    var text = "Error scanning type " + ReflectionUtils.ToReadableTypeName(type.FullName) + " for [AppConfig]";
                     Log?.Error(text, ex);
 
                     // When Lenient, an invalid method in a type is skipped along with the rest of
@@ -404,11 +405,11 @@ namespace EvtaTo.Config
                     // as loaded.
                     if (result is bool && !((bool)result))
                     {
-                        Log?.Debug("Could not find any configuration elements for " + method.ToReadableMethodName());
+                        Log?.Debug("Could not find any configuration elements for " + ReflectionUtils.ToReadableMethodName(method));
                     }
                     else
                     {
-                        Log?.Debug("Loaded configuration from app.config/web.config using " + method.ToReadableMethodName());
+                        Log?.Debug("Loaded configuration from app.config/web.config using " + ReflectionUtils.ToReadableMethodName(method));
                     }
                 } catch (Exception ex)
                 {

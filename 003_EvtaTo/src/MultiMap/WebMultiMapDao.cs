@@ -230,7 +230,7 @@ namespace EvtaTo.MultiMap
 		{
 			var request = new LoadLineFeaturesByGlobalId {
 				Ids = ids,
-				TrackType = TrackType.MARKER
+				TrackType = TrackType.MARKER_TRACK
 			};
 			var response = Send<LoadLineFeaturesByGlobalIdResponse, LoadLineFeaturesByGlobalId>(request);
 			// A null result becomes a new empty list, not a shared array.
@@ -243,7 +243,7 @@ namespace EvtaTo.MultiMap
 			var request = new LoadAvailableLines {
 				MapSetId = mapSetId,
 				TrackNames = trackNames.CastList<string>(),
-				TrackType = TrackType.MARKER,
+				TrackType = TrackType.MARKER_TRACK,
 				AllowNonMultiMap = allowLegacy
 			};
 			var response = Send<LoadAvailableLinesResponse, LoadAvailableLines>(request);
@@ -264,7 +264,7 @@ namespace EvtaTo.MultiMap
 			var request = new CountConnectors {
 				ReferenceTrackId = referenceTrackId,
 				SubTrackIds = subTrackIds.CastList<NumId>(),
-				TrackType = TrackType.MARKER
+				TrackType = TrackType.MARKER_TRACK
 			};
 			var response = Send<CountConnectorsResponse, CountConnectors>(request);
 			return response.ConnectorCounts ?? new Dictionary<NumId, int>();
@@ -276,7 +276,7 @@ namespace EvtaTo.MultiMap
 			var request = new GetMultiMapTreeHierarchy {
 				IncludedOrganismNames = includedOrganismNames.CastList<string>(),
 				IncludedTrackNames = includedTrackNames.CastList<string>(),
-				TrackType = TrackType.MARKER
+				TrackType = TrackType.MARKER_TRACK
 			};
 			var response = Send<GetMultiMapTreeHierarchyResponse, GetMultiMapTreeHierarchy>(request);
 			return response.Nodes ?? new MapSetTreeNode[0];
@@ -287,7 +287,7 @@ namespace EvtaTo.MultiMap
 		{
 			var request = new CountAllTrackConnectors {
 				TrackId = trackId,
-				TrackType = TrackType.MARKER,
+				TrackType = TrackType.MARKER_TRACK,
 				MapSetIds = mapSetIds,
 				AllowLegacy = allowLegacy
 			};
@@ -347,7 +347,7 @@ namespace EvtaTo.MultiMap
 		{
 			var request = new LoadLineFeaturesByGlobalId {
 				Ids = ids,
-				TrackType = TrackType.ANNOTATION
+				TrackType = TrackType.ANNOT_TRACK
 			};
 			var response = Send<LoadLineFeaturesByGlobalIdResponse, LoadLineFeaturesByGlobalId>(request);
 			return response.Results != null ? response.Results.CastList<ILineFeature>() : new List<ILineFeature>();
@@ -359,7 +359,7 @@ namespace EvtaTo.MultiMap
 			var request = new LoadAvailableLines {
 				MapSetId = mapSetId,
 				TrackNames = trackNames.CastList<string>(),
-				TrackType = TrackType.ANNOTATION,
+				TrackType = TrackType.ANNOT_TRACK,
 				AllowNonMultiMap = allowLegacy
 			};
 			var response = Send<LoadAvailableLinesResponse, LoadAvailableLines>(request);
@@ -382,7 +382,7 @@ namespace EvtaTo.MultiMap
 			var request = new CountConnectors {
 				ReferenceTrackId = referenceTrackId,
 				SubTrackIds = subTrackIds.CastList<NumId>(),
-				TrackType = TrackType.ANNOTATION
+				TrackType = TrackType.ANNOT_TRACK
 			};
 			var response = Send<CountConnectorsResponse, CountConnectors>(request);
 			return response.ConnectorCounts ?? new Dictionary<NumId, int>();
@@ -394,7 +394,7 @@ namespace EvtaTo.MultiMap
 			var request = new GetMultiMapTreeHierarchy {
 				IncludedOrganismNames = includedOrganismNames.CastList<string>(),
 				IncludedTrackNames = includedTrackNames.CastList<string>(),
-				TrackType = TrackType.ANNOTATION
+				TrackType = TrackType.ANNOT_TRACK
 			};
 			var response = Send<GetMultiMapTreeHierarchyResponse, GetMultiMapTreeHierarchy>(request);
 			return response.Nodes ?? new MapSetTreeNode[0];
@@ -405,7 +405,7 @@ namespace EvtaTo.MultiMap
 		{
 			var request = new CountAllTrackConnectors {
 				TrackId = trackId,
-				TrackType = TrackType.ANNOTATION,
+				TrackType = TrackType.ANNOT_TRACK,
 				MapSetIds = mapSetIds,
 				AllowLegacy = allowLegacy
 			};
@@ -428,7 +428,7 @@ namespace EvtaTo.MultiMap
 		{
 			var request = new LoadRelatedLines {
 				ReferenceLine = referenceLine,
-				ReferenceDistanceUnit = DistanceUnitTypes.Undefined,
+				ReferenceDistanceUnit = DistanceUnitTypes.UNKNOWN_DU,
 				OrganismNames = organismNames,
 				TrackNames = trackNames,
 				MapRange = mapRange

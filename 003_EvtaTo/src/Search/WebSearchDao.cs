@@ -59,13 +59,13 @@ namespace EvtaTo.Search
             // The list type depends on the subject. Qtl hits are narrowed to QtlSearchHit, Marker
             // hits go into a binding list, and every other subject keeps the plain list. Each
             // branch swaps a missing hit list for an empty one.
-            if (query.Subject == SearchSubject.Qtl)
+            if (query.Subject == SearchSubject.QTL)
             {
                 // OfType silently drops any hit that is not a QtlSearchHit.
                 searchResult.Hits = response.SearchHits == null ?
                     new List<QtlSearchHit>() : response.SearchHits.OfType<QtlSearchHit>().ToList();
             }
-            else if (query.Subject == SearchSubject.Marker)
+            else if (query.Subject == SearchSubject.MARKER)
             {
                 searchResult.Hits = new SearchResultBindingList();
                 if (response.SearchHits != null)

@@ -64,7 +64,7 @@ namespace EvtaTo.Search.SolrSearch
         {
             var result = new AnnotSearchHit();
             FillSearchHit(result);
-            result.Subject = SearchSubject.Annotation;
+            result.Subject = SearchSubject.ANNOT;
             // TrackId is set here because the base fill does not copy it.
             result.TrackId = stringToNumIdNullable(TrackId);
             result.Method = Method;
@@ -83,7 +83,7 @@ namespace EvtaTo.Search.SolrSearch
         {
             var result = new MapSetSearchHit();
             FillSearchHit(result);
-            result.Subject = SearchSubject.MapSet;
+            result.Subject = SearchSubject.MAPSET;
             result.MapsCount = MapsCount;
             result.MapSetAccession = MapSetAccession;
             return result;
@@ -98,7 +98,7 @@ namespace EvtaTo.Search.SolrSearch
         {
             var result = new MapSearchHit();
             FillSearchHit(result);
-            result.Subject = SearchSubject.Map;
+            result.Subject = SearchSubject.MAP;
             return result;
         }
     }
@@ -112,7 +112,7 @@ namespace EvtaTo.Search.SolrSearch
         {
             var result = new TrackSearchHit();
             FillSearchHit(result);
-            result.Subject = SearchSubject.Track;
+            result.Subject = SearchSubject.TRACK;
             result.TrackType = TrackType;
             result.TrackName = TrackName;
             return result;
@@ -134,7 +134,7 @@ namespace EvtaTo.Search.SolrSearch
         protected void FillSearchHit(MarkerSearchHit searchHit)
         {
             base.FillSearchHit(searchHit);
-            searchHit.Subject = SearchSubject.Marker;
+            searchHit.Subject = SearchSubject.MARKER;
             searchHit.Type = Type;
             // Position is derived text, built from Start, End and DistanceUnit. It is left null
             // when Start is missing.
@@ -150,7 +150,7 @@ namespace EvtaTo.Search.SolrSearch
         {
             var result = new MarkerSearchHit();
             FillSearchHit(result);
-            result.Subject = SearchSubject.Marker;
+            result.Subject = SearchSubject.MARKER;
             return result;
         }
     }
