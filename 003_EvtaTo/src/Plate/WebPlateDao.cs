@@ -40,20 +40,20 @@ namespace EvtaTo.Plate
 			// stays 0, the cached data is simply cloned.
 			LoadPlateOptions newRequired = 0;
 
-			if((requiredItems & LoadPlateOptions.MapItem) != 0)
+			if((requiredItems & LoadPlateOptions.MapMetadata) != 0)
 				if(!this.IsValidMapItem(oldData.MapItem))
-					newRequired |= LoadPlateOptions.MapItem;
+					newRequired |= LoadPlateOptions.MapMetadata;
 
-			if((requiredItems & LoadPlateOptions.TrackItems) != 0)
+			if((requiredItems & LoadPlateOptions.TrackMetadata) != 0)
 			{
 				if(oldData.TrackItems == null || oldData.TrackItems.Count == 0)
-					newRequired |= LoadPlateOptions.TrackItems;
+					newRequired |= LoadPlateOptions.TrackMetadata;
 			}
 
-			if((requiredItems & LoadPlateOptions.Groups) != 0)
+			if((requiredItems & LoadPlateOptions.GroupMetaData) != 0)
 			{
 				if(oldData.Groups == null || oldData.Groups.Count == 0)
-					newRequired |= LoadPlateOptions.Groups;
+					newRequired |= LoadPlateOptions.GroupMetaData;
 			}
 
 			// Narrows the request to tracks that are not cached, plus tracks that lack high-res
@@ -67,18 +67,18 @@ namespace EvtaTo.Plate
 					bool loadTrack = false;
 					if(oldData.TrackData != null && oldData.TrackData.TryGetValue(trackId, out oldTrackData))
 					{
-						if((requiredItems & LoadPlateOptions.HighResData) != 0 && !oldTrackData.HasHighRes)
+						if((requiredItems & LoadPlateOptions.HighResTracks) != 0 && !oldTrackData.HasHighRes)
 						{
 							loadTrack = true;
-							newRequired |= LoadPlateOptions.HighResData;
+							newRequired |= LoadPlateOptions.HighResTracks;
 						}
 					}
 					else
 					{
-						// An uncached track always has to be fetched; HighResData is kept only if
+						// An uncached track always has to be fetched; HighResTracks is kept only if
 						// the caller asked for it.
 						loadTrack = true;
-						newRequired |= requiredItems & LoadPlateOptions.HighResData;
+						newRequired |= requiredItems & LoadPlateOptions.HighResTracks;
 					}
 					if(loadTrack)
 						idsToLoad.Add(trackId);
@@ -120,7 +120,7 @@ namespace EvtaTo.Plate
 						if(newData.TrackData.TryGetValue(kvp.Key, out newTrack))
 						{
 							bool updateTrack = false;
-							if((allItems & LoadPlateOptions.HighResData) > 0 &&
+							if((allItems & LoadPlateOptions.HighResTracks) > 0 &&
 								!newTrack.HasHighRes && oldTrack.HasHighRes)
 							{
 								newTrack = oldTrack;
@@ -144,7 +144,7 @@ namespace EvtaTo.Plate
 					var hist = trackData as HistogramTrackData;
 					// Marks high-res as loaded only when this call actually required high-res from
 					// the server.
-					if(hist != null && ((newRequired & LoadPlateOptions.HighResData) != 0))
+					if(hist != null && ((newRequired & LoadPlateOptions.HighResTracks) != 0))
 						hist.HighResLoaded = true;
 				}
 			}
@@ -152,7 +152,7 @@ namespace EvtaTo.Plate
 				newData.TrackData = oldData.TrackData;
 
 			// When track items were asked for, the caller gets an empty list rather than null.
-			if(((requiredItems | optionalItems) & LoadPlateOptions.TrackItems) > 0
+			if(((requiredItems | optionalItems) & LoadPlateOptions.TrackMetadata) > 0
 				&& newData.TrackItems == null)
 			{
 				newData.TrackItems = new List<TrackInfo>();
