@@ -42,7 +42,7 @@ namespace Garvanor.Controls
         public GarvanorMapListModel(GarvanorMapBrowserControl mbc)
             : base(null, null, null)
         {
-            queue = Hades.Get<CrsTaskQueue>(mbc);
+            queue = Hades.Get<QualaraTaskQueue>(mbc);
             dbBucket = Hades.GetDbBucket(mbc);
             Logger = Hades.Get<ISessionLogger>(mbc);
             PlateStore = Hades.Get<PlateStore>(mbc);

@@ -404,8 +404,8 @@ namespace Garvanor.Controls
 			{
 				return "";
 			}
-			// No summary is shown when the first criterion is the unadjusted name.
-			if (controller.SelectedCriteria[0] == MatchCriteria.UNADJUSTED_NAME)
+			// No summary is shown when the first criterion is none.
+			if (controller.SelectedCriteria[0] == MatchCriteria.NONE)
 			{
 				return "";
 			}
@@ -423,7 +423,7 @@ namespace Garvanor.Controls
 			{
 				// An external-id criterion is worded as "accession"; every other criterion is
 				// worded as "name".
-				string text = ((matchResults.Criterion == MatchCriteria.EXTERNAL_ID) ? "accession" : "name");
+				string text = ((matchResults.Criterion == MatchCriteria.ACCESSION) ? "accession" : "name");
 				result = result + " using map " + text + ".\nCheck the grid above for the mis-matched maps, then adjust the prefixes if needed.";
 			}
 			return result;

@@ -141,7 +141,7 @@ namespace Garvanor.Controls {
                     .Where(a => a.trait != null && !a.trait.Color.IsEmpty)
                     .Select(a => a.trait.TraitId)
                 )));
-                traits.Sort((t1, t2) => CrsUtil.NaturalCompare(t1.Name, t2.Name, true));
+                traits.Sort((t1, t2) => QualaraUtil.NaturalCompare(t1.Name, t2.Name, true));
                 foreach (var t in traits) {
                     var lvi = new ListViewItem(t.Name);
                     var c = t.Color;
@@ -513,7 +513,7 @@ namespace Garvanor.Controls {
 
                 int c = map1.OrderNo.CompareTo(map2.OrderNo);
                 if (c == 0) {
-                    return CrsUtil.NaturalCompare(map1.MapName, map2.MapName, false);
+                    return QualaraUtil.NaturalCompare(map1.MapName, map2.MapName, false);
                 }
                 return c;
             });

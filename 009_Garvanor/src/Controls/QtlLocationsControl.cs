@@ -9,6 +9,7 @@ using Qualara.Collections.Generic;
 using Qualara.Common;
 using Qualara.Db;
 using Qualara.GUI;
+using QuickSearchGrid = Qualara.GUI.QuickSearchGrid;
 using NorveRel.CommonModels;
 using NorveRel.QtlModels;
 using TorleNex.Grid;

@@ -9,6 +9,7 @@ using Qualara.Db;
 using Qualara.Common;
 using Qualara.DataStore;
 using Qualara.GUI;
+using QuickSearchGrid = Qualara.GUI.QuickSearchGrid;
 using Qualara.Obo;
 using Qualara.Threading;
 using DevExpress.LookAndFeel;
@@ -384,8 +385,8 @@ namespace Garvanor.Controls {
 
 			// Only xrefs with a URL are shown as links. Others show plain text.
 			widget.Widget = string.IsNullOrEmpty(xRef.XrefLinkUrl)
-				? QuickSearchGrid.FieldInfo.WidgetType.Default
-				: QuickSearchGrid.FieldInfo.WidgetType.Hyperlink;
+				? QuickSearchGrid.FieldInfo.WidgetType.Text
+				: QuickSearchGrid.FieldInfo.WidgetType.Link;
 		}
 
 		private void gridTermXRefs_CellLinkClicked(object sender, CellLinkClickedEventArgs e) {
@@ -400,7 +401,7 @@ namespace Garvanor.Controls {
 
 		private static readonly QuickSearchGrid.FieldList TermRelationshipFieldList = new QuickSearchGrid.FieldList {
 				new QuickSearchGrid.FieldInfo("TraitTerm.Name", "Trait", typeof(string), true) {
-					Widget = QuickSearchGrid.FieldInfo.WidgetType.Hyperlink,
+					Widget = QuickSearchGrid.FieldInfo.WidgetType.Link,
 				},
 				new QuickSearchGrid.FieldInfo("1", "Color", typeof(Color), true),
 				new QuickSearchGrid.FieldInfo("TermRelation.Type", "Relationship Type", typeof(string), true)

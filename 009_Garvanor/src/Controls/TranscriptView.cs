@@ -812,7 +812,7 @@ namespace Garvanor.Controls
                     UpdateCdsCollapseStatus();
                     break;
                 case GeneSortStatus.ByName:
-                    transcriptList.Sort((g1, g2) => CrsUtil.NaturalCompare(g1.GeneName, g2.GeneName, true));
+                    transcriptList.Sort((g1, g2) => QualaraUtil.NaturalCompare(g1.GeneName, g2.GeneName, true));
                     foreach (Transcript t in transcriptList)
                     {
                         copyList.Add(t);

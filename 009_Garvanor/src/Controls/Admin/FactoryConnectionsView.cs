@@ -39,7 +39,7 @@ namespace Garvanor.Controls.Admin
             {
                 new FieldInfo( "ThreadId", "Thread Id", typeof( int ), true, null ),
                 new FieldInfo( "StackTrace", "Stack Trace", typeof( StackTrace ), true, null )
-                    { Widget = FieldInfo.WidgetType.PopupMemoEdit },
+                    { Widget = FieldInfo.WidgetType.RtfText },
                 new FieldInfo( "ThreadPriorityLevel", "Priority Level", typeof( ThreadPriorityLevel ), true, null ),
                 new FieldInfo( "ThreadState", "Thread State", typeof( System.Threading.ThreadState ), true, null ),
             };

@@ -225,7 +225,7 @@ namespace Garvanor.Controls.BirdEye
 			TrackStyle trackStyle = MarkerTrackStyle != null ? MarkerTrackStyle : (IsBiDirectional ? new TrackStyle { ElementColor = Color.LightGray } : new TrackStyle());
 
 			// Natural ordering puts "track2" before "track10".
-			foreach (KeyValuePair<string, MarkersForTrack> kvp in mapsForTracks.OrderBy(kvp2 => kvp2.Key, CrsUtil.NATURAL_STRING_COMPARER))
+			foreach (KeyValuePair<string, MarkersForTrack> kvp in mapsForTracks.OrderBy(kvp2 => kvp2.Key, QualaraUtil.NATURAL_STRING_COMPARER))
 			{
 				TrackInfo generatedTrackInfo = new TrackInfo
 				{ 

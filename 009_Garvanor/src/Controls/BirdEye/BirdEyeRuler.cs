@@ -128,14 +128,14 @@ namespace Garvanor.Controls.BirdEye
         {
             bool dirty = false;
 
-            if (!CrsUtil.DoublesEqual(mapStart,
+            if (!QualaraUtil.DoublesEqual(mapStart,
                                       newMapStart))
             {
                 mapStart = newMapStart;
                 dirty = true;
             }
 
-            if (!CrsUtil.DoublesEqual(mapEnd,
+            if (!QualaraUtil.DoublesEqual(mapEnd,
                                       newMapEnd))
             {
                 mapEnd = newMapEnd;
@@ -188,9 +188,9 @@ namespace Garvanor.Controls.BirdEye
         /// </summary>
         protected void CalculateWorkingMapCoordinates()
         {
-            if (CrsUtil.DoublesEqual(mapStart,
+            if (QualaraUtil.DoublesEqual(mapStart,
                                      0.0) &&
-                CrsUtil.DoublesEqual(mapEnd,
+                QualaraUtil.DoublesEqual(mapEnd,
                                      0.0))
             {
                 workingMapStart = 0.0;
@@ -334,9 +334,9 @@ namespace Garvanor.Controls.BirdEye
         /// </summary>
         protected void CalculateScale()
         {
-            if (CrsUtil.DoublesEqual(workingMapStart,
+            if (QualaraUtil.DoublesEqual(workingMapStart,
                                      0.0) &&
-                CrsUtil.DoublesEqual(workingMapEnd,
+                QualaraUtil.DoublesEqual(workingMapEnd,
                                      0.0))
             {
                 scale = 0.0;
@@ -351,9 +351,9 @@ namespace Garvanor.Controls.BirdEye
         {
             ticks.Clear();
 
-            if (CrsUtil.DoublesEqual(workingMapStart,
+            if (QualaraUtil.DoublesEqual(workingMapStart,
                                      0.0) &&
-                CrsUtil.DoublesEqual(workingMapEnd,
+                QualaraUtil.DoublesEqual(workingMapEnd,
                                      0.0))
             {
                 scale = 0.0;
@@ -400,9 +400,9 @@ namespace Garvanor.Controls.BirdEye
         /// </summary>
         private double CalculateWorkingMapLength()
         {
-            if (CrsUtil.DoublesEqual(workingMapEnd,
+            if (QualaraUtil.DoublesEqual(workingMapEnd,
                                      0.0) &&
-                CrsUtil.DoublesEqual(workingMapStart,
+                QualaraUtil.DoublesEqual(workingMapStart,
                                      0.0))
                 return 0.0;
 

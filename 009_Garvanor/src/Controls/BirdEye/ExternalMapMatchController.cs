@@ -413,7 +413,7 @@ namespace Garvanor.Controls.BirdEye
 			// A view already attached here is accepted again without error; TryAdd keeps it from
 			// being added or updated twice.
 			if (view.Controller != null && view.Controller != this)
-				throw new CrsException("View " + view + " is already attached to another controller " + view.Controller);
+				throw new QualaraException("View " + view + " is already attached to another controller " + view.Controller);
 			if (views.TryAdd(view))
 			{
 				view.Controller = this;
@@ -429,7 +429,7 @@ namespace Garvanor.Controls.BirdEye
 		public void DetachView(IExternalMapView view)
 		{
 			if (view.Controller != null && view.Controller != this)
-				throw new CrsException("View " + view + " is not registered to this controller.");
+				throw new QualaraException("View " + view + " is not registered to this controller.");
 			views.Remove(view);
 			view.Controller = null;
 		}
@@ -496,7 +496,7 @@ namespace Garvanor.Controls.BirdEye
 					select UpdateMapLength(match.MapItem.Map, match.ExternalMap)).ToList();
 
 			// Natural ordering puts names like "chr2" before "chr10".
-			mapItems.Sort((m1, m2) => CrsUtil.NaturalCompare(m1.MapName, m2.MapName, false));
+			mapItems.Sort((m1, m2) => QualaraUtil.NaturalCompare(m1.MapName, m2.MapName, false));
 			var chromosomes = chromosomeFactory.CreateChromosomes(matches, mapItems);
 			foreach (var chromosome in chromosomes)
 				chromosome.ParentControl = dmView;

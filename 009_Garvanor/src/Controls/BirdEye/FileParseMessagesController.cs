@@ -144,22 +144,22 @@ namespace Garvanor.Controls.BirdEye
 
 		private void UpdateControls()
 		{
-			var severity = ErrorSeverity.Info;
-			// Severity is the worst message found: Fatal stops the scan, Error is kept, and
-			// anything else counts as Info.
+			var severity = ErrorSeverity.Message;
+			// Severity is the worst message found: Error stops the scan, Warning is kept, and
+			// anything else counts as Message.
 			if (messages == null || messages.Count == 0)
-				severity = ErrorSeverity.Info;
+				severity = ErrorSeverity.Message;
 			else
 			{
 				foreach (var message in messages)
 				{
-					if (message.Severity == ErrorSeverity.Fatal)
+					if (message.Severity == ErrorSeverity.Error)
 					{
-						severity = ErrorSeverity.Fatal;
+						severity = ErrorSeverity.Error;
 						break;
 					}
-					if (message.Severity == ErrorSeverity.Error)
-						severity = ErrorSeverity.Error;
+					if (message.Severity == ErrorSeverity.Warning)
+						severity = ErrorSeverity.Warning;
 				}
 			}
 
@@ -169,21 +169,21 @@ namespace Garvanor.Controls.BirdEye
 				// were.
 				default:
 					return;
-				case ErrorSeverity.Info:
+				case ErrorSeverity.Message:
 					button.Visible = false;
 					label.ForeColor = SuccessColor;
 					// Without errors the label says loading until ParsingComplete is set, then
 					// shows the success text.
 					label.Text = parsingComplete ? successText : loadingText;
 					return;
-				case ErrorSeverity.Fatal:
+				case ErrorSeverity.Error:
 					button.Visible = true;
 					label.ForeColor = ErrorColor;
 					label.Text = errorText;
 					return;
-				case ErrorSeverity.Error:
+				case ErrorSeverity.Warning:
 					button.Visible = true;
-					// Error messages use the warning text and color; only Fatal ones show the
+					// Warning messages use the warning text and color; only Error ones show the
 					// error text.
 					label.ForeColor = WarningColor;
 					label.Text = warningText;

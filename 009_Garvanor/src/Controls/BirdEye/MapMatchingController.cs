@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 
+using Qualara;
 using Qualara.Db;
 using Qualara.Collections.Generic;
 using Qualara.Common;
@@ -175,7 +176,7 @@ namespace Garvanor.Controls.BirdEye
             isDummyMatches = false;
             externalMapInfos = null;
 
-            defaultCriterion = MatchCriteria.Default;
+            defaultCriterion = MatchCriteria.NONE;
             selectedCriteria = new List<MatchCriteria>() { defaultCriterion };
             NameComparisonModel = new NameComparisonModel();
 
@@ -248,7 +249,7 @@ namespace Garvanor.Controls.BirdEye
             // A view can belong to only one controller. Attaching a view twice to this controller
             // is ignored, and views that are added get one full update.
             if (view.MatchingController != null && view.MatchingController != this)
-                throw new CrsException("View " + view + " is already attached to another contig matching controller " + view.MatchingController);
+                throw new QualaraException("View " + view + " is already attached to another contig matching controller " + view.MatchingController);
 
             if (views.TryAdd(view))
             {
@@ -302,9 +303,9 @@ namespace Garvanor.Controls.BirdEye
         {
             PrefixSet newPrefixes = new PrefixSet { Contig = contigPrefix};
 
-            //default match criteria is -1; can not do simply if (defaultCriteria.Count > 0 && defaultCriteria[0] == MatchCriteria.ByAccession), because an exception is thrown
+            //default match criteria is -1; can not do simply if (defaultCriteria.Count > 0 && defaultCriteria[0] == MatchCriteria.ACCESSION), because an exception is thrown
 
-            if (selectedCriteria != null && selectedCriteria.Count > 0 && MatchCriteria.ByAccession.Equals(selectedCriteria[0]))
+            if (selectedCriteria != null && selectedCriteria.Count > 0 && MatchCriteria.ACCESSION.Equals(selectedCriteria[0]))
                 newPrefixes.Accession = mapNamePrefix;
             else
                 newPrefixes.Name = mapNamePrefix;
@@ -338,7 +339,7 @@ namespace Garvanor.Controls.BirdEye
         private void DetachView(IEditableMapView view)
         {
             if (view.MatchingController != null && view.MatchingController != this)
-                throw new CrsException("View " + view +
+                throw new QualaraException("View " + view +
                                        " is not registered to this contig matching controller.");
 
             views.Remove(view);
@@ -358,7 +359,7 @@ namespace Garvanor.Controls.BirdEye
 
             // The internal list shows accessions or names, matching whichever the first selected
             // criterion compares.
-            var accessionSelected = selectedCriteria != null && selectedCriteria.Count > 0 && MatchCriteria.ByAccession.Equals(selectedCriteria[0]);
+            var accessionSelected = selectedCriteria != null && selectedCriteria.Count > 0 && MatchCriteria.ACCESSION.Equals(selectedCriteria[0]);
 
             // When no maps are given, the list is cleared to empty; otherwise it is capped at
             // MATCH_LIMIT names.
@@ -402,7 +403,7 @@ namespace Garvanor.Controls.BirdEye
 
         public void Update(IEnumerable<string> mapNames, string prefix)
         {
-            MapNames = CrsUtil.CastList<string>(mapNames);
+            MapNames = QualaraUtil.CastList<string>(mapNames);
             Prefix = prefix;
         }
     }

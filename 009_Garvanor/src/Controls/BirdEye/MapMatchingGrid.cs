@@ -63,7 +63,7 @@ namespace Garvanor.Controls.BirdEye {
         private void gridMapMatches_CellWidge(ICellWidgetEventArgs widget) {
             if (widget == null || widget.FieldValue == null) return;
             if (widget.FieldValue.Equals("Not Matched")) {
-                widget.Widget = FieldInfo.WidgetType.HyperLink;
+                widget.Widget = FieldInfo.WidgetType.Link;
             }
         }
 
@@ -78,9 +78,9 @@ namespace Garvanor.Controls.BirdEye {
             var criteria = "name";
             // The message says "accession" only for the Accession criterion. Every other criterion
             // is described as "name".
-            if(matchResults.Criterion == MatchCriteria.Accession) criteria = "accession";
+            if(matchResults.Criterion == MatchCriteria.ACCESSION) criteria = "accession";
             string message;
-            if (map.MapItem.Reason == MisMatchReason.InternalMapWithoutExternalMatch) {
+            if (map.MapItem.Reason == MisMatchReason.NAME) {
                 message = string.Format("The external map {0} doesn't match any map {1} in the map set {2}.",
                     map.MapItem.ErrorMessage, criteria, MatchingController.MapSetName);
             } else {

@@ -512,7 +512,7 @@ namespace Garvanor.Controls.Blast
                     // for thread-safety, check if we need to do something, e.g. we might get previously enqueued task
                     // this won't guarantee that results aren't out-of-sync. If it was changed, it will be updated later
                 }
-                else if (!CrsUtil.SequencesEqual(newResults, blastResults))
+                else if (!QualaraUtil.SequencesEqual(newResults, blastResults))
                 {
                     blastResults.Clear();
                     if (newResults != null)

@@ -430,7 +430,7 @@ namespace Garvanor.Controls.Bookmarks
 				// Throwing here sends the task into the error path. The custom error handler runs
 				// and views receive GENERIC_ERROR; the success handler does not run.
 				if (matchingHosts.Count <= 0)
-					throw new CrsException("Unknown bookmark category \"" + args.Bookmark.Category + "\" (bookmark was \"" + args.Bookmark.Label + "\", state was \"" +
+					throw new QualaraException("Unknown bookmark category \"" + args.Bookmark.Category + "\" (bookmark was \"" + args.Bookmark.Label + "\", state was \"" +
 					                       args.Bookmark.BookmarkState?.GetType().FullName + "\")");
 
 				foreach (var host in matchingHosts)
@@ -725,7 +725,7 @@ namespace Garvanor.Controls.Bookmarks
 		{
 			string userId = UserRepository.GetCurrentUserId();
 			if (userId == null)
-				throw new CrsException("Could not obtain a valid user ID");
+				throw new QualaraException("Could not obtain a valid user ID");
 			// Storage is keyed by the MD5 of the user ID, never by the raw ID. A null ID stops the
 			// task through the error path.
 			return StringExtension.GetMD5(userId);

@@ -182,14 +182,14 @@ namespace Garvanor.Controls.Bookmarks
             if (response == null)
                 return null;
 
-            return CrsUtil.Compress(response);
+            return QualaraUtil.Compress(response);
         }
 
         // Deserialize
         [CanBeNull]
         private static BlastDetailsModel DeserializeBlastModel(byte[] serialized)
         {
-            var decompressedText = CrsUtil.DecompressText(serialized);
+            var decompressedText = QualaraUtil.DecompressText(serialized);
             // Parsed from the decompressed text; a missing blast list makes the whole result null
             // instead of an empty model.
             var blastResultData = new BlastResultData(BlastUtils.ParseBlastResponseString(decompressedText));

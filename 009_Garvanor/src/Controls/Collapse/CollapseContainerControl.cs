@@ -1779,7 +1779,7 @@ namespace Garvanor.Controls.Collapse
         #region ZoomOut/In methods
         private void ZoomOutOfRegion()
         {
-            var stepMultiply = Qualara.Common.CrsUtil.CalculateMultiplyFactor(Zoom, 1.0, N_ANIM_ITERATIONS);
+            var stepMultiply = Qualara.Common.QualaraUtil.CalculateMultiplyFactor(Zoom, 1.0, N_ANIM_ITERATIONS);
             InAnimation = true;
             for (var i = 0; i < N_ANIM_ITERATIONS; i++)
             {
@@ -1823,7 +1823,7 @@ namespace Garvanor.Controls.Collapse
 
             // Per-step factor so that N_ANIM_ITERATIONS multiplications take Zoom from its current
             // value to the target.
-            var stepMultiply = Qualara.Common.CrsUtil.CalculateMultiplyFactor(Zoom, regionPix, N_ANIM_ITERATIONS);
+            var stepMultiply = Qualara.Common.QualaraUtil.CalculateMultiplyFactor(Zoom, regionPix, N_ANIM_ITERATIONS);
 
             var hairlinePosition = zoomRegion.Center;
 
@@ -2526,7 +2526,7 @@ namespace Garvanor.Controls.Collapse
                     new CrsMenuItem("Minimize track and element height", "ScaleToMin", null, (sender, args) =>
                     {
                         MinimizePanelScaleAndHeight(panelUnderMouse, true);
-                    }, 0) {ShortcutKeys = Keys.Subtract | Keys.Shift | Keys.Control, ShortcutKeysDisplay = "Ctrl + Shift + '-'", Enabled = canToggle && !Qualara.Common.CrsUtil.FloatsEqual(panelUnderMouse.ScaleY, panelUnderMouse.MinScaleY)},
+                    }, 0) {ShortcutKeys = Keys.Subtract | Keys.Shift | Keys.Control, ShortcutKeysDisplay = "Ctrl + Shift + '-'", Enabled = canToggle && !Qualara.Common.QualaraUtil.FloatsEqual(panelUnderMouse.ScaleY, panelUnderMouse.MinScaleY)},
                     new CrsMenuItem("Minimize all track and element heights", "ScaleToMin", null, (sender, args) =>
                     {
                         MinimizeAllPanelScalesAndHeights();                   
@@ -2534,7 +2534,7 @@ namespace Garvanor.Controls.Collapse
                     new CrsMenuItem("Reduce track and element height", "ScaleDown", null, (sender, args) =>
                     {
                         ScalePanel(panelUnderMouse, increment*-1, true);
-                    }, 1) {Enabled = canToggle && !Qualara.Common.CrsUtil.FloatsEqual(panelUnderMouse.ScaleY, panelUnderMouse.MinScaleY), ShortcutKeys = Keys.Subtract | Keys.Control, ShortcutKeysDisplay = "Ctrl + '-'"},
+                    }, 1) {Enabled = canToggle && !Qualara.Common.QualaraUtil.FloatsEqual(panelUnderMouse.ScaleY, panelUnderMouse.MinScaleY), ShortcutKeys = Keys.Subtract | Keys.Control, ShortcutKeysDisplay = "Ctrl + '-'"},
                     new CrsMenuItem("Reduce all track and element heights", "ScaleAllDown", null, (sender, args) =>
                     {
                         ScaleAllPanels(false, SCALE_INCREMENTS);
@@ -2542,7 +2542,7 @@ namespace Garvanor.Controls.Collapse
                     new CrsMenuItem("Reset track and element height", "ResetScale", null, (sender, args) =>
                     {
                         ResetPanelScale(panelUnderMouse, true);
-                    }, 2) {Enabled = canToggle && !Qualara.Common.CrsUtil.FloatsEqual(panelUnderMouse.ScaleY, 1f), ShortcutKeys = Keys.R | Keys.Control, ShortcutKeysDisplay = "Ctrl + R"},
+                    }, 2) {Enabled = canToggle && !Qualara.Common.QualaraUtil.FloatsEqual(panelUnderMouse.ScaleY, 1f), ShortcutKeys = Keys.R | Keys.Control, ShortcutKeysDisplay = "Ctrl + R"},
                     new CrsMenuItem("Reset all track and element heights", "ResetScale", null, (sender, args) =>
                     {
                         ResetAllPanelScales();
@@ -2550,7 +2550,7 @@ namespace Garvanor.Controls.Collapse
                     new CrsMenuItem("Increase track and element height", "ScaleUp", null, (sender, args) =>
                     {
                         ScalePanel(panelUnderMouse, increment, true);
-                    }, 3) {Enabled = canToggle && !Qualara.Common.CrsUtil.FloatsEqual(panelUnderMouse.ScaleY, panelUnderMouse.MaxScaleY), ShortcutKeys = Keys.Add | Keys.Control, ShortcutKeysDisplay = "Ctrl + '+'"},
+                    }, 3) {Enabled = canToggle && !Qualara.Common.QualaraUtil.FloatsEqual(panelUnderMouse.ScaleY, panelUnderMouse.MaxScaleY), ShortcutKeys = Keys.Add | Keys.Control, ShortcutKeysDisplay = "Ctrl + '+'"},
                     new CrsMenuItem("Increase all track and element heights", "ScaleUp", null, (sender, args) =>
                     {
                         ScaleAllPanels(true, SCALE_INCREMENTS);
@@ -2558,7 +2558,7 @@ namespace Garvanor.Controls.Collapse
                     new CrsMenuItem("Maximize track and element height", "ScaleToMax", null, (sender, args) =>
                     {
                         MaximizePanelScaleAndHeight(panelUnderMouse, true);
-                    }, 3) {Enabled = canToggle && !Qualara.Common.CrsUtil.FloatsEqual(panelUnderMouse.ScaleY, panelUnderMouse.MaxScaleY), ShortcutKeys = Keys.Add | Keys.Shift | Keys.Control, ShortcutKeysDisplay = "Ctrl + Shift + '+'"},
+                    }, 3) {Enabled = canToggle && !Qualara.Common.QualaraUtil.FloatsEqual(panelUnderMouse.ScaleY, panelUnderMouse.MaxScaleY), ShortcutKeys = Keys.Add | Keys.Shift | Keys.Control, ShortcutKeysDisplay = "Ctrl + Shift + '+'"},
                     new CrsMenuItem("Maximize all track and element heights", "ScaleToMax", null, (sender, args) =>
                     {
                         MaximizeAllPanelScalesAndHeights();

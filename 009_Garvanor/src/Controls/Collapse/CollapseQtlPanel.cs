@@ -240,7 +240,7 @@ namespace Garvanor.Controls.Collapse
 
     public override IEnumerable<ICrsMenuItem> GetMenuItems(Point mouseScreenPoint)
     {
-      var menuItems = CrsUtil.CastList<ICrsMenuItem>(base.GetMenuItems(mouseScreenPoint)) ?? new List<ICrsMenuItem>();
+      var menuItems = QualaraUtil.CastList<ICrsMenuItem>(base.GetMenuItems(mouseScreenPoint)) ?? new List<ICrsMenuItem>();
       if (ParentContainer != null && ParentContainer.CrsContextMenu != null)
       {
         // The QTL entries are appended after the base items.

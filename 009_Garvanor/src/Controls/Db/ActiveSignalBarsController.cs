@@ -5,6 +5,7 @@ using System.Drawing.Drawing2D;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
+using Qualara;
 using Qualara.GUI;
 using Qualara.Threading;
 using NorveRel.Config;

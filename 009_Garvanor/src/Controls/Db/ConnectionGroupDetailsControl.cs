@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
+using Qualara;
 using Qualara.Collections.Generic;
 using Qualara.Common;
 using Qualara.GUI.QuickSearchGrid;
@@ -124,7 +125,7 @@ namespace Garvanor.Controls.Db
                 new FieldInfo( "TypeCode", "Type", typeof( string ), true ),
                 new FieldInfo( "LatencyBars", "Ping", typeof( string ), true ),
                 new FieldInfo( "Latency", "ms", typeof( long? ), true ) { ValueFormat = "N0" },
-                new FieldInfo( "Message", "Error", typeof( string ), false ) { Widget = FieldInfo.WidgetType.Hyperlink },
+                new FieldInfo( "Message", "Error", typeof( string ), false ) { Widget = FieldInfo.WidgetType.Link },
             };
             grid.CellCustomPaintHandler = grid_CustomCellPaint;
             grid.CellLinkClicked += grid_CellLinkClicked;

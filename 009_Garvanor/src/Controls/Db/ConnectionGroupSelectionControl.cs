@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
+using Qualara;
 using Qualara.Common;
 using Qualara.Db;
 using Qualara.GUI;

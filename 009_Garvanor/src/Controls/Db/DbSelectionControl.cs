@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
+using Qualara;
 using Qualara.Config;
 using Qualara.GUI;
 using Qualara.Threading;
@@ -213,7 +214,7 @@ namespace Garvanor.Controls.Db
 		private void DbSelectionControl_Load(object sender, EventArgs e)
 		{
 			// Skipped in the designer so no manager lookup or polling runs there.
-			if (this.IsDesignMode()) return;
+			if (GuiUtils.IsDesignMode(this)) return;
 
             CredentialsManager = Garvanor.IoC.Hades.TryGet<CredentialsManager>(this);
             CredentialsManager?.PollAllItemsAsync();
@@ -241,7 +242,7 @@ namespace Garvanor.Controls.Db
 
 		private void RebuildItems()
 		{
-			if (this.IsDesignMode() || CredentialsManager == null) return;
+			if (GuiUtils.IsDesignMode(this) || CredentialsManager == null) return;
 
 			// While _busy is set, EditValueChanged ignores the edit-value changes caused by
 			// swapping the data source, so a rebuild neither raises SelectedConnectionChanged nor

@@ -180,7 +180,7 @@ namespace Garvanor.Controls.QTL
                 }
                 // Comparison is against the stored copy from CastSet, so passing the same source
                 // again may still refresh.
-                visibleFacetKeys = CrsUtil.CastSet<object>(value);
+                visibleFacetKeys = QualaraUtil.CastSet<object>(value);
                 UpdateItems(true);
             }
         }
@@ -220,7 +220,7 @@ namespace Garvanor.Controls.QTL
                     // shown.
                     var facetSet = (visibleFacetKeys == null) || (visibleFacetKeys.Count == 0)
                             ? _allFacetValues
-                            : Facet.FilterFacets(_allFacetValues, CrsUtil.CastSet<object>(visibleFacetKeys));
+                            : Facet.FilterFacets(_allFacetValues, QualaraUtil.CastSet<object>(visibleFacetKeys));
                     itemSource = filteredItems = facetSet.Cast<TFacet>().ToList();
                 }
                 else

@@ -158,7 +158,7 @@ namespace Garvanor.Controls.QTL {
 
 			// Column i binds to QtlCount[i]; because the terms are sorted before the fields are
 			// made, the column headers and per-row counts share one index order.
-			traitTerms.Sort((t1, t2) => CrsUtil.NaturalCompare(t1.Name, t2.Name));
+			traitTerms.Sort((t1, t2) => QualaraUtil.NaturalCompare(t1.Name, t2.Name));
 			for(int i = 0; i < traitTerms.Count; i++) {
 				var term = traitTerms[i];
 				colFields.Add(new FieldInfo(

@@ -317,13 +317,13 @@ namespace Garvanor.Controls.QTL
                 {
                     // One task per study rather than one batch, so a study dropped from the choice
                     // can be cancelled alone by its id. The completion runs on
-                    // CrsTaskQueue.SyncContext, so loadMapSets_complete may touch the grids.
+                    // QualaraTaskQueue.SyncContext, so loadMapSets_complete may touch the grids.
                     var loadMapSets = new WorkTaskInfo<LoadStudyMapSetsArgs, IDictionary<NumId, IList<MapSetTreeItem>>>(
                         (a, s) => QtlDao.GetStudyMapSets(new NumId[] { a.StudyId }),
                         null,
                         this.loadMapSets_complete,
                         null,
-                        CrsTaskQueue.SyncContext, false);
+                        QualaraTaskQueue.SyncContext, false);
 
                     // LoadStudyMapSetsArgs compares by StudyId, which is what CancelByArgs and the
                     // queue match on.
@@ -444,7 +444,7 @@ namespace Garvanor.Controls.QTL
                     }
                     List<MapSetTreeItem> mapsSets = singleMapSets.Values.ToList();
                     // Natural order so that, for example, "Map 2" comes before "Map 10".
-                    mapsSets.Sort((ms1, ms2) => CrsUtil.NaturalCompare(ms1.MapSetName, ms2.MapSetName, false));
+                    mapsSets.Sort((ms1, ms2) => QualaraUtil.NaturalCompare(ms1.MapSetName, ms2.MapSetName, false));
                     // Partial results are shown at once; only the spinner waits for every study to
                     // be loaded.
                     gridMaps.Items = mapsSets;

@@ -549,7 +549,7 @@ namespace Garvanor.Controls.QTL
                     AbsoluteWidthInPixels = traitBrowserImage.Width
                 })
                 {
-                    Widget = FieldInfo.WidgetType.GvImageCellEditLink
+                    Widget = FieldInfo.WidgetType.IconLink
                 });
             tree.Fields = fields;
         }

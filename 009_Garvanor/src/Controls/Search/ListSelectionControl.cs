@@ -236,7 +236,7 @@ namespace Garvanor.Controls.Search
         return;
       }
       // Setting a sequence equal to the current one is a no-op, with no text update and no event.
-      if (!(SelectedValues.SafeSequenceEqual(CrsUtil.CastEnumerable<object>(newSelectedValues))))
+      if (!(SelectedValues.SafeSequenceEqual(QualaraUtil.CastEnumerable<object>(newSelectedValues))))
       {
         this.SelectedValues.Clear();
         if (newSelectedValues != null)
@@ -327,7 +327,7 @@ namespace Garvanor.Controls.Search
         this.TextBox.Text = this.emptyText;
         return;
       }
-      this.TextBox.Text = CrsUtil.JoinString(this.CollectSelectedLabels(), LIST_JOINER);
+      this.TextBox.Text = QualaraUtil.JoinString(this.CollectSelectedLabels(), LIST_JOINER);
     }
 
     protected virtual IEnumerable<string> CollectSelectedLabels()
@@ -378,7 +378,7 @@ namespace Garvanor.Controls.Search
       {
         // Labels are joined with '|', so a label that contains '|' is split into pieces on restore
         // and will not match.
-        state = CrsUtil.JoinString(this.CollectSelectedValues(), SAVE_SEP[0].ToString(CultureInfo.InvariantCulture));
+        state = QualaraUtil.JoinString(this.CollectSelectedValues(), SAVE_SEP[0].ToString(CultureInfo.InvariantCulture));
       }
       // Always returns false.
       return false;

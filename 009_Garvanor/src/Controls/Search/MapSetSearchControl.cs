@@ -8,6 +8,7 @@ using NorveRel.Search;
 using TorleNex.Common;
 using TorleNex.ErrorMessageController;
 using Qualara.GUI;
+using QuickSearchGrid = Qualara.GUI.QuickSearchGrid;
 
 namespace Garvanor.Controls.Search {
   [Description("Searches for map sets")]

@@ -52,7 +52,7 @@ namespace Garvanor.Controls.Search
 
             public bool Equals(LoadMapSetNameArgs other)
             {
-                return CrsUtil.ContainsSameElements(MapSetIds, other.MapSetIds);
+                return QualaraUtil.ContainsSameElements(MapSetIds, other.MapSetIds);
             }
 
             public override bool Equals(object obj)

@@ -496,7 +496,7 @@ namespace Garvanor.Controls.Search
                     new FieldInfo("TraitName", "Trait", typeof(string)),
                     new FieldInfo(DESCRIPTION, DESCRIPTION, typeof(string), false)
                         {
-                            Widget = FieldInfo.WidgetType.HyperlinkButton
+                            Widget = FieldInfo.WidgetType.Link
                         },
                     new FieldInfo("DisplayStart", "Start", typeof (double?)),
                     new FieldInfo("DisplayEnd", "End", typeof (double?)),

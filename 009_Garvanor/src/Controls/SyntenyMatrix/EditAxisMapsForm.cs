@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows.Forms;
+using Qualara;
 using Qualara.Common;
 using Qualara.Collections.Generic;
 using Qualara.GUI;

@@ -694,7 +694,7 @@ namespace Garvanor.Controls.SyntenyMatrix
             // default columns for that axis.
             var qualifiers = ExportOrthologsStore.GetDistinctAnnotQualifiers(s.MapSetId, s.TrackName)
                 ?.ToList();
-            qualifiers?.Sort(CrsUtil.NATURAL_STRING_COMPARER);
+            qualifiers?.Sort(QualaraUtil.NATURAL_STRING_COMPARER);
             return qualifiers;
         }
 
@@ -1232,11 +1232,11 @@ namespace Garvanor.Controls.SyntenyMatrix
                     if (dnaContig.Exception != null)
                     {
                         Exception inner = dnaContig.Exception.GetInnerMostException();
-                        throw new CrsException(inner.FullMessage(), inner);
+                        throw new QualaraException(inner.FullMessage(), inner);
                     }
                     var dna = dnaContig.Sequence;
                     if (dna == null)
-                        throw new CrsException($"Cannot read sequence at genome_dna_id {annotDnaId}, span {contig}");
+                        throw new QualaraException($"Cannot read sequence at genome_dna_id {annotDnaId}, span {contig}");
 
                     // Extract annot sequences.
                     foreach (GeneCoords annot in annots)

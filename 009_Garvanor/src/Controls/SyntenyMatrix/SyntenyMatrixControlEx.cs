@@ -101,7 +101,7 @@ namespace Garvanor.Controls.SyntenyMatrix {
 
         private readonly bool isMultiMapEnabled;
         private IMultiMapControllerConfig multiMapConfig;
-        private readonly CrsTimer updateTimer;
+        private readonly QualaraTimer updateTimer;
         private readonly Stopwatch updateWatch;
         private readonly ExportOrthologsForm.Launcher exportOrthologsFormLauncher;
         private readonly ExportOrthologRibbonsForm.Launcher exportRibbonsFormLauncher;
@@ -144,7 +144,7 @@ namespace Garvanor.Controls.SyntenyMatrix {
             this.buttonExportOrthologs.Visible = Hades.IsFeatureEnabled(ORTHOLOG_EXPORT_FEATURE, false);
             this.buttonExportClusters.Visible = Hades.IsFeatureEnabled(ORTHOLOG_EXPORT_FEATURE, false);
 
-            updateTimer = new CrsTimer(UPDATE_INTERVAL_MILLIS);
+            updateTimer = new QualaraTimer(UPDATE_INTERVAL_MILLIS);
             updateTimer.Elapsed += updateTimer_Elapsed;
             updateWatch = new Stopwatch();
             updateWatch.Start();
@@ -1166,8 +1166,8 @@ namespace Garvanor.Controls.SyntenyMatrix {
             public LoadAxesResult(TrackSelectionArgs args, ICollection<IVarietyLine> xMaps, ICollection<IVarietyLine> yMaps,
                 IList<IVarietyLine> selectedXMaps, IList<IVarietyLine> selectedYMaps) {
                 Args = args;
-                XMaps = CrsUtil.CastList<IVarietyLine>(xMaps);
-                YMaps = CrsUtil.CastList<IVarietyLine>(yMaps);
+                XMaps = QualaraUtil.CastList<IVarietyLine>(xMaps);
+                YMaps = QualaraUtil.CastList<IVarietyLine>(yMaps);
                 SelectedXMaps = selectedXMaps;
                 SelectedYMaps = selectedYMaps;
             }

@@ -12,7 +12,7 @@ namespace Garvanor.Controls.SyntenyMatrix {
             int? xOrder = x.OrderNo;
             int? yOrder = y.OrderNo;
             if (!xOrder.HasValue)
-                return !yOrder.HasValue ? Qualara.Common.CrsUtil.NaturalCompare(x.MapName, y.MapName, true) : 1;
+                return !yOrder.HasValue ? Qualara.Common.QualaraUtil.NaturalCompare(x.MapName, y.MapName, true) : 1;
             return !yOrder.HasValue ? -1 : xOrder.Value.CompareTo(yOrder.Value);
         }
     }

@@ -10,7 +10,7 @@ namespace Garvanor.Controls.SyntenyMatrix
 	/// </summary>
 	public struct SyntenyTrackSelection : IEquatable<SyntenyTrackSelection>
 	{
-		public static readonly SyntenyTrackSelection EMPTY = new SyntenyTrackSelection(NumId.INVALID_ID, null, null, TrackType.NONE);
+		public static readonly SyntenyTrackSelection EMPTY = new SyntenyTrackSelection(NumId.INVALID_ID, null, null, TrackType.Unknown);
 
 		public readonly NumId MapSetId;
 		public readonly string MapSetName;
@@ -40,7 +40,7 @@ namespace Garvanor.Controls.SyntenyMatrix
 			{
 				// A null track yields the same track fields as EMPTY.
 				TrackName = null;
-				TrackType = TrackType.NONE;
+				TrackType = TrackType.Unknown;
 			}
 		}
 

@@ -38,9 +38,9 @@ namespace Garvanor.Controls.SyntenyMatrix {
         internal enum TrackTypeIcon { Markers, Genes, Unknown }
 
         /// <summary>
-        /// Only integrated and DH genetic maps are offered in the tree.
+        /// Only physical and genetic maps are offered in the tree.
         /// </summary>
-        private static readonly MapType[] MAP_TYPES = { MapType.Integrated, MapType.DHGenetic };
+        private static readonly MapType[] MAP_TYPES = { MapType.Physical, MapType.Genetic };
 
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
         [Browsable(false)]
@@ -98,7 +98,7 @@ namespace Garvanor.Controls.SyntenyMatrix {
                     }
                 }
 
-                if (Qualara.Common.CrsUtil.ContainsSameElements(_includedTrackTypes, value)) {
+                if (Qualara.Common.QualaraUtil.ContainsSameElements(_includedTrackTypes, value)) {
                     return;
                 }
 
