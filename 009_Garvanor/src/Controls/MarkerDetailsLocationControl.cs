@@ -48,13 +48,13 @@ namespace Garvanor.Controls
             InitializeComponent();
             Fields = new FieldList
                          {
-                             new FieldInfo("Organism", "Map Organism", typeof(string)),
+                             new FieldInfo("Organism", "Map Organism", typeof(string), true),
 
-                             new FieldInfo("MapSetName", "Map Set", typeof(string)),
-                             new FieldInfo("MapName", "Map", typeof(string)),
+                             new FieldInfo("MapSetName", "Map Set", typeof(string), true),
+                             new FieldInfo("MapName", "Map", typeof(string), true),
                              new FieldInfo("TrackName", "Track", typeof(string), false),
 
-                             new FieldInfo("Position", "Map Position", typeof(string)),
+                             new FieldInfo("Position", "Map Position", typeof(string), true),
 
                              new FieldInfo("AccessionNo", "Accession No.", typeof(int?), false),
 
@@ -62,8 +62,8 @@ namespace Garvanor.Controls
                              new FieldInfo("TrackType", "Track Type", typeof(string), false),
                              new FieldInfo("Analysis", "Analysis", typeof(string), false),
 
-                             new FieldInfo("PctIdentity", "% Identity", typeof(double?)),
-                             new FieldInfo("PctCoverage", "% Coverage", typeof(double?)),
+                             new FieldInfo("PctIdentity", "% Identity", typeof(double?), true),
+                             new FieldInfo("PctCoverage", "% Coverage", typeof(double?), true),
                              new FieldInfo("AlignmentLength", "Alignment Length", typeof(double?), false),
 
                              new FieldInfo("Description", "Description", typeof(string), false),

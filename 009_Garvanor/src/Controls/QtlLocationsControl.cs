@@ -51,10 +51,10 @@ namespace Garvanor.Controls
 			// configure grid. we don't have column chooser so these have to stay
 			this.dataGridViewLocation.Fields = new QuickSearchGrid.FieldList
 			{
-				new QuickSearchGrid.FieldInfo("Organism", "Organism", typeof(String)),
-				new QuickSearchGrid.FieldInfo("MapSetName", "Map Set", typeof(String)),
-				new QuickSearchGrid.FieldInfo("MapName", "Map", typeof(String)),
-				new QuickSearchGrid.FieldInfo("Position", "Map Position", typeof(String))
+				new QuickSearchGrid.FieldInfo("Organism", "Organism", typeof(String), true),
+				new QuickSearchGrid.FieldInfo("MapSetName", "Map Set", typeof(String), true),
+				new QuickSearchGrid.FieldInfo("MapName", "Map", typeof(String), true),
+				new QuickSearchGrid.FieldInfo("Position", "Map Position", typeof(String), true)
 			};
 			// these don't have to be docked but kind of annoying if they're floating as soon as they're
 			// shown when in the modal info dialog.

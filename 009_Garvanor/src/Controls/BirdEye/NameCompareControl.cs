@@ -72,7 +72,7 @@ namespace Garvanor.Controls.BirdEye {
         {
             InitializeComponent();
             spinner.AutoCenter = true;
-            spinner.SpinnerRotated += spinner_Rotated;
+            spinner.Spinner.SpinnerRotated += spinner_Rotated;
             canFireEvent = true;
             // The prefix is hidden by default. This runs after the handler hookup done in
             // InitializeComponent.

@@ -153,7 +153,7 @@ namespace Garvanor.Controls.BirdEye
 
             if (Loading)
             {
-                commonPrefix = listNamesOrg.GetCommonPrefixMapMatching();
+                commonPrefix = QualaraUtil.GetCommonPrefixMapMatching(listNamesOrg);
                 curPrefixStr = assignedPrefix ?? commonPrefix;
                 UpdateTextEdit(curPrefixStr);
             }

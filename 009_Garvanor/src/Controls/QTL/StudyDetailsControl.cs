@@ -93,7 +93,7 @@ namespace Garvanor.Controls.QTL {
 		}
 
 		private void StudyDetailsControl_Load(object sender, EventArgs e) {
-			gridStudies.WrapColumnHeaders(true, trailingSpaceCount: 2);
+			gridStudies.WrapColumnHeaders(true, numLines: 2);
 			foreach(var field in DEFAULT_FIELDS) {
 				gridStudies.DockColumn(field.PropertyName, System.Windows.Forms.DockStyle.Left);
 			}
@@ -165,7 +165,7 @@ namespace Garvanor.Controls.QTL {
 					"QtlCount[" + i.ToString() + "]",
 					term.Name + "\nQTLs",
 					typeof(int?),
-					canBeHidden: true));
+					visible: true));
 			}
 
 

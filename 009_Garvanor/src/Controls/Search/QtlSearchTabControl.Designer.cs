@@ -467,11 +467,11 @@ namespace Garvanor.Controls.Search
                         FormTitle = "QTL Search Error",
                         Fields = new FieldList
                             {
-                                new FieldInfo("Severity", "Severity", typeof (ErrorSeverity)),
-                                new FieldInfo("Message", "Message", typeof (string)),
-                                new FieldInfo("FullMessage", "Full Message", typeof (string)),
-                                new FieldInfo("ExceptionType", "Type", typeof (Type)),
-                                new FieldInfo(DESCRIPTION, DESCRIPTION, typeof (string))
+                                new FieldInfo("Severity", "Severity", typeof (ErrorSeverity), true),
+                                new FieldInfo("Message", "Message", typeof (string), true),
+                                new FieldInfo("FullMessage", "Full Message", typeof (string), true),
+                                new FieldInfo("ExceptionType", "Type", typeof (Type), true),
+                                new FieldInfo(DESCRIPTION, DESCRIPTION, typeof (string), true)
                             }
                     };
 
@@ -489,18 +489,18 @@ namespace Garvanor.Controls.Search
         {
             grid.Fields = new FieldList
                 {
-                    new FieldInfo("Organism", "Organism", typeof(string)),
-                    new FieldInfo("MapSetName", "Map Set", typeof(string)),
-                    new FieldInfo("MapName", "Map", typeof(string)),
-                    new FieldInfo("DisplayName", "Name", typeof(string)){ IsLink = true},
-                    new FieldInfo("TraitName", "Trait", typeof(string)),
+                    new FieldInfo("Organism", "Organism", typeof(string), true),
+                    new FieldInfo("MapSetName", "Map Set", typeof(string), true),
+                    new FieldInfo("MapName", "Map", typeof(string), true),
+                    new FieldInfo("DisplayName", "Name", typeof(string), true){ IsLink = true},
+                    new FieldInfo("TraitName", "Trait", typeof(string), true),
                     new FieldInfo(DESCRIPTION, DESCRIPTION, typeof(string), false)
                         {
                             Widget = FieldInfo.WidgetType.Link
                         },
-                    new FieldInfo("DisplayStart", "Start", typeof (double?)),
-                    new FieldInfo("DisplayEnd", "End", typeof (double?)),
-                    new FieldInfo("DistanceUnit", "Unit", typeof(string))
+                    new FieldInfo("DisplayStart", "Start", typeof (double?), true),
+                    new FieldInfo("DisplayEnd", "End", typeof (double?), true),
+                    new FieldInfo("DistanceUnit", "Unit", typeof(string), true)
                 };
         }
 

@@ -401,7 +401,7 @@ namespace Garvanor.Controls.SearchHitSummary
                         Top = top,
                         MapInterval = new IntervalD(
                             start: mapSummary.MapItem.Start.Value,
-                            stop: mapSummary.MapItem.End.Value
+                            end: mapSummary.MapItem.End.Value
                             ),
                         MapSetDisplayInterval = mapsetDisplayInterval,
                         Font = font,

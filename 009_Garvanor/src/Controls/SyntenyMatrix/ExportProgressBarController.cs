@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Qualara.Common;
 using TorleNex;
 using TorleNex.DevEx;
 using System.Windows.Forms;
@@ -108,7 +109,7 @@ namespace Garvanor.Controls.SyntenyMatrix
 			}
 			catch (Exception exception)
 			{
-				error.AddError(exception);
+				error.AddErrors(new IErrorMessage[] { new SimpleErrorMessage(exception.Message, exception.ToString(), ErrorSeverity.Error) });
 			}
 		}
 
