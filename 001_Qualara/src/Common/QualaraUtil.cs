@@ -706,6 +706,22 @@ namespace Qualara.Common
             return Path.GetDirectoryName(GetExePath());
         }
 
+        /// <summary>
+        /// The program's name as a user types it: the file name of the running executable.
+        /// </summary>
+        public static string GetProgramName()
+        {
+            return GetExeName();
+        }
+
+        /// <summary>
+        /// The user's home folder, which a "~" in a path stands for.
+        /// </summary>
+        public static string GetHomeDir()
+        {
+            return Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
+        }
+
         public static void PrintProgramHeader(string greeting, string subTitle, Type parametersType)
         {
             var assembly = Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly();

@@ -364,7 +364,7 @@ namespace Qualara.IO
         /// Throws if any two of the keys exist at the same time. A single key or an absent key is
         /// fine. Runs in O(n²) over the keys.
         /// </summary>
-        public void ValidateDuplicatedKeyEntries(string[] keys)
+        public void ValidateDuplicatedKeyEntries(params string[] keys)
         {
             for (int i = 0; i < keys.Length; i++)
             {

@@ -4,6 +4,7 @@ using System.Text;
 using System.Web;
 using Qualara.Exceptions;
 using Qualara.Net;
+using Qualara.IO.TinyJson;
 using JetBrains.Annotations;
 
 namespace NorveRel.Auth

@@ -317,7 +317,7 @@ namespace NorveRel.DataParsers
             }
 
             PosLenLink result = default(PosLenLink);
-            if (parentItem.TryGetAttribute((PosLenLink)DuplicatedIdQualifier, ref result, true))
+            if (parentItem.TryGetAttribute((PosLenLink)DuplicatedIdQualifier, out result, true))
             {
               qualifiers[DuplicatedIdQualifier] = (string)result;
             }
@@ -347,7 +347,7 @@ namespace NorveRel.DataParsers
 
       // first, check the consistency of the block
       if ((firstItem.Strand != parentItem.Strand) &&
-          ((firstItem.Strand == StrandType.Forward) || (firstItem.Strand == StrandType.Reverse)))
+          ((firstItem.Strand == StrandType.Positive) || (firstItem.Strand == StrandType.Negative)))
       {
         annotation.ErrorMessage = $"{parentItem.Type} (line: {parentItem.LineIndex}) and {firstItem.Type} (line: {firstItem.LineIndex}) have different strands.";
         annotation.IsValid = false;
@@ -533,7 +533,7 @@ namespace NorveRel.DataParsers
           var attr = option.Info.Name;
           // The return value is ignored, because IsQualifierPresentInItem has already confirmed
           // that the attribute exists.
-          qItem.TryGetAttribute((PosLenLink)option.AttributeKeyOrGffType, ref v, true);
+          qItem.TryGetAttribute((PosLenLink)option.AttributeKeyOrGffType, out v, true);
 
           if (option.Info.Conversion?.ConversionRegex != null)
           {

@@ -1,4 +1,5 @@
 using System;
+using Qualara.Common.ByteString;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
@@ -158,7 +159,7 @@ namespace NorveRel.DataParsers
         /// </summary>
         private IList<GffItem> FilterDuplicated(IList<GffItem> gffItems, GffItem parentItem)
         {
-            if (!parentItem.ContainsAttribute(DuplicatedIdQualifier))
+            if (!parentItem.ContainsAttribute((PosLenLink)DuplicatedIdQualifier))
                 return gffItems;
             var filteredGffItems = new List<GffItem>();
             foreach (var item in gffItems)

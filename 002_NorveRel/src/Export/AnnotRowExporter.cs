@@ -200,7 +200,7 @@ namespace NorveRel.Export
                 if (columnsForCategory.Any(c => "Protein" == c.Name || "CDS" == c.Name || "CdsLength" == c.Name || "SeqComplexity" == c.Name)) {
                     cdsMethods = LoadMethodTable();
                     var sourceType = request.ExportSourceInfo.SourceType;
-                    if (ExportSourceType.GENOME == sourceType || ExportSourceType.SINGLE_TRACK == sourceType) {
+                    if (ExportSourceType.MAP_SET == sourceType || ExportSourceType.SINGLE_TRACK == sourceType) {
                         workingMethod = request.ExportSourceInfo.Method;
                         // When the request carries no method, the method of the first track row
                         // matched by the request is used.
@@ -775,7 +775,7 @@ namespace NorveRel.Export
                         }
 
                         SplicedSeq aSeq = new SplicedSeq {
-                            Alphabet = SeqAlphabet.na_sequence_processed,
+                            Alphabet = SeqAlphabet.DNA,
                             SeqBuf = GeneCoords.SpliceSequence(exonCoords, unspliced),
                             SplicedCdsStart = cdsStart,
                             SplicedCdsEnd = cdsEnd

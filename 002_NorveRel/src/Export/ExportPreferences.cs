@@ -109,6 +109,15 @@ namespace NorveRel.Export
         #region Equality
 
         /// <summary>
+        /// Decides whether two sets of preferences describe the same export source, whatever their
+        /// columns.
+        /// </summary>
+        public static bool PreferencesEqual(ExportPreferences a, ExportPreferences b)
+        {
+            return PreferencesEqual(a, b, false);
+        }
+
+        /// <summary>
         /// Decides whether two sets of preferences describe the same export source and, when
         /// respectColumns is true, the same columns in the same order. Two nulls are equal.
         /// </summary>

@@ -99,7 +99,7 @@ namespace NorveRel.Export
         public bool Complete()
         {
             lock (SyncRoot) {
-                if (_status != ExportTaskStatus.BUSY && _status != ExportTaskStatus.QUEUED) {
+                if (_status != ExportTaskStatus.BUSY && _status != ExportTaskStatus.PENDING) {
                     return false;
                 }
                 _status = ExportTaskStatus.COMPLETE;
@@ -121,7 +121,7 @@ namespace NorveRel.Export
         public void MarkBusy()
         {
             lock (SyncRoot) {
-                if (_status != ExportTaskStatus.QUEUED)
+                if (_status != ExportTaskStatus.PENDING)
                 {
                     return;
                 }

@@ -1042,7 +1042,7 @@ namespace NorveRel.Qtl
 
             protected void InsertQualifiers(ParsedLine parsedLine, NumId qtlId)
             {
-                var pars = CommandInfo.ParserInfo.QtlQualifiers.AsEnumerable();
+                IEnumerable<QualifierName> pars = CommandInfo.ParserInfo.QtlQualifiers;
                 if (CommandInfo.ParserInfo.SourceFileQualifiers != null)
                 {
                     pars = pars.Concat(CommandInfo.ParserInfo.SourceFileQualifiers);

@@ -281,7 +281,7 @@ namespace NorveRel.Qtl
 			// A bp map set shifts every parsed coordinate down by one; ExpandQtlMapModelSpan adds
 			// the one back for the map's own start and end. For example, a file start of 100 is
 			// stored as 99 on the mapping, and the map model's Start becomes 100.
-			mappingsDao.CoordinateOffset = commandInfo.DistanceUnit == DistanceUnit.bp ? -1 : 0;
+			mappingsDao.CoordinateOffset = commandInfo.DistanceUnit == Maps.DistanceUnitTypes.BP_DU ? -1 : 0;
 
 			NumId mapSetId = commandInfo.MapSetId.Value;
 			var maps = PlateStore.GetMapsForMapSet(mapSetId).Maps.Select(mapItem => new Maps.MapDetails()

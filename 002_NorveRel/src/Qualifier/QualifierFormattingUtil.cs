@@ -60,9 +60,9 @@ namespace NorveRel.Qualifier
 
         public static void CreateTemporaryHtmlFile(string fileName, string bodyContent)
         {
-            // The second argument false is passed to CrsOutFile. Disposing the file closes it even
+            // The second argument false is passed to QualaraOutFile. Disposing the file closes it even
             // when a write throws.
-            using (var outputFile = new CrsOutFile(fileName, false))
+            using (var outputFile = new QualaraOutFile(fileName, false))
             {
                 outputFile.WriteLine("<html>");
                 outputFile.WriteLine("<head>");
