@@ -572,6 +572,18 @@ namespace Qualara.Common
         }
 
         /// <summary>
+        /// What is left of the stream, as bytes; the stream stays open.
+        /// </summary>
+        public static byte[] ReadWholeStream(Stream from)
+        {
+            using (var to = new MemoryStream())
+            {
+                from.CopyTo(to);
+                return to.ToArray();
+            }
+        }
+
+        /// <summary>
         /// A stream that gzip-compresses what is written to it into the given stream.
         /// </summary>
         public static Stream CompressBinaryStream(this Stream output)

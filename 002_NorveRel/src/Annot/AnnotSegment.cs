@@ -10,6 +10,10 @@ namespace NorveRel.Annot {
         /// EXON is UTR | CDS, which is 3, so an exon mask matches both segment kinds.
         /// </summary>
         EXON = UTR | CDS,
+        /// <summary>
+        /// The annotation's details rather than its sequence.
+        /// </summary>
+        DETAILS = 4,
         ALL = byte.MaxValue,
     }
 }

@@ -841,11 +841,11 @@ where annot_id in (:ids<list(numid)>)
             int? cdsStart = gene.GeneCoords.CdsSpan == null || !gene.GeneCoords.CdsSpan.IsStartValid
                                ? (int?)null
                                : gene.GeneCoords.MapGenomeCoordinateToTranscript(
-                                  gene.GeneCoords.CdsSpan.Start, GeneCoords.TranscriptPositionRoundMode.Floor);
+                                  gene.GeneCoords.CdsSpan.Start, GeneCoords.TranscriptPositionRoundMode.ROUND_TO_PREV_EXON_END);
             int? cdsEnd = gene.GeneCoords.CdsSpan == null || !gene.GeneCoords.CdsSpan.IsEndValid
                              ? (int?)null
                              : gene.GeneCoords.MapGenomeCoordinateToTranscript(
-                                gene.GeneCoords.CdsSpan.End, GeneCoords.TranscriptPositionRoundMode.Floor);
+                                gene.GeneCoords.CdsSpan.End, GeneCoords.TranscriptPositionRoundMode.ROUND_TO_PREV_EXON_END);
             var seq = new SplicedSeq
                       {
                          SeqBuf = gene.GetSplicedSeq(conn.Db).SeqBuf,

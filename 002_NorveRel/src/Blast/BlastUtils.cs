@@ -184,7 +184,7 @@ namespace NorveRel.Blast
 						// The first digit run in the subject name is taken as the annotation id;
 						// subjects with no parseable id are skipped.
 						string idStr = Regex.Match(set.Name, @"\d+").Value;
-						if (!NumId.TryParse(idStr, ref annotId))
+						if (!NumId.TryParse(idStr, out annotId))
 						{
 							continue;
 						}
@@ -480,7 +480,7 @@ namespace NorveRel.Blast
 				string line = iLine.Trim();
 				NumId id = default;
 				// The first word's digits are read as the subject id in a summary row.
-				if (NumId.TryParse(Regex.Match(line.GetWordToSeparator(" \t"), @"\d+").Value, ref id))
+				if (NumId.TryParse(Regex.Match(line.GetWordToSeparator(" \t"), @"\d+").Value, out id))
 				{
 					string name = null;
 					friendlyInfo.dictNames.TryGetValue(id, out name);
@@ -507,9 +507,9 @@ namespace NorveRel.Blast
 				NumId id = default;
 				// The first number that maps to a known name is used; otherwise the header only
 				// gets the label prefixed.
-				foreach (Match ma in Regex.Matches(line, @"\d+"))
+				foreach (System.Text.RegularExpressions.Match ma in Regex.Matches(line, @"\d+"))
 				{
-					if (ma.Success && NumId.TryParse(ma.Value, ref id))
+					if (ma.Success && NumId.TryParse(ma.Value, out id))
 					{
 						string name;
 						friendlyInfo.dictNames.TryGetValue(id, out name);
@@ -628,7 +628,7 @@ namespace NorveRel.Blast
 		private static string RenderAdjustedAlignment(BlastHsp rawHsp, int topMultiplier,
 				int bottomMultiplier)
 		{
-			return rawHsp.RenderAlignment(topMultiplier, bottomMultiplier);
+			return rawHsp.ToString(topMultiplier, bottomMultiplier, 60);
 		}
 
 		#region Results parsing algorithms

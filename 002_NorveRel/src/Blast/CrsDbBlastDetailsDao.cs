@@ -119,12 +119,12 @@ namespace NorveRel.Blast
 
         // Each item flag is tested separately, so a request can load annotations, maps, both or
         // neither; unrequested parts stay unset.
-        if ((request.Items & BlastDetailsUpdate.Items.AnnotHits) > 0)
+        if ((request.Items & BlastDetailsRequest.Item.Annots) > 0)
         {
           update.Annots = LoadAnnotHits(cnx.Db, request.AnnotIds);
         }
 
-        if ((request.Items & BlastDetailsUpdate.Items.MapList) > 0)
+        if ((request.Items & BlastDetailsRequest.Item.GenomeDna) > 0)
         {
           update.MapList = new MapItemList
           {

@@ -1,3 +1,4 @@
+using Qualara;
 using Qualara.Collections.Generic;
 using Qualara.DataStore;
 using Qualara.Threading;

@@ -30,7 +30,7 @@ namespace NorveRel.Mappings
       {
         // Ids count up from this maximum; other writers adding rows before the commit would clash
         // with them.
-        lastMappingIdValue = db.GetMaxFieldValue("MK_MAPPING", "MAPPING_ID");
+        lastMappingIdValue = QualaraDbHelper.GetMaxFieldValue(db, "MK_MAPPING", "MAPPING_ID");
       }
       qtlMappingBulkInsert = new BulkInsertSqlOperation(db, "MK_MAPPING",
         "MAPPING_ID", "QTL_ID", "TRACK_ID", "ANALYSIS", "MAP_START_POS", "MAP_END_POS", "LOD_SCORE", "LOD_CODE");

@@ -481,7 +481,7 @@ ORDER BY o.name,
 
                         // Copies every builder gathered so far after each chunk. Builders from
                         // earlier chunks are written again, each time with the same text.
-                        foreach (var kvp in names1)
+                        foreach (KeyValuePair<NumId, System.Text.StringBuilder> kvp in names1)
                         {
                             markers[kvp.Key].Names = kvp.Value.ToString();
                         }

@@ -135,7 +135,7 @@ namespace NorveRel.Marker
             // Locations are looked up per mapping, so they cannot be loaded without a mapping ID.
             if (!markerDetails.MappingId.IsValid)
             {
-                markerLoadInfo &= ~Locations;
+                markerLoadInfo &= ~MappingDetails;
             }
 
             //Check cache for names
@@ -143,10 +143,10 @@ namespace NorveRel.Marker
             string foundMarkerNames;
             // Each part found in the cache is removed from the load mask, so the DAO is asked only
             // for the parts still missing.
-            if ((markerLoadInfo & Names) > 0 && DataStore.TryGetValue(markerNamesKey, out foundMarkerNames))
+            if ((markerLoadInfo & MarkerNames) > 0 && DataStore.TryGetValue(markerNamesKey, out foundMarkerNames))
             {
                 populatedMarkerDetails.Names = foundMarkerNames;
-                markerLoadInfo &= ~Names;
+                markerLoadInfo &= ~MarkerNames;
             }
 
             //Check cache for qualifiers
@@ -155,28 +155,28 @@ namespace NorveRel.Marker
             // requested.
             populatedMarkerDetails.MarkerQualifierModel = new QualifierFormattingModel();
             QualifierFormattingModel foundQualifierModel;
-            if ((markerLoadInfo & Qualifiers) > 0 &&
+            if ((markerLoadInfo & MarkerQualifiers) > 0 &&
                 DataStore.TryGetValue(markerQualifiersKey, out foundQualifierModel))
             {
                 populatedMarkerDetails.MarkerQualifierModel = foundQualifierModel;
-                markerLoadInfo &= ~Qualifiers;
+                markerLoadInfo &= ~MarkerQualifiers;
             }
 
             //Check cache for basic details
             MarkerBasicDetails cachedBasicDetails;
-            if ((markerLoadInfo & Basic) > 0 &&
+            if ((markerLoadInfo & BasicDetails) > 0 &&
                 DataStore.TryGetValue(
                     markerDetails.BasicDetails,
                     out cachedBasicDetails))
             {
                 populatedMarkerDetails.BasicDetails = cachedBasicDetails;
-                markerLoadInfo &= ~Basic;
+                markerLoadInfo &= ~BasicDetails;
             }
 
             //Check cache for mapping locations
             if (markerDetails.MarkerId.IsValid 
                 && markerDetails.MappingId.IsValid 
-                && (markerLoadInfo & Locations) > 0)
+                && (markerLoadInfo & MappingDetails) > 0)
                 {
                     MarkerLocationInfo cachedMarkerLocations;
                     if (DataStore.TryGetValue(markerDetails.MarkerId, out cachedMarkerLocations)
@@ -191,7 +191,7 @@ namespace NorveRel.Marker
                         // Locations in the mask, so the location info is fetched again below.
                         if (cachedMarkerMappingDetails.MappingId.IsValid)
                         {
-                            markerLoadInfo &= ~Locations;
+                            markerLoadInfo &= ~MappingDetails;
                             populatedMarkerDetails.MappingDetails = cachedMarkerMappingDetails;
                         }
                     }
@@ -204,21 +204,21 @@ namespace NorveRel.Marker
 
             // Locations are excluded here because they are loaded separately, as a whole location
             // info object, further down.
-            var freshMarkerDetails = MarkerDao.PopulateMarkerDetails(markerDetails, markerLoadInfo & ~Locations);
+            var freshMarkerDetails = MarkerDao.PopulateMarkerDetails(markerDetails, markerLoadInfo & ~MappingDetails);
             if (freshMarkerDetails == null)
             {
                 return populatedMarkerDetails;
             }
             
             //Cache marker names
-            if ((markerLoadInfo & Names) > 0)
+            if ((markerLoadInfo & MarkerNames) > 0)
             {
                 DataStore.Set(markerNamesKey, freshMarkerDetails.Names);
                 populatedMarkerDetails.Names = freshMarkerDetails.Names;
             }
             
             //Cache marker qualifiers
-            if ((markerLoadInfo & Qualifiers) > 0 && freshMarkerDetails.MarkerQualifierModel != null)
+            if ((markerLoadInfo & MarkerQualifiers) > 0 && freshMarkerDetails.MarkerQualifierModel != null)
             {
                 var qualifierConfigKey = new OrganismConfigKey(freshMarkerDetails.MarkerQualifierModel.MapSetId,
                     freshMarkerDetails.MarkerQualifierModel.OrganismId,
@@ -231,7 +231,7 @@ namespace NorveRel.Marker
             }
             
             //Cache marker basic details
-            if ((markerLoadInfo & Basic) > 0)
+            if ((markerLoadInfo & BasicDetails) > 0)
             {
                 IndexByMap(freshMarkerDetails.MapId, 
                     freshMarkerDetails.BasicDetails, freshMarkerDetails.BasicDetails);
@@ -249,7 +249,7 @@ namespace NorveRel.Marker
             }
             
             //Locations are now stored in the MarkerLocationInfo, so just get it and extract what we need
-            if ((markerLoadInfo & Locations) > 0)
+            if ((markerLoadInfo & MappingDetails) > 0)
             {
                 // The full location info for the marker is cached under the marker ID. This is the
                 // entry the cache check above reads.

@@ -189,7 +189,7 @@ namespace NorveRel.Tree
 
         // This is only meaningful when a match is in progress.  It exists because the user can change their mind about which
         // mapset they want while a query is in progress.  This field lets the query know when its work is wasted. 
-        NumId nextSelectedMapSetId = null;
+        NumId nextSelectedMapSetId = NumId.INVALID_ID;
 
         /// <summary>
         ///     Creates a new match model.
@@ -215,7 +215,7 @@ namespace NorveRel.Tree
 
             // Fills the plate store's map cache for a map set. It is started from CreateOutput
             // when PreCacheMaps is set.
-            cacheMapsExecutor = new SingleTaskExecutor<NumId, MapItemList>(id => PlateStore.GetMapsForMapSet(id));
+            cacheMapsExecutor = new SingleTaskExecutor<NumId, MapItemList>(id => PlateStore.GetMapsForMapSet(id), null);
         }
 
         /// <summary>
@@ -360,7 +360,7 @@ namespace NorveRel.Tree
             var mapsDict = CollectMapItems(items);
             // checkCacheOnly avoids a database round trip here, so the result can be null when the
             // map set's maps have not been cached yet.
-            var cacheMaps = PlateStore.GetMapsForMapSet(mapSetId, checkCacheOnly: true);
+            var cacheMaps = PlateStore.GetMapsForMapSet(mapSetId, cacheOnly: true);
             if (cacheMaps != null)
                 CollectMapItems(mapsDict, cacheMaps.Maps);
             return mapsDict;
@@ -558,7 +558,7 @@ namespace NorveRel.Tree
                 // See if any of the remaining matches are ones which we already have from previous queries the user has run on this map set.
                 remainingMaps = AppendPreviousMatches(results, externalMaps, criteria, previousMatches);
 
-                var maps = PlateStore.GetMapsForMapSet(selectedMapSetId, checkCacheOnly: true);
+                var maps = PlateStore.GetMapsForMapSet(selectedMapSetId, cacheOnly: true);
                 if (maps != null) {
                     CollectMapItems(previousMatchesDirty, maps.Maps);
                 }
