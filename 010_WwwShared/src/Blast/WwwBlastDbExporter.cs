@@ -460,7 +460,7 @@ namespace WwwShared.Blast {
       foreach (Interval span in sortedSpans) {
         Interval anoSpan = span;
 
-        anoSpan = anoSpan.ToOri(ORI.PlusPlus);
+        anoSpan = anoSpan.ToOri(ORI.DIR);
 
         if (currentContig.IsValid) {
           if (anoSpan.Left - currentContig.Right < padding) {
@@ -578,7 +578,7 @@ namespace WwwShared.Blast {
             for (int i = 0; i < anList.Count; i++) {
               GeneCoords an = anList[i];
 
-              Interval anSpan = an.Span.ToOri(ORI.PlusPlus);
+              Interval anSpan = an.Span.ToOri(ORI.DIR);
 
               if (an.Span.Left > contig.Right) {
                 break;

@@ -402,7 +402,7 @@ namespace WwwShared.Dao
             }
 
             // Falls back to the system temp folder when no temp folder is configured.
-            return WwwBlastExecuter.ExecBlast(string.IsNullOrEmpty(TempDirectory) ? Path.GetTempPath() : QualaraUtil.ExpandTempFileName(TempDirectory), BlastDbDirectory, BlastBinDirectory, sequence, blastRequestItems,
+            return WwwBlastExecuter.ExecBlast(string.IsNullOrEmpty(TempDirectory) ? Path.GetTempPath() : QualaraUtil.ExpandTempFileName(TempDirectory, "{TEMP}"), BlastDbDirectory, BlastBinDirectory, sequence, blastRequestItems,
                 additionalParams, sequenceIsProtein, subjectIsProtein, streamOutput, BlastConfigLoader.Config.MaxFileSizeBytes, BlastConfigLoader.Config.TimeoutMillis, BlastConfigLoader.Config.NumThreads, LOG);
         }
 
@@ -417,7 +417,7 @@ namespace WwwShared.Dao
                 };
             }
 
-            return WwwBlastExecuter.ExecBlastSequenceVsSequence(string.IsNullOrEmpty(TempDirectory) ? Path.GetTempPath() : QualaraUtil.ExpandTempFileName(TempDirectory), BlastBinDirectory,
+            return WwwBlastExecuter.ExecBlastSequenceVsSequence(string.IsNullOrEmpty(TempDirectory) ? Path.GetTempPath() : QualaraUtil.ExpandTempFileName(TempDirectory, "{TEMP}"), BlastBinDirectory,
                 querySequence, subjectSequence, additionalParams, streamOutput, BlastConfigLoader.Config.MaxFileSizeBytes, BlastConfigLoader.Config.TimeoutMillis, BlastConfigLoader.Config.NumThreads, LOG, null);
         }
 

@@ -717,7 +717,7 @@ order by
                     // else complement.
                     if (st == en)
                     {
-                        exon.Ori = strand == "+" ? ORI.FORWARD : ORI.COMPLEMENT;
+                        exon.Ori = strand == "+" ? ORI.DIR : ORI.OPP;
                     }
                     geneCoords?.AddExonOnly(exon);
                 }
@@ -788,7 +788,7 @@ order by
                     var exon = new Exon(st, en);
                     if (st == en)
                     {
-                        exon.Ori = strand == "+" ? ORI.FORWARD : ORI.COMPLEMENT;
+                        exon.Ori = strand == "+" ? ORI.DIR : ORI.OPP;
                     }
                     geneCoords?.AddExonOnly(exon);
                 }
