@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using NorveRel.Blast;
 using Qualara.Common;
@@ -57,6 +58,22 @@ namespace Garvanor.Tests.NorveRel
             Assert.Empty(BlastUtils.ParseBlastResponseString("chr1\t100\t200\n"));
             Assert.Throws<QualaraBlastException>(() =>
                 BlastUtils.ParseBlastResponseString(Response.Replace("BLASTN 2.2.23+", "TBLASTX 2.2.23+")));
+        }
+
+        [Fact]
+        public void RealTimeSearchIsPartitionedIntoHitsOnTheGenome()
+        {
+            var data = BlastUtils.PartitionRealTimeBlast(BlastUtils.ParseBlastResponseString(Response),
+                    new Dictionary<string, string> { { "q2", "GGGGCCCCAAAA" } }, out var annotIds, out var dnaIds);
+
+            Assert.Empty(annotIds);
+            Assert.Contains(new NumId(42L), dnaIds);
+            var hit = data.AllHits.Single(h => h.Seq.Name == "q2 second");
+            // The query text is found under the name that shares the longest start.
+            Assert.Equal("GGGGCCCCAAAA", data.AlignedSeqs[hit.Seq.Id].SeqText);
+            var hsp = Assert.Single(hit.Hit.Hsps);
+            Assert.Equal(new Interval(139, 128), hsp.GenomeSpan);
+            Assert.Equal(2, data.AllResults.Count);
         }
     }
 }
