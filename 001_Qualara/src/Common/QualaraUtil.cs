@@ -706,6 +706,14 @@ namespace Qualara.Common
             return Path.GetDirectoryName(GetExePath());
         }
 
+        /// <summary>
+        /// The version of the program that runs, from its entry assembly.
+        /// </summary>
+        public static Version GetAppVersion()
+        {
+            return (Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()).GetName().Version;
+        }
+
         public static void PrintProgramHeader(string greeting, string subTitle, Type parametersType)
         {
             var assembly = Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly();

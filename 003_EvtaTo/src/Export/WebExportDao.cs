@@ -220,7 +220,7 @@ namespace EvtaTo.Export
         {
             // Only map sources carry an identifier list to split; every other source, and a map
             // source with a null list, is sent as one request.
-            if (originalRequest.ExportSourceInfo.SourceType == ExportSourceType.Map)
+            if (originalRequest.ExportSourceInfo.SourceType == ExportSourceType.MAP)
             {
                 var list = originalRequest.ExportSourceInfo.IdentifierList;
                 if (list == null)

@@ -111,13 +111,13 @@ namespace EvtaTo.IoC {
 				var daos = genericDaos?.Where(g => g != null).Select(g => g(c)).Where(d => d != null).ToList();
 
 				// Generic DAOs come first in each chain and the storage-specific DAO last.
-				factory.RegisterStorage(StorageType.Db, ChainAndWrapDaos(daos, sequenceCache, (si) => {
+				factory.RegisterStorage(StorageType.Database, ChainAndWrapDaos(daos, sequenceCache, (si) => {
 					var crsDbSeqDao = c.TryResolve<CrsDbSequenceDao>();
 					// CrsDbSequenceDao could be null if genomedb or any particular genome db is not configured.
 					return crsDbSeqDao != null ? crsDbSeqDao : c.TryResolve<ISequenceDao>();
 				}));
 				
-				factory.RegisterStorage(StorageType.File, ChainAndWrapDaos(daos, sequenceCache, (si) => {
+				factory.RegisterStorage(StorageType.Filesystem, ChainAndWrapDaos(daos, sequenceCache, (si) => {
 					var resourceDetails = container.TryResolve<ConnectionGroupManager>()?.Get<SequenceFileStorageResourceConfig>(true)
 					                               ?.GetRootPathsDict();
 					var fileDao = new FileSequenceDao(si.StorageConfig, resourceDetails);

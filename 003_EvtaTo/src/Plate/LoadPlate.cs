@@ -84,7 +84,7 @@ namespace EvtaTo.Plate {
             set {
                 // A SEQ_ORIGIN range of length 0 or 1 is stored as null, for example a length 1
                 // range becomes "no range" and loads all data.
-                if (value != null && value.Ori == ORI.SEQ_ORIGIN && value.Length <= 1) {
+                if (value != null && value.Ori == ORI.NO && value.Length <= 1) {
                     _nucRange = null;
                     return;
                 }

@@ -36,7 +36,7 @@ namespace EvtaTo.Session
             // a result object.
             return session != null
                 ? new KeepAliveResult(session.LicenseStatus, session.ErrorMessage, session.ErrorStackTrace)
-                : new KeepAliveResult(LicenseStatus.SERVER_ERROR, null, null);
+                : new KeepAliveResult(LicenseStatus.Error, null, null);
         }
 
         public bool ReleaseSession(NumId sessionId)

@@ -156,7 +156,7 @@ namespace EvtaTo.Synteny
 
     public EvvoLia.Annotation.GeneCoords ToGeneCoords()
     {
-      var result = new EvvoLia.Annotation.GeneCoords( AnnotId, GenomeDnaId );
+      var result = new EvvoLia.Annotation.GeneCoords( AnnotId, GenomeDnaId, null );
       // EMPTY stands for no CDS, so CdsSpan is left unset.
       if ( !Cds.IsEmpty )
       {

@@ -37,12 +37,12 @@ namespace EvtaTo.Tracks
 
     public IList<string> GetMarkerQualifierValues( NumId trackId, string qualifier )
     {
-      return GetGenericList( GenericListType.QUALIFIER, trackId, qualifier );
+      return GetGenericList( GenericListType.MarkerQualifiersValues, trackId, qualifier );
     }
 
     public IList<string> GetMappingQualifierValues( NumId trackId, string qualifier )
     {
-      return GetGenericList( GenericListType.MAPPING_QUALIFIER, trackId, qualifier );
+      return GetGenericList( GenericListType.LocationQualifiersValues, trackId, qualifier );
     }
 
     /// <summary>

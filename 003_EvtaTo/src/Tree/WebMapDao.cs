@@ -378,7 +378,7 @@ namespace EvtaTo.Tree
 
                 if (res == null)
                 {
-                    return new ResourcePollResult(ResourcePollResult.Status.NotRunning, null, long.MaxValue, null);
+                    return new ResourcePollResult(ResourcePollResult.Status.Offline, null, long.MaxValue, null);
                 }
 
                 sw.Stop();
@@ -420,14 +420,14 @@ namespace EvtaTo.Tree
                     serverProblem = "Could not check server version: " + ex.GetInnerMostException().FullMessage();
                 }
 
-                return new ResourcePollResult(ResourcePollResult.Status.Running, null, elapsed, serverProblem);
+                return new ResourcePollResult(ResourcePollResult.Status.Online, null, elapsed, serverProblem);
             }
             catch (WebServiceException wse)
             {
                 // Preserves the server-side stack trace. An HTTP 401 is reported as Unauthorized,
                 // and any other service error as Inaccessible.
                 var exception = new QualaraExceptionWithStackTrace(wse.GetType().Name + ": " + wse.ErrorMessage, wse, wse.ServerStackTrace);
-                return new ResourcePollResult(wse.StatusCode == 401 ? ResourcePollResult.Status.Unauthorized : ResourcePollResult.Status.Inaccessible, exception, long.MaxValue, null);
+                return new ResourcePollResult(wse.StatusCode == 401 ? ResourcePollResult.Status.InvalidLogin : ResourcePollResult.Status.Error, exception, long.MaxValue, null);
             }
             catch (System.TimeoutException te)
             {
@@ -438,7 +438,7 @@ namespace EvtaTo.Tree
             catch (System.Exception ex)
             {
                 // Could not connect to server
-                return new ResourcePollResult(ResourcePollResult.Status.Inaccessible, ex, long.MaxValue, null);
+                return new ResourcePollResult(ResourcePollResult.Status.Error, ex, long.MaxValue, null);
             }
         }
 

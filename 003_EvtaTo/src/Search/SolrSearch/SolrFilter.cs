@@ -5,6 +5,8 @@ using System.Linq.Expressions;
 
 namespace EvtaTo.Search.SolrSearch
 {
+    using Expression = System.Linq.Expressions.Expression;
+
     /// <summary>
     /// Builds, per qualifier parent type, a compiled predicate that decides whether a qualifier
     /// name/value pair is indexed.
@@ -30,7 +32,7 @@ namespace EvtaTo.Search.SolrSearch
                 result = (a, b) => true;
                 // Filters of type Unspecified apply to every parent type. They keep their order
                 // relative to the type-specific filters.
-                var filterList = _filers.Where(f => f.Type == QualifierParentType.Unspecified || f.Type == type).ToList();
+                var filterList = _filers.Where(f => f.Type == QualifierParentType.ANY || f.Type == type).ToList();
 
                 if (filterList.Count > 0) {
                     //parameters
