@@ -65,6 +65,8 @@ namespace EvtaTo.DnaSequenceCache
                     }
                 }
             }
+            // Gaps that touch across chunk files are asked for as one interval.
+            IntervalsListTools.JoinJointIntervals(missing);
             if (missing.Count > 0)
                 fMissingIntervals(missing);
             if (corrupted.Count > 0)
