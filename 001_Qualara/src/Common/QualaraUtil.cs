@@ -734,6 +734,14 @@ namespace Qualara.Common
             return Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
         }
 
+        /// <summary>
+        /// The version of the program that runs, from its entry assembly.
+        /// </summary>
+        public static Version GetAppVersion()
+        {
+            return (Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()).GetName().Version;
+        }
+
         public static void PrintProgramHeader(string greeting, string subTitle, Type parametersType)
         {
             var assembly = Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly();
