@@ -6,6 +6,7 @@ using System.Configuration;
 using NorveRel.Config;
 using NorveRel.Session;
 using JetBrains.Annotations;
+using Qualara;
 using Qualara.Config;
 using Qualara.Exceptions;
 using Qualara.GUI.QuickSearchGrid;
@@ -91,7 +92,7 @@ namespace Garvanor.Config
 		{
 			if (ConnectionGroupManager != null)
 			{
-				return ConnectionGroupManager.IsFeatureEnabled(name).HasValue;
+				return ConnectionGroupManager.IsFeatureEnabled(name, null).HasValue;
 			}
 			lock (SyncRoot)
 			{

@@ -10,6 +10,7 @@ using LandaNor.EngineLib;
 using Garvanor.Elements;
 using Garvanor.Elements.Connector;
 using Garvanor.Elements.Tracks;
+using ConnectorSet = Garvanor.Elements.Connector.ConnectorSet;
 
 namespace Garvanor.Connectors
 {

@@ -1,4 +1,5 @@
 using Qualara.Common;
+using Qualara.Db;
 using NorveRel.CommonModels;
 using NorveRel.Match;
 using NorveRel.MultiMap;

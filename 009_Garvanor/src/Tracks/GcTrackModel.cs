@@ -4,7 +4,6 @@ using NorveRel.Plate;
 using NorveRel.Tracks;
 using LandaNor.Balloon;
 using Garvanor.Elements;
-using Util = Qualara.Common.Util;
 
 namespace Garvanor.Tracks
 {

@@ -9,7 +9,6 @@ using System.Drawing;
 using System.Runtime.CompilerServices;
 using Qualara.Common;
 using TorleNex.GraphicsDX;
-using static TorleNex.GraphicsDX.GraphicsUtils;
 using Qualara.Statistics.Clustering;
 using TorleNex.MatrixChart;
 using Point = System.Drawing.Point;

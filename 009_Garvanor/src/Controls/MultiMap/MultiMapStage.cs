@@ -168,7 +168,7 @@ namespace Garvanor.Controls.MultiMap
             new LinkedDictionary<ConnectorSetKey, ConnectorSetElement>();
 
         private MultiMapUpdate pendingUpdates = MultiMapUpdate.None;
-        private CrsTimer pendingUpdatesTimer;
+        private QualaraTimer pendingUpdatesTimer;
         private const int UPDATE_DELAY_MILLIS = 55;
         private readonly IList<IFeatureClickHandler> featureClickHandlers = new List<IFeatureClickHandler>();
         private MultiMapStageAssets fixedAssets;
@@ -251,7 +251,7 @@ namespace Garvanor.Controls.MultiMap
                 }
             };
 
-            pendingUpdatesTimer = new CrsTimer( UPDATE_DELAY_MILLIS, nameof( MultiMapStage ) + " pending updates" ) 
+            pendingUpdatesTimer = new QualaraTimer( UPDATE_DELAY_MILLIS, nameof( MultiMapStage ) + " pending updates" ) 
             { AutoReset = false };
 
             pendingUpdatesTimer.Elapsed += pendingUpdatesTimer_Elapsed;

@@ -31,7 +31,7 @@ namespace Garvanor.Controls.MultiMap {
 
 		#region Fields
 
-		private readonly CrsTimer updateTimer;
+		private readonly QualaraTimer updateTimer;
 		private readonly System.Diagnostics.Stopwatch updateWatch;
 		private MultiMapUpdate pendingUpdates;
 
@@ -517,7 +517,7 @@ namespace Garvanor.Controls.MultiMap {
 
 		public SyntenyMultiPlot(IMultiPlot multiPlot, [NotNull]Control parentControl, string name = nameof(MultiPlot)) : base(multiPlot, parentControl, name) {
 			connectedLines = new HashSet<ConnectorSetKey>();
-			updateTimer = new CrsTimer(UPDATE_INTERVAL_MILLIS);
+			updateTimer = new QualaraTimer(UPDATE_INTERVAL_MILLIS);
 			updateTimer.Elapsed += updateTimer_Elapsed;
 			updateWatch = new System.Diagnostics.Stopwatch();
 			updateWatch.Start();

@@ -7,7 +7,6 @@ using Qualara;
 using Qualara.GUI;
 using Qualara.Threading;
 using TorleNex.GraphicsDX;
-using Garvanor.Core;
 using Garvanor.Elements;
 using Garvanor.Tracks;
 using System.ComponentModel;

@@ -7,7 +7,6 @@ using NorveRel.Plate.Link;
 using NorveRel.Session;
 using TorleNex.Common;
 using LandaNor.EngineLib;
-using Garvanor.Core;
 using Garvanor.Elements;
 using Garvanor.Elements.Tracks;
 using Garvanor.Tracks;

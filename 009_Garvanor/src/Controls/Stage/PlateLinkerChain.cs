@@ -6,7 +6,6 @@ using Qualara.Threading;
 using NorveRel.Plate.Link;
 using NorveRel.Session;
 using NorveRel.Tracks;
-using Garvanor.Core;
 using Garvanor.Elements;
 using Garvanor.Elements.Tracks;
 using Garvanor.Tracks;
