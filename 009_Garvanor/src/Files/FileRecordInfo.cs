@@ -26,7 +26,7 @@ namespace Garvanor.Files
 				// parse error text replaces "Failed".
 				if (!string.IsNullOrEmpty( Record.Message ))
 					return Record.Message;
-				if (Status != FileStatus.None)
+				if (Status != FileStatus.NEW)
 					return Status.ToString().ToLowerInvariant().ToTitleCase();
 				return "Ready";
 			}
@@ -77,7 +77,7 @@ namespace Garvanor.Files
 			Record = record;
 			Importer = importer;
 			Label = importer == null ? "" : importer.ExternalFileLabel;
-			Status = FileStatus.None;
+			Status = FileStatus.NEW;
 			Exception = null;
 			Messages = new List<FileParseMessage>();
 			Progress = null;
