@@ -729,6 +729,19 @@ namespace Qualara.Common
         }
 
         /// <summary>
+        /// Moves the items that the source holds from the source to the destination, in the order
+        /// given; items that the source does not hold are left alone.
+        /// </summary>
+        public static void MoveRange<T>(this ICollection<T> destination, ICollection<T> source, IEnumerable items)
+        {
+            foreach (var item in items.Cast<T>().ToList())
+            {
+                if (source.Remove(item))
+                    destination.Add(item);
+            }
+        }
+
+        /// <summary>
         /// The names of a control and its parents, outermost first, joined with dots.
         /// </summary>
         public static string FullyQualifiedControlName(Control control)

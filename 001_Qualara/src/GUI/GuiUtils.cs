@@ -30,6 +30,19 @@ namespace Qualara.GUI
         }
 
         /// <summary>
+        /// The control itself or its nearest parent that is a T, or null when none is.
+        /// </summary>
+        public static T FindControlInParentChain<T>(Control control) where T : Control
+        {
+            for (var c = control; c != null; c = c.Parent)
+            {
+                if (c is T found)
+                    return found;
+            }
+            return null;
+        }
+
+        /// <summary>
         /// Puts the text on the clipboard; no text leaves the clipboard as it is.
         /// </summary>
         public static void CopyTextToClipboard(string text)

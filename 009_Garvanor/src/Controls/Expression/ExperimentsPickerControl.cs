@@ -103,7 +103,7 @@ namespace Garvanor.Controls.Expression
         void BuildFields()
         {
             var f = FieldList.AddOrderedProperties(typeof(SampleItem));
-            f.Add(new FieldInfo("ClusterString", "Cluster", typeof(string)));
+            f.Add(new FieldInfo("ClusterString", "Cluster", typeof(string), true));
             QuickSearchGridSamples.DataSource.Fields = f;
             // Row colouring keys on the ClusterString field added just above, so it is set again
             // after Fields is replaced.
@@ -130,7 +130,7 @@ namespace Garvanor.Controls.Expression
             var selectedItems = QuickSearchGridSamples.SelectedItems;
             // A null cluster clears the mark. Every selected item must be a SampleItem or the cast
             // throws, and an empty selection passes an empty sequence.
-            Model.MarkItems(selectedItems.Cast<SampleItem>(), cluster);
+            Model.MarkItems(selectedItems.Cast<SampleItem>(), cluster, false);
         }
 
         public void HideExpressionColumn()

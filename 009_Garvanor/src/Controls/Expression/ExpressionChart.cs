@@ -261,7 +261,7 @@ namespace Garvanor.Controls.Expression
         public PaintInfo GetPaintInfo(SampleItem item)
         {
             if (UseCategoryBrushes && !String.IsNullOrEmpty(sortedCategoryName))
-                return GetPaintInfo(item.GetString(sortedCategoryName));
+                return GetPaintInfo(ObjectAccessor.GetString(item, sortedCategoryName));
 
             return defaultPaintInfo;
         }

@@ -48,12 +48,12 @@ namespace Garvanor.Controls.Expression
 		{
 			// Picked list first, available list second; UnPickSamples passes the same two lists in
 			// reverse order, so swapping them reverses the direction of the move.
-			CrsUtil.MoveRange<SampleItem>(this.PickedSamples, this.AvailableSamples, selectedItems);
+			QualaraUtil.MoveRange<SampleItem>(this.PickedSamples, this.AvailableSamples, selectedItems);
 		}
 
 		public void UnPickSamples(System.Collections.IEnumerable selectedItems)
 		{
-			CrsUtil.MoveRange<SampleItem>(this.AvailableSamples, this.PickedSamples, selectedItems);
+			QualaraUtil.MoveRange<SampleItem>(this.AvailableSamples, this.PickedSamples, selectedItems);
 		}
 	}
 }

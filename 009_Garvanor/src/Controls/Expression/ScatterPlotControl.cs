@@ -85,7 +85,7 @@ namespace Garvanor.Controls.Expression {
 			set { buttonDisplayMap.Text = value; }
 		}
 
-		[DefaultValue( XYChartModel.Modes.Raw )]
+		[DefaultValue( XYChartModel.Modes.Diagonal )]
 		public XYChartModel.Modes ChartMode {
 			get { return chartMode; }
 			set {
@@ -101,7 +101,7 @@ namespace Garvanor.Controls.Expression {
 				MergePointCoordinates();
 			}
 		}
-		private XYChartModel.Modes chartMode = XYChartModel.Modes.Raw;
+		private XYChartModel.Modes chartMode = XYChartModel.Modes.Diagonal;
 
 		public Color XAxisColor {
 			get { return xyChart.XAxisColor; }
@@ -379,13 +379,13 @@ namespace Garvanor.Controls.Expression {
             switch ( radioGroupDisplayMode.SelectedIndex ) {
                 
                 case 0:
-                    ChartMode = XYChartModel.Modes.Raw;
+                    ChartMode = XYChartModel.Modes.Diagonal;
                     return;
                 case 1:
-                    ChartMode = XYChartModel.Modes.LogRatio;
+                    ChartMode = XYChartModel.Modes.MA;
                     return;
                 case 2:
-                    ChartMode = XYChartModel.Modes.LogRatioZScore;
+                    ChartMode = XYChartModel.Modes.MAZ;
                     return;
             }
         }

@@ -32,7 +32,7 @@ namespace Garvanor.Controls.NGS
     /// A collapsible panel containing copy number coverage data. The user can select which libraries are shown. 
     /// Use DisplayMode on the model to switch between Heat Map and Coverage Track. Numeric Values are not available.
     /// </summary>
-    [SupportedDisplayModes(DisplayMode.Coverage, DisplayMode.HeatMap)]
+    [SupportedDisplayModes(DisplayMode.BARS, DisplayMode.HEAT_MAP)]
     [HasOverlay(true)]
     [TrackType]
     public class CollapseCoveragePanel : CollapseQuantPanel, ISnpChromView, ILaneManager
@@ -202,10 +202,10 @@ namespace Garvanor.Controls.NGS
         {
             switch (DisplayMode)
             {
-                case DisplayMode.HeatMap:
+                case DisplayMode.HEAT_MAP:
                     HeatMapMode = true;
                     break;
-                case DisplayMode.Coverage:
+                case DisplayMode.BARS:
                     HeatMapMode = false;
                     break;
                 // Modes not declared in SupportedDisplayModes leave HeatMapMode unchanged and only

@@ -1,6 +1,7 @@
 using NorveRel.SnpModels;
 using Garvanor.Elements.Bitmaps;
 using Garvanor.Elements.Tracks;
+using Garvanor.Controls.Snp;
 using Garvanor.Tiles.Snp;
 using Garvanor.Tracks.Snp;
 using System.Collections.Generic;

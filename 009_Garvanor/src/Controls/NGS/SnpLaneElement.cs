@@ -5,6 +5,7 @@ using Qualara.Db;
 using Garvanor.Elements;
 using Garvanor.Elements.Bitmaps;
 using Garvanor.Elements.Tracks;
+using Garvanor.Controls.Snp;
 using Garvanor.Tiles.Snp;
 using Garvanor.Tracks.Snp;
 

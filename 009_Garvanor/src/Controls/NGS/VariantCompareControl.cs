@@ -19,7 +19,7 @@ using Qualara.GUI;
 using Qualara.GUI.QuickSearchGrid;
 using Qualara.Threading;
 using NorveRel.CommonModels;
-using NorveRel.CommonModels.Snps;
+using static NorveRel.CommonModels.Snps;
 using NorveRel.Ngs;
 using NorveRel.Session;
 using NorveRel.SnpModels;
@@ -141,9 +141,9 @@ namespace Garvanor.Controls.NGS
             get
             {
                 if (radioGenotype.Checked)
-                    return ColorMode.Genotype;
+                    return ColorMode.SelGenotype;
                 if (radio2parents.Checked)
-                    return ColorMode.Parents;
+                    return ColorMode.TwoParents;
                 return ColorMode.RefGenome;
             }
         }
@@ -848,11 +848,11 @@ namespace Garvanor.Controls.NGS
             // Reference genome mode uses no parent, so nothing is drawn.
             switch (ColorMode)
             {
-                case ColorMode.Genotype:
+                case ColorMode.SelGenotype:
                     DrawConnectingLine(e.Graphics, radioGenotype, dropParent1);
                     break;
 
-                case ColorMode.Parents:
+                case ColorMode.TwoParents:
                     DrawConnectingLine(e.Graphics, radio2parents, dropParent1);
                     DrawConnectingLine(e.Graphics, radio2parents, dropParent2);
                     break;
@@ -895,12 +895,12 @@ namespace Garvanor.Controls.NGS
                     right = "SNPs different from genome are red";
                     break;
 
-                case ColorMode.Genotype:
+                case ColorMode.SelGenotype:
                     left = "Selected genotype is the reference";
                     right = "SNPs different from the reference are red";
                     break;
 
-                case ColorMode.Parents:
+                case ColorMode.TwoParents:
                     left = "Parent 1";
                     right = "Parent 2";
                     break;
@@ -1499,12 +1499,12 @@ namespace Garvanor.Controls.NGS
             if (pickedGenotypes.Count > 0)
                 switch (renderOptions.ColorMode)
                 {
-                    case ColorMode.Genotype:
+                    case ColorMode.SelGenotype:
                         if (!renderOptions.Parent1Id.HasValue)
                             errorMsg = "Select exactly one reference genotype.";
                         break;
 
-                    case ColorMode.Parents:
+                    case ColorMode.TwoParents:
                         if (!renderOptions.Parent1Id.HasValue || !renderOptions.Parent2Id.HasValue)
                             errorMsg = "Select exactly two parent genotypes.";
                         break;

@@ -8,6 +8,7 @@ using NorveRel.CommonModels;
 using NorveRel.Ngs;
 using NorveRel.SnpModels;
 using Garvanor.IoC;
+using Garvanor.Controls.Snp;
 using Garvanor.Tiles.Snp;
 using Garvanor.Tracks.Snp;
 using Garvanor.Tracks.Quant;

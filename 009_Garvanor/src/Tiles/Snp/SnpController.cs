@@ -233,7 +233,7 @@ namespace Garvanor.Tiles.Snp
 				config = new RenderConfig();
 				config.Options = new SnpRenderOptions
 				{
-					ColorMode = ColorMode.Nothing,
+					ColorMode = ColorMode.RefGenome,
 					ShowAssociation = false,
 					ShowCoverage = false,
 					SlidingWindow = false,
@@ -650,10 +650,10 @@ namespace Garvanor.Tiles.Snp
 		/// </summary>
 		private bool HaveParents(SnpChromModel chromModel, SnpRenderOptions options)
 		{
-			if (options.ColorMode != ColorMode.Nothing)
+			if (options.ColorMode != ColorMode.RefGenome)
 			{
 				NumId? parent1Id = options.Parent1Id;
-				NumId? parent2Id = options.ColorMode == ColorMode.TwoParent ? options.Parent2Id : null;
+				NumId? parent2Id = options.ColorMode == ColorMode.TwoParents ? options.Parent2Id : null;
 				//if user specified a parent, it must be loaded
 				if (parent1Id != null && !LaneSnpsLoaded(chromModel, (NumId)parent1Id))
 					return false;
@@ -915,12 +915,12 @@ namespace Garvanor.Tiles.Snp
 		{
 			switch (options.ColorMode)
 			{
-				case ColorMode.Nothing:
+				case ColorMode.RefGenome:
 					return;
-				case ColorMode.OneParent:
+				case ColorMode.SelGenotype:
 					LoadFirst(options.Parent1Id);
 					break;
-				case ColorMode.TwoParent:
+				case ColorMode.TwoParents:
 					LoadFirst(options.Parent1Id);
 					LoadFirst(options.Parent2Id);
 					break;

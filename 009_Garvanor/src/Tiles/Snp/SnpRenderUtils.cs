@@ -229,11 +229,11 @@ namespace Garvanor.Tiles.Snp {
 			SnpEnumeratorWrapper r1 = null, r2 = null;
 
 			switch (colorMode) {
-				case ColorMode.OneRef:
+				case ColorMode.SelGenotype:
 					r1 = new(parent1.GetEnumerator());
 					_ = r1.MoveNext();
 					break;
-				case ColorMode.TwoRef:
+				case ColorMode.TwoParents:
 					r1 = new(parent1.GetEnumerator());
 					_ = r1.MoveNext();
 					r2 = new(parent2.GetEnumerator());
@@ -245,16 +245,16 @@ namespace Garvanor.Tiles.Snp {
 
 			for (int i = 0; i < snps.Length; i++) {
 				switch (colorMode) {
-					case ColorMode.NoRef:
+					case ColorMode.RefGenome:
 						snps[i].ColorType = snps[i].IsReference ? SnpModel.OPPOSITE_REF_COLOR : (snps[i].IsAntiReference ? SnpModel.OPPOSITE_ALT_COLOR : SnpModel.NO_MATCH_COLOR);
 						break;
-					case ColorMode.OneRef:
+					case ColorMode.SelGenotype:
 						p1 = SkipToSnp(r1, snps[i].Pos);
 						// A position missing from the reference becomes homozygous, a match
 						// becomes OPPOSITE_REF, and any other value becomes OPPOSITE_ALT.
 						snps[i].ColorType = !p1.IsValid ? SnpModel.HOMOZYGOUS_COLOR : (p1.Equals(snps[i]) ? SnpModel.OPPOSITE_REF_COLOR : SnpModel.OPPOSITE_ALT_COLOR);
 						break;
-					case ColorMode.TwoRef:
+					case ColorMode.TwoParents:
 						p1 = SkipToSnp(r1, snps[i].Pos);
 						p2 = SkipToSnp(r2, snps[i].Pos);
 
@@ -459,13 +459,13 @@ namespace Garvanor.Tiles.Snp {
 				return false;
 			} else {
 				switch (options.ColorMode) {
-					case ColorMode.OneRef:
+					case ColorMode.SelGenotype:
 						if (parent1Snps == null) {
 							Trace.TraceWarning("Missing chunks for snp reference {0}", options.Parent1Id);
 							return false;
 						}
 						break;
-					case ColorMode.TwoRef:
+					case ColorMode.TwoParents:
 						if (parent1Snps == null) {
 							Trace.TraceWarning("Missing chunks for parent1 {0}", options.Parent1Id);
 							return false;

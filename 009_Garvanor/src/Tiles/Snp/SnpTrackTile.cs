@@ -315,7 +315,7 @@ namespace Garvanor.Tiles.Snp
             // Other colour modes do not need parent SNPs, so missing parents are tolerated there.
             switch (SnpRenderOptions.ColorMode)
             {
-                case ColorMode.UniqueParent:
+                case ColorMode.SelGenotype:
                     if (parent1Snps == null)
                     {
                         WarnMissingSnps(SnpRenderOptions.Parent1Id, "selected genotype");
@@ -323,7 +323,7 @@ namespace Garvanor.Tiles.Snp
                     }
 
                     break;
-                case ColorMode.ParentalComparison:
+                case ColorMode.TwoParents:
                     if (parent1Snps == null)
                     {
                         WarnMissingSnps(SnpRenderOptions.Parent1Id, "parent1");

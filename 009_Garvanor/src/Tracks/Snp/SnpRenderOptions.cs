@@ -45,7 +45,7 @@ namespace Garvanor.Tracks.Snp {
 					if (!Equals(Parent1Id, other.Parent1Id) || !Equals(Parent2Id, other.Parent2Id))
 						return false;
 					break;
-				case ColorMode.OneParent:
+				case ColorMode.SelGenotype:
 					if (!Equals(Parent1Id, other.Parent1Id))
 						return false;
 					break;
@@ -61,10 +61,10 @@ namespace Garvanor.Tracks.Snp {
 		public bool DistanceMetricEquals(SnpRenderOptions other) {
 			
 			switch (ColorMode) {
-				case ColorMode.Monomorphic:
-					return other.ColorMode == ColorMode.Monomorphic;
-				case ColorMode.OneParent:
-					if (other.ColorMode != ColorMode.OneParent)
+				case ColorMode.RefGenome:
+					return other.ColorMode == ColorMode.RefGenome;
+				case ColorMode.SelGenotype:
+					if (other.ColorMode != ColorMode.SelGenotype)
 						return false;
 					if (other.Parent1Id != Parent1Id)
 						return false;
