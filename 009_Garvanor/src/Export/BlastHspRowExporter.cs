@@ -14,6 +14,8 @@ using NorveRel.Sequence;
 
 namespace Garvanor.Export
 {
+    using Blast = Qualara.Blast.Blast;
+
     /// <summary>
     /// Exposes BLAST HSP results as export rows, one row per HSP in Hsps, with columns read either
     /// through cached OGNL getters or through computed accessors.
@@ -46,79 +48,79 @@ namespace Garvanor.Export
         /// </summary>
         public static IExportDataColumn ID_FIELD
         {
-            get { return new ExportDataColumn("Id", ExportDataColumnCategory.DEFAULT, typeof(CompositeExportRowKey), canRequest: false); }
+            get { return new ExportDataColumn("Id", ExportDataColumnCategory.BASIC, typeof(CompositeExportRowKey), false, false); }
         }
 
         public static IExportDataColumn QUERY_FIELD
         {
-            get { return new ExportDataColumn("QueryName", ExportDataColumnCategory.DEFAULT, typeof(string)) {DisplayName = "Query Name"}; }
+            get { return new ExportDataColumn("QueryName", ExportDataColumnCategory.BASIC, typeof(string)) {DisplayName = "Query Name"}; }
         }
 
         public static IExportDataColumn QUERY_LENGTH_FIELD
         {
-            get { return new ExportDataColumn("QueryLength", ExportDataColumnCategory.DEFAULT, typeof(int?)){DisplayName = "Query Length"}; } 
+            get { return new ExportDataColumn("QueryLength", ExportDataColumnCategory.BASIC, typeof(int?)){DisplayName = "Query Length"}; } 
         }
 
         public static IExportDataColumn GENE_NAME_FIELD
         {
-            get { return new ExportDataColumn("SubjectName", ExportDataColumnCategory.LINK, typeof(string)){DisplayName="Gene ID"}; }
+            get { return new ExportDataColumn("SubjectName", ExportDataColumnCategory.BASIC, typeof(string)){DisplayName="Gene ID"}; }
         }
         
         public static IExportDataColumn ANNOT_ID_FIELD
         {
-            get { return new ExportDataColumn("AnnotId", ExportDataColumnCategory.LINK, typeof(NumId)){DisplayName="Annot ID"}; }
+            get { return new ExportDataColumn("AnnotId", ExportDataColumnCategory.BASIC, typeof(NumId)){DisplayName="Annot ID"}; }
         }
 
         public static IExportDataColumn PCT_IDENTITY_FIELD
         {
-            get { return new ExportDataColumn("PercentIdentity", ExportDataColumnCategory.DEFAULT, typeof(double)){DisplayName="Identity"}; }
+            get { return new ExportDataColumn("PercentIdentity", ExportDataColumnCategory.BASIC, typeof(double)){DisplayName="Identity"}; }
         }
 
         public static IExportDataColumn GENOME_START_FIELD
         {
             // The column Name is the property path on BlastHspResult that the OGNL getter
             // evaluates, so renaming it breaks value lookup.
-            get { return new ExportDataColumn("SubjectStart1", ExportDataColumnCategory.DEFAULT, typeof(int?), true, true) { DisplayName = "Genome Start" }; }
+            get { return new ExportDataColumn("SubjectStart1", ExportDataColumnCategory.BASIC, typeof(int?), true, true) { DisplayName = "Genome Start" }; }
         }
 
         public static IExportDataColumn GENOME_END_FIELD
         {
-            get { return new ExportDataColumn("SubjectEnd1", ExportDataColumnCategory.DEFAULT, typeof(int?), true, true){ DisplayName = "Genome End" }; }
+            get { return new ExportDataColumn("SubjectEnd1", ExportDataColumnCategory.BASIC, typeof(int?), true, true){ DisplayName = "Genome End" }; }
         }
 
         public static IExportDataColumn QUERY_START_FIELD
         {
-            get { return new ExportDataColumn("QueryStart1", ExportDataColumnCategory.DEFAULT, typeof(int?), true, true){ DisplayName = "Query Start" }; }
+            get { return new ExportDataColumn("QueryStart1", ExportDataColumnCategory.BASIC, typeof(int?), true, true){ DisplayName = "Query Start" }; }
         }
 
         public static IExportDataColumn QUERY_END_FIELD
         {
-            get { return new ExportDataColumn("QueryEnd1", ExportDataColumnCategory.DEFAULT, typeof(int?), true, true){ DisplayName = "Query End" }; }
+            get { return new ExportDataColumn("QueryEnd1", ExportDataColumnCategory.BASIC, typeof(int?), true, true){ DisplayName = "Query End" }; }
         }
 
         public static IExportDataColumn LENGTH_FIELD
         {
-            get { return new ExportDataColumn("Length", ExportDataColumnCategory.DEFAULT, typeof(int), true, true){ DisplayName = "Length" }; }
+            get { return new ExportDataColumn("Length", ExportDataColumnCategory.BASIC, typeof(int), true, true){ DisplayName = "Length" }; }
         }
 
         public static IExportDataColumn SCORE_FIELD
         {
-            get { return new ExportDataColumn("Score", ExportDataColumnCategory.DEFAULT, typeof(double?), true, true){ DisplayName = "Score" }; }
+            get { return new ExportDataColumn("Score", ExportDataColumnCategory.BASIC, typeof(double?), true, true){ DisplayName = "Score" }; }
         }
 
         public static IExportDataColumn E_VALUE_FIELD
         {
-            get { return new ExportDataColumn("EValue", ExportDataColumnCategory.DEFAULT, typeof(double?), true, true){ DisplayName = "E-Value" }; }
+            get { return new ExportDataColumn("EValue", ExportDataColumnCategory.BASIC, typeof(double?), true, true){ DisplayName = "E-Value" }; }
         }
 
         public static IExportDataColumn FRAME_FIELD
         {
-            get { return new ExportDataColumn("Frame", ExportDataColumnCategory.DEFAULT, typeof(int?), true, true){ DisplayName = "Frame" }; }
+            get { return new ExportDataColumn("Frame", ExportDataColumnCategory.BASIC, typeof(int?), true, true){ DisplayName = "Frame" }; }
         }
 
         public static IExportDataColumn ORDER_NO_FIELD
         {
-            get { return new ExportDataColumn("OrderNo", ExportDataColumnCategory.DEFAULT, typeof(int?), true, true){ DisplayName = "Order" }; }
+            get { return new ExportDataColumn("OrderNo", ExportDataColumnCategory.BASIC, typeof(int?), true, true){ DisplayName = "Order" }; }
         }
 
         public static IExportDataColumn TOP_FIELD
@@ -126,37 +128,37 @@ namespace Garvanor.Export
             // FASTA columns are not in the DEFAULT or LINK category, so only the three raw
             // alignment lines get OGNL getters. The other FASTA names are computed in
             // BuildColumnGetters.
-            get { return new ExportDataColumn("TopAlignmentLine", ExportDataColumnCategory.FASTA, typeof(string), false, false){DisplayName="Query Seq"}; }
+            get { return new ExportDataColumn("TopAlignmentLine", ExportDataColumnCategory.SEQUENCE, typeof(string), false, false){DisplayName="Query Seq"}; }
         }
 
         public static IExportDataColumn TOP_NO_GAPS_FIELD
         {
-            get { return new ExportDataColumn(TOP_NO_GAPS, ExportDataColumnCategory.FASTA, typeof(string), false, false){DisplayName="Query Seq (no gaps)"}; }
+            get { return new ExportDataColumn(TOP_NO_GAPS, ExportDataColumnCategory.SEQUENCE, typeof(string), false, false){DisplayName="Query Seq (no gaps)"}; }
         }
 
         public static IExportDataColumn MIDDLE_FIELD
         {
-            get { return new ExportDataColumn("MiddleAlignmentLine", ExportDataColumnCategory.FASTA, typeof(string), false, false){DisplayName="Alignment Line"}; }
+            get { return new ExportDataColumn("MiddleAlignmentLine", ExportDataColumnCategory.SEQUENCE, typeof(string), false, false){DisplayName="Alignment Line"}; }
         }
 
         public static IExportDataColumn BOTTOM_FIELD
         {
-            get { return new ExportDataColumn("BottomAlignmentLine", ExportDataColumnCategory.FASTA, typeof(string), false, false){DisplayName="Genome Seq"}; }
+            get { return new ExportDataColumn("BottomAlignmentLine", ExportDataColumnCategory.SEQUENCE, typeof(string), false, false){DisplayName="Genome Seq"}; }
         }
 
         public static IExportDataColumn BOTTOM_NO_GAPS_FIELD
         {
-            get { return new ExportDataColumn(BOTTOM_NO_GAPS, ExportDataColumnCategory.FASTA, typeof(string), false, false){DisplayName="Genome Seq (no gaps)"}; }
+            get { return new ExportDataColumn(BOTTOM_NO_GAPS, ExportDataColumnCategory.SEQUENCE, typeof(string), false, false){DisplayName="Genome Seq (no gaps)"}; }
         }
 
         public static IExportDataColumn ALIGNMENT_FIELD
         {
-            get { return new ExportDataColumn(ALIGNMENT, ExportDataColumnCategory.FASTA, typeof(string), false, false){DisplayName="Full HSP"}; }
+            get { return new ExportDataColumn(ALIGNMENT, ExportDataColumnCategory.SEQUENCE, typeof(string), false, false){DisplayName="Full HSP"}; }
         }
 
         public static IExportDataColumn GENOME_SEQ_FIELD
         {
-            get { return new ExportDataColumn(GENOME_SEQ, ExportDataColumnCategory.FASTA, typeof(string), false, false){DisplayName="Full Genome Sequence"}; }
+            get { return new ExportDataColumn(GENOME_SEQ, ExportDataColumnCategory.SEQUENCE, typeof(string), false, false){DisplayName="Full Genome Sequence"}; }
         }
 
         public BlastHspRowExporter(Blast.BlastTypes? blastType, IList<BlastHspResult> hsps, SequenceStore sequenceStore) : this()
@@ -252,7 +254,7 @@ namespace Garvanor.Export
             Dictionary<string, OgnlExpression> getterCopy;
             // Names that match none of these rules, such as GenomeSequence or the no-gap columns,
             // are handled by name below instead of by OGNL.
-            var getterColumns = columns.Where(c => (Equals(c.Category, ExportDataColumnCategory.DEFAULT) && !"Id".Equals(c.Name)) || Equals(c.Category, ExportDataColumnCategory.LINK) || Equals("TopAlignmentLine", c.Name) || Equals("MiddleAlignmentLine", c.Name) || Equals("BottomAlignmentLine", c.Name));
+            var getterColumns = columns.Where(c => (Equals(c.Category, ExportDataColumnCategory.BASIC) && !"Id".Equals(c.Name)) || Equals(c.Category, ExportDataColumnCategory.BASIC) || Equals("TopAlignmentLine", c.Name) || Equals("MiddleAlignmentLine", c.Name) || Equals("BottomAlignmentLine", c.Name));
             if (getterColumns.Any())
             {
                 // Expressions are added under the lock and then copied, so the per-row loop reads
@@ -263,7 +265,7 @@ namespace Garvanor.Export
                     {
                         if (!getters.ContainsKey(col.Name))
                         {
-                            getters.Add(col.Name, new OgnlExpression(typeof(BlastHspResult), col.Name, col.ValueType));
+                            getters.Add(col.Name, new OgnlExpression(typeof(BlastHspResult), col.Name));
                         }
                     }
 

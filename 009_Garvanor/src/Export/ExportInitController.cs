@@ -643,7 +643,7 @@ namespace Garvanor.Export
 
             if (savedPrefs == null)
             {
-                var displayedColumns = availableColumns.Where(column => column.Category == ExportDataColumnCategory.Standard);
+                var displayedColumns = availableColumns.Where(column => column.Category == ExportDataColumnCategory.BASIC);
                 if (!showInternalIds)
                 {
                     // Without ShowInternalIds, the default columns exclude the internal identifier

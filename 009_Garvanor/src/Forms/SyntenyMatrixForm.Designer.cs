@@ -32,7 +32,7 @@ namespace Garvanor.Forms
         private void InitializeComponent()
         {
             var resources = new System.ComponentModel.ComponentResourceManager(typeof(SyntenyMatrixForm));
-            this.syntenyMatrixControl = new Garvanor.Controls.SyntenyMatrix.SyntenyMatrixControl();
+            this.syntenyMatrixControl = new Garvanor.Controls.SyntenyMatrix.SyntenyMatrixControlEx();
             this.SuspendLayout();
             //
             // syntenyMatrixControl
@@ -60,6 +60,6 @@ namespace Garvanor.Forms
 
         #endregion
 
-        private Controls.SyntenyMatrix.SyntenyMatrixControl syntenyMatrixControl;
+        private Controls.SyntenyMatrix.SyntenyMatrixControlEx syntenyMatrixControl;
     }
 }

@@ -32,6 +32,8 @@ using NorveRel.Plate;
 
 namespace Garvanor.Forms.BlastRun
 {
+    using Blast = Qualara.Blast.Blast;
+
     [Description("Displays the grid of blast HSPs for a blast run")]
     public partial class BlastHspListControl : DevExpress.XtraEditors.XtraUserControl, IBlastView, ISavedStateProvider
     {
