@@ -25,7 +25,7 @@ namespace Garvanor.Blast
             }
             Qualara.Db.NumId hspSetId = default;
             startToken = firstSpace == -1 ? hspSetName : hspSetName.Substring(0, firstSpace);
-            return NumId.TryParse(startToken, ref hspSetId);
+            return NumId.TryParse(startToken, out hspSetId);
         }
 
         /// <summary>

@@ -106,8 +106,8 @@ namespace Garvanor.Blast
                 mapNames.Add(new ExternalMapInfo { MapName = mapName });
             }
 
-            var mapMatchRequest = new CriteriaMapMatchRequest(mapNames, MapSetId, null, null, new List<MatchCriteria> { MatchCriteria.MapName });
-            var mapNameMatchResults = CriteriaMapMatcher.FindMatches(mapMatchRequest).MatchResults.FirstOrDefault(mr => mr.Criterion == MatchCriteria.MapName);
+            var mapMatchRequest = new CriteriaMapMatchRequest(mapNames, MapSetId, null, null, new List<MatchCriteria> { MatchCriteria.MAP_NAME });
+            var mapNameMatchResults = CriteriaMapMatcher.FindMatches(mapMatchRequest).MatchResults.FirstOrDefault(mr => mr.Criterion == MatchCriteria.MAP_NAME);
 
             if (mapNameMatchResults == null)
             {
@@ -120,7 +120,7 @@ namespace Garvanor.Blast
                 // here.
                 var mapMatch = mapNameMatchResults.Matches.FirstOrDefault(m => Equals(m.ExternalMap.MapName, blastMapName));
                 var genomeDnaId = NumId.INVALID_ID;
-                if (mapMatch.MapItem.Reason == MisMatchReason.None)
+                if (mapMatch.MapItem.Reason == MisMatchReason.NONE)
                 {
                     genomeDnaId = mapMatch.MapItem.Map.GenomeDnaId;
                 }

@@ -159,7 +159,7 @@ namespace Garvanor.Export
                 var found = false;
                 // A numeric id counts only if some element has that id. The lookup then uses the
                 // raw input string as a name key.
-                if (NumId.TryParse(name, ref numId))
+                if (NumId.TryParse(name, out numId))
                     if (ids.Contains(numId))
                     {
                         resolved.Add(mapNameToData[name]);

@@ -70,8 +70,8 @@ namespace Garvanor.Forms.Annot {
             if (nucPosInGene == geneCdsSpanEnlarged.End) {
                 return _headerLength + _sequenceAALength; //Just after the end of the AA sequence
             }
-            int transcriptBasedStart = _geneCoords.MapGenomeCoordinateToTranscript(nucPosInGene, GeneCoords.TranscriptPositionRoundMode.RoundUpDown);
-            int cdsBasedStart = _geneCoords.MapGenomeCoordinateToTranscript(_geneCoords.CdsSpan.Start, GeneCoords.TranscriptPositionRoundMode.AsIs);
+            int transcriptBasedStart = _geneCoords.MapGenomeCoordinateToTranscript(nucPosInGene, GeneCoords.TranscriptPositionRoundMode.ROUND_TO_NEXT_EXON_START);
+            int cdsBasedStart = _geneCoords.MapGenomeCoordinateToTranscript(_geneCoords.CdsSpan.Start, GeneCoords.TranscriptPositionRoundMode.NO_ROUND);
             // Integer division picks the codon holding the base: 7 bases into the CDS gives
             // residue 2 after the header.
             return _headerLength + (transcriptBasedStart - cdsBasedStart) / 3;
@@ -88,7 +88,7 @@ namespace Garvanor.Forms.Annot {
             else {
                 // The first base of residue n sits 3 * n bases into the CDS on the transcript.
                 int transcriptOffset = aaIndex > 0 ? aaIndex * 3 : 0;
-                int cdsBasedStart = _geneCoords.MapGenomeCoordinateToTranscript(_geneCoords.CdsSpan.Start, GeneCoords.TranscriptPositionRoundMode.AsIs);
+                int cdsBasedStart = _geneCoords.MapGenomeCoordinateToTranscript(_geneCoords.CdsSpan.Start, GeneCoords.TranscriptPositionRoundMode.NO_ROUND);
                 return _geneCoords.MapTranscriptCoordinateToGenome(cdsBasedStart + transcriptOffset);
             }
         }

@@ -54,7 +54,7 @@ namespace Garvanor.Forms.Annot {
             if (nucPosInGene == geneSpanEnlarged.Start) {
                 return _headerLength;
             }
-            int transcriptPos = _geneCoords.MapGenomeCoordinateToTranscript(nucPosInGene, GeneCoords.TranscriptPositionRoundMode.RoundUpDown);
+            int transcriptPos = _geneCoords.MapGenomeCoordinateToTranscript(nucPosInGene, GeneCoords.TranscriptPositionRoundMode.ROUND_TO_NEXT_EXON_START);
             if (nucPosInGene == geneSpanEnlarged.End) {
                 // The widened end stands for the position after the last base, so it maps one
                 // transcript base further.
@@ -97,8 +97,8 @@ namespace Garvanor.Forms.Annot {
             if (_geneCoords != null) {
                 int exonCounter = 0;
                 foreach (Exon exon in _geneCoords.Exons) {
-                    int geneBasedStart = _geneCoords.MapGenomeCoordinateToTranscript(exon.Start, GeneCoords.TranscriptPositionRoundMode.AsIs);
-                    int geneBasedEnd = _geneCoords.MapGenomeCoordinateToTranscript(exon.End, GeneCoords.TranscriptPositionRoundMode.AsIs);
+                    int geneBasedStart = _geneCoords.MapGenomeCoordinateToTranscript(exon.Start, GeneCoords.TranscriptPositionRoundMode.NO_ROUND);
+                    int geneBasedEnd = _geneCoords.MapGenomeCoordinateToTranscript(exon.End, GeneCoords.TranscriptPositionRoundMode.NO_ROUND);
                     foreach (Interval exonDisplayLine in GetSplicedTextboxIntervalsToCoverRange(geneBasedStart, geneBasedEnd)) {
                         // Exons alternate between two shades so that neighbouring exons stay apart
                         // in the text.

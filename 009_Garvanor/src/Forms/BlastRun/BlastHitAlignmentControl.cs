@@ -258,7 +258,7 @@ namespace Garvanor.Forms.BlastRun
                 this.alignedSeqTextBrush = new SolidBrush(Color.DarkGreen);
                 this.alignedSeqPen = Pens.DarkGreen;
             }
-            else if (AlignedSeqSpan.Ori == ORI.OPPOSITE)
+            else if (AlignedSeqSpan.Ori == ORI.OPP)
             {
                 this.alignedSeqBrush = new SolidBrush(Color.FromArgb(255, 204, 204));
                 this.alignedSeqTextBrush = new SolidBrush(Color.DarkRed);
@@ -383,10 +383,10 @@ namespace Garvanor.Forms.BlastRun
             if(Model.Details.BlastRun != null)
                 switch (Model.Details.BlastRun.SequenceType)
                 {
-                    case NorveRel.Plate.SequenceType.PRO:
+                    case NorveRel.Plate.SequenceType.Protein:
                         nameBuilder.Append("Protein: ");
                         break;
-                    case NorveRel.Plate.SequenceType.RNA:
+                    case NorveRel.Plate.SequenceType.Nucleotide:
                         nameBuilder.Append("Transcript: ");
                         break;
                 }
@@ -404,7 +404,7 @@ namespace Garvanor.Forms.BlastRun
                 // left-aligned.
                 x = (int)(this.alignedSeqRect.Right - nameSize.Width);
             }
-            else if (this.AlignedSeqSpan.Ori == ORI.OPPOSITE)
+            else if (this.AlignedSeqSpan.Ori == ORI.OPP)
             {
                 arrow = new Rectangle(inflatedAlSeqRect.Left- 5 - inflatedAlSeqRect.Height * 2, inflatedAlSeqRect.Top, inflatedAlSeqRect.Height * 2, inflatedAlSeqRect.Height);
                 x = this.alignedSeqRect.X;

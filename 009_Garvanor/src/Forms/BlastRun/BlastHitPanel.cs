@@ -736,7 +736,7 @@ namespace Garvanor.Forms.BlastRun {
                     case SequenceType.Protein:
                         alignedSeqLabel.Append("Protein");
                         break;
-                    case SequenceType.Transcript:
+                    case SequenceType.Nucleotide:
                         alignedSeqLabel.Append("Transcript");
                         break;
                 }

@@ -109,7 +109,7 @@ namespace Garvanor.Forms.BlastRun
             if (mapData.Maps != null)
             {
                 // Create the image mapping
-                SequenceType seqType = Controller.BlastRun == null ? SequenceType.Prot : Controller.BlastRun.SequenceType;
+                SequenceType seqType = Controller.BlastRun == null ? SequenceType.Protein : Controller.BlastRun.SequenceType;
                 // Deferred query: the HSP hit lists are only built when the ToList below
                 // enumerates it.
                 var maps = mapData.Maps.Select(map => Tuple.Create(map, map.Hsps

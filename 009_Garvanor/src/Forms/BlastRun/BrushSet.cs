@@ -44,13 +44,13 @@ namespace Garvanor.Forms.BlastRun
 		}
 
 		/// <summary>
-		/// ORI.PAL picks the opposite-strand palette and every other orientation picks the direct
+		/// ORI.OPP picks the opposite-strand palette and every other orientation picks the direct
 		/// one; the index wraps modulo the palette size, so neighbouring hits cycle through four
 		/// colours. A negative index would give a negative remainder and fail.
 		/// </summary>
 		public static BrushSet GetBrush(ORI ori, int index)
 		{
-			return ori == ORI.PAL ? OPP_BRUSHES[index % OPP_BRUSHES.Length] : DIR_BRUSHES[index % DIR_BRUSHES.Length];
+			return ori == ORI.OPP ? OPP_BRUSHES[index % OPP_BRUSHES.Length] : DIR_BRUSHES[index % DIR_BRUSHES.Length];
 		}
 
 		static BrushSet()

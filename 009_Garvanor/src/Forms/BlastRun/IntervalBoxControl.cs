@@ -29,7 +29,7 @@ namespace Garvanor.Forms.BlastRun
 				{
 					// Base pairs are shown as whole numbers; centimorgans keep three decimals.
 					case DistanceUnitTypes.BP_DU: format = "{0:N0} bp"; break;
-					case DistanceUnitTypes.Centimorgan: format = "{0:N3} cM"; break;
+					case DistanceUnitTypes.CM_DU: format = "{0:N3} cM"; break;
 					default: format = "{0:N0}"; break;
 				}
 

@@ -204,13 +204,13 @@ namespace Garvanor.Forms.ShowHideTracks
       {
         fields.Add(new FieldInfo("DisplayMode", "Display Mode", typeof(string), true, null)
                    {
-                     Widget = FieldInfo.WidgetType.COMBO_BOX,
+                     Widget = FieldInfo.WidgetType.ComboBox,
                      OptionsList = Enum.GetNames(typeof(DisplayMode)).ToList()
                    });
         // The Collapsed column can be edited for every map type except CONSENSUS.
         fields.Add(new FieldInfo(COLLAPSED_STATE_PROPERTY_NAME, "Collapsed", typeof(bool), this.MapType != MapType.CONSENSUS, null)
                    {
-                     Widget = FieldInfo.WidgetType.CHECK_BOX,
+                     Widget = FieldInfo.WidgetType.Checkbox,
                    });
       }
       this.trackSearchTree.Fields = fields;
@@ -365,7 +365,7 @@ namespace Garvanor.Forms.ShowHideTracks
       // The collapsed column is always drawn as a check box. The per-row list of display modes is
       // supplied only for the focused cell.
       if (widget.FieldName == COLLAPSED_STATE_PROPERTY_NAME)
-        widget.Widget = FieldInfo.WidgetType.CHECK_BOX;
+        widget.Widget = FieldInfo.WidgetType.Checkbox;
 
       if (widget.IsFocused == false)
         return;
