@@ -1,6 +1,7 @@
 using DevExpress.XtraEditors;
 using DevExpress.Data.Extensions;
 using TorleNex;
+using TorleNex.HugeTextBoxEx;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -821,20 +822,20 @@ namespace Garvanor.Forms
                 if (selLength == 0)
                 {
                     //beam cursor
-                    highlightedRange = new Interval(start, start, ORI.Plus);
+                    highlightedRange = new Interval(start, start, ORI.DIR);
                     highlightedRange.Name = BeamCursor;
                 }
                 else
-                    highlightedRange = new Interval(start, end - 1, ORI.Plus);
+                    highlightedRange = new Interval(start, end - 1, ORI.DIR);
             }
             else
             {
                 if(selLength == 0){
                     //beam cursor
-                    highlightedRange = new Interval(start, start, ORI.Plus);
+                    highlightedRange = new Interval(start, start, ORI.DIR);
                     highlightedRange.Name = BeamCursor;
                 }else
-                    highlightedRange = new Interval(end, start - 1, ORI.Plus);
+                    highlightedRange = new Interval(end, start - 1, ORI.DIR);
             }
 
             OnHighlightedRangeChanged(new HighlightedRangeChangedEventArgs(highlightedRange));
