@@ -3,23 +3,24 @@ using System.Collections.Generic;
 namespace EvvoLia
 {
     /// <summary>
-    /// Small checks on translated sequence.
+    /// Small helpers over sequence text.
     /// </summary>
     public static class BioUtilities
     {
         /// <summary>
-        /// The 0-based indexes of the stop codons, written '*', in a protein sequence, in order;
-        /// none for a null or empty sequence. "M*K*" gives 1 and 3.
+        /// The zero-based indexes of the stop codons ('*') in a translated protein, in order; none
+        /// for a null or empty protein.
         /// </summary>
-        public static IList<int> FindStopCodonIndexes(string proteinSequence)
+        public static IList<int> FindStopCodonIndexes(string protein)
         {
             var indexes = new List<int>();
-            if (string.IsNullOrEmpty(proteinSequence)) return indexes;
-            for (int i = 0; i < proteinSequence.Length; i++)
+            for (int i = 0; i < (protein?.Length ?? 0); i++)
             {
-                if (proteinSequence[i] == '*') indexes.Add(i);
+                if (protein[i] == '*')
+                {
+                    indexes.Add(i);
+                }
             }
-
             return indexes;
         }
     }
