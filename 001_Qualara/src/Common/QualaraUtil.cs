@@ -572,6 +572,18 @@ namespace Qualara.Common
         }
 
         /// <summary>
+        /// What is left of the stream, as bytes; the stream stays open.
+        /// </summary>
+        public static byte[] ReadWholeStream(Stream from)
+        {
+            using (var to = new MemoryStream())
+            {
+                from.CopyTo(to);
+                return to.ToArray();
+            }
+        }
+
+        /// <summary>
         /// A stream that gzip-compresses what is written to it into the given stream.
         /// </summary>
         public static Stream CompressBinaryStream(this Stream output)
@@ -722,6 +734,14 @@ namespace Qualara.Common
             return Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
         }
 
+        /// <summary>
+        /// The version of the program that runs, from its entry assembly.
+        /// </summary>
+        public static Version GetAppVersion()
+        {
+            return (Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()).GetName().Version;
+        }
+
         public static void PrintProgramHeader(string greeting, string subTitle, Type parametersType)
         {
             var assembly = Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly();
@@ -742,6 +762,19 @@ namespace Qualara.Common
             if (file.Directory != null && !file.Directory.Exists)
                 file.Directory.Create();
             return new StreamWriter(file.FullName, true) { AutoFlush = true };
+        }
+
+        /// <summary>
+        /// Moves the items that the source holds from the source to the destination, in the order
+        /// given; items that the source does not hold are left alone.
+        /// </summary>
+        public static void MoveRange<T>(this ICollection<T> destination, ICollection<T> source, IEnumerable items)
+        {
+            foreach (var item in items.Cast<T>().ToList())
+            {
+                if (source.Remove(item))
+                    destination.Add(item);
+            }
         }
 
         /// <summary>
