@@ -436,7 +436,7 @@ select pos, {"stats_crosstab (var1,qual_value,'CHISQ_SIG')"} as tscore from(
             using (var db = new QualaraDb(
                 connectionString: MapDb.ConnectionString,
                 readOnly: false,
-                commandCache:null))
+                commandTextCache: null))
             {
                 return GetNgsMapSets(db);
             }

@@ -4,9 +4,9 @@ namespace Qualara.Common
     /// A message about one line of a file being read: its line number, how serious it is and the
     /// text, formatted from a format string and arguments when arguments are given.
     /// </summary>
-    public class FileParseMessage
+    public class FileParseMessage : System.ICloneable
     {
-        public int LineNo { get; }
+        public int LineNo { get; set; }
         public ErrorSeverity Severity { get; }
         public string Message { get; }
 
@@ -15,6 +15,11 @@ namespace Qualara.Common
             LineNo = lineNo;
             Severity = severity;
             Message = args == null || args.Length == 0 ? message : string.Format(message, args);
+        }
+
+        public object Clone()
+        {
+            return MemberwiseClone();
         }
 
         public override string ToString()

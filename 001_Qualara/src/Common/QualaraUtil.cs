@@ -130,7 +130,7 @@ namespace Qualara.Common
             return a.SetEquals(b);
         }
 
-        public static bool DisctionariesEqual<TK, TV>(IDictionary<TK, TV> a, IDictionary<TK, TV> b)
+        public static bool DisctionariesEqual<TK, TV>(this IDictionary<TK, TV> a, IDictionary<TK, TV> b)
         {
             if (ReferenceEquals(a, b)) return true;
             if (a == null || b == null || a.Count != b.Count) return false;
@@ -689,6 +689,45 @@ namespace Qualara.Common
                 }
             }
             return (long)(double.Parse(text.Trim(), System.Globalization.CultureInfo.InvariantCulture) * multiplier);
+        }
+
+        public static bool IsUnderMono()
+        {
+            return Type.GetType("Mono.Runtime") != null;
+        }
+
+        /// <summary>
+        /// Runs the command line with /bin/sh and returns what it printed, trimmed.
+        /// </summary>
+        public static string ExecuteLinuxCommand(string command)
+        {
+            var startInfo = new ProcessStartInfo("/bin/sh", "-c \"" + command.Replace("\"", "\\\"") + "\"")
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                CreateNoWindow = true
+            };
+            using (var process = Process.Start(startInfo))
+            {
+                var output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                return output.Trim();
+            }
+        }
+
+        /// <summary>
+        /// A folder name for a file: its name without extension, with characters other than
+        /// letters, digits, '-' and '_' as '_', then '_' and eight hex digits of the path's
+        /// MD5, so files of the same name in different folders get different names.
+        /// </summary>
+        public static string ShortUniqueFileName(string path)
+        {
+            var name = Regex.Replace(Path.GetFileNameWithoutExtension(path) ?? "", @"[^A-Za-z0-9_\-]", "_");
+            using (var md5 = System.Security.Cryptography.MD5.Create())
+            {
+                var hash = md5.ComputeHash(Encoding.UTF8.GetBytes(path));
+                return name + "_" + BitConverter.ToString(hash, 0, 4).Replace("-", "");
+            }
         }
 
         public static string GetExePath()

@@ -67,10 +67,10 @@ namespace Qualara.IO
             {
                 int version = ReadVersion(stream);
                 if (!versions.TryGetValue(version, out var registration) || registration.Decoder == null)
-                    throw new InvalidDataException($"Unknown version {version} of {typeof(T).Name}");
+                    throw new EncoderDecoderWrongVersionException(version, $"Unknown version {version} of {typeof(T).Name}");
                 registration.Decoder(stream, instance, version);
                 if (registration.Validator != null && !registration.Validator(instance))
-                    throw new InvalidDataException($"Invalid {typeof(T).Name} read from version {version}");
+                    throw new EncoderDecoderFormatException($"Invalid {typeof(T).Name} read from version {version}");
                 return true;
             }
             catch (Exception ex) when (lenient && (ex is InvalidDataException || ex is EndOfStreamException || ex is IOException))
@@ -89,7 +89,7 @@ namespace Qualara.IO
             {
                 int version = ReadVersion(stream);
                 if (!versions.ContainsKey(version))
-                    throw new InvalidDataException($"Unknown version {version} of {typeof(T).Name}");
+                    throw new EncoderDecoderWrongVersionException(version, $"Unknown version {version} of {typeof(T).Name}");
                 return true;
             }
             catch (Exception) when (!throwOnError)
@@ -121,7 +121,7 @@ namespace Qualara.IO
                 stream.Position = start;
                 return 0;
             }
-            throw new InvalidDataException($"The stream does not hold a {typeof(T).Name}");
+            throw new EncoderDecoderFormatException($"The stream does not hold a {typeof(T).Name}");
         }
     }
 }

@@ -110,7 +110,7 @@ namespace Qualara.IO
 		public override Stream CurrentFileStream => stream;
 
 		public override StreamFileInfo? CurrentFileInfo => index >= 0 && index < files.Length
-			? new StreamFileInfo {FileName = files[index].Name, FileLength = files[index].Length, ModificationTime = files[index].LastWriteTime}
+			? new StreamFileInfo {FileName = files[index].Name, FileLength = files[index].Length, ModificationTime = files[index].LastWriteTime, CreationTime = files[index].CreationTime}
 			: (StreamFileInfo?) null;
 
 		public override long CurrentFilePosition => stream?.Position ?? 0;

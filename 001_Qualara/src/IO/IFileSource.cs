@@ -11,6 +11,7 @@ namespace Qualara.IO
 		public string FileName { get; set; }
 		public long? FileLength { get; set; }
 		public DateTime? ModificationTime { get; set; }
+		public DateTime? CreationTime { get; set; }
 	}
 
 	/// <summary>

@@ -93,15 +93,13 @@ and gdv.chromosome_id is not null ";
         public ICollection<NamedPoint> LoadExpressionPlot(ICollection<NumId> controlSampleIds, ICollection<NumId> treatmentSampleIds, ICancellableTask task = null)
         {
             try {
-                // ReportProgress is called on task without a null check, although the parameter
-                // defaults to null.
-                task.ReportProgress(0);
+                TaskUtils.ReportProgress(task, 0);
                 var control = GetAvgGeneExpressionForSamples(controlSampleIds);
-                task.ReportProgress(33);
+                TaskUtils.ReportProgress(task, 33);
                 var treatment = GetAvgGeneExpressionForSamples(treatmentSampleIds);
-                task.ReportProgress(66);
+                TaskUtils.ReportProgress(task, 66);
                 var result = XYChartModel.CalcScatterPoints(control, treatment);
-                task.ReportProgress(100);
+                TaskUtils.ReportProgress(task, 100);
                 return result; 
             } catch (TaskCancelledException) {
                 return null;

@@ -4,6 +4,7 @@ using System.Linq;
 using Qualara.Common;
 using Qualara.Common.ByteString;
 using Qualara.Db;
+using Qualara.IO.TinyJson;
 using Qualara.Exceptions;
 using NorveRel.Snp;
 using Dao.Ngs;

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Qualara.Common;
+using Qualara.Common.ByteString;
 using Qualara.Db;
 using Qualara.Db.Factory;
 using Qualara.Collections.Generic;
@@ -451,7 +452,7 @@ namespace NorveRel.Ngs
 			{
 				// Any warning above Info severity is sent at once rather than waiting for the
 				// throttle.
-				if (pp.Warnings.Any(w => w.Severity != FileParseMessage.SeverityLevel.Info))
+				if (pp.Warnings.Any(w => w.Severity != ErrorSeverity.Message))
 					fireEvents = true;
 			}
 			if (!fireEvents)
@@ -681,7 +682,7 @@ where
 			foreach (byte tileNo in tiler.AllSampleTileNos[chromNo].Where(tileNo => tileStart < 0 || tileNo * 6400000 == tileStart))
 			{
 				int pos = tileNo * 6400000;
-				byte[] header = tiler.ReadHeadBlockToMemory(chromNo, tileNo);
+				byte[] header = tiler.ReadHeadBlockToMemory(chromNo, tileNo, false);
 				byte[] block = null;
 				bool isCensored = true;
 				// A sampled block is tried first for low-res; if the file has none, the full SNP
@@ -697,7 +698,7 @@ where
 					isCensored = true;
 				}
 				int snpCount = tiler.GetTileSnpCount(chromNo, sampleNo, tileStart >= 0 ? tileStart : tileNo);
-				var tile = new SnpTile(header, block)
+				var tile = new SnpTile(header, block, false)
 				{
 					DnaLibraryId = new NumId(dnaLibId),
 					GenomeDnaId = genomeDnaId,

@@ -572,7 +572,7 @@ namespace NorveRel.Ngs {
 					}
 					
 					// Indel Alleles compressed
-					indelStrings = ListCompressor.Decompress(ms).ToArray();
+					indelStrings = ListCompressor.Decompress<ByteString>(ms).ToArray();
 				}
 
 				var entries = new VcfTileHeadEntry[posDistances.Length];

@@ -4,6 +4,8 @@ using System.Linq.Expressions;
 
 namespace NorveRel.QuantModels
 {
+    using Expression = System.Linq.Expressions.Expression;
+
     /// <summary>
     /// Compiles a per-type conversion of KeyValuePair.Value to float once per T; the static
     /// constructor throws if T has no conversion to float.

@@ -4,6 +4,7 @@ using Qualara;
 using Qualara.Collections.Generic;
 using Qualara.Common;
 using Qualara.Common.ByteString;
+using Humanizer;
 using Qualara.Db;
 using Qualara.Threading;
 using JetBrains.Annotations;

@@ -6,6 +6,7 @@ using Qualara.Db.Query;
 using Qualara.Threading;
 using NorveRel.SnpModels;
 using NorveRel.VCF;
+using Dao.Ngs;
 using System;
 using System.Collections.Generic;
 using System.IO;

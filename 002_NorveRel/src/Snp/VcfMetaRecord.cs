@@ -51,7 +51,7 @@ namespace NorveRel.Snp
 
 
         public VcfMetaRecord(long vcfId, string filename, long fileLength, DateTime timeStamp, 
-            long mapSetId, string mapSetName, int version, int nSnps) : base(filename)
+            long mapSetId, string mapSetName, int version = 1, int nSnps = 0) : base(filename)
         {
             VcfId = vcfId;
             FileLength = fileLength;

@@ -201,7 +201,7 @@ namespace NorveRel.Snp
     {
         public readonly IDictionary<long, long> PairIds;
 
-        public VcfContigPairs(string id, int snpCount, int length, string species, string url)
+        public VcfContigPairs(string id, int snpCount, int length, string species = null, string url = null)
             : base(id, snpCount, length, species, url)
         {
             PairIds = new Dictionary<long, long>();

@@ -215,7 +215,7 @@ namespace NorveRel.SnpModels
                             RefIndex = mutation.Ref,
                             Dosage = mutation.Dosage,
                             IsIndel = mutation.IsIndel,
-                            PloidFormat = mutation.IsPolyploid ? SnpPloidFormat.Multiploid : SnpPloidFormat.OldDiploidOnly,
+                            PloidFormat = mutation.IsPolyploid ? 4 : 2,
                             Phase = mutation.Phase,
                             SetRefFirstChar = mutation.RefByte
                         };

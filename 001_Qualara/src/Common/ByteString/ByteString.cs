@@ -36,6 +36,15 @@ namespace Qualara.Common.ByteString {
             length = part.Length;
         }
 
+        /// <summary>
+        /// A copy of the part of bytes at part.
+        /// </summary>
+        public ByteString(byte[] bytes, PosLen part) {
+            data = new byte[part.Length];
+            Buffer.BlockCopy(bytes, part.Pos, data, 0, part.Length);
+            length = part.Length;
+        }
+
         public int Length => length;
 
         public byte this[int index] {
@@ -75,6 +84,22 @@ namespace Qualara.Common.ByteString {
             return IndexOf((byte) c, start, end);
         }
 
+        /// <summary>
+        /// The first index at or after start where sub begins; -1 when not found.
+        /// </summary>
+        public int IndexOf(ByteString sub, int start = 0) {
+            if (start < 0)
+                start = 0;
+            for (var i = start; i + sub.length <= length; i++) {
+                var j = 0;
+                while (j < sub.length && data[i + j] == sub.data[j])
+                    j++;
+                if (j == sub.length)
+                    return i;
+            }
+            return -1;
+        }
+
         public ByteString Substring(int start) {
             return Substring(start, length - start);
         }
@@ -92,6 +117,10 @@ namespace Qualara.Common.ByteString {
                 if (data[i] != prefix.data[i])
                     return false;
             return true;
+        }
+
+        public bool StartsWith(char c) {
+            return length > 0 && data[0] == (byte) c;
         }
 
         public bool StartsWith(string prefix) {
@@ -330,7 +359,18 @@ namespace Qualara.Common.ByteString {
             return new ByteString(result);
         }
 
-        public static explicit operator ByteString(string s) {
+        /// <summary>
+        /// A string joined with a ByteString gives a string, as string concatenation does.
+        /// </summary>
+        public static string operator +(string a, ByteString b) {
+            return a + b?.ToString();
+        }
+
+        public static string operator +(ByteString a, string b) {
+            return a?.ToString() + b;
+        }
+
+        public static implicit operator ByteString(string s) {
             return s == null ? null : new ByteString(s);
         }
 

@@ -147,7 +147,7 @@ namespace Dao.Ngs
             return GetHeadFileName(tiler.GetChromOrderNo(chromName), tileNo);
         }
 
-        public string GetDirectoryPath(int chromOrderNo, int smplNo, TileBlockType tileBlockType)
+        public string GetDirectoryPath(int chromOrderNo, int smplNo, TileBlockType tileBlockType = TileBlockType.Snp)
         {
             string tileTypeDir;
             switch (tileBlockType)
