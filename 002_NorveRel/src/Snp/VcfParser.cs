@@ -131,6 +131,8 @@ namespace NorveRel.Snp {
                         var kvp = SplitKeyValue(txt.Substring(2).Trim());
                         if (kvp.Key == "INFO") {
                             Vcf.Infos.Add(ParseInfo(kvp.Value));
+                        } else if (kvp.Key == "contig") {
+                            Vcf.Contigs.Add(ParseContig(kvp.Value));
                         }
                     } catch (Exception) {
                         if (txt.StartsWith("##FILTER") || txt.StartsWith("##INFO") || txt.StartsWith("##FORMAT")) {

@@ -5,13 +5,19 @@ namespace Qualara.Collections.Generic {
     /// <summary>
     /// A dictionary whose indexer does not throw for a missing key: with a factory it creates the
     /// value, stores it and returns it; otherwise it returns the default value given to the
-    /// constructor, without storing it.
+    /// constructor, without storing it. Made without arguments, a dictionary of a class that has a
+    /// constructor without parameters (a collection, say) creates and stores a new one; for other
+    /// value types it returns their default.
     /// </summary>
     public class SafeDictionary<TKey, TValue> : Dictionary<TKey, TValue> {
         private readonly Func<TValue> factory;
         private readonly TValue defaultValue;
 
-        public SafeDictionary() { }
+        public SafeDictionary() {
+            var type = typeof(TValue);
+            if (!type.IsValueType && !type.IsAbstract && type != typeof(string) && type.GetConstructor(Type.EmptyTypes) != null)
+                factory = () => (TValue) Activator.CreateInstance(type);
+        }
 
         public SafeDictionary(TValue defaultValue) {
             this.defaultValue = defaultValue;

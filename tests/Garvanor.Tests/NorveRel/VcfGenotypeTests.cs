@@ -1,0 +1,153 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using Dao.Ngs;
+using NorveRel.Common;
+using NorveRel.Snp;
+using NorveRel.SnpModels;
+using Qualara.Common;
+using Qualara.Common.ByteString;
+using Qualara.Exceptions;
+using Qualara.IO;
+using Xunit;
+
+namespace Garvanor.Tests.NorveRel
+{
+    /// <summary>
+    /// Reading a VCF file into SNP models as the NGS DAO does: VcfParser reads the header, the
+    /// tiler writes each sample's tiles, and the tiles read back decode to SNP models.
+    /// </summary>
+    public class VcfGenotypeTests
+    {
+        private static readonly string VcfPath = Path.GetFullPath(Path.Combine("Data", "NorveRel", "genotypes.vcf"));
+
+        private static readonly Lazy<VcfTiler> Tiled = new Lazy<VcfTiler>(() =>
+        {
+            Tile(VcfPath, out var chroms);
+            Assert.Equal(new[] { "chr1", "chr2" }, chroms);
+            var tiler = new VcfTiler(VcfFileDao.VcfRootDir);
+            Assert.True(tiler.ReadIndexFiles(VcfPath, true));
+            return tiler;
+        });
+
+        private class RecordingHandler : IVcfParseHandler
+        {
+            public IList<string> Samples;
+            public IList<VcfContigPairs> Contigs;
+            public long VcfId { get; set; }
+            public void GotHeader(string fileFormat, IList<string> genotypeNames, IList<VcfContigPairs> contigs, IList<VcfInfo> infos)
+            {
+                Samples = genotypeNames;
+                Contigs = contigs;
+            }
+            public void GotSnpLine(int genotypeOrderNo, VcfSnp snpLine, FileParseMessage warning) { }
+            public void SaveSnpTile(long pairId, int snpCount, CompressedSnpBlock block) { }
+            public void DeleteEmptyPairs() { }
+            public IDictionary<long, long> CreatePairs(string chromName, IDictionary<int, long> dnaLibIdsByGenotype) => new Dictionary<long, long>();
+            public void SaveCoverageTile(long pairId, string chromName, int genotypeOrderNo, CompressedCoverageBlock block) { }
+            public void Close() { }
+        }
+
+        private static void Tile(string path, out List<string> chroms)
+        {
+            chroms = new List<string>();
+            using (var fileSource = FileSourceFactory.GetFileSource(path))
+            {
+                Assert.True(fileSource.NextFile());
+                new VcfParser(new RecordingHandler()).CreateTilesWhileReadingFile(fileSource, path, ref chroms, new ConsoleProgressReporter("tiling"));
+            }
+        }
+
+        private static IEnumerable<SnpTile> Tiles(string chrom, string sample)
+        {
+            var tiler = Tiled.Value;
+            int chromNo = tiler.GetChromOrderNo(chrom), sampleNo = tiler.GetSampleOrderNo(sample);
+            foreach (byte tileNo in tiler.AllSampleTileNos[chromNo])
+                yield return new SnpTile(tiler.ReadHeadBlockToMemory(chromNo, tileNo, false),
+                    tiler.ReadTileBlockToMemory(chromNo, sampleNo, tileNo, false, TileBlockType.Snp), false);
+        }
+
+        private static Dictionary<int, SnpModel> Snps(string chrom, string sample) =>
+            Tiles(chrom, sample).SelectMany(t => t.DecodeAsStream()).ToDictionary(s => s.Pos);
+
+        private static ByteStringReader Reader(string text) => new ByteStringReader(new MemoryStream(Encoding.ASCII.GetBytes(text)));
+
+        [Fact]
+        public void VcfFile_TiledPerSample_ReadsBackAsSnpModels()
+        {
+            // Positions are 0-based; a heterozygous call is a mix of REF and ALT.
+            var s1 = Snps("chr1", "S1");
+            Assert.Equal(SnpModel.DosageType.Mix, s1[99].Dosage);
+            Assert.Equal("ag", new string(s1[99].VariablesChar));
+            // 1/2 names the second ALT.
+            Assert.Equal("tg", new string(s1[249].VariablesChar));
+            Assert.Equal(SnpModel.DosageType.AntiReference, s1[249].Dosage);
+
+            var s2 = Snps("chr1", "S2");
+            Assert.Equal(SnpModel.DosageType.AntiReferenceAndSame, s2[99].Dosage);
+            // The no-call ./. gives S2 no SNP there.
+            Assert.False(s2.ContainsKey(249));
+            Assert.True(Snps("chr1", "S3")[99].IsReference);
+
+            // Phased calls keep their allele order.
+            Assert.Equal("ct", new string(Snps("chr2", "S1")[39].VariablesChar));
+            var phased = Snps("chr2", "S2")[39];
+            Assert.Equal("tc", new string(phased.VariablesChar));
+            Assert.NotEqual(SnpModel.PhaseType.NotPhased, phased.Phase);
+        }
+
+        [Fact]
+        public void IndelAlleles_AreAlignedAgainstRef()
+        {
+            var snps = Snps("chr1", "S1");
+            Assert.True(snps[299].IsIndel);
+            Assert.False(snps[99].IsIndel);
+
+            var indels = Tiles("chr1", "S1").Select(t => t.DecodeSnps().Indels).Single();
+            // A deletion shows '-' where REF has a base, an insertion is bracketed.
+            Assert.Equal(new[] { "A-", "AT" }, indels[299].Select(a => a.ToString()).ToArray());
+            Assert.Equal(new[] { "G[TT]", "G" }, indels[399].Select(a => a.ToString()).ToArray());
+            // A reference call on a one-base REF is no indel.
+            Assert.False(Snps("chr1", "S2")[399].IsIndel);
+        }
+
+        [Fact]
+        public void LineWithMissingSampleColumns_StopsTiling()
+        {
+            var path = Path.Combine(Path.GetTempPath(), "short-line-" + Guid.NewGuid().ToString("N") + ".vcf");
+            File.WriteAllText(path, string.Join("\n", File.ReadLines(VcfPath).Take(5)) + "\nchr1\t120\t.\tA\tG\t50\tPASS\t.\tGT\t0/1\t1/1\n");
+            try
+            {
+                Assert.Throws<QualaraException>(() => Tile(path, out _));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
+        public void Header_NamesDeclaredContigs_AndKeepsSamplesIncludedButNotExcluded()
+        {
+            var handler = new RecordingHandler();
+            using (var reader = Reader(File.ReadAllText(VcfPath)))
+                Assert.True(new VcfParser(handler).ParseHeader(reader, new[] { "S1", "S3" }, new[] { "S1" }));
+
+            Assert.Equal(new[] { "S3" }, handler.Samples);
+            Assert.Equal(new[] { "chr1", "chr2" }, handler.Contigs.Select(c => c.Id).ToArray());
+            Assert.Equal(100000, handler.Contigs[0].Length);
+        }
+
+        [Fact]
+        public void NotAVcfFile_OrNoSampleColumns_IsRejected()
+        {
+            Assert.Throws<FormatException>(() => new VcfParser(new RecordingHandler()).ParseHeader(Reader("##fileformat=VCFv3.3\n")));
+
+            var handler = new RecordingHandler();
+            Assert.False(new VcfParser(handler).ParseHeader(Reader("##fileformat=VCFv4.1\n#CHROM\tPOS\tID\tREF\tALT\tQUAL\tFILTER\tINFO\n")));
+            Assert.Null(handler.Samples);
+        }
+    }
+}
