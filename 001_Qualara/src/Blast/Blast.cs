@@ -31,6 +31,16 @@ namespace Qualara.Blast
             TBlastNPep
         }
 
+        /// <summary>
+        /// How the names of the BLAST databases are made: from the organism's genome alone, or
+        /// with the accession of the map set in them.
+        /// </summary>
+        public enum BlastDbNameTypes
+        {
+            Organism,
+            MapSetAccession
+        }
+
         public static readonly char[] ccCOMMA = { ',' };
         public static readonly char[] ccSEPARATOR = { ' ', '=' };
         public static readonly char[] ccSTRAND_SEP = { ' ', '=', '/' };

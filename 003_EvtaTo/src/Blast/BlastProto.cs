@@ -13,6 +13,8 @@ using WwwShared.Dao;
 using WwwShared.Map;
 
 namespace EvtaTo.Blast {
+	using BlastHsp = NorveRel.Plate.BlastHsp;
+
 	/// <summary>
 	/// Protobuf layout for the search types. Field numbers are wire tags, so changing or reusing
 	/// one breaks data that is already serialized.
