@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
+using System.Threading;
 using EvtaTo.Auth;
 using EvtaTo.Diagnostics;
 using EvtaTo.Filters;
@@ -99,25 +100,57 @@ namespace EvtaTo
 
         /// <summary>
         /// Sends the request, up to retryCount times while the server can't be reached or times
-        /// out; each such server is taken offline, so the next try goes to another one. A response
-        /// whose ResponseStatus carries an ErrorCode is thrown as a QualaraApiException.
+        /// out (see <see cref="MaxFailureCount"/>). A response whose ResponseStatus carries an
+        /// ErrorCode is thrown as a QualaraApiException.
         /// </summary>
         public TResponse Send<TResponse, TArg>(TArg request, int retryCount)
+        {
+            return Call(client =>
+            {
+                var response = client.Send<TResponse>(request);
+                var status = (response as IApiResponse)?.ResponseStatus;
+                if (!string.IsNullOrEmpty(status?.ErrorCode))
+                    throw new QualaraApiException(status);
+                return response;
+            }, retryCount);
+        }
+
+        /// <summary>
+        /// Runs a call that talks to the server through the client itself, with a client set up
+        /// for the online server, retried as <see cref="Send{TResponse,TArg}(TArg)"/> is.
+        /// </summary>
+        protected TResult Execute<TArg, TResult>(Func<ServiceClientBase, TArg, TResult> call, TArg request)
+        {
+            return Call(client => call(client, request), DEFAULT_RETRY_COUNT);
+        }
+
+        /// <summary>
+        /// How many tries in a row may fail because the server can't be reached or times out
+        /// before that server is taken offline, so that the next try goes to another one; 0 keeps
+        /// servers online whatever fails.
+        /// </summary>
+        public int MaxFailureCount { get; set; } = 1;
+
+        private int failureCount;
+
+        private TResult Call<TResult>(Func<ServiceClientBase, TResult> call, int retryCount)
         {
             for (int attempt = 1;; attempt++)
             {
                 var creds = FindOnlineCredentials(ConnectionGroupManager);
                 try
                 {
-                    var response = GetClient(creds).Send<TResponse>(request);
-                    var status = (response as IApiResponse)?.ResponseStatus;
-                    if (!string.IsNullOrEmpty(status?.ErrorCode))
-                        throw new QualaraApiException(status);
-                    return response;
+                    var result = call(GetClient(creds));
+                    failureCount = 0;
+                    return result;
                 }
                 catch (Exception ex) when (attempt < retryCount && (ex is TimeoutException || ex is WebException))
                 {
-                    ConnectionGroupManager?.TakeOffline(creds);
+                    if (MaxFailureCount > 0 && Interlocked.Increment(ref failureCount) >= MaxFailureCount)
+                    {
+                        failureCount = 0;
+                        ConnectionGroupManager?.TakeOffline(creds);
+                    }
                 }
             }
         }

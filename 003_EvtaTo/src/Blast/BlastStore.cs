@@ -73,14 +73,14 @@ namespace EvtaTo.Blast {
 
 			// Maps are resolved locally through TreeStore, and their flag is cleared so the DAO
 			// does not load them again.
-			if ((itemsFlags & BlastDetailsRequest.Item.MapsForGenomeDnaIds) > 0 && request.GenomeDnaIds != null) {
+			if ((itemsFlags & BlastDetailsRequest.Item.GenomeDna) > 0 && request.GenomeDnaIds != null) {
 				mapList = TreeStore.GetMapsByGenomeDnaId(request.GenomeDnaIds);
-				itemsFlags &= ~BlastDetailsRequest.Item.MapsForGenomeDnaIds;
+				itemsFlags &= ~BlastDetailsRequest.Item.GenomeDna;
 			}
 
-			if ((itemsFlags & BlastDetailsRequest.Item.MapsForMapIds) > 0 && request.MapIds != null) {
+			if ((itemsFlags & BlastDetailsRequest.Item.MapsWithHits) > 0 && request.MapIds != null) {
 				var maps = TreeStore.GetMapsById(request.MapIds);
-				itemsFlags &= ~BlastDetailsRequest.Item.MapsForMapIds;
+				itemsFlags &= ~BlastDetailsRequest.Item.MapsWithHits;
 				// Maps found by id are merged with the maps found by genome DNA id. Either side
 				// may be null.
 				mapList = MapItemList.Merge(mapList, maps);

@@ -72,7 +72,7 @@ namespace EvtaTo.Search.SolrSearch
         private ITrackDao TrackDao
         {
             // Created lazily so that CrsDbFactory can be assigned after construction.
-            get { return _crsDbTrackDao ?? (_crsDbTrackDao = new CrsDbTrackDao { CrsDbFactory = this.CrsDbFactory }); }
+            get { return _crsDbTrackDao ?? (_crsDbTrackDao = new CrsDbTrackDao { QualaraDbFactory = this.CrsDbFactory }); }
         }
         private TrackSearchOptionResolver SearchOptionResolver
         {
@@ -154,7 +154,7 @@ namespace EvtaTo.Search.SolrSearch
             if (qualItem.QualifierValues != null && qualItem.QualifierValues.Count > 0)
             {
                 QualifierValueType valueType = GetQualType(qualItem.QualifierName);
-                if (valueType == QualifierValueType.FLOAT)
+                if (valueType == QualifierValueType.DOUBLE)
                 {
                     qualItem.QualifierValuesDouble = new List<double>();
                     foreach (string s in qualItem.QualifierValues)
@@ -166,7 +166,7 @@ namespace EvtaTo.Search.SolrSearch
                             qualItem.QualifierValuesDouble.Add(d);
                     }
                 }
-                else if (valueType == QualifierValueType.INT)
+                else if (valueType == QualifierValueType.LONG)
                 {
                     qualItem.QualifierValuesLong = new List<long>();
                     foreach (string s in qualItem.QualifierValues)
@@ -255,7 +255,7 @@ namespace EvtaTo.Search.SolrSearch
                 var swTask = Stopwatch.StartNew();
                 // With no map set filter, MAP, TRACK and MAP_SET all become a single MAP pass.
                 // That pass also emits tracks and map sets, and per-map-set processing is skipped.
-                if (itemType == SolrItemType.MAP || itemType == SolrItemType.TRACK || itemType == SolrItemType.MAP_SET)
+                if (itemType == SolrItemType.MAP || itemType == SolrItemType.TRACK || itemType == SolrItemType.MAPSET)
                 {
                     if (validMapsets == null)
                     {
@@ -323,7 +323,7 @@ namespace EvtaTo.Search.SolrSearch
                 filterValue += " AND (" + SolrCoreClient.CreateQueryFieldInList(BaseSolrItem.FIELD_NAME_TRACK_NAME, ValidTrackNames, true, "OR") + ")";
             var solrQuery = $"({BaseSolrItem.FIELD_NAME_ITEM_TYPE}:{(int)itemType}){filterValue}";
             var count = 0;
-            SolrClient.SearchDocuments(solrQuery, out count, null, 1, null, null, 0);
+            SolrClient.SearchDocuments(solrQuery, ref count, null, 1, null, null, 0);
             return count;
         }
 
@@ -788,7 +788,7 @@ namespace EvtaTo.Search.SolrSearch
                 calc.Reset();
                 if (Logger != null)
                     Logger.Write("    Calculating Map Sets count...");
-                itemsCount = ItemDao.GetItemsCount(SolrItemType.MAP_SET, mapSetHashSet.ToList(), null, null, null);
+                itemsCount = ItemDao.GetItemsCount(SolrItemType.MAPSET, mapSetHashSet.ToList(), null, null, null);
                 if (Logger != null)
                     Logger.WriteLine($"  Done: {itemsCount:N0} items, time: {calc.GetElapsedTimeString()}");
             }
@@ -962,7 +962,7 @@ namespace EvtaTo.Search.SolrSearch
             try
             {
                 var swTask = Stopwatch.StartNew();
-                syncMapSetsMapsTracks(SolrItemType.MAP_SET, "map set", status);
+                syncMapSetsMapsTracks(SolrItemType.MAPSET, "map set", status);
                 if (status?.IsCancelled() == true)
                     return failed;
                 syncMapSetsMapsTracks(SolrItemType.MAP, "map", status);
@@ -997,7 +997,7 @@ namespace EvtaTo.Search.SolrSearch
             // By default a single bucket holds the whole filter; a null filter means all map sets.
             var valudMapsetBuckets = new List<ICollection<NumId>>(){ValidMapsets};
 
-            if (itemType == SolrItemType.MAP_SET)
+            if (itemType == SolrItemType.MAPSET)
             {
                 if (ValidMapsets == null)
                     dbIds = WwwCrsDbMapDao.GetMapSetItemList(false).Select(ms => ms.MapSetId).ToList();
@@ -1106,7 +1106,7 @@ namespace EvtaTo.Search.SolrSearch
             if (syncResult.Key?.Count > 0)
             {
                 Logger?.WriteLine($"Updating {syncResult.Key.Count:N0} {itemLabel}(s)");
-                if (itemType == SolrItemType.MAP_SET)
+                if (itemType == SolrItemType.MAPSET)
                 {
                     // Each missing map set is rebuilt fully: annotations, markers, trait loci, and
                     // then maps with tracks.
@@ -1170,7 +1170,7 @@ namespace EvtaTo.Search.SolrSearch
                     foreach (var deleteItems in QueryUtils.SplitInClause(syncResult.Value, stepLen))
                     {
                         var deleteListAsList = deleteItems.ToList();
-                        var mapSetIdList = itemType == SolrItemType.MAP_SET ? (ICollection<string>)deleteListAsList : null;
+                        var mapSetIdList = itemType == SolrItemType.MAPSET ? (ICollection<string>)deleteListAsList : null;
                         var mapIdList = itemType == SolrItemType.MAP ? (ICollection<string>)deleteListAsList : null;
                         var trackIdList = itemType == SolrItemType.TRACK ? (ICollection<string>)deleteListAsList : null;
                         SolrClient.DeleteItems(null, null, mapSetIdList, mapIdList, trackIdList, null);
@@ -1232,7 +1232,7 @@ namespace EvtaTo.Search.SolrSearch
                             // Map sets are deleted only when no maps are chosen, because deleting
                             // by map set alone would drop map sets that still have other maps.
                             if (mapStringIds == null || mapStringIds.Count == 0)
-                                SolrClient.DeleteItems(SolrItemType.MAP_SET, null, mapSetStringIds, null, null, null);
+                                SolrClient.DeleteItems(SolrItemType.MAPSET, null, mapSetStringIds, null, null, null);
                             SolrClient.DeleteItems(SolrItemType.MAP, null, mapSetStringIds, mapStringIds, trackStringIds, trackNames);
                         }
                         if (trackStringIds?.Count > 0)
@@ -1268,7 +1268,7 @@ namespace EvtaTo.Search.SolrSearch
             {
                 dbItemsEnum = GetMarkers(mapSetIds, mapIds, trackIds, trackNames, status);
             }
-            else if (itemType == SolrItemType.QUANTITATIVE_TRAIT_LOCUS)
+            else if (itemType == SolrItemType.QTL)
             {
                 dbItemsEnum = GetItemsWithLogger(itemType, ItemDao.GetQTLWithQualSolrItems(mapSetIds, mapIds, trackIds, trackNames, ValidQualifiers), mapSetIds, mapIds, trackIds, trackNames, status);
             }
@@ -1314,7 +1314,7 @@ namespace EvtaTo.Search.SolrSearch
             UpdateIndexInternal(SolrItemType.MARKER, UpdateMode.OVERWRITE, mapSetIds, mapIds, trackIds, null, status);
             if (status != null && status.IsCancelled())
                 return;
-            UpdateIndexInternal(SolrItemType.QUANTITATIVE_TRAIT_LOCUS, UpdateMode.OVERWRITE, mapSetIds, mapIds, trackIds, null, status);
+            UpdateIndexInternal(SolrItemType.QTL, UpdateMode.OVERWRITE, mapSetIds, mapIds, trackIds, null, status);
             if (status != null && status.IsCancelled())
                 return;
             UpdateIndexInternal(SolrItemType.MAP, UpdateMode.OVERWRITE, mapSetIds, mapIds, trackIds, null, status);
@@ -1471,7 +1471,7 @@ namespace EvtaTo.Search.SolrSearch
             {
                 propertyStore = new PropertyStore()
                 {
-                    QualifierDao = new CrsDbQualifierDao { CrsDbFactory = this.CrsDbFactory },
+                    QualifierDao = new CrsDbQualifierDao { QualaraDbFactory = this.CrsDbFactory },
                     DataStore = new Qualara.DataStore.CacheDataStore() { Cache = new Qualara.Cache.GenericCache() }
                 };
             }

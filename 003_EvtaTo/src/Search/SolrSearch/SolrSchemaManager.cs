@@ -111,11 +111,11 @@ namespace EvtaTo.Search.SolrSearch
         private string GetFieldTypeForTextIndexType(SolrFieldAttribute.Index indexType)
         {
             string fieldType = SOLR_STRING_TYPE;
-            if (indexType == SolrFieldAttribute.Index.AnalyzeText)
+            if (indexType == SolrFieldAttribute.Index.ANALYZED_TEXT)
             {
                 fieldType = SOLR_TEXT_TYPE;
             }
-            if (indexType == SolrFieldAttribute.Index.AnalyzeWhiteSpace)
+            if (indexType == SolrFieldAttribute.Index.ANALYZED_WORDS)
             {
                 fieldType = SOLR_TEXT_WHITE_SPACE_TYPE;
             }
@@ -179,7 +179,7 @@ namespace EvtaTo.Search.SolrSearch
                             field.Stored = solrFieldAttribute.StoreOriginalValue == SolrFieldAttribute.Store.YES;
                             // DoNotAnalyze means not indexed at all, not merely indexed without
                             // analysis.
-                            field.Indexed = solrFieldAttribute.AnalyzeAsText != SolrFieldAttribute.Index.DoNotAnalyze;
+                            field.Indexed = solrFieldAttribute.AnalyzeAsText != SolrFieldAttribute.Index.NO;
 
                             if (currentType == typeof(string))
                             {
@@ -504,7 +504,7 @@ namespace EvtaTo.Search.SolrSearch
                 HashSet<string> deleteTypeNames = new HashSet<string>(toDelete.Select(s => s.Name));
                 HashSet<string> addTypeNames = new HashSet<string>(toAdd.Select(s => s.Name));
 
-                Logger?.WriteLine();
+                Logger?.WriteLine("");
 
                 // A name found in both sets is reported once, as incorrect rather than missing.
                 foreach (var fieldTypeName in new HashSet<string>(deleteTypeNames.Concat(addTypeNames)))

@@ -87,15 +87,15 @@ namespace EvtaTo.Search.SolrSearch
 				// successful connection.
 				if (schemaResponse == null)
 				{
-					return new ResourcePollResult(ResourcePollResult.Status.ConnectionError,
+					return new ResourcePollResult(ResourcePollResult.Status.Error,
 					                              new Exception("Solr server " + cfg.ServerUrl + " is not reachable"));
 				}
 				stw.Stop();
-				return new ResourcePollResult(ResourcePollResult.Status.Connected, null, stw.ElapsedMilliseconds);
+				return new ResourcePollResult(ResourcePollResult.Status.Online, null, stw.ElapsedMilliseconds);
 			}
 			catch (Exception ex)
 			{
-				return new ResourcePollResult(ResourcePollResult.Status.ConnectionError, ex);
+				return new ResourcePollResult(ResourcePollResult.Status.Error, ex);
 			}
 			finally
 			{
@@ -208,7 +208,7 @@ namespace EvtaTo.Search.SolrSearch
 		/// </summary>
 		private string SearchQueryToSolrQuery(SearchQuery query, bool InQualsOnly)
 		{
-			if (query == null || query.Subject == SearchSubject.Undefined)
+			if (query == null || query.Subject == SearchSubject.UNKNOWN)
 				return null;
 
 			var markerQuery = query as MarkerSearchQuery;
@@ -233,11 +233,11 @@ namespace EvtaTo.Search.SolrSearch
 						if (query.SearchDescriptions) {
 							filterClauses.Add(BaseSolrItem.FIELD_NAME_DESCRIPTION + ":" +key);
 						}
-						if (query.Topic == SearchTopic.Nearest || query.Topic == SearchTopic.Name) {
-							if (query.Subject != SearchSubject.Annotations && !InQualsOnly)
+						if (query.Topic == SearchTopic.KEYWORD || query.Topic == SearchTopic.NAME) {
+							if (query.Subject != SearchSubject.ANNOT && !InQualsOnly)
 								nameClauses.Add(BaseSolrItem.FIELD_NAME_NAMES + ":" + key);
 						}
-						if (query.Topic == SearchTopic.Id || query.IdThenKeywords) {
+						if (query.Topic == SearchTopic.ID || query.IdThenKeywords) {
 							long id;
 							// An id clause is only added when the escaped keyword parses as a
 							// whole number; other keywords add no id clause.
@@ -246,8 +246,8 @@ namespace EvtaTo.Search.SolrSearch
 						}
 					}
 					if (InQualsOnly) {
-						if (query.Topic == SearchTopic.Name && query.Subject == SearchSubject.Annotations ||
-							query.Topic == SearchTopic.Function || query.Topic == SearchTopic.Phrases ||
+						if (query.Topic == SearchTopic.NAME && query.Subject == SearchSubject.ANNOT ||
+							query.Topic == SearchTopic.FUNCTION || query.Topic == SearchTopic.QUALIFIER ||
 							(markerQuery != null && markerQuery.SearchQualifiers)
 							) {
 							nameClauses.Add(QualifierSolrItem.FIELD_NAME_QUAL_VALUE + ":" + key);
@@ -268,19 +268,19 @@ namespace EvtaTo.Search.SolrSearch
 			clauses.Clear();
 
 			int? itemType = null;
-			if (query.Subject == SearchSubject.Annotations) { itemType = (int) SolrItemType.Annotation; }
-			if (query.Subject == SearchSubject.Markers) { itemType = (int) SolrItemType.Marker; }
-			if (query.Subject == SearchSubject.Qtl) { itemType = (int) SolrItemType.Qtl; }
-			if (query.Subject == SearchSubject.MapSets) { itemType = (int) SolrItemType.MapSet; }
-			if (query.Subject == SearchSubject.Maps) { itemType = (int) SolrItemType.Map; }
-			if (query.Subject == SearchSubject.Tracks) { itemType = (int) SolrItemType.Track; }
+			if (query.Subject == SearchSubject.ANNOT) { itemType = (int) SolrItemType.ANNOTATION; }
+			if (query.Subject == SearchSubject.MARKER) { itemType = (int) SolrItemType.MARKER; }
+			if (query.Subject == SearchSubject.QTL) { itemType = (int) SolrItemType.QTL; }
+			if (query.Subject == SearchSubject.MAPSET) { itemType = (int) SolrItemType.MAPSET; }
+			if (query.Subject == SearchSubject.MAP) { itemType = (int) SolrItemType.MAP; }
+			if (query.Subject == SearchSubject.TRACK) { itemType = (int) SolrItemType.TRACK; }
 
 			if (itemType != null) {
 				var itemTypeClause = $"{BaseSolrItem.FIELD_NAME_ITEM_TYPE}:{((int) itemType)}";
 				if (InQualsOnly) {
 					// Qualifiers are indexed as separate documents, so in qualifier mode they are
 					// matched by their own type plus the parent's type, not by the item type.
-					itemTypeClause = $"{BaseSolrItem.FIELD_NAME_ITEM_TYPE}:{(int) SolrItemType.Qualifier} AND {QualifierSolrItem.FIELD_NAME_QUAL_PARENT_TYPE}:{((int) itemType)}";
+					itemTypeClause = $"{BaseSolrItem.FIELD_NAME_ITEM_TYPE}:{(int) SolrItemType.QUALIFIER} AND {QualifierSolrItem.FIELD_NAME_QUAL_PARENT_TYPE}:{((int) itemType)}";
 				}
 				if (!string.IsNullOrWhiteSpace(keywordQuery))
 					clauses.Add(keywordQuery + " AND " + itemTypeClause);
@@ -331,7 +331,7 @@ namespace EvtaTo.Search.SolrSearch
 				if (clauses.Count > 0)
 					qparts.Add("(" + String.Join(" OR ", clauses) + ")");
 			}
-			if (query.TrackTypes != null && query.TrackTypes.Count > 0 && query.TrackTypes[0] != "" && query.Subject == SearchSubject.Tracks) {
+			if (query.TrackTypes != null && query.TrackTypes.Count > 0 && query.TrackTypes[0] != "" && query.Subject == SearchSubject.TRACK) {
 				clauses.Clear();
 				foreach (var trackType in query.TrackTypes) {
 					// For track types, "Any" anywhere in the list removes the whole track type
@@ -355,11 +355,11 @@ namespace EvtaTo.Search.SolrSearch
 			}
 			// Annotation name and function searches are narrowed by the qualifier's name or
 			// function flag. Nearest searches are not narrowed this way.
-			if (query.Subject == SearchSubject.Annotations && query.Topic != SearchTopic.Nearest) {
-					if (query.Topic == SearchTopic.Name) {
+			if (query.Subject == SearchSubject.ANNOT && query.Topic != SearchTopic.KEYWORD) {
+					if (query.Topic == SearchTopic.NAME) {
 					qparts.Add("(" + QualifierSolrItem.FIELD_NAME_IS_NAME + ":" + (int) 1 + ")");
 				}
-				else if (query.Topic == SearchTopic.Function) {
+				else if (query.Topic == SearchTopic.FUNCTION) {
 					qparts.Add("(" + QualifierSolrItem.FIELD_NAME_IS_FUNCTION + ":" + (int) 1 + ")");
 				}
 			}
@@ -516,37 +516,37 @@ namespace EvtaTo.Search.SolrSearch
 			};
 			try {
 				int resultsCount = 0;
-				if (query.Subject == SearchSubject.Annotations) {
+				if (query.Subject == SearchSubject.ANNOT) {
 					var hits = AnnotationSearch(query, ref resultsCount, null, status, maxHits);
 					if (hits != null) {
 						report.Hits = hits.Select(m => m.ToAnnotSearchHit()).ToList();
 					}
 				}
-				else if (query.Subject == SearchSubject.Markers) {
+				else if (query.Subject == SearchSubject.MARKER) {
 					var hits = MarkerSearch(query, ref resultsCount, null, status, maxHits);
 					if (hits != null) {
 						report.Hits = hits.Select(m => m.ToMarkerSearchHit()).ToList();
 					}
 				}
-				else if (query.Subject == SearchSubject.Qtl) {
+				else if (query.Subject == SearchSubject.QTL) {
 					var hits = QtlSearch(query, ref resultsCount, null, status, maxHits);
 					if (hits != null) {
 						report.Hits = hits.Select(m => m.ToQtlSearchHit()).ToList();
 					}
 				}
-				else if (query.Subject == SearchSubject.MapSets) {
+				else if (query.Subject == SearchSubject.MAPSET) {
 					var hits = MapSetSearch(query, ref resultsCount, null, status, maxHits);
 					if (hits != null) {
 						report.Hits = hits.Select(m => m.ToMapSetSearchHit()).ToList();
 					}
 				}
-				else if (query.Subject == SearchSubject.Maps) {
+				else if (query.Subject == SearchSubject.MAP) {
 					var hits = MapSearch(query, ref resultsCount, null, status, maxHits);
 					if (hits != null) {
 						report.Hits = hits.Select(m => m.ToMapSearchHit()).ToList();
 					}
 				}
-				else if (query.Subject == SearchSubject.Tracks) {
+				else if (query.Subject == SearchSubject.TRACK) {
 					var hits = TrackSearch(query, ref resultsCount, null, status, maxHits);
 					if (hits != null) {
 						report.Hits = hits.Select(m => m.ToTrackSearchHit()).ToList();
@@ -622,11 +622,11 @@ namespace EvtaTo.Search.SolrSearch
 			int coreTotalHits = 0;
 
 			// This changes the caller's query, turning on id matching for phrase searches.
-			if (query.Topic == SearchTopic.Phrases) {
+			if (query.Topic == SearchTopic.QUALIFIER) {
 				// when searching for exact matches, qualifiers are used as filters, so ID search is also required
 				query.IdThenKeywords = true;
 			}
-			if (query.Topic == SearchTopic.Id)
+			if (query.Topic == SearchTopic.ID)
 			{
 				query.IsValid = true;
 				hitsList = new List<SolrAnnotSearchHit>();
@@ -677,7 +677,7 @@ namespace EvtaTo.Search.SolrSearch
 					}
 				}
 			}
-			else if (query.Topic == SearchTopic.Nearest)
+			else if (query.Topic == SearchTopic.KEYWORD)
 			{
 				query.IsValid = true;
 				var searchResult = SearchDocuments(query, ref coreTotalHits, coreName, maxHits, false);
@@ -697,7 +697,7 @@ namespace EvtaTo.Search.SolrSearch
 					}
 				}
 			}
-			else if (query.Topic == SearchTopic.Name || query.Topic == SearchTopic.Function || query.Topic == SearchTopic.Phrases)
+			else if (query.Topic == SearchTopic.NAME || query.Topic == SearchTopic.FUNCTION || query.Topic == SearchTopic.QUALIFIER)
 			{
 				var resultfields = new [] {
 					BaseSolrItem.FIELD_NAME_ITEM_TYPE,
@@ -728,7 +728,7 @@ namespace EvtaTo.Search.SolrSearch
                 if (idSet.Count > 0) {
                     // The count from this lookup replaces coreTotalHits, so totalHits only
                     // includes the qualifier search.
-                    var searchResultByQualifierIds = SearchDocumentsByUniqueId(idSet, SolrItemType.Annotation, ref coreTotalHits, coreName, maxHits, return_fields);
+                    var searchResultByQualifierIds = SearchDocumentsByUniqueId(idSet, SolrItemType.ANNOTATION, ref coreTotalHits, coreName, maxHits, return_fields);
                     var itemMap = new Dictionary<string, AnnotSolrItem>();
                     foreach (var item in searchResultByQualifierIds)
                     {
@@ -781,7 +781,7 @@ namespace EvtaTo.Search.SolrSearch
 		public List<SolrMarkerSearchHit> MarkerSearch(SearchQuery query, ref int totalHits, String coreName = null,
 			ICancellableTask status = null, int maxHits = MAX_SEARCH_HITS)
 		{
-			return MarkerQtlSearch<SolrMarkerSearchHit, MarkerSolrItem>(query, ref totalHits, status, coreName, SolrItemType.Marker, PopulateMarkerSearchHit, maxHits);
+			return MarkerQtlSearch<SolrMarkerSearchHit, MarkerSolrItem>(query, ref totalHits, status, coreName, SolrItemType.MARKER, PopulateMarkerSearchHit, maxHits);
 		}
 
 		/// <summary>
@@ -796,7 +796,7 @@ namespace EvtaTo.Search.SolrSearch
 		public List<SolrQtlSearchHit> QtlSearch(SearchQuery query, ref int totalHits, String coreName = null,
 			ICancellableTask status = null, int maxHits = MAX_SEARCH_HITS)
 		{
-			return MarkerQtlSearch<SolrQtlSearchHit, QtlSolrItem>(query, ref totalHits, status, coreName, SolrItemType.Qtl, PopulateQtlSearchHit, maxHits);
+			return MarkerQtlSearch<SolrQtlSearchHit, QtlSolrItem>(query, ref totalHits, status, coreName, SolrItemType.QTL, PopulateQtlSearchHit, maxHits);
 		}
 
 		/// <summary>
