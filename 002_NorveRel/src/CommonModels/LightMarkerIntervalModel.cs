@@ -1,3 +1,4 @@
+using Qualara.Common;
 using Qualara.Db;
 
 namespace NorveRel.CommonModels
@@ -6,7 +7,7 @@ namespace NorveRel.CommonModels
     /// A marker mapping on a base-pair map kept as small as it can be: mapping id, name and the
     /// 0-based left coordinate, as a base-pair marker interval. Subclasses say where the right end is and how long it is.
     /// </summary>
-    public abstract class LightMarkerIntervalModel : IBpMarkerIntervalModel
+    public abstract class LightMarkerIntervalModel : IBpMarkerIntervalModel, ILightInterval<int>
     {
         public NumId MappingId { get; set; }
         public NumId MarkerId { get; set; }

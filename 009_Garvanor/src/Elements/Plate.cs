@@ -50,6 +50,13 @@ namespace Garvanor.Elements
             MapType = mapType;
             MapItem = mapItem;
             AddChild(new PlateHeader(this), HEADER_Z_LEVEL);
+            SizeChanged += (s, e) =>
+            {
+                foreach (Track track in GetTracks().ToList())
+                {
+                    track.AfterPlateResized(this);
+                }
+            };
         }
 
         public event PlateTracksChangedHandler TracksChanged;
@@ -82,6 +89,11 @@ namespace Garvanor.Elements
         public RectangleF ZoomRegion { get; private set; }
 
         public RulerTrack RulerTrack { get; private set; }
+
+        /// <summary>
+        /// The tracks' local units per map unit, as the ruler has it.
+        /// </summary>
+        public double LogicalScaleY => RulerTrack?.LogicalScaleY ?? 1;
 
         public TrackPanelShim TrackPanelShim { get; private set; }
 

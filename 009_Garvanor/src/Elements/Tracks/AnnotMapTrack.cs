@@ -1659,7 +1659,7 @@ namespace Garvanor.Elements.Tracks
 		}
 		protected internal override void AfterPlateResized(Plate parentPlate)
 		{
-			logicalScaleY = Model.MapModel.ParentPlate.LogicalScaleY;
+			logicalScaleY = parentPlate.LogicalScaleY;
 			ReadjustAnnotElements();
 		}
 

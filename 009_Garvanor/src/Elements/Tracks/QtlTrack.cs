@@ -336,8 +336,8 @@ namespace Garvanor.Elements.Tracks {
             base.Dispose();
         }
 
-        public override IEnumerable<IQualaraMenuItem> GetMenuItems(Point mouseScreenPoint) {
-            var items = base.GetMenuItems(mouseScreenPoint)?.CastList<IQualaraMenuItem>() ?? new List<IQualaraMenuItem>();
+        public override IEnumerable<ICrsMenuItem> GetMenuItems(Point mouseScreenPoint) {
+            var items = base.GetMenuItems(mouseScreenPoint)?.CastList<ICrsMenuItem>() ?? new List<ICrsMenuItem>();
             Plate plate = Parent as Plate;
             if (plate != null && plate.QualaraContextMenu != null) {
                 items.AddRange(plate.QualaraContextMenu.GetQtlMenuItems(Model as QtlTrackModel, this));

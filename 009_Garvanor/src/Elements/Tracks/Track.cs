@@ -154,6 +154,11 @@ namespace Garvanor.Elements.Tracks
 
         protected double logicalScaleY = 1;
 
+        /// <summary>
+        /// Local units per map unit, before any zoom.
+        /// </summary>
+        public double LogicalScaleY => logicalScaleY;
+
         #region Sizes and Coordinates recomputation
 
         // These functions should be used when a function from the Element class cannot be used because
@@ -655,6 +660,13 @@ namespace Garvanor.Elements.Tracks
         #region events
 
         protected internal virtual void AfterPlateClosed ( Plate parentPlate )
+        {
+        }
+
+        /// <summary>
+        /// Called by the plate after its size or zoom changed.
+        /// </summary>
+        protected internal virtual void AfterPlateResized ( Plate parentPlate )
         {
         }
 

@@ -1,0 +1,246 @@
+using System;
+using System.Drawing;
+using System.Drawing.Drawing2D;
+using System.Windows.Forms;
+
+namespace Qualara.GUI
+{
+    /// <summary>
+    /// Safe screen rectangles, triangles, centred vertical text and colour arithmetic on HSV.
+    /// </summary>
+    public static partial class GraphicsExtension
+    {
+        /// <summary>
+        /// GDI+ fails on coordinates far outside the screen, as a deeply zoomed element has;
+        /// safe rectangles are cut to this range.
+        /// </summary>
+        public const int SAFE_COORD = 32000;
+
+        /// <summary>
+        /// The rectangle with its top and bottom cut to the range GDI+ can draw.
+        /// </summary>
+        public static Rectangle SafeRectV(this Rectangle r)
+        {
+            int top = Math.Max(r.Top, -SAFE_COORD);
+            int bottom = Math.Min(r.Bottom, SAFE_COORD);
+            return new Rectangle(r.X, top, r.Width, Math.Max(0, bottom - top));
+        }
+
+        /// <summary>
+        /// The rectangle with its left and right cut to the range GDI+ can draw.
+        /// </summary>
+        public static Rectangle SafeRectH(this Rectangle r)
+        {
+            int left = Math.Max(r.Left, -SAFE_COORD);
+            int right = Math.Min(r.Right, SAFE_COORD);
+            return new Rectangle(left, r.Y, Math.Max(0, right - left), r.Height);
+        }
+
+        /// <summary>
+        /// The rectangle grown by a pixel on every side, so that a hairline element can still be
+        /// hit with the mouse.
+        /// </summary>
+        public static Rectangle PixelWiderRectangle(this Rectangle r)
+        {
+            return new Rectangle(r.X - 1, r.Y - 1, r.Width + 2, r.Height + 2);
+        }
+
+        /// <summary>
+        /// A triangle with its tip at <paramref name="apex"/> and its base, 2 * size long, size
+        /// pixels away on the <paramref name="baseSide"/> of the tip.
+        /// </summary>
+        public static void FillTriangle(this Graphics g, Brush brush, Point apex, int size, DockStyle baseSide, Pen pen = null, Region clip = null)
+        {
+            Point a, b;
+            switch (baseSide)
+            {
+                case DockStyle.Top:
+                    a = new Point(apex.X - size, apex.Y - size);
+                    b = new Point(apex.X + size, apex.Y - size);
+                    break;
+                case DockStyle.Left:
+                    a = new Point(apex.X - size, apex.Y - size);
+                    b = new Point(apex.X - size, apex.Y + size);
+                    break;
+                case DockStyle.Right:
+                    a = new Point(apex.X + size, apex.Y - size);
+                    b = new Point(apex.X + size, apex.Y + size);
+                    break;
+                default:
+                    a = new Point(apex.X - size, apex.Y + size);
+                    b = new Point(apex.X + size, apex.Y + size);
+                    break;
+            }
+            Point[] points = { apex, a, b };
+            Region oldClip = clip == null ? null : g.Clip;
+            if (clip != null)
+                g.Clip = clip;
+            try
+            {
+                if (brush != null)
+                    g.FillPolygon(brush, points);
+                if (pen != null)
+                    g.DrawPolygon(pen, points);
+            }
+            finally
+            {
+                if (oldClip != null)
+                    g.Clip = oldClip;
+            }
+        }
+
+        /// <summary>
+        /// Vertical text cut to <paramref name="maxLength"/> pixels, ending in the ellipsis when
+        /// it had to be cut.
+        /// </summary>
+        public static void DrawVerticalString(this Graphics g, string text, Font font, Brush brush, int x, int y, bool anchorTop, float maxLength, string ellipsis)
+        {
+            if (string.IsNullOrEmpty(text) || maxLength <= 0)
+                return;
+            if (g.MeasureString(text, font).Width > maxLength)
+            {
+                string cut = text;
+                while (cut.Length > 0 && g.MeasureString(cut + ellipsis, font).Width > maxLength)
+                    cut = cut.Substring(0, cut.Length - 1);
+                text = cut.Length == 0 ? "" : cut + ellipsis;
+            }
+            if (text.Length > 0)
+                g.DrawVerticalString(text, font, brush, x, y, anchorTop);
+        }
+
+        /// <summary>
+        /// Vertical text, read downwards, whose middle is at (x, y).
+        /// </summary>
+        public static void DrawVerticalStringCentered(this Graphics g, string text, Font font, Brush brush, int x, int y)
+        {
+            if (string.IsNullOrEmpty(text))
+                return;
+            int length = (int)Math.Ceiling(g.MeasureString(text, font).Width);
+            g.DrawVerticalString(text, font, brush, x, y - length / 2, true);
+        }
+
+        #region Colours
+
+        public static Color BrushColor(this Brush brush)
+        {
+            switch (brush)
+            {
+                case SolidBrush solid:
+                    return solid.Color;
+                case LinearGradientBrush gradient:
+                    return gradient.LinearColors[0];
+                case HatchBrush hatch:
+                    return hatch.ForegroundColor;
+                default:
+                    return Color.Empty;
+            }
+        }
+
+        /// <summary>
+        /// Hue in degrees (0-360), saturation and value in 0-1.
+        /// </summary>
+        public static void ToHSV(this Color color, out double hue, out double saturation, out double value)
+        {
+            int max = Math.Max(color.R, Math.Max(color.G, color.B));
+            int min = Math.Min(color.R, Math.Min(color.G, color.B));
+            hue = color.GetHue();
+            saturation = max == 0 ? 0 : 1d - (double)min / max;
+            value = max / 255d;
+        }
+
+        /// <summary>
+        /// The hue halfway between two hues, the short way round the colour circle.
+        /// </summary>
+        public static double HueBetween(double hue1, double hue2)
+        {
+            double diff = ((hue2 - hue1) % 360 + 540) % 360 - 180;
+            return ((hue1 + diff / 2) % 360 + 360) % 360;
+        }
+
+        /// <summary>
+        /// The colour of the same hue and saturation with its value times the factor: below 1
+        /// darker, above 1 lighter.
+        /// </summary>
+        public static Color SameHueColor(this Color color, float factor)
+        {
+            color.ToHSV(out double h, out double s, out double v);
+            return GraphUtil.FromHSV(h, s, Math.Max(0, Math.Min(1, v * factor)), color.A);
+        }
+
+        /// <summary>
+        /// The colour with its HSL brightness (0-1) set, hue and saturation kept.
+        /// </summary>
+        public static Color SetBrightness(this Color color, float brightness)
+        {
+            double h = color.GetHue() / 360d;
+            double s = color.GetSaturation();
+            double l = Math.Max(0, Math.Min(1, brightness));
+            double q = l < 0.5 ? l * (1 + s) : l + s - l * s;
+            double p = 2 * l - q;
+            return Color.FromArgb(color.A, HueToRgb(p, q, h + 1d / 3), HueToRgb(p, q, h), HueToRgb(p, q, h - 1d / 3));
+        }
+
+        private static int HueToRgb(double p, double q, double t)
+        {
+            if (t < 0) t += 1;
+            if (t > 1) t -= 1;
+            double c;
+            if (t < 1d / 6) c = p + (q - p) * 6 * t;
+            else if (t < 1d / 2) c = q;
+            else if (t < 2d / 3) c = p + (q - p) * (2d / 3 - t) * 6;
+            else c = p;
+            return (int)Math.Round(Math.Max(0, Math.Min(1, c)) * 255);
+        }
+
+        /// <summary>
+        /// The colour <paramref name="fraction"/> of the way from this one to the other (0 gives
+        /// this colour, 1 the other), alpha included.
+        /// </summary>
+        public static Color BlendedWith(this Color color, Color other, double fraction)
+        {
+            double f = Math.Max(0, Math.Min(1, fraction));
+            int Mix(int a, int b) => (int)Math.Round(a + (b - a) * f);
+            return Color.FromArgb(Mix(color.A, other.A), Mix(color.R, other.R), Mix(color.G, other.G), Mix(color.B, other.B));
+        }
+
+        /// <summary>
+        /// The colour for a density of <paramref name="fraction"/> (0-1): an empty bin gets the
+        /// colour faded to <paramref name="minAlpha"/> and lightened by
+        /// <paramref name="lightenPercent"/>, a full one the colour itself.
+        /// </summary>
+        public static Color AdjustColorCurve(Color color, float fraction, int minAlpha, int lightenPercent)
+        {
+            double f = Math.Max(0, Math.Min(1, fraction));
+            Color light = color.BlendedWith(Color.FromArgb(color.A, Color.White), (1 - f) * lightenPercent / 100d);
+            int alpha = (int)Math.Round(minAlpha + (color.A - minAlpha) * f);
+            return Color.FromArgb(Math.Max(0, Math.Min(255, alpha)), light);
+        }
+
+        /// <summary>
+        /// The colour, darkened or lightened until its brightness stands apart from the
+        /// background's, so that text in it can be read there.
+        /// </summary>
+        public static Color AdjustContrast(Color color, Color background)
+        {
+            const float MIN_DIFFERENCE = 0.4f;
+            float bg = background.GetBrightness();
+            float fg = color.GetBrightness();
+            if (Math.Abs(fg - bg) >= MIN_DIFFERENCE)
+                return color;
+            float target = bg > 0.5f ? Math.Max(0, bg - MIN_DIFFERENCE) : Math.Min(1, bg + MIN_DIFFERENCE);
+            return color.SetBrightness(target);
+        }
+
+        #endregion
+
+        public static float Clamp(this float value, float min, float max)
+        {
+            return value < min ? min : value > max ? max : value;
+        }
+
+        public static double Clamp(this double value, double min, double max)
+        {
+            return value < min ? min : value > max ? max : value;
+        }
+    }
+}
