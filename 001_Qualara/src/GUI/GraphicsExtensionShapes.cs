@@ -137,37 +137,6 @@ namespace Qualara.GUI
         }
 
         /// <summary>
-        /// Hue in degrees (0-360), saturation and value in 0-1.
-        /// </summary>
-        public static void ToHSV(this Color color, out double hue, out double saturation, out double value)
-        {
-            int max = Math.Max(color.R, Math.Max(color.G, color.B));
-            int min = Math.Min(color.R, Math.Min(color.G, color.B));
-            hue = color.GetHue();
-            saturation = max == 0 ? 0 : 1d - (double)min / max;
-            value = max / 255d;
-        }
-
-        /// <summary>
-        /// The hue halfway between two hues, the short way round the colour circle.
-        /// </summary>
-        public static double HueBetween(double hue1, double hue2)
-        {
-            double diff = ((hue2 - hue1) % 360 + 540) % 360 - 180;
-            return ((hue1 + diff / 2) % 360 + 360) % 360;
-        }
-
-        /// <summary>
-        /// The colour of the same hue and saturation with its value times the factor: below 1
-        /// darker, above 1 lighter.
-        /// </summary>
-        public static Color SameHueColor(this Color color, float factor)
-        {
-            color.ToHSV(out double h, out double s, out double v);
-            return GraphUtil.FromHSV(h, s, Math.Max(0, Math.Min(1, v * factor)), color.A);
-        }
-
-        /// <summary>
         /// The colour with its HSL brightness (0-1) set, hue and saturation kept.
         /// </summary>
         public static Color SetBrightness(this Color color, float brightness)
