@@ -295,13 +295,13 @@ namespace Garvanor
 				if (arrowDirectionInRects != ORI.NO)
 				{
 					int startWithOfset = 1;
-					var arrowSign = arrowDirectionInRects == ORI.LE ? -halfHeight : halfHeight;
+					var arrowSign = arrowDirectionInRects == ORI.OPP ? -halfHeight : halfHeight;
 					// One chevron every height pixels, starting 1 px inside the box and stopping
 					// before a half-size arrow would cross the far edge. LE draws them from the
 					// right edge, pointing left.
 					for (; startWithOfset < interval.Length - halfHeight; startWithOfset += 2 * halfHeight)
 					{
-						var x = arrowDirectionInRects == ORI.LE ? (int)(left + interval.Length) - startWithOfset : (int)left + startWithOfset;
+						var x = arrowDirectionInRects == ORI.OPP ? (int)(left + interval.Length) - startWithOfset : (int)left + startWithOfset;
 						arrowsPoints.Add(new PointF(x + arrowSign, mid - halfHeight));
 						arrowsPoints.Add(new PointF(x, mid));
 						arrowsPoints.Add(new PointF(x, mid));
@@ -415,10 +415,10 @@ namespace Garvanor
 				if (rPx.End > 0d && arrowDirectionInRects != ORI.NO)
 				{
 					int startWithOfset = 1;
-					var arrowSign = arrowDirectionInRects == ORI.LE ? -halfHeight : halfHeight;
+					var arrowSign = arrowDirectionInRects == ORI.OPP ? -halfHeight : halfHeight;
 					for (; startWithOfset < rPx.Length - halfHeight; startWithOfset += 2 * halfHeight)
 					{
-						var x = arrowDirectionInRects == ORI.LE ? (int)(left + rPx.Length) - startWithOfset : (int)left + startWithOfset;
+						var x = arrowDirectionInRects == ORI.OPP ? (int)(left + rPx.Length) - startWithOfset : (int)left + startWithOfset;
 						if (x > 0 && x + arrowSign < width)
 						{
 							arrowsPoints.Add(new PointF(x + arrowSign, mid - halfHeight));

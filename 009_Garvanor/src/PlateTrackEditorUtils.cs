@@ -206,8 +206,42 @@ namespace Garvanor
             brush.ResetTransform();
             // Moves the tile so that a chevron tip lines up with the middle of the rectangle.
             // Reverse strands use the other half of the tile.
-            var y = ori == ORI.REVERSE ? 0 : brush.Image.Height / 2;
+            var y = ori == ORI.OPP ? 0 : brush.Image.Height / 2;
             brush.TranslateTransform(sr.X, sr.Y + sr.Height / 2 - y + 1);
+        }
+
+        #region Qualara.GUI.GuiUtils, which this class hides inside Garvanor
+
+        public static bool IsDesignMode(Control control = null) => Qualara.GUI.GuiUtils.IsDesignMode(control);
+
+        public static T FindControlInParentChain<T>(Control control) where T : Control => Qualara.GUI.GuiUtils.FindControlInParentChain<T>(control);
+
+        public static void CopyTextToClipboard(string text) => Qualara.GUI.GuiUtils.CopyTextToClipboard(text);
+
+        public static void ConfigureLargeSpinner(AbstractTransparentSpinnerOverlay spinner) => Qualara.GUI.GuiUtils.ConfigureLargeSpinner(spinner);
+
+        public static TransparentSpinnerOverlay CreateSpinnerOverlay(Control control, Control owner = null) => Qualara.GUI.GuiUtils.CreateSpinnerOverlay(control, owner);
+
+        public static void SetTextOrDisable(Control control, string text) => Qualara.GUI.GuiUtils.SetTextOrDisable(control, text);
+
+        #endregion
+
+        /// <summary>
+        /// A spinner of the large kind centred over the control.
+        /// </summary>
+        public static TransparentSpinnerOverlay CreateLargeSpinnerOverlay(Control control, Control owner)
+        {
+            TransparentSpinnerOverlay spinner = CreateSpinnerOverlay(control, owner);
+            ConfigureLargeSpinner(spinner);
+            return spinner;
+        }
+
+        /// <summary>
+        /// A cursor drawn from the image, its hot spot in the middle.
+        /// </summary>
+        public static Cursor CreateCursor(Bitmap image)
+        {
+            return new Cursor(image.GetHicon());
         }
 
         public static void SetTextOrDisable(this TextBox textBox, string str)

@@ -10,7 +10,7 @@ namespace Qualara.Common
     /// Right are the ends in coordinate order. Each end is set separately, so an instance can have
     /// neither, one or both ends valid; an interval made with no ends is invalid, and empty.
     /// </summary>
-    public class Interval : IInterval, ICloneable, IEquatable<Interval>, IComparable<Interval>
+    public class Interval : IInterval, ILightInterval<int>, ICloneable, IEquatable<Interval>, IComparable<Interval>
     {
         public const int INVALID = 0x0;
         public const int VALID_START = 0x1;

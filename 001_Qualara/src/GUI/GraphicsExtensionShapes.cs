@@ -202,6 +202,109 @@ namespace Qualara.GUI
 
         #endregion
 
+        public static void DrawFilledEllipse(this Graphics g, Pen pen, Brush brush, Rectangle rect)
+        {
+            if (brush != null)
+                g.FillEllipse(brush, rect);
+            if (pen != null)
+                g.DrawEllipse(pen, rect);
+        }
+
+        /// <summary>
+        /// A round LED lit to <paramref name="intensity"/> (0-1): green while on, grey while
+        /// off, indeterminate half lit; with <paramref name="shaded"/> a highlight gives it depth.
+        /// </summary>
+        public static void RenderLed(this Graphics g, Rectangle rect, float intensity, CheckState state, bool shaded)
+        {
+            float lit = Math.Max(0, Math.Min(1, intensity));
+            Color on = Color.FromArgb(40, 200, 40);
+            Color off = Color.FromArgb(90, 90, 90);
+            Color fill = state == CheckState.Checked ? off.BlendedWith(on, lit)
+                : state == CheckState.Indeterminate ? off.BlendedWith(on, lit / 2) : off;
+            using (new SmoothingPreserver(g, SmoothingMode.AntiAlias))
+            {
+                using (var brush = new SolidBrush(fill))
+                    g.FillEllipse(brush, rect);
+                if (shaded && rect.Width > 2 && rect.Height > 2)
+                {
+                    var spot = new Rectangle(rect.X + rect.Width / 5, rect.Y + rect.Height / 6, rect.Width / 2, rect.Height / 3);
+                    using (var shine = new SolidBrush(Color.FromArgb((int)(60 + 100 * lit), Color.White)))
+                        g.FillEllipse(shine, spot);
+                }
+                using (var pen = new Pen(fill.DarkerColor()))
+                    g.DrawEllipse(pen, rect);
+            }
+        }
+
+        /// <summary>
+        /// A rounded button face in the colour, lighter at the top, with the text in its middle.
+        /// </summary>
+        public static void DrawShinyButton(this Graphics g, Rectangle rect, Color color, int radius, string text)
+        {
+            if (rect.Width <= 0 || rect.Height <= 0)
+                return;
+            using (var brush = new LinearGradientBrush(rect, color.LighterColor(), color, LinearGradientMode.Vertical))
+            using (var pen = new Pen(color.DarkerColor()))
+            using (new SmoothingPreserver(g, SmoothingMode.AntiAlias))
+            {
+                g.FillRoundRectangle(brush, pen, rect, radius);
+            }
+            if (!string.IsNullOrEmpty(text))
+            {
+                using (var format = new StringFormat { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center })
+                using (var textBrush = new SolidBrush(color.CalculateRelativeLuminance() < 0.4 ? Color.White : Color.Black))
+                    g.DrawString(text, SystemFonts.DefaultFont, textBrush, rect, format);
+            }
+        }
+
+        /// <summary>
+        /// The colour's relative luminance (0 for black, 1 for white), as contrast rules weigh it.
+        /// </summary>
+        public static double CalculateRelativeLuminance(this Color color)
+        {
+            double Channel(int c)
+            {
+                double v = c / 255d;
+                return v <= 0.03928 ? v / 12.92 : Math.Pow((v + 0.055) / 1.055, 2.4);
+            }
+            return 0.2126 * Channel(color.R) + 0.7152 * Channel(color.G) + 0.0722 * Channel(color.B);
+        }
+
+        /// <summary>
+        /// Cuts the line from a to b to the rectangle (Liang-Barsky); false when no part of the
+        /// line lies in it.
+        /// </summary>
+        public static bool ClipLine(this Rectangle rect, Point a, Point b, ref Point clipA, ref Point clipB)
+        {
+            double t0 = 0, t1 = 1;
+            double dx = b.X - a.X, dy = b.Y - a.Y;
+            double[] p = { -dx, dx, -dy, dy };
+            double[] q = { a.X - rect.Left, rect.Right - a.X, a.Y - rect.Top, rect.Bottom - a.Y };
+            for (int i = 0; i < 4; i++)
+            {
+                if (p[i] == 0)
+                {
+                    if (q[i] < 0)
+                        return false;
+                    continue;
+                }
+                double t = q[i] / p[i];
+                if (p[i] < 0)
+                {
+                    if (t > t1) return false;
+                    if (t > t0) t0 = t;
+                }
+                else
+                {
+                    if (t < t0) return false;
+                    if (t < t1) t1 = t;
+                }
+            }
+            clipA = new Point((int)Math.Round(a.X + t0 * dx), (int)Math.Round(a.Y + t0 * dy));
+            clipB = new Point((int)Math.Round(a.X + t1 * dx), (int)Math.Round(a.Y + t1 * dy));
+            return true;
+        }
+
         public static float Clamp(this float value, float min, float max)
         {
             return value < min ? min : value > max ? max : value;

@@ -11,7 +11,7 @@ namespace Qualara.GUI
     /// Helpers for controls: design-time detection, filling text fields, and rich text made from
     /// plain text with styled ranges.
     /// </summary>
-    public static class GuiUtils
+    public static partial class GuiUtils
     {
         /// <summary>
         /// True in a designer: when the designer is creating components, or when the control or
