@@ -131,12 +131,12 @@ namespace Garvanor.Controls.Expression {
 			lasso.HookMouseEvents( xyChart );
 
 			Fields = new FieldList {
-				new FieldInfo( "AnnotId", "ID", typeof( NumId ) ) { IsLink = true },
-				new FieldInfo( "ChromName", "Chrom", typeof( string ) ),
-				new FieldInfo( "Name", "Name", typeof( string ) ),
-				new FieldInfo( "Function", "Function", typeof( string ) ),
-				new FieldInfo("Coords.X", "X", typeof( float )),
-				new FieldInfo("Coords.Y", "Y", typeof( float ) ),
+				new FieldInfo( "AnnotId", "ID", typeof( NumId ), true ) { IsLink = true },
+				new FieldInfo( "ChromName", "Chrom", typeof( string ), true ),
+				new FieldInfo( "Name", "Name", typeof( string ), true ),
+				new FieldInfo( "Function", "Function", typeof( string ), true ),
+				new FieldInfo("Coords.X", "X", typeof( float ), true),
+				new FieldInfo("Coords.Y", "Y", typeof( float ), true ),
 			};
 
 			Logger = IoC.Hades.Get<ISessionLogger>( this );

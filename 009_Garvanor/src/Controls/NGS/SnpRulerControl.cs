@@ -9,7 +9,6 @@ using LandaNor.Balloon;
 using Garvanor.Dao;
 using Garvanor.Forms.NGS;
 using Garvanor.IoC;
-using Garvanor.Sequence;
 using System;
 using System.ComponentModel;
 using System.Drawing;

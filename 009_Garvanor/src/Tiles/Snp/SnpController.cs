@@ -1406,7 +1406,7 @@ namespace Garvanor.Tiles.Snp
 
 		private bool QueueRenderBitmap(BitmapStack stack, int level, NumId genomeDnaId, NumId dnaLibraryId, ISnpChromView view, object tag)
 		{
-			return Queue.EnqueueUiTask(renderBitmap_work, renderBitmap_complete, new SnpRenderBitmapArgs(genomeDnaId, dnaLibraryId, view, stack, level, tag)) != null;
+			return Queue.EnqueueUiTask<SnpRenderBitmapArgs, bool>(renderBitmap_work, null, renderBitmap_complete, new SnpRenderBitmapArgs(genomeDnaId, dnaLibraryId, view, stack, level, tag)) != null;
 		}
 
 		private bool renderBitmap_work(SnpRenderBitmapArgs args, ITaskStatus status)
