@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows.Forms;
 using Garvanor.Controls.NGS;
 using Garvanor.Elements.Bitmaps;
+using Garvanor.Elements.Tracks;
 using Garvanor.Tiles.Snp;
 using Garvanor.Tracks.Snp;
 using Qualara.Db;

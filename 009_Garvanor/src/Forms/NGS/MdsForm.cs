@@ -38,7 +38,7 @@ namespace Garvanor.Forms.NGS
 
         public MapBrowserControl MapBrowserControl { get; set; }
 
-        public MapStage MapStage { get; set; }
+        public Garvanor.Controls.MapStage MapStage { get; set; }
 
         /// <summary>The control and treatment clusters, shared with the expression control.</summary>
         public ClusterSelectionModel ClusterSelectionModel
