@@ -1,0 +1,40 @@
+using Qualara.Db;
+using global::Garvanor.Tracks.Snp;
+using Xunit;
+using static NorveRel.CommonModels.Snps;
+
+namespace Garvanor.Tests.Garvanor.NGS
+{
+    /// <summary>
+    /// The SNP view repaints its lanes only when the colouring changes and recomputes the lanes'
+    /// distances only when the reference changes: a parent counts only in the modes that use it.
+    /// </summary>
+    public class SnpRenderOptionsTests
+    {
+        private static SnpRenderOptions Options(ColorMode mode, long p1, long p2) =>
+            new SnpRenderOptions { ColorMode = mode, Parent1Id = new NumId(p1), Parent2Id = new NumId(p2) };
+
+        [Fact]
+        public void ASecondParentCountsOnlyWhenTwoParentsAreCompared()
+        {
+            Assert.True(Options(ColorMode.SelGenotype, 1, 2).SnpColorOptionsEqual(Options(ColorMode.SelGenotype, 1, 9)));
+            Assert.True(Options(ColorMode.SelGenotype, 1, 2).DistanceMetricEquals(Options(ColorMode.SelGenotype, 1, 9)));
+
+            Assert.False(Options(ColorMode.TwoParents, 1, 2).SnpColorOptionsEqual(Options(ColorMode.TwoParents, 1, 9)));
+            Assert.False(Options(ColorMode.TwoParents, 1, 2).DistanceMetricEquals(Options(ColorMode.TwoParents, 1, 9)));
+        }
+
+        [Fact]
+        public void DisplayFlagsChangeTheColouringButNotTheDistances()
+        {
+            var before = Options(ColorMode.RefGenome, 1, 2);
+            var after = Options(ColorMode.RefGenome, 3, 4);
+            after.VariantsOnly = true;
+            after.ShowCoverage = true;
+
+            Assert.False(before.SnpColorOptionsEqual(after));
+            Assert.True(before.DistanceMetricEquals(after));
+            Assert.False(before.DistanceMetricEquals(Options(ColorMode.SelGenotype, 1, 2)));
+        }
+    }
+}
