@@ -11,7 +11,6 @@ using System.Diagnostics;
 using System.Windows.Forms;
 using Garvanor.IoC;
 using System.Drawing;
-using UtilityExtensions.StringExtensions;
 
 namespace Garvanor.Forms
 {
