@@ -74,7 +74,7 @@ namespace Garvanor.Blast
                 TreeStore = Hades.Get<NorveRel.Tree.TreeStore>(),
                 PlateStore = Hades.Get<NorveRel.Plate.PlateStore>(),
                 CriteriaMapMatcher = Hades.Get<CriteriaMapMatcher>(),
-                DefaultCriterion = MatchCriteria.MapName,
+                DefaultCriterion = MatchCriteria.MAP_NAME,
                 ExternalFileName = "BLAST File Map Names"
             };
 
@@ -108,7 +108,7 @@ namespace Garvanor.Blast
             {
                 // Only the map name criterion is used here, and results from any other criterion
                 // are ignored.
-                var mapNameMatchResults = e.Result.MatchResults.FirstOrDefault(mr => mr.Criterion == MatchCriteria.MapName);
+                var mapNameMatchResults = e.Result.MatchResults.FirstOrDefault(mr => mr.Criterion == MatchCriteria.MAP_NAME);
 
                 if (mapNameMatchResults == null)
                 {
@@ -125,7 +125,7 @@ namespace Garvanor.Blast
                     foreach (var blastMapName in ExternalMapInfos.Select(emi => emi.MapName))
                     {
                         var mapMatch = mapNameMatchResults.Matches.FirstOrDefault(m => Equals(m.ExternalMap.MapName, blastMapName));
-                        if (mapMatch.MapItem.Reason == MisMatchReason.None)
+                        if (mapMatch.MapItem.Reason == MisMatchReason.NONE)
                         {
                             // Each name maps to its genome DNA id as text. A name repeated in the
                             // BLAST file would throw on this Add.
@@ -200,13 +200,13 @@ namespace Garvanor.Blast
                 var misMatchReason = string.Empty;
                 switch (mapMisMatch.MapItem.Reason)
                 {
-                    case MisMatchReason.OutOfRange:
+                    case MisMatchReason.RANGE:
                         // The arrow shows the strand direction: "-->" when start is at or below
                         // end, and "<--" when the coordinates are reversed, for example "12,000
                         // <-- 3,500".
                         misMatchReason = $"The matched map's coordinates are out of range. External Map Coordinates: {mapMisMatch.ExternalMap.StartPos:N0} {(mapMisMatch.ExternalMap.StartPos <= mapMisMatch.ExternalMap.EndPos ? "-->" : "<--")} {mapMisMatch.ExternalMap.EndPos:N0}";
                         break;
-                    case MisMatchReason.NoMatch:
+                    case MisMatchReason.NAME:
                         misMatchReason = "Unable to match map name.";
                         break;
                     default:

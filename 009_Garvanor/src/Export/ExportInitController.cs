@@ -83,16 +83,16 @@ namespace Garvanor.Export
 
             switch (newInitRequest.SourceType)
             {
-                case ExportSourceType.MapSet:
+                case ExportSourceType.MAP_SET:
                     PrepareMapSetExport(newInitRequest, control);
                     break;
-                case ExportSourceType.Track:
+                case ExportSourceType.MAP:
                     PrepareSingleTrackExport(newInitRequest, control);
                     break;
-                case ExportSourceType.IdList:
+                case ExportSourceType.ID_LIST:
                     PrepareIdListExport(newInitRequest, control);
                     break;
-                case ExportSourceType.RealTimeBlast:
+                case ExportSourceType.BLAST_HSPS:
                     PrepareRealTimeBlastExport(newInitRequest, control);
                     break;
                 default:
@@ -156,7 +156,7 @@ namespace Garvanor.Export
 
                                 var sourceInfo = new ExportSourceInfo
                                     {
-                                        SourceType = ExportSourceType.MapSet, 
+                                        SourceType = ExportSourceType.MAP_SET, 
                                         TrackName = map.Name, 
                                         MapSetId = req.MapSetId,
                                         DistanceUnit = distanceUnit.Equals("bp") ? DistanceUnitTypes.BP_DU : DistanceUnitTypes.CM_DU
@@ -288,7 +288,7 @@ namespace Garvanor.Export
 
                                 var sourceInfo = new ExportSourceInfo
                                     {
-                                        SourceType = ExportSourceType.Track,
+                                        SourceType = ExportSourceType.SINGLE_TRACK,
                                         TrackId = tm.TrackId.Value,
                                         TrackName = tm.Name,
                                         MapRegion = req.MapRegion,
@@ -521,7 +521,7 @@ namespace Garvanor.Export
 
                         var sourceInfo = new ExportSourceInfo
                         {
-                            SourceType = ExportSourceType.RealTimeBlast,
+                            SourceType = ExportSourceType.BLAST_HSPS,
                             DistanceUnit = DistanceUnitTypes.BP_DU
                         };
 
@@ -608,7 +608,7 @@ namespace Garvanor.Export
 
             var di = new ExportSourceInfo
                 {
-                    SourceType = ExportSourceType.IdList,
+                    SourceType = ExportSourceType.ID_LIST,
                     IdentifierList = resolvedIds.ToList()
                 };
 
@@ -720,7 +720,7 @@ namespace Garvanor.Export
                 }
             };
 
-            if (info.SourceType == ExportSourceType.Track)
+            if (info.SourceType == ExportSourceType.SINGLE_TRACK)
             {
                 // GenBank output is offered only for single-track sources of these
                 // sequence-bearing types. It carries the map and track ids needed to locate the

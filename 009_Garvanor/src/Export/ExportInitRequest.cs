@@ -49,7 +49,7 @@ namespace Garvanor.Export
       MapSetName = mapSetName;
       SelectedTrackName = selectedTrackName;
 
-      SourceType = ExportSourceType.MAPSET;
+      SourceType = ExportSourceType.MAP_SET;
     }
 
     /// <summary>
@@ -77,7 +77,7 @@ namespace Garvanor.Export
       Identifiers = identifiers;
       SubjectTypes = subjectTypes;
 
-      SourceType = ExportSourceType.IDENTIFIERS;
+      SourceType = ExportSourceType.ID_LIST;
     }
 
     /// <summary>
@@ -103,7 +103,7 @@ namespace Garvanor.Export
         SubjectTypes |= st;
       }
 
-      SourceType = ExportSourceType.IDENTIFIERS;
+      SourceType = ExportSourceType.ID_LIST;
     }
 
     /// <summary>
@@ -136,10 +136,10 @@ namespace Garvanor.Export
       {
         case ExportSourceType.MAP:
           return other.SourceType == ExportSourceType.MAP && MapId == other.MapId;
-        case ExportSourceType.MAPSET:
-          return other.SourceType == ExportSourceType.MAPSET && MapSetId == other.MapSetId;
-        case ExportSourceType.IDENTIFIERS:
-          if (other.SourceType != ExportSourceType.IDENTIFIERS)
+        case ExportSourceType.MAP_SET:
+          return other.SourceType == ExportSourceType.MAP_SET && MapSetId == other.MapSetId;
+        case ExportSourceType.ID_LIST:
+          if (other.SourceType != ExportSourceType.ID_LIST)
             return false;
           if (ResolvedElementsBySubjectType != null)
           {
@@ -173,7 +173,7 @@ namespace Garvanor.Export
             // Identifier order matters: the same identifiers in a different order are not equal.
             return Identifiers.SequenceEqual(other.Identifiers);
           }
-        case ExportSourceType.CUSTOM:
+        case ExportSourceType.BLAST_HSPS:
           // Falls through here only for distinct instances, so CUSTOM requests are equal only by
           // reference.
           return false;
@@ -191,10 +191,10 @@ namespace Garvanor.Export
         case ExportSourceType.MAP:
           hashCode = (hashCode * 397) ^ MapId.GetHashCode();
           break;
-        case ExportSourceType.MAPSET:
+        case ExportSourceType.MAP_SET:
           hashCode = (hashCode * 397) ^ MapSetId.GetHashCode();
           break;
-        case ExportSourceType.IDENTIFIERS:
+        case ExportSourceType.ID_LIST:
           // Uses the collection's own hash, not its contents, so equal identifier requests can
           // hash differently; resolved-element requests all get the same value per SourceType.
           hashCode = (hashCode * 397) ^ (Identifiers?.GetHashCode() ?? 0);

@@ -24,7 +24,7 @@ namespace Garvanor.Export
         public IEnumerable<ExportRow> GetRows(IExportRequest request, ICancellableTask status = null)
         {
             // try to use the local row exporter.  Otherwise use the model exporter
-            if (request.ExportSourceInfo.SourceType != ExportSourceType.TrackModel || !trackModel.IsLoaded || !CanExportRows())
+            if (request.ExportSourceInfo.SourceType != ExportSourceType.SINGLE_TRACK || !trackModel.IsLoaded || !CanExportRows())
                 return TrackIdValid ? exporter.GetRows(request, status) : null;
 
             var primaryKeyColumn = GetPrimaryKeyColumn();
@@ -163,7 +163,7 @@ namespace Garvanor.Export
         {
             if (trackModel == null)
                 throw new InvalidOperationException("TrackModel has not yet been assigned.");
-            if (request.ExportSourceInfo.SourceType == ExportSourceType.TrackModel && trackModel.IsLoaded)
+            if (request.ExportSourceInfo.SourceType == ExportSourceType.SINGLE_TRACK && trackModel.IsLoaded)
             {
                 return CountRows(request, request.ExportSourceInfo.MapRegion, status);
             }

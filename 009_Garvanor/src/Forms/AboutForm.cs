@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
+using Qualara;
 using Qualara.Common;
 using Qualara.GUI;
 using Qualara.Threading;
@@ -33,7 +34,7 @@ namespace Garvanor.Forms
 
 			// The designer constructs the form without a container, so service lookups are skipped
 			// there and the properties stay null.
-			if (!this.IsDesignMode())
+			if (!Qualara.GUI.GuiUtils.IsDesignMode(this))
 			{
 				LicenseManager = licenseManager ?? Hades.Get<CrsLicenseManager>();
 				UserSessionManager = userSessionManager ?? Hades.Get<UserSessionManager>();

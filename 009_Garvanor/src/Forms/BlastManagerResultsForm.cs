@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows.Forms;
+using Qualara;
 using Qualara.Threading;
 using NorveRel.Blast;
 using TorleNex.ErrorMessageController;

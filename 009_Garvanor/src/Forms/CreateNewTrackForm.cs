@@ -1,3 +1,4 @@
+using Qualara;
 using Qualara.Db;
 using Qualara.Exceptions;
 using Qualara.GUI;

@@ -7,6 +7,7 @@ using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using ClosedXML.Excel;
+using Qualara;
 using Qualara.Common;
 using Qualara.Common.Excel;
 using Qualara.DataStore;

@@ -5,6 +5,7 @@ using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
+using Qualara;
 using Qualara.Threading;
 
 namespace Garvanor.Forms {

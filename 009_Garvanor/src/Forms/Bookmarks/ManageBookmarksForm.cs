@@ -9,6 +9,7 @@ using System.Timers;
 using System.Windows.Forms;
 using NorveRel.Bookmarks;
 using TorleNex.Common;
+using Qualara;
 using Qualara.Common;
 using System.Collections.Generic;
 using Garvanor.Properties;
@@ -253,7 +254,7 @@ namespace Garvanor.Forms.Bookmarks
             // Sort the grid by Creation time
             grid.SortBy("CreationTime", ListSortDirection.Descending);
 
-            if (!this.IsDesignMode())
+            if (!Qualara.GUI.GuiUtils.IsDesignMode(this))
             {
                 if (controller == null)
                 {

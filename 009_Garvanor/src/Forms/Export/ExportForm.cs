@@ -1,3 +1,4 @@
+using Qualara;
 using Qualara.Collections.Generic;
 using Qualara.Common;
 using Qualara.Db;
@@ -122,7 +123,7 @@ namespace Garvanor.Forms.Export
                 ShowHideMapSetNameLabel(false);
                 Shown += (s, e) => InitRequest(request);
             }
-            else if(request.UserData != null && request.SourceType == ExportSourceType.RealTimeBlast)
+            else if(request.UserData != null && request.SourceType == ExportSourceType.BLAST_HSPS)
             {
                 HideIdListControl();
                 ShowHideMapSetNameLabel(false);

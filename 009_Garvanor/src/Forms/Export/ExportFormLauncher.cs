@@ -74,7 +74,7 @@ namespace Garvanor.Forms.Export
 
         public void Show(NorveRel.Plate.BlastRun blastRun, IList<NorveRel.Blast.BlastHspResult> hsps)
         {
-            var request = new ExportInitRequest(ExportSourceType.RealTimeBlast, new BlastHspExportArgs(blastRun.BlastType, hsps));
+            var request = new ExportInitRequest(ExportSourceType.BLAST_HSPS, new BlastHspExportArgs(blastRun.BlastType, hsps));
             // BLAST exports always use the default parent.
             this.Show(request, null);
         }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Text;
 using System.Windows.Forms;
+using Qualara;
 using Qualara.Collections.Generic;
 using Qualara.Common;
 using Qualara.Threading;
@@ -192,9 +193,9 @@ namespace Garvanor.Forms.Export
         {
             switch (task.Preferences.ExportRequest.ExportSourceInfo.SourceType)
             {
-                case ExportSourceType.MapSet:
+                case ExportSourceType.MAP_SET:
                     return new ExportLaunchData(TreeStore.GetMapSetProperties(task.Preferences.ExportRequest.ExportSourceInfo.MapSetId));
-                case ExportSourceType.Track:
+                case ExportSourceType.SINGLE_TRACK:
                     return new ExportLaunchData(TrackStore.LoadTrackMapInfo(task.Preferences.ExportRequest.ExportSourceInfo.TrackId));
                 default:
                     return null;
@@ -206,12 +207,12 @@ namespace Garvanor.Forms.Export
             ExportFormLauncher exportLauncher = IoC.Hades.Get<ExportFormLauncher>();
             switch (task.Preferences.ExportRequest.ExportSourceInfo.SourceType)
             {
-                case ExportSourceType.MapSet:
+                case ExportSourceType.MAP_SET:
                     exportLauncher.Show(task.Preferences.ExportRequest.ExportSourceInfo.MapSetId,
                                         exportLaunchData.MapSetProperties.MapSetName,
                                         task.Preferences.ExportRequest.ExportSourceInfo.TrackName);
                     break;
-                case ExportSourceType.Track:
+                case ExportSourceType.SINGLE_TRACK:
                     // For "bp" maps the stored start and end are shifted up by one before being
                     // handed to the export dialog; other distance units pass through unchanged.
                     // E.g. bp start 0, end 99 becomes 1 to 100.
@@ -225,7 +226,7 @@ namespace Garvanor.Forms.Export
                                         range,
                                         task.Preferences.ExportRequest.ExportSourceInfo.MapRegion);
                     break;
-                case ExportSourceType.IdList:
+                case ExportSourceType.ID_LIST:
                     // Resolved IDs are preferred when there are any; otherwise the dialog is
                     // reopened from the original subject types and list.
                     if (task.Preferences.ResolvedIdsBySubjectType != null && task.Preferences.ResolvedIdsBySubjectType.Count > 0)
@@ -282,11 +283,11 @@ namespace Garvanor.Forms.Export
                 IExportRequest request = exportTask.Preferences.ExportRequest;
                 switch (request.ExportSourceInfo.SourceType)
                 {
-                    case ExportSourceType.Track:
+                    case ExportSourceType.SINGLE_TRACK:
                         return CreateSingleTrackExportInfo(request);
-                    case ExportSourceType.MapSet:
+                    case ExportSourceType.MAP_SET:
                         return CreateMapSetExportInfo(request);
-                    case ExportSourceType.IdList:
+                    case ExportSourceType.ID_LIST:
                         return CreateIdListExportInfo(request);
                     // Unknown source types show an empty description instead of throwing.
                     default:
