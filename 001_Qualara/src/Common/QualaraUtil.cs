@@ -130,7 +130,7 @@ namespace Qualara.Common
             return a.SetEquals(b);
         }
 
-        public static bool DisctionariesEqual<TK, TV>(IDictionary<TK, TV> a, IDictionary<TK, TV> b)
+        public static bool DisctionariesEqual<TK, TV>(this IDictionary<TK, TV> a, IDictionary<TK, TV> b)
         {
             if (ReferenceEquals(a, b)) return true;
             if (a == null || b == null || a.Count != b.Count) return false;
@@ -572,6 +572,18 @@ namespace Qualara.Common
         }
 
         /// <summary>
+        /// What is left of the stream, as bytes; the stream stays open.
+        /// </summary>
+        public static byte[] ReadWholeStream(Stream from)
+        {
+            using (var to = new MemoryStream())
+            {
+                from.CopyTo(to);
+                return to.ToArray();
+            }
+        }
+
+        /// <summary>
         /// A stream that gzip-compresses what is written to it into the given stream.
         /// </summary>
         public static Stream CompressBinaryStream(this Stream output)
@@ -691,6 +703,45 @@ namespace Qualara.Common
             return (long)(double.Parse(text.Trim(), System.Globalization.CultureInfo.InvariantCulture) * multiplier);
         }
 
+        public static bool IsUnderMono()
+        {
+            return Type.GetType("Mono.Runtime") != null;
+        }
+
+        /// <summary>
+        /// Runs the command line with /bin/sh and returns what it printed, trimmed.
+        /// </summary>
+        public static string ExecuteLinuxCommand(string command)
+        {
+            var startInfo = new ProcessStartInfo("/bin/sh", "-c \"" + command.Replace("\"", "\\\"") + "\"")
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                CreateNoWindow = true
+            };
+            using (var process = Process.Start(startInfo))
+            {
+                var output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                return output.Trim();
+            }
+        }
+
+        /// <summary>
+        /// A folder name for a file: its name without extension, with characters other than
+        /// letters, digits, '-' and '_' as '_', then '_' and eight hex digits of the path's
+        /// MD5, so files of the same name in different folders get different names.
+        /// </summary>
+        public static string ShortUniqueFileName(string path)
+        {
+            var name = Regex.Replace(Path.GetFileNameWithoutExtension(path) ?? "", @"[^A-Za-z0-9_\-]", "_");
+            using (var md5 = System.Security.Cryptography.MD5.Create())
+            {
+                var hash = md5.ComputeHash(Encoding.UTF8.GetBytes(path));
+                return name + "_" + BitConverter.ToString(hash, 0, 4).Replace("-", "");
+            }
+        }
+
         public static string GetExePath()
         {
             return (Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()).Location;
@@ -704,6 +755,30 @@ namespace Qualara.Common
         public static string GetExeDirectory()
         {
             return Path.GetDirectoryName(GetExePath());
+        }
+
+        /// <summary>
+        /// The program's name as a user types it: the file name of the running executable.
+        /// </summary>
+        public static string GetProgramName()
+        {
+            return GetExeName();
+        }
+
+        /// <summary>
+        /// The user's home folder, which a "~" in a path stands for.
+        /// </summary>
+        public static string GetHomeDir()
+        {
+            return Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
+        }
+
+        /// <summary>
+        /// The version of the program that runs, from its entry assembly.
+        /// </summary>
+        public static Version GetAppVersion()
+        {
+            return (Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()).GetName().Version;
         }
 
         public static void PrintProgramHeader(string greeting, string subTitle, Type parametersType)
@@ -726,6 +801,19 @@ namespace Qualara.Common
             if (file.Directory != null && !file.Directory.Exists)
                 file.Directory.Create();
             return new StreamWriter(file.FullName, true) { AutoFlush = true };
+        }
+
+        /// <summary>
+        /// Moves the items that the source holds from the source to the destination, in the order
+        /// given; items that the source does not hold are left alone.
+        /// </summary>
+        public static void MoveRange<T>(this ICollection<T> destination, ICollection<T> source, IEnumerable items)
+        {
+            foreach (var item in items.Cast<T>().ToList())
+            {
+                if (source.Remove(item))
+                    destination.Add(item);
+            }
         }
 
         /// <summary>

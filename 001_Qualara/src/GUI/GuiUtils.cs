@@ -11,7 +11,7 @@ namespace Qualara.GUI
     /// Helpers for controls: design-time detection, filling text fields, and rich text made from
     /// plain text with styled ranges.
     /// </summary>
-    public static class GuiUtils
+    public static partial class GuiUtils
     {
         /// <summary>
         /// True in a designer: when the designer is creating components, or when the control or
@@ -27,6 +27,19 @@ namespace Qualara.GUI
                     return true;
             }
             return false;
+        }
+
+        /// <summary>
+        /// The control itself or its nearest parent that is a T, or null when none is.
+        /// </summary>
+        public static T FindControlInParentChain<T>(Control control) where T : Control
+        {
+            for (var c = control; c != null; c = c.Parent)
+            {
+                if (c is T found)
+                    return found;
+            }
+            return null;
         }
 
         /// <summary>

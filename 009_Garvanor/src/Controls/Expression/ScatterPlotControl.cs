@@ -85,7 +85,7 @@ namespace Garvanor.Controls.Expression {
 			set { buttonDisplayMap.Text = value; }
 		}
 
-		[DefaultValue( XYChartModel.Modes.Raw )]
+		[DefaultValue( XYChartModel.Modes.Diagonal )]
 		public XYChartModel.Modes ChartMode {
 			get { return chartMode; }
 			set {
@@ -101,7 +101,7 @@ namespace Garvanor.Controls.Expression {
 				MergePointCoordinates();
 			}
 		}
-		private XYChartModel.Modes chartMode = XYChartModel.Modes.Raw;
+		private XYChartModel.Modes chartMode = XYChartModel.Modes.Diagonal;
 
 		public Color XAxisColor {
 			get { return xyChart.XAxisColor; }
@@ -131,12 +131,12 @@ namespace Garvanor.Controls.Expression {
 			lasso.HookMouseEvents( xyChart );
 
 			Fields = new FieldList {
-				new FieldInfo( "AnnotId", "ID", typeof( NumId ) ) { IsLink = true },
-				new FieldInfo( "ChromName", "Chrom", typeof( string ) ),
-				new FieldInfo( "Name", "Name", typeof( string ) ),
-				new FieldInfo( "Function", "Function", typeof( string ) ),
-				new FieldInfo("Coords.X", "X", typeof( float )),
-				new FieldInfo("Coords.Y", "Y", typeof( float ) ),
+				new FieldInfo( "AnnotId", "ID", typeof( NumId ), true ) { IsLink = true },
+				new FieldInfo( "ChromName", "Chrom", typeof( string ), true ),
+				new FieldInfo( "Name", "Name", typeof( string ), true ),
+				new FieldInfo( "Function", "Function", typeof( string ), true ),
+				new FieldInfo("Coords.X", "X", typeof( float ), true),
+				new FieldInfo("Coords.Y", "Y", typeof( float ), true ),
 			};
 
 			Logger = IoC.Hades.Get<ISessionLogger>( this );
@@ -379,13 +379,13 @@ namespace Garvanor.Controls.Expression {
             switch ( radioGroupDisplayMode.SelectedIndex ) {
                 
                 case 0:
-                    ChartMode = XYChartModel.Modes.Raw;
+                    ChartMode = XYChartModel.Modes.Diagonal;
                     return;
                 case 1:
-                    ChartMode = XYChartModel.Modes.LogRatio;
+                    ChartMode = XYChartModel.Modes.MA;
                     return;
                 case 2:
-                    ChartMode = XYChartModel.Modes.LogRatioZScore;
+                    ChartMode = XYChartModel.Modes.MAZ;
                     return;
             }
         }
