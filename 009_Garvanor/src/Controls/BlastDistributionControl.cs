@@ -32,7 +32,7 @@ namespace Garvanor.Controls
         {
             BlastRes = br;
             var brBack = BlastHspElement.GetBrushForHsp(br.Identity,
-                                       br.BlastHsp.QStrand == ORI.POS && br.BlastHsp.SStrand == ORI.POS);
+                                       br.BlastHsp.QStrand == ORI.DIR && br.BlastHsp.SStrand == ORI.DIR);
             BackBrush = brBack;
             OuterPen = new Pen(brBack.Color.SameHueColor(0.5f));
         }
@@ -93,7 +93,7 @@ namespace Garvanor.Controls
                 return;
             // The query is drawn inverted unless both strands are positive. Inverting the subject
             // flips this again, so the two stay consistent.
-            if (FirstSelectedBlastRes.BlastHsp.QStrand == ORI.POS && FirstSelectedBlastRes.BlastHsp.SStrand == ORI.POS)
+            if (FirstSelectedBlastRes.BlastHsp.QStrand == ORI.DIR && FirstSelectedBlastRes.BlastHsp.SStrand == ORI.DIR)
                 ToInvertQuery = false;
             else
                 ToInvertQuery = true;

@@ -88,7 +88,7 @@ namespace Garvanor.Controls
 			this.logicalScale = (float) ((this.Height - PADDING_Y - PADDING_Y) / this.Map.Length);
 			this.AddQtlElements();
 
-			this.rootElement.AddChild(this.axis);
+			this.rootElement.AddChild(this.axis, 0);
 		}
 
 		private void AddQtlElements()
@@ -203,7 +203,7 @@ namespace Garvanor.Controls
 			// Clearing drops the axis too, so it is added back before the intervals are rebuilt
 			// from the new study set.
 			this.rootElement.ClearAllElements();
-			this.rootElement.AddChild(this.axis);
+			this.rootElement.AddChild(this.axis, 0);
 			this.AddQtlElements();
 			this.Invalidate();
 		}

@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
+using Qualara.GUI;
 using DevExpress.XtraEditors;
 
 namespace Garvanor.Controls
@@ -179,7 +180,7 @@ namespace Garvanor.Controls
             }
             tableMarkerQualifier.UpdateData(
                 qualifierModel.GetSortedQualifiersListForTab(null, qualifiersTabsInfo,
-                    NorveRel.Common.QualifierTables.MarkerQual, mapSetId), qualifierModel.QualifierLinks);
+                    NorveRel.Common.QualifierTables.MARKER_QUALIFIER, mapSetId), qualifierModel.QualifierLinks);
 
             UpdateQualifierTabs(tabControlQualifiers, qualifierModel, qualifiersTabsInfo, mapSetId);
 
@@ -193,7 +194,7 @@ namespace Garvanor.Controls
             }
             tableMappingQualifier.UpdateData(
                 qualifierModel.GetSortedQualifiersListForTab(null, qualifiersTabsInfo,
-                    NorveRel.Common.QualifierTables.MarkerQual, mapSetId), qualifierModel.QualifierLinks);
+                    NorveRel.Common.QualifierTables.MARKER_QUALIFIER, mapSetId), qualifierModel.QualifierLinks);
 
             UpdateQualifierTabs(tabControlMappingQualifiers, qualifierModel, qualifiersTabsInfo, mapSetId);
         }
@@ -295,7 +296,7 @@ namespace Garvanor.Controls
             if (qualifiersTabsInfo?.Tabs != null) {
                 foreach (var tab in qualifiersTabsInfo.Tabs)
                 {
-                    var qualifiers = qualifierModel.GetSortedQualifiersListForTab(tab.Value.TabId, qualifiersTabsInfo, NorveRel.Common.QualifierTables.MarkerQual, mapSetId);
+                    var qualifiers = qualifierModel.GetSortedQualifiersListForTab(tab.Value.TabId, qualifiersTabsInfo, NorveRel.Common.QualifierTables.MARKER_QUALIFIER, mapSetId);
                     // A tab with no qualifiers gets no page.
                     if (qualifiers.Count > 0)
                     {

@@ -38,6 +38,7 @@ namespace Garvanor.Properties
         internal static Bitmap DotMatrix => Blank(16, 16);
         internal static Bitmap Help => Blank(16, 16);
         internal static Bitmap Remove => Blank(16, 16);
+        internal static Bitmap TraitOntologyBrowserIcon => Blank(16, 16);
         internal static Bitmap aperture_16 => Blank(16, 16);
         internal static Bitmap arrowDownSmall => Blank(16, 16);
         internal static Bitmap arrowUpSmall => Blank(16, 16);

@@ -45,13 +45,13 @@ namespace Garvanor.Controls.Collapse
             char refNuc = snp.WildNuc;
             switch(snp.ColorType)
             {
-                case SnpModel.SubstitutionColor.Unknown:
+                case NorveRel.CommonModels.Snps.ColorTypeUnknown:
                     return new SnpRenderInfo(RenderIndices.Unknown, refNuc, refNuc == '-');
-                case SnpModel.SubstitutionColor.AllSame:
+                case NorveRel.CommonModels.Snps.ColorTypeReference:
                     return new SnpRenderInfo(RenderIndices.AllSame, refNuc, refNuc == '-');
-                case SnpModel.SubstitutionColor.AllDiff:
+                case NorveRel.CommonModels.Snps.ColorTypeAntiReference:
                     return new SnpRenderInfo(RenderIndices.AllDiff, refNuc, refNuc == '-');
-                case SnpModel.SubstitutionColor.Mix:
+                case NorveRel.CommonModels.Snps.ColorTypeHetero:
                     // A mixed call is marked as a deletion only for old-format diploid records
                     // whose second allele is not 'n' and where either allele is '-'.
                     if (snp.PloidFormat == 2 && snp.IsOldDiploidFormat && snp.Var2 != 'n')

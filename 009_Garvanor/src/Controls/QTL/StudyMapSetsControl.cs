@@ -33,7 +33,7 @@ namespace Garvanor.Controls.QTL
         /// map set picked first in the map set grid. The list holds that single colour so the grid
         /// can offer it as the legend.
         /// </summary>
-        private class StudyMapSetHighlight : ObservableList<Color>, IRowColorSourceEx
+        private class StudyMapSetHighlight : ObservableList<Color>, IRowColorSourceEx, IRowColorSpecEx
         {
             StudyMapSetsControl parent;
 

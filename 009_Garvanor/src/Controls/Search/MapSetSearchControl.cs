@@ -28,11 +28,11 @@ namespace Garvanor.Controls.Search {
       errorMessageController = new ErrorMessageController(new DevExpressHyperLinkLabel(hyperlinkLabelControlErrors), this, true);
       errorMessageController.FormTitle = "MapSet Search Error";
       errorMessageController.Fields = new Qualara.GUI.QuickSearchGrid.FieldList() {
-          new Qualara.GUI.QuickSearchGrid.FieldInfo("Severity", "Severity", typeof(Qualara.Common.ErrorSeverity)),
-          new Qualara.GUI.QuickSearchGrid.FieldInfo("Message", "Message", typeof(string)),         
-          new Qualara.GUI.QuickSearchGrid.FieldInfo("FullMessage", "Full Message", typeof(string)),
-          new Qualara.GUI.QuickSearchGrid.FieldInfo("ExceptionType", "Type", typeof(Type)),
-          new Qualara.GUI.QuickSearchGrid.FieldInfo("Description", "Description", typeof(string)),
+          new Qualara.GUI.QuickSearchGrid.FieldInfo("Severity", "Severity", typeof(Qualara.Common.ErrorSeverity), true),
+          new Qualara.GUI.QuickSearchGrid.FieldInfo("Message", "Message", typeof(string), true),         
+          new Qualara.GUI.QuickSearchGrid.FieldInfo("FullMessage", "Full Message", typeof(string), true),
+          new Qualara.GUI.QuickSearchGrid.FieldInfo("ExceptionType", "Type", typeof(Type), true),
+          new Qualara.GUI.QuickSearchGrid.FieldInfo("Description", "Description", typeof(string), true),
       };
       // Replace label with blank text.
       
@@ -45,22 +45,22 @@ namespace Garvanor.Controls.Search {
     /// </summary>
     private void MapSetSearchControl_Load(object sender, EventArgs e) {
       gridResults.Fields = new Qualara.GUI.QuickSearchGrid.FieldList() {
-        new Qualara.GUI.QuickSearchGrid.FieldInfo("MapSetName", "Name", typeof(string)),
-        new Qualara.GUI.QuickSearchGrid.FieldInfo("MapSetAccession", "Accession", typeof(string)),
-        new Qualara.GUI.QuickSearchGrid.FieldInfo("OrganismName", "Organism", typeof(string)),
-        new Qualara.GUI.QuickSearchGrid.FieldInfo("DistanceUnit", "Unit", typeof(string)),
-        new Qualara.GUI.QuickSearchGrid.FieldInfo("ChromosomeVersion", "Version", typeof(string)),
+        new Qualara.GUI.QuickSearchGrid.FieldInfo("MapSetName", "Name", typeof(string), true),
+        new Qualara.GUI.QuickSearchGrid.FieldInfo("MapSetAccession", "Accession", typeof(string), true),
+        new Qualara.GUI.QuickSearchGrid.FieldInfo("OrganismName", "Organism", typeof(string), true),
+        new Qualara.GUI.QuickSearchGrid.FieldInfo("DistanceUnit", "Unit", typeof(string), true),
+        new Qualara.GUI.QuickSearchGrid.FieldInfo("ChromosomeVersion", "Version", typeof(string), true),
       };
     }
 
     #region ISearchResultView Implementation
 
     public bool CanDisplaySearchResult(ISearchResult result) {
-      return result.Query.Subject == SearchSubject.MapSet;
+      return result.Query.Subject == SearchSubject.MAPSET;
     }
 
     public bool CanSearchSubject(SearchSubject subject) {
-      return subject == SearchSubject.MapSet;
+      return subject == SearchSubject.MAPSET;
     }
 
     public bool DisplaySearchResult(ISearchResult result) {
@@ -82,17 +82,17 @@ namespace Garvanor.Controls.Search {
         // A null hit list counts as zero hits in the label.
         int totalHits = result.Hits == null ? 0 : result.Hits.Count;
         this.labelResult.Text = SearchControlUtils.FormatResultsLabel(totalHits, result.Query.Keywords, MarkerSearchDb.MAX_ROWS, result.TotalHits, result.SearchTimeMillisec);
-        // Keeps the "Search by" radio in step with the shown query. MapSet and MapSetAll both map
-        // to Name (index 0) and MapSetAccession maps to Accession (index 1). Any other topic
+        // Keeps the "Search by" radio in step with the shown query. NAME and KEYWORD both map
+        // to Name (index 0) and ACCESSION maps to Accession (index 1). Any other topic
         // clears the selection (-1). Setting SelectedIndex raises SelectedIndexChanged, which
         // starts a new search while AutoSearch is on.
         switch (result.Query.Topic) {
-          case SearchTopic.MapSet:
-          case SearchTopic.MapSetAll: {
+          case SearchTopic.NAME:
+          case SearchTopic.KEYWORD: {
               this.radioGroupSearchBy.SelectedIndex = 0;
               break;
             }
-          case SearchTopic.MapSetAccession: {
+          case SearchTopic.ACCESSION: {
               this.radioGroupSearchBy.SelectedIndex = 1;
               break;
             }
@@ -132,16 +132,16 @@ namespace Garvanor.Controls.Search {
 
       
       var query = new SearchQuery();
-      query.Subject = SearchSubject.MapSet;
+      query.Subject = SearchSubject.MAPSET;
       query.KeywordsArray = searchField.Keywords.ToArray();
       query.Keywords = searchField.KeywordsText;
 
       // Decide what type of search will be performed.
       if (this.radioGroupSearchBy.SelectedIndex == 1) {
-        query.Topic = SearchTopic.MapSetAccession;
+        query.Topic = SearchTopic.ACCESSION;
         query.MapSetAccession = query.Keywords;
       } else {
-        query.Topic = SearchTopic.MapSet;
+        query.Topic = SearchTopic.NAME;
         query.MapSetName = query.Keywords;
       }
       return query;

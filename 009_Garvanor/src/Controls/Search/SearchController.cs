@@ -94,7 +94,7 @@ namespace Garvanor.Controls.Search
             }
 
             // An invalid query returns an unsuccessful result without reaching the server.
-            if (!args.Query.Validate())
+            if (!SearchUtils.Validate(args.Query))
             {
                 return new SearchResult { Query = args.Query, Success = false };
             }

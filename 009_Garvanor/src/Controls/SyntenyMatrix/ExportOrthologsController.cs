@@ -100,14 +100,14 @@ namespace Garvanor.Controls.SyntenyMatrix
 
         private static readonly ExportOrthologsColumn[] DEFAULT_COLUMNS =
         {
-            new ExportOrthologsColumn(ANNOT_ID_COLUMN, "Annot ID", ExportOrthologsColumn.ColumnKind.PositionalQualifier),
-            new ExportOrthologsColumn(MAP_SET_NAME_COLUMN, "Map Set", ExportOrthologsColumn.ColumnKind.PositionalQualifier),
-            new ExportOrthologsColumn(MAP_NAME_COLUMN, "Map", ExportOrthologsColumn.ColumnKind.PositionalQualifier),
-            new ExportOrthologsColumn(START_COLUMN, "Start", ExportOrthologsColumn.ColumnKind.PositionalQualifier),
-            new ExportOrthologsColumn(END_COLUMN, "End", ExportOrthologsColumn.ColumnKind.PositionalQualifier),
+            new ExportOrthologsColumn(ANNOT_ID_COLUMN, "Annot ID", ExportOrthologsColumn.ColumnKind.Basic),
+            new ExportOrthologsColumn(MAP_SET_NAME_COLUMN, "Map Set", ExportOrthologsColumn.ColumnKind.Basic),
+            new ExportOrthologsColumn(MAP_NAME_COLUMN, "Map", ExportOrthologsColumn.ColumnKind.Basic),
+            new ExportOrthologsColumn(START_COLUMN, "Start", ExportOrthologsColumn.ColumnKind.Basic),
+            new ExportOrthologsColumn(END_COLUMN, "End", ExportOrthologsColumn.ColumnKind.Basic),
             new ExportOrthologsColumn(PROTEIN_COLUMN, "Protein", ExportOrthologsColumn.ColumnKind.Protein),
-            new ExportOrthologsColumn(TRANSCRIPT_COLUMN, "Transcript", ExportOrthologsColumn.ColumnKind.Transcript),
-            new ExportOrthologsColumn(CDS_COLUMN, "CDS", ExportOrthologsColumn.ColumnKind.Transcript)
+            new ExportOrthologsColumn(TRANSCRIPT_COLUMN, "Transcript", ExportOrthologsColumn.ColumnKind.Dna),
+            new ExportOrthologsColumn(CDS_COLUMN, "CDS", ExportOrthologsColumn.ColumnKind.Dna)
         };
 
 
@@ -299,7 +299,7 @@ namespace Garvanor.Controls.SyntenyMatrix
 
                         // Write results to a TSV file.
                         using (FileStream fileStream = File.Create(outputFilePath))
-                        using (Qualara.IO.CrsCsvWriter writer = new Qualara.IO.CrsCsvWriter(fileStream, true, new CsvFormatDescriptor('\t', '"', '\\', '#', true, false)))
+                        using (Qualara.IO.QualaraCsvWriter writer = new Qualara.IO.QualaraCsvWriter(fileStream, true, new CsvFormatDescriptor('\t', '"', '\\', '#', true, false)))
                         {
                             writer.WriteHeader(GetPreviewHeaders(a.SelectedColumns));
 
@@ -782,17 +782,17 @@ namespace Garvanor.Controls.SyntenyMatrix
             /// </summary>
             public void WriteBytes(Stream outputStream)
             {
-                WriteCompressedDna(outputStream, UnsplicedSeq);
-                WriteNumId(outputStream, Annot.GeneNo);
+                Qualara.IO.SerializationUtils.WriteCompressedDna(outputStream, UnsplicedSeq);
+                Qualara.IO.SerializationUtils.WriteNumId(outputStream, Annot.GeneNo);
                 Int32 cdsSpanCode = (Annot.CdsSpan != null && Annot.CdsSpan.IsValid) ? Annot.CdsSpan.Start : -1;
-                WriteInt32(outputStream, cdsSpanCode);
+                Qualara.IO.SerializationUtils.WriteInt32(outputStream, cdsSpanCode);
                 if (cdsSpanCode != -1)
-                    WriteInt32(outputStream, Annot.CdsSpan?.End ?? -1);
-                WriteInt32(outputStream, Annot.Exons.Count);
+                    Qualara.IO.SerializationUtils.WriteInt32(outputStream, Annot.CdsSpan?.End ?? -1);
+                Qualara.IO.SerializationUtils.WriteInt32(outputStream, Annot.Exons.Count);
                 foreach (Exon exon in Annot.Exons)
                 {
-                    WriteInt32(outputStream, exon.Start);
-                    WriteInt32(outputStream, exon.End);
+                    Qualara.IO.SerializationUtils.WriteInt32(outputStream, exon.Start);
+                    Qualara.IO.SerializationUtils.WriteInt32(outputStream, exon.End);
                 }
             }
 
@@ -801,18 +801,18 @@ namespace Garvanor.Controls.SyntenyMatrix
 
             public void ReadBytes(Stream inputStream)
             {
-                UnsplicedSeq = ReadCompressedDna(inputStream);
+                UnsplicedSeq = Qualara.IO.SerializationUtils.ReadCompressedDna(inputStream);
 
                 Annot = new GeneCoords();
-                Annot.GeneNo = ReadNumId(inputStream);
-                Int32 cdsSpanCode = ReadInt32(inputStream);
+                Annot.GeneNo = Qualara.IO.SerializationUtils.ReadNumId(inputStream);
+                Int32 cdsSpanCode = Qualara.IO.SerializationUtils.ReadInt32(inputStream);
                 // A stored -1 means no CDS, so no end value follows in the stream.
                 if (cdsSpanCode != -1)
-                    Annot.CdsSpan = new Interval(cdsSpanCode, ReadInt32(inputStream));
-                Int32 exonListLength = ReadInt32(inputStream);
+                    Annot.CdsSpan = new Interval(cdsSpanCode, Qualara.IO.SerializationUtils.ReadInt32(inputStream));
+                Int32 exonListLength = Qualara.IO.SerializationUtils.ReadInt32(inputStream);
                 Interval[] exons = new Interval[exonListLength];
                 for (int i = 0; i < exonListLength; i++)
-                    exons[i] = new Interval(ReadInt32(inputStream), ReadInt32(inputStream));
+                    exons[i] = new Interval(Qualara.IO.SerializationUtils.ReadInt32(inputStream), Qualara.IO.SerializationUtils.ReadInt32(inputStream));
                 Annot.AssignExons(exons);
             }
 
@@ -1109,11 +1109,11 @@ namespace Garvanor.Controls.SyntenyMatrix
             foreach (ExportOrthologsColumn column in columns)
             {
                 ExportOrthologsColumn.ColumnKind columnKind = column.Kind;
-                // ColumnKind is tested as flags. Sequence kinds take priority, and positional
+                // ColumnKind is tested as flags. Sequence kinds take priority, and basic
                 // qualifiers match neither group, so they are not loaded here.
-                if ((columnKind & (ExportOrthologsColumn.ColumnKind.Cds | ExportOrthologsColumn.ColumnKind.Transcript | ExportOrthologsColumn.ColumnKind.Protein)) != 0)
+                if ((columnKind & (ExportOrthologsColumn.ColumnKind.Dna | ExportOrthologsColumn.ColumnKind.Protein)) != 0)
                     seqColumns.Add(column);
-                else if ((columnKind & ExportOrthologsColumn.ColumnKind.FreeQualifier) != 0)
+                else if ((columnKind & ExportOrthologsColumn.ColumnKind.Qualifier) != 0)
                     qualColumns.Add(column);
             }
 
@@ -1241,7 +1241,7 @@ namespace Garvanor.Controls.SyntenyMatrix
                     // Extract annot sequences.
                     foreach (GeneCoords annot in annots)
                     {
-                        Interval span = annot.Span.ToOri(ORI.Fwd);
+                        Interval span = annot.Span.ToOri(ORI.DIR);
 
                         // This and following annots are outside this contig. Maybe they are covered by the following contig.
                         if (annot.Span.Left > contig.Right)
@@ -1258,7 +1258,7 @@ namespace Garvanor.Controls.SyntenyMatrix
                             // The span is read in forward orientation, so a reverse-strand
                             // annotation is complemented afterwards.
                             if (!annot.Span.IsDir)
-                                unsplicedSeq = unsplicedSeq.Complement();
+                                unsplicedSeq = Dna.Complement(unsplicedSeq);
 
                             // Cache the sequence.
                             AnnotSeq annotSeq;
@@ -1281,7 +1281,7 @@ namespace Garvanor.Controls.SyntenyMatrix
 
 
             // Calculate the required sequence columns, translating the column names into OGNL getters for AnnotSeq properties.
-            var getters = seqColumns.Select(c => new OgnlExpression(typeof(AnnotSeq), c.Name, typeof(string))).ToList();
+            var getters = seqColumns.Select(c => new OgnlExpression(typeof(AnnotSeq), c.Name)).ToList();
             foreach (var annotId in annotIds)
             {
                 var colValues = resultsByAnnot[annotId];
@@ -1326,7 +1326,7 @@ namespace Garvanor.Controls.SyntenyMatrix
                 IList<string> q = qualifiers[i];
                 if (q != null)
                     foreach (string qual in q)
-                        axisColumns.Add(new ExportOrthologsColumn(qual, ExportOrthologsColumn.ColumnKind.FreeQualifier));
+                        axisColumns.Add(new ExportOrthologsColumn(qual, ExportOrthologsColumn.ColumnKind.Qualifier));
             }
 
             return new ExportOrthologsColumns(axes);

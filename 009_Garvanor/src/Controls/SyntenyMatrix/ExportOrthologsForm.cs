@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows.Forms;
+using Qualara;
 using Qualara.GUI;
 using Qualara.GUI.QuickSearchGrid;
 using Qualara.Threading;
@@ -475,7 +476,7 @@ namespace Garvanor.Controls.SyntenyMatrix
 			this.fileControl = new TorleNex.DevEx.FileBrowserControlEx();
 			this.labelError = new DevExpress.XtraEditors.HyperlinkLabelControl();
 			this.labelExport = new DevExpress.XtraEditors.LabelControl();
-			this.progressBar = new TorleNex.ProgressBarEx();
+			this.progressBar = new TorleNex.DevEx.ProgressBarEx();
 			this.layoutMain.SuspendLayout();
 			((System.ComponentModel.ISupportInitialize)(this.splitterGrid)).BeginInit();
 			((System.ComponentModel.ISupportInitialize)(this.splitterGrid.Panel1)).BeginInit();

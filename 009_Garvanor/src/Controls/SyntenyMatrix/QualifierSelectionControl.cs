@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows.Forms;
 using TorleNex.Tree;
 using ComponentModel=System.ComponentModel;
+using Qualara;
 using Qualara.GUI.QuickSearchGrid;
 using Qualara.Db;
 using Qualara.Threading;
@@ -29,8 +30,8 @@ namespace Garvanor.Controls.SyntenyMatrix
 		private static readonly KeyValuePair<FieldNode, ExportOrthologsColumn.ColumnKind>[] COLUMN_GROUPS = new[]
 		{
 			new KeyValuePair<FieldNode, ExportOrthologsColumn.ColumnKind>(new FieldNode{ FieldName="Basic", NodeId=new NumId(1), OrderNo=0 }, ExportOrthologsColumn.ColumnKind.Basic),
-			new KeyValuePair<FieldNode, ExportOrthologsColumn.ColumnKind>(new FieldNode{ FieldName="Sequence", NodeId=new NumId(2), OrderNo=1 }, ExportOrthologsColumn.ColumnKind.Anchor),
-			new KeyValuePair<FieldNode, ExportOrthologsColumn.ColumnKind>(new FieldNode{ FieldName="Qualifier", NodeId=new NumId(3), OrderNo=2 }, ExportOrthologsColumn.ColumnKind.KeyValue),
+			new KeyValuePair<FieldNode, ExportOrthologsColumn.ColumnKind>(new FieldNode{ FieldName="Sequence", NodeId=new NumId(2), OrderNo=1 }, ExportOrthologsColumn.ColumnKind.Sequence),
+			new KeyValuePair<FieldNode, ExportOrthologsColumn.ColumnKind>(new FieldNode{ FieldName="Qualifier", NodeId=new NumId(3), OrderNo=2 }, ExportOrthologsColumn.ColumnKind.Qualifier),
 		};
 
 		[ComponentModel.Description("0 for X, 1 for Y, etc."), ComponentModel.DefaultValue(0)]

@@ -168,7 +168,7 @@ namespace Garvanor.Controls.SyntenyMatrix
                             e.Cancel = true;
                             return;
                         }
-                        rootElement.AddChild(toAdd);
+                        rootElement.AddChild(toAdd, 0);
                         // The percentage uses integer arithmetic, so it reaches exactly 100 only
                         // on the last cell. The new element is passed along so that only its
                         // screen area is repainted.
@@ -387,7 +387,7 @@ namespace Garvanor.Controls.SyntenyMatrix
         private void SyntenyMatrixDrawControl_MouseDoubleClick(object sender, MouseEventArgs e)
         {
             PanZoomElement el;
-            if (rootElement.IsImmediateChildHit(e.Location, out el, AbstractBaseElement.HitTypes.Opaque, false))
+            if (rootElement.IsImmediateChildHit(e.Location, out el, AbstractBaseElement.HitTypes.DoubleClick, false))
             {
                 var comparisonRect = el as SyntenyChromElement;
                 if (comparisonRect != null)
