@@ -280,6 +280,24 @@ namespace Qualara.Common
         }
 
         /// <summary>
+        /// Whether two floats are equal within a relative tolerance of 1e-6 (NaN equals NaN).
+        /// </summary>
+        public static bool FloatsEqual(float a, float b)
+        {
+            if (a.Equals(b)) return true;
+            return Math.Abs(a - b) <= 1e-6f * Math.Max(1f, Math.Max(Math.Abs(a), Math.Abs(b)));
+        }
+
+        /// <summary>
+        /// The factor that, applied the given number of times, takes a value from start to end:
+        /// (end / start) to the power 1 / steps. For example 1 to 8 in 3 steps gives 2.
+        /// </summary>
+        public static double CalculateMultiplyFactor(double start, double end, int steps)
+        {
+            return Math.Pow(end / start, 1.0 / steps);
+        }
+
+        /// <summary>
         /// An ASCII letter byte in lower case; other bytes stay as they are.
         /// </summary>
         public static byte ToLowerByte(this byte b)

@@ -8,7 +8,6 @@ using Qualara.Common;
 using Qualara.Db;
 using System.Runtime.CompilerServices;
 using GraphicsDX = TorleNex.GraphicsDX.GraphicsDX;
-using NorveRel.Annotations;
 using Garvanor.Annotations;
 
 namespace Garvanor.Controls

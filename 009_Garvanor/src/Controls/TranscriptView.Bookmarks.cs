@@ -2,12 +2,11 @@ using System.Collections.Generic;
 
 using Qualara.Db;
 using Qualara.Common;
-using CrsDb;
 using NorveRel.Bookmarks;
 using TorleNex;
 using JetBrains.Annotations;
 using EvvoLia.Annotation;
-using GeneRendering = EvvoLia.Annotation.GeneRendering;
+using GeneRendering = Garvanor.GeneRendering;
 using GraphicsDX = TorleNex.GraphicsDX.GraphicsDX;
 
 namespace Garvanor.Controls

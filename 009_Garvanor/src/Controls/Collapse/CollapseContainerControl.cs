@@ -276,7 +276,7 @@ namespace Garvanor.Controls.Collapse
 
         private void DoZoom(Interval zoomRegion)
         {
-            if (zoomRegion.Ori == ORI.NONE)
+            if (zoomRegion.Ori == ORI.NO)
             {
                 ZoomOutOfRegion();
             }
@@ -1809,7 +1809,7 @@ namespace Garvanor.Controls.Collapse
         {
             // Already at the maximum character size, so zooming in further is refused; an
             // unoriented region means zoom out and is let through.
-            if (PixPerNuc > MAX_CHAR_SIZE && zoomRegion.Ori != ORI.NONE)
+            if (PixPerNuc > MAX_CHAR_SIZE && zoomRegion.Ori != ORI.NO)
             {
                 return;
             }
@@ -1850,7 +1850,7 @@ namespace Garvanor.Controls.Collapse
         #endregion
 
         protected internal IList<GeneCoordsInfo> PrepareForTranslation(
-            out Interval translationRegion, out Interval cdsRegion, ORI ori=ORI.NONE)
+            out Interval translationRegion, out Interval cdsRegion, ORI ori=ORI.NO)
         {
             var busy = false;
             // Genes are gathered once and cached until ClearTranslationRegion runs, which happens
@@ -1919,7 +1919,7 @@ namespace Garvanor.Controls.Collapse
                         var color = annotPanel.AnnotTrackModel.Style?.ElementColor ?? Color.Empty;
                         foreach (var gene in annotPanel.GetGenesAtRegion(snpTranslationRegion, true))
                         {
-                            if (ori != ORI.NONE && ori != gene.Span.Ori)
+                            if (ori != ORI.NO && ori != gene.Span.Ori)
                             {
                                 continue;
                             }
@@ -1955,7 +1955,7 @@ namespace Garvanor.Controls.Collapse
 
             // The strand filter replaces the cache, so a later call without a strand sees the
             // filtered list.
-            if (ori != ORI.NONE)
+            if (ori != ORI.NO)
             {
                 var ret = new List<GeneCoordsInfo>();
                 foreach (var gene in snpTranslationGenes)
