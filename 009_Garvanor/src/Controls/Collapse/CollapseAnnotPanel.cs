@@ -36,8 +36,8 @@ using LandaNor.Balloon;
 
 namespace Garvanor.Controls.Collapse
 {
-    [SupportedDisplayModes(new[] { DisplayMode.Normal, DisplayMode.Collapsed })]
-    [TrackType(TrackType.QV)]
+    [SupportedDisplayModes(new[] { DisplayMode.STACKED, DisplayMode.FLAT })]
+    [TrackType(TrackType.ANNOT_TRACK)]
     [HasOverlay(true)]
     public class CollapseAnnotPanel : CollapsePanel
     {
@@ -535,7 +535,7 @@ namespace Garvanor.Controls.Collapse
                     int level = int.MaxValue; //This is different for collapsed vs. uncollapsed. 
 
                     if (IsCollapsed)
-                        level = (DisplayMode == DisplayMode.Collapsed) ? 1 : 0;
+                        level = (DisplayMode == DisplayMode.FLAT) ? 1 : 0;
                     // First and last visible nucleotide can come in either order, so they are
                     // sorted into a valid interval.
                     int start = Math.Min(args.FirstVisibleNuc, args.LastVisibleNuc);

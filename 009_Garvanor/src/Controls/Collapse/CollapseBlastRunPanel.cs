@@ -26,9 +26,9 @@ namespace Garvanor.Controls.Collapse
     /// <summary>
     /// This class contains and manages the Blast Hit SPANs
     /// </summary>
-    [SupportedDisplayModes(DisplayMode.Device)]
+    [SupportedDisplayModes(DisplayMode.FLAT)]
     [HasOverlay(true)]
-    [NorveRel.Tracks.TrackType(TrackType.BlastRunTrack)]
+    [NorveRel.Tracks.TrackType(TrackType.BLAST_RUN_TRACK)]
     public class CollapseBlastRunPanel : CollapsePanel, INucCoordTransformer
     {
         #region Member variables

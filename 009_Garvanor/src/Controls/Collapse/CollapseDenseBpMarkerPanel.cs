@@ -20,9 +20,9 @@ using Garvanor.Tracks.Marker;
 
 namespace Garvanor.Controls.Collapse
 {
-    [SupportedDisplayModes(DisplayMode.Device, DisplayMode.LowerResScanFile, DisplayMode.OriginalFiles)]
+    [SupportedDisplayModes(DisplayMode.FLAT, DisplayMode.STACKED_CONDENSED, DisplayMode.STACKED)]
     [HasOverlay(true)]
-    [TrackType(TrackType.DenseBpMarkerTrack)]
+    [TrackType(TrackType.DENSE_BP_MARKER_TRACK)]
     public class CollapseDenseBpMarkerPanel : CollapsePanel
     {
         #region Member Variables

@@ -13,7 +13,7 @@ using Garvanor.Tracks;
 using Garvanor.Tracks.Quant;
 
 namespace Garvanor.Controls.Collapse {
-  [SupportedDisplayModes(NorveRel.CommonModels.DisplayMode.EXPRESSION)]
+  [SupportedDisplayModes(NorveRel.CommonModels.DisplayMode.HEAT_MAP)]
   [HasOverlay(true)]
   [TrackType]
   public class CollapseExpressionPanel : CollapseQuantPanel {

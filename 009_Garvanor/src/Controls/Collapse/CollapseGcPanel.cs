@@ -18,7 +18,7 @@ namespace Garvanor.Controls.Collapse
 	/// GC shading panel. Above 5 pixels per nucleotide it draws letters; below that it uses a
 	/// cached whole-range "mother" bitmap or a per-view bitmap.
 	/// </summary>
-	[SupportedDisplayModes(DisplayMode.Base)]
+	[SupportedDisplayModes(DisplayMode.HEAT_MAP)]
 	[HasOverlay(true)]
 	public class CollapseGcPanel : CollapsePanel
 	{
@@ -45,7 +45,7 @@ namespace Garvanor.Controls.Collapse
 		public override bool IsStrandAgnostic => true;
 
 		public CollapseGcPanel() : base(
-			new TrackModel { Name = NAME, DisplayMode = DisplayMode.Base },
+			new TrackModel { Name = NAME, DisplayMode = DisplayMode.HEAT_MAP },
 			null)
 		{
 			// Builds the mother bitmap on a worker thread with its own brush set, since BRUSHES is

@@ -24,9 +24,9 @@ using Garvanor.Tracks.Colors;
 using Garvanor.Tracks.Marker;
 
 namespace Garvanor.Controls.Collapse {
-    [SupportedDisplayModes(DisplayMode.COLLAPSED, DisplayMode.CONDENSED, DisplayMode.NORMAL)]
+    [SupportedDisplayModes(DisplayMode.FLAT, DisplayMode.STACKED_CONDENSED, DisplayMode.STACKED)]
     [HasOverlay(true)]
-    [TrackType(TrackType.MARKER)]
+    [TrackType(TrackType.MARKER_TRACK)]
     public class CollapseMarkerPanel : CollapseGenericPanel {
         public const int                   MARKER_PIN_HEIGHT = 6;
         public const int                   LABEL_TOP_MARGIN  = 10;

@@ -984,11 +984,11 @@ namespace Garvanor.Controls.Collapse
 		{
 			switch (DisplayMode)
 			{
-				case DisplayMode.Stacked:
+				case DisplayMode.STACKED:
 					return new StackedElementDistributor();
-				case DisplayMode.Staggered:
+				case DisplayMode.STACKED_STAGGERED:
 					return new StaggeredElementDistributor();
-				case DisplayMode.Flat:
+				case DisplayMode.FLAT:
 					return new FlatElementDistributor();
 				default:
 					return null;

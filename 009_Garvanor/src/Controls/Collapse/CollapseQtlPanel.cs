@@ -26,8 +26,8 @@ namespace Garvanor.Controls.Collapse
   /// <summary>
   /// Display charts/tables for QTLs
   /// </summary>
-  [SupportedDisplayModes(OVERLAPPING, COMPRESSED)]
-  [TrackType(TrackType.Qtl)]
+  [SupportedDisplayModes(DisplayMode.STACKED, DisplayMode.STACKED_CONDENSED)]
+  [TrackType(TrackType.QTL_TRACK)]
   [HasOverlay(true)]
   public class CollapseQtlPanel : CollapsePanel
   {

@@ -15,7 +15,7 @@ using Color = System.Drawing.Color;
 
 namespace Garvanor.Controls.Collapse
 {
-    [SupportedDisplayModes(DisplayMode.XNListView)]
+    [SupportedDisplayModes(DisplayMode.DEFAULT)]
     [HasOverlay(false)]
     public class CollapseRulerControl : CollapsePanel
     {
@@ -100,7 +100,7 @@ namespace Garvanor.Controls.Collapse
 
         public CollapseRulerControl(TrackModel model) : base(model)
         {
-            _displayMode = DisplayMode.XNListView;
+            _displayMode = DisplayMode.DEFAULT;
 
             Name = model.Name;
             brush = Brushes.Black;

@@ -18,7 +18,7 @@ namespace Garvanor.Controls.Collapse
   /// <summary>
   /// Panel to display BP Locus, collapsable version
   /// </summary>
-  [SupportedDisplayModes(COMPRESSED)]
+  [SupportedDisplayModes(DisplayMode.STACKED_CONDENSED)]
   [TrackType]
   [HasOverlay(true)]
   public class CollapseScaffoldBpPanel : CollapsePanel

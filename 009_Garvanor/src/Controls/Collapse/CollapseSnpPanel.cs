@@ -23,7 +23,7 @@ using Garvanor.Tracks.Snp;
 
 namespace Garvanor.Controls.Collapse
 {
-    [SupportedDisplayModes(new[] { DisplayMode.MemoryMapping })]
+    [SupportedDisplayModes(new[] { DisplayMode.FLAT })]
     [HasOverlay(true)]
     public class CollapseSnpPanel : CollapseLanePanel<CollapseSnpLane>, ISnpChromView, ILaneManager
     {
@@ -533,7 +533,7 @@ namespace Garvanor.Controls.Collapse
                 var allTrackModels = SnpTrackModel.MapModel.GetTrackModels();
 
                 List<AnnotTrackModel> annotModels = allTrackModels
-                                                   .Where(tm => tm.TrackType == Maps.TrackType.Primer)
+                                                   .Where(tm => tm.TrackType == Maps.TrackType.ANNOT_TRACK)
                                                    .Cast<AnnotTrackModel>()
                                                    .ToList();
 

@@ -26,9 +26,9 @@ namespace Garvanor.Controls.Collapse.Bed
 	/// Bed graph track: draws signal around a mid line, a hover selection, and balloon values for
 	/// the position under the mouse.
 	/// </summary>
-	[SupportedDisplayModes(DisplayMode.Flat)]
+	[SupportedDisplayModes(DisplayMode.FLAT)]
 	[HasOverlay(true)]
-	[TrackType(TrackType.Bed)]
+	[TrackType(TrackType.Unknown)]
 	public class CollapseBedGraphPanel : CollapsePanel
 	{
 		#region Members

@@ -29,7 +29,7 @@ namespace Garvanor.Controls.Collapse.Overlay
 
 		public override void MouseClicked()
 		{
-			parentPanel.DisplayMode = DisplayMode.Condensed;
+			parentPanel.DisplayMode = DisplayMode.STACKED_CONDENSED;
 		}
 		#endregion
 

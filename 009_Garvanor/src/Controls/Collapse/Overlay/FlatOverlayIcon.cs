@@ -36,7 +36,7 @@ namespace Garvanor.Controls.Collapse.Overlay
 
 		public override void MouseClicked()
 		{
-			parentPanel.DisplayMode = DisplayMode.Flat;
+			parentPanel.DisplayMode = DisplayMode.FLAT;
 		}
 		#endregion
 

@@ -62,16 +62,16 @@ namespace Garvanor.Controls.Collapse.Overlay {
 	        var x = 18;
 	        foreach (var mode in modes) {
 	            switch (mode) {
-	                case NorveRel.CommonModels.DisplayMode.Stacked:
+	                case NorveRel.CommonModels.DisplayMode.STACKED:
 	                    icons.Add(new StackedOverlayIcon(panel, x));
 	                    break;
-	                case NorveRel.CommonModels.DisplayMode.Staggered:
+	                case NorveRel.CommonModels.DisplayMode.STACKED_STAGGERED:
 	                    icons.Add(new StaggeredOverlayIcon(panel, x));
 	                    break;
-	                case NorveRel.CommonModels.DisplayMode.Condenced:
+	                case NorveRel.CommonModels.DisplayMode.STACKED_CONDENSED:
 	                    icons.Add(new CondencedOverlayIcon(panel, x));
 	                    break;
-	                case NorveRel.CommonModels.DisplayMode.Flat:
+	                case NorveRel.CommonModels.DisplayMode.FLAT:
 	                    icons.Add(new FlatOverlayIcon(panel, x));
 	                    break;
 	            }

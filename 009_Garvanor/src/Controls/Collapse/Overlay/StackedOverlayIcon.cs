@@ -24,7 +24,7 @@ namespace Garvanor.Controls.Collapse.Overlay {
 	    }
 
 	    public override void MouseClicked() {
-	        parentPanel.DisplayMode = DisplayMode.Stacked;
+	        parentPanel.DisplayMode = DisplayMode.STACKED;
 	    }
 	}
 }

@@ -25,7 +25,7 @@ namespace Garvanor.Controls.Collapse.Overlay {
 	    }
 
 	    public override void MouseClicked() {
-	        parentPanel.DisplayMode = DisplayMode.Staggered;
+	        parentPanel.DisplayMode = DisplayMode.STACKED_STAGGERED;
 	    }
 	}
 }
