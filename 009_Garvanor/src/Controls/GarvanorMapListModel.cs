@@ -198,8 +198,8 @@ namespace Garvanor.Controls
         {
             var query = new SearchQuery
             {
-                Subject = SearchSubject.Maps,
-                Topic = SearchTopic.Keyword,
+                Subject = SearchSubject.MAP,
+                Topic = SearchTopic.KEYWORD,
                 Keywords = arg.Keyword,
                 KeywordsArray = new[] { arg.Keyword },
                 MapSetId = arg.MapSetId,
@@ -275,8 +275,8 @@ namespace Garvanor.Controls
 
             var query = new SearchQuery
             {
-                Subject = SearchSubject.Maps,
-                Topic = SearchTopic.Keyword,
+                Subject = SearchSubject.MAP,
+                Topic = SearchTopic.KEYWORD,
                 Keywords = mapName,
                 KeywordsArray = new[] { mapName },
                 MapSetName = foundMaps[0].MapSetName,

@@ -271,15 +271,15 @@ namespace Garvanor.Controls.Search
             }
 			else if (radioGroupSearchBy.IsChecked(MapSearchControl.RADIO_TEXT_GEN_DNA_ID))
             {
-                this.searchBy = SearchTopic.GEN_DNA_ID;
+                this.searchBy = SearchTopic.GENOME_DNA_ID;
             }
             else if (radioGroupSearchBy.IsChecked(RADIO_TEXT_MAP_ID))
             {
-                this.searchBy = SearchTopic.MAP_ID;
+                this.searchBy = SearchTopic.ID;
             }
             else if (radioGroupSearchBy.IsChecked(RADIO_TEXT_ACC))
             {
-                this.searchBy = SearchTopic.MAPSET_AND_MAP_ACCESSION;
+                this.searchBy = SearchTopic.PARENT_ACCESSION;
             }
 
 
@@ -292,13 +292,13 @@ namespace Garvanor.Controls.Search
         private IList<MapGridViewItem> search_Execute(SearchArgs args)
         {
 			SearchTopic topic = args.SearchBy;
-            if(topic == SearchTopic.MAP_ID || topic == SearchTopic.GDNA_ID || topic == SearchTopic.GEN_DNA_ID)
+            if(topic == SearchTopic.ID || topic == SearchTopic.GDNA_ID || topic == SearchTopic.GENOME_DNA_ID)
             {
                 // Only args.Id comes from the captured arguments here; the topic passed on is the
                 // searchBy field.
                 return SearchMetadataDao.SearchMapsById(args.Id, searchBy);
             }
-            else if(topic == SearchTopic.MAPSET_AND_MAP_ACCESSION)
+            else if(topic == SearchTopic.PARENT_ACCESSION)
             {
                 return SearchMetadataDao.SearchMaps(args.MapSetName, args.MapSetAccession, args.MapText);
             }
@@ -418,7 +418,7 @@ namespace Garvanor.Controls.Search
 		private static bool IsMapIdQuery(SearchQuery query)
 		{
 			return query.Subject == SearchSubject.MAP
-				&& query.Topic == SearchTopic.MAP_ID	
+				&& query.Topic == SearchTopic.ID	
 				&& query.Ids != null
 				&& query.Ids.Count > 0;
 		}
@@ -431,13 +431,13 @@ namespace Garvanor.Controls.Search
 			}
 			// These two topics are accepted only when CheckOptions finds a usable accession or map
 			// name.
-			if (query.Topic == SearchTopic.MAPSET_AND_MAP_ACCESSION || query.Topic == SearchTopic.MAPSET_AND_MAP_NAME)
+			if (query.Topic == SearchTopic.PARENT_ACCESSION || query.Topic == SearchTopic.KEYWORD)
 			{
 				return CheckOptions(query);
 			}
 
 			//old style query from combined search box
-			if ((query.Topic == SearchTopic.MAPSET_NAME || query.Topic == SearchTopic.MAP_NAME) && query.KeywordsArray != null && query.KeywordsArray.Length > 0)
+			if ((query.Topic == SearchTopic.PARENT_KEYWORD || query.Topic == SearchTopic.NAME) && query.KeywordsArray != null && query.KeywordsArray.Length > 0)
 			{
 				return true;
 			}

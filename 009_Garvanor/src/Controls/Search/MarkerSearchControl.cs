@@ -225,7 +225,7 @@ namespace Garvanor.Controls.Search
                 ? null
                 : new MarkerSearchQuery
                 {
-                    Topic = SearchTopic.QTL,
+                    Topic = SearchTopic.KEYWORD,
                     Keywords = searchField.KeywordsText,
                     KeywordsArray = searchField.Keywords.ToArray(),
                     MapSetIds = mapSetSelectionControl.GetSelectedMapSetIds(),
@@ -300,7 +300,7 @@ namespace Garvanor.Controls.Search
 
         public bool CanSearchSubject(SearchSubject subject)
         {
-            return subject == SearchSubject.GeneticMarker;
+            return subject == SearchSubject.MARKER;
         }
 
         public bool DisplaySearchResult(ISearchResult result)

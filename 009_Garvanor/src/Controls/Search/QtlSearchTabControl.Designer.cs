@@ -595,8 +595,8 @@ namespace Garvanor.Controls.Search
 
             return new MarkerSearchQuery()
                 {
-                    Subject = SearchSubject.Markers,
-                    Topic = SearchTopic.Qtl,
+                    Subject = SearchSubject.QTL,
+                    Topic = SearchTopic.KEYWORD,
                     Keywords = searchField.KeywordsText,
                     KeywordsArray = searchField.Keywords.ToArray(),
                     MapSetIds = mapSetSelectionControl.GetSelectedMapSetIds(),
@@ -613,7 +613,7 @@ namespace Garvanor.Controls.Search
 
         public bool CanSearchSubject(SearchSubject subject)
         {
-            return subject == SearchSubject.Markers;
+            return subject == SearchSubject.QTL;
         }
 
         public bool DisplaySearchResult(ISearchResult result)
