@@ -135,6 +135,15 @@ public static class StringExtension
     return value.Length <= maxLength ? value : value.Substring(0, maxLength - appendText.Length) + appendText;
   }
 
+  /// <summary>
+  /// The text trimmed and cut to fit a database VARCHAR column, 4000 characters by default (the
+  /// most that Oracle's VARCHAR2 holds). A null text throws, as Trim does.
+  /// </summary>
+  public static string TrimVarcharExt(this string value, int maxLength = 4000)
+  {
+    return value.Trim().Truncate(maxLength);
+  }
+
   public static string ToOrdinalString(this int number)
   {
     // Zero and negative numbers get no suffix.
