@@ -1,6 +1,7 @@
 using System.IO;
 using Lucene.Net.Analysis;
-using Lucene.Net.Analysis.Standard;
+using Lucene.Net.Analysis.Core;
+using Lucene.Net.Util;
 
 namespace EvtaTo.SearchEngine
 {
@@ -10,9 +11,10 @@ namespace EvtaTo.SearchEngine
     /// </summary>
     public class CaseInsensitiveWhitespaceAnalyzer : Analyzer
     {
-        public override TokenStream TokenStream(string fieldName, TextReader reader)
+        protected override TokenStreamComponents CreateComponents(string fieldName, TextReader reader)
         {
-            return new LowerCaseFilter(new WhitespaceTokenizer(reader));
+            var tokenizer = new WhitespaceTokenizer(LuceneVersion.LUCENE_48, reader);
+            return new TokenStreamComponents(tokenizer, new LowerCaseFilter(LuceneVersion.LUCENE_48, tokenizer));
         }
     }
 }

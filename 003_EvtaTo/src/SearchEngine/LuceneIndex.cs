@@ -20,6 +20,9 @@ using System.Threading;
 
 namespace EvtaTo.SearchEngine
 {
+    using Attribute = System.Attribute;
+    using Term = Lucene.Net.Index.Term;
+
     /// <summary>
     /// Functions for adding items to search index (and for her deleting) and
     /// for searching these items in fulltext manner.
@@ -224,7 +227,7 @@ namespace EvtaTo.SearchEngine
                         // the value before lowercasing. DocumentToIndexItem reads analyzed
                         // properties back from this suffixed field, so the original case is
                         // returned instead of the lowered indexed text.
-                        doc.Add(new Field(attribute.FieldNameInIndex + ORIGINAL_TEXT_FIELD_NAME_PREFIX, indexedValue, attribute.StoreOriginalValue, NorveRel.Search.SearchIndex.IndexFieldAttribute.Index.NO));
+                        doc.Add(new Field(attribute.FieldNameInIndex + ORIGINAL_TEXT_FIELD_NAME_PREFIX, indexedValue, (Field.Store) attribute.StoreOriginalValue, (Field.Index) NorveRel.Search.SearchIndex.IndexFieldAttribute.Index.NO));
                         storeType = NorveRel.Search.SearchIndex.IndexFieldAttribute.Store.YES;
                     }
                     // The indexed copy is lowercased because GetQueryForKeyword lowercases every
@@ -233,7 +236,7 @@ namespace EvtaTo.SearchEngine
                     indexedValue = indexedValue.ToLower();
                 }
 
-                doc.Add(new Field(attribute.FieldNameInIndex, indexedValue, storeType, attribute.AnalyzingAsText));
+                doc.Add(new Field(attribute.FieldNameInIndex, indexedValue, (Field.Store) storeType, (Field.Index) attribute.AnalyzingAsText));
             }
         }
 
@@ -295,7 +298,7 @@ namespace EvtaTo.SearchEngine
 
                         if (fld != null)
                         {
-                            string value = fld.StringValue;
+                            string value = fld.GetStringValue();
 
                             if (value != null)
                             {
@@ -396,7 +399,7 @@ namespace EvtaTo.SearchEngine
 
                 using (var analyzer = new CaseInsensitiveWhitespaceAnalyzer())
                 {
-                    using (IndexWriter writer = new IndexWriter(directory, analyzer, IndexWriter.MaxFieldLength.UNLIMITED))
+                    using (IndexWriter writer = new IndexWriter(directory, new IndexWriterConfig(LuceneVersion.LUCENE_48, analyzer)))
                     {
                         IndexReader reader = null;
                         foreach (BaseIndexItem item in items)
@@ -422,10 +425,10 @@ namespace EvtaTo.SearchEngine
                                     // so items added earlier in this same call are not found by
                                     // it.
                                     if (reader == null)
-                                        reader = IndexReader.Open(directory, readOnly: true);
+                                        reader = DirectoryReader.Open(directory);
 
                                     // Existing items are skipped without being counted.
-                                    if (reader.TermDocs(uidTerm).Next())
+                                    if ((MultiFields.GetTermDocsEnum(reader, MultiFields.GetLiveDocs(reader), uidTerm.Field, uidTerm.Bytes)?.NextDoc() ?? DocIdSetIterator.NO_MORE_DOCS) != DocIdSetIterator.NO_MORE_DOCS)
                                         continue;
                                 }
                                 else
@@ -453,7 +456,7 @@ namespace EvtaTo.SearchEngine
 
                         // The reader is released before expunging, then the writer commits when it
                         // is disposed.
-                        analyzer.Close();
+                        analyzer.Dispose();
 
                         if (reader != null)
                             reader.Dispose();
@@ -462,7 +465,7 @@ namespace EvtaTo.SearchEngine
                         // Deleted documents stay in their segments until a later expunge or
                         // Optimize.
                         if (!wasCanceled)
-                            writer.ExpungeDeletes();
+                            writer.ForceMergeDeletes();
                     }
                 }
             }
@@ -482,13 +485,13 @@ namespace EvtaTo.SearchEngine
         public static void Optimize(string indexPath)
         {
             FSDirectory directory = InitIndexDirectory(indexPath, write: true);
-            using (var analyzer = new StandardAnalyzer(Lucene.Net.Util.Version.LUCENE_30))
+            using (var analyzer = new StandardAnalyzer(LuceneVersion.LUCENE_48))
             {
-                using (IndexWriter writer = new IndexWriter(directory, analyzer, IndexWriter.MaxFieldLength.UNLIMITED))
+                using (IndexWriter writer = new IndexWriter(directory, new IndexWriterConfig(LuceneVersion.LUCENE_48, analyzer)))
                 {
                     // Optimize merges all segments into one and drops deleted documents, which can
                     // take long on a large index.
-                    writer.Optimize();
+                    writer.ForceMerge(1);
                 }
             }
         }
@@ -512,8 +515,8 @@ namespace EvtaTo.SearchEngine
                 if (directory == null)
                     return 0;
 
-                using (var reader = IndexReader.Open(directory, readOnly: true))
-                    count = reader.NumDocs();
+                using (var reader = DirectoryReader.Open(directory))
+                    count = reader.NumDocs;
             }
             catch
             {
@@ -530,14 +533,14 @@ namespace EvtaTo.SearchEngine
         /// <returns></returns>
         public static Query SearchQueryToLuceneQuery(SearchQuery query, Type typeOfItem)
         {
-            if (query == null || query.Subject == SearchSubject.Invalid)
+            if (query == null || query.Subject == SearchSubject.UNKNOWN)
                 return null;
 
             bool searchDescs = false;
             bool searchQuals = false;
             // Description and qualifier fields are searched only for marker and QTL subjects, and
             // only when the query asks for them.
-            if (query.Subject == SearchSubject.Markers || query.Subject == SearchSubject.QTLs)
+            if (query.Subject == SearchSubject.MARKER || query.Subject == SearchSubject.QTL)
             {
                 MarkerSearchQuery msq = query as MarkerSearchQuery;
                 if ((query as MarkerSearchQuery).SearchDescriptions)
@@ -573,7 +576,7 @@ namespace EvtaTo.SearchEngine
                     var containImcharacters = individualKeyword.Contains('*') || individualKeyword.Contains('?');
 
 
-                    if (query.Topic == SearchTopic.Names)
+                    if (query.Topic == SearchTopic.KEYWORD)
                     {
                         occurShould.Add(GetQueryForKeyword(GetPropertyIndexNameFromLambda((BaseIndexItem o) => o.Name), individualKeyword, true), Occur.SHOULD);
                         if (searchDescs)
@@ -587,11 +590,11 @@ namespace EvtaTo.SearchEngine
                     }
                     // Marker annotation searches also look in the item name, in addition to the
                     // qualifier value added below.
-                    if (query.Topic == SearchTopic.Annotations && query.Subject == SearchSubject.Markers)
+                    if (query.Topic == SearchTopic.NAME && query.Subject == SearchSubject.MARKER)
                     {
                         occurShould.Add(GetQueryForKeyword(GetPropertyIndexNameFromLambda((BaseIndexItem o) => o.Name), individualKeyword, true), Occur.SHOULD);
                     }
-                    if (query.Topic == SearchTopic.Annotations || query.Topic == SearchTopic.CVterms || query.Topic == SearchTopic.RelatedMarkers)
+                    if (query.Topic == SearchTopic.NAME || query.Topic == SearchTopic.FUNCTION || query.Topic == SearchTopic.QUALIFIER)
                     {
                         occurShould.Add(GetQueryForKeyword(GetPropertyIndexNameFromLambda((QualifierIndexItem o) => o.Value), individualKeyword, true), Occur.SHOULD);
                     }
@@ -600,7 +603,7 @@ namespace EvtaTo.SearchEngine
                     // words are compared literally.
                     if (!containImcharacters)
                     {
-                        if (query.Topic == SearchTopic.Maps || query.IdThenKeywords)
+                        if (query.Topic == SearchTopic.ID || query.IdThenKeywords)
                         {
                             occurShould.Add(GetQueryForKeyword(GetPropertyIndexNameFromLambda((BaseIndexItem o) => o.ItemId), individualKeyword, false), Occur.SHOULD);
                         }
@@ -646,7 +649,7 @@ namespace EvtaTo.SearchEngine
             }
 
             // Types filter for markers
-            if (query.Subject == SearchSubject.Markers)
+            if (query.Subject == SearchSubject.MARKER)
             {
                 MarkerSearchQuery markerQuery = query as MarkerSearchQuery;
                 // A list whose first entry is empty counts as no map type filter, even if later
@@ -676,16 +679,16 @@ namespace EvtaTo.SearchEngine
             }
 
             //Type filetr for annotations
-            if (query.Subject == SearchSubject.Annotations && query.Topic != SearchTopic.Names)
+            if (query.Subject == SearchSubject.ANNOT && query.Topic != SearchTopic.KEYWORD)
             {
-                if (query.Topic == SearchTopic.Annotations)
+                if (query.Topic == SearchTopic.NAME)
                 {
                     string isNameIndexName = GetPropertyIndexNameFromLambda((AnnotationQualifierIndexItem o) => o.IsName);
                     BooleanQuery typeFilterQuery = new BooleanQuery();
                     typeFilterQuery.Add(new TermQuery(new Term(isNameIndexName, BOOL_TRUE_VALUE)), Occur.SHOULD);
                     bq.Add(typeFilterQuery, Occur.MUST);
                 }
-                else if (query.Topic == SearchTopic.CVterms)
+                else if (query.Topic == SearchTopic.FUNCTION)
                 {
                     string isFunctionIndexName = GetPropertyIndexNameFromLambda((AnnotationQualifierIndexItem o) => o.IsFunction);
                     BooleanQuery typeFilterQuery = new BooleanQuery();
@@ -722,9 +725,9 @@ namespace EvtaTo.SearchEngine
                 if (directory == null)
                     return null;
 
-                using (var reader = IndexReader.Open(directory, readOnly: true))
+                using (var reader = DirectoryReader.Open(directory))
                 {
-                    using (var searcher = new IndexSearcher(reader))
+                    var searcher = new IndexSearcher(reader);
                     {
                         string iuIndexPropertyName = GetPropertyIndexNameFromLambda((BaseIndexItem o) => o.ItemId);
 
@@ -787,9 +790,9 @@ namespace EvtaTo.SearchEngine
                 if (directory == null)
                     return null;
 
-                using (var reader = IndexReader.Open(directory, readOnly: true))
+                using (var reader = DirectoryReader.Open(directory))
                 {
-                    using (var searcher = new IndexSearcher(reader))
+                    var searcher = new IndexSearcher(reader);
                     {
                         // Lucene requires at least one requested hit, so a maxHits of zero or less
                         // is raised to 1.
@@ -867,7 +870,7 @@ namespace EvtaTo.SearchEngine
 
                 using (var analyzer = new CaseInsensitiveWhitespaceAnalyzer())
                 {
-                    using (var writer = new IndexWriter(directory, analyzer, IndexWriter.MaxFieldLength.UNLIMITED))
+                    using (var writer = new IndexWriter(directory, new IndexWriterConfig(LuceneVersion.LUCENE_48, analyzer)))
                     {
                         // DeleteAll removes every document. The change is committed when the
                         // writer is disposed.
@@ -903,7 +906,7 @@ namespace EvtaTo.SearchEngine
 
                 using (var analyzer = new CaseInsensitiveWhitespaceAnalyzer())
                 {
-                    using (var writer = new IndexWriter(directory, analyzer, IndexWriter.MaxFieldLength.UNLIMITED))
+                    using (var writer = new IndexWriter(directory, new IndexWriterConfig(LuceneVersion.LUCENE_48, analyzer)))
                     {
                         // field name with original letter case must be used!!
                         writer.DeleteDocuments(MapSetsListToQuery(mapSets));
@@ -940,7 +943,7 @@ namespace EvtaTo.SearchEngine
 
                 using (var analyzer = new CaseInsensitiveWhitespaceAnalyzer())
                 {
-                    using (var writer = new IndexWriter(directory, analyzer, IndexWriter.MaxFieldLength.UNLIMITED))
+                    using (var writer = new IndexWriter(directory, new IndexWriterConfig(LuceneVersion.LUCENE_48, analyzer)))
                     {
                         string groupKeyPropName = GetPropertyIndexNameFromLambda((BaseIndexItem o) => o.GroupKey);
                         // The group key is matched as an exact term, without lowercasing, so its

@@ -143,24 +143,24 @@ namespace EvtaTo.SearchEngine{
             if (this.NumberOfDocuments == -1){
                 return null;
             }
-            if (ItemsType == SearchIndexType.Marker){
+            if (ItemsType == SearchIndexType.MARKER){
                 return LuceneIndex.Search<MarkerIndexItem>(query, DataPath, ref totalHits, maxHits);
             }
-            if (ItemsType == SearchIndexType.Qualifier){
+            if (ItemsType == SearchIndexType.QTL_QUALIFIER){
                 return LuceneIndex.Search<QualifierIndexItem>(query, DataPath,ref totalHits,maxHits);
             }
-            if (ItemsType == SearchIndexType.Qtl){
+            if (ItemsType == SearchIndexType.QTL){
                 return LuceneIndex.Search<QtlIndexItem>(query, DataPath, ref totalHits, maxHits);
             }
             // MarkerQualifier documents are read back as QualifierIndexItem, the same item type
             // used for Qualifier.
-            if (ItemsType == SearchIndexType.MarkerQualifier){
+            if (ItemsType == SearchIndexType.MARKER_QUALIFIER){
                 return LuceneIndex.Search<QualifierIndexItem>(query, DataPath, ref totalHits, maxHits);
             }
-            if (ItemsType == SearchIndexType.Annot){
+            if (ItemsType == SearchIndexType.ANNOTATION){
                 return LuceneIndex.Search<AnnotIndexItem>(query, DataPath, ref totalHits, maxHits);
             }
-            if (ItemsType == SearchIndexType.AnnotationQualifier){
+            if (ItemsType == SearchIndexType.ANNOTATION_QUALIFIER){
                 return LuceneIndex.Search<AnnotationQualifierIndexItem>(query, DataPath, ref totalHits, maxHits);
             }
             // An index type that has no branch above gives an empty list and leaves totalHits

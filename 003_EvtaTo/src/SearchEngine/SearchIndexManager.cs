@@ -237,11 +237,11 @@ namespace EvtaTo.SearchEngine{
                 stopwatch.Stop();
                 return (totalItems == 0)? 
                         new ResourcePollResult(ResourcePollResult.Status.Offline, 
-                                               responseTime: Math.Max(1, stopwatch.ElapsedMilliseconds)) 
-                        : new ResourcePollResult(ResourcePollResult.Status.Up, 
-                                                 responseTime: Math.Max(1, stopwatch.ElapsedMilliseconds));
+                                               latencyMillis: Math.Max(1, stopwatch.ElapsedMilliseconds)) 
+                        : new ResourcePollResult(ResourcePollResult.Status.Online, 
+                                                 latencyMillis: Math.Max(1, stopwatch.ElapsedMilliseconds));
             } catch (Exception e){
-                return new ResourcePollResult(ResourcePollResult.Status.Down, e);
+                return new ResourcePollResult(ResourcePollResult.Status.Error, e);
             }
         }
     }
