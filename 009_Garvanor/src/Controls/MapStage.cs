@@ -979,13 +979,13 @@ namespace Garvanor.Controls
 
 			// A heat map is updated only when one side is a HeatMapTrack and the other plate is a
 			// genetic or chromosome map; every other pair returns unchanged.
-			if (fromTrack is HeatMapTrack && plate2 != null && (plate2.Model.MapType == MapType.Genetic || plate2.Model.MapType == MapType.Chromosome))
+			if (fromTrack is HeatMapTrack && plate2 != null && (plate2.Model.MapType == MapType.Genetic || plate2.Model.MapType == MapType.Physical))
 			{
 				sourceChromPlate = plate1;
 				annotPlate = plate2;
 				heatMapTrack = (HeatMapTrack)fromTrack;
 			}
-			else if (toTrack is HeatMapTrack && plate1 != null && (plate1.Model.MapType == MapType.Genetic || plate1.Model.MapType == MapType.Chromosome))
+			else if (toTrack is HeatMapTrack && plate1 != null && (plate1.Model.MapType == MapType.Genetic || plate1.Model.MapType == MapType.Physical))
 			{
 				sourceChromPlate = plate2;
 				annotPlate = plate1;

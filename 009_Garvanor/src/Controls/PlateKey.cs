@@ -42,7 +42,7 @@ namespace Garvanor.Controls
             if (MapId.IsValid) return MapId.GetHashCode();
             unchecked
             {
-                return (CrsUtil.GetHashCode(CustomFileId) * 397) ^ CrsUtil.GetHashCode(CustomMapName);
+                return (QualaraUtil.GetHashCode(CustomFileId) * 397) ^ QualaraUtil.GetHashCode(CustomMapName);
             }
         }
 

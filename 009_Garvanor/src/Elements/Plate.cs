@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
+using System.Windows.Forms;
 
 using Qualara.Common;
 using Qualara.Db;
@@ -11,6 +12,8 @@ using NorveRel.Tree;
 using LandaNor.EngineLib;
 using Garvanor.Common.Menu;
 using Garvanor.Controls;
+using Garvanor.Elements.Connector;
+using Garvanor.Forms;
 using Garvanor.Elements.TrackPanels;
 using Garvanor.Elements.Tracks;
 using Garvanor.Tracks;
@@ -42,7 +45,15 @@ namespace Garvanor.Elements
 
         private static readonly Brush[] TITLE_BRUSHES = TITLE_COLORS.Select(c => (Brush)new SolidBrush(c)).ToArray();
 
+        private const int CONNECTOR_Z_LEVEL = 5;
+
         private GarvanorContextMenu contextMenu;
+
+        /// <summary>
+        /// The lines from markers to the scaffolds that hold them, by the scaffold's mapping id;
+        /// hidden until their scaffold is pointed at.
+        /// </summary>
+        private readonly Dictionary<NumId, List<ScaffoldConnectorElement>> scaffoldConnectors = new Dictionary<NumId, List<ScaffoldConnectorElement>>();
 
         public Plate(RectangleF rect, NumId mapId, MapType? mapType, IMapItem mapItem) : base(rect)
         {
@@ -72,6 +83,16 @@ namespace Garvanor.Elements
         public IMapItem MapItem { get; private set; }
 
         public string MapSetName => MapItem?.MapSetName;
+
+        /// <summary>
+        /// The map set and map, as a person reads them.
+        /// </summary>
+        public string FullName => MapItem == null ? MapId.ToString() : $"{MapItem.MapSetName} / {MapItem.MapName}";
+
+        /// <summary>
+        /// The shift-dragged selection on the plate, in screen coordinates; empty when there is none.
+        /// </summary>
+        public Rectangle RectShiftSelect { get; set; }
 
         public MapModel Model { get; private set; }
 
@@ -427,6 +448,174 @@ namespace Garvanor.Elements
             }
             Invalidate();
         }
+
+        public IEnumerable<HeatMapTrack> GetVisibleHeatMapTracks()
+        {
+            return TrackList.OfType<HeatMapTrack>().Where(t => t.IsVisible);
+        }
+
+        #region Track styles
+
+        public void ChangeTrackPanelOrientation(TrackPanelStyle style)
+        {
+            TrackPanelShim?.SetTrackPanelOrientation(style);
+            DistributeTracks(false);
+        }
+
+        public void ChangeTrackPlacementLabel(TrackLabelPlacementStyle style)
+        {
+            foreach (Track track in GetTracks().Where(t => t.Model != null))
+            {
+                track.Model.TrackLabelPlacementStyle = style;
+                track.UpdateLabelTrackWidth();
+            }
+            DistributeTracks(false);
+        }
+
+        public void ChangeTrackInfoLabel(TrackLabelInfoStyle style)
+        {
+            foreach (Track track in GetTracks().Where(t => t.Model != null))
+            {
+                track.Model.TrackLabelInfoStyle = style;
+            }
+            Invalidate();
+        }
+
+        /// <summary>
+        /// Widens or narrows the track that the stage is resizing by the mouse's move since the
+        /// last event, never below the smallest resizable width.
+        /// </summary>
+        public void ResizingGenericTrack(MapStage stage, MouseEventArgs args)
+        {
+            ResizableTrack track = stage.TrackBeingResized;
+            if (track == null || track.Parent != this || stage.PreviousMouseLocation == Point.Empty)
+            {
+                return;
+            }
+            float width = track.Width + (float)((args.X - stage.PreviousMouseLocation.X) / ParentScaleX);
+            track.Width = Math.Max(ResizableTrack.MIN_RESIZABLE_WIDTH, width);
+            DistributeTracks(false);
+        }
+
+        #endregion
+
+        /// <summary>
+        /// Lets the tracks of the plate forget a connector set that is being removed.
+        /// </summary>
+        public void UnsetConnectedElements(ConnectorSet connectorSet)
+        {
+            foreach (Track track in GetTracks())
+            {
+                track.RemoveConnectorSet(connectorSet);
+            }
+        }
+
+        /// <summary>
+        /// Repaints every scrollable track that scrolls together under the key.
+        /// </summary>
+        public void InvalidateScrollableTrackGroup(object scrollLinkKey)
+        {
+            foreach (ScrollableTrack track in GetTracks().OfType<ScrollableTrack>().Where(t => Equals(t.ScrollLinkKey, scrollLinkKey)))
+            {
+                track.InvalidateAll();
+            }
+        }
+
+        /// <summary>
+        /// Keeps the plate's map on the stage when another map is shown.
+        /// </summary>
+        public void PinDown()
+        {
+            (DrawingControl as MapStage)?.SetMapPinned(MapId, true);
+        }
+
+        /// <summary>
+        /// Opens the form that makes a new track from the marker track's markers.
+        /// </summary>
+        public void CreateNewMarkerTrack(MarkerTrack markerTrack)
+        {
+            if (markerTrack?.Model == null || Model == null)
+            {
+                return;
+            }
+            List<TrackModel> trackModels;
+            lock (Model.SyncRoot)
+            {
+                trackModels = Model.TrackModels.ToList();
+            }
+            using (var form = new CreateNewTrackForm(markerTrack.Model, trackModels))
+            {
+                form.ShowDialog(DrawingControl);
+            }
+        }
+
+        #region Scaffold connectors
+
+        /// <summary>
+        /// Joins each marker of the marker track to the scaffold of the scaffold track that holds
+        /// it, with lines that stay hidden until the scaffold is pointed at.
+        /// </summary>
+        public void AddScaffoldConnectors(MarkerTrack markerTrack, ScaffoldTrack scaffoldTrack)
+        {
+            RemoveScaffoldConnectors();
+            if (markerTrack == null || scaffoldTrack == null)
+            {
+                return;
+            }
+            float left = Math.Min(markerTrack.X + markerTrack.Width, scaffoldTrack.X + scaffoldTrack.Width);
+            float right = Math.Max(markerTrack.X, scaffoldTrack.X);
+            IList<MarkerElement> markers = markerTrack.GetMarkerElements();
+            foreach (ScaffoldElement scaffold in scaffoldTrack.GetScaffoldElements())
+            {
+                int start = Math.Min(scaffold.Mapping.GetIntStart(), scaffold.Mapping.GetIntEnd());
+                int end = Math.Max(scaffold.Mapping.GetIntStart(), scaffold.Mapping.GetIntEnd());
+                var connectors = new List<ScaffoldConnectorElement>();
+                foreach (MarkerElement marker in markers.Where(m => m.Model.Left >= start && m.Model.Right <= end))
+                {
+                    float markerY = markerTrack.Y + marker.Y;
+                    float scaffoldY = scaffoldTrack.Y + scaffold.Y;
+                    var connector = new ScaffoldConnectorElement(new RectangleF(left, markerY, Math.Max(1, right - left), scaffoldY - markerY), marker)
+                    {
+                        IsVisible = false
+                    };
+                    AddChild(connector, CONNECTOR_Z_LEVEL);
+                    connectors.Add(connector);
+                }
+                scaffoldConnectors[scaffold.Mapping.MappingId] = connectors;
+            }
+        }
+
+        public void HideScafConnectors()
+        {
+            foreach (ScaffoldConnectorElement connector in scaffoldConnectors.Values.SelectMany(c => c))
+            {
+                connector.IsVisible = false;
+            }
+            Invalidate();
+        }
+
+        public void UnHideScafConnectors(NumId scaffoldMappingId)
+        {
+            if (scaffoldConnectors.TryGetValue(scaffoldMappingId, out List<ScaffoldConnectorElement> connectors))
+            {
+                foreach (ScaffoldConnectorElement connector in connectors)
+                {
+                    connector.IsVisible = true;
+                }
+                Invalidate();
+            }
+        }
+
+        private void RemoveScaffoldConnectors()
+        {
+            foreach (ScaffoldConnectorElement connector in scaffoldConnectors.Values.SelectMany(c => c))
+            {
+                RemoveChild(connector);
+            }
+            scaffoldConnectors.Clear();
+        }
+
+        #endregion
 
         /// <summary>
         /// True when one plate shows a genetic map and the other a physical one, the pair whose

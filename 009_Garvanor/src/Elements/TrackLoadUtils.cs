@@ -127,7 +127,7 @@ namespace Garvanor.Elements
                 case NorveRel.CommonModels.Maps.MapType.AssemblyReflAnnot:
                     res = new AnnotMapModel { IsScaffold = true };
                     break;
-                case NorveRel.CommonModels.Maps.MapType.GeneticMap:
+                case NorveRel.CommonModels.Maps.MapType.Genetic:
                     res = new GeneticMapModel();
                     break;
                 case NorveRel.CommonModels.Maps.MapType.Scaffold:

@@ -203,7 +203,7 @@ namespace Garvanor.Common.Menu
         {
             // MultiMap items exist only for marker-set and marker tracks, and only while MultiMap
             // is enabled. Otherwise the result is null and callers add nothing.
-            if (trackModel.TrackType == TrackType.MarkerSet || Maps.IsMarkerTrack(trackModel.TrackType))
+            if (trackModel.TrackType == TrackType.MARKER_TRACK || Maps.IsMarkerTrack(trackModel.TrackType))
             {
                 if (Hades.IsMultiMapEnabled())
                 {
@@ -265,7 +265,7 @@ namespace Garvanor.Common.Menu
         private void ShowRelatedVarieryLines(TrackModel trackModel, IntervalD region)
         {
             MainForm.ActivateMultiMapTab();
-            var distanceUnit = trackModel?.MapModel?.DistanceUnitType ?? Maps.DistanceUnitTypes.BaseLocation;
+            var distanceUnit = trackModel?.MapModel?.DistanceUnitType ?? Maps.DistanceUnitTypes.BP_DU;
 
             // Use old style compatibility tricks when no map is loaded / to get bogus zero-size map model
             double minCoord = 0;
@@ -277,7 +277,7 @@ namespace Garvanor.Common.Menu
                 length = mapModel.Length;
                 // Base-location maps starting at 1 are shifted to start at 0. For example,
                 // MinCoord 1.0 becomes 0.0, while MinCoord 5.0 stays unchanged.
-                if (distanceUnit == Maps.DistanceUnitTypes.BaseLocation && Math.Abs(minCoord - 1.0) < 0.000001)
+                if (distanceUnit == Maps.DistanceUnitTypes.BP_DU && Math.Abs(minCoord - 1.0) < 0.000001)
                 {
                     minCoord -= 1;
                 }
@@ -453,7 +453,7 @@ namespace Garvanor.Common.Menu
             }
             // Without an explicit region, the whole map is exported. Base-location maps are
             // shifted down by one, so coordinates 1..1000 become 0..999.
-            IntervalD region = exportRegion ?? (model.DistanceUnitType == Maps.DistanceUnitTypes.BaseLocation ?
+            IntervalD region = exportRegion ?? (model.DistanceUnitType == Maps.DistanceUnitTypes.BP_DU ?
                 new IntervalD(model.MinCoord - 1, model.MaxCoord - 1) :
                 new IntervalD(model.MinCoord, model.MaxCoord));
 

@@ -22,7 +22,7 @@ namespace Garvanor.Controls.Stage
         {
             // Only reference-to-reference or reference-to-query map pairs can be linked; any other
             // combination is rejected before tracks are looked up.
-            if (!CanLink(link, MapType.Reference, MapType.Reference) && !CanLink(link, MapType.Reference, MapType.Query))
+            if (!CanLink(link, MapType.Physical, MapType.Physical) && !CanLink(link, MapType.Physical, MapType.Physical))
             {
                 return false;
             }
@@ -40,8 +40,8 @@ namespace Garvanor.Controls.Stage
             }
 
             // In manual mode both track models must exist and be auto-plate tracks.
-            if (link.FromTrackModel == null || link.FromTrackModel.TrackType != TrackType.AutoPlate ||
-                link.ToTrackModel == null || link.ToTrackModel.TrackType != TrackType.AutoPlate)
+            if (link.FromTrackModel == null || link.FromTrackModel.TrackType != TrackType.ANNOT_TRACK ||
+                link.ToTrackModel == null || link.ToTrackModel.TrackType != TrackType.ANNOT_TRACK)
             {
                 return false;
             }
@@ -53,7 +53,7 @@ namespace Garvanor.Controls.Stage
         {
             // Fills the live tracks from the models; both must resolve before connectors are
             // loaded.
-            if (!FillInTracks(link, TrackType.AutoPlate, TrackType.AutoPlate))
+            if (!FillInTracks(link, TrackType.ANNOT_TRACK, TrackType.ANNOT_TRACK))
             {
                 return false;
             }

@@ -27,7 +27,7 @@ namespace Garvanor.Controls.Stage
                 return link.BothTracksValid && link.BothTracksVisible;
             }
 
-            if (!FillInTracks(link, MARKER_TRACK_TYPES, TrackType.AutoPlate))
+            if (!FillInTracks(link, MARKER_TRACK_TYPES, Maps.TrackType.ANNOT_TRACK))
             {
                 return false;
             }
@@ -78,7 +78,7 @@ namespace Garvanor.Controls.Stage
         /// </summary>
         public override bool ReadyToLinkPlates(PlateLink link, object loadedConnectors)
         {
-            if (!FillInTracks(link, MARKER_TRACK_TYPES, TrackType.AutoPlate))
+            if (!FillInTracks(link, MARKER_TRACK_TYPES, Maps.TrackType.ANNOT_TRACK))
             {
                 return false;
             }

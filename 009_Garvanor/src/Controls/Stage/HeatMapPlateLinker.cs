@@ -25,8 +25,8 @@ namespace Garvanor.Controls.Stage
         public override bool CanLink(PlateLink link)
         {
             // Check that it's 'our' map...
-            if (!base.CanLink(link, MapType.Consensus, MapType.GeneticMap)
-                && !base.CanLink(link, MapType.Consensus, MapType.PhysicalMap))
+            if (!base.CanLink(link, MapType.Genetic, MapType.Genetic)
+                && !base.CanLink(link, MapType.Genetic, MapType.Physical))
             {
                 return false;
             }
@@ -127,7 +127,7 @@ namespace Garvanor.Controls.Stage
         private bool GetTrackModels(PlateLink link, out TrackModel heatTrackModel, out TrackModel genTrackModel)
         {
             // Ensure one track is a TrackTypeHeatMap, and the other a MarkerTrackType...
-            if (link.FromTrackModel.TrackType == TrackType.HeatMap)
+            if (link.FromTrackModel.TrackType == TrackType.HEAT_TRACK)
             {
                 heatTrackModel = link.FromTrackModel;
                 // HeatMap is itself a marker track type, so two heat-map tracks also pass.
@@ -137,7 +137,7 @@ namespace Garvanor.Controls.Stage
                     return true;
                 }
             }
-            else if (link.ToTrackModel.TrackType == TrackType.HeatMap)
+            else if (link.ToTrackModel.TrackType == TrackType.HEAT_TRACK)
             {
                 heatTrackModel = link.ToTrackModel;
                 if (PlateLinkerImplBase.MARKER_TRACK_TYPES.Contains(link.FromTrackModel.TrackType))
@@ -158,9 +158,9 @@ namespace Garvanor.Controls.Stage
         protected override bool DoLoadConnectors(PlateLink link)
         {
             // Ensure that the HeatMapTrack is the fromTrack...
-            if (!PlateLinkerImplBase.FillInTracks(link, TrackType.HeatMap, PlateLinkerImplBase.MARKER_TRACK_TYPES))
+            if (!PlateLinkerImplBase.FillInTracks(link, TrackType.HEAT_TRACK, PlateLinkerImplBase.MARKER_TRACK_TYPES))
             {
-                // Have to have a TrackType.HeatMap present...
+                // Have to have a TrackType.HEAT_TRACK present...
                 return false;
             }
             // Check we can do what the user wants...

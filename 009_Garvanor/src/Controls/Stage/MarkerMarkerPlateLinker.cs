@@ -73,7 +73,7 @@ namespace Garvanor.Controls.Stage
                 return commonMarkers.Select(m => m.MarkerId).ToList();
             }
 
-            return CrsUtil.CastSet<NumId>(TrackLinkStore.GetConnectedMarkerIds(link.FromTrackModel.TrackId.Value, link.ToTrackModel.TrackId.Value));
+            return QualaraUtil.CastSet<NumId>(TrackLinkStore.GetConnectedMarkerIds(link.FromTrackModel.TrackId.Value, link.ToTrackModel.TrackId.Value));
         }
 
         protected override bool IsEmpty(ICollection<NumId> result)
@@ -122,7 +122,7 @@ namespace Garvanor.Controls.Stage
                            : null;
             }
             // Turned into a set so that lookups do not repeat ids.
-            connectedMarkerIds = CrsUtil.CastSet<NumId>(connectedMarkerIds);
+            connectedMarkerIds = QualaraUtil.CastSet<NumId>(connectedMarkerIds);
             var fromMarkers = ((Elements.Tracks.MarkerTrack)link.FromTrack).GetMarkersById(connectedMarkerIds);
             var toMarkers = ((Elements.Tracks.MarkerTrack)link.ToTrack).GetMarkersById(connectedMarkerIds);
             // A marker id can appear more than once on the to track, so each from marker is joined
@@ -135,7 +135,7 @@ namespace Garvanor.Controls.Stage
             }
 
             return fromMarkers.SelectMany(
-                                      fromElement => toMarkersById.Values(fromElement.Model.MarkerId), (fromElement, toElement) => new ConnectorElement(fromElement, toElement))
+                                      fromElement => (toMarkersById.TryGetValue(fromElement.Model.MarkerId, out var toElements) ? toElements : new List<MarkerElement>()), (fromElement, toElement) => new ConnectorElement(fromElement, toElement))
                               .ToList();
         }
     }

@@ -18,7 +18,7 @@ namespace Garvanor.Controls.Stage
         /// side.
         /// </summary>
         protected static readonly TrackType[] MARKER_TRACK_TYPES = new TrackType[] {
-            TrackType.Marker, TrackType.HeatMap, TrackType.HistoryMap, TrackType.BootstrapMap, TrackType.MarkerAccordion };
+            TrackType.MARKER_TRACK, TrackType.HEAT_TRACK, TrackType.DENSE_BP_MARKER_TRACK, TrackType.GENERIC_BP_TRACK };
 
         public TrackLinkStore TrackLinkStore { get; set; }
         public PlateStore PlateStore { get; set; }
@@ -247,7 +247,7 @@ namespace Garvanor.Controls.Stage
                 return null;
             }
             // Only the one requested track is loaded, with track options only.
-            PlateData plateData = this.PlateStore.LoadPlateData(mapModel.MapItem, new[] { trackModel.TrackId.Value }, LoadPlateOptions.Tracks);
+            PlateData plateData = this.PlateStore.LoadPlateData(mapModel.MapItem, new[] { trackModel.TrackId.Value }, LoadPlateOptions.TrackMetadata);
             if (plateData == null || plateData.TrackData == null)
             {
                 return null;

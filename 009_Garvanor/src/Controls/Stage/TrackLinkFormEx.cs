@@ -98,7 +98,7 @@ namespace Garvanor.Controls.Stage
         /// Track types never offered for linking.
         /// </summary>
         private static ISet<Maps.TrackType> TrackTypeIgnoreFilter =
-            new HashSet<Maps.TrackType>(new[] {Maps.TrackType.CrystalPickerLine, Maps.TrackType.CrystalTabsLine}
+            new HashSet<Maps.TrackType>(new[] {Maps.TrackType.RULER_TRACK, Maps.TrackType.GC_TRACK}
                 .Concat(Maps.UnsupportedTrackTypes));
 
         /// <summary>
@@ -643,7 +643,7 @@ namespace Garvanor.Controls.Stage
                 if (mapItem.MapId.IsValid)
                 {
                     var plateData = PlateStore.LoadPlateData(mapItem, null,
-                        LoadPlateOptions.Tracks | LoadPlateOptions.Groups, 0, null, status);
+                        LoadPlateOptions.TrackMetadata | LoadPlateOptions.GroupMetaData, 0, null, status);
                     if (plateData == null || plateData.TrackItems == null)
                         return null;
                     trackInfos = plateData.TrackItems;

@@ -16,8 +16,8 @@ namespace Garvanor.Controls.Stage
 		{
 			// Both plates must be genomic maps before any track checks run.
 			bool result = base.CanLink( link,
-									    MapType.GENOMIC,
-										MapType.GENOMIC );
+									    MapType.Physical,
+										MapType.Physical );
 			if (!result) return false;
 			// In auto mode, tracks not already chosen are picked from the plates, and only their
 			// visibility decides.
@@ -42,8 +42,8 @@ namespace Garvanor.Controls.Stage
 		/// </summary>
 		private Track GetRelevantTrack( Plate plate )
 		{
-			if (plate.Model.MapType == MapType.GENOMIC ||
-				plate.Model.MapType == MapType.SCAFFOLD)
+			if (plate.Model.MapType == MapType.Physical ||
+				plate.Model.MapType == MapType.Scaffold)
 				return plate.GetFirstTrackOfType<Track>();
 			return plate.GetVisibleHeatMapTracks().FirstOrDefault();
 		}

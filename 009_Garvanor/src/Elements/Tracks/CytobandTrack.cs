@@ -244,32 +244,32 @@ namespace Garvanor.Elements.Tracks
         {
             switch (gieStain)
             {
-                case Cytoband.GiemsaStainResult.Negative:
+                case Cytoband.GiemsaStainResult.GNeg:
                     return GnegBrush;
 
-                case Cytoband.GiemsaStainResult.Position25:
+                case Cytoband.GiemsaStainResult.GPos25:
                     return Gpos25Brush;
 
-                case Cytoband.GiemsaStainResult.Position33:
+                case Cytoband.GiemsaStainResult.GPos33:
                     return Gpos33Brush;
 
-                case Cytoband.GiemsaStainResult.Position50:
+                case Cytoband.GiemsaStainResult.GPos50:
                     return Gpos50Brush;
 
-                case Cytoband.GiemsaStainResult.Position66:
+                case Cytoband.GiemsaStainResult.GPos66:
                     return Gpos66Brush;
 
-                case Cytoband.GiemsaStainResult.Position75:
+                case Cytoband.GiemsaStainResult.GPos75:
                     return Gpos75Brush;
 
-                case Cytoband.GiemsaStainResult.Position100:
+                case Cytoband.GiemsaStainResult.GPos100:
                     return Gpos100Brush;
-                case Cytoband.GiemsaStainResult.Variable:
+                case Cytoband.GiemsaStainResult.GVar:
                     return GvarBrush;
 
                 case Cytoband.GiemsaStainResult.Stalk:
                     return StalkBrush;
-                case Cytoband.GiemsaStainResult.Centromer:
+                case Cytoband.GiemsaStainResult.Acen:
                     return AcenBrush;
                 default:
                     break;
@@ -281,32 +281,32 @@ namespace Garvanor.Elements.Tracks
         {
             switch (gieStain)
             {
-                case Cytoband.GiemsaStainResult.Negative:
+                case Cytoband.GiemsaStainResult.GNeg:
                     return HighlightGnegBrush;
 
-                case Cytoband.GiemsaStainResult.Position25:
+                case Cytoband.GiemsaStainResult.GPos25:
                     return HighlightGpos25Brush;
 
-                case Cytoband.GiemsaStainResult.Position33:
+                case Cytoband.GiemsaStainResult.GPos33:
                     return HighlightGpos33Brush;
 
-                case Cytoband.GiemsaStainResult.Position50:
+                case Cytoband.GiemsaStainResult.GPos50:
                     return HighlightGpos50Brush;
 
-                case Cytoband.GiemsaStainResult.Position66:
+                case Cytoband.GiemsaStainResult.GPos66:
                     return HighlightGpos66Brush;
 
-                case Cytoband.GiemsaStainResult.Position75:
+                case Cytoband.GiemsaStainResult.GPos75:
                     return HighlightGpos75Brush;
 
-                case Cytoband.GiemsaStainResult.Position100:
+                case Cytoband.GiemsaStainResult.GPos100:
                     return HighlightGpos100Brush;
-                case Cytoband.GiemsaStainResult.Variable:
+                case Cytoband.GiemsaStainResult.GVar:
                     return HighlightGvarBrush;
 
                 case Cytoband.GiemsaStainResult.Stalk:
                     return HighlightStalkBrush;
-                case Cytoband.GiemsaStainResult.Centromer:
+                case Cytoband.GiemsaStainResult.Acen:
                     return HighlightAcenBrush;
                 default:
                     break;
@@ -397,13 +397,13 @@ namespace Garvanor.Elements.Tracks
             if (result.IsValid)
             {
                 double pad;
-                // The pad depends on the distance unit: 25 in Mb, 1e6 in KbORcM, and none
+                // The pad depends on the distance unit: 25 on a cM map, 1e6 on a bp map, and none
                 // otherwise.
-                if (Model.MapModel.DistanceUnitType == DistanceUnitTypes.Mb)
+                if (Model.MapModel.DistanceUnitType == DistanceUnitTypes.CM_DU)
                 {
                     pad = 25;
                 }
-                else if (Model.MapModel.DistanceUnitType == DistanceUnitTypes.KbORcM)
+                else if (Model.MapModel.DistanceUnitType == DistanceUnitTypes.BP_DU)
                 {
                     pad = 1e6;
                 }

@@ -86,7 +86,7 @@ namespace Garvanor.Elements.Tracks {
             Model = model ?? throw new ArgumentNullException(nameof(model));
             Name = model.Name;
             Width = RulerW;
-            HitType = HitTypes.RulerTrack;
+            HitType = HitTypes.AllHits;
 
             MouseOvers += RulerTrack_MouseOvers;
             MouseLeaves += RulerTrack_MouseLeaves;

@@ -58,7 +58,7 @@ namespace Garvanor.Elements.Tracks
         protected Track ( RectangleF rect ) : base(rect)
         {
             connectorSets = new List<ConnectorSet>();
-            this.HitType = HitTypes.Outside | HitTypes.Border | HitTypes.Inside;
+            this.HitType = HitTypes.AllHits;
             this.SelectedItems = new LinkedSet<object>();
         }
 
@@ -496,7 +496,7 @@ namespace Garvanor.Elements.Tracks
             {
                 int oldWidth = this.LabelWidth;
                 // A hidden label takes no width; otherwise DefaultLabelWidth is used.
-                this.LabelWidth = Model.TrackLabelPlacementStyle == TrackLabelPlacementStyle.Hide ? 0 : DefaultLabelWidth;
+                this.LabelWidth = Model.TrackLabelPlacementStyle == TrackLabelPlacementStyle.None ? 0 : DefaultLabelWidth;
                 if ( this.LabelWidth != oldWidth )
                 {
                     // We always let the plates decide track width!
@@ -544,7 +544,7 @@ namespace Garvanor.Elements.Tracks
             {
                 return;
             }
-            if ( Model.TrackLabelPlacementStyle == TrackLabelPlacementStyle.Hide )
+            if ( Model.TrackLabelPlacementStyle == TrackLabelPlacementStyle.None )
             {
                 return;
             }

@@ -19,7 +19,7 @@ namespace Garvanor.Tracks.Annot
 
         public AnnotMapModel()
         {
-            MapType = MapType.Annot;
+            MapType = MapType.Physical;
             DistanceUnitType = DistanceUnitTypes.BP_DU;
             TrackModels = new List<TrackModel>();
         }

@@ -110,7 +110,7 @@ namespace Garvanor.Tracks.Annot
             Genes = new List<GeneCoords>();
             displayMode = DisplayMode.STACKED;
             Method = info.Method ?? this.Name;
-            TrackType = TrackType.ANNOT;
+            TrackType = TrackType.ANNOT_TRACK;
             OrfTileProvider = new OrfTileProvider(this);
             LabelTileProvider = new AnnotLabelTileProvider(mapModel?.MapItem?.GenomeDnaId ?? NumId.INVALID_ID, Method, info.TrackId ?? NumId.INVALID_ID);
             QualityProvider = new AnnotQualityProvider(mapModel?.MapSetId ?? NumId.INVALID_ID, info);

@@ -168,7 +168,7 @@ namespace Garvanor.Tracks.Bed
 		public BedGraphTrackModel(TrackInfo info, MapModel mapModel, IBedGraphDao bedGraphDao, IBucket bucket = null) : base(info, mapModel)
 		{
 			displayMode = DisplayMode.AUTO;
-			TrackType = TrackType.BedGraph;
+			TrackType = TrackType.Unknown;
 			BedGraphDao = bedGraphDao;
 			TrackInfo = info;
 			// With no bucket given, the shared database bucket from the container is used.
