@@ -73,6 +73,8 @@ using EvtaTo.Export;
 #endregion
 
 namespace EvtaTo.IoC {
+    using Expression = System.Linq.Expressions.Expression;
+
     /// <summary>
     /// Helps configure the presentation layer to insert and use Garvanor-specific functionality.
     /// </summary>
@@ -714,7 +716,7 @@ namespace EvtaTo.IoC {
             ResourceConfigFile file = null;
             // A lenient parse with type codes from the given assemblies allows custom
             // IResourceConfig types in the JSON.
-            var parser = new ConfigParser<ResourceConfigFile>(lenientParse: true);
+            var parser = new ConfigParser<ResourceConfigFile> { Lenient = true };
             ConfigParserUtils.RegisterTypeCodeInfos(parser, ConfigUtils.InitTypeCodes(assemblyTypes.ToArray()));
             var jsonDao = new JsonResourceConfigDao {JsonParser = parser};
             Container.Register(jsonDao);
@@ -1027,7 +1029,7 @@ namespace EvtaTo.IoC {
             MethodInfo containerResolve = methods.FirstOrDefault(m => {
                 return m.Name == "Resolve" && m.GetGenericArguments().Length == 1;
             });
-            var webDaoTypes = ReflectionUtils.GetAllSubclasses(typeof(CrsDbDao), includeAbstractClasses: false, errorLogger: setupErrorLogger, assemblies: assemblies);
+            var webDaoTypes = ReflectionUtils.GetAllSubclasses(typeof(CrsDbDao), false, setupErrorLogger, assemblies).Where(t => !t.IsAbstract);
             // Each concrete DB DAO is registered under its closest IDao-derived interface, except
             // those in CUSTOM_DAO_TYPES, which are wired explicitly below. In web mode, an
             // interface that has both a web implementation and a ChainedDao subclass is instead
@@ -1042,7 +1044,7 @@ namespace EvtaTo.IoC {
                         if (useWeb) {
                             containerRegisterAutoWired.MakeGenericMethod(dbDaoClass).Invoke(Container, EMPTY_ARGS);
                             var allDerivedTypes = ReflectionUtils.GetAllSubclasses(
-                                    ifc, includeAbstractClasses: false, errorLogger: setupErrorLogger, assemblies: assemblies)
+                                    ifc, false, setupErrorLogger, assemblies).Where(t => !t.IsAbstract)
                                                                  .ToList();
                             var webDaoSubclass = allDerivedTypes.FirstOrDefault(t => typeof(QualaraWebDao).IsAssignableFrom(t));
                             if (webDaoSubclass != null) {
@@ -1188,7 +1190,7 @@ namespace EvtaTo.IoC {
                 Container.Register<IWwwBlastDao>(c => new ChainedWwwBlastDao(c.Resolve<DedicatedWebWwwBlastDao>(),
                                                                              c.Resolve<WwwBlastDao>()));
             }
-            Container.RegisterAutoWiredAs<WwwQualaraDbMapDao, IWwwQualaraDbMapDao>();
+            Container.RegisterAutoWiredAs<WwwCrsDbMapDao, IWwwQualaraDbMapDao>();
             if (CanUpdateDataVersion) {
                 LOG?.Debug("Enabling DAOs for DATA_VERSION updates");
                 Container.Register(c => {
@@ -1234,7 +1236,7 @@ namespace EvtaTo.IoC {
                 }
             } else {
                 LOG?.Debug("Configuring DNA disk cache for direct DB access");
-                DaoUtils.RegisterDnaSequenceDao<CrsDbSequenceDao>(Container, errorLogger: setupErrorLogger);
+                DaoUtils.RegisterDnaSequenceDao<CrsDbSequenceDao>(Container, logger: setupErrorLogger);
             }
             if (CanUploadSequence) {
                 LOG?.Debug("Enabling sequence upload");
@@ -1277,7 +1279,7 @@ namespace EvtaTo.IoC {
             // configure 'generic' stores.
             MethodInfo containerRegisterAutoWired = ((object) Container).GetType().GetMethod("RegisterAutoWired");
             var assemblies = ReflectionUtils.CollectAssemblies(GetType(), typeof(CrsDbDao));
-            var storeTypes = ReflectionUtils.GetAllSubclasses(typeof(CacheBackedStore), includeAbstractClasses: false, errorLogger: setupErrorLogger, assemblies: assemblies);
+            var storeTypes = ReflectionUtils.GetAllSubclasses(typeof(CacheBackedStore), false, setupErrorLogger, assemblies).Where(t => !t.IsAbstract);
             foreach (var storeClass in storeTypes) {
                 string typeName = storeClass.Name;
                 // Stores listed in CUSTOM_STORE_TYPES are registered explicitly below with their
@@ -1308,13 +1310,13 @@ namespace EvtaTo.IoC {
                         BedGraphDao = c.Resolve<IBedGraphDao>(),
                         AutoCompress = false
                     };
-                    // Uses the captured Container rather than c. The GetPlatesFromSource option is
+                    // Uses the captured Container rather than c. The HighResTracksOnDisk option is
                     // added only when a disk-backed cache exists to hold the fetched plates.
                     var diskBackedCache = Container.TryResolve<DiskBackedCache>();
-                    var opts = LoadPlateOptions.LoadMaps | LoadPlateOptions.LoadSynteny |
-                               LoadPlateOptions.LoadMultiMaps;
+                    var opts = LoadPlateOptions.MapMetadata | LoadPlateOptions.TrackMetadata |
+                               LoadPlateOptions.GroupMetaData;
                     if (diskBackedCache != null) {
-                        opts |= LoadPlateOptions.GetPlatesFromSource;
+                        opts |= LoadPlateOptions.HighResTracksOnDisk;
                         store.DiskBackedCache = diskBackedCache;
                     }
                     store.AutoCacheItems = opts;
@@ -1342,9 +1344,9 @@ namespace EvtaTo.IoC {
                     DataStore = c.Resolve<IDataStore>(),
                     IndexedDataStore = c.Resolve<IIndexedDataStore>(),
                     AutoCacheItems =
-                            LoadPlateOptions.GetPlatesFromSource | LoadPlateOptions.LoadMaps |
-                            LoadPlateOptions.LoadSynteny | LoadPlateOptions.LoadMultiMaps |
-                            LoadPlateOptions.LoadAnnots | LoadPlateOptions.FillAnnotSequences,
+                            LoadPlateOptions.HighResTracksOnDisk | LoadPlateOptions.MapMetadata |
+                            LoadPlateOptions.TrackMetadata | LoadPlateOptions.GroupMetaData |
+                            LoadPlateOptions.HighResTracks,
                     AutoCompress = true,
                     BedGraphDao = c.Resolve<IBedGraphDao>(),
                     DiskBackedCache = c.TryResolve<DiskBackedCache>(),
@@ -1370,7 +1372,7 @@ namespace EvtaTo.IoC {
                           };
                 return man;
             }).ReusedWithin(ReuseScope.Container);
-            Container.RegisterAutoWired<QualaraLicenseManager>();
+            Container.RegisterAutoWired<CrsLicenseManager>();
             LOG?.Debug("Done configuring Stores");
         }
 

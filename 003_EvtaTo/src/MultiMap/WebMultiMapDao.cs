@@ -22,7 +22,7 @@ namespace EvtaTo.MultiMap
 	/// members substitute empty collections for a null result, while others pass null straight
 	/// through to the caller.
 	/// </summary>
-	public class WebMultiMapDao : QualaraWebDao, IMultiMapDao
+	public class WebMultiMapDao : QualaraWebDao, IMultiMapDao, IMultiMapConnectorDao
 	{
 		private static readonly TimeSpan LONG_TIMEOUT = TimeSpan.FromMinutes(10);
 		

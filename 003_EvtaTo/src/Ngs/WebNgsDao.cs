@@ -220,5 +220,17 @@ namespace EvtaTo.Ngs{
         public Dictionary<string, NumId> GetIdsForDnaLibraryNames(ICollection<string> dnaLibraryNames){
             return new Dictionary<string, NumId>();
         }
+
+        /// <summary>
+        /// The API server has no request for DNA library qualifiers, so the call is disabled here
+        /// and a DAO chain takes it to its next DAO.
+        /// </summary>
+        public IList<DnaLibraryQualifierInfo> GetDnaLibraryQualifiersForDnaLibrary(string dnaLibraryName){
+            throw new NorveRel.MethodDisabledException(nameof(GetDnaLibraryQualifiersForDnaLibrary));
+        }
+
+        public IList<DnaLibraryQualifierInfo> GetDnaLibraryQualifiersForDnaLibrary(NumId dnaLibraryId){
+            throw new NorveRel.MethodDisabledException(nameof(GetDnaLibraryQualifiersForDnaLibrary));
+        }
     }
 }

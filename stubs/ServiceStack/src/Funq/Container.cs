@@ -166,5 +166,8 @@ namespace Funq
             foreach (var type in types)
                 method.MakeGenericMethod(type).Invoke(container, null);
         }
+
+        /// <summary>A resolver to call later, when the service is first needed.</summary>
+        public static Func<T> LazyResolve<T>(this Container container) => () => container.Resolve<T>();
     }
 }
