@@ -1,5 +1,6 @@
 using System.Drawing;
 using Qualara.Db;
+using Qualara.GUI;
 
 namespace NorveRel.TO
 {
@@ -14,6 +15,15 @@ namespace NorveRel.TO
         public string Name { get; set; }
         public string Description { get; set; }
         public Color Color { get; set; }
+
+        /// <summary>
+        /// The colour as an integer, the form in which it travels; 0 reads back as Color.Empty.
+        /// </summary>
+        public int ColorArgb
+        {
+            get { return Color.ToArgb(); }
+            set { Color = value.FromArgbSafe(); }
+        }
 
         public override string ToString()
         {
