@@ -27,12 +27,12 @@ namespace EvtaTo.Plate {
     }
 
     /// <summary>
-    /// Both classes map "/link/ribbons"; this one has no DataContract, so its DataMember orders may
-    /// not be applied to it.
+    /// Both classes map "/link/ribbons".
     /// </summary>
     [Api("Loads all ribbons on a synteny track in a compressed format.")]
     [Route("/link/ribbons")]
     [Route("/link/ribbons/{TrackId}")]
+    [DataContract]
     public class LoadSyntenyTrack : IReturn<System.IO.Stream> {
         /// <summary>
         /// Either TrackId or MapId may be given; both are optional.
