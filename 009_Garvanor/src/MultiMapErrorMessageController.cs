@@ -12,6 +12,19 @@ using System; using System.Data; using System.Linq; using System.Windows.Forms; 
       public MultiMapErrorMessageController(Qualara.GUI.IAnyLabel label, Control parentControl, string name = "MultiMapErrorMessageController")
         : base(label, parentControl, false) { this.Name = name; ErrorsCleared += this_ErrorCleared; }
 
+      private Exception lastShownError;
+
+      /// <summary>
+      /// Shows the controller's last error, once.
+      /// </summary>
+      public void Update(MultiMapUpdate updates) {
+         Exception error = ParentController?.LastError;
+         if (error != null && error != lastShownError) {
+            lastShownError = error;
+            AddError(error);
+         }
+      }
+
       void this_ErrorCleared(object sender, EventArgs e) { ParentController?.ClearError(); }
    }
 }

@@ -32,7 +32,7 @@ namespace LandaNor.Balloon
         /// title. If the current balloon already shows that title with no message, it is moved and
         /// returned instead of a new one. The host then keeps it rather than disposing it.
         /// </summary>
-        public static Balloon CreateTitleBalloon(Point mouseLocation, object dto, Balloon currentBalloon)
+        public static Balloon CreateTitleBalloon(this Point mouseLocation, object dto, Balloon currentBalloon)
         {
             string title = null;
             RenderableItem.IRenderable item = null;
@@ -70,7 +70,7 @@ namespace LandaNor.Balloon
         /// A reused balloon keeps its earlier MessageFont and NoShift; the DTO's values apply only
         /// to a newly created balloon. Any dto that is not a MessageBalloonDto returns null.
         /// </summary>
-        public static Balloon CreateMessageBalloon(Point mouseLocation, object dto, Balloon currentBalloon)
+        public static Balloon CreateMessageBalloon(this Point mouseLocation, object dto, Balloon currentBalloon)
         {
             if (dto is MessageBalloonDto dto2)
             {
@@ -97,7 +97,7 @@ namespace LandaNor.Balloon
             return null;
         }
 
-        public static Balloon CreateMessageBalloon(Point mouseLocation, string title, string message, Balloon currentBalloon)
+        public static Balloon CreateMessageBalloon(this Point mouseLocation, string title, string message, Balloon currentBalloon)
         {
             return CreateMessageBalloon(mouseLocation, new MessageBalloonDto() { Title = title, Message = message }, currentBalloon);
         }

@@ -17,5 +17,17 @@ namespace Qualara.Collections.Generic
             }
             values.Add(value);
         }
+
+        /// <summary>
+        /// Takes the value from the key's list; the key goes once its list is empty.
+        /// </summary>
+        public bool Remove(TKey key, TValue value)
+        {
+            if (!TryGetValue(key, out var values) || !values.Remove(value))
+                return false;
+            if (values.Count == 0)
+                Remove(key);
+            return true;
+        }
     }
 }

@@ -191,7 +191,7 @@ namespace Garvanor.Controls.MultiMap
                     }
                     // Raised as a span update, which only rebuilds lines and connectors while the
                     // flag is true.
-                    Update(MultiMapUpdate.SpanUpdate);
+                    Update(MultiMapUpdate.SelectedSpan);
             }
         }
         #endregion
@@ -201,13 +201,12 @@ namespace Garvanor.Controls.MultiMap
         public MultiMapUpdate SupportedUpdates => RELEVANT_UPDATES;
 
         private const MultiMapUpdate RELEVANT_UPDATES =
-                MultiMapUpdate.ReferenceLine
+                MultiMapUpdate.Reference
                 | MultiMapUpdate.DisplayedLines
-                | MultiMapUpdate.LineOrder
-                | MultiMapUpdate.LineSpans
+                | MultiMapUpdate.SortOrder
+                | MultiMapUpdate.LineProperties
                 | MultiMapUpdate.Connectors
-                | MultiMapUpdate.SpanUpdate
-                | MultiMapUpdate.HighlightArea;
+                | MultiMapUpdate.SelectedSpan;
 
         /// <summary>
         /// Filters out updates that don't affect the export table and then queues the work. The
@@ -221,7 +220,7 @@ namespace Garvanor.Controls.MultiMap
                 return;
 
             // Evaluate creation of substitute model object 
-                if ((updates & MultiMapUpdate.ReferenceLine) != MultiMapUpdate.None)
+                if ((updates & MultiMapUpdate.Reference) != MultiMapUpdate.None)
                 {
                     TrackType? tt = MultiMapController.ReferenceLine?.TrackType;
                     // The model is rebuilt only when the track type changes. A new reference line
@@ -239,10 +238,10 @@ namespace Garvanor.Controls.MultiMap
                     return;
 
                 // Mark model objects & fields that should be updated - to satisfy "automatic" calculations
-                bool reactToRSpan = _useReferenceSpan && (updates & MultiMapUpdate.SpanUpdate) != MultiMapUpdate.None;
+                bool reactToRSpan = _useReferenceSpan && (updates & MultiMapUpdate.SelectedSpan) != MultiMapUpdate.None;
                 // A reference-span change counts as a line change only while the reference span is
                 // in use.
-                bool updateLines = (updates & (MultiMapUpdate.ReferenceLine | MultiMapUpdate.DisplayedLines | MultiMapUpdate.LineOrder | MultiMapUpdate.LineSpans)) != MultiMapUpdate.None || reactToRSpan;
+                bool updateLines = (updates & (MultiMapUpdate.Reference | MultiMapUpdate.DisplayedLines | MultiMapUpdate.SortOrder | MultiMapUpdate.LineProperties)) != MultiMapUpdate.None || reactToRSpan;
                 bool updateConnectors = (updates & MultiMapUpdate.Connectors) != MultiMapUpdate.None || reactToRSpan;
             
             // Spawn Tasks related to model update

@@ -389,7 +389,7 @@ namespace Garvanor.Controls.MultiMap
         {
             get
             {
-                return MultiMapUpdate.ReferenceLine | MultiMapUpdate.SelectedSpan | exportController.SupportedUpdates;
+                return MultiMapUpdate.Reference | MultiMapUpdate.SelectedSpan | exportController.SupportedUpdates;
             }
         }
 
@@ -400,7 +400,7 @@ namespace Garvanor.Controls.MultiMap
             // & binds tighter than |, so this evaluates as (updates & ReferenceLine) |
             // SelectedSpan. That value is always greater than 0, so the span is refreshed on every
             // update.
-            if ((updates & MultiMapUpdate.ReferenceLine | MultiMapUpdate.SelectedSpan) > 0)
+            if ((updates & MultiMapUpdate.Reference | MultiMapUpdate.SelectedSpan) > 0)
             {
                 UpdateReferenceSpan();
             }

@@ -2547,6 +2547,15 @@ namespace Garvanor.Controls.MultiMap
             OffsetX -= shift;
         }
 
+        /// <summary>
+        /// Scrolls the stage so that the reference line's unit is in the middle of the view.
+        /// </summary>
+        public void ScrollToUnit( int unit )
+        {
+            PlaceRefUnitAtPix( unit, RenderWidth / 2 );
+            Invalidate();
+        }
+
         private void PlaceRefUnitAtPix( double unit, int pix )
         {
             if( refLineElement == null ) return;

@@ -708,10 +708,10 @@ namespace Garvanor.Controls.MultiMap {
             if ((updates & (MultiMapUpdate.LinesAdded | MultiMapUpdate.LinesRemoved)) > 0) {
                 AutoSetTrackType();
             }
-            if ((updates & (MultiMapUpdate.AvailableLines | MultiMapUpdate.SelectedMaps | MultiMapUpdate.LineOrder)) > 0) {
+            if ((updates & (MultiMapUpdate.AvailableLines | MultiMapUpdate.SelectedMaps | MultiMapUpdate.SortOrder)) > 0) {
                 UpdateGrids();
             }
-            if ((updates & MultiMapUpdate.ReferenceLine) > 0) {
+            if ((updates & MultiMapUpdate.Reference) > 0) {
                 // The new reference comes from the controller. Sorting and common-feature counts
                 // both depend on it.
                 referenceLine = (_parentController as IMultiMapController)?.ReferenceLine;

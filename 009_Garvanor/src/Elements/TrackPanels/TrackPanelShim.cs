@@ -1,3 +1,4 @@
+using Qualara;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

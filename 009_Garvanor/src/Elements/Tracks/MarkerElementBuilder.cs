@@ -99,13 +99,13 @@ namespace Garvanor.Elements.Tracks
 				    || mappingInfo.MappingId != StickyHighlightedItem.MappingId)
 				{
 					StickyHighlightedItem = new ShortBpMarker() { MappingId = mappingInfo.MappingId };
-					InvalidateParent();
+					InvalidateParent(null);
 				}
 			}
 			else if (StickyHighlightedItem != null)
 			{
 				StickyHighlightedItem = null;
-				InvalidateParent();
+				InvalidateParent(null);
 			}
 		}
 

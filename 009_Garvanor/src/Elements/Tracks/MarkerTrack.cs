@@ -108,7 +108,7 @@ namespace Garvanor.Elements.Tracks
 				IList<ICrsMenuItem> baseMenus = base.GetMenuItems(mouseScreenPoint)?.CastList<ICrsMenuItem>() ??
 				                                new List<ICrsMenuItem>();
 				items.AddRange(baseMenus);
-				items.Add(new QualaraMenuItem("Create new track...", "Tracks", CreateNewTrack_Click));
+				items.Add(new QualaraMenuItem("Create new track...", "Tracks", CreateNewTrack_Click, 0));
 
 				return items;
 			}

@@ -343,7 +343,7 @@ namespace Garvanor.Elements.Tracks
 				itemsBuf.Add(new QualaraMenuItem("Connector properties...", "Ribbon Connectors", (s, e) => {
 					IMapItem fromMap = Model?.MapModel?.MapItem;
 					TrackConnectorDetailsForm.ShowForm(DrawingControl as MapStage, elementUnder.Model, fromMap, null);
-				}));
+				}, 0));
 			}
 			if (!string.IsNullOrEmpty(Model.TrackInfo.Label))
 			{
@@ -353,7 +353,7 @@ namespace Garvanor.Elements.Tracks
 					{
 						itemsBuf.Add(new QualaraMenuItem("Delete all external file connectors...", "Ribbon Connectors", (s, e) => {
 							ShowDeleteForm();
-						}));
+						}, 0));
 					}
 				}
 			}

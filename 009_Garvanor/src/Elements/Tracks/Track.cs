@@ -256,6 +256,12 @@ namespace Garvanor.Elements.Tracks
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public float FromModelToLocalY ( double modelY )
+        {
+            return ( float ) ( ( modelY - Model.MapModel.MinCoord ) * this.logicalScaleY );
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public float FromModelSizeToScreenSize ( float size )
         {
             // For example, with logicalScaleY 0.005, ScaleY 2 and ParentScaleY 1, a size of 1000
