@@ -366,7 +366,7 @@ namespace Garvanor {
         #endregion // QTL Rendering
 
         #region Renderers
-        public static void RenderVerticalArrowBar(Graphics g, Brush brush, Pen pen, Rectangle sr, bool isDir)
+        public static void RenderVerticalArrowBar(this Graphics g, Brush brush, Pen pen, Rectangle sr, bool isDir)
         {
             // Under 7 pixels tall there is no room for the 5-pixel slant, so a plain rectangle is
             // drawn.
@@ -416,7 +416,7 @@ namespace Garvanor {
             }
         }
 
-        public static void RenderHorizontalArrowBar(Graphics g, Brush brush, Pen pen, Rectangle sr, bool isDir)
+        public static void RenderHorizontalArrowBar(this Graphics g, Brush brush, Pen pen, Rectangle sr, bool isDir)
         {
             if (sr.IsEmpty)
                 return;

@@ -9,7 +9,7 @@ namespace Qualara.GUI
         /// <summary>
         /// Switches the smoothing mode until the result is disposed.
         /// </summary>
-        public static IDisposable TemporarilySwitchTo(this Graphics g, SmoothingMode mode)
+        public static SmoothingPreserver TemporarilySwitchTo(this Graphics g, SmoothingMode mode)
         {
             return new SmoothingPreserver(g, mode);
         }

@@ -46,6 +46,14 @@ namespace Qualara.GUI
         }
 
         /// <summary>
+        /// The rectangle grown by the given pixels on the left and on the right.
+        /// </summary>
+        public static Rectangle WiderRectangle(this Rectangle r, int pixels)
+        {
+            return new Rectangle(r.X - pixels, r.Y, r.Width + 2 * pixels, r.Height);
+        }
+
+        /// <summary>
         /// A triangle with its tip at <paramref name="apex"/> and its base, 2 * size long, size
         /// pixels away on the <paramref name="baseSide"/> of the tip.
         /// </summary>

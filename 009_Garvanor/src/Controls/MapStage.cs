@@ -158,9 +158,7 @@ namespace Garvanor.Controls {
 
 				// We'll still need to add the messages
 				allMessages.AddRange(result.Messages.Select(m => {
-					var messageClone = (FileParseMessage)m.Clone();
-					messageClone.Message = currentParserType + $" parser: " + m.Message;
-					return messageClone;
+					return new FileParseMessage(m.LineNo, m.Severity, currentParserType + $" parser: " + m.Message);
 				}));
 			}
 
@@ -526,7 +524,7 @@ namespace Garvanor.Controls
 			{
 				//If the "previously selected" plate is not used for display - "close" (remove) it
 				Plate p;
-				var plateKey = new PlateKey(e.MapId);
+				var plateKey = new PlateKey(e.MapId, null, null);
 				// A plate is removed only when it is being unpinned and is not the currently
 				// selected map; the selected map stays on screen even when unpinned.
 				if (displayedPlates.TryGetValue(plateKey, out p)
@@ -810,7 +808,7 @@ namespace Garvanor.Controls
 			{
 				// narrow interval by 10px (5px gaps on both sides)
 				int levtTmp = levt;
-				if (displayedPlates.Values.Any(p => new Interval(p.X, p.X + p.Width).Touches(levtTmp, levtTmp + PLATE_START_WIDTH - 2 * GAP_BETWEEN_PLATES) == true) == false)
+				if (displayedPlates.Values.Any(p => new Interval((int)p.X, (int)(p.X + p.Width)).Touches(levtTmp, levtTmp + PLATE_START_WIDTH - 2 * GAP_BETWEEN_PLATES) == true) == false)
 					return new PointF(levt, PLATE_LANDING_Y);
 			}
 
@@ -849,7 +847,7 @@ namespace Garvanor.Controls
 
 			var mapId = info.MapItem.MapId;
 
-			SessionLogger.LogUserEventAsync(new UserEvent(UserEventType.MapShown, mapId));
+			SessionLogger.LogUserEventAsync(new UserEvent(UserEventType.LOAD_MAP, mapId));
 
 			int height = GetDefaultPlateHeight();
 
@@ -1231,7 +1229,7 @@ namespace Garvanor.Controls
 					plate.TracksChanged -= OnPlateTracksChanged;
 
 					//remove it's connectors
-					RemoveConnectors(plate, null);
+					RemoveConnectors(plate, (Track)null);
 
 					// redraw according the new count of plates in the stage
 					if (Properties.Settings.Default.AutoArrangeClosingPlate)
@@ -1518,7 +1516,7 @@ namespace Garvanor.Controls
 			//	so quick-marker (click on label only) genotype lines get confused.
 			//	So we use this event to clear the state.
 
-			AbstractBaseElement.ChildHitArgs args = new AbstractBaseElement.ChildHitArgs(AbstractBaseElement.HitTypes.Label);
+			AbstractBaseElement.ChildHitArgs args = new AbstractBaseElement.ChildHitArgs(AbstractBaseElement.HitTypes.DoubleClick);
 			if (rootElement.IsChildHit(e.Location, args))
 			{
 				args.HitChild.RaiseDoubleClick(sender, e);

@@ -267,6 +267,91 @@ namespace Garvanor.Controls.Stage
             RunChain(mapStage, chain);
         }
 
+        /// <summary>
+        /// Connects every shown plate of the first map with every shown plate of the second.
+        /// </summary>
+        public void ConnectPlatesAsync(MapStage mapStage, NumId mapId1, NumId mapId2)
+        {
+            if (mapStage == null)
+            {
+                return;
+            }
+            var plates = mapStage.GetDisplayedPlates().ToList();
+            foreach (Plate plate1 in plates.Where(p => p.MapId == mapId1))
+            {
+                foreach (Plate plate2 in plates.Where(p => p.MapId == mapId2 && p != plate1))
+                {
+                    ConnectPlatesAsync(mapStage, plate1, plate2);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Counts in the background the connectors between two tracks of shown plates: shared
+        /// markers of two marker tracks, marker links of an annotation track and a marker track,
+        /// linked genes of two annotation tracks. False when either track is not on the stage,
+        /// so that no callback will follow.
+        /// </summary>
+        public bool CountConnectorsAsync(MapStage mapStage, NumId mapId1, string trackName1, NumId mapId2, string trackName2,
+            Action<TrackModel, TrackModel, int> complete, Action<TrackModel, TrackModel> cancelled)
+        {
+            TrackModel model1 = FindTrackModel(mapStage, mapId1, trackName1);
+            TrackModel model2 = FindTrackModel(mapStage, mapId2, trackName2);
+            if (model1?.TrackId == null || model2?.TrackId == null || Queue == null || TrackLinkStore == null)
+            {
+                return false;
+            }
+            var task = new WorkTaskInfo<Tuple<TrackModel, TrackModel>, int>(
+                (a, status) => CountConnectors(a.Item1, a.Item2),
+                null,
+                (a, count) => complete?.Invoke(a.Item1, a.Item2, count),
+                (a, e) =>
+                {
+                    Logger?.LogExceptionAsync(e, "Counting connectors");
+                    cancelled?.Invoke(a.Item1, a.Item2);
+                },
+                mapStage,
+                true,
+                a => cancelled?.Invoke(a.Item1, a.Item2));
+            return Queue.EnqueueTask(task, Tuple.Create(model1, model2), true, PlateLoadingBucket);
+        }
+
+        private int CountConnectors(TrackModel model1, TrackModel model2)
+        {
+            NumId id1 = model1.TrackId.Value;
+            NumId id2 = model2.TrackId.Value;
+            bool marker1 = Maps.IsMarkerTrack(model1.TrackType);
+            bool marker2 = Maps.IsMarkerTrack(model2.TrackType);
+            bool annot1 = model1.TrackType == Maps.TrackType.ANNOT_TRACK;
+            bool annot2 = model2.TrackType == Maps.TrackType.ANNOT_TRACK;
+            if (marker1 && marker2)
+            {
+                return TrackLinkStore.GetConnectedMarkerIds(id1, id2)?.Count ?? 0;
+            }
+            if (annot1 && marker2)
+            {
+                return TrackLinkStore.GetAnnotToMarkerConnectorsForTracks(id1, id2)?.Count ?? 0;
+            }
+            if (marker1 && annot2)
+            {
+                return TrackLinkStore.GetAnnotToMarkerConnectorsForTracks(id2, id1)?.Count ?? 0;
+            }
+            if (annot1 && annot2)
+            {
+                return TrackLinkStore.GetLinkedAnnotsForTracks(id1, id2)?.LinkedAnnots?.Count ?? 0;
+            }
+            return 0;
+        }
+
+        private static TrackModel FindTrackModel(MapStage mapStage, NumId mapId, string trackName)
+        {
+            return mapStage?.GetDisplayedPlates()
+                .Where(p => p.MapId == mapId && p.Model != null)
+                .SelectMany(p => p.GetTracks())
+                .Select(t => t.Model)
+                .FirstOrDefault(m => m != null && m.Name == trackName);
+        }
+
         public void ClearLineConnectors(MapStage mapStage, NumId mapId1, NumId mapId2)
         {
             if (mapStage == null)

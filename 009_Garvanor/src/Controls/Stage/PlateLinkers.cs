@@ -247,7 +247,7 @@ namespace Garvanor.Controls.Stage
                 return null;
             }
             // Only the one requested track is loaded, with track options only.
-            PlateData plateData = this.PlateStore.LoadPlateData(mapModel.MapItem, new[] { trackModel.TrackId.Value }, LoadPlateOptions.TrackMetadata);
+            PlateData plateData = this.PlateStore.LoadPlateData(mapModel.MapItem, new[] { trackModel.TrackId.Value }, LoadPlateOptions.TrackMetadata, LoadPlateOptions.None, null, null);
             if (plateData == null || plateData.TrackData == null)
             {
                 return null;

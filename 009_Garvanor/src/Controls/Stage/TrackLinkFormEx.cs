@@ -166,7 +166,7 @@ namespace Garvanor.Controls.Stage
                     },
                     new FieldInfo(ACTION_COLUMN, ACTION_COLUMN, typeof(bool), true)
                     {
-                        Widget = FieldInfo.WidgetType.Action
+                        Widget = FieldInfo.WidgetType.Checkbox
                     }
                 }
             };
@@ -440,7 +440,7 @@ namespace Garvanor.Controls.Stage
 
                     return loadTracksResult;
                 },
-                complete: (a, r) =>
+                completeHandler: (a, r) =>
                 {
                     if (IsDisposed)
                         return;
@@ -498,7 +498,7 @@ namespace Garvanor.Controls.Stage
 
                     LoadAllowedLinks(a.MapItemFrom.MapId, tracks1, a.MapItemTo.MapId, tracks2);
                 },
-                error: (a, ex) =>
+                errorHandler: (a, ex) =>
                 {
                     SessionLogger.LogExceptionAsync(Logger, ex,
                         string.Format("Error loading linked tracks for maps {0} x {1}", a.MapItemFrom, a.MapItemTo));
@@ -667,7 +667,7 @@ namespace Garvanor.Controls.Stage
                     {
                         NodeId = new NumId(nextNodeId--),
                         ItemType = TrackMapTreeNode.NodeType.Track,
-                        ItemSubType = trackInfo.TrackType,
+                        ItemSubType = Maps.TrackTypeFromString(trackInfo.TrackType),
                         ItemId = trackInfo.TrackId ?? NumId.INVALID_ID,
                         Name = trackInfo.Name,
                         ParentNodeId = trackInfo.ParentNodeId ?? NumId.INVALID_ID,

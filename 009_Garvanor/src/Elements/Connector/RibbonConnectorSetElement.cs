@@ -106,7 +106,7 @@ namespace Garvanor.Elements.Connector
 			ItemHighlightManager = Hades.Get<IItemHighlightManager>();
 			ItemHighlightManager.ItemHighlightChanged += highlight_Changed;
 
-			HitType = HitTypes.TestIndirect | HitTypes.TestDirect;
+			HitType = HitTypes.MouseOver | HitTypes.LeftClick | HitTypes.RightClick;
 			this.ribbons = ribbons;
 			ribbonsOnScreen = new List<ScreenRibbon>();
 			focusedRibbon = TrackConnectorRibbon.EMPTY;
@@ -890,8 +890,8 @@ namespace Garvanor.Elements.Connector
 
 		public override bool IsChildHit( Point p, ChildHitArgs args )
 		{
-			bool testIndirect = ( args.HitType & HitTypes.TestIndirect ) > 0;
-			bool testDirect = ( args.HitType & HitTypes.TestDirect ) > 0;
+			bool testIndirect = ( args.HitType & HitTypes.MouseOver ) > 0;
+			bool testDirect = ( args.HitType & ( HitTypes.LeftClick | HitTypes.RightClick ) ) > 0;
 			if ( !testIndirect && !testDirect )
 				return false;
 
@@ -1057,7 +1057,7 @@ namespace Garvanor.Elements.Connector
 
 		private void HandleRightClick( MouseEventArgs e )
 		{
-			ChildHitArgs args = new ChildHitArgs( HitTypes.TestDirect, false, true );
+			ChildHitArgs args = new ChildHitArgs( HitTypes.RightClick, false, true );
 			if ( IsChildHit( e.Location, args ) )
 			{
 				try

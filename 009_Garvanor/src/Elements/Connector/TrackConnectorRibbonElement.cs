@@ -45,7 +45,7 @@ public class TrackConnectorRibbonElement : AbstractBaseElement, IBalloonEnabled
     public TrackConnectorRibbonElement(TrackConnectorRibbon model)
     {
         Model = model;
-        HitType = HitTypes.Balloon | HitTypes.Highlight | HitTypes.RightMouseHit;
+        HitType = HitTypes.MouseOver | HitTypes.RightClick;
     }
 
     public override void RaiseRightClicks(object sender, MouseEventArgs args)

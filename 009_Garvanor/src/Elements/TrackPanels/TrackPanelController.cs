@@ -182,7 +182,7 @@ namespace Garvanor.Elements.TrackPanels {
                 // The list is sorted before the tree is built, so panels list nodes in the sorted
                 // order.
                 listNodes.Sort(TrackPanelNode.SortNodeList);
-                trackTree = new Tree<NumId?, ITrackPanelNode>(n => n.NodeId, n => n.ParentNodeId) { RecursiveChecking = true};
+                trackTree = new Tree<NumId?, ITrackPanelNode>(n => n.NodeId, n => n.ParentNodeId, null) { RecursiveChecking = true};
                 trackTree.AddNodes(listNodes);
                 UpdateTreePulseStates();
                 EnablePulsing(anyBlinking || listNodes.Any(n => n.Data.IsBlinking));

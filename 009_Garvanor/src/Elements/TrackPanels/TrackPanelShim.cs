@@ -186,9 +186,9 @@ namespace Garvanor.Elements.TrackPanels
         {
             if (!IsHit(p)) return false;
             // Only hit, left-click and scroll tests claim this element as the hit child.
-            if ((args.HitType & (AbstractBaseElement.ChildHitArgs.HitTypes.Hit |
-                                 AbstractBaseElement.ChildHitArgs.HitTypes.Left |
-                                 AbstractBaseElement.ChildHitArgs.HitTypes.Scroll)) == 0) return false;
+            if ((args.HitType & (AbstractBaseElement.HitTypes.MouseOver |
+                                 AbstractBaseElement.HitTypes.LeftClick |
+                                 AbstractBaseElement.HitTypes.MouseWheel)) == 0) return false;
             args.HitChild = this;
             return true;
         }

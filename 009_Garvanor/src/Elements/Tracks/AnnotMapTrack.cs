@@ -930,7 +930,7 @@ namespace Garvanor.Elements.Tracks
 				var rect = element.ScreenRect;
 				args.Graphics.FillRectangle(ORTH_SHADOW_BRSH,
 					new Rectangle(ScreenRect.X + LabelWidth + DEFAULT_TRACK_WIDTH + ORTH_SHADOWS_PANEL_OFFSET + ORTH_SHADOWS_PANEL_MARGIN, rect.Top,
-						Math.Min(count, ORTH_SHADOW_MAX_WIDTH),
+						Math.Min((int)count, ORTH_SHADOW_MAX_WIDTH),
 						Math.Max(rect.Height, 1)));
 			}
 		}
@@ -1140,9 +1140,9 @@ namespace Garvanor.Elements.Tracks
 				return false;
 			}
 			
-			// Only Inverted or Simple hit types test individual genes; other types fall through to
-			// the track itself.
-			bool isStrict = (hitType & HitTypes.Inverted) > 0 || (hitType & HitTypes.Simple) > 0;
+			// Only clicks and mouse-overs test individual genes; other hit types fall through to the
+			// track itself.
+			bool isStrict = (hitType & (HitTypes.LeftClick | HitTypes.RightClick | HitTypes.DoubleClick | HitTypes.MouseOver)) > 0;
 			if (!isStrict)
 			{
 				return false;
@@ -1651,7 +1651,7 @@ namespace Garvanor.Elements.Tracks
 
 		public override void SetParentScaleY(float factor)
 		{
-			if (parentScaleY != factor)
+			if (ParentScaleY != factor)
 			{
 				base.SetParentScaleY(factor);
 				ReadjustAnnotElements();

@@ -784,7 +784,7 @@ namespace Garvanor.Elements.Tracks
 				{
 					// Only clicks and mouse moves look for a segment under the pointer; other hit
 					// types resolve to the track itself.
-					if ((args.HitType & Hit.Click) > 0 || (args.HitType & Hit.Move) > 0)
+					if ((args.HitType & (HitTypes.LeftClick | HitTypes.RightClick | HitTypes.DoubleClick)) > 0 || (args.HitType & HitTypes.MouseOver) > 0)
 					{
 						child = helper.GetElementsOnScreen().FirstOrDefault(el => el.IsHit(p));
 					}

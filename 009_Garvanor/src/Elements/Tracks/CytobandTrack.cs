@@ -222,7 +222,7 @@ namespace Garvanor.Elements.Tracks
                     // Later stalks in the run leave the previous stalk's None untouched.
                     if (i > 0 && tmpGie != Cytoband.GiemsaStainResult.Stalk)
                     {
-                        elementType[i - 1] = i == 1 ? CytobandElement.CytobandElementType.TopAndCenterBottom
+                        elementType[i - 1] = i == 1 ? CytobandElement.CytobandElementType.Top
                             : CytobandElement.CytobandElementType.Bottom;
                     }
                 }
@@ -633,7 +633,7 @@ namespace Garvanor.Elements.Tracks
             // single visible band gets no hover highlight.
             if (bottomIndex > topIndex && bottomIndex < Elements.Count && topIndex >= 0)
             {
-                BaseElement element = GetElementUnderMouse(args.Location, AbstractBaseElement.HitTypes.Mouse);
+                BaseElement element = GetElementUnderMouse(args.Location, AbstractBaseElement.HitTypes.MouseOver);
 
                 if (element != null)
                 {
@@ -683,7 +683,7 @@ namespace Garvanor.Elements.Tracks
 
             // Uses the hovered element if there is one, and falls back to a fresh hit test
             // otherwise.
-            if (!((currentElement ?? GetElementUnderMouse(args.Location, AbstractBaseElement.HitTypes.Mouse)) is CytobandElement element))
+            if (!((currentElement ?? GetElementUnderMouse(args.Location, AbstractBaseElement.HitTypes.MouseOver)) is CytobandElement element))
             {
                 return;
             }

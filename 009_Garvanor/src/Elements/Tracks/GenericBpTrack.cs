@@ -188,7 +188,7 @@ namespace Garvanor.Elements.Tracks {
 				return;
 			}
 			var element =
-					(ElementOver ?? GetElementUnderMouse(args.Location, HitTypes.InsideOrOnBorder)) as MarkerElement;
+					(ElementOver ?? GetElementUnderMouse(args.Location, HitTypes.MouseOver)) as MarkerElement;
 			if (element == null) {
 				return;
 			}
@@ -223,7 +223,7 @@ namespace Garvanor.Elements.Tracks {
 			}
 
 			if (elementsOnScreen != null) {
-				AbstractBaseElement element = GetElementUnderMouse(args.Location, HitTypes.InsideOrOnBorder);
+				AbstractBaseElement element = GetElementUnderMouse(args.Location, HitTypes.MouseOver);
 				if (element != null) {
 					Cursor.Current = Cursors.Hand;
 					// mark as current element over, but only if it is over element area
@@ -467,7 +467,7 @@ namespace Garvanor.Elements.Tracks {
 					}
 					vals.Sort();
 
-					double clippingThreshold = vals.ClipBinPeaks(0.9, 0.6);
+					double clippingThreshold = Qualara.Statistics.HistogramUtils.ClipBinPeaks(vals, 0.9, 0.6);
 
 					// Now we have a sorted density list vals, we are going to use its ranges
 					// to decide how many gray tones we'll have
@@ -595,7 +595,7 @@ namespace Garvanor.Elements.Tracks {
 			}
 			if (!CanRenderMarkerElements()) {
 				elementsOnScreen = null;
-				if (bitmapStack == null && !Model.Intervals.IsNullOrEmpty()) {
+				if (bitmapStack == null && Model.Intervals?.Count > 0) {
 					bitmapStack = new DelegateBitmapStack(NLAYERS, BITMAP_WIDTH, (int)Height, 2,  RenderHiResBitmap);
 					if (IsInverted) {
 						bitmapStack.FlipVertical();

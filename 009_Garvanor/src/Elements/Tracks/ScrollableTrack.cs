@@ -204,7 +204,7 @@ namespace Garvanor.Elements.Tracks {
 
         public DraggableElement HitThumb(Point p) {
          
-            var args = new ChildHitArgs(HitTypes.ColorAreas | HitTypes.ElementIsMovable, isMouseUp: true);
+            var args = new ChildHitArgs(HitTypes.MouseDown);
             if (ScrollBar.IsChildHit(p, args)) {
                 return args.HitChild as DraggableElement;
             }

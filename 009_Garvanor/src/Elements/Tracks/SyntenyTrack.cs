@@ -608,8 +608,8 @@ namespace Garvanor.Elements.Tracks
 			{
 				return false;
 			}
-			// Only middle or label hits can pick a ribbon. Other hit types skip ribbon lookup.
-			if (((HitTypes.Middle | HitTypes.Label) & hitType) <= 0)
+			// Only clicks and mouse-overs can pick a ribbon. Other hit types skip ribbon lookup.
+			if (((HitTypes.LeftClick | HitTypes.RightClick | HitTypes.DoubleClick | HitTypes.MouseOver) & hitType) <= 0)
 			{
 				return false;
 			}

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
+using Qualara.GUI;
 using Qualara.Common;
 using NorveRel.CommonModels;
 using Garvanor.Elements.Tiles;

@@ -227,7 +227,7 @@ namespace Garvanor.Tracks.Annot
                 {
                     // Without a range only existing tiles are read; with a range, missing tiles in
                     // that range are created.
-                    var tiles = (nucRange == null) ? Tiles.Values : GetOrCreateTiles(nucRange);
+                    var tiles = (nucRange == null) ? Tiles.Values : GetOrCreateTiles(nucRange, true);
                     foreach (var pair in GetIdToQualityIndex(tiles))
                     {
                         // Later tiles overwrite earlier ones when the same id appears in more than

@@ -46,7 +46,7 @@ namespace Garvanor.Tracks.Annot
             switch (newStatus)
             {
                 case TileStatus.EMPTY:
-                case TileStatus.IN_PROGRESS:
+                case TileStatus.LOADING:
                 case TileStatus.COMPRESSED:
                 case TileStatus.READY:
 

@@ -1,3 +1,4 @@
+using LandaNor;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
