@@ -242,25 +242,25 @@ namespace Garvanor.Files
 			// a failed import; any other status clears the widget for every cell.
 			switch(info.Status)
 			{
-				case FileStatus.ProcessPending:
+				case FileStatus.LOADING:
 				{
 					if(args.FieldName == FIELD_PROGRESS)
 					{
-						args.Widget = Qualara.GUI.QuickSearchGrid.FieldInfo.WidgetType.TimeProgress;
+						args.Widget = Qualara.GUI.QuickSearchGrid.FieldInfo.WidgetType.Progress;
 					}
 					break;
 				}
-				case FileStatus.ProcessFailed:
+				case FileStatus.ERROR:
 				{
 					if(args.FieldName == FIELD_STATUS)
 					{
-						args.Widget = Qualara.GUI.QuickSearchGrid.FieldInfo.WidgetType.CopyClipboard;
+						args.Widget = Qualara.GUI.QuickSearchGrid.FieldInfo.WidgetType.Button;
 					}
 					break;
 				}
 				default:
 				{
-					args.Widget = Qualara.GUI.QuickSearchGrid.FieldInfo.WidgetType.None;
+					args.Widget = Qualara.GUI.QuickSearchGrid.FieldInfo.WidgetType.Text;
 					break;
 				}
 			}
@@ -272,7 +272,7 @@ namespace Garvanor.Files
 			FileRecordInfo info = args.Item as FileRecordInfo;
 			if(info == null)
 				return;
-			if(info.Status == FileStatus.ProcessFailed)
+			if(info.Status == FileStatus.ERROR)
 			{
 				args.ForeColor = Color.Red;
 			}
@@ -337,7 +337,7 @@ namespace Garvanor.Files
 				),
 				new Qualara.GUI.QuickSearchGrid.FieldInfo(
 					FIELD_PROGRESS, "Progress", typeof(int?), true
-				) { Widget = Qualara.GUI.QuickSearchGrid.FieldInfo.WidgetType.TimeProgress },
+				) { Widget = Qualara.GUI.QuickSearchGrid.FieldInfo.WidgetType.Progress },
 				new Qualara.GUI.QuickSearchGrid.FieldInfo(
 					FIELD_STATUS, "Status", typeof(string), true
 				),

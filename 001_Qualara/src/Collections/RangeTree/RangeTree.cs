@@ -87,6 +87,11 @@ namespace Qualara.Collections.RangeTree
             items.Clear();
         }
 
+        /// <summary>
+        /// Sorts the ranges added since the last query now, so that the next query does not.
+        /// </summary>
+        public void RebuildIfNeeded() => Sort();
+
         private void Sort()
         {
             if (sorted)

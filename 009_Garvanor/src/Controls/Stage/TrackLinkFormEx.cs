@@ -503,7 +503,7 @@ namespace Garvanor.Controls.Stage
                     SessionLogger.LogExceptionAsync(Logger, ex,
                         string.Format("Error loading linked tracks for maps {0} x {1}", a.MapItemFrom, a.MapItemTo));
                 },
-                control: this);
+                syncContext: this);
 
             // Controls are disabled and spinners shown only when the queue accepted the task; the
             // completion callback re-enables them.

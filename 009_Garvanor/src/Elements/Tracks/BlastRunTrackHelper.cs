@@ -256,7 +256,7 @@ namespace Garvanor.Elements.Tracks
 					// When inverted, positions are mirrored against the map length so the same
 					// search can run on the reversed axis.
 					double mapLength = Model.MapModel.Length;
-					newTopIndex = elements.BinarySearch(mapLength - bottomNuc, el => mapLength-el.NucSpan.Left, allowFlip: true);
+					newTopIndex = elements.BinarySearch(mapLength - bottomNuc, el => mapLength-el.NucSpan.Left, reverse: true);
 
 					newBottomIndex = elements.Count;
 					for (int e = newTopIndex; e < elements.Count; e++) {

@@ -65,7 +65,7 @@ namespace Garvanor.Elements.Tracks
 			TLane lastLane = Lanes.LastOrDefault();
 			// The right edge of the furthest lane plus one pixel, or 1 with no lanes.
 			return lastLane != null
-				? (int)(Lanes.MaxOrDefault(l => l.X) + lastLane.Width + 1)
+				? (int)(Lanes.MaxOrDefault(l => l.X, 0f) + lastLane.Width + 1)
 				: 1;
 		}
 
@@ -82,7 +82,7 @@ namespace Garvanor.Elements.Tracks
 			{
 				RectangleF rectLane = new RectangleF(xLane, 0, GetLaneWidth(laneModel), Height);
 				var lane = CreateLane(model, laneModel, rectLane, gray);
-				AddChild(lane);
+				AddChild(lane, 0);
 				xLane += lane.Width;
 				gray = !gray;
 			}

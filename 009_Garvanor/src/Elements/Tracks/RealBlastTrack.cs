@@ -38,7 +38,7 @@ namespace Garvanor.Elements.Tracks {
             logicalScaleY = (float)(rect.Height / mapModel.Length);
 
             // Track model
-            TrackModel m = new TrackModel(new TrackInfo {IsShownFirst = true, MapId = mapModel.MapId, Name = TRACK_NAME, OrderNo = 1, TrackType = TrackType.REAL_BLAST_TRACK.ToString(), Description = "Real-time blast track"});
+            TrackModel m = new TrackModel(new TrackInfo {IsShownFirst = true, MapId = mapModel.MapId, Name = TRACK_NAME, OrderNo = 1, TrackType = TrackType.REAL_BLAST_TRACK.ToString(), Description = "Real-time blast track"}, mapModel);
             m.TrackType = TrackType.REAL_BLAST_TRACK;
             m.MapModel = mapModel;
             m.Name = TRACK_NAME;

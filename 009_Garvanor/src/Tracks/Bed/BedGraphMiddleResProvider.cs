@@ -207,11 +207,11 @@ namespace Garvanor.Tracks.Bed
             }
 
             var taskInfo = new WorkTaskInfo<NumId, QuantTileScalerData>(
-                doWork: DoLoadIntermediateData,
-                progressChanged: null,
-                taskComplete: DoLoadIntermediateDataComplete,
-                taskException: null,
-                synchInvoker: null);
+                workHandler: DoLoadIntermediateData,
+                progressHandler: null,
+                completeHandler: DoLoadIntermediateDataComplete,
+                errorHandler: null,
+                syncContext: null);
 
 
             queue.EnqueueTask(taskInfo, bedGraphTrackModel.TrackId.Value);
