@@ -343,7 +343,7 @@ namespace Garvanor.Elements.Tracks
 				itemsBuf.Add(new QualaraMenuItem("Connector properties...", "Ribbon Connectors", (s, e) => {
 					IMapItem fromMap = Model?.MapModel?.MapItem;
 					TrackConnectorDetailsForm.ShowForm(DrawingControl as MapStage, elementUnder.Model, fromMap, null);
-				}));
+				}, 0));
 			}
 			if (!string.IsNullOrEmpty(Model.TrackInfo.Label))
 			{
@@ -353,7 +353,7 @@ namespace Garvanor.Elements.Tracks
 					{
 						itemsBuf.Add(new QualaraMenuItem("Delete all external file connectors...", "Ribbon Connectors", (s, e) => {
 							ShowDeleteForm();
-						}));
+						}, 0));
 					}
 				}
 			}
@@ -608,8 +608,8 @@ namespace Garvanor.Elements.Tracks
 			{
 				return false;
 			}
-			// Only middle or label hits can pick a ribbon. Other hit types skip ribbon lookup.
-			if (((HitTypes.Middle | HitTypes.Label) & hitType) <= 0)
+			// Only clicks and mouse-overs can pick a ribbon. Other hit types skip ribbon lookup.
+			if (((HitTypes.LeftClick | HitTypes.RightClick | HitTypes.DoubleClick | HitTypes.MouseOver) & hitType) <= 0)
 			{
 				return false;
 			}
