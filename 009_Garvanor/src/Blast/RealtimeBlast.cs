@@ -261,7 +261,7 @@ namespace Garvanor.Blast
                             var core = new ShowBlastResultsFormExArgs(
                                 new BlastResultData(crsBlasts),
                                 frm.BlastResultMeta,
-                                owner: MainForm.MainFormInstance);
+                                null, parentForm: MainForm.MainFormInstance);
 
                             this.BlastResultsFormExLauncher.ShowRealTimeBlast(core);
                             break;

@@ -495,7 +495,7 @@ namespace Garvanor.Export
         /// flag set.
         /// </summary>
         private static readonly SubjectTypes[] RELEVANT_SUBJECT_TYPES = ReflectionUtils.GetEnumValues(typeof(SubjectTypes), false).Cast<SubjectTypes>()
-            .Where(t => t != SubjectTypes.None && t != SubjectTypes.All).ToArray();
+            .Where(t => t != SubjectTypes.NONE && t != SubjectTypes.ALL).ToArray();
 
         private void PrepareRealTimeBlastExport(ExportInitRequest newInitRequest, ISynchronizeInvoke control)
         {
@@ -530,9 +530,9 @@ namespace Garvanor.Export
                             rowExporter.GetPrimaryKeyColumn(),
                             rowExporter.GetAllInternalColumns(),
                             sourceInfo,
-                            TrackType.RealTimeBlast);
+                            TrackType.REAL_BLAST_TRACK);
 
-                        tabs.Add(new ExportPreviewTab(BLAST_TAB_NAME, TrackType.RealTimeBlast, viewModel, rowExporter, rowExporterFactory));
+                        tabs.Add(new ExportPreviewTab(BLAST_TAB_NAME, TrackType.REAL_BLAST_TRACK, viewModel, rowExporter, rowExporterFactory));
 
                         // A successful BLAST preparation reports a null error list, not an empty
                         // one.
@@ -655,7 +655,7 @@ namespace Garvanor.Export
                     {
                         ExportFormatOptions = formatOptions,
                         SelectedExportFormatOptions = formatOptions[0],
-                        FileExportRows = ExportPreferences.ExportRowsOption.ExportAll,
+                        FileExportRows = ExportPreferences.ExportRowsOption.ALL_ROWS,
                         ExportRequest = new ExportRequest
                             {
                                 Columns = displayedColumns.ToList(),

@@ -10,6 +10,7 @@ using JetBrains.Annotations;
 using Garvanor.Controls.Blast;
 using Garvanor.Forms.BlastRun;
 using Garvanor.IoC;
+using QuickSearchGrid = Qualara.GUI.QuickSearchGrid;
 
 namespace Garvanor.Forms
 {
@@ -224,7 +225,7 @@ namespace Garvanor.Forms
         {
             // Opening a result closes this dialog with OK, so at most one result is opened per
             // showing.
-            Hades.Get<BlastResultsFormExLauncher>().ShowRealTimeBlast(new ShowBlastResultsFormExArgs(data, meta, null, null, requeryDb: false, parent: MainForm.MainFormInstance));
+            Hades.Get<BlastResultsFormExLauncher>().ShowRealTimeBlast(new ShowBlastResultsFormExArgs(data, meta, null, null, parentForm: MainForm.MainFormInstance));
 
             this.DialogResult = DialogResult.OK;
             Close();

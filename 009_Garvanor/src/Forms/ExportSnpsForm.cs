@@ -1241,7 +1241,7 @@ namespace Garvanor.Forms
         {
             if (this.genotypeKeys.Contains(e.FieldName))
             {
-                e.Widget = FieldInfo.WidgetType.Icon;
+                e.Widget = FieldInfo.WidgetType.IconLink;
             }
         }
 

@@ -27,6 +27,7 @@ using DevExpress.XtraEditors;
 using Qualara.Common;
 using Garvanor.Tracks.Colors;
 using Garvanor.Tracks;
+using QuickSearchGrid = Qualara.GUI.QuickSearchGrid;
 
 namespace Garvanor.Forms
 {

@@ -1872,7 +1872,7 @@ namespace Garvanor.Forms.Annot
 			// Related marker names become hyperlinks only while fewer than TEXT_FUDGE_FACTOR
 			// detail windows are open.
 			if (instanceCount < TEXT_FUDGE_FACTOR)
-				fieldList["DisplayName"].Widget = FieldInfo.WidgetType.Hyperlink;
+				fieldList["DisplayName"].Widget = FieldInfo.WidgetType.Link;
 			quickSearchRelMarkers.Fields = fieldList;
 			quickSearchRelMarkers.Items = qpResultsList;
 			buttonDisplayMarker.Enabled = quickSearchRelMarkers.SelectedItemCount > 0;
@@ -1928,8 +1928,8 @@ namespace Garvanor.Forms.Annot
 			// This runs before the AnnotId column is set as a hyperlink, so the widget choice
 			// below is applied last.
 			FeatureManager?.CheckIdFields(fields, TypeProperty<IOrtholog>.Name(x => x.AnnotId));
-			fields[TypeProperty<IOrtholog>.Name(x => x.AnnotId)].Widget = FieldInfo.WidgetType.Hyperlink;
-			fields[TypeProperty<IOrtholog>.Name(x => x.GeneName)].Widget = FieldInfo.WidgetType.Hyperlink;
+			fields[TypeProperty<IOrtholog>.Name(x => x.AnnotId)].Widget = FieldInfo.WidgetType.Link;
+			fields[TypeProperty<IOrtholog>.Name(x => x.GeneName)].Widget = FieldInfo.WidgetType.Link;
 			quickSearchOrthologs.Fields = fields;
 			Hades.ConfigureFeatures(quickSearchOrthologs);
 			quickSearchOrthologs.Items = orthologs;

@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using Qualara;
 using Qualara.Blast;
 using Qualara.Common;
 using Qualara.Db;
@@ -344,7 +345,7 @@ namespace Garvanor.Forms.BlastRun {
             if (!hspId.HasValue) return false;
 
             NumId id = default(NumId);
-            return model.GetMapSetIdForHsp(hspId.Value, ref id) && id == mapSetId;
+            return model.GetMapSetIdForHsp(hspId.Value, out id) && id == mapSetId;
         }
 
         public IList<BlastAlignedSequence> GetAlignedSequences() {

@@ -16,6 +16,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows.Forms;
 using System.Text;
+using QuickSearchGrid = Qualara.GUI.QuickSearchGrid;
 
 namespace Garvanor.Forms.BlastRun {
 	[Description( "Displays metadata and graphical alignment of a single protein/DNA against the genome" )]

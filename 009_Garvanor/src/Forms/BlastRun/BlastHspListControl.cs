@@ -29,6 +29,7 @@ using TorleNex;
 using TorleNex.Common;
 using TorleNex.Grid;
 using NorveRel.Plate;
+using QuickSearchGrid = Qualara.GUI.QuickSearchGrid;
 
 namespace Garvanor.Forms.BlastRun
 {
@@ -80,7 +81,7 @@ namespace Garvanor.Forms.BlastRun
                 new QuickSearchGrid.FieldInfo(MAPSET_NAME, "MapSet", typeof(string), true),
                 new QuickSearchGrid.FieldInfo(MAP_NAME, "Map", typeof(string), true),
                 new QuickSearchGrid.FieldInfo(GENE_NAME, "Gene ID", typeof(string), true),
-                new QuickSearchGrid.FieldInfo(ANNOT_ID, "Annot ID", typeof(NumId), true) { Widget = QuickSearchGrid.FieldInfo.WidgetType.Hyperlink },
+                new QuickSearchGrid.FieldInfo(ANNOT_ID, "Annot ID", typeof(NumId), true) { Widget = QuickSearchGrid.FieldInfo.WidgetType.Link },
                 new QuickSearchGrid.FieldInfo("GenomeDnaId", "Genome DNA ID", typeof(NumId), false),
                 new QuickSearchGrid.FieldInfo(IDENTITY, "Identity", typeof(double), true) { ValueFormat = "N1", HAlignment = HorizontalAlignment.Left },
                 new QuickSearchGrid.FieldInfo("SubjectStart1", "Genome Start", typeof(int?), true) { ValueFormat = "N0" },
@@ -131,7 +132,7 @@ namespace Garvanor.Forms.BlastRun
                     : ((double)e.FieldValue - minIdentity) / (100-minIdentity);
                 // Values under the floor come out negative, and any value above 100 would exceed
                 // 1. Clamping keeps the blend factor within 0..1.
-                identity = QualaraUtil.Clamp(identity, 0, 1);
+                identity = identity.Clamp(0, 1);
                 Color identityColor = Properties.Settings.Default.BlastIdentityColorMin.BlendedWith(
                     Properties.Settings.Default.BlastIdentityColorMax, identity);
                 QuickSearchGrid.FieldInfo.WidgetSettings widgetSettings = new QuickSearchGrid.FieldInfo.WidgetSettings
@@ -141,7 +142,7 @@ namespace Garvanor.Forms.BlastRun
                     BarEndColor = identityColor,
                 };
                 e.WidgetSettings = widgetSettings;
-                e.Widget = QuickSearchGrid.FieldInfo.WidgetType.ProgressBar;
+                e.Widget = QuickSearchGrid.FieldInfo.WidgetType.Progress;
             }
         }
 
@@ -394,7 +395,7 @@ namespace Garvanor.Forms.BlastRun
         public bool CollectControlState(out object state)
         {
             state = null;
-            grid?.Fields?.CollectControlState(ref state);
+            grid?.Fields?.CollectControlState(out state);
             // Returns false even though state may have been filled in by the field list.
             return false;
         }

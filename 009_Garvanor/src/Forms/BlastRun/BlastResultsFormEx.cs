@@ -8,6 +8,7 @@ using NorveRel.Blast;
 using DevExpress.XtraEditors;
 using Garvanor.Controls.Blast;
 using Garvanor.Properties;
+using Qualara;
 using Qualara.GUI;
 using Qualara.Blast;
 using Qualara.Db;

@@ -35,7 +35,7 @@ namespace Garvanor.Forms.BlastRun
 
         void grid_Load(object sender, EventArgs e)
         {
-            if (this.IsDesignMode()) return;
+            if (Qualara.GUI.GuiUtils.IsDesignMode(this)) return;
 
             grid.DataSource = new QuickSearchDataSourceEx
             {

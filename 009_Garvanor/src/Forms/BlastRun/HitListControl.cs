@@ -10,6 +10,7 @@ using Qualara.GUI;
 using TorleNex.Grid;
 using System.Windows.Forms;
 using DevExpress.XtraEditors;
+using QuickSearchGrid = Qualara.GUI.QuickSearchGrid;
 
 namespace Garvanor.Forms.BlastRun
 {

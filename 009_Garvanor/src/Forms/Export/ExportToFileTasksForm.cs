@@ -14,6 +14,7 @@ using NorveRel.Tree;
 using TorleNex.Common;
 using DevExpress.XtraEditors;
 using JetBrains.Annotations;
+using QuickSearchGrid = Qualara.GUI.QuickSearchGrid;
 
 namespace Garvanor.Forms.Export
 {
@@ -132,7 +133,7 @@ namespace Garvanor.Forms.Export
                                          {
                                              new Qualara.GUI.QuickSearchGrid.FieldInfo("TaskInfo", "Task Info", true) { Widget = Qualara.GUI.QuickSearchGrid.FieldInfo.WidgetType.Link },
                                              new Qualara.GUI.QuickSearchGrid.FieldInfo("Status", "Status", typeof(string), true),
-                                             new Qualara.GUI.QuickSearchGrid.FieldInfo("ProgressPercentage", "Progress", true) { Widget = Qualara.GUI.QuickSearchGrid.FieldInfo.WidgetType.ProgressBar },
+                                             new Qualara.GUI.QuickSearchGrid.FieldInfo("ProgressPercentage", "Progress", true) { Widget = Qualara.GUI.QuickSearchGrid.FieldInfo.WidgetType.Progress },
                                              new Qualara.GUI.QuickSearchGrid.FieldInfo("OutputFile", "File", true),
                                              new Qualara.GUI.QuickSearchGrid.FieldInfo(CANCEL_LINK_PROPERTY_NAME, CANCEL_LINK_PROPERTY_NAME, true) { Widget = Qualara.GUI.QuickSearchGrid.FieldInfo.WidgetType.Link },
                                          };
