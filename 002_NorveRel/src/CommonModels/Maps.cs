@@ -20,7 +20,9 @@ namespace NorveRel.CommonModels
             Physical = 1,
             Genetic = 2,
             ScaffoldBpMap = 3,
-            Scaffold=4
+            Scaffold=4,
+            /// <summary>An optical map, which holds no variants.</summary>
+            MT_BIONANO = 5
            
         }
 

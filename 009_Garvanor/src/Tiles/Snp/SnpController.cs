@@ -12,6 +12,7 @@ using Qualara.GUI;
 using Qualara.GUI.QuickSearchGrid;
 using Qualara.Threading;
 using static NorveRel.CommonModels.Snps;
+using NorveRel.CommonModels;
 using NorveRel.Ngs;
 using NorveRel.QuantModels;
 using NorveRel.Session;
