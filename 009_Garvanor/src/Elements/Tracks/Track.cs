@@ -58,7 +58,7 @@ namespace Garvanor.Elements.Tracks
         protected Track ( RectangleF rect ) : base(rect)
         {
             connectorSets = new List<ConnectorSet>();
-            this.HitType = HitTypes.Outside | HitTypes.Border | HitTypes.Inside;
+            this.HitType = HitTypes.AllHits;
             this.SelectedItems = new LinkedSet<object>();
         }
 
@@ -153,6 +153,11 @@ namespace Garvanor.Elements.Tracks
         public bool LabelExist { get; private set; }
 
         protected double logicalScaleY = 1;
+
+        /// <summary>
+        /// Local units per map unit, before any zoom.
+        /// </summary>
+        public double LogicalScaleY => logicalScaleY;
 
         #region Sizes and Coordinates recomputation
 
@@ -491,7 +496,7 @@ namespace Garvanor.Elements.Tracks
             {
                 int oldWidth = this.LabelWidth;
                 // A hidden label takes no width; otherwise DefaultLabelWidth is used.
-                this.LabelWidth = Model.TrackLabelPlacementStyle == TrackLabelPlacementStyle.Hide ? 0 : DefaultLabelWidth;
+                this.LabelWidth = Model.TrackLabelPlacementStyle == TrackLabelPlacementStyle.None ? 0 : DefaultLabelWidth;
                 if ( this.LabelWidth != oldWidth )
                 {
                     // We always let the plates decide track width!
@@ -539,7 +544,7 @@ namespace Garvanor.Elements.Tracks
             {
                 return;
             }
-            if ( Model.TrackLabelPlacementStyle == TrackLabelPlacementStyle.Hide )
+            if ( Model.TrackLabelPlacementStyle == TrackLabelPlacementStyle.None )
             {
                 return;
             }
@@ -655,6 +660,13 @@ namespace Garvanor.Elements.Tracks
         #region events
 
         protected internal virtual void AfterPlateClosed ( Plate parentPlate )
+        {
+        }
+
+        /// <summary>
+        /// Called by the plate after its size or zoom changed.
+        /// </summary>
+        protected internal virtual void AfterPlateResized ( Plate parentPlate )
         {
         }
 
