@@ -1,6 +1,7 @@
 using System;
 using System.Configuration;
 using System.Windows.Forms;
+using Qualara;
 using Qualara.Authorization;
 using Qualara.Cache.Object;
 using Qualara.Config;

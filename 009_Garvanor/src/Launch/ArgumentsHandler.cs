@@ -6,6 +6,7 @@ using System.Linq;
 using System.Windows.Forms;
 using NorveRel.Search;
 using NorveRel.Session;
+using Qualara;
 using Qualara.Common;
 using Qualara.Db;
 using Qualara.Threading;
@@ -148,7 +149,7 @@ namespace Garvanor.Launch
 			// Special keys are to be parsed at the end
 			var specialKeys = new string[SPECIAL_KEYS.Length];
 			// Map and map set keys are held back and appended after the sorted list because they
-			// also split into two parts, and "mapset" can parse as SearchSubject.MapSet; a real
+			// also split into two parts, and "mapset" can parse as SearchSubject.MAPSET; a real
 			// subject_topic key must be tried first.
 			for (int i = 0; i < SPECIAL_KEYS.Length; ++i)
 			{
@@ -229,7 +230,7 @@ namespace Garvanor.Launch
 					// "organism_id".
 					var subject = (SearchSubject)Enum.Parse(typeof(SearchSubject), parts[0], true);
 					var topic = (SearchTopic)Enum.Parse(typeof(SearchTopic), parts[1], true);
-				    var query = (subject == SearchSubject.SingleMarker || subject == SearchSubject.QtlExperiment)
+				    var query = (subject == SearchSubject.MARKER || subject == SearchSubject.QTL)
 				        ? new MarkerSearchQuery()
 				        : new SearchQuery();
 				    query.Subject = subject;
@@ -339,7 +340,7 @@ namespace Garvanor.Launch
 				return;
 			}
 
-			Logger.LogUserEventAsync(UserEventType.LaunchViaUrl, args.Args);
+			Logger.LogUserEventAsync(UserEventType.LAUNCH, args.Args);
 			
 			using (Logger.TrackPerformance("Launch.Args", args.Args))
 			{
@@ -445,7 +446,7 @@ namespace Garvanor.Launch
 				ShowMapInfo showMapInfo;
 				// A map set hit with an id navigates to the map set instead; without an id it
 				// falls through and is shown as a map with INVALID_ID.
-				if (result.Query.Subject == SearchSubject.MapSet && hit.MapSetId != null)
+				if (result.Query.Subject == SearchSubject.MAPSET && hit.MapSetId != null)
 				{
 					MainForm.NavigateToMapSet((NumId) hit.MapSetId);
 					return;
@@ -461,7 +462,7 @@ namespace Garvanor.Launch
 				};
 				showMapInfo = new ShowMapInfo(mapItem);
 
-				if (result.Query.Subject == SearchSubject.Annotation)
+				if (result.Query.Subject == SearchSubject.ANNOT)
 				{
 					showMapInfo.SelectedItems = new List<NorveRel.Highlight.IItemHighlight>
 					{
@@ -469,7 +470,7 @@ namespace Garvanor.Launch
 					};
 				}
 
-				if (result.Query.Subject == SearchSubject.SingleMarker)
+				if (result.Query.Subject == SearchSubject.MARKER)
 				{
 					showMapInfo.SelectedItems = new List<NorveRel.Highlight.IItemHighlight>
 					{
@@ -481,7 +482,7 @@ namespace Garvanor.Launch
 					}
 				}
 
-				if (result.Query.Subject == SearchSubject.MappingUpTo6Loci)
+				if (result.Query.Subject == SearchSubject.MAPPING)
 				{
 					var mappingHit = hit as MappingSearchHit;
 					if (mappingHit != null)
@@ -505,7 +506,7 @@ namespace Garvanor.Launch
 					}
 				}
 
-				if (result.Query.Subject == SearchSubject.QtlExperiment)
+				if (result.Query.Subject == SearchSubject.QTL)
 				{
 					var qtlHit = hit as QtlSearchHit;
 					if (qtlHit != null)
@@ -516,10 +517,10 @@ namespace Garvanor.Launch
 				}
 
 				// These checks are independent, so a hit can have its zoom region set more than
-				// once, e.g. a QTL experiment with the AlignedMaps topic.
-				if (result.Query.Subject == SearchSubject.MarkerInterval ||
-					result.Query.Subject == SearchSubject.MapSet ||
-					result.Query.Topic == SearchTopic.AlignedMaps)
+				// once, e.g. a QTL with the REGION topic.
+				if (result.Query.Subject == SearchSubject.MAP ||
+					result.Query.Subject == SearchSubject.MAPSET ||
+					result.Query.Topic == SearchTopic.REGION)
 				{
 					showMapInfo.SetZoomRegion(hit);
 				}
