@@ -32,6 +32,7 @@ using NorveRel.SQLite;
 using NorveRel.Tree;
 using NorveRel.UserSettings;
 using EvtaTo.Auth;
+using EvtaTo.Db;
 using EvtaTo.Debug;
 using EvtaTo.IoC;
 using EvtaTo.Search.SolrSearch;

@@ -340,7 +340,7 @@ namespace Garvanor.Launch
 				return;
 			}
 
-			Logger.LogUserEventAsync(UserEventType.LAUNCH, args.Args);
+			SessionLogger.LogUserEventAsync(Logger, UserEventType.LAUNCH, args.Args);
 			
 			using (Logger.TrackPerformance("Launch.Args", args.Args))
 			{
