@@ -7,7 +7,8 @@ namespace EvtaTo.Diagnostics
 {
     /// <summary>
     /// Asks the API server to write the given lines back, one at a time, waiting between them.
-    /// The answer is the text stream of the lines.
+    /// The answer is the stream of the lines, each ended by a NUL, as StringListInputStream reads
+    /// them.
     /// </summary>
     [Api("Echoes the given lines with a delay between them.")]
     [DataContract]

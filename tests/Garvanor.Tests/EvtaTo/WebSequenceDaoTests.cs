@@ -10,7 +10,7 @@ namespace Garvanor.Tests.EvtaTo
 {
     public class WebSequenceDaoTests
     {
-        private static ConnectionGroupManager ManagerFor(string apiUrl)
+        internal static ConnectionGroupManager ManagerFor(string apiUrl)
         {
             var manager = new ConnectionGroupManager();
             manager.LoadConfig(new ResourceConfigFile {
