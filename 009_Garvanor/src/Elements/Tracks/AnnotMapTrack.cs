@@ -113,6 +113,50 @@ namespace Garvanor.Elements.Tracks
 			SetOrthSubtrackVisibility(IsOrthSubtrackVisible, false);
 		}
 
+		/// <summary>
+		/// Wires the track to its model: the ORF, label and quality tile providers, the colour
+		/// client, the settings, and the executors that build the gene elements and the ortholog
+		/// shadows in the background.
+		/// </summary>
+		private AnnotMapTrack(RectangleF rect, AnnotTrackModel model)
+			: base(rect)
+		{
+			annotModel = model;
+			Model = model;
+			Name = model.Name;
+			taskQueue = Hades.Get<ITaskQueue>();
+			backgroundColor = model.Style?.BackColor.IsEmpty == false ? model.Style.BackColor : Color.White;
+			bitmapBackgroundColor = backgroundColor;
+
+			tileViewPort = model.OrfTileProvider.CreateViewPort();
+			qualityTileViewPort = model.QualityProvider.CreateViewPort();
+			Color[] qualityColors = model.QualityProvider.QualityColors;
+			if (qualityColors != null && qualityColors.Length > 0)
+			{
+				_qualityColorAssets = new ColorList(qualityColors);
+				_qualityColorDarkerAssets = new ColorList(qualityColors.Select(c => c.DarkerColor()).ToList());
+			}
+			colorClient = new Garvanor.Tracks.Colors.ElementColorClientForTrack(model, () =>
+			{
+				ForceBitmapRefresh();
+				Invalidate();
+			});
+
+			createElementsExecutor = new SingleTaskExecutor<CreateElementsArgs, CreateElementsResult>(
+				createElements_execute, createElements_complete, BusyStateHandler);
+
+			model.OrfTileProvider.AnyTileReady += orfProvider_anyTileReady;
+			model.LabelTileProvider.AnyTileReady += labelProvider_anyTileReady;
+			model.QualityProvider.AnyTileReady += qualityProvider_anyTileReady;
+			model.OrthologDataProvider.DataReady += orthologDataProvider_dataReady;
+			Settings.Default.PropertyChanged += SettingsPropertyChanged;
+
+			TrackLoadUtils.ApplyTrackStyle(this);
+			SetLabelWidth();
+			InitOrthRelated();
+			UpdateTrackWidth();
+		}
+
 		public AnnotMapTrack(RectangleF rect, AnnotTrackModel model, MapModel mapModel)
 			: this(rect, model)
 		{
