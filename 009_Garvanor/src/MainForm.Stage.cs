@@ -1,4 +1,5 @@
 using System;
+using Qualara;
 using System.Windows.Forms;
 using Qualara.Db;
 using NorveRel.Tree;

@@ -37,6 +37,29 @@ namespace Qualara.GUI
         }
 
         /// <summary>
+        /// The rectangle with its left and right cut to a margin beyond a view of the given width,
+        /// so that a line drawn zoomed in still reaches just past both edges.
+        /// </summary>
+        public static Rectangle SafeRectH(Rectangle r, int margin, int viewWidth)
+        {
+            int left = Math.Max(r.Left, -margin);
+            int right = Math.Min(r.Right, viewWidth + margin);
+            return new Rectangle(left, r.Y, Math.Max(0, right - left), r.Height);
+        }
+
+        /// <summary>
+        /// The smallest rectangle holding both; an empty one adds nothing.
+        /// </summary>
+        public static RectangleF SafeUnion(this RectangleF a, RectangleF b)
+        {
+            if (a.IsEmpty)
+                return b;
+            if (b.IsEmpty)
+                return a;
+            return RectangleF.Union(a, b);
+        }
+
+        /// <summary>
         /// The rectangle grown by a pixel on every side, so that a hairline element can still be
         /// hit with the mouse.
         /// </summary>

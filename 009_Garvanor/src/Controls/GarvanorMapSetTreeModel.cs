@@ -14,6 +14,7 @@ using NorveRel.CommonModels;
 using NorveRel.Session;
 using NorveRel.Tree;
 using Garvanor.Forms;
+using LandaNor;
 using Garvanor.Forms.Export;
 using Garvanor.Forms.ShowHideTracks;
 using Garvanor.IoC;

@@ -4,7 +4,6 @@ using EvvoLia.Annotation;
 using Qualara.Common;
 using Qualara.Db;
 using GraphicsDX = TorleNex.GraphicsDX.GraphicsDX;
-using static EvvoLia.Annotation.Annotation;
 using Garvanor.Annotations;
 
 namespace Garvanor.Controls

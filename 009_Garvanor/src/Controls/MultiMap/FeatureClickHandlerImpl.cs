@@ -35,7 +35,7 @@ namespace Garvanor.Controls.MultiMap
 	public class MarkerFeatureClickHandler : FeatureClickHandlerImpl
 	{
 		public MarkerFeatureClickHandler(IMapStage mapStage, MultiMapStage parent)
-			: base(mapStage, parent, TrackType.Markers)
+			: base(mapStage, parent, TrackType.MARKER_TRACK)
 		{
 		}
 
@@ -55,7 +55,7 @@ namespace Garvanor.Controls.MultiMap
 	public class AnnotFeatureClickHandler : FeatureClickHandlerImpl
 	{
 		public AnnotFeatureClickHandler(IMapStage mapStage, MultiMapStage parent)
-			: base(mapStage, parent, TrackType.Genes)
+			: base(mapStage, parent, TrackType.ANNOT_TRACK)
 		{
 		}
 

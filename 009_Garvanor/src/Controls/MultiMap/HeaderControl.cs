@@ -52,7 +52,7 @@ namespace Garvanor.Controls.MultiMap
             set
             {
                 // The designer must not attach controller views.
-                if (this.IsDesignMode())
+                if (GuiUtils.IsDesignMode(this))
                 {
                     return;
                 }
@@ -148,7 +148,7 @@ namespace Garvanor.Controls.MultiMap
 
             // A committed span takes precedence; the temporary span is shown only when
             // SELECTED_SPAN is absent from the same update.
-            if ((updates & MultiMapUpdate.SELECTED_SPAN) != 0)
+            if ((updates & MultiMapUpdate.SelectedSpan) != 0)
             {
                 IntervalD selectedSpan = _parentController.SelectedSpan;
                 if (selectedSpan != null)
@@ -156,7 +156,7 @@ namespace Garvanor.Controls.MultiMap
                     SetRangeText(selectedSpan);
                 }
             }
-            else if ((updates & MultiMapUpdate.TEMP_SELECTED_SPAN) > 0)
+            else if ((updates & MultiMapUpdate.TempSelectedSpan) > 0)
             {
                 IntervalD selectedSpan = _parentController.TempSelectedSpan;
                 if (selectedSpan != null)
@@ -165,7 +165,7 @@ namespace Garvanor.Controls.MultiMap
                 }
             }
 
-            if ((updates & MultiMapUpdate.COORDINATE_SPAN) != 0)
+            if ((updates & MultiMapUpdate.SelectedSpan) != 0)
             {
                 maxSpan = _parentController.MaxSpan;
                 // A null or invalid extent disables range editing and export, since

@@ -74,7 +74,7 @@ namespace Garvanor.Controls.MultiMap
             zoomAlpha = new ZoomAlphaManager(this, 1, 255);
             ShowName = true;
             IsManuallyPlaced = false;
-            RespectStrand = model.TrackType == TrackType.Stranded;
+            RespectStrand = model.TrackType == TrackType.ANNOT_TRACK;
             detailedFeatures = new HashSet<ILineFeature>();
         }
 
@@ -631,7 +631,7 @@ namespace Garvanor.Controls.MultiMap
                             // Direct-strand bars get chevrons stepping right to left, and
                             // opposite-strand bars get mirrored ones, showing the strand
                             // direction.
-                            if ((featureUnderMouse.Flags & FeatureFlags.OnOverlap) == 0)
+                            if ((featureUnderMouse.Flags & FeatureFlags.OppStrand) == 0)
                             {
                                 {
                                     for (int z = rect.Right; z >= rect.Left; z -= legWidth)
@@ -740,7 +740,7 @@ namespace Garvanor.Controls.MultiMap
             for (int i = firstFeatureIndex; i <= lastFeatureIndex; i++)
             {
                 ILineFeature f = features[i];
-                bool isOpp = (f.Flags & FeatureFlags.OnOverlap) != 0;
+                bool isOpp = (f.Flags & FeatureFlags.OppStrand) != 0;
 
                 int y = isOpp ? OppStrandY : DirStrandY;
 
@@ -752,7 +752,7 @@ namespace Garvanor.Controls.MultiMap
 
                 Rectangle scrRect;
 
-                if ((f.Flags & FeatureFlags.Segment) != 0)
+                if ((f.Flags & FeatureFlags.Point) != 0)
                 {
                     xmid = x2 = x1;
                     scrRect = new Rectangle(x1, y, 1, FeatureHeight);
@@ -835,10 +835,10 @@ namespace Garvanor.Controls.MultiMap
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         private Rectangle GetFeatureScreenRect(ILineFeature f)
         {
-            int y = RespectStrand && (f.Flags & FeatureFlags.OnOverlap) != 0 ? OppStrandY : DirStrandY;
+            int y = RespectStrand && (f.Flags & FeatureFlags.OppStrand) != 0 ? OppStrandY : DirStrandY;
             int x1 = FromModelToScreen(f.Left);
 
-            if ((f.Flags & FeatureFlags.Segment) != 0)
+            if ((f.Flags & FeatureFlags.Point) != 0)
                 return new Rectangle(x1, y, 1, FeatureHeight);
 
             int x2 = FromModelToScreen(f.Right);

@@ -45,9 +45,9 @@ namespace Garvanor.Controls.MultiMap
             // Maps are copied only when the update flags include Selected or AllMaps, and
             // connectors only with Connections; otherwise the copy leaves them null. A null source
             // also stays null.
-            if ((this.ExtraUpdates & (MultiMapUpdate.Selected | MultiMapUpdate.AllMaps)) != 0)
+            if ((this.ExtraUpdates & (MultiMapUpdate.PinnedFeatures | MultiMapUpdate.AvailableAxisMaps)) != 0)
                 result.LoadedMaps = LoadedMaps?.CreateDictionary();
-            if ((this.ExtraUpdates & MultiMapUpdate.Connections) != 0)
+            if ((this.ExtraUpdates & MultiMapUpdate.Connectors) != 0)
                 result.LoadedConnectors = LoadedConnectors?.CreateDictionary();
             return result;
         }

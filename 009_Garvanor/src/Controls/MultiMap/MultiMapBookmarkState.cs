@@ -29,7 +29,7 @@ namespace Garvanor.Controls.MultiMap
 		public MultiMapBookmarkState()
 		{
 			// Defaults to the physical track whenever no saved state overrides it.
-			SelectedTrackType = TrackType.Physical;
+			SelectedTrackType = TrackType.MARKER_TRACK;
 		}
 
 		public void WriteBytes(Stream outputStream)

@@ -84,7 +84,7 @@ namespace Garvanor.Controls.MultiMap {
                     (arg, result) => {
                         lock (SyncRoot) {
                             config = result;
-                            return MultiMapUpdate.CONFIG;
+                            return MultiMapUpdate.Config;
                         }
                     },
                     new LoadConfigTask(),
@@ -115,7 +115,7 @@ namespace Garvanor.Controls.MultiMap {
             // reference itself always has connectors enabled. The selection then resets to the
             // whole new line.
             set {
-                var update = MultiMapUpdate.NONE;
+                var update = MultiMapUpdate.None;
                 lock (SyncRoot) {
                     CheckDisposed();
 
@@ -159,7 +159,7 @@ namespace Garvanor.Controls.MultiMap {
 
                 // CheckSortOrder is evaluated outside the lock but reads chosenLines. It runs
                 // after the lock is released.
-                UpdateViews(MultiMapUpdate.REFERENCE | MultiMapUpdate.LINES | MultiMapUpdate.TRACKS | MultiMapUpdate.CLEARBLAST | update | CheckSortOrder());
+                UpdateViews(MultiMapUpdate.Reference | MultiMapUpdate.DisplayedLines | MultiMapUpdate.LineProperties | MultiMapUpdate.Features | update | CheckSortOrder());
             }
         }
         #endregion
@@ -167,7 +167,7 @@ namespace Garvanor.Controls.MultiMap {
         public IList<IVarietyLine> DisplayedLines {
             get {
                 lock (SyncRoot) {
-                    return chosenLines.Values.Select(cl => cl.Line).ToList();
+                    return chosenLines.Values.Select(cl => (IVarietyLine)cl.Line).ToList();
                 }
             }
         }
@@ -194,7 +194,7 @@ namespace Garvanor.Controls.MultiMap {
                     return;
                 }
 
-                var update = MultiMapUpdate.LINES;
+                var update = MultiMapUpdate.DisplayedLines;
                 if (_referenceLine?.Line == null) {
                     update |= AutoUpdateReference();
                 }
@@ -210,7 +210,7 @@ namespace Garvanor.Controls.MultiMap {
                 // When AutoUpdateReference changed the reference, it already queued counts for
                 // every line. Otherwise only the new lines are counted, and the reference is
                 // excluded from its own count.
-                if ((update & MultiMapUpdate.REFERENCE) == 0) {
+                if ((update & MultiMapUpdate.Reference) == 0) {
                     QueueLoadCommonConnectorCount(null, _referenceLine?.Line == null ? addedLines : addedLines.Where(l => !Equals(_referenceLine?.Line, l)).ToList(), null);
                 }
             }
@@ -219,7 +219,7 @@ namespace Garvanor.Controls.MultiMap {
         public void ReplaceLines(IVarietyLine newReferenceLine, ICollection<IVarietyLine> newDisplayedLines) {
             CheckDisposed();
 
-            var update = MultiMapUpdate.NONE;
+            var update = MultiMapUpdate.None;
 
             lock (SyncRoot) {
                 update = DoReplaceLines(newReferenceLine, newDisplayedLines) | update;
@@ -246,7 +246,7 @@ namespace Garvanor.Controls.MultiMap {
                 newDisplayedLines.Add(newReferenceLine);
             }
 
-            var update = MultiMapUpdate.NONE;
+            var update = MultiMapUpdate.None;
 
             // Only the reference is compared by equality. Display order is ignored because
             // ContainsSameElementsFast compares as a set.
@@ -259,7 +259,7 @@ namespace Garvanor.Controls.MultiMap {
             using (Queue.Suspend()) {
 
                 if (!displayedIdsAlreadyShown) {
-                    update |= MultiMapUpdate.REFERENCE;
+                    update |= MultiMapUpdate.Reference;
                     // Cancel previously scheduled tasks
 
                     ClearConnectors(_referenceLine?.Line, newReferenceLine);
@@ -284,7 +284,7 @@ namespace Garvanor.Controls.MultiMap {
                 }
 
                 if (!linesAlreadyShown) {
-                    update |= MultiMapUpdate.LINES;
+                    update |= MultiMapUpdate.DisplayedLines;
                     var linesToRemove = new HashSet<NumId>(chosenLines.Keys);
 
                     var newLines = new List<VarietyLine>();
@@ -356,9 +356,9 @@ namespace Garvanor.Controls.MultiMap {
                 QueueLoadCommonConnectorCount();
                 update |= RebuildConnectors();
 
-                return MultiMapUpdate.REFERENCE | update;
+                return MultiMapUpdate.Reference | update;
             }
-            return MultiMapUpdate.NONE;
+            return MultiMapUpdate.None;
         }
 
         /// <summary>
@@ -367,16 +367,16 @@ namespace Garvanor.Controls.MultiMap {
         /// update flag only when it changed.
         /// </summary>
         private MultiMapUpdate SelectEntireReferenceLine() {
-            var update = MultiMapUpdate.NONE;
+            var update = MultiMapUpdate.None;
             var defaultSpan = _referenceLine?.Line is { } line ?
                     new IntervalD(line.MinCoord, line.MinCoord + line.Length) : null;
             if (!Equals(_selectedSpan, defaultSpan)) {
                 _selectedSpan = defaultSpan;
-                update |= MultiMapUpdate.SELECTED_SPAN;
+                update |= MultiMapUpdate.SelectedSpan;
             }
             if (!Equals(_tempSelectedSpan, defaultSpan)) {
                 _tempSelectedSpan = defaultSpan;
-                update |= MultiMapUpdate.TEMP_SELECTED_SPAN;
+                update |= MultiMapUpdate.TempSelectedSpan;
             }
 
             return update;
@@ -388,7 +388,7 @@ namespace Garvanor.Controls.MultiMap {
         /// </summary>
         public void RemoveLines(IEnumerable<IVarietyLine> linesToRemove) {
             var removedAnyLines = false;
-            var update = MultiMapUpdate.LINES | MultiMapUpdate.AVAILABLE_LINES;
+            var update = MultiMapUpdate.DisplayedLines | MultiMapUpdate.AvailableLines;
             CheckDisposed();
 
             lock (SyncRoot) {
@@ -486,7 +486,7 @@ namespace Garvanor.Controls.MultiMap {
                     return loadedLines;
                 },
                 (arg, loadedLines) => {
-                    var update = MultiMapUpdate.TRACKS;
+                    var update = MultiMapUpdate.LineProperties;
                     lock (SyncRoot) {
                         // Reselects the whole reference when its metadata arrives, since its
                         // length may have changed.
@@ -587,7 +587,7 @@ namespace Garvanor.Controls.MultiMap {
                 },
                 (arg, loadedLines) => {
                     completionHandler?.Invoke(loadedLines);
-                    return MultiMapUpdate.TRACKS;
+                    return MultiMapUpdate.LineProperties;
                 },
                 new CountLineFeaturesTask(linesToCount)
             );
@@ -626,7 +626,7 @@ namespace Garvanor.Controls.MultiMap {
                     }
 
                     completionHandler?.Invoke(arg.MapSetId, loadedLines);
-                    return MultiMapUpdate.AVAILABLE_LINES;
+                    return MultiMapUpdate.AvailableLines;
                 },
                 new LoadAvailableLinesTask(mapSetId),
                 true
@@ -649,7 +649,7 @@ namespace Garvanor.Controls.MultiMap {
         /// Unknown lines and unchanged flags send no update.
         /// </summary>
         public void EnableConnectors(IVarietyLine line, bool enabled) {
-            var update = MultiMapUpdate.NONE;
+            var update = MultiMapUpdate.None;
 
             lock (SyncRoot) {
                 CheckDisposed();
@@ -693,7 +693,7 @@ namespace Garvanor.Controls.MultiMap {
         }
 
         public void EnableNeighborConnectors(IVarietyLine line, bool enabled) {
-            var update = MultiMapUpdate.TRACKS;
+            var update = MultiMapUpdate.LineProperties;
 
             lock (SyncRoot) {
                 update = DoEnableNeighboConnectors(line, enabled);
@@ -706,7 +706,7 @@ namespace Garvanor.Controls.MultiMap {
         /// Returns false when the key is not a declared neighbour pair, or when nothing changed.
         /// </summary>
         public bool EnableNeighborConnectors(ConnectorSetKey key, bool enabled) {
-            var update = MultiMapUpdate.TRACKS;
+            var update = MultiMapUpdate.LineProperties;
             lock (SyncRoot) {
                 if (neighborLines == null || !neighborLines.TryGetValue(key, out var neighbor)) {
                     return false;
@@ -716,7 +716,7 @@ namespace Garvanor.Controls.MultiMap {
             }
             UpdateViews(update);
 
-            return update != MultiMapUpdate.NONE;
+            return update != MultiMapUpdate.None;
         }
 
         /// <summary>
@@ -750,7 +750,7 @@ namespace Garvanor.Controls.MultiMap {
                 }
             }
             if (update) {
-                UpdateViews(MultiMapUpdate.CLASS_TAGS);
+                UpdateViews(MultiMapUpdate.LineProperties);
                 return true;
             }
             return false;
@@ -759,16 +759,16 @@ namespace Garvanor.Controls.MultiMap {
         private MultiMapUpdate DoEnableNeighboConnectors(IVarietyLine line, bool enabled) {
             CheckDisposed();
             if (!chosenLines.TryGetValue(line.LineId, out var chosenLine)) {
-                return MultiMapUpdate.NONE;
+                return MultiMapUpdate.None;
             }
 
             if (chosenLine.Line.EnableNeighborConnectors == enabled) {
-                return MultiMapUpdate.NONE;
+                return MultiMapUpdate.None;
             }
 
             chosenLine.Line.EnableNeighborConnectors = enabled;
 
-            return RebuildConnectors() | MultiMapUpdate.TRACKS;
+            return RebuildConnectors() | MultiMapUpdate.LineProperties;
         }
 
         /// <summary>
@@ -779,10 +779,10 @@ namespace Garvanor.Controls.MultiMap {
         private MultiMapUpdate ToggleConnectorsForLine(ChosenVarietyLine cLine, bool enabled) {
             cLine.Line.EnableConnectors = enabled;
 
-            MultiMapUpdate update = MultiMapUpdate.TRACKS;
+            MultiMapUpdate update = MultiMapUpdate.LineProperties;
             if (enabled) {
                 if (cLine.Line.IsLoaded() && !QueueFindConnectorsToReference(cLine)) {
-                    update |= MultiMapUpdate.CLEARBLAST | RebuildConnectors();
+                    update |= MultiMapUpdate.Features | RebuildConnectors();
                 }
 
                 return update;
@@ -791,13 +791,13 @@ namespace Garvanor.Controls.MultiMap {
         }
 
         public void EnableAllConnectors(bool enabled) {
-            var update = MultiMapUpdate.NONE;
+            var update = MultiMapUpdate.None;
 
             lock (SyncRoot) {
                 CheckDisposed();
                 foreach (var line in chosenLines.Values) {
                     if (line.Line.EnableConnectors != enabled) {
-                        update |= MultiMapUpdate.TRACKS | ToggleConnectorsForLine(line, enabled);
+                        update |= MultiMapUpdate.LineProperties | ToggleConnectorsForLine(line, enabled);
                     }
                 }
             }
@@ -839,15 +839,15 @@ namespace Garvanor.Controls.MultiMap {
         /// </summary>
         private MultiMapUpdate CheckSortOrder() {
             if (chosenLines == null) {
-                return MultiMapUpdate.NONE;
+                return MultiMapUpdate.None;
             }
             if (chosenLines.Values.Any(cl => cl.Line.CommonFeatureCount.HasValue)) {
                 if (oldSortedLines == null || !chosenLines.Values.ContainsSameElements(oldSortedLines)) {
                     oldSortedLines = new HashSet<ChosenVarietyLine>(chosenLines.Values);
-                    return MultiMapUpdate.SORT;
+                    return MultiMapUpdate.SortOrder;
                 }
             }
-            return MultiMapUpdate.NONE;
+            return MultiMapUpdate.None;
         }
 
         #endregion
@@ -915,10 +915,10 @@ namespace Garvanor.Controls.MultiMap {
                 (arg, results) => {
                     var relatedLines = new List<RelatedLinePair>();
                     if (results != null && results.Count > 0) {
-                        var update = MultiMapUpdate.NONE;
+                        var update = MultiMapUpdate.None;
                         lock (SyncRoot) {
                             if (_referenceLine?.Line != null && Equals(_referenceLine.Line, arg.Line)) {
-                                update |= MultiMapUpdate.TRACKS;
+                                update |= MultiMapUpdate.LineProperties;
                                 // This means the reference line hasn't changed
                                 // We are interested in updating common connector count
                                 foreach (var line in arg.NonRefLines) {
@@ -941,7 +941,7 @@ namespace Garvanor.Controls.MultiMap {
                     }
 
                     completionHandler?.Invoke(relatedLines);
-                    return MultiMapUpdate.NONE;
+                    return MultiMapUpdate.None;
                 },
                 new CountCommonFeaturesTask(selectedReferenceLine ?? ReferenceLine, linesToLoad, selectedReferenceLine != null),
                 true
@@ -987,7 +987,7 @@ namespace Garvanor.Controls.MultiMap {
         /// The getter and setter do not take SyncRoot. The value is cloned in both directions so
         /// callers cannot change the stored interval.
         /// </summary>
-        public IntervalD TempSelectedSpan { get => (IntervalD)_tempSelectedSpan?.Clone(); set { _tempSelectedSpan = (IntervalD)value?.Clone(); UpdateViews(MultiMapUpdate.TEMP_SELECTED_SPAN); } }
+        public IntervalD TempSelectedSpan { get => (IntervalD)_tempSelectedSpan?.Clone(); set { _tempSelectedSpan = (IntervalD)value?.Clone(); UpdateViews(MultiMapUpdate.TempSelectedSpan); } }
 
         public IntervalD MaxSpan {
             get {
@@ -1007,7 +1007,7 @@ namespace Garvanor.Controls.MultiMap {
         /// when nothing is selected. Otherwise Clone throws.
         /// </summary>
         public void SetSelectedSpan(IntervalD span) {
-            var update = MultiMapUpdate.SELECTED_SPAN;
+            var update = MultiMapUpdate.SelectedSpan;
             lock (SyncRoot) {
                 if (Equals(span, _selectedSpan)) {
                     return;
@@ -1017,7 +1017,7 @@ namespace Garvanor.Controls.MultiMap {
 
                 if (!Equals(_tempSelectedSpan, _selectedSpan)) {
                     _tempSelectedSpan = _selectedSpan;
-                    update |= MultiMapUpdate.TEMP_SELECTED_SPAN;
+                    update |= MultiMapUpdate.TempSelectedSpan;
                 }
             }
             UpdateViews(update);
@@ -1033,14 +1033,14 @@ namespace Garvanor.Controls.MultiMap {
         /// null value clears the manual pins.
         /// </summary>
         public ICollection<IItemHighlight> PinnedFeatures { get => _pinnedFeatures; set {
-            if(CrsUtil.ContainsSameElements(manuallyPinnedFeatures, value)) return;
+            if(QualaraUtil.ContainsSameElements(manuallyPinnedFeatures, value)) return;
             lock (SyncRoot) {
                 manuallyPinnedFeatures = value == null
                     ? new HashSet<IItemHighlight>()
                     : new HashSet<IItemHighlight>(value);
                 RebuildPinnedFeatures();
             }
-            UpdateViews(MultiMapUpdate.PINNED);
+            UpdateViews(MultiMapUpdate.PinnedFeatures);
         } }
 
         /// <summary>
@@ -1074,12 +1074,12 @@ namespace Garvanor.Controls.MultiMap {
 
             // Auto pins are replaced only when the immediately resolved set differs, which avoids
             // redundant PINNED updates.
-            if (!CrsUtil.ContainsSameElements(autoPinnedFeatures, resolvedHighlights)) {
+            if (!QualaraUtil.ContainsSameElements(autoPinnedFeatures, resolvedHighlights)) {
                 lock (SyncRoot) {
                     autoPinnedFeatures = resolvedHighlights;
                     RebuildPinnedFeatures();
                 }
-                UpdateViews(MultiMapUpdate.PINNED);
+                UpdateViews(MultiMapUpdate.PinnedFeatures);
             }
 
             if (unknownHighlightedItems.Count > 0) {
@@ -1103,7 +1103,7 @@ namespace Garvanor.Controls.MultiMap {
                         }
                     }, (arg, results) => {
                         if (results == null || results.Count == 0) {
-                            return MultiMapUpdate.NONE;
+                            return MultiMapUpdate.None;
                         }
                         var futureHighlightedItems = new HashSet<IItemHighlight>();
                         lock (SyncRoot) {
@@ -1112,7 +1112,7 @@ namespace Garvanor.Controls.MultiMap {
                             autoPinnedFeatures = futureHighlightedItems;
                             RebuildPinnedFeatures();
                         }
-                        return MultiMapUpdate.PINNED;
+                        return MultiMapUpdate.PinnedFeatures;
                     }, new LoadHighlightedFeaturesTask(unknownHighlightedItems), true);
                 }
             }
@@ -1191,7 +1191,7 @@ namespace Garvanor.Controls.MultiMap {
                 // 2. Look up related lines
                 var config = DoLoadConfig();
                 var matchingLines = MultiMapStore.LoadRelatedLines(new VarietyLineKey(referenceLine), 
-                    referenceLine?.DistanceUnit ?? resolvedLine?.DistanceUnit ?? DistanceUnitTypes.PIXELS,
+                    referenceLine?.DistanceUnit ?? resolvedLine?.DistanceUnit ?? DistanceUnitTypes.UNKNOWN_DU,
                     config?.LineOrganismNames, config?.LineTrackNames, mapRange, rangeHighlights);
 
                 // matchingLines from the store must be non-null and writable here, or the Add
@@ -1201,7 +1201,7 @@ namespace Garvanor.Controls.MultiMap {
                 return new LoadRelatedLinesResult(resolvedLine, matchingLines);
             }, (arg, result) => {
                 completionHandler(result.ResolvedLine, arg.MapRange, result.MatchingLines ?? new RelatedLinePair[] { });
-                return MultiMapUpdate.NONE;
+                return MultiMapUpdate.None;
             }, new LoadRelatedLinesTask(referenceLine, mapRange), true);
         }
 
@@ -1275,7 +1275,7 @@ namespace Garvanor.Controls.MultiMap {
             newNeighbors = newNeighbors ?? neighborLines;
             var newSets = new Dictionary<ConnectorSetKey, ConnectorSet>(ConnectorSets.Count);
             var keysToCancel = new HashSet<ConnectorSetKey>();
-            var update = MultiMapUpdate.NONE;
+            var update = MultiMapUpdate.None;
 
             var refLine = _referenceLine?.Line;
 
@@ -1331,7 +1331,7 @@ namespace Garvanor.Controls.MultiMap {
                     newSets[key] = kvp.Value;
                 } else {
                     keysToCancel.Add(key);
-                    update = MultiMapUpdate.CLEARBLAST;
+                    update = MultiMapUpdate.Features;
                 }
             }
 
@@ -1429,14 +1429,14 @@ namespace Garvanor.Controls.MultiMap {
         /// Connectors are rebuilt only when the neighbour declaration actually changed.
         /// </summary>
         public void SetNeighbors(IEnumerable<ConnectorSetKey> neighbors) {
-            var update = MultiMapUpdate.NONE;
+            var update = MultiMapUpdate.None;
             lock (SyncRoot) {
                 update |= DoSetNeighbors(neighbors);
-                if (update != MultiMapUpdate.NONE) {
+                if (update != MultiMapUpdate.None) {
                     update |= RebuildConnectors();
                 }
             }
-            if (update != MultiMapUpdate.NONE) {
+            if (update != MultiMapUpdate.None) {
                 UpdateViews(update);
             }
         }
@@ -1447,11 +1447,11 @@ namespace Garvanor.Controls.MultiMap {
         /// return the declared orientation.
         /// </summary>
         private MultiMapUpdate DoSetNeighbors(IEnumerable<ConnectorSetKey> neighbors) {
-            var update = MultiMapUpdate.NONE;
+            var update = MultiMapUpdate.None;
             if (neighbors == null) {
                 neighborLines = new Dictionary<ConnectorSetKey, ConnectorSetKey>();
             } else {
-                var neighborsList = CrsUtil.CastList<ConnectorSetKey>(neighbors);
+                var neighborsList = QualaraUtil.CastList<ConnectorSetKey>(neighbors);
                 if (MultiMapUtils.ContainsSameElementsWithOrientation(neighborsList, neighborLines.Values)) return update;
                 var newNeighborLines = new Dictionary<ConnectorSetKey, ConnectorSetKey>(neighborsList.Count);
                 foreach (var neighbor in neighborsList) {
@@ -1459,7 +1459,7 @@ namespace Garvanor.Controls.MultiMap {
                 }
                 neighborLines = newNeighborLines;
             }
-            return update | MultiMapUpdate.NEIGHBORS;
+            return update | MultiMapUpdate.Neighbors;
         }
 
         public IDictionary<ConnectorSetKey, ConnectorSetKey> GetOrientedNeighbors() {
@@ -1489,14 +1489,14 @@ namespace Garvanor.Controls.MultiMap {
                     return new LoadFeaturesResult(features, featuresByGlobalId);
                 },
                 (arg, result) => {
-                    var update = MultiMapUpdate.FEATURES;
+                    var update = MultiMapUpdate.Features;
 
                     // A failed or empty load leaves the line unloaded and reports no change, so a
                     // later HandleNewLine or DoReplaceLines can queue it again.
                     if (result.Features == null) {
-                        return MultiMapUpdate.NONE;
+                        return MultiMapUpdate.None;
                     }
-                    if (!(arg.Line is VarietyLine line)) return MultiMapUpdate.NONE;
+                    if (!(arg.Line is VarietyLine line)) return MultiMapUpdate.None;
                     lock (SyncRoot) {
                         line.Features = result.Features;
                         // A count already set, from LoadLineFeatureCount for example, is kept.
@@ -1577,12 +1577,12 @@ namespace Garvanor.Controls.MultiMap {
                     }, (arg, tuple) => {
                         if (tuple == null) {
                             lock (SyncRoot) {
-                                return MultiMapUpdate.NONE | CheckSortOrder();
+                                return MultiMapUpdate.None | CheckSortOrder();
                             }
                         }
 
                         // If connectors found, notify listener about them
-                        var update = MultiMapUpdate.CLEARBLAST;
+                        var update = MultiMapUpdate.Features;
                         lock (SyncRoot) {
                             var connectorSet = tuple.Item1;
                             var key = new ConnectorSetKey(connectorSet.FromLine, connectorSet.ToLine);
@@ -1599,7 +1599,7 @@ namespace Garvanor.Controls.MultiMap {
                                 if (connectorSet.DistinctConnectedFeatureCount != null) {
                                     line.CommonFeatureCount = connectorSet.DistinctConnectedFeatureCount;
                                 }
-                                update |= MultiMapUpdate.TRACKS | CheckSortOrder();
+                                update |= MultiMapUpdate.LineProperties | CheckSortOrder();
                             }
 
                             if (_enableRibbons) {
@@ -1631,7 +1631,7 @@ namespace Garvanor.Controls.MultiMap {
         /// Base-pair coordinates take a bias of 1. Every other unit takes 0.
         /// </summary>
         public int GetCoordinateBias() {
-            if (ReferenceLine?.DistanceUnit == DistanceUnitTypes.BASE_PAIRS) {
+            if (ReferenceLine?.DistanceUnit == DistanceUnitTypes.BP_DU) {
                 return 1;
             }
             return 0;
@@ -1726,13 +1726,13 @@ namespace Garvanor.Controls.MultiMap {
                         if (chosenLine.EnableConnectors != interestingLine.ConnectToReference) {
                             chosenLine.EnableConnectors = interestingLine.ConnectToReference;
                             recreateNeighbors = true;
-                            update = MultiMapUpdate.CLEARBLAST | update;
+                            update = MultiMapUpdate.Features | update;
                         }
 
                         if (chosenLine.EnableNeighborConnectors != interestingLine.ConnectToNeighbour) {
                             chosenLine.EnableNeighborConnectors = interestingLine.ConnectToNeighbour;
                             recreateNeighbors = true;
-                            update = MultiMapUpdate.CLEARBLAST | update;
+                            update = MultiMapUpdate.Features | update;
                         }
                     }
                 }
@@ -1756,7 +1756,7 @@ namespace Garvanor.Controls.MultiMap {
                     }
 
                     var setUpdate = DoSetNeighbors(neighbors);
-                    if (setUpdate != MultiMapUpdate.NONE) {
+                    if (setUpdate != MultiMapUpdate.None) {
                         update |= setUpdate;
                         recreateNeighbors = true;
                     }
@@ -1775,11 +1775,11 @@ namespace Garvanor.Controls.MultiMap {
                     var trackType = state.SelectedTrackType;
                     // DefaultWidget falls back to the first displayed line with another track
                     // type. Marker-like tracks all share the Marker density.
-                    if (trackType == TrackType.DefaultWidget) {
-                        var firstTrack = chosenLines.Values.Where(cl => cl.Line.TrackType != TrackType.DefaultWidget).Select(cl => cl.Line)
+                    if (trackType == TrackType.Unknown) {
+                        var firstTrack = chosenLines.Values.Where(cl => cl.Line.TrackType != TrackType.Unknown).Select(cl => cl.Line)
                             .FirstOrDefault();
                         if (firstTrack != null) {
-                            trackType = IsMarkerTrack(firstTrack.TrackType) ? TrackType.Marker : firstTrack.TrackType;
+                            trackType = IsMarkerTrack(firstTrack.TrackType) ? TrackType.MARKER_TRACK : firstTrack.TrackType;
                         }
                     }
 
@@ -1797,7 +1797,7 @@ namespace Garvanor.Controls.MultiMap {
                 // Only the selected span is set, yet both span flags are reported.
                 // _tempSelectedSpan keeps the full-line value DoReplaceLines gave it.
                 _selectedSpan = new IntervalD(state.SelectedSpanLeft, state.SelectedSpanRight);
-                update |= MultiMapUpdate.TEMP_SELECTED_SPAN | MultiMapUpdate.SELECTED_SPAN;
+                update |= MultiMapUpdate.TempSelectedSpan | MultiMapUpdate.SelectedSpan;
             }
 
             if (state?.PinnedFeatures != null) {
@@ -1812,7 +1812,7 @@ namespace Garvanor.Controls.MultiMap {
                     _pinnedFeatures = new HashSet<IItemHighlight>(state.PinnedFeatures);
                 }
                 
-                update |= MultiMapUpdate.PINNED;
+                update |= MultiMapUpdate.PinnedFeatures;
             }
             return update;
         }

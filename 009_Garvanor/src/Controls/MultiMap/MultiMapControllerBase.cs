@@ -1,4 +1,5 @@
 using System;
+using Qualara;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
@@ -49,8 +50,8 @@ namespace Garvanor.Controls.MultiMap
     {
       trackTypeHandlers = new List<KeyValuePair<TrackType, IMultiMapTrackTypeHandler>>
       {
-        new KeyValuePair<TrackType, IMultiMapTrackTypeHandler>(TrackType.Marker, new MarkerMultiMapTrackTypeHandler { Parent = this }),
-        new KeyValuePair<TrackType, IMultiMapTrackTypeHandler>(TrackType.Annotation, new AnnotMultiMapTrackTypeHandler { Parent = this })
+        new KeyValuePair<TrackType, IMultiMapTrackTypeHandler>(TrackType.MARKER_TRACK, new MarkerMultiMapTrackTypeHandler { Parent = this }),
+        new KeyValuePair<TrackType, IMultiMapTrackTypeHandler>(TrackType.ANNOT_TRACK, new AnnotMultiMapTrackTypeHandler { Parent = this })
       };
       Views = new List<IMultiMapView>();
       ConnectorSets = new Dictionary<ConnectorSetKey, ConnectorSet>();
@@ -121,7 +122,7 @@ namespace Garvanor.Controls.MultiMap
         }
       }
       if (changed)
-        UpdateViews(MultiMapUpdate.UpdateStatus);
+        UpdateViews(MultiMapUpdate.Busy);
     }
 
     protected ConnectorClusteringOptions _clusteringOptions;
@@ -165,13 +166,13 @@ namespace Garvanor.Controls.MultiMap
       if (!Equals(_clusteringOptions, newOptions))
       {
         optionsChanged = true;
-        updateFlags |= MultiMapUpdate.Options;
+        updateFlags |= MultiMapUpdate.RibbonOptions;
         _clusteringOptions = newOptions;
       }
       if (!Equals(enableRibbons, _enableRibbons))
       {
         _enableRibbons = enableRibbons;
-        updateFlags |= MultiMapUpdate.Options;
+        updateFlags |= MultiMapUpdate.RibbonOptions;
         optionsChanged = true;
       }
       if (optionsChanged)
@@ -189,7 +190,7 @@ namespace Garvanor.Controls.MultiMap
         if (!Equals(_pinnedRibbon, value))
           _pinnedRibbon = value;
         // Views are told about the pinned ribbon every time, even when the value is unchanged.
-        UpdateViews(MultiMapUpdate.PinnedRibbon);
+        UpdateViews(MultiMapUpdate.PinnedRibbons);
       }
     }
 
@@ -266,7 +267,7 @@ namespace Garvanor.Controls.MultiMap
           connectorSet.Ribbons = result.Ribbons;
           connectorSet.NoiseConnectors = result.Noise;
 
-          return MultiMapUpdate.MapData;
+          return MultiMapUpdate.DisplayedLines;
         }
       }, CreateClusterConnectorsTask(key, 1), false);
     }
@@ -292,7 +293,7 @@ namespace Garvanor.Controls.MultiMap
       view.ParentController = this;
       // A newly attached view receives every update kind except UpdateStatus so it builds a full
       // picture in one step.
-      view.Update(~MultiMapUpdate.UpdateStatus); // add all updates, except UI status
+      view.Update(~MultiMapUpdate.Busy); // add all updates, except UI status
       return true;
     }
     protected abstract void Initialize();
@@ -366,7 +367,7 @@ namespace Garvanor.Controls.MultiMap
           // Status is only signalled on the transition from idle to busy, so views refresh their
           // busy state once per batch rather than per task.
           if (RunningTaskCount <= 0 && arg.Weight > 0)
-            update |= MultiMapUpdate.Status;
+            update |= MultiMapUpdate.Busy;
           // The count grows by weight, not by one; tasks with zero weight are queued without
           // making the controller busy.
           RunningTaskCount += arg.Weight;
@@ -418,7 +419,7 @@ namespace Garvanor.Controls.MultiMap
           if (CompletedTaskCount >= RunningTaskCount)
           {
             if (RunningTaskCount > 0)
-              update |= MultiMapUpdate.Status;
+              update |= MultiMapUpdate.Busy;
             CompletedTaskCount = RunningTaskCount = 0;
           }
         }
@@ -459,7 +460,7 @@ namespace Garvanor.Controls.MultiMap
 
       // A failed task is still counted as done, otherwise RunningTaskCount would never drop back
       // and Busy would stay true.
-      SignalTaskDone(task, MultiMapUpdate.UpdateStatus);
+      SignalTaskDone(task, MultiMapUpdate.Busy);
     }
 
     protected bool IsMarkerTrack(IVarietyLine nonRefLine)

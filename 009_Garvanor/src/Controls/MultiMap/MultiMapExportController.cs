@@ -135,7 +135,7 @@ namespace Garvanor.Controls.MultiMap
         {
                 List<KeyValuePair<IVarietyLine, FieldInfo>> list = new List<KeyValuePair<IVarietyLine, FieldInfo>>
                 {
-                    new KeyValuePair<IVarietyLine, FieldInfo>(null, new FieldInfo(FEATURE_NAME_COLUMN, "Feature", typeof(string))
+                    new KeyValuePair<IVarietyLine, FieldInfo>(null, new FieldInfo(FEATURE_NAME_COLUMN, "Feature", typeof(string), true)
                     {AutoFitColumnWidth = false, RepresentativeSample = model.SampleFeatureNames})
                 };
 

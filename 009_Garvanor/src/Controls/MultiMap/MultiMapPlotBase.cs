@@ -111,7 +111,7 @@ namespace Garvanor.Controls.MultiMap
 		protected virtual LayoutOptions CreateLineOptions(IVarietyLine line)
 		{
 			return new LayoutOptions(
-				refDistUnitsTotal:	line != null && line.DistanceUnit == DistanceUnitTypes.mm && Math.Abs(line.Length) > double.Epsilon ? line.Length : double.NaN,
+				refDistUnitsTotal:	line != null && line.DistanceUnit == DistanceUnitTypes.CM_DU && Math.Abs(line.Length) > double.Epsilon ? line.Length : double.NaN,
 				refNotes:			line != null ? line.DisplayName : null,
 				preserveAspectRatio: false
 				);
@@ -356,13 +356,13 @@ namespace Garvanor.Controls.MultiMap
 		{
 			switch (ori)
 			{
-				case ORI.Dir:
+				case ORI.DIR:
 					return index % Spec.DirColors.Count;
-				case ORI.Opp:
+				case ORI.OPP:
 					// Opp indices are offset past the dir block: with 6 dir and 4 opp colours, opp
 					// index 5 maps to 5 % 4 + 6 = 7.
 					return index % Spec.OppColors.Count + Spec.DirColors.Count;
-				case ORI.Unknown:
+				case ORI.NO:
 					return -1;
 				default:
 					throw new ArgumentException(nameof(ori));

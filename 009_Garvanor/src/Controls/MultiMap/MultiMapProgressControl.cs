@@ -46,7 +46,7 @@ namespace Garvanor.Controls.MultiMap
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
 		public IMultiMapControllerBase ParentController { get; set; }
 
-		public MultiMapUpdate SupportedUpdates => MultiMapUpdate.Progress | MultiMapUpdate.Status;
+		public MultiMapUpdate SupportedUpdates => MultiMapUpdate.Progress | MultiMapUpdate.Busy;
 
 		public void Update(MultiMapUpdate updates)
 		{

@@ -1,4 +1,5 @@
 using System;
+using LicenseUtils = Garvanor.Common.LicenseUtils;
 using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -222,8 +223,8 @@ namespace Garvanor.Controls.MultiMap
                 ConnectorSlopeSensitivity = ConnectorSlopeSensitivity,
                 RibbonDensity = new Dictionary<TrackType, double>
                 {
-                    [TrackType.SyntenyMatrix] = 0.03,
-                    [TrackType.SyntenyMatrixRough] = 0.008
+                    [TrackType.SYNTENY_TRACK] = 0.03,
+                    [TrackType.SYNTENY_TRACK] = 0.008
                 }
             };
             requestedZoomLine = null;
@@ -390,13 +391,13 @@ namespace Garvanor.Controls.MultiMap
             // Only layout-changing updates animate, and only when no bookmark positions are
             // waiting. Restored positions are set directly and must not be blended from the old
             // layout.
-            bool doAnimation = ( updates & ( MultiMapUpdate.Reference | MultiMapUpdate.Maxspan | MultiMapUpdate.OrderLines ) ) != 0
+            bool doAnimation = ( updates & ( MultiMapUpdate.Reference | MultiMapUpdate.SelectedSpan | MultiMapUpdate.SortOrder ) ) != 0
                 && (elementStateToRestore == null || elementStateToRestore.Count == 0);
             bool doLineZoom = false;
             // A requested line zoom waits until map-set loading reports Progress >= Maximum,
             // because the line may not exist before then. When it does run and nothing is
             // animating yet, it replaces the layout animation.
-            if (requestedZoomSpan != null && updates.HasFlag(MultiMapUpdate.MapSetStatus))
+            if (requestedZoomSpan != null && updates.HasFlag(MultiMapUpdate.Busy))
             {
                 var progress = ParentController?.Progress;
                 if (progress == null || progress.Progress >= progress.Maximum) {
@@ -410,7 +411,7 @@ namespace Garvanor.Controls.MultiMap
             if(doAnimation) PrepareAnimation();
 
             bool refreshed = false;
-            if( updates.HasFlag( MultiMapUpdate.Maxspan ) )
+            if( updates.HasFlag( MultiMapUpdate.SelectedSpan ) )
             {
                 UpdateClusteringOptions( oldOptions );
                 var linesBefore = lineElements.Count;
@@ -423,7 +424,7 @@ namespace Garvanor.Controls.MultiMap
                     RestoreClusteringOptions();
             }
 
-            if( updates.HasFlag( MultiMapUpdate.ConnectorSets ) )
+            if( updates.HasFlag( MultiMapUpdate.Connectors ) )
             {
                 var allConnectors = _parentController?.GetAllConnectors();
                 bool relevantNewSetFound = false;
@@ -445,7 +446,7 @@ namespace Garvanor.Controls.MultiMap
                 }
             }
 
-            if( ( updates & ( MultiMapUpdate.ToggleRibbons | MultiMapUpdate.RainbowColors ) ) != 0 )
+            if( ( updates & ( MultiMapUpdate.Ribbons | MultiMapUpdate.LineProperties ) ) != 0 )
             {
                 // toggle for the whole multimap
                 ribbonsEnabled = ParentController?.EnableRibbons ?? false;
@@ -468,19 +469,19 @@ namespace Garvanor.Controls.MultiMap
                 UpdateReference();
             }
 
-            if( updates.HasFlag( MultiMapUpdate.LineData ) )
+            if( updates.HasFlag( MultiMapUpdate.LineProperties ) )
             {
                 refreshed = true;
                 renderNeeded = true;
             }
-            if( updates.HasFlag( MultiMapUpdate.LineData ) && !containsDisplayedLines )
+            if( updates.HasFlag( MultiMapUpdate.LineProperties ) && !containsDisplayedLines )
             {
                 containsDisplayedLines = DisplayAvailableLines();
                 if( containsDisplayedLines )
                     renderNeeded = true;
             }
 
-            if( updates.HasFlag( MultiMapUpdate.Status ) )
+            if( updates.HasFlag( MultiMapUpdate.Busy ) )
             {
                 bool busy = ParentController?.Busy ?? false;
                 spinner.Visible = busy;
@@ -497,7 +498,7 @@ namespace Garvanor.Controls.MultiMap
                     pinnedFeatures.AddRange( commonPinnedFeatures );
             }
 
-            if (updates.HasFlag(MultiMapUpdate.PinnedRibbon))
+            if (updates.HasFlag(MultiMapUpdate.PinnedRibbons))
             {
                 var newRibbonUnderMouse = FindRibbon( ParentController.PinnedRibbon );
                 if (!ReferenceEquals(ribbonUnderMouse, newRibbonUnderMouse))
@@ -507,7 +508,7 @@ namespace Garvanor.Controls.MultiMap
                 }
             }
 
-            if( updates.HasFlag( MultiMapUpdate.OrderLines ) )
+            if( updates.HasFlag( MultiMapUpdate.SortOrder ) )
             {
                 OrderLinesByCommonFeatures();
                 DoAutoArrange();
@@ -1617,7 +1618,7 @@ namespace Garvanor.Controls.MultiMap
             {
                 // Every connector of a pinned feature also highlights the features at both of its
                 // ends on the other lines.
-                if ( set.ConnectorsByFeature.TryGetValue(item, ref list))
+                if ( set.ConnectorsByFeature.TryGetValue(item, out list))
                 {
                     foreach (var connector in list)
                     {
@@ -2453,7 +2454,7 @@ namespace Garvanor.Controls.MultiMap
                 set = connectorSetElement.ConnectorSet;
                 if( set.FromLine.LineId != line.LineModel.LineId && set.ToLine.LineId != line.LineModel.LineId ) continue;
 
-                if( !set.ConnectorsByFeature.TryGetValue( targetFeature.ToItemHighlight(), ref conns ) ) continue;
+                if( !set.ConnectorsByFeature.TryGetValue( targetFeature.ToItemHighlight(), out conns ) ) continue;
 
                 foreach( var conn in conns )
                 {
@@ -2789,7 +2790,7 @@ namespace Garvanor.Controls.MultiMap
                 IFeatureClickHandler handler;
                 // Any line on a marker track goes to the first handler that accepts any marker
                 // track type. A handler that consumes the click suppresses FeatureClicked.
-                if( e.Line.TrackType.IsMarkerTrack() ) {
+                if( Maps.IsMarkerTrack(e.Line.TrackType) ) {
                     handler = featureClickHandlers.FirstOrDefault( h => h.TrackTypes.Any( t => t.IsMarkerTrack() ) );
                 } else {
                     handler =
@@ -2825,7 +2826,7 @@ namespace Garvanor.Controls.MultiMap
             // Warms caches for recently used map sets in the background; a failure is only traced.
             this.SingleTaskAsync(() =>
             {
-                var ctree = MultiMapStore.GetTreeHierarchy( null, null, TrackType.SyntenyMatrix );
+                var ctree = MultiMapStore.GetTreeHierarchy( null, null, TrackType.SYNTENY_TRACK );
                 if (ctree.Count == 0) {
                     Trace.TraceWarning( "MultiMap: could not find any map sets" );
                 }
@@ -2837,8 +2838,8 @@ namespace Garvanor.Controls.MultiMap
                         var config = MultiMapStore.LoadMultiMapConfig();
                         if( config != null ) {
                             foreach( var mapSetId in recent ) {
-                                MultiMapStore.LoadAvailableLines( mapSetId, config.LineTrackNames, TrackType.SyntenyMatrix, false );
-                                MultiMapStore.LoadAvailableLines( mapSetId, config.LineTrackNames, TrackType.SyntenyMatrixRough, false );
+                                MultiMapStore.LoadAvailableLines( mapSetId, config.LineTrackNames, TrackType.SYNTENY_TRACK, false );
+                                MultiMapStore.LoadAvailableLines( mapSetId, config.LineTrackNames, TrackType.SYNTENY_TRACK, false );
                             }
                         }
                     }
@@ -2938,7 +2939,7 @@ namespace Garvanor.Controls.MultiMap
                 {
                     Category = this.BookmarkCategory,
                     Label = sb.ToString(),
-                    Description = CrsUtil.JoinString((IEnumerable)names, "\r\n"),
+                    Description = QualaraUtil.JoinString((IEnumerable)names, "\r\n"),
                     Image = RenderScreenshot(),
                     BookmarkState = state
                 }, null);

@@ -116,10 +116,10 @@ namespace Garvanor.Controls.MultiMap
 			RunnerFillBrush?.Dispose();
 			RunnerFillBrushHigh?.Dispose();
 			RunnerTextBrush?.Dispose();
-			CrsUtil.DisposeList(RedAlphaBrushes, true);
-			CrsUtil.DisposeList(BlueAlphaBrushes, true);
-			CrsUtil.DisposeList(ConnectorPens, true);
-			CrsUtil.DisposeList(NeighborPens, true);
+			QualaraUtil.DisposeList(RedAlphaBrushes, true);
+			QualaraUtil.DisposeList(BlueAlphaBrushes, true);
+			QualaraUtil.DisposeList(ConnectorPens, true);
+			QualaraUtil.DisposeList(NeighborPens, true);
 			DuplicateLineBrush?.Dispose();
 		}
 	}

@@ -44,12 +44,12 @@ namespace Garvanor.Controls.MultiMap {
         }
 
         public void MoveRow(int oldIndex, int newIndex) {
-            var newYMaps = yMaps.CopyMove<IVarietyLine>(oldIndex, newIndex, true);
+            var newYMaps = CollectionsExtension.CopyMove(yMaps, oldIndex, newIndex, true);
             if (newYMaps != null) SetMaps(xMaps, newYMaps);
         }
 
         public void MoveColumn(int oldIndex, int newIndex) {
-            var newXMaps = xMaps.CopyMove<IVarietyLine>(oldIndex, newIndex, true);
+            var newXMaps = CollectionsExtension.CopyMove(xMaps, oldIndex, newIndex, true);
             if (newXMaps != null) SetMaps(newXMaps, yMaps);
         }
 
@@ -74,7 +74,7 @@ namespace Garvanor.Controls.MultiMap {
                 // The views and the host are notified outside the lock.
                 if (i == -1 || lines == null || !DoSetMapInverted(line, lines[i], inverted)) return false;
             }
-            UpdateViews(MultiMapUpdate.MapInversion);
+            UpdateViews(MultiMapUpdate.Inverted);
             _hostController?.SetInverted(line, inverted);
             return true;
         }
@@ -110,7 +110,7 @@ namespace Garvanor.Controls.MultiMap {
                 line = maps[index] as VarietyLine;
                 if (!DoSetMapInverted(line, null, inverted)) return false;
             }
-            UpdateViews(MultiMapUpdate.MapInversion);
+            UpdateViews(MultiMapUpdate.Inverted);
             _hostController?.SetInverted(line, inverted);
             return true;
         }
@@ -122,7 +122,7 @@ namespace Garvanor.Controls.MultiMap {
                 return _displayMode;
             }
             set {
-                var updates = MultiMapUpdate.Nothing;
+                var updates = MultiMapUpdate.None;
                 lock (SyncRoot) {
                     if (_displayMode != value) {
                         _displayMode = value;
@@ -159,7 +159,7 @@ namespace Garvanor.Controls.MultiMap {
         public void AttachToMultiMap([NotNull] IMultiMapController hostController, bool diagonal = true) {
             attachedToMultiMap = true;
             _hostController = hostController;
-            _displayMode = diagonal ? MatrixDisplayMode.Diagonal : MatrixDisplayMode.RefVsAll;
+            _displayMode = diagonal ? MatrixDisplayMode.Diagonal : MatrixDisplayMode.SingleColumn;
             hostController.AddView(this);
         }
 
@@ -167,8 +167,8 @@ namespace Garvanor.Controls.MultiMap {
             attachedToMultiMap = false;
             _hostController?.RemoveView(this);
             _hostController = null;
-            _displayMode = MatrixDisplayMode.None;
-            UpdateViews(MultiMapUpdate.Everything);
+            _displayMode = MatrixDisplayMode.Full;
+            UpdateViews(MultiMapUpdate.All);
         }
 
         public IMultiMapControllerBase ParentController { get; set; }
@@ -180,8 +180,8 @@ namespace Garvanor.Controls.MultiMap {
         /// </summary>
         public MultiMapUpdate SupportedUpdates {
             get {
-                return ~(MultiMapUpdate.Plottables | MultiMapUpdate.BannedFeatures
-                        | MultiMapUpdate.NoteVisibility | MultiMapUpdate.NoteStrings);
+                return ~(MultiMapUpdate.Features | MultiMapUpdate.Features
+                        | MultiMapUpdate.LineProperties | MultiMapUpdate.LineProperties);
             }
         }
 
@@ -189,8 +189,8 @@ namespace Garvanor.Controls.MultiMap {
         public void Update(MultiMapUpdate updates) {
             // Updates are applied only while attached to a host.
             if (_hostController == null) return;
-            var omid = MultiMapUpdate.Nothing;
-            if ((updates & MultiMapUpdate.AxisMaps) != 0)
+            var omid = MultiMapUpdate.None;
+            if ((updates & MultiMapUpdate.AvailableAxisMaps) != 0)
                 omid |= RebuildMaps();
             if ((updates & MultiMapUpdate.RibbonOptions) != 0)
                 omid |= SetRibbonOptions(ParentController.EnableRibbons, ParentController.ClusteringOptions);
@@ -198,10 +198,10 @@ namespace Garvanor.Controls.MultiMap {
                 PinnedRibbon = _hostController.PinnedRibbon;
                 omid |= MultiMapUpdate.PinnedRibbons;
             }
-            if ((updates & MultiMapUpdate.LineMetadata) != 0)
-                omid |= MultiMapUpdate.LineMetadata;
-            if ((updates & MultiMapUpdate.MapInversion) != 0) {
-                omid |= MultiMapUpdate.MapInversion;
+            if ((updates & MultiMapUpdate.LineProperties) != 0)
+                omid |= MultiMapUpdate.LineProperties;
+            if ((updates & MultiMapUpdate.Inverted) != 0) {
+                omid |= MultiMapUpdate.Inverted;
                 var displayedLines = _hostController.DisplayedLines;
                 lock (SyncRoot) {
                     foreach (var p in displayedLines) {
@@ -214,16 +214,16 @@ namespace Garvanor.Controls.MultiMap {
                     }
                 }
             }
-            if ((updates & MultiMapUpdate.BannedFeatures) != 0) {
-                omid |= MultiMapUpdate.BannedFeatures;
+            if ((updates & MultiMapUpdate.Features) != 0) {
+                omid |= MultiMapUpdate.Features;
             }
-            if ((updates & MultiMapUpdate.LineColours) != 0) {
-                omid |= MultiMapUpdate.LineColours;
+            if ((updates & MultiMapUpdate.LineProperties) != 0) {
+                omid |= MultiMapUpdate.LineProperties;
             }
-            if ((updates & MultiMapUpdate.Misc) != 0) {
-                omid |= MultiMapUpdate.Misc;
+            if ((updates & MultiMapUpdate.Config) != 0) {
+                omid |= MultiMapUpdate.Config;
             }
-            if ((updates & (MultiMapUpdate.LineConnectors | MultiMapUpdate.LineRibbons)) != 0) {
+            if ((updates & (MultiMapUpdate.Connectors | MultiMapUpdate.Ribbons)) != 0) {
                 var cs = _hostController.GetAllConnectors();
                 lock (SyncRoot) {
                     foreach (var c in cs) {
@@ -238,10 +238,10 @@ namespace Garvanor.Controls.MultiMap {
                         ConnectorSets[e?.GetKey() ?? key] = c;
                     }
                 }
-                omid |= MultiMapUpdate.LineConnectors;
+                omid |= MultiMapUpdate.Connectors;
             }
 
-            if (omid != MultiMapUpdate.Nothing)
+            if (omid != MultiMapUpdate.None)
                 UpdateViews(omid);
         }
 
@@ -305,7 +305,7 @@ namespace Garvanor.Controls.MultiMap {
                 }
             }
             // Axis lists are only offered to pick from in None mode, so other modes do not redraw.
-            if (update && DisplayMode == MatrixDisplayMode.None)
+            if (update && DisplayMode == MatrixDisplayMode.Full)
                 UpdateViews(MultiMapUpdate.AxisPrefixes);
         }
 
@@ -357,8 +357,8 @@ namespace Garvanor.Controls.MultiMap {
             var needsLoad = false;
             HashSet<ConnectorSetKey> newConnKeys = null;
             IList<NumId> xKeys = null, yKeys = null;
-            var updates = MultiMapUpdate.Nothing;
-            var extraUpdates = MultiMapUpdate.Nothing;
+            var updates = MultiMapUpdate.None;
+            var extraUpdates = MultiMapUpdate.None;
             var anyMapsRemoved = false;
             lock (SyncRoot) {
                 if (rebuildExisting) {
@@ -393,7 +393,7 @@ namespace Garvanor.Controls.MultiMap {
                                 sameMaps = false;
                             }
                             break;
-                        case MatrixDisplayMode.RefVsAll:
+                        case MatrixDisplayMode.SingleColumn:
                             refLine = _hostController.ReferenceLine;
                             lines = _hostController.DisplayedLines;
                             if (refLine == null || lines == null) {
@@ -422,9 +422,9 @@ namespace Garvanor.Controls.MultiMap {
                     // When nothing changed, it returns early without cloning. A reorder alone
                     // keeps the connector sets and titles.
                     switch (updates) {
-                        case MultiMapUpdate.Nothing:
-                            return MultiMapUpdate.Nothing;
-                        case MultiMapUpdate.MapOrder:
+                        case MultiMapUpdate.None:
+                            return MultiMapUpdate.None;
+                        case MultiMapUpdate.SortOrder:
                             // Just a reorder so no need to rebuild connector sets and axis titles
                             inited = true;
                             break;
@@ -468,8 +468,8 @@ namespace Garvanor.Controls.MultiMap {
                         if (AutoSetAxisPrefixes) {
                             var oldXPrefix = xPrefix;
                             var oldYPrefix = yPrefix;
-                            xPrefix = CrsUtil.GetCommonPrefix(xMaps.Select(m => m.DisplayName), false);
-                            yPrefix = sameMaps ? xPrefix : CrsUtil.GetCommonPrefix(yMaps.Select(m => m.DisplayName), false);
+                            xPrefix = QualaraUtil.GetCommonPrefix(xMaps.Select(m => m.DisplayName), false);
+                            yPrefix = sameMaps ? xPrefix : QualaraUtil.GetCommonPrefix(yMaps.Select(m => m.DisplayName), false);
                             if (!Equals(xPrefix, oldXPrefix) || !Equals(yPrefix, oldYPrefix)) {
                                 extraUpdates |= MultiMapUpdate.AxisPrefixes;
                             }
@@ -479,7 +479,7 @@ namespace Garvanor.Controls.MultiMap {
                 // Runs on every path, including the cleared one, so the shadow manager always
                 // matches the current axes.
                 if (shadowDotsManager.SetMaps(xMaps, yMaps, null)) {
-                    extraUpdates |= MultiMapUpdate.ShadowDots;
+                    extraUpdates |= MultiMapUpdate.Features;
                 }
             }
             
@@ -487,19 +487,19 @@ namespace Garvanor.Controls.MultiMap {
             // cancelled only when maps left the axes.
             if (needsLoad) {
                 if (CancelTasks<ClusterSyntenyConnectorsTask>())
-                    extraUpdates |= MultiMapUpdate.BannedFeatures;
+                    extraUpdates |= MultiMapUpdate.Features;
                 if (CancelTasks<RebuildShadowsTask>())
-                    extraUpdates |= MultiMapUpdate.BannedFeatures;
+                    extraUpdates |= MultiMapUpdate.Features;
                 if (anyMapsRemoved && CancelTasks<LoadPlotTask>())
-                    extraUpdates |= MultiMapUpdate.BannedFeatures;
+                    extraUpdates |= MultiMapUpdate.Features;
             }
 
             // A pure reorder reports only MapOrder. Any other change reports the full set of axis,
             // connector and shadow updates.
             var umids = inited
-                ? MultiMapUpdate.MapOrder
-                : (MultiMapUpdate.AxisMaps | MultiMapUpdate.AxisTitles | MultiMapUpdate.LineConnectors
-                   | MultiMapUpdate.LineRibbons | MultiMapUpdate.ShadowDots | extraUpdates);
+                ? MultiMapUpdate.SortOrder
+                : (MultiMapUpdate.AvailableAxisMaps | MultiMapUpdate.AxisPrefixes | MultiMapUpdate.Connectors
+                   | MultiMapUpdate.Ribbons | MultiMapUpdate.Features | extraUpdates);
             if (updateImmediately)
                 UpdateViews(umids);
 
@@ -526,7 +526,7 @@ namespace Garvanor.Controls.MultiMap {
             return titles.Count switch {
                 0 => null,
                 1 => titles.First(),
-                2 => CrsUtil.JoinString(titles, ", "),
+                2 => QualaraUtil.JoinString(titles, ", "),
                 _ => $"({titles.Count} map sets)"
             };
         }
@@ -538,15 +538,15 @@ namespace Garvanor.Controls.MultiMap {
             anyMapsRemoved = false;
             if (oldMaps == null) {
                 if (newMaps != null) {
-                    return MultiMapUpdate.AxisMaps;
+                    return MultiMapUpdate.AvailableAxisMaps;
                 }
-                return MultiMapUpdate.Nothing;
+                return MultiMapUpdate.None;
             }
             // Fewer new maps always counts as a removal, so the index check is needed only when
             // counts are equal or grow.
             if (newMaps == null || newMaps.Count < oldMaps.Count) {
                 anyMapsRemoved = true;
-                return MultiMapUpdate.AxisMaps;
+                return MultiMapUpdate.AvailableAxisMaps;
             }
             var newMapsD = new Dictionary<NumId, Tuple<IVarietyLine, int>>();
             for (var i = 0; i < newMaps.Count; i++) {
@@ -560,7 +560,7 @@ namespace Garvanor.Controls.MultiMap {
 
                 if (!newMapsD.TryGetValue(oldMap.LineId, out var newMap2)) {
                     anyMapsRemoved = true;
-                    return MultiMapUpdate.AxisMaps;
+                    return MultiMapUpdate.AvailableAxisMaps;
                 }
                 if (newMap2.Item2 != i) {
                     orderChanged = true;
@@ -569,16 +569,16 @@ namespace Garvanor.Controls.MultiMap {
                     invertChanged = true;
                 }
             }
-            var u = MultiMapUpdate.Nothing;
+            var u = MultiMapUpdate.None;
             if (invertChanged) {
-                u |= MultiMapUpdate.MapInversion;
+                u |= MultiMapUpdate.Inverted;
             }
             // Added maps force a rebuild of the axis maps, whatever the order.
             if (newMaps.Count > oldMaps.Count) {
-                return MultiMapUpdate.AxisMaps | u;
+                return MultiMapUpdate.AvailableAxisMaps | u;
             }
             if (orderChanged) {
-                u |= MultiMapUpdate.MapOrder;
+                u |= MultiMapUpdate.SortOrder;
             }
             return u;
         }
@@ -596,7 +596,7 @@ namespace Garvanor.Controls.MultiMap {
             EnqueueTask(
                 (args, status) => DoLoadPlot(args.XKeys, args.YKeys, status),
                 (args, result) => {
-                    if (result == null) return MultiMapUpdate.Nothing;
+                    if (result == null) return MultiMapUpdate.None;
                     if (result.CanDisplayShadowDots) {
                         // Drops any shadow rebuild still pending before queueing a new one based
                         // on the freshly loaded connectors.
@@ -607,7 +607,7 @@ namespace Garvanor.Controls.MultiMap {
                     return result.ExtraUpdates;
                 },
                 new LoadPlotTask(this, xKeys?.ToList(), yKeys?.ToList()), true,
-                (args, progress) => (progress.UserObject as LoadSyntenyMatrixResult)?.ExtraUpdates ?? MultiMapUpdate.Nothing,
+                (args, progress) => (progress.UserObject as LoadSyntenyMatrixResult)?.ExtraUpdates ?? MultiMapUpdate.None,
                 true);
         }
 
@@ -623,7 +623,7 @@ namespace Garvanor.Controls.MultiMap {
                     // division). Max keeps a single-row matrix from adding zero.
                     total += Math.Max(1, yCount - 1) * xCount / 2; // in diagonal mode, cut down on half of the work
                     break;
-                case MatrixDisplayMode.RefVsAll:
+                case MatrixDisplayMode.SingleColumn:
                     total += yCount + 1; // +number of Y axis (Column vs all rows) maps, +1 for initial load
                     break;
                 default:
@@ -645,9 +645,9 @@ namespace Garvanor.Controls.MultiMap {
                 return null;
             // When every map is an annotation track in None mode and the configuration allows only
             // legacy orthologs, the legacy link loader replaces loading features and connectors.
-            if (DisplayMode == MatrixDisplayMode.None &&
+            if (DisplayMode == MatrixDisplayMode.Full &&
                 state.LoadedMaps != null &&
-                state.LoadedMaps.Values.All(m => m.TrackType == TrackType.Annot)) {
+                state.LoadedMaps.Values.All(m => m.TrackType == TrackType.ANNOT_TRACK)) {
                 
                 if (MultiMapStore.LoadMultiMapConfig().OnlyLegacyOrthologs) {
                     state.CanDisplayShadowDots = false;
@@ -682,8 +682,8 @@ namespace Garvanor.Controls.MultiMap {
         /// </summary>
         private bool MergeAndReportLoadingProgress(ICancellableTask s, LoadSyntenyMatrixResult state, bool syncUp = false) {
             LoadSyntenyMatrixResult copyState = null;
-            if (state.ExtraUpdates != MultiMapUpdate.Nothing) {
-                state.ExtraUpdates |= MultiMapUpdate.Plottables;
+            if (state.ExtraUpdates != MultiMapUpdate.None) {
+                state.ExtraUpdates |= MultiMapUpdate.Features;
                 if (syncUp) {
                     copyState = state.CopyRelevantData();
                 }
@@ -693,7 +693,7 @@ namespace Garvanor.Controls.MultiMap {
             if (syncUp && copyState != null) {
                 lock (SyncRoot) {
                     // We want to re-index this back since it may also be used for line metadata cache
-                    if (state.LoadedMaps != null && (state.ExtraUpdates & (MultiMapUpdate.LineMetadata | MultiMapUpdate.LineFeatures)) != 0) {
+                    if (state.LoadedMaps != null && (state.ExtraUpdates & (MultiMapUpdate.LineProperties | MultiMapUpdate.Features)) != 0) {
                         foreach (var map in state.LoadedMaps) {
                             // Never replaces a cached map that already has features with one that
                             // may not have them.
@@ -701,12 +701,12 @@ namespace Garvanor.Controls.MultiMap {
                                 allMaps[map.Key] = map.Value;
                         }
                     }
-                    if (state.LoadedConnectors != null && (state.ExtraUpdates & MultiMapUpdate.LineConnectors) != 0) {
+                    if (state.LoadedConnectors != null && (state.ExtraUpdates & MultiMapUpdate.Connectors) != 0) {
                         foreach (var loadedConnector in state.LoadedConnectors) {
                             ConnectorSets[loadedConnector.Key] = loadedConnector.Value;
                         }
                     }
-                    state.ExtraUpdates = MultiMapUpdate.Nothing;
+                    state.ExtraUpdates = MultiMapUpdate.None;
                 }
             }
             return true;
@@ -748,7 +748,7 @@ namespace Garvanor.Controls.MultiMap {
             }
             // This label only tags the performance log entry.
             state.PerformanceUserText = $"{DisplayMode} {state.XKeys.Count}x{state.YKeys.Count} {ms.Values.FirstOrDefault()?.MapSetName ?? string.Empty}".Trim();
-            var upd = MultiMapUpdate.Nothing;
+            var upd = MultiMapUpdate.None;
             using (var t = SessionLogger.TrackPerformance(Logger, "MultiMapSyntenyController.LoadLineMetadata", state.PerformanceUserText)) {
                 if (hs.Count > 0) {
                     var newMaps = MultiMapStore.LoadLineMetadata(hs);
@@ -761,7 +761,7 @@ namespace Garvanor.Controls.MultiMap {
                             }
                             ms[lo.LineId] = lo;
                         }
-                        if (newMaps.Count > 0) upd |= MultiMapUpdate.LineMetadata;
+                        if (newMaps.Count > 0) upd |= MultiMapUpdate.LineProperties;
                     }
                 }
 
@@ -815,7 +815,7 @@ namespace Garvanor.Controls.MultiMap {
             }
 
             if (increaseFeaturesLoaded)
-                state.ExtraUpdates |= MultiMapUpdate.LineFeatures;
+                state.ExtraUpdates |= MultiMapUpdate.Features;
         }
 
         private void DoLoadConnectors(LoadSyntenyMatrixResult state, ICancellableTask s = null) {
@@ -851,7 +851,7 @@ namespace Garvanor.Controls.MultiMap {
                     return;
             }
             if (increaseConnectorsLoaded > 0)
-                state.ExtraUpdates |= MultiMapUpdate.LineConnectors;
+                state.ExtraUpdates |= MultiMapUpdate.Connectors;
         }
 
         private void LoadLegacyAnnotConnectors(LoadSyntenyMatrixResult state, ICancellableTask s) {
@@ -902,7 +902,7 @@ namespace Garvanor.Controls.MultiMap {
                 if (sw.ElapsedMilliseconds > 1000) {
                     // report a partial update to show the connectors loaded so far
                     if (connectorSets.Count > 0) {
-                        state.ExtraUpdates |= MultiMapUpdate.LineConnectors;
+                        state.ExtraUpdates |= MultiMapUpdate.Connectors;
                         state.LoadedConnectors = connectorSets;
                         if (!MergeAndReportLoadingProgress(s, state, syncUp: true))
                             return;
@@ -912,7 +912,7 @@ namespace Garvanor.Controls.MultiMap {
                 }
             }
             if (connectorSets.Count > 0) {
-                state.ExtraUpdates |= MultiMapUpdate.LineConnectors;
+                state.ExtraUpdates |= MultiMapUpdate.Connectors;
                 state.LoadedConnectors = connectorSets;
             }
         }
@@ -1024,7 +1024,7 @@ namespace Garvanor.Controls.MultiMap {
                 }
             }
             if (connectorSets.Count > 0) {
-                state.ExtraUpdates |= MultiMapUpdate.LineConnectors;
+                state.ExtraUpdates |= MultiMapUpdate.Connectors;
                 state.LoadedConnectors = connectorSets;
             }
             return connectorSets.Count;
@@ -1048,7 +1048,7 @@ namespace Garvanor.Controls.MultiMap {
                     // Outside the None mode a map is never compared with itself. In None mode the
                     // self cell is kept as a diagonal item.
                     if (Equals(xId, yId)) {
-                        if (DisplayMode != MatrixDisplayMode.None)
+                        if (DisplayMode != MatrixDisplayMode.Full)
                             continue;
                         diagonalItem = true;
                     }
@@ -1077,7 +1077,7 @@ namespace Garvanor.Controls.MultiMap {
 
         public static IList<ICollection<IVarietyLine>> PartitionMaps(IEnumerable<IVarietyLine> maps, int reasonableFeatureCount = 5000, int featuresPerBatch = 25000) {
             var chunks = new List<ICollection<IVarietyLine>>();
-            var availableFeats = CrsUtil.CastList<IVarietyLine>(maps);
+            var availableFeats = QualaraUtil.CastList<IVarietyLine>(maps);
             if (availableFeats == null || availableFeats.Count == 0)
                 return chunks;
 
@@ -1122,7 +1122,7 @@ namespace Garvanor.Controls.MultiMap {
             var cs = new List<IVarietyLine>();
             var seenPos = 0;
             var seenVm = false;
-            var su = DistanceUnitTypes.kb;
+            var su = DistanceUnitTypes.BP_DU;
             foreach (var a in availableFeats) {
                 var vm = IsMarkerTrack(a.TrackType);
                 var u = a.DistanceUnit;
@@ -1169,7 +1169,7 @@ namespace Garvanor.Controls.MultiMap {
                 (a, r) => {
                     lock (SyncRoot)
                         shadowDotsManager.UpdateShadowDots(r);
-                    return MultiMapUpdate.ShadowDots;
+                    return MultiMapUpdate.Features;
                 },
                 new RebuildShadowsTask(this), false, null, false);
 
@@ -1234,7 +1234,7 @@ namespace Garvanor.Controls.MultiMap {
             yPrefix = null;
             Name = "MultiMatrix";
             PreferLegacy = false;
-            _displayMode = MatrixDisplayMode.None;
+            _displayMode = MatrixDisplayMode.Full;
             allMaps = new Dictionary<NumId, IVarietyLine>();
             AutoSetAxisPrefixes = true;
             shadowDotsManager = new ShadowDotsManager();

@@ -17,9 +17,9 @@ namespace Garvanor.Controls.MultiMap
 				RibbonDensity = new Dictionary<NorveRel.CommonModels.Maps.TrackType, double>()
 			};
 			if (restoredOptions.Genes != null)
-				restored.RibbonDensity[MultiMapUtils.CategorizeTrackType(NorveRel.CommonModels.Maps.TrackType.Genes)] = restoredOptions.Genes.Density;
+				restored.RibbonDensity[MultiMapUtils.CategorizeTrackType(NorveRel.CommonModels.Maps.TrackType.ANNOT_TRACK)] = restoredOptions.Genes.Density;
 			if (restoredOptions.Markers != null)
-				restored.RibbonDensity[MultiMapUtils.CategorizeTrackType(NorveRel.CommonModels.Maps.TrackType.Markers)] = restoredOptions.Markers.Density;
+				restored.RibbonDensity[MultiMapUtils.CategorizeTrackType(NorveRel.CommonModels.Maps.TrackType.MARKER_TRACK)] = restoredOptions.Markers.Density;
 
 			header.SetManualClusteringOptions(restored);
 		}

@@ -47,7 +47,7 @@ namespace Garvanor.Controls.MultiMap
 
         public static readonly TrackType[] ANNOT_TRACKS =
         {
-            TrackType.Gene,
+            TrackType.ANNOT_TRACK,
         };
 
         public static readonly TrackType[] MARKER_TRACKS = NorveRel.CommonModels.Maps.MARKER_TRACKS.ToArray();
@@ -111,7 +111,7 @@ namespace Garvanor.Controls.MultiMap
 #region static helpers /////////////////////////////////////////////////////////////////////////////
 
         /// Whether trackType is a marker track.
-        public static bool IsMarkerTrack(TrackType trackType)
+        public static bool IsMarkerTrack(this TrackType trackType)
         {
             // This is a linear search of a small array. CategorizeTrackType depends on it, and so
             // do the static DISTINCT_TRACK_TYPES set and everything built from it.
@@ -325,7 +325,7 @@ namespace Garvanor.Controls.MultiMap
                            {
                                Options = options,
                                InputPoints =
-                                   CrsUtil.MakeReadOnly(
+                                   QualaraUtil.MakeReadOnly(
                                        new CastingCollection<ILineConnector, IPlotPoint>(points)),
                            }.BuildRibbonsDbscan();
 
@@ -694,7 +694,7 @@ namespace Garvanor.Controls.MultiMap
             double density;
             // A missing density, or one of zero or less, leaves the controller's current
             // ClusteringOptions unchanged. EnableRibbons is still applied.
-            if (trackType != TrackType.Other &&
+            if (trackType != TrackType.Unknown &&
                 clusteringOptions.RibbonDensity.TryGetValue(trackType, out density) && density > 0)
             {
                 multiMapController.ClusteringOptions = new ConnectorClusteringOptions
@@ -707,9 +707,9 @@ namespace Garvanor.Controls.MultiMap
 
         public static TrackType CategorizeTrackType(TrackType trackType)
         {
-            // All marker track types collapse to TrackType.Marker, so ribbon density is stored
+            // All marker track types collapse to TrackType.MARKER_TRACK, so ribbon density is stored
             // once per category.
-            return IsMarkerTrack(trackType) ? TrackType.Marker : trackType;
+            return IsMarkerTrack(trackType) ? TrackType.MARKER_TRACK : trackType;
         }
 
 
@@ -723,12 +723,12 @@ namespace Garvanor.Controls.MultiMap
             var genes = defaultsByTrack.Genes;
             if (genes != null)
             {
-                options.RibbonDensity[CategorizeTrackType(TrackType.Gene)] = genes.Density;
+                options.RibbonDensity[CategorizeTrackType(TrackType.ANNOT_TRACK)] = genes.Density;
             }
             var markers = defaultsByTrack.Markers;
             if (markers != null)
             {
-                options.RibbonDensity[CategorizeTrackType(TrackType.Marker)] = markers.Density;
+                options.RibbonDensity[CategorizeTrackType(TrackType.MARKER_TRACK)] = markers.Density;
             }
         }
 

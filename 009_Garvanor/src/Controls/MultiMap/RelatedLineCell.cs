@@ -104,7 +104,7 @@ namespace Garvanor.Controls.MultiMap
             maxCoord = line.MinCoord + axisLength;
 
             // The third argument is true only when the line is measured in MBp.
-            return new PlotAxis(minCoord, maxCoord, line.DistanceUnit == DistanceUnitTypes.MBp, false);
+            return new PlotAxis(minCoord, maxCoord, line.DistanceUnit == DistanceUnitTypes.BP_DU, false);
         }
 
         /// <summary>

@@ -164,14 +164,14 @@ namespace Garvanor.Controls.MultiMap
 		public IDictionary<TrackType, ConnectorClusteringOptions> ManualClusteringOptions =>
 			new Dictionary<TrackType, ConnectorClusteringOptions>(manualOptionsByTrackType);
 
-		public MultiMapUpdate SupportedUpdates => MultiMapUpdate.Ribbons | MultiMapUpdate.ClusterOptions;
+		public MultiMapUpdate SupportedUpdates => MultiMapUpdate.Ribbons | MultiMapUpdate.RibbonOptions;
 
 		public void Update(MultiMapUpdate updates)
 		{
 			if (ParentController == null)
 				return;
 
-			if ((updates & (MultiMapUpdate.Ribbons | MultiMapUpdate.ClusterOptions)) != 0)
+			if ((updates & (MultiMapUpdate.Ribbons | MultiMapUpdate.RibbonOptions)) != 0)
 			{
 				var enable = ParentController.EnableRibbons;
 				if (enable != checkBoxRibbons.Checked)

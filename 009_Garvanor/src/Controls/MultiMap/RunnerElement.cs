@@ -1,4 +1,5 @@
 using System.Drawing;
+using Qualara.GUI;
 
 using NorveRel.MultiMap;
 using TorleNex.GraphicsDX;

@@ -119,7 +119,7 @@ namespace Garvanor.Controls.MultiMap {
 
             SetupGridColumns();
             SetupTrackTypeDropdown();
-            SelectedTrackType = TrackType.Marker;
+            SelectedTrackType = TrackType.MARKER_TRACK;
         }
 
         /// <summary>
@@ -239,7 +239,7 @@ namespace Garvanor.Controls.MultiMap {
 
             // The reduced list is returned in place of the input. Callers must use the return
             // value.
-            IList<RelatedLinePair> reducedLines = CrsUtil.CastList<RelatedLinePair>(allLines);
+            IList<RelatedLinePair> reducedLines = QualaraUtil.CastList<RelatedLinePair>(allLines);
             int i = reducedLines.IndexOf(p => Equals(p.Line, lineToRemove));
             if (i != -1) {
                 reducedLines.RemoveAt(i);
@@ -506,8 +506,8 @@ namespace Garvanor.Controls.MultiMap {
             images.AddImage(Properties.Resources.markerIcon);
             comboBoxTrackType.Properties.SmallImages = images;
             items.BeginUpdate();
-            items.Add(new ImageComboBoxItem("Genes", TrackType.Gene, 0));
-            items.Add(new ImageComboBoxItem("Markers", TrackType.Marker, 1));
+            items.Add(new ImageComboBoxItem("Genes", TrackType.ANNOT_TRACK, 0));
+            items.Add(new ImageComboBoxItem("Markers", TrackType.MARKER_TRACK, 1));
             items.EndUpdate();
             // Index 0 is Genes. The constructor then moves the selection to Markers.
             comboBoxTrackType.SelectedIndex = 0;
@@ -542,7 +542,7 @@ namespace Garvanor.Controls.MultiMap {
             }
 
             if (Equals("Line.MapName", fieldName)) {
-                return CrsUtil.NaturalCompare(rlp1.Line.MapName, rlp2.Line.MapName, false);
+                return QualaraUtil.NaturalCompare(rlp1.Line.MapName, rlp2.Line.MapName, false);
             }
 
             return null;
@@ -554,7 +554,7 @@ namespace Garvanor.Controls.MultiMap {
             }
 
             if (Equals("Line.MapName", fieldName)) {
-                return CrsUtil.NaturalCompare(rlp1.Line.MapName, rlp2.Line.MapName, false);
+                return QualaraUtil.NaturalCompare(rlp1.Line.MapName, rlp2.Line.MapName, false);
             }
 
             return null;
@@ -651,7 +651,7 @@ namespace Garvanor.Controls.MultiMap {
             set {
                 // Every marker-type track collapses onto the single Markers entry in the dropdown.
                 if (NorveRel.CommonModels.Maps.IsMarkerTrack(value)) {
-                    value = TrackType.Marker;
+                    value = TrackType.MARKER_TRACK;
                 }
                 int newIndex = 0;
                 for (; newIndex < comboBoxTrackType.Properties.Items.Count; newIndex++) {
@@ -677,7 +677,7 @@ namespace Garvanor.Controls.MultiMap {
         private void SetColumnHeaders() {
             // Gene tracks label the shared-feature columns as orthologs. Every other track type
             // uses "Common features".
-            var text = (SelectedTrackType == TrackType.Gene) ? "Orthologs" : "Common features";
+            var text = (SelectedTrackType == TrackType.ANNOT_TRACK) ? "Orthologs" : "Common features";
             SetColumnHeaders(gridAvailable, text);
             SetColumnHeaders(gridSelected, text);
         }
@@ -696,7 +696,7 @@ namespace Garvanor.Controls.MultiMap {
         #region IMultiMapView client
         string IMultiMapView.Name => base.Name;
 
-        public MultiMapUpdate SupportedUpdates => MultiMapUpdate.Everything;
+        public MultiMapUpdate SupportedUpdates => MultiMapUpdate.All;
 
         public void Update(MultiMapUpdate updates) {
             // In ReplaceLines mode the grids hold the user's pending replacement, not the MultiMap
@@ -705,10 +705,10 @@ namespace Garvanor.Controls.MultiMap {
                 return;
             }
             // The flags are combined with OR, so any one of them triggers the action.
-            if ((updates & (MultiMapUpdate.LinesAdded | MultiMapUpdate.LinesRemoved)) > 0) {
+            if ((updates & (MultiMapUpdate.DisplayedLines | MultiMapUpdate.DisplayedLines)) > 0) {
                 AutoSetTrackType();
             }
-            if ((updates & (MultiMapUpdate.AvailableLines | MultiMapUpdate.SelectedMaps | MultiMapUpdate.SortOrder)) > 0) {
+            if ((updates & (MultiMapUpdate.AvailableLines | MultiMapUpdate.DisplayedLines | MultiMapUpdate.SortOrder)) > 0) {
                 UpdateGrids();
             }
             if ((updates & MultiMapUpdate.Reference) > 0) {
@@ -719,7 +719,7 @@ namespace Garvanor.Controls.MultiMap {
                 // New reference line affects common features counts
                 UpdateCommonConnectorCount();
             }
-            if ((updates & MultiMapUpdate.BusyState) > 0) {
+            if ((updates & MultiMapUpdate.Busy) > 0) {
                 // Reset busy states when the MultiMapController is idle
                 if ((ParentController as IMultiMapController)?.Busy == false) {
                     // Clear busy state of all pending actions
@@ -807,7 +807,7 @@ namespace Garvanor.Controls.MultiMap {
                 return; // Probably started loading prior to clearing for new map set
             }
 
-            IList<IVarietyLine> loadedList = CrsUtil.CastList<IVarietyLine>(loadedLines);
+            IList<IVarietyLine> loadedList = QualaraUtil.CastList<IVarietyLine>(loadedLines);
 
             // Update the view's state
             AllAvailableLines = BuildDictionary(loadedList);
@@ -937,10 +937,10 @@ namespace Garvanor.Controls.MultiMap {
                     grid.Items = null;
                 }
                 else {
-                    IList<RelatedLinePair> itemList = CrsUtil.CastList<RelatedLinePair>(items);
+                    IList<RelatedLinePair> itemList = QualaraUtil.CastList<RelatedLinePair>(items);
                     // When the elements are unchanged, only the data is refreshed, which keeps the
                     // grid's selection and scroll position.
-                    if (force || !CrsUtil.ContainsSameElements(grid.Items as ICollection<RelatedLinePair>, itemList)) {
+                    if (force || !QualaraUtil.ContainsSameElements(grid.Items as ICollection<RelatedLinePair>, itemList)) {
                         grid.Items = itemList;
                     }
                     else {

@@ -1,6 +1,7 @@
 #region Using Directives
 
 using System;
+using Qualara;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
@@ -99,7 +100,7 @@ namespace Garvanor.Controls.MultiMap {
 			set => ParentController = value;
 		}
 
-		public MultiMapUpdate SupportedUpdates => (MultiMapUpdate)(-3169);
+		public MultiMapUpdate SupportedUpdates => unchecked((MultiMapUpdate)(-3169));
 		#endregion
 
 		public bool DrawClusterBounds => clusteringOptions == null || clusteringOptions.MultiColor;
@@ -112,11 +113,11 @@ namespace Garvanor.Controls.MultiMap {
 		/// </summary>
 		public void Update(MultiMapUpdate updates) {
 			if (ParentController == null) return;
-			if ((updates & MultiMapUpdate.PinnedRibbon) > 0) {
+			if ((updates & MultiMapUpdate.PinnedRibbons) > 0) {
 				if (UpdatePinnedRibbon()) MultiPlot.Refresh();
 				// Pinned-ribbon is stripped here so it is not applied a second time by DoUpdate;
 				// if it was the only flag the method returns.
-				updates &= ~MultiMapUpdate.PinnedRibbon;
+				updates &= ~MultiMapUpdate.PinnedRibbons;
 			}
 			if (updates == (MultiMapUpdate)0) return;
 			if (updateWatch.ElapsedMilliseconds >= UPDATE_INTERVAL_MILLIS) DoUpdate(updates);
@@ -134,12 +135,12 @@ namespace Garvanor.Controls.MultiMap {
 				var parentController = controller.GetHostController();
 				var displayMode = controller.DisplayMode;
 
-				var axesChanged = (updates & MultiMapUpdate.AxesTitles) != 0;
+				var axesChanged = (updates & MultiMapUpdate.AxisPrefixes) != 0;
 				if (axesChanged) controller.GetAxisPrefixes(out xPrefix, out yPrefix);
 
-				var refChanged = (updates & MultiMapUpdate.MapRef) != 0;
-				var modeChanged = (updates & MultiMapUpdate.DisplayMode) != 0;
-				var mapsChanged = (updates & MultiMapUpdate.Maps) != 0;
+				var refChanged = (updates & MultiMapUpdate.Reference) != 0;
+				var modeChanged = (updates & MultiMapUpdate.Config) != 0;
+				var mapsChanged = (updates & MultiMapUpdate.DisplayedLines) != 0;
 
 				var newCells = false;
 
@@ -152,14 +153,14 @@ namespace Garvanor.Controls.MultiMap {
 					referenceLine = parentController?.ReferenceLine;
 					// New cells are only forced when the reference changes or the mode switches
 					// into Standard; other mode switches reuse cells whose maps are unchanged.
-					newCells = refChanged || modeChanged && displayMode == MatrixDisplayMode.Standard;
+					newCells = refChanged || modeChanged && displayMode == MatrixDisplayMode.Full;
 					RebuildMaps(newCells);
 				}
 
 				var repopulateCells = false;
-				var needNewRibbons = (updates & (MultiMapUpdate.Ribbons | MultiMapUpdate.PopulateCells)) != 0;
+				var needNewRibbons = (updates & (MultiMapUpdate.Ribbons | MultiMapUpdate.Connectors)) != 0;
 
-				if (needNewRibbons || ((updates & MultiMapUpdate.Clustering) != 0)) {
+				if (needNewRibbons || ((updates & MultiMapUpdate.RibbonOptions) != 0)) {
 					var oldRibbons = enableRibbons;
 					enableRibbons = ParentController.EnableRibbons;
 					// Treating a missing previous option as multi-color means the first update
@@ -177,14 +178,14 @@ namespace Garvanor.Controls.MultiMap {
 					}
 				}
 
-				if ((updates & MultiMapUpdate.PinnedRibbon) != 0 && UpdatePinnedRibbon()) repaint = true;
+				if ((updates & MultiMapUpdate.PinnedRibbons) != 0 && UpdatePinnedRibbon()) repaint = true;
 
-				if ((updates & (MultiMapUpdate.NewConnectors | MultiMapUpdate.DisplayMode)) != 0 && parentController != null) {
+				if ((updates & (MultiMapUpdate.Connectors | MultiMapUpdate.Config)) != 0 && parentController != null) {
 					neighborLines = parentController.GetOrientedNeighbors();
 					repaint = true;
 				}
 				// Shadows are recomputed through the same path as new cells, which also repaints.
-				if ((updates & MultiMapUpdate.ComputeShadows) != 0) newCells = true;
+				if ((updates & MultiMapUpdate.Features) != 0) newCells = true;
 				if (mapsChanged && parentController != null) {
 					var enabledConnectors = parentController.EnabledConnectors;
 					if (!connectedLines.ContainsSameElements(enabledConnectors)) {
@@ -256,7 +257,7 @@ namespace Garvanor.Controls.MultiMap {
 			IList<LayoutOptions> xOptions;
 			// In Concatenating mode the last x map gets no column, e.g. 4 x maps give 3 columns
 			// while all rows remain.
-			if (displayMode == MatrixDisplayMode.Concatenating) {
+			if (displayMode == MatrixDisplayMode.Diagonal) {
 				columnCount -= 1;
 				xOptions = BuildOptions(xMaps.Take(columnCount), xPrefix);
 			}
@@ -293,7 +294,7 @@ namespace Garvanor.Controls.MultiMap {
 						IRelatedLineCell plot;
 						// Outside Standard mode the area to the right of the diagonal shows
 						// connector counts and the rest shows dot plots.
-						if (displayMode != MatrixDisplayMode.Standard && xIndex > yIndex) {
+						if (displayMode != MatrixDisplayMode.Full && xIndex > yIndex) {
 							plot = new ConnectorCountPlot(xMap, yMap) {
 								MultiMapColors = MultiMapColors
 							};
@@ -468,7 +469,7 @@ namespace Garvanor.Controls.MultiMap {
 		/// </summary>
 		protected override bool CanRenderChekbox(IRelatedLineCell plot) {
 			var controller = SyntenyController;
-			if (controller == null || controller.DisplayMode == MatrixDisplayMode.Standard) return false;
+			if (controller == null || controller.DisplayMode == MatrixDisplayMode.Full) return false;
 			if (Equals(plot.ReferenceLine, referenceLine)) return true;
 			var set = new ConnectorSetKey(plot.ReferenceLine, plot.ConnectedLine);
 			return neighborLines != null && neighborLines.TryGetValue(set, out set) &&
@@ -477,7 +478,7 @@ namespace Garvanor.Controls.MultiMap {
 
 		protected override bool ConnectorsEnabled(IVarietyLine line1, IVarietyLine line2) {
 			var controller = SyntenyController;
-			if (controller == null || controller.DisplayMode == MatrixDisplayMode.Standard || controller.GetHostController() == null) return false;
+			if (controller == null || controller.DisplayMode == MatrixDisplayMode.Full || controller.GetHostController() == null) return false;
 			return connectedLines != null && connectedLines.Contains(new ConnectorSetKey(line1, line2));
 		}
 
@@ -487,7 +488,7 @@ namespace Garvanor.Controls.MultiMap {
 		/// </summary>
 		protected override void ToggleConnectors(IVarietyLine line1, IVarietyLine line2, bool connectorsCurrentlyEnabled) {
 			var controller = SyntenyController;
-			if (controller == null || controller.DisplayMode == MatrixDisplayMode.Standard) return;
+			if (controller == null || controller.DisplayMode == MatrixDisplayMode.Full) return;
 			var hostController = controller.GetHostController();
 			if (hostController == null) return;
 			var refLine = hostController.ReferenceLine;
