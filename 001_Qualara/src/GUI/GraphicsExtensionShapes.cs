@@ -37,13 +37,14 @@ namespace Qualara.GUI
         }
 
         /// <summary>
-        /// The rectangle with its left and right cut to a margin beyond a view of the given width,
-        /// so that a line drawn zoomed in still reaches just past both edges.
+        /// The rectangle with its left and right cut to <paramref name="extent"/> pixels either
+        /// side of <paramref name="center"/>, so that a shape drawn zoomed in still reaches past
+        /// the edges of a view centred there.
         /// </summary>
-        public static Rectangle SafeRectH(Rectangle r, int margin, int viewWidth)
+        public static Rectangle SafeRectH(this Rectangle r, int center, int extent)
         {
-            int left = Math.Max(r.Left, -margin);
-            int right = Math.Min(r.Right, viewWidth + margin);
+            int left = Math.Max(r.Left, center - extent);
+            int right = Math.Min(r.Right, center + extent);
             return new Rectangle(left, r.Y, Math.Max(0, right - left), r.Height);
         }
 

@@ -499,6 +499,7 @@ namespace Garvanor.Controls.MultiMap {
                     return update;
                 },
                 new LoadLineMetadataTask(lineIds)
+                , true
             );
         }
 
@@ -590,6 +591,7 @@ namespace Garvanor.Controls.MultiMap {
                     return MultiMapUpdate.LineProperties;
                 },
                 new CountLineFeaturesTask(linesToCount)
+                , true
             );
         }
 

@@ -144,7 +144,7 @@ namespace Garvanor.Controls.MultiMap
                 // lines are ignored even when present.
                 if (reference != null)
                 {
-                    FieldInfo field = new FieldInfo(GetFieldName(0), model.ReferenceLine.DisplayName + " (ref.)", typeof(object))
+                    FieldInfo field = new FieldInfo(GetFieldName(0), model.ReferenceLine.DisplayName + " (ref.)", typeof(object), true)
                     {AutoFitColumnWidth = false, RepresentativeSample = model.SampleCellValues};
                     list.Add(new KeyValuePair<IVarietyLine, FieldInfo>(reference, field));
 
@@ -154,7 +154,7 @@ namespace Garvanor.Controls.MultiMap
                         int index = 1;
                         foreach (IVarietyLine varietyLine in connected)
                         {
-                            field = new FieldInfo(GetFieldName(index), varietyLine.DisplayName, typeof(object))
+                            field = new FieldInfo(GetFieldName(index), varietyLine.DisplayName, typeof(object), true)
                             {AutoFitColumnWidth = false, RepresentativeSample = model.SampleCellValues};
                             list.Add(new KeyValuePair<IVarietyLine, FieldInfo>(varietyLine, field));
                             index++;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using Qualara.Common;
 using TorleNex.GraphicsDX;
@@ -116,11 +117,26 @@ namespace Garvanor.Controls.MultiMap
 			RunnerFillBrush?.Dispose();
 			RunnerFillBrushHigh?.Dispose();
 			RunnerTextBrush?.Dispose();
-			QualaraUtil.DisposeList(RedAlphaBrushes, true);
-			QualaraUtil.DisposeList(BlueAlphaBrushes, true);
-			QualaraUtil.DisposeList(ConnectorPens, true);
-			QualaraUtil.DisposeList(NeighborPens, true);
+			DisposeList(RedAlphaBrushes, true);
+			DisposeList(BlueAlphaBrushes, true);
+			DisposeList(ConnectorPens, true);
+			DisposeList(NeighborPens, true);
 			DuplicateLineBrush?.Dispose();
+		}
+	
+		/// <summary>
+		/// Disposes each item of the list and, when asked, leaves empty slots in its place.
+		/// </summary>
+		private static void DisposeList<T>(IList<T> items, bool clear) where T : class, IDisposable
+		{
+			if (items == null)
+				return;
+			for (int i = 0; i < items.Count; i++)
+			{
+				items[i]?.Dispose();
+				if (clear)
+					items[i] = null;
+			}
 		}
 	}
 }

@@ -18,7 +18,7 @@ namespace Garvanor.Controls.MultiMap {
     /// <summary>
     /// Support for syntenic connectors (all track types except marker/QTL).
     /// </summary>
-    public class MultiMapSyntenyController : MultiMapControllerBase<ISyntenyController, MultiMapSyntenyTask>, ISyntenyController {
+    public class MultiMapSyntenyController : MultiMapControllerBase<ISyntenyController, MultiMapSyntenyTask>, ISyntenyController, IMultiMapView {
 
         private IList<IVarietyLine> xMaps;
         private IList<IVarietyLine> yMaps;
@@ -468,8 +468,8 @@ namespace Garvanor.Controls.MultiMap {
                         if (AutoSetAxisPrefixes) {
                             var oldXPrefix = xPrefix;
                             var oldYPrefix = yPrefix;
-                            xPrefix = QualaraUtil.GetCommonPrefix(xMaps.Select(m => m.DisplayName), false);
-                            yPrefix = sameMaps ? xPrefix : QualaraUtil.GetCommonPrefix(yMaps.Select(m => m.DisplayName), false);
+                            xPrefix = QualaraUtil.GetCommonPrefixMapMatching(xMaps.Select(m => m.DisplayName).ToList());
+                            yPrefix = sameMaps ? xPrefix : QualaraUtil.GetCommonPrefixMapMatching(yMaps.Select(m => m.DisplayName).ToList());
                             if (!Equals(xPrefix, oldXPrefix) || !Equals(yPrefix, oldYPrefix)) {
                                 extraUpdates |= MultiMapUpdate.AxisPrefixes;
                             }
