@@ -37,7 +37,7 @@ namespace Garvanor.Controls.Expression {
                 if(globalMaxExpression.HasValue) {
                     return globalMaxExpression.Value;
                 }
-                throw new CrsProgrammerException("Global max is not calculated");
+                throw new QualaraProgrammerException("Global max is not calculated");
             }
         }
 
@@ -49,7 +49,7 @@ namespace Garvanor.Controls.Expression {
                 if(globalMinExpression.HasValue) {
                     return globalMinExpression.Value;
                 }
-                throw new CrsProgrammerException("Global min is not calculated");
+                throw new QualaraProgrammerException("Global min is not calculated");
             }
         }
 
@@ -123,7 +123,7 @@ namespace Garvanor.Controls.Expression {
             globalMinExpression = null;
             foreach(var chrom in Model.Chroms.Values) {
                 foreach(var lane in chrom.LaneModels) {
-                    var scaledExpressionSums = new CrsDictionary<int, float>();
+                    var scaledExpressionSums = new QualaraDictionary<int, float>();
                     foreach(var ge in lane.GeneExpression) {
                         // картинка получается как бы слегка перекошенной, но независимость от размеров окна перевешивает это впечатление
                         var x = (int) (ge.Start * PixPerNuc);

@@ -139,7 +139,7 @@ namespace Garvanor.Controls.NGS
       highlightedLane = null;
       // New elements are appended, so the list is re-sorted by natural name order ("chr2" before
       // "chr10"), whatever the order of the input list.
-      chromElements.Sort((e1, e2) => CrsUtil.NaturalCompare(e1.ChromModel.Name, e2.ChromModel.Name, true));
+      chromElements.Sort((e1, e2) => QualaraUtil.NaturalCompare(e1.ChromModel.Name, e2.ChromModel.Name, true));
       ArrangeChromosomes();
       Refresh();
       return updated;

@@ -69,7 +69,7 @@ namespace Garvanor.Controls.NGS
 
 			// The URL button is disabled, with a tooltip, when the feature flag is off; it is on
 			// by default.
-			if (!Hades.IsFeatureEnabled("barButtonOpenURL", defaultValue: true))
+			if (!Hades.IsFeatureEnabled("barButtonOpenURL", defaultEnabled: true))
 			{
 				buttonAddVcfUrl.Enabled = false;
 				buttonAddVcfUrl.ToolTip = "Opening VCF files from HTTP or FTP is disabled.";
