@@ -321,14 +321,14 @@ namespace Garvanor.Tiles
                        .Select(lane => (SnpTileLane)readyTile.GetLane(lane.DnaLibId))
                        .Where(sl => sl != null);
 
-                    var laneSnps = lanes.SelectMany(
+                    var laneSnps = lanes.Select(
                        sl => sl.GetSnps(workingSequenceRange)
                           .Select(snp => new KeyValuePair<int, LaneSnpData>(
                              snp.Pos,
                              new LaneSnpData(sl, snp))));
 
 
-                    var combinedQuants = laneSnps.CombineQuantNucs();
+                    var combinedQuants = QuantUtils.CombineQuantNucs(laneSnps);
 
                     foreach (KeyValuePair<int, IList<LaneSnpData>> combinedQuant in combinedQuants)
                     {

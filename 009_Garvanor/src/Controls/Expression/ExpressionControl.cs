@@ -555,7 +555,7 @@ namespace Garvanor.Controls.Expression
         /// </summary>
         private void ShowMdsForm(bool mds, bool scatter)
         {
-            SessionLogger.LogUserEventAsync(Logger, UserEventType.MDS, mds ? "MDS" : "Scatter");
+            SessionLogger.LogUserEventAsync(Logger, UserEventType.EXPRESSION_PLOT, mds ? "MDS" : "Scatter");
 
             var selectedSamples = experimentsControl.Items.Cast<SampleItem>().ToList();
 

@@ -12,6 +12,7 @@ using System.Threading;
 using System.Windows.Forms;
 using EvvoLia;
 using Garvanor.Files;
+using Qualara;
 using Qualara.Collections.Generic;
 using Qualara.Common;
 using Qualara.Db;
@@ -472,7 +473,7 @@ namespace Garvanor.Controls.NGS
                     LoadChromosomes(null);
                     ToggleAssociationCheckbox();
                     
-                    SessionLogger.LogUserEventAsync(Logger, UserEventType.ComparaseGenotypeSelection, mapSetId);
+                    SessionLogger.LogUserEventAsync(Logger, UserEventType.SNP_SEARCH, mapSetId);
                 };
 
                 pickedGenotypesDataSource.DataChanged += (s, ec) =>
@@ -1562,14 +1563,14 @@ namespace Garvanor.Controls.NGS
                     // Only numeric data should show this option
                     // If the TreeGenotypes_Qualifier table ever becomes type safe
                     // it might not be neseccary to double check the data on the client
-                    if (dataType != null && dataType.IsNumeric())
+                    if (dataType != null && QualaraUtil.IsNumeric(dataType))
                         foreach (DataGridViewRow row in gridViewGenotypes.Rows)
                         {
                             object v = row.Cells[fieldName].Value;
                             if (v != null)
                             {
                                 string s = v.ToString();
-                                if (!string.IsNullOrEmpty(s) && !s.IsNumeric(true))
+                                if (!string.IsNullOrEmpty(s) && !QualaraUtil.IsNumeric(s, true))
                                 {
                                     allNumeric = false;
                                     hasUniqueGenotypes = false;

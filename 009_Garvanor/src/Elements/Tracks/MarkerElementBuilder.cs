@@ -17,26 +17,6 @@ using Garvanor.Tracks;
 namespace Garvanor.Elements.Tracks
 {
 	using Balloon = LandaNor.Balloon.Balloon;
-	public struct BitmapConfig
-	{
-		public BitmapConfig(int numLayers, int bitmapWidth, bool fallThrough = true, int? bitmapHeight = null, string name = null)
-		{
-			NumLayers = numLayers;
-			BitmapHeight = bitmapHeight;
-			BitmapWidth = bitmapWidth;
-			FallThrough = fallThrough;
-			ScaleFactor = 2;
-			Name = name;
-		}
-
-		public int NumLayers;
-		public int BitmapWidth;
-		public int? BitmapHeight;
-		public bool FallThrough;
-		public float ScaleFactor;
-		public string Name;
-	}
-
 	/// <summary>
 	/// This class manages the track elements.
 	/// It is used by it's subclasses.

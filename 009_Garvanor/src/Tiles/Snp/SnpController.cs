@@ -281,7 +281,7 @@ namespace Garvanor.Tiles.Snp
 				// ordering completes.
 				if (changeTracker != null)
 				{
-					Logger.EndTrackPerformance(changeTracker);
+					Logger.EndTrack(changeTracker);
 					changeTracker = null;
 				}
 			}
@@ -1338,7 +1338,7 @@ namespace Garvanor.Tiles.Snp
 				}
 			}
 			if (args.Tracker != null)
-				Logger.EndTrackPerformance(args.Tracker);
+				Logger.EndTrack(args.Tracker);
 		}
 
 		private bool QueueCalculateAssociationIfNeeded(object key, SnpChromModel chromModel, RenderConfig config)

@@ -201,13 +201,13 @@ namespace Garvanor.Tiles.Snp {
 
 		public static bool GetSnpScore(byte colorType, out int score) {
 			switch (colorType) {
-				case SnpModel.OPPOSITE_REF_COLOR:
+				case ColorTypeReference:
 					score = -1;
 					return true;
-				case SnpModel.OPPOSITE_ALT_COLOR:
+				case ColorTypeAntiReference:
 					score = 1;
 					return true;
-				case SnpModel.HOMOZYGOUS_COLOR: // HomoZygous
+				case ColorTypeUnknown: // HomoZygous
 					score = 0;
 					return false;
 				default:
@@ -246,13 +246,13 @@ namespace Garvanor.Tiles.Snp {
 			for (int i = 0; i < snps.Length; i++) {
 				switch (colorMode) {
 					case ColorMode.RefGenome:
-						snps[i].ColorType = snps[i].IsReference ? SnpModel.OPPOSITE_REF_COLOR : (snps[i].IsAntiReference ? SnpModel.OPPOSITE_ALT_COLOR : SnpModel.NO_MATCH_COLOR);
+						snps[i].ColorType = snps[i].IsReference ? ColorTypeReference : (snps[i].IsAntiReference ? ColorTypeAntiReference : ColorTypeHetero);
 						break;
 					case ColorMode.SelGenotype:
 						p1 = SkipToSnp(r1, snps[i].Pos);
 						// A position missing from the reference becomes homozygous, a match
 						// becomes OPPOSITE_REF, and any other value becomes OPPOSITE_ALT.
-						snps[i].ColorType = !p1.IsValid ? SnpModel.HOMOZYGOUS_COLOR : (p1.Equals(snps[i]) ? SnpModel.OPPOSITE_REF_COLOR : SnpModel.OPPOSITE_ALT_COLOR);
+						snps[i].ColorType = !p1.IsValid ? ColorTypeUnknown : (p1.Equals(snps[i]) ? ColorTypeReference : ColorTypeAntiReference);
 						break;
 					case ColorMode.TwoParents:
 						p1 = SkipToSnp(r1, snps[i].Pos);
@@ -262,12 +262,12 @@ namespace Garvanor.Tiles.Snp {
 							if (p1.Equals(snps[i])) {
 								// If the SNP matches both parents, or matches neither, it gets
 								// HOMOZYGOUS.
-								snps[i].ColorType = (p2.Equals(snps[i]) ? SnpModel.HOMOZYGOUS_COLOR : SnpModel.OPPOSITE_REF_COLOR);
+								snps[i].ColorType = (p2.Equals(snps[i]) ? ColorTypeUnknown : ColorTypeReference);
 							} else {
-								snps[i].ColorType = (p2.Equals(snps[i]) ? SnpModel.OPPOSITE_ALT_COLOR : SnpModel.HOMOZYGOUS_COLOR);
+								snps[i].ColorType = (p2.Equals(snps[i]) ? ColorTypeAntiReference : ColorTypeUnknown);
 							}
 						} else {
-							snps[i].ColorType = SnpModel.HOMOZYGOUS_COLOR;
+							snps[i].ColorType = ColorTypeUnknown;
 						}
 						break;
 				}
@@ -287,11 +287,11 @@ namespace Garvanor.Tiles.Snp {
 
 			foreach (SnpModel snp in snps) {
 				switch (snp.ColorType) {
-					case SnpModel.OPPOSITE_REF_COLOR:
+					case ColorTypeReference:
 						distance.Score--;
 						distance.Total++;
 						break;
-					case SnpModel.OPPOSITE_ALT_COLOR:
+					case ColorTypeAntiReference:
 						distance.Score++;
 						distance.Total++;
 						break;
@@ -323,7 +323,7 @@ namespace Garvanor.Tiles.Snp {
 		private static IEnumerable<SnpModel> FilterReferenceSnps(IEnumerable<SnpModel> snps) {
 			SnpModel[] snpsArr = snps.ToArray();
 			for (int i = 0; i < snpsArr.Length; i++) {
-				if (snpsArr[i].ColorType == SnpModel.OPPOSITE_REF_COLOR) {
+				if (snpsArr[i].ColorType == ColorTypeReference) {
 					snpsArr[i].IsShown = false;
 					continue;
 				} else {
@@ -622,20 +622,20 @@ namespace Garvanor.Tiles.Snp {
 				}
 
 				switch (snp.ColorType) {
-					case SnpModel.HOMOZYGOUS_COLOR:
+					case ColorTypeUnknown:
 						if (snp.IsShown) {
 							graySnps++;
 						}
 						break;
-					case SnpModel.OPPOSITE_REF_COLOR:
+					case ColorTypeReference:
 						if (snp.IsShown)
 							redSnps++;
 						break;
-					case SnpModel.OPPOSITE_ALT_COLOR:
+					case ColorTypeAntiReference:
 						if (snp.IsShown)
 							blueSnps++;
 						break;
-					case SnpModel.NO_MATCH_COLOR:
+					case ColorTypeHetero:
 						if (snp.IsShown)
 							greenSnps++;
 						break;
