@@ -1,0 +1,182 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using NorveRel.Annot;
+using NorveRel.Ngs;
+using NorveRel.Plate;
+using NorveRel.Qtl;
+using NorveRel.Search;
+using NorveRel.Session;
+using NorveRel.Synteny;
+using NorveRel.Tree;
+using Qualara.Common;
+using Qualara.Db;
+using Qualara.Db.Factory;
+using Xunit;
+
+namespace Garvanor.Tests.NorveRel
+{
+    /// <summary>
+    /// One query of each DAO kind, through the program's own database DAOs wired to the seeded
+    /// MariaDB (db/seed.sql) as the program wires them (a DB factory on QualaraDbFactory): the
+    /// seeded rows come back.
+    /// </summary>
+    public class SeededDbDaoTests : IDisposable
+    {
+        static readonly string ConnectionString = Environment.GetEnvironmentVariable("GARVANOR_DB_CONNECTION")
+                                                  ?? "Server=localhost;Port=3306;Database=garvanor;Uid=garvanor;Pwd=garvanor";
+
+        readonly ThreadLocalDbFactory factory = new ThreadLocalDbFactory(ConnectionString, provider: QualaraDb.PROV_NAME_MYSQL);
+
+        public void Dispose() => factory.Dispose();
+
+        string GenomeSequence(long genomeDnaId)
+        {
+            using (var conn = factory.OpenConnection(true))
+            using (var rs = conn.Db.SelectB("select seq from genome_dna_vw where genome_dna_id = :genomeDnaId", "genomeDnaId", genomeDnaId))
+            {
+                Assert.True(rs.NextRow());
+                return rs.GetString(0);
+            }
+        }
+
+        [Fact]
+        public void MapsOfAMapSetComeBackWithTheirOrganismAndSequence()
+        {
+            var dao = new QualaraDbMapDao { QualaraDbFactory = factory };
+
+            var maps = dao.GetGridViewItems(new NumId(1L)).Maps;
+
+            Assert.Equal(new[] { "chr1", "chr2" }, maps.Select(m => m.MapName));
+            Assert.All(maps, m => Assert.Equal("Arabidopsis thaliana (Col-0)", m.MapSet.OrganismName));
+            Assert.Equal("bp", maps[0].DistanceUnit);
+            // the map spans its whole sequence (0-based ends), which the database holds
+            Assert.Equal(6000, maps[0].SequenceInfo.SequenceLength);
+            Assert.Equal(5999d, maps[0].End);
+        }
+
+        [Fact]
+        public void GeneModelComesBackWithNameExonsQualifiersAndSequence()
+        {
+            var dao = new QualaraDbAnnotDao { QualaraDbFactory = factory };
+            var options = LoadAnnotOptions.AnnotDetails | LoadAnnotOptions.QualifierDetails | LoadAnnotOptions.GeneName
+                          | LoadAnnotOptions.Exons | LoadAnnotOptions.UnsplicedSequence | LoadAnnotOptions.UnsplicedSequenceDna;
+
+            // AtGH1: two exons, 500..890 and 1010..1400, on the plus strand of chr1
+            var gene = dao.LoadAnnotProperties(options, LoadAnnotOptions.None, new NumId(1L));
+
+            Assert.Equal("AtGH1", gene.GeneName);
+            Assert.Equal(2, gene.Exons.Count);
+            Assert.Contains("auxin response factor", gene.AnnotQualifiers.Qualifiers.Select(q => q.Value));
+            var dna = gene.UnsplicedSequence.UnsplicedDna.ToString();
+            Assert.Equal(GenomeSequence(1L).Substring(499, 901), dna.ToUpperInvariant());
+        }
+
+        [Fact]
+        public void SearchFindsAMapByNameAndAGeneAndAMarkerByIdOnTheirMaps()
+        {
+            var dao = new CrsDbSearchDao { QualaraDbFactory = factory };
+
+            var maps = dao.ExecuteSearch(new SearchQuery { Subject = SearchSubject.MAP, Topic = SearchTopic.NAME, Keywords = "A01", MapName = "A01" });
+            var genes = dao.ExecuteSearch(new SearchQuery { Subject = SearchSubject.ANNOT, Topic = SearchTopic.ID, Keywords = "2" });
+            var markers = dao.ExecuteSearch(new MarkerSearchQuery { Subject = SearchSubject.MARKER, Topic = SearchTopic.ID, Keywords = "3" });
+
+            Assert.True(maps.Success && genes.Success && markers.Success, maps.Message ?? genes.Message ?? markers.Message);
+            Assert.Equal("Brassica genome", Assert.IsType<MapSearchHit>(Assert.Single(maps.Hits)).MapSetName);
+            Assert.Equal("chr1", Assert.IsType<AnnotSearchHit>(Assert.Single(genes.Hits)).MapName);
+            // the marker is placed on chr1 and on A01
+            Assert.Equal(new[] { "A01", "chr1" }, markers.Hits.Cast<MarkerSearchHit>().Select(h => h.MapName).OrderBy(n => n));
+        }
+
+        [Fact]
+        public void QtlDetailsJoinStudyTraitFlankingMarkersAndInterval()
+        {
+            var dao = new CrsDbQtlDao { QualaraDbFactory = factory };
+
+            var qtl = dao.GetQtlDetails(new NumId(8L));
+
+            Assert.Equal("qPH1.1", qtl.QtlName);
+            Assert.Equal("Seed QTL study", qtl.StudyName);
+            Assert.Equal(new[] { "Ler-0", "Col-0" }, new[] { qtl.MaleParent, qtl.FemaleParent });
+            Assert.Equal(new[] { "At_snp_101", "At_snp_102" }, new[] { qtl.LeftMarker, qtl.RightMarker });
+            Assert.Equal(new NumId(2L), qtl.TraitId);
+            Assert.True(qtl.ExtStartPos < qtl.StartPos && qtl.EndPos < qtl.ExtEndPos);
+        }
+
+        [Fact]
+        public void GenotypedLibrariesOfAMapSetComeBackWithTheirSequences()
+        {
+            var dao = new CrsDbNgsDao { QualaraDbFactory = factory };
+
+            var result = dao.FetchGenotypes(new NumId(1L));
+
+            Assert.Equal(new[] { "Col-0 resequencing", "Ler-0 resequencing" }, result.Genotypes.Select(g => g.Name).OrderBy(n => n));
+            Assert.Equal(new[] { 6000, 5000 }, result.Chromosomes.OrderBy(c => c.OrderNo).Select(c => c.Length));
+        }
+
+        [Fact]
+        public void SnpTilesOfASequenceDecodeToTheLibrariesSnps()
+        {
+            var dao = new CrsDbNgsDao { QualaraDbFactory = factory };
+
+            var tiles = dao.LoadSnpTilesInRegion(new NumId(1L), new Interval(0, 5999));
+
+            Assert.Equal(new[] { new NumId(1L), new NumId(2L) }, tiles.Keys.OrderBy(k => k.Value));
+            var snps = Assert.Single(tiles[new NumId(1L)]).DecodeAsStream().ToList();
+            // the seeded positions 420, 1210, 2600, 3333 and 4100, 0-based
+            Assert.Equal(new[] { 419, 1209, 2599, 3332, 4099 }, snps.Select(s => s.Pos));
+        }
+
+        [Fact]
+        public void SyntenyFindsTheOtherGenomesChromosomeAndThePlateLinksTheTwoMaps()
+        {
+            var synteny = new QualaraDbSyntenyDao { QualaraDbFactory = factory };
+            var plate = new QualaraDbPlateDao { QualaraDbFactory = factory };
+
+            var match = Assert.Single(synteny.GetSynteny(new NumId(1L), new NumId(2L)));
+            var ribbons = Assert.Single(plate.LoadSyntenyTrack(new NumId(2L)));
+            var links = plate.GetAllowedLinks(new NumId(1L), new NumId(3L));
+
+            Assert.Equal("A01", match.MapItem.MapName);
+            Assert.Equal(2, match.MatchCount);
+            Assert.Equal(new NumId(3L), ribbons.ToMapId);
+            Assert.Single(ribbons.Ribbons);
+            Assert.True(links.Get(new NumId(2L), new NumId(8L)));
+            Assert.True(links.Get(new NumId(1L), new NumId(7L)));
+        }
+
+        [Fact]
+        public void SessionLogIsWrittenForASessionAndNoSessionStartsWithoutALicence()
+        {
+            var dao = new CrsDbSessionDao { QualaraDbFactory = factory };
+            var sessionId = new NumId(1L);
+            try
+            {
+                var refused = dao.CreateSession(new LicenseToken { UserName = "tester" });
+                Assert.Equal(LicenseStatus.NoLicenseExists, refused.LicenseStatus);
+                Assert.False(refused.SessionId.IsValid);
+
+                Assert.Equal(1, dao.InsertEnvironmentVars(sessionId, new Dictionary<string, string> { { "OS", "Linux" } }));
+                Assert.True(dao.LogBatch(sessionId, new List<ILogItem>
+                {
+                    new PerformanceItem { Operation = "LoadMap", ConnectionKey = "DB.Local", ElapsedMillis = 12, StartTime = new DateTime(2024, 2, 1, 9, 30, 0) },
+                }));
+
+                using (var conn = factory.OpenConnection(true))
+                {
+                    Assert.Equal(1L, Convert.ToInt64(conn.Db.SelectScalarB("select count(*) from performance_event where session_id = :sessionId and operation = :operation", "sessionId", sessionId, "operation", "LoadMap")));
+                    Assert.Equal(0L, Convert.ToInt64(conn.Db.SelectScalarB("select count(*) from user_session where username = :username", "username", "tester")));
+                }
+            }
+            finally
+            {
+                using (var conn = factory.OpenConnection(false))
+                {
+                    conn.Db.DmlB("delete from environment_variable where session_id = :sessionId", "sessionId", sessionId);
+                    conn.Db.DmlB("delete from performance_event where session_id = :sessionId", "sessionId", sessionId);
+                    conn.Db.Commit();
+                }
+            }
+        }
+    }
+}
