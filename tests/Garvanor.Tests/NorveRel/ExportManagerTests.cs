@@ -13,8 +13,9 @@ namespace Garvanor.Tests.NorveRel
 {
     /// <summary>
     /// An export to file as the export screen starts it: ExportManager queues the job, the
-    /// annotation exporter reads the track's rows from the seeded MariaDB (db/seed.sql), and the
-    /// writer that the manager's factory picks for CSV writes them over any older file.
+    /// annotation exporter reads the track's rows, and the exon rows of its sequence query (joined
+    /// to the genome's storage), from the seeded MariaDB (db/seed.sql), and the writer that the
+    /// manager's factory picks for CSV writes them over any older file.
     /// </summary>
     public class ExportManagerTests
     {
@@ -34,7 +35,7 @@ namespace Garvanor.Tests.NorveRel
                     var exporter = new AnnotRowExporter { QualaraDbFactory = factory };
                     // the Genes track of chr1: track 5 holds the gene of chr2
                     var source = ExportSourceInfo.ExportMapRegion(new NumId(2L));
-                    var columns = exporter.GetFixedColumns(source).Where(c => new[] { "Id", "Start", "End", "Strand" }.Contains(c.Name)).ToList();
+                    var columns = exporter.GetFixedColumns(source).Where(c => new[] { "Id", "Start", "End", "Strand", "ExonCount", "SplicedSeqLength" }.Contains(c.Name)).ToList();
                     var preferences = new ExportPreferences
                     {
                         ExportRequest = new ExportRequest { ExportSourceInfo = source, Columns = columns },
@@ -51,7 +52,7 @@ namespace Garvanor.Tests.NorveRel
                     Assert.True(finished.Wait(TimeSpan.FromSeconds(60)));
                     Assert.Null(done.Error);
                     Assert.True(done.IsComplete());
-                    Assert.Equal("Start,End,Strand\r\n500,1400,+\r\n2000,3200,-\r\n3800,4600,+\r\n", File.ReadAllText(file));
+                    Assert.Equal("Start,End,Strand,ExonCount,SplicedSeqLength\r\n500,1400,+,2,782\r\n2000,3200,-,2,1082\r\n3800,4600,+,2,682\r\n", File.ReadAllText(file));
                     Assert.Single(manager.FinishedExportToFileTasks);
                 }
             }
