@@ -1,6 +1,7 @@
 using System;
 using System.Configuration;
 using System.Windows.Forms;
+using Qualara;
 using Qualara.Authorization;
 using Qualara.Cache.Object;
 using Qualara.Config;
@@ -31,6 +32,7 @@ using NorveRel.SQLite;
 using NorveRel.Tree;
 using NorveRel.UserSettings;
 using EvtaTo.Auth;
+using EvtaTo.Db;
 using EvtaTo.Debug;
 using EvtaTo.IoC;
 using EvtaTo.Search.SolrSearch;
