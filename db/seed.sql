@@ -346,6 +346,13 @@ INSERT INTO gene_expression (sample_id, transcript_id, norm_value) VALUES
   (2, 6, 15.4),
   (2, 7, 16.9);
 
+-- Expression by organ of the Arabidopsis genes, by gene name (the gene details' expression data).
+INSERT INTO txp_prom_organ (gbname, organ, expr) VALUES
+  ('AtGH1', 'flower', 7.9),
+  ('AtGH1', 'leaf', 4.7),
+  ('AtFT1', 'flower', 9.4),
+  ('AtFT1', 'leaf', 6.2);
+
 INSERT INTO blast_genome (organism_id, map_set_id, chrom_version, annot_method, seq_type, version_name, genome_dna_run_id) VALUES
   (1, 1, 1, 'AT_GENES', 'DNA', 'Arabidopsis seed v1', 1),
   (2, 2, 1, 'BR_GENES', 'DNA', 'Brassica seed v1', 1);

@@ -56,11 +56,12 @@ namespace Garvanor.Tests.NorveRel
         }
 
         [Fact]
-        public void GeneModelComesBackWithNameExonsQualifiersAndSequence()
+        public void GeneModelComesBackWithNameExonsQualifiersExpressionAndSequence()
         {
             var dao = new QualaraDbAnnotDao { QualaraDbFactory = factory };
             var options = LoadAnnotOptions.AnnotDetails | LoadAnnotOptions.QualifierDetails | LoadAnnotOptions.GeneName
-                          | LoadAnnotOptions.Exons | LoadAnnotOptions.UnsplicedSequence | LoadAnnotOptions.UnsplicedSequenceDna;
+                          | LoadAnnotOptions.Exons | LoadAnnotOptions.UnsplicedSequence | LoadAnnotOptions.UnsplicedSequenceDna
+                          | LoadAnnotOptions.ExpressionData;
 
             // AtGH1: two exons, 500..890 and 1010..1400, on the plus strand of chr1
             var gene = dao.LoadAnnotProperties(options, LoadAnnotOptions.None, new NumId(1L));
@@ -68,6 +69,7 @@ namespace Garvanor.Tests.NorveRel
             Assert.Equal("AtGH1", gene.GeneName);
             Assert.Equal(2, gene.Exons.Count);
             Assert.Contains("auxin response factor", gene.AnnotQualifiers.Qualifiers.Select(q => q.Value));
+            Assert.Equal(7.9, gene.ExpressionData.LinkedDictionary["flower"]);
             var dna = gene.UnsplicedSequence.UnsplicedDna.ToString();
             Assert.Equal(GenomeSequence(1L).Substring(499, 901), dna.ToUpperInvariant());
         }
