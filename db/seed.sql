@@ -1,7 +1,8 @@
 -- A small seed for the direct-to-database mode: two organisms with a genome map set each (two
--- chromosomes), genes with exons, sequence and qualifiers, markers with names, qualifiers and
--- sequence, a QTL study with traits, genotyped libraries with SNPs, gene-to-gene synteny, a ribbon
--- between the two genomes (the plate), expression and a BLAST genome. Made-up data; no licence.
+-- chromosomes, their sequence stored in the database), genes with exons, sequence and qualifiers,
+-- markers with names, qualifiers and sequence, a QTL study with traits, genotyped libraries with
+-- SNPs and their SNP tiles, gene-to-gene synteny, a ribbon between the two genomes (the plate),
+-- expression, a BLAST genome and a closed session. Made-up data; no licence, no key.
 -- Loaded by db/setup.sh after schema.sql.
 
 INSERT INTO source (id) VALUES
