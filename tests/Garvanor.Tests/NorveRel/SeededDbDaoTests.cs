@@ -90,6 +90,32 @@ namespace Garvanor.Tests.NorveRel
             Assert.Equal(new[] { "A01", "chr1" }, markers.Hits.Cast<MarkerSearchHit>().Select(h => h.MapName).OrderBy(n => n));
         }
 
+        /// <summary>
+        /// The keyword search as CrsDbSearchDao wires it, past its Oracle Text probe (contains(),
+        /// which MariaDB refuses): gene names match whole (any case), marker names by LIKE.
+        /// </summary>
+        [Fact]
+        public void KeywordFindsTheGenesByNameAndTheMarkerByAlias()
+        {
+            var geneQuery = new SearchQuery { Subject = SearchSubject.ANNOT, Topic = SearchTopic.NAME, KeywordsArray = new[] { "AtFT1", "brft1" } };
+            var markerQuery = new MarkerSearchQuery { Subject = SearchSubject.MARKER, Topic = SearchTopic.KEYWORD, KeywordsArray = new[] { "at-ssr-201" } };
+
+            IList<AnnotSearchHit> genes;
+            using (var conn = factory.OpenConnection(true))
+            {
+                genes = AnnotationSearchDb.SearchMapSet(conn.Db, geneQuery, false);
+            }
+            var markers = CombinedSearch<MarkerSearchQuery, MarkerSearchHit>.SearchByKeywords(factory, markerQuery,
+                MarkerSearchDb.CreateQueryById,
+                (wildCard, exact, query, filter) => MarkerSearchDb.CreateQueryByKeywords(wildCard, exact, query, filter, false),
+                MarkerSearchDb.BuildSearchHitList,
+                () => QueryUtils.ResolveSqlContainsFilter(factory.ProviderName)).ToList();
+
+            Assert.Equal(new[] { "AtFT1", "BrFT1" }, genes.Select(h => h.QualifierValue).OrderBy(v => v));
+            // the marker is placed on chr1 and on A01
+            Assert.Equal(new[] { "A01", "chr1" }, markers.Select(h => h.MapName).OrderBy(n => n));
+        }
+
         [Fact]
         public void QtlDetailsJoinStudyTraitFlankingMarkersAndInterval()
         {
