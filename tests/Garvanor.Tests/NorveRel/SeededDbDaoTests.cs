@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using NorveRel.Annot;
+using NorveRel.Export;
 using NorveRel.Ngs;
 using NorveRel.Plate;
 using NorveRel.Qtl;
@@ -12,6 +13,7 @@ using NorveRel.Tree;
 using Qualara.Common;
 using Qualara.Db;
 using Qualara.Db.Factory;
+using static NorveRel.CommonModels.Maps;
 using Xunit;
 
 namespace Garvanor.Tests.NorveRel
@@ -129,6 +131,26 @@ namespace Garvanor.Tests.NorveRel
             Assert.Equal(new[] { "At_snp_101", "At_snp_102" }, new[] { qtl.LeftMarker, qtl.RightMarker });
             Assert.Equal(new NumId(2L), qtl.TraitId);
             Assert.True(qtl.ExtStartPos < qtl.StartPos && qtl.EndPos < qtl.ExtEndPos);
+        }
+
+        [Fact]
+        public void QtlExportCarriesTheQtlsConfidenceInterval()
+        {
+            var dao = new CrsDbExportDao
+            {
+                QualaraDbFactory = factory,
+                RowExporterFactory = new ReflectionRowExporterFactory<RowExporter> { AssembliesToLookIn = new[] { typeof(RowExporter).Assembly }, QualaraDbFactory = factory },
+            };
+            var source = ExportSourceInfo.ExportMapRegion(new NumId(3L));
+            var columns = dao.GetFixedColumns(TrackType.QTL_TRACK, source)
+                .Where(c => new[] { "QtlName", "ConfidenceIntervalStart", "ConfidenceIntervalEnd" }.Contains(c.Name)).ToList();
+
+            var row = Assert.Single(dao.GetRows(TrackType.QTL_TRACK, new ExportRequest { ExportSourceInfo = source, Columns = columns }));
+
+            var values = columns.Select((c, i) => new { c.Name, Value = row.ColumnValues[i] }).ToDictionary(c => c.Name, c => c.Value);
+            Assert.Equal("qPH1.1", values["QtlName"]);
+            Assert.Equal(500d, Convert.ToDouble(values["ConfidenceIntervalStart"]));
+            Assert.Equal(2700d, Convert.ToDouble(values["ConfidenceIntervalEnd"]));
         }
 
         [Fact]

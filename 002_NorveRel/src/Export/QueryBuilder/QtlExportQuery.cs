@@ -74,8 +74,8 @@ namespace NorveRel.Export.QueryBuilder
             // When no confidence interval row exists, the interval collapses to the mapped start
             // position.
             SqlColumnName["ConfidenceIntervalStart"] = "nvl(qtli.ext_start_pos, mk.map_start_pos) as ext_start_pos";
-            // The end falls back to ext_start_pos first, then map_end_pos, then map_start_pos.
-            SqlColumnName["ConfidenceIntervalEnd"] = "nvl(nvl(qtli.ext_start_pos, mk.map_end_pos), map_start_pos) as ext_end_pos";
+            // The end falls back to map_end_pos, then map_start_pos.
+            SqlColumnName["ConfidenceIntervalEnd"] = "nvl(nvl(qtli.ext_end_pos, mk.map_end_pos), map_start_pos) as ext_end_pos";
         }
         #region protected Methods
         /// <summary>
