@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using JetBrains.Annotations;
+using Qualara;
 using Qualara.Common;
 using Qualara.Exceptions;
 using Qualara.Threading;
@@ -108,7 +109,7 @@ namespace Garvanor.Auth
                 return;
             }
 
-            if (providers.Any(p => p.Type != OAuthProviderType.AzureAd))
+            if (providers.Any(p => p.Type != OAuthProviderType.Microsoft))
             {
                 // disable auth for non-azure ad providers for now
                 var errDlg = new ErrorMessageForm
@@ -130,7 +131,7 @@ namespace Garvanor.Auth
                 
                 // Unsupported providers are dropped after the warning; sign-in continues with the
                 // Azure AD ones.
-                providers = providers.Where(p => p.Type == OAuthProviderType.AzureAd).ToList();
+                providers = providers.Where(p => p.Type == OAuthProviderType.Microsoft).ToList();
                 if(providers.Count == 0)
                 {
                     _exitFlag = true;

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Windows.Forms;
+using Qualara;
 using Qualara.Common;
 using Qualara.Exceptions;
 using Qualara.Threading;

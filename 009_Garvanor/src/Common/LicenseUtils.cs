@@ -46,8 +46,8 @@ namespace Garvanor.Common
 		{
 			if (license == null) return "<no license>";
 			string licensee;
-			string organization = license[LicenseInfo.EnumLicenseInfo.Licensee];
-			string licenseeOrganization = license[LicenseInfo.EnumLicenseInfo.LicenseeOrganization];
+			string organization = license[LicenseInfo.EnumLicenseInfo.General_Contact];
+			string licenseeOrganization = license[LicenseInfo.EnumLicenseInfo.General_CompanyName];
 			if (!string.IsNullOrEmpty(organization))
 			{
 				licensee = organization;
