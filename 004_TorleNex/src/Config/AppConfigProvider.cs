@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Configuration;
 using System.Deployment.Application;
 using System.Diagnostics;
+using System.Runtime.CompilerServices;
 using System.Linq;
 using System.Windows.Forms;
 using JetBrains.Annotations;
@@ -221,22 +222,34 @@ namespace TorleNex.Config
             Uri dir = null;
             try
             {
-                if (ApplicationDeployment.IsNetworkDeployed && ApplicationDeployment.CurrentDeployment != null)
-                {
-                    var deployment = ApplicationDeployment.CurrentDeployment;
-                    if (deployment.UpdateLocation != null)
-                    {
-                        dir = deployment.UpdateLocation;
-                    }
-                    else if (deployment.ActivationUri != null)
-                    {
-                        dir = deployment.ActivationUri;
-                    }
-                }
+                dir = GetClickOnceUri();
             }
             catch (Exception e)
             {
                 Trace.TraceWarning("Could not determine app deployment; ignoring it. Error message was {0}.", e.Message);
+            }
+            return dir;
+        }
+
+        /// <summary>
+        /// Apart from its caller, so that a runtime without ClickOnce (Mono) fails here, inside the
+        /// caller's try, when this method is compiled.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static Uri GetClickOnceUri()
+        {
+            Uri dir = null;
+            if (ApplicationDeployment.IsNetworkDeployed && ApplicationDeployment.CurrentDeployment != null)
+            {
+                var deployment = ApplicationDeployment.CurrentDeployment;
+                if (deployment.UpdateLocation != null)
+                {
+                    dir = deployment.UpdateLocation;
+                }
+                else if (deployment.ActivationUri != null)
+                {
+                    dir = deployment.ActivationUri;
+                }
             }
             return dir;
         }

@@ -20,21 +20,27 @@ namespace TorleNex.Config
             // Take ClickOnce activation arguments if available
             try
             {
-                var deployment = System.Deployment.Application.ApplicationDeployment.CurrentDeployment;
                 // The activation arguments come from the query string of the URI the app was
                 // launched with.
-                if (deployment != null)
+                var uri = GetActivationUri();
+                if (uri != null && !string.IsNullOrEmpty(uri.Query))
                 {
-                    var uri = deployment.ActivationUri;
-                    if (uri != null && !string.IsNullOrEmpty(uri.Query))
-                    {
-                        return ArgumentUtils.ParseQueryString(uri.Query);
-                    }
+                    return ArgumentUtils.ParseQueryString(uri.Query);
                 }
             } catch {}
 
             // Capture failed: fall back on base implementation
             return base.GetApplicationArguments();
+        }
+
+        /// <summary>
+        /// Apart from its caller, so that a runtime without ClickOnce (Mono) fails here, inside the
+        /// caller's try, when this method is compiled.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static System.Uri GetActivationUri()
+        {
+            return System.Deployment.Application.ApplicationDeployment.CurrentDeployment?.ActivationUri;
         }
     }
 }

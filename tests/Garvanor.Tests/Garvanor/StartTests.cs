@@ -1,12 +1,17 @@
+using System;
 using System.Configuration;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
+using System.Xml.Linq;
 using DevExpress.XtraEditors;
 using DevExpress.XtraSplashScreen;
 using DevExpress.XtraTab;
 using EvtaTo.Config;
 using Garvanor.Forms;
+using NorveRel.Config;
+using Qualara;
 using Qualara.Db;
 using Qualara.Threading;
 using Xunit;
@@ -57,6 +62,46 @@ namespace Garvanor.Tests.Garvanor
             Assert.Equal(section.DefaultConnection, local.Name);
             Assert.Equal(new global::Qualara.Db.MySql.MySqlConnectionProvider().ProviderName, local.ProviderName);
             Assert.Contains("Database=garvanor", local.ConnectionString);
+        }
+
+        /// <summary>
+        /// Main's first steps in a domain of the program's own, with the shipped configuration as
+        /// its application configuration: the launch arguments (no ClickOnce under Mono), the
+        /// configuration provider, and the connections as the environment reads them for Hades,
+        /// whose demo check refuses this direct database connection.
+        /// </summary>
+        [Fact]
+        public void StartReadsTheShippedConnectionThroughTheProgramsConfiguration()
+        {
+            var config = XDocument.Load(typeof(MainForm).Assembly.Location + ".config");
+            // The test host's binding redirects, as the program's build would write them.
+            if (config.Root.Element("runtime") == null)
+                config.Root.Add(XDocument.Load(typeof(StartTests).Assembly.Location + ".config").Root.Element("runtime"));
+            var path = Path.Combine(Path.GetTempPath(), "garvanor-start-" + Guid.NewGuid() + ".config");
+            config.Save(path);
+            var domain = AppDomain.CreateDomain("Garvanor", null,
+                new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = path });
+            try
+            {
+                domain.DoCallBack(StartUntilTheConnections);
+                Assert.Equal("DbResourceConfig " + new global::Qualara.Db.MySql.MySqlConnectionProvider().ProviderName
+                    + " Database=garvanor", domain.GetData("connections"));
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+                File.Delete(path);
+            }
+        }
+
+        private static void StartUntilTheConnections()
+        {
+            new global::TorleNex.Config.ClickOnceApplicationArgumentsProvider().GetApplicationArguments();
+            QualaraConfig.Instance.RegisterProvider("", new global::TorleNex.Config.AppConfigProvider());
+            var file = new XmlResourceConfigDao { Lenient = true }.LoadConfigFile((object)QualaraConfig.Instance);
+            var db = (DbResourceConfig)file.Groups.SelectMany(g => g.Connections).Single();
+            AppDomain.CurrentDomain.SetData("connections", db.GetType().Name + " " + db.ProviderName + " "
+                + db.ConnectionString.Split(';').Single(p => p.StartsWith("Database=")));
         }
 
         [Fact]
