@@ -347,7 +347,14 @@ namespace Garvanor
                 // Lets Console.WriteLine in the catch blocks reach the console the app was
                 // launched from. The return value is ignored, so a GUI launch without a parent
                 // console is fine.
-                AttachConsole(ATTACH_PARENT_PROCESS);//attach uses current process handles, called non-async, should have standard input/output/error handles
+                try
+                {
+                    AttachConsole(ATTACH_PARENT_PROCESS);//attach uses current process handles, called non-async, should have standard input/output/error handles
+                }
+                catch (Exception e) when (e is EntryPointNotFoundException || e is DllNotFoundException)
+                {
+                    // No Windows console API (Mono): the output already reaches the terminal.
+                }
                 Application.EnableVisualStyles();
                 Application.SetCompatibleTextRenderingDefault(false);
 
