@@ -65,13 +65,14 @@ namespace Garvanor.Tests.Garvanor
         }
 
         /// <summary>
-        /// Main's first steps in a domain of the program's own, with the shipped configuration as
-        /// its application configuration: the launch arguments (no ClickOnce under Mono), the
-        /// configuration provider, and the connections as the environment reads them for Hades,
-        /// whose demo check refuses this direct database connection.
+        /// Main's steps up to Hades' demo check, in a domain of the program's own with the shipped
+        /// configuration as its application configuration: the launch arguments (no ClickOnce under
+        /// Mono), the configuration provider, and the environment configured as Hades.Init
+        /// configures it. Its connections are the one direct database connection, which the demo
+        /// check refuses, so the start ends there.
         /// </summary>
         [Fact]
-        public void StartReadsTheShippedConnectionThroughTheProgramsConfiguration()
+        public void StartWithTheShippedConfigurationReachesTheDemoCheckWithADirectDbConnection()
         {
             var config = XDocument.Load(typeof(MainForm).Assembly.Location + ".config");
             // The test host's binding redirects, as the program's build would write them.
@@ -83,7 +84,7 @@ namespace Garvanor.Tests.Garvanor
                 new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = path });
             try
             {
-                domain.DoCallBack(StartUntilTheConnections);
+                domain.DoCallBack(StartUntilTheDemoCheck);
                 Assert.Equal("DbResourceConfig " + new global::Qualara.Db.MySql.MySqlConnectionProvider().ProviderName
                     + " Database=garvanor", domain.GetData("connections"));
             }
@@ -94,12 +95,23 @@ namespace Garvanor.Tests.Garvanor
             }
         }
 
-        private static void StartUntilTheConnections()
+        private static void StartUntilTheDemoCheck()
         {
             new global::TorleNex.Config.ClickOnceApplicationArgumentsProvider().GetApplicationArguments();
             QualaraConfig.Instance.RegisterProvider("", new global::TorleNex.Config.AppConfigProvider());
-            var file = new XmlResourceConfigDao { Lenient = true }.LoadConfigFile((object)QualaraConfig.Instance);
-            var db = (DbResourceConfig)file.Groups.SelectMany(g => g.Connections).Single();
+            var env = new global::EvtaTo.IoC.GarvanorEnvironment(new Funq.Container())
+            {
+                ApplicationVersion = "1.0",
+                ClientSidePlateStore = true,
+                MaintainUserSession = true,
+                TrackQueueProgress = true,
+                AdditionalAssemblies = new[] { typeof(MainForm).Assembly },
+                AdditionalResourceConfigTypes = new[] { typeof(MainForm), typeof(global::EvtaTo.Search.SolrSearch.SolrSearchDao) },
+                ExternalConfigFileNames = new[] { "config.jsv", "config.json" }
+            };
+            env.Configure();
+            var connections = env.TryGet<ConnectionGroupManager>().GetAllResourceConfigs().ToList();
+            var db = (DbResourceConfig)connections.Single();
             AppDomain.CurrentDomain.SetData("connections", db.GetType().Name + " " + db.ProviderName + " "
                 + db.ConnectionString.Split(';').Single(p => p.StartsWith("Database=")));
         }
