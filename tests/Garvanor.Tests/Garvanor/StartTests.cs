@@ -67,8 +67,9 @@ namespace Garvanor.Tests.Garvanor
         /// <summary>
         /// Main's steps up to Hades' demo check, in a domain of the program's own with the shipped
         /// configuration as its application configuration: the launch arguments (no ClickOnce under
-        /// Mono), the configuration provider, and the environment configured as Hades.Init
-        /// configures it. Its connections are the one direct database connection, which the demo
+        /// Mono), the configuration provider, then Hades.Init's steps before its check: the log
+        /// factory, the protocol buffers of the database values and the program's types, and the
+        /// environment configured as Init configures it. Its connections are the one direct database connection, which the demo
         /// check refuses, so the start ends there.
         /// </summary>
         [Fact]
@@ -99,6 +100,9 @@ namespace Garvanor.Tests.Garvanor
         {
             new global::TorleNex.Config.ClickOnceApplicationArgumentsProvider().GetApplicationArguments();
             QualaraConfig.Instance.RegisterProvider("", new global::TorleNex.Config.AppConfigProvider());
+            ServiceStack.Logging.LogManager.LogFactory = new ServiceStack.Logging.Log4Net.Log4NetFactory(true);
+            new global::EvtaTo.Util.AutoProtoConfigurator(new[] { typeof(global::EvtaTo.Db.DbProto).Assembly, typeof(MainForm).Assembly })
+                .Configure(ProtoBuf.Meta.RuntimeTypeModel.Default);
             var env = new global::EvtaTo.IoC.GarvanorEnvironment(new Funq.Container())
             {
                 ApplicationVersion = "1.0",
