@@ -69,8 +69,8 @@ namespace Garvanor.Tests.Garvanor
         /// configuration as its application configuration: the launch arguments (no ClickOnce under
         /// Mono), the configuration provider, then Hades.Init's steps before its check: the log
         /// factory, the protocol buffers of the database values and the program's types, and the
-        /// environment configured as Init configures it. Its connections are the one direct database connection, which the demo
-        /// check refuses, so the start ends there.
+        /// environment configured as Init configures it. Its connections are the one direct
+        /// database connection, which the demo check refuses, so the start ends there.
         /// </summary>
         [Fact]
         public void StartWithTheShippedConfigurationReachesTheDemoCheckWithADirectDbConnection()
