@@ -1,12 +1,17 @@
+using System;
 using System.Configuration;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
+using System.Xml.Linq;
 using DevExpress.XtraEditors;
 using DevExpress.XtraSplashScreen;
 using DevExpress.XtraTab;
 using EvtaTo.Config;
 using Garvanor.Forms;
+using NorveRel.Config;
+using Qualara;
 using Qualara.Db;
 using Qualara.Threading;
 using Xunit;
@@ -57,6 +62,62 @@ namespace Garvanor.Tests.Garvanor
             Assert.Equal(section.DefaultConnection, local.Name);
             Assert.Equal(new global::Qualara.Db.MySql.MySqlConnectionProvider().ProviderName, local.ProviderName);
             Assert.Contains("Database=garvanor", local.ConnectionString);
+        }
+
+        /// <summary>
+        /// Main's steps up to Hades' demo check, in a domain of the program's own with the shipped
+        /// configuration as its application configuration: the launch arguments (no ClickOnce under
+        /// Mono), the configuration provider, then Hades.Init's steps before its check: the log
+        /// factory, the protocol buffers of the database values and the program's types, and the
+        /// environment configured as Init configures it. Its connections are the one direct
+        /// database connection, which the demo check refuses, so the start ends there.
+        /// </summary>
+        [Fact]
+        public void StartWithTheShippedConfigurationReachesTheDemoCheckWithADirectDbConnection()
+        {
+            var config = XDocument.Load(typeof(MainForm).Assembly.Location + ".config");
+            // The test host's binding redirects, as the program's build would write them.
+            if (config.Root.Element("runtime") == null)
+                config.Root.Add(XDocument.Load(typeof(StartTests).Assembly.Location + ".config").Root.Element("runtime"));
+            var path = Path.Combine(Path.GetTempPath(), "garvanor-start-" + Guid.NewGuid() + ".config");
+            config.Save(path);
+            var domain = AppDomain.CreateDomain("Garvanor", null,
+                new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = path });
+            try
+            {
+                domain.DoCallBack(StartUntilTheDemoCheck);
+                Assert.Equal("DbResourceConfig " + new global::Qualara.Db.MySql.MySqlConnectionProvider().ProviderName
+                    + " Database=garvanor", domain.GetData("connections"));
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+                File.Delete(path);
+            }
+        }
+
+        private static void StartUntilTheDemoCheck()
+        {
+            new global::TorleNex.Config.ClickOnceApplicationArgumentsProvider().GetApplicationArguments();
+            QualaraConfig.Instance.RegisterProvider("", new global::TorleNex.Config.AppConfigProvider());
+            ServiceStack.Logging.LogManager.LogFactory = new ServiceStack.Logging.Log4Net.Log4NetFactory(true);
+            new global::EvtaTo.Util.AutoProtoConfigurator(new[] { typeof(global::EvtaTo.Db.DbProto).Assembly, typeof(MainForm).Assembly })
+                .Configure(ProtoBuf.Meta.RuntimeTypeModel.Default);
+            var env = new global::EvtaTo.IoC.GarvanorEnvironment(new Funq.Container())
+            {
+                ApplicationVersion = "1.0",
+                ClientSidePlateStore = true,
+                MaintainUserSession = true,
+                TrackQueueProgress = true,
+                AdditionalAssemblies = new[] { typeof(MainForm).Assembly },
+                AdditionalResourceConfigTypes = new[] { typeof(MainForm), typeof(global::EvtaTo.Search.SolrSearch.SolrSearchDao) },
+                ExternalConfigFileNames = new[] { "config.jsv", "config.json" }
+            };
+            env.Configure();
+            var connections = env.TryGet<ConnectionGroupManager>().GetAllResourceConfigs().ToList();
+            var db = (DbResourceConfig)connections.Single();
+            AppDomain.CurrentDomain.SetData("connections", db.GetType().Name + " " + db.ProviderName + " "
+                + db.ConnectionString.Split(';').Single(p => p.StartsWith("Database=")));
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System;
+using Qualara;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
@@ -389,7 +390,7 @@ namespace Garvanor.Controls.MultiMap
         {
             get
             {
-                return MultiMapUpdate.ReferenceLine | MultiMapUpdate.SelectedSpan | exportController.SupportedUpdates;
+                return MultiMapUpdate.Reference | MultiMapUpdate.SelectedSpan | exportController.SupportedUpdates;
             }
         }
 
@@ -400,7 +401,7 @@ namespace Garvanor.Controls.MultiMap
             // & binds tighter than |, so this evaluates as (updates & ReferenceLine) |
             // SelectedSpan. That value is always greater than 0, so the span is refreshed on every
             // update.
-            if ((updates & MultiMapUpdate.ReferenceLine | MultiMapUpdate.SelectedSpan) > 0)
+            if ((updates & MultiMapUpdate.Reference | MultiMapUpdate.SelectedSpan) > 0)
             {
                 UpdateReferenceSpan();
             }
