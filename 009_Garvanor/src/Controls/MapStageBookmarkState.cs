@@ -65,5 +65,18 @@ namespace Garvanor.Controls
 				PlateStates = state.PlateStates;
 			}
 		}
+
+		/// <summary>A deep copy, made by writing the state out and reading it back.</summary>
+		public object Clone()
+		{
+			using (var stream = new MemoryStream())
+			{
+				WriteBytes(stream);
+				stream.Position = 0;
+				var copy = new MapStageBookmarkState();
+				copy.ReadBytes(stream);
+				return copy;
+			}
+		}
 	}
 }

@@ -5,6 +5,7 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using Qualara;
 using Qualara.Authorization;
 using Qualara.Cache.Object;
 using Qualara.Collections.Generic;
@@ -152,7 +153,7 @@ namespace Garvanor.Controls.Bookmarks
 
 			// A newly attached view gets list, availability and busy flags at once, so it can sync
 			// with the current state without waiting for the next task.
-			view.Update(new BookmarkUpdateArgs(BookmarkUpdate.BM_LIST_CHANGED | BookmarkUpdate.BM_AVAILABILITY | BookmarkUpdate.BM_BUSY_STATE_CHANGED, null, null));
+			view.Update(new BookmarkUpdateArgs(BookmarkUpdate.LIST_CHANGED | BookmarkUpdate.STATUS_CHANGED | BookmarkUpdate.BUSY, null, null));
 		}
 
 		public void DetachView(IBookmarkView view)
@@ -193,7 +194,7 @@ namespace Garvanor.Controls.Bookmarks
 			if (BookmarksAvailable != null)
 				return BookmarkUpdate.NONE;
 			BookmarksAvailable = BookmarksDao.GetStatus().Available;
-			return BookmarkUpdate.BM_AVAILABILITY;
+			return BookmarkUpdate.STATUS_CHANGED;
 		}
 
 		/// <summary>
@@ -290,7 +291,7 @@ namespace Garvanor.Controls.Bookmarks
 					this.bookmarks.AddRange(bookmarks);
 				BookmarksLoaded = true;
 			}
-			return BookmarkUpdate.BM_LIST_CHANGED;
+			return BookmarkUpdate.LIST_CHANGED;
 		}
 
 		/// <summary>
@@ -313,7 +314,7 @@ namespace Garvanor.Controls.Bookmarks
 				if (BookmarksAvailable == false || status.IsCancelled())
 					return updateFlags;
 				if (DoAddBookmark(args.Bookmark, status))
-					updateFlags |= BookmarkUpdate.BM_LIST_CHANGED | BookmarkUpdate.BM_DATA_CHANGED;
+					updateFlags |= BookmarkUpdate.LIST_CHANGED | BookmarkUpdate.BOOKMARK_UPDATED;
 				return updateFlags;
 			},
 				null,
@@ -428,7 +429,7 @@ namespace Garvanor.Controls.Bookmarks
 				}
 
 				// Throwing here sends the task into the error path. The custom error handler runs
-				// and views receive GENERIC_ERROR; the success handler does not run.
+				// and views receive ERROR; the success handler does not run.
 				if (matchingHosts.Count <= 0)
 					throw new QualaraException("Unknown bookmark category \"" + args.Bookmark.Category + "\" (bookmark was \"" + args.Bookmark.Label + "\", state was \"" +
 					                       args.Bookmark.BookmarkState?.GetType().FullName + "\")");
@@ -494,7 +495,7 @@ namespace Garvanor.Controls.Bookmarks
 						removed = bookmarks.RemoveWhere(b => EqualByHash(b, args.Bookmark));
 					}
 					if (removed > 0)
-						updateFlags |= BookmarkUpdate.BM_LIST_CHANGED;
+						updateFlags |= BookmarkUpdate.LIST_CHANGED;
 				}
 
 				return updateFlags;
@@ -568,11 +569,11 @@ namespace Garvanor.Controls.Bookmarks
 					// emulates upsert
 					success = DoAddBookmark(args.Bookmark, status);
 					if (success)
-						updateFlags |= BookmarkUpdate.BM_LIST_CHANGED;
+						updateFlags |= BookmarkUpdate.LIST_CHANGED;
 				}
 
 				if (success)
-					updateFlags |= BookmarkUpdate.BM_DATA_CHANGED;
+					updateFlags |= BookmarkUpdate.BOOKMARK_UPDATED;
 				return updateFlags;
 			},
 				null,
@@ -595,9 +596,9 @@ namespace Garvanor.Controls.Bookmarks
 					if (BookmarksAvailable == false || status.IsCancelled())
 						return updateFlags;
 					var bookmarkData = BookmarksDao.LoadBookmark(args.BookmarkHash);
-					// BM_DATA_LOADED is set even when nothing was found. Views must check the
+					// BOOKMARK_LOADED_BY_HASH is set even when nothing was found. Views must check the
 					// bookmark in the update args, which stays null in that case.
-					updateFlags |= BookmarkUpdate.BM_DATA_LOADED;
+					updateFlags |= BookmarkUpdate.BOOKMARK_LOADED_BY_HASH;
 					var b = bookmarkData?.Bookmark;
 					if (b != null)
 					{
@@ -616,9 +617,9 @@ namespace Garvanor.Controls.Bookmarks
 						}
 						else
 						{
-							// An unreadable state version is reported with IMPORT_FORMAT, and no
+							// An unreadable state version is reported with UNSUPPORTED_VERSION, and no
 							// bookmark is set on the args.
-							updateFlags |= BookmarkUpdate.IMPORT_FORMAT;
+							updateFlags |= BookmarkUpdate.UNSUPPORTED_VERSION;
 						}
 					}
 
@@ -716,7 +717,7 @@ namespace Garvanor.Controls.Bookmarks
 		private void HandleError(IBookmarkArgs args, Exception error)
 		{
 			SessionLogger.LogExceptionAsync(Logger, error, null);
-			var updateFlags = BookmarkUpdate.GENERIC_ERROR;
+			var updateFlags = BookmarkUpdate.ERROR;
 			updateFlags |= UpdateBusyCount(-1);
 			UpdateViews(new BookmarkUpdateArgs(updateFlags, args.Bookmark, error));
 		}
@@ -815,7 +816,7 @@ namespace Garvanor.Controls.Bookmarks
 			if (Queue.EnqueueTask(taskInfo, arg, true, bookmarksBucket))
 			{
 				var updateFlags = UpdateBusyCount(1);
-				if ((updateFlags & BookmarkUpdate.BM_BUSY_STATE_CHANGED) != 0)
+				if ((updateFlags & BookmarkUpdate.BUSY) != 0)
 					UpdateViews(new BookmarkUpdateArgs(updateFlags, null, null));
 			}
 
@@ -831,7 +832,7 @@ namespace Garvanor.Controls.Bookmarks
 				// The flag is returned only when the count crosses zero in either direction, for
 				// example 0 -> 1 or 1 -> 0. Views are therefore told only when the busy state
 				// actually changes, not on every task.
-				return (busyCount > 0) != wasBusy ? BookmarkUpdate.BM_BUSY_STATE_CHANGED : BookmarkUpdate.NONE;
+				return (busyCount > 0) != wasBusy ? BookmarkUpdate.BUSY : BookmarkUpdate.NONE;
 			}
 		}
 
