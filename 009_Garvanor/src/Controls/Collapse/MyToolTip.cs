@@ -25,7 +25,7 @@ namespace Garvanor.Controls.Collapse {
         Font font = Globals.FontLabel;
         SizeF size = gr.MeasureString(TooltipText, font);
         Rectangle widen = new Rectangle(position.X, position.Y, (int)(size.Width + 6), (int)(size.Height + 4));
-        gr.DrawFilledRoundRectWithShadow(Pens.Gray, Brushes.LightGoldenrodYellow, widen, 3);
+        gr.DrawFilledRectangleWithShadow(Pens.Gray, Brushes.LightGoldenrodYellow, widen, cornerRadius: 3);
         gr.DrawString(TooltipText, Globals.FontLabel, Brushes.Black, position.X + 3, position.Y + 2);
       }
     }
