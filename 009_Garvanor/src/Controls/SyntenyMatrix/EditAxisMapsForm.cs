@@ -67,8 +67,8 @@ namespace Garvanor.Controls.SyntenyMatrix
         {
             get
             {
-                return MultiMapUpdate.SelectionContainsUpdates | MultiMapUpdate.AvailableMapsUpdates |
-                       MultiMapUpdate.MapOrderUpdates | MultiMapUpdate.FeatureCountUpdates;
+                return MultiMapUpdate.DisplayedLines | MultiMapUpdate.AvailableLines |
+                       MultiMapUpdate.SortOrder | MultiMapUpdate.Features;
             }
         }
 
@@ -90,13 +90,13 @@ namespace Garvanor.Controls.SyntenyMatrix
             var shouldFilter = false;
 
             IList<IVarietyLine> newSelectedMaps = null;
-            if ((updates | MultiMapUpdate.AvailableMapsUpdates) != 0)
+            if ((updates | MultiMapUpdate.AvailableLines) != 0)
             {
                 allMaps = xAxis ? controller.GetAvailableXAxisMaps() : controller.GetAvailableYAxisMaps();
                 shouldFilter = true;
             }
             
-            if ((updates | MultiMapUpdate.SelectionContainsUpdates) != 0)
+            if ((updates | MultiMapUpdate.DisplayedLines) != 0)
             {
                 var selected = xAxis ? controller.GetXAxisMaps() : controller.GetYAxisMaps();
                 if (selected == null)
