@@ -343,8 +343,8 @@ namespace EvtaTo.Tree
         }
 
         /// <summary>
-        /// Probes a server without an existing client and reports one of several states: Running,
-        /// NotRunning, Unauthorized, Inaccessible or Timeout. A failed probe reports long.MaxValue
+        /// Probes a server without an existing client and reports one of several states: Online,
+        /// Offline, InvalidLogin, Error or Timeout. A failed probe reports long.MaxValue
         /// as its elapsed time, which makes it rank last when results are compared by latency.
         /// </summary>
         public static ResourcePollResult PollCerberus(ApiResourceConfig cfg, IUserResolver resolver)
@@ -386,7 +386,7 @@ namespace EvtaTo.Tree
                 long elapsed = sw.ElapsedMilliseconds;
 
                 // The version check gets its own try block. A failure there is reported as a
-                // server problem while the status stays Running, because the server has already
+                // server problem while the status stays Online, because the server has already
                 // answered.
                 try
                 {
@@ -424,15 +424,15 @@ namespace EvtaTo.Tree
             }
             catch (WebServiceException wse)
             {
-                // Preserves the server-side stack trace. An HTTP 401 is reported as Unauthorized,
-                // and any other service error as Inaccessible.
+                // Preserves the server-side stack trace. An HTTP 401 is reported as InvalidLogin,
+                // and any other service error as Error.
                 var exception = new QualaraExceptionWithStackTrace(wse.GetType().Name + ": " + wse.ErrorMessage, wse, wse.ServerStackTrace);
                 return new ResourcePollResult(wse.StatusCode == 401 ? ResourcePollResult.Status.InvalidLogin : ResourcePollResult.Status.Error, exception, long.MaxValue, null);
             }
             catch (System.TimeoutException te)
             {
                 // This must come before the general Exception catch, or timeouts would be reported
-                // as Inaccessible.
+                // as Error.
                 return new ResourcePollResult(ResourcePollResult.Status.Timeout, te, long.MaxValue, null);
             }
             catch (System.Exception ex)
