@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using EvtaTo.Search.SolrSearch;
 using NorveRel.Search;
 using NorveRel.Search.SolrSearch;
@@ -17,25 +16,35 @@ namespace Garvanor.Tests.EvtaTo
                       + BaseSolrItem.FIELD_NAME_MAP_NAME + "\": \"chr1\", \"" + AnnotSolrItem.FIELD_NAME_START + "\": 100, \""
                       + AnnotSolrItem.FIELD_NAME_END + "\": 200}";
             var answer = "{\"responseHeader\": {\"status\": 0}, \"response\": {\"numFound\": 1, \"start\": 0, \"docs\": [" + doc + "]}}";
-            using (var server = new LocalHttpServer(r => Tuple.Create(200, "application/json", answer)))
+            // The database search DAO, which the search chain holds beside it, registers the subject
+            // and topic pairs that queries are validated against, bound to the first DAO made; the
+            // pairs are put back afterwards so that a later test's DAO registers its own.
+            var handlers = CrsDbSearchDao.SearchHandlers;
+            try
             {
-                var loader = new SolrSearchConfigLoader();
-                loader.SetConfig(new SolrSearchResourceConfig { Name = "Solr.local", ServerUrl = server.BaseUrl, CoreName = "garvanor" });
-                var dao = new SolrSearchDao { ConfigLoader = loader };
-                // The database search DAO, which the search chain holds beside it, registers the
-                // subject and topic pairs that queries are validated against.
-                new CrsDbSearchDao();
+                if (handlers == null)
+                    new CrsDbSearchDao();
+                using (var server = new LocalHttpServer(r => Tuple.Create(200, "application/json", answer)))
+                {
+                    var loader = new SolrSearchConfigLoader();
+                    loader.SetConfig(new SolrSearchResourceConfig { Name = "Solr.local", ServerUrl = server.BaseUrl, CoreName = "garvanor" });
+                    var dao = new SolrSearchDao { ConfigLoader = loader };
 
-                var result = dao.ExecuteSearch(new SearchQuery { Subject = SearchSubject.ANNOT, Topic = SearchTopic.NAME, Keywords = "waxy" });
+                    var result = dao.ExecuteSearch(new SearchQuery { Subject = SearchSubject.ANNOT, Topic = SearchTopic.NAME, Keywords = "waxy" });
 
-                Assert.True(result.Success, result.Message + " " + result.ErrorDetails?.FullMessage);
-                Assert.Equal(1, result.TotalHits);
-                var hit = Assert.IsType<AnnotSearchHit>(Assert.Single(result.Hits));
-                Assert.Equal("waxy", hit.Name);
-                // The index holds one-based positions; the hit is zero-based.
-                Assert.Equal(99, hit.Start);
-                Assert.Equal("/garvanor/select", server.Requests[0].PathAndQuery);
-                Assert.Contains("waxy", server.Requests[0].Body);
+                    Assert.True(result.Success, result.Message + " " + result.ErrorDetails?.FullMessage);
+                    Assert.Equal(1, result.TotalHits);
+                    var hit = Assert.IsType<AnnotSearchHit>(Assert.Single(result.Hits));
+                    Assert.Equal("waxy", hit.Name);
+                    // The index holds one-based positions; the hit is zero-based.
+                    Assert.Equal(99, hit.Start);
+                    Assert.Equal("/garvanor/select", server.Requests[0].PathAndQuery);
+                    Assert.Contains("waxy", server.Requests[0].Body);
+                }
+            }
+            finally
+            {
+                CrsDbSearchDao.SearchHandlers = handlers;
             }
         }
     }
