@@ -290,6 +290,14 @@ namespace Qualara.GUI
         }
 
         /// <summary>
+        /// A shiny button in the colour as the filter renders it (faded, say).
+        /// </summary>
+        public static void DrawShinyButton(this Graphics g, Rectangle rect, Color color, int radius, string text, GdiFilter filter)
+        {
+            g.DrawShinyButton(rect, filter == null ? color : filter.GetColor(color), radius, text);
+        }
+
+        /// <summary>
         /// The colour's relative luminance (0 for black, 1 for white), as contrast rules weigh it.
         /// </summary>
         public static double CalculateRelativeLuminance(this Color color)

@@ -1091,7 +1091,7 @@ namespace Garvanor.Controls.MultiMap
             if (buttons != MouseButtons.Left)
                 return false;
 
-            var parentController = Parent?.ParentController;
+            var parentController = Parent?.ParentController as IMultiMapController;
 
             if (checkBoxRef.HandleClick(p))
             {

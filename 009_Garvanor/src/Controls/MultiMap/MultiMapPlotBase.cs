@@ -111,9 +111,9 @@ namespace Garvanor.Controls.MultiMap
 		protected virtual LayoutOptions CreateLineOptions(IVarietyLine line)
 		{
 			return new LayoutOptions(
-				refDistUnitsTotal:	line != null && line.DistanceUnit == DistanceUnitTypes.CM_DU && Math.Abs(line.Length) > double.Epsilon ? line.Length : double.NaN,
-				refNotes:			line != null ? line.DisplayName : null,
-				preserveAspectRatio: false
+				weight:				line != null && line.DistanceUnit == DistanceUnitTypes.CM_DU && Math.Abs(line.Length) > double.Epsilon ? line.Length : double.NaN,
+				name:				line != null ? line.DisplayName : null,
+				inverted:			false
 				);
 		}
 

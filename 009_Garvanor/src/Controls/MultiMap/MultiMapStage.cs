@@ -2101,16 +2101,16 @@ namespace Garvanor.Controls.MultiMap
         {
             LineElement lineElement = lineElements?.FirstOrDefault( el => ReferenceEquals( customElement, el ) );
             if (lineElement == null) return;
-            animator.Animate( lineElement, period, 
-                AnimationUtils.BuildLinearInterpolation( customPoints ), true );
+            var interpolation = AnimationUtils.BuildLinearInterpolation( customPoints );
+            animator.Animate( lineElement, period, t => interpolation( t ), true );
         }
 
         private void Animate(IEnumerable<Point> customPoints,
             
             int period = ANIMATION_PERIOD_MILLIS)
         {
-            animator.Animate( this, period, 
-                AnimationUtils.BuildLinearInterpolation( customPoints, LinearInterpolate ), true );
+            var interpolation = AnimationUtils.BuildLinearInterpolation( customPoints, LinearInterpolate );
+            animator.Animate( this, period, t => interpolation( t ), true );
         }
 
         public void RemoveAllPlates()

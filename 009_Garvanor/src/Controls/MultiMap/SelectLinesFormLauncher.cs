@@ -13,6 +13,11 @@ namespace Garvanor.Controls.MultiMap {
 
     public class SelectLinesFormLauncher : SingletonFormController<SelectLinesForm> {
 
+        /// <summary>
+        /// The one key under which the launcher keeps its form.
+        /// </summary>
+        private static readonly object SINGLETON_KEY = new object();
+
         public SelectLinesFormLauncher() :
             base(CreateForm, MainForm.MainFormInstance) {
         }
@@ -21,6 +26,13 @@ namespace Garvanor.Controls.MultiMap {
         /// Every new form is registered as a view with the multi-map controller at creation, which
         /// Form_Closed undoes.
         /// </summary>
+        /// <summary>
+        /// Shows the form, made when none is open, and lets the caller set it up.
+        /// </summary>
+        public SelectLinesForm Show(FormInitHandler init) {
+            return Show(SINGLETON_KEY, null, init);
+        }
+
         private static SelectLinesForm CreateForm() {
             SelectLinesForm ret = new SelectLinesForm();
             ret.FormClosed += Form_Closed;
