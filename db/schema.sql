@@ -755,6 +755,7 @@ CREATE TABLE xref_db (
 );
 
 CREATE TABLE term_xref (
+  term_xref_id BIGINT AUTO_INCREMENT PRIMARY KEY,
   term_id BIGINT NOT NULL,
   xref_db_key VARCHAR(64),
   xref_term_id VARCHAR(255)
@@ -787,7 +788,8 @@ CREATE TABLE qtl (
   right_marker_id BIGINT,
   peak_marker_id BIGINT,
   peak_pos DOUBLE,
-  avg_lod DOUBLE
+  avg_lod DOUBLE,
+  open_ended CHAR(1)
 );
 
 CREATE TABLE qtl_qualifier (
@@ -800,7 +802,8 @@ CREATE TABLE qtl_qualifier (
 CREATE TABLE qtl_confidence_interval (
   mapping_id BIGINT NOT NULL,
   ext_start_pos DOUBLE,
-  ext_end_pos DOUBLE
+  ext_end_pos DOUBLE,
+  mapping_peak_pos DOUBLE
 );
 
 -- Genotyped libraries, SNPs, coverage

@@ -223,9 +223,9 @@ INSERT INTO term_synonym (term_synonym_id, term_id, display_name, synonym_scope,
 INSERT INTO xref_db (xref_db_key, xref_db_name, home_url, link_url_pattern, link_url_sample) VALUES
   ('TO', 'Trait Ontology', NULL, NULL, NULL);
 
-INSERT INTO term_xref (term_id, xref_db_key, xref_term_id) VALUES
-  (2, 'TO', '0000207'),
-  (3, 'TO', '0002616');
+INSERT INTO term_xref (term_xref_id, term_id, xref_db_key, xref_term_id) VALUES
+  (1, 2, 'TO', '0000207'),
+  (2, 3, 'TO', '0002616');
 
 INSERT INTO treatment (treatment_id, treatment_name, description) VALUES
   (1, 'field', 'Field trial, spring sowing');
@@ -253,9 +253,9 @@ INSERT INTO mk_mapping (mapping_id, marker_id, qtl_id, track_id, display_name, a
   (8, NULL, 1, 3, 'qPH1.1', 'seed', 800, 2400, NULL, NULL, 4.2, 'LOD'),
   (9, NULL, 2, 6, 'qFT2.1', 'seed', 900, 2100, NULL, NULL, 6.8, 'LOD');
 
-INSERT INTO qtl_confidence_interval (mapping_id, ext_start_pos, ext_end_pos) VALUES
-  (8, 500, 2700),
-  (9, 600, 2400);
+INSERT INTO qtl_confidence_interval (mapping_id, ext_start_pos, ext_end_pos, mapping_peak_pos) VALUES
+  (8, 500, 2700, 1512.5),
+  (9, 600, 2400, 1487.5);
 
 INSERT INTO general_trait (general_trait_id, general_trait_name, description, r, g, b) VALUES
   (1, 'Development', 'Growth and development', 90, 90, 200);

@@ -621,7 +621,7 @@ where  tr.term_id = :TermId and child_term.is_obsolete = 0".Trim();
 
         public static List<TraitTermXRef> GetTraitTermDbXRefs(QualaraDb db, NumId traitTermId)
         {
-            // Whether XREF_DBs exists is decided on the first call and kept in a static for the
+            // Whether XREF_DB exists is decided on the first call and kept in a static for the
             // life of the process, for every connection. A later schema change on another database
             // is not seen.
             if (DbXrefExists == null)
@@ -660,7 +660,7 @@ where  tr.term_id = :TermId and child_term.is_obsolete = 0".Trim();
 
         public static bool HasDbXrefTable(QualaraDb db)
         {
-            return QualaraDbHelper.TablesExist(db, "XREF_DBs");
+            return QualaraDbHelper.TablesExist(db, "XREF_DB");
         }
 
         private static TraitTermXRef PopulateTermXRef(QualaraResultSet resultSet)

@@ -9,6 +9,7 @@ using NorveRel.Qtl;
 using NorveRel.Search;
 using NorveRel.Session;
 using NorveRel.Synteny;
+using NorveRel.Term;
 using NorveRel.Tree;
 using Qualara.Common;
 using Qualara.Db;
@@ -130,7 +131,24 @@ namespace Garvanor.Tests.NorveRel
             Assert.Equal(new[] { "Ler-0", "Col-0" }, new[] { qtl.MaleParent, qtl.FemaleParent });
             Assert.Equal(new[] { "At_snp_101", "At_snp_102" }, new[] { qtl.LeftMarker, qtl.RightMarker });
             Assert.Equal(new NumId(2L), qtl.TraitId);
+            // the seeded peak 1512.5, 0-based on a bp map like the other positions
+            Assert.Equal(1511.5, qtl.PrecisePeakPos);
             Assert.True(qtl.ExtStartPos < qtl.StartPos && qtl.EndPos < qtl.ExtEndPos);
+        }
+
+        [Fact]
+        public void TraitTermComesBackWithItsParentSynonymAndCrossReference()
+        {
+            var dao = new QualaraDbTraitTermDao { QualaraDbFactory = factory };
+
+            var term = dao.GetTraitTermDetails(new NumId(2L), loadXRefs: true);
+
+            Assert.True(dao.SupportsTermXRefs());
+            Assert.Equal("plant trait", Assert.Single(term.ParentTermRelations).TraitTerm.Name);
+            Assert.Equal("stature", Assert.Single(term.TermSynonyms).Name);
+            var xref = Assert.Single(term.TermXrefs);
+            Assert.Equal("0000207", xref.XRefTermId);
+            Assert.Equal("Trait Ontology", xref.DbXRef.Description);
         }
 
         [Fact]
