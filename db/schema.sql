@@ -50,6 +50,13 @@ CREATE TABLE chromosome (
   tax_id INT
 );
 
+-- the kinds of storage a sequence can be kept in (the export checks for this table beside
+-- storage_config)
+CREATE TABLE storage_type (
+  storage_type VARCHAR(64) NOT NULL PRIMARY KEY,
+  description VARCHAR(4000)
+);
+
 CREATE TABLE storage_config (
   storage_id BIGINT AUTO_INCREMENT PRIMARY KEY,
   storage_type VARCHAR(64),

@@ -25,6 +25,9 @@ INSERT INTO chromosome (chromosome_id, chrom_name, chrom_length, centro_pos, tax
   (4, 'A02', 5000, 2400, 3711);
 
 -- The genome sequences are kept in the database itself (the sequence DAOs read genome_dna.seq).
+INSERT INTO storage_type (storage_type, description) VALUES
+  ('Database', 'Sequence held in genome_dna.seq');
+
 INSERT INTO storage_config (storage_id, storage_type, config_value, priority) VALUES
   (1, 'Database', NULL, 1);
 
