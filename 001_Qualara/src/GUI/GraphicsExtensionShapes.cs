@@ -37,6 +37,30 @@ namespace Qualara.GUI
         }
 
         /// <summary>
+        /// The rectangle with its left and right cut to <paramref name="extent"/> pixels either
+        /// side of <paramref name="center"/>, so that a shape drawn zoomed in still reaches past
+        /// the edges of a view centred there.
+        /// </summary>
+        public static Rectangle SafeRectH(this Rectangle r, int center, int extent)
+        {
+            int left = Math.Max(r.Left, center - extent);
+            int right = Math.Min(r.Right, center + extent);
+            return new Rectangle(left, r.Y, Math.Max(0, right - left), r.Height);
+        }
+
+        /// <summary>
+        /// The smallest rectangle holding both; an empty one adds nothing.
+        /// </summary>
+        public static RectangleF SafeUnion(this RectangleF a, RectangleF b)
+        {
+            if (a.IsEmpty)
+                return b;
+            if (b.IsEmpty)
+                return a;
+            return RectangleF.Union(a, b);
+        }
+
+        /// <summary>
         /// The rectangle grown by a pixel on every side, so that a hairline element can still be
         /// hit with the mouse.
         /// </summary>
