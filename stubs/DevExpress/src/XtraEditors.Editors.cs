@@ -358,6 +358,16 @@ namespace DevExpress.XtraEditors
         public bool IncrementalSearch { get; set; }
         public int CheckedItemsCount => Items.Count(i => i.CheckState == CheckState.Checked);
 
+        private SelectionMode selectionMode = SelectionMode.One;
+
+        /// <summary>The selection mode asked for. A check list box selects one item at most, so
+        /// the multiple modes are kept here and select one item.</summary>
+        public new SelectionMode SelectionMode
+        {
+            get => selectionMode;
+            set { selectionMode = value; base.SelectionMode = value == SelectionMode.None ? SelectionMode.None : SelectionMode.One; }
+        }
+
         private SortOrder sortOrder;
 
         /// <summary>Shows the items sorted by their text; None keeps their order.</summary>
