@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using EvvoLia.Annotation;
+using Qualara.Common;
 using Qualara.Db;
 using Qualara.GUI;
 using Qualara.IO;

@@ -13,7 +13,6 @@ using TorleNex.Menu;
 using LandaNor.Balloon;
 using JetBrains.Annotations;
 using Garvanor.Elements;
-using Garvanor.Sequence;
 using Garvanor.Tracks;
 
 namespace Garvanor.Controls.Collapse {
