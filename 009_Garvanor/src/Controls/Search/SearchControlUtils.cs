@@ -56,23 +56,6 @@ namespace Garvanor.Controls.Search
             return resultLabel;
         }
 
-        /// <summary>
-        /// The label of a result: its hits counted against the server's total and the row limit.
-        /// </summary>
-        public static string FormatResultsLabel(ISearchResult result, int maxRows = -1)
-        {
-            return FormatResultsLabel(result.Hits?.Count ?? 0, result.Query.Keywords, maxRows, result.TotalHits, result.SearchTimeMillisec);
-        }
-
-        /// <summary>
-        /// The selected hit when exactly one row is selected; otherwise null.
-        /// </summary>
-        public static T GetSingleSelectedHit<T>(QuickSearchGridEx grid) where T : class
-        {
-            var hits = grid.GetSelectedItems<T>();
-            return hits != null && hits.Count == 1 ? hits[0] : null;
-        }
-
         public static string FormatKeywordResult(string keywords, int resultLength)
         {
             string result = string.Empty;
