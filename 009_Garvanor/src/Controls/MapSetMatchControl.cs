@@ -12,6 +12,7 @@ using NorveRel.CommonModels;
 using NorveRel.Match;
 using NorveRel.Tree;
 using TorleNex;
+using TorleNex.DevEx;
 using DevExpress.Utils;
 using DevExpress.XtraEditors;
 using LandaNor;

@@ -15,6 +15,7 @@ using Garvanor.Elements.Tracks;
 using Garvanor.Tracks;
 using Garvanor.Tracks.Annot;
 using Garvanor.Tracks.Colors;
+using Garvanor.Files;
 
 namespace Garvanor.Controls.BirdEye
 {

@@ -16,6 +16,7 @@ using Garvanor.Tracks;
 using Garvanor.Tracks.Bed;
 using System.Linq;
 using System;
+using Garvanor.Files;
 
 namespace Garvanor.Controls.BirdEye
 {

@@ -17,6 +17,7 @@ using JetBrains.Annotations;
 using Garvanor.Elements.Tracks;
 using Garvanor.Tracks;
 using Garvanor.Tracks.Annot;
+using Garvanor.Files;
 
 namespace Garvanor.Controls.BirdEye
 {
@@ -186,7 +187,7 @@ namespace Garvanor.Controls.BirdEye
 			// A warning is raised when either end lies outside the map span, matching the drawing
 			// filter.
 			return mappings.Where(mapping => !MapSpan.Contains(mapping.StartPos) || !MapSpan.Contains(mapping.EndPos))
-				.Select(mapping => new FileParseMessage(mapping.LineNo, ErrorSeverity.WARN, "Feature \"{0}\" at {1}..{2} falls outside of map \"{3}\"", mapping.MappingName, mapping.StartPos, mapping.EndPos, mapping.MapName));
+				.Select(mapping => new FileParseMessage(mapping.LineNo, ErrorSeverity.Warning, "Feature \"{0}\" at {1}..{2} falls outside of map \"{3}\"", mapping.MappingName, mapping.StartPos, mapping.EndPos, mapping.MapName));
 		}
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -256,14 +257,14 @@ namespace Garvanor.Controls.BirdEye
 
 							// An exon covering the whole span is added so each marker renders as a
 							// single block; an undefined strand is treated as forward.
-							Exon exon = new Exon(geneCoords.Span.Start, geneCoords.Span.End, geneCoords.Span.Ori == ORI.UNDEFINED ? ORI.FORWARD : geneCoords.Span.Ori);
+							Exon exon = new Exon(geneCoords.Span.Start, geneCoords.Span.End, geneCoords.Span.Ori == ORI.NO ? ORI.DIR : geneCoords.Span.Ori);
 							geneCoords.AddExonOnly(exon);
 							geneCoords.ReorderExons();
 							geneCoords.Span.Name = interval.Name;
-							if (geneCoords.Span.Ori == ORI.UNDEFINED)
+							if (geneCoords.Span.Ori == ORI.NO)
 							{
-								geneCoords.Span.Ori = ORI.FORWARD;
-								geneCoords.Exons[0].Ori = ORI.FORWARD;
+								geneCoords.Span.Ori = ORI.DIR;
+								geneCoords.Exons[0].Ori = ORI.DIR;
 							}
 
 							geneCoords.Color = markerIntervalModel.Color;
@@ -277,7 +278,7 @@ namespace Garvanor.Controls.BirdEye
 								// Relative position times 1000 gives the bin; on a 0..1,000,000
 								// map a start of 2,500 lands in bin 2.
 								int roundedStartRelPos = (int)(findStartRelPos * ANNOT_BIN_COUNT);
-								if (geneCoords.Span.Ori == ORI.REVERSE)
+								if (geneCoords.Span.Ori == ORI.OPP)
 								{
 									if (!histogramMinus.ContainsKey(roundedStartRelPos))
 									{

@@ -9,6 +9,7 @@ using NorveRel.CommonModels;
 using NorveRel.QtlModels;
 using Garvanor.Elements.Tracks;
 using Garvanor.Tracks;
+using Garvanor.Files;
 
 namespace Garvanor.Controls.BirdEye
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
+using Qualara;
 using Qualara.Collections.Generic;
 using Qualara.Common;
 using Qualara.DataStore;
@@ -142,7 +143,7 @@ namespace Garvanor.Controls.BirdEye
 				{
 					if (value == null)
 						mapsChanged = true;
-					else if (!parseResult.ExternalMaps.SetsEqual(value.ExternalMaps))
+					else if (!QualaraUtil.SetsEqual(parseResult.ExternalMaps, value.ExternalMaps))
 						mapsChanged = true;
 				}
 

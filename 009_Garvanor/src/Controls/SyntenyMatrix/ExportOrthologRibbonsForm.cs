@@ -1,3 +1,4 @@
+using Qualara;
 using Qualara.Collections;
 using Qualara.Common;
 using Qualara.Db;
@@ -347,7 +348,7 @@ namespace Garvanor.Controls.SyntenyMatrix
 		{
 			get
 			{
-				return MultiMapUpdate.Data | MultiMapUpdate.Progress | MultiMapUpdate.LayoutSettings;
+				return MultiMapUpdate.Ribbons | MultiMapUpdate.Progress | MultiMapUpdate.RibbonOptions;
 			}
 		}
 
@@ -370,7 +371,7 @@ namespace Garvanor.Controls.SyntenyMatrix
 						// its maximum.
 						grid.Fields["Count"].Busy = prog != null && prog.Progress < prog.Maximum;
 					}
-					if ((updates & MultiMapUpdate.Data) != MultiMapUpdate.None)
+					if ((updates & MultiMapUpdate.Ribbons) != MultiMapUpdate.None)
 					{
 						DoPreview();
 					}
@@ -438,7 +439,7 @@ namespace Garvanor.Controls.SyntenyMatrix
 			this.checkBoxColors = new DevExpress.XtraEditors.CheckEdit();
 			this.grid = new TorleNex.Grid.QuickSearchGridEx();
 			this.fileControl = new TorleNex.DevEx.FileBrowserControlEx();
-			this.progressBar = new TorleNex.ProgressBarEx();
+			this.progressBar = new TorleNex.DevEx.ProgressBarEx();
 			this.layoutMain.SuspendLayout();
 			((System.ComponentModel.ISupportInitialize)(this.checkBoxColors.Properties)).BeginInit();
 			((System.ComponentModel.ISupportInitialize)(this.progressBar.Properties)).BeginInit();
