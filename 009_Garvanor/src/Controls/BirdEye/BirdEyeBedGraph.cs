@@ -17,6 +17,7 @@ using Garvanor.Tracks.Bed;
 using System.Linq;
 using System;
 using Garvanor.Files;
+using Qualara.Db;
 
 namespace Garvanor.Controls.BirdEye
 {
@@ -82,7 +83,7 @@ namespace Garvanor.Controls.BirdEye
             {
                 if (Map.End != null)
                 {
-                    int end = Map.End.Value;
+                    int end = (int)Map.End.Value;
                     if (tile.Start > end)
                         continue;
                 }
@@ -244,7 +245,7 @@ namespace Garvanor.Controls.BirdEye
                 Name = null,
                 OrderNo = 100,
                 TrackId = ExternalFileManager.GenerateNextLocalTrackId(),
-                TrackType = TrackType.BedGraph.ToString()
+                TrackType = TrackType.Unknown.ToString()
             }, null, bedGraphDao, Hades.GetFileBucket(null))
             {
                 OriginalFileName = originalFileName, OriginalMapName = originalMapName, IsLoaded = true
@@ -256,7 +257,7 @@ namespace Garvanor.Controls.BirdEye
                 QuantRun = new QuantRun
                 {
                     QuantRunId = new NumId(-200),
-                    RenderType = RenderType.Density,
+                    RenderType = RenderType.ONE_VALUED,
                     TrackStyle = TrackStyle
                 },
                 QuantRunPair = new QuantRunPair

@@ -27,6 +27,7 @@ using Garvanor.Controls.MultiMap;
 using Garvanor.IoC;
 using ServiceStack;
 using static NorveRel.CommonModels.Maps;
+using MultiMapUtils = Garvanor.Controls.MultiMap.MultiMapUtils;
 
 namespace Garvanor.Controls.SyntenyMatrix {
     /// <summary>
@@ -502,11 +503,11 @@ namespace Garvanor.Controls.SyntenyMatrix {
         }
 
         /// <summary>
-        /// Ortholog export applies only when X is a marker-highlights track. Otherwise any open
+        /// Ortholog export applies only when X is an annotation track. Otherwise any open
         /// export form is closed, so it cannot keep working on a stale selection.
         /// </summary>
         private void UpdateExportForm(SyntenyMatrixTrackSelection selection) {
-            bool exportOrths = selection.IsValid && selection.X.TrackType == TrackType.MARKER_HIGHLIGHTS;
+            bool exportOrths = selection.IsValid && selection.X.TrackType == TrackType.ANNOT_TRACK;
             this.buttonExportOrthologs.Enabled = exportOrths;
             ToggleExportClustersButton(selection.IsValid && currentOptions.EnableRibbons);
             if (exportOrths) {
@@ -803,7 +804,7 @@ namespace Garvanor.Controls.SyntenyMatrix {
         }
         private void RestoreClusteringOptions() {
             var selection = GetSelection();
-            TrackType trackType = selection.IsValid ? selection.X.TrackType : TrackType.UNKNOWN;
+            TrackType trackType = selection.IsValid ? selection.X.TrackType : TrackType.Unknown;
             MultiMapUtils.RestoreClusteringOptions(syntenyController, currentOptions,
                 MultiMapUtils.CategorizeTrackType(trackType));
         }
@@ -814,8 +815,8 @@ namespace Garvanor.Controls.SyntenyMatrix {
 
         public MultiMapUpdate SupportedUpdates {
             get {
-                return MultiMapUpdate.EnableRibbons | MultiMapUpdate.DisplayFilter |
-                    MultiMapUpdate.AxisConnectorCounts;
+                return MultiMapUpdate.RibbonOptions | MultiMapUpdate.DisplayedLines |
+                    MultiMapUpdate.Connectors;
             }
         }
         SyntenyMatrixControlState currentOptions;
@@ -850,7 +851,7 @@ namespace Garvanor.Controls.SyntenyMatrix {
         /// </summary>
         private void DoUpdate(MultiMapUpdate u) {
             this.UIThread(() => {
-                if ((u & MultiMapUpdate.EnableRibbons) != MultiMapUpdate.None) {
+                if ((u & MultiMapUpdate.RibbonOptions) != MultiMapUpdate.None) {
                     if (currentOptions == null) {
                         currentOptions = new SyntenyMatrixControlState();
                     }
@@ -861,14 +862,14 @@ namespace Garvanor.Controls.SyntenyMatrix {
                         var options = this.ParentController.ClusteringOptions;
                         if (options != null) {
                             // The search radius is stored under both the track category and
-                            // UNKNOWN. RestoreClusteringOptions uses UNKNOWN when no valid
+                            // Unknown. RestoreClusteringOptions uses Unknown when no valid
                             // selection exists, so that key must stay filled too.
                             currentOptions.RibbonDensity[MultiMapUtils.CategorizeTrackType(sel.X.TrackType)] = options.SearchRadius;
-                            currentOptions.RibbonDensity[TrackType.UNKNOWN] = options.SearchRadius;
+                            currentOptions.RibbonDensity[TrackType.Unknown] = options.SearchRadius;
                         }
                     }
                 }
-                if ((u & (MultiMapUpdate.DisplayFilter | MultiMapUpdate.AxisConnectorCounts)) != MultiMapUpdate.None) {
+                if ((u & (MultiMapUpdate.DisplayedLines | MultiMapUpdate.Connectors)) != MultiMapUpdate.None) {
                     var counts = syntenyController.GetConnectorCounts();
                     UpdateAxisLabels(axes.Args.Selection, axes, counts);
                     FormatCellLabels();
