@@ -5,9 +5,9 @@ using DevExpress.XtraEditors;
 namespace TorleNex.DevEx
 {
     /// <summary>
-    /// The two-panel splitter used across the forms. With SplitterPositionRatio set, the fixed
-    /// panel keeps that share of the width (or of the height when not Horizontal) as the control
-    /// is resized.
+    /// The two-panel splitter used across the forms. Setting SplitterPositionRatio gives the fixed
+    /// panel that share of the width (or of the height when not Horizontal); with
+    /// AdjustSplitterOnResize on, the panel keeps that share as the control is resized.
     /// </summary>
     public class SplitContainerEx : SplitContainerControl
     {
@@ -25,10 +25,14 @@ namespace TorleNex.DevEx
             }
         }
 
+        [DefaultValue(false)]
+        public bool AdjustSplitterOnResize { get; set; }
+
         protected override void OnSizeChanged(EventArgs e)
         {
             base.OnSizeChanged(e);
-            ApplyRatio();
+            if (AdjustSplitterOnResize)
+                ApplyRatio();
         }
 
         private void ApplyRatio()
