@@ -12,6 +12,7 @@ using Qualara.GUI;
 using Qualara.GUI.QuickSearchGrid;
 using Qualara.Threading;
 using static NorveRel.CommonModels.Snps;
+using NorveRel.CommonModels;
 using NorveRel.Ngs;
 using NorveRel.QuantModels;
 using NorveRel.Session;
@@ -280,7 +281,7 @@ namespace Garvanor.Tiles.Snp
 				// ordering completes.
 				if (changeTracker != null)
 				{
-					Logger.EndTrackPerformance(changeTracker);
+					Logger.EndTrack(changeTracker);
 					changeTracker = null;
 				}
 			}
@@ -1337,7 +1338,7 @@ namespace Garvanor.Tiles.Snp
 				}
 			}
 			if (args.Tracker != null)
-				Logger.EndTrackPerformance(args.Tracker);
+				Logger.EndTrack(args.Tracker);
 		}
 
 		private bool QueueCalculateAssociationIfNeeded(object key, SnpChromModel chromModel, RenderConfig config)
