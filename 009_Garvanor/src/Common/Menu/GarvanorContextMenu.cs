@@ -8,6 +8,7 @@ using LandaNor.EngineLib;
 using JetBrains.Annotations;
 using Garvanor.Blast;
 using Garvanor.Controls.MultiMap;
+using MultiMapUtils = Garvanor.Controls.MultiMap.MultiMapUtils;
 using Garvanor.Elements;
 using Garvanor.Elements.TrackPanels;
 using Garvanor.Export;
@@ -298,7 +299,7 @@ namespace Garvanor.Common.Menu
                 MinCoord = minCoord,
                 OrganismName = trackModel.MapModel?.MapItem?.MapSet?.OrganismName,
                 TrackType = trackModel.TrackType
-            }, region, visibleLines: null);
+            }, region, customPrompt: null);
         }
 
         public IEnumerable<ICrsMenuItem> GetQtlMenuItems(QtlTrackModel qtlTrackModel, IShowHideQtl qtlStage)
