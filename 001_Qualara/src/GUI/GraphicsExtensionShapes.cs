@@ -290,6 +290,14 @@ namespace Qualara.GUI
         }
 
         /// <summary>
+        /// The colour opposite on the colour wheel (each channel taken from 255), alpha kept.
+        /// </summary>
+        public static Color GetComplementaryColor(this Color color)
+        {
+            return Color.FromArgb(color.A, 255 - color.R, 255 - color.G, 255 - color.B);
+        }
+
+        /// <summary>
         /// A shiny button in the colour as the filter renders it (faded, say).
         /// </summary>
         public static void DrawShinyButton(this Graphics g, Rectangle rect, Color color, int radius, string text, GdiFilter filter)

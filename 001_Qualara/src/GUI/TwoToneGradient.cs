@@ -23,6 +23,20 @@ namespace Qualara.GUI
             RightColor = rightColor;
         }
 
+        /// <summary>
+        /// The plain heat gradient, from white to black.
+        /// </summary>
+        public TwoToneGradient() : this(Color.White, Color.Black)
+        {
+        }
+
+        /// <summary>
+        /// A one-colour gradient, from the colour fully transparent to the colour itself.
+        /// </summary>
+        public TwoToneGradient(Color color) : this(Color.FromArgb(0, color), color)
+        {
+        }
+
         public Color LeftColor { get; }
         public Color RightColor { get; }
 

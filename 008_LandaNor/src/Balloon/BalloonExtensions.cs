@@ -106,7 +106,7 @@ namespace LandaNor.Balloon
         /// Same reuse rule, matched on the title and the message list. An empty but non-null
         /// Messages list still creates a balloon.
         /// </summary>
-        public static Balloon CreateMultiLineMessageBalloon(Point mouseLocation, object dto, Balloon currentBalloon)
+        public static Balloon CreateMultiLineMessageBalloon(this Point mouseLocation, object dto, Balloon currentBalloon)
         {
             if (dto is MultiLineMessageBalloonDto dto2)
             {

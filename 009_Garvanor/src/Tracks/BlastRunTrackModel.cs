@@ -48,7 +48,7 @@ namespace Garvanor.Tracks {
             displayMode = DisplayMode.FLAT;
             DirColor = Color.Empty;
             OppColor = Color.Empty;
-            TrackType = TrackType.ChromosomeBlast;
+            TrackType = TrackType.BLAST_RUN_TRACK;
         }
 
         /// <summary>

@@ -26,7 +26,7 @@ namespace Garvanor.Tracks
 
         public CytobandTrackModel(TrackInfo trackInfo, MapModel mapModel) : base(trackInfo, mapModel)
         {
-            TrackType = TrackType.FeatureCytoBand;
+            TrackType = TrackType.CYTOBAND_TRACK;
         }
 
         /// <summary>

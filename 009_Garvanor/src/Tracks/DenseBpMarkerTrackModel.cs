@@ -25,7 +25,7 @@ namespace Garvanor.Tracks
         public IDictionary<int, int> HighResHistogram;
 
         public DenseBpMarkerTrackModel(TrackInfo info, MapModel mapModel) : base(info, mapModel) {
-            TrackType = TrackType.BpDenseMarkers;
+            TrackType = TrackType.DENSE_BP_MARKER_TRACK;
             MarkerDao = Hades.Get<IMarkerDao>();
             // A track with no id gets NumId.INVALID_ID for its tiles.
             TileProvider = new MarkerTileProvider(this, info.TrackId ?? NumId.INVALID_ID);

@@ -28,7 +28,7 @@ namespace Garvanor.Tracks {
         }
 
         public ExprChromModelAdapter(MapModel mapModel, ExprChromModel exprChromModel, bool isComboMax = true) : base(mapModel, exprChromModel.Name) {
-            displayMode = DisplayMode.BARS;
+            displayMode = NorveRel.CommonModels.DisplayMode.BARS;
             this.isComboMax = isComboMax;
             ExprChromModel = exprChromModel;
             // Synthetic combined lane; isComboMax picks whether it takes the maximum when updated.

@@ -17,7 +17,7 @@ namespace Garvanor.Tracks
     [TrackType(TrackType.GENERIC_BP_TRACK)]
     public class GenericBpTrackModel : TrackModel {
         public GenericBpTrackModel(TrackInfo info, MapModel mapModel) : base(info, mapModel) {
-            TrackType = TrackType.BpMarkers;
+            TrackType = TrackType.GENERIC_BP_TRACK;
         }
 
         public GenericBpTrackModel(TrackInfo info, MapModel mapModel, IList<MarkerIntervalModel> intervals)
@@ -51,7 +51,7 @@ namespace Garvanor.Tracks
                     if (mapModel == null) {
                         messages.Add(new BalloonMessage(
                             ModelUtils.GetLocationText(
-                                genericBpBalloonDto.Interval.Start, genericBpBalloonDto.Interval.End)));
+                                genericBpBalloonDto.Interval.Start, genericBpBalloonDto.Interval.End, "")));
                     } else {
                         messages.Add(new BalloonMessage(
                             ModelUtils.GetLocationText(

@@ -13,7 +13,7 @@ namespace Garvanor.Tracks {
     [TrackType(TrackType.HEAT_TRACK)]
     public class HeatTrackModel : GenericBpTrackModel {
         public HeatTrackModel(TrackInfo trackInfo, MapModel mapModel) : base(trackInfo, mapModel) {
-            TrackType = TrackType.HeatMap;
+            TrackType = TrackType.HEAT_TRACK;
         }
 
         public override void DiscardNucRange(Interval nucRange) {

@@ -1,5 +1,6 @@
 using Qualara;
 using Qualara.Common;
+using Qualara.Collections.Generic;
 using Qualara.Db;
 using NorveRel;
 using NorveRel.CommonModels;
@@ -75,7 +76,7 @@ namespace Garvanor.Tracks {
 		public QtlTrackModel(TrackInfo info, MapModel mapModel) : base(info, mapModel) {
 			displayMode = DisplayMode.STACKED;
 			hiddenQtls = new HashSet<NumId>();
-			TrackType = TrackType.QTL;
+			TrackType = TrackType.QTL_TRACK;
 		}
 
 		private IList<QtlVisibilityInfo> UpdateHiddenQtls() {

@@ -40,7 +40,7 @@ namespace Garvanor.Tracks {
 					scaffolds = AnnotDao.GetMappedBpScaffolds(TrackId.Value);
 				}
 			}
-			TrackType = TrackType.SCAFFOLD_BP_MAPPING;
+			TrackType = TrackType.SCAFFOLD_BP_TRACK;
 			displayMode = DisplayMode.FLAT; //Using FLAT prevents a fallback to non-existing QtlMapModel to return a NONE displayMode
 		}
 
@@ -83,7 +83,7 @@ namespace Garvanor.Tracks {
 				Messages.Add(new BalloonMessage(genericBpBalloonDto.Label, null));
 			}
 			if(genericBpBalloonDto.Interval != null) {
-				Messages.Add(new BalloonMessage(ModelUtils.GetLocationText(genericBpBalloonDto.Interval.Start, genericBpBalloonDto.Interval.End), null));
+				Messages.Add(new BalloonMessage(ModelUtils.GetLocationText(genericBpBalloonDto.Interval.Start, genericBpBalloonDto.Interval.End, ""), null));
 			}
 			return BalloonExtensions.CreateMultiLineMessageBalloon(mouseLocation, new MultiLineMessageBalloonDto {
 				Title	 = genericBpBalloonDto.Title,
@@ -98,7 +98,7 @@ namespace Garvanor.Tracks {
 
 			// Keeps each scaffold whose interval touches the requested range; the orientation
 			// comes from IsDir.
-			return scaffolds.Where(s => new Interval(s.GetIntStart(), s.GetIntEnd(), s.IsDir ? ORI.forward : ORI.reverse).Touches(seqRange));
+			return scaffolds.Where(s => new Interval(s.GetIntStart(), s.GetIntEnd(), s.IsDir ? ORI.DIR : ORI.OPP).Touches(seqRange));
 		}
 
 	}//end of class ScaffoldBpTrackModel

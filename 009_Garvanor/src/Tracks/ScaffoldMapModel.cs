@@ -7,7 +7,7 @@ namespace Garvanor.Tracks {
 	/// </summary>
 	public class ScaffoldMapModel : MapModel {
 		public ScaffoldMapModel() {
-			MapType = MapType.SCAFFOLD_MAP;
+			MapType = MapType.Scaffold;
 			DistanceUnitType = DistanceUnitTypes.UNKNOWN_DU;
 		}
 	}

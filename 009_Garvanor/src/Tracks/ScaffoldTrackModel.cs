@@ -21,7 +21,7 @@ namespace Garvanor.Tracks {
 		public IEnumerable<IScaffoldMapping> Scaffolds => scaffolds.Cast<IScaffoldMapping>();
 
 		public ScaffoldTrackModel(TrackInfo info, MapModel mapModel) : base(info, mapModel) {
-			TrackType = TrackType.SCAFFOLD;
+			TrackType = TrackType.SCAFFOLD_TRACK;
 		}
 
 

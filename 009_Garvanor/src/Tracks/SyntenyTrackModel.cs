@@ -33,7 +33,7 @@ namespace Garvanor.Tracks
 		{
 			displayMode = DisplayMode.FLAT;
 
-			TrackType = TrackType.Synteny;
+			TrackType = TrackType.SYNTENY_TRACK;
 
 			// Stores are resolved from the container at construction; either may come back null,
 			// which LoadTrackInfo tolerates.

@@ -47,7 +47,7 @@ namespace Garvanor.Tracks
 
     private bool _isLoading;
 
-    public TrackType TrackType = TrackType.NONE;
+    public TrackType TrackType = TrackType.Unknown;
 
     protected Interval loadedNucRange;
 
@@ -557,7 +557,7 @@ namespace Garvanor.Tracks
     {
       // Only a Changed notification invalidates the track. Create, delete and rename events do
       // not.
-      if ((e.Events & System.IO.WatcherChangeTypes.Changed) > 0)
+      if ((e.Events & FileRecordEventArgs.EventType.RecordChanged) != 0)
       {
         IsValid = false;
       }
@@ -638,7 +638,7 @@ namespace Garvanor.Tracks
 
     public bool IsHighlighted;
 
-    public virtual bool IsColorProvider => OriginalFileName != null && TrackType == TrackType.WIG;
+    public virtual bool IsColorProvider => OriginalFileName != null && TrackType == TrackType.Unknown;
   }
 
   public class LoadedNucRangeArgs : EventArgs

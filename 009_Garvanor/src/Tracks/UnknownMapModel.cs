@@ -9,7 +9,7 @@ namespace Garvanor.Tracks
   {
     public UnknownMapModel()
     {
-      MapType = MapType.UNKNOWN;
+      MapType = MapType.Unknown;
       DistanceUnitType = DistanceUnitTypes.UNKNOWN_DU;
     }
   }
