@@ -50,6 +50,13 @@ CREATE TABLE chromosome (
   tax_id INT
 );
 
+-- the kinds of storage a sequence can be kept in (the export checks for this table beside
+-- storage_config)
+CREATE TABLE storage_type (
+  storage_type VARCHAR(64) NOT NULL PRIMARY KEY,
+  description VARCHAR(4000)
+);
+
 CREATE TABLE storage_config (
   storage_id BIGINT AUTO_INCREMENT PRIMARY KEY,
   storage_type VARCHAR(64),
@@ -755,6 +762,7 @@ CREATE TABLE xref_db (
 );
 
 CREATE TABLE term_xref (
+  term_xref_id BIGINT AUTO_INCREMENT PRIMARY KEY,
   term_id BIGINT NOT NULL,
   xref_db_key VARCHAR(64),
   xref_term_id VARCHAR(255)
@@ -787,7 +795,8 @@ CREATE TABLE qtl (
   right_marker_id BIGINT,
   peak_marker_id BIGINT,
   peak_pos DOUBLE,
-  avg_lod DOUBLE
+  avg_lod DOUBLE,
+  open_ended CHAR(1)
 );
 
 CREATE TABLE qtl_qualifier (
@@ -800,7 +809,8 @@ CREATE TABLE qtl_qualifier (
 CREATE TABLE qtl_confidence_interval (
   mapping_id BIGINT NOT NULL,
   ext_start_pos DOUBLE,
-  ext_end_pos DOUBLE
+  ext_end_pos DOUBLE,
+  mapping_peak_pos DOUBLE
 );
 
 -- Genotyped libraries, SNPs, coverage
