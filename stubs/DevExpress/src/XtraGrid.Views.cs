@@ -455,7 +455,7 @@ namespace DevExpress.XtraGrid.Views.Grid
             if (sb.Length > 0) Clipboard.SetText(sb.ToString());
         }
 
-        public void InvalidateColumnHeader(GridColumn column) => Grid?.InvalidateRow(-1);
+        public void InvalidateColumnHeader(GridColumn column) => Grid?.Invalidate();
         public void InvalidateRow(int rowHandle) => RefreshRow(rowHandle);
     }
 }

@@ -118,13 +118,12 @@ namespace LandaNor.ExportEngine.UI.Controls
             intervalControl.MapRegionChanged += IntervalControl_MapRegionChanged;
             gridManager.SelectedRowsChanged += GridManager_SelectedRowsChanged;
             optionsControl.NumberOfPreviewRowsChanged += (s, e) => controller.UserSelectedNumberOfPreviewRows = optionsControl.NumberOfPreviewRows;
-            optionsControl.SelectedExportFileOptionsChanged += (s, e) => controller.SelectedExportFormatOptions = optionsControl.SelectedExportFileOptions;
-            optionsControl.SelectedExportRowsOptionChanged += (s, e) => controller.FileExportRows = optionsControl.RowsToExport;
+            optionsControl.SelectedExportFileOptionsChanged += (s, e) => PushFileOptions();
+            optionsControl.SelectedExportRowsOptionChanged += (s, e) => PushFileOptions();
             optionsControl.ExportToFileRequested += OptionsControl_ExportToFileRequested;
             optionsControl.ExportToFileCancelled += OptionsControl_ExportToFileCancelled;
 
-            controller.SelectedExportFormatOptions = optionsControl.SelectedExportFileOptions;
-            controller.FileExportRows = optionsControl.RowsToExport;
+            PushFileOptions();
         }
 
         /// <summary>
@@ -207,11 +206,21 @@ namespace LandaNor.ExportEngine.UI.Controls
 
         private void OptionsControl_ExportToFileRequested(object sender, EventArgs e)
         {
-            controller.SelectedExportFormatOptions = optionsControl.SelectedExportFileOptions;
-            controller.FileExportRows = optionsControl.RowsToExport;
+            PushFileOptions();
             exportStarted = true;
             ExportToFileStarted?.Invoke(this, EventArgs.Empty);
             controller.ExportToFileAsync(optionsControl.ExportFilePath);
+        }
+
+        /// <summary>
+        /// Hands the options control's format and rows choice to the controller; with no format
+        /// offered the tab's own preference stays.
+        /// </summary>
+        private void PushFileOptions()
+        {
+            if (optionsControl.SelectedExportFileOptions != null)
+                controller.SelectedExportFormatOptions = optionsControl.SelectedExportFileOptions;
+            controller.FileExportRows = optionsControl.RowsToExport;
         }
 
         private void OptionsControl_ExportToFileCancelled(object sender, EventArgs e)
