@@ -3,108 +3,91 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using DevExpress.XtraEditors;
-using TorleNex.Common;
 
 namespace TorleNex.DevEx
 {
-    /// <summary>
-    /// A read-only text with a find box above it: typing in the box, or calling
-    /// <see cref="Search"/>, selects the first place the text occurs and scrolls to it.
-    /// </summary>
-    public class QuickSearchTextBoxEx : XtraUserControl
-    {
-        private readonly FindPanelEx findPanel;
-        private readonly TextBox textBox;
+	/// <summary>
+	/// Read-only text with a search box above it. Searching selects the first occurrence of the
+	/// search text and scrolls to it; an empty search clears the selection. The search box shows
+	/// only while SearchEnabled is on.
+	/// </summary>
+	[Description("Read-only text with a search box")]
+	public class QuickSearchTextBoxEx : XtraUserControl
+	{
+		private readonly TextEdit textSearch;
+		private readonly TextBox textEdit;
+		private bool settingSearchText;
 
-        public QuickSearchTextBoxEx()
-        {
-            textBox = new TextBox
-            {
-                Dock = DockStyle.Fill,
-                Multiline = true,
-                ReadOnly = true,
-                ScrollBars = ScrollBars.Both,
-                WordWrap = false,
-                HideSelection = false,
-                BackColor = SystemColors.Window
-            };
-            findPanel = new FindPanelEx { Dock = DockStyle.Top };
-            findPanel.SearchTextChanged += FindPanel_SearchTextChanged;
-            Controls.Add(textBox);
-            Controls.Add(findPanel);
-        }
+		public QuickSearchTextBoxEx()
+		{
+			textEdit = new TextBox { Dock = DockStyle.Fill, Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Vertical, HideSelection = false, BackColor = SystemColors.Window };
+			textSearch = new TextEdit { Dock = DockStyle.Top };
+			textSearch.TextChanged += (s, e) =>
+			{
+				if (!settingSearchText)
+					Search(textSearch.Text, false);
+			};
+			Controls.Add(textEdit);
+			Controls.Add(textSearch);
+		}
 
-        /// <summary>
-        /// The text shown; null shows as empty.
-        /// </summary>
-        [DefaultValue("")]
-        public string EditText
-        {
-            get => textBox.Text;
-            set => textBox.Text = value ?? string.Empty;
-        }
+		[Description("The text shown and searched.")]
+		public string EditText
+		{
+			get => textEdit.Text;
+			set => textEdit.Text = value ?? "";
+		}
 
-        /// <summary>
-        /// Same as <see cref="EditText"/>.
-        /// </summary>
-        [Browsable(false)]
-        [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-        public override string Text
-        {
-            get => EditText;
-            set => EditText = value;
-        }
+		public override string Text
+		{
+			get => EditText;
+			set => EditText = value;
+		}
 
-        public Font EditFont
-        {
-            get => textBox.Font;
-            set => textBox.Font = value;
-        }
+		[Description("The font of the text shown.")]
+		public Font EditFont
+		{
+			get => textEdit.Font;
+			set => textEdit.Font = value;
+		}
 
-        /// <summary>
-        /// The text in the find box; setting it searches at once, and null or empty clears the
-        /// selection.
-        /// </summary>
-        [DefaultValue("")]
-        public string SearchText
-        {
-            get => findPanel.SearchText;
-            set => findPanel.SearchText = value ?? string.Empty;
-        }
+		[DefaultValue(true)]
+		[Description("Whether the search box shows.")]
+		public bool SearchEnabled
+		{
+			get => textSearch.Visible;
+			set => textSearch.Visible = value;
+		}
 
-        /// <summary>
-        /// Whether the find box is shown.
-        /// </summary>
-        [DefaultValue(true)]
-        public bool SearchEnabled
-        {
-            get => findPanel.Visible;
-            set => findPanel.Visible = value;
-        }
+		/// <summary>
+		/// The text searched for; setting it selects its first occurrence, ignoring case.
+		/// </summary>
+		[Description("The text searched for.")]
+		public string SearchText
+		{
+			get => textSearch.Text;
+			set => Search(value, false);
+		}
 
-        /// <summary>
-        /// Selects the first occurrence of <paramref name="text"/> and scrolls to it; gives its
-        /// index, or -1 (and no selection) when the text does not occur or is empty.
-        /// </summary>
-        public int Search(string text, bool matchCase = false)
-        {
-            var index = string.IsNullOrEmpty(text)
-                ? -1
-                : EditText.IndexOf(text, matchCase ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase);
-            if (index < 0)
-            {
-                textBox.Select(0, 0);
-                return -1;
-            }
-
-            textBox.Select(index, text.Length);
-            textBox.ScrollToCaret();
-            return index;
-        }
-
-        private void FindPanel_SearchTextChanged(object sender, EventArgs e)
-        {
-            Search(findPanel.SearchText);
-        }
-    }
+		/// <summary>
+		/// Selects the first occurrence of the keyword and returns its index, or -1 when the text
+		/// doesn't hold it (or the keyword is empty, which clears the selection).
+		/// </summary>
+		public int Search(string keyword, bool matchCase)
+		{
+			settingSearchText = true;
+			textSearch.Text = keyword ?? "";
+			settingSearchText = false;
+			var index = string.IsNullOrEmpty(keyword) ? -1 :
+				EditText.IndexOf(keyword, matchCase ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase);
+			if (index < 0)
+			{
+				textEdit.Select(0, 0);
+				return -1;
+			}
+			textEdit.Select(index, keyword.Length);
+			textEdit.ScrollToCaret();
+			return index;
+		}
+	}
 }

@@ -113,6 +113,50 @@ namespace Garvanor.Elements.Tracks
 			SetOrthSubtrackVisibility(IsOrthSubtrackVisible, false);
 		}
 
+		/// <summary>
+		/// Wires the track to its model: the ORF, label and quality tile providers, the colour
+		/// client, the settings, and the executors that build the gene elements and the ortholog
+		/// shadows in the background.
+		/// </summary>
+		private AnnotMapTrack(RectangleF rect, AnnotTrackModel model)
+			: base(rect)
+		{
+			annotModel = model;
+			Model = model;
+			Name = model.Name;
+			taskQueue = Hades.Get<ITaskQueue>();
+			backgroundColor = model.Style?.BackColor.IsEmpty == false ? model.Style.BackColor : Color.White;
+			bitmapBackgroundColor = backgroundColor;
+
+			tileViewPort = model.OrfTileProvider.CreateViewPort();
+			qualityTileViewPort = model.QualityProvider.CreateViewPort();
+			Color[] qualityColors = model.QualityProvider.QualityColors;
+			if (qualityColors != null && qualityColors.Length > 0)
+			{
+				_qualityColorAssets = new ColorList(qualityColors);
+				_qualityColorDarkerAssets = new ColorList(qualityColors.Select(c => c.DarkerColor()).ToList());
+			}
+			colorClient = new Garvanor.Tracks.Colors.ElementColorClientForTrack(model, () =>
+			{
+				ForceBitmapRefresh();
+				Invalidate();
+			});
+
+			createElementsExecutor = new SingleTaskExecutor<CreateElementsArgs, CreateElementsResult>(
+				createElements_execute, createElements_complete, BusyStateHandler);
+
+			model.OrfTileProvider.AnyTileReady += orfProvider_anyTileReady;
+			model.LabelTileProvider.AnyTileReady += labelProvider_anyTileReady;
+			model.QualityProvider.AnyTileReady += qualityProvider_anyTileReady;
+			model.OrthologDataProvider.DataReady += orthologDataProvider_dataReady;
+			Settings.Default.PropertyChanged += SettingsPropertyChanged;
+
+			TrackLoadUtils.ApplyTrackStyle(this);
+			SetLabelWidth();
+			InitOrthRelated();
+			UpdateTrackWidth();
+		}
+
 		public AnnotMapTrack(RectangleF rect, AnnotTrackModel model, MapModel mapModel)
 			: this(rect, model)
 		{
@@ -930,7 +974,7 @@ namespace Garvanor.Elements.Tracks
 				var rect = element.ScreenRect;
 				args.Graphics.FillRectangle(ORTH_SHADOW_BRSH,
 					new Rectangle(ScreenRect.X + LabelWidth + DEFAULT_TRACK_WIDTH + ORTH_SHADOWS_PANEL_OFFSET + ORTH_SHADOWS_PANEL_MARGIN, rect.Top,
-						Math.Min(count, ORTH_SHADOW_MAX_WIDTH),
+						Math.Min((int)count, ORTH_SHADOW_MAX_WIDTH),
 						Math.Max(rect.Height, 1)));
 			}
 		}
@@ -1140,9 +1184,9 @@ namespace Garvanor.Elements.Tracks
 				return false;
 			}
 			
-			// Only Inverted or Simple hit types test individual genes; other types fall through to
-			// the track itself.
-			bool isStrict = (hitType & HitTypes.Inverted) > 0 || (hitType & HitTypes.Simple) > 0;
+			// Only clicks and mouse-overs test individual genes; other hit types fall through to the
+			// track itself.
+			bool isStrict = (hitType & (HitTypes.LeftClick | HitTypes.RightClick | HitTypes.DoubleClick | HitTypes.MouseOver)) > 0;
 			if (!isStrict)
 			{
 				return false;
@@ -1651,7 +1695,7 @@ namespace Garvanor.Elements.Tracks
 
 		public override void SetParentScaleY(float factor)
 		{
-			if (parentScaleY != factor)
+			if (ParentScaleY != factor)
 			{
 				base.SetParentScaleY(factor);
 				ReadjustAnnotElements();
