@@ -124,9 +124,9 @@ namespace Garvanor.Forms.BlastRun
 
             // A new hit or map rebuilds all elements, and this happens before the selected HSP is
             // matched below so it is found among the new elements.
-            if ((e.ChangedItems & (BlastSelectEventFlags.SELECTED_HIT | BlastSelectEventFlags.SELECTED_MAP)) > 0)
+            if ((e.ChangedItems & (BlastSelectEventArgs.Items.Hit | BlastSelectEventArgs.Items.Map)) > 0)
                 Populate();
-            if ((e.ChangedItems & BlastSelectEventFlags.SELECTED_HSP) > 0)
+            if ((e.ChangedItems & BlastSelectEventArgs.Items.Hsp) > 0)
                 this.SelectedElement = Model.SelectedHsp == null ? null : this.elements.FirstOrDefault(el => el.Hsp.Id == Model.SelectedHsp.Id);
 
             Invalidate();
