@@ -125,8 +125,8 @@ namespace Garvanor.Export
 
         public static IExportDataColumn TOP_FIELD
         {
-            // FASTA columns are not in the DEFAULT or LINK category, so only the three raw
-            // alignment lines get OGNL getters. The other FASTA names are computed in
+            // SEQUENCE columns are not in the BASIC category, so only the three raw
+            // alignment lines get OGNL getters. The other SEQUENCE names are computed in
             // BuildColumnGetters.
             get { return new ExportDataColumn("TopAlignmentLine", ExportDataColumnCategory.SEQUENCE, typeof(string), false, false){DisplayName="Query Seq"}; }
         }

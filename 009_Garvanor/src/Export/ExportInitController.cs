@@ -647,7 +647,7 @@ namespace Garvanor.Export
                 if (!showInternalIds)
                 {
                     // Without ShowInternalIds, the default columns exclude the internal identifier
-                    // columns. Only Standard category columns are considered at all.
+                    // columns. Only BASIC category columns are considered at all.
                     displayedColumns = displayedColumns.Where(c => !identifierColumns.Contains(c));
                 }
 
