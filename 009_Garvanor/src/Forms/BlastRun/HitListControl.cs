@@ -100,9 +100,9 @@ namespace Garvanor.Forms.BlastRun
       if(!handleEvents) return;
 
       // A new hit list takes priority because rebuilding it also restores the selected hit.
-      if(e.ChangedItems.HasFlag(SelectedItems.Hits))
+      if(e.ChangedItems.HasFlag(BlastSelectEventArgs.Items.Map))
         RefreshHits();
-      else if(e.ChangedItems.HasFlag(SelectedItems.Hit))
+      else if(e.ChangedItems.HasFlag(BlastSelectEventArgs.Items.Hit))
         UpdateSelectedHit();
     }
 
