@@ -290,7 +290,7 @@ namespace LandaNor.EngineLib
       }
     }
 
-    public virtual void AddChild(AbstractBaseElement child, int zIndex)
+    public virtual void AddChild(AbstractBaseElement child, int zIndex = 0)
     {
       // An element may belong to one parent only; it must be removed from the old parent first.
       if (child.Parent != null)

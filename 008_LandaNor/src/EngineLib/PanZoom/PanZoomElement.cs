@@ -174,7 +174,7 @@ namespace LandaNor.EngineLib.PanZoom
 
         public virtual bool ContainsPoint(Point p) { return ScreenRect.Contains(p); }
 
-        public void AddChild(PanZoomElement child, int zIndex)
+        public void AddChild(PanZoomElement child, int zIndex = 0)
         {
             // An element belongs to at most one parent; adding it twice throws.
             if (child.Parent != null)
