@@ -28,6 +28,31 @@ namespace Garvanor {
 
         #endregion // Fields
 
+        /// <summary>
+        /// Clips drawing to the rectangle (within the clip already set) until the result is
+        /// disposed, which puts the previous clip back.
+        /// </summary>
+        public static IDisposable TemporarilyClipTo(this Graphics g, Rectangle rect) {
+            GraphicsState state = g.Save();
+            g.SetClip(rect, CombineMode.Intersect);
+            return new ClipRestorer(g, state);
+        }
+
+        private sealed class ClipRestorer : IDisposable {
+            private Graphics graphics;
+            private readonly GraphicsState state;
+
+            public ClipRestorer(Graphics graphics, GraphicsState state) {
+                this.graphics = graphics;
+                this.state = state;
+            }
+
+            public void Dispose() {
+                graphics?.Restore(state);
+                graphics = null;
+            }
+        }
+
         public static void FillConstructionRectangle(this Graphics g, Rectangle rect) {
             g.FillRectangle(GuiUtils.DEFAULT_CONSTRUCTION_BRUSH, rect);
         }

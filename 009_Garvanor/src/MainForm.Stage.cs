@@ -12,8 +12,10 @@ namespace Garvanor
 	/// The main window's map browser, map stage and multi-map stage, made when the window
 	/// loads, and the static ways in to them.
 	/// </summary>
-	public partial class MainForm
+	public partial class MainForm : IHasStatusText
 	{
+		void IHasStatusText.SetStatusText(string text) => SetStatusText(text);
+
 		internal GarvanorMapBrowserControl mapBrowserControl;
 		internal MapStage mapStage;
 

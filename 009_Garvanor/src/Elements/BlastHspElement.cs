@@ -72,7 +72,7 @@ namespace Garvanor.Elements
                 GetWidthForHsp(BlastHsp.IdentityPct), (float)(Math.Abs(blastResult.SubjectEnd - blastResult.SubjectStart + 1) * logicalScaleY));
             // The flag is true only when both strands are D, yet the colour helper treats true as
             // opposite (green). The outline pen in Render uses the same test.
-            this.BackBrush = GetBrushForHsp(BlastHsp.IdentityPct, BlastHsp.SStrand == ORI.D && BlastHsp.QStrand == ORI.D);
+            this.BackBrush = GetBrushForHsp(BlastHsp.IdentityPct, BlastHsp.SStrand == ORI.DIR && BlastHsp.QStrand == ORI.DIR);
 
             if (blastResult.IsSelected)
             {
@@ -101,7 +101,7 @@ namespace Garvanor.Elements
         {
             Graphics gr = args.Graphics;
             Rectangle rect = this.ScreenRect;
-            Pen usedPen = (BlastHsp.SStrand == ORI.D && BlastHsp.QStrand == ORI.D) ? Pens.DarkGreen: Pens.DarkRed;
+            Pen usedPen = (BlastHsp.SStrand == ORI.DIR && BlastHsp.QStrand == ORI.DIR) ? Pens.DarkGreen: Pens.DarkRed;
 
             if (this.BlastResult.IsSelected)
             {

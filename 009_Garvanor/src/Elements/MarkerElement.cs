@@ -363,7 +363,7 @@ namespace Garvanor.Elements
 			// map id; otherwise the call does nothing.
 			if (!(DrawingControl is Controls.MapStage stage)) { return; }
 
-			BaseElement p = Parent;
+			AbstractBaseElement p = Parent;
 			Plate mapPlate = null;
 			while (p != null)
 			{

@@ -268,9 +268,23 @@ namespace Garvanor.Elements
         }
 
         /// <summary>
-        /// Removes the track from the plate and its model from the map model.
+        /// The map model's track model of the given type and name, or null.
         /// </summary>
-        public void RemoveTrackAndModel(Track track)
+        public TrackModel FindModel(Type modelType, string name)
+        {
+            if (Model == null)
+                return null;
+            lock (Model.SyncRoot)
+            {
+                return Model.TrackModels.FirstOrDefault(m => m.Matches(modelType, name));
+            }
+        }
+
+        /// <summary>
+        /// Removes the track from the plate and its model from the map model; the track is
+        /// disposed unless the caller disposes it itself.
+        /// </summary>
+        public void RemoveTrackAndModel(Track track, bool disposeTrack = true)
         {
             RemoveTrack(track);
             if (Model != null && track.Model != null)
@@ -280,7 +294,8 @@ namespace Garvanor.Elements
                     Model.TrackModels.Remove(track.Model);
                 }
             }
-            track.Dispose();
+            if (disposeTrack)
+                track.Dispose();
         }
 
         public void RemoveHeatMap()
@@ -492,7 +507,7 @@ namespace Garvanor.Elements
             {
                 return;
             }
-            float width = track.Width + (float)((args.X - stage.PreviousMouseLocation.X) / ParentScaleX);
+            float width = track.Width + (float)(args.X - stage.PreviousMouseLocation.X);
             track.Width = Math.Max(ResizableTrack.MIN_RESIZABLE_WIDTH, width);
             DistributeTracks(false);
         }

@@ -76,7 +76,7 @@ namespace Garvanor.Elements
       IsHighlightAllowed = true;
       MouseEnters += QtlElement_MouseEnters;
       MouseLeaves += QtlElement_MouseLeaves;
-      HitType = HitTypes.Chromosome | HitTypes.Ruler;
+      HitType = HitTypes.MouseOver | HitTypes.LeftClick;
     }
 
     public override Brush BackBrush { get; set; }
@@ -197,7 +197,7 @@ namespace Garvanor.Elements
       // PenBorder is reset to null.
       if (PenBorder == null)
       {
-        PenBorder = new Pen(BrushColor(ignoreHighlight ? BackBrush : CurrentBrush).DarkerColor());
+        PenBorder = new Pen((ignoreHighlight ? BackBrush : CurrentBrush).BrushColor().DarkerColor());
         DarkBrush = new SolidBrush(PenBorder.Color);
       }
     }

@@ -1,6 +1,7 @@
 using System.Drawing;
 using System.Windows.Forms;
 using Qualara.GUI;
+using Qualara.Common;
 using LandaNor.Balloon;
 using LandaNor.EngineLib;
 using Garvanor.Elements.Tracks;
@@ -61,7 +62,7 @@ namespace Garvanor.Elements
       var end = Mapping.GetIntEnd();
       // The balloon interval carries the orientation of the mapping, not the visual inversion of
       // the element.
-      var ori = Mapping.IsDir ? ORI.Positive : ORI.Negative;
+      var ori = Mapping.IsDir ? ORI.DIR : ORI.OPP;
       var dto = new GenericBpBalloonDto { Title = ParentTrack.Name, Label = Name, Interval = new IntervalD(start, end, ori) };
       return trackModel.CreateBalloon(mouseLocation, dto, balloon);
     }

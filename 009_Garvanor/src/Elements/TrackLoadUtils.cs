@@ -73,15 +73,15 @@ namespace Garvanor.Elements
 
         public static IntervalD AddMarkerSpanPadding(IntervalD span, TrackModel model)
         {
-            // Padding is added only for kilobase and megabase maps: 25 units for kilobase and
-            // 1e+06 for megabase. Example: [100, 200] on a kilobase map becomes [75, 225]. Any
-            // other unit, or a missing model, returns the span unchanged.
+            // Padding is added only for cM and bp maps: 25 units for cM and 1e+06 for bp.
+            // Example: [100, 200] on a cM map becomes [75, 225]. Any other unit, or a missing
+            // model, returns the span unchanged.
             if (span.IsValid && model != null && model.MapModel != null)
             {
                 double padding;
-                if (model.MapModel.DistanceUnitType == DistanceUnitTypes.Kilobase)
+                if (model.MapModel.DistanceUnitType == DistanceUnitTypes.CM_DU)
                     padding = 25d;
-                else if (model.MapModel.DistanceUnitType == DistanceUnitTypes.Megabase)
+                else if (model.MapModel.DistanceUnitType == DistanceUnitTypes.BP_DU)
                     padding = 1e+06;
                 else
                     return span;
@@ -121,10 +121,10 @@ namespace Garvanor.Elements
                 case NorveRel.CommonModels.Maps.MapType.Unknown:
                     res = new UnknownMapModel();
                     break;
-                case NorveRel.CommonModels.Maps.MapType.Annot:
+                case NorveRel.CommonModels.Maps.MapType.Physical:
                     res = new AnnotMapModel();
                     break;
-                case NorveRel.CommonModels.Maps.MapType.AssemblyReflAnnot:
+                case NorveRel.CommonModels.Maps.MapType.ScaffoldBpMap:
                     res = new AnnotMapModel { IsScaffold = true };
                     break;
                 case NorveRel.CommonModels.Maps.MapType.Genetic:
@@ -142,7 +142,7 @@ namespace Garvanor.Elements
             // never divides by a zero length.
             res.MinCoord = mapItem.Start != null ? mapItem.Start.Value : 0;
             res.MaxCoord = mapItem.End != null ?  mapItem.End.Value : 1;
-            res.DistanceUnitType = mapItem.DistanceUnit.DistanceUnitFromDbString(); 
+            res.DistanceUnitType = NorveRel.CommonModels.Maps.DistanceUnitFromDbString(mapItem.DistanceUnit); 
 
             return res;
         }
@@ -151,7 +151,7 @@ namespace Garvanor.Elements
         public static TrackModel CreateTrackModel(TrackInfo trackInfo, MapModel mapModel)
         {
             TrackType trackType = NorveRel.CommonModels.Maps.TrackTypeFromString(trackInfo.TrackType);
-            if (trackType == TrackType.Undefined)
+            if (trackType == TrackType.Unknown)
                 return null;
 
             TrackTypeInfo trackTypeInfo;
@@ -656,7 +656,7 @@ namespace Garvanor.Elements
         /// <summary>
         /// Get just that part of track nucs that is visible on screen (let the use see at least the hexagonal part of markers)
         /// </summary>
-        public static Interval GetNucsOnScreen(Track track)
+        public static Interval GetNucsOnScreen(this Track track)
         {
             if (track.DrawingControl == null)
                 return null;

@@ -32,6 +32,8 @@ namespace Garvanor.Elements.Tracks
     public class CoverageTrack : QuantTrack, ISnpChromView, ILaneManager
     {
         public const int MAX_TILES = 14;
+        // The paint request key under which the lanes find the tile arguments.
+        private const string TILE_ARGS = "tA";
         private readonly IDictionary<NumId, CoverageTrackLane> lanes;
 
         // ReSharper disable once NotNullMemberIsNotInitialized

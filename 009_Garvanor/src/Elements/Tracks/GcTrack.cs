@@ -167,7 +167,7 @@ namespace Garvanor.Elements.Tracks
                 // 5000-nucleotide grain, unless the histogram base step is larger.
                 var pixInterval = (int)Math.Round(FromScreenSizeToModelSizeD(PIX_PER_HISTOGRAM_REFRESH));
                 
-                var interval = GetGcRoundedNucInterval(TrackLoadUtils.GetVisibleNucRange(this), Math.Max(pixInterval, gcHistogramBaseStep), (int)Model.MapModel.MinCoord, (int)Model.MapModel.MaxCoord);
+                var interval = GetGcRoundedNucInterval(TrackLoadUtils.GetVisibleNucRange(this, 0), Math.Max(pixInterval, gcHistogramBaseStep), (int)Model.MapModel.MinCoord, (int)Model.MapModel.MaxCoord);
                 var bitmapArgs = new RenderGcBitmapArgs(this, interval, contentRect.Height);
                 
                 // Equality leaves out IsWholeMap, so only the track, range and pixel height decide

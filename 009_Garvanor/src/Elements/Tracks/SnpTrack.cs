@@ -299,7 +299,7 @@ namespace Garvanor.Elements.Tracks
                         var minAllowableTileSize = ((SnpTrackModel)Model).TileProvider.TileSize * (long)rect.Height / ChromModel.Length;
                         // All tiles count as ready only if every lane can render them at this
                         // minimum size.
-                        tArgs.AllTilesReady = SnpRenderUtils.CanRenderAllTiles(lanes.Keys, tArgs.ReadyTilesInRange.Select(t => (SnpTrackTile)t.Tile), (int)minAllowableTileSize);
+                        tArgs.AllTilesReady = SnpRenderUtils.CanRenderAllTiles(lanes.Keys, tArgs.ReadyTilesInRange.Select(t => (SnpTrackTile)t.Tile), (int)minAllowableTileSize, 2f);
                     }
 
                     foreach (var tileInfo in tArgs.TilesInRange)

@@ -9,6 +9,7 @@ using Qualara.Threading;
 using NorveRel.CommonModels;
 using NorveRel.Ngs;
 using NorveRel.QuantModels;
+using NorveRel.SnpModels;
 using NorveRel.Snp;
 using Garvanor.Elements.Tracks;
 using Garvanor.Files;
