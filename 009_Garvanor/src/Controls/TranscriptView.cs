@@ -822,7 +822,7 @@ namespace Garvanor.Controls
                     }
                     break;
                 default:
-                    throw new CrsProgrammerException("Unknown sort status: " + geneSortStatus);
+                    throw new QualaraProgrammerException("Unknown sort status: " + geneSortStatus);
             }
             transcriptList = copyList;
         }

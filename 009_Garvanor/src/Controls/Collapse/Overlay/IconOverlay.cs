@@ -142,7 +142,7 @@ namespace Garvanor.Controls.Collapse.Overlay {
 	    /// </summary>
 	    private int CalcWidth() {
 	        if (labelPixLength == 0) {
-	            throw new Qualara.Exceptions.CrsProgrammerException("labelPixLength is not calculated");
+	            throw new Qualara.Exceptions.QualaraProgrammerException("labelPixLength is not calculated");
 	        }
 
 	        return NAME_OFFSET_X + labelPixLength;

@@ -101,7 +101,7 @@ namespace Garvanor.Elements.Balloon.RenderableItem
             Rectangle borderRect = qtlRect;
             borderRect.Inflate(IsVertical ? PADDING_LEFT : PADDING_TOP, IsVertical ? PADDING_TOP : PADDING_LEFT);
 
-            var (startMarkerPos, peakMarkerPos, endMarkerPos) = graphics.RenderQtl(qtlRect, borderRect, isVertical: IsVertical, isInverted: IsInverted, qtlMappingModel: QtlMappingModel, brush: Brush, pen: Pen, allowNullArguments: false);
+            var (startMarkerPos, peakMarkerPos, endMarkerPos) = graphics.RenderQtl(qtlRect, borderRect, isVertical: IsVertical, isInverted: IsInverted, qtlMappingModel: QtlMappingModel, brush: Brush, pen: Pen, isHighlighted: false);
 
             var list = new List<Tuple<string, Point?>> {
                 new Tuple<string, Point?>(StartMarkerName, startMarkerPos),
