@@ -175,10 +175,10 @@ namespace Garvanor.Blast
             {
                 using (SessionLogger.TrackPerformance(logger, "RealTimeBlast.Chains", blastList.Count + " sequences"))
                 {
-                    // Fills normalAnnotIds and genomeDnaIds through the ref parameters; they are
+                    // Fills normalAnnotIds and genomeDnaIds through the out parameters; they are
                     // used below to decide what details to request.
                     realTimeBlast = BlastUtils.PartitionRealTimeBlast(blastList, model.BlastResultMeta?.Queries, 
-                        ref normalAnnotIds, ref genomeDnaIds, taskStatus);
+                        out normalAnnotIds, out genomeDnaIds, taskStatus);
                 }
 
                 realTimeBlast.BlastFilePath = model.BlastFilePath;
@@ -202,12 +202,12 @@ namespace Garvanor.Blast
                         // request asks the store for nothing.
                         if(normalAnnotIds != null && normalAnnotIds.Count > 0)
                         {
-                            request.Items |= BlastDetailsRequest.Item.AnnotChains;
+                            request.Items |= BlastDetailsRequest.Item.Annots;
                             request.AnnotIds = normalAnnotIds;
                         }
                         if (genomeDnaIds != null && genomeDnaIds.Count>0)
                         {
-                            request.Items |= BlastDetailsRequest.Item.GenomeDnas;
+                            request.Items |= BlastDetailsRequest.Item.GenomeDna;
                             request.GenomeDnaIds = genomeDnaIds;
                         }
 
@@ -256,7 +256,7 @@ namespace Garvanor.Blast
             var trackModel = new BlastRunTrackModel(new NorveRel.CommonModels.TrackInfo()
             {
                 IsShownFirst = true, Name = "Real-time BLAST hits", OrderNo = 100,
-                MapId = mapId, TrackId = null, TrackType = NorveRel.CommonModels.Maps.TrackType.BLAST.ToString(), 
+                MapId = mapId, TrackId = null, TrackType = NorveRel.CommonModels.Maps.TrackType.BLAST_RUN_TRACK.ToString(), 
                 Description = "Populated by real-time BLAST",
                 // hide all labels initially
                 Style = new NorveRel.CommonModels.TrackStyle()

@@ -361,7 +361,7 @@ namespace Garvanor.Tiles {
       // The processed intervals are merged into contiguous runs. For example, [0,50] and [51,100]
       // merge into one run if the fragments join, while a gap leaves two runs, which counts as not
       // finished.
-      var intervalResultList = processedMarkerIntervals.Select(pmi => new KeyValuePair<Interval, bool>(pmi, true)).ToList().ConcatenateFragments((b, b1) => true).ToList();
+      var intervalResultList = IntervalUtils.ConcatenateFragments(processedMarkerIntervals.Select(pmi => new KeyValuePair<Interval, bool>(pmi, true)).ToList(), (b, b1) => true).ToList();
 
       if ((intervalResultList.Count) != 1) {
         return false;

@@ -84,10 +84,10 @@ namespace Garvanor.Controls.Bookmarks
             if (track.Model.TrackId.HasValue && track.Model.TrackId.Value.IsValid)
                 return true;
 
-            if (track.Model.TrackType == TrackType.SequenceGraph)
+            if (track.Model.TrackType == TrackType.GC_TRACK)
                 return true;
 
-            if (track.Model.TrackType == TrackType.BiometricData)
+            if (track.Model.TrackType == TrackType.QUANT_TRACK)
                 return true;
 
             // A blast track is only bookmarkable when its details model exists, since that model
@@ -145,7 +145,7 @@ namespace Garvanor.Controls.Bookmarks
         [CanBeNull]
         public TrackModel GetCustomTrackModel(NumId mapId)
         {
-            if (CustomData != null && TrackType == TrackType.Blast)
+            if (CustomData != null && TrackType == TrackType.BLAST_RUN_TRACK)
             {
                 // Deserialize blast results.
                 var blastModel = DeserializeBlastModel(CustomData);
@@ -161,7 +161,7 @@ namespace Garvanor.Controls.Bookmarks
                     return parent?.MapItem?.MapId == mapId;
                 }).Select(x => (NorveRel.Plate.IBlastHsp) x).ToList();
 
-                var result = Blast.Utils.CreateBlastTrackModel(blastModel.BlastRun, hsps, mapId, blastModel.AllResults);
+                var result = Garvanor.Blast.Utils.CreateBlastTrackModel(blastModel.BlastRun, hsps, mapId, blastModel.AllResults);
                 // The rebuilt details model is attached so a later CollectTrackProperties can
                 // serialize the track again.
                 if (result != null)
@@ -178,7 +178,7 @@ namespace Garvanor.Controls.Bookmarks
         {
             // Reads the blast response as text; a null response leaves the caller storing no
             // custom data.
-            var response = Blast.Utils.ReadFileFromBlastDetailsModel(blastModel, false);
+            var response = Garvanor.Blast.Utils.ReadFileFromBlastDetailsModel(blastModel, false);
             if (response == null)
                 return null;
 
@@ -200,7 +200,7 @@ namespace Garvanor.Controls.Bookmarks
             resultMeta.InitializeFromData(blastResultData);
 
             var taskModel = new BlastDetailsModel(resultMeta);
-            Blast.Utils.PopulateBlastDetailsModel(taskModel, ref blastResultData, null, null);
+            Garvanor.Blast.Utils.PopulateBlastDetailsModel(taskModel, ref blastResultData, null, null);
             // The original text is kept on the model so it can be re-read and recompressed when
             // bookmarked again.
             taskModel.BlastResponseText = decompressedText;

@@ -8,6 +8,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using EvvoLia.Annotation;
+using Qualara;
 using Qualara.Common;
 using Qualara.DataStore;
 using Qualara.Db;
@@ -180,7 +181,7 @@ namespace Garvanor.Controls.Collapse
 
             Color elColor = AnnotTrackModel.Style.ElementColor;
             Pen pen = new Pen(elColor.DarkerColor());
-            TextureBrush brush = GuiUtils.CreateTexture(31, elColor, pen, false);
+            TextureBrush brush = GuiUtils.CreateTexture(31, elColor, pen, false, true);
             TextureBrush orfBrush = GuiUtils.CreateTexture(31, elColor, pen, false, false);
             SolidBrush sBrush = new SolidBrush(elColor);
             SolidBrush dBrush = new SolidBrush(elColor.DarkerColor());
@@ -467,7 +468,7 @@ namespace Garvanor.Controls.Collapse
                 {
                     //ContextMenu is visible - update the detail window since we've cleared it. 
                     Interval nucRegion, aaRegion;
-                    ParentContainer.PrepareForTranslation(out nucRegion, out aaRegion, ORI.VP1 | ORI.VM1);
+                    ParentContainer.PrepareForTranslation(out nucRegion, out aaRegion, ORI.NO);
                 }
                 Invalidate();
                 ParentContainer.Update();
@@ -795,7 +796,7 @@ namespace Garvanor.Controls.Collapse
 
             if (AnnotTrackModel != null) {
                 var element = ElementUnderMouse as ColAnnotElement;
-                if (element.IsNotNull()) {
+                if (element != null) {
 
                     var annot = new AnnotBalloonDto {
                         Title = Name,
@@ -874,7 +875,7 @@ namespace Garvanor.Controls.Collapse
             }
             // The handler flips the state captured when the menu was built, not the state at click
             // time.
-            menuItems.Add(new CrsMenuItem(label, "Tracks", (s, e) => {
+            menuItems.Add(new QualaraMenuItem(label, "Tracks", (s, e) => {
                 SetOrthSubtrackVisibility(!isOrthVisible);
             }, 1000) {
                 // The toggle is disabled while ortholog data is loading.
@@ -892,7 +893,7 @@ namespace Garvanor.Controls.Collapse
         private bool IsOrthSubtrackVisible {
             get {
                 if(!_isOrthSubTrackVisible.HasValue) {
-                    _isOrthSubTrackVisible = AnnotTrackModel.OrthologDataProvider.IsSubtrackVisible();
+                    _isOrthSubTrackVisible = AnnotTrackModel.OrthologDataProvider.IsSubtrackVisible(true);
                 }
                 return _isOrthSubTrackVisible.Value;
             }
@@ -902,7 +903,7 @@ namespace Garvanor.Controls.Collapse
             // The cache is set before the provider is told, so UpdateCollapsedHeight reads the new
             // value.
             _isOrthSubTrackVisible = visible;
-            AnnotTrackModel.OrthologDataProvider.SetSubtrackVisibility(visible);
+            AnnotTrackModel.OrthologDataProvider.SetSubtrackVisibility(visible, true);
             UpdateCollapsedHeight();
             if(invalidate) { 
                 Invalidate();

@@ -56,7 +56,8 @@ namespace Garvanor.Controls.Collapse
             BlastModel = blastModel;
             Name = blastModel.Name;
 
-            Helper = new BlastRunTrackHelper<CollapseBlastHspElement>(this, blastModel);
+            Helper = new BlastRunTrackHelper<CollapseBlastHspElement>(this, blastModel, BlastRunTrack.MIN_VISIBLE_ELEMENTS,
+                BlastRunTrack.MAX_VISIBLE_ELEMENTS, SHELF_OFFSET, SHELF_PITCH);
             Helper.UpdateStatusHost(parentContainer);
             HighlightBrush = new SolidBrush(BlastRunTrack.HIGHLIGHT_COLOR);
 
@@ -162,7 +163,7 @@ namespace Garvanor.Controls.Collapse
             // Levels are recomputed here rather than returned; UpdateContentSize grows the panel
             // if more levels turn up.
             Helper.ForceReLevel();
-            return new ArrangeElementsResult(false, ShelfTopOffset, ExpandedHeight, numOfPitches: 1);
+            return new ArrangeElementsResult(false, ShelfTopOffset, ExpandedHeight, numberOfLevels: 1);
         }
 
         #endregion // CollapsePanel implementation
@@ -315,7 +316,7 @@ namespace Garvanor.Controls.Collapse
             if (blastElement != null)
             {
                 Helper.ShowHitDetails(blastElement.Hit,
-                    blastElement.Hsp, ParentContainer.MapModel.MapItem, ParentContainer);
+                    blastElement.Hsp, ParentContainer.MapModel.MapItem, ParentContainer, true);
             }
         }
 

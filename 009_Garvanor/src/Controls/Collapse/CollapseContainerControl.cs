@@ -467,7 +467,7 @@ namespace Garvanor.Controls.Collapse
                     panel.IsVisible = track.NewVisibility;
                     if (!panel.Initialized && panel.IsVisible)
                     {
-                        panel.Init();
+                        panel.Init(panel.Model);
                     }
                 }
             }
@@ -1889,8 +1889,8 @@ namespace Garvanor.Controls.Collapse
                     {
                         var span = gene.Span;
                         var cspan = gene.CdsSpan ?? span;
-                        span = span.ToOri(ORI.PLUS);
-                        cspan = cspan.ToOri(ORI.PLUS);
+                        span = span.ToOri(ORI.DIR);
+                        cspan = cspan.ToOri(ORI.DIR);
                         // First pass: only genes whose coding span contains the hairline define
                         // the region, both spans on the plus strand.
                         if (cspan.Contains(hairLineX))
@@ -1932,8 +1932,8 @@ namespace Garvanor.Controls.Collapse
                     }
                 }
 
-                snpTranslationRegion = snpTranslationRegion.ToOri(ORI.PLUS);
-                snpCdsRegion = snpCdsRegion.ToOri(ORI.PLUS);
+                snpTranslationRegion = snpTranslationRegion.ToOri(ORI.DIR);
+                snpCdsRegion = snpCdsRegion.ToOri(ORI.DIR);
             }
 
             // Callers get copies so they cannot change the cached regions.
@@ -2415,7 +2415,7 @@ namespace Garvanor.Controls.Collapse
         {
             return new List<ICrsMenuGroup>(CrsContextMenu.GetDefaultGroups())
             {
-                new CrsMenuGroup(SELECTION_GROUP_NAME, 100)
+                new QualaraMenuGroup(SELECTION_GROUP_NAME, 100)
             };
         }
 
@@ -2449,19 +2449,19 @@ namespace Garvanor.Controls.Collapse
             ret.AddRange(
                 new List<ICrsMenuItem>
                 {
-                    new CrsMenuItem("Collapse Track", "CollapseTrack", "ExpandCollapse", (sender, args) =>
+                    new QualaraMenuItem("Collapse Track", "CollapseTrack", "ExpandCollapse", (sender, args) =>
                     {
                         ExpandCollapsePanel(panelUnderMouse, false, true);
                     }, 0) {ShortcutKeys = Keys.X | Keys.Control, Enabled = panelUnderMouse != null && !panelUnderMouse.IsCollapsed},
-                    new CrsMenuItem("Collapse All Tracks", "CollapseAllTracks", "ExpandCollapse", (sender, args) =>
+                    new QualaraMenuItem("Collapse All Tracks", "CollapseAllTracks", "ExpandCollapse", (sender, args) =>
                     {
                         ExpandCollapseAllPanels(false);
                     }, 1) {ShortcutKeys = Keys.X | Keys.Control | Keys.Alt},
-                    new CrsMenuItem("Expand Track", "ExpandTrack", "ExpandCollapse", (sender, args) =>
+                    new QualaraMenuItem("Expand Track", "ExpandTrack", "ExpandCollapse", (sender, args) =>
                     {
                         ExpandCollapsePanel(panelUnderMouse, true, true);
                     }, 2) {Enabled = panelUnderMouse != null && panelUnderMouse.IsCollapsed, ShortcutKeys = Keys.O | Keys.Control, },
-                    new CrsMenuItem("Expand All Tracks", "ExpandAllTracks", "ExpandCollapse", (sender, args) =>
+                    new QualaraMenuItem("Expand All Tracks", "ExpandAllTracks", "ExpandCollapse", (sender, args) =>
                     {
                         ExpandCollapseAllPanels(true);
                     }, 3) {ShortcutKeys = Keys.O | Keys.Control | Keys.Alt }
@@ -2479,11 +2479,11 @@ namespace Garvanor.Controls.Collapse
                 "Restore Previous Selection (" + ModelUtils.GetLocationText(previousSelection.Start, previousSelection.End, distanceUnit) + ")"
                 : "Restore Previous Selection";
 
-            var selectionMenuItem = new CrsMenuItem(group, SELECTION_GROUP_NAME, null, 1);
+            var selectionMenuItem = new QualaraMenuItem(group, SELECTION_GROUP_NAME, null, 1);
 
             var selectionMenuItems = new List<ICrsMenuItem>
             {
-                new CrsMenuItem("Set Left Edge(" + ModelUtils.GetLocationText((double) nucPosition, distanceUnit, true)
+                new QualaraMenuItem("Set Left Edge(" + ModelUtils.GetLocationText((double) nucPosition, distanceUnit, true)
                                 + ")", "LeftSelection",
                     null,
                     (sender, args) =>
@@ -2491,7 +2491,7 @@ namespace Garvanor.Controls.Collapse
                         SetSelectionLeft(nucPosition);
                         Refresh();
                     }, 0) {Enabled = !selection.IsValid || nucPosition <= selection.End},
-                new CrsMenuItem("Set Right Edge (" + ModelUtils.GetLocationText((double) nucPosition, distanceUnit, true)
+                new QualaraMenuItem("Set Right Edge (" + ModelUtils.GetLocationText((double) nucPosition, distanceUnit, true)
                                 + ")", "RightSelection",
                     null,
                     (sender, args) =>
@@ -2499,14 +2499,14 @@ namespace Garvanor.Controls.Collapse
                         SetSelectionRight(nucPosition);
                         Refresh();
                     }, 1) {Enabled = selection.IsValid && nucPosition >= selection.Start},
-                new CrsMenuItem(previousSelectionText, "PreviousSelection",
+                new QualaraMenuItem(previousSelectionText, "PreviousSelection",
                     null,
                     (sender, args) =>
                     {
                         SelectedSpan = previousSelection;
                         Refresh();
                     }, 2) {Enabled = previousSelection != null && previousSelection.IsValid},
-                new CrsMenuItem("Clear Selection", "ClearSelection",
+                new QualaraMenuItem("Clear Selection", "ClearSelection",
                     null,
                     (sender, args) => { ClearSelection(); }, 3) {Enabled = selection.IsValid}
             };
@@ -2520,46 +2520,46 @@ namespace Garvanor.Controls.Collapse
             {
                 var canToggle = !panelUnderMouse.IsCollapsed && panelUnderMouse.CanExpand;
                 var increment = (panelUnderMouse.MaxScaleY - panelUnderMouse.MinScaleY)/SCALE_INCREMENTS;
-                var displayMenu = new CrsMenuItem("Display", "Display", null, 2);
+                var displayMenu = new QualaraMenuItem("Display", "Display", null, 2);
                 var displayMenuItems = new List<ICrsMenuItem>
                 {
-                    new CrsMenuItem("Minimize track and element height", "ScaleToMin", null, (sender, args) =>
+                    new QualaraMenuItem("Minimize track and element height", "ScaleToMin", null, (sender, args) =>
                     {
                         MinimizePanelScaleAndHeight(panelUnderMouse, true);
                     }, 0) {ShortcutKeys = Keys.Subtract | Keys.Shift | Keys.Control, ShortcutKeysDisplay = "Ctrl + Shift + '-'", Enabled = canToggle && !Qualara.Common.QualaraUtil.FloatsEqual(panelUnderMouse.ScaleY, panelUnderMouse.MinScaleY)},
-                    new CrsMenuItem("Minimize all track and element heights", "ScaleToMin", null, (sender, args) =>
+                    new QualaraMenuItem("Minimize all track and element heights", "ScaleToMin", null, (sender, args) =>
                     {
                         MinimizeAllPanelScalesAndHeights();                   
                     }, 0) {ShortcutKeys = Keys.Subtract | Keys.Shift | Keys.Control | Keys.Alt, ShortcutKeysDisplay = "Ctrl + ALT + Shift + '-'", Enabled = true},
-                    new CrsMenuItem("Reduce track and element height", "ScaleDown", null, (sender, args) =>
+                    new QualaraMenuItem("Reduce track and element height", "ScaleDown", null, (sender, args) =>
                     {
                         ScalePanel(panelUnderMouse, increment*-1, true);
                     }, 1) {Enabled = canToggle && !Qualara.Common.QualaraUtil.FloatsEqual(panelUnderMouse.ScaleY, panelUnderMouse.MinScaleY), ShortcutKeys = Keys.Subtract | Keys.Control, ShortcutKeysDisplay = "Ctrl + '-'"},
-                    new CrsMenuItem("Reduce all track and element heights", "ScaleAllDown", null, (sender, args) =>
+                    new QualaraMenuItem("Reduce all track and element heights", "ScaleAllDown", null, (sender, args) =>
                     {
                         ScaleAllPanels(false, SCALE_INCREMENTS);
                     }, 1) {Enabled = true, ShortcutKeys = Keys.Subtract | Keys.Control | Keys.Alt, ShortcutKeysDisplay = "Ctrl + ALT + '-'"},
-                    new CrsMenuItem("Reset track and element height", "ResetScale", null, (sender, args) =>
+                    new QualaraMenuItem("Reset track and element height", "ResetScale", null, (sender, args) =>
                     {
                         ResetPanelScale(panelUnderMouse, true);
                     }, 2) {Enabled = canToggle && !Qualara.Common.QualaraUtil.FloatsEqual(panelUnderMouse.ScaleY, 1f), ShortcutKeys = Keys.R | Keys.Control, ShortcutKeysDisplay = "Ctrl + R"},
-                    new CrsMenuItem("Reset all track and element heights", "ResetScale", null, (sender, args) =>
+                    new QualaraMenuItem("Reset all track and element heights", "ResetScale", null, (sender, args) =>
                     {
                         ResetAllPanelScales();
                     }, 2) {Enabled = true, ShortcutKeys = Keys.R | Keys.Control | Keys.Alt, ShortcutKeysDisplay = "Ctrl + Alt + R"},
-                    new CrsMenuItem("Increase track and element height", "ScaleUp", null, (sender, args) =>
+                    new QualaraMenuItem("Increase track and element height", "ScaleUp", null, (sender, args) =>
                     {
                         ScalePanel(panelUnderMouse, increment, true);
                     }, 3) {Enabled = canToggle && !Qualara.Common.QualaraUtil.FloatsEqual(panelUnderMouse.ScaleY, panelUnderMouse.MaxScaleY), ShortcutKeys = Keys.Add | Keys.Control, ShortcutKeysDisplay = "Ctrl + '+'"},
-                    new CrsMenuItem("Increase all track and element heights", "ScaleUp", null, (sender, args) =>
+                    new QualaraMenuItem("Increase all track and element heights", "ScaleUp", null, (sender, args) =>
                     {
                         ScaleAllPanels(true, SCALE_INCREMENTS);
                     }, 3) {Enabled = true, ShortcutKeys = Keys.Add | Keys.Control | Keys.Alt, ShortcutKeysDisplay = "Ctrl + Alt + '+'"},
-                    new CrsMenuItem("Maximize track and element height", "ScaleToMax", null, (sender, args) =>
+                    new QualaraMenuItem("Maximize track and element height", "ScaleToMax", null, (sender, args) =>
                     {
                         MaximizePanelScaleAndHeight(panelUnderMouse, true);
                     }, 3) {Enabled = canToggle && !Qualara.Common.QualaraUtil.FloatsEqual(panelUnderMouse.ScaleY, panelUnderMouse.MaxScaleY), ShortcutKeys = Keys.Add | Keys.Shift | Keys.Control, ShortcutKeysDisplay = "Ctrl + Shift + '+'"},
-                    new CrsMenuItem("Maximize all track and element heights", "ScaleToMax", null, (sender, args) =>
+                    new QualaraMenuItem("Maximize all track and element heights", "ScaleToMax", null, (sender, args) =>
                     {
                         MaximizeAllPanelScalesAndHeights();
                     }, 3) {Enabled = true, ShortcutKeys = Keys.Add | Keys.Shift | Keys.Control | Keys.Alt, ShortcutKeysDisplay = "Ctrl + Alt + Shift + '+'"}

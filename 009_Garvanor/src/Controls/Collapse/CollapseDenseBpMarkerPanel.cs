@@ -166,10 +166,10 @@ namespace Garvanor.Controls.Collapse
 
                 if (helper.LabelsVisible)
                     ColLabelElement.RenderLabel(g, pinPosition, element.LabelScreenRect,
-                        element.Model.Name, isHighlighted, showNdx: true,
-                        visibilityRect: new Rectangle(0, 0, ParentContainer.Width, ParentContainer.Height),
-                        fontColorOverride: outlinePenOverride,
-                        shadowColorOverride: highlightBrushOverride);
+                        element.Model.Name, isHighlighted,
+                        ScreenRect: new Rectangle(0, 0, ParentContainer.Width, ParentContainer.Height),
+                        customLinePen: outlinePenOverride,
+                        customLabelBrush: outlinePenOverride?.Brush);
 
                 var sr = element.ScreenRect.SafeRectH();
                 // Markers longer than one base are drawn as bars; single-base markers are drawn as

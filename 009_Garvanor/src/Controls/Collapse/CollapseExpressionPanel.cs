@@ -74,7 +74,7 @@ namespace Garvanor.Controls.Collapse {
     public override IEnumerable<ICrsMenuItem> GetMenuItems(System.Drawing.Point mouseScreenPoint) {
       // A null list from the base is replaced by a new list so the added item has somewhere to go.
       var ret = QualaraUtil.CastList<ICrsMenuItem>(base.GetMenuItems(mouseScreenPoint)) ?? new List<ICrsMenuItem>();
-      ret.Add(new CrsMenuItem("Edit samples...", "Properties", selectSamplesMenuItem_Click, 10));
+      ret.Add(new QualaraMenuItem("Edit samples...", "Properties", selectSamplesMenuItem_Click, 10));
       return ret;
     }
 

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows.Forms;
 using Qualara.Collections.Generic;
 using Qualara.Common;
+using Qualara.GUI;
 using Qualara.Db;
 using NorveRel;
 using NorveRel.CommonModels;

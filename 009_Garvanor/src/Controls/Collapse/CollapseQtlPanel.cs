@@ -6,6 +6,7 @@ using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using Qualara.Collections.Generic;
+using Qualara;
 using Qualara.Common;
 using Qualara.GUI;
 using Qualara.Threading;

@@ -610,7 +610,7 @@ namespace Garvanor.Controls.Collapse
                 CollapseQuantLane lane = Lanes[i];
                 UpdateExpressionLocalScaleIfNeeded(e, lane);
 
-                lane.RenderHeatMap(e, lane.ScreenOffset, HEAT_LANE_HEIGHT);
+                lane.RenderHeatMap(e, lane.ScreenOffset, HEAT_LANE_HEIGHT, false);
             }
             if (HighlightedLane != null)
             {

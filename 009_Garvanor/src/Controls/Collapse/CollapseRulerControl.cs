@@ -98,7 +98,7 @@ namespace Garvanor.Controls.Collapse
         private static Brush MOTIF_IS_OPP_COLOR = Brushes.Red;
         private MotifsVisibleIntervals motifsDrawingIntervals = new MotifsVisibleIntervals();
 
-        public CollapseRulerControl(TrackModel model) : base(model)
+        public CollapseRulerControl(TrackModel model, CollapseContainerControl parentContainer) : base(model, parentContainer)
         {
             _displayMode = DisplayMode.DEFAULT;
 

@@ -210,7 +210,7 @@ namespace Garvanor.Controls.Collapse
       ParentPanel = parent;
       Container = parent.ParentContainer;
       // Orientation comes from IsDir: forward when true, reverse otherwise.
-      NucSpan = new Interval(mapping.Start, mapping.End, mapping.IsDir ? ORI.FWD : ORI.REV);
+      NucSpan = new Interval(mapping.Start, mapping.End, mapping.IsDir ? ORI.DIR : ORI.OPP);
       Height = DEFAULT_THICKNESS;
       AdjustPositionsFromModel();
     }

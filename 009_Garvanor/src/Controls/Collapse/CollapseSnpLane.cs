@@ -112,9 +112,9 @@ namespace Garvanor.Controls.Collapse
                     // decides the result, and the return below stops the scan early.
                     if (screenPosition == snp.Pos)
                     {
-                        // Reference calls and homozygous AAA substitutions give no pop-up, but
+                        // Reference calls and homozygous substitutions give no pop-up, but
                         // their position is still recorded so the phase bar can be highlighted.
-                        if (!snp.IsReference && (snp.IsIndel || snp.Dosage != SnpModel.DosageType.AAA))
+                        if (!snp.IsReference && (snp.IsIndel || snp.Dosage != SnpModel.DosageType.AntiReferenceAndSame))
                         {
                             highlightedSnp = snp;
                             if (!lane.Indels.TryGetValue(snp.Pos, out highlightedIndels)) highlightedIndels = null;
@@ -298,7 +298,7 @@ namespace Garvanor.Controls.Collapse
                 // the life of the lane.
                 if (nameLabelLength == 0)
                     nameLabelLength = g.MeasureString(LocalName, Globals.FontGenotypes[3]).Width;
-                g.FillRoundRectangle(isNameHighlighted ? Brushes.DarkGray : Brushes.LightGray, Pens.LightGray, 0, screenRect.Y, nameLabelLength, screenRect.Height, screenRect.Height/2);
+                g.FillRoundRectangle(isNameHighlighted ? Brushes.DarkGray : Brushes.LightGray, Pens.LightGray, 0, screenRect.Y, (int)nameLabelLength, screenRect.Height, screenRect.Height/2);
                 g.DrawString(LocalName, Globals.FontGenotypes[bigFont], Brushes.White, 0, screenRect.Y);
             }
 
@@ -342,7 +342,7 @@ namespace Garvanor.Controls.Collapse
                 // Individual SNP graphics
                 int xPhasedSnpGroupBegin = -1;
                 int xPhasedSnpGroupEnd = -1;
-                SnpModel.PhaseType phaseType = SnpModel.PhaseType.None;
+                SnpModel.PhaseType phaseType = SnpModel.PhaseType.NotPhased;
                 var notPhasedSnps = new List<int>();
                 bool lineHightlighted = false;
                 foreach (TileInfo info in tArgs.ReadyTilesInRange)
@@ -359,7 +359,7 @@ namespace Garvanor.Controls.Collapse
                         {
                             if (!snp.IsPhased) continue;
 
-                            if (phaseType == SnpModel.PhaseType.None)
+                            if (phaseType == SnpModel.PhaseType.NotPhased)
                             {
                                 phaseType = snp.Phase;
                                 xPhasedSnpGroupBegin = xPos;
@@ -383,7 +383,7 @@ namespace Garvanor.Controls.Collapse
                         // needed.
                         if (xPos > Width)
                         {
-                            if (phaseType == SnpModel.PhaseType.None)
+                            if (phaseType == SnpModel.PhaseType.NotPhased)
                             {
 
                                 break;
@@ -442,7 +442,7 @@ namespace Garvanor.Controls.Collapse
                             continue;
                         }
 
-                        if (phaseType == SnpModel.PhaseType.None)
+                        if (phaseType == SnpModel.PhaseType.NotPhased)
                         {
                             phaseType = snp.Phase;
                             xPhasedSnpGroupBegin = xPos;
@@ -554,7 +554,7 @@ namespace Garvanor.Controls.Collapse
 
             Brush brush = highlightLine ?
                 BrushPhaseHighlight :
-                (phase == SnpModel.PhaseType.A ? BrushPhaseA : BrushPhaseB);
+                (phase == SnpModel.PhaseType.PhaseA ? BrushPhaseA : BrushPhaseB);
 
             int x = xStart;
             int e2 = xEnd + pixPerNuc;

@@ -65,7 +65,7 @@ namespace Garvanor.Controls.Collapse
             UpdatePanelHeights(new CollapsePanelHeightController.HeightControllerProperties
             {
                 ShelfPitchInfo = new CollapsePanelHeightController.ShelfPitchInfo(15, 5, null),
-                PreferedDisplayLevels = 20
+                MaxNumberOfLevels = 20
             });
 
             tileProvider = trackModel.TileProvider;
@@ -369,7 +369,7 @@ namespace Garvanor.Controls.Collapse
         {
             // The region is invalidated both before and after it changes, so the old highlight is
             // erased and the new one is drawn.
-            ParentContainer.PrepareForTranslation(out var prospectiveGene, out var prospectiveRegion, ORI.Ambiguous);
+            ParentContainer.PrepareForTranslation(out var prospectiveGene, out var prospectiveRegion, ORI.NO);
 
             if(prospectiveRegion.IsValid)
             {
@@ -576,23 +576,23 @@ namespace Garvanor.Controls.Collapse
                                             new List<ICrsMenuItem>();
 
             // SNP Panel
-            var currentSequenceWindow = ParentContainer.PrepareForTranslation(out Interval gene, out Interval region, ORI.Ambiguous);
+            var currentSequenceWindow = ParentContainer.PrepareForTranslation(out Interval gene, out Interval region, ORI.NO);
 
-            menuItems.Add(new CrsMenuItem("Export SNPs", "ExtractSeqForm.exportSnpsMenuItem", "SNPs", Properties.Resources.export_icon,
+            menuItems.Add(new QualaraMenuItem("Export SNPs", "ExtractSeqForm.exportSnpsMenuItem", "SNPs", Properties.Resources.export_icon,
                 exportSNPsToolStripMenuItem_Click, 0));
 
             List<ICrsMenuItem> subTranslationItems = new List<ICrsMenuItem>
                 {
-                    new CrsMenuItem("For positive strand", "SNPs", (s, e) =>
-                        generateTranslationsToolStripMenuItem_Click(ORI.Positive), 0),
-                    new CrsMenuItem("For negative strand", "SNPs", (s, e) =>
-                        generateTranslationsToolStripMenuItem_Click(ORI.Negative), 1)
+                    new QualaraMenuItem("For positive strand", "SNPs", (s, e) =>
+                        generateTranslationsToolStripMenuItem_Click(ORI.DIR), 0),
+                    new QualaraMenuItem("For negative strand", "SNPs", (s, e) =>
+                        generateTranslationsToolStripMenuItem_Click(ORI.OPP), 1)
                 };
 
             // when we allow a gene that is not bounded by left to right on the sequence window, we show submenu
             // with explanation as to what is going to be translated
-            CrsMenuItem menuItem = new CrsMenuItem(TRANSLATIONS_MENU_TEXT, TRANSLATIONS_MENU_ITEM, "SNPs",
-                (s, e) => generateTranslationsToolStripMenuItem_Click(ORI.Ambiguous), 1)
+            QualaraMenuItem menuItem = new QualaraMenuItem(TRANSLATIONS_MENU_TEXT, TRANSLATIONS_MENU_ITEM, "SNPs",
+                (s, e) => generateTranslationsToolStripMenuItem_Click(ORI.NO), 1)
             {
                 Enabled = region != null && region.IsValid &&
                           currentSequenceWindow != null && currentSequenceWindow.Count > 0
@@ -609,7 +609,7 @@ namespace Garvanor.Controls.Collapse
 
             menuItems.Add(menuItem);
 
-            menuItems.Add(new CrsMenuItem("Design SNP assay", "generateSNPAssaysMenuItem", "SNPs",
+            menuItems.Add(new QualaraMenuItem("Design SNP assay", "generateSNPAssaysMenuItem", "SNPs",
                 generateSNPAssaysToolStripMenuItem_Click, 2));
 
             return menuItems;

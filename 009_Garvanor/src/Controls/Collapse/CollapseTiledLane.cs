@@ -33,12 +33,12 @@ namespace Garvanor.Controls.Collapse
 			NormScale scale = new NormScale(min, max);
 			// A scale is built from the min/max passed in, so heat maps and bar charts share the
 			// panel's local peak scale.
-			return GetTileSubLanesInRange(req).Select(l => l.GetBars(pixPerNuc, clipRange, nucOffset, scale, maxBarHeight)).ConcatSequences();
+			return QualaraLinqExtensions.ConcatSequences(GetTileSubLanesInRange(req).Select(l => l.GetBars(pixPerNuc, clipRange, nucOffset, scale, maxBarHeight)));
 		}
 
 		protected override IEnumerable<KeyValuePair<int, double>> GetSamples(PaintRequest req, double pixPerNuc, Interval pixRegion, double nucOffset)
 		{
-			return GetTileSubLanesInRange(req).Select(l => l.GetSamples(pixPerNuc, pixRegion, nucOffset)).ConcatSequences();
+			return QualaraLinqExtensions.ConcatSequences(GetTileSubLanesInRange(req).Select(l => l.GetSamples(pixPerNuc, pixRegion, nucOffset)));
 		}
 
 		/// <summary>

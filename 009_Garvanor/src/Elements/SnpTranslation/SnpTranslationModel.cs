@@ -343,7 +343,7 @@ namespace Garvanor.Elements.SnpTranslation
 			if (SelectedCdsSpan != null && SelectedCdsSpan.IsValid)
 			{
 				// CdsOffset keeps its previous value when the CDS span is invalid.
-				CdsOffset = SelectedAnnot.MapGenomeCoordinateToTranscript(SelectedCdsSpan.Start, GeneCoords.TranscriptPositionRoundMode.Start);
+				CdsOffset = SelectedAnnot.MapGenomeCoordinateToTranscript(SelectedCdsSpan.Start, GeneCoords.TranscriptPositionRoundMode.ROUND_TO_NEXT_EXON_START);
 			}
 			UpdateSnps(tiles);
 		}
@@ -408,12 +408,12 @@ namespace Garvanor.Elements.SnpTranslation
 			{
 				// Only tiles that are ready contribute variants. Lanes missing from a tile are
 				// skipped.
-				var snps = tiles.Where(t => t.IsReady).Select(t => (SnpTileLane)t.GetLane(lane.LaneId)).Where(l => l != null).Select(l => l.GetSnps(TranslationRegion)).ConcatSequences();
+				var snps = tiles.Where(t => t.IsReady).Select(t => (SnpTileLane)t.GetLane(lane.LaneId)).Where(l => l != null).Select(l => l.GetSnps(TranslationRegion)).SelectMany(s => s);
 				Dictionary<int, ByteString[]> indels = null;
 				if (snps.Any(snp => snp.IsIndel))
 				{
 					// ToDictionary throws if two tiles report the same indel position.
-					indels = tiles.Where(t => t.IsReady).Select(t => (SnpTileLane) t.GetLane(lane.LaneId)).Where(l => l != null).Select(l => l.Indels).ConcatSequences().ToDictionary(kv => kv.Key, kv => kv.Value);
+					indels = tiles.Where(t => t.IsReady).Select(t => (SnpTileLane) t.GetLane(lane.LaneId)).Where(l => l != null).Select(l => l.Indels).SelectMany(s => s).ToDictionary(kv => kv.Key, kv => kv.Value);
 				}
 				bool limitAtTheEnd;
 				IEnumerable<int> possibleSnpPositionsList;
@@ -451,7 +451,7 @@ namespace Garvanor.Elements.SnpTranslation
 											  .Select(t => (SnpTileLane)t.GetLane(lane.LaneId))
 											  .Where(l => l != null)
 											  .Select(l => l.GetSnps(TranslationRegion))
-											  .ConcatSequences()
+											  .SelectMany(s => s)
 											  .Where(s => s.IsIndel)
 											  .Where(s => possibleSnpPositions.Contains(s.Pos));
 			if (indels.Any())
@@ -460,7 +460,7 @@ namespace Garvanor.Elements.SnpTranslation
 														   .Select(t => (SnpTileLane)t.GetLane(lane.LaneId))
 														   .Where(l => l != null)
 														   .Select(l => l.Indels)
-														   .ConcatSequences()
+														   .SelectMany(s => s)
 														   .ToDictionary(kv => kv.Key, kv => kv.Value);
 				foreach (var indel in indels)
 				{
@@ -630,8 +630,8 @@ namespace Garvanor.Elements.SnpTranslation
 			{
 				return "";
 			}
-			int start = SelectedAnnot.MapGenomeCoordinateToTranscript(SelectedCdsSpan.Start, GeneCoords.TranscriptPositionRoundMode.Start);
-			int end = SelectedAnnot.MapGenomeCoordinateToTranscript(SelectedCdsSpan.End, GeneCoords.TranscriptPositionRoundMode.Start);
+			int start = SelectedAnnot.MapGenomeCoordinateToTranscript(SelectedCdsSpan.Start, GeneCoords.TranscriptPositionRoundMode.ROUND_TO_NEXT_EXON_START);
+			int end = SelectedAnnot.MapGenomeCoordinateToTranscript(SelectedCdsSpan.End, GeneCoords.TranscriptPositionRoundMode.ROUND_TO_NEXT_EXON_START);
 			// A negative result means the CDS boundary did not map into the transcript. Callers
 			// then get null, unlike the empty string returned for an invalid span.
 			if ((start < 0) || (end < 0))

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using EvvoLia.Sequence;
 using NorveRel.SnpModels;
+using Qualara.Common;
 using Qualara.Common.ByteString;
 using Qualara.Collections.Generic;
 using DevExpress.Data.Extensions;
@@ -84,7 +85,7 @@ namespace Garvanor.Elements.SnpTranslation
                 // First pass: each phased SNP at an allowed position gets the position of the
                 // first SNP in its run of equal phase. A phased SNP outside the allowed positions
                 // resets the run.
-                PhaseType lastPhase = PhaseType.Both;
+                PhaseType lastPhase = PhaseType.NotPhased;
                 int lastPhaseStartSnpPos = -1;
 
                 foreach (var snp in tsnps)
@@ -103,7 +104,7 @@ namespace Garvanor.Elements.SnpTranslation
                             }
                         }
                         else
-                            lastPhase = PhaseType.Both;
+                            lastPhase = PhaseType.NotPhased;
                     }
 
                     // Only SNPs whose position occurs in the transcript are kept. Phase tracking
@@ -114,10 +115,10 @@ namespace Garvanor.Elements.SnpTranslation
 
                 // Second pass runs backwards over phased SNPs. Group members take the current
                 // phase and the group's last position. The first SNP of a group closes it, then
-                // Maternal and Paternal swap for the next group. For example, groups A and B, read
-                // from the end, get B = Maternal and A = Paternal. A lone first SNP that no later
+                // phase A and phase B swap for the next group. For example, groups A and B, read
+                // from the end, get B = phase A and A = phase B. A lone first SNP that no later
                 // member refers to gets PhasedSnpPosFirst 0, so it drops out of its group.
-                lastPhase = PhaseType.Both;
+                lastPhase = PhaseType.NotPhased;
                 var nextPosSnpPos = -1;
                 var updatedPhasedSnps = new HashSet<int>();
                 foreach (var snp in Snps.Where(s => s.IsPhased).Reverse())
@@ -125,8 +126,8 @@ namespace Garvanor.Elements.SnpTranslation
                     if (snp.Pos != snp.PhasedSnpPosFirst)
                     {
                         updatedPhasedSnps.Add(snp.PhasedSnpPosFirst);
-                        if (lastPhase == PhaseType.Both)
-                            lastPhase = PhaseType.Maternal;
+                        if (lastPhase == PhaseType.NotPhased)
+                            lastPhase = PhaseType.PhaseA;
                         if (nextPosSnpPos == -1)
                             nextPosSnpPos = snp.Pos;
                         snp.Phase = lastPhase;
@@ -140,7 +141,7 @@ namespace Garvanor.Elements.SnpTranslation
                     else
                     {
                         snp.Phase = lastPhase;
-                        lastPhase = lastPhase == PhaseType.Maternal ? PhaseType.Paternal : PhaseType.Maternal;
+                        lastPhase = lastPhase == PhaseType.PhaseA ? PhaseType.PhaseB : PhaseType.PhaseA;
                         snp.PhasedSnpPosLast = nextPosSnpPos;
                         nextPosSnpPos = -1;
                     }

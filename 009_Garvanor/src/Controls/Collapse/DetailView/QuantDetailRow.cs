@@ -183,7 +183,7 @@ namespace Garvanor.Controls.Collapse.DetailView
 				//draw snp positions
 				var startX = -1;
 				var endX = -1;
-				var phase = PhaseType.None;
+				var phase = PhaseType.NotPhased;
 				var notPhasedSnps = new List<int>();
 				var paintEndLineBorder = true;
 				var highlightLine = false;
@@ -201,7 +201,7 @@ namespace Garvanor.Controls.Collapse.DetailView
 							{
 								if( !snp.IsPhased )
 									continue;
-								if( phase == PhaseType.None )
+								if( phase == PhaseType.NotPhased )
 								{
 									phase = snp.Phase;
 									startX = xPos;
@@ -218,7 +218,7 @@ namespace Garvanor.Controls.Collapse.DetailView
 							}
 							else if( snp.Pos > visibleRangeNucs.Right )
 							{
-								if( phase == PhaseType.None )
+								if( phase == PhaseType.NotPhased )
 									break;
 								if( snp.IsPhased )
 								{
@@ -276,7 +276,7 @@ namespace Garvanor.Controls.Collapse.DetailView
 									else
 									{
 										g.DrawString( snp.Var1.ToString().ToLower(), Globals.FontSeq, textBrush, x, y );
-										if( (snp.IsPhased || snp.Dosage == DosageType.Tetraploid || snp.Dosage == DosageType.Triploid)
+										if( (snp.IsPhased || snp.Dosage == DosageType.Mix)
 											&& snp.Var2 != 'n' ) //draw htz variant allele
 										{
 											g.FillRectangle( nucBackBrush, xPos, y - snpHeight, width, snpHeight ); //first allele
@@ -300,7 +300,7 @@ namespace Garvanor.Controls.Collapse.DetailView
 										notPhasedSnps.Add( xPos );
 									continue; //ignore not phased snps
 								}
-								if( phase == PhaseType.None )
+								if( phase == PhaseType.NotPhased )
 								{
 									phase = snp.Phase;
 									startX = xPos;
@@ -359,7 +359,7 @@ namespace Garvanor.Controls.Collapse.DetailView
 			var lineHeightPx = PHASED_LINE_HEIGHT;
 			Brush brush = highlightLine
 				? BrushPhaseHighlight
-				: phase == PhaseType.A
+				: phase == PhaseType.PhaseA
 					? BrushPhaseA
 					: BrushPhaseB;
 

@@ -14,6 +14,7 @@ using Garvanor.Tracks.Snp;
 using LandaNor.Balloon;
 using JetBrains.Annotations;
 using EvvoLia;
+using Qualara.Collections.Generic;
 using Qualara.Common;
 using Qualara.Db;
 using Qualara.Common.ByteString;
