@@ -105,7 +105,7 @@ namespace Garvanor.Controls.SyntenyMatrix
 				var ribbons = EnumerateRibbons(a.Connectors);
 				using (var stream = new StreamWriter(File.OpenWrite(a.FilePath)))
 				{
-					SyntenyRibbonFileWriter.WriteHeader(stream, a.Selection.X.MapSetName, a.Selection.Y.MapSetName, "Count");
+					SyntenyRibbonFileWriter.WriteHeader(stream, a.Selection.X.MapSetName, a.Selection.Y.MapSetName, new[] { "Count" });
 					// The same one-element array is reused for every ribbon, so meta[0] must be
 					// set before each WriteRibbon call.
 					var meta = new string[1];
@@ -194,8 +194,7 @@ namespace Garvanor.Controls.SyntenyMatrix
 
 		private void grid_CellStyle(ICellStyleEventArgs e)
 		{
-			var r = e.Item as RibbonRow;
-			if (r == null)
+			if (!(e.Item is RibbonRow r))
 				return;
 			var c = r.ColorArgb;
 			// A color of 0 keeps the grid's default fore color instead of painting the text fully
@@ -307,12 +306,12 @@ namespace Garvanor.Controls.SyntenyMatrix
 				// Only one instance of the form exists; each call hands it the latest selection
 				// and color spec and registers it with the plot's controller, whether the form is
 				// new or reused.
-				Show(SINGLETON_KEY, initHandler: (form, isNew) =>
+				Show(SINGLETON_KEY, null, (form, isNew) =>
 				{
 					form.Selection = selection;
 					form.ClusterColorSpec = multiPlot.ClusterColorSpec;
 					multiPlot.ParentController.AddView(form);
-				}, customParent: customParent);
+				}, customParent);
 			}
 		}
 
