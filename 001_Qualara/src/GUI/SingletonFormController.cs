@@ -43,6 +43,19 @@ namespace Qualara.GUI
         public IEnumerable<T> Forms => forms.Values;
 
         /// <summary>
+        /// The single form (the one shown without a key) while it is open; otherwise null.
+        /// </summary>
+        public T Form => forms.TryGetValue(SINGLETON_KEY, out var form) && !form.IsDisposed ? form : null;
+
+        /// <summary>
+        /// Closes the single form when it is open.
+        /// </summary>
+        public void Close()
+        {
+            Form?.Close();
+        }
+
+        /// <summary>
         /// Shows the single form, made by the constructor's factory (or T's parameterless constructor)
         /// and initialized by InitForm, owned by formParent (else by this controller's parent).
         /// </summary>

@@ -370,8 +370,8 @@ namespace Garvanor.Controls
 				ParseResult = Controller.ParseResult;
 			}
 			// Progress and parse-result updates are applied above; anything without the
-			// MatchingProcedures bit stops here and leaves the help label and controls unchanged.
-			if ((updatedItems & ExternalFileItems.MatchingProcedures) <= ExternalFileItems.None)
+			// MatchCriteria bit stops here and leaves the help label and controls unchanged.
+			if ((updatedItems & ExternalFileItems.MatchCriteria) <= ExternalFileItems.None)
 			{
 				return;
 			}

@@ -925,7 +925,7 @@ namespace Garvanor.Controls.SyntenyMatrix {
                     return;
             }
 
-            axisFormController.Show(axisType, () => new EditAxisMapsForm(isX, title), parentControl: this);
+            axisFormController.Show(axisType, () => new EditAxisMapsForm(isX, title), null, this);
         }
 
         private void buttonMultiMapRow_Click(object sender, EventArgs e) {
