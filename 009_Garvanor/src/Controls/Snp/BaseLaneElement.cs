@@ -68,7 +68,7 @@ namespace Garvanor.Controls.Snp
 
                         // The stack renders through RenderBitmap on demand; the config is read
                         // once, at creation.
-                        bitmapStack = new DelegateBitmapStack(config, RenderBitmap, 100){Name = config.Name};
+                        bitmapStack = new DelegateBitmapStack(config.NumLayers, config.BitmapWidth, config.BitmapHeight ?? 100, config.ScaleFactor, RenderBitmap){Name = config.Name};
                     }
                     return bitmapStack;
                 }
