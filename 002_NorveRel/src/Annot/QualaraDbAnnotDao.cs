@@ -33,7 +33,7 @@ namespace NorveRel.Annot
       private static readonly string GENE_NAME_QUERY = OrganismConfigDb.GENE_NAME_VIEW + " and ga.annot_id = :annotId";
       private static readonly string GENE_NAMES_QUERY = OrganismConfigDb.GENE_NAME_VIEW + " and ga.annot_id in (:annotIds<list(numid)>)";
 
-      private const string ANNOT_CLAUSE = "annot_id = :annotId";
+      private const string ANNOT_CLAUSE = "ga.annot_id = :annotId";
       private static readonly string LABEL_NEW_SELECT_ANNOT = BuildLabelSql(ANNOT_CLAUSE, true);
       private static readonly string LABEL_OLD_SELECT_ANNOT = BuildLabelSql(ANNOT_CLAUSE, false);
 

@@ -78,8 +78,22 @@ namespace Garvanor.Tests.NorveRel
         }
 
         [Fact]
+        public void GeneLabelCarriesTheConfiguredNameAndFunction()
+        {
+            var dao = new QualaraDbAnnotDao { QualaraDbFactory = factory };
+
+            var label = dao.GetGeneLabel(new NumId(2L));
+
+            Assert.Equal("AtFT1", label.GeneName);
+            Assert.Equal("product: flowering locus protein", label.GeneFunction);
+        }
+
+        [Fact]
         public void SearchFindsAMapByNameAndAGeneAndAMarkerByIdOnTheirMaps()
         {
+            // The search handlers are static and bound to the first DAO made in the process (the
+            // program makes one); this test's DAO stands as that first one.
+            CrsDbSearchDao.SearchHandlers = null;
             var dao = new CrsDbSearchDao { QualaraDbFactory = factory };
 
             var maps = dao.ExecuteSearch(new SearchQuery { Subject = SearchSubject.MAP, Topic = SearchTopic.NAME, Keywords = "A01", MapName = "A01" });
