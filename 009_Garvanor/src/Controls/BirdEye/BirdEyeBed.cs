@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using EvvoLia.Annotation;
+using Qualara.Common;
 using Qualara.Db;
 using Qualara.GUI;
 using Qualara.IO;
@@ -14,6 +15,7 @@ using Garvanor.Elements.Tracks;
 using Garvanor.Tracks;
 using Garvanor.Tracks.Annot;
 using Garvanor.Tracks.Colors;
+using Garvanor.Files;
 
 namespace Garvanor.Controls.BirdEye
 {

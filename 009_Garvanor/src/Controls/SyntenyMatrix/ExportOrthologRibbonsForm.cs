@@ -1,3 +1,4 @@
+using Qualara;
 using Qualara.Collections;
 using Qualara.Common;
 using Qualara.Db;
@@ -104,7 +105,7 @@ namespace Garvanor.Controls.SyntenyMatrix
 				var ribbons = EnumerateRibbons(a.Connectors);
 				using (var stream = new StreamWriter(File.OpenWrite(a.FilePath)))
 				{
-					SyntenyRibbonFileWriter.WriteHeader(stream, a.Selection.X.MapSetName, a.Selection.Y.MapSetName, "Count");
+					SyntenyRibbonFileWriter.WriteHeader(stream, a.Selection.X.MapSetName, a.Selection.Y.MapSetName, new[] { "Count" });
 					// The same one-element array is reused for every ribbon, so meta[0] must be
 					// set before each WriteRibbon call.
 					var meta = new string[1];
@@ -193,8 +194,7 @@ namespace Garvanor.Controls.SyntenyMatrix
 
 		private void grid_CellStyle(ICellStyleEventArgs e)
 		{
-			var r = e.Item as RibbonRow;
-			if (r == null)
+			if (!(e.Item is RibbonRow r))
 				return;
 			var c = r.ColorArgb;
 			// A color of 0 keeps the grid's default fore color instead of painting the text fully
@@ -306,12 +306,12 @@ namespace Garvanor.Controls.SyntenyMatrix
 				// Only one instance of the form exists; each call hands it the latest selection
 				// and color spec and registers it with the plot's controller, whether the form is
 				// new or reused.
-				Show(SINGLETON_KEY, initHandler: (form, isNew) =>
+				Show(SINGLETON_KEY, null, (form, isNew) =>
 				{
 					form.Selection = selection;
 					form.ClusterColorSpec = multiPlot.ClusterColorSpec;
 					multiPlot.ParentController.AddView(form);
-				}, customParent: customParent);
+				}, customParent);
 			}
 		}
 
@@ -347,7 +347,7 @@ namespace Garvanor.Controls.SyntenyMatrix
 		{
 			get
 			{
-				return MultiMapUpdate.Data | MultiMapUpdate.Progress | MultiMapUpdate.LayoutSettings;
+				return MultiMapUpdate.Ribbons | MultiMapUpdate.Progress | MultiMapUpdate.RibbonOptions;
 			}
 		}
 
@@ -370,7 +370,7 @@ namespace Garvanor.Controls.SyntenyMatrix
 						// its maximum.
 						grid.Fields["Count"].Busy = prog != null && prog.Progress < prog.Maximum;
 					}
-					if ((updates & MultiMapUpdate.Data) != MultiMapUpdate.None)
+					if ((updates & MultiMapUpdate.Ribbons) != MultiMapUpdate.None)
 					{
 						DoPreview();
 					}
@@ -438,7 +438,7 @@ namespace Garvanor.Controls.SyntenyMatrix
 			this.checkBoxColors = new DevExpress.XtraEditors.CheckEdit();
 			this.grid = new TorleNex.Grid.QuickSearchGridEx();
 			this.fileControl = new TorleNex.DevEx.FileBrowserControlEx();
-			this.progressBar = new TorleNex.ProgressBarEx();
+			this.progressBar = new TorleNex.DevEx.ProgressBarEx();
 			this.layoutMain.SuspendLayout();
 			((System.ComponentModel.ISupportInitialize)(this.checkBoxColors.Properties)).BeginInit();
 			((System.ComponentModel.ISupportInitialize)(this.progressBar.Properties)).BeginInit();
