@@ -149,7 +149,7 @@ namespace Garvanor.Forms
         private SortedTrackMarkerInfo MarkerDataExec( ExecToken token )
         {
             NumId trackId = token.TrackId;
-            TrackMarkerInfoOptions options = TrackMarkerInfoOptions.MarkerTypes;
+            TrackMarkerInfoOptions options = TrackMarkerInfoOptions.Generic;
 
             // Qualifier lists are fetched with the marker info only when a control already holds
             // saved qualifiers. Otherwise they load on demand through the LoadQualifiersHanlder

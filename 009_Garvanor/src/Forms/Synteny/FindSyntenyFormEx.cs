@@ -93,6 +93,16 @@ namespace Garvanor.Forms.Synteny {
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
         public NumId ParentTrackId { get; private set; }
 
+        /// <summary>
+        /// For a track and map already at hand: the loader reuses them instead of reading them
+        /// again.
+        /// </summary>
+        public FindSyntenyFormEx([NotNull] TrackInfo parentTrack, [CanBeNull] IMapItem parentMap)
+            : this(parentTrack.TrackId ?? NumId.INVALID_ID) {
+            this.parentTrack = parentTrack;
+            this.parentMap = parentMap;
+        }
+
         public FindSyntenyFormEx(NumId parentTrackId) {
             InitializeComponent();
             ParentTrackId = parentTrackId;
