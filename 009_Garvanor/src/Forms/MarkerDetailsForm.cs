@@ -222,7 +222,7 @@ namespace Garvanor.Forms
                     {
                         markerDetails.MergeMarkerDetails(
                             this.MarkerStore.PopulateMarkerDetails(markerDetails,
-                                MarkerLoadInfo.Basic | MarkerLoadInfo.BasicQualifiers));
+                                MarkerLoadInfo.BasicDetails | MarkerLoadInfo.MarkerQualifiers));
 
                         // populate mapset name and organism when this is called
                         // from search or elsewhere
@@ -391,7 +391,7 @@ namespace Garvanor.Forms
                     var hasData = this.markerDetails.MarkerId.IsValid;
 
                     // If no marker ID, disable this tab.
-                    tabControl.SetTabVisible(tabPageRelatedAnnots, hasData, false);
+                    tabControl.SetTabVisible(tabPageRelatedAnnots.Name, hasData, false);
 
                     spinnerRelatedAnnots.Visible = hasData;
 
@@ -422,7 +422,7 @@ namespace Garvanor.Forms
                     spinnerSequences.Visible = hasData;
 
                     // If no marker Id, disable this tab.
-                    tabControl.SetTabVisible(sequencesTab, hasData, false);
+                    tabControl.SetTabVisible(sequencesTab.Name, hasData, false);
 
                     return hasData;
                 },

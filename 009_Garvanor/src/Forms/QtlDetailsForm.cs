@@ -395,7 +395,7 @@ namespace Garvanor.Forms
                 // which the store uses to load the rest.
                 result = new MarkerDetails {MarkerId = markerId.Value};
             }
-            var loadedMarkerDetails = MarkerStore.PopulateMarkerDetails((MarkerDetails)result, MarkerLoadInfo.GeneralInfo | MarkerLoadInfo.MarkerSynonyms | MarkerLoadInfo.MarkerSequences);
+            var loadedMarkerDetails = MarkerStore.PopulateMarkerDetails((MarkerDetails)result, MarkerLoadInfo.BasicDetails | MarkerLoadInfo.MarkerNames);
             result.MergeMarkerDetails(loadedMarkerDetails);
 
             return result;
