@@ -76,7 +76,7 @@ namespace Garvanor.Forms {
 			UpdateModelWithOptions();
 			var annotTrackModels = trackModel.MapModel
 				.GetTrackModels()
-				.Where(tm => tm.TrackType == TrackType.Annot)
+				.Where(tm => tm.TrackType == TrackType.ANNOT_TRACK)
 				.Cast<AnnotTrackModel>()
 				.ToList();
 			snpAnnotPanel.Init(annots, this);

@@ -159,7 +159,7 @@ namespace Garvanor.Forms.BlastRun {
             // refused enqueue) disposes it exactly once, and that clears AlignedSeqs, Hits and
             // Maps again.
             var request = new BlastDetailsRequest(busyCounter.SetBusy(Items.AlignedSeqs, Items.Hits, Items.Maps)) {
-                Items = BlastDetailsRequest.Item.MapAlignmentScores | BlastDetailsRequest.Item.MapItemScores
+                Items = BlastDetailsRequest.Item.SequenceHits | BlastDetailsRequest.Item.MapsWithHits
             };
             var workTask = new WorkTaskInfo<BlastDetailsRequest, BlastDetailsUpdate>((req, s) => {
 
@@ -276,12 +276,12 @@ namespace Garvanor.Forms.BlastRun {
 
             var items = BlastDetailsRequest.Item.None;
             if (pendingMapItemIds != null && pendingMapItemIds.Count > 0) {
-                items |= BlastDetailsRequest.Item.MapItems;
+                items |= BlastDetailsRequest.Item.MapsWithHits;
             }
 
             // A map set id that is present but not valid does not trigger a map set load.
             if (pendingMapSetId.HasValue && pendingMapSetId.Value.IsValid) {
-                items |= BlastDetailsRequest.Item.MapSet;
+                items |= BlastDetailsRequest.Item.MapSetMetadata;
             }
 
             if (items != BlastDetailsRequest.Item.None) {
@@ -309,10 +309,10 @@ namespace Garvanor.Forms.BlastRun {
             // A known map set id asks for map items, and pending ids ask for aligned-sequence
             // hits. The map set id is sent as the single MapIds entry.
             if (mapSetId.HasValue) {
-                items |= BlastDetailsRequest.Item.MapItems;
+                items |= BlastDetailsRequest.Item.MapsWithHits;
             }
             if (pendingMapItemIds != null && pendingMapItemIds.Count > 0) {
-                items |= BlastDetailsRequest.Item.AlignedSeqHits;
+                items |= BlastDetailsRequest.Item.SequenceHits;
             }
 
             if (items != BlastDetailsRequest.Item.None) {
@@ -375,7 +375,7 @@ namespace Garvanor.Forms.BlastRun {
             if (!model.TryGetAlignedSeqText(seqId, out sequenceInfo) && seqId.IsValid) {
                 var request = new BlastDetailsRequest(busyCounter.SetBusy(Items.AlignedSeqs)) {
                     AlignedSeqIds = new[]{seqId},
-                    Items = BlastDetailsRequest.Item.AlignedSeq
+                    Items = BlastDetailsRequest.Item.SequenceText
                 };
                 QueueLoadUpdates(request);
             }
@@ -402,7 +402,7 @@ namespace Garvanor.Forms.BlastRun {
 
         public bool LoadBlastFile() {
             var request = new BlastDetailsRequest(busyCounter.SetBusy(Items.File)) {
-                Items = BlastDetailsRequest.Item.BlastFile,
+                Items = BlastDetailsRequest.Item.File,
             };
             var task = new WorkTaskInfo<BlastDetailsRequest, string>(
                 (req, s) => Utils.ReadFileFromBlastDetailsModel(model, !blastDataFileIsInFriendlyFormat, blastResultsController),
@@ -442,7 +442,7 @@ namespace Garvanor.Forms.BlastRun {
 
             var request = new BlastDetailsRequest(busyCounter.SetBusy(Items.Hits, Items.Maps)) {
                 AlignedSeqIds = missingSeqIds,
-                Items = BlastDetailsRequest.Item.AlignedSeqs | BlastDetailsRequest.Item.AlignedSeqHits
+                Items = BlastDetailsRequest.Item.SequenceMetadata | BlastDetailsRequest.Item.SequenceHits
             };
 
             QueueLoadUpdates(request);
@@ -457,8 +457,8 @@ namespace Garvanor.Forms.BlastRun {
                 
                 var update = new BlastDetailsUpdate();
                 var loadItems = req.Items;
-                if (loadItems.HasFlag(BlastDetailsRequest.Item.MapItems) ||
-                    loadItems.HasFlag(BlastDetailsRequest.Item.MapSet)) {
+                if (loadItems.HasFlag(BlastDetailsRequest.Item.MapsWithHits) ||
+                    loadItems.HasFlag(BlastDetailsRequest.Item.MapSetMetadata)) {
                     if (req.MapSetId != null && req.MapSetId.Value.IsValid) { // Maps
                         update.RequestedMapSetId = req.MapSetId.Value;
                         update.MapSetMapList = this.PlateStore.GetMapsForMapSet(req.MapSetId.Value, MAX_MAPS_PER_MAP_SET, false);
@@ -477,13 +477,13 @@ namespace Garvanor.Forms.BlastRun {
                                     // RemoveWhere changes the caller's collection in place.
                                     req.MapIds.RemoveWhere(id => update.MapSetMapList.Maps.Any(m => ((MapItem)m).MapId == id));
                                 }
-                                loadItems &= ~BlastDetailsRequest.Item.MapSet;
+                                loadItems &= ~BlastDetailsRequest.Item.MapSetMetadata;
                             }
                             else {
                                 // At or under the cap the map set load already returned every map,
                                 // so the map items, their scores and the set itself are dropped
                                 // from the store load.
-                                loadItems &= ~(BlastDetailsRequest.Item.MapItems | BlastDetailsRequest.Item.MapItemScores | BlastDetailsRequest.Item.MapSet);
+                                loadItems &= ~(BlastDetailsRequest.Item.MapsWithHits | BlastDetailsRequest.Item.MapsWithHits | BlastDetailsRequest.Item.MapSetMetadata);
                             }
                         }
                     }
@@ -508,7 +508,7 @@ namespace Garvanor.Forms.BlastRun {
                     var items = Items.Hits | Items.Maps;
                     // Hits and Maps are always reported. AlignedSeqs is added only for a
                     // single-sequence text load.
-                    if (req.Items.HasFlag(BlastDetailsRequest.Item.AlignedSeq)) {
+                    if (req.Items.HasFlag(BlastDetailsRequest.Item.SequenceText)) {
                         items |= Items.AlignedSeqs;
                     }
                     OnDataChanged(items);
@@ -703,7 +703,7 @@ namespace Garvanor.Forms.BlastRun {
             this.busyCounter = new BusyCounter<Items>();
             busyCounter.BusyChanged += busy_Changed;
             // maxPending caps the notifications held between flushes at 100000.
-            this.viewUpdateBatcher = new Batcher<ViewNotification>(view_UpdateBatch, maxPending: 100000, throttleMillis: UPDATE_THROTTLE_MILLIS);
+            this.viewUpdateBatcher = new Batcher<ViewNotification>(view_UpdateBatch, batchSize: 100000, batchLifespanMillis: UPDATE_THROTTLE_MILLIS);
 
             blastResultsController = Hades.Get<BlastResultsController>();
         }

@@ -89,7 +89,7 @@ namespace Garvanor.Forms.BlastRun {
 
 			this.loadExecutor = new SingleTaskExecutor<LoadDetailsArgs, BlastHitDetails>(
 				a => PropertyStore.GetBlastHitDetails( a.BlastRunId, a.MapSetId, a.AlignedSequenceId,
-					BlastHitDetails.Items.ALL_ITEMS, BlastHitDetails.Items.ALL_ITEMS ),
+					BlastHitDetails.Items.All, BlastHitDetails.Items.All ),
 				( a, r ) => { r = MergeDetails( r ); ShowDetails( r ); },
 				SetBusy, this );
 
@@ -103,7 +103,7 @@ namespace Garvanor.Forms.BlastRun {
 					} else {
                         ShowHspAlignment( hspId, alignment );
 					}
-				}, null, this );
+				}, (Action<bool>) null, this );
 
 			this.chromosomeSpinner = GuiUtils.CreateLargeSpinnerOverlay( this.chromosomeControl, this );
 

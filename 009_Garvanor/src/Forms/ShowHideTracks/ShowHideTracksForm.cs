@@ -127,15 +127,15 @@ namespace Garvanor.Forms.ShowHideTracks
         this.labelMapOrMapSet.Text = "Map:";
         this.Text = "Show/Hide Tracks...";
       }
-      MapType = MapType.SYNTENY;
+      MapType = MapType.Unknown;
       this.textBoxName.Text = name;
       MapSetId = mapSetId;
       MapId = mapId;
-      this.AutoWire();
+      Hades.AutoWire(this);
       this.trackIdsByName = trackIdsByName;
       // The map set's properties are fetched in the background only when the form edits defaults
       // for all maps. The result callback stores the accession, using the map set id's text when
-      // the accession is empty. It falls back to CHROMOSOME when the map type can't be parsed,
+      // the accession is empty. It falls back to Physical when the map type can't be parsed,
       // then builds the tree.
       var mapSetPropertyRetrivingService = new SingleTaskExecutor<NumId, MapSetPropertiesDb>(arg => arg.IsValid ? this.TreeStore.GetMapSetProperties(mapSetId) : new MapSetPropertiesDb(),
                                                                                              (arg, res) =>{
@@ -145,11 +145,11 @@ namespace Garvanor.Forms.ShowHideTracks
                                                                                                             try
                                                                                                             {
                                                                                                               if (Enum.TryParse(res.MapType, out this.MapType) == false)
-                                                                                                                this.MapType = MapType.CHROMOSOME;
+                                                                                                                this.MapType = MapType.Physical;
                                                                                                             }
                                                                                                             catch
                                                                                                             {
-                                                                                                              this.MapType = MapType.CHROMOSOME;
+                                                                                                              this.MapType = MapType.Physical;
                                                                                                             }
 
                                                                                                             PopulateData();
@@ -207,8 +207,8 @@ namespace Garvanor.Forms.ShowHideTracks
                      Widget = FieldInfo.WidgetType.ComboBox,
                      OptionsList = Enum.GetNames(typeof(DisplayMode)).ToList()
                    });
-        // The Collapsed column can be edited for every map type except CONSENSUS.
-        fields.Add(new FieldInfo(COLLAPSED_STATE_PROPERTY_NAME, "Collapsed", typeof(bool), this.MapType != MapType.CONSENSUS, null)
+        // The Collapsed column can be edited for every map type except optical (MT_BIONANO) consensus maps.
+        fields.Add(new FieldInfo(COLLAPSED_STATE_PROPERTY_NAME, "Collapsed", typeof(bool), this.MapType != MapType.MT_BIONANO, null)
                    {
                      Widget = FieldInfo.WidgetType.Checkbox,
                    });

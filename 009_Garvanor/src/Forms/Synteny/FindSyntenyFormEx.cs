@@ -29,6 +29,7 @@ using DevExpress.XtraEditors;
 using JetBrains.Annotations;
 using Garvanor.Controls;
 using Garvanor.Controls.MultiMap;
+using MultiMapUtils = Garvanor.Controls.MultiMap.MultiMapUtils;
 using Garvanor.Controls.Stage;
 using Garvanor.IoC;
 
@@ -119,7 +120,7 @@ namespace Garvanor.Forms.Synteny {
             multiPlot.MultiPlot.CellMouseClick += multiPlot_CellMouseClick;
             multiPlot.MultiPlot.WidthNormalization = 0.5;
             multiPlotControl.ShowNormBar = false;
-            syntenyController = new MultiMapSyntenyController { ParentControl = this, PreferLegacy = true, DisplayMode = MatrixDisplayMode.LookUpOnly };
+            syntenyController = new MultiMapSyntenyController { ParentControl = this, PreferLegacy = true, DisplayMode = MatrixDisplayMode.SingleColumn };
             Hades.AutoWire(syntenyController);
             syntenyController.DetachFromMultiMap();
             syntenyController.AddView(multiPlot);
@@ -636,7 +637,7 @@ namespace Garvanor.Forms.Synteny {
                     }
                 }
             }
-            SelectLinesFormLauncher.ShowReplacementLines(selectedLines, allMaps, FormatFormTitle());
+            SelectLinesFormLauncher.ShowReplacementLines(selectedLines, allMaps, FormatFormTitle(), null, null);
         }
 
         private void buttonMatrix_Click(object sender, EventArgs e) {
