@@ -216,15 +216,15 @@ namespace Garvanor.Controls
 			// With no start position, the precise peak stands in as a lower bound; with neither,
 			// the start is left open.
 			var start = qtlDetails.StartPos != null
-				? new IndistinctPosition(qtlDetails.StartPos.Value, IndistinctPositionType.Normal, unit)
+				? new IndistinctPosition(qtlDetails.StartPos.Value, IndistinctPositionType.EXACT, unit)
 				: (qtlDetails.PrecisePeakPos != null
-						? new IndistinctPosition(qtlDetails.PrecisePeakPos.Value, IndistinctPositionType.Lower, unit)
+						? new IndistinctPosition(qtlDetails.PrecisePeakPos.Value, IndistinctPositionType.LESS, unit)
 						: (IndistinctPosition?)null);
 			// Same rule for the end, using the peak as an upper bound.
 			var end = qtlDetails.EndPos != null
-				? new IndistinctPosition(qtlDetails.EndPos.Value, IndistinctPositionType.Normal, unit)
+				? new IndistinctPosition(qtlDetails.EndPos.Value, IndistinctPositionType.EXACT, unit)
 				: (qtlDetails.PrecisePeakPos != null
-						? new IndistinctPosition(qtlDetails.PrecisePeakPos.Value, IndistinctPositionType.Upper, unit)
+						? new IndistinctPosition(qtlDetails.PrecisePeakPos.Value, IndistinctPositionType.MORE, unit)
 						: (IndistinctPosition?)null);
 			this.textBoxLocation.Text = ModelUtils.GetLocationText(start, end);
 
@@ -325,7 +325,7 @@ namespace Garvanor.Controls
 						// Runs off the UI thread; an invalid organism id is passed when the map
 						// item or its map set is unknown.
 						return MarkerStore.GetMarkersByName(markerNames, qtlDetails.MapId, mapItem?.MapSet?.OrganismId ?? NumId.INVALID_ID,
-							MarkerLoadInfo.BasicInfo);
+							MarkerLoadInfo.BasicDetails);
 					},
 					DisplayLoadedMarkers,
 					b =>
@@ -527,14 +527,14 @@ namespace Garvanor.Controls
 			{
 				this.tabControlBottom.TabPages.RemoveAt(i - 1);
 			}
-			this.tableQualifier.UpdateData(qualifierModel.GetSortedQualifiersForTabIncluding2D(null, qualifiersTabsInfo, NorveRel.Common.QualifierTables.Both, this.mapItem?.MapSetId).ToList(),
+			this.tableQualifier.UpdateData(qualifierModel.GetSortedQualifiersForTabIncluding2D(null, qualifiersTabsInfo, NorveRel.Common.QualifierTables.QTL_QUALIFIER, this.mapItem?.MapSetId).ToList(),
 				qualifierModel.QualifierLinks, qualifier2DColumns);
 
 			if(qualifiersTabsInfo?.Tabs != null)
 			{
 				foreach(var keyValuePair in qualifiersTabsInfo.Tabs)
 				{
-					var qualifiersOfTab = qualifierModel.GetSortedQualifiersForTabIncluding2D(keyValuePair.Value.TabId, qualifiersTabsInfo, NorveRel.Common.QualifierTables.Both, this.mapItem?.MapSetId).ToList();
+					var qualifiersOfTab = qualifierModel.GetSortedQualifiersForTabIncluding2D(keyValuePair.Value.TabId, qualifiersTabsInfo, NorveRel.Common.QualifierTables.QTL_QUALIFIER, this.mapItem?.MapSetId).ToList();
 					// Tabs with no qualifiers are not created.
 					if(qualifiersOfTab.Count > 0)
 					{

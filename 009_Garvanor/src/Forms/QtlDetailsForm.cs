@@ -149,7 +149,7 @@ namespace Garvanor.Forms
                     studyPropertiesControl.Initialize(r, mapStage);
                     spinnerProperties.Visible = false;
                 },
-                new KeyList(new List<object> { QtlId, MappingId }), executeInterrupted: false, dataStoreNeeded: hasValidQtlId);
+                new KeyList(new List<object> { QtlId, MappingId }), reentrant: false, useCache: hasValidQtlId);
 
             taskMap.RegisterTask<NumId, LoadQtlQualifiersResult>(qtlBasicPropertiesControl,
                 qtlId => qtlBasicPropertiesControl.SetBusy(true),
@@ -218,7 +218,7 @@ namespace Garvanor.Forms
                     }
                     qtlBasicPropertiesControl.SetBusy(false);
                 },
-                QtlId, executeInterrupted: false, dataStoreNeeded: hasValidQtlId);
+                QtlId, reentrant: false, useCache: hasValidQtlId);
 
             taskMap.RegisterTask<NumId, QualifierFormattingModel>(tableStudyQualifiers,
                 qtlId => { },
@@ -258,7 +258,7 @@ namespace Garvanor.Forms
                         HideStudyQualifiers();
                     }
                 },
-                QtlId, executeInterrupted: false, dataStoreNeeded: false);
+                QtlId, reentrant: false, useCache: false);
 
             taskMap.RegisterTask<NumId, QtlLocationDetails>(tabPageLocations,
                 a => qtlLocationsControl.SetBusy(true),
@@ -286,8 +286,8 @@ namespace Garvanor.Forms
                 },
                 r => qtlLocationsControl.Initialize(r),
                 QtlId,
-                executeInterrupted: false,
-                dataStoreNeeded: hasValidQtlId);
+                reentrant: false,
+                useCache: hasValidQtlId);
         }
 
         /// <summary>
