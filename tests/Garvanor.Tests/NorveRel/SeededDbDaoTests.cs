@@ -166,6 +166,18 @@ namespace Garvanor.Tests.NorveRel
         }
 
         [Fact]
+        public void TraitOntologyTreeListsEachTermUnderItsParent()
+        {
+            using (var conn = factory.OpenConnection(true))
+            {
+                var model = QtlDb.GetTraitOntologyModelTree(conn.Db);
+
+                Assert.Equal(new[] { "flowering time", "plant height" }, model.GetChildren(new NumId(1L)).Select(t => t.Name).OrderBy(n => n));
+                Assert.Equal("plant trait", Assert.Single(model.GetParents(new NumId(3L))).Name);
+            }
+        }
+
+        [Fact]
         public void QtlExportCarriesTheQtlsConfidenceInterval()
         {
             var dao = new CrsDbExportDao

@@ -9,11 +9,13 @@ namespace Qualara.Collections.Generic {
     /// constructor without parameters (a collection, say) creates and stores a new one; for other
     /// value types it returns their default.
     /// </summary>
-    public class SafeDictionary<TKey, TValue> : Dictionary<TKey, TValue> {
+    public class SafeDictionary<TKey, TValue> : Dictionary<TKey, TValue>, IDictionary<TKey, TValue> {
         private readonly Func<TValue> factory;
         private readonly TValue defaultValue;
 
-        public SafeDictionary() {
+        public SafeDictionary() : this((IEqualityComparer<TKey>) null) { }
+
+        protected SafeDictionary(IEqualityComparer<TKey> comparer) : base(comparer) {
             var type = typeof(TValue);
             if (!type.IsValueType && !type.IsAbstract && type != typeof(string) && type.GetConstructor(Type.EmptyTypes) != null)
                 factory = () => (TValue) Activator.CreateInstance(type);
@@ -40,6 +42,12 @@ namespace Qualara.Collections.Generic {
             }
             set { base[key] = value; }
         }
+
+        // Callers that hold the dictionary as an IDictionary get the same indexer.
+        TValue IDictionary<TKey, TValue>.this[TKey key] {
+            get { return this[key]; }
+            set { base[key] = value; }
+        }
     }
 
     /// <summary>
@@ -54,9 +62,10 @@ namespace Qualara.Collections.Generic {
     }
 
     /// <summary>
-    /// The project's dictionary type.
+    /// The project's dictionary type: its callers read a missing key and add to what comes back,
+    /// so its indexer is the SafeDictionary's one.
     /// </summary>
-    public class QualaraDictionary<TKey, TValue> : Dictionary<TKey, TValue> {
+    public class QualaraDictionary<TKey, TValue> : SafeDictionary<TKey, TValue> {
         public QualaraDictionary() { }
 
         public QualaraDictionary(IEqualityComparer<TKey> comparer) : base(comparer) { }
