@@ -602,7 +602,7 @@ namespace Garvanor.Forms.Annot
             hugeTextUnsplicedSequence.Font = hugeTextProtein.Font = hugeTextCdsSequence.Font = hugeTextSplicedSequence.Font = 
                 new Font("Courier New", 9, FontStyle.Regular, GraphicsUnit.Point);
             hugeTextSplicedSequence.Core.StyleMixMode = 
-                hugeTextCdsSequence.Core.StyleMixMode = TextStyle.MixModeEnum.Colour;
+                hugeTextCdsSequence.Core.StyleMixMode = TextStyle.MixModeEnum.OVERWRITE;
             hugeTextUnsplicedSequence.Core.TextStyleMixer = new AnnotDetailsFormStyleMixer();
             hugeTextProtein.Core.WrapCopiedLines = false;
             hugeTextUnsplicedSequence.Core.WrapCopiedLines = true;
@@ -612,15 +612,15 @@ namespace Garvanor.Forms.Annot
             hugeTextUnsplicedSequence.Core.SelectionChanged += OnUnsplicedTextSelectionChanged;
             geneCompactView.PositionChanged += OnGeneViewPositionChanged;
             geneCompactView.MouseDown += (sender, args) => FocusOnVisibleSequenceTextBoxOrGeneView();
-            canShowBlastButton = IoC.Hades.IsFeatureEnabled(nameof(barButtonBlast), true);
+            canShowBlastButton = IoC.Hades.IsFeatureEnabled(FeatureManager.BLAST, true);
             // Keys are the tab page objects, matched by reference against the selected page in
             // ToggleRunBlastButton.
             tabBlastOptions = new Dictionary<object, RunBlastInfo>
             {
-                {xtraTabPageProtein, new RunBlastInfo(BlastProgram.Blastp, hugeTextProtein.AnyTextBox())},
-                {xtraTabPageSpliced, new RunBlastInfo(BlastProgram.Blastn, hugeTextSplicedSequence.AnyTextBox())},
-                {xtraTabPageCds, new RunBlastInfo(BlastProgram.Blastn, hugeTextCdsSequence.AnyTextBox())},
-                {xtraTabPageUnspliced, new RunBlastInfo(BlastProgram.Blastn, hugeTextUnsplicedSequence.AnyTextBox())}
+                {xtraTabPageProtein, new RunBlastInfo(BlastProgram.BlastP, hugeTextProtein.AnyTextBox())},
+                {xtraTabPageSpliced, new RunBlastInfo(BlastProgram.BlastN, hugeTextSplicedSequence.AnyTextBox())},
+                {xtraTabPageCds, new RunBlastInfo(BlastProgram.BlastN, hugeTextCdsSequence.AnyTextBox())},
+                {xtraTabPageUnspliced, new RunBlastInfo(BlastProgram.BlastN, hugeTextUnsplicedSequence.AnyTextBox())}
             };
             runBlastButton.TextOverrideHandler = runBlastButton_TextOverride;
 
@@ -686,7 +686,7 @@ namespace Garvanor.Forms.Annot
 
         private void TranscriptView_ScrollValueChanged(object sender, ScrollValueChangedEventArgs e)
         {
-            var scrollBar = e.IsHorizontal ? scrollBarTranscriptViewHorizontal : scrollBarTranscriptViewVertical;
+            var scrollBar = e.IsHorizontal ? (ScrollBarBase)scrollBarTranscriptViewHorizontal : scrollBarTranscriptViewVertical;
             scrollBar.SmallChange = 1;
             scrollBar.Maximum = e.Max;
             // The value is clamped after Maximum is set, because a scroll bar rejects a value
@@ -1008,7 +1008,7 @@ namespace Garvanor.Forms.Annot
                 textBoxQuality.BackColor = color;
                 // The text colour is picked by relative luminance so it stays readable on the
                 // chosen background.
-                textBoxQuality.ForeColor = color.ContrastingColorUsingRelativeLuminance();
+                textBoxQuality.ForeColor = color.ContrastingColor();
             }
         }
     }
@@ -1026,7 +1026,7 @@ namespace Garvanor.Forms.Annot
                     Argument = annotId,
                     CanCacheReuslt = false,
                     AlwaysRunCompletionHandler = false,
-                    PerformanceOperation = $"{nameof(AnnotDetailsForm)}.{nameof(LoadBasicProperties)}",
+                    PerformanceOperation = $"{nameof(AnnotDetailsForm)}.LoadBasicProperties",
                     PreRunHandler = n =>
                     {
                         spinnerProperties.Visible = true;
@@ -1043,10 +1043,10 @@ namespace Garvanor.Forms.Annot
                         // map expression each have their own task, so the basic load stays light.
                         return PropertyStore.LoadAnnotProperties(
                             // what to load
-                            LoadAnnotOptions.Basic | LoadAnnotOptions.VarietyLine | LoadAnnotOptions.ProteinSequence,
+                            LoadAnnotOptions.AnnotDetails | LoadAnnotOptions.AnnotDetails | LoadAnnotOptions.Protein,
                             // what not to load
-                            LoadAnnotOptions.AnnotQualifiers | GetOrthologOptions() |
-                            LoadAnnotOptions.MapExpression,
+                            LoadAnnotOptions.QualifierDetails | GetOrthologOptions() |
+                            LoadAnnotOptions.ExpressionData,
                             // basic args
                             aId, mapId, mapSetId);
                     },
@@ -1069,7 +1069,7 @@ namespace Garvanor.Forms.Annot
                         {
                             // The translation line checkbox is only enabled when a protein can
                             // exist for this annotation.
-                            tabsTop.SetTabVisible(xtraTabPageProtein, false, shouldSetActive: true);
+                            tabsTop.SetTabVisible(xtraTabPageProtein.Name, false, force: true);
                         }
                         else
                         {
@@ -1092,7 +1092,7 @@ namespace Garvanor.Forms.Annot
                     Argument = annotId,
                     CanCacheReuslt = false,
                     AlwaysRunCompletionHandler = false,
-                    PerformanceOperation = $"{nameof(AnnotDetailsForm)}.{nameof(CheckAnnotErrors)}",
+                    PerformanceOperation = $"{nameof(AnnotDetailsForm)}.CheckAnnotErrors",
                     PreRunHandler = n =>
                     {
                         spinnerValidation.Visible = true;
@@ -1114,9 +1114,9 @@ namespace Garvanor.Forms.Annot
                         {
                             validatedProperties = PropertyStore.LoadAnnotProperties(
                                 // what to load
-                                LoadAnnotOptions.Basic | LoadAnnotOptions.VarietyLine |
-                                LoadAnnotOptions.ExonList | LoadAnnotOptions.Protein |
-                                LoadAnnotOptions.ProteinSequence | LoadAnnotOptions.UnsplicedSequence,
+                                LoadAnnotOptions.AnnotDetails | LoadAnnotOptions.AnnotDetails |
+                                LoadAnnotOptions.Exons | LoadAnnotOptions.Protein |
+                                LoadAnnotOptions.Protein | LoadAnnotOptions.UnsplicedSequence,
                                 // what not to load
                                 default(LoadAnnotOptions),
                                 // basic args
@@ -1172,9 +1172,9 @@ namespace Garvanor.Forms.Annot
 
                     return PropertyStore.LoadAnnotProperties(
                         // what to load
-                        LoadAnnotOptions.AnnotQualifiers,
+                        LoadAnnotOptions.QualifierDetails,
                         // what not to load
-                        LoadAnnotOptions.Default,
+                        LoadAnnotOptions.None,
                         // basic args
                         aId, mapId, mapSetId);
                 },
@@ -1219,7 +1219,7 @@ namespace Garvanor.Forms.Annot
                                 // what to load
                                 GetOrthologOptions(),
                                 // what not to load
-                                LoadAnnotOptions.Default,
+                                LoadAnnotOptions.None,
                                 // basic args
                                 annotId, mapId, mapSetId);
 
@@ -1281,9 +1281,9 @@ namespace Garvanor.Forms.Annot
 
                         return PropertyStore.LoadAnnotProperties(
                             // what to load
-                            LoadAnnotOptions.MarkerRelated,
+                            LoadAnnotOptions.RelatedMarkers,
                             // what not to load
-                            LoadAnnotOptions.Default,
+                            LoadAnnotOptions.None,
                             // basic args
                             annotId, mapId, mapSetId);
                     },
@@ -1317,9 +1317,9 @@ namespace Garvanor.Forms.Annot
 
                         return PropertyStore.LoadAnnotProperties(
                             // what to load
-                            LoadAnnotOptions.MapExpression,
+                            LoadAnnotOptions.ExpressionData,
                             // what not to load
-                            LoadAnnotOptions.Default,
+                            LoadAnnotOptions.None,
                             // basic args
                             annotId, mapId, mapSetId);
                     },
@@ -1338,8 +1338,8 @@ namespace Garvanor.Forms.Annot
                             }
                             else
                             {
-                                tabsTop.SetTabVisible(xtraTabPageExpression,
-                                    false, shouldSetActive: false);
+                                tabsTop.SetTabVisible(xtraTabPageExpression.Name,
+                                    false, force: false);
                             }
                         }
 
@@ -1372,8 +1372,8 @@ namespace Garvanor.Forms.Annot
                             // what to load
                               LoadAnnotOptions.OverlappingGenes |
                               LoadAnnotOptions.Protein |
-                              LoadAnnotOptions.ExonList |
-                              LoadAnnotOptions.ProteinSequence |
+                              LoadAnnotOptions.Exons |
+                              LoadAnnotOptions.Protein |
                               LoadAnnotOptions.UnsplicedSequence;
                         
                          
@@ -1381,7 +1381,7 @@ namespace Garvanor.Forms.Annot
                         // the map result is cached in the store under the same id and flank sizes.
                         if (overlappingGenes == null)
                             // load overlapping genes like normal
-                           what |=LoadAnnotOptions.StackedGenesFromDb;
+                           what |=LoadAnnotOptions.OverlappingGenes;
                         else
                             PropertyStore.CacheOverlappingGenes(a.AnnotId, overlappingGenes, a.Extra5, a.Extra3);
 
@@ -1446,7 +1446,7 @@ namespace Garvanor.Forms.Annot
                             // what to load
                             LoadAnnotOptions.OcdnaInfo,
                             // what not to load
-                            LoadAnnotOptions.Default,
+                            LoadAnnotOptions.None,
                             // basic args
                             annotId, mapId, mapSetId);
                     },
@@ -1462,11 +1462,11 @@ namespace Garvanor.Forms.Annot
                             OcdnaInfo = ocdna;
                             ShowOcdnaAlignment();
                             OnOcdnaInfoLoaded(EventArgs.Empty);
-                            tabsTop.SetTabVisible(xtraTabPageOcdna, true, false);
+                            tabsTop.SetTabVisible(xtraTabPageOcdna.Name, true, false);
                         }
                         else
                         {
-                            tabsTop.SetTabVisible(xtraTabPageOcdna, false, false);
+                            tabsTop.SetTabVisible(xtraTabPageOcdna.Name, false, false);
                         }
 
                         spinnerOcdna.Visible = false;
@@ -1635,7 +1635,7 @@ namespace Garvanor.Forms.Annot
 
         private void DisableCdsView()
         {
-            tabsTop.SetTabVisible(xtraTabPageCds, false, shouldSetActive: true);
+            tabsTop.SetTabVisible(xtraTabPageCds.Name, false, force: true);
             checkBoxExCdsRegion.Visible = false;
         }
         
@@ -1644,7 +1644,7 @@ namespace Garvanor.Forms.Annot
             // The exception is logged and also shown in the error list, so a failed tab is visible
             // to the user with its stack trace.
             SessionLogger.LogExceptionAsync(Logger, ex, nameof(AnnotDetailsForm));
-            errorMessageController.AddErrors(new AnnotError(AnnotSegment.All, $"Error: {ex.FullMessage()}\n{ex.FullStackTrace().FilterStackTrace()}",
+            errorMessageController.AddErrors(new AnnotError(AnnotSegment.ALL, $"Error: {ex.FullMessage()}\n{ex.FullStackTrace().FilterStackTrace()}",
                 ErrorSeverity.Error));
         }
 
@@ -1662,7 +1662,7 @@ namespace Garvanor.Forms.Annot
             Interval span = null;
             foreach (var track in mapModel.GetTrackModels())
             {
-                if (track.TrackType != TrackType.Annotation)
+                if (track.TrackType != TrackType.ANNOT_TRACK)
                     continue;
 
                 if (!track.IsLoaded)
@@ -1705,11 +1705,11 @@ namespace Garvanor.Forms.Annot
             // what the caller asks for.
             var loadAnnotOptions = what |
                 // basic options
-                LoadAnnotOptions.Basic |
+                LoadAnnotOptions.AnnotDetails |
                 // load protein sequence as well
-                LoadAnnotOptions.ProteinSequence |
+                LoadAnnotOptions.Protein |
                 // look up parent variety line
-                LoadAnnotOptions.VarietyLine |
+                LoadAnnotOptions.AnnotDetails |
                 // the  unspliced sequence
                 LoadAnnotOptions.UnsplicedSequence;
 
@@ -1720,7 +1720,7 @@ namespace Garvanor.Forms.Annot
                 // requested 5' and 3' extensions.
                 annotProperties = PropertyStore.LoadAnnotProperties(loadAnnotOptions,
                         // don't load exons (superfluous, since this is done already)
-                        LoadAnnotOptions.ExonList |
+                        LoadAnnotOptions.Exons |
                         // don't do protein (done already for the Protein tab)
                         LoadAnnotOptions.Protein,
                     // basic annot args
@@ -1791,20 +1791,20 @@ namespace Garvanor.Forms.Annot
 			// The checked items are the dictionary entries whose key is a selected name. A
 			// selected name that is no longer a known track is silently skipped.
 			var selected = selectedTrackNames;
-			checkedComboBoxTrackSelection.SetCheckedItems(allTracks.Where(kvp => selected.Contains(kvp.Key)).ToList());
+			checkedComboBoxTrackSelection.SetCheckedItems((ICollection)allTracks.Where(kvp => selected.Contains(kvp.Key)).ToList());
 		}
 
 		private LoadAnnotOptions GetOrthologOptions()
 		{
 			// Linked par-annots are requested only when multi-map is on and this annot has a valid
 			// id. Otherwise only orthologs are loaded.
-			LoadAnnotOptions options = DaoLoadOptions.ANNOT_ORTHOLOGS;
+			LoadAnnotOptions options = LoadAnnotOptions.Orthologs;
 			// Only look for multi-maps if the feature is on.
 			if (Hades.IsMultiMapEnabled())
 			{
 				if (AnnotId.IsValid)
 				{
-					options |= LoadAnnotOptions.LoadAnnotIdParAnnots;
+					options |= LoadAnnotOptions.MultiMapOrthologs;
 				}
 			}
 			return options;
@@ -1849,11 +1849,11 @@ namespace Garvanor.Forms.Annot
 			if (items.Count > 0)
 			{
 				xtraTabPageRnaSeq.Text = string.Format("RNA-seq values ({0})", items.Count);
-				tabsTop.SetTabVisible(xtraTabPageRnaSeq, true);
+				tabsTop.SetTabVisible(xtraTabPageRnaSeq.Name, true);
 			}
 			else
 			{
-				tabsTop.SetTabVisible(xtraTabPageRnaSeq, false);
+				tabsTop.SetTabVisible(xtraTabPageRnaSeq.Name, false);
 			}
 			dataGridViewExpression.DataSource = new SortableBindingList<SampleItem>(items);
 		}
@@ -1863,7 +1863,7 @@ namespace Garvanor.Forms.Annot
 			List<RelatedMarker> qpResultsList = relatedMarkers?.ToList();
 			if (qpResultsList == null || qpResultsList.Count == 0)
 			{
-				tabsBottom.SetTabVisible(xtraTabPageRelMark, false);
+				tabsBottom.SetTabVisible(xtraTabPageRelMark.Name, false);
 				AdjustSplitterDistance();
 				return;
 			}
@@ -1892,7 +1892,7 @@ namespace Garvanor.Forms.Annot
 			// Hiding an empty tab changes the layout, so the splitter has to be adjusted again.
 			if (orthologs == null || orthologs.Count == 0)
 			{
-				tabsTop.SetTabVisible(xtraTabPageOrth, false);
+				tabsTop.SetTabVisible(xtraTabPageOrth.Name, false);
 				AdjustSplitterDistance();
 				buttonMultiMap.Image = null;
 				return;
@@ -1915,7 +1915,7 @@ namespace Garvanor.Forms.Annot
 			}
 			FieldList fields = new FieldList
 			                      {
-			                          new FieldInfo(TypeProperty<IOrtholog>.Name(x => x.Organism), "Organism", typeof (string)),
+			                          new FieldInfo(TypeProperty<IOrtholog>.Name(x => x.Organism), "Organism", typeof (string), true),
 			                          new FieldInfo(TypeProperty<IOrtholog>.Name(x => x.MapSetName), "Map Set", typeof (string), true),
 			                          new FieldInfo(TypeProperty<IOrtholog>.Name(x => x.MapName), "Map", typeof (string), true),
 			                          new FieldInfo(TypeProperty<IOrtholog>.Name(x => x.AnnotId), "Annot Id", typeof (NumId), true),
@@ -2022,11 +2022,11 @@ namespace Garvanor.Forms.Annot
 		{
 			if (qualifierModel?.Qualifiers == null || qualifierModel.Qualifiers.Count == 0)
 			{
-				tabsBottom.SetTabVisible(xtraTabPageQual, false);
+				tabsBottom.SetTabVisible(xtraTabPageQual.Name, false);
 				AdjustSplitterDistance();
 				return;
 			}
-			tableAnnotQualifier.UpdateData(qualifierModel.GetSortedQualifiersListForTab(null, qualifiersTabsInfo, QualifierTables.Default, mapSetId),
+			tableAnnotQualifier.UpdateData(qualifierModel.GetSortedQualifiersListForTab(null, qualifiersTabsInfo, QualifierTables.GENBANK_ANNOT_QUALIFIER, mapSetId),
 			                               qualifierModel.QualifierLinks);
 			// Extra qualifier tabs from an earlier call are removed before new ones are added.
 			// Index 0 is always the main Qualifiers tab, so each removal takes index 1.
@@ -2039,7 +2039,7 @@ namespace Garvanor.Forms.Annot
 			{
 				foreach (var kvp in qualifiersTabsInfo.Tabs)
 				{
-					IList<QualifierContent> qualifierTabList = qualifierModel.GetSortedQualifiersListForTab(kvp.Value.TabId, qualifiersTabsInfo, QualifierTables.Default, mapSetId);
+					IList<QualifierContent> qualifierTabList = qualifierModel.GetSortedQualifiersListForTab(kvp.Value.TabId, qualifiersTabsInfo, QualifierTables.GENBANK_ANNOT_QUALIFIER, mapSetId);
 					// Tabs with no qualifiers are not created, so extraQualifiersTabsNum counts
 					// only the tabs that were actually inserted.
 					if (qualifierTabList.Count > 0)
@@ -2450,7 +2450,7 @@ namespace Garvanor.Forms.Annot
 
 			// The count is formatted with the invariant culture so the logged text does not depend
 			// on locale.
-			SessionLogger.LogUserEventAsync(Logger, UserEventType.SearchExpressionAnalysis, $"{sampleItems.Count.ToString(CultureInfo.InvariantCulture)} values");
+			SessionLogger.LogUserEventAsync(Logger, UserEventType.EXPRESSION_ANALYSIS, $"{sampleItems.Count.ToString(CultureInfo.InvariantCulture)} values");
 			using (var analysisForm = new Garvanor.Forms.Expression.ExpressionAnalysisForm(sampleItems, null))
 			{
 				analysisForm.ShowDialog(this);
@@ -2625,34 +2625,34 @@ namespace Garvanor.Forms.Annot
             }
 
             bool showCdsTab = Hades.IsFeatureEnabled(this, xtraTabPageCds);
-            tabsTop.SetTabVisible(xtraTabPageCds, showCdsTab);
+            tabsTop.SetTabVisible(xtraTabPageCds.Name, showCdsTab);
             this.checkBoxExCdsRegion.Visible = !showCdsTab;
 
             // The oCDNA tab is hidden before its task is queued. Its visibility is therefore not
             // decided here.
-            tabsTop.SetTabVisible(xtraTabPageOcdna, false);
+            tabsTop.SetTabVisible(xtraTabPageOcdna.Name, false);
             this.taskMap.ExecuteAsync($"{this.xtraTabPageOcdna.Name}_{AnnotId}");
 
             this.spinnerOcdna.AutoCenter = true;
 
             // Restores the saved flank lengths before the tabs are selected, so the first display
             // already uses them.
-            this.SetExtra5Extra3(this.savedExtra5, this.savedExtra3);
+            this.SetExtra5Extra3(savedExtra5, savedExtra3);
 
-            this.tabsTop.SelectedTabName = this.activeTabName;
-            this.tabsBottom.SelectedTabName = this.activeLowerTabName;
+            this.tabsTop.SelectedTabName = activeTabName;
+            this.tabsBottom.SelectedTabName = activeLowerTabName;
 
-            this.tabsTop.SetTabVisible(this.xtraTabPageExpression, false);
-            this.tabsTop.SetTabVisible(this.xtraTabPageRnaSeq, false);
+            this.tabsTop.SetTabVisible(this.xtraTabPageExpression.Name, false);
+            this.tabsTop.SetTabVisible(this.xtraTabPageRnaSeq.Name, false);
 
             AdjustSplitterDistance();
 
-            ItemHighlightManager?.SetHighlighted(new AnnotInfo(AnnotId, mapId), multiSelect: true);
+            ItemHighlightManager?.SetHighlighted(new AnnotInfo(AnnotId, mapId), true);
             PlaceTabControlButtons();
 
             ToggleRunBlastButton();
 
-            SessionLogger.EndTrackPerformance(base.Logger, initTracker);
+            SessionLogger.EndTrackPerformance(Logger, initTracker);
         }
 
         #endregion
@@ -2933,7 +2933,7 @@ namespace Garvanor.Forms.Annot
             {
                 MapId = this.mapId,
                 TrackId = trackId,
-                TrackType = DevTrackType.Annot.ToString()
+                TrackType = DevTrackType.ANNOT_TRACK.ToString()
             };
 
             trackModel = new AnnotTrackModel(trackInfo)
@@ -3112,11 +3112,11 @@ namespace Garvanor.Forms.Annot
             // The collapse button applies only to sorting by coding-region length, so it is hidden
             // for every other sort.
             simpleButtonCollapseCds.Visible = sortStatus == TranscriptView.GeneSortStatus.ByCdsLength;
-            // Alphabetical sorting moves gene names from Right to Left; any other location is kept
+            // Sorting by name shows hidden gene names on the Left; any other location is kept
             // as the user chose it.
-            if (sortStatus == TranscriptView.GeneSortStatus.Alphabet)
+            if (sortStatus == TranscriptView.GeneSortStatus.ByName)
             {
-                if (showGeneNameDropdown.EnumValue == TranscriptView.NameLocation.Right)
+                if (showGeneNameDropdown.EnumValue == TranscriptView.NameLocation.Hide)
                 {
                     // Suppress the name-location handler while switching to Left, so the change
                     // made here does not trigger a second view update before
