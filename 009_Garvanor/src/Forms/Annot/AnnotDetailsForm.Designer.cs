@@ -286,6 +286,7 @@ namespace Garvanor.Forms.Annot
             this.tabControlBottom.Dock = System.Windows.Forms.DockStyle.Fill;
             this.tabControlBottom.Name = "tabControlBottom";
             this.tabControlBottom.TabIndex = 3;
+            this.tabControlBottom.SelectedPageChanged += new DevExpress.XtraTab.TabPageChangedEventHandler(this.tabControlBottom_SelectedPageChanged);
             // 
             // xtraTabPageQual
             // 
@@ -899,6 +900,7 @@ namespace Garvanor.Forms.Annot
             this.buttonUpdateUnspliced.Name = "buttonUpdateUnspliced";
             this.buttonUpdateUnspliced.Text = "Update";
             this.buttonUpdateUnspliced.TabIndex = 66;
+            this.buttonUpdateUnspliced.Click += new System.EventHandler(this.buttonUpdateUnspliced_Click);
             // 
             // xtraTabPageOcdna
             // 
