@@ -248,7 +248,7 @@ namespace Garvanor.Forms.BlastRun {
                             var ext = GetGenomeExtents();
                             if (animate && genomeAxisAnimator != null) {
                                 // Normalised so Left <= Right before the Min/Max below.
-                                var boundsBefore = GenomeCoords.ScreenToModelBounds(ext).ToOri(ORI.Normal);
+                                var boundsBefore = GenomeCoords.ScreenToModelBounds(ext).ToOri(ORI.DIR);
                                 // When animating, the start state covers both the current view and
                                 // the target. The bounce therefore first shows both, then settles
                                 // on the target.
