@@ -251,6 +251,14 @@ namespace Qualara.Common
         }
 
         /// <summary>
+        /// The string, or an empty string for null.
+        /// </summary>
+        public static string SafeString(this string s)
+        {
+            return s ?? string.Empty;
+        }
+
+        /// <summary>
         /// The smaller of two values, where NaN stands for no value: it yields the other one.
         /// </summary>
         public static double SafeMin(double a, double b)

@@ -52,6 +52,14 @@ namespace TorleNex.DevEx
 		}
 
 		[DefaultValue(true)]
+		[Description("Whether the text wraps at the box's edge.")]
+		public bool WordWrap
+		{
+			get => textEdit.WordWrap;
+			set => textEdit.WordWrap = value;
+		}
+
+		[DefaultValue(true)]
 		[Description("Whether the search box shows.")]
 		public bool SearchEnabled
 		{

@@ -11,6 +11,7 @@ using Qualara.GUI;
 using Qualara.GUI.QuickSearchGrid;
 using Qualara.Threading;
 using NorveRel;
+using NorveRel.Common;
 using NorveRel.CommonModels;
 using NorveRel.Search;
 using NorveRel.Tree;
@@ -300,7 +301,7 @@ namespace Garvanor.Controls.Search
             }
             else if(topic == SearchTopic.PARENT_ACCESSION)
             {
-                return SearchMetadataDao.SearchMaps(args.MapSetName, args.MapSetAccession, args.MapText);
+                return SearchMetadataDao.SearchMaps(args.MapSetName, args.MapSetAccession, args.MapText, null, false);
             }
             else
             {
@@ -516,6 +517,18 @@ namespace Garvanor.Controls.Search
         {
             // An empty list clears the grid and disables export.
             UpdateResults(new List<MapGridViewItem>());
+        }
+
+        public void UpdateResults(ISearchResult result)
+        {
+            // A failed search clears the grid; its errors show only when ErrorDetails is present.
+            if (!result.Success)
+            {
+                if (result.ErrorDetails != null) errorMessageController.AddErrors(new ErrorDetails[] { result.ErrorDetails });
+                UpdateResults((IList<MapGridViewItem>)null);
+                return;
+            }
+            UpdateResults(result.Hits == null ? null : result.Hits.OfType<MapGridViewItem>().ToList());
         }
 
         private void radioGroupSearchBy_SelectedIndexChanged(object sender, EventArgs e)
