@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Qualara.Common;
 using Qualara.Db;
 using Qualara.IO;
 using NorveRel.Bed;
@@ -28,7 +29,7 @@ namespace Garvanor.Controls {
             }
             catch (Exception e) {
                 var messages = new List<FileParseMessage>();
-                messages.Add(new FileParseMessage(0, Qualara.Common.ErrorSeverity.FATAL, e.Message));
+                messages.Add(new FileParseMessage(0, Qualara.Common.ErrorSeverity.Error, e.Message));
                 return new ParsedMapFileResult(new List<ExternalMapInfo>(), messages, fileRecord.FilePath, true, null, null);
             }
         }

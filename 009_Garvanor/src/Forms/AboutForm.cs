@@ -113,9 +113,11 @@ namespace Garvanor.Forms
 				if (license == null)
 					license = LicenseManager.CurrentLicense;
 
-				if (license.LicenseType == EnumLicenseType.Commercial)
+				// No licence type stands for a commercial licence, so its Type field is read as
+				// written; a licence holds no customer code field, so the company is the customer.
+				if (string.Equals(license[LicenseTypeKey], "Commercial", StringComparison.OrdinalIgnoreCase))
 				{
-					this.textBoxLicense.Text = $"Licensed to: {license[EnumLicenseInfo.CustomerCode]}";
+					this.textBoxLicense.Text = $"Licensed to: {license[EnumLicenseInfo.General_CompanyName]}";
 				}
 				else
 					this.textBoxLicense.Text = license.Export(true);

@@ -529,12 +529,11 @@ namespace Garvanor.Forms
         /// </summary>
         private IList<Interval> MergeExonRanges(IEnumerable<Exon> exons)
         {
-            return exons
+            return IntervalUtils.ConcatenateFragments(exons
                 .Select(e =>
                     new KeyValuePair<Interval, string>(
-                        new Interval(Math.Min(e.Start, e.End), Math.Max(e.Start, e.End), ORI.Fwd), string.Empty))
-                .ToList()
-                .ConcatenateFragments(
+                        new Interval(Math.Min(e.Start, e.End), Math.Max(e.Start, e.End), ORI.DIR), string.Empty))
+                .ToList(),
                     (str1, str2) => str1 + str2,
                     (start, end) => new Interval(start, end),
                     true)
@@ -593,9 +592,9 @@ namespace Garvanor.Forms
                 }
 
                 var plateData = PlateStore.LoadPlateData(mapItem, trackIdsToLoad.ToList(),
-                    LoadPlateOptions.AnnotationTrackOnly,
+                    LoadPlateOptions.HighResTracks,
                     LoadPlateOptions.None,
-                    geneExonSearchRange);
+                    geneExonSearchRange, null);
 
                 // If the plate data is missing, only the exons from loaded models are returned.
                 if (plateData?.TrackData == null)
@@ -851,10 +850,10 @@ namespace Garvanor.Forms
 
                 HashSet<NumId> cachedDnaLibs;
                 var cachedSnps = new SafeDictionary<int, ICollection<string>>(() => new HashSet<string>());
-                var cachedVariants = CollectCachedSnpTiles(args1.SearchRange, out cachedDnaLibs)
+                var cachedVariants = SnpUtils.ExtractVariantsInRegion(CollectCachedSnpTiles(args1.SearchRange, out cachedDnaLibs)
                     .Where(kvp => kvp.Value != null)
-                    .SelectMany(kvp => kvp.Value)
-                    .ExtractVariantsInRegion(args1.SearchRange, DELETION_SYMBOL);
+                    .SelectMany(kvp => kvp.Value),
+                    args1.SearchRange, DELETION_SYMBOL);
                 foreach (var kvp in cachedVariants)
                 {
                     cachedSnps[kvp.Key].AddRange(kvp.Value);
@@ -1008,7 +1007,7 @@ namespace Garvanor.Forms
                     DELETION_SYMBOL,
                     args.DenoteMixDeletion,
                     args.DenoteAllDeletion,
-                    ref lengthDiff);
+                    out lengthDiff);
 
                 SnpFoundEventArgs snpFoundEventArgs = null;
                 // A nonzero lengthDiff means the assay moved the SNP position. Raising SnpFound at

@@ -819,7 +819,7 @@ namespace Garvanor.Forms
 
                 using (var writer = new StreamWriter(filePath))
                 {
-                    gridSnpData.ExportCsv(writer, containsHeaderRow: true, onlySelectedRows: CopySaveRowOptions == CopySaveRowOptionsEnum.Selected, format: csvDescriptor);
+                    gridSnpData.ExportCsv(writer, includeHeaders: true, selectedItemsOnly: CopySaveRowOptions == CopySaveRowOptionsEnum.Selected, formatDescriptor: csvDescriptor);
                 }
 
                 return true;
@@ -1293,7 +1293,7 @@ namespace Garvanor.Forms
 
         private void buttonCopy_Click(object sender, EventArgs e)
         {
-            gridSnpData.CopyToClipboard(includeHeaders: true, onlySelectedRows: CopySaveRowOptions == CopySaveRowOptionsEnum.Selected);
+            gridSnpData.CopyToClipboard(includeHeaders: true, selectedItemsOnly: CopySaveRowOptions == CopySaveRowOptionsEnum.Selected);
         }
 
         /// <summary>

@@ -174,7 +174,15 @@ namespace Garvanor.Forms
                     var qualifiers2DNames =  Qualifier2dExtensions.Get2DColumnNamesForQualifiers(qualifiers);
                     if (qualifiers2DNames.Any())
                     {
-                        qualifier2DColumns = PropertyStore.GetQualifierInfos(qualifiers2DNames.ToList(), QualifierTables.Qtl | QualifierTables.Study);
+                        // The lookup takes one table, so the QTL and study tables are asked in turn;
+                        // a study-specific entry fills in where the QTL table has only a general one.
+                        var names2D = qualifiers2DNames.ToList();
+                        qualifier2DColumns = PropertyStore.GetQualifierInfos(names2D, QualifierTables.QTL_QUALIFIER);
+                        foreach (var kvp in PropertyStore.GetQualifierInfos(names2D, QualifierTables.STUDY_QUALIFIER))
+                        {
+                            if (!qualifier2DColumns.TryGetValue(kvp.Key, out var qtlInfo) || (qtlInfo.QualifierType == null && kvp.Value.QualifierType != null))
+                                qualifier2DColumns[kvp.Key] = kvp.Value;
+                        }
                     }
 
                     GetMapSetInfo(mapItem);

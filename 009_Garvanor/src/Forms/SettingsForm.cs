@@ -92,7 +92,8 @@ namespace Garvanor.Forms {
 			// form builds. The result is held in a static field, so later forms skip the scan once
 			// it has finished.
 			FindTypesWithUserSettings();
-			spinner = GuiUtils.CreateLargeSpinnerOverlay(panelSpinnerPreview, this);
+			spinner = panelSpinnerPreview.CreateSpinnerOverlay(this);
+			GuiUtils.ConfigureLargeSpinner(spinner);
 			spinner.DoubleBuffered = true;
 			spinner.Visible = true;
 
@@ -383,7 +384,7 @@ namespace Garvanor.Forms {
 
 			settings.AutoPinPlates = checkAutoPin.Checked;
 			if(checkAnnotTrackQualityMarks.Checked != settings.ShowAnnotationTrackQualityMarks_fast) {
-				settings.ShowAnnotationTrackQualityMarks = checkAnnotTrackQualityMarks.Checked ? TriState.Yes : TriState.No;
+				settings.ShowAnnotationTrackQualityMarks = checkAnnotTrackQualityMarks.Checked ? TriState.True : TriState.False;
 			}
 
 			QtlElement.ShowName = checkQtlNames.Checked;

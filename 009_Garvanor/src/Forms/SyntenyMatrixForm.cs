@@ -9,9 +9,14 @@ namespace Garvanor.Forms
         public SyntenyMatrixForm()
         {
             InitializeComponent();
-            // Escape closes the form through the control's own close button, which the designer
-            // cannot wire because it lives inside the control.
-            CancelButton = syntenyMatrixControl.ButtonClose;
+            // Escape closes the form; the control holds no close button to stand as the form's
+            // cancel button, so the form reads the key before the control does.
+            KeyPreview = true;
+            KeyDown += (sender, e) =>
+            {
+                if (e.KeyCode == Keys.Escape)
+                    Close();
+            };
         }
     }
 }

@@ -369,20 +369,20 @@ namespace Garvanor.Forms.Bookmarks
                 bool updateControls = false;
                 BookmarkUpdate updateType = args.UpdateType;
                 
-                if ((updateType & BookmarkUpdate.Loading) != 0)
+                if ((updateType & BookmarkUpdate.BUSY) != 0)
                 {
                     ShowSpinner(ParentController.Busy);
                     updateControls = true;
                 }
 
-                if ((updateType & BookmarkUpdate.RestoringStateArgs) != 0)
+                if ((updateType & BookmarkUpdate.STATUS_CHANGED) != 0)
                 {
                     updateControls = true;
                 }
 
                 // Also fires when the controller still holds a loading error even though this
                 // update is not an error update, so that error is added again on each such update.
-                if ((updateType & BookmarkUpdate.Error) != 0 || ParentController.BookmarksLoadingError != null)
+                if ((updateType & BookmarkUpdate.ERROR) != 0 || ParentController.BookmarksLoadingError != null)
                 {
                     errorMessageController.AddError(args.Error ?? ParentController.BookmarksLoadingError);
                     UpdateErrorFormTitle();
@@ -390,8 +390,8 @@ namespace Garvanor.Forms.Bookmarks
 
                 // A change in the list refreshes the grid below unless the locally-added branch
                 // has already rebuilt it, which clears this flag to avoid a second rebuild.
-                bool secondaryUpdateNeeded = (updateType & BookmarkUpdate.ListChangedInternally) != 0;
-                if ((updateType & BookmarkUpdate.BookmarkAddedLocallyAfterError) != 0)
+                bool secondaryUpdateNeeded = (updateType & BookmarkUpdate.LIST_CHANGED) != 0;
+                if ((updateType & BookmarkUpdate.BOOKMARK_UPDATED) != 0)
                 {
                     if (singleBookmarkMode)
                     {
@@ -414,7 +414,7 @@ namespace Garvanor.Forms.Bookmarks
                     }                   
                 }
 
-                if ((updateType & BookmarkUpdate.BookmarkLoaded) != 0 && singleBookmarkMode)
+                if ((updateType & BookmarkUpdate.BOOKMARK_LOADED_BY_HASH) != 0 && singleBookmarkMode)
                 {
                     if (args.UpdatedBookmark != null)
                     {

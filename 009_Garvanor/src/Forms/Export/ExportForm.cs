@@ -176,7 +176,8 @@ namespace Garvanor.Forms.Export
             // Selection events are muted while tabs are added and removed, then restored at the
             // end even when no tabs arrive.
             handleSelectedTabChanged = false;
-            errorMessageController.AddExceptions(results.Exceptions);
+            if (results.Exceptions != null)
+                errorMessageController.AddErrors(results.Exceptions.Select(ex => (IErrorMessage)new SimpleErrorMessage(ex.Message, ex.ToString(), ErrorSeverity.Error)));
             if (results.Tabs != null && results.Tabs.Count > 0)
             {
                 // Iterate through tabs in session and remove any that don't currently exist 

@@ -1,3 +1,4 @@
+using Qualara.Common;
 using Qualara.Db;
 using Qualara.Exceptions;
 using Qualara.IO;
@@ -93,7 +94,7 @@ namespace Garvanor.Forms.ExternalFile
 						DisplayName = record.FileName, 
 						FilePath = record.FilePath, 
 						DateModified = record.TimeStamp, 
-						RenderType = RenderType.WellWidth, 
+						RenderType = RenderType.ONE_VALUED, 
 						TrackStyle = new TrackStyle
 						{
 							ElementColor = System.Drawing.Color.Red, 
@@ -112,7 +113,7 @@ namespace Garvanor.Forms.ExternalFile
 					{
 						list = SQLiteBedGraphDao.GetFileParseMessages(record.FilePath, null);
 					}
-					List<ExternalMapInfo> maps = BedGraphDao.GetBedGraphMaps(NumId.INVALID_ID, record.FilePath, ref loadedMatches).Cast<ExternalMapInfo>().ToList();
+					List<ExternalMapInfo> maps = BedGraphDao.GetBedGraphMaps(NumId.INVALID_ID, record.FilePath, out loadedMatches).Cast<ExternalMapInfo>().ToList();
 					return new ParsedMapFileResult(maps, list, record.FilePath, true, loadedMatches == null ? null : new LoadedMatches(record.MapSetId, loadedMatches));
 				}
 				ProgressReportingBedGraphParseHandler progressReportingBedGraphParseHandler = new ProgressReportingBedGraphParseHandler(status, fileSourceWithDecompression, record.FilePath, numId, BedGraphDao);

@@ -276,7 +276,7 @@ namespace Garvanor.Forms.ExternalFile
                 {
                     MapSet = new MapSetItem()
                     {
-                        MapSetId = MapStage.MANUAL_MAP_SET_ID,
+                        MapSetId = Garvanor.Controls.MapStage.MANUAL_MAP_SET_ID,
                         Accession = filePath,
                         DisplayName = fileName,
                         DistanceUnit = chromosome.DistanceUnit

@@ -135,7 +135,7 @@ namespace Garvanor.Forms.Tools
     private void buttonGetDetails_Click(object sender, EventArgs e)
     {
       SessionLogger.LogUserEventAsync(Logger, UserEventType
-			.ExportMarkerDetailsPressed, keywordListNames.Keywords.Count);
+			.TOOLS_MARKER_DETAILS, keywordListNames.Keywords.Count);
       // Pending map and coordinate lookups are cancelled first so that results for the previous
       // marker list are not merged into the grid that is about to be replaced.
       findMapsExecutor.Cancel();
@@ -413,7 +413,7 @@ namespace Garvanor.Forms.Tools
 
     private void LoadMarkerCoordinates(IMapItem selectedMap)
     {
-      System.Collections.ICollection c = gridMarkerResults.Items;
+      System.Collections.ICollection c = gridMarkerResults.Items as System.Collections.ICollection;
       ICollection<MarkerDetailsRow> rows = c as ICollection<MarkerDetailsRow>;
       if (rows == null)
         return;
@@ -430,7 +430,7 @@ namespace Garvanor.Forms.Tools
 
     private void MergeMarkerCoordinates(IDictionary<NumId, MarkerCoordinatesInfo> markerCoordinates)
     {
-      System.Collections.ICollection c = gridMarkerResults.Items;
+      System.Collections.ICollection c = gridMarkerResults.Items as System.Collections.ICollection;
       ICollection<MarkerDetailsRow> rows = c as ICollection<MarkerDetailsRow>;
       if (rows == null)
         return;
@@ -447,8 +447,8 @@ namespace Garvanor.Forms.Tools
             anyCoordinates = true;
             // A single fractional Start or End switches both columns to the "N" format, so mixed
             // values line up. If every value is whole, "N0" shows them without decimals.
-            if ((row.Start != null && !QualaraUtil.IsIntegerNumber(row.Start.Value) ||
-              row.End != null && !QualaraUtil.IsIntegerNumber(row.End.Value)))
+            if ((row.Start != null && Math.Floor(row.Start.Value) != row.Start.Value ||
+              row.End != null && Math.Floor(row.End.Value) != row.End.Value))
               anyDecimals = true;
           }
           else
