@@ -598,6 +598,14 @@ namespace Qualara.Common
         }
 
         /// <summary>
+        /// The whole text of a file.
+        /// </summary>
+        public static string ReadWholeFile(FileInfo file)
+        {
+            return File.ReadAllText(file.FullName);
+        }
+
+        /// <summary>
         /// What is left of the stream, as bytes; the stream stays open.
         /// </summary>
         public static byte[] ReadWholeStream(Stream from)

@@ -56,6 +56,12 @@ namespace Qualara.Net
             return reader.Read();
         }
 
+        /// <summary>The next line of the response, without its line end, or null at its end.</summary>
+        public string ReadResponseLine()
+        {
+            return reader.ReadLine();
+        }
+
         /// <summary>The rest of the response; the response is closed afterwards.</summary>
         public string ReadWholeResponse()
         {

@@ -22,7 +22,9 @@ namespace NorveRel.CommonModels
             ScaffoldBpMap = 3,
             Scaffold=4,
             /// <summary>An optical map, which holds no variants.</summary>
-            MT_BIONANO = 5
+            MT_BIONANO = 5,
+            /// <summary>A map of several series, which BLAST results are not matched against.</summary>
+            Mt_Multiseries_Special = 6
            
         }
 

@@ -35,7 +35,7 @@ namespace Garvanor.Blast
             // Acts only once parsing is complete and the record was not deleted.
             if (parseResult == null || !parseResult.IsComplete)
                 return;
-            if ((flags & FileRecordEventArgs.EventType.Deleted) > 0)
+            if ((flags & FileRecordEventArgs.EventType.RecordRemoved) > 0)
                 return;
 
             var externalBlastProcessingForm = control as ExternalBlastProcessingForm;
@@ -65,7 +65,7 @@ namespace Garvanor.Blast
                     Fields = new List<FieldInfo> {  // need these added because we want a module-specific field order
                         new FieldInfo("Severity", "Severity", typeof(ErrorSeverity), true),
                         new FieldInfo("Message", "Message", typeof(string), true), // combines File parsers & BlastResult constructor coding
-                        new FieldInfo("LineNo", "Line")},
+                        new FieldInfo("LineNo", "Line", true)},
                     ShowHideAndCloseButton = false })
                 {
                     errorMessageForm.ShowDialog(MainForm.MainFormInstance);

@@ -62,7 +62,7 @@ namespace Garvanor.Blast
 
 
                     // Create CrsHTTP object
-                    var crsHttp = new CrsHttp(rb.Config.BlastUrl);
+                    var crsHttp = new QualaraHttp(rb.Config.BlastUrl);
 
 
                     // Post the HTTP Request

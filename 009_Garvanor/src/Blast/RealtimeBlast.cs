@@ -50,6 +50,9 @@ namespace Garvanor.Blast
 
         public BlastResourceConfig Config => this.BlastConfigLoader?.Config;
 
+        /// <summary>Whether the configured BLAST server is an NCBI one rather than a WU one.</summary>
+        private bool UseNcbiBlast => this.Config.Flavor == BlastFlavor.NcbiBlast;
+
         public IDictionary<string, string> Queries { get; private set; }
 
         public string DataFile { get; private set; }
@@ -136,16 +139,16 @@ namespace Garvanor.Blast
                     // previous iteration or null on the first one.
                     switch (frm.BlastProgram)
                     {
-                        case BlastProgram.BLASTP:
+                        case BlastProgram.BlastP:
                             this.Program = BLASTP;
                             break;
-                        case BlastProgram.BLASTX:
+                        case BlastProgram.BlastX:
                             this.Program = BLASTX;
                             break;
-                        case BlastProgram.BLASTN:
+                        case BlastProgram.BlastN:
                             this.Program = BLASTN;
                             break;
-                        case BlastProgram.TBLASTN:
+                        case BlastProgram.TBlastN:
                             this.Program = TBLASTN;
                             break;
                     }
@@ -158,7 +161,7 @@ namespace Garvanor.Blast
 
                     SessionLogger.LogUserEventAsync(
                         this.Logger,
-                        UserEventType.BlastRun,
+                        UserEventType.RUN_BLAST,
                         this.Program + " " + this.DataFile);
 
                     // Show BlastProgressForm
@@ -180,7 +183,7 @@ namespace Garvanor.Blast
                         // queries give a bar range of 0 to 201.
                         var maxProgress = WuBlastHelper.MaxProgress * this.Queries.Count;
                         this.ProgressForm.ProgressBarExWu.Visible = true;
-                        this.ProgressForm.SetContinuousStyle(0, maxProgress);
+                        this.ProgressForm.SetContinuousStyle(0, maxProgress, 1);
                     }
 
                     // Start blast thread

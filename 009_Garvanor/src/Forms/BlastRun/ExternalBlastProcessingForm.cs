@@ -14,6 +14,7 @@ using Garvanor.Controls;
 using Garvanor.Files;
 using Garvanor.IoC;
 using Qualara.Blast;
+using Qualara.Common;
 using Qualara.Db;
 using Qualara.GUI;
 
@@ -250,6 +251,25 @@ namespace Garvanor.Forms.BlastRun {
         private void buttonCancel_Click(object sender, EventArgs e) {
             DialogResult = DialogResult.Cancel;
             Close();
+        }
+        /// <summary>
+        /// Takes the processor's HSP set name replacements for the selected map set and shows its
+        /// error, if any; the results can be viewed whenever replacements came back.
+        /// </summary>
+        private void externalBlastProcessor_ExternalBlastProcessingCompleteHandler(ExternalBlastProcessingResults processingResults) {
+            errorMessageController.ClearErrors();
+            var error = processingResults.ExternalBlastProcessingError;
+            if (!string.IsNullOrEmpty(error.ErrorCode)) {
+                errorMessageController.AddError(new SimpleErrorMessage(error.ErrorCode, error.ErrorMessage));
+            }
+
+            hspSetNameReplacements.Clear();
+            if (processingResults.HspSetNameReplacements != null) {
+                foreach (var kvp in processingResults.HspSetNameReplacements) {
+                    hspSetNameReplacements[kvp.Key] = kvp.Value;
+                }
+            }
+            buttonShowBlastResults.Enabled = processingResults.HspSetNameReplacements != null;
         }
         #endregion
 
