@@ -21,6 +21,13 @@ namespace Qualara.GUI
         [Browsable(false)]
         public TransparentSpinnerOverlay Spinner => spinner;
 
+        /// <summary>Fires on each turn of the spinner.</summary>
+        public event EventHandler SpinnerRotated
+        {
+            add => spinner.SpinnerRotated += value;
+            remove => spinner.SpinnerRotated -= value;
+        }
+
         [DefaultValue(true)]
         public bool AutoCenter
         {

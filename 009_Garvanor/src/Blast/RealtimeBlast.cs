@@ -66,6 +66,9 @@ namespace Garvanor.Blast
 
         private string BlastResult { get; set; }
 
+        /// <summary>True when the configured server runs NCBI BLAST rather than WU-BLAST.</summary>
+        private bool UseNcbiBlast => this.Config.Flavor == BlastFlavor.NcbiBlast;
+
         /// <summary>
         /// Returns an empty string rather than null when the loader is missing or has no entry,
         /// after warning the user; callers cannot tell a missing entry from an empty parameter set
@@ -136,16 +139,16 @@ namespace Garvanor.Blast
                     // previous iteration or null on the first one.
                     switch (frm.BlastProgram)
                     {
-                        case BlastProgram.BLASTP:
+                        case BlastProgram.BlastP:
                             this.Program = BLASTP;
                             break;
-                        case BlastProgram.BLASTX:
+                        case BlastProgram.BlastX:
                             this.Program = BLASTX;
                             break;
-                        case BlastProgram.BLASTN:
+                        case BlastProgram.BlastN:
                             this.Program = BLASTN;
                             break;
-                        case BlastProgram.TBLASTN:
+                        case BlastProgram.TBlastN:
                             this.Program = TBLASTN;
                             break;
                     }
@@ -158,7 +161,7 @@ namespace Garvanor.Blast
 
                     SessionLogger.LogUserEventAsync(
                         this.Logger,
-                        UserEventType.BlastRun,
+                        UserEventType.RUN_BLAST,
                         this.Program + " " + this.DataFile);
 
                     // Show BlastProgressForm
@@ -180,7 +183,7 @@ namespace Garvanor.Blast
                         // queries give a bar range of 0 to 201.
                         var maxProgress = WuBlastHelper.MaxProgress * this.Queries.Count;
                         this.ProgressForm.ProgressBarExWu.Visible = true;
-                        this.ProgressForm.SetContinuousStyle(0, maxProgress);
+                        this.ProgressForm.SetContinuousStyle(0, maxProgress, 1);
                     }
 
                     // Start blast thread

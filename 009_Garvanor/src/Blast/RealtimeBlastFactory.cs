@@ -88,24 +88,24 @@ namespace Garvanor.Blast
                         config.UseWindowsAuthentication);
 
                     return new ResourcePollResult(
-                        ResourcePollResult.Status.Available,
+                        ResourcePollResult.Status.Online,
                         null,
                         sw);
                 }
                 else
                 {
-                    return new ResourcePollResult(ResourcePollResult.Status.Available, null, long.MaxValue);
+                    return new ResourcePollResult(ResourcePollResult.Status.Online, null, long.MaxValue);
                 }
             }
             catch (TimeoutException exception)
             {
                 // Timeouts get their own status; every other failure, including HTTP errors from
                 // the post, becomes UnknownError.
-                return new ResourcePollResult(ResourcePollResult.Status.TimeoutError, exception);
+                return new ResourcePollResult(ResourcePollResult.Status.Timeout, exception);
             }
             catch (Exception exception)
             {
-                return new ResourcePollResult(ResourcePollResult.Status.UnknownError, exception);
+                return new ResourcePollResult(ResourcePollResult.Status.Error, exception);
             }
         }
 
@@ -118,7 +118,7 @@ namespace Garvanor.Blast
             // Determine Blast Flavor type for use in posting the BLAST Parameter Values
             BlastHelper blastHelper;
             // Every flavour other than Ncbi uses the WU post format.
-            if (config.Flavor != BlastFlavor.Ncbi)
+            if (config.Flavor != BlastFlavor.NcbiBlast)
             {
                 blastHelper = new WuBlastHelper();
             }
@@ -139,11 +139,11 @@ namespace Garvanor.Blast
                 Encoding.UTF8,
                 "application/x-www-form-urlencoded"))
             {
-                var postResponse = CrsHttp.HttpClient.PostAsync(config.BlastUrl, postContent).Result;
+                var postResponse = QualaraHttp.HttpClient.PostAsync(config.BlastUrl, postContent).Result;
                 var contentString = postResponse.Content.ReadAsStringAsync().Result;
                 var available = contentString.Contains("test.db");
 
-                return ResourcePollResult.Status.Available;
+                return ResourcePollResult.Status.Online;
             }
         }
     }
