@@ -7,6 +7,7 @@ using NorveRel.Tree;
 using Qualara.Common;
 using Qualara.Db;
 using Qualara.GUI;
+using Qualara.GUI.QuickSearchGrid;
 using TorleNex.Grid;
 using Garvanor.Controls;
 using Garvanor.IoC;
@@ -45,6 +46,17 @@ namespace Garvanor.Forms
             bool isVsNucs = blastProgram == BlastProgram.BlastN || blastProgram == BlastProgram.TBlastN;
             var results = BlastUtils.ToBlastResults(BlastUtils.ParseBlastResponseFile(blastReportPath), isVsNucs, useNcbiBlast);
             grid.DataSource.ItemType = typeof(BlastResult);
+            grid.Fields = new FieldList
+            {
+                new FieldInfo(BlastResult.QUERY_NAME, "Query", typeof(string), true),
+                new FieldInfo(BlastResult.MAP_NAME, "Map Name", typeof(string), true),
+                new FieldInfo(BlastResult.SUBJECT_NAME, "Gene ID", typeof(string), true),
+                new FieldInfo(BlastResult.SUBJECT_START_AS_STRING, "Subject Start", typeof(string), true),
+                new FieldInfo(BlastResult.SUBJECT_END_AS_STRING, "Subject End", typeof(string), true),
+                new FieldInfo(nameof(BlastResult.Identity), "Identity %", typeof(double), true),
+                new FieldInfo(BlastResult.SCORE_AS_STRING, "Score", typeof(string), true),
+                new FieldInfo(BlastResult.E_VALUE_AS_STRING, "E-Value", typeof(string), true)
+            };
             grid.Items = results;
             view.SetResult(results);
             view.BlastResultsForm = this;
