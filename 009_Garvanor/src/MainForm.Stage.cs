@@ -9,7 +9,7 @@ using Garvanor.Controls.MultiMap;
 namespace Garvanor
 {
 	/// <summary>
-	/// The main window's map browser, map stage and multi-map stage, made when the window
+	/// The main window's map browser, map stage, multi-map stage and QTL graph, made when the window
 	/// loads, and the static ways in to them.
 	/// </summary>
 	public partial class MainForm : IHasStatusText
@@ -18,6 +18,7 @@ namespace Garvanor
 
 		internal GarvanorMapBrowserControl mapBrowserControl;
 		internal MapStage mapStage;
+		internal QtlGraphControl qtlGraphControl;
 
 		/// <summary>The map stage of the open main window, or null.</summary>
 		public static MapStage MapStage => MainFormInstance?.mapStage;
@@ -39,8 +40,26 @@ namespace Garvanor
 				mapBrowserControl = new GarvanorMapBrowserControl { Dock = DockStyle.Fill, Name = "mapBrowserControl", MapStage = mapStage };
 				splitContainerMain.Panel1.Controls.Add(mapBrowserControl);
 				mapBrowserControl.Initialize();
+				qtlGraphControl = new QtlGraphControl { Dock = DockStyle.Fill, Name = "qtlGraphControl", MapStage = mapStage };
+				Garvanor.IoC.Hades.AutoWire(qtlGraphControl);
+				tabPageQtl.Controls.Add(qtlGraphControl);
 			}
 			base.OnLoad(e);
+		}
+
+		/// <summary>
+		/// Brings up the QTL tab and its search window, with the search the arguments ask for.
+		/// </summary>
+		public static void ActivateQtlSearch(SearchArgs searchArgs)
+		{
+			MainForm form = MainFormInstance;
+			if (form?.qtlGraphControl == null)
+				return;
+			form.UIThread(() =>
+			{
+				form.tabControlMain.SelectedTabPage = form.tabPageQtl;
+				form.qtlGraphControl.ActivateSearch(searchArgs);
+			});
 		}
 
 		/// <summary>

@@ -3,6 +3,7 @@ using System.Threading;
 using System.Windows.Forms;
 using DevExpress.XtraEditors;
 using Qualara;
+using NorveRel.Session;
 
 namespace Garvanor
 {
@@ -103,6 +104,23 @@ namespace Garvanor
 		public void SetHorizontalViewButtonCheckedState(bool isChecked)
 		{
 			this.UIThread(() => buttonHorizontalView.Checked = isChecked);
+		}
+
+		/// <summary>
+		/// Names the licensee in the window's title, and the license type unless it is permanent.
+		/// </summary>
+		public void SetWindowTitle(LicenseInfo license)
+		{
+			string title = "Garvanor";
+			if (license != null)
+			{
+				string company = license[LicenseInfo.EnumLicenseInfo.General_CompanyName];
+				if (!string.IsNullOrEmpty(company))
+					title += " - " + company;
+				if (license.LicenseType != LicenseInfo.EnumLicenseType.Permanent)
+					title += " (" + license.LicenseType + ")";
+			}
+			this.UIThread(() => Text = title);
 		}
 
 		#region Tabs

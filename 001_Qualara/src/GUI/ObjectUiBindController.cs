@@ -96,6 +96,11 @@ namespace Qualara.GUI
             }
         }
 
+        /// <summary>
+        /// When set, control edits are not written to the data source.
+        /// </summary>
+        public bool ReadOnly { get; set; }
+
         public object DataSource
         {
             get => dataSource;
@@ -164,7 +169,7 @@ namespace Qualara.GUI
 
         private void UpdateProperty(Control control, Binding binding)
         {
-            if (updatingControls || dataSource == null)
+            if (ReadOnly || updatingControls || dataSource == null)
                 return;
             if (SetPropertyValue(dataSource, binding.PropertyPath, binding.Binder.GetValue(control)))
                 PropertiesUpdated?.Invoke(this, EventArgs.Empty);

@@ -64,6 +64,24 @@ namespace Qualara.GUI
             set => Controller.PropertyUpdateTrigger = value;
         }
 
+        /// <summary>
+        /// When set, edits in the bound controls are not written back to the data source.
+        /// </summary>
+        [DefaultValue(false)]
+        public bool ReadOnly
+        {
+            get => Controller.ReadOnly;
+            set => Controller.ReadOnly = value;
+        }
+
+        /// <summary>
+        /// The data source's value at the dotted property path, or null when a step is missing.
+        /// </summary>
+        public object GetPropertyValue(string propertyPath)
+        {
+            return ObjectUiBindController.GetPropertyValue(DataSource, propertyPath, out _);
+        }
+
         public bool CanExtend(object extendee)
         {
             return extendee is Control;

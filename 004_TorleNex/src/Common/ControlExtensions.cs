@@ -29,5 +29,15 @@ namespace TorleNex.Common
             }
             return null;
         }
+
+        /// <summary>
+        /// How many characters of the font fit on one line of the control's client area, less a
+        /// margin of characters (borders and scroll bar); at least one. Meant for fixed-width fonts.
+        /// </summary>
+        public static int CalculateLineLength(this Control control, Font font, int marginChars)
+        {
+            int charWidth = System.Math.Max(1, TextRenderer.MeasureText("W", font, Size.Empty, TextFormatFlags.NoPadding).Width);
+            return System.Math.Max(1, control.ClientSize.Width / charWidth - marginChars);
+        }
     }
 }

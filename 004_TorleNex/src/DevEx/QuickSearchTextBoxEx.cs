@@ -52,6 +52,14 @@ namespace TorleNex.DevEx
 		}
 
 		[DefaultValue(true)]
+		[Description("Whether long lines of the text wrap.")]
+		public bool WordWrap
+		{
+			get => textEdit.WordWrap;
+			set => textEdit.WordWrap = value;
+		}
+
+		[DefaultValue(true)]
 		[Description("Whether the search box shows.")]
 		public bool SearchEnabled
 		{

@@ -7,12 +7,16 @@ namespace Garvanor.Forms
     /// </summary>
     public partial class MapQualifierForm : DevExpress.XtraEditors.XtraForm
     {
-        public MapQualifierForm(ScaffoldMapping mapping)
+        public MapQualifierForm(IScaffoldMapping mapping)
         {
             InitializeComponent();
             Text = mapping.Name;
             textEditName.Text = mapping.Name;
-            textEditLocation.Text = mapping.Start + " - " + mapping.End;
+            textEditLocation.Text = mapping.GetIntStart() + " - " + mapping.GetIntEnd();
+            AddQualifiers(mapping);
         }
+
+        /// <summary>The mapping's qualifier table, below its name and span.</summary>
+        partial void AddQualifiers(IScaffoldMapping mapping);
     }
 }

@@ -11,7 +11,7 @@ namespace Garvanor.Forms
     {
         public MapQualifierFormLauncher() : base(null, null, null) { }
 
-        public void Show(ScaffoldMapping mapping, Control formParent = null)
+        public void Show(IScaffoldMapping mapping, Control formParent = null)
         {
             base.Show(mapping.MappingId, () => new MapQualifierForm(mapping), null, formParent);
         }

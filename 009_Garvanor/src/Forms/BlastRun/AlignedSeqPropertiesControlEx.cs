@@ -60,8 +60,9 @@ namespace Garvanor.Forms.BlastRun {
 
 		public void HandleDataChanged(BlastHitDetailsController.Items loadedItems, BlastHitDetailsController.Items selectedItems) {
 			// Any change to aligned sequences, metadata or HSPs, whether loaded or newly selected,
-			// can alter the shown sequence, so all three trigger a refresh.
-			if(((loadedItems | selectedItems) & (BlastHitDetailsController.Items.AlignedSeqs | BlastHitDetailsController.Items.Metadata | BlastHitDetailsController.Items.Hsps)) != 0) {
+			// can alter the shown sequence, so all three trigger a refresh. Sequence metadata
+			// arrives with the hits.
+			if(((loadedItems | selectedItems) & (BlastHitDetailsController.Items.AlignedSeqs | BlastHitDetailsController.Items.Hits | BlastHitDetailsController.Items.Hsps)) != 0) {
 				ShowSequence();
 			}
 		}

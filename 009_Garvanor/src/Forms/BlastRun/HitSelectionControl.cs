@@ -60,9 +60,9 @@ namespace Garvanor.Forms.BlastRun {
 		}
 
 		void model_SelectionChanged(object sender, BlastSelectEventArgs e) {
-			// Elements are rebuilt only when the hit info changed; a plain selection change only
-			// needs the buttons updated and a repaint.
-			if ((e.ChangedItems & BlastHitDetailsController.Items.BlastHitInfo) > 0) {
+			// Elements are rebuilt only when the hit info changed (the model reports it as a map
+			// change); a plain selection change only needs the buttons updated and a repaint.
+			if ((e.ChangedItems & BlastSelectEventArgs.Items.Map) > 0) {
 				CreateElements();
 			}
 			UpdateButtons();
