@@ -52,7 +52,7 @@ namespace TorleNex.DevEx
 		}
 
 		[DefaultValue(true)]
-		[Description("Whether long lines of the text wrap.")]
+		[Description("Whether the text wraps at the box's edge.")]
 		public bool WordWrap
 		{
 			get => textEdit.WordWrap;
