@@ -459,8 +459,8 @@ namespace Garvanor.Controls.Search
                     new Cytoband(
                         organismName: hit.OrganismName,
                         markerId: hit.Id,
-                        primaryName: hit.Name, name: hit.Name, startBp: start, endBp: stop,
-                        giemsaType: giemsaType, mapping: mapping),
+                        markerName: hit.Name, fullName: hit.Name, start: start, end: stop,
+                        gieStainString: giemsaType, mappingId: mapping),
                     mapSetName: hit.MapSetName, mapName: hit.MapName,
                     mapId: mapId, mapStage: MapStage, mustDockToMainForm: true, cntl);
             }
