@@ -21,7 +21,7 @@ namespace Garvanor.Forms
         /// </summary>
         public MapPropertiesForm(MapModel mapModel, NumId? trackId) : this(trackId)
         {
-            if (GuiUtils.IsDesignMode(this))
+            if (GuiUtils.IsDesignMode(this) || mapModel == null)
                 return;
             PropertyStore = Hades.Get<PropertyStore>();
             Load += (s, e) => this.SingleTaskAsync(id => PropertyStore.LoadMapProperties(id),
