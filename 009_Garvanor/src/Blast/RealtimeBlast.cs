@@ -69,9 +69,6 @@ namespace Garvanor.Blast
 
         private string BlastResult { get; set; }
 
-        /// <summary>True when the configured server runs NCBI BLAST rather than WU-BLAST.</summary>
-        private bool UseNcbiBlast => this.Config.Flavor == BlastFlavor.NcbiBlast;
-
         /// <summary>
         /// Returns an empty string rather than null when the loader is missing or has no entry,
         /// after warning the user; callers cannot tell a missing entry from an empty parameter set
