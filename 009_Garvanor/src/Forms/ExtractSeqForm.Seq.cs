@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Forms;
 using Qualara;
 using Qualara.Common;
@@ -7,8 +8,12 @@ using NorveRel.CommonModels;
 using NorveRel.Sequence;
 using NorveRel.Tree;
 using Garvanor.Controls.Collapse;
+using Garvanor.Elements;
 using Garvanor.Elements.Tracks;
 using Garvanor.IoC;
+using Garvanor.Tracks;
+using Garvanor.Tracks.Annot;
+using Garvanor.Tracks.Snp;
 
 namespace Garvanor.Forms
 {
@@ -20,8 +25,9 @@ namespace Garvanor.Forms
         public SequenceStore SequenceStore { get; set; }
 
         /// <summary>
-        /// The region selected on the ruler of a map, shown in a collapse container with the
-        /// plate's track groups; its sequence is loaded when the form opens.
+        /// The region selected on the ruler of a map, shown in a collapse container with the GC
+        /// content and a panel for each track shown on the ruler's plate (genes one a strand), in
+        /// the plate's track groups; its sequence is loaded when the form opens.
         /// </summary>
         public ExtractSeqForm(NumId mapId, RulerTrack rulerTrack, IMapItem mapItem, IDictionary<NumId, GroupInfo> groups)
             : this()
@@ -37,7 +43,50 @@ namespace Garvanor.Forms
             Controls.Add(container);
             container.BringToFront();
 
+            container.InitializeTracksPanel();
+            container.AddPanel(new CollapseGcPanel());
+            if (rulerTrack.Parent is Plate plate)
+            {
+                foreach (var track in plate.TrackList.Where(t => t.IsVisible && t != rulerTrack && t.Model != null))
+                    foreach (var panel in CreatePanels(track.Model))
+                        container.AddPanel(panel);
+            }
+            container.CreateNodesForTrackPanel();
+
             Load += (s, e) => ExtractSequence(false);
+        }
+
+        private IEnumerable<CollapsePanel> CreatePanels(TrackModel model)
+        {
+            switch (model)
+            {
+                case AnnotTrackModel annot:
+                    yield return new CollapseAnnotPanel(annot, ORI.DIR, container);
+                    yield return new CollapseAnnotPanel(annot, ORI.OPP, container);
+                    break;
+                case SnpTrackModel snp:
+                    yield return new CollapseSnpPanel(snp, container);
+                    break;
+                case QtlTrackModel qtl:
+                    yield return new CollapseQtlPanel(qtl, container);
+                    break;
+                case BlastRunTrackModel blast:
+                    yield return new CollapseBlastRunPanel(blast, container);
+                    break;
+                case DenseBpMarkerTrackModel dense:
+                    yield return new CollapseDenseBpMarkerPanel(dense, container);
+                    break;
+                case ScaffoldBpTrackModel scaffold:
+                    yield return new CollapseScaffoldBpPanel(scaffold, container);
+                    break;
+                case GenericBpTrackModel generic:
+                    yield return new CollapseGenericPanel(generic, container);
+                    break;
+                default:
+                    if (Maps.IsMarkerTrack(model.TrackType))
+                        yield return new CollapseMarkerPanel(model, container);
+                    break;
+            }
         }
 
         /// <summary>
