@@ -18,7 +18,6 @@ namespace Garvanor
 
 		internal GarvanorMapBrowserControl mapBrowserControl;
 		internal MapStage mapStage;
-		internal QtlGraphControl qtlGraphControl;
 
 		/// <summary>The map stage of the open main window, or null.</summary>
 		public static MapStage MapStage => MainFormInstance?.mapStage;
@@ -40,26 +39,11 @@ namespace Garvanor
 				mapBrowserControl = new GarvanorMapBrowserControl { Dock = DockStyle.Fill, Name = "mapBrowserControl", MapStage = mapStage };
 				splitContainerMain.Panel1.Controls.Add(mapBrowserControl);
 				mapBrowserControl.Initialize();
-				qtlGraphControl = new QtlGraphControl { Dock = DockStyle.Fill, Name = "qtlGraphControl", MapStage = mapStage };
+				var qtlGraphControl = new QtlGraphControl { Dock = DockStyle.Fill, Name = "qtlGraphControl", MapStage = mapStage };
 				Garvanor.IoC.Hades.AutoWire(qtlGraphControl);
 				tabPageQtl.Controls.Add(qtlGraphControl);
 			}
 			base.OnLoad(e);
-		}
-
-		/// <summary>
-		/// Brings up the QTL tab and its search window, with the search the arguments ask for.
-		/// </summary>
-		public static void ActivateQtlSearch(SearchArgs searchArgs)
-		{
-			MainForm form = MainFormInstance;
-			if (form?.qtlGraphControl == null)
-				return;
-			form.UIThread(() =>
-			{
-				form.tabControlMain.SelectedTabPage = form.tabPageQtl;
-				form.qtlGraphControl.ActivateSearch(searchArgs);
-			});
 		}
 
 		/// <summary>
