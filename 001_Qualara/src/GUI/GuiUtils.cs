@@ -75,6 +75,16 @@ namespace Qualara.GUI
         }
 
         /// <summary>
+        /// A spinner of the large kind centred over the control (see ConfigureLargeSpinner).
+        /// </summary>
+        public static TransparentSpinnerOverlay CreateLargeSpinnerOverlay(this Control control, Control owner = null)
+        {
+            var spinner = CreateSpinnerOverlay(control, owner);
+            ConfigureLargeSpinner(spinner);
+            return spinner;
+        }
+
+        /// <summary>
         /// The first colour laid over the second with the given opacity (0 to 255).
         /// </summary>
         public static Color FromColors(Color color, Color background, int alpha)
