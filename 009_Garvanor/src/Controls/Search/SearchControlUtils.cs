@@ -162,7 +162,7 @@ namespace Garvanor.Controls.Search
             return false;
         }
 
-        public static void SetZoomRegion(ShowMapInfo info, SearchHit hit)
+        public static void SetZoomRegion(this ShowMapInfo info, SearchHit hit)
         {
             if (hit != null && hit.Start != null)
             {
