@@ -64,7 +64,7 @@ namespace Garvanor.Blast
                         userName);
 
                     // Create CrsHTTP object
-                    var crsHttp = new CrsHttp(rb.Config.BlastUrl);
+                    var crsHttp = new QualaraHttp(rb.Config.BlastUrl);
 
                     // Post the HTTP Request
                     crsHttp.Post(postData);
