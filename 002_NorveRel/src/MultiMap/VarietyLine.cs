@@ -164,6 +164,17 @@ namespace NorveRel.MultiMap {
     }
 
     public static class VarietyLineExtensions {
+        /// <summary>
+        /// The region that a click at the position opens: 10% of the line's length on each side,
+        /// trimmed to the line's extent.
+        /// </summary>
+        public static IntervalD GetZoomRegionAroundPoint(this IVarietyLine line, double position) {
+            var area = line.Length * 0.1;
+            var region = new IntervalD(position - area, position + area);
+            region.TrimWithin(line.MinCoord, line.MinCoord + line.Length);
+            return region;
+        }
+
         public static bool IsLoaded(this IVarietyLine line) {
             // A line counts as loaded once its feature list is set, even if that list is empty.
             return line.Features != null;

@@ -133,7 +133,7 @@ namespace Garvanor.Controls
 						LocalEndPipY = (float) (qtl.Span.End - this.Map.Start) * this.logicalScale + PADDING_Y,
 						LocalPeakPosY = qtl.PrecisePeakPos.HasValue ? (qtl.PrecisePeakPos.Value - this.Map.Start) * this.logicalScale + PADDING_Y : (double?)null
 					};
-				qtlElem.HitType |= AbstractBaseElement.HitTypes.EntireElementRect;
+				qtlElem.HitType |= AbstractBaseElement.HitTypes.MouseOver | AbstractBaseElement.HitTypes.LeftClick;
 				// Captures a per-iteration local so that each handler refers to its own element.
 				QtlElement qtlElement = qtlElem;
 				qtlElem.MouseEnters += (s, e) => this.parent.SetStatusText(qtlElement.FormatQtlLabel());
@@ -174,10 +174,10 @@ namespace Garvanor.Controls
 		public int GetOptimumWidth()
 		{
 			// Widest right edge plus a margin and the offset. An empty list falls back to
-			// MaxOrDefault's default.
+			// MaxOrDefault's default of 0.
 			return (int) (this.rootElement.zList
 				.Select(child => child.RectInParent.Right)
-				.MaxOrDefault() + 3 + QTL_OFFSET_X);
+				.MaxOrDefault(0f) + 3 + QTL_OFFSET_X);
 		}
 
 		public void SpreadQtlElements()
@@ -210,7 +210,7 @@ namespace Garvanor.Controls
 
 		private void ChromStage_SizeChanged(object sender, EventArgs e)
 		{
-			if (this.Map != null && Math.Abs(this.Map.Length - 0) > Globals.EPSILON)
+			if (this.Map != null && Math.Abs(this.Map.Length - 0) > Qualara.GUI.GraphUtil.EPSILON)
 			{
 				// 40 is the two PADDING_Y margins, so these values have to change together.
 				// Zero-length maps are skipped, which leaves the scale at its earlier value.

@@ -80,7 +80,7 @@ namespace Garvanor.Controls {
 		public TraitTermDetailControl() {
 			InitializeComponent();
 
-			spinner.SpinnerRotated += spinner_Rotated;
+			spinner.Spinner.SpinnerRotated += spinner_Rotated;
 
 			TraitTermStore = Hades.Get<TraitTermStore>(this);
 			QtlStore = Hades.Get<QtlStore>(this);

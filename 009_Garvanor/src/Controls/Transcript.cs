@@ -72,7 +72,7 @@ namespace Garvanor.Controls
 
         /// <summary>Creates <see cref="Transcript"/> from data object <paramref name="geneCoords"/> and a <paramref name="geneName"/>.</summary>
         public Transcript(GeneCoords geneCoords, string geneName, bool isCdsMethod)
-                : this(geneCoords.Exons.CastCollection<Exon, Interval>(), geneCoords.GeneNo, geneName, isCdsMethod, geneCoords.CdsSpan)
+                : this(QualaraUtil.CastCollection<Exon, Interval>(geneCoords.Exons), geneCoords.GeneNo, geneName, isCdsMethod, geneCoords.CdsSpan)
         {}
 
         public Transcript(ICollection<Interval> exonPile, NumId geneNo, string geneName, bool isCdsMethod, Interval cdsSpan = null) : base(exonPile, geneNo, NumId.INVALID_ID, null, cdsSpan)
@@ -311,7 +311,7 @@ namespace Garvanor.Controls
             GeneRendering.RenderConnectedExons(gdx, ExonYOffset, width, EXON_HEIGHT, Exons, exonNucIntervalsMain,
                                                exonPseudoPixelIntervals,
                                                pen, exonBrush, highlightedBrush, selectedBackBrush, highlightedExonBrush, highlightedExonPen,
-                                               ORI.Inner, IsSelected, drawBackground, mouseNucPos);
+                                               Span.Ori, IsSelected, drawBackground, mouseNucPos);
         }
 
         private void RenderCdsSpanOntoPixelExons<T>(GraphicsDX gdx, IBrushDX brush, IInterval cdsSpan,
@@ -386,7 +386,7 @@ namespace Garvanor.Controls
 
         private void RenderName(GraphicsDX gdx, int x, int y, int width, IBrushDX brush, TranscriptView.NameLocation nameLocation)
         {
-            if (nameLocation == TranscriptView.NameLocation.None)
+            if (nameLocation == TranscriptView.NameLocation.Hide)
                 return;
 
             var row0H = 14;

@@ -722,15 +722,15 @@ namespace Garvanor.Export
 
             if (info.SourceType == ExportSourceType.SINGLE_TRACK)
             {
-                // GenBank output is offered only for single-track sources of these
-                // sequence-bearing types. It carries the map and track ids needed to locate the
-                // data.
-                if (trackType == TrackType.DnaFragment ||
-                    trackType == TrackType.PCR ||
-                    trackType == TrackType.MarkerSite ||
-                    trackType == TrackType.MarkerSiteSet ||
-                    trackType == TrackType.TwoPartSequence ||
-                    trackType == TrackType.Scaffold)
+                // GenBank output is offered only for single-track sources of the annotation and
+                // marker types that the GenBank writer turns into features. It carries the map and
+                // track ids needed to locate the data.
+                if (trackType == TrackType.ANNOT_TRACK ||
+                    trackType == TrackType.MARKER_TRACK ||
+                    trackType == TrackType.DENSE_BP_MARKER_TRACK ||
+                    trackType == TrackType.HEAT_TRACK ||
+                    trackType == TrackType.GENERIC_BP_TRACK ||
+                    trackType == TrackType.CYTOBAND_TRACK)
                 {
                     vals.Add(new GenbankExportFileOptions
                         {

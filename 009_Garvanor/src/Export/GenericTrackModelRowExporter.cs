@@ -57,10 +57,10 @@ namespace Garvanor.Export
             return new Dictionary<IExportDataColumn, Func<TrackModel, MarkerIntervalModel, object>>()
             {
                 {RowExporter.ID_FIELD, (tm, mim) => GetElementKey(mim, tm)},
-                {RowExporter.START_FIELD_INT, (tm, mim) => tm.MapModel?.DistanceUnitType == DistanceUnitTypes.bp ? (int) mim.Start + 1 : (int) mim.Start},
-                {RowExporter.END_FIELD_INT, (tm, mim) => tm.MapModel?.DistanceUnitType == DistanceUnitTypes.bp ? (int) mim.End + 1 : (int) mim.End},
-                {RowExporter.START_FIELD_DOUBLE,(tm, mim) => tm.MapModel?.DistanceUnitType == DistanceUnitTypes.bp ? mim.Start + 1 : mim.Start},
-                {RowExporter.END_FIELD_DOUBLE, (tm, mim) => tm.MapModel?.DistanceUnitType == DistanceUnitTypes.bp ? mim.End + 1 : mim.End},
+                {RowExporter.START_FIELD_INT, (tm, mim) => tm.MapModel?.DistanceUnitType == DistanceUnitTypes.BP_DU ? (int) mim.Start + 1 : (int) mim.Start},
+                {RowExporter.END_FIELD_INT, (tm, mim) => tm.MapModel?.DistanceUnitType == DistanceUnitTypes.BP_DU ? (int) mim.End + 1 : (int) mim.End},
+                {RowExporter.START_FIELD_DOUBLE,(tm, mim) => tm.MapModel?.DistanceUnitType == DistanceUnitTypes.BP_DU ? mim.Start + 1 : mim.Start},
+                {RowExporter.END_FIELD_DOUBLE, (tm, mim) => tm.MapModel?.DistanceUnitType == DistanceUnitTypes.BP_DU ? mim.End + 1 : mim.End},
                 {MarkerRowExporter.MARKER_ID_FIELD, (tm, mim) => mim.MarkerId},
                 {MarkerRowExporter.MARKER_MAPPING_ID_FIELD, (tm, mim) => mim.MappingId },
                 {MarkerRowExporter.SCORE_FIELD, (tm, mim) => mim.Score },

@@ -19,6 +19,9 @@ namespace Qualara.Statistics.Clustering {
 		public double X { get; }
 		public double Y { get; }
 
+		/// <summary>True for the origin, which the plot hands out when no cell is under the mouse.</summary>
+		public bool IsEmpty => X == 0 && Y == 0;
+
 		public override string ToString() {
 			return $"({X}, {Y})";
 		}

@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 
+using Qualara;
 using Qualara.Common;
 using Qualara.Threading;
 
@@ -69,7 +70,7 @@ namespace Garvanor.Controls.Bookmarks {
 	    //= Methods
 
 	    public void UpdateBookmarksMenu() {
-	        UpdateBookmarksMenu(new BookmarkUpdateArgs(BookmarkUpdate.All));
+	        UpdateBookmarksMenu(new BookmarkUpdateArgs(BookmarkUpdate.ALL, null));
 	    }
 
 	    public void UpdateBookmarksMenu(BookmarkUpdateArgs args) {
@@ -78,8 +79,8 @@ namespace Garvanor.Controls.Bookmarks {
 	            return;
 	        }
 
-	        // Only All or Visible updates rebuild the menu; other kinds are ignored.
-	        if ((args.UpdateType & (BookmarkUpdate.All | BookmarkUpdate.Visible)) == 0) {
+	        // Every update kind rebuilds the menu; only NONE is ignored.
+	        if ((args.UpdateType & BookmarkUpdate.ALL) == 0) {
 	            return;
 	        }
 

@@ -393,7 +393,7 @@ namespace Garvanor.Controls.Expression
 
                 listBoxChroms.DataSource = result.Chromosomes;
 
-                Logger.EndTrackPerformance(arg.PerformanceTracker);
+                SessionLogger.EndTrackPerformance(Logger, arg.PerformanceTracker);
             }
         }
         
@@ -504,7 +504,7 @@ namespace Garvanor.Controls.Expression
             workerExpression = null;
             
             EnableExpressionButtons(true);
-            Logger.EndTrackPerformance(results.PerformanceTracker);
+            SessionLogger.EndTrackPerformance(Logger, results.PerformanceTracker);
         }
         #endregion
 

@@ -7,6 +7,7 @@ namespace Garvanor.Controls.Search
   using System.Globalization;
   using System.Linq;
   using System.Windows.Forms;
+  using Qualara;
   using Qualara.Collections.Generic;
   using Qualara.Common;
   using Qualara.GUI;

@@ -252,7 +252,7 @@ namespace Garvanor.Controls.Search
                 if (lastKeyword != searchField.KeywordsText)
                 {
                     lastKeyword = searchField.KeywordsText;
-                    SessionLogger.LogUserEventAsync(Logger, UserEventType.Search, lastKeyword);
+                    SessionLogger.LogUserEventAsync(Logger, UserEventType.SEARCH_MARKER, lastKeyword);
                 }
 
                 IList sb = result.Hits;
@@ -455,14 +455,14 @@ namespace Garvanor.Controls.Search
                 NumId mapId = hit.MapId ?? NumId.INVALID_ID;
                 NumId mapping = hit.MappingId ?? NumId.INVALID_ID;
 
-                CytobandDetailsForm.ShowForm(
+                Hades.Get<CytobandDetailsFormLauncher>()?.Show(
                     new Cytoband(
                         organismName: hit.OrganismName,
                         markerId: hit.Id,
-                        primaryName: hit.Name, name: hit.Name, startBp: start, endBp: stop,
-                        giemsaType: giemsaType, mapping: mapping),
+                        markerName: hit.Name, fullName: hit.Name, start: start, end: stop,
+                        gieStainString: giemsaType, mappingId: mapping),
                     mapSetName: hit.MapSetName, mapName: hit.MapName,
-                    mapId: mapId, mapStage: MapStage, mustDockToMainForm: true, cntl);
+                    mapId: mapId, mapStage: MapStage, fromMarkerSearch: true, formParent: cntl);
             }
             else
             {
@@ -541,7 +541,7 @@ namespace Garvanor.Controls.Search
 
             ICollection<ResolvedExportElement> markerElements = ExportUtils.BuildResolvedMarkerElements(searchHits);
             ExportFormLauncher launcher = Hades.Get<ExportFormLauncher>();
-            launcher.Show(new Dictionary<SubjectTypes, ICollection<ResolvedExportElement>> { { SubjectTypes.GeneticMarker, markerElements } });
+            launcher.Show(new Dictionary<SubjectTypes, ICollection<ResolvedExportElement>> { { SubjectTypes.MARKER, markerElements } });
         }
     }
 }

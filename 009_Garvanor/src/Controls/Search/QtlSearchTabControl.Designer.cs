@@ -653,7 +653,7 @@ namespace Garvanor.Controls.Search
 				if (errs == null)
 				{
 
-					SessionLogger.LogUserEventAsync(Logger, UserEventType.Search, result.Query.Keywords);
+					SessionLogger.LogUserEventAsync(Logger, UserEventType.SEARCH_QTL, result.Query.Keywords);
 
                     var hits = result.Hits;
                     grid.Items = hits;
@@ -858,7 +858,7 @@ namespace Garvanor.Controls.Search
 			var exportFormLauncher = Hades.Get<Garvanor.Forms.Export.ExportFormLauncher>();
 			exportFormLauncher.Show(new Dictionary<SubjectTypes, ICollection<NorveRel.Export.ResolvedExportElement>>
 						{
-							{ SubjectTypes.Qtl, resolvedElements }
+							{ SubjectTypes.QTL, resolvedElements }
 						}, null);
 		}
 

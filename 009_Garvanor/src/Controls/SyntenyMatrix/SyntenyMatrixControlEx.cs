@@ -171,7 +171,7 @@ namespace Garvanor.Controls.SyntenyMatrix {
                 }
                 return new LoadAxesResult(a, maps[0], maps[1], selectedX, selectedY);
             }, (a, r) => {
-                if (!LicenseUtils.CheckLicenseSession()) {
+                if (!Garvanor.Common.LicenseUtils.CheckLicenseSession()) {
                     return;
                 }
                 this.axes = r;
@@ -950,7 +950,7 @@ namespace Garvanor.Controls.SyntenyMatrix {
             // Slice(1, Count - 1) takes every line after the anchor. With 4 lines, that is the 3
             // lines at positions 1 to 3.
             Hades.Get<SelectLinesFormLauncher>().ShowReplacementLines(main, lines.Slice(1, lines.Count - 1),
-                "Maps related to " + main.MapSetName + " " + main.MapName);
+                "Maps related to " + main.MapSetName + " " + main.MapName, null, null);
         }
 
         private void buttonDisplayMap_Click(object sender, EventArgs e) {
@@ -996,7 +996,7 @@ namespace Garvanor.Controls.SyntenyMatrix {
         /// A line without a MapId is sent as NumId.INVALID_ID.
         /// </summary>
         private void ShowMap(IVarietyLine line, IntervalD zoomRegion = null) {
-            _mapStage.ShowAndPin(new MapItem(line.MapId ?? NumId.INVALID_ID, line.MapName), zoomRegion, line.LineId);
+            _mapStage.ShowAndPin(new MapItem(line.MapId ?? NumId.INVALID_ID, line.MapName), zoomRegion, new[] {line.LineId});
         }
 
         #region Bookmark state

@@ -36,6 +36,8 @@ namespace Garvanor.Forms.NGS
             scatterPlotControl.ListItemClicked += scatterPlotControl_ListItemClicked;
         }
 
+        public MdsPlotControl MdsPlot => mdsPlotControl;
+
         public MapBrowserControl MapBrowserControl { get; set; }
 
         public Garvanor.Controls.MapStage MapStage { get; set; }
