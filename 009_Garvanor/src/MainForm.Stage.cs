@@ -9,7 +9,7 @@ using Garvanor.Controls.MultiMap;
 namespace Garvanor
 {
 	/// <summary>
-	/// The main window's map browser, map stage and multi-map stage, made when the window
+	/// The main window's map browser, map stage, multi-map stage and QTL graph, made when the window
 	/// loads, and the static ways in to them.
 	/// </summary>
 	public partial class MainForm : IHasStatusText
@@ -39,6 +39,9 @@ namespace Garvanor
 				mapBrowserControl = new GarvanorMapBrowserControl { Dock = DockStyle.Fill, Name = "mapBrowserControl", MapStage = mapStage };
 				splitContainerMain.Panel1.Controls.Add(mapBrowserControl);
 				mapBrowserControl.Initialize();
+				var qtlGraphControl = new QtlGraphControl { Dock = DockStyle.Fill, Name = "qtlGraphControl", MapStage = mapStage };
+				Garvanor.IoC.Hades.AutoWire(qtlGraphControl);
+				tabPageQtl.Controls.Add(qtlGraphControl);
 			}
 			base.OnLoad(e);
 		}

@@ -455,14 +455,14 @@ namespace Garvanor.Controls.Search
                 NumId mapId = hit.MapId ?? NumId.INVALID_ID;
                 NumId mapping = hit.MappingId ?? NumId.INVALID_ID;
 
-                Hades.Get<CytobandDetailsFormLauncher>()?.Show(
+                CytobandDetailsForm.ShowForm(
                     new Cytoband(
                         organismName: hit.OrganismName,
                         markerId: hit.Id,
                         markerName: hit.Name, fullName: hit.Name, start: start, end: stop,
                         gieStainString: giemsaType, mappingId: mapping),
                     mapSetName: hit.MapSetName, mapName: hit.MapName,
-                    mapId: mapId, mapStage: MapStage, fromMarkerSearch: true, formParent: cntl);
+                    mapId: mapId, mapStage: MapStage, mustDockToMainForm: true, cntl);
             }
             else
             {
