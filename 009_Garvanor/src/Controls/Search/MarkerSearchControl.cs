@@ -252,7 +252,7 @@ namespace Garvanor.Controls.Search
                 if (lastKeyword != searchField.KeywordsText)
                 {
                     lastKeyword = searchField.KeywordsText;
-                    SessionLogger.LogUserEventAsync(Logger, UserEventType.Search, lastKeyword);
+                    SessionLogger.LogUserEventAsync(Logger, UserEventType.SEARCH_MARKER, lastKeyword);
                 }
 
                 IList sb = result.Hits;
@@ -541,7 +541,7 @@ namespace Garvanor.Controls.Search
 
             ICollection<ResolvedExportElement> markerElements = ExportUtils.BuildResolvedMarkerElements(searchHits);
             ExportFormLauncher launcher = Hades.Get<ExportFormLauncher>();
-            launcher.Show(new Dictionary<SubjectTypes, ICollection<ResolvedExportElement>> { { SubjectTypes.GeneticMarker, markerElements } });
+            launcher.Show(new Dictionary<SubjectTypes, ICollection<ResolvedExportElement>> { { SubjectTypes.MARKER, markerElements } });
         }
     }
 }
