@@ -139,7 +139,8 @@ namespace Garvanor.Tests.Garvanor
                 Assert.False(MainForm.IsQtlTabActive());
 
                 // Elements set the status text from worker threads; it reaches the status bar on
-                // the window's thread.
+                // the window's thread (once the stage's own start-up texts are through).
+                Application.DoEvents();
                 var worker = new Thread(() => MainForm.SetStatusText("Marker M1: 10-20 cM"));
                 worker.Start();
                 worker.Join();
