@@ -67,13 +67,11 @@ namespace Garvanor.Tests.Garvanor
         /// <summary>
         /// Main's steps up to Hades' demo check, in a domain of the program's own with the shipped
         /// configuration as its application configuration: the launch arguments (no ClickOnce under
-        /// Mono), the configuration provider, then Hades.Init's steps before its check: the log
-        /// factory, the protocol buffers of the database values and the program's types, and the
-        /// environment configured as Init configures it. Its connections are the one direct
+        /// Mono), the configuration provider, then Hades.Init. Its connections are the one direct
         /// database connection, which the demo check refuses, so the start ends there.
         /// </summary>
         [Fact]
-        public void StartWithTheShippedConfigurationReachesTheDemoCheckWithADirectDbConnection()
+        public void StartWithTheShippedConfigurationEndsAtTheDemoCheck()
         {
             var config = XDocument.Load(typeof(MainForm).Assembly.Location + ".config");
             // The test host's binding redirects, as the program's build would write them.
@@ -86,8 +84,7 @@ namespace Garvanor.Tests.Garvanor
             try
             {
                 domain.DoCallBack(StartUntilTheDemoCheck);
-                Assert.Equal("DbResourceConfig " + new global::Qualara.Db.MySql.MySqlConnectionProvider().ProviderName
-                    + " Database=garvanor", domain.GetData("connections"));
+                Assert.Contains("unathorized connection", (string)domain.GetData("refused"));
             }
             finally
             {
@@ -100,24 +97,14 @@ namespace Garvanor.Tests.Garvanor
         {
             new global::TorleNex.Config.ClickOnceApplicationArgumentsProvider().GetApplicationArguments();
             QualaraConfig.Instance.RegisterProvider("", new global::TorleNex.Config.AppConfigProvider());
-            ServiceStack.Logging.LogManager.LogFactory = new ServiceStack.Logging.Log4Net.Log4NetFactory(true);
-            new global::EvtaTo.Util.AutoProtoConfigurator(new[] { typeof(global::EvtaTo.Db.DbProto).Assembly, typeof(MainForm).Assembly })
-                .Configure(ProtoBuf.Meta.RuntimeTypeModel.Default);
-            var env = new global::EvtaTo.IoC.GarvanorEnvironment(new Funq.Container())
+            try
             {
-                ApplicationVersion = "1.0",
-                ClientSidePlateStore = true,
-                MaintainUserSession = true,
-                TrackQueueProgress = true,
-                AdditionalAssemblies = new[] { typeof(MainForm).Assembly },
-                AdditionalResourceConfigTypes = new[] { typeof(MainForm), typeof(global::EvtaTo.Search.SolrSearch.SolrSearchDao) },
-                ExternalConfigFileNames = new[] { "config.jsv", "config.json" }
-            };
-            env.Configure();
-            var connections = env.TryGet<ConnectionGroupManager>().GetAllResourceConfigs().ToList();
-            var db = (DbResourceConfig)connections.Single();
-            AppDomain.CurrentDomain.SetData("connections", db.GetType().Name + " " + db.ProviderName + " "
-                + db.ConnectionString.Split(';').Single(p => p.StartsWith("Database=")));
+                global::Garvanor.IoC.Hades.Instance.Init("1.0");
+            }
+            catch (DemoLicenseException e)
+            {
+                AppDomain.CurrentDomain.SetData("refused", e.Message);
+            }
         }
 
         [Fact]
