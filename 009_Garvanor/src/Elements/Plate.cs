@@ -28,7 +28,7 @@ namespace Garvanor.Elements
     /// by side. The plate zooms through its ScaleY (its tracks inherit it as ParentScaleY) and
     /// scrolls through its Y; model coordinates are read through its ruler track.
     /// </summary>
-    public class Plate : SimpleContainerElement, ICanShowHideTracks
+    public class Plate : DraggableElement, ICanShowHideTracks
     {
         public static readonly Color HAIRLINE_COLOR = Color.FromArgb(160, Color.Red);
 
