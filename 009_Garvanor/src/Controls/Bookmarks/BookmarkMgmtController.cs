@@ -1064,7 +1064,10 @@ namespace Garvanor.Controls.Bookmarks
 					}
 
 					var res = (IBookmarkState) c.Invoke(ReflectionUtils.EMPTY_ARGS);
-					((IStreamSerializable) res).ReadBytes(stream);
+					// The state reads a stream of its own bytes alone: ServiceStack.Text reads a
+					// MemoryStream from its start, whatever its position, i.e. from the type name.
+					using (var stateStream = new MemoryStream(bytes, (int) stream.Position, bytes.Length - (int) stream.Position))
+						((IStreamSerializable) res).ReadBytes(stateStream);
 					return res;
 				}
 			}
