@@ -1,12 +1,10 @@
-using System.Linq;
-using System.Windows.Forms;
 using Qualara;
 using Garvanor.Controls;
 
 namespace Garvanor
 {
 	/// <summary>
-	/// The main window's QTL tab: its graph control, made when a search first asks for it.
+	/// The main window's QTL tab: searches run in the QTL graph that the window puts there on load.
 	/// </summary>
 	public partial class MainForm
 	{
@@ -21,14 +19,8 @@ namespace Garvanor
 				return;
 			form.UIThread(() =>
 			{
-				var qtlGraphControl = form.tabPageQtl.Controls.OfType<QtlGraphControl>().FirstOrDefault();
-				if (qtlGraphControl == null)
-				{
-					qtlGraphControl = new QtlGraphControl { Dock = DockStyle.Fill, Name = "qtlGraphControl", MapStage = MapStage };
-					form.tabPageQtl.Controls.Add(qtlGraphControl);
-				}
 				ActivateQtlTab(true);
-				qtlGraphControl.ActivateSearch(searchArgs);
+				form.qtlGraphControl?.ActivateSearch(searchArgs);
 			});
 		}
 	}

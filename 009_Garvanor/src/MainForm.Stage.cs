@@ -18,6 +18,7 @@ namespace Garvanor
 
 		internal GarvanorMapBrowserControl mapBrowserControl;
 		internal MapStage mapStage;
+		internal QtlGraphControl qtlGraphControl;
 
 		/// <summary>The map stage of the open main window, or null.</summary>
 		public static MapStage MapStage => MainFormInstance?.mapStage;
@@ -39,7 +40,7 @@ namespace Garvanor
 				mapBrowserControl = new GarvanorMapBrowserControl { Dock = DockStyle.Fill, Name = "mapBrowserControl", MapStage = mapStage };
 				splitContainerMain.Panel1.Controls.Add(mapBrowserControl);
 				mapBrowserControl.Initialize();
-				var qtlGraphControl = new QtlGraphControl { Dock = DockStyle.Fill, Name = "qtlGraphControl", MapStage = mapStage };
+				qtlGraphControl = new QtlGraphControl { Dock = DockStyle.Fill, Name = "qtlGraphControl", MapStage = mapStage };
 				Garvanor.IoC.Hades.AutoWire(qtlGraphControl);
 				tabPageQtl.Controls.Add(qtlGraphControl);
 			}
