@@ -82,6 +82,11 @@ namespace Garvanor.Forms.ExternalFile
             // set by AttachView.
             if (nextController != null)
             {
+                // Update, run by the attaching below, may clear the pending record once the list
+                // holds it, so the record is kept here and shown after; selection events are muted
+                // from here, as the file list fills once it has its manager.
+                FileRecordInfo pending = nextRecord;
+                this.reactToSelection = false;
                 nextController.AttachView(this);
                 nextController.AttachView(this.mapSetMatchControl);
                 this.mapSetMatchControl.TreeModel = nextController.TreeModel;
@@ -94,19 +99,18 @@ namespace Garvanor.Forms.ExternalFile
                 // is selected. Otherwise fileManager_SelectionChanged would start a second
                 // ShowRecord and Open for the same record. The pending record is shown once, after
                 // events are turned back on.
-                this.reactToSelection = false;
                 fileManager.FileLabels = this.fileLabels;
 
-                if (nextRecord != null)
+                if (pending != null)
                 {
-                    fileManager.SelectRecord(nextRecord.Record);
+                    fileManager.SelectRecord(pending.Record);
                 }
 
                 this.reactToSelection = true;
 
-                if (nextRecord != null)
+                if (pending != null)
                 {
-                    ShowRecord(nextRecord, nextChromosomeFactory);
+                    ShowRecord(pending, nextChromosomeFactory);
                 }
             }
         }

@@ -78,13 +78,17 @@ namespace Funq
 
         public object TryResolve(Type type) => TryGet(type, null, out object value) ? value : null;
 
-        /// <summary>Sets each public settable property of a reference type that the container can resolve.</summary>
-        public void AutoWire(object instance)
+        /// <summary>Sets each public settable property of a reference type that the container can resolve;
+        /// on an existing instance, as in Funq, only those that hold null.</summary>
+        public void AutoWire(object instance) => AutoWire(instance, true);
+
+        private void AutoWire(object instance, bool keepSet)
         {
             foreach (var prop in instance.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance))
             {
                 if (!prop.CanWrite || prop.GetSetMethod() == null || prop.GetIndexParameters().Length > 0
-                    || prop.PropertyType.IsValueType || prop.PropertyType == typeof(string))
+                    || prop.PropertyType.IsValueType || prop.PropertyType == typeof(string)
+                    || (keepSet && prop.GetGetMethod() != null && prop.GetValue(instance, null) != null))
                     continue;
                 var value = TryResolve(prop.PropertyType);
                 if (value != null)
@@ -106,7 +110,7 @@ namespace Funq
             }
             if (instance == null)
                 throw new ResolutionException(type, null);
-            AutoWire(instance);
+            AutoWire(instance, false);
             return instance;
         }
 
