@@ -1,3 +1,4 @@
+using System;
 using System.Security;
 using System.Security.Principal;
 
@@ -21,6 +22,11 @@ namespace Qualara.Authorization
             catch (SecurityException)
             {
                 return null;
+            }
+            catch (NotImplementedException)
+            {
+                // Mono gives no security identifier; the account name identifies the user.
+                return WindowsIdentity.GetCurrent().Name;
             }
         }
     }

@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.Collections.Specialized;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 
@@ -39,16 +40,13 @@ namespace Qualara.Threading {
                 // the same module name and file version, so another version of the same executable
                 // running at the same time is not counted as a second instance.
                 var current = Process.GetCurrentProcess();
-                var processes = Process.GetProcessesByName(current.ProcessName);
-                var currentExeName = current?.MainModule?.ModuleName;
-                var currentVersion = current?.MainModule?.FileVersionInfo?.FileVersion;
-                if (currentExeName != null) {
+                var processes = IsMono ? Process.GetProcesses() : Process.GetProcessesByName(current.ProcessName);
+                var currentProgram = ProgramOf(current);
+                if (currentProgram.Item1 != null) {
                     foreach (var process in processes) {
                         // The current process is always in the list, so it is skipped by Id or it
                         // would block itself every time.
-                        if (process.Id != current.Id &&
-                            Equals(process.MainModule?.ModuleName, currentExeName) &&
-                            Equals(process.MainModule?.FileVersionInfo?.FileVersion, currentVersion)) {
+                        if (process.Id != current.Id && Equals(ProgramOf(process), currentProgram)) {
                             return false;
                         }
                     }
@@ -56,6 +54,29 @@ namespace Qualara.Threading {
                 // When the module name cannot be read, the check gives up and allows the new
                 // instance.
                 return true;
+            }
+        }
+
+        private static readonly bool IsMono = Type.GetType("Mono.Runtime") != null;
+
+        /// <summary>
+        /// The module name and file version of the program that a process runs. Under Mono the main
+        /// module of every other process is the runtime, so the program is the first argument of a
+        /// runtime's command line that is not an option (Linux's /proc), read against its directory;
+        /// a process of no runtime runs no program.
+        /// </summary>
+        private static Tuple<string, string> ProgramOf(Process process) {
+            try {
+                if (!IsMono)
+                    return Tuple.Create(process.MainModule?.ModuleName, process.MainModule?.FileVersionInfo?.FileVersion);
+                var proc = "/proc/" + process.Id;
+                var args = File.ReadAllText(proc + "/cmdline").Split('\0');
+                if (!Path.GetFileName(args[0]).StartsWith("mono"))
+                    return Tuple.Create<string, string>(null, null);
+                var program = args.Skip(1).First(a => !a.StartsWith("-"));
+                return Tuple.Create(Path.GetFileName(program), FileVersionInfo.GetVersionInfo(Path.Combine(proc + "/cwd", program)).FileVersion);
+            } catch (Exception) when (IsMono) {
+                return Tuple.Create<string, string>(null, null);
             }
         }
 

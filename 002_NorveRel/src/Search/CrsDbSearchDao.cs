@@ -296,10 +296,6 @@ order by mt.type_name
 					return this.SearchById( q.Ids, q );
 				} );
 
-				// This re-registers MAP.KEYWORD with a null search, overwriting the handler
-				// registered above. NAME and PARENT_ACCESSION keep the earlier handler because
-				// they were copied before this line.
-				RegisterHandler( SearchSubject.MAP, SearchTopic.KEYWORD, ValidateKeywords, null );
 				RegisterHandler( SearchSubject.TRACK, SearchTopic.KEYWORD, ValidateKeywords, null );
 			}
 		}
