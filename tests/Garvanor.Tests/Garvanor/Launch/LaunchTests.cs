@@ -1,0 +1,148 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Security.Principal;
+using System.Threading;
+using System.Xml.Linq;
+using NorveRel.Config;
+using NorveRel.Search;
+using NorveRel.Session;
+using Qualara;
+using Qualara.Authorization;
+using Qualara.Db;
+using Qualara.Db.Factory;
+using global::Garvanor.Config;
+using global::Garvanor.Files;
+using global::Garvanor.IoC;
+using global::Garvanor.Launch;
+using Xunit;
+
+namespace Garvanor.Tests.Garvanor.Launch
+{
+    /// <summary>
+    /// What the start gives the window: the shipped configuration's features and the user that the
+    /// bookmarks are kept for, the start-up arguments' searches on the seeded database, and one
+    /// running Garvanor that later launches hand their arguments to.
+    /// </summary>
+    public class LaunchTests : IDisposable
+    {
+        static readonly string ConnectionString = Environment.GetEnvironmentVariable("GARVANOR_DB_CONNECTION")
+                                                  ?? "Server=localhost;Port=3306;Database=garvanor;Uid=garvanor;Pwd=garvanor";
+
+        readonly ThreadLocalDbFactory factory = new ThreadLocalDbFactory(ConnectionString, provider: QualaraDb.PROV_NAME_MYSQL);
+
+        public void Dispose() => factory.Dispose();
+
+        /// <summary>
+        /// Main's steps to Hades' demo check in a domain whose configuration is the shipped one (as
+        /// StartTests runs them); the connection group manager that Init has set up by then answers
+        /// for the features, as the FeatureManager that Init registers after its check asks it.
+        /// </summary>
+        [Fact]
+        public void BookmarksAreOnInTheShippedConfigurationForTheSignedInUser()
+        {
+            var config = XDocument.Load(typeof(MainForm).Assembly.Location + ".config");
+            if (config.Root.Element("runtime") == null)
+                config.Root.Add(XDocument.Load(typeof(LaunchTests).Assembly.Location + ".config").Root.Element("runtime"));
+            var path = Path.Combine(Path.GetTempPath(), "garvanor-features-" + Guid.NewGuid() + ".config");
+            config.Save(path);
+            var domain = AppDomain.CreateDomain("Garvanor", null,
+                new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = path });
+            try
+            {
+                domain.DoCallBack(AskForBookmarksBehindTheDemoCheck);
+                Assert.Equal(true, domain.GetData("bookmarks"));
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+                File.Delete(path);
+            }
+
+            Assert.Equal(WindowsIdentity.GetCurrent().Name, new WindowsDomainUserRepository().GetCurrentUserId());
+        }
+
+        private static void AskForBookmarksBehindTheDemoCheck()
+        {
+            QualaraConfig.Instance.RegisterProvider("", new global::TorleNex.Config.AppConfigProvider());
+            try
+            {
+                Hades.Instance.Init("1.0");
+            }
+            catch (DemoLicenseException)
+            {
+            }
+            var features = new FeatureManager { ConnectionGroupManager = Hades.Instance.Container.TryResolve<ConnectionGroupManager>() };
+            AppDomain.CurrentDomain.SetData("bookmarks", features.IsEnabled(FeatureManager.BOOKMARKS, false));
+        }
+
+        /// <summary>ArgumentsHandler's own parse of the launch arguments.</summary>
+        class Handler : ArgumentsHandler
+        {
+            public Handler() : base(null, null) { }
+
+            public SearchQuery Parse(string args, out string bookmarkId) => ParseArguments(args, out _, out _, out bookmarkId, out _);
+        }
+
+        [Fact]
+        public void EachStartUpSearchKeyFindsItsHitsOnTheSeed()
+        {
+            Hades.Instance.Container.Register<ISessionLogger>(new SessionLogger());
+            Hades.Instance.Container.Register(new ExternalFileManager());
+            var handler = new Handler();
+            CrsDbSearchDao.SearchHandlers = null;   // its handlers are made with the first DAO's factory
+            var dao = new CrsDbSearchDao { QualaraDbFactory = factory };
+            SearchResult Run(string args)
+            {
+                var query = handler.Parse(args, out _);
+                Assert.True(SearchUtils.Validate(query), args);
+                var result = dao.ExecuteSearch(query);
+                Assert.True(result.Success, args + ": " + result.ErrorDetails?.FullMessage);
+                return result;
+            }
+
+            var map = (MapSearchHit)Assert.Single(Run("map_name=chr1").Hits);
+            Assert.Equal(new NumId(1L), map.MapId);
+            var mapSet = (MapSearchHit)Assert.Single(Run("mapset_keyword=Brassica*").Hits);
+            Assert.Equal(new NumId(2L), mapSet.MapSetId);
+            Assert.Equal(new[] { 1L, 2L }, Run("map_keyword=chr2&mapset_name=Arabidopsis genome").Hits
+                .Cast<MapSearchHit>().Select(h => h.MapId.Value.Value).OrderBy(id => id));
+            Assert.Null(handler.Parse("bookmark=0123abcd", out string bookmarkId));
+            Assert.Equal("0123abcd", bookmarkId);
+        }
+
+        /// <summary>
+        /// Two launches of Garvanor itself under Mono, beside the test host (another Mono program
+        /// with Garvanor loaded): the first goes on with its start (to the demo check, which holds
+        /// it), the second hands its arguments through the control file and ends.
+        /// </summary>
+        [Fact]
+        public void ASecondGarvanorHandsItsArgumentsToTheFirstAndEnds()
+        {
+            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Garvanor.exe");
+            string control = Path.Combine(Path.GetTempPath(), new Guid(Program.GUID) + ".singleInstance");
+            File.Delete(control);
+            Process Launch(string args) => Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" " + args)
+                { UseShellExecute = false, WorkingDirectory = Path.GetDirectoryName(exe) });
+            using (var first = Launch(""))
+            {
+                Thread.Sleep(3000);
+                var second = Launch("map_name=chr1");
+                try
+                {
+                    Assert.True(second.WaitForExit(30000));
+                    Assert.Equal(0, second.ExitCode);
+                    Assert.Equal("map_name=chr1", File.ReadLines(control).First());
+                    Assert.False(first.HasExited);
+                }
+                finally
+                {
+                    foreach (var p in new[] { first, second }.Where(p => !p.HasExited))
+                        p.Kill();
+                    File.Delete(control);
+                }
+            }
+        }
+    }
+}
