@@ -73,13 +73,13 @@ namespace Qualara.Blast
         }
 
         /// <summary>
-        /// The subject name may wrap over several lines until the "Length=" line. Continuation
+        /// The subject name (trimmed) may wrap over several lines until the "Length=" line. Continuation
         /// lines have all their spaces removed and are joined with a single space. Reaching end of
         /// input or another "&gt;" first throws.
         /// </summary>
         protected override bool ParseHspSubject(QualaraInFile inf, out string subjectName, out string subjectLength)
         {
-            var name = new StringBuilder(inf.Line.Substring(1));
+            var name = new StringBuilder(inf.Line.Substring(1).Trim());
             string line;
 
             while (true)

@@ -82,24 +82,27 @@ namespace BlastServer
             }
         }
 
-        /// <summary>The nucleotide database of each map set, by the project's exporter, and its alias by accession.</summary>
+        /// <summary>
+        /// One nucleotide database a map set, named as the client names it (accession + "_N"), its
+        /// sequences headed by map name as the client reads them (MapNameIncludedSeqHeaderParser),
+        /// written and indexed by the project's exporter (WwwBlastDbExporter's WriteFasta, RunMakeblastdb).
+        /// </summary>
         static void BuildDatabases(string dbFolder, string connection)
         {
+            Directory.CreateDirectory(dbFolder);
             using (var env = new GarvanorEnvironment(connection, QualaraDb.PROV_NAME_MYSQL))
             {
                 var maps = env.Get<IWwwQualaraDbMapDao>();
-                var exporter = new WwwBlastDbExporter
+                var sequences = env.Get<SequenceStore>();
+                foreach (var mapSet in maps.GetMapSetItemList(false).Where(ms => !string.IsNullOrEmpty(ms.MapSetAccession)))
                 {
-                    WwwQualaraDbMapDao = maps, SequenceStore = env.Get<SequenceStore>(),
-                    BlastBinDirectory = "", OutputDirectory = dbFolder
-                };
-                foreach (var mapSet in maps.GetMapSetItemList(false))
-                    if (exporter.ExportMapSet(mapSet, false) && !string.IsNullOrEmpty(mapSet.MapSetAccession))
-                        using (var alias = Process.Start(new ProcessStartInfo("blastdb_aliastool",
-                                   "-dbtype nucl -dblist " + WwwBlastDao.GetBlastDbName(mapSet.MapSetId, false)
-                                   + " -out \"" + WwwBlastDao.GetBlastDbName(mapSet.MapSetAccession, false) + "\" -title \"" + mapSet.MapSetName + "\"")
-                               { UseShellExecute = false, WorkingDirectory = dbFolder }))
-                            alias.WaitForExit();
+                    string fasta = Path.Combine(dbFolder, WwwBlastDao.GetBlastDbName(mapSet.MapSetAccession, false));
+                    using (var writer = new StreamWriter(fasta))
+                        foreach (var map in maps.GetMapItemListForMapSetId(mapSet.MapSetId, 0, 0, null).Where(m => m.GenomeDnaId.IsValid))
+                            WwwBlastDbExporter.WriteFasta(writer, map.MapName,
+                                sequences.GetSequenceFragment(map.GenomeDnaId, new Interval(0, map.Length - 1)).Sequence);
+                    WwwBlastDbExporter.RunMakeblastdb(false, fasta, mapSet.MapSetName, "", dbFolder, null);
+                }
             }
         }
     }

@@ -606,6 +606,7 @@ namespace Garvanor.Forms.BlastRun {
         }
 
         readonly Batcher<ViewNotification> viewUpdateBatcher;
+        readonly System.Threading.SynchronizationContext uiContext = System.Threading.SynchronizationContext.Current;
         /// <summary>
         /// The throttle window is 100 ms, so bursts of loads within 100 ms produce a single
         /// HandleDataChanged call per view.
@@ -627,11 +628,12 @@ namespace Garvanor.Forms.BlastRun {
 
             if (dataItems == Items.None && selectionItems == Items.None) return;
 
-            // Each view is called on its own UI thread. The loop variable is copied so each
-            // closure calls its own view.
+            // Each view is called on the UI thread that made this controller, also while the view
+            // has no handle yet. The loop variable is copied so each closure calls its own view.
             foreach (var view in views) {
                 var view1 = view;
-                (view as Control).OnUiThread(() => view1.HandleDataChanged(dataItems, selectionItems));
+                if (uiContext != null) uiContext.Post(s => view1.HandleDataChanged(dataItems, selectionItems), null);
+                else (view as Control).OnUiThread(() => view1.HandleDataChanged(dataItems, selectionItems));
             }
         }
 
