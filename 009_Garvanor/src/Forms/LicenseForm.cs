@@ -88,11 +88,9 @@ namespace Garvanor.Forms
 			linkLabelSupportMessage.Text = SUPPORT_MESSAGE;
 			// Start 28 is the length of "For assistance please email ", so the link covers exactly
 			// the address; changing SUPPORT_MESSAGE's wording means recomputing it.
-			var link = new LinkLabel.Link()
+			var link = new LinkLabel.Link(28, SUPPORT_EMAIL.Length)
 			{
-				LinkData = "mailto:" + SUPPORT_EMAIL,
-				Start = 28,
-				Length = SUPPORT_EMAIL.Length
+				LinkData = "mailto:" + SUPPORT_EMAIL
 			};
 			linkLabelSupportMessage.Links.Add(link);
 		}
@@ -188,7 +186,7 @@ namespace Garvanor.Forms
 			layoutMain.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100F));
 			layoutMain.ColumnStyles.Add(new ColumnStyle());
 			layoutMain.ColumnStyles.Add(new ColumnStyle());
-			layoutMain.Controls.Add(linkLabelSupportMessage, 1, 1);
+			layoutMain.Controls.Add(linkLabelSupportMessage, 0, 1);
 			layoutMain.Controls.Add(buttonExit, 3, 4);
 			layoutMain.Controls.Add(buttonAction, 2, 4);
 			layoutMain.Controls.Add(spinner, 0, 4);
@@ -197,7 +195,7 @@ namespace Garvanor.Forms
 			layoutMain.Dock = DockStyle.Fill;
 			layoutMain.Location = new Point(0, 0);
 			layoutMain.Name = "layoutMain";
-			layoutMain.RowCount = 2;
+			layoutMain.RowCount = 5;
 			layoutMain.RowStyles.Add(new RowStyle(SizeType.Percent, 100F));
 			layoutMain.RowStyles.Add(new RowStyle());
 			layoutMain.RowStyles.Add(new RowStyle());
