@@ -69,7 +69,7 @@ namespace TorleNex.Common
             {
                 // Forgets the loaded file, so saved state falls back to text.
                 filePath = null;
-                memoEdit.Lines = value != null ? value.ToArray() : null;
+                memoEdit.Lines = value != null ? value.ToArray() : new string[0];
                 memoEdit.DeselectAll();
             }
         }

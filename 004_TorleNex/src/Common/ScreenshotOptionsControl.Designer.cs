@@ -199,6 +199,10 @@ namespace TorleNex.Common
             this.saveFileDialog.DefaultExt = "png";
             this.saveFileDialog.Filter = "PNG files|*.png|All files|*.*";
             // 
+            // binder
+            // 
+            this.binder.PropertyUpdateTrigger = Qualara.GUI.ObjectUiBindController.PropertyUpdateTriggerType.UiValueChanging;
+            // 
             // ScreenshotOptionsControl
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
