@@ -134,15 +134,15 @@ namespace Garvanor.Export
         (c) => c.SequenceLength
       ));
 
-      // Registers captions and Basic nodes for every exporter column; Score is skipped because it
-      // was already added to Basic Properties above.
+      // Registers captions and Basic nodes for every exporter column; Score and AnnotId are skipped
+      // because they were already added to Basic Properties above.
       foreach (var column in BlastHspRowExporter.ALL_COLUMNS)
       {
         // Columns without a display name keep whatever caption was registered before, if any.
         if (!string.IsNullOrEmpty(column?.DisplayName))
           exportUiFactory.RegisterColumnCaption(column.Category, column.Name, column.DisplayName);
 
-        if (column?.Category == ExportDataColumnCategory.BASIC && !Equals(column.Name, "Score"))
+        if (column?.Category == ExportDataColumnCategory.BASIC && !Equals(column.Name, "Score") && !Equals(column.Name, "AnnotId"))
           exportUiFactory.RegisterExportColumnNode(ExportDataColumnCategory.BASIC, column.Name, basicPropertiesGroup);
       }
 

@@ -148,6 +148,7 @@ namespace DevExpress.XtraEditors
         private readonly RepositoryItemComboBox properties;
         private object editValue;
         private bool syncing;
+        private bool applying;
         private string toolTip;
 
         public ComboBoxEdit()
@@ -224,7 +225,7 @@ namespace DevExpress.XtraEditors
         {
             DropDownStyle = properties.TextEditStyle == TextEditStyles.Standard ? ComboBoxStyle.DropDown : ComboBoxStyle.DropDownList;
             MaxDropDownItems = Math.Max(1, Math.Min(100, properties.DropDownRows));
-            syncing = true;
+            syncing = applying = true;
             try
             {
                 BeginUpdate();
@@ -235,7 +236,13 @@ namespace DevExpress.XtraEditors
                 if (i >= 0) SelectedIndex = i;
                 else if (editValue != null && DropDownStyle != ComboBoxStyle.DropDownList) Text = properties.GetDisplayText(editValue);
             }
-            finally { syncing = false; }
+            finally { syncing = applying = false; }
+        }
+
+        /// <summary>New items leave the value as it is, so they raise no SelectedValueChanged.</summary>
+        protected override void OnSelectedValueChanged(EventArgs e)
+        {
+            if (!applying) base.OnSelectedValueChanged(e);
         }
 
         protected override void OnSelectedIndexChanged(EventArgs e)
