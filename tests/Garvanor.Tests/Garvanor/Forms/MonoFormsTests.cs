@@ -1,0 +1,112 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using global::Garvanor.Common;
+using global::Garvanor.Forms;
+using global::Garvanor.IoC;
+using global::Garvanor.Session;
+using NorveRel.Session;
+using Qualara.Common;
+using TorleNex.Common;
+using Xunit;
+
+namespace Garvanor.Tests.Garvanor.Forms
+{
+    /// <summary>
+    /// Forms that Mono refused to open or to save with: the licence form that the licence-session
+    /// check opens, and the screenshot form's output path reaching its save handler.
+    /// </summary>
+    public class MonoFormsTests
+    {
+        static object Field(object o, string name) =>
+            o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
+
+        /// <summary>Runs the action on the window thread once a form of type T is open.</summary>
+        static void WhenOpen<T>(Action<T> action) where T : Form
+        {
+            var timer = new System.Windows.Forms.Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                var form = Application.OpenForms.OfType<T>().FirstOrDefault();
+                if (form == null || !form.Visible) return;
+                timer.Stop();
+                action(form);
+            };
+            timer.Start();
+        }
+
+        /// <summary>
+        /// A forged demo licence (its signature does not verify) passes Main's demo-type check, but
+        /// the session refuses it, so the licence-session check opens the licence form, which asks
+        /// with no way on but Exit, and the check answers false.
+        /// </summary>
+        [Fact]
+        public void WrongLicenceTextIsRefusedThroughTheLicenceForm()
+        {
+            string file = DeploymentUtil.GetDeploymentFilePath(LicenseInfo.DEFAULT_LICENSE_FILE_NAME, false, true);
+            File.WriteAllText(file, "[License]\nType=Demo\n[Key]\nSignature=forged\n");
+            try
+            {
+                var licences = new CrsLicenseManager { LicenseSettingDao = new FileLicenseSettingDao(), Clock = new SystemClock() };
+                licences.Initialize();
+                Assert.Equal(LicenseInfo.EnumLicenseType.Demo, licences.CurrentLicense.LicenseType);
+                var sessions = new UserSessionManager
+                {
+                    LicenseManager = licences, SessionDao = new CrsDbSessionDao(), Clock = new SystemClock(),
+                    EnvironmentVariableRetriever = new EnvironmentVariableRetriever()
+                };
+                sessions.AcquireSession();
+                Hades.Instance.Container.Register(licences);
+                Hades.Instance.Container.Register(sessions);
+
+                string title = null, prompt = null;
+                bool? canAct = null;
+                WhenOpen<LicenseForm>(form =>
+                {
+                    title = form.Text;
+                    prompt = ((Control)Field(form, "textPrompt")).Text;
+                    canAct = ((Control)Field(form, "buttonAction")).Visible;
+                    ((Button)Field(form, "buttonExit")).PerformClick();
+                });
+                Assert.False(LicenseUtils.CheckLicenseSession(sessions));
+                Assert.Equal(UserSessionManager.NO_VALID_LICENSE_TITLE, title);
+                Assert.StartsWith(UserSessionManager.NO_VALID_LICENSE_PROMPT, prompt);
+                Assert.False(canAct);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        /// <summary>
+        /// The screenshot form as the plot control opens it: a path set in the options' box, as
+        /// Browse sets it, reaches the save handler with the size the form was opened with.
+        /// </summary>
+        [Fact]
+        public void ScreenshotPathChosenInTheFormReachesTheSaveHandler()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "shot-" + Guid.NewGuid() + ".png");
+            var saved = new List<string>();
+            using (var form = new SaveScreenshotForm(ScreenshotOptions.FitToScreen(320, 200)))
+            {
+                form.SaveHandler = (options, status) => { lock (saved) saved.Add(options.OutputPath + " " + (options.WidthPix > 0)); };
+                WhenOpen<SaveScreenshotForm>(f =>
+                {
+                    var options = (Control)Field(f, "optionsControl");
+                    ((Control)Field(options, "textBoxOutput")).Text = file;
+                    ((DevExpress.XtraEditors.SimpleButton)Field(f, "buttonSave")).PerformClick();
+                    for (var until = DateTime.Now.AddSeconds(10); DateTime.Now < until && saved.Count == 0;)
+                        Application.DoEvents();
+                    f.Close();
+                });
+                form.ShowDialog();
+            }
+            Assert.Equal(new[] { file + " True" }, saved);
+        }
+    }
+}
