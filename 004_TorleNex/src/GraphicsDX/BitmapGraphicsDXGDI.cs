@@ -25,6 +25,15 @@ namespace TorleNex.GraphicsDX
             return bitmap;
         }
 
+        /// <summary>
+        /// The drawn bitmap itself, which outlives Dispose; the caller owns it, as with
+        /// BitmapGraphicsDX2D's copy.
+        /// </summary>
+        public Bitmap ToGdiBitmap()
+        {
+            return (Bitmap)bitmap.Bitmap;
+        }
+
         public override void DrawFilledRectangleWithShadow(IPenDX pen, IBrushDX brush, Rectangle rect, int offset = 3, int cornerRadius = 0)
         {
             // Unlike the base version, casts directly, so a null or non-solid pen or brush throws.

@@ -2973,7 +2973,7 @@ namespace Garvanor.Controls.MultiMap
                     width = factoredWidth;
                 }
 
-                using( var g = new BitmapGraphicsDX2D( width, height, 96 ) )
+                using( var g = Environment.OSVersion.Platform == PlatformID.Win32NT ? (GraphicsDX)new BitmapGraphicsDX2D( width, height, 96 ) : new BitmapGraphicsDXGDI( width, height ) )
                 {
                     g.BgColor = gdxPanel.BackColor;
                     g.BeginDraw( false );
@@ -2984,7 +2984,7 @@ namespace Garvanor.Controls.MultiMap
                     DoRender( g, new MultiMapStageAssets( g ) );
                     g.EndDraw();
 
-                    return g.ToGdiBitmap();
+                    return g is BitmapGraphicsDX2D g2d ? g2d.ToGdiBitmap() : ( (BitmapGraphicsDXGDI)g ).ToGdiBitmap();
                 }
             } catch( Exception e ) {
                 SessionLogger.LogExceptionAsync( Logger, e, "Error rendering bookmark snapshot: " + e.FullMessage() );

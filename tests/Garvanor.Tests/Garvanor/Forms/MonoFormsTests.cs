@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -85,28 +84,29 @@ namespace Garvanor.Tests.Garvanor.Forms
 
         /// <summary>
         /// The screenshot form as the plot control opens it: a path set in the options' box, as
-        /// Browse sets it, reaches the save handler with the size the form was opened with.
+        /// Browse sets it, reaches the plot's save handler, which draws with GDI+ off Windows and
+        /// writes the image to that file.
         /// </summary>
         [Fact]
-        public void ScreenshotPathChosenInTheFormReachesTheSaveHandler()
+        public void ScreenshotIsWrittenToTheFileChosenInTheForm()
         {
             string file = Path.Combine(Path.GetTempPath(), "shot-" + Guid.NewGuid() + ".png");
-            var saved = new List<string>();
-            using (var form = new SaveScreenshotForm(ScreenshotOptions.FitToScreen(320, 200)))
+            using (var plot = new global::TorleNex.MatrixChart.MultiPlotControl())
             {
-                form.SaveHandler = (options, status) => { lock (saved) saved.Add(options.OutputPath + " " + (options.WidthPix > 0)); };
                 WhenOpen<SaveScreenshotForm>(f =>
                 {
                     var options = (Control)Field(f, "optionsControl");
                     ((Control)Field(options, "textBoxOutput")).Text = file;
                     ((DevExpress.XtraEditors.SimpleButton)Field(f, "buttonSave")).PerformClick();
-                    for (var until = DateTime.Now.AddSeconds(10); DateTime.Now < until && saved.Count == 0;)
+                    for (var until = DateTime.Now.AddSeconds(10); DateTime.Now < until && !options.Enabled;)
                         Application.DoEvents();
                     f.Close();
                 });
-                form.ShowDialog();
+                plot.ShowScreenshotForm();
             }
-            Assert.Equal(new[] { file + " True" }, saved);
+            using (var image = System.Drawing.Image.FromFile(file))
+                Assert.Equal(System.Drawing.Imaging.ImageFormat.Png, image.RawFormat);
+            File.Delete(file);
         }
     }
 }
