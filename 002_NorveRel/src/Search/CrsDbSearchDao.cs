@@ -493,9 +493,9 @@ order by mt.type_name
 			try
 			{
 				var connectionString = conn.Db.ConnectionString;
-				if ( connectionString == null )
+				if ( connectionString == null || !( conn.Db.GetContainsFilter() is OracleSqlContainsBuilder ) )
 				{
-					// this shouldn't happen, but just in case...
+					// no connection string, or a provider without Oracle Text: no contains() support
 					return false;
 				}
 				bool hasDrockSupport;

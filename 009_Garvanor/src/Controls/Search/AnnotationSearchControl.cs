@@ -15,10 +15,11 @@ using TorleNex.Grid;
 namespace Garvanor.Controls.Search
 {
 	/// <summary>
-	/// Searches annotations by keyword (an id first when idThenKeyword finds one) and lists the
+	/// Searches annotations by gene name (an id first when idThenKeyword finds one) and lists the
 	/// hits. A hit is shown on the map stage with Display, which opens its map zoomed to the hit
 	/// with the annotation highlighted and its track unhidden; Display and Close also closes the
-	/// form. SelectDisplaySearchHit selects a hit in the list from elsewhere (the hit summary).
+	/// form; its matched value (the gene name) opens the annotation details. SelectDisplaySearchHit
+	/// selects a hit in the list from elsewhere (the hit summary).
 	/// </summary>
 	[Description("Searches annotations and lists the hits")]
 	public class AnnotationSearchControl : XtraUserControl, ISearchResultView
@@ -58,12 +59,13 @@ namespace Garvanor.Controls.Search
 				new FieldInfo("MapName", "Map", typeof(string), true),
 				new FieldInfo("DisplayName", "Name", typeof(string), true),
 				new FieldInfo("QualifierName", "Qualifier", typeof(string), true),
-				new FieldInfo("QualifierValue", "Value", typeof(string), true),
+				new FieldInfo("QualifierValue", "Value", typeof(string), true) { IsLink = true },
 				new FieldInfo("DisplayStart", "Start", typeof(double?), true),
 				new FieldInfo("DisplayEnd", "End", typeof(double?), true),
 				new FieldInfo("DistanceUnit", "Unit", typeof(string), true),
 			};
 			grid.SelectionChanged += (s, e) => UpdateDisplayButtons();
+			grid.CellLinkClicked += (s, e) => ShowDetails(e.RowItem as AnnotSearchHit);
 			buttonDisplay.Click += (s, e) => DisplaySelectedHit();
 			buttonDisplayClose.Click += (s, e) =>
 			{
@@ -118,7 +120,7 @@ namespace Garvanor.Controls.Search
 			return new SearchQuery
 			{
 				Subject = SearchSubject.ANNOT,
-				Topic = SearchTopic.KEYWORD,
+				Topic = SearchTopic.NAME,
 				Keywords = searchField.KeywordsText,
 				KeywordsArray = keywords.ToArray()
 			};
@@ -172,6 +174,13 @@ namespace Garvanor.Controls.Search
 				&& mapStage.CanShowMaps(new[] { hit.MapId.Value });
 			buttonDisplay.Enabled = canDisplay;
 			buttonDisplayClose.Enabled = canDisplay;
+		}
+
+		private void ShowDetails(AnnotSearchHit hit)
+		{
+			if (hit == null) return;
+			Garvanor.Forms.Annot.AnnotDetailsForm.ShowForm(hit.Id, hit.MapId ?? Qualara.Db.NumId.INVALID_ID, hit.MapSetId, hit.Method, mapStage,
+				MainForm.MainFormInstance ?? (Control)ParentForm ?? this);
 		}
 
 		private void DisplaySelectedHit()

@@ -468,7 +468,7 @@ namespace Garvanor.Controls.Search
             {
                 MarkerDetailsForm.ShowForm(
                     new MarkerDetails { MarkerId = hit.Id, MappingId = hit.MappingId ?? NumId.INVALID_ID, StartPos = hit.Start, EndPos = hit.End, Score = hit.Score, PrimaryName = hit.DisplayName },
-                    new MapItem { MapSet = new MapSetItem { DistanceUnit = hit.DistanceUnit } }, MapStage, cntl);
+                    new MapItem(hit.MapId ?? NumId.INVALID_ID, hit.MapName) { MapSet = new MapSetItem { MapSetId = hit.MapSetId ?? NumId.INVALID_ID, DisplayName = hit.MapSetName, DistanceUnit = hit.DistanceUnit } }, MapStage, cntl);
             }
         }
 
