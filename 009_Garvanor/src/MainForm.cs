@@ -139,7 +139,14 @@ namespace Garvanor
 
 		public static void ActivateSnpTab() => SelectTab(f => f.tabPageSnp);
 
-		public static void ActivateQtlTab(bool showSearch) => SelectTab(f => f.tabPageQtl);
+		/// <summary>Selects the QTL tab; showSearch also shows its QTL search form, synced with the tab's studies.</summary>
+		public static void ActivateQtlTab(bool showSearch)
+		{
+			SelectTab(f => f.tabPageQtl);
+			MainForm form = MainFormInstance;
+			if (showSearch && form != null)
+				form.UIThread(() => form.qtlGraphControl?.ActivateSearch(new Garvanor.Controls.SearchArgs(Garvanor.Controls.SearchArgs.SearchMode.SyncWithExistingSearch)));
+		}
 
 		public static bool IsQtlTabActive()
 		{

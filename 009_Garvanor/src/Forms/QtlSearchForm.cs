@@ -58,6 +58,10 @@ namespace Garvanor.Forms
                 var studyIds = new HashSet<NumId>(data.AllStudyTraits.Where(st => traitIds.Contains(st.TraitId)).Select(st => st.StudyId));
                 studies = studies.Where(s => studyIds.Contains(s.StudyId)).ToList();
             }
+            // each study lists the map sets that hold its QTLs (none when it has no mapped QTL)
+            var mapSets = studies.Count == 0 ? null : QtlDao.GetStudyMapSets(studies.Select(s => s.StudyId).ToList());
+            foreach (var study in studies)
+                study.MapSets = mapSets.TryGetValue(study.StudyId, out var list) ? list : new List<NorveRel.CommonModels.MapSetTreeItem>();
             Model = new QtlStudiesModel
             {
                 TraitOntologyModel = traitModel,

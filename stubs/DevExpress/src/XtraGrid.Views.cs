@@ -419,7 +419,7 @@ namespace DevExpress.XtraGrid.Views.Grid
         public RowVisibleState IsRowVisible(int rowHandle)
         {
             var g = Grid;
-            if (g == null || !IsDataRow(rowHandle) || !g.Rows[rowHandle].Displayed) return RowVisibleState.Hidden;
+            if (g == null || !IsDataRow(rowHandle) || rowHandle >= g.RowCount || !g.Rows[rowHandle].Displayed) return RowVisibleState.Hidden;
             var r = g.GetRowDisplayRectangle(rowHandle, false);
             return r.Height >= g.Rows[rowHandle].Height ? RowVisibleState.Visible : RowVisibleState.Partially;
         }

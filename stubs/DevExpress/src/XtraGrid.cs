@@ -947,7 +947,7 @@ namespace DevExpress.XtraGrid.Views.Base
                     grid.Columns.Add(gc);
                 }
                 ApplyOptions();
-                grid.RowCount = order.Length;
+                grid.RowCount = grid.ColumnCount == 0 ? 0 : order.Length; // Mono's grid takes no rows without columns
                 ShowSortGlyphs();
             }
             finally { syncing = false; }
@@ -986,7 +986,7 @@ namespace DevExpress.XtraGrid.Views.Base
             {
                 if (grid.ColumnCount == 0 && Columns.Any(c => c.Visible)) RebuildGridColumns();
                 grid.RowCount = 0;
-                grid.RowCount = order.Length;
+                grid.RowCount = grid.ColumnCount == 0 ? 0 : order.Length;
                 ShowSortGlyphs();
                 grid.Invalidate();
             }
