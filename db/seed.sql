@@ -138,6 +138,10 @@ INSERT INTO genbank_annot_qualifier (annot_id, qualifier, value) VALUES
   (7, 'product', 'constans-like zinc finger'),
   (7, 'note', 'seed gene model');
 
+-- The gene models' names as the annotation details read them (gdna_annot.json's Name).
+UPDATE gdna_annot ga JOIN genbank_annot_qualifier q ON q.annot_id = ga.annot_id AND q.qualifier = 'gene'
+  SET ga.json = CONCAT('{"Name":"', q.value, '"}');
+
 INSERT INTO qualifier_display (qual_name, display_name, is_visible, is_shown_first, data_type, value_format, qual_table) VALUES
   ('gene', 'Gene name', 1, 1, 'string', NULL, 'GENBANK_ANNOT_QUALIFIER'),
   ('product', 'Product', 1, 0, 'string', NULL, 'GENBANK_ANNOT_QUALIFIER'),

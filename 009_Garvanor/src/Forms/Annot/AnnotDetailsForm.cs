@@ -1335,6 +1335,7 @@ namespace Garvanor.Forms.Annot
                             {
                                 atGenExpressControl.ExpressionData = expData;
                                 atGenExpressControl.Refresh();
+                                tabsTop.SetTabVisible(xtraTabPageExpression.Name, true);
                             }
                             else
                             {
