@@ -126,8 +126,9 @@ namespace Garvanor.Tests.Garvanor
                 Assert.False(MainForm.IsQtlTabActive());
 
                 // Elements set the status text from worker threads; it reaches the status bar on
-                // the window's thread (once the stage's own start-up texts are through).
-                Application.DoEvents();
+                // the window's thread (once the stage's own start-up texts are through; with the
+                // program's services registered by an earlier test, the stage loads its maps first).
+                for (var until = DateTime.Now.AddSeconds(3); DateTime.Now < until;) Application.DoEvents();
                 var worker = new Thread(() => MainForm.SetStatusText("Marker M1: 10-20 cM"));
                 worker.Start();
                 worker.Join();

@@ -42,7 +42,12 @@ namespace Garvanor.Tests.Garvanor.Forms
             Application.DoEvents();
         }
 
-        public void Dispose() => Form.Dispose();
+        public void Dispose()
+        {
+            Form.Dispose();
+            // the queues' completions run inline again for the tests that follow, as before the window
+            global::Qualara.Threading.QualaraTaskQueue.SyncContext = null;
+        }
     }
 
     /// <summary>
