@@ -29,9 +29,21 @@ namespace Garvanor
 		private void InitializeComponent()
 		{
 			this.components = new System.ComponentModel.Container();
-			this.menuStripMain = new System.Windows.Forms.MenuStrip();
-			this.menuItemFile = new System.Windows.Forms.ToolStripMenuItem();
-			this.menuItemExit = new System.Windows.Forms.ToolStripMenuItem();
+			this.barManager = new DevExpress.XtraBars.BarManager(this.components);
+			this.barMainMenu = new DevExpress.XtraBars.Bar();
+			this.barSubItemFile = new DevExpress.XtraBars.BarSubItem();
+			this.barButtonOpenFile = new DevExpress.XtraBars.BarButtonItem();
+			this.barButtonFileManager = new DevExpress.XtraBars.BarButtonItem();
+			this.barButtonExit = new DevExpress.XtraBars.BarButtonItem();
+			this.barButtonSearch = new DevExpress.XtraBars.BarButtonItem();
+			this.barSubItemBookmarks = new DevExpress.XtraBars.BarSubItem();
+			this.barSubItemTools = new DevExpress.XtraBars.BarSubItem();
+			this.barButtonExportTasks = new DevExpress.XtraBars.BarButtonItem();
+			this.barButtonExportMarkerDetails = new DevExpress.XtraBars.BarButtonItem();
+			this.barButtonSettings = new DevExpress.XtraBars.BarButtonItem();
+			this.barSubItemHelp = new DevExpress.XtraBars.BarSubItem();
+			this.barButtonAbout = new DevExpress.XtraBars.BarButtonItem();
+			this.barDockControlTop = new DevExpress.XtraBars.BarDockControl();
 			this.toolStripMain = new System.Windows.Forms.ToolStrip();
 			this.buttonHorizontalView = new System.Windows.Forms.ToolStripButton();
 			this.buttonLineConnectors = new System.Windows.Forms.ToolStripButton();
@@ -44,8 +56,9 @@ namespace Garvanor
 			this.tabPageMultiMap = new DevExpress.XtraTab.XtraTabPage();
 			this.tabPageSnp = new DevExpress.XtraTab.XtraTabPage();
 			this.tabPageQtl = new DevExpress.XtraTab.XtraTabPage();
+			this.tabPageExpression = new DevExpress.XtraTab.XtraTabPage();
 			this.toolTip = new System.Windows.Forms.ToolTip(this.components);
-			this.menuStripMain.SuspendLayout();
+			((System.ComponentModel.ISupportInitialize)(this.barManager)).BeginInit();
 			this.toolStripMain.SuspendLayout();
 			this.statusStrip.SuspendLayout();
 			((System.ComponentModel.ISupportInitialize)(this.splitContainerMain)).BeginInit();
@@ -56,27 +69,123 @@ namespace Garvanor
 			this.tabControlMain.SuspendLayout();
 			this.SuspendLayout();
 			// 
-			// menuStripMain
+			// barManager
 			// 
-			this.menuStripMain.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
-			this.menuItemFile});
-			this.menuStripMain.Location = new System.Drawing.Point(0, 0);
-			this.menuStripMain.Name = "menuStripMain";
-			this.menuStripMain.Size = new System.Drawing.Size(1200, 24);
-			this.menuStripMain.TabIndex = 0;
+			this.barManager.Bars.AddRange(new DevExpress.XtraBars.Bar[] {
+			this.barMainMenu});
+			this.barManager.DockControls.Add(this.barDockControlTop);
+			this.barManager.Form = this;
+			this.barManager.Items.AddRange(new DevExpress.XtraBars.BarItem[] {
+			this.barSubItemFile,
+			this.barButtonOpenFile,
+			this.barButtonFileManager,
+			this.barButtonExit,
+			this.barButtonSearch,
+			this.barSubItemBookmarks,
+			this.barSubItemTools,
+			this.barButtonExportTasks,
+			this.barButtonExportMarkerDetails,
+			this.barButtonSettings,
+			this.barSubItemHelp,
+			this.barButtonAbout});
 			// 
-			// menuItemFile
+			// barMainMenu
 			// 
-			this.menuItemFile.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
-			this.menuItemExit});
-			this.menuItemFile.Name = "menuItemFile";
-			this.menuItemFile.Text = "&File";
+			this.barMainMenu.BarName = "Main menu";
+			this.barMainMenu.DockStyle = DevExpress.XtraBars.BarDockStyle.Top;
+			this.barMainMenu.LinksPersistInfo.AddRange(new DevExpress.XtraBars.LinkPersistInfo[] {
+			new DevExpress.XtraBars.LinkPersistInfo(this.barSubItemFile),
+			new DevExpress.XtraBars.LinkPersistInfo(this.barButtonSearch),
+			new DevExpress.XtraBars.LinkPersistInfo(this.barSubItemBookmarks),
+			new DevExpress.XtraBars.LinkPersistInfo(this.barSubItemTools),
+			new DevExpress.XtraBars.LinkPersistInfo(this.barSubItemHelp)});
+			this.barMainMenu.OptionsBar.UseWholeRow = true;
+			this.barMainMenu.Text = "Main menu";
 			// 
-			// menuItemExit
+			// barSubItemFile
 			// 
-			this.menuItemExit.Name = "menuItemExit";
-			this.menuItemExit.Text = "E&xit";
-			this.menuItemExit.Click += new System.EventHandler(this.menuItemExit_Click);
+			this.barSubItemFile.Caption = "&File";
+			this.barSubItemFile.Name = "barSubItemFile";
+			this.barSubItemFile.LinksPersistInfo.AddRange(new DevExpress.XtraBars.LinkPersistInfo[] {
+			new DevExpress.XtraBars.LinkPersistInfo(this.barButtonOpenFile),
+			new DevExpress.XtraBars.LinkPersistInfo(this.barButtonFileManager),
+			new DevExpress.XtraBars.LinkPersistInfo(this.barButtonExit, true)});
+			// 
+			// barButtonOpenFile
+			// 
+			this.barButtonOpenFile.Caption = "Open External Files...";
+			this.barButtonOpenFile.Name = "barButtonOpenFile";
+			this.barButtonOpenFile.ItemClick += new DevExpress.XtraBars.ItemClickEventHandler(this.barButtonOpenFile_ItemClick);
+			// 
+			// barButtonFileManager
+			// 
+			this.barButtonFileManager.Caption = "External File Manager...";
+			this.barButtonFileManager.Name = "barButtonFileManager";
+			this.barButtonFileManager.ItemClick += new DevExpress.XtraBars.ItemClickEventHandler(this.barButtonFileManager_ItemClick);
+			// 
+			// barButtonExit
+			// 
+			this.barButtonExit.Caption = "E&xit";
+			this.barButtonExit.Name = "barButtonExit";
+			this.barButtonExit.ItemClick += new DevExpress.XtraBars.ItemClickEventHandler(this.barButtonExit_ItemClick);
+			// 
+			// barButtonSearch
+			// 
+			this.barButtonSearch.Caption = "&Search";
+			this.barButtonSearch.Name = "barButtonSearch";
+			this.barButtonSearch.ItemClick += new DevExpress.XtraBars.ItemClickEventHandler(this.barButtonSearch_ItemClick);
+			// 
+			// barSubItemBookmarks
+			// 
+			this.barSubItemBookmarks.Caption = "&Bookmarks";
+			this.barSubItemBookmarks.Name = "Bookmarks";
+			// 
+			// barSubItemTools
+			// 
+			this.barSubItemTools.Caption = "&Tools";
+			this.barSubItemTools.Name = "barSubItemTools";
+			this.barSubItemTools.LinksPersistInfo.AddRange(new DevExpress.XtraBars.LinkPersistInfo[] {
+			new DevExpress.XtraBars.LinkPersistInfo(this.barButtonExportTasks),
+			new DevExpress.XtraBars.LinkPersistInfo(this.barButtonExportMarkerDetails),
+			new DevExpress.XtraBars.LinkPersistInfo(this.barButtonSettings, true)});
+			// 
+			// barButtonExportTasks
+			// 
+			this.barButtonExportTasks.Caption = "Export Tasks...";
+			this.barButtonExportTasks.Name = "barButtonExportTasks";
+			this.barButtonExportTasks.ItemClick += new DevExpress.XtraBars.ItemClickEventHandler(this.barButtonExportTasks_ItemClick);
+			// 
+			// barButtonExportMarkerDetails
+			// 
+			this.barButtonExportMarkerDetails.Caption = "Export Marker Details...";
+			this.barButtonExportMarkerDetails.Name = "barButtonExportMarkerDetails";
+			this.barButtonExportMarkerDetails.ItemClick += new DevExpress.XtraBars.ItemClickEventHandler(this.barButtonExportMarkerDetails_ItemClick);
+			// 
+			// barButtonSettings
+			// 
+			this.barButtonSettings.Caption = "Settings...";
+			this.barButtonSettings.Name = "barButtonSettings";
+			this.barButtonSettings.ItemClick += new DevExpress.XtraBars.ItemClickEventHandler(this.barButtonSettings_ItemClick);
+			// 
+			// barSubItemHelp
+			// 
+			this.barSubItemHelp.Caption = "&Help";
+			this.barSubItemHelp.Name = "barSubItemHelp";
+			this.barSubItemHelp.LinksPersistInfo.AddRange(new DevExpress.XtraBars.LinkPersistInfo[] {
+			new DevExpress.XtraBars.LinkPersistInfo(this.barButtonAbout)});
+			// 
+			// barButtonAbout
+			// 
+			this.barButtonAbout.Caption = "About...";
+			this.barButtonAbout.Name = "barButtonAbout";
+			this.barButtonAbout.ItemClick += new DevExpress.XtraBars.ItemClickEventHandler(this.barButtonAbout_ItemClick);
+			// 
+			// barDockControlTop
+			// 
+			this.barDockControlTop.CausesValidation = false;
+			this.barDockControlTop.Dock = System.Windows.Forms.DockStyle.Top;
+			this.barDockControlTop.Location = new System.Drawing.Point(0, 0);
+			this.barDockControlTop.Manager = this.barManager;
 			// 
 			// toolStripMain
 			// 
@@ -95,13 +204,16 @@ namespace Garvanor
 			this.buttonHorizontalView.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Text;
 			this.buttonHorizontalView.Name = "buttonHorizontalView";
 			this.buttonHorizontalView.Text = "Horizontal view";
+			this.buttonHorizontalView.CheckedChanged += new System.EventHandler(this.buttonHorizontalView_CheckedChanged);
 			// 
 			// buttonLineConnectors
 			// 
+			this.buttonLineConnectors.Checked = true;
 			this.buttonLineConnectors.CheckOnClick = true;
 			this.buttonLineConnectors.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Text;
 			this.buttonLineConnectors.Name = "buttonLineConnectors";
 			this.buttonLineConnectors.Text = "Lines";
+			this.buttonLineConnectors.CheckedChanged += new System.EventHandler(this.buttonLineConnectors_CheckedChanged);
 			// 
 			// buttonRibbons
 			// 
@@ -109,6 +221,7 @@ namespace Garvanor
 			this.buttonRibbons.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Text;
 			this.buttonRibbons.Name = "buttonRibbons";
 			this.buttonRibbons.Text = "Ribbons";
+			this.buttonRibbons.CheckedChanged += new System.EventHandler(this.buttonRibbons_CheckedChanged);
 			// 
 			// statusStrip
 			// 
@@ -147,7 +260,8 @@ namespace Garvanor
 			this.tabPageMapAlign,
 			this.tabPageMultiMap,
 			this.tabPageSnp,
-			this.tabPageQtl});
+			this.tabPageQtl,
+			this.tabPageExpression});
 			// 
 			// tabPageMapAlign
 			// 
@@ -169,6 +283,11 @@ namespace Garvanor
 			this.tabPageQtl.Name = "tabPageQtl";
 			this.tabPageQtl.Text = "QTL";
 			// 
+			// tabPageExpression
+			// 
+			this.tabPageExpression.Name = "tabPageExpression";
+			this.tabPageExpression.Text = "Expression";
+			// 
 			// MainForm
 			// 
 			this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
@@ -177,13 +296,11 @@ namespace Garvanor
 			this.Controls.Add(this.splitContainerMain);
 			this.Controls.Add(this.statusStrip);
 			this.Controls.Add(this.toolStripMain);
-			this.Controls.Add(this.menuStripMain);
-			this.MainMenuStrip = this.menuStripMain;
+			this.Controls.Add(this.barDockControlTop);
 			this.Name = "MainForm";
 			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
 			this.Text = "Garvanor";
-			this.menuStripMain.ResumeLayout(false);
-			this.menuStripMain.PerformLayout();
+			((System.ComponentModel.ISupportInitialize)(this.barManager)).EndInit();
 			this.toolStripMain.ResumeLayout(false);
 			this.toolStripMain.PerformLayout();
 			this.statusStrip.ResumeLayout(false);
@@ -201,9 +318,21 @@ namespace Garvanor
 
 		#endregion
 
-		private System.Windows.Forms.MenuStrip menuStripMain;
-		private System.Windows.Forms.ToolStripMenuItem menuItemFile;
-		private System.Windows.Forms.ToolStripMenuItem menuItemExit;
+		private DevExpress.XtraBars.BarManager barManager;
+		private DevExpress.XtraBars.Bar barMainMenu;
+		private DevExpress.XtraBars.BarSubItem barSubItemFile;
+		private DevExpress.XtraBars.BarButtonItem barButtonOpenFile;
+		private DevExpress.XtraBars.BarButtonItem barButtonFileManager;
+		private DevExpress.XtraBars.BarButtonItem barButtonExit;
+		private DevExpress.XtraBars.BarButtonItem barButtonSearch;
+		private DevExpress.XtraBars.BarSubItem barSubItemBookmarks;
+		private DevExpress.XtraBars.BarSubItem barSubItemTools;
+		private DevExpress.XtraBars.BarButtonItem barButtonExportTasks;
+		private DevExpress.XtraBars.BarButtonItem barButtonExportMarkerDetails;
+		private DevExpress.XtraBars.BarButtonItem barButtonSettings;
+		private DevExpress.XtraBars.BarSubItem barSubItemHelp;
+		private DevExpress.XtraBars.BarButtonItem barButtonAbout;
+		private DevExpress.XtraBars.BarDockControl barDockControlTop;
 		private System.Windows.Forms.ToolStrip toolStripMain;
 		private System.Windows.Forms.ToolStripButton buttonHorizontalView;
 		private System.Windows.Forms.ToolStripButton buttonLineConnectors;
@@ -216,6 +345,7 @@ namespace Garvanor
 		public DevExpress.XtraTab.XtraTabPage tabPageMultiMap;
 		private DevExpress.XtraTab.XtraTabPage tabPageSnp;
 		private DevExpress.XtraTab.XtraTabPage tabPageQtl;
+		private DevExpress.XtraTab.XtraTabPage tabPageExpression;
 		private System.Windows.Forms.ToolTip toolTip;
 	}
 }

@@ -5,12 +5,17 @@ using Qualara.Db;
 using NorveRel.Tree;
 using Garvanor.Controls;
 using Garvanor.Controls.MultiMap;
+using Garvanor.Controls.Expression;
+using Garvanor.Controls.NGS;
+using Garvanor.Files;
+using Garvanor.IoC;
+using NorveRel.MultiMap;
 
 namespace Garvanor
 {
 	/// <summary>
-	/// The main window's map browser, map stage, multi-map stage and QTL graph, made when the window
-	/// loads, and the static ways in to them.
+	/// The main window's map browser, map stage, multi-map stage, QTL graph, SNP and expression
+	/// views, made with the window, and the static ways in to them.
 	/// </summary>
 	public partial class MainForm : IHasStatusText
 	{
@@ -29,22 +34,29 @@ namespace Garvanor
 
 		public IMapListModel MapListModel => mapBrowserControl?.MapListModel;
 
-		protected override void OnLoad(EventArgs e)
+		/// <summary>
+		/// Makes the window's parts and joins them, so that they exist once the window is made
+		/// (Program.Main hands the stage and the browser on at once).
+		/// </summary>
+		private void CreateParts()
 		{
-			if (mapStage == null)
-			{
-				mapStage = new MapStage { Dock = DockStyle.Fill, Name = "mapStage" };
-				tabPageMapAlign.Controls.Add(mapStage);
-				MultiMapStage = new MultiMapStage { Dock = DockStyle.Fill, Name = "multiMapStage" };
-				tabPageMultiMap.Controls.Add(MultiMapStage);
-				mapBrowserControl = new GarvanorMapBrowserControl { Dock = DockStyle.Fill, Name = "mapBrowserControl", MapStage = mapStage };
-				splitContainerMain.Panel1.Controls.Add(mapBrowserControl);
-				mapBrowserControl.Initialize();
-				qtlGraphControl = new QtlGraphControl { Dock = DockStyle.Fill, Name = "qtlGraphControl", MapStage = mapStage };
-				Garvanor.IoC.Hades.AutoWire(qtlGraphControl);
-				tabPageQtl.Controls.Add(qtlGraphControl);
-			}
-			base.OnLoad(e);
+			mapStage = new MapStage { Dock = DockStyle.Fill, Name = "mapStage" };
+			tabPageMapAlign.Controls.Add(mapStage);
+			MultiMapStage = new MultiMapStage { Dock = DockStyle.Fill, Name = "multiMapStage" };
+			tabPageMultiMap.Controls.Add(MultiMapStage);
+			Hades.Get<IMultiMapController>().AddView(MultiMapStage);
+			MultiMapStage.ConfigureClickHanlders(mapStage);
+			mapBrowserControl = new GarvanorMapBrowserControl { Dock = DockStyle.Fill, Name = "mapBrowserControl", MapStage = mapStage };
+			splitContainerMain.Panel1.Controls.Add(mapBrowserControl);
+			mapBrowserControl.Initialize();
+			mapStage.MapListModel = mapBrowserControl.MapListModel;
+			MapSetTreeModel.ExternalItemSelected += (s, e) => Hades.Get<ExternalFileManager>().Open(e.StringData, true);
+			qtlGraphControl = new QtlGraphControl { Dock = DockStyle.Fill, Name = "qtlGraphControl", MapStage = mapStage };
+			Garvanor.IoC.Hades.AutoWire(qtlGraphControl);
+			tabPageQtl.Controls.Add(qtlGraphControl);
+			tabPageSnp.Controls.Add(new VariantCompareControl { Dock = DockStyle.Fill, Name = "variantCompareControl" });
+			ExpressionControl.MainInstance = new ExpressionControl { Dock = DockStyle.Fill, Name = "expressionControl", MapStage = mapStage, MapBrowserControl = mapBrowserControl };
+			tabPageExpression.Controls.Add(ExpressionControl.MainInstance);
 		}
 
 		/// <summary>

@@ -1,9 +1,20 @@
 using System;
 using System.Threading;
 using System.Windows.Forms;
+using DevExpress.XtraBars;
 using DevExpress.XtraEditors;
 using Qualara;
 using NorveRel.Session;
+using Garvanor.Controls.Bookmarks;
+using Garvanor.Elements.Connector;
+using Garvanor.Elements.Tracks;
+using Garvanor.Files;
+using Garvanor.Forms;
+using Garvanor.Forms.Export;
+using Garvanor.Forms.ExternalFile;
+using Garvanor.Forms.Search;
+using Garvanor.Forms.Tools;
+using Garvanor.IoC;
 
 namespace Garvanor
 {
@@ -29,6 +40,13 @@ namespace Garvanor
 		{
 			MainFormInstance = this;
 			InitializeComponent();
+			CreateParts();
+			Hades.ConfigureMenuBar(barMainMenu);
+			var bookmarks = Hades.Get<BookmarkMgmtController>();
+			bookmarks.RegisterHost(mapStage);
+			var bookmarkMenu = new BookmarkMenuBuilder(barSubItemBookmarks.ItemLinks, this);
+			bookmarkMenu.ChangeActiveHost(mapStage);
+			bookmarks.AttachView(bookmarkMenu);
 		}
 
 		/// <summary>
@@ -151,9 +169,71 @@ namespace Garvanor
 
 		#region Menu
 
-		private void menuItemExit_Click(object sender, EventArgs e)
+		private void barButtonSearch_ItemClick(object sender, ItemClickEventArgs e)
+		{
+			using (var form = new SearchForm(mapBrowserControl, mapStage))
+				form.ShowDialog(this);
+		}
+
+		private void barButtonOpenFile_ItemClick(object sender, ItemClickEventArgs e)
+		{
+			GarvanorFileSourceForm.ShowOpenFileDialog(parent: this);
+		}
+
+		private void barButtonFileManager_ItemClick(object sender, ItemClickEventArgs e)
+		{
+			using (var form = new ExternalFileManagerForm(Hades.Get<ExternalFileManager>()))
+				form.ShowDialog(this);
+		}
+
+		private void barButtonExportTasks_ItemClick(object sender, ItemClickEventArgs e)
+		{
+			using (var form = new ExportToFileTasksForm())
+				form.ShowDialog(this);
+		}
+
+		private void barButtonExportMarkerDetails_ItemClick(object sender, ItemClickEventArgs e)
+		{
+			using (var form = new ExportMarkerDetailsToolForm())
+				form.ShowDialog(this);
+		}
+
+		private void barButtonSettings_ItemClick(object sender, ItemClickEventArgs e)
+		{
+			using (var form = new SettingsForm())
+				form.ShowDialog(this);
+		}
+
+		private void barButtonAbout_ItemClick(object sender, ItemClickEventArgs e)
+		{
+			using (var form = new AboutForm())
+				form.ShowDialog(this);
+		}
+
+		private void barButtonExit_ItemClick(object sender, ItemClickEventArgs e)
 		{
 			Close();
+		}
+
+		#endregion
+
+		#region Toolbar
+
+		private void buttonHorizontalView_CheckedChanged(object sender, EventArgs e)
+		{
+			mapStage.SetHorizontalViewSelectionMode(buttonHorizontalView.Checked);
+		}
+
+		private void buttonLineConnectors_CheckedChanged(object sender, EventArgs e)
+		{
+			ConnectorElement.RenderOrNot = buttonLineConnectors.Checked;
+			mapStage.Invalidate();
+		}
+
+		private void buttonRibbons_CheckedChanged(object sender, EventArgs e)
+		{
+			SyntenyTrack.RIBBONS_ARE_VISIBLE = buttonRibbons.Checked;
+			mapStage.ChooseNeighborConnectors(true);
 		}
 
 		#endregion

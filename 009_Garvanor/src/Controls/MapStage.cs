@@ -227,7 +227,7 @@ namespace Garvanor.Controls {
 
 namespace Garvanor.Controls
 {
-	public class MapStage: StageControl, IMapStage, IHasStatusText, IBookmarkHost
+	public class MapStage: StageControl, IMapStage, IHasStatusText, IBookmarkHost, TorleNex.Menu.ICrsContextMenuHost
 	{
 		#region Fields
 		readonly ReaderWriterLockSlim rwLockConnectorSets = new ReaderWriterLockSlim(LockRecursionPolicy.NoRecursion);
@@ -2167,6 +2167,7 @@ namespace Garvanor.Controls
 			this.KeyUp += new System.Windows.Forms.KeyEventHandler(this.MapStage_KeyUp);
 			this.MouseDoubleClick += new System.Windows.Forms.MouseEventHandler(this.MapStage_MouseDoubleClick);
 			this.MouseDown += new System.Windows.Forms.MouseEventHandler(this.MapStage_MouseDown);
+			this.MouseClick += new System.Windows.Forms.MouseEventHandler(this.MapStage_MouseClick);
 			this.MouseLeave += new System.EventHandler(this.MapStage_MouseLeave);
 			this.MouseMove += new System.Windows.Forms.MouseEventHandler(this.ResizingGenericTrack);
 			this.ResumeLayout(false);
@@ -2188,6 +2189,27 @@ namespace Garvanor.Controls
 			// True while the mouse is down or an arrange animation runs.
 			get { return IsMouseDown || InAnimation; }
 		}
+		#endregion
+
+		#region ICrsContextMenuHost Members
+
+		public IEnumerable<TorleNex.Menu.ICrsMenuGroup> GetGroups() => Common.Menu.GarvanorContextMenu.DEFAULT_GROUPS;
+
+		public IEnumerable<TorleNex.Menu.ICrsMenuItem> GetMenuItems(Point mouseScreenPoint) => plateUnderMouse?.CrsContextMenu.GetDefaultMenuItems();
+
+		/// <summary>
+		/// A right click opens the menu of the plate under the mouse, with the items of the track
+		/// under it.
+		/// </summary>
+		private void MapStage_MouseClick(object sender, MouseEventArgs e)
+		{
+			if (e.Button != MouseButtons.Right)
+				return;
+			plateUnderMouse = GetDisplayedPlates().FirstOrDefault(p => p.ScreenRect.Contains(e.Location));
+			trackUnderMouse = plateUnderMouse?.GetTracks().FirstOrDefault(t => t.ScreenRect.Contains(e.Location));
+			plateUnderMouse?.CrsContextMenu.ShowContextMenu(trackUnderMouse, this, e.X, e.Y);
+		}
+
 		#endregion
 
 		#region IBookmarkHost Members
