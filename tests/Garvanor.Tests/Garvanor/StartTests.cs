@@ -106,37 +106,5 @@ namespace Garvanor.Tests.Garvanor
                 AppDomain.CurrentDomain.SetData("refused", e.Message);
             }
         }
-
-        [Fact]
-        public void MainWindowRoutesTabsAndStatusText()
-        {
-            using (var form = new MainForm())
-            {
-                form.Show();
-                Assert.Same(form, MainForm.MainFormInstance);
-                Assert.Same(form, MainForm.WaitForInstance());
-                var tabs = (XtraTabControl)form.Controls.Find("tabControlMain", true)[0];
-
-                MainForm.ActivateMultiMapTab();
-                Assert.Same(form.tabPageMultiMap, tabs.SelectedTabPage);
-                MainForm.ActivateQtlTab(false);
-                Assert.True(MainForm.IsQtlTabActive());
-                MainForm.ActivateSnpTab();
-                Assert.Equal("tabPageSnp", tabs.SelectedTabPage.Name);
-                Assert.False(MainForm.IsQtlTabActive());
-
-                // Elements set the status text from worker threads; it reaches the status bar on
-                // the window's thread (once the stage's own start-up texts are through).
-                Application.DoEvents();
-                var worker = new Thread(() => MainForm.SetStatusText("Marker M1: 10-20 cM"));
-                worker.Start();
-                worker.Join();
-                Application.DoEvents();
-                var status = (StatusStrip)form.Controls.Find("statusStrip", true)[0];
-                Assert.Equal("Marker M1: 10-20 cM", status.Items["statusLabel"].Text);
-            }
-            // A disposed window takes no more text.
-            MainForm.SetStatusText("after");
-        }
     }
 }

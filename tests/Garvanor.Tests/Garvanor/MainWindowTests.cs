@@ -1,0 +1,256 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using DevExpress.XtraBars;
+using DevExpress.XtraTab;
+using NorveRel.CommonModels;
+using NorveRel.MultiMap;
+using Qualara;
+using Qualara.Config;
+using Qualara.Db;
+using Xunit;
+using global::Garvanor.Controls;
+using global::Garvanor.Controls.Expression;
+using global::Garvanor.Controls.MultiMap;
+using global::Garvanor.Controls.NGS;
+using global::Garvanor.Elements.Connector;
+using global::Garvanor.Elements.Tracks;
+using global::Garvanor.Files;
+using global::Garvanor.Forms.Search;
+using global::Garvanor.IoC;
+using global::Garvanor.Launch;
+
+namespace Garvanor.Tests.Garvanor
+{
+    /// <summary>
+    /// The main window as Program.Main makes it, behind Hades.Init's demo check (which refuses the
+    /// shipped direct connection and stays in force): what Init registers after the check is
+    /// registered as Init has it (RestOfInit, written from Hades.cs at build), then Main's steps.
+    /// </summary>
+    public class MainWindowFixture : IDisposable
+    {
+        public MainForm Form { get; private set; }
+        public static readonly string Refused;
+
+        static MainWindowFixture()
+        {
+            QualaraConfig.Instance.RegisterProvider("", new global::TorleNex.Config.AppConfigProvider());
+            try
+            {
+                Hades.Instance.Init("1.0");
+            }
+            catch (DemoLicenseException e)
+            {
+                Refused = e.Message;
+            }
+            global::Garvanor.IoC.Behind.RestOfInit.Register(Hades.Instance.Container, ServiceStack.Logging.LogManager.GetLogger(typeof(Hades)));
+            global::Garvanor.Program.SetConnectionString(false, out _);
+        }
+
+        /// <summary>Begins behind the demo check once a run; a window may then be made.</summary>
+        public static void BehindTheChecks() => Assert.NotNull(Refused);
+
+        /// <summary>The window runs on a thread of its own, as Main runs it; the tests drive it there.</summary>
+        public MainWindowFixture()
+        {
+            BehindTheChecks();
+            var shown = new System.Threading.ManualResetEventSlim();
+            var ui = new System.Threading.Thread(() =>
+            {
+                Form = new MainForm();
+                Form.Shown += (s, e) => shown.Set();
+                Application.Run(Form);
+            });
+            ui.SetApartmentState(System.Threading.ApartmentState.STA);
+            ui.Start();
+            shown.Wait();
+        }
+
+        public void On(Action test) => Form.Invoke(test);
+
+        public void Dispose() => On(() => { Form.ForceExit = true; Form.Close(); });
+    }
+
+    public class MainWindowTests : IClassFixture<MainWindowFixture>
+    {
+        private readonly MainForm form;
+        private readonly MainWindowFixture window;
+
+        public MainWindowTests(MainWindowFixture fixture)
+        {
+            window = fixture;
+            form = fixture.Form;
+        }
+
+        private T Find<T>(string name) where T : class => (T)(object)form.Controls.Find(name, true).Single();
+
+        private T Field<T>(string name) => (T)typeof(MainForm).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
+
+        /// <summary>Runs the action, closing the dialog it opens; returns the dialog's type.</summary>
+        private static Type ClosingDialog(Action action)
+        {
+            Type shown = null;
+            var timer = new Timer { Interval = 200 };
+            timer.Tick += (s, e) =>
+            {
+                var dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal);
+                shown = dialog?.GetType() ?? shown;
+                dialog?.Close();
+            };
+            timer.Start();
+            action();
+            timer.Stop();
+            return shown;
+        }
+
+        [Fact]
+        public void MainWindowRoutesTabsAndStatusText()
+        {
+            window.On(() =>
+            {
+                Assert.Same(form, MainForm.WaitForInstance());
+                var tabs = Find<XtraTabControl>("tabControlMain");
+                MainForm.ActivateMultiMapTab();
+                Assert.Same(form.tabPageMultiMap, tabs.SelectedTabPage);
+                MainForm.ActivateQtlTab(false);
+                Assert.True(MainForm.IsQtlTabActive());
+                MainForm.ActivateSnpTab();
+                Assert.Equal("tabPageSnp", tabs.SelectedTabPage.Name);
+                Assert.False(MainForm.IsQtlTabActive());
+
+                // Elements set the status text from worker threads; it reaches the status bar on the
+                // window's thread (once the parts' own start-up texts are through).
+                for (var end = DateTime.Now.AddSeconds(1); DateTime.Now < end; System.Threading.Thread.Sleep(10))
+                    Application.DoEvents();
+                var worker = new System.Threading.Thread(() => MainForm.SetStatusText("Marker M1: 10-20 cM"));
+                worker.Start();
+                worker.Join();
+                Application.DoEvents();
+                Assert.Equal("Marker M1: 10-20 cM", ((StatusStrip)form.Controls["statusStrip"]).Items["statusLabel"].Text);
+            });
+        }
+
+        [Fact]
+        public void StartUpArgumentsGetTheWindowsStageAndBrowser()
+        {
+            window.On(() =>
+            {
+                var handler = new ArgumentsHandler(MainForm.MapStage, Find<GarvanorMapBrowserControl>("mapBrowserControl"));
+                Assert.NotNull(handler.MapStage);
+                Assert.Same(form.MapListModel, ((GarvanorMapBrowserControl)handler.MapBrowserControl).MapListModel);
+            });
+        }
+
+        [Fact]
+        public void TheStagePinsAndSelectsThroughTheMapList()
+        {
+            window.On(() =>
+            {
+                var map = new MapItem(new NumId(1L), "chr1");
+                MainForm.MapStage.SetMapPinned(map.MapId, true);
+                Assert.True(form.MapListModel.IsMapPinned(map.MapId));
+                MainForm.MapStage.SelectMap(map);
+                Assert.Same(map, form.MapListModel.SelectedMap);
+                MainForm.MapStage.SetMapPinned(map.MapId, false);
+            });
+        }
+
+        [Fact]
+        public void TheMultiMapStageIsTheControllersViewAndExports()
+        {
+            window.On(() =>
+            {
+                Assert.Same(Hades.Get<IMultiMapController>(), form.MultiMapStage.ParentController);
+                using (var export = Hades.Get<MultiMapExportFormLauncher>().Show(form.MultiMapStage.ParentController, form, false))
+                    Assert.NotNull(export);
+            });
+        }
+
+        [Fact]
+        public void TheSnpTabHoldsTheVcfImporter()
+        {
+            window.On(() =>
+            {
+                var snp = Find<VariantCompareControl>("variantCompareControl");
+                Assert.Equal("tabPageSnp", snp.Parent.Name);
+                Assert.IsType<VcfFileImporter>(Hades.Get<ExternalFileManager>().GetImporterForFile("a.vcf"));
+            });
+        }
+
+        [Fact]
+        public void TheExpressionViewIsTheMainInstanceOnTheStage()
+        {
+            window.On(() =>
+            {
+                Assert.Same(form, ExpressionControl.MainInstance.FindForm());
+                Assert.Same(MainForm.MapStage, ExpressionControl.MainInstance.MapStage);
+            });
+        }
+
+        [Fact]
+        public void AnExternalDataItemOpensItsFile()
+        {
+            window.On(() =>
+            {
+                string path = Path.Combine(Path.GetTempPath(), "main-window-" + Guid.NewGuid() + ".vcf");
+                File.WriteAllText(path, "##fileformat=VCFv4.2\n#CHROM\tPOS\tID\tREF\tALT\tQUAL\tFILTER\tINFO\n");
+                form.MapSetTreeModel.SelectedExternalItem = path;
+                Assert.NotNull(Hades.Get<ExternalFileManager>().GetFileRecord(path));
+                Assert.Equal("tabPageSnp", Find<XtraTabControl>("tabControlMain").SelectedTabPage.Name);
+                Application.OpenForms.OfType<global::Garvanor.Forms.NGS.VcfManagerForm>().ToList().ForEach(f => f.Close());
+            });
+        }
+
+        [Fact]
+        public void TheToolbarButtonsSwitchTheStagesModes()
+        {
+            window.On(() =>
+            {
+                var buttons = Find<ToolStrip>("toolStripMain").Items.Cast<ToolStripButton>().ToList();
+                buttons.ForEach(b => b.PerformClick());
+                Assert.True(MainForm.MapStage.HorizontalViewSelectionMode);
+                Assert.False(ConnectorElement.RenderOrNot);
+                Assert.True(SyntenyTrack.RIBBONS_ARE_VISIBLE);
+                buttons.ForEach(b => b.PerformClick());
+                Assert.False(MainForm.MapStage.HorizontalViewSelectionMode);
+                Assert.True(ConnectorElement.RenderOrNot);
+                Assert.False(SyntenyTrack.RIBBONS_ARE_VISIBLE);
+            });
+        }
+
+        [Fact]
+        public void TheMainMenuOpensTheSearchAndListsTheBookmarks()
+        {
+            window.On(() =>
+            {
+                var menu = Field<Bar>("barMainMenu");
+                var search = menu.ItemLinks.Select(l => l.Item).Single(i => i.Caption == "&Search");
+                Assert.Equal(typeof(SearchForm), ClosingDialog(search.PerformClick));
+                var bookmarks = (BarSubItem)menu.ItemLinks.Select(l => l.Item).Single(i => i.Name == "Bookmarks");
+                Assert.Contains(bookmarks.ItemLinks, l => l.Caption == "Manage bookmarks...");
+            });
+        }
+
+        [Fact]
+        public void ARightClickOnAPlateOpensItsMenu()
+        {
+            window.On(() =>
+            {
+                var stage = MainForm.MapStage;
+                var external = new MapItem(NumId.INVALID_ID, "external") { Start = 0, End = 1000, MapSet = new MapSetItem { MapType = Maps.MapType.Physical } };
+                // ShowMap's own steps after its licence-session check (which stays in force).
+                typeof(MapStage).GetMethod("AddPlateThreaded", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(stage, new object[] { new ShowMapInfo(external) });
+                var plate = stage.GetDisplayedPlates().Single(p => p.MapItem == external);
+                var r = plate.RulerTrack.ScreenRect;
+                typeof(Control).GetMethod("OnMouseClick", BindingFlags.Instance | BindingFlags.NonPublic)
+                    .Invoke(stage, new object[] { new MouseEventArgs(MouseButtons.Right, 1, r.X + r.Width / 2, r.Y + r.Height / 2, 0) });
+                var menu = (ContextMenuStrip)typeof(global::TorleNex.Menu.QualaraContextMenuController)
+                    .GetField("lastMenu", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(plate.CrsContextMenu);
+                var showHide = menu.Items.Cast<ToolStripItem>().Single(i => i.Text == "Show/Hide Tracks...");
+                Assert.Equal(typeof(global::Garvanor.Forms.ShowHideTracks.ShowHideTracksForm), ClosingDialog(showHide.PerformClick));
+            });
+        }
+    }
+}
