@@ -42,8 +42,8 @@ namespace Garvanor.Controls.MultiMap {
         private IntervalD _tempSelectedSpan;
 
         private HashSet<IItemHighlight> _pinnedFeatures;
-        private ICollection<IItemHighlight> manuallyPinnedFeatures;
-        private ICollection<IItemHighlight> autoPinnedFeatures;
+        private ICollection<IItemHighlight> manuallyPinnedFeatures = new HashSet<IItemHighlight>();
+        private ICollection<IItemHighlight> autoPinnedFeatures = new HashSet<IItemHighlight>();
 
         private ITaskQueue _queue;
         private IBucket daoBucket;
