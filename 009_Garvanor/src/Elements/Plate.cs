@@ -413,7 +413,7 @@ namespace Garvanor.Elements
             }
             if (info.SelectedItems != null)
             {
-                foreach (Track track in GetTracks())
+                foreach (Track track in GetTracks().Where(t => t.Model != null && t.Model.IsLoaded))
                 {
                     track.SelectItems(info.SelectedItems);
                 }

@@ -14,7 +14,7 @@ namespace Garvanor.Tracks
     /// <summary>
     /// Track of base-pair marker intervals, also the base of the heat map track.
     /// </summary>
-    [TrackType(TrackType.GENERIC_BP_TRACK)]
+    [TrackType(TrackType.GENERIC_BP_TRACK, TrackType.MARKER_TRACK)]
     public class GenericBpTrackModel : TrackModel {
         public GenericBpTrackModel(TrackInfo info, MapModel mapModel) : base(info, mapModel) {
             TrackType = TrackType.GENERIC_BP_TRACK;

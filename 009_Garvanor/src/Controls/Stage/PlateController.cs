@@ -99,7 +99,7 @@ namespace Garvanor.Controls.Stage
             IMapItem mapItem = data.MapItem ?? info.MapItem;
 
             plate.CreateMapModel(mapItem);
-            if (info.MapExtents != null)
+            if (info.MapExtents != null && info.MapExtents.IsValid)
             {
                 plate.Model.MinCoord = info.MapExtents.Start;
                 plate.Model.MaxCoord = info.MapExtents.End;
@@ -182,7 +182,10 @@ namespace Garvanor.Controls.Stage
                     {
                         a.Track.Model.MergeTrackData(trackData);
                     }
+                    a.Track.Model.IsLoaded = true;
                     a.Track.CreateLowResElements();
+                    if (!a.Track.IsReady)
+                        a.Track.RefineHighRes(a.Plate);
                     a.Track.IsReady = true;
                     a.Plate.Invalidate();
                     RetryWaitingChains(a.MapStage, a.Plate);

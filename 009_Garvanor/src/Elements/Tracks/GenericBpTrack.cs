@@ -41,7 +41,7 @@ namespace Garvanor.Elements.Tracks {
 	/// A Body Position track for the linear map.
 	/// </summary>
 	[DefaultWidth(DEFAULT_TRACK_WIDTH)]
-	[NorveRel.Tracks.TrackType(TrackType.GENERIC_BP_TRACK)]
+	[NorveRel.Tracks.TrackType(TrackType.GENERIC_BP_TRACK, TrackType.MARKER_TRACK)]
 	[Garvanor.Controls.Collapse.SupportedDisplayModes(DisplayMode.FLAT)]
 	public class GenericBpTrack : ScrollableTrack {
 		public const int DEFAULT_TRACK_WIDTH = 100;
