@@ -385,7 +385,7 @@ namespace Garvanor.Elements
                 localBottom = h - localTop;
                 localTop = t;
             }
-            double targetScreenY = PrecisionScreenRect.Top + PLATE_HEADER_HEIGHT * ParentScaleY;
+            double targetScreenY = Math.Max(PrecisionScreenRect.Top, 0) + PLATE_HEADER_HEIGHT * ParentScaleY;
             MoveToPosition(localTop, targetScreenY, Model.Length / region.Length);
             ZoomRegion = new RectangleF(0, RulerTrack.Y + localTop, Width, localBottom - localTop);
         }
