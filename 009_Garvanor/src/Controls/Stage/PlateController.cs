@@ -507,10 +507,9 @@ namespace Garvanor.Controls.Stage
                 {
                     foreach (TrackRibbonList ribbonList in ribbonLists ?? new List<TrackRibbonList>())
                     {
-                        Plate fromPlate = ribbonList.FromMapId == a.Plate1.MapId ? a.Plate1 : a.Plate2;
-                        Plate toPlate = fromPlate == a.Plate1 ? a.Plate2 : a.Plate1;
-                        Track fromTrack = fromPlate.GetTracks().FirstOrDefault(t => t.Model?.TrackId == ribbonList.FromTrackId);
-                        Track toTrack = toPlate.GetTracks().FirstOrDefault(t => t.Model?.TrackId == ribbonList.ToTrackId);
+                        // Read by map pair, a list knows its tracks but not its from map.
+                        Track fromTrack = a.Plate1.GetTracks().Concat(a.Plate2.GetTracks()).FirstOrDefault(t => t.Model?.TrackId == ribbonList.FromTrackId);
+                        Track toTrack = a.Plate1.GetTracks().Concat(a.Plate2.GetTracks()).FirstOrDefault(t => t.Model?.TrackId == ribbonList.ToTrackId);
                         if (fromTrack != null && toTrack != null && ribbonList.Ribbons != null)
                         {
                             RibbonsCreated?.Invoke(this, new RibbonsCreatedEventArgs { FromTrack = fromTrack, ToTrack = toTrack, Ribbons = ribbonList.Ribbons.ToList() });
