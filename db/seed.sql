@@ -326,6 +326,12 @@ INSERT INTO multi_map_organisms (organism_name) VALUES
   ('Arabidopsis thaliana'),
   ('Brassica rapa');
 
+-- The map sets name their organism with its cultivar (MapGridViewControlDb), as the multi-map
+-- view's checks compare it.
+INSERT INTO multi_map_organisms (organism_name) VALUES
+  ('Arabidopsis thaliana (Col-0)'),
+  ('Brassica rapa (Chiifu)');
+
 INSERT INTO multi_map_tracks (track_name) VALUES
   ('Markers'),
   ('Genes');

@@ -5,8 +5,8 @@ using System.Reflection;
 namespace Qualara.OGNL
 {
     /// <summary>
-    /// Treats the segment as a string key, first on an IDictionary and otherwise on a public
-    /// indexer named Item that takes a string.
+    /// Treats the segment as a string key, first on an IDictionary, then as an index on an IList,
+    /// and otherwise on a public indexer named Item that takes a string.
     /// </summary>
     public class ObjectIndexedPropertyAccessor : IPropertyAccessor
     {
@@ -19,6 +19,12 @@ namespace Qualara.OGNL
                     // A missing key returns null rather than throwing.
                     return dict.Contains(propertyName) ? dict[propertyName] : null;
                 }
+            }
+
+            // A list takes the segment as its index, as in "TrackColumns[0]".
+            if (parent is IList list && int.TryParse(propertyName, out var index))
+            {
+                return index >= 0 && index < list.Count ? list[index] : null;
             }
 
             {
