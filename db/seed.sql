@@ -60,10 +60,20 @@ INSERT INTO map_qualifier (map_id, qual_name, qual_value) VALUES
   (1, 'Centromere', '3000'),
   (3, 'Centromere', '3100');
 
+-- A scaffold of the Arabidopsis assembly placed on chr1 (its Scaffolds track below): a click on it
+-- opens the scaffold map's qualifiers.
+INSERT INTO mk_map (map_id, map_set_id, map_name, accession_no, order_no, start_pos, end_pos, centro_pos, genome_dna_id, description, date_modified) VALUES
+  (10900, 1, 'scf_1', 'SEED_scf_1', 3, 1, 600, NULL, NULL, 'scaffold placed on chr1', '2024-01-15 10:00:00');
+
+INSERT INTO map_qualifier (map_id, qual_name, qual_value) VALUES
+  (10900, 'Assembly', 'seed v1'),
+  (10900, 'Placed on', 'chr1');
+
 INSERT INTO track_type (track_type, description) VALUES
   ('MARKER_TRACK', 'Markers'),
   ('ANNOT_TRACK', 'Gene models'),
-  ('QTL_TRACK', 'QTLs');
+  ('QTL_TRACK', 'QTLs'),
+  ('SCAFFOLD_BP_TRACK', 'Scaffolds');
 
 INSERT INTO track_style (track_style_id, back_color, element_color, alt_element_color, show_label, width) VALUES
   (1, '#FFFFFF', '#1F77B4', '#FF7F0E', 1, 20);
@@ -79,6 +89,12 @@ INSERT INTO track (track_id, map_id, track_type, order_no, track_name, descripti
   (8, 3, 'ANNOT_TRACK', 1, 'Genes', 'Genes on A01', 1, 'BR_GENES', 1, '2024-01-15 10:00:00'),
   (9, 4, 'MARKER_TRACK', 0, 'Markers', 'Markers on A02', 1, NULL, 1, '2024-01-15 10:00:00'),
   (10, 4, 'ANNOT_TRACK', 1, 'Genes', 'Genes on A02', 1, 'BR_GENES', 1, '2024-01-15 10:00:00');
+
+INSERT INTO track (track_id, map_id, track_type, order_no, track_name, description, is_shown_first, method, track_style_id, date_modified) VALUES
+  (10900, 1, 'SCAFFOLD_BP_TRACK', 3, 'Scaffolds', 'Scaffolds on chr1', 1, NULL, 1, '2024-01-15 10:00:00');
+
+INSERT INTO scaffold_map_bp (mapping_id, scaffold_map_id, track_id, start_pos, end_pos) VALUES
+  (10900, 10900, 10900, 1201, 1800);
 
 INSERT INTO gdna_annot_method (method, cdna_flg, r, g, b) VALUES
   ('AT_GENES', 0, 31, 119, 180),

@@ -61,6 +61,13 @@ namespace Garvanor.Elements
             MapType = mapType;
             MapItem = mapItem;
             AddChild(new PlateHeader(this), HEADER_Z_LEVEL);
+            // The stage hands a click to the plate it pressed; the element under it takes it on.
+            LeftClick += (s, e) =>
+            {
+                var hit = new ChildHitArgs(HitTypes.LeftClick, true);
+                if (IsChildHit(e.Location, hit) && hit.HitChild != this)
+                    hit.HitChild.RaiseLeftClicks(s, e);
+            };
             SizeChanged += (s, e) =>
             {
                 foreach (Track track in GetTracks().ToList())
