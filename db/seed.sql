@@ -131,6 +131,16 @@ INSERT INTO gdna_annot_frag (annot_id, frag_no, frag_type, start_pos, end_pos, s
   (7, 1, 'exon', 900, 1440, '+'),
   (7, 2, 'exon', 1560, 2100, '+');
 
+-- One gene group a gene model: the multi-map view's and Find Synteny's plot read genes as groups.
+INSERT INTO gdna_annot_group (group_id, primary_annot_id, primary_name, start_pos, end_pos, track_id) VALUES
+  (10901, 1, 'AtGH1', 500, 1400, 2),
+  (10902, 2, 'AtFT1', 2000, 3200, 2),
+  (10903, 3, 'AtDW1', 3800, 4600, 2),
+  (10904, 4, 'AtCO2', 1000, 2200, 5),
+  (10905, 5, 'BrGH1', 600, 1500, 8),
+  (10906, 6, 'BrFT1', 2100, 3300, 8),
+  (10907, 7, 'BrCO2', 900, 2100, 10);
+
 INSERT INTO genbank_annot_qualifier (annot_id, qualifier, value) VALUES
   (1, 'gene', 'AtGH1'),
   (1, 'product', 'auxin response factor'),
