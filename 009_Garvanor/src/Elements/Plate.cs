@@ -61,6 +61,13 @@ namespace Garvanor.Elements
             MapType = mapType;
             MapItem = mapItem;
             AddChild(new PlateHeader(this), HEADER_Z_LEVEL);
+            // The stage hands a click to the plate it pressed; the element under it takes it on.
+            LeftClick += (s, e) =>
+            {
+                var hit = new ChildHitArgs(HitTypes.LeftClick, true);
+                if (IsChildHit(e.Location, hit) && hit.HitChild != this)
+                    hit.HitChild.RaiseLeftClicks(s, e);
+            };
             SizeChanged += (s, e) =>
             {
                 foreach (Track track in GetTracks().ToList())
@@ -385,7 +392,7 @@ namespace Garvanor.Elements
                 localBottom = h - localTop;
                 localTop = t;
             }
-            double targetScreenY = PrecisionScreenRect.Top + PLATE_HEADER_HEIGHT * ParentScaleY;
+            double targetScreenY = Math.Max(PrecisionScreenRect.Top, 0) + PLATE_HEADER_HEIGHT * ParentScaleY;
             MoveToPosition(localTop, targetScreenY, Model.Length / region.Length);
             ZoomRegion = new RectangleF(0, RulerTrack.Y + localTop, Width, localBottom - localTop);
         }
@@ -413,7 +420,7 @@ namespace Garvanor.Elements
             }
             if (info.SelectedItems != null)
             {
-                foreach (Track track in GetTracks())
+                foreach (Track track in GetTracks().Where(t => t.Model != null && t.Model.IsLoaded))
                 {
                     track.SelectItems(info.SelectedItems);
                 }
