@@ -73,6 +73,7 @@ namespace Garvanor.Tests.Garvanor
         public void Dispose() => On(() => { Form.ForceExit = true; Form.Close(); });
     }
 
+    [Collection(global::Garvanor.Tests.Garvanor.Controls.BehindTheChecksLast.Name)]
     public class MainWindowTests : IClassFixture<MainWindowFixture>
     {
         private readonly MainForm form;

@@ -29,13 +29,7 @@ namespace Garvanor.Tests.Garvanor.Forms
 
         public SearchWindowFixture()
         {
-            if (Hades.TryGet<MarkerDetailsFormLauncher>() == null)
-            {
-                QualaraConfig.Instance.RegisterProvider("", new global::TorleNex.Config.AppConfigProvider());
-                Assert.Throws<DemoLicenseException>(() => Hades.Instance.Init("1.0"));
-                global::Garvanor.IoC.Behind.RestOfInit.Register(Hades.Instance.Container, ServiceStack.Logging.LogManager.GetLogger(typeof(Hades)));
-                global::Garvanor.Program.SetConnectionString(false, out _);
-            }
+            MainWindowFixture.BehindTheChecks();
             Form = new MainForm();
             global::Garvanor.Program.InitializeSynchronizationContext(Form);
             Form.Show();
@@ -54,6 +48,7 @@ namespace Garvanor.Tests.Garvanor.Forms
     /// The search form as the main menu's Search entry opens it (the window's map browser and
     /// stage), each tab's search on a seeded name, and the details form that a hit's link opens.
     /// </summary>
+    [Collection(global::Garvanor.Tests.Garvanor.Controls.BehindTheChecksLast.Name)]
     public class SearchAndDetailsTests : IClassFixture<SearchWindowFixture>
     {
         private readonly MainForm window;
