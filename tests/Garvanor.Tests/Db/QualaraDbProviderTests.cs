@@ -61,7 +61,7 @@ namespace Garvanor.Tests.Db
                         maps.Add(rs.GetString(0));
                     }
                 }
-                Assert.Equal(new[] { "chr1", "chr2" }, maps);
+                Assert.Equal(new[] { "chr1", "chr2", "scf_1" }, maps);
             }
         }
 

@@ -50,7 +50,7 @@ namespace Garvanor.Tests.NorveRel
 
             var maps = dao.GetGridViewItems(new NumId(1L)).Maps;
 
-            Assert.Equal(new[] { "chr1", "chr2" }, maps.Select(m => m.MapName));
+            Assert.Equal(new[] { "chr1", "chr2", "scf_1" }, maps.Select(m => m.MapName));
             Assert.All(maps, m => Assert.Equal("Arabidopsis thaliana (Col-0)", m.MapSet.OrganismName));
             Assert.Equal("bp", maps[0].DistanceUnit);
             // the map spans its whole sequence (0-based ends), which the database holds

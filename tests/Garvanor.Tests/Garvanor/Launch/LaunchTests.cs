@@ -25,6 +25,7 @@ namespace Garvanor.Tests.Garvanor.Launch
     /// bookmarks are kept for, the start-up arguments' searches on the seeded database, and one
     /// running Garvanor that later launches hand their arguments to.
     /// </summary>
+    [Collection(global::Garvanor.Tests.Garvanor.Controls.BehindTheChecksLast.Name)]
     public class LaunchTests : IDisposable
     {
         static readonly string ConnectionString = Environment.GetEnvironmentVariable("GARVANOR_DB_CONNECTION")
@@ -88,8 +89,7 @@ namespace Garvanor.Tests.Garvanor.Launch
         [Fact]
         public void EachStartUpSearchKeyFindsItsHitsOnTheSeed()
         {
-            Hades.Instance.Container.Register<ISessionLogger>(new SessionLogger());
-            Hades.Instance.Container.Register(new ExternalFileManager());
+            MainWindowFixture.BehindTheChecks();
             var handler = new Handler();
             CrsDbSearchDao.SearchHandlers = null;   // its handlers are made with the first DAO's factory
             var dao = new CrsDbSearchDao { QualaraDbFactory = factory };
@@ -106,7 +106,7 @@ namespace Garvanor.Tests.Garvanor.Launch
             Assert.Equal(new NumId(1L), map.MapId);
             var mapSet = (MapSearchHit)Assert.Single(Run("mapset_keyword=Brassica*").Hits);
             Assert.Equal(new NumId(2L), mapSet.MapSetId);
-            Assert.Equal(new[] { 1L, 2L }, Run("map_keyword=chr2&mapset_name=Arabidopsis genome").Hits
+            Assert.Equal(new[] { 1L, 2L, 10900L }, Run("map_keyword=chr2&mapset_name=Arabidopsis genome").Hits
                 .Cast<MapSearchHit>().Select(h => h.MapId.Value.Value).OrderBy(id => id));
             Assert.Null(handler.Parse("bookmark=0123abcd", out string bookmarkId));
             Assert.Equal("0123abcd", bookmarkId);
