@@ -227,6 +227,22 @@ INSERT INTO mapping_qualifier (qualifier_id, mapping_id, qual_name, qual_value) 
   (1, 1, 'Strand', '+'),
   (2, 2, 'Strand', '-');
 
+-- A cytoband of chr2 on its Cytobands track (MarkerDb.FillCytobandTrackModel reads its FULL_NAME
+-- name and GieStain qualifier); a click on it opens the cytoband details.
+INSERT INTO track_type (track_type, description) VALUES ('CYTOBAND_TRACK', 'Cytobands');
+INSERT INTO track (track_id, map_id, track_type, order_no, track_name, description, is_shown_first, method, track_style_id, date_modified) VALUES
+  (11100, 2, 'CYTOBAND_TRACK', 3, 'Cytobands', 'Cytobands on chr2', 1, NULL, 1, '2024-01-15 10:00:00');
+INSERT INTO marker_type (type_name, display_text) VALUES ('Cytoband', 'Cytoband');
+INSERT INTO marker (marker_id, marker_type, source_id, primary_name, run_id, source_organism_id, assay_type, description) VALUES
+  (11100, 'Cytoband', 'SEED', '2p11', 1, 1, NULL, 'band of chr2');
+INSERT INTO marker_name (marker_name_id, marker_id, name_type, display_name, is_primary) VALUES
+  (11100, 11100, 'PRIMARY', '2p11', 1),
+  (11101, 11100, 'FULL_NAME', 'chr2p11.1', 0);
+INSERT INTO marker_qualifier (qualifier_id, marker_id, qual_name, qual_value) VALUES
+  (11100, 11100, 'GieStain', 'gpos50');
+INSERT INTO mk_mapping (mapping_id, marker_id, qtl_id, track_id, display_name, analysis, map_start_pos, map_end_pos, score, is_best) VALUES
+  (11100, 11100, NULL, 11100, '2p11', 'seed', 1, 1500, NULL, 1);
+
 INSERT INTO analysis (analysis, analysis_type, description) VALUES
   ('seed', 'mapping', 'Seed marker placement');
 

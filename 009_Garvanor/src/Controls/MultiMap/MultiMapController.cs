@@ -1126,8 +1126,8 @@ namespace Garvanor.Controls.MultiMap {
         /// </summary>
         private void RebuildPinnedFeatures() {
             var combinedFeatures = new HashSet<IItemHighlight>();
-            combinedFeatures.AddRange(manuallyPinnedFeatures);
-            combinedFeatures.AddRange(autoPinnedFeatures);
+            combinedFeatures.AddRangeSafe(manuallyPinnedFeatures);
+            combinedFeatures.AddRangeSafe(autoPinnedFeatures);
             _pinnedFeatures = combinedFeatures;
         }
 

@@ -1,5 +1,7 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
+using System.Drawing;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -7,12 +9,19 @@ using DevExpress.XtraEditors;
 using DevExpress.XtraTab;
 using Qualara;
 using Qualara.Config;
+using Qualara.Db;
+using NorveRel.CommonModels;
+using NorveRel.DataStore;
+using LandaNor;
+using LandaNor.EngineLib;
 using TorleNex.Grid;
 using Xunit;
 using global::Garvanor.Controls;
 using global::Garvanor.Controls.Search;
+using global::Garvanor.Elements;
 using global::Garvanor.Forms;
 using global::Garvanor.Forms.Annot;
+using global::Garvanor.Forms.Expression;
 using global::Garvanor.Forms.Search;
 using global::Garvanor.IoC;
 
@@ -51,14 +60,88 @@ namespace Garvanor.Tests.Garvanor.Forms
     }
 
     /// <summary>
+    /// The window's stage as a search control sees it; its ShowMap runs MapStage.ShowMap's own
+    /// steps after the licence-session check (which stays in force), as ../shared/behind does.
+    /// </summary>
+    public class StageBehindTheCheck : IMapStage
+    {
+        private static MapStage Stage => MainForm.MapStage;
+        public bool IsMapPinned(NumId mapId) => Stage.IsMapPinned(mapId);
+        public void SetMapPinned(NumId mapId, bool isPinned) => Stage.SetMapPinned(mapId, isPinned);
+        public void SelectMap(IMapItem map) => Stage.SelectMap(map);
+        public bool CanShowMaps(IEnumerable<NumId> mapIds) => Stage.CanShowMaps(mapIds);
+        public IEnumerable<Plate> GetDisplayedPlates() => Stage.GetDisplayedPlates();
+
+        public bool ShowMap(ShowMapInfo info)
+        {
+            Call(Stage, "RemoveUnpinnedMaps", true, true);
+            MainForm.ActivateMapAlignTab();
+            Stage.SelectMap(info.MapItem);
+            Stage.SetMapPinned(info.MapItem.MapId, true);
+            Call(Stage, "AddPlateThreaded", info);
+            return true;
+        }
+
+        public static object Call(object o, string name, params object[] args) =>
+            o.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+                .First(m => m.Name == name && m.GetParameters().Length == args.Length).Invoke(o, args);
+    }
+
+    /// <summary>
     /// The search form as the main menu's Search entry opens it (the window's map browser and
     /// stage), each tab's search on a seeded name, and the details form that a hit's link opens.
     /// </summary>
-    public class SearchAndDetailsTests : IClassFixture<SearchWindowFixture>
+    public class SearchAndDetailsTests : IClassFixture<SearchWindowFixture>, IDisposable
     {
         private readonly MainForm window;
 
         public SearchAndDetailsTests(SearchWindowFixture fixture) => window = fixture.Form;
+
+        public void Dispose()
+        {
+            foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f != window).ToList())
+                f.Close();
+            foreach (Plate plate in MainForm.MapStage.GetDisplayedPlates().ToList())
+                MainForm.MapStage.SetMapPinned(plate.MapId, false);
+            StageBehindTheCheck.Call(MainForm.MapStage, "RemoveUnpinnedMaps", true, true);
+        }
+
+        private static IEnumerable<Control> All(Control c) => c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(All(x)));
+
+        /// <summary>Runs the check on the (modal) form when it shows, then closes it.</summary>
+        private static void WhenShown(Func<Form, bool> which, Action<Form> check)
+        {
+            var timer = new Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                var form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && which(f));
+                if (form == null) return;
+                timer.Stop();
+                check(form);
+                form.Close();
+            };
+            timer.Start();
+        }
+
+        /// <summary>The map shown as ShowMap does after its licence-session check; waits for its tracks.</summary>
+        private static Plate Show(long mapId)
+        {
+            IMapItem item = Hades.Get<PropertyStore>().GetMapItem(new NumId(mapId));
+            new StageBehindTheCheck().ShowMap(new ShowMapInfo(item));
+            Plate plate = null;
+            WaitFor(() => (plate = MainForm.MapStage.GetDisplayedPlates().FirstOrDefault(p => p.MapId == item.MapId)) != null
+                          && plate.IsLoaded && plate.GetTracks().All(t => t.Model == null || t.Model.IsLoaded));
+            return plate;
+        }
+
+        /// <summary>A press and release of the left button on the stage at the element's middle.</summary>
+        private static void ClickOn(AbstractBaseElement element)
+        {
+            Rectangle r = element.ScreenRect;
+            var at = new MouseEventArgs(MouseButtons.Left, 1, r.Left + r.Width / 2, r.Top + r.Height / 2, 0);
+            foreach (string handler in new[] { "StageControl_MouseDown", "StageControl_MouseUp" })
+                typeof(StageControl).GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(MainForm.MapStage, new object[] { MainForm.MapStage, at });
+        }
 
         private static void WaitFor(Func<bool> done, int seconds = 30)
         {
@@ -126,7 +209,7 @@ namespace Garvanor.Tests.Garvanor.Forms
         }
 
         [Fact]
-        public void GeneNameSearchListsTheSeededGeneAndItsDetailsShowNameAndExpression()
+        public void GeneNameSearchListsTheSeededGeneAndItsDetailsShowNameExpressionAndTheSamplesAnalysis()
         {
             using (var form = OpenSearch(1))
             {
@@ -142,12 +225,21 @@ namespace Garvanor.Tests.Garvanor.Forms
                     WaitFor(() => expression.PageVisible);
                     var organs = Field<AtGenExpressControl>(details, "atGenExpressControl").ExpressionData;
                     Assert.Equal(new[] { "flower", "leaf" }, organs.Keys.ToArray());
+
+                    // the RNA-seq tab's Analysis opens the analysis of its samples
+                    var rnaSeq = Field<XtraTabPage>(details, "xtraTabPageRnaSeq");
+                    ((XtraTabControl)rnaSeq.Parent).SelectedTabPage = rnaSeq;
+                    WaitFor(() => Field<DataGridView>(details, "dataGridViewExpression").Rows.Count == 2);
+                    int? samples = null;
+                    WhenShown(f => f is ExpressionAnalysisForm, f => samples = ((ExpressionAnalysisForm)f).expressionAnalysisControl.Items?.Count);
+                    Field<SimpleButton>(details, "buttonAnalysis").PerformClick();
+                    Assert.Equal(2, samples);
                 }
             }
         }
 
         [Fact]
-        public void QtlNameSearchListsTheSeededQtlAndItsDetailsOpen()
+        public void QtlNameSearchListsTheSeededQtlAndItsDetailsOpenTheTraitBrowser()
         {
             using (var form = OpenSearch(2))
             {
@@ -159,7 +251,85 @@ namespace Garvanor.Tests.Garvanor.Forms
                     WaitFor(() => Text(details, "textBoxQtlName") != "");
                     Assert.Equal("qPH1.1", Text(details, "textBoxQtlName"));
                     Assert.Equal("Arabidopsis genome", Text(details, "textBoxMapSet"));
+
+                    // the trait's link opens the trait ontology browser with the QTL's trait
+                    var tree = Field<global::TorleNex.Tree.QuickSearchTreeEx>(All(details).OfType<global::Garvanor.Controls.QTL.TraitBrowser>().Single(), "tree");
+                    WaitFor(() => (tree.Items as IList)?.Count == 2);
+                    string picked = null;
+                    WhenShown(f => f is TraitOntologyBrowserForm, f => picked = ((TraitOntologyBrowserForm)f).SelectedTerm?.Name);
+                    typeof(global::TorleNex.Tree.QuickSearchTreeEx).GetMethod("OnCellLinkClicked", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(tree,
+                        new object[] { new global::TorleNex.Common.CellLinkClickedEventArgs(tree.Fields[0], ((IList)tree.Items)[1], 0) });
+                    Assert.Equal("plant height", picked);
                 }
+            }
+        }
+
+        /// <summary>A gene hit's Display shows its map on the stage, zoomed to the gene.</summary>
+        [Fact]
+        public void AGeneHitsDisplayShowsItsMapZoomedToTheGene()
+        {
+            using (var form = OpenSearch(1))
+            {
+                var view = Field<AnnotationSearchControl>(form, "annotationSearchControl");
+                view.GetType().GetField("mapStage", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(view, new StageBehindTheCheck());
+                Search(view, "AtGH1");
+                var rows = All(Field<QuickSearchGridEx>(view, "grid")).OfType<DataGridView>().First();
+                rows.CurrentCell = rows.Rows[0].Cells.Cast<DataGridViewCell>().First(c => c.Visible);
+                Field<SimpleButton>(view, "buttonDisplay").PerformClick();
+
+                Plate plate = null;
+                WaitFor(() => (plate = MainForm.MapStage.GetDisplayedPlates().SingleOrDefault()) != null && plate.IsLoaded);
+                Assert.Equal("chr1", plate.MapItem.MapName);
+                var shown = plate.GetCurrentZoomInterval();
+                Assert.True(shown.Start <= 500 && shown.End >= 1400 && shown.Length < plate.Model.MaxCoord - plate.Model.MinCoord);
+            }
+        }
+
+        /// <summary>A click on a marker, a QTL or a cytoband on the stage opens its details.</summary>
+        [Theory]
+        [InlineData(1L, "Markers", "At_ssr_201 - Marker Details")]
+        [InlineData(1L, "QTLs", "QTL Details")]
+        [InlineData(2L, "Cytobands", "Cytoband 2p11")]
+        public void AnElementOnTheStageOpensItsDetails(long mapId, string trackName, string title)
+        {
+            var track = Show(mapId).GetTracks().Single(t => t.Model?.Name == trackName);
+            var elements = track.GetType().GetProperty("Elements", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.GetValue(track) as IEnumerable;
+            ClickOn((elements ?? track.GetElementListCopy()).Cast<AbstractBaseElement>().Last());
+            WaitFor(() => Application.OpenForms.Cast<Form>().Any(f => f.Text == title));
+        }
+
+        /// <summary>A click on a gene on the stage opens its details, whose spliced sequence loads.</summary>
+        [Fact]
+        public void AGeneOnTheStageOpensItsDetailsWithItsSequence()
+        {
+            var genes = Show(1).GetTracks().Single(t => t.Model?.Name == "Genes");
+            ClickOn(Field<AnnotElement[]>(genes, "annotElements").First());
+            AnnotDetailsForm details = null;
+            WaitFor(() => (details = Application.OpenForms.OfType<AnnotDetailsForm>().FirstOrDefault()) != null && Text(details, "textBoxGeneName") == "AtGH1");
+            Field<XtraTabControl>(details, "tabControlTop").SelectedTabPage = Field<XtraTabPage>(details, "xtraTabPageSpliced");
+            var spliced = Field<global::Qualara.GUI.HugeTextBox.HugeTextBox>(details, "hugeTextSplicedSequence");
+            WaitFor(() => spliced.Core.GetText()?.StartsWith(">AtGH1") == true);
+        }
+
+        /// <summary>
+        /// With no keyword the keyword tabs offer no search; the Map tab's search on an empty ID
+        /// gets the form's own message.
+        /// </summary>
+        [Fact]
+        public void AnEmptyKeywordOffersNoSearchAndAnEmptyMapIdGetsTheFormsMessage()
+        {
+            using (var form = OpenSearch(0))
+            {
+                var field = Field<SearchField>(Field<MarkerSearchControl>(form, "markerQtlSearchControl"), "searchField");
+                Assert.False(Field<SimpleButton>(field, "buttonSearch").Enabled);
+
+                Field<XtraTabControl>(form, "tabControl").SelectedTabPageIndex = 3;
+                var map = Field<MapSearchControl>(form, "mapSearchControl1");
+                object[] texts = null;
+                WhenShown(f => f.GetType().Name == "MessageBoxForm",
+                    f => texts = f.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic).Select(x => x.GetValue(f)).ToArray());
+                Field<SimpleButton>(map, "buttonSearch").PerformClick();
+                Assert.Contains("Cannot parse ID", texts);
             }
         }
 
