@@ -42,8 +42,8 @@ namespace Garvanor.Controls.MultiMap {
         private IntervalD _tempSelectedSpan;
 
         private HashSet<IItemHighlight> _pinnedFeatures;
-        private ICollection<IItemHighlight> manuallyPinnedFeatures = new HashSet<IItemHighlight>();
-        private ICollection<IItemHighlight> autoPinnedFeatures = new HashSet<IItemHighlight>();
+        private ICollection<IItemHighlight> manuallyPinnedFeatures;
+        private ICollection<IItemHighlight> autoPinnedFeatures;
 
         private ITaskQueue _queue;
         private IBucket daoBucket;
@@ -1126,8 +1126,8 @@ namespace Garvanor.Controls.MultiMap {
         /// </summary>
         private void RebuildPinnedFeatures() {
             var combinedFeatures = new HashSet<IItemHighlight>();
-            combinedFeatures.AddRange(manuallyPinnedFeatures);
-            combinedFeatures.AddRange(autoPinnedFeatures);
+            combinedFeatures.AddRangeSafe(manuallyPinnedFeatures);
+            combinedFeatures.AddRangeSafe(autoPinnedFeatures);
             _pinnedFeatures = combinedFeatures;
         }
 
