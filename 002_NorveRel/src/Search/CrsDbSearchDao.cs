@@ -296,10 +296,6 @@ order by mt.type_name
 					return this.SearchById( q.Ids, q );
 				} );
 
-				// This re-registers MAP.KEYWORD with a null search, overwriting the handler
-				// registered above. NAME and PARENT_ACCESSION keep the earlier handler because
-				// they were copied before this line.
-				RegisterHandler( SearchSubject.MAP, SearchTopic.KEYWORD, ValidateKeywords, null );
 				RegisterHandler( SearchSubject.TRACK, SearchTopic.KEYWORD, ValidateKeywords, null );
 			}
 		}
@@ -493,9 +489,9 @@ order by mt.type_name
 			try
 			{
 				var connectionString = conn.Db.ConnectionString;
-				if ( connectionString == null )
+				if ( connectionString == null || !( conn.Db.GetContainsFilter() is OracleSqlContainsBuilder ) )
 				{
-					// this shouldn't happen, but just in case...
+					// no connection string, or a provider without Oracle Text: no contains() support
 					return false;
 				}
 				bool hasDrockSupport;
