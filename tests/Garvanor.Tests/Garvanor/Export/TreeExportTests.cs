@@ -1,0 +1,68 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using DevExpress.XtraTab;
+using LandaNor.ExportEngine.UI.Controls;
+using Qualara.Db;
+using Xunit;
+using global::Garvanor.Forms.Export;
+using global::Garvanor.IoC;
+using global::Garvanor.Tests.Garvanor.Forms;
+
+namespace Garvanor.Tests.Garvanor.Export
+{
+    /// <summary>
+    /// The map-set tree's Export, behind its licence-session check, with the main window behind
+    /// Hades.Init's demo check: the export form that the launcher opens for the seeded Arabidopsis
+    /// map set writes each tab's seeded rows to the chosen CSV file.
+    /// </summary>
+    public class TreeExportTests : IClassFixture<SearchWindowFixture>
+    {
+        static object Field(object o, string name) =>
+            o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
+
+        static void Until(Func<bool> done)
+        {
+            for (var until = DateTime.Now.AddSeconds(30); !done() && DateTime.Now < until;)
+                Application.DoEvents();
+        }
+
+        static IEnumerable<Control> All(Control parent) =>
+            parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
+
+        [Fact]
+        public void WritesEachTabsSeededRowsToTheChosenFile()
+        {
+            var files = new List<string>();
+            try
+            {
+                Hades.Get<ExportFormLauncher>().Show(new NumId(1L), "Arabidopsis genome");
+                using (var form = Application.OpenForms.OfType<ExportForm>().Single())
+                {
+                    var tabs = (XtraTabControl)Field(form, "tabControlTrackModels");
+                    Until(() => tabs.TabPages.Count == 3 && !((Control)Field(form, "spinner")).Visible);
+                    Assert.Equal(new[] { "Markers", "Genes", "QTLs" }, tabs.TabPages.Select(p => p.Text));
+                    foreach (var page in tabs.TabPages.ToList())
+                    {
+                        tabs.SelectedTabPage = page;
+                        var options = All(page).OfType<ExportOptionsControl>().Single();
+                        Until(() => options.TotalRows > 0);
+                        files.Add(options.ExportFilePath = Path.Combine(Path.GetTempPath(), "export-" + Guid.NewGuid() + ".csv"));
+                        ((DevExpress.XtraEditors.SimpleButton)Field(options, "buttonStartOrCancelExport")).PerformClick();
+                        Until(() => File.Exists(files.Last()) && !options.IsExportingToFile);
+                    }
+                }
+                Assert.Contains("\"At_snp_101\"", File.ReadAllText(files[0]));
+                Assert.Contains("\"500\",\"1400\",\"+\"", File.ReadAllText(files[1]));
+                Assert.Contains("\"qFT2.1\"", File.ReadAllText(files[2]));
+            }
+            finally
+            {
+                files.ForEach(File.Delete);
+            }
+        }
+    }
+}
