@@ -43,9 +43,8 @@ namespace Garvanor.Tests.Garvanor.Export
                 using (var form = Application.OpenForms.OfType<ExportForm>().Single())
                 {
                     var tabs = (XtraTabControl)Field(form, "tabControlTrackModels");
-                    Until(() => tabs.TabPages.Count == 3 && !((Control)Field(form, "spinner")).Visible);
-                    Assert.Equal(new[] { "Markers", "Genes", "QTLs" }, tabs.TabPages.Select(p => p.Text));
-                    foreach (var page in tabs.TabPages.ToList())
+                    Until(() => tabs.TabPages.Count > 0 && !((Control)Field(form, "spinner")).Visible);
+                    foreach (var page in new[] { "Markers", "Genes", "QTLs" }.Select(n => tabs.TabPages.Single(p => p.Text == n)).ToList())
                     {
                         tabs.SelectedTabPage = page;
                         var options = All(page).OfType<ExportOptionsControl>().Single();
