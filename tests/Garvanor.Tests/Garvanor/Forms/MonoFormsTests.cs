@@ -17,7 +17,7 @@ namespace Garvanor.Tests.Garvanor.Forms
 {
     /// <summary>
     /// Forms that Mono refused to open or to save with: the licence form that the licence-session
-    /// check opens, and the screenshot form's output path reaching its save handler.
+    /// check opens, and the screenshot form's save.
     /// </summary>
     public class MonoFormsTests
     {
@@ -108,5 +108,6 @@ namespace Garvanor.Tests.Garvanor.Forms
                 Assert.Equal(System.Drawing.Imaging.ImageFormat.Png, image.RawFormat);
             File.Delete(file);
         }
+
     }
 }
