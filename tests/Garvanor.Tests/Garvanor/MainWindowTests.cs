@@ -197,6 +197,10 @@ namespace Garvanor.Tests.Garvanor
             {
                 string path = Path.Combine(Path.GetTempPath(), "main-window-" + Guid.NewGuid() + ".vcf");
                 File.WriteAllText(path, "##fileformat=VCFv4.2\n#CHROM\tPOS\tID\tREF\tALT\tQUAL\tFILTER\tINFO\n");
+                // the VCF importers of the windows that earlier tests made and closed go, as in a new process
+                var importers = (System.Collections.IList)typeof(ExternalFileManager).GetField("importers", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Hades.Get<ExternalFileManager>());
+                foreach (var stale in importers.Cast<object>().Where(w => w.GetType().GetField("Importer").GetValue(w) is VcfFileImporter v && v.VariantCompareControl.IsDisposed).ToList())
+                    importers.Remove(stale);
                 form.MapSetTreeModel.SelectedExternalItem = path;
                 Assert.NotNull(Hades.Get<ExternalFileManager>().GetFileRecord(path));
                 Assert.Equal("tabPageSnp", Find<XtraTabControl>("tabControlMain").SelectedTabPage.Name);
@@ -222,13 +226,14 @@ namespace Garvanor.Tests.Garvanor
         }
 
         [Fact]
-        public void TheMainMenuOpensTheSearchAndListsTheBookmarks()
+        public void TheMainMenuOpensTheSearchAndExportMarkerDetailsAndListsTheBookmarks()
         {
             window.On(() =>
             {
                 var menu = Field<Bar>("barMainMenu");
                 var search = menu.ItemLinks.Select(l => l.Item).Single(i => i.Caption == "&Search");
                 Assert.Equal(typeof(SearchForm), ClosingDialog(search.PerformClick));
+                Assert.Equal(typeof(global::Garvanor.Forms.Tools.ExportMarkerDetailsToolForm), ClosingDialog(Field<BarButtonItem>("barButtonExportMarkerDetails").PerformClick));
                 var bookmarks = (BarSubItem)menu.ItemLinks.Select(l => l.Item).Single(i => i.Name == "Bookmarks");
                 Assert.Contains(bookmarks.ItemLinks, l => l.Caption == "Manage bookmarks...");
             });

@@ -19,6 +19,7 @@ namespace Garvanor.Tests.Garvanor.Export
     /// Hades.Init's demo check: the export form that the launcher opens for the seeded Arabidopsis
     /// map set writes each tab's seeded rows to the chosen CSV file.
     /// </summary>
+    [Collection(global::Garvanor.Tests.Garvanor.Controls.BehindTheChecksLast.Name)]
     public class TreeExportTests : IClassFixture<SearchWindowFixture>
     {
         static object Field(object o, string name) =>
