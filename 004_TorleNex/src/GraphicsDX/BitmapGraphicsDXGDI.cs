@@ -34,6 +34,23 @@ namespace TorleNex.GraphicsDX
             return (Bitmap)bitmap.Bitmap;
         }
 
+        /// <summary>
+        /// An off-screen bitmap to draw into: Direct2D's on Windows, else this GDI+ one, as
+        /// GraphicsDXControl chooses (Direct2D needs Windows).
+        /// </summary>
+        public static GraphicsDX ForPlatform(int width, int height, int imageDpi = 96)
+        {
+            return System.Environment.OSVersion.Platform == System.PlatformID.Win32NT
+                ? (GraphicsDX)new BitmapGraphicsDX2D(width, height, imageDpi)
+                : new BitmapGraphicsDXGDI(width, height);
+        }
+
+        /// <summary>The drawn bitmap of one that ForPlatform made.</summary>
+        public static Bitmap GdiBitmapOf(GraphicsDX graphics)
+        {
+            return graphics is BitmapGraphicsDX2D g2d ? g2d.ToGdiBitmap() : ((BitmapGraphicsDXGDI)graphics).ToGdiBitmap();
+        }
+
         public override void DrawFilledRectangleWithShadow(IPenDX pen, IBrushDX brush, Rectangle rect, int offset = 3, int cornerRadius = 0)
         {
             // Unlike the base version, casts directly, so a null or non-solid pen or brush throws.

@@ -942,7 +942,7 @@ namespace TorleNex.MatrixChart
         /// </summary>
         public Bitmap RenderScreenshotToBitmap(int width, int height)
         {
-            using (var bmpGraph = Environment.OSVersion.Platform == PlatformID.Win32NT ? (GraphicsDX.GraphicsDX)new BitmapGraphicsDX2D(width, height) : new BitmapGraphicsDXGDI(width, height))
+            using (var bmpGraph = BitmapGraphicsDXGDI.ForPlatform(width, height))
             {
                 if (parentControl != null)
                     bmpGraph.BgColor = parentControl.BackColor;
@@ -950,7 +950,7 @@ namespace TorleNex.MatrixChart
                 bmpGraph.BeginDraw(false);
                 RenderScreenshot(bmpGraph, new Rectangle(0, 0, bmpGraph.Width, bmpGraph.Height));
                 bmpGraph.EndDraw();
-                return bmpGraph is BitmapGraphicsDX2D g2d ? g2d.ToGdiBitmap() : ((BitmapGraphicsDXGDI)bmpGraph).ToGdiBitmap();
+                return BitmapGraphicsDXGDI.GdiBitmapOf(bmpGraph);
             }
         }
 

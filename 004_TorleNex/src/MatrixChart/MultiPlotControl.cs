@@ -140,7 +140,7 @@ namespace TorleNex.MatrixChart
         {
             // Renders off-screen at 96 DPI into a bitmap of the requested pixel size, independent
             // of the visible panel.
-            using (var g = System.Environment.OSVersion.Platform == System.PlatformID.Win32NT ? (GraphicsDX.GraphicsDX)new BitmapGraphicsDX2D(options.WidthPix, options.HeightPix, 96) : new BitmapGraphicsDXGDI(options.WidthPix, options.HeightPix))
+            using (var g = BitmapGraphicsDXGDI.ForPlatform(options.WidthPix, options.HeightPix, 96))
             {
                 g.BgColor = this.panelPlot.BackColor;
                 // Drawing must sit between BeginDraw and EndDraw before the bitmap is saved.
@@ -150,7 +150,7 @@ namespace TorleNex.MatrixChart
                 // File.Create overwrites any existing file at the output path.
                 using (var fs = System.IO.File.Create(options.OutputPath))
                 {
-                    if (g is BitmapGraphicsDX2D g2d) g2d.SaveBitmap(fs); else ((BitmapGraphicsDXGDI)g).ToGdiBitmap().Save(fs, System.Drawing.Imaging.ImageFormat.Png);
+                    if (g is BitmapGraphicsDX2D g2d) g2d.SaveBitmap(fs); else BitmapGraphicsDXGDI.GdiBitmapOf(g).Save(fs, System.Drawing.Imaging.ImageFormat.Png);
                     fs.Flush();
                 }
             }

@@ -2973,7 +2973,7 @@ namespace Garvanor.Controls.MultiMap
                     width = factoredWidth;
                 }
 
-                using( var g = Environment.OSVersion.Platform == PlatformID.Win32NT ? (GraphicsDX)new BitmapGraphicsDX2D( width, height, 96 ) : new BitmapGraphicsDXGDI( width, height ) )
+                using( var g = BitmapGraphicsDXGDI.ForPlatform( width, height, 96 ) )
                 {
                     g.BgColor = gdxPanel.BackColor;
                     g.BeginDraw( false );
@@ -2984,7 +2984,7 @@ namespace Garvanor.Controls.MultiMap
                     DoRender( g, new MultiMapStageAssets( g ) );
                     g.EndDraw();
 
-                    return g is BitmapGraphicsDX2D g2d ? g2d.ToGdiBitmap() : ( (BitmapGraphicsDXGDI)g ).ToGdiBitmap();
+                    return BitmapGraphicsDXGDI.GdiBitmapOf( g );
                 }
             } catch( Exception e ) {
                 SessionLogger.LogExceptionAsync( Logger, e, "Error rendering bookmark snapshot: " + e.FullMessage() );
