@@ -73,6 +73,15 @@ namespace Garvanor.Tests.Garvanor
         [Fact]
         public void StartWithTheShippedConfigurationEndsAtTheDemoCheck()
         {
+            Assert.Contains("unathorized connection", (string)InTheShippedConfiguration(StartUntilTheDemoCheck, "refused"));
+        }
+
+        /// <summary>
+        /// Runs the steps in a domain of the program's own with the shipped configuration as its
+        /// application configuration; answers what they left under the key.
+        /// </summary>
+        internal static object InTheShippedConfiguration(CrossAppDomainDelegate steps, string key)
+        {
             var config = XDocument.Load(typeof(MainForm).Assembly.Location + ".config");
             // The test host's binding redirects, as the program's build would write them.
             if (config.Root.Element("runtime") == null)
@@ -83,8 +92,8 @@ namespace Garvanor.Tests.Garvanor
                 new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = path });
             try
             {
-                domain.DoCallBack(StartUntilTheDemoCheck);
-                Assert.Contains("unathorized connection", (string)domain.GetData("refused"));
+                domain.DoCallBack(steps);
+                return domain.GetData(key);
             }
             finally
             {

@@ -43,23 +43,7 @@ namespace Garvanor.Tests.Garvanor.Launch
         [Fact]
         public void BookmarksAreOnInTheShippedConfigurationForTheSignedInUser()
         {
-            var config = XDocument.Load(typeof(MainForm).Assembly.Location + ".config");
-            if (config.Root.Element("runtime") == null)
-                config.Root.Add(XDocument.Load(typeof(LaunchTests).Assembly.Location + ".config").Root.Element("runtime"));
-            var path = Path.Combine(Path.GetTempPath(), "garvanor-features-" + Guid.NewGuid() + ".config");
-            config.Save(path);
-            var domain = AppDomain.CreateDomain("Garvanor", null,
-                new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = path });
-            try
-            {
-                domain.DoCallBack(AskForBookmarksBehindTheDemoCheck);
-                Assert.Equal(true, domain.GetData("bookmarks"));
-            }
-            finally
-            {
-                AppDomain.Unload(domain);
-                File.Delete(path);
-            }
+            Assert.Equal(true, global::Garvanor.Tests.Garvanor.StartTests.InTheShippedConfiguration(AskForBookmarksBehindTheDemoCheck, "bookmarks"));
 
             Assert.Equal(WindowsIdentity.GetCurrent().Name, new WindowsDomainUserRepository().GetCurrentUserId());
         }
