@@ -97,7 +97,6 @@ namespace Garvanor.Forms
             GenomeDnaRunId = genome.GenomeDnaRunId;
             BlastResultMeta = new BlastResultMeta
             {
-                Name = queries.Keys.First(),
                 Temporary = true,
                 Queries = queries,
                 CreationTime = DateTime.Now,
