@@ -111,6 +111,9 @@ namespace Garvanor.Controls.Stage
             }
             plate.Groups = data.Groups;
 
+            // the shown map's extra tracks (a BLAST run's hits) belong to its model, as its own tracks do
+            foreach (TrackModel extra in (info.ExtraTracks ?? new List<TrackModel>()).Where(tm => tm.MapModel == null))
+                extra.MapModel = plate.Model;
             var trackModels = (data.TrackItems ?? new List<TrackInfo>())
                 .Select(ti => TrackLoadUtils.CreateTrackModel(ti, plate.Model))
                 .Where(tm => tm != null)
