@@ -50,7 +50,7 @@ namespace Garvanor.Tests.Garvanor
 
         public void Dispose()
         {
-            foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f != window).ToList())
+            foreach (Form f in Application.OpenForms.OfType<BlastResultsFormEx>().ToList())
                 f.Close();
             server.Kill();
             Directory.Delete(dbFolder, true);
