@@ -99,7 +99,8 @@ namespace Garvanor.Controls.Stage
             IMapItem mapItem = data.MapItem ?? info.MapItem;
 
             plate.CreateMapModel(mapItem);
-            if (info.MapExtents != null && info.MapExtents.IsValid)
+            // a map of the database spans its own extent; ShowMapInfo's extents are what is shown of it first
+            if ((mapItem.Start == null || mapItem.End == null) && info.MapExtents != null && info.MapExtents.IsValid)
             {
                 plate.Model.MinCoord = info.MapExtents.Start;
                 plate.Model.MaxCoord = info.MapExtents.End;
@@ -155,11 +156,17 @@ namespace Garvanor.Controls.Stage
                     plate.ZoomTo(new IntervalD(bookmarkState.VisibleRange.Start, bookmarkState.VisibleRange.End));
                 }
             }
+            plate.ZoomTo(info.MapExtents);
             plate.ConfigureMapOptions(info);
 
             foreach (Track track in plate.GetTracks().Where(t => t.Model != null && t.Model.HasValidTrackId() && !t.Model.IsLoaded))
             {
                 LoadTrackAsync(plate, track, data);
+            }
+            // tracks that came with their data (a BLAST run's hits) build their elements as a loaded track does
+            foreach (Track track in plate.GetTracks().Where(t => t != plate.RulerTrack && t.Model != null && !t.Model.HasValidTrackId() && t.Model.IsLoaded && !t.IsReady))
+            {
+                track.RefineHighRes(plate);
             }
         }
 
