@@ -9,6 +9,7 @@ using Qualara.Db;
 using TorleNex.Grid;
 using Xunit;
 using global::Garvanor.Forms;
+using global::Garvanor.Controls.Blast;
 using global::Garvanor.Forms.BlastRun;
 using global::Garvanor.IoC;
 using global::Garvanor.Tests.Garvanor.Forms;
@@ -56,33 +57,88 @@ namespace Garvanor.Tests.Garvanor
             Directory.Delete(dbFolder, true);
         }
 
-        [Fact]
-        public void AQueryCutFromChr2IsBlastedOntoChr2()
+        /// <summary>Presses on the (modal) form of the type once it shows and the press is taken.</summary>
+        static void WhenShown<T>(Func<T, bool> press) where T : Form
         {
-            string chr2;
-            using (var db = new QualaraDb(ConnectionString, true, QualaraDb.PROV_NAME_MYSQL))
-                chr2 = db.SelectScalarB<string>("select seq from genome_dna where genome_dna_id = 2");
-
-            // The BLAST form comes up with the query and the first genome (db/seed.sql: AT-SEED-1); the user presses BLAST.
             var timer = new Timer { Interval = 100 };
             timer.Tick += (s, e) =>
             {
-                var form = Application.OpenForms.OfType<BlastForm>().FirstOrDefault(f => f.Visible);
-                if (form == null) return;
-                timer.Stop();
-                form.AcceptButton.PerformClick();
+                var form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible);
+                if (form != null && press(form)) timer.Stop();
             };
             timer.Start();
-            Hades.Get<BlastFormLauncher>().RunBlast(">cut\n" + chr2.Substring(1000, 300), BlastProgram.BlastN, window);
+        }
 
-            var grids = Application.OpenForms.OfType<BlastResultsFormEx>().Single().Controls.Find("grid", true).OfType<QuickSearchGridEx>();
-            Func<BlastHspResult> hit = () => grids.SelectMany(g => (g.Items as IEnumerable)?.OfType<BlastHspResult>() ?? new BlastHspResult[0]).FirstOrDefault();
-            for (var until = DateTime.Now.AddSeconds(30); hit() == null && DateTime.Now < until;)
+        static void WaitFor(Func<bool> done)
+        {
+            for (var until = DateTime.Now.AddSeconds(30); !done() && DateTime.Now < until;)
                 Application.DoEvents();
-            var hsp = hit();
+            Assert.True(done());
+        }
+
+        static BlastResultsFormEx Results => Application.OpenForms.OfType<BlastResultsFormEx>().Single();
+
+        static Button Find(Form form, string name) => (Button)form.Controls.Find(name, true).Single();
+
+        /// <summary>The results form's first hit, once it is one the check takes.</summary>
+        static BlastHspResult FirstHit(Func<BlastHspResult, bool> check)
+        {
+            Func<BlastHspResult> hit = () => Results.Controls.Find("grid", true).OfType<QuickSearchGridEx>()
+                .SelectMany(g => (g.Items as IEnumerable)?.OfType<BlastHspResult>() ?? new BlastHspResult[0]).FirstOrDefault();
+            WaitFor(() => hit() != null && check(hit()));
+            return hit();
+        }
+
+        static string Cut(long genomeDnaId, int start, int length)
+        {
+            using (var db = new QualaraDb(ConnectionString, true, QualaraDb.PROV_NAME_MYSQL))
+                return db.SelectScalarB<string>("select seq from genome_dna where genome_dna_id = :id", "id", genomeDnaId).Substring(start, length);
+        }
+
+        /// <summary>The BLAST form comes up with the query and the first genome (db/seed.sql: AT-SEED-1); the user presses BLAST.</summary>
+        void Blast(string query)
+        {
+            WhenShown<BlastForm>(f => { f.AcceptButton.PerformClick(); return true; });
+            Hades.Get<BlastFormLauncher>().RunBlast(query, BlastProgram.BlastN, window);
+        }
+
+        [Fact]
+        public void AQueryCutFromChr2IsBlastedOntoChr2()
+        {
+            Blast(">cut\n" + Cut(2, 1000, 300));
+
+            var hsp = FirstHit(h => true);
             Assert.Equal("chr2", hsp.MapName);
             Assert.Equal(1001, hsp.SubjectStart1);
             Assert.Equal(100, hsp.PercentIdentity, 1);
+        }
+
+        /// <summary>A run saved from its results, then another run: Show Saved BLAST Results opens the first again.</summary>
+        [Fact]
+        public void ASavedRunReopensWithItsHits()
+        {
+            var saved = Hades.Get<BlastResultsController>();
+            Blast(">first\n" + Cut(2, 1000, 300));
+            FirstHit(h => h.MapName == "chr2");
+            WaitFor(() => Find(Results, "buttonSave").Enabled);
+            Find(Results, "buttonSave").PerformClick();
+            WaitFor(() => !saved.Busy && saved.GetBlastResultsList().Any(m => m.Queries.ContainsKey("first") && !m.Temporary));
+            Blast(">second\n" + Cut(1, 3000, 200));
+            FirstHit(h => h.MapName == "chr1");
+
+            WhenShown<BlastManagerResultsForm>(f =>
+            {
+                var grid = f.Controls.Find("grid", true).OfType<QuickSearchGridEx>().First();
+                grid.SelectedItems = ((IEnumerable)grid.Items).Cast<object>()
+                    .Where(i => ((string)i.GetType().GetProperty("QuerySingleLine").GetValue(i)).StartsWith(">first")).Take(1).ToList();
+                if (!Find(f, "buttonOpen").Enabled) return false;
+                Find(f, "buttonOpen").PerformClick();
+                return true;
+            });
+            Find(Results, "buttonSavedResults").PerformClick();
+            Assert.Equal(1001, FirstHit(h => h.MapName == "chr2").SubjectStart1);
+            foreach (var meta in saved.GetBlastResultsList().Where(m => m.Queries.ContainsKey("first")).ToList())
+                saved.DeleteBlastResultAsync(meta);
         }
     }
 }
