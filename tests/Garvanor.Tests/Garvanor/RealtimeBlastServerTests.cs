@@ -5,13 +5,18 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using NorveRel.Blast;
+using Qualara.Common;
 using Qualara.Db;
 using TorleNex.Grid;
 using Xunit;
 using global::Garvanor.Forms;
+using global::Garvanor.Controls;
 using global::Garvanor.Controls.Blast;
+using global::Garvanor.Elements;
+using global::Garvanor.Elements.Tracks;
 using global::Garvanor.Forms.BlastRun;
 using global::Garvanor.IoC;
+using global::Garvanor.Tracks;
 using global::Garvanor.Tests.Garvanor.Forms;
 
 namespace Garvanor.Tests.Garvanor
@@ -53,6 +58,9 @@ namespace Garvanor.Tests.Garvanor
         {
             foreach (Form f in Application.OpenForms.OfType<BlastResultsFormEx>().ToList())
                 f.Close();
+            foreach (var plate in MainForm.MapStage.GetDisplayedPlates().ToList())
+                MainForm.MapStage.SetMapPinned(plate.MapId, false);
+            StageBehindTheCheck.Call(MainForm.MapStage, "RemoveUnpinnedMaps", true, true);
             server.Kill();
             Directory.Delete(dbFolder, true);
         }
@@ -139,6 +147,35 @@ namespace Garvanor.Tests.Garvanor
             Assert.Equal(1001, FirstHit(h => h.MapName == "chr2").SubjectStart1);
             foreach (var meta in saved.GetBlastResultsList().Where(m => m.Queries.ContainsKey("first")).ToList())
                 saved.DeleteBlastResultAsync(meta);
+        }
+
+        static T Field<T>(object o, string name) =>
+            (T)o.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(o);
+
+        /// <summary>
+        /// Display Map: the results' map with its BLAST run track, asked of the stage as the form asks it (ShowExternalMap),
+        /// shown by ShowMap's steps after its licence-session check; the whole chromosome, opened on the hit.
+        /// </summary>
+        [Fact]
+        public void DisplayMapShowsTheRunsHitsOnTheirMap()
+        {
+            Blast(">cut\n" + Cut(2, 1000, 300));
+            FirstHit(h => true);
+            var map = Field<BlastMapSetControl>(Results, "blastMapSetControl").SelectedMaps.Single(m => m.Map != null);
+            var info = new ShowMapInfo(map.Map) { HighlightMapNode = false, MapExtents = new IntervalD(1000, 1300) };
+            foreach (TrackModel track in map.CreateTrackModels())
+            {
+                ((BlastRunTrackModel)track).BlastDetailsModel = Field<BlastHitDetailsController>(Results, "controller").Model;
+                info.ExtraTracks.Add(track);
+            }
+            new StageBehindTheCheck().ShowMap(info);
+
+            Plate plate = null;
+            WaitFor(() => (plate = MainForm.MapStage.GetDisplayedPlates().FirstOrDefault())?.IsLoaded == true);
+            var hits = plate.GetTracks().OfType<BlastRunTrack>().Single();
+            Assert.Equal(4999, plate.Model.MaxCoord); // db/seed.sql: chr2 ends at 4999
+            Assert.InRange(plate.GetCurrentZoomInterval().Length, 300, 400);
+            Assert.False(Field<object>(hits, "helper").GetType().GetProperty("IsEmpty").GetValue(Field<object>(hits, "helper")) is true);
         }
     }
 }
