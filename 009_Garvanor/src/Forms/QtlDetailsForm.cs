@@ -192,7 +192,7 @@ namespace Garvanor.Forms
                         QualifierLinks = PropertyStore.GetQualifiersLinks(mapItem) ?? new List<OrganismConfigRow>()
                     };
                     // Links supplied with the details are appended after those from the store.
-                    qualifierModel.QualifierLinks.AddRange(QtlDetails.QualifiersLinks);
+                    qualifierModel.QualifierLinks.AddRangeSafe(QtlDetails.QualifiersLinks);
                     return new LoadQtlQualifiersResult
                     {
                         QualifierModel = qualifierModel,

@@ -246,6 +246,10 @@ namespace Garvanor.Tests.Garvanor.Forms
                     WaitFor(() => Text(details, "textBoxQtlName") != "");
                     Assert.Equal("qPH1.1", Text(details, "textBoxQtlName"));
                     Assert.Equal("Arabidopsis genome", Text(details, "textBoxMapSet"));
+                    // the QTL's qualifiers reach their table's page
+                    var table = All(details).OfType<global::LandaNor.QualifierDispTable>().Single(t => t.Name == "tableQualifier");
+                    WaitFor(() => Field<string>(table, "tempHtmlFile") != null);
+                    Assert.Contains("0.18", System.IO.File.ReadAllText(Field<string>(table, "tempHtmlFile")));
 
                     // the trait's link opens the trait ontology browser with the QTL's trait
                     var tree = Field<global::TorleNex.Tree.QuickSearchTreeEx>(All(details).OfType<global::Garvanor.Controls.QTL.TraitBrowser>().Single(), "tree");
