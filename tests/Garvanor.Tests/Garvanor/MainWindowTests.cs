@@ -47,6 +47,8 @@ namespace Garvanor.Tests.Garvanor
             }
             global::Garvanor.IoC.Behind.RestOfInit.Register(Hades.Instance.Container, ServiceStack.Logging.LogManager.GetLogger(typeof(Hades)));
             global::Garvanor.Program.SetConnectionString(false, out _);
+            // Main's prefetch: until it has run, each localized text waits for it (250 ms a control)
+            Hades.Get<global::Garvanor.Common.LocalizationResourceManager>().LoadResourcesAsync();
         }
 
         /// <summary>Begins behind the demo check once a run; a window may then be made.</summary>
