@@ -368,6 +368,14 @@ INSERT INTO track_connector (track_connector_id, display_name, from_track_id, to
 INSERT INTO track_connector_qualifier (track_connector_id, qual_name, qual_value) VALUES
   (1, 'Gene pairs', '2');
 
+-- A synteny track of chr1 with one block on A02 (read as track connectors of its track): a click on
+-- the block shows A02 with the block's region selected on its ruler, whose click shows its sequence.
+INSERT INTO track_type (track_type, description) VALUES ('SYNTENY_TRACK', 'Synteny');
+INSERT INTO track (track_id, map_id, track_type, order_no, track_name, description, is_shown_first, method, track_style_id, date_modified) VALUES
+  (11200, 1, 'SYNTENY_TRACK', 4, 'Synteny', 'Synteny of chr1 with A02', 1, NULL, 1, '2024-01-15 10:00:00');
+INSERT INTO track_connector (track_connector_id, display_name, from_track_id, to_track_id, to_map_id, from_start_pos, from_end_pos, to_start_pos, to_end_pos, element_color) VALUES
+  (11200, 'chr1-A02 block', 11200, 10, 4, 4001, 4120, 1001, 1120, '#2CA02C');
+
 INSERT INTO multi_map_organisms (organism_name) VALUES
   ('Arabidopsis thaliana'),
   ('Brassica rapa');
