@@ -239,7 +239,8 @@ namespace TorleNex.GraphicsDX
 
         protected override void OnResize(EventArgs e)
         {
-            if (!DesignMode && IsHandleCreated)
+            // GDI+ draws without a handle (Direct2D's target makes one), so its size follows from the start
+            if (!DesignMode && (IsHandleCreated || _drawingMode == GraphicsDXMode.GDI))
                 graphicsDX?.Resize(ClientSize.Width, ClientSize.Height);
         }
 

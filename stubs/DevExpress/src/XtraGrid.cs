@@ -550,6 +550,7 @@ namespace DevExpress.XtraGrid.Views.Base
         private bool syncing;
         private GridControl grid;
         private bool attached;
+        private bool selectedWhileUpdating;
 
         protected ColumnView()
         {
@@ -865,7 +866,8 @@ namespace DevExpress.XtraGrid.Views.Base
 
         private void SelectionDone(CollectionChangeAction action, int handle)
         {
-            if (IsUpdating) return;
+            // a selection made while updating is told of once, when the update ends
+            if (IsUpdating) { selectedWhileUpdating = true; return; }
             SyncSelectionToGrid();
             SelectionChanged?.Invoke(this, new SelectionChangedEventArgs(action, handle));
         }
@@ -876,6 +878,7 @@ namespace DevExpress.XtraGrid.Views.Base
         {
             RebuildGridColumns();
             SyncSelectionToGrid();
+            if (selectedWhileUpdating) { selectedWhileUpdating = false; SelectionChanged?.Invoke(this, new SelectionChangedEventArgs(CollectionChangeAction.Refresh, int.MinValue)); }
         }
 
         private void SyncSelectionToGrid()

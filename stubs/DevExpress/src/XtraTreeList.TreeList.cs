@@ -518,7 +518,8 @@ namespace DevExpress.XtraTreeList
         {
             if (node != null) ShowSelection(node);
             else foreach (var n in Selection) ShowSelection(n);
-            if (!syncing) SelectionChanged?.Invoke(this, EventArgs.Empty);
+            // a single-selection tree tells of its selection through FocusedNodeChanged alone
+            if (!syncing && OptionsSelection.MultiSelect) SelectionChanged?.Invoke(this, EventArgs.Empty);
         }
 
         internal void ShowSelection(TreeListNode node)

@@ -140,7 +140,7 @@ namespace Garvanor.Controls.MultiMap {
 
 				var refChanged = (updates & MultiMapUpdate.Reference) != 0;
 				var modeChanged = (updates & MultiMapUpdate.Config) != 0;
-				var mapsChanged = (updates & MultiMapUpdate.DisplayedLines) != 0;
+				var mapsChanged = (updates & (MultiMapUpdate.DisplayedLines | MultiMapUpdate.LineProperties)) != 0;
 
 				var newCells = false;
 
