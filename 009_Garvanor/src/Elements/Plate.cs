@@ -399,7 +399,7 @@ namespace Garvanor.Elements
 
         /// <summary>
         /// Applies what a show-map request asks of an already loaded plate: the zoom region, the
-        /// tracks to unhide and the items to select.
+        /// tracks to unhide, the region to select on the ruler and the items to select.
         /// </summary>
         public void ConfigureMapOptions(ShowMapInfo info)
         {
@@ -417,6 +417,10 @@ namespace Garvanor.Elements
             if (info.ZoomRegion != null)
             {
                 ZoomTo(info.ZoomRegion);
+            }
+            if (info.SelectRegion != null)
+            {
+                RulerTrack?.SetSelectedRegion(info.SelectRegion);
             }
             if (info.SelectedItems != null)
             {

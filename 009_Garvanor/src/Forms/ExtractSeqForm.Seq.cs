@@ -49,7 +49,10 @@ namespace Garvanor.Forms
             {
                 foreach (var track in plate.TrackList.Where(t => t.IsVisible && t != rulerTrack && t.Model != null))
                     foreach (var panel in CreatePanels(track.Model))
+                    {
                         container.AddPanel(panel);
+                        panel.Init(panel.Model);
+                    }
             }
             container.CreateNodesForTrackPanel();
 

@@ -39,13 +39,13 @@ namespace Garvanor.Controls.Collapse
 
 		public Interval Selection
 		{
-			get => (Interval)selection.Clone();
+			get => selection.IsValid ? (Interval)selection.Clone() : new Interval();
 			set => SetSelection(value, true);
 		}
 
 		private void SetSelection(Interval value, bool keepPrevious)
 		{
-			var newSelection = value == null ? new Interval() : (Interval)value.Clone();
+			var newSelection = value == null || !value.IsValid ? new Interval() : (Interval)value.Clone();
 			if (newSelection.Equals(selection) && newSelection.IsValid == selection.IsValid)
 				return;
 			if (keepPrevious && selection.IsValid)
