@@ -169,6 +169,14 @@ namespace Garvanor.Elements
             }
         }
 
+        /// <summary>
+        /// The tracks paint with the plate's request (the plate and its screen rectangle, no hairline).
+        /// </summary>
+        public override void Render(PaintEventArgs args)
+        {
+            base.Render(new PlatePaintRequest(args.Graphics, args.ClipRectangle) { Plate = this, PlateScreenRect = ScreenRect });
+        }
+
         public IEnumerable<Track> GetTracks()
         {
             return GetElementListCopy().OfType<Track>();

@@ -37,11 +37,14 @@ namespace Garvanor.Forms
             if (mapItem != null)
                 Text = "Sequence - " + mapItem.MapSetName + " / " + mapItem.MapName;
 
-            container = new CollapseContainerControl { Dock = DockStyle.Fill, Groups = groups };
+            // the container sizes itself to its panels in a scrolled parent (its balloons keep to its visible band)
+            container = new CollapseContainerControl { Dock = DockStyle.Top, Groups = groups };
             container.MapModel = rulerTrack.Model.MapModel;
             container.SeqRange = rulerTrack.SelectedSeqRegion;
-            Controls.Add(container);
-            container.BringToFront();
+            var scroll = new DevExpress.XtraEditors.XtraScrollableControl { Dock = DockStyle.Fill, AutoScroll = true };
+            scroll.Controls.Add(container);
+            Controls.Add(scroll);
+            scroll.BringToFront();
 
             container.InitializeTracksPanel();
             container.AddPanel(new CollapseGcPanel());

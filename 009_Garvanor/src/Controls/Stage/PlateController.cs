@@ -99,6 +99,7 @@ namespace Garvanor.Controls.Stage
             IMapItem mapItem = data.MapItem ?? info.MapItem;
 
             plate.CreateMapModel(mapItem);
+            plate.Name = mapItem.MapName ?? plate.Name;
             if (info.MapExtents != null && info.MapExtents.IsValid)
             {
                 plate.Model.MinCoord = info.MapExtents.Start;
@@ -122,7 +123,9 @@ namespace Garvanor.Controls.Stage
             }
             foreach (TrackModel trackModel in trackModels)
             {
-                trackModel.IsShown = trackModel.IsShownFirst
+                // the extra tracks (a SNP or expression track) come without their map and are shown
+                trackModel.MapModel = plate.Model;
+                trackModel.IsShown = trackModel.IsShownFirst || info.ExtraTracks?.Contains(trackModel) == true
                     || (info.TracksToUnhide != null && trackModel.TrackId != null && info.TracksToUnhide.Contains(trackModel.TrackId.Value));
             }
 
