@@ -99,6 +99,7 @@ namespace Garvanor.Controls.Stage
             IMapItem mapItem = data.MapItem ?? info.MapItem;
 
             plate.CreateMapModel(mapItem);
+            plate.Name = mapItem.MapName ?? plate.Name;
             // a map of the database spans its own extent; ShowMapInfo's extents are what is shown of it first
             if ((mapItem.Start == null || mapItem.End == null) && info.MapExtents != null && info.MapExtents.IsValid)
             {
@@ -112,9 +113,6 @@ namespace Garvanor.Controls.Stage
             }
             plate.Groups = data.Groups;
 
-            // the shown map's extra tracks (a BLAST run's hits) belong to its model, as its own tracks do
-            foreach (TrackModel extra in (info.ExtraTracks ?? new List<TrackModel>()).Where(tm => tm.MapModel == null))
-                extra.MapModel = plate.Model;
             var trackModels = (data.TrackItems ?? new List<TrackInfo>())
                 .Select(ti => TrackLoadUtils.CreateTrackModel(ti, plate.Model))
                 .Where(tm => tm != null)
@@ -126,7 +124,9 @@ namespace Garvanor.Controls.Stage
             }
             foreach (TrackModel trackModel in trackModels)
             {
-                trackModel.IsShown = trackModel.IsShownFirst
+                // the extra tracks (a SNP, expression or BLAST run track) come without their map and are shown
+                trackModel.MapModel = plate.Model;
+                trackModel.IsShown = trackModel.IsShownFirst || info.ExtraTracks?.Contains(trackModel) == true
                     || (info.TracksToUnhide != null && trackModel.TrackId != null && info.TracksToUnhide.Contains(trackModel.TrackId.Value));
             }
 
