@@ -42,6 +42,9 @@ namespace Garvanor.Tests.Garvanor
             finally
             {
                 SplashScreenManager.CloseForm();
+                // the window's destruction is handled on this thread, which pumps no messages after
+                // the test: left waiting, it stalls the next window that activates (Main's loop does this)
+                Application.DoEvents();
             }
             Assert.Null(SplashScreenManager.Default);
         }
