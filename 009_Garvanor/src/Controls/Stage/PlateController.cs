@@ -194,11 +194,11 @@ namespace Garvanor.Controls.Stage
                     }
                     a.Track.Model.IsLoaded = true;
                     a.Track.CreateLowResElements();
-                    if (!a.Track.IsReady)
-                        a.Track.RefineHighRes(a.Plate);
-                    a.Track.IsReady = true;
+                    // a track that builds its elements in the background (RefineHighRes false) marks itself ready once built
+                    if (!a.Track.IsReady && a.Track.RefineHighRes(a.Plate))
+                        a.Track.IsReady = true;
                     a.Plate.Invalidate();
-                    RetryWaitingChains(a.MapStage, a.Plate);
+                    a.Track.WhenReady((t, e) => RetryWaitingChains(a.MapStage, a.Plate));
                 },
                 (a, ex) => Trace.TraceError("Loading track {0} failed: {1}", a.TrackId, ex),
                 mapStage);
