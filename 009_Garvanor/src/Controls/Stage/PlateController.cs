@@ -164,10 +164,20 @@ namespace Garvanor.Controls.Stage
                 LoadTrackAsync(plate, track, data);
             }
             // tracks that came with their data (a BLAST run's hits) build their elements as a loaded track does
-            foreach (Track track in plate.GetTracks().Where(t => t != plate.RulerTrack && t.Model != null && !t.Model.HasValidTrackId() && t.Model.IsLoaded && !t.IsReady))
+            foreach (Track track in plate.GetTracks().Where(t => t != plate.RulerTrack && t.Model != null && !t.Model.HasValidTrackId() && t.Model.IsLoaded))
             {
-                track.RefineHighRes(plate);
+                BuildElements(plate, track);
             }
+        }
+
+        /// <summary>
+        /// Builds a loaded track's elements; a track that builds them in the background (RefineHighRes
+        /// false) marks itself ready once they are built.
+        /// </summary>
+        private static void BuildElements(Plate plate, Track track)
+        {
+            if (!track.IsReady && track.RefineHighRes(plate))
+                track.IsReady = true;
         }
 
         /// <summary>
@@ -194,9 +204,7 @@ namespace Garvanor.Controls.Stage
                     }
                     a.Track.Model.IsLoaded = true;
                     a.Track.CreateLowResElements();
-                    // a track that builds its elements in the background (RefineHighRes false) marks itself ready once built
-                    if (!a.Track.IsReady && a.Track.RefineHighRes(a.Plate))
-                        a.Track.IsReady = true;
+                    BuildElements(a.Plate, a.Track);
                     a.Plate.Invalidate();
                     a.Track.WhenReady((t, e) => RetryWaitingChains(a.MapStage, a.Plate));
                 },
@@ -515,11 +523,12 @@ namespace Garvanor.Controls.Stage
                 null,
                 (a, ribbonLists) =>
                 {
+                    // Read by map pair, a list knows its tracks but not its from map.
+                    List<Track> tracks = a.Plate1.GetTracks().Concat(a.Plate2.GetTracks()).ToList();
                     foreach (TrackRibbonList ribbonList in ribbonLists ?? new List<TrackRibbonList>())
                     {
-                        // Read by map pair, a list knows its tracks but not its from map.
-                        Track fromTrack = a.Plate1.GetTracks().Concat(a.Plate2.GetTracks()).FirstOrDefault(t => t.Model?.TrackId == ribbonList.FromTrackId);
-                        Track toTrack = a.Plate1.GetTracks().Concat(a.Plate2.GetTracks()).FirstOrDefault(t => t.Model?.TrackId == ribbonList.ToTrackId);
+                        Track fromTrack = tracks.FirstOrDefault(t => t.Model?.TrackId == ribbonList.FromTrackId);
+                        Track toTrack = tracks.FirstOrDefault(t => t.Model?.TrackId == ribbonList.ToTrackId);
                         if (fromTrack != null && toTrack != null && ribbonList.Ribbons != null)
                         {
                             RibbonsCreated?.Invoke(this, new RibbonsCreatedEventArgs { FromTrack = fromTrack, ToTrack = toTrack, Ribbons = ribbonList.Ribbons.ToList() });
