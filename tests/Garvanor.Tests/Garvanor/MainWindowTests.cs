@@ -24,6 +24,24 @@ using global::Garvanor.Launch;
 
 namespace Garvanor.Tests.Garvanor
 {
+    /// <summary>The window tests' steps: wait while the window's messages run, and reach a part's members.</summary>
+    public static class WindowSteps
+    {
+        public static void WaitFor(Func<bool> done)
+        {
+            for (var until = DateTime.Now.AddSeconds(30); !done() && DateTime.Now < until;)
+                Application.DoEvents();
+            Assert.True(done());
+        }
+
+        public static T Field<T>(object o, string name) =>
+            (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(o);
+
+        public static object Call(object o, string name, params object[] args) =>
+            o.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+                .First(m => m.Name == name && m.GetParameters().Length == args.Length).Invoke(o, args);
+    }
+
     /// <summary>
     /// The main window as Program.Main makes it, behind Hades.Init's demo check (which refuses the
     /// shipped direct connection and stays in force): what Init registers after the check is

@@ -18,6 +18,7 @@ using global::Garvanor.Forms.BlastRun;
 using global::Garvanor.IoC;
 using global::Garvanor.Tracks;
 using global::Garvanor.Tests.Garvanor.Forms;
+using static global::Garvanor.Tests.Garvanor.WindowSteps;
 
 namespace Garvanor.Tests.Garvanor
 {
@@ -60,7 +61,7 @@ namespace Garvanor.Tests.Garvanor
                 f.Close();
             foreach (var plate in MainForm.MapStage.GetDisplayedPlates().ToList())
                 MainForm.MapStage.SetMapPinned(plate.MapId, false);
-            StageBehindTheCheck.Call(MainForm.MapStage, "RemoveUnpinnedMaps", true, true);
+            Call(MainForm.MapStage, "RemoveUnpinnedMaps", true, true);
             server.Kill();
             Directory.Delete(dbFolder, true);
         }
@@ -75,13 +76,6 @@ namespace Garvanor.Tests.Garvanor
                 if (form != null && press(form)) timer.Stop();
             };
             timer.Start();
-        }
-
-        static void WaitFor(Func<bool> done)
-        {
-            for (var until = DateTime.Now.AddSeconds(30); !done() && DateTime.Now < until;)
-                Application.DoEvents();
-            Assert.True(done());
         }
 
         static BlastResultsFormEx Results => Application.OpenForms.OfType<BlastResultsFormEx>().Single();
@@ -148,9 +142,6 @@ namespace Garvanor.Tests.Garvanor
             foreach (var meta in saved.GetBlastResultsList().Where(m => m.Queries.ContainsKey("first")).ToList())
                 saved.DeleteBlastResultAsync(meta);
         }
-
-        static T Field<T>(object o, string name) =>
-            (T)o.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(o);
 
         /// <summary>
         /// Display Map: the results' map with its BLAST run track, asked of the stage as the form asks it (ShowExternalMap),

@@ -24,6 +24,7 @@ using global::Garvanor.Forms.Annot;
 using global::Garvanor.Forms.Expression;
 using global::Garvanor.Forms.Search;
 using global::Garvanor.IoC;
+using static global::Garvanor.Tests.Garvanor.WindowSteps;
 
 namespace Garvanor.Tests.Garvanor.Forms
 {
@@ -75,10 +76,6 @@ namespace Garvanor.Tests.Garvanor.Forms
             Call(Stage, "AddPlateThreaded", info);
             return true;
         }
-
-        public static object Call(object o, string name, params object[] args) =>
-            o.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
-                .First(m => m.Name == name && m.GetParameters().Length == args.Length).Invoke(o, args);
     }
 
     /// <summary>
@@ -98,7 +95,7 @@ namespace Garvanor.Tests.Garvanor.Forms
                 f.Close();
             foreach (Plate plate in MainForm.MapStage.GetDisplayedPlates().ToList())
                 MainForm.MapStage.SetMapPinned(plate.MapId, false);
-            StageBehindTheCheck.Call(MainForm.MapStage, "RemoveUnpinnedMaps", true, true);
+            Call(MainForm.MapStage, "RemoveUnpinnedMaps", true, true);
         }
 
         private static IEnumerable<Control> All(Control c) => c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(All(x)));
@@ -137,16 +134,6 @@ namespace Garvanor.Tests.Garvanor.Forms
             foreach (string handler in new[] { "StageControl_MouseDown", "StageControl_MouseUp" })
                 typeof(StageControl).GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(MainForm.MapStage, new object[] { MainForm.MapStage, at });
         }
-
-        private static void WaitFor(Func<bool> done, int seconds = 30)
-        {
-            for (var until = DateTime.Now.AddSeconds(seconds); !done() && DateTime.Now < until;)
-                Application.DoEvents();
-            Assert.True(done());
-        }
-
-        private static T Field<T>(object o, string name) =>
-            (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
 
         private SearchForm OpenSearch(int tab)
         {
