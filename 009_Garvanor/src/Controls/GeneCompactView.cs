@@ -49,7 +49,13 @@ namespace Garvanor.Controls
 		public GeneCoords GeneCoords
 		{
 			get => geneCoords;
-			set { geneCoords = value; Invalidate(); }
+			set
+			{
+				geneCoords = value;
+				// the sequence views read the selection once they have the gene: it starts at the gene's start
+				if (!selection.IsValid && value?.Span?.IsValid == true) selection = new Interval(value.Span.Start, value.Span.Start);
+				Invalidate();
+			}
 		}
 
 		/// <summary>Nucleotides shown before the gene's start, in its direction.</summary>

@@ -250,6 +250,30 @@ namespace Garvanor.Tests.Garvanor.Forms
             }
         }
 
+        /// <summary>
+        /// A gene hit's details fill the Unspliced, CDS and Protein tabs, and the CDS tab's Run BLAST
+        /// (after its licence-session check, which stays in force) takes the CDS.
+        /// </summary>
+        [Fact]
+        public void AGeneHitsDetailsShowItsUnsplicedSequenceCdsAndProtein()
+        {
+            using (var form = OpenSearch(1))
+            {
+                var view = Field<AnnotationSearchControl>(form, "annotationSearchControl");
+                Search(view, "AtGH1");
+                using (var details = ClickLink<AnnotDetailsForm>(view, "QualifierValue"))
+                {
+                    Field<XtraTabControl>(details, "tabControlTop").SelectedTabPage = Field<XtraTabPage>(details, "xtraTabPageCds");
+                    Func<string, string> text = box => Field<global::Qualara.GUI.HugeTextBox.HugeTextBox>(details, box).Core.GetText() ?? "";
+                    WaitFor(() => text("hugeTextProtein").StartsWith(">") && text("hugeTextUnsplicedSequence").StartsWith(">"));
+                    var blast = Field<global::Garvanor.Controls.Blast.RunBlastButton>(details, "runBlastButton").AnyTextBox;
+                    Assert.Equal("", blast.SelectedText);
+                    Assert.Equal(text("hugeTextCdsSequence"), blast.Text);
+                    Assert.StartsWith(">AtGH1", blast.Text);
+                }
+            }
+        }
+
         /// <summary>A gene hit's Display shows its map on the stage, zoomed to the gene.</summary>
         [Fact]
         public void AGeneHitsDisplayShowsItsMapZoomedToTheGene()
