@@ -54,10 +54,8 @@ namespace Garvanor.Controls.Search
 			grid.DataSource.ItemType = typeof(AnnotSearchHit);
 			grid.Fields = new FieldList
 			{
-				new FieldInfo("Organism", "Organism", typeof(string), true),
 				new FieldInfo("MapSetName", "Map Set", typeof(string), true),
 				new FieldInfo("MapName", "Map", typeof(string), true),
-				new FieldInfo("DisplayName", "Name", typeof(string), true),
 				new FieldInfo("QualifierName", "Qualifier", typeof(string), true),
 				new FieldInfo("QualifierValue", "Value", typeof(string), true) { IsLink = true },
 				new FieldInfo("DisplayStart", "Start", typeof(double?), true),

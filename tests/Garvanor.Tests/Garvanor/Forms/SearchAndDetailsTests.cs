@@ -198,6 +198,9 @@ namespace Garvanor.Tests.Garvanor.Forms
                 var view = Field<AnnotationSearchControl>(form, "annotationSearchControl");
                 var hit = Assert.IsType<global::NorveRel.Search.AnnotSearchHit>(Assert.Single(Search(view, "AtGH1")));
                 Assert.Equal("AtGH1", hit.QualifierValue);
+                // no column of the hit list stays blank
+                Assert.All(Field<QuickSearchGridEx>(view, "grid").Fields.Cast<global::Qualara.GUI.QuickSearchGrid.FieldInfo>(),
+                    f => Assert.NotEmpty(hit.GetType().GetProperty(f.PropertyName).GetValue(hit)?.ToString() ?? ""));
 
                 using (var details = ClickLink<AnnotDetailsForm>(view, "QualifierValue"))
                 {
