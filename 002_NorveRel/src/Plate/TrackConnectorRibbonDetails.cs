@@ -33,6 +33,10 @@ namespace NorveRel.Plate {
 
 		public TrackConnectorRibbon Connector { get; set; }
 
+		/// <summary>Qualifiers start unloaded (null); an empty map means the connector has none.</summary>
+		public TrackConnectorRibbonDetails() : base(null) {
+		}
+
 		/// <summary>
 		/// True only when both maps are present with full metadata and the connector is not empty.
 		/// </summary>
