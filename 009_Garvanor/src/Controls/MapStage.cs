@@ -2332,7 +2332,7 @@ namespace Garvanor.Controls
 				{
 					// Hidden tracks are not bookmarked; unsupported ones are skipped and reported
 					// through the out flag.
-					if (!track.IsVisible) continue;
+					if (!track.IsVisible || track == plate.RulerTrack) continue;
 		
 					if (!TrackProperties.IsTrackSupported(track))
 					{
