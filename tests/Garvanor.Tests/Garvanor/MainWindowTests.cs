@@ -65,12 +65,20 @@ namespace Garvanor.Tests.Garvanor
             }
             global::Garvanor.IoC.Behind.RestOfInit.Register(Hades.Instance.Container, ServiceStack.Logging.LogManager.GetLogger(typeof(Hades)));
             global::Garvanor.Program.SetConnectionString(false, out _);
+            // Main's licence manager and user session: with no licence the session is not valid, so
+            // each licence-session check of the program refuses (with its licence form)
+            Hades.Get<global::NorveRel.Session.CrsLicenseManager>().Initialize();
+            Hades.Get<global::NorveRel.Session.UserSessionManager>().AcquireSession();
             // Main's prefetch: until it has run, each localized text waits for it (250 ms a control)
             Hades.Get<global::Garvanor.Common.LocalizationResourceManager>().LoadResourcesAsync();
         }
 
-        /// <summary>Begins behind the demo check once a run; a window may then be made.</summary>
-        public static void BehindTheChecks() => Assert.NotNull(Refused);
+        /// <summary>Begins behind the demo check and the licence-session check; a window may then be made.</summary>
+        public static void BehindTheChecks()
+        {
+            Assert.NotNull(Refused);
+            Assert.False(global::Garvanor.Common.LicenseUtils.CheckLicenseSession(null, true));
+        }
 
         /// <summary>The window runs on a thread of its own, as Main runs it; the tests drive it there.</summary>
         public MainWindowFixture()
