@@ -23,7 +23,7 @@ namespace Garvanor.Controls.MultiMap
 		{
 			return Show(SINGLETON_KEY, null, (form, isNew) =>
 			{
-				form.ParentController = controller;
+				controller.AddView(form);
 				form.UseReferenceSpan = useReferenceSpan;
 				init?.Invoke(form, isNew);
 			}, parent);
