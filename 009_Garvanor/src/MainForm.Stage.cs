@@ -45,6 +45,10 @@ namespace Garvanor
 			MultiMapStage = new MultiMapStage { Dock = DockStyle.Fill, Name = "multiMapStage" };
 			tabPageMultiMap.Controls.Add(MultiMapStage);
 			Hades.Get<IMultiMapController>().AddView(MultiMapStage);
+			var multiMapHeader = new HeaderControl { Dock = DockStyle.Top, Height = 65, Name = "multiMapHeader", Stage = MultiMapStage };
+			tabPageMultiMap.Controls.Add(multiMapHeader);
+			MultiMapStage.Header = multiMapHeader;
+			Hades.Get<IMultiMapController>().AddView(multiMapHeader);
 			MultiMapStage.ConfigureClickHanlders(mapStage);
 			mapBrowserControl = new GarvanorMapBrowserControl { Dock = DockStyle.Fill, Name = "mapBrowserControl", MapStage = mapStage };
 			splitContainerMain.Panel1.Controls.Add(mapBrowserControl);
