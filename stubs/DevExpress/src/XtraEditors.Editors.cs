@@ -106,6 +106,9 @@ namespace DevExpress.XtraEditors
         public bool EnterMoveNextControl { get; set; }
         public string ToolTip { get => toolTip; set { toolTip = value; EditorHelper.SetToolTip(this, value); } }
 
+        /// <summary>As EditValue: a value set in code outside MinValue..MaxValue does not throw.</summary>
+        public new decimal Value { get => base.Value; set => EditValue = value; }
+
         public object EditValue
         {
             get => Value;
@@ -115,7 +118,7 @@ namespace DevExpress.XtraEditors
                 if (value == null || value == DBNull.Value) v = 0;
                 else if (value is string s) { if (!decimal.TryParse(s, out v)) v = 0; }
                 else v = Convert.ToDecimal(value);
-                Value = Math.Max(Minimum, Math.Min(Maximum, v));
+                base.Value = Math.Max(Minimum, Math.Min(Maximum, v));
             }
         }
 

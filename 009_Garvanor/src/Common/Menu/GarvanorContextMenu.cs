@@ -452,11 +452,9 @@ namespace Garvanor.Common.Menu
             {
                 return;
             }
-            // Without an explicit region, the whole map is exported. Base-location maps are
-            // shifted down by one, so coordinates 1..1000 become 0..999.
-            IntervalD region = exportRegion ?? (model.DistanceUnitType == Maps.DistanceUnitTypes.BP_DU ?
-                new IntervalD(model.MinCoord - 1, model.MaxCoord - 1) :
-                new IntervalD(model.MinCoord, model.MaxCoord));
+            // Without an explicit region, the whole map is exported, in the map's own coordinates
+            // as a selected region is (a base-location map is already 0-based once loaded).
+            IntervalD region = exportRegion ?? new IntervalD(model.MinCoord, model.MaxCoord);
 
             var exportFormLauncher = Hades.Get<ExportFormLauncher>();
 

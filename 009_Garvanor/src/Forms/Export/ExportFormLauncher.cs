@@ -28,11 +28,8 @@ namespace Garvanor.Forms.Export
 
         public void Show(MapModel mapModel, string trackName, IntervalD selectedMapRegion, Control customParent = null)
         {
-            // Nucleotide maps shift both ends by one. For example, coordinates 0 to 999 give the
-            // bounds 1 to 1000. Other unit types are used unchanged.
-            var mapBounds = mapModel.DistanceUnitType == DistanceUnitTypes.BP_DU 
-                            ? new IntervalD(mapModel.MinCoord + 1, mapModel.MaxCoord + 1)
-                            : new IntervalD(mapModel.MinCoord, mapModel.MaxCoord);
+            // The map's own coordinates, as the region's (the export's interval shows both plus one).
+            var mapBounds = new IntervalD(mapModel.MinCoord, mapModel.MaxCoord);
 
             var request = new ExportInitRequest(mapModel.MapId,
                                                 ((NorveRel.CommonModels.IMapSortable)mapModel.MapItem).MapName, 
