@@ -156,8 +156,9 @@ order by sm.mapping_id".Trim();
             if(!RowCountMode)
             {
                 // Mapping id comes before the requested fields and is also the sort key in every
-                // template.
+                // template; the scaffold map id is the row's key, so it is always selected too.
                 SelectBasicColumn(MAPPING_ID_COLUMN);
+                SelectBasicColumn(SCAFFOLD_MAP_ID_COLUMN_SELECT);
                 AddFields();
             }
                  

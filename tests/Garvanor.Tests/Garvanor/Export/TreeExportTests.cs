@@ -45,7 +45,7 @@ namespace Garvanor.Tests.Garvanor.Export
                 {
                     var tabs = (XtraTabControl)Field(form, "tabControlTrackModels");
                     Until(() => tabs.TabPages.Count > 0 && !((Control)Field(form, "spinner")).Visible);
-                    foreach (var page in new[] { "Markers", "Genes", "QTLs" }.Select(n => tabs.TabPages.Single(p => p.Text == n)).ToList())
+                    foreach (var page in new[] { "Markers", "Genes", "QTLs", "Scaffolds" }.Select(n => tabs.TabPages.Single(p => p.Text == n)).ToList())
                     {
                         tabs.SelectedTabPage = page;
                         var options = All(page).OfType<ExportOptionsControl>().Single();
@@ -58,6 +58,7 @@ namespace Garvanor.Tests.Garvanor.Export
                 Assert.Contains("\"At_snp_101\"", File.ReadAllText(files[0]));
                 Assert.Contains("\"500\",\"1400\",\"+\"", File.ReadAllText(files[1]));
                 Assert.Contains("\"qFT2.1\"", File.ReadAllText(files[2]));
+                Assert.Contains("\"1201\",\"1800\",\"scf_1\"", File.ReadAllText(files[3]));
             }
             finally
             {
