@@ -3,9 +3,9 @@
 // "seq=..&datafile=..&prog=..&param=..&path=..[&isplus=1]" runs the NCBI BLAST+ program that `prog` names,
 // from the folder `path`, on the database `datafile` with the posted parameters and the sequence as its
 // query, and answers BLAST's own text report, or "Error: ..." (the client's CheckForBlastError) when the
-// program fails. At its start it builds the BLAST databases of every map set of the program's database with
-// the project's own exporter (WwwBlastDbExporter, named by map set id), each also under the name the client
-// gives it (map-set accession + "_N", a BLAST alias).
+// program fails. At its start it builds one nucleotide BLAST database for each map set of the program's
+// database that has an accession, with the project's own exporter (WwwBlastDbExporter), named as the client
+// names it (map-set accession + "_N").
 //   mono BlastServer.exe [port=8622] [database folder={TEMP}/garvanor-blastdb/] [connection string=GARVANOR_DB_CONNECTION]
 using System;
 using System.Diagnostics;
