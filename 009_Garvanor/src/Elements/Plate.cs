@@ -12,6 +12,7 @@ using NorveRel.Tree;
 using LandaNor.EngineLib;
 using Garvanor.Common.Menu;
 using Garvanor.Controls;
+using Garvanor.Controls.Stage;
 using Garvanor.Elements.Connector;
 using Garvanor.Forms;
 using Garvanor.Elements.TrackPanels;
@@ -406,14 +407,31 @@ namespace Garvanor.Elements
         }
 
         /// <summary>
-        /// Applies what a show-map request asks of an already loaded plate: the zoom region, the
-        /// tracks to unhide, the region to select on the ruler and the items to select.
+        /// Applies what a show-map request asks of an already loaded plate: the extra tracks it
+        /// has not got yet (a second file's track), the zoom region, the tracks to unhide, the
+        /// region to select on the ruler and the items to select.
         /// </summary>
         public void ConfigureMapOptions(ShowMapInfo info)
         {
             if (info == null)
             {
                 return;
+            }
+            foreach (TrackModel trackModel in info.ExtraTracks?.Where(m => GetTrack(m) == null).ToList() ?? new List<TrackModel>())
+            {
+                lock (Model.SyncRoot)
+                {
+                    Model.TrackModels.Add(trackModel);
+                }
+                // shown with its data, as PopulatePlate shows a request's extra tracks
+                trackModel.MapModel = Model;
+                trackModel.IsShown = true;
+                Track track = TrackLoadUtils.CreateTrack(this, trackModel);
+                AddTrack(track);
+                if (trackModel.IsLoaded)
+                {
+                    PlateController.BuildElements(this, track);
+                }
             }
             if (info.TracksToUnhide != null)
             {
@@ -432,9 +450,10 @@ namespace Garvanor.Elements
             }
             if (info.SelectedItems != null)
             {
+                // a track selects among its elements, so once they are built
                 foreach (Track track in GetTracks().Where(t => t.Model != null && t.Model.IsLoaded))
                 {
-                    track.SelectItems(info.SelectedItems);
+                    track.WhenReady((t, e) => t.SelectItems(info.SelectedItems));
                 }
             }
             Invalidate();

@@ -163,8 +163,8 @@ namespace Garvanor.Controls.Stage
             {
                 LoadTrackAsync(plate, track, data);
             }
-            // tracks that came with their data (a BLAST run's hits) build their elements as a loaded track does
-            foreach (Track track in plate.GetTracks().Where(t => t != plate.RulerTrack && t.Model != null && !t.Model.HasValidTrackId() && t.Model.IsLoaded))
+            // tracks that came with their data (a BLAST run's hits, a file's features) build their elements as a loaded track does
+            foreach (Track track in plate.GetTracks().Where(t => t != plate.RulerTrack && t.Model != null && t.Model.IsLoaded))
             {
                 BuildElements(plate, track);
             }
@@ -174,8 +174,9 @@ namespace Garvanor.Controls.Stage
         /// Builds a loaded track's elements; a track that builds them in the background (RefineHighRes
         /// false) marks itself ready once they are built.
         /// </summary>
-        private static void BuildElements(Plate plate, Track track)
+        internal static void BuildElements(Plate plate, Track track)
         {
+            track.CreateLowResElements();
             if (!track.IsReady && track.RefineHighRes(plate))
                 track.IsReady = true;
         }
@@ -203,7 +204,6 @@ namespace Garvanor.Controls.Stage
                         a.Track.Model.MergeTrackData(trackData);
                     }
                     a.Track.Model.IsLoaded = true;
-                    a.Track.CreateLowResElements();
                     BuildElements(a.Plate, a.Track);
                     a.Plate.Invalidate();
                     a.Track.WhenReady((t, e) => RetryWaitingChains(a.MapStage, a.Plate));
