@@ -69,6 +69,18 @@ namespace Garvanor.Tests.Garvanor.Forms
 
         public bool ShowMap(ShowMapInfo info)
         {
+            Plate shown = Stage.GetDisplayedPlateIfAny(PlateKey.KeyFromMapItem(info.MapItem));
+            if (shown != null)
+            {
+                MainForm.ActivateMapAlignTab();
+                Stage.SelectMap(info.MapItem);
+                if (shown.IsLoaded)
+                {
+                    shown.ConfigureMapOptions(info);
+                    Call(Stage, "CreatePlateConnectors", shown);
+                }
+                return true;
+            }
             Call(Stage, "RemoveUnpinnedMaps", true, true);
             MainForm.ActivateMapAlignTab();
             Stage.SelectMap(info.MapItem);
