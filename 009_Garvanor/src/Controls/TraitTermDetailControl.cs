@@ -85,7 +85,7 @@ namespace Garvanor.Controls {
 			TraitTermStore = Hades.Get<TraitTermStore>(this);
 			QtlStore = Hades.Get<QtlStore>(this);
 			SessionLogger = Hades.Get<ISessionLogger>();
-			retrieveTermDetailsExecutor = new SingleTaskExecutor<TraitTerm, TraitTermDetails>(retrieveTermDetailsExecutor_Execute, retrieveTermDetailsExecutor_Complete, this);
+			retrieveTermDetailsExecutor = new SingleTaskExecutor<TraitTerm, TraitTermDetails>(retrieveTermDetailsExecutor_Execute, retrieveTermDetailsExecutor_Complete, parentControl: this);
 		}
 
 		/// <summary>

@@ -340,7 +340,7 @@ namespace Garvanor.Controls.QTL
             handleSelection = true;
             Logger = Hades.Get<IErrorLogger>(this);
             loadNodesExecutor =
-                new SingleTaskExecutor<bool, IList<TraitNode>>(loadNodes_Execute, loadNodes_Complete, this)
+                new SingleTaskExecutor<bool, IList<TraitNode>>(loadNodes_Execute, loadNodes_Complete, parentControl: this)
                 {
                     AlwaysExecute = true
                 };

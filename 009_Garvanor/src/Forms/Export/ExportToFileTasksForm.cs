@@ -57,7 +57,7 @@ namespace Garvanor.Forms.Export
             // AlwaysExecute lets a repeated click on the same task open the dialog again.
             // OpenTask_Execute runs the store lookups and OpenTask_Complete shows the dialog with
             // their result.
-            taskLauncher = new SingleTaskExecutor<ExportTask, ExportLaunchData>(OpenTask_Execute, OpenTask_Complete, this) { AlwaysExecute = true };
+            taskLauncher = new SingleTaskExecutor<ExportTask, ExportLaunchData>(OpenTask_Execute, OpenTask_Complete, parentControl: this) { AlwaysExecute = true };
         }
         #endregion
 
