@@ -470,7 +470,7 @@ namespace DevExpress.XtraEditors.Repository
                 if (current == null) return null;
                 if (current is System.Data.DataRowView drv) { current = drv.Row.Table.Columns.Contains(part) ? drv[part] : null; continue; }
                 if (current is System.Data.DataRow dr) { current = dr.Table.Columns.Contains(part) ? dr[part] : null; continue; }
-                var prop = TypeDescriptor.GetProperties(current).Find(part, false);
+                var prop = TypeDescriptor.GetProperties(current.GetType()).Find(part, false);
                 if (prop != null) { current = prop.GetValue(current); continue; }
                 var field = current.GetType().GetField(part);
                 if (field != null) { current = field.GetValue(current); continue; }
