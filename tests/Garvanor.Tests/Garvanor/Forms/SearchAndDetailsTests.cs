@@ -238,16 +238,61 @@ namespace Garvanor.Tests.Garvanor.Forms
                     WaitFor(() => Field<string>(table, "tempHtmlFile") != null);
                     Assert.Contains("0.18", System.IO.File.ReadAllText(Field<string>(table, "tempHtmlFile")));
 
-                    // the trait's link opens the trait ontology browser with the QTL's trait
-                    var tree = Field<global::TorleNex.Tree.QuickSearchTreeEx>(All(details).OfType<global::Garvanor.Controls.QTL.TraitBrowser>().Single(), "tree");
+                    // the trait's link opens the trait ontology browser with the QTL's trait and its details,
+                    // whose Show In QTL Browser opens the QTL tab's search with the seed's study
+                    var trait = All(details).OfType<global::Garvanor.Controls.QTL.TraitBrowser>().Single();
+                    var tree = Field<global::TorleNex.Tree.QuickSearchTreeEx>(trait, "tree");
                     WaitFor(() => (tree.Items as IList)?.Count == 2);
                     string picked = null;
-                    WhenShown(f => f is TraitOntologyBrowserForm, f => picked = ((TraitOntologyBrowserForm)f).SelectedTerm?.Name);
+                    WhenShown(f => f is TraitOntologyBrowserForm, f =>
+                    {
+                        picked = ((TraitOntologyBrowserForm)f).SelectedTerm?.Name;
+                        var term = All(f).OfType<TraitTermDetailControl>().Single();
+                        WaitFor(() => Text(term, "textName") == "plant height");
+                        Field<SimpleButton>(term, "buttonShowInQtlBrowser").PerformClick();
+                        WaitFor(() => Field<QtlGraphControl>(window, "qtlGraphControl").QtlSearchForm?.Visible == true);
+                        Assert.True(term.Visible && All(f).OfType<global::Garvanor.Controls.QTL.TraitBrowser>().Single().Visible);
+                    });
                     typeof(global::TorleNex.Tree.QuickSearchTreeEx).GetMethod("OnCellLinkClicked", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(tree,
                         new object[] { new global::TorleNex.Common.CellLinkClickedEventArgs(tree.Fields[0], ((IList)tree.Items)[1], 0) });
                     Assert.Equal("plant height", picked);
+                    Assert.True(trait.Visible);
+                    var search = Field<QtlGraphControl>(window, "qtlGraphControl").QtlSearchForm;
+                    Assert.True(MainForm.IsQtlTabActive());
+                    Assert.Equal("Seed QTL study", Assert.Single(search.Model.Studies).StudyName);
+                    search.Hide();
                 }
             }
+        }
+
+        /// <summary>
+        /// The Expression tab's map set opens the sample form with the map set's samples; Get
+        /// Expression draws the values of the samples added from it.
+        /// </summary>
+        [Fact]
+        public void TheExpressionTabsSampleFormListsTheSamplesAndGetExpressionDrawsTheirValues()
+        {
+            Field<XtraTabControl>(window, "tabControlMain").SelectedTabPage = Field<XtraTabPage>(window, "tabPageExpression");
+            var control = global::Garvanor.Controls.Expression.ExpressionControl.MainInstance;
+            var mapSets = Field<ComboBox>(control, "dropdownMapSets");
+            WaitFor(() => mapSets.Items.Count > 1);
+            mapSets.SelectedIndex = 1;
+            SampleSearchForm form = null;
+            WaitFor(() => (form = Application.OpenForms.OfType<SampleSearchForm>().FirstOrDefault()) != null);
+            var grid = Field<global::Qualara.GUI.QuickSearchGrid.QuickSearchPanel>(form, "quickSearchPanel").QuickSearchGrid;
+            WaitFor(() => grid.SortedItems.Count == 2 && Field<ListBox>(control, "listBoxChroms").Items.Count == 2);
+            foreach (object sample in grid.SortedItems)
+            {
+                grid.SelectedItems = new[] { sample };
+                Field<SimpleButton>(Field<AddRemoveItemsControl>(form, "addRemoveItemsControl"), "buttonAdd").PerformClick();
+            }
+
+            Field<SimpleButton>(control, "buttonExpression").PerformClick();
+            var graph = Field<global::Garvanor.Controls.Expression.ExprChromsGraphControl>(control, "exprChromsGraphControl");
+            WaitFor(() => graph.Model != null);
+            var lanes = graph.Model.Chroms.Values.Single().LaneModels.Cast<global::Garvanor.Tracks.Quant.ExprChromLaneModel>();
+            Assert.Equal(new[] { "leaf_1", "flower_1" }, lanes.Select(l => l.SampleItem.SampleName));
+            Assert.Equal(new[] { 4.7f, 6.2f, 7.7f }, lanes.First().GeneExpression.Select(g => g.ExpressionValue));
         }
 
         /// <summary>A gene hit's Display shows its map on the stage, zoomed to the gene.</summary>
