@@ -29,7 +29,7 @@ namespace LandaNor
 
       public MapBrowserControl()
       {
-         loadMapSet = new SingleTaskExecutor<IMapItem, NumId>(loadMapSet_execute, loadMapSet_complete, this, null);
+         loadMapSet = new SingleTaskExecutor<IMapItem, NumId>(loadMapSet_execute, loadMapSet_complete, parentControl: this);
 
          InitializeComponent();
       }
