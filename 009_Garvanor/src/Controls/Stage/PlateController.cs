@@ -139,6 +139,9 @@ namespace Garvanor.Controls.Stage
             }
             plate.DistributeTracks(false);
             plate.IsLoaded = true;
+            // laid out at its start width when added; now its tracks give its width
+            if (!info.SuppressAutoArrange)
+                args.MapStage.AutoArrangeIfNeeded();
 
             PlateBookmarkState bookmarkState;
             lock (syncRoot)
