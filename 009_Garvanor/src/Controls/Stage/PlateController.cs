@@ -154,10 +154,8 @@ namespace Garvanor.Controls.Stage
             if (bookmarkState != null)
             {
                 plate.IsInverted = bookmarkState.IsInverted;
-                if (bookmarkState.VisibleRange != null)
-                {
-                    plate.ZoomTo(new IntervalD(bookmarkState.VisibleRange.Start, bookmarkState.VisibleRange.End));
-                }
+                // at the bookmarked place (the request's landing), the bookmarked zoom shows the range that was on screen
+                plate.ScaleY = bookmarkState.ScaleY;
             }
             plate.ZoomTo(info.MapExtents);
             plate.ConfigureMapOptions(info);
