@@ -1824,7 +1824,7 @@ namespace Garvanor.Forms.Annot
 			{
 				annotProperties.Protein.TranslationTableCode = TranslationCode;
 			}
-			_proteinTextBoxController.SetText(annotProperties.Protein.SeqBuf ?? string.Empty, FormatGeneName(annotProperties.Protein.Name));
+			_proteinTextBoxController.SetText(annotProperties.Protein.SeqBuf ?? string.Empty, FormatGeneName(annotProperties.GetName()));
 			int length = annotProperties.Protein.Length;
 			// A zero or negative length leaves the box empty instead of showing "0".
 			textBoxProteinLength.Text = length > 0 ? $"{length}" : string.Empty;
