@@ -334,7 +334,7 @@ namespace DevExpress.XtraTreeList
             NodeChanged?.Invoke(this, new NodeEventArgs(node));
         }
 
-        /// <summary>A cell's text: the value from GetNodeDisplayValue, through the cell's editor or the column's format.</summary>
+        /// <summary>A cell's text: the value from GetNodeDisplayValue, through the cell's editor or the column's format; an image has none.</summary>
         internal string GetNodeDisplayText(TreeListNode node, TreeListColumn column)
         {
             var value = GetNodeValue(node, column, null);
@@ -344,6 +344,7 @@ namespace DevExpress.XtraTreeList
                 GetNodeDisplayValue(this, e);
                 value = e.Value;
             }
+            if (value is Image) return "";
             var edit = column?.ColumnEdit;
             if (CustomNodeCellEdit != null && column != null)
             {
