@@ -300,6 +300,8 @@ namespace Garvanor.Tests.Garvanor.Forms
                     Assert.Equal("", blast.SelectedText);
                     Assert.Equal(text("hugeTextCdsSequence"), blast.Text);
                     Assert.StartsWith(">AtGH1", blast.Text);
+                    // the protein's header names the gene as the other tabs' headers do
+                    Assert.StartsWith(">AtGH1", text("hugeTextProtein"));
                 }
             }
         }
