@@ -138,7 +138,7 @@ namespace Garvanor.Properties
         [UserScopedSetting, DefaultSettingValue("False")]
         public bool ShowInternalIds { get => (bool)this[nameof(ShowInternalIds)]; set => this[nameof(ShowInternalIds)] = value; }
 
-        [UserScopedSetting, DefaultSettingValue("AUTO")]
+        [UserScopedSetting, DefaultSettingValue("BARS")]
         public DisplayMode QuantTrackStyle { get => (DisplayMode)this[nameof(QuantTrackStyle)]; set => this[nameof(QuantTrackStyle)] = value; }
 
         [UserScopedSetting, DefaultSettingValue("False")]

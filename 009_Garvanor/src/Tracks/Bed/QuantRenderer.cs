@@ -28,8 +28,8 @@ namespace Garvanor.Tracks.Bed
         public event QuantRenderingHandler QuantRendering;
 
         /// <summary>
-        /// Used by Render whenever the track model's display mode is DEFAULT; if it is left as
-        /// DEFAULT itself, Render falls into its default branch and draws nothing.
+        /// Used by Render whenever the track model's display mode is AUTO (the menus' "Default")
+        /// or DEFAULT; if it is left as one of those itself, Render draws nothing.
         /// </summary>
         public static DisplayMode DefaultDisplayMode;
 
@@ -241,7 +241,7 @@ namespace Garvanor.Tracks.Bed
             if (!SetRenderInfo(barInfo, option)) return false;
 
             var displayMode = trackModel.DisplayMode;
-            if (displayMode == DisplayMode.DEFAULT)
+            if (displayMode == DisplayMode.AUTO || displayMode == DisplayMode.DEFAULT)
             {
                 displayMode = DefaultDisplayMode;
             }
