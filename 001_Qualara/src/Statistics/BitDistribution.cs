@@ -90,6 +90,7 @@ namespace Qualara.Statistics
     {
         /// <summary>
         /// The bits that a value needs: its magnitude's bit length, plus a sign bit when signed.
+        /// Zero needs none, as the readers take a width of 0 for a repeated value.
         /// </summary>
         public static int GetBitCount(long value, bool isSigned)
         {
@@ -100,7 +101,7 @@ namespace Qualara.Statistics
                 bits++;
                 magnitude >>= 1;
             }
-            return isSigned ? bits + 1 : bits;
+            return isSigned && bits > 0 ? bits + 1 : bits;
         }
 
         /// <summary>The largest magnitude that fits in the given width.</summary>

@@ -401,7 +401,7 @@ namespace NorveRel.Common
                         }
 
                         // Disposing the bit stream is expected to flush the final partial byte.
-                        using (QualaraOutBitStream bitStream = new QualaraOutBitStream(ms))
+                        using (QualaraOutBitStream bitStream = new QualaraOutBitStream(ms, false))
                         {
                             foreach (T t in dataList)
                             {
