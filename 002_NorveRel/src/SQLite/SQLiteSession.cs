@@ -42,7 +42,9 @@ namespace NorveRel.SQLite
         {
             try
             {
-                Txn.Rollback();
+                // a transaction its caller committed on Txn itself (VcfFileDao.CreateTables) has no connection left
+                if (Txn.Connection != null)
+                    Txn.Rollback();
                 Txn.Dispose();
                 Db.Dispose();
             }
