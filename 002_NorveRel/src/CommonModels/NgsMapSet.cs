@@ -20,6 +20,11 @@ namespace NorveRel.CommonModels
             Name = name;
         }
 
+        /// <summary>The same map set from two sources (database and VCF files) is one entry of the NGS store's set.</summary>
+        public override bool Equals(object obj) => obj is NgsMapSet other && Equals(Id, other.Id);
+
+        public override int GetHashCode() => Id.GetHashCode();
+
         public override string ToString()
         {
             return Name;
