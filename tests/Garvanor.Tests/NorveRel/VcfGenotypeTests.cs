@@ -140,6 +140,29 @@ namespace Garvanor.Tests.NorveRel
             Assert.Equal(100000, handler.Contigs[0].Length);
         }
 
+        /// <summary>
+        /// The VCF index of a machine that has none yet, made as the NGS DAO makes it before its
+        /// first file: the tables, committed by CreateTables itself, stay when the session ends.
+        /// </summary>
+        [Fact]
+        public void ANewVcfIndexKeepsItsTables()
+        {
+            string name = "vcf-index-" + Guid.NewGuid().ToString("N") + ".sqlite";
+            var db = new global::NorveRel.SQLite.SQLiteDatabaseFactory().CreateDatabase(name);
+            db.CreateDataFile();
+            try
+            {
+                using (var session = db.OpenSession(false))
+                    VcfFileDao.CreateTables(session.Db, session.Txn);
+                using (var session = db.OpenSession())
+                    Assert.Empty(VcfFileDao.LoadAllMetaRecords(session.Db, session.Txn));
+            }
+            finally
+            {
+                File.Delete(Path.Combine(Path.GetTempPath(), name));
+            }
+        }
+
         [Fact]
         public void NotAVcfFile_OrNoSampleColumns_IsRejected()
         {
