@@ -26,9 +26,10 @@ namespace Garvanor.Files
 	public class ExternalFileManager
 	{
 		/// <summary>
-		/// Ids of data read from files start here, far above the ids a database hands out.
+		/// Ids of data read from files count down from here: negative, so that no id a database
+		/// hands out is met and the program takes them as invalid (a file's track, its features).
 		/// </summary>
-		private const long FIRST_LOCAL_ID = 1L << 52;
+		private const long FIRST_LOCAL_ID = -1L;
 
 		private static long lastLocalId = FIRST_LOCAL_ID;
 
@@ -61,13 +62,13 @@ namespace Garvanor.Files
 
 		public static NumId GenerateNextLocalTrackId()
 		{
-			return new NumId(Interlocked.Increment(ref lastLocalId));
+			return new NumId(Interlocked.Decrement(ref lastLocalId));
 		}
 
 		public static IEnumerable<NumId> GenerateNextLocalIds(int count)
 		{
-			long last = Interlocked.Add(ref lastLocalId, count);
-			for (long id = last - count + 1; id <= last; id++)
+			long last = Interlocked.Add(ref lastLocalId, -count);
+			for (long id = last + count - 1; id >= last; id--)
 				yield return new NumId(id);
 		}
 
