@@ -1145,7 +1145,6 @@ namespace Garvanor.Controls.MultiMap
                 }
                 finally
                 {
-                    assets?.Dispose();
                     if( cas != null ) ( (IDisposable)cas ).Dispose();
                 }
             }
