@@ -240,7 +240,7 @@ namespace Garvanor.Forms.Tools
       treeModel.RetainMapSets(mapSetMaps.Keys);
       // The list is narrowed to the map ids of all returned map sets, flattened into one sequence.
       listModel.RetainMaps(mapSetMaps.Values.SelectMany(list => list, (list, mapId) => mapId));
-      mapSetTreeControl.PopulateTree(false);
+      mapSetTreeControl.PopulateTree(true);
       // Coordinates are loaded for whichever map stays selected after filtering, which can be
       // null.
       LoadMarkerCoordinates(listModel.SelectedMap);
