@@ -169,6 +169,24 @@ namespace Garvanor.Tests.Garvanor
                 var handler = new ArgumentsHandler(MainForm.MapStage, Find<GarvanorMapBrowserControl>("mapBrowserControl"));
                 Assert.NotNull(handler.MapStage);
                 Assert.Same(form.MapListModel, ((GarvanorMapBrowserControl)handler.MapBrowserControl).MapListModel);
+
+                // a map search with several hits opens the search form, whose Map tab lists them
+                string[] maps = null;
+                var timer = new Timer { Interval = 200 };
+                timer.Tick += (s, e) =>
+                {
+                    var search = Application.OpenForms.OfType<SearchForm>().FirstOrDefault(f => f.Visible);
+                    if (search == null) return;
+                    timer.Stop();
+                    var grid = WindowSteps.Field<global::TorleNex.Grid.QuickSearchGridEx>(WindowSteps.Field<object>(search, "mapSearchControl1"), "grid");
+                    maps = grid.GetDisplayedItems<global::NorveRel.Tree.MapGridViewItem>().Select(m => m.MapName).ToArray();
+                    search.Close();
+                };
+                timer.Start();
+                handler.OnArgumentsReceived(form, new global::Qualara.Threading.ArgumentsReceivedEventArgs("map_keyword=chr*&mapset_accession=AT-SEED-1"));
+                WindowSteps.WaitFor(() => maps != null);
+                Assert.Equal(new[] { "chr1", "chr2", "scf_1" }, maps.OrderBy(m => m));
+                Application.OpenForms.OfType<LaunchProgressForm>().ToList().ForEach(f => f.Close());
             });
         }
 

@@ -528,7 +528,15 @@ namespace Garvanor.Controls.Search
                 UpdateResults((IList<MapGridViewItem>)null);
                 return;
             }
-            UpdateResults(result.Hits == null ? null : result.Hits.OfType<MapGridViewItem>().ToList());
+            // The search DAOs answer map searches with map hits; the grid lists them as map rows.
+            UpdateResults(result.Hits == null ? null : result.Hits.OfType<MapSearchHit>().Select(ToMapRow).ToList());
+        }
+
+        private static MapGridViewItem ToMapRow(MapSearchHit hit)
+        {
+            var row = new MapGridViewItem(hit.MapId ?? NumId.INVALID_ID, hit.MapName, hit.MapSetId ?? NumId.INVALID_ID, hit.MapSetName, hit.DistanceUnit, 0, null) { LengthValue = hit.MapLength };
+            row.MapSet.Accession = hit.MapSetAccession;
+            return row;
         }
 
         private void radioGroupSearchBy_SelectedIndexChanged(object sender, EventArgs e)
