@@ -226,7 +226,7 @@ namespace Garvanor.Forms
 
                         // populate mapset name and organism when this is called
                         // from search or elsewhere
-                        if (mapItem.MapSetId.IsValid &&
+                        if (mapItem != null && mapItem.MapSetId.IsValid &&
                             (string.IsNullOrEmpty(markerDetails.MapSetName) ||
                              string.IsNullOrEmpty(markerDetails.MapOrganism)))
                         {

@@ -306,6 +306,16 @@ namespace Garvanor.Tests.Garvanor
                         .Cast<global::NorveRel.CommonModels.MapSetTreeNode>().Where(n => n.MapSet != null).Select(n => n.DisplayName).ToArray();
                     WindowSteps.WaitFor(() => mapSets().Length == 2);
                     Assert.Equal(new[] { "Arabidopsis genome", "Brassica genome" }, mapSets().OrderBy(n => n));
+
+                    // a marker's name link opens its details, loaded with no map given
+                    var results = WindowSteps.Field<global::TorleNex.Grid.QuickSearchGridEx>(tool, "gridMarkerResults");
+                    var row = results.GetDisplayedItems<global::NorveRel.Marker.MarkerDetailsRow>().Single(r => r.Name == "At_snp_101");
+                    WindowSteps.Call(tool, "gridMarkers_CellLinkClicked", results, new global::TorleNex.Common.CellLinkClickedEventArgs(results.Fields["Name"], row, 0));
+                    using (var details = Application.OpenForms.OfType<global::Garvanor.Forms.MarkerDetailsForm>().Single())
+                    {
+                        var description = WindowSteps.Field<Control>(WindowSteps.Field<object>(details, "propertyControl"), "textBoxDescription");
+                        WindowSteps.WaitFor(() => description.Text == "SNP near AtGH1");
+                    }
                 }
             });
         }
