@@ -169,6 +169,24 @@ namespace Garvanor.Tests.Garvanor
                 var handler = new ArgumentsHandler(MainForm.MapStage, Find<GarvanorMapBrowserControl>("mapBrowserControl"));
                 Assert.NotNull(handler.MapStage);
                 Assert.Same(form.MapListModel, ((GarvanorMapBrowserControl)handler.MapBrowserControl).MapListModel);
+
+                // a map search with several hits opens the search form, whose Map tab lists them
+                string[] maps = null;
+                var timer = new Timer { Interval = 200 };
+                timer.Tick += (s, e) =>
+                {
+                    var search = Application.OpenForms.OfType<SearchForm>().FirstOrDefault(f => f.Visible);
+                    if (search == null) return;
+                    timer.Stop();
+                    var grid = WindowSteps.Field<global::TorleNex.Grid.QuickSearchGridEx>(WindowSteps.Field<object>(search, "mapSearchControl1"), "grid");
+                    maps = grid.GetDisplayedItems<global::NorveRel.Tree.MapGridViewItem>().Select(m => m.MapName).ToArray();
+                    search.Close();
+                };
+                timer.Start();
+                handler.OnArgumentsReceived(form, new global::Qualara.Threading.ArgumentsReceivedEventArgs("map_keyword=chr*&mapset_accession=AT-SEED-1"));
+                WindowSteps.WaitFor(() => maps != null);
+                Assert.Equal(new[] { "chr1", "chr2", "scf_1" }, maps.OrderBy(m => m));
+                Application.OpenForms.OfType<LaunchProgressForm>().ToList().ForEach(f => f.Close());
             });
         }
 
@@ -264,6 +282,41 @@ namespace Garvanor.Tests.Garvanor
                 Assert.Equal(typeof(global::Garvanor.Forms.Tools.ExportMarkerDetailsToolForm), ClosingDialog(Field<BarButtonItem>("barButtonExportMarkerDetails").PerformClick));
                 var bookmarks = (BarSubItem)menu.ItemLinks.Select(l => l.Item).Single(i => i.Name == "Bookmarks");
                 Assert.Contains(bookmarks.ItemLinks, l => l.Caption == "Manage bookmarks...");
+            });
+        }
+
+        /// <summary>
+        /// Export Marker Details: pasted names get their details, and the positions tab's tree
+        /// offers the map sets that hold them.
+        /// </summary>
+        [Fact]
+        public void ExportMarkerDetailsFindsTheMarkersAndTheMapSetsThatHoldThem()
+        {
+            window.On(() =>
+            {
+                using (var tool = new global::Garvanor.Forms.Tools.ExportMarkerDetailsToolForm())
+                {
+                    tool.Show(form);
+                    var names = WindowSteps.Field<Control>(tool, "keywordListNames");
+                    WindowSteps.Field<Control>(WindowSteps.Field<Control>(names, "textBox"), "memoEdit").Text = "At_snp_101\r\nBr_snp_501";
+                    WindowSteps.Field<Button>(tool, "buttonGetDetails").PerformClick();
+                    Assert.Equal(2, WindowSteps.Field<global::TorleNex.Grid.QuickSearchGridEx>(tool, "gridMarkerResults").GetDisplayedItems<global::NorveRel.Marker.MarkerDetailsRow>().Count);
+                    var tree = WindowSteps.Field<global::LandaNor.MapSetTreeControl>(tool, "mapSetTreeControl");
+                    Func<string[]> mapSets = () => ((System.Collections.IEnumerable)WindowSteps.Field<object>(tree, "treeView").GetType().GetProperty("Items").GetValue(WindowSteps.Field<object>(tree, "treeView")))
+                        .Cast<global::NorveRel.CommonModels.MapSetTreeNode>().Where(n => n.MapSet != null).Select(n => n.DisplayName).ToArray();
+                    WindowSteps.WaitFor(() => mapSets().Length == 2);
+                    Assert.Equal(new[] { "Arabidopsis genome", "Brassica genome" }, mapSets().OrderBy(n => n));
+
+                    // a marker's name link opens its details, loaded with no map given
+                    var results = WindowSteps.Field<global::TorleNex.Grid.QuickSearchGridEx>(tool, "gridMarkerResults");
+                    var row = results.GetDisplayedItems<global::NorveRel.Marker.MarkerDetailsRow>().Single(r => r.Name == "At_snp_101");
+                    WindowSteps.Call(tool, "gridMarkers_CellLinkClicked", results, new global::TorleNex.Common.CellLinkClickedEventArgs(results.Fields["Name"], row, 0));
+                    using (var details = Application.OpenForms.OfType<global::Garvanor.Forms.MarkerDetailsForm>().Single())
+                    {
+                        var description = WindowSteps.Field<Control>(WindowSteps.Field<object>(details, "propertyControl"), "textBoxDescription");
+                        WindowSteps.WaitFor(() => description.Text == "SNP near AtGH1");
+                    }
+                }
             });
         }
 
