@@ -286,6 +286,17 @@ namespace Garvanor.Tests.Garvanor
         }
 
         /// <summary>
+        /// Posts to the window's thread, as Windows Forms' context does in the program; Mono's posts to
+        /// the thread that made the first one, here maybe another window's finished test thread.
+        /// </summary>
+        private class WindowContext : System.Threading.SynchronizationContext
+        {
+            private readonly Control window;
+            public WindowContext(Control window) => this.window = window;
+            public override void Post(System.Threading.SendOrPostCallback d, object state) => window.BeginInvoke(d, state);
+        }
+
+        /// <summary>
         /// Export Marker Details: pasted names get their details, and the positions tab's tree
         /// offers the map sets that hold them.
         /// </summary>
@@ -294,28 +305,39 @@ namespace Garvanor.Tests.Garvanor
         {
             window.On(() =>
             {
-                using (var tool = new global::Garvanor.Forms.Tools.ExportMarkerDetailsToolForm())
+                var context = System.Threading.SynchronizationContext.Current;
+                System.Threading.SynchronizationContext.SetSynchronizationContext(new WindowContext(form));
+                WindowsFormsSynchronizationContext.AutoInstall = false;
+                try
                 {
-                    tool.Show(form);
-                    var names = WindowSteps.Field<Control>(tool, "keywordListNames");
-                    WindowSteps.Field<Control>(WindowSteps.Field<Control>(names, "textBox"), "memoEdit").Text = "At_snp_101\r\nBr_snp_501";
-                    WindowSteps.Field<Button>(tool, "buttonGetDetails").PerformClick();
-                    Assert.Equal(2, WindowSteps.Field<global::TorleNex.Grid.QuickSearchGridEx>(tool, "gridMarkerResults").GetDisplayedItems<global::NorveRel.Marker.MarkerDetailsRow>().Count);
-                    var tree = WindowSteps.Field<global::LandaNor.MapSetTreeControl>(tool, "mapSetTreeControl");
-                    Func<string[]> mapSets = () => ((System.Collections.IEnumerable)WindowSteps.Field<object>(tree, "treeView").GetType().GetProperty("Items").GetValue(WindowSteps.Field<object>(tree, "treeView")))
-                        .Cast<global::NorveRel.CommonModels.MapSetTreeNode>().Where(n => n.MapSet != null).Select(n => n.DisplayName).ToArray();
-                    WindowSteps.WaitFor(() => mapSets().Length == 2);
-                    Assert.Equal(new[] { "Arabidopsis genome", "Brassica genome" }, mapSets().OrderBy(n => n));
-
-                    // a marker's name link opens its details, loaded with no map given
-                    var results = WindowSteps.Field<global::TorleNex.Grid.QuickSearchGridEx>(tool, "gridMarkerResults");
-                    var row = results.GetDisplayedItems<global::NorveRel.Marker.MarkerDetailsRow>().Single(r => r.Name == "At_snp_101");
-                    WindowSteps.Call(tool, "gridMarkers_CellLinkClicked", results, new global::TorleNex.Common.CellLinkClickedEventArgs(results.Fields["Name"], row, 0));
-                    using (var details = Application.OpenForms.OfType<global::Garvanor.Forms.MarkerDetailsForm>().Single())
+                    using (var tool = new global::Garvanor.Forms.Tools.ExportMarkerDetailsToolForm())
                     {
-                        var description = WindowSteps.Field<Control>(WindowSteps.Field<object>(details, "propertyControl"), "textBoxDescription");
-                        WindowSteps.WaitFor(() => description.Text == "SNP near AtGH1");
+                        tool.Show(form);
+                        var names = WindowSteps.Field<Control>(tool, "keywordListNames");
+                        WindowSteps.Field<Control>(WindowSteps.Field<Control>(names, "textBox"), "memoEdit").Text = "At_snp_101\r\nBr_snp_501";
+                        WindowSteps.Field<Button>(tool, "buttonGetDetails").PerformClick();
+                        Assert.Equal(2, WindowSteps.Field<global::TorleNex.Grid.QuickSearchGridEx>(tool, "gridMarkerResults").GetDisplayedItems<global::NorveRel.Marker.MarkerDetailsRow>().Count);
+                        var tree = WindowSteps.Field<global::LandaNor.MapSetTreeControl>(tool, "mapSetTreeControl");
+                        Func<string[]> mapSets = () => ((System.Collections.IEnumerable)WindowSteps.Field<object>(tree, "treeView").GetType().GetProperty("Items").GetValue(WindowSteps.Field<object>(tree, "treeView")))
+                            .Cast<global::NorveRel.CommonModels.MapSetTreeNode>().Where(n => n.MapSet != null).Select(n => n.DisplayName).ToArray();
+                        WindowSteps.WaitFor(() => mapSets().Length == 2);
+                        Assert.Equal(new[] { "Arabidopsis genome", "Brassica genome" }, mapSets().OrderBy(n => n));
+
+                        // a marker's name link opens its details, loaded with no map given
+                        var results = WindowSteps.Field<global::TorleNex.Grid.QuickSearchGridEx>(tool, "gridMarkerResults");
+                        var row = results.GetDisplayedItems<global::NorveRel.Marker.MarkerDetailsRow>().Single(r => r.Name == "At_snp_101");
+                        WindowSteps.Call(tool, "gridMarkers_CellLinkClicked", results, new global::TorleNex.Common.CellLinkClickedEventArgs(results.Fields["Name"], row, 0));
+                        using (var details = Application.OpenForms.OfType<global::Garvanor.Forms.MarkerDetailsForm>().Single())
+                        {
+                            var description = WindowSteps.Field<Control>(WindowSteps.Field<object>(details, "propertyControl"), "textBoxDescription");
+                            WindowSteps.WaitFor(() => description.Text == "SNP near AtGH1");
+                        }
                     }
+                }
+                finally
+                {
+                    WindowsFormsSynchronizationContext.AutoInstall = true;
+                    System.Threading.SynchronizationContext.SetSynchronizationContext(context);
                 }
             });
         }
