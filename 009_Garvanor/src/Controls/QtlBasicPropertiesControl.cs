@@ -446,8 +446,7 @@ namespace Garvanor.Controls
 			if (Hades.IsFeatureEnabled("barButtonTraitOntologyBrowser", true))
 			{
 				this.traitBrowser.ShowLinks = true;
-				// The handler is added on each call, so repeated calls fire it more than once per
-				// click.
+				this.traitBrowser.TreeCellLinkClicked -= this.traitBrowser_TreeCellLinkClicked;
 				this.traitBrowser.TreeCellLinkClicked += this.traitBrowser_TreeCellLinkClicked;
 			}
 			// traits

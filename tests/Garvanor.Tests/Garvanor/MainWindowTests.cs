@@ -24,9 +24,53 @@ using global::Garvanor.Launch;
 
 namespace Garvanor.Tests.Garvanor
 {
-    /// <summary>The window tests' steps: wait while the window's messages run, and reach a part's members.</summary>
+    /// <summary>
+    /// The window tests' steps: run on the window's thread, wait while the window's messages run, and
+    /// reach a part's members.
+    /// </summary>
     public static class WindowSteps
     {
+        private static Control windowThread;
+        private static string stuck;
+
+        /// <summary>
+        /// One thread runs the windows' messages for the whole run, as Main's thread does in the
+        /// program. It makes the run's first control as the tests load: Mono's Windows Forms context
+        /// posts to the thread that made the first control, so the windows' background loads come
+        /// back on it.
+        /// </summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void StartTheWindowThread()
+        {
+            var made = new System.Threading.ManualResetEventSlim();
+            var ui = new System.Threading.Thread(() =>
+            {
+                windowThread = new Control();
+                windowThread.CreateControl();
+                made.Set();
+                Application.Run();
+            }) { IsBackground = true };
+            ui.SetApartmentState(System.Threading.ApartmentState.STA);
+            ui.Start();
+            made.Wait();
+        }
+
+        /// <summary>Runs the steps on the window's thread; steps that have not ended in five minutes fail the test, and every later one.</summary>
+        public static void On(Action steps)
+        {
+            Assert.True(stuck == null, stuck);
+            Exception thrown = null;
+            var run = windowThread.BeginInvoke(new Action(() =>
+            {
+                try { steps(); }
+                catch (Exception e) { thrown = e; }
+            }));
+            if (!run.AsyncWaitHandle.WaitOne(TimeSpan.FromMinutes(5)))
+                throw new TimeoutException(stuck = "the window's thread is still in " + steps.Method.DeclaringType + "." + steps.Method.Name);
+            if (thrown != null)
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(thrown).Throw();
+        }
+
         public static void WaitFor(Func<bool> done)
         {
             for (var until = DateTime.Now.AddSeconds(30); !done() && DateTime.Now < until;)
@@ -80,23 +124,21 @@ namespace Garvanor.Tests.Garvanor
             Assert.False(global::Garvanor.Common.LicenseUtils.CheckLicenseSession(null, true));
         }
 
-        /// <summary>The window runs on a thread of its own, as Main runs it; the tests drive it there.</summary>
+        /// <summary>The window runs on the window's thread, as Main runs it; the tests drive it there.</summary>
         public MainWindowFixture()
         {
             BehindTheChecks();
-            var shown = new System.Threading.ManualResetEventSlim();
-            var ui = new System.Threading.Thread(() =>
+            On(() =>
             {
+                var shown = false;
                 Form = new MainForm();
-                Form.Shown += (s, e) => shown.Set();
-                Application.Run(Form);
+                Form.Shown += (s, e) => shown = true;
+                Form.Show();
+                WindowSteps.WaitFor(() => shown);
             });
-            ui.SetApartmentState(System.Threading.ApartmentState.STA);
-            ui.Start();
-            shown.Wait();
         }
 
-        public void On(Action test) => Form.Invoke(test);
+        public void On(Action test) => WindowSteps.On(test);
 
         public void Dispose() => On(() => { Form.ForceExit = true; Form.Close(); });
     }
@@ -286,17 +328,6 @@ namespace Garvanor.Tests.Garvanor
         }
 
         /// <summary>
-        /// Posts to the window's thread, as Windows Forms' context does in the program; Mono's posts to
-        /// the thread that made the first one, here maybe another window's finished test thread.
-        /// </summary>
-        private class WindowContext : System.Threading.SynchronizationContext
-        {
-            private readonly Control window;
-            public WindowContext(Control window) => this.window = window;
-            public override void Post(System.Threading.SendOrPostCallback d, object state) => window.BeginInvoke(d, state);
-        }
-
-        /// <summary>
         /// Export Marker Details: pasted names get their details, and the positions tab's tree
         /// offers the map sets that hold them.
         /// </summary>
@@ -305,39 +336,28 @@ namespace Garvanor.Tests.Garvanor
         {
             window.On(() =>
             {
-                var context = System.Threading.SynchronizationContext.Current;
-                System.Threading.SynchronizationContext.SetSynchronizationContext(new WindowContext(form));
-                WindowsFormsSynchronizationContext.AutoInstall = false;
-                try
+                using (var tool = new global::Garvanor.Forms.Tools.ExportMarkerDetailsToolForm())
                 {
-                    using (var tool = new global::Garvanor.Forms.Tools.ExportMarkerDetailsToolForm())
-                    {
-                        tool.Show(form);
-                        var names = WindowSteps.Field<Control>(tool, "keywordListNames");
-                        WindowSteps.Field<Control>(WindowSteps.Field<Control>(names, "textBox"), "memoEdit").Text = "At_snp_101\r\nBr_snp_501";
-                        WindowSteps.Field<Button>(tool, "buttonGetDetails").PerformClick();
-                        Assert.Equal(2, WindowSteps.Field<global::TorleNex.Grid.QuickSearchGridEx>(tool, "gridMarkerResults").GetDisplayedItems<global::NorveRel.Marker.MarkerDetailsRow>().Count);
-                        var tree = WindowSteps.Field<global::LandaNor.MapSetTreeControl>(tool, "mapSetTreeControl");
-                        Func<string[]> mapSets = () => ((System.Collections.IEnumerable)WindowSteps.Field<object>(tree, "treeView").GetType().GetProperty("Items").GetValue(WindowSteps.Field<object>(tree, "treeView")))
-                            .Cast<global::NorveRel.CommonModels.MapSetTreeNode>().Where(n => n.MapSet != null).Select(n => n.DisplayName).ToArray();
-                        WindowSteps.WaitFor(() => mapSets().Length == 2);
-                        Assert.Equal(new[] { "Arabidopsis genome", "Brassica genome" }, mapSets().OrderBy(n => n));
+                    tool.Show(form);
+                    var names = WindowSteps.Field<Control>(tool, "keywordListNames");
+                    WindowSteps.Field<Control>(WindowSteps.Field<Control>(names, "textBox"), "memoEdit").Text = "At_snp_101\r\nBr_snp_501";
+                    WindowSteps.Field<Button>(tool, "buttonGetDetails").PerformClick();
+                    Assert.Equal(2, WindowSteps.Field<global::TorleNex.Grid.QuickSearchGridEx>(tool, "gridMarkerResults").GetDisplayedItems<global::NorveRel.Marker.MarkerDetailsRow>().Count);
+                    var tree = WindowSteps.Field<global::LandaNor.MapSetTreeControl>(tool, "mapSetTreeControl");
+                    Func<string[]> mapSets = () => ((System.Collections.IEnumerable)WindowSteps.Field<object>(tree, "treeView").GetType().GetProperty("Items").GetValue(WindowSteps.Field<object>(tree, "treeView")))
+                        .Cast<global::NorveRel.CommonModels.MapSetTreeNode>().Where(n => n.MapSet != null).Select(n => n.DisplayName).ToArray();
+                    WindowSteps.WaitFor(() => mapSets().Length == 2);
+                    Assert.Equal(new[] { "Arabidopsis genome", "Brassica genome" }, mapSets().OrderBy(n => n));
 
-                        // a marker's name link opens its details, loaded with no map given
-                        var results = WindowSteps.Field<global::TorleNex.Grid.QuickSearchGridEx>(tool, "gridMarkerResults");
-                        var row = results.GetDisplayedItems<global::NorveRel.Marker.MarkerDetailsRow>().Single(r => r.Name == "At_snp_101");
-                        WindowSteps.Call(tool, "gridMarkers_CellLinkClicked", results, new global::TorleNex.Common.CellLinkClickedEventArgs(results.Fields["Name"], row, 0));
-                        using (var details = Application.OpenForms.OfType<global::Garvanor.Forms.MarkerDetailsForm>().Single())
-                        {
-                            var description = WindowSteps.Field<Control>(WindowSteps.Field<object>(details, "propertyControl"), "textBoxDescription");
-                            WindowSteps.WaitFor(() => description.Text == "SNP near AtGH1");
-                        }
+                    // a marker's name link opens its details, loaded with no map given
+                    var results = WindowSteps.Field<global::TorleNex.Grid.QuickSearchGridEx>(tool, "gridMarkerResults");
+                    var row = results.GetDisplayedItems<global::NorveRel.Marker.MarkerDetailsRow>().Single(r => r.Name == "At_snp_101");
+                    WindowSteps.Call(tool, "gridMarkers_CellLinkClicked", results, new global::TorleNex.Common.CellLinkClickedEventArgs(results.Fields["Name"], row, 0));
+                    using (var details = Application.OpenForms.OfType<global::Garvanor.Forms.MarkerDetailsForm>().Single())
+                    {
+                        var description = WindowSteps.Field<Control>(WindowSteps.Field<object>(details, "propertyControl"), "textBoxDescription");
+                        WindowSteps.WaitFor(() => description.Text == "SNP near AtGH1");
                     }
-                }
-                finally
-                {
-                    WindowsFormsSynchronizationContext.AutoInstall = true;
-                    System.Threading.SynchronizationContext.SetSynchronizationContext(context);
                 }
             });
         }

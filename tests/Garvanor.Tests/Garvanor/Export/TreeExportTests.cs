@@ -37,33 +37,36 @@ namespace Garvanor.Tests.Garvanor.Export
         [Fact]
         public void WritesEachTabsSeededRowsToTheChosenFile()
         {
-            var files = new List<string>();
-            try
+            global::Garvanor.Tests.Garvanor.WindowSteps.On(() =>
             {
-                Hades.Get<ExportFormLauncher>().Show(new NumId(1L), "Arabidopsis genome");
-                using (var form = Application.OpenForms.OfType<ExportForm>().Single())
+                var files = new List<string>();
+                try
                 {
-                    var tabs = (XtraTabControl)Field(form, "tabControlTrackModels");
-                    Until(() => tabs.TabPages.Count > 0 && !((Control)Field(form, "spinner")).Visible);
-                    foreach (var page in new[] { "Markers", "Genes", "QTLs", "Scaffolds" }.Select(n => tabs.TabPages.Single(p => p.Text == n)).ToList())
+                    Hades.Get<ExportFormLauncher>().Show(new NumId(1L), "Arabidopsis genome");
+                    using (var form = Application.OpenForms.OfType<ExportForm>().Single())
                     {
-                        tabs.SelectedTabPage = page;
-                        var options = All(page).OfType<ExportOptionsControl>().Single();
-                        Until(() => options.TotalRows > 0);
-                        files.Add(options.ExportFilePath = Path.Combine(Path.GetTempPath(), "export-" + Guid.NewGuid() + ".csv"));
-                        ((DevExpress.XtraEditors.SimpleButton)Field(options, "buttonStartOrCancelExport")).PerformClick();
-                        Until(() => File.Exists(files.Last()) && !options.IsExportingToFile);
+                        var tabs = (XtraTabControl)Field(form, "tabControlTrackModels");
+                        Until(() => tabs.TabPages.Count > 0 && !((Control)Field(form, "spinner")).Visible);
+                        foreach (var page in new[] { "Markers", "Genes", "QTLs", "Scaffolds" }.Select(n => tabs.TabPages.Single(p => p.Text == n)).ToList())
+                        {
+                            tabs.SelectedTabPage = page;
+                            var options = All(page).OfType<ExportOptionsControl>().Single();
+                            Until(() => options.TotalRows > 0);
+                            files.Add(options.ExportFilePath = Path.Combine(Path.GetTempPath(), "export-" + Guid.NewGuid() + ".csv"));
+                            ((DevExpress.XtraEditors.SimpleButton)Field(options, "buttonStartOrCancelExport")).PerformClick();
+                            Until(() => File.Exists(files.Last()) && !options.IsExportingToFile);
+                        }
                     }
+                    Assert.Contains("\"At_snp_101\"", File.ReadAllText(files[0]));
+                    Assert.Contains("\"500\",\"1400\",\"+\"", File.ReadAllText(files[1]));
+                    Assert.Contains("\"qFT2.1\"", File.ReadAllText(files[2]));
+                    Assert.Contains("\"1201\",\"1800\",\"scf_1\"", File.ReadAllText(files[3]));
                 }
-                Assert.Contains("\"At_snp_101\"", File.ReadAllText(files[0]));
-                Assert.Contains("\"500\",\"1400\",\"+\"", File.ReadAllText(files[1]));
-                Assert.Contains("\"qFT2.1\"", File.ReadAllText(files[2]));
-                Assert.Contains("\"1201\",\"1800\",\"scf_1\"", File.ReadAllText(files[3]));
-            }
-            finally
-            {
-                files.ForEach(File.Delete);
-            }
+                finally
+                {
+                    files.ForEach(File.Delete);
+                }
+            });
         }
     }
 }
