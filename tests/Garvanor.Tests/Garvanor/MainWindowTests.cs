@@ -31,13 +31,12 @@ namespace Garvanor.Tests.Garvanor
     public static class WindowSteps
     {
         private static Control windowThread;
-        private static string stuck;
 
         /// <summary>
-        /// One thread runs the windows' messages for the whole run, as Main's thread does in the
-        /// program. It makes the run's first control as the tests load: Mono's Windows Forms context
-        /// posts to the thread that made the first control, so the windows' background loads come
-        /// back on it.
+        /// One thread runs the windows' messages and the tests for the whole run, as Main's thread
+        /// does in the program. It makes the run's first control as the tests load: Mono's Windows
+        /// Forms context posts to the thread that made the first control, so the windows' background
+        /// loads come back on it.
         /// </summary>
         [System.Runtime.CompilerServices.ModuleInitializer]
         internal static void StartTheWindowThread()
@@ -55,21 +54,17 @@ namespace Garvanor.Tests.Garvanor
             made.Wait();
         }
 
-        /// <summary>Runs the steps on the window's thread; steps that have not ended in five minutes fail the test, and every later one.</summary>
+        /// <summary>Runs the steps on the window's thread, where the tests run (OnTheWindowThread).</summary>
         public static void On(Action steps)
         {
-            Assert.True(stuck == null, stuck);
-            Exception thrown = null;
-            var run = windowThread.BeginInvoke(new Action(() =>
-            {
-                try { steps(); }
-                catch (Exception e) { thrown = e; }
-            }));
-            if (!run.AsyncWaitHandle.WaitOne(TimeSpan.FromMinutes(5)))
-                throw new TimeoutException(stuck = "the window's thread is still in " + steps.Method.DeclaringType + "." + steps.Method.Name);
-            if (thrown != null)
-                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(thrown).Throw();
+            if (windowThread.InvokeRequired)
+                windowThread.Invoke(steps);
+            else
+                steps();
         }
+
+        /// <summary>Hands the steps to the window's thread, to run after the messages before them.</summary>
+        public static void Post(Action steps) => windowThread.BeginInvoke(steps);
 
         public static void WaitFor(Func<bool> done)
         {
