@@ -720,6 +720,8 @@ namespace LandaNor {
             if (disposing && (components != null)) {
                 components.Dispose();
             }
+            // a disposed list no longer follows the model, which outlives it
+            if (disposing) { Model = null; }
             base.Dispose(disposing);
         }
 

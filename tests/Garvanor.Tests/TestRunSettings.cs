@@ -32,9 +32,3 @@ namespace Garvanor.Tests
         }
     }
 }
-
-namespace System.Runtime.CompilerServices
-{
-    /// <summary>The compiler's mark of a module initializer (net48 has no such type): the window's thread starts in one.</summary>
-    internal sealed class ModuleInitializerAttribute : Attribute { }
-}

@@ -30,28 +30,29 @@ namespace Garvanor.Tests.Garvanor
     /// </summary>
     public static class WindowSteps
     {
-        private static Control windowThread;
-
         /// <summary>
         /// One thread runs the windows' messages and the tests for the whole run, as Main's thread
-        /// does in the program. It makes the run's first control as the tests load: Mono's Windows
-        /// Forms context posts to the thread that made the first control, so the windows' background
-        /// loads come back on it.
+        /// does in the program. It starts as xunit's run starts (OnTheWindowThread), so it makes the
+        /// run's first control: Mono's Windows Forms context posts to the thread that made the first
+        /// control, so the windows' background loads come back on it.
         /// </summary>
-        [System.Runtime.CompilerServices.ModuleInitializer]
-        internal static void StartTheWindowThread()
+        private static readonly Control windowThread = StartTheWindowThread();
+
+        private static Control StartTheWindowThread()
         {
-            var made = new System.Threading.ManualResetEventSlim();
+            Control made = null;
+            var ready = new System.Threading.ManualResetEventSlim();
             var ui = new System.Threading.Thread(() =>
             {
-                windowThread = new Control();
-                windowThread.CreateControl();
-                made.Set();
+                made = new Control();
+                made.CreateControl();
+                ready.Set();
                 Application.Run();
             }) { IsBackground = true };
             ui.SetApartmentState(System.Threading.ApartmentState.STA);
             ui.Start();
-            made.Wait();
+            ready.Wait();
+            return made;
         }
 
         /// <summary>Runs the steps on the window's thread, where the tests run (OnTheWindowThread).</summary>

@@ -1,0 +1,41 @@
+using System.Collections.Generic;
+using LandaNor;
+using NorveRel.Tree;
+using Qualara.Db;
+using Xunit;
+
+namespace Garvanor.Tests.LandaNor
+{
+    public class MapGridViewControlTests
+    {
+        /// <summary>A map list's model whose map set is loaded in its cache, as the program's models keep a loaded set.</summary>
+        private class LoadedMaps : MapListModelImpl
+        {
+            public override MapItemList GetMapsForMapSet(NumId mapSetId) => GetCachedMapsForMapSet(mapSetId);
+            public override MapItemList GetMapsForMapSet(NumId mapSetId, int maxMaps) => GetCachedMapsForMapSet(mapSetId);
+            public override NumId GetMapSetForMap(NumId mapId) => new NumId(1L);
+            public override MapGridViewItem GetMapItem(NumId mapId) => null;
+            public override MapGridViewItem GetMapItemAsync(NumId mapId) => null;
+        }
+
+        /// <summary>A closed list (a form's, over the window's model) no longer answers the model's pins.</summary>
+        [Fact]
+        public void ADisposedListLeavesTheModelsPinsAlone()
+        {
+            var set = new NumId(1L);
+            var model = new LoadedMaps();
+            model.UpdateMapCache(set, new MapItemList
+            {
+                Maps = new List<MapGridViewItem> { new MapGridViewItem(new NumId(1L), "chr1", set, "genome", "bp", 0, 6000), new MapGridViewItem(new NumId(2L), "chr2", set, "genome", "bp", 0, 4000) },
+                TotalCount = 2,
+            });
+            var list = new MapGridViewControl { Model = model };
+            list.CreateControl();
+            list.SelectMapSet(set);
+            list.Dispose();
+
+            model.SetMapPinned(new NumId(2L), true);
+            Assert.True(model.IsMapPinned(new NumId(2L)));
+        }
+    }
+}
