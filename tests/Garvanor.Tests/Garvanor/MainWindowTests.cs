@@ -46,6 +46,10 @@ namespace Garvanor.Tests.Garvanor
             {
                 made = new Control();
                 made.CreateControl();
+                // as Main has it, an exception that leaves a message's handler is reported (here on
+                // the console) and the messages go on: without a handler Mono shows a dialog that
+                // waits for a user, and ends the process on a second exception
+                Application.ThreadException += (s, e) => Console.Error.WriteLine("The window's thread: " + e.Exception);
                 ready.Set();
                 Application.Run();
             }) { IsBackground = true };
