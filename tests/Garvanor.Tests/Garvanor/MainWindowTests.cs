@@ -25,8 +25,8 @@ using global::Garvanor.Launch;
 namespace Garvanor.Tests.Garvanor
 {
     /// <summary>
-    /// The window tests' steps: run on the window's thread, wait while the window's messages run, and
-    /// reach a part's members.
+    /// The window tests' steps: the window's thread, wait while the window's messages run, and reach
+    /// a part's members.
     /// </summary>
     public static class WindowSteps
     {
@@ -57,15 +57,6 @@ namespace Garvanor.Tests.Garvanor
             ui.Start();
             ready.Wait();
             return made;
-        }
-
-        /// <summary>Runs the steps on the window's thread, where the tests run (OnTheWindowThread).</summary>
-        public static void On(Action steps)
-        {
-            if (windowThread.InvokeRequired)
-                windowThread.Invoke(steps);
-            else
-                steps();
         }
 
         /// <summary>Hands the steps to the window's thread, to run after the messages before them.</summary>
@@ -128,17 +119,15 @@ namespace Garvanor.Tests.Garvanor
         public MainWindowFixture()
         {
             BehindTheChecks();
-            On(() =>
-            {
-                var shown = false;
-                Form = new MainForm();
-                Form.Shown += (s, e) => shown = true;
-                Form.Show();
-                WindowSteps.WaitFor(() => shown);
-            });
+            var shown = false;
+            Form = new MainForm();
+            Form.Shown += (s, e) => shown = true;
+            Form.Show();
+            WindowSteps.WaitFor(() => shown);
         }
 
-        public void On(Action test) => WindowSteps.On(test);
+        /// <summary>Runs the test's steps; the tests already run on the window's thread (OnTheWindowThread).</summary>
+        public void On(Action test) => test();
 
         public void Dispose() => On(() => { Form.ForceExit = true; Form.Close(); });
     }

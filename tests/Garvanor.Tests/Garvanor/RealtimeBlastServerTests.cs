@@ -107,46 +107,40 @@ namespace Garvanor.Tests.Garvanor
         [Fact]
         public void AQueryCutFromChr2IsBlastedOntoChr2()
         {
-            On(() =>
-            {
-                Blast(">cut\n" + Cut(2, 1000, 300));
+            Blast(">cut\n" + Cut(2, 1000, 300));
 
-                var hsp = FirstHit(h => true);
-                Assert.Equal("chr2", hsp.MapName);
-                Assert.Equal(1001, hsp.SubjectStart1);
-                Assert.Equal(100, hsp.PercentIdentity, 1);
-            });
+            var hsp = FirstHit(h => true);
+            Assert.Equal("chr2", hsp.MapName);
+            Assert.Equal(1001, hsp.SubjectStart1);
+            Assert.Equal(100, hsp.PercentIdentity, 1);
         }
 
         /// <summary>A run saved from its results, then another run: Show Saved BLAST Results opens the first again.</summary>
         [Fact]
         public void ASavedRunReopensWithItsHits()
         {
-            On(() =>
-            {
-                var saved = Hades.Get<BlastResultsController>();
-                Blast(">first\n" + Cut(2, 1000, 300));
-                FirstHit(h => h.MapName == "chr2");
-                WaitFor(() => Find(Results, "buttonSave").Enabled);
-                Find(Results, "buttonSave").PerformClick();
-                WaitFor(() => !saved.Busy && saved.GetBlastResultsList().Any(m => m.Queries.ContainsKey("first") && !m.Temporary));
-                Blast(">second\n" + Cut(1, 3000, 200));
-                FirstHit(h => h.MapName == "chr1");
+            var saved = Hades.Get<BlastResultsController>();
+            Blast(">first\n" + Cut(2, 1000, 300));
+            FirstHit(h => h.MapName == "chr2");
+            WaitFor(() => Find(Results, "buttonSave").Enabled);
+            Find(Results, "buttonSave").PerformClick();
+            WaitFor(() => !saved.Busy && saved.GetBlastResultsList().Any(m => m.Queries.ContainsKey("first") && !m.Temporary));
+            Blast(">second\n" + Cut(1, 3000, 200));
+            FirstHit(h => h.MapName == "chr1");
 
-                WhenShown<BlastManagerResultsForm>(f =>
-                {
-                    var grid = f.Controls.Find("grid", true).OfType<QuickSearchGridEx>().First();
-                    grid.SelectedItems = ((IEnumerable)grid.Items).Cast<object>()
-                        .Where(i => ((string)i.GetType().GetProperty("QuerySingleLine").GetValue(i)).StartsWith(">first")).Take(1).ToList();
-                    if (!Find(f, "buttonOpen").Enabled) return false;
-                    Find(f, "buttonOpen").PerformClick();
-                    return true;
-                });
-                Find(Results, "buttonSavedResults").PerformClick();
-                Assert.Equal(1001, FirstHit(h => h.MapName == "chr2").SubjectStart1);
-                foreach (var meta in saved.GetBlastResultsList().Where(m => m.Queries.ContainsKey("first")).ToList())
-                    saved.DeleteBlastResultAsync(meta);
+            WhenShown<BlastManagerResultsForm>(f =>
+            {
+                var grid = f.Controls.Find("grid", true).OfType<QuickSearchGridEx>().First();
+                grid.SelectedItems = ((IEnumerable)grid.Items).Cast<object>()
+                    .Where(i => ((string)i.GetType().GetProperty("QuerySingleLine").GetValue(i)).StartsWith(">first")).Take(1).ToList();
+                if (!Find(f, "buttonOpen").Enabled) return false;
+                Find(f, "buttonOpen").PerformClick();
+                return true;
             });
+            Find(Results, "buttonSavedResults").PerformClick();
+            Assert.Equal(1001, FirstHit(h => h.MapName == "chr2").SubjectStart1);
+            foreach (var meta in saved.GetBlastResultsList().Where(m => m.Queries.ContainsKey("first")).ToList())
+                saved.DeleteBlastResultAsync(meta);
         }
 
         /// <summary>
@@ -156,26 +150,23 @@ namespace Garvanor.Tests.Garvanor
         [Fact]
         public void DisplayMapShowsTheRunsHitsOnTheirMap()
         {
-            On(() =>
+            Blast(">cut\n" + Cut(2, 1000, 300));
+            FirstHit(h => true);
+            var map = Field<BlastMapSetControl>(Results, "blastMapSetControl").SelectedMaps.Single(m => m.Map != null);
+            var info = new ShowMapInfo(map.Map) { HighlightMapNode = false, MapExtents = new IntervalD(1000, 1300) };
+            foreach (TrackModel track in map.CreateTrackModels())
             {
-                Blast(">cut\n" + Cut(2, 1000, 300));
-                FirstHit(h => true);
-                var map = Field<BlastMapSetControl>(Results, "blastMapSetControl").SelectedMaps.Single(m => m.Map != null);
-                var info = new ShowMapInfo(map.Map) { HighlightMapNode = false, MapExtents = new IntervalD(1000, 1300) };
-                foreach (TrackModel track in map.CreateTrackModels())
-                {
-                    ((BlastRunTrackModel)track).BlastDetailsModel = Field<BlastHitDetailsController>(Results, "controller").Model;
-                    info.ExtraTracks.Add(track);
-                }
-                new StageBehindTheCheck().ShowMap(info);
+                ((BlastRunTrackModel)track).BlastDetailsModel = Field<BlastHitDetailsController>(Results, "controller").Model;
+                info.ExtraTracks.Add(track);
+            }
+            new StageBehindTheCheck().ShowMap(info);
 
-                Plate plate = null;
-                WaitFor(() => (plate = MainForm.MapStage.GetDisplayedPlates().FirstOrDefault())?.IsLoaded == true);
-                var hits = plate.GetTracks().OfType<BlastRunTrack>().Single();
-                Assert.Equal(4999, plate.Model.MaxCoord); // db/seed.sql: chr2 ends at 4999
-                Assert.InRange(plate.GetCurrentZoomInterval().Length, 300, 400);
-                Assert.False(Field<object>(hits, "helper").GetType().GetProperty("IsEmpty").GetValue(Field<object>(hits, "helper")) is true);
-            });
+            Plate plate = null;
+            WaitFor(() => (plate = MainForm.MapStage.GetDisplayedPlates().FirstOrDefault())?.IsLoaded == true);
+            var hits = plate.GetTracks().OfType<BlastRunTrack>().Single();
+            Assert.Equal(4999, plate.Model.MaxCoord); // db/seed.sql: chr2 ends at 4999
+            Assert.InRange(plate.GetCurrentZoomInterval().Length, 300, 400);
+            Assert.False(Field<object>(hits, "helper").GetType().GetProperty("IsEmpty").GetValue(Field<object>(hits, "helper")) is true);
         }
     }
 }

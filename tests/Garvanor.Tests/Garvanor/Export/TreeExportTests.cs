@@ -37,36 +37,33 @@ namespace Garvanor.Tests.Garvanor.Export
         [Fact]
         public void WritesEachTabsSeededRowsToTheChosenFile()
         {
-            global::Garvanor.Tests.Garvanor.WindowSteps.On(() =>
+            var files = new List<string>();
+            try
             {
-                var files = new List<string>();
-                try
+                Hades.Get<ExportFormLauncher>().Show(new NumId(1L), "Arabidopsis genome");
+                using (var form = Application.OpenForms.OfType<ExportForm>().Single())
                 {
-                    Hades.Get<ExportFormLauncher>().Show(new NumId(1L), "Arabidopsis genome");
-                    using (var form = Application.OpenForms.OfType<ExportForm>().Single())
+                    var tabs = (XtraTabControl)Field(form, "tabControlTrackModels");
+                    Until(() => tabs.TabPages.Count > 0 && !((Control)Field(form, "spinner")).Visible);
+                    foreach (var page in new[] { "Markers", "Genes", "QTLs", "Scaffolds" }.Select(n => tabs.TabPages.Single(p => p.Text == n)).ToList())
                     {
-                        var tabs = (XtraTabControl)Field(form, "tabControlTrackModels");
-                        Until(() => tabs.TabPages.Count > 0 && !((Control)Field(form, "spinner")).Visible);
-                        foreach (var page in new[] { "Markers", "Genes", "QTLs", "Scaffolds" }.Select(n => tabs.TabPages.Single(p => p.Text == n)).ToList())
-                        {
-                            tabs.SelectedTabPage = page;
-                            var options = All(page).OfType<ExportOptionsControl>().Single();
-                            Until(() => options.TotalRows > 0);
-                            files.Add(options.ExportFilePath = Path.Combine(Path.GetTempPath(), "export-" + Guid.NewGuid() + ".csv"));
-                            ((DevExpress.XtraEditors.SimpleButton)Field(options, "buttonStartOrCancelExport")).PerformClick();
-                            Until(() => File.Exists(files.Last()) && !options.IsExportingToFile);
-                        }
+                        tabs.SelectedTabPage = page;
+                        var options = All(page).OfType<ExportOptionsControl>().Single();
+                        Until(() => options.TotalRows > 0);
+                        files.Add(options.ExportFilePath = Path.Combine(Path.GetTempPath(), "export-" + Guid.NewGuid() + ".csv"));
+                        ((DevExpress.XtraEditors.SimpleButton)Field(options, "buttonStartOrCancelExport")).PerformClick();
+                        Until(() => File.Exists(files.Last()) && !options.IsExportingToFile);
                     }
-                    Assert.Contains("\"At_snp_101\"", File.ReadAllText(files[0]));
-                    Assert.Contains("\"500\",\"1400\",\"+\"", File.ReadAllText(files[1]));
-                    Assert.Contains("\"qFT2.1\"", File.ReadAllText(files[2]));
-                    Assert.Contains("\"1201\",\"1800\",\"scf_1\"", File.ReadAllText(files[3]));
                 }
-                finally
-                {
-                    files.ForEach(File.Delete);
-                }
-            });
+                Assert.Contains("\"At_snp_101\"", File.ReadAllText(files[0]));
+                Assert.Contains("\"500\",\"1400\",\"+\"", File.ReadAllText(files[1]));
+                Assert.Contains("\"qFT2.1\"", File.ReadAllText(files[2]));
+                Assert.Contains("\"1201\",\"1800\",\"scf_1\"", File.ReadAllText(files[3]));
+            }
+            finally
+            {
+                files.ForEach(File.Delete);
+            }
         }
     }
 }

@@ -35,26 +35,23 @@ namespace Garvanor.Tests.Garvanor.Forms
     /// </summary>
     public class SearchWindowFixture : IDisposable
     {
-        public MainForm Form { get; private set; }
+        public readonly MainForm Form;
 
         public SearchWindowFixture()
         {
             MainWindowFixture.BehindTheChecks();
-            On(() =>
-            {
-                Form = new MainForm();
-                global::Garvanor.Program.InitializeSynchronizationContext(Form);
-                Form.Show();
-                Application.DoEvents();
-            });
+            Form = new MainForm();
+            global::Garvanor.Program.InitializeSynchronizationContext(Form);
+            Form.Show();
+            Application.DoEvents();
         }
 
-        public void Dispose() => On(() =>
+        public void Dispose()
         {
             Form.Dispose();
             // the queues' completions run inline again for the tests that follow, as before the window
             global::Qualara.Threading.QualaraTaskQueue.SyncContext = null;
-        });
+        }
     }
 
     /// <summary>
@@ -104,14 +101,14 @@ namespace Garvanor.Tests.Garvanor.Forms
 
         public SearchAndDetailsTests(SearchWindowFixture fixture) => window = fixture.Form;
 
-        public void Dispose() => On(() =>
+        public void Dispose()
         {
             foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f != window).ToList())
                 f.Close();
             foreach (Plate plate in MainForm.MapStage.GetDisplayedPlates().ToList())
                 MainForm.MapStage.SetMapPinned(plate.MapId, false);
             Call(MainForm.MapStage, "RemoveUnpinnedMaps", true, true);
-        });
+        }
 
         private static IEnumerable<Control> All(Control c) => c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(All(x)));
 
@@ -189,107 +186,98 @@ namespace Garvanor.Tests.Garvanor.Forms
         [Fact]
         public void MarkerNameSearchListsTheSeededMarkerAndItsDetailsNameItsMap()
         {
-            On(() =>
+            using (var form = OpenSearch(0))
             {
-                using (var form = OpenSearch(0))
-                {
-                    var view = Field<MarkerSearchControl>(form, "markerQtlSearchControl");
-                    var hit = Assert.IsType<global::NorveRel.Search.MarkerSearchHit>(Assert.Single(Search(view, "At_snp_101")));
-                    Assert.Equal("chr1", hit.MapName);
+                var view = Field<MarkerSearchControl>(form, "markerQtlSearchControl");
+                var hit = Assert.IsType<global::NorveRel.Search.MarkerSearchHit>(Assert.Single(Search(view, "At_snp_101")));
+                Assert.Equal("chr1", hit.MapName);
 
-                    using (var details = ClickLink<MarkerDetailsForm>(view, "DisplayName"))
-                    {
-                        WaitFor(() => Text(details, "textBoxMapOrganism") != "");
-                        Assert.Equal("Arabidopsis thaliana (Col-0)", Text(details, "textBoxMapOrganism"));
-                        Assert.Equal("Arabidopsis genome", Text(details, "textBoxMapSet"));
-                        Assert.Equal("chr1", Text(details, "textBoxMap"));
-                    }
+                using (var details = ClickLink<MarkerDetailsForm>(view, "DisplayName"))
+                {
+                    WaitFor(() => Text(details, "textBoxMapOrganism") != "");
+                    Assert.Equal("Arabidopsis thaliana (Col-0)", Text(details, "textBoxMapOrganism"));
+                    Assert.Equal("Arabidopsis genome", Text(details, "textBoxMapSet"));
+                    Assert.Equal("chr1", Text(details, "textBoxMap"));
                 }
-            });
+            }
         }
 
         [Fact]
         public void GeneNameSearchListsTheSeededGeneAndItsDetailsShowNameExpressionAndTheSamplesAnalysis()
         {
-            On(() =>
+            using (var form = OpenSearch(1))
             {
-                using (var form = OpenSearch(1))
+                var view = Field<AnnotationSearchControl>(form, "annotationSearchControl");
+                var hit = Assert.IsType<global::NorveRel.Search.AnnotSearchHit>(Assert.Single(Search(view, "AtGH1")));
+                Assert.Equal("AtGH1", hit.QualifierValue);
+                // no column of the hit list stays blank
+                Assert.All(Field<QuickSearchGridEx>(view, "grid").Fields.Cast<global::Qualara.GUI.QuickSearchGrid.FieldInfo>(),
+                    f => Assert.NotEmpty(hit.GetType().GetProperty(f.PropertyName).GetValue(hit)?.ToString() ?? ""));
+
+                using (var details = ClickLink<AnnotDetailsForm>(view, "QualifierValue"))
                 {
-                    var view = Field<AnnotationSearchControl>(form, "annotationSearchControl");
-                    var hit = Assert.IsType<global::NorveRel.Search.AnnotSearchHit>(Assert.Single(Search(view, "AtGH1")));
-                    Assert.Equal("AtGH1", hit.QualifierValue);
-                    // no column of the hit list stays blank
-                    Assert.All(Field<QuickSearchGridEx>(view, "grid").Fields.Cast<global::Qualara.GUI.QuickSearchGrid.FieldInfo>(),
-                        f => Assert.NotEmpty(hit.GetType().GetProperty(f.PropertyName).GetValue(hit)?.ToString() ?? ""));
+                    WaitFor(() => Text(details, "textBoxGeneName") != "");
+                    Assert.Equal("AtGH1", Text(details, "textBoxGeneName"));
+                    var expression = Field<XtraTabPage>(details, "xtraTabPageExpression");
+                    WaitFor(() => expression.PageVisible);
+                    var organs = Field<AtGenExpressControl>(details, "atGenExpressControl").ExpressionData;
+                    Assert.Equal(new[] { "flower", "leaf" }, organs.Keys.ToArray());
 
-                    using (var details = ClickLink<AnnotDetailsForm>(view, "QualifierValue"))
-                    {
-                        WaitFor(() => Text(details, "textBoxGeneName") != "");
-                        Assert.Equal("AtGH1", Text(details, "textBoxGeneName"));
-                        var expression = Field<XtraTabPage>(details, "xtraTabPageExpression");
-                        WaitFor(() => expression.PageVisible);
-                        var organs = Field<AtGenExpressControl>(details, "atGenExpressControl").ExpressionData;
-                        Assert.Equal(new[] { "flower", "leaf" }, organs.Keys.ToArray());
-
-                        // the RNA-seq tab's Analysis opens the analysis of its samples
-                        var rnaSeq = Field<XtraTabPage>(details, "xtraTabPageRnaSeq");
-                        ((XtraTabControl)rnaSeq.Parent).SelectedTabPage = rnaSeq;
-                        WaitFor(() => Field<DataGridView>(details, "dataGridViewExpression").Rows.Count == 2);
-                        int? samples = null;
-                        WhenShown(f => f is ExpressionAnalysisForm, f => samples = ((ExpressionAnalysisForm)f).expressionAnalysisControl.Items?.Count);
-                        Field<SimpleButton>(details, "buttonAnalysis").PerformClick();
-                        Assert.Equal(2, samples);
-                    }
+                    // the RNA-seq tab's Analysis opens the analysis of its samples
+                    var rnaSeq = Field<XtraTabPage>(details, "xtraTabPageRnaSeq");
+                    ((XtraTabControl)rnaSeq.Parent).SelectedTabPage = rnaSeq;
+                    WaitFor(() => Field<DataGridView>(details, "dataGridViewExpression").Rows.Count == 2);
+                    int? samples = null;
+                    WhenShown(f => f is ExpressionAnalysisForm, f => samples = ((ExpressionAnalysisForm)f).expressionAnalysisControl.Items?.Count);
+                    Field<SimpleButton>(details, "buttonAnalysis").PerformClick();
+                    Assert.Equal(2, samples);
                 }
-            });
+            }
         }
 
         [Fact]
         public void QtlNameSearchListsTheSeededQtlAndItsDetailsOpenTheTraitBrowser()
         {
-            On(() =>
+            using (var form = OpenSearch(2))
             {
-                using (var form = OpenSearch(2))
+                var view = Field<QtlSearchTabControl>(form, "qtlSearchTabControl");
+                Assert.Single(Search(view, "qPH1.1"));
+
+                using (var details = ClickLink<QtlDetailsForm>(view, "DisplayName"))
                 {
-                    var view = Field<QtlSearchTabControl>(form, "qtlSearchTabControl");
-                    Assert.Single(Search(view, "qPH1.1"));
+                    WaitFor(() => Text(details, "textBoxQtlName") != "");
+                    Assert.Equal("qPH1.1", Text(details, "textBoxQtlName"));
+                    Assert.Equal("Arabidopsis genome", Text(details, "textBoxMapSet"));
+                    // the QTL's qualifiers reach their table's page
+                    var table = All(details).OfType<global::LandaNor.QualifierDispTable>().Single(t => t.Name == "tableQualifier");
+                    WaitFor(() => Field<string>(table, "tempHtmlFile") != null);
+                    Assert.Contains("0.18", System.IO.File.ReadAllText(Field<string>(table, "tempHtmlFile")));
 
-                    using (var details = ClickLink<QtlDetailsForm>(view, "DisplayName"))
+                    // the trait's link opens the trait ontology browser with the QTL's trait and its details,
+                    // whose Show In QTL Browser opens the QTL tab's search with the seed's study
+                    var trait = All(details).OfType<global::Garvanor.Controls.QTL.TraitBrowser>().Single();
+                    var tree = Field<global::TorleNex.Tree.QuickSearchTreeEx>(trait, "tree");
+                    WaitFor(() => (tree.Items as IList)?.Count == 2);
+                    string picked = null;
+                    WhenShown(f => f is TraitOntologyBrowserForm, f =>
                     {
-                        WaitFor(() => Text(details, "textBoxQtlName") != "");
-                        Assert.Equal("qPH1.1", Text(details, "textBoxQtlName"));
-                        Assert.Equal("Arabidopsis genome", Text(details, "textBoxMapSet"));
-                        // the QTL's qualifiers reach their table's page
-                        var table = All(details).OfType<global::LandaNor.QualifierDispTable>().Single(t => t.Name == "tableQualifier");
-                        WaitFor(() => Field<string>(table, "tempHtmlFile") != null);
-                        Assert.Contains("0.18", System.IO.File.ReadAllText(Field<string>(table, "tempHtmlFile")));
-
-                        // the trait's link opens the trait ontology browser with the QTL's trait and its details,
-                        // whose Show In QTL Browser opens the QTL tab's search with the seed's study
-                        var trait = All(details).OfType<global::Garvanor.Controls.QTL.TraitBrowser>().Single();
-                        var tree = Field<global::TorleNex.Tree.QuickSearchTreeEx>(trait, "tree");
-                        WaitFor(() => (tree.Items as IList)?.Count == 2);
-                        string picked = null;
-                        WhenShown(f => f is TraitOntologyBrowserForm, f =>
-                        {
-                            picked = ((TraitOntologyBrowserForm)f).SelectedTerm?.Name;
-                            var term = All(f).OfType<TraitTermDetailControl>().Single();
-                            WaitFor(() => Text(term, "textName") == "plant height");
-                            Field<SimpleButton>(term, "buttonShowInQtlBrowser").PerformClick();
-                            WaitFor(() => Field<QtlGraphControl>(window, "qtlGraphControl").QtlSearchForm?.Visible == true);
-                            Assert.True(term.Visible && All(f).OfType<global::Garvanor.Controls.QTL.TraitBrowser>().Single().Visible);
-                        });
-                        typeof(global::TorleNex.Tree.QuickSearchTreeEx).GetMethod("OnCellLinkClicked", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(tree,
-                            new object[] { new global::TorleNex.Common.CellLinkClickedEventArgs(tree.Fields[0], ((IList)tree.Items)[1], 0) });
-                        Assert.Equal("plant height", picked);
-                        Assert.True(trait.Visible);
-                        var search = Field<QtlGraphControl>(window, "qtlGraphControl").QtlSearchForm;
-                        Assert.True(MainForm.IsQtlTabActive());
-                        Assert.Equal("Seed QTL study", Assert.Single(search.Model.Studies).StudyName);
-                        search.Hide();
-                    }
+                        picked = ((TraitOntologyBrowserForm)f).SelectedTerm?.Name;
+                        var term = All(f).OfType<TraitTermDetailControl>().Single();
+                        WaitFor(() => Text(term, "textName") == "plant height");
+                        Field<SimpleButton>(term, "buttonShowInQtlBrowser").PerformClick();
+                        WaitFor(() => Field<QtlGraphControl>(window, "qtlGraphControl").QtlSearchForm?.Visible == true);
+                        Assert.True(term.Visible && All(f).OfType<global::Garvanor.Controls.QTL.TraitBrowser>().Single().Visible);
+                    });
+                    typeof(global::TorleNex.Tree.QuickSearchTreeEx).GetMethod("OnCellLinkClicked", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(tree,
+                        new object[] { new global::TorleNex.Common.CellLinkClickedEventArgs(tree.Fields[0], ((IList)tree.Items)[1], 0) });
+                    Assert.Equal("plant height", picked);
+                    Assert.True(trait.Visible);
+                    var search = Field<QtlGraphControl>(window, "qtlGraphControl").QtlSearchForm;
+                    Assert.True(MainForm.IsQtlTabActive());
+                    Assert.Equal("Seed QTL study", Assert.Single(search.Model.Studies).StudyName);
+                    search.Hide();
                 }
-            });
+            }
         }
 
         /// <summary>
@@ -299,26 +287,23 @@ namespace Garvanor.Tests.Garvanor.Forms
         [Fact]
         public void AGeneHitsDetailsShowItsUnsplicedSequenceCdsAndProtein()
         {
-            On(() =>
+            using (var form = OpenSearch(1))
             {
-                using (var form = OpenSearch(1))
+                var view = Field<AnnotationSearchControl>(form, "annotationSearchControl");
+                Search(view, "AtGH1");
+                using (var details = ClickLink<AnnotDetailsForm>(view, "QualifierValue"))
                 {
-                    var view = Field<AnnotationSearchControl>(form, "annotationSearchControl");
-                    Search(view, "AtGH1");
-                    using (var details = ClickLink<AnnotDetailsForm>(view, "QualifierValue"))
-                    {
-                        Field<XtraTabControl>(details, "tabControlTop").SelectedTabPage = Field<XtraTabPage>(details, "xtraTabPageCds");
-                        Func<string, string> text = box => Field<global::Qualara.GUI.HugeTextBox.HugeTextBox>(details, box).Core.GetText() ?? "";
-                        WaitFor(() => text("hugeTextProtein").StartsWith(">") && text("hugeTextUnsplicedSequence").StartsWith(">"));
-                        var blast = Field<global::Garvanor.Controls.Blast.RunBlastButton>(details, "runBlastButton").AnyTextBox;
-                        Assert.Equal("", blast.SelectedText);
-                        Assert.Equal(text("hugeTextCdsSequence"), blast.Text);
-                        Assert.StartsWith(">AtGH1", blast.Text);
-                        // the protein's header names the gene as the other tabs' headers do
-                        Assert.StartsWith(">AtGH1", text("hugeTextProtein"));
-                    }
+                    Field<XtraTabControl>(details, "tabControlTop").SelectedTabPage = Field<XtraTabPage>(details, "xtraTabPageCds");
+                    Func<string, string> text = box => Field<global::Qualara.GUI.HugeTextBox.HugeTextBox>(details, box).Core.GetText() ?? "";
+                    WaitFor(() => text("hugeTextProtein").StartsWith(">") && text("hugeTextUnsplicedSequence").StartsWith(">"));
+                    var blast = Field<global::Garvanor.Controls.Blast.RunBlastButton>(details, "runBlastButton").AnyTextBox;
+                    Assert.Equal("", blast.SelectedText);
+                    Assert.Equal(text("hugeTextCdsSequence"), blast.Text);
+                    Assert.StartsWith(">AtGH1", blast.Text);
+                    // the protein's header names the gene as the other tabs' headers do
+                    Assert.StartsWith(">AtGH1", text("hugeTextProtein"));
                 }
-            });
+            }
         }
 
         /// <summary>
@@ -328,54 +313,48 @@ namespace Garvanor.Tests.Garvanor.Forms
         [Fact]
         public void TheExpressionTabsSampleFormListsTheSamplesAndGetExpressionDrawsTheirValues()
         {
-            On(() =>
+            Field<XtraTabControl>(window, "tabControlMain").SelectedTabPage = Field<XtraTabPage>(window, "tabPageExpression");
+            var control = global::Garvanor.Controls.Expression.ExpressionControl.MainInstance;
+            var mapSets = Field<ComboBox>(control, "dropdownMapSets");
+            WaitFor(() => mapSets.Items.Count > 1);
+            mapSets.SelectedIndex = 1;
+            SampleSearchForm form = null;
+            WaitFor(() => (form = Application.OpenForms.OfType<SampleSearchForm>().FirstOrDefault()) != null);
+            var grid = Field<global::Qualara.GUI.QuickSearchGrid.QuickSearchPanel>(form, "quickSearchPanel").QuickSearchGrid;
+            WaitFor(() => grid.SortedItems.Count == 2 && Field<ListBox>(control, "listBoxChroms").Items.Count == 2);
+            foreach (object sample in grid.SortedItems)
             {
-                Field<XtraTabControl>(window, "tabControlMain").SelectedTabPage = Field<XtraTabPage>(window, "tabPageExpression");
-                var control = global::Garvanor.Controls.Expression.ExpressionControl.MainInstance;
-                var mapSets = Field<ComboBox>(control, "dropdownMapSets");
-                WaitFor(() => mapSets.Items.Count > 1);
-                mapSets.SelectedIndex = 1;
-                SampleSearchForm form = null;
-                WaitFor(() => (form = Application.OpenForms.OfType<SampleSearchForm>().FirstOrDefault()) != null);
-                var grid = Field<global::Qualara.GUI.QuickSearchGrid.QuickSearchPanel>(form, "quickSearchPanel").QuickSearchGrid;
-                WaitFor(() => grid.SortedItems.Count == 2 && Field<ListBox>(control, "listBoxChroms").Items.Count == 2);
-                foreach (object sample in grid.SortedItems)
-                {
-                    grid.SelectedItems = new[] { sample };
-                    Field<SimpleButton>(Field<AddRemoveItemsControl>(form, "addRemoveItemsControl"), "buttonAdd").PerformClick();
-                }
+                grid.SelectedItems = new[] { sample };
+                Field<SimpleButton>(Field<AddRemoveItemsControl>(form, "addRemoveItemsControl"), "buttonAdd").PerformClick();
+            }
 
-                Field<SimpleButton>(control, "buttonExpression").PerformClick();
-                var graph = Field<global::Garvanor.Controls.Expression.ExprChromsGraphControl>(control, "exprChromsGraphControl");
-                WaitFor(() => graph.Model != null);
-                var lanes = graph.Model.Chroms.Values.Single().LaneModels.Cast<global::Garvanor.Tracks.Quant.ExprChromLaneModel>();
-                Assert.Equal(new[] { "leaf_1", "flower_1" }, lanes.Select(l => l.SampleItem.SampleName));
-                Assert.Equal(new[] { 4.7f, 6.2f, 7.7f }, lanes.First().GeneExpression.Select(g => g.ExpressionValue));
-            });
+            Field<SimpleButton>(control, "buttonExpression").PerformClick();
+            var graph = Field<global::Garvanor.Controls.Expression.ExprChromsGraphControl>(control, "exprChromsGraphControl");
+            WaitFor(() => graph.Model != null);
+            var lanes = graph.Model.Chroms.Values.Single().LaneModels.Cast<global::Garvanor.Tracks.Quant.ExprChromLaneModel>();
+            Assert.Equal(new[] { "leaf_1", "flower_1" }, lanes.Select(l => l.SampleItem.SampleName));
+            Assert.Equal(new[] { 4.7f, 6.2f, 7.7f }, lanes.First().GeneExpression.Select(g => g.ExpressionValue));
         }
 
         /// <summary>A gene hit's Display shows its map on the stage, zoomed to the gene.</summary>
         [Fact]
         public void AGeneHitsDisplayShowsItsMapZoomedToTheGene()
         {
-            On(() =>
+            using (var form = OpenSearch(1))
             {
-                using (var form = OpenSearch(1))
-                {
-                    var view = Field<AnnotationSearchControl>(form, "annotationSearchControl");
-                    view.GetType().GetField("mapStage", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(view, new StageBehindTheCheck());
-                    Search(view, "AtGH1");
-                    var rows = All(Field<QuickSearchGridEx>(view, "grid")).OfType<DataGridView>().First();
-                    rows.CurrentCell = rows.Rows[0].Cells.Cast<DataGridViewCell>().First(c => c.Visible);
-                    Field<SimpleButton>(view, "buttonDisplay").PerformClick();
+                var view = Field<AnnotationSearchControl>(form, "annotationSearchControl");
+                view.GetType().GetField("mapStage", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(view, new StageBehindTheCheck());
+                Search(view, "AtGH1");
+                var rows = All(Field<QuickSearchGridEx>(view, "grid")).OfType<DataGridView>().First();
+                rows.CurrentCell = rows.Rows[0].Cells.Cast<DataGridViewCell>().First(c => c.Visible);
+                Field<SimpleButton>(view, "buttonDisplay").PerformClick();
 
-                    Plate plate = null;
-                    WaitFor(() => (plate = MainForm.MapStage.GetDisplayedPlates().SingleOrDefault()) != null && plate.IsLoaded);
-                    Assert.Equal("chr1", plate.MapItem.MapName);
-                    var shown = plate.GetCurrentZoomInterval();
-                    Assert.True(shown.Start <= 500 && shown.End >= 1400 && shown.Length < plate.Model.MaxCoord - plate.Model.MinCoord);
-                }
-            });
+                Plate plate = null;
+                WaitFor(() => (plate = MainForm.MapStage.GetDisplayedPlates().SingleOrDefault()) != null && plate.IsLoaded);
+                Assert.Equal("chr1", plate.MapItem.MapName);
+                var shown = plate.GetCurrentZoomInterval();
+                Assert.True(shown.Start <= 500 && shown.End >= 1400 && shown.Length < plate.Model.MaxCoord - plate.Model.MinCoord);
+            }
         }
 
         /// <summary>A click on a marker, a QTL or a cytoband on the stage opens its details.</summary>
@@ -385,29 +364,23 @@ namespace Garvanor.Tests.Garvanor.Forms
         [InlineData(2L, "Cytobands", "Cytoband 2p11")]
         public void AnElementOnTheStageOpensItsDetails(long mapId, string trackName, string title)
         {
-            On(() =>
-            {
-                var track = Show(mapId).GetTracks().Single(t => t.Model?.Name == trackName);
-                var elements = track.GetType().GetProperty("Elements", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.GetValue(track) as IEnumerable;
-                ClickOn((elements ?? track.GetElementListCopy()).Cast<AbstractBaseElement>().Last());
-                WaitFor(() => Application.OpenForms.Cast<Form>().Any(f => f.Text == title));
-            });
+            var track = Show(mapId).GetTracks().Single(t => t.Model?.Name == trackName);
+            var elements = track.GetType().GetProperty("Elements", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.GetValue(track) as IEnumerable;
+            ClickOn((elements ?? track.GetElementListCopy()).Cast<AbstractBaseElement>().Last());
+            WaitFor(() => Application.OpenForms.Cast<Form>().Any(f => f.Text == title));
         }
 
         /// <summary>A click on a gene on the stage opens its details, whose spliced sequence loads.</summary>
         [Fact]
         public void AGeneOnTheStageOpensItsDetailsWithItsSequence()
         {
-            On(() =>
-            {
-                var genes = Show(1).GetTracks().Single(t => t.Model?.Name == "Genes");
-                ClickOn(Field<AnnotElement[]>(genes, "annotElements").First());
-                AnnotDetailsForm details = null;
-                WaitFor(() => (details = Application.OpenForms.OfType<AnnotDetailsForm>().FirstOrDefault()) != null && Text(details, "textBoxGeneName") == "AtGH1");
-                Field<XtraTabControl>(details, "tabControlTop").SelectedTabPage = Field<XtraTabPage>(details, "xtraTabPageSpliced");
-                var spliced = Field<global::Qualara.GUI.HugeTextBox.HugeTextBox>(details, "hugeTextSplicedSequence");
-                WaitFor(() => spliced.Core.GetText()?.StartsWith(">AtGH1") == true);
-            });
+            var genes = Show(1).GetTracks().Single(t => t.Model?.Name == "Genes");
+            ClickOn(Field<AnnotElement[]>(genes, "annotElements").First());
+            AnnotDetailsForm details = null;
+            WaitFor(() => (details = Application.OpenForms.OfType<AnnotDetailsForm>().FirstOrDefault()) != null && Text(details, "textBoxGeneName") == "AtGH1");
+            Field<XtraTabControl>(details, "tabControlTop").SelectedTabPage = Field<XtraTabPage>(details, "xtraTabPageSpliced");
+            var spliced = Field<global::Qualara.GUI.HugeTextBox.HugeTextBox>(details, "hugeTextSplicedSequence");
+            WaitFor(() => spliced.Core.GetText()?.StartsWith(">AtGH1") == true);
         }
 
         /// <summary>
@@ -417,22 +390,19 @@ namespace Garvanor.Tests.Garvanor.Forms
         [Fact]
         public void AnEmptyKeywordOffersNoSearchAndAnEmptyMapIdGetsTheFormsMessage()
         {
-            On(() =>
+            using (var form = OpenSearch(0))
             {
-                using (var form = OpenSearch(0))
-                {
-                    var field = Field<SearchField>(Field<MarkerSearchControl>(form, "markerQtlSearchControl"), "searchField");
-                    Assert.False(Field<SimpleButton>(field, "buttonSearch").Enabled);
+                var field = Field<SearchField>(Field<MarkerSearchControl>(form, "markerQtlSearchControl"), "searchField");
+                Assert.False(Field<SimpleButton>(field, "buttonSearch").Enabled);
 
-                    Field<XtraTabControl>(form, "tabControl").SelectedTabPageIndex = 3;
-                    var map = Field<MapSearchControl>(form, "mapSearchControl1");
-                    object[] texts = null;
-                    WhenShown(f => f.GetType().Name == "MessageBoxForm",
-                        f => texts = f.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic).Select(x => x.GetValue(f)).ToArray());
-                    Field<SimpleButton>(map, "buttonSearch").PerformClick();
-                    Assert.Contains("Cannot parse ID", texts);
-                }
-            });
+                Field<XtraTabControl>(form, "tabControl").SelectedTabPageIndex = 3;
+                var map = Field<MapSearchControl>(form, "mapSearchControl1");
+                object[] texts = null;
+                WhenShown(f => f.GetType().Name == "MessageBoxForm",
+                    f => texts = f.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic).Select(x => x.GetValue(f)).ToArray());
+                Field<SimpleButton>(map, "buttonSearch").PerformClick();
+                Assert.Contains("Cannot parse ID", texts);
+            }
         }
 
         /// <summary>
@@ -442,20 +412,17 @@ namespace Garvanor.Tests.Garvanor.Forms
         [Fact]
         public void QtlTabSearchListsTheStudyMapSetAndShowMapsDrawsItsChromosomes()
         {
-            On(() =>
-            {
-                MainForm.ActivateQtlTab(true);
-                var graph = Field<QtlGraphControl>(window, "qtlGraphControl");
-                var search = graph.QtlSearchForm;
-                Assert.True(MainForm.IsQtlTabActive() && search.Visible);
-                var study = Assert.Single(search.Model.Studies);
-                Assert.Equal(new[] { "Arabidopsis genome" }, study.MapSets.Select(m => m.MapSetName));
+            MainForm.ActivateQtlTab(true);
+            var graph = Field<QtlGraphControl>(window, "qtlGraphControl");
+            var search = graph.QtlSearchForm;
+            Assert.True(MainForm.IsQtlTabActive() && search.Visible);
+            var study = Assert.Single(search.Model.Studies);
+            Assert.Equal(new[] { "Arabidopsis genome" }, study.MapSets.Select(m => m.MapSetName));
 
-                search.Controls.OfType<SimpleButton>().Single(b => b.Text == "Show Maps").PerformClick();
-                var chroms = Field<Panel>(graph, "panelGraphs");
-                WaitFor(() => chroms.Controls.Count == 2);
-                search.Hide();
-            });
+            search.Controls.OfType<SimpleButton>().Single(b => b.Text == "Show Maps").PerformClick();
+            var chroms = Field<Panel>(graph, "panelGraphs");
+            WaitFor(() => chroms.Controls.Count == 2);
+            search.Hide();
         }
     }
 }
