@@ -60,8 +60,14 @@ namespace Garvanor.Forms
             }
             // each study lists the map sets that hold its QTLs (none when it has no mapped QTL)
             var mapSets = studies.Count == 0 ? null : QtlDao.GetStudyMapSets(studies.Select(s => s.StudyId).ToList());
+            // and its traits with their QTL counts, which the studies grid shows as columns
+            var traitsByStudy = data.AllStudyTraits.ToLookup(st => st.StudyId);
             foreach (var study in studies)
+            {
                 study.MapSets = mapSets.TryGetValue(study.StudyId, out var list) ? list : new List<NorveRel.CommonModels.MapSetTreeItem>();
+                study.QtlCountByTrait = traitsByStudy[study.StudyId].ToDictionary(st => st.TraitId, st => st.QtlCount);
+                study.TraitIds = study.QtlCountByTrait.Keys.ToList();
+            }
             Model = new QtlStudiesModel
             {
                 TraitOntologyModel = traitModel,

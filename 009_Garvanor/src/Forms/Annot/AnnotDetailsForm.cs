@@ -1405,8 +1405,6 @@ namespace Garvanor.Forms.Annot
                             polyN = r.PolyN;
                         }
 
-                        errorMessageController.AddErrors(r.AnnotErrors);
-
                         DisplaySplicedSequence();
                         DisplayProtein();
                         UpdateOverlappingGenesComboBox();

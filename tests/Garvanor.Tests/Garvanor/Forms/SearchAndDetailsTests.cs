@@ -275,6 +275,10 @@ namespace Garvanor.Tests.Garvanor.Forms
                     var search = Field<QtlGraphControl>(window, "qtlGraphControl").QtlSearchForm;
                     Assert.True(MainForm.IsQtlTabActive());
                     Assert.Equal("Seed QTL study", Assert.Single(search.Model.Studies).StudyName);
+                    // the studies grid counts the study's QTLs of each of its traits
+                    var rows = All(search).OfType<DataGridView>().Single(g => g.Columns[0].HeaderText == "Study");
+                    Assert.Equal(new[] { "flowering time\nQTLs 1", "plant height\nQTLs 1" }, rows.Columns.Cast<DataGridViewColumn>()
+                        .Where(c => c.HeaderText.EndsWith("QTLs")).Select(c => c.HeaderText + " " + rows.Rows[0].Cells[c.Index].FormattedValue));
                     search.Hide();
                 }
             }
@@ -296,6 +300,9 @@ namespace Garvanor.Tests.Garvanor.Forms
                     Field<XtraTabControl>(details, "tabControlTop").SelectedTabPage = Field<XtraTabPage>(details, "xtraTabPageCds");
                     Func<string, string> text = box => Field<global::Qualara.GUI.HugeTextBox.HugeTextBox>(details, box).Core.GetText() ?? "";
                     WaitFor(() => text("hugeTextProtein").StartsWith(">") && text("hugeTextUnsplicedSequence").StartsWith(">"));
+                    // the validator's three errors, counted once though the validation and the sequence load both validate
+                    WaitFor(() => Field<global::TorleNex.ErrorMessageController.ErrorMessageController>(details, "errorMessageController").NoErrorText != "Validating...");
+                    Assert.Equal("3 errors", Text(details, "hyperlinkLabelControlErrors"));
                     var blast = Field<global::Garvanor.Controls.Blast.RunBlastButton>(details, "runBlastButton").AnyTextBox;
                     Assert.Equal("", blast.SelectedText);
                     Assert.Equal(text("hugeTextCdsSequence"), blast.Text);
