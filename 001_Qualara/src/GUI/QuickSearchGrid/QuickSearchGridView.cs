@@ -1027,10 +1027,8 @@ namespace Qualara.GUI.QuickSearchGrid
                     {
                         Name = columnName,
                         HeaderText = field.Caption ?? field.PropertyName,
-                        LinkBehavior = LinkBehavior.AlwaysUnderline,
                         UseColumnTextForLinkValue = false
                     };
-                    SetColumnLinkColor((DataGridViewLinkColumn) col);
                 }
 
                 // The column binds to the DataView column of the same name, as produced by
@@ -1045,6 +1043,12 @@ namespace Qualara.GUI.QuickSearchGrid
                 }
 
                 columns.Add(col);
+                // Mono's link column takes its link settings only once it is in a grid.
+                if (col is DataGridViewLinkColumn linkCol)
+                {
+                    linkCol.LinkBehavior = LinkBehavior.AlwaysUnderline;
+                    SetColumnLinkColor(linkCol);
+                }
             }
 
             // Ensure columns are displayed in the right order.

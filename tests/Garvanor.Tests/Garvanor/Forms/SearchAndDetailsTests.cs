@@ -308,10 +308,10 @@ namespace Garvanor.Tests.Garvanor.Forms
 
         /// <summary>
         /// The Expression tab's map set opens the sample form with the map set's samples; Get
-        /// Expression draws the values of the samples added from it.
+        /// Expression draws the values of the samples added from it; MDS Plot opens their plot.
         /// </summary>
         [Fact]
-        public void TheExpressionTabsSampleFormListsTheSamplesAndGetExpressionDrawsTheirValues()
+        public void TheExpressionTabsSampleFormListsTheSamplesGetExpressionDrawsTheirValuesAndMdsPlotOpens()
         {
             Field<XtraTabControl>(window, "tabControlMain").SelectedTabPage = Field<XtraTabPage>(window, "tabPageExpression");
             var control = global::Garvanor.Controls.Expression.ExpressionControl.MainInstance;
@@ -334,6 +334,13 @@ namespace Garvanor.Tests.Garvanor.Forms
             var lanes = graph.Model.Chroms.Values.Single().LaneModels.Cast<global::Garvanor.Tracks.Quant.ExprChromLaneModel>();
             Assert.Equal(new[] { "leaf_1", "flower_1" }, lanes.Select(l => l.SampleItem.SampleName));
             Assert.Equal(new[] { 4.7f, 6.2f, 7.7f }, lanes.First().GeneExpression.Select(g => g.ExpressionValue));
+
+            Field<SimpleButton>(control, "buttonShowMds").PerformClick();
+            using (var mds = Application.OpenForms.OfType<global::Garvanor.Forms.NGS.MdsForm>().Single())
+            {
+                WaitFor(() => mds.MdsPlot.MdsPoints?.Count == 2);
+                Assert.Equal(new[] { "leaf_1", "flower_1" }, mds.MdsPlot.MdsPoints.Select(p => p.Label));
+            }
         }
 
         /// <summary>A gene hit's Display shows its map on the stage, zoomed to the gene.</summary>
