@@ -417,6 +417,7 @@ namespace Garvanor.Elements
             {
                 return;
             }
+            float width = Width;
             foreach (TrackModel trackModel in info.ExtraTracks?.Where(m => GetTrack(m) == null).ToList() ?? new List<TrackModel>())
             {
                 lock (Model.SyncRoot)
@@ -439,6 +440,11 @@ namespace Garvanor.Elements
                 {
                     ShowHideTrack(track.Model, true);
                 }
+            }
+            // the tracks it shows now widen it: the plates are arranged again, as PopulatePlate arranges a loaded plate
+            if (Width != width && !info.SuppressAutoArrange)
+            {
+                (DrawingControl as MapStage)?.AutoArrangeIfNeeded();
             }
             if (info.ZoomRegion != null)
             {
