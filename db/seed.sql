@@ -106,39 +106,41 @@ INSERT INTO organism_config (organism_id, map_set_id, app_feature, config_key, c
   (2, NULL, 'ANNOTATION_SEARCH', 'GeneName', 'gene', NULL),
   (2, NULL, 'ANNOTATION_SEARCH', 'GeneFunction', 'product', NULL);
 
+-- A minus-strand gene is stored start > end (its exons, CDS and group too), as AnnotDb.InsertGdnaAnnot
+-- writes it and the loaders read its strand.
 INSERT INTO gdna_annot (annot_id, run_id, genome_dna_id, track_id, method, strand, annot_start, annot_end, cds_start, cds_end, is_active, is_wrong, transcript_id) VALUES
   (1, 1, 1, 2, 'AT_GENES', '+', 500, 1400, 530, 1370, 1, 0, 1),
-  (2, 1, 1, 2, 'AT_GENES', '-', 2000, 3200, 2030, 3170, 1, 0, 2),
+  (2, 1, 1, 2, 'AT_GENES', '-', 3200, 2000, 3170, 2030, 1, 0, 2),
   (3, 1, 1, 2, 'AT_GENES', '+', 3800, 4600, 3830, 4570, 1, 0, 3),
   (4, 1, 2, 5, 'AT_GENES', '+', 1000, 2200, 1030, 2170, 1, 0, 4),
   (5, 1, 3, 8, 'BR_GENES', '+', 600, 1500, 630, 1470, 1, 0, 5),
-  (6, 1, 3, 8, 'BR_GENES', '-', 2100, 3300, 2130, 3270, 1, 0, 6),
+  (6, 1, 3, 8, 'BR_GENES', '-', 3300, 2100, 3270, 2130, 1, 0, 6),
   (7, 1, 4, 10, 'BR_GENES', '+', 900, 2100, 930, 2070, 1, 0, 7);
 
 INSERT INTO gdna_annot_frag (annot_id, frag_no, frag_type, start_pos, end_pos, strand) VALUES
   (1, 1, 'exon', 500, 890, '+'),
   (1, 2, 'exon', 1010, 1400, '+'),
-  (2, 1, 'exon', 2000, 2540, '-'),
-  (2, 2, 'exon', 2660, 3200, '-'),
+  (2, 1, 'exon', 3200, 2660, '-'),
+  (2, 2, 'exon', 2540, 2000, '-'),
   (3, 1, 'exon', 3800, 4140, '+'),
   (3, 2, 'exon', 4260, 4600, '+'),
   (4, 1, 'exon', 1000, 1540, '+'),
   (4, 2, 'exon', 1660, 2200, '+'),
   (5, 1, 'exon', 600, 990, '+'),
   (5, 2, 'exon', 1110, 1500, '+'),
-  (6, 1, 'exon', 2100, 2640, '-'),
-  (6, 2, 'exon', 2760, 3300, '-'),
+  (6, 1, 'exon', 3300, 2760, '-'),
+  (6, 2, 'exon', 2640, 2100, '-'),
   (7, 1, 'exon', 900, 1440, '+'),
   (7, 2, 'exon', 1560, 2100, '+');
 
 -- One gene group a gene model: the multi-map view's and Find Synteny's plot read genes as groups.
 INSERT INTO gdna_annot_group (group_id, primary_annot_id, primary_name, start_pos, end_pos, track_id) VALUES
   (10901, 1, 'AtGH1', 500, 1400, 2),
-  (10902, 2, 'AtFT1', 2000, 3200, 2),
+  (10902, 2, 'AtFT1', 3200, 2000, 2),
   (10903, 3, 'AtDW1', 3800, 4600, 2),
   (10904, 4, 'AtCO2', 1000, 2200, 5),
   (10905, 5, 'BrGH1', 600, 1500, 8),
-  (10906, 6, 'BrFT1', 2100, 3300, 8),
+  (10906, 6, 'BrFT1', 3300, 2100, 8),
   (10907, 7, 'BrCO2', 900, 2100, 10);
 
 INSERT INTO genbank_annot_qualifier (annot_id, qualifier, value) VALUES

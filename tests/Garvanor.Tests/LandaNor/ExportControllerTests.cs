@@ -67,7 +67,7 @@ namespace Garvanor.Tests.LandaNor
 
                     Assert.True(finished.Wait(TimeSpan.FromSeconds(60)));
                     Assert.Null(done.Error);
-                    Assert.Equal("Start,End\r\n500,1400\r\n2000,3200\r\n3800,4600\r\n", File.ReadAllText(file));
+                    Assert.Equal("Start,End\r\n500,1400\r\n3200,2000\r\n3800,4600\r\n", File.ReadAllText(file));
                     // the controller's own model keeps its preview bounds
                     Assert.Equal(first, controller.Model.Preferences.ExportRequest.StartId);
                 }

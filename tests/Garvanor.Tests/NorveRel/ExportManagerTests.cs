@@ -52,7 +52,7 @@ namespace Garvanor.Tests.NorveRel
                     Assert.True(finished.Wait(TimeSpan.FromSeconds(60)));
                     Assert.Null(done.Error);
                     Assert.True(done.IsComplete());
-                    Assert.Equal("Start,End,Strand,ExonCount,SplicedSeqLength\r\n500,1400,+,2,782\r\n2000,3200,-,2,1082\r\n3800,4600,+,2,682\r\n", File.ReadAllText(file));
+                    Assert.Equal("Start,End,Strand,ExonCount,SplicedSeqLength\r\n500,1400,+,2,782\r\n3200,2000,-,2,1082\r\n3800,4600,+,2,682\r\n", File.ReadAllText(file));
                     Assert.Single(manager.FinishedExportToFileTasks);
                 }
             }

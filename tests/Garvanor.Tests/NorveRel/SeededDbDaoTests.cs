@@ -78,6 +78,21 @@ namespace Garvanor.Tests.NorveRel
         }
 
         [Fact]
+        public void MinusStrandGeneLoadsOnItsStrandOnTheTrackAndInItsSequence()
+        {
+            // AtFT1: strand '-' over 2000..3200 of chr1, on the Genes track 2
+            var map = new QualaraDbMapDao { QualaraDbFactory = factory }.GetGridViewItems(new NumId(1L)).Maps[0];
+            var plate = new QualaraDbPlateDao { QualaraDbFactory = factory }.RefinePlateData(new PlateData { MapItem = map },
+                new[] { new NumId(2L) }, LoadPlateOptions.HighResTracks, LoadPlateOptions.None, null, null);
+            var gene = new QualaraDbAnnotDao { QualaraDbFactory = factory }.LoadAnnotProperties(
+                LoadAnnotOptions.Exons | LoadAnnotOptions.UnsplicedSequence | LoadAnnotOptions.UnsplicedSequenceDna, LoadAnnotOptions.None, new NumId(2L));
+
+            var onTrack = ((AnnotTrackData)plate.TrackData[new NumId(2L)]).Annots.Single(g => g.GeneNo == new NumId(2L));
+            Assert.Equal(ORI.OPP, onTrack.Span.Ori);
+            Assert.Equal(EvvoLia.Sequence.Dna.Complement(GenomeSequence(1L).Substring(1999, 1201)), gene.UnsplicedSequence.UnsplicedDna.ToString().ToUpperInvariant());
+        }
+
+        [Fact]
         public void GeneLabelCarriesTheConfiguredNameAndFunction()
         {
             var dao = new QualaraDbAnnotDao { QualaraDbFactory = factory };

@@ -30,7 +30,7 @@ namespace Garvanor.Tests.NorveRel
 
                 Assert.Equal(new[] { "an1", "an2", "an3", "an4" }, annots.Select(a => a.UniqueId));
                 Assert.All(annots, a => Assert.Equal((int)SolrItemType.ANNOTATION, a.ItemType));
-                Assert.Equal(new[] { 500, 2000, 3800, 1000 }, annots.Select(a => a.Start.Value));
+                Assert.Equal(new[] { 500, 3200, 3800, 1000 }, annots.Select(a => a.Start.Value));
                 Assert.Equal(4, dao.GetItemsCount(SolrItemType.ANNOTATION, mapSets, null, null, null));
 
                 var byId = annots.ToDictionary(a => a.ItemId);
