@@ -1270,8 +1270,8 @@ namespace Garvanor.Controls.MultiMap {
         /// Rebuilds ConnectorSets from the current reference, chosen lines and neighbour
         /// declarations. Sets whose lines left the view, or whose connectors or neighbour
         /// connectors are off, are dropped and their pending tasks cancelled. Null values stand for
-        /// wanted but not yet computed sets. The result is CLEARBLAST only when something was
-        /// dropped. Callers hold SyncRoot.
+        /// wanted but not yet computed sets. The result is Features | Connectors only when
+        /// something was dropped. Callers hold SyncRoot.
         /// </summary>
         private MultiMapUpdate RebuildConnectors(IDictionary<ConnectorSetKey, ConnectorSetKey> newNeighbors = null) {
             newNeighbors = newNeighbors ?? neighborLines;
@@ -1333,7 +1333,7 @@ namespace Garvanor.Controls.MultiMap {
                     newSets[key] = kvp.Value;
                 } else {
                     keysToCancel.Add(key);
-                    update = MultiMapUpdate.Features;
+                    update = MultiMapUpdate.Features | MultiMapUpdate.Connectors;
                 }
             }
 
@@ -1584,7 +1584,7 @@ namespace Garvanor.Controls.MultiMap {
                         }
 
                         // If connectors found, notify listener about them
-                        var update = MultiMapUpdate.Features;
+                        var update = MultiMapUpdate.Features | MultiMapUpdate.Connectors;
                         lock (SyncRoot) {
                             var connectorSet = tuple.Item1;
                             var key = new ConnectorSetKey(connectorSet.FromLine, connectorSet.ToLine);

@@ -172,7 +172,7 @@ namespace Garvanor.Controls.MultiMap
       if (!Equals(enableRibbons, _enableRibbons))
       {
         _enableRibbons = enableRibbons;
-        updateFlags |= MultiMapUpdate.RibbonOptions;
+        updateFlags |= MultiMapUpdate.Ribbons | MultiMapUpdate.RibbonOptions;
         optionsChanged = true;
       }
       if (optionsChanged)
@@ -267,7 +267,7 @@ namespace Garvanor.Controls.MultiMap
           connectorSet.Ribbons = result.Ribbons;
           connectorSet.NoiseConnectors = result.Noise;
 
-          return MultiMapUpdate.DisplayedLines;
+          return MultiMapUpdate.Ribbons;
         }
       }, CreateClusterConnectorsTask(key, 1), false);
     }
