@@ -11,8 +11,8 @@ using Garvanor.Tracks;
 
 namespace Garvanor.Controls
 {
-	/// <summary>A point or size in floats, as a bookmark stores it.</summary>
-	public struct Point2DF
+	/// <summary>A point or size in floats, as a bookmark stores it: a class, as the JSON serializer writes a struct as its type name.</summary>
+	public class Point2DF
 	{
 		public Point2DF(float x, float y)
 		{
@@ -48,7 +48,7 @@ namespace Garvanor.Controls
 	/// </summary>
 	public class MapStageBookmarkState : IBookmarkState, IStreamSerializable
 	{
-		public Point2DF? StageLocation { get; set; }
+		public Point2DF StageLocation { get; set; }
 		public IList<PlateBookmarkState> PlateStates { get; set; }
 
 		public void WriteBytes(Stream outputStream)

@@ -79,7 +79,9 @@ namespace Garvanor.Controls.Bookmarks {
 
 	        destImage = new Bitmap(destRect.Width, destRect.Height);
 
-	        destImage.SetResolution(image.HorizontalResolution, image.VerticalResolution);
+	        // Mono's GDI+ gives a new bitmap no resolution (0 dpi), which SetResolution refuses.
+	        if (image.HorizontalResolution > 0 && image.VerticalResolution > 0)
+	            destImage.SetResolution(image.HorizontalResolution, image.VerticalResolution);
 
 	        using (var graphics = Graphics.FromImage(destImage))
 	        {
