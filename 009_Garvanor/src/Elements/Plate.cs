@@ -260,6 +260,7 @@ namespace Garvanor.Elements
             }
             foreach (TrackModel trackModel in trackModels)
             {
+                trackModel.MapModel = Model;
                 Track track = TrackLoadUtils.CreateTrack(this, trackModel);
                 if (track != null)
                 {
