@@ -396,6 +396,8 @@ INSERT INTO sample (sample_id, sample_name, tissue, stage, individual_id) VALUES
   (1, 'leaf_1', 'leaf', 'rosette', 'P1'),
   (2, 'flower_1', 'flower', 'bolting', 'P1');
 
+-- flower_1 lies 3.2 above leaf_1 but for transcript 3, whose spread (2.5) passes the MDS plot's
+-- minimum sigma of 2, so the two samples get points apart.
 INSERT INTO gene_expression (sample_id, transcript_id, norm_value) VALUES
   (1, 1, 4.7),
   (1, 2, 6.2),
@@ -406,7 +408,7 @@ INSERT INTO gene_expression (sample_id, transcript_id, norm_value) VALUES
   (1, 7, 13.7),
   (2, 1, 7.9),
   (2, 2, 9.4),
-  (2, 3, 10.9),
+  (2, 3, 12.7),
   (2, 4, 12.4),
   (2, 5, 13.9),
   (2, 6, 15.4),

@@ -315,7 +315,8 @@ namespace Garvanor.Tests.Garvanor.Forms
 
         /// <summary>
         /// The Expression tab's map set opens the sample form with the map set's samples; Get
-        /// Expression draws the values of the samples added from it; MDS Plot opens their plot.
+        /// Expression draws the values of the samples added from it; MDS Plot opens their plot,
+        /// the two apart.
         /// </summary>
         [Fact]
         public void TheExpressionTabsSampleFormListsTheSamplesGetExpressionDrawsTheirValuesAndMdsPlotOpens()
@@ -347,6 +348,8 @@ namespace Garvanor.Tests.Garvanor.Forms
             {
                 WaitFor(() => mds.MdsPlot.MdsPoints?.Count == 2);
                 Assert.Equal(new[] { "leaf_1", "flower_1" }, mds.MdsPlot.MdsPoints.Select(p => p.Label));
+                // the two samples lie apart on the plot
+                Assert.InRange(Math.Abs(mds.MdsPlot.MdsPoints[0].X2 - mds.MdsPlot.MdsPoints[1].X2), 1, mds.MdsPlot.Width);
             }
         }
 
