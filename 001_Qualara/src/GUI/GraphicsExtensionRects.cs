@@ -63,8 +63,8 @@ namespace Qualara.GUI
         }
 
         /// <summary>
-        /// Writes the text turned a quarter turn clockwise, to read downwards. With anchorTop it
-        /// starts at (x, y) and runs down, else it ends there.
+        /// Writes the text turned a quarter turn clockwise, to read downwards, right of x. With
+        /// anchorTop it starts at (x, y) and runs down, else it ends there.
         /// </summary>
         public static void DrawVerticalString(this Graphics g, string text, Font font, Brush brush, int x, int y, bool anchorTop)
         {
@@ -73,12 +73,9 @@ namespace Qualara.GUI
             {
                 g.TranslateTransform(x, y);
                 g.RotateTransform(90);
-                using (var format = new StringFormat())
-                {
-                    format.Alignment = anchorTop ? StringAlignment.Near : StringAlignment.Far;
-                    format.LineAlignment = anchorTop ? StringAlignment.Near : StringAlignment.Far;
-                    g.DrawString(text, font, brush, 0, 0, format);
-                }
+                // The turn puts the text's top on its right: drawn one line up, it stands right of x.
+                var size = g.MeasureString(text, font);
+                g.DrawString(text, font, brush, anchorTop ? 0 : -size.Width, -size.Height);
             }
             finally
             {
