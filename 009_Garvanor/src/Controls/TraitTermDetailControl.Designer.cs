@@ -89,6 +89,7 @@ namespace Garvanor.Controls {
             // 
             // groupControlParents
             // 
+            this.groupControlParents.AutoSize = true;
             this.tableLayoutMain.SetColumnSpan(this.groupControlParents, 2);
             this.groupControlParents.Controls.Add(this.gridTraitParents);
             this.groupControlParents.Dock = System.Windows.Forms.DockStyle.Fill;
@@ -247,6 +248,7 @@ namespace Garvanor.Controls {
             // 
             // groupControlSynonyms
             // 
+            this.groupControlSynonyms.AutoSize = true;
             this.groupControlSynonyms.Controls.Add(this.gridSynonyms);
             this.groupControlSynonyms.Dock = System.Windows.Forms.DockStyle.Fill;
             this.groupControlSynonyms.Location = new System.Drawing.Point(3, 263);
@@ -276,6 +278,7 @@ namespace Garvanor.Controls {
             // 
             // groupControlChildren
             // 
+            this.groupControlChildren.AutoSize = true;
             this.tableLayoutMain.SetColumnSpan(this.groupControlChildren, 2);
             this.groupControlChildren.Controls.Add(this.gridTraitChildren);
             this.groupControlChildren.Dock = System.Windows.Forms.DockStyle.Fill;
@@ -306,6 +309,7 @@ namespace Garvanor.Controls {
             // 
             // groupControlOtherRelationships
             // 
+            this.groupControlOtherRelationships.AutoSize = true;
             this.tableLayoutMain.SetColumnSpan(this.groupControlOtherRelationships, 2);
             this.groupControlOtherRelationships.Controls.Add(this.gridOtherRelationships);
             this.groupControlOtherRelationships.Dock = System.Windows.Forms.DockStyle.Fill;
@@ -336,6 +340,7 @@ namespace Garvanor.Controls {
             // 
             // groupControlDbXRefs
             // 
+            this.groupControlDbXRefs.AutoSize = true;
             this.groupControlDbXRefs.Controls.Add(this.gridTermXRefs);
             this.groupControlDbXRefs.Dock = System.Windows.Forms.DockStyle.Fill;
             this.groupControlDbXRefs.Location = new System.Drawing.Point(267, 263);

@@ -168,6 +168,17 @@ namespace DevExpress.XtraEditors
         public BorderStyles BorderStyle { get; set; }
         public AppearanceObject Appearance { get; } = new AppearanceObject();
         public UserLookAndFeel LookAndFeel { get; } = new UserLookAndFeel(null);
+
+        /// <summary>The preferred size of the child that fills the group, in the group's frame (Mono's GroupBox
+        /// takes that child's bounds, below the caption, and adds the caption again: an AutoSize group grew at each layout).</summary>
+        public override Size GetPreferredSize(Size proposedSize)
+        {
+            Control fill = null;
+            foreach (Control c in Controls) if (c.Dock == DockStyle.Fill) fill = c;
+            if (fill == null) return base.GetPreferredSize(proposedSize);
+            Size frame = Size - DisplayRectangle.Size;
+            return fill.GetPreferredSize(proposedSize - frame) + frame;
+        }
     }
 
     public class SimpleButtonImageOptions
@@ -197,6 +208,16 @@ namespace DevExpress.XtraEditors
 
         /// <summary>The size that shows the whole text and image.</summary>
         public Size CalcBestSize() => GetPreferredSize(Size.Empty);
+
+        /// <summary>Mono's Button draws its text only where a whole line fits the button less 4 px a side (none in a
+        /// 20 px button at 8.25 pt); then the text is drawn here, on one line, centred and clipped.</summary>
+        protected override void OnPaint(PaintEventArgs e)
+        {
+            base.OnPaint(e);
+            if (Image != null || ClientSize.Height - Padding.Vertical - 8 >= TextRenderer.MeasureText(e.Graphics, Text, Font).Height) return;
+            TextRenderer.DrawText(e.Graphics, Text, Font, ClientRectangle, Enabled ? ForeColor : SystemColors.GrayText,
+                TextFormatFlags.SingleLine | TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis);
+        }
         public AppearanceObject Appearance { get; } = new AppearanceObject();
         public UserLookAndFeel LookAndFeel { get; } = new UserLookAndFeel(null);
         public IStyleController StyleController { get; set; }

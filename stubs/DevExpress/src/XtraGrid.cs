@@ -53,6 +53,10 @@ namespace DevExpress.XtraGrid
             RowHeadersWidth = 24;
             BackgroundColor = SystemColors.Window;
             BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
+            // Mono keeps a grid scrolled past the rows that it had no room for, when they fit and its scroll bar
+            // goes (the first rows out of view, no bar to bring them back): they show from the first again.
+            var bar = Controls.OfType<VScrollBar>().First();
+            bar.VisibleChanged += (s, e) => { if (!bar.Visible && bar.Value > 0) { bar.Value = 0; OnResize(EventArgs.Empty); } };
         }
 
         public ViewRepositoryCollection ViewCollection { get; }

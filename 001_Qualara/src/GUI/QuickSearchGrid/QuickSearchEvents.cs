@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.Windows.Forms;
 
 namespace Qualara.GUI.QuickSearchGrid
@@ -61,6 +62,25 @@ namespace Qualara.GUI.QuickSearchGrid
         public DoubleBufferedDataGridView()
         {
             DoubleBuffered = true;
+        }
+
+        /// <summary>
+        /// A text cell that does not wrap draws its text on one line, clipped to the cell (Mono draws it
+        /// only where a whole line fits the cell less 4 px: none in a 15 px row at 8.25 pt).
+        /// </summary>
+        protected override void OnCellPainting(DataGridViewCellPaintingEventArgs e)
+        {
+            base.OnCellPainting(e);
+            if (e.Handled || e.RowIndex < 0 || e.ColumnIndex < 0 || !(this[e.ColumnIndex, e.RowIndex] is DataGridViewTextBoxCell) || e.CellStyle.WrapMode == DataGridViewTriState.True)
+                return;
+            e.Paint(e.ClipBounds, e.PaintParts & ~DataGridViewPaintParts.ContentForeground);
+            int align = (int)e.CellStyle.Alignment;
+            TextFormatFlags flags = TextFormatFlags.SingleLine | TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix
+                | ((align & 0x222) != 0 ? TextFormatFlags.HorizontalCenter : (align & 0x444) != 0 ? TextFormatFlags.Right : TextFormatFlags.Left);
+            bool selected = (e.State & DataGridViewElementStates.Selected) != 0;
+            TextRenderer.DrawText(e.Graphics, e.FormattedValue as string, e.CellStyle.Font, Rectangle.Inflate(e.CellBounds, -2, 0),
+                selected ? e.CellStyle.SelectionForeColor : e.CellStyle.ForeColor, flags);
+            e.Handled = true;
         }
     }
 

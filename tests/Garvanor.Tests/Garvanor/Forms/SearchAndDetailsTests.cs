@@ -281,6 +281,34 @@ namespace Garvanor.Tests.Garvanor.Forms
         }
 
         /// <summary>
+        /// The trait browser lays out a term's relations that have data inside its table, each grid with
+        /// all its rows in view: plant trait's two children, then plant height's parent and synonym.
+        /// </summary>
+        [Fact]
+        public void TheTraitBrowserShowsTheRelationsThatHaveData()
+        {
+            var terms = Hades.Get<global::NorveRel.Qtl.IQtlDao>().GetTraitOntologyModel().GetTerms().Values;
+            using (var form = new TraitOntologyBrowserForm { SelectedTerm = terms.Single(t => t.Name == "plant trait") })
+            {
+                form.Show(window);
+                var details = All(form).OfType<TraitTermDetailControl>().Single();
+                var table = Field<TableLayoutPanel>(details, "tableLayoutMain");
+                Func<Rectangle, Control, bool> inView = (r, c) => r.Height > 0 && r.Top >= c.RectangleToScreen(c.ClientRectangle).Top && r.Bottom <= c.RectangleToScreen(c.ClientRectangle).Bottom;
+                foreach (var (name, grids) in new[] { ("plant trait", new[] { "gridTraitChildren" }), ("plant height", new[] { "gridTraitParents", "gridSynonyms" }) })
+                {
+                    form.SelectedTerm = terms.Single(t => t.Name == name);
+                    WaitFor(() => Text(details, "textName") == name);
+                    foreach (string grid in grids)
+                    {
+                        var rows = All(Field<Control>(details, grid)).OfType<DataGridView>().Single();
+                        WaitFor(() => Enumerable.Range(0, rows.RowCount).Select(i => rows.RectangleToScreen(rows.GetRowDisplayRectangle(i, false)))
+                            .Count(r => inView(r, rows) && inView(r, table)) == (name == "plant trait" ? 2 : 1));
+                    }
+                }
+            }
+        }
+
+        /// <summary>
         /// A gene hit's details fill the Unspliced, CDS and Protein tabs, and the CDS tab's Run BLAST
         /// (after its licence-session check, which stays in force) takes the CDS.
         /// </summary>
