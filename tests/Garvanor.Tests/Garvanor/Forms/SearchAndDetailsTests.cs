@@ -378,6 +378,13 @@ namespace Garvanor.Tests.Garvanor.Forms
                 Assert.Equal(new[] { "leaf_1", "flower_1" }, mds.MdsPlot.MdsPoints.Select(p => p.Label));
                 // the two samples lie apart on the plot
                 Assert.InRange(Math.Abs(mds.MdsPlot.MdsPoints[0].X2 - mds.MdsPlot.MdsPoints[1].X2), 1, mds.MdsPlot.Width);
+                // and its caption reads down the plot's left edge, inside it
+                var plot = mds.MdsPlot.Points3DControl;
+                using (var image = new Bitmap(plot.Width, plot.Height))
+                {
+                    plot.DrawToBitmap(image, new Rectangle(Point.Empty, plot.Size));
+                    Assert.Contains(Enumerable.Range(0, 15 * 40), i => image.GetPixel(4 + i % 15, 5 + i / 15).GetBrightness() < 0.8);
+                }
             }
         }
 
