@@ -5,6 +5,7 @@ using DevExpress.XtraBars;
 using DevExpress.XtraEditors;
 using Qualara;
 using NorveRel.Session;
+using Garvanor.Controls;
 using Garvanor.Controls.Bookmarks;
 using Garvanor.Elements.Connector;
 using Garvanor.Elements.Tracks;
@@ -44,8 +45,15 @@ namespace Garvanor
 			Hades.ConfigureMenuBar(barMainMenu);
 			var bookmarks = Hades.Get<BookmarkMgmtController>();
 			bookmarks.RegisterHost(mapStage);
+			bookmarks.RegisterHost(MultiMapStage);
 			var bookmarkMenu = new BookmarkMenuBuilder(barSubItemBookmarks.ItemLinks, this);
 			bookmarkMenu.ChangeActiveHost(mapStage);
+			// the menu makes and lists the bookmarks of the stage on the tab shown
+			tabControlMain.SelectedPageChanged += (s, e) =>
+			{
+				bookmarkMenu.ChangeActiveHost(e.Page == tabPageMultiMap ? (IBookmarkHost)MultiMapStage : mapStage);
+				bookmarkMenu.UpdateBookmarksMenu();
+			};
 			bookmarks.AttachView(bookmarkMenu);
 		}
 

@@ -317,6 +317,38 @@ namespace Garvanor.Tests.Garvanor
         }
 
         /// <summary>
+        /// On the Multi Map tab the Bookmarks menu is the multi-map stage's, and a multi-map bookmark
+        /// (chr1's and A01's marker lines) opens its lines again.
+        /// </summary>
+        [Fact]
+        public void TheBookmarksMenuOnTheMultiMapTabIsTheMultiMapsAndItsBookmarksOpenTheirLines()
+        {
+            window.On(() =>
+            {
+                var menu = Field<BarSubItem>("barSubItemBookmarks");
+                var controller = Hades.Get<IMultiMapController>();
+                MainForm.ActivateMultiMapTab();
+                try
+                {
+                    WindowSteps.WaitFor(() => menu.ItemLinks.Any(l => l.Caption == "MultiMap Bookmarks"));
+                    var state = new MultiMapBookmarkState { VarietyLines = new[] { 1L, 7L }.Select(id => new VarietyLineState { LineId = new NumId(id) }).ToList() };
+                    Exception failed = null;
+                    Hades.Get<global::Garvanor.Controls.Bookmarks.BookmarkMgmtController>().RestoreBookmark(
+                        new global::NorveRel.Bookmarks.Bookmark { Category = form.MultiMapStage.BookmarkCategory, Label = "chr1 vs. 1 map(s)", BookmarkState = state }, null, (b, e) => failed = e);
+                    WindowSteps.WaitFor(() => failed != null || controller.DisplayedLines?.Count == 2);
+                    Assert.Null(failed);
+                    Assert.Equal(new[] { "chr1", "A01" }, controller.DisplayedLines.Select(l => l.MapName));
+                }
+                finally
+                {
+                    controller.ReplaceLines(null, new System.Collections.Generic.List<IVarietyLine>());
+                    WindowSteps.WaitFor(() => controller.DisplayedLines.Count == 0 && !controller.Busy);
+                    MainForm.ActivateMapAlignTab();
+                }
+            });
+        }
+
+        /// <summary>
         /// Export Marker Details: pasted names get their details, and the positions tab's tree
         /// offers the map sets that hold them.
         /// </summary>
