@@ -78,11 +78,23 @@ namespace Garvanor.Launch
 					// has updated all its views, since closing leaves the controller.
 					searchSeen = false;
 					if (IsHandleCreated)
-						BeginInvoke((Action)Close);
+						BeginInvoke((Action)CloseWhenEnabled);
 					else
 						Dispose();
 				}
 			});
+		}
+
+		/// <summary>
+		/// Mono ignores Close on a form that a modal dialog has disabled (the search form showing
+		/// the hits): the form then closes once it is enabled again.
+		/// </summary>
+		private void CloseWhenEnabled()
+		{
+			if (Enabled)
+				Close();
+			else
+				EnabledChanged += (s, e) => { if (Enabled) Close(); };
 		}
 
 		private void ShowArguments(string rawArguments, IEnumerable<KeyValuePair<string, string>> arguments, string error)

@@ -217,7 +217,8 @@ namespace Garvanor.Tests.Garvanor
                 handler.OnArgumentsReceived(form, new global::Qualara.Threading.ArgumentsReceivedEventArgs("map_keyword=chr*&mapset_accession=AT-SEED-1"));
                 WindowSteps.WaitFor(() => maps != null);
                 Assert.Equal(new[] { "chr1", "chr2", "scf_1" }, maps.OrderBy(m => m));
-                Application.OpenForms.OfType<LaunchProgressForm>().ToList().ForEach(f => f.Close());
+                // the launch's progress form closes itself once the search form (modal) is closed
+                WindowSteps.WaitFor(() => !Application.OpenForms.OfType<LaunchProgressForm>().Any());
             });
         }
 
