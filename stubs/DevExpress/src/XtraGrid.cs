@@ -1073,8 +1073,11 @@ namespace DevExpress.XtraGrid.Views.Base
             var appearance = new AppearanceObject { BackColor = e.CellStyle.BackColor, ForeColor = e.CellStyle.ForeColor, Font = e.CellStyle.Font };
             var args = new RowCellCustomDrawEventArgs(new GraphicsCache(e.Graphics), e.CellBounds, appearance, () => e.Paint(e.ClipBounds, DataGridViewPaintParts.All),
                 e.RowIndex, column, value, Convert.ToString(e.FormattedValue));
+            // as the grid draws a cell: its background, then the handler, then its content unless handled
+            e.PaintBackground(e.ClipBounds, true);
             CustomDrawCell(this, args);
-            e.Handled = args.Handled;
+            if (!args.Handled) e.Paint(e.ClipBounds, DataGridViewPaintParts.All & ~(DataGridViewPaintParts.Background | DataGridViewPaintParts.SelectionBackground));
+            e.Handled = true;
         }
 
         protected GridControl Grid => grid;

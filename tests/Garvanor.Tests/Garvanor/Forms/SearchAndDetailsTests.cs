@@ -307,6 +307,14 @@ namespace Garvanor.Tests.Garvanor.Forms
                         var rows = All(Field<Control>(details, grid)).OfType<DataGridView>().Single();
                         WaitFor(() => Enumerable.Range(0, rows.RowCount).Select(i => rows.RectangleToScreen(rows.GetRowDisplayRectangle(i, false)))
                             .Count(r => inView(r, rows) && inView(r, table)) == (name == "plant trait" ? 2 : 1));
+                        // the Color column shows the related term's colour box (the grid's custom painting)
+                        if (grid == "gridSynonyms") continue;
+                        var cell = rows.GetCellDisplayRectangle(1, 0, false);
+                        using (var bitmap = new Bitmap(rows.Width, rows.Height))
+                        {
+                            rows.DrawToBitmap(bitmap, new Rectangle(Point.Empty, rows.Size));
+                            Assert.Equal(terms.Single(t => t.Name == (string)rows.Rows[0].Cells[0].FormattedValue).Color.ToArgb(), bitmap.GetPixel(cell.Left + 15, cell.Top + cell.Height / 2).ToArgb());
+                        }
                     }
                 }
             }
