@@ -1074,7 +1074,7 @@ namespace DevExpress.XtraGrid.Views.Base
             var args = new RowCellCustomDrawEventArgs(new GraphicsCache(e.Graphics), e.CellBounds, appearance, () => e.Paint(e.ClipBounds, DataGridViewPaintParts.All),
                 e.RowIndex, column, value, Convert.ToString(e.FormattedValue));
             // as the grid draws a cell: its background, then the handler, then its content unless handled
-            e.PaintBackground(e.ClipBounds, true);
+            e.Paint(e.ClipBounds, DataGridViewPaintParts.Background | DataGridViewPaintParts.SelectionBackground);
             CustomDrawCell(this, args);
             if (!args.Handled) e.Paint(e.ClipBounds, DataGridViewPaintParts.All & ~(DataGridViewPaintParts.Background | DataGridViewPaintParts.SelectionBackground));
             e.Handled = true;
