@@ -1060,6 +1060,7 @@ namespace DevExpress.XtraGrid.Views.Base
             if (!(grid.Columns[e.ColumnIndex] is DataGridViewTextBoxColumn)) return;
             var edit = GetCellEdit(e.RowIndex, column);
             e.Value = edit != null && !(edit is RepositoryItemCheckEdit) ? edit.GetDisplayText(e.Value) : GetDisplayText(column, e.Value);
+            if (edit is RepositoryItemHyperLinkEdit link) e.CellStyle.ForeColor = link.LinkColor.IsEmpty ? Color.Blue : link.LinkColor;
             e.FormattingApplied = true;
         }
 

@@ -307,13 +307,15 @@ namespace Garvanor.Tests.Garvanor.Forms
                         var rows = All(Field<Control>(details, grid)).OfType<DataGridView>().Single();
                         WaitFor(() => Enumerable.Range(0, rows.RowCount).Select(i => rows.RectangleToScreen(rows.GetRowDisplayRectangle(i, false)))
                             .Count(r => inView(r, rows) && inView(r, table)) == (name == "plant trait" ? 2 : 1));
-                        // the Color column shows the related term's colour box (the grid's custom painting)
+                        // the Trait column is drawn as a link, the Color column shows the related term's colour box (the grid's custom painting)
                         if (grid == "gridSynonyms") continue;
                         var cell = rows.GetCellDisplayRectangle(1, 0, false);
                         using (var bitmap = new Bitmap(rows.Width, rows.Height))
                         {
                             rows.DrawToBitmap(bitmap, new Rectangle(Point.Empty, rows.Size));
                             Assert.Equal(terms.Single(t => t.Name == (string)rows.Rows[0].Cells[0].FormattedValue).Color.ToArgb(), bitmap.GetPixel(cell.Left + 15, cell.Top + cell.Height / 2).ToArgb());
+                            var trait = rows.GetCellDisplayRectangle(0, 0, false);
+                            Assert.Contains(Enumerable.Range(trait.Left, trait.Width).Select(x => bitmap.GetPixel(x, trait.Top + trait.Height / 2)), p => p.B > p.R + 100);
                         }
                     }
                 }
