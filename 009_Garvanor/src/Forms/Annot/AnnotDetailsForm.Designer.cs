@@ -791,6 +791,7 @@ namespace Garvanor.Forms.Annot
             // checkedComboBoxTrackSelection
             // 
             this.checkedComboBoxTrackSelection.Size = new System.Drawing.Size(200, 20);
+            this.checkedComboBoxTrackSelection.DisplayMember = "Key";
             this.checkedComboBoxTrackSelection.Name = "checkedComboBoxTrackSelection";
             this.checkedComboBoxTrackSelection.TabIndex = 54;
             this.checkedComboBoxTrackSelection.Closed += new DevExpress.XtraEditors.Controls.ClosedEventHandler(this.checkedComboBoxTrackSelection_Closed);

@@ -347,6 +347,9 @@ namespace Garvanor.Tests.Garvanor.Forms
                     Assert.StartsWith(">AtGH1", blast.Text);
                     // the protein's header names the gene as the other tabs' headers do
                     Assert.StartsWith(">AtGH1", text("hugeTextProtein"));
+                    // the Unspliced tab's track choice names the gene's track
+                    WaitFor(() => Text(details, "checkedComboBoxTrackSelection") != "");
+                    Assert.Equal("Genes", Text(details, "checkedComboBoxTrackSelection"));
                 }
             }
         }
