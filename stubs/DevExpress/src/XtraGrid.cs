@@ -1060,6 +1060,7 @@ namespace DevExpress.XtraGrid.Views.Base
             if (!(grid.Columns[e.ColumnIndex] is DataGridViewTextBoxColumn)) return;
             var edit = GetCellEdit(e.RowIndex, column);
             e.Value = edit != null && !(edit is RepositoryItemCheckEdit) ? edit.GetDisplayText(e.Value) : GetDisplayText(column, e.Value);
+            if (edit is RepositoryItemHyperLinkEdit link) e.CellStyle.ForeColor = link.LinkColor.IsEmpty ? Color.Blue : link.LinkColor;
             e.FormattingApplied = true;
         }
 
@@ -1073,8 +1074,11 @@ namespace DevExpress.XtraGrid.Views.Base
             var appearance = new AppearanceObject { BackColor = e.CellStyle.BackColor, ForeColor = e.CellStyle.ForeColor, Font = e.CellStyle.Font };
             var args = new RowCellCustomDrawEventArgs(new GraphicsCache(e.Graphics), e.CellBounds, appearance, () => e.Paint(e.ClipBounds, DataGridViewPaintParts.All),
                 e.RowIndex, column, value, Convert.ToString(e.FormattedValue));
+            // as the grid draws a cell: its background, then the handler, then its content unless handled
+            e.Paint(e.ClipBounds, DataGridViewPaintParts.Background | DataGridViewPaintParts.SelectionBackground);
             CustomDrawCell(this, args);
-            e.Handled = args.Handled;
+            if (!args.Handled) e.Paint(e.ClipBounds, DataGridViewPaintParts.All & ~(DataGridViewPaintParts.Background | DataGridViewPaintParts.SelectionBackground));
+            e.Handled = true;
         }
 
         protected GridControl Grid => grid;
