@@ -41,9 +41,10 @@ namespace Garvanor.Controls.Expression
                 // dividing by zero.
                 if (max > min)
                 {
-                    // Maps the value range onto the control width, e.g. Width 300, min 2, max 8
-                    // gives factor 50, so value 5 is drawn at x 150.
-                    var factor = this.Width / (max - min);
+                    // Maps the value range onto the control width less a point's 6 pixels, so the
+                    // largest value is drawn inside, e.g. Width 306, min 2, max 8 gives factor 50,
+                    // so value 5 is drawn at x 150 and value 8 at x 300.
+                    var factor = (this.Width - 6) / (max - min);
                     // Each group gets its own row, 10 pixels below the previous one, starting at
                     // 10.
                     int y = 10;

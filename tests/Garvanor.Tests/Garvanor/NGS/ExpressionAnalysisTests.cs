@@ -40,6 +40,23 @@ namespace Garvanor.Tests.Garvanor.NGS
         }
 
         [Fact]
+        public void TheGraphDrawsTheLargestValueToo()
+        {
+            var samples = new List<SampleItem> { Sample(1, "root", 2), Sample(2, "leaf", 7) };
+            using (var control = new ExpressionAnalysisControl())
+            {
+                control.Items = samples;
+                var leaf = PickAttribute(control, "Tissue")["leaf"].Color;
+                var graph = control.Controls.OfType<ExprWithGraphControl>().Single().Controls.Find("exprGraphControl1", true).Single();
+                using (var image = new System.Drawing.Bitmap(graph.Width, graph.Height))
+                {
+                    graph.DrawToBitmap(image, new System.Drawing.Rectangle(System.Drawing.Point.Empty, graph.Size));
+                    Assert.Contains(Enumerable.Range(0, graph.Width * graph.Height), i => image.GetPixel(i % graph.Width, i / graph.Width).ToArgb() == leaf.ToArgb());
+                }
+            }
+        }
+
+        [Fact]
         public void PickedSamplesNarrowTheAnalysis()
         {
             var samples = new List<SampleItem> { Sample(1, "root", 2), Sample(2, "leaf", 5), Sample(3, "root", 7) };
