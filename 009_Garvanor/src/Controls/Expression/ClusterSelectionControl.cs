@@ -272,9 +272,9 @@ namespace Garvanor.Controls.Expression
             this.tableLayoutPanel1.ColumnStyles.Add(new System.Windows.Forms.ColumnStyle());
             this.tableLayoutPanel1.ColumnStyles.Add(new System.Windows.Forms.ColumnStyle());
             this.tableLayoutPanel1.Controls.Add(this.labelControl1, 0, 0);
-            this.tableLayoutPanel1.Controls.Add(this.dropdownControl, 3, 0);
+            this.tableLayoutPanel1.Controls.Add(this.dropdownControl, 1, 0);
             this.tableLayoutPanel1.Controls.Add(this.labelControl2, 2, 0);
-            this.tableLayoutPanel1.Controls.Add(this.dropdownTreatment, 1, 0);
+            this.tableLayoutPanel1.Controls.Add(this.dropdownTreatment, 3, 0);
             this.tableLayoutPanel1.Location = new System.Drawing.Point(0, 1);
             this.tableLayoutPanel1.Name = "tableLayoutPanel1";
             this.tableLayoutPanel1.RowCount = 1;

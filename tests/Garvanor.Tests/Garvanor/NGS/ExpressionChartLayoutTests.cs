@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
 using NorveRel.Expression;
 using Qualara.Db;
 using global::Garvanor.Controls.Expression;
@@ -43,6 +45,20 @@ namespace Garvanor.Tests.Garvanor.NGS
 
                 Assert.Same(chart.GetPaintInfo(root1), chart.GetPaintInfo(root2));
                 Assert.NotSame(chart.GetPaintInfo(root1), chart.GetPaintInfo(leaf));
+            }
+        }
+
+        /// <summary>The Differential Expression form's dropdown beside "Control:" holds the control cluster.</summary>
+        [Fact]
+        public void TheControlDropdownStandsBesideItsLabel()
+        {
+            using (var control = new ClusterSelectionControl { ClusterSelectionModel = new ClusterSelectionModel() })
+            {
+                var table = control.Controls.OfType<TableLayoutPanel>().Single();
+                table.PerformLayout();
+                var cells = table.Controls.Cast<Control>().OrderBy(c => c.Left).ToList();
+                Assert.Equal("Control:", cells[0].Text);
+                Assert.Equal(control.ClusterSelectionModel.ControlCluster, ((ComboBox)cells[1]).SelectedItem);
             }
         }
     }
