@@ -42,7 +42,7 @@ namespace Garvanor
 		{
 			mapStage = new MapStage { Dock = DockStyle.Fill, Name = "mapStage" };
 			tabPageMapAlign.Controls.Add(mapStage);
-			MultiMapStage = new MultiMapStage { Dock = DockStyle.Fill, Name = "multiMapStage" };
+			MultiMapStage = new MultiMapStage { Dock = DockStyle.Fill, Name = "multiMapStage", MapStage = mapStage };
 			tabPageMultiMap.Controls.Add(MultiMapStage);
 			Hades.Get<IMultiMapController>().AddView(MultiMapStage);
 			var multiMapHeader = new HeaderControl { Dock = DockStyle.Top, Height = 65, Name = "multiMapHeader", Stage = MultiMapStage };

@@ -474,7 +474,7 @@ namespace Garvanor.Controls.MultiMap
                 refreshed = true;
                 renderNeeded = true;
             }
-            if( updates.HasFlag( MultiMapUpdate.LineProperties ) && !containsDisplayedLines )
+            if( ( updates & ( MultiMapUpdate.DisplayedLines | MultiMapUpdate.LineProperties ) ) != 0 && !containsDisplayedLines )
             {
                 containsDisplayedLines = DisplayAvailableLines();
                 if( containsDisplayedLines )
