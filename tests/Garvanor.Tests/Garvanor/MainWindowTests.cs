@@ -331,7 +331,7 @@ namespace Garvanor.Tests.Garvanor
                 MainForm.ActivateMultiMapTab();
                 try
                 {
-                    WindowSteps.WaitFor(() => menu.ItemLinks.Any(l => l.Caption == "MultiMap Bookmarks"));
+                    WindowSteps.WaitFor(() => menu.ItemLinks.Any(l => l.Caption == "MultiMap Bookmarks") && form.MultiMapStage.IsHandleCreated);
                     var state = new MultiMapBookmarkState { VarietyLines = new[] { 1L, 7L }.Select(id => new VarietyLineState { LineId = new NumId(id) }).ToList() };
                     Exception failed = null;
                     Hades.Get<global::Garvanor.Controls.Bookmarks.BookmarkMgmtController>().RestoreBookmark(
