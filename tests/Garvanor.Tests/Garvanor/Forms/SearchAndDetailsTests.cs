@@ -357,7 +357,7 @@ namespace Garvanor.Tests.Garvanor.Forms
         /// <summary>
         /// The Expression tab's map set opens the sample form with the map set's samples; Get
         /// Expression draws the values of the samples added from it; MDS Plot opens their plot,
-        /// the two apart.
+        /// the two apart; a chromosome of the graph shows its map with their expression track.
         /// </summary>
         [Fact]
         public void TheExpressionTabsSampleFormListsTheSamplesGetExpressionDrawsTheirValuesAndMdsPlotOpens()
@@ -399,6 +399,14 @@ namespace Garvanor.Tests.Garvanor.Forms
                     Assert.Contains(Enumerable.Range(0, 15 * 40), i => image.GetPixel(4 + i % 15, 5 + i / 15).GetBrightness() < 0.8);
                 }
             }
+
+            // a chromosome's click shows its map with the expression track (ShowMap's steps after its check)
+            var chrom = graph.Model.Chroms.Values.Single();
+            var track = new global::Garvanor.Tracks.ExprChromModelAdapter(chrom);
+            new StageBehindTheCheck().ShowMap(new ShowMapInfo(new MapItem(chrom.MapId, null)) { ExtraTracks = { track } });
+            Plate plate = null;
+            WaitFor(() => (plate = MainForm.MapStage.GetDisplayedPlates().FirstOrDefault(p => p.MapId == chrom.MapId)) != null && plate.IsLoaded);
+            Assert.Equal(2, ((global::Garvanor.Elements.Tracks.QuantTrack)plate.GetTracks().Single(t => t.Model == track)).Lanes.Count());
         }
 
         /// <summary>A gene hit's Display shows its map on the stage, zoomed to the gene.</summary>
