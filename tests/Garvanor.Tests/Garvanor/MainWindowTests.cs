@@ -329,6 +329,10 @@ namespace Garvanor.Tests.Garvanor
                 var menu = Field<BarSubItem>("barSubItemBookmarks");
                 var controller = Hades.Get<IMultiMapController>();
                 MainForm.ActivateMultiMapTab();
+                // the multi-map stage draws its lines behind its licence-session check: its form is left
+                var leave = new Timer { Interval = 200 };
+                leave.Tick += (s, e) => Application.OpenForms.OfType<global::Garvanor.Forms.LicenseForm>().ToList().ForEach(f => f.Close());
+                leave.Start();
                 try
                 {
                     WindowSteps.WaitFor(() => menu.ItemLinks.Any(l => l.Caption == "MultiMap Bookmarks") && form.MultiMapStage.IsHandleCreated);
@@ -344,6 +348,7 @@ namespace Garvanor.Tests.Garvanor
                 {
                     controller.ReplaceLines(null, new System.Collections.Generic.List<IVarietyLine>());
                     WindowSteps.WaitFor(() => controller.DisplayedLines.Count == 0 && !controller.Busy);
+                    leave.Stop();
                     MainForm.ActivateMapAlignTab();
                 }
             });
