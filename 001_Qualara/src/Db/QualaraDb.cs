@@ -993,7 +993,7 @@ namespace Qualara.Db
                     var numbers = (collectionValue as IEnumerable<int>)?.Select(i => (long)i) ??
                                   (collectionValue as IEnumerable<long>)?.Cast<long>() ??
                                   (collectionValue as IEnumerable<NumId>)?.Select(v => v.Value) ??
-                                  collectionValue.Cast<object>().Select(v => (long)Convert.ChangeType(v, typeof(long)));
+                                  collectionValue.Cast<object>().Select(v => v is NumId id ? id.Value : (long)Convert.ChangeType(v, typeof(long)));
                     ranges = QueryUtils.SplitIntoRanges(numbers, 50, 3, 500);
                 }
 

@@ -46,24 +46,24 @@ namespace Garvanor.Export
         }
 
         /// <summary>
-        /// Unlike the generic exporter, positions here are never shifted for bp maps. The int
-        /// columns truncate, so a span starting at 12.8 exports 12.
+        /// As in the generic exporter, positions shift up by one on bp maps (QtlDb loads them one
+        /// lower). The int columns truncate, so a span starting at 12.8 exports 12 (13 on bp).
         /// </summary>
         protected override IDictionary<IExportDataColumn, Func<TrackModel, QtlMappingModel, object>> GetColumnValueExtractors()
         {
             return new Dictionary<IExportDataColumn, Func<TrackModel, QtlMappingModel, object>>()
             {
                 {RowExporter.ID_FIELD, (tm, qmm) => GetElementKey(qmm, tm)},
-                {RowExporter.START_FIELD_INT, (tm, qmm) => (int)qmm.Span.Start},
-                {RowExporter.END_FIELD_INT, (tm, qmm) => (int)qmm.Span.End},
-                {RowExporter.START_FIELD_DOUBLE, (tm, qmm) => qmm.Span.Start },
-                {RowExporter.END_FIELD_DOUBLE, (tm, qmm) => qmm.Span.End},
+                {RowExporter.START_FIELD_INT, (tm, qmm) => (int)qmm.Span.Start + Bias(tm)},
+                {RowExporter.END_FIELD_INT, (tm, qmm) => (int)qmm.Span.End + Bias(tm)},
+                {RowExporter.START_FIELD_DOUBLE, (tm, qmm) => qmm.Span.Start + Bias(tm) },
+                {RowExporter.END_FIELD_DOUBLE, (tm, qmm) => qmm.Span.End + Bias(tm)},
                 {QtlRowExporter.QTL_ID_FIELD, (tm, qmm) => qmm.Qtl.QtlId},
                 {QtlRowExporter.QTL_MAPPING_ID_FIELD, (tm, qmm) => qmm.MappingId},
                 {QtlRowExporter.LEFT_MARKER_FIELD, (tm, qmm) => qmm.Qtl.LeftMarkerName},
                 {QtlRowExporter.RIGHT_MARKER_FIELD, (tm, qmm) => qmm.Qtl.RightMarkerName},
-                {QtlRowExporter.START_CONFIDENCE_FIELD, (tm, qmm) => qmm.ExtensionSpan?.IsStartValid == true ? qmm.ExtensionSpan.Start : (double?)null},
-                {QtlRowExporter.END_CONFIDENCE_FIELD, (tm, qmm) => qmm.ExtensionSpan?.IsEndValid == true ? qmm.ExtensionSpan.End : (double?)null},
+                {QtlRowExporter.START_CONFIDENCE_FIELD, (tm, qmm) => qmm.ExtensionSpan?.IsStartValid == true ? qmm.ExtensionSpan.Start + Bias(tm) : (double?)null},
+                {QtlRowExporter.END_CONFIDENCE_FIELD, (tm, qmm) => qmm.ExtensionSpan?.IsEndValid == true ? qmm.ExtensionSpan.End + Bias(tm) : (double?)null},
                 {QtlRowExporter.DESCRIPTION_FIELD, (tm, qmm) => qmm.Qtl.Description},
                 {QtlRowExporter.AVERAGE_LOD_SCORE_FIELD, (tm, qmm) => qmm.Qtl.AvgLod},
                 {QtlRowExporter.PEAK_POSITION_FIELD, (tm, qmm) => qmm.Qtl.PeakPos},
@@ -71,5 +71,7 @@ namespace Garvanor.Export
                 {QtlRowExporter.TRAIT_FIELD, (tm, qmm) => qmm.Qtl.TraitName}
             };
         }
+
+        private static int Bias(TrackModel tm) => tm.MapModel?.DistanceUnitType == DistanceUnitTypes.BP_DU ? 1 : 0;
     }
 }

@@ -65,5 +65,37 @@ namespace Garvanor.Tests.Garvanor.Export
                 files.ForEach(File.Delete);
             }
         }
+
+        /// <summary>
+        /// A list of marker names (as the export form's identifier list takes them): the found
+        /// markers' rows are read by their ids and written to the file.
+        /// </summary>
+        [Fact]
+        public void AnIdentifierListExportWritesTheFoundMarkersRows()
+        {
+            var file = Path.Combine(Path.GetTempPath(), "export-" + Guid.NewGuid() + ".csv");
+            try
+            {
+                Hades.Get<ExportFormLauncher>().Show(global::NorveRel.Common.SubjectTypes.MARKER, new List<string> { "At_snp_101", "Br_snp_501" });
+                using (var form = Application.OpenForms.OfType<ExportForm>().Single())
+                {
+                    var tabs = (XtraTabControl)Field(form, "tabControlTrackModels");
+                    Until(() => tabs.TabPages.Count > 0 && !((Control)Field(form, "spinner")).Visible);
+                    var options = All(tabs.TabPages.Single(p => p.Text == "Found Markers")).OfType<ExportOptionsControl>().Single();
+                    Until(() => options.TotalRows > 0);
+                    options.ExportFilePath = file;
+                    ((DevExpress.XtraEditors.SimpleButton)Field(options, "buttonStartOrCancelExport")).PerformClick();
+                    Until(() => File.Exists(file) && !options.IsExportingToFile);
+                }
+                var lines = File.ReadAllLines(file);
+                Assert.Equal(3, lines.Length);
+                Assert.Contains("\"chr1\",\"420\",\"420\",\"At_snp_101\"", lines[1]);
+                Assert.Contains("\"A01\",\"700\",\"700\",\"Br_snp_501\"", lines[2]);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
     }
 }
