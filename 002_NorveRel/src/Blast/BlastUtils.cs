@@ -260,6 +260,7 @@ namespace NorveRel.Blast
 								TopAlignmentLine = srcHsp.TopAlign,
 								MiddleAlignmentLine = srcHsp.Alignment,
 								BottomAlignmentLine = srcHsp.BottomAlign,
+								Frame = srcHsp.Frame == BlastHsp.UNKNOWN_FRAME ? null : srcHsp.Frame.ToString("+0;-0"),
 								OrderNo = srcHsp.OrderNo,
 							};
 							blastData.HspsById[newHspBase.Id] = newHittedHsp;

@@ -125,7 +125,11 @@ namespace DevExpress.XtraEditors
     {
         public UserLookAndFeel LookAndFeel { get; }
         public AppearanceObject Appearance { get; } = new AppearanceObject();
-        public XtraUserControl() { LookAndFeel = new UserLookAndFeel(this); }
+        public XtraUserControl()
+        {
+            LookAndFeel = new UserLookAndFeel(this);
+            Appearance.Changed += (s, e) => Appearance.ApplyTo(this);
+        }
     }
 
     public class XtraScrollableControl : Panel

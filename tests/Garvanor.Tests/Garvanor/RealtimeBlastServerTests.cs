@@ -98,10 +98,10 @@ namespace Garvanor.Tests.Garvanor
         }
 
         /// <summary>The BLAST form comes up with the query and the first genome (db/seed.sql: AT-SEED-1); the user presses BLAST.</summary>
-        void Blast(string query)
+        void Blast(string query, BlastProgram program = BlastProgram.BlastN)
         {
             WhenShown<BlastForm>(f => { f.AcceptButton.PerformClick(); return true; });
-            Hades.Get<BlastFormLauncher>().RunBlast(query, BlastProgram.BlastN, window);
+            Hades.Get<BlastFormLauncher>().RunBlast(query, program, window);
         }
 
         [Fact]
@@ -113,6 +113,27 @@ namespace Garvanor.Tests.Garvanor
             Assert.Equal("chr2", hsp.MapName);
             Assert.Equal(1001, hsp.SubjectStart1);
             Assert.Equal(100, hsp.PercentIdentity, 1);
+        }
+
+        /// <summary>The hit's alignment under the results is drawn in its fixed-pitch font, so the match bars stand under their bases.</summary>
+        [Fact]
+        public void TheHitsAlignmentIsDrawnInAFixedPitchFont()
+        {
+            Blast(">cut\n" + Cut(2, 1000, 300));
+            FirstHit(h => true);
+            var text = Field<global::TorleNex.Common.GraphicsTextControl>(Field<HspAlignmentControl>(Results, "hspAlignmentControl"), "textControlAlignment");
+            using (var g = text.CreateGraphics())
+                Assert.True(global::Qualara.GUI.FontExtensions.IsMonoSpace(text.Font, g));
+        }
+
+        /// <summary>A protein query searched with TBlastN (db/seed.sql: AtGH1's first 60 residues, read in chr1's frame +2): its hit shows its frame.</summary>
+        [Fact]
+        public void AProteinQuerysHitShowsItsFrame()
+        {
+            Blast(">AtGH1\nLLPSSVIPIDCYDSKRLIGLRTCVS*SLICRVRVSSRRQAPVNDHLGCYQQPVRSF*SVT", BlastProgram.TBlastN);
+            FirstHit(h => true);
+            var hsp = Field<BlastHspListControl>(Results, "hitListControl").Items.Single(h => h.MapName == "chr1" && h.SubjectStart1 == 530);
+            Assert.Equal("+2", hsp.Frame);
         }
 
         /// <summary>A run saved from its results, then another run: Show Saved BLAST Results opens the first again.</summary>
