@@ -136,6 +136,25 @@ namespace Garvanor.Tests.Garvanor
             Assert.Equal("+2", hsp.Frame);
         }
 
+        /// <summary>Export Results: the export form's Real-time BLAST tab writes the run's hits to a file.</summary>
+        [Fact]
+        public void ExportResultsWritesTheHitsToAFile()
+        {
+            Blast(">cut\n" + Cut(2, 1000, 300));
+            FirstHit(h => true);
+            Find(Results, "buttonExportResults").PerformClick();
+            global::Garvanor.Forms.Export.ExportForm export = null;
+            WaitFor(() => (export = Application.OpenForms.OfType<global::Garvanor.Forms.Export.ExportForm>().FirstOrDefault()) != null && !Field<Control>(export, "spinner").Visible);
+            var tab = Field<DevExpress.XtraTab.XtraTabControl>(export, "tabControlTrackModels").TabPages[0];
+            var options = Field<global::LandaNor.ExportEngine.UI.Controls.ExportOptionsControl>(tab.Controls.OfType<global::LandaNor.ExportEngine.UI.Controls.ExportTabControl>().Single(), "optionsControl");
+            WaitFor(() => options.TotalRows > 0);
+            string file = options.ExportFilePath = Path.Combine(dbFolder, "hits.csv");
+            Field<DevExpress.XtraEditors.SimpleButton>(options, "buttonStartOrCancelExport").PerformClick();
+            WaitFor(() => File.Exists(file) && !options.IsExportingToFile);
+            export.Close();
+            Assert.Contains("chr2", File.ReadAllText(file));
+        }
+
         /// <summary>A run saved from its results, then another run: Show Saved BLAST Results opens the first again.</summary>
         [Fact]
         public void ASavedRunReopensWithItsHits()

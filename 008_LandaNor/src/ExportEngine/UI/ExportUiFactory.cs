@@ -114,7 +114,8 @@ namespace LandaNor.ExportEngine.UI
                         TrackType.HEAT_TRACK,
                         TrackType.CYTOBAND_TRACK,
                         TrackType.QTL_TRACK,
-                        TrackType.SCAFFOLD_BP_TRACK },
+                        TrackType.SCAFFOLD_BP_TRACK,
+                        TrackType.REAL_BLAST_TRACK },
                     new List<ExportSourceType> {
                         ExportSourceType.MAP_SET,
                         ExportSourceType.SINGLE_TRACK,
@@ -141,7 +142,8 @@ namespace LandaNor.ExportEngine.UI
                         TrackType.HEAT_TRACK,
                         TrackType.CYTOBAND_TRACK,
                         TrackType.QTL_TRACK,
-                        TrackType.SCAFFOLD_BP_TRACK },
+                        TrackType.SCAFFOLD_BP_TRACK,
+                        TrackType.REAL_BLAST_TRACK },
                     new List<ExportSourceType> {
                         ExportSourceType.MAP_SET,
                         ExportSourceType.SINGLE_TRACK,
