@@ -240,8 +240,8 @@ namespace Garvanor.Elements
             AddChild(track, TRACK_Z_LEVEL);
             track.SetParentScaleY(ScaleY * ParentScaleY);
             track.AfterAddedToPlate(this);
-            // the track panel lists it (its node shows and hides it)
-            if (track != RulerTrack && track.Model != null)
+            // the track panel lists it by its name (its node shows and hides it)
+            if (track != RulerTrack && track.Model?.Name != null)
                 TrackPanelShim?.AddTracks(new[] { track.Model });
             DistributeTracks(false);
             TracksChanged?.Invoke(this, track);

@@ -169,6 +169,8 @@ namespace Garvanor.Controls.Stage
             {
                 BuildElements(plate, track);
             }
+            // record this map usage (its map set goes first under Recently Used), as ShowMap does for a shown map
+            args.MapStage.UserSettingsManager.MapUsed(plate.MapId, mapItem.MapSetId);
         }
 
         /// <summary>
