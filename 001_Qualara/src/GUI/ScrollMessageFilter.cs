@@ -19,11 +19,10 @@ namespace Qualara.GUI
 
 		private bool controlHasFocus = false;
 
-		[DllImport("user32.dll")]
-		private static extern bool GetCursorPos(ref Point lpPoint);
-
-		[DllImport("User32.dll")]
-		private static extern int SendMessage(int hWnd, int Msg, int wParam, int lParam);
+		/// <summary>The control's own message handler, which the redirected wheel message goes to
+		/// (user32's GetCursorPos and SendMessage are not there under Mono).</summary>
+		private static readonly System.Reflection.MethodInfo WndProc = typeof(Control).GetMethod("WndProc",
+			System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
 
 		public ScrollMessageFilter(Control control)
 		{
@@ -72,8 +71,7 @@ namespace Qualara.GUI
             {
                 Rectangle rect = m_control.RectangleToScreen(m_control.ClientRectangle);
 
-                Point p = new Point();
-                GetCursorPos(ref p);
+                Point p = Control.MousePosition;
 
                 // Strict comparisons exclude the rectangle's edges, so a pointer exactly on the
                 // border is not redirected.
@@ -84,7 +82,7 @@ namespace Qualara.GUI
                         // Masks wParam to its low 32 bits, which hold the wheel delta and key
                         // state.
                         long wParam = (m.WParam.ToInt64() & 0xFFFFFFFFL);
-                        SendMessage((int)m_control.Handle, m.Msg, (int)wParam, (int)m.LParam);
+                        WndProc.Invoke(m_control, new object[] { Message.Create(m_control.Handle, m.Msg, new IntPtr((int)wParam), m.LParam) });
                     }
                     catch (OverflowException e)
                     {
