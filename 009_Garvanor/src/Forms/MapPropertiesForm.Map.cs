@@ -25,7 +25,7 @@ namespace Garvanor.Forms
                 return;
             PropertyStore = Hades.Get<PropertyStore>();
             Load += (s, e) => this.SingleTaskAsync(id => PropertyStore.LoadMapProperties(id),
-                (id, info) => { if (info != null) ShowProperties(info); }, mapModel.MapId);
+                (id, info) => { if (info != null) ShowProperties(info, mapModel); }, mapModel.MapId);
         }
     }
 }

@@ -18,8 +18,15 @@ namespace Garvanor.Forms
             this.trackId = trackId;
         }
 
-        private void ShowProperties(MapPropertiesInfo info)
+        private void ShowProperties(MapPropertiesInfo info, global::Garvanor.Tracks.MapModel mapModel)
         {
+            // the database gives the tracks' descriptions; their names and element counts are the shown map's
+            lock (mapModel.SyncRoot)
+                foreach (var model in mapModel.TrackModels.Where(m => m.TrackId != null && info.TrackDescriptions.ContainsKey(m.TrackId.Value)))
+                {
+                    info.TrackDescriptions[model.TrackId.Value].Name = model.Name;
+                    info.TrackDescriptions[model.TrackId.Value].ElementCount = model.ElementCount;
+                }
             Text = "Map Properties - " + info.MapName;
             textEditMapSet.Text = info.MapSetName;
             textEditMap.Text = info.MapName;
