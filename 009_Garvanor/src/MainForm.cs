@@ -46,6 +46,8 @@ namespace Garvanor
 			var bookmarks = Hades.Get<BookmarkMgmtController>();
 			bookmarks.RegisterHost(mapStage);
 			bookmarks.RegisterHost(MultiMapStage);
+			// a closed window's stages restore no bookmarks
+			Disposed += (s, e) => { bookmarks.UnregisterHost(mapStage); bookmarks.UnregisterHost(MultiMapStage); };
 			var bookmarkMenu = new BookmarkMenuBuilder(barSubItemBookmarks.ItemLinks, this);
 			bookmarkMenu.ChangeActiveHost(mapStage);
 			// the menu makes and lists the bookmarks of the stage on the tab shown
