@@ -46,8 +46,6 @@ namespace Garvanor
 			var bookmarks = Hades.Get<BookmarkMgmtController>();
 			bookmarks.RegisterHost(mapStage);
 			bookmarks.RegisterHost(MultiMapStage);
-			// a closed window's stages restore no bookmarks
-			Disposed += (s, e) => { bookmarks.UnregisterHost(mapStage); bookmarks.UnregisterHost(MultiMapStage); };
 			var bookmarkMenu = new BookmarkMenuBuilder(barSubItemBookmarks.ItemLinks, this);
 			bookmarkMenu.ChangeActiveHost(mapStage);
 			// the menu makes and lists the bookmarks of the stage on the tab shown
@@ -57,6 +55,8 @@ namespace Garvanor
 				bookmarkMenu.UpdateBookmarksMenu();
 			};
 			bookmarks.AttachView(bookmarkMenu);
+			// a closed window's stages restore no bookmarks, and its menu lists none
+			Disposed += (s, e) => { bookmarks.UnregisterHost(mapStage); bookmarks.UnregisterHost(MultiMapStage); if (bookmarkMenu.ParentController == bookmarks) bookmarks.DetachView(bookmarkMenu); };
 		}
 
 		/// <summary>

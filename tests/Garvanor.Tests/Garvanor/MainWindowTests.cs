@@ -62,11 +62,11 @@ namespace Garvanor.Tests.Garvanor
         /// <summary>Hands the steps to the window's thread, to run after the messages before them.</summary>
         public static void Post(Action steps) => windowThread.BeginInvoke(steps);
 
-        public static void WaitFor(Func<bool> done)
+        public static void WaitFor(Func<bool> done, Func<string> state = null)
         {
             for (var until = DateTime.Now.AddSeconds(30); !done() && DateTime.Now < until;)
                 Application.DoEvents();
-            Assert.True(done());
+            Assert.True(done(), state?.Invoke());
         }
 
         public static T Field<T>(object o, string name) =>
