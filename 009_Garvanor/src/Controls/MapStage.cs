@@ -962,9 +962,7 @@ namespace Garvanor.Controls
 			plate.ReplaceAllTracks(showMapInfo.ExtraTracks);
 			plate.ConfigureMapOptions(showMapInfo);
 			plate.IsLoaded = true;
-			// its tracks came with their data: their elements are built as a loaded track's are
-			foreach (Track track in plate.GetTracks().Where(t => t != plate.RulerTrack && t.Model.IsLoaded))
-				PlateController.BuildElements(plate, track);
+			PlateController.BuildTracksThatCameWithData(plate);
 		}
 
 		#region Connectors

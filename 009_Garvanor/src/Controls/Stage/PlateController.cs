@@ -164,13 +164,21 @@ namespace Garvanor.Controls.Stage
             {
                 LoadTrackAsync(plate, track, data);
             }
-            // tracks that came with their data (a BLAST run's hits, a file's features) build their elements as a loaded track does
+            BuildTracksThatCameWithData(plate);
+            // record this map usage (its map set goes first under Recently Used), as ShowMap does for a shown map
+            args.MapStage.UserSettingsManager.MapUsed(plate.MapId, mapItem.MapSetId);
+        }
+
+        /// <summary>
+        /// Tracks that came with their data (a BLAST run's hits, a file's features) build their
+        /// elements as a loaded track does.
+        /// </summary>
+        internal static void BuildTracksThatCameWithData(Plate plate)
+        {
             foreach (Track track in plate.GetTracks().Where(t => t != plate.RulerTrack && t.Model != null && t.Model.IsLoaded))
             {
                 BuildElements(plate, track);
             }
-            // record this map usage (its map set goes first under Recently Used), as ShowMap does for a shown map
-            args.MapStage.UserSettingsManager.MapUsed(plate.MapId, mapItem.MapSetId);
         }
 
         /// <summary>
