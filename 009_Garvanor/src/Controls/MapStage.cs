@@ -1952,6 +1952,25 @@ namespace Garvanor.Controls
 		}
 
 		/// <summary>
+		/// Moves the plates right of the given plate as far as its width now asks, so it covers none;
+		/// each keeps its zoom and its height on the stage.
+		/// </summary>
+		public void MovePlatesOutOfTheWay(Plate plate)
+		{
+			IList<Plate> platesRight;
+			lock (lockerDisplayedPlates)
+				platesRight = displayedPlates.Values.Where(p => p != plate && p.X >= plate.X).OrderBy(p => p.X).ToList();
+
+			float levx = plate.X + plate.Width + GAP_BETWEEN_PLATES;
+			foreach (Plate next in platesRight)
+			{
+				next.X = Math.Max(next.X, levx);
+				levx = next.X + next.Width + GAP_BETWEEN_PLATES;
+			}
+			Invalidate();
+		}
+
+		/// <summary>
 		/// Per-step changes applied to a plate while animating the arrangement.
 		/// </summary>
 		private class PlateTransform

@@ -445,10 +445,10 @@ namespace Garvanor.Elements
                     ShowHideTrack(track.Model, true);
                 }
             }
-            // the tracks it shows now widen it: the plates are arranged again, as PopulatePlate arranges a loaded plate
+            // the tracks it shows now widen it: the plates right of it move out of its way, each keeping its zoom
             if (Width != width && !info.SuppressAutoArrange)
             {
-                (DrawingControl as MapStage)?.AutoArrangeIfNeeded();
+                (DrawingControl as MapStage)?.MovePlatesOutOfTheWay(this);
             }
             if (info.ZoomRegion != null)
             {
@@ -489,6 +489,7 @@ namespace Garvanor.Elements
             }
             track.IsVisible = showTrack;
             DistributeTracks(false);
+            (DrawingControl as MapStage)?.MovePlatesOutOfTheWay(this);
             TracksChanged?.Invoke(this, track);
         }
 
