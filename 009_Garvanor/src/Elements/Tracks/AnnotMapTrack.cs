@@ -612,9 +612,6 @@ namespace Garvanor.Elements.Tracks
 				}
 			}
 
-			(Parent as Plate)?.Invalidate();
-			DrawingControl?.Update();
-
 			// The executor is cleared once it finishes; RefineHighRes uses createElementsExecutor
 			// without a null check.
 			createElementsExecutor = null;
@@ -634,6 +631,8 @@ namespace Garvanor.Elements.Tracks
 			}
 
 			ReadjustAnnotElements();
+			(Parent as Plate)?.Invalidate();
+			DrawingControl?.Update();
 			Invalidate();
 			IsReady = true;
 		}

@@ -16,6 +16,7 @@ namespace Garvanor.Elements.Tracks
     /// The expression track of a map shown from the Expression tab's graph: one lane per sample,
     /// each gene drawn as a bar over its span, as long as its value on the chromosome's scale.
     /// </summary>
+    [DefaultWidth(nameof(GetDefaultWidth))]
     [TrackType(NorveRel.CommonModels.Maps.TrackType.QUANT_TRACK, ModelClass = typeof(ExprChromModelAdapter))]
     [SupportedDisplayModes(NorveRel.CommonModels.DisplayMode.BARS)]
     public class ExpressionTrack : QuantTrack
@@ -40,6 +41,14 @@ namespace Garvanor.Elements.Tracks
         {
             base.RenderContents(args);
             RenderLabel(args.Graphics, BackgroundColor);
+        }
+
+        /// <summary>
+        /// The width of the track's lanes, 15 pixels each, plus one pixel.
+        /// </summary>
+        public static int GetDefaultWidth(TrackModel trackModel, Plate plate)
+        {
+            return ((ExprChromModelAdapter)trackModel).LaneModels.Count * 15 + 1;
         }
     }
 

@@ -406,7 +406,10 @@ namespace Garvanor.Tests.Garvanor.Forms
             new StageBehindTheCheck().ShowMap(new ShowMapInfo(new MapItem(chrom.MapId, null)) { ExtraTracks = { track } });
             Plate plate = null;
             WaitFor(() => (plate = MainForm.MapStage.GetDisplayedPlates().FirstOrDefault(p => p.MapId == chrom.MapId)) != null && plate.IsLoaded);
-            Assert.Equal(2, ((global::Garvanor.Elements.Tracks.QuantTrack)plate.GetTracks().Single(t => t.Model == track)).Lanes.Count());
+            var expression = (global::Garvanor.Elements.Tracks.QuantTrack)plate.GetTracks().Single(t => t.Model == track);
+            Assert.Equal(2, expression.Lanes.Count());
+            // the track is as wide as its lanes
+            Assert.True(expression.Width >= expression.Lanes.Max(l => l.X + l.Width), expression.Width.ToString());
         }
 
         /// <summary>A gene hit's Display shows its map on the stage, zoomed to the gene.</summary>
