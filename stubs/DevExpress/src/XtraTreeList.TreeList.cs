@@ -211,6 +211,8 @@ namespace DevExpress.XtraTreeList
             var expanded = new HashSet<object>(TreeListNodesIterator.All(Nodes).Where(n => n.Expanded).Select(KeyOf).Where(k => k != null));
             var focusedKey = focusedNode == null ? null : KeyOf(focusedNode);
             var selectedKeys = new HashSet<object>(Selection.Select(KeyOf).Where(k => k != null));
+            var checks = new Dictionary<object, CheckState>();
+            foreach (var n in TreeListNodesIterator.All(Nodes)) if (KeyOf(n) is object k) checks[k] = n.CheckState;
 
             BeginUpdate();
             syncing = true;
@@ -249,6 +251,7 @@ namespace DevExpress.XtraTreeList
                 {
                     var key = KeyOf(n);
                     if (key == null) continue;
+                    if (checks.TryGetValue(key, out var state) && !HasField(CheckBoxFieldName)) n.SetCheckStateSilently(state);
                     if (expanded.Contains(key)) n.Expand();
                     if (selectedKeys.Contains(key)) Selection.Add(n);
                 }

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using DevExpress.XtraTab;
+using LandaNor.ExportEngine.UI;
 using LandaNor.ExportEngine.UI.Controls;
 using Qualara.Db;
 using Xunit;
@@ -63,6 +64,44 @@ namespace Garvanor.Tests.Garvanor.Export
             finally
             {
                 files.ForEach(File.Delete);
+            }
+        }
+
+        /// <summary>
+        /// The column list shows the columns that are exported ticked, and a column the user
+        /// unticks is left out of the written file.
+        /// </summary>
+        [Fact]
+        public void TheColumnListTicksTheExportedColumnsAndAnUntickedOneIsLeftOut()
+        {
+            var file = Path.Combine(Path.GetTempPath(), "export-" + Guid.NewGuid() + ".csv");
+            List<string> ticked;
+            try
+            {
+                Hades.Get<ExportFormLauncher>().Show(new NumId(1L), "Arabidopsis genome");
+                using (var form = Application.OpenForms.OfType<ExportForm>().Single())
+                {
+                    var tabs = (XtraTabControl)Field(form, "tabControlTrackModels");
+                    Until(() => tabs.TabPages.Count > 0 && !((Control)Field(form, "spinner")).Visible);
+                    var page = tabs.TabPages.Single(p => p.Text == "Markers");
+                    tabs.SelectedTabPage = page;
+                    var options = All(page).OfType<ExportOptionsControl>().Single();
+                    Until(() => options.TotalRows > 0);
+                    var tree = All(page).OfType<DevExpress.XtraTreeList.TreeList>().Single();
+                    var columns = new List<DevExpress.XtraTreeList.Nodes.TreeListNode>();
+                    tree.NodesIterator.DoOperation(n => { if (n.Visible && ((ExportDataColumnNode)n.Record).Column != null) columns.Add(n); });
+                    ticked = columns.Where(n => ((TreeNode)n).Checked).Select(n => n.Text.Replace(" ", "")).ToList();
+                    ((TreeNode)columns.Single(n => n.Text == "Primary Name")).Checked = false;
+                    options.ExportFilePath = file;
+                    ((DevExpress.XtraEditors.SimpleButton)Field(options, "buttonStartOrCancelExport")).PerformClick();
+                    Until(() => File.Exists(file) && !options.IsExportingToFile);
+                }
+                Assert.Contains("PrimaryName", ticked);
+                Assert.Equal(string.Join(",", ticked.Where(c => c != "PrimaryName").Select(c => "\"" + c + "\"")), File.ReadAllLines(file)[0]);
+            }
+            finally
+            {
+                File.Delete(file);
             }
         }
 
