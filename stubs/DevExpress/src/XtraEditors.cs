@@ -310,9 +310,13 @@ namespace DevExpress.XtraEditors
         private void FitHeight()
         {
             if (autoSizeMode != LabelAutoSizeMode.Vertical || Width <= 0) return;
-            var size = TextRenderer.MeasureText(base.Text ?? "", Font, new Size(Width - Padding.Horizontal, int.MaxValue), TextFormatFlags.WordBreak);
-            Height = size.Height + Padding.Vertical;
+            var size = TextRenderer.MeasureText(base.Text ?? "", Font, new Size(ClientSize.Width - Padding.Horizontal, int.MaxValue), TextFormatFlags.WordBreak);
+            Height = size.Height + Padding.Vertical + Height - ClientSize.Height;
         }
+
+        /// <summary>The text's size with the padding and the border (Mono's Label leaves the border out, and draws no
+        /// text where the border and padding leave less than a whole line).</summary>
+        public override Size GetPreferredSize(Size proposedSize) => base.GetPreferredSize(proposedSize) + (Size - ClientSize);
 
         protected override void OnSizeChanged(EventArgs e) { base.OnSizeChanged(e); if (autoSizeMode == LabelAutoSizeMode.Vertical) FitHeight(); }
         protected override void OnFontChanged(EventArgs e) { base.OnFontChanged(e); FitHeight(); }

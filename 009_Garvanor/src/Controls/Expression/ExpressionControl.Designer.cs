@@ -131,6 +131,7 @@ namespace Garvanor.Controls.Expression
             // 
             // layoutToolbar
             // 
+            this.layoutToolbar.AutoSize = true;
             this.layoutToolbar.ColumnCount = 2;
             this.layoutToolbar.ColumnStyles.Add(new System.Windows.Forms.ColumnStyle(System.Windows.Forms.SizeType.Percent, 100F));
             this.layoutToolbar.ColumnStyles.Add(new System.Windows.Forms.ColumnStyle(System.Windows.Forms.SizeType.Absolute, 200F));

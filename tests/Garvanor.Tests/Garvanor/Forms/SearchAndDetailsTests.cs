@@ -356,8 +356,9 @@ namespace Garvanor.Tests.Garvanor.Forms
 
         /// <summary>
         /// The Expression tab's map set opens the sample form with the map set's samples; Get
-        /// Expression draws the values of the samples added from it; MDS Plot opens their plot,
-        /// the two apart; a chromosome of the graph shows its map with their expression track.
+        /// Expression draws the values of the samples added from it; Scatter Plot, with the two in
+        /// two clusters, and MDS Plot open their plots, the two apart; a chromosome of the graph
+        /// shows its map with their expression track.
         /// </summary>
         [Fact]
         public void TheExpressionTabsSampleFormListsTheSamplesGetExpressionDrawsTheirValuesAndMdsPlotOpens()
@@ -383,6 +384,20 @@ namespace Garvanor.Tests.Garvanor.Forms
             var lanes = graph.Model.Chroms.Values.Single().LaneModels.Cast<global::Garvanor.Tracks.Quant.ExprChromLaneModel>();
             Assert.Equal(new[] { "leaf_1", "flower_1" }, lanes.Select(l => l.SampleItem.SampleName));
             Assert.Equal(new[] { 4.7f, 6.2f, 7.7f }, lanes.First().GeneExpression.Select(g => g.ExpressionValue));
+
+            // with leaf_1 marked cluster 0 and flower_1 cluster 1, Scatter Plot shows in the toolbar and opens their plot
+            var samples = Field<global::Garvanor.Controls.Expression.ExperimentsPickerControl>(control, "experimentsControl").QuickSearchGridSamples;
+            foreach (int cluster in new[] { 1, 0 })
+            {
+                samples.SelectedItems = new[] { samples.SortedItems[cluster] };
+                Field<ToolStrip>(control, "toolStripMark").Items.OfType<ToolStripButton>().First(b => b.Text == cluster.ToString()).PerformClick();
+            }
+            var scatter = Field<SimpleButton>(control, "buttonShowScatter");
+            for (Control c = scatter; c != control; c = c.Parent)
+                Assert.True(c.Parent.ClientRectangle.Contains(c.Bounds), c.Name + " " + c.Bounds + " lies out of " + c.Parent.Name);
+            scatter.PerformClick();
+            var scatterPlot = Field<global::Garvanor.Controls.Expression.ScatterPlotControl>(Application.OpenForms.OfType<global::Garvanor.Forms.NGS.MdsForm>().Single(), "scatterPlotControl");
+            WaitFor(() => scatterPlot.Model?.Points.Count > 0);
 
             Field<SimpleButton>(control, "buttonShowMds").PerformClick();
             using (var mds = Application.OpenForms.OfType<global::Garvanor.Forms.NGS.MdsForm>().Single())
