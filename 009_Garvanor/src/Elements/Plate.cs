@@ -482,6 +482,11 @@ namespace Garvanor.Elements
         public void ShowHideTrack(TrackModel trackModel, bool showTrack)
         {
             trackModel.IsShown = showTrack;
+            // the vertical view's visibility, which the Show/Hide Tracks form reads
+            if (MapItem != null)
+            {
+                (DrawingControl as MapStage)?.UserSettingsManager?.SetTrackVisibility(MapItem, trackModel.Name, showTrack, true);
+            }
             Track track = GetTrack(trackModel);
             if (track == null)
             {
