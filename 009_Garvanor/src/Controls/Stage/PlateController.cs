@@ -124,9 +124,12 @@ namespace Garvanor.Controls.Stage
             }
             foreach (TrackModel trackModel in trackModels)
             {
-                // the extra tracks (a SNP, expression or BLAST run track) come without their map and are shown
+                // the extra tracks (a SNP, expression or BLAST run track) come without their map and are shown;
+                // the others as the user last left them on the stage (IsShownFirst where the user changed nothing)
                 trackModel.MapModel = plate.Model;
-                trackModel.IsShown = trackModel.IsShownFirst || info.ExtraTracks?.Contains(trackModel) == true
+                args.MapStage.UserSettingsManager.AddDefaultDbVisibility(mapItem, trackModel.Name, trackModel.IsShownFirst);
+                trackModel.IsShown = args.MapStage.UserSettingsManager.IsTrackVisible(mapItem, trackModel.Name, true)
+                    || info.ExtraTracks?.Contains(trackModel) == true
                     || (info.TracksToUnhide != null && trackModel.TrackId != null && info.TracksToUnhide.Contains(trackModel.TrackId.Value));
             }
 
