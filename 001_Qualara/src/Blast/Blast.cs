@@ -179,7 +179,8 @@ namespace Qualara.Blast
                     var hsp = CreateBlastHsp(set);
                     hsp.ParseHeader(inf);
                     ReadAlignmentRows(inf, hsp);
-                    hsp.OrderNo = set.HspList.Count;
+                    // the HSP's place in the report, across its subjects (best first)
+                    hsp.OrderNo = HspSetList.Sum(s => s.HspList.Count);
                     set.HspList.Add(hsp);
                 }
             }

@@ -115,6 +115,16 @@ namespace Garvanor.Tests.Garvanor
             Assert.Equal(100, hsp.PercentIdentity, 1);
         }
 
+        /// <summary>AtGH1's exons blasted (its Spliced tab's text): the list opens on the report's best hit, not a weak one on another map.</summary>
+        [Fact]
+        public void TheResultsListOpensOnTheBestHit()
+        {
+            Blast(">AtGH1\n" + Cut(1, 499, 391) + Cut(1, 1009, 391));
+            FirstHit(h => true);
+            var shown = Field<QuickSearchGridEx>(Field<BlastHspListControl>(Results, "hitListControl"), "grid").GetDisplayedItems<BlastHspResult>();
+            Assert.Equal(shown.Max(h => h.Score), shown[0].Score);
+        }
+
         /// <summary>The hit's alignment under the results is drawn in its fixed-pitch font, so the match bars stand under their bases.</summary>
         [Fact]
         public void TheHitsAlignmentIsDrawnInAFixedPitchFont()
