@@ -41,7 +41,7 @@ namespace Garvanor.Forms
             Size = new System.Drawing.Size(760, 480);
             StartPosition = FormStartPosition.CenterParent;
 
-            var options = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true, WrapContents = false };
+            var options = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true };
             var buttonArguments = new SimpleButton { Text = "Arguments..." };
             buttonArguments.Click += (s, e) => { using (var f = new BlastArgumentsForm(this.useNcbiBlast, BlastProgram)) f.ShowDialog(this); };
             options.Controls.AddRange(new Control[] {

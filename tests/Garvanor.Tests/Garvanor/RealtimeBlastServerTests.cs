@@ -115,6 +115,22 @@ namespace Garvanor.Tests.Garvanor
             Assert.Equal(100, hsp.PercentIdentity, 1);
         }
 
+        /// <summary>The BLAST form shows its Arguments... button inside it, beside the genome.</summary>
+        [Fact]
+        public void TheBlastFormShowsItsArgumentsButton()
+        {
+            bool inside = false;
+            WhenShown<BlastForm>(f =>
+            {
+                var button = f.Controls.Cast<Control>().SelectMany(c => c.Controls.Cast<Control>()).Single(c => c.Text == "Arguments...");
+                inside = f.ClientRectangle.Contains(f.RectangleToClient(button.RectangleToScreen(button.ClientRectangle)));
+                f.CancelButton.PerformClick();
+                return true;
+            });
+            Hades.Get<BlastFormLauncher>().RunBlast(">cut\n" + Cut(2, 1000, 300), BlastProgram.BlastN, window);
+            Assert.True(inside);
+        }
+
         /// <summary>AtGH1's exons blasted (its Spliced tab's text): the list opens on the report's best hit, not a weak one on another map.</summary>
         [Fact]
         public void TheResultsListOpensOnTheBestHit()
