@@ -75,7 +75,7 @@ namespace Garvanor.Controls.Search {
       this.searchField.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) 
             | System.Windows.Forms.AnchorStyles.Right)));
       this.searchField.AutoSetButtonText = false;
-      this.searchField.Busy = true;
+      this.searchField.Busy = false;
       this.searchField.Keywords = ((System.Collections.Generic.IList<string>)(resources.GetObject("searchField.Keywords")));
       this.searchField.Location = new System.Drawing.Point(57, 0);
       this.searchField.Margin = new System.Windows.Forms.Padding(0);

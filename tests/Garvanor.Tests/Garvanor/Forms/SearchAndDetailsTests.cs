@@ -156,14 +156,14 @@ namespace Garvanor.Tests.Garvanor.Forms
         }
 
         /// <summary>Types the keyword, clicks Search, and waits for the hits.</summary>
-        private static IList Search(Control view, string keyword)
+        private static IList Search(Control view, string keyword, string gridName = "grid")
         {
             var field = Field<SearchField>(view, "searchField");
             var button = Field<SimpleButton>(field, "buttonSearch");
             WaitFor(() => view.Enabled && field.Enabled && !field.Busy);
             field.Keywords = new[] { keyword };
             button.PerformClick();
-            var grid = Field<QuickSearchGridEx>(view, "grid");
+            var grid = Field<QuickSearchGridEx>(view, gridName);
             WaitFor(() => (grid.Items as IList)?.Count > 0);
             return (IList)grid.Items;
         }
@@ -199,6 +199,20 @@ namespace Garvanor.Tests.Garvanor.Forms
                     Assert.Equal("Arabidopsis genome", Text(details, "textBoxMapSet"));
                     Assert.Equal("chr1", Text(details, "textBoxMap"));
                 }
+            }
+        }
+
+        /// <summary>The Map Set tab's Search lists the map set of the name typed.</summary>
+        [Fact]
+        public void TheMapSetTabsSearchListsTheMapSet()
+        {
+            using (var form = new SearchForm(Field<global::LandaNor.MapBrowserControl>(window, "mapBrowserControl"), MainForm.MapStage))
+            {
+                // its (hidden) page shows when a map-set search is routed to it, as a start-up search does
+                form.ActivateTab(global::NorveRel.Search.SearchSubject.MAPSET);
+                form.Show(window);
+                var hit = Assert.Single(Search(Field<MapSetSearchControl>(form, "mapSetSearchControl"), "Brassica genome", "gridResults"));
+                Assert.Equal(new NumId(2L), ((global::NorveRel.Search.SearchHit)hit).MapSetId);
             }
         }
 
