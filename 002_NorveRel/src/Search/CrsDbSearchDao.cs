@@ -342,6 +342,7 @@ order by mt.type_name
 					MapSetId = mapset.MapSetId,
 					MapSetName = mapset.DisplayName,
 					MapSetAccession = mapset.Accession,
+					OrganismName = mapset.OrganismName,
 					DistanceUnit = mapset.DistanceUnit,
 					ChromosomeVersion = mapset.ChromVersion,
 				};

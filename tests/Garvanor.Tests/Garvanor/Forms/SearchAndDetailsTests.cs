@@ -202,9 +202,9 @@ namespace Garvanor.Tests.Garvanor.Forms
             }
         }
 
-        /// <summary>The Map Set tab's Search lists the map set of the name typed.</summary>
+        /// <summary>The Map Set tab's Search lists the map set of the name typed, with its organism.</summary>
         [Fact]
-        public void TheMapSetTabsSearchListsTheMapSet()
+        public void TheMapSetTabsSearchListsTheMapSetWithItsOrganism()
         {
             using (var form = new SearchForm(Field<global::LandaNor.MapBrowserControl>(window, "mapBrowserControl"), MainForm.MapStage))
             {
@@ -213,6 +213,7 @@ namespace Garvanor.Tests.Garvanor.Forms
                 form.Show(window);
                 var hit = Assert.Single(Search(Field<MapSetSearchControl>(form, "mapSetSearchControl"), "Brassica genome", "gridResults"));
                 Assert.Equal(new NumId(2L), ((global::NorveRel.Search.SearchHit)hit).MapSetId);
+                Assert.Equal("Brassica rapa (Chiifu)", ((global::NorveRel.Search.SearchHit)hit).OrganismName);
             }
         }
 
