@@ -106,6 +106,43 @@ namespace Garvanor.Tests.Garvanor.Export
         }
 
         /// <summary>
+        /// The options dialog's example rows hold each column's own values, also when the preview
+        /// holds its columns in another order than the column list (Upstream, ticked first, is
+        /// unticked and ticked again after Unspliced): each gene's example shows its unspliced
+        /// sequence (the preview's first 1,000 bases) under Unspliced Sequence, not its upstream.
+        /// </summary>
+        [Fact]
+        public void TheOptionsExampleRowsKeepEachColumnsValues()
+        {
+            Hades.Get<ExportFormLauncher>().Show(new NumId(1L), "Arabidopsis genome");
+            using (var form = Application.OpenForms.OfType<ExportForm>().Single())
+            {
+                var tabs = (XtraTabControl)Field(form, "tabControlTrackModels");
+                Until(() => tabs.TabPages.Count > 0 && !((Control)Field(form, "spinner")).Visible);
+                var page = tabs.TabPages.Single(p => p.Text == "Genes");
+                tabs.SelectedTabPage = page;
+                var options = All(page).OfType<ExportOptionsControl>().Single();
+                var controller = (ExportController)Field(All(page).OfType<ExportTabControl>().Single(), "controller");
+                Until(() => options.TotalRows > 0);
+                var tree = All(page).OfType<DevExpress.XtraTreeList.TreeList>().Single();
+                foreach (var step in new[] { "Upstream Sequence 1,000", "Unspliced Sequence", "-Upstream Sequence 1,000", "Upstream Sequence 1,000" })
+                {
+                    DevExpress.XtraTreeList.Nodes.TreeListNode node = null;
+                    tree.NodesIterator.DoOperation(n => { if (n.Text == step.TrimStart('-')) node = n; });
+                    ((TreeNode)node).Checked = step[0] != '-';
+                    var name = ((ExportDataColumnNode)node.Record).Column.Name;
+                    Until(() => controller.ExportContext.Keys.Any(k => k.Name == name) == (step[0] != '-') && controller.GetPreviewRows().Count > 0);
+                }
+                Application.DoEvents();
+                var model = (ExportFileOptionsModel)Field(options, "exportFileOptionsModel");
+                var columns = model.AvailableColumns.Select(c => c.Name).ToList();
+                Assert.Equal(4, model.DemoRows.Count);
+                Assert.All(model.DemoRows, r => Assert.Equal(Math.Min(1000, Math.Abs((int)r.ColumnValues[columns.IndexOf("End")] - (int)r.ColumnValues[columns.IndexOf("Start")]) + 1),
+                    ((string)r.ColumnValues[columns.IndexOf("UnsplicedSeq")]).Length));
+            }
+        }
+
+        /// <summary>
         /// A list of marker names (as the export form's identifier list takes them): the found
         /// markers' rows are read by their ids and written to the file.
         /// </summary>

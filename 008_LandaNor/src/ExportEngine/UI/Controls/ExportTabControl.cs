@@ -148,7 +148,7 @@ namespace LandaNor.ExportEngine.UI.Controls
         {
             columnManager.UpdateExportContext(controller.ExportContext);
             gridManager.UpdateRowData(controller.GetPreviewRows(), columnManager.ColumnFields.Where(f => f.Selected).ToList());
-            optionsControl.UpdateSampleData(controller.SelectedColumns, controller.GetPreviewRows(false));
+            optionsControl.UpdateSampleData(controller.ExportContext.Select(c => c.Key).ToList(), controller.GetPreviewRows(false));
         }
 
         private void UpdateFromModel()
