@@ -175,7 +175,7 @@ namespace LandaNor.ExportEngine.UI.Controls
             if (intervalBounds != null) {
                 spinEditFrom.Properties.MinValue = (int)intervalBounds.Left + 1;
                 spinEditTo.Properties.MaxValue = (int)intervalBounds.Right + 1;
-                spinEditLength.Properties.MaxValue = (int)intervalBounds.Length;
+                spinEditLength.Properties.MaxValue = (int)intervalBounds.Length + 1;
             }
             else {
                 spinEditFrom.Properties.MinValue = DEFAULT_RANGE_CONTROL_MIN;
@@ -245,9 +245,9 @@ namespace LandaNor.ExportEngine.UI.Controls
             int fm = Convert.ToInt32(spinEditFrom.EditValue) - 1;
             int length = Convert.ToInt32(spinEditLength.EditValue);
 
-            // Unlike the count shown in the Length box, the new right edge here is From plus
-            // length, so a shown length of 10 from position 0 produces 0..10.
-            SetExportInterval(new IntervalD(fm, fm + length));
+            // The Length box counts both ends, so a shown length of 10 from position 0 produces
+            // 0..9.
+            SetExportInterval(new IntervalD(fm, fm + length - 1));
 
             UpdateRangeControl();
             UpdateSpinControls();
