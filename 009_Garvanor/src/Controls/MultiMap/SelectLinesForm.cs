@@ -303,6 +303,13 @@ namespace Garvanor.Controls.MultiMap {
                 IDictionary<NumId, RelatedLinePair> newRelatedLines = BuildDictionary(results);
                 this.UIThread(() => {
                     AllAvailableLines = newRelatedLines;
+                    // The loaded pairs keep the lines the feature-count load may already have
+                    // merged into the rows, with the metadata that id-only lines lack.
+                    foreach (RelatedLinePair row in GetAvailableLines().Concat(gridSelected.Items as IList<RelatedLinePair>)) {
+                        if (newRelatedLines.TryGetValue(row.Line.LineId, out RelatedLinePair loaded)) {
+                            loaded.Line = row.Line;
+                        }
+                    }
                     // Resolved from the grids' current items rather than from the lists built
                     // above, so that rows moved with Add or Remove before the callback are kept
                     // where the user put them.
