@@ -420,6 +420,9 @@ namespace Garvanor.Controls.MultiMap {
                 if (removedReference) {
                     var updateFromRef = AutoUpdateReference();
                     update |= updateFromRef;
+                } else if (removedAnyLines) {
+                    // The removed lines' connector sets go with them.
+                    update |= RebuildConnectors();
                 }
             }
 
