@@ -69,6 +69,14 @@ namespace Garvanor.Elements
                 if (IsChildHit(e.Location, hit) && hit.HitChild != this)
                     hit.HitChild.RaiseLeftClicks(s, e);
             };
+            // and the mouse over it to the tracks under it, as the root hands it to the plates (a
+            // marker track finds its marker under the mouse so)
+            MouseOvers += (s, e) =>
+            {
+                foreach (AbstractBaseElement child in zList)
+                    if (child.IsHit(e.Location))
+                        child.RaiseMouseOvers(s, e);
+            };
             SizeChanged += (s, e) =>
             {
                 foreach (Track track in GetTracks().ToList())
