@@ -252,7 +252,7 @@ namespace Garvanor.Forms.Bookmarks
             grid.Fields = fieldList;
 
             // Sort the grid by Creation time
-            grid.SortBy("CreationTime", ListSortDirection.Descending);
+            grid.SortBy(nameof(BookmarkGridWrapper.CreationTimeLabel), ListSortDirection.Descending);
 
             if (!Qualara.GUI.GuiUtils.IsDesignMode(this))
             {

@@ -2,8 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using System.Windows.Forms;
 using Garvanor.Controls.Bookmarks;
 using Garvanor.Controls.MultiMap;
+using Garvanor.Forms.Bookmarks;
 using NorveRel.Bookmarks;
 using NorveRel.MultiMap;
 using Qualara.Authorization;
@@ -171,6 +173,29 @@ namespace Garvanor.Tests.Garvanor.Controls
                 controller.LoadBookmarks();
                 WaitIdle(controller);
                 Assert.DoesNotContain(controller.GetBookmarks(), b => b.BookmarkFullHashId == bookmark.BookmarkFullHashId);
+            }
+        }
+
+        /// <summary>Manage bookmarks lists the newest first, by Date Added, whatever order the list holds them in.</summary>
+        [Fact]
+        public void ManageBookmarksListsTheNewestFirst()
+        {
+            Bookmark older = MultiMapBookmark(), newer = MultiMapBookmark();
+            using (var controller = NewController())
+            {
+                controller.AddBookmark(older);
+                WaitIdle(controller);
+                Thread.Sleep(20);
+                controller.AddBookmark(newer);
+                WaitIdle(controller);
+                using (var form = ManageBookmarksForm.Create(controller))
+                {
+                    form.BookmarkCategory = "MultiMap";
+                    form.Show();
+                    Application.DoEvents();
+                    var grid = (global::TorleNex.Grid.QuickSearchGridEx)typeof(ManageBookmarksForm).GetField("grid", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(form);
+                    Assert.Equal(new[] { newer.Label, older.Label }, grid.GetDisplayedItems<object>().Select(row => (string)row.GetType().GetProperty("Label").GetValue(row)));
+                }
             }
         }
     }
