@@ -9,6 +9,7 @@ using Qualara.Db;
 using NorveRel.CommonModels;
 using static NorveRel.CommonModels.Maps;
 using NorveRel.Tree;
+using LandaNor;
 using LandaNor.EngineLib;
 using Garvanor.Common.Menu;
 using Garvanor.Controls;
@@ -69,6 +70,28 @@ namespace Garvanor.Elements
                 if (IsChildHit(e.Location, hit) && hit.HitChild != this)
                     hit.HitChild.RaiseLeftClicks(s, e);
             };
+            // A press on the ruler with Ctrl held, or in the horizontal view's selection mode,
+            // selects a region of the map (the ruler's balloon says so) instead of moving the plate.
+            MouseDown += (s, e) =>
+            {
+                selectionStart = RulerTrack != null && RulerTrack.ScreenRect.Contains(e.Location) && !RulerTrack.SelectionRect.Contains(e.Location)
+                    && ((Control.ModifierKeys & Keys.Control) != 0 || (DrawingControl as MapStage)?.HorizontalViewSelectionMode == true)
+                    ? RulerTrack.FromScreenToModelYd(e.Y) : (double?)null;
+                IsDragAllowed = selectionStart == null;
+            };
+            ElementMoves += (s, e) =>
+            {
+                if (selectionStart != null && StageControl.IsMouseDown)
+                {
+                    double at = RulerTrack.FromScreenToModelYd(e.Y);
+                    RulerTrack.SetSelectedRegion(new IntervalD(Math.Min(at, selectionStart.Value), Math.Max(at, selectionStart.Value)));
+                }
+            };
+            MouseUp += (s, e) =>
+            {
+                selectionStart = null;
+                IsDragAllowed = true;
+            };
             SizeChanged += (s, e) =>
             {
                 foreach (Track track in GetTracks().ToList())
@@ -77,6 +100,11 @@ namespace Garvanor.Elements
                 }
             };
         }
+
+        /// <summary>
+        /// Where on the map the region being selected on the ruler began; null while none is.
+        /// </summary>
+        private double? selectionStart;
 
         public event PlateTracksChangedHandler TracksChanged;
 
