@@ -957,6 +957,11 @@ namespace Garvanor.Controls
 				}
 			}
 
+			// the plate's tracks are its map model's, as a loaded plate's are
+			lock (plate.Model.SyncRoot)
+			{
+				plate.Model.TrackModels.AddRange(showMapInfo.ExtraTracks ?? new List<TrackModel>());
+			}
 			plate.CreateTrackPanel();
 			plate.AddRulerTrack();
 			plate.ReplaceAllTracks(showMapInfo.ExtraTracks);
