@@ -713,12 +713,13 @@ namespace NorveRel.Export
             ICollection<IExportView> views;
             lock (this.SyncRoot) 
             {
-                // Matching views are copied under the lock, and Update is called outside it so a
-                // view can call back into this manager.
-                views = this.views.Where (v => ExportPreferences.PreferencesEqual (v.Model.Preferences, task.Preferences)).ToList();
+                // The views are copied under the lock; their models are read and Update is called
+                // outside it, so a view can call back into this manager (a view reads its model
+                // under its own lock, which it may hold while it cancels a task here).
+                views = this.views.ToList();
             }
 
-            foreach (var view in views) view.Update (data);
+            foreach (var view in views.Where (v => ExportPreferences.PreferencesEqual (v.Model.Preferences, task.Preferences))) view.Update (data);
         }
 
         private IRowExporter ResolveExporter (IRowExporter exporter, TrackType trackType, IRowExporterFactory rowExporterFactory)

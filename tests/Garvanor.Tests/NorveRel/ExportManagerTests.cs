@@ -61,5 +61,51 @@ namespace Garvanor.Tests.NorveRel
                 File.Delete(file);
             }
         }
+
+        /// <summary>
+        /// The export form's controller reads its model under its own lock, and holds that lock
+        /// while it cancels its preview tasks (as it does when the form closes): the manager must not
+        /// read a view's model while it holds its own lock, or the two wait on each other.
+        /// </summary>
+        [Fact]
+        public void AViewsModelIsReadWhileTheManagerIsFreeForOtherCallers()
+        {
+            using (var factory = new ThreadLocalDbFactory(ConnectionString, provider: QualaraDb.PROV_NAME_MYSQL))
+            using (var manager = new ExportManager { Queue = new QualaraTaskQueue(1) })
+            {
+                var exporter = new AnnotRowExporter { QualaraDbFactory = factory };
+                var source = ExportSourceInfo.ExportMapRegion(new NumId(2L));
+                var preferences = new ExportPreferences { ExportRequest = new ExportRequest { ExportSourceInfo = source, Columns = exporter.GetFixedColumns(source).ToList() } };
+                var view = new CallingBackView(manager, new ExportViewModel("Genes", exporter.GetPrimaryKeyColumn(), exporter.GetAllInternalColumns()) { Preferences = preferences });
+                manager.AddView(view);
+
+                manager.CountRows("Genes", exporter, TrackType.ANNOT_TRACK, preferences, null);
+
+                Assert.True(view.Updated.Wait(TimeSpan.FromSeconds(60)));
+                Assert.True(view.ManagerWasFree);
+            }
+        }
+
+        private class CallingBackView : IExportView
+        {
+            private readonly ExportManager manager;
+            private readonly ExportViewModel model;
+            public readonly ManualResetEventSlim Updated = new ManualResetEventSlim();
+            public bool ManagerWasFree = true;
+
+            public CallingBackView(ExportManager manager, ExportViewModel model) { this.manager = manager; this.model = model; }
+
+            public ExportViewModel Model
+            {
+                get
+                {
+                    // another thread asks the manager while the view is busy reading its model
+                    ManagerWasFree &= System.Threading.Tasks.Task.Run(() => manager.IsBusy(model.Preferences)).Wait(TimeSpan.FromSeconds(5));
+                    return model;
+                }
+            }
+
+            public void Update(ExportData changes) => Updated.Set();
+        }
     }
 }
