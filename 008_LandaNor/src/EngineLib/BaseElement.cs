@@ -512,6 +512,16 @@ namespace LandaNor.EngineLib
 
     public override void RaiseMouseOvers(object sender, MouseEventArgs args) { MouseOvers?.Invoke(sender, args); }
 
+    /// <summary>Hands the mouse over this element on to the children under it (the root to its plates, a plate to its tracks).</summary>
+    protected void Root_MouseOver(object sender, MouseEventArgs args)
+    {
+      foreach (AbstractBaseElement element in zList)
+      {
+        if (element.IsHit(args.Location))
+          element.RaiseMouseOvers(sender, args);
+      }
+    }
+
     public override void RaiseRightClicks(object sender, MouseEventArgs args) { RightClick?.Invoke(sender, args); }
 
     public override void RaiseLeftClicks(object sender, MouseEventArgs args) { LeftClick?.Invoke(sender, args); }

@@ -22,17 +22,6 @@ namespace LandaNor.EngineLib
       BalloonElement = new BalloonElement { Parent = this };
     }
 
-    #region Mouse over
-    private void Root_MouseOver(object sender, MouseEventArgs args)
-    {
-      foreach (AbstractBaseElement element in zList)
-      {
-        if (element.IsHit(args.Location))
-          element.RaiseMouseOvers(sender, args);
-      }
-    }
-    #endregion
-
     public override void CollectAlwaysOnTop(ICollection<AbstractBaseElement> elements)
     {
       // Does nothing as root element never is AlwaysOnTop

@@ -72,12 +72,7 @@ namespace Garvanor.Elements
             };
             // and the mouse over it to the tracks under it, as the root hands it to the plates (a
             // marker track finds its marker under the mouse so)
-            MouseOvers += (s, e) =>
-            {
-                foreach (AbstractBaseElement child in zList)
-                    if (child.IsHit(e.Location))
-                        child.RaiseMouseOvers(s, e);
-            };
+            MouseOvers += Root_MouseOver;
             // A press on the ruler with Ctrl held, or in the horizontal view's selection mode,
             // selects a region of the map (the ruler's balloon says so) instead of moving the plate.
             MouseDown += (s, e) =>
