@@ -78,8 +78,10 @@ namespace LandaNor.EngineLib
       Invalidate();
     }
 
-    public void PerformZoomStep(int mouseYPix, double scaleStep, int wheelDelta)
+    public void PerformZoomStep(int mouseYPix, double scaleStep, int wheelDelta, float? increment = null)
     {
+      // The wheel's increment unless another is given (a double-click's).
+      var zoomIncrement = increment ?? WheelZoomIncrement;
       // The mouse position is turned into unscaled model space before zooming, so the same model
       // point can be found again afterwards.
       var relStartY = (mouseYPix - ScreenRect.Y) / ScaleY / ParentScaleY;
@@ -90,7 +92,7 @@ namespace LandaNor.EngineLib
         {
           if (Control.ModifierKeys == Keys.Control)
           {
-            newScaleY = (ScaleY / (WheelZoomIncrement + 0.2f));
+            newScaleY = (ScaleY / (zoomIncrement + 0.2f));
           }
           else if (Control.ModifierKeys == Keys.Shift)
           {
@@ -98,7 +100,7 @@ namespace LandaNor.EngineLib
           }
           else
           {
-            newScaleY = ScaleY / WheelZoomIncrement;
+            newScaleY = ScaleY / zoomIncrement;
           }
 
           if (CanZoom(newScaleY))
@@ -113,7 +115,7 @@ namespace LandaNor.EngineLib
         {
           if (Control.ModifierKeys == Keys.Control)
           {
-            newScaleY = ScaleY * (WheelZoomIncrement + 0.2f);
+            newScaleY = ScaleY * (zoomIncrement + 0.2f);
           }
           else if (Control.ModifierKeys == Keys.Shift)
           {
@@ -121,7 +123,7 @@ namespace LandaNor.EngineLib
           }
           else
           {
-            newScaleY = ScaleY * WheelZoomIncrement;
+            newScaleY = ScaleY * zoomIncrement;
           }
 
           if (CanZoom(newScaleY))

@@ -73,6 +73,13 @@ namespace Garvanor.Elements
             // and the mouse over it to the tracks under it, as the root hands it to the plates (a
             // marker track finds its marker under the mouse so)
             MouseOvers += Root_MouseOver;
+            // A double-click zooms in about the point by the double-click increment (Settings), as the
+            // wheel zooms by its own.
+            MouseDoubleClick += (s, e) =>
+            {
+                PerformZoomStep(e.Y, 1, 1, DClickZoomIncrement);
+                DrawingControl.Invalidate();
+            };
             // A press on the ruler with Ctrl held, or in the horizontal view's selection mode,
             // selects a region of the map (the ruler's balloon says so) instead of moving the plate.
             MouseDown += (s, e) =>
