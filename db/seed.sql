@@ -108,14 +108,15 @@ INSERT INTO organism_config (organism_id, map_set_id, app_feature, config_key, c
 
 -- A minus-strand gene is stored start > end (its exons, CDS and group too), as AnnotDb.InsertGdnaAnnot
 -- writes it and the loaders read its strand.
+-- AT_GENES and BR_GENES are CDS methods (cdna_flg 0), so each gene's CDS is the whole gene.
 INSERT INTO gdna_annot (annot_id, run_id, genome_dna_id, track_id, method, strand, annot_start, annot_end, cds_start, cds_end, is_active, is_wrong, transcript_id) VALUES
-  (1, 1, 1, 2, 'AT_GENES', '+', 500, 1400, 530, 1370, 1, 0, 1),
-  (2, 1, 1, 2, 'AT_GENES', '-', 3200, 2000, 3170, 2030, 1, 0, 2),
-  (3, 1, 1, 2, 'AT_GENES', '+', 3800, 4600, 3830, 4570, 1, 0, 3),
-  (4, 1, 2, 5, 'AT_GENES', '+', 1000, 2200, 1030, 2170, 1, 0, 4),
-  (5, 1, 3, 8, 'BR_GENES', '+', 600, 1500, 630, 1470, 1, 0, 5),
-  (6, 1, 3, 8, 'BR_GENES', '-', 3300, 2100, 3270, 2130, 1, 0, 6),
-  (7, 1, 4, 10, 'BR_GENES', '+', 900, 2100, 930, 2070, 1, 0, 7);
+  (1, 1, 1, 2, 'AT_GENES', '+', 500, 1400, 500, 1400, 1, 0, 1),
+  (2, 1, 1, 2, 'AT_GENES', '-', 3200, 2000, 3200, 2000, 1, 0, 2),
+  (3, 1, 1, 2, 'AT_GENES', '+', 3800, 4600, 3800, 4600, 1, 0, 3),
+  (4, 1, 2, 5, 'AT_GENES', '+', 1000, 2200, 1000, 2200, 1, 0, 4),
+  (5, 1, 3, 8, 'BR_GENES', '+', 600, 1500, 600, 1500, 1, 0, 5),
+  (6, 1, 3, 8, 'BR_GENES', '-', 3300, 2100, 3300, 2100, 1, 0, 6),
+  (7, 1, 4, 10, 'BR_GENES', '+', 900, 2100, 900, 2100, 1, 0, 7);
 
 INSERT INTO gdna_annot_frag (annot_id, frag_no, frag_type, start_pos, end_pos, strand) VALUES
   (1, 1, 'exon', 500, 890, '+'),

@@ -156,9 +156,9 @@ namespace Garvanor.Tests.Garvanor
         [Fact]
         public void AProteinQuerysHitShowsItsFrame()
         {
-            Blast(">AtGH1\nLLPSSVIPIDCYDSKRLIGLRTCVS*SLICRVRVSSRRQAPVNDHLGCYQQPVRSF*SVT", BlastProgram.TBlastN);
+            Blast(">AtGH1\nIRPTALHKSNLLPSSVIPIDCYDSKRLIGLRTCVS*SLICRVRVSSRRQAPVNDHLGCYQ", BlastProgram.TBlastN);
             FirstHit(h => true);
-            var hsp = Field<BlastHspListControl>(Results, "hitListControl").Items.Single(h => h.MapName == "chr1" && h.SubjectStart1 == 530);
+            var hsp = Field<BlastHspListControl>(Results, "hitListControl").Items.Single(h => h.MapName == "chr1" && h.SubjectStart1 == 500);
             Assert.Equal("+2", hsp.Frame);
         }
 
