@@ -143,6 +143,64 @@ namespace Garvanor.Tests.Garvanor.Export
         }
 
         /// <summary>
+        /// The qualifier columns found once the form is open (the genes' product) are offered
+        /// under the column list's Qualifier node, and a ticked one is written.
+        /// </summary>
+        [Fact]
+        public void ATickedQualifierColumnIsWritten()
+        {
+            var file = Path.Combine(Path.GetTempPath(), "export-" + Guid.NewGuid() + ".csv");
+            try
+            {
+                Hades.Get<ExportFormLauncher>().Show(new NumId(1L), "Arabidopsis genome");
+                using (var form = Application.OpenForms.OfType<ExportForm>().Single())
+                {
+                    var tabs = (XtraTabControl)Field(form, "tabControlTrackModels");
+                    Until(() => tabs.TabPages.Count > 0 && !((Control)Field(form, "spinner")).Visible);
+                    var page = tabs.TabPages.Single(p => p.Text == "Genes");
+                    tabs.SelectedTabPage = page;
+                    var options = All(page).OfType<ExportOptionsControl>().Single();
+                    var tree = All(page).OfType<DevExpress.XtraTreeList.TreeList>().Single();
+                    DevExpress.XtraTreeList.Nodes.TreeListNode node = null;
+                    Until(() => { tree.NodesIterator.DoOperation(n => { if (n.Text == "product") node = n; }); return options.TotalRows > 0 && node != null; });
+                    Assert.Equal("Qualifier", node.ParentNode.Text);
+                    ((TreeNode)node).Checked = true;
+                    options.ExportFilePath = file;
+                    ((DevExpress.XtraEditors.SimpleButton)Field(options, "buttonStartOrCancelExport")).PerformClick();
+                    Until(() => File.Exists(file) && !options.IsExportingToFile);
+                }
+                Assert.Contains("\"auxin response factor\"", File.ReadAllText(file));
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        /// <summary>
+        /// With every column unticked (the hidden primary key stays selected) the export is not
+        /// offered and says why.
+        /// </summary>
+        [Fact]
+        public void WithNoColumnTickedTheExportSaysNoColumnsSelected()
+        {
+            Hades.Get<ExportFormLauncher>().Show(new NumId(1L), "Arabidopsis genome");
+            using (var form = Application.OpenForms.OfType<ExportForm>().Single())
+            {
+                var tabs = (XtraTabControl)Field(form, "tabControlTrackModels");
+                Until(() => tabs.TabPages.Count > 0 && !((Control)Field(form, "spinner")).Visible);
+                var page = tabs.TabPages.Single(p => p.Text == "Markers");
+                tabs.SelectedTabPage = page;
+                var options = All(page).OfType<ExportOptionsControl>().Single();
+                Until(() => options.TotalRows > 0);
+                options.ExportFilePath = Path.Combine(Path.GetTempPath(), "export-" + Guid.NewGuid() + ".csv");
+                All(page).OfType<DevExpress.XtraTreeList.TreeList>().Single().NodesIterator.DoOperation(n => { if (n.Visible) ((TreeNode)n).Checked = false; });
+                Assert.False(((Control)Field(options, "buttonStartOrCancelExport")).Enabled);
+                Assert.Contains(((global::TorleNex.ErrorMessageController.ErrorMessageController)Field(options, "errorMessageController")).ErrorMessages, m => m.Message == "No columns selected");
+            }
+        }
+
+        /// <summary>
         /// A list of marker names (as the export form's identifier list takes them): the found
         /// markers' rows are read by their ids and written to the file.
         /// </summary>

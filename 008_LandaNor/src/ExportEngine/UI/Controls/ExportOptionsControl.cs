@@ -796,7 +796,9 @@ namespace LandaNor.ExportEngine.UI.Controls
                 enabled = false;
             }
 
-            if (selectedColumns.Count == 0)
+            // The hidden primary key column is always among the selected columns, so one column
+            // means none is ticked.
+            if (selectedColumns.Count <= 1)
             {
                 errorMessages.Add(new SimpleErrorMessage("No columns selected",
                                                             "You must select at least one column to export.",

@@ -156,6 +156,7 @@ namespace LandaNor.ExportEngine.UI.Controls
             var model = controller.Model;
             if (model.TotalRowCount >= 0) optionsControl.TotalRows = model.TotalRowCount;
             if (model.IsExportingToFile && model.Progress != null) optionsControl.Progress = model.Progress;
+            columnManager.AllColumns = model.AllColumns;
             UpdateRows();
         }
 
