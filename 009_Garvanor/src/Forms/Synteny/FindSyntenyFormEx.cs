@@ -637,6 +637,7 @@ namespace Garvanor.Forms.Synteny {
                     }
                 }
             }
+            MainForm.ActivateMultiMapTab();
             SelectLinesFormLauncher.ShowReplacementLines(selectedLines, allMaps, FormatFormTitle(), null, null);
         }
 
