@@ -530,7 +530,7 @@ namespace Garvanor.Forms.Annot
                 Fields = new FieldList
                 {
                     new FieldInfo("OrderNumberDisplay", "Order", typeof(int), true) {AutoFitColumnWidth = true},
-                    new FieldInfo("ErrorLevel", "Error Level", typeof(ErrorSeverity), true) {AutoFitColumnWidth = true},
+                    new FieldInfo("Severity", "Error Level", typeof(ErrorSeverity), true) {AutoFitColumnWidth = true},
                     new FieldInfo("Message", "Message", true) {AutoFitColumnWidth = true},
                     new FieldInfo("ErrorStart", "Start", typeof(int?), true) {AutoFitColumnWidth = true},
                     new FieldInfo("ErrorEnd", "End", typeof(int?), true) {AutoFitColumnWidth = true},

@@ -354,8 +354,14 @@ namespace Garvanor.Tests.Garvanor.Forms
                     Func<string, string> text = box => Field<global::Qualara.GUI.HugeTextBox.HugeTextBox>(details, box).Core.GetText() ?? "";
                     WaitFor(() => text("hugeTextProtein").StartsWith(">") && text("hugeTextUnsplicedSequence").StartsWith(">"));
                     // the validator's three errors, counted once though the validation and the sequence load both validate
-                    WaitFor(() => Field<global::TorleNex.ErrorMessageController.ErrorMessageController>(details, "errorMessageController").NoErrorText != "Validating...");
+                    var errors = Field<global::TorleNex.ErrorMessageController.ErrorMessageController>(details, "errorMessageController");
+                    WaitFor(() => errors.NoErrorText != "Validating...");
                     Assert.Equal("3 errors", Text(details, "hyperlinkLabelControlErrors"));
+                    // its link lists them with their level
+                    Call(errors, "Label_MouseClick", null, null);
+                    var grid = Field<QuickSearchGridEx>(Field<Control>(Application.OpenForms.OfType<global::TorleNex.ErrorMessageController.ErrorMessageForm>().Single(), "errorInfoGridControl"), "gridErrorMessages");
+                    WaitFor(() => grid.SelectedItemCount == 1);
+                    Assert.Equal(((global::Qualara.Common.IErrorMessage)grid.SelectedItems[0]).Severity.ToString(), grid.GetSelectedRowColumnValues().Single().Single(c => c.Key.Caption == "Error Level").Value);
                     var blast = Field<global::Garvanor.Controls.Blast.RunBlastButton>(details, "runBlastButton").AnyTextBox;
                     Assert.Equal("", blast.SelectedText);
                     Assert.Equal(text("hugeTextCdsSequence"), blast.Text);
