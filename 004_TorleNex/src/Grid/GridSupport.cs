@@ -53,7 +53,7 @@ namespace TorleNex.Grid
                 case FieldInfo.WidgetType.ComboBox:
                     return new RepositoryItemComboBox();
                 case FieldInfo.WidgetType.RtfText:
-                    return new RepositoryItemMemoEdit();
+                    return new RepositoryItemRichTextEdit();
                 case FieldInfo.WidgetType.ForceText:
                     return new RepositoryItemTextEdit();
                 default:
@@ -82,7 +82,7 @@ namespace TorleNex.Grid
                     return FieldInfo.WidgetType.ComboBox;
                 case RepositoryItemButtonEdit _:
                     return FieldInfo.WidgetType.Button;
-                case RepositoryItemMemoEdit _:
+                case RepositoryItemRichTextEdit _:
                     return FieldInfo.WidgetType.RtfText;
                 case RepositoryItemTextEdit _:
                     return FieldInfo.WidgetType.ForceText;

@@ -185,6 +185,12 @@ namespace Garvanor.Forms
                 return this.workingGenotypeSnps.TryGetValue(genotypeKeyString, out snp);
             }
 
+            /// <summary>
+            /// The grid and the .tsv export read a sample column through this string indexer.
+            /// </summary>
+            [UsedImplicitly]
+            public string this[string genotypeKeyString] => TryGetValue(genotypeKeyString, out var snp) ? snp : null;
+
             public override bool Equals(Object obj)
             {
                 if (obj == null)
@@ -1241,7 +1247,7 @@ namespace Garvanor.Forms
         {
             if (this.genotypeKeys.Contains(e.FieldName))
             {
-                e.Widget = FieldInfo.WidgetType.IconLink;
+                e.Widget = FieldInfo.WidgetType.RtfText;
             }
         }
 

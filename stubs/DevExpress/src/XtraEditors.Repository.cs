@@ -116,6 +116,16 @@ namespace DevExpress.XtraEditors.Repository
         public bool AcceptsReturn { get; set; } = true;
     }
 
+    /// <summary>Shows a value in RTF as its text; any other value as it is.</summary>
+    public class RepositoryItemRichTextEdit : RepositoryItem
+    {
+        public override string GetDisplayText(object editValue)
+        {
+            if (!(editValue is string rtf) || !rtf.StartsWith(@"{\rtf")) return base.GetDisplayText(editValue);
+            using (var box = new RichTextBox { Rtf = rtf }) return box.Text;
+        }
+    }
+
     public class RepositoryItemButtonEdit : RepositoryItemTextEdit
     {
         private TextEditStyles textEditStyle;
