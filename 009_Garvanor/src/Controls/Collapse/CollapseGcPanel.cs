@@ -360,7 +360,8 @@ namespace Garvanor.Controls.Collapse
 
 		private static void ClassifyNuc(char nuc, ref int gcCount, ref int nCount)
 		{
-			// Only lowercase letters are counted; uppercase input is treated as neither GC nor N.
+			// Counted in either case, as the sequence may come in upper or lower case.
+			nuc = char.ToLowerInvariant(nuc);
 			if (nuc == 'c' || nuc == 'g')
 			{
 				gcCount++;
