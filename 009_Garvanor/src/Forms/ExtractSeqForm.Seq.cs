@@ -8,11 +8,16 @@ using NorveRel.CommonModels;
 using NorveRel.Sequence;
 using NorveRel.Tree;
 using Garvanor.Controls.Collapse;
+using Garvanor.Controls.Collapse.Bed;
+using Garvanor.Controls.Expression;
+using Garvanor.Controls.NGS;
 using Garvanor.Elements;
 using Garvanor.Elements.Tracks;
 using Garvanor.IoC;
 using Garvanor.Tracks;
 using Garvanor.Tracks.Annot;
+using Garvanor.Tracks.Bed;
+using Garvanor.Tracks.Quant;
 using Garvanor.Tracks.Snp;
 
 namespace Garvanor.Forms
@@ -87,6 +92,18 @@ namespace Garvanor.Forms
                     break;
                 case GenericBpTrackModel generic:
                     yield return new CollapseGenericPanel(generic, container);
+                    break;
+                case BedGraphTrackModel bedGraph:
+                    yield return new CollapseBedGraphPanel(bedGraph, container);
+                    break;
+                case CoverageTrackModel coverage:
+                    yield return new CollapseCoveragePanel(coverage, container);
+                    break;
+                case ExprChromModelAdapter expression:
+                    var controller = new CollapseExpressionController(ExpressionControl.MainInstance.Model, expression, container);
+                    Disposed += (s, e) => controller.Dispose();
+                    yield return controller.ControlsPanel;
+                    yield return controller.TreatmentsPanel;
                     break;
                 default:
                     if (Maps.IsMarkerTrack(model.TrackType))
