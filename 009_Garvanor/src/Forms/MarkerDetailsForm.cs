@@ -778,6 +778,8 @@ namespace Garvanor.Forms
 
             dataGridViewRelAnnots.LinkColumn("Annotation ID");
             dataGridViewRelAnnots.HideColumn("Data");
+            // the grid binds again when its tab first shows, and the columns it makes then show Data
+            dataGridViewRelAnnots.DataBindingComplete += (s, e) => dataGridViewRelAnnots.HideColumn("Data");
 
             dataGridViewRelAnnots.RightAlignColumn("Chromosome");
             dataGridViewRelAnnots.RightAlignColumn("P-Value");

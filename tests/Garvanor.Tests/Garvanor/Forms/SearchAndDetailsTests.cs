@@ -184,12 +184,12 @@ namespace Garvanor.Tests.Garvanor.Forms
         private static string Text(Control form, string name) => form.Controls.Find(name, true).Single().Text;
 
         [Fact]
-        public void MarkerNameSearchListsTheSeededMarkerAndItsDetailsNameItsMap()
+        public void MarkerNameSearchListsTheSeededMarkerAndItsDetailsNameItsMapAndItsRelatedGene()
         {
             using (var form = OpenSearch(0))
             {
                 var view = Field<MarkerSearchControl>(form, "markerQtlSearchControl");
-                var hit = Assert.IsType<global::NorveRel.Search.MarkerSearchHit>(Assert.Single(Search(view, "At_snp_101")));
+                var hit = Assert.IsType<global::NorveRel.Search.MarkerSearchHit>(Search(view, "At_ssr_201")[0]);
                 Assert.Equal("chr1", hit.MapName);
 
                 using (var details = ClickLink<MarkerDetailsForm>(view, "DisplayName"))
@@ -198,6 +198,13 @@ namespace Garvanor.Tests.Garvanor.Forms
                     Assert.Equal("Arabidopsis thaliana (Col-0)", Text(details, "textBoxMapOrganism"));
                     Assert.Equal("Arabidopsis genome", Text(details, "textBoxMapSet"));
                     Assert.Equal("chr1", Text(details, "textBoxMap"));
+                    // the Related Annotations tab lists BrGH1 without the row's hidden Data column
+                    var related = Field<DataGridView>(details, "dataGridViewRelAnnots");
+                    WaitFor(() => related.RowCount == 1);
+                    Field<XtraTabControl>(details, "tabControlGeneral").SelectedTabPage = Field<XtraTabPage>(details, "tabPageRelatedAnnots");
+                    Application.DoEvents();
+                    Assert.Equal(new[] { "Annotation ID", "Organism", "Chromosome", "P-Value" },
+                        related.Columns.Cast<DataGridViewColumn>().Where(c => c.Visible).OrderBy(c => c.DisplayIndex).Select(c => c.HeaderText));
                 }
             }
         }
