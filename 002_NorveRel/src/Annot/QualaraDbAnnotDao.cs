@@ -762,9 +762,10 @@ where annot_id in (:ids<list(numid)>)
 
       public static RelatedMarker CreateRelatedMarker(QualaraResultSet rs)
       {
-         var startPos = (float)rs.GetDouble("map_start_pos");
-         var endPos = (float?)rs.GetDoubleNullable("map_end_pos");
          var distUnit = rs.GetString("distance_unit");
+         // stored 1-based on bp maps, held 0-based as the other mapping readers hold them
+         var startPos = (float)rs.GetDoubleNullable("map_start_pos").ToZeroBased(distUnit);
+         var endPos = (float?)rs.GetDoubleNullable("map_end_pos").ToZeroBased(distUnit);
 
          return new RelatedMarker
                 {

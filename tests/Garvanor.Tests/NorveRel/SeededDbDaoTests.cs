@@ -92,6 +92,15 @@ namespace Garvanor.Tests.NorveRel
             Assert.Equal(EvvoLia.Sequence.Dna.Complement(GenomeSequence(1L).Substring(1999, 1201)), gene.UnsplicedSequence.UnsplicedDna.ToString().ToUpperInvariant());
         }
 
+        /// <summary>BrGH1's related marker At_ssr_201 is placed where its mappings are (4100..4124, 4000..4024).</summary>
+        [Fact]
+        public void RelatedMarkersOfAGeneShowTheirMappedPositions()
+        {
+            var markers = new QualaraDbAnnotDao { QualaraDbFactory = factory }.GetRelatedMarkers(new NumId(5L));
+
+            Assert.Equal(new[] { "4,100 - 4,124 bp", "4,000 - 4,024 bp" }, markers.Select(m => m.Position));
+        }
+
         [Fact]
         public void GeneLabelCarriesTheConfiguredNameAndFunction()
         {
