@@ -31,7 +31,7 @@ namespace Garvanor.Forms
             textEditMapSet.Text = info.MapSetName;
             textEditMap.Text = info.MapName;
             textEditAccession.Text = info.Accession;
-            textEditRange.Text = info.MapStart.ToString("N0") + " - " + info.MapEnd.ToString("N0") + " " + Maps.ToString(info.DistanceUnit);
+            textEditRange.Text = ModelUtils.GetLocationText(info.MapStart, info.MapEnd, Maps.ToString(info.DistanceUnit));
             textEditUpdated.Text = info.DateUpdated != null ? string.Format("{0:d}", info.DateUpdated.Value) : "";
             memoEditDescription.Text = info.MapDescription;
 
