@@ -61,6 +61,9 @@ namespace Garvanor.Launch
 				if (status.SearchRunning)
 				{
 					searchSeen = true;
+					// the controller first hands a new form its last launch's failure, if any
+					Text = "Garvanor launch";
+					buttonCancel.Text = "Cancel";
 					labelStatus.Text = "Searching...";
 					ShowArguments(status.RawArguments, status.ParsedArguments, null);
 				}

@@ -201,14 +201,23 @@ namespace Garvanor.Tests.Garvanor
                 Assert.NotNull(handler.MapStage);
                 Assert.Same(form.MapListModel, ((GarvanorMapBrowserControl)handler.MapBrowserControl).MapListModel);
 
-                // a map search with several hits opens the search form, whose Map tab lists them
+                // a launch whose search fails says so (the database refuses a gene function search)
+                handler.OnArgumentsReceived(form, new global::Qualara.Threading.ArgumentsReceivedEventArgs("annot_function=auxin"));
+                LaunchProgressForm failed = null;
+                WindowSteps.WaitFor(() => (failed = Application.OpenForms.OfType<LaunchProgressForm>().FirstOrDefault(f => f.Text == "Search failed !")) != null);
+                failed.Close();
+
+                // a map search with several hits opens the search form, whose Map tab lists them;
+                // its progress form tells of that search, not of the failed one
                 string[] maps = null;
+                string progress = null;
                 var timer = new Timer { Interval = 200 };
                 timer.Tick += (s, e) =>
                 {
                     var search = Application.OpenForms.OfType<SearchForm>().FirstOrDefault(f => f.Visible);
                     if (search == null) return;
                     timer.Stop();
+                    progress = Application.OpenForms.OfType<LaunchProgressForm>().Single().Text;
                     var grid = WindowSteps.Field<global::TorleNex.Grid.QuickSearchGridEx>(WindowSteps.Field<object>(search, "mapSearchControl1"), "grid");
                     maps = grid.GetDisplayedItems<global::NorveRel.Tree.MapGridViewItem>().Select(m => m.MapName).ToArray();
                     search.Close();
@@ -217,6 +226,7 @@ namespace Garvanor.Tests.Garvanor
                 handler.OnArgumentsReceived(form, new global::Qualara.Threading.ArgumentsReceivedEventArgs("map_keyword=chr*&mapset_accession=AT-SEED-1"));
                 WindowSteps.WaitFor(() => maps != null);
                 Assert.Equal(new[] { "chr1", "chr2", "scf_1" }, maps.OrderBy(m => m));
+                Assert.Equal("Garvanor launch", progress);
                 // the launch's progress form closes itself once the search form (modal) is closed
                 WindowSteps.WaitFor(() => !Application.OpenForms.OfType<LaunchProgressForm>().Any());
             });
