@@ -346,7 +346,7 @@ namespace NorveRel.Ngs
 						{
 							// An unchanged file keeps its record and isNew is false, so no
 							// reindexing happens.
-							dbRecord = vcfMeta;
+							dbRecord = found;
 							vcfMeta.SetMessage(null);
 							isNew = false;
 						}

@@ -163,6 +163,52 @@ namespace Garvanor.Tests.NorveRel
             }
         }
 
+        /// <summary>
+        /// A VCF opened again, unchanged, at a new start (a new NGS DAO, as File > Open External
+        /// Files... reaches it before the SNP tab's list has loaded) is shown with its stored
+        /// record (its id, which its genotypes and map set hang on), not the blank one it was
+        /// opened with.
+        /// </summary>
+        [Fact]
+        public void AnUnchangedVcfOpenedAtANewStartShowsItsStoredRecord()
+        {
+            var path = Path.Combine(Path.GetTempPath(), "reopen-" + Guid.NewGuid().ToString("N") + ".vcf");
+            File.Copy(VcfPath, path);
+            var queue = new global::Qualara.Threading.QualaraTaskQueue(1);
+            global::NorveRel.Ngs.VcfNgsDao dao = null;
+            VcfMetaRecord Opened()
+            {
+                dao = new global::NorveRel.Ngs.VcfNgsDao { Queue = queue, FileBucket = queue.CreateBucket(1, "File", null), SQLiteDatabaseFactory = new global::NorveRel.SQLite.SQLiteDatabaseFactory() };
+                VcfMetaRecord shown = null;
+                var parsed = new System.Threading.ManualResetEventSlim();
+                dao.VcfsChanged += (s, e) =>
+                {
+                    // parsed once it asks for a map set
+                    shown = e.Vcfs.Select(u => u.VcfMetaRecord).FirstOrDefault(r => r.FileKey == path && r.Message == VcfMetaRecord.ASSIGN_MESSAGE) ?? shown;
+                    if (shown != null)
+                        parsed.Set();
+                };
+                Assert.True(dao.AddVcfRecord(path));
+                Assert.True(parsed.Wait(TimeSpan.FromSeconds(60)));
+                return shown;
+            }
+            VcfMetaRecord stored = null;
+            try
+            {
+                stored = Opened();
+                Assert.True(stored.VcfId > 0);
+                Assert.Equal(stored.VcfId, Opened().VcfId);
+            }
+            finally
+            {
+                if (stored != null)
+                    dao.RemoveVcf(stored);
+                queue.Cancel();
+                queue.Dispose();
+                File.Delete(path);
+            }
+        }
+
         [Fact]
         public void NotAVcfFile_OrNoSampleColumns_IsRejected()
         {
