@@ -4,6 +4,7 @@ using System.Windows.Forms;
 using DevExpress.XtraBars;
 using DevExpress.XtraEditors;
 using Qualara;
+using LandaNor.EngineLib;
 using NorveRel.Session;
 using Garvanor.Controls;
 using Garvanor.Controls.Bookmarks;
@@ -42,6 +43,12 @@ namespace Garvanor
 			MainFormInstance = this;
 			InitializeComponent();
 			CreateParts();
+			// the stage zooms and connects as the Settings form saved it
+			Properties.Settings settings = Properties.Settings.Default;
+			AbstractBaseElement.IsMouseWheelSpeedSensitive = settings.UseWheelSpeed;
+			AbstractBaseElement.SetWheelZoomIncrement(settings.WheelZoomIncrement, settings.UseWheelSpeed);
+			AbstractBaseElement.SetDClickZoomIncrement(settings.DClickZoomIncrement);
+			mapStage.ConnectNeighborsOnly = settings.ConnectNeighbors;
 			Hades.ConfigureMenuBar(barMainMenu);
 			var bookmarks = Hades.Get<BookmarkMgmtController>();
 			bookmarks.RegisterHost(mapStage);

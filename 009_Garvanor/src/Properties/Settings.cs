@@ -85,13 +85,13 @@ namespace Garvanor.Properties
         [UserScopedSetting, DefaultSettingValue("True")]
         public bool PrefetchAvailableLinks { get => (bool)this[nameof(PrefetchAvailableLinks)]; set => this[nameof(PrefetchAvailableLinks)] = value; }
 
-        [UserScopedSetting, DefaultSettingValue("3")]
+        [UserScopedSetting, DefaultSettingValue("4")]
         public int WheelZoomIncrement { get => (int)this[nameof(WheelZoomIncrement)]; set => this[nameof(WheelZoomIncrement)] = value; }
 
         [UserScopedSetting, DefaultSettingValue("3")]
         public int DClickZoomIncrement { get => (int)this[nameof(DClickZoomIncrement)]; set => this[nameof(DClickZoomIncrement)] = value; }
 
-        [UserScopedSetting, DefaultSettingValue("False")]
+        [UserScopedSetting, DefaultSettingValue("True")]
         public bool UseWheelSpeed { get => (bool)this[nameof(UseWheelSpeed)]; set => this[nameof(UseWheelSpeed)] = value; }
 
         [UserScopedSetting, DefaultSettingValue("True")]

@@ -409,4 +409,41 @@ namespace Garvanor.Tests.Garvanor
             });
         }
     }
+
+    [Collection(global::Garvanor.Tests.Garvanor.Controls.BehindTheChecksLast.Name)]
+    public class MainWindowStartTests
+    {
+        /// <summary>
+        /// A new start's window zooms and connects the stage as the Settings form saved it (its OK
+        /// stores the values in the user settings).
+        /// </summary>
+        [Fact]
+        public void ANewWindowTakesTheSavedZoomAndConnectorSettings()
+        {
+            MainWindowFixture.BehindTheChecks();
+            var settings = (System.Configuration.SettingsBase)typeof(MainForm).Assembly.GetType("Garvanor.Properties.Settings").GetProperty("Default").GetValue(null);
+            var saved = new[] { "WheelZoomIncrement", "UseWheelSpeed", "DClickZoomIncrement", "ConnectNeighbors" }.ToDictionary(n => n, n => settings[n]);
+            bool neighbors = !(MainForm.MapStage?.ConnectNeighborsOnly ?? false);
+            settings["WheelZoomIncrement"] = 7;
+            settings["UseWheelSpeed"] = false;
+            settings["DClickZoomIncrement"] = 5;
+            settings["ConnectNeighbors"] = neighbors;
+            var form = new MainForm();
+            try
+            {
+                Assert.Equal(1.09f, global::LandaNor.EngineLib.AbstractBaseElement.WheelZoomIncrement, 3);
+                Assert.False(global::LandaNor.EngineLib.AbstractBaseElement.IsMouseWheelSpeedSensitive);
+                Assert.Equal(1.27f, global::LandaNor.EngineLib.AbstractBaseElement.DClickZoomIncrement, 3);
+                Assert.Equal(neighbors, MainForm.MapStage.ConnectNeighborsOnly);
+            }
+            finally
+            {
+                foreach (var s in saved)
+                    settings[s.Key] = s.Value;
+                form.ForceExit = true;
+                form.Close();
+                form.Dispose();
+            }
+        }
+    }
 }
