@@ -577,6 +577,7 @@ namespace Garvanor.Elements
                 track.UpdateLabelTrackWidth();
             }
             DistributeTracks(false);
+            (DrawingControl as MapStage)?.MovePlatesOutOfTheWay(this);
         }
 
         public void ChangeTrackInfoLabel(TrackLabelInfoStyle style)
