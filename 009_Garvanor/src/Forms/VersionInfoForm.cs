@@ -30,7 +30,7 @@ namespace Garvanor.Forms
 
 			var bottom = new Panel { Dock = DockStyle.Bottom, Height = 36 };
 			var close = new Button { Text = "Close", DialogResult = DialogResult.OK, Anchor = AnchorStyles.Right | AnchorStyles.Top };
-			close.Location = new System.Drawing.Point(ClientSize.Width - close.Width - 8, 6);
+			close.Location = new System.Drawing.Point(bottom.Width - close.Width - 8, 6);
 			bottom.Controls.Add(close);
 			string url = versionInfo?.ApplicationUpdateUrl;
 			if (!string.IsNullOrEmpty(url))

@@ -109,5 +109,19 @@ namespace Garvanor.Tests.Garvanor.Forms
             File.Delete(file);
         }
 
+        /// <summary>The About box's version link opens the latest version's form with its Close button in view.</summary>
+        [Fact]
+        public void TheLatestVersionFormShowsItsCloseButton()
+        {
+            var version = new global::NorveRel.Version.VersionInfo { Version = "2.0" };
+            using (var form = new VersionInfoForm(version))
+            {
+                form.Show();
+                Application.DoEvents();
+                var close = form.Controls.OfType<Panel>().Single().Controls.OfType<Button>().Single();
+                Assert.True(close.Right <= close.Parent.ClientSize.Width, close.Bounds + " in " + close.Parent.ClientSize);
+            }
+        }
+
     }
 }
