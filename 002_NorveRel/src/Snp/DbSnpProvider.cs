@@ -150,7 +150,7 @@ order by pos",
                     var var1 = reader.GetString("var1")[0];
                     var var2 = reader.GetString("var2");
 
-                    allSnps.Add(new SnpModels.SnpModel(pos, var1, var2?[0] ?? 'n') { IsReference = reader.GetBoolean("is_reference") });
+                    allSnps.Add(new SnpModels.SnpModel(pos, var1, var2?[0] ?? 'n', true) { IsReference = reader.GetBoolean("is_reference") });
                     if (allSnps.Count%10000 == 0 && reporter != null)
                         reporter.Progress = new ProgressInfo(0, 100, 
                             "Reading all SNPs into memory... Read {0} SNPs".FormatWith(allSnps.Count));
