@@ -229,6 +229,11 @@ namespace Garvanor.Tests.Garvanor
                 Assert.Equal("Garvanor launch", progress);
                 // the launch's progress form closes itself once the search form (modal) is closed
                 WindowSteps.WaitFor(() => !Application.OpenForms.OfType<LaunchProgressForm>().Any());
+
+                // a map set launch with one hit selects that map set in the browser's tree
+                handler.OnArgumentsReceived(form, new global::Qualara.Threading.ArgumentsReceivedEventArgs("mapset_accession=BR-SEED-1"));
+                var tree = Find<global::LandaNor.MapSetTreeControl>("mapSetTreeControl");
+                WindowSteps.WaitFor(() => tree.SelectedNode?.MapSetId == new NumId(2L));
             });
         }
 
