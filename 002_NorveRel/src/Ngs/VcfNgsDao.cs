@@ -345,8 +345,9 @@ namespace NorveRel.Ngs
 						else
 						{
 							// An unchanged file keeps its record and isNew is false, so no
-							// reindexing happens.
+							// reindexing happens; its SNP count is in its index files, as when listed.
 							dbRecord = found;
+							UpdateSnpCount(dbRecord);
 							vcfMeta.SetMessage(null);
 							isNew = false;
 						}

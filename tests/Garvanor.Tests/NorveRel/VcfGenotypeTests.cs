@@ -196,8 +196,10 @@ namespace Garvanor.Tests.NorveRel
             try
             {
                 stored = Opened();
-                Assert.True(stored.VcfId > 0);
-                Assert.Equal(stored.VcfId, Opened().VcfId);
+                Assert.True(stored.VcfId > 0 && stored.SnpCount > 0);
+                VcfMetaRecord again = Opened();
+                Assert.Equal(stored.VcfId, again.VcfId);
+                Assert.Equal(stored.SnpCount, again.SnpCount);
             }
             finally
             {
