@@ -391,7 +391,7 @@ namespace LandaNor
             loadTree = new SingleTaskExecutor<object, LoadTreeResult>(
                 loadTree_execute, loadTree_complete, loadingSpinner, this, null);
             loadExternalData = new SingleTaskExecutor<object, ObservableList<string>>(
-                loadExternalData_execute, loadExternalData_complete, this, null);
+                loadExternalData_execute, loadExternalData_complete, parentControl: this);
 
             lastSelectedNodes = new HashSet<MapSetTreeNode>();
             nodesToExpand = null;

@@ -232,6 +232,27 @@ namespace Garvanor.Tests.Garvanor
             });
         }
 
+        /// <summary>A start with file= lists the file for the map-set tree, whose reload of that list leaves it shown.</summary>
+        [Fact]
+        public void AFileStartUpArgumentListsTheFileAndTheMapSetTreeStaysShown()
+        {
+            window.On(() =>
+            {
+                string path = Path.Combine(Path.GetTempPath(), "main-window-" + Guid.NewGuid() + ".bed");
+                File.WriteAllText(path, "chr1\t100\t900\tfeatA\n");
+                var tree = Find<global::LandaNor.MapSetTreeControl>("mapSetTreeControl");
+                object reload = typeof(global::LandaNor.MapSetTreeControl).GetField("loadExternalData", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(tree);
+                new ArgumentsHandler(MainForm.MapStage, Find<GarvanorMapBrowserControl>("mapBrowserControl"))
+                    .OnArgumentsReceived(form, new global::Qualara.Threading.ArgumentsReceivedEventArgs("file=" + Uri.EscapeDataString(path)));
+                WindowSteps.WaitFor(() => !(bool)WindowSteps.Call(reload, "get_IsBusy") && Hades.Get<ExternalFileManager>().GetFileRecord(path)?.Status == global::NorveRel.Files.FileStatus.COMPLETE);
+                for (var until = DateTime.Now.AddSeconds(1); DateTime.Now < until;)
+                    Application.DoEvents();
+                Assert.Contains(path, form.MapSetTreeModel.GetExternalDataItems());
+                Assert.True(tree.Visible);
+                form.MapSetTreeModel.RemoveExternalDataItem(path);
+            });
+        }
+
         [Fact]
         public void TheStagePinsAndSelectsThroughTheMapList()
         {
