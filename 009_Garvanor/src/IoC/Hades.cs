@@ -231,6 +231,7 @@ namespace Garvanor.IoC
                     SyncContext = QualaraTaskQueue.SyncContext
                 };
                 result.Configure(c.TryResolve<ConnectionGroupManager>());
+                result.RegisterImporter(new ExternalBlastFileImporter(result));
                 return result;
             });
             Container.RegisterAutoWired<ExternalFileLauncher>();

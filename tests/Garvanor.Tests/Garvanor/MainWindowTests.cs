@@ -253,6 +253,23 @@ namespace Garvanor.Tests.Garvanor
             });
         }
 
+        /// <summary>A BLAST report dropped on the stage opens in the external BLAST form, which takes its hits.</summary>
+        [Fact]
+        public void ABlastFileDroppedOnTheStageOpensInTheExternalBlastForm()
+        {
+            window.On(() =>
+            {
+                string path = Path.Combine(Path.GetTempPath(), "main-window-" + Guid.NewGuid() + ".blast");
+                File.Copy("Data/Qualara/blastn_small.txt", path);
+                var drop = new DragEventArgs(new DataObject(DataFormats.FileDrop, new[] { path }), 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy);
+                WindowSteps.Call(MainForm.MapStage, "MapStage_DragDrop", MainForm.MapStage, drop);
+                global::Garvanor.Forms.BlastRun.ExternalBlastProcessingForm blast = null;
+                WindowSteps.WaitFor(() => (blast = Application.OpenForms.OfType<global::Garvanor.Forms.BlastRun.ExternalBlastProcessingForm>().FirstOrDefault()) != null && !blast.SpinnerVisible);
+                Assert.True(blast.IsBlastFormatFriendly);
+                blast.Close();
+            });
+        }
+
         [Fact]
         public void TheStagePinsAndSelectsThroughTheMapList()
         {
