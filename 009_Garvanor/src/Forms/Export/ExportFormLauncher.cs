@@ -43,9 +43,7 @@ namespace Garvanor.Forms.Export
         public void Show(NumId mapId, string mapName, string mapSetName, string selectedTrackName, 
                          IntervalD mapBounds = null, IntervalD exportInterval = null, Control customParent = null)
         {
-            // Here mapBounds is not used. exportInterval goes into the bounds argument and null
-            // goes into the selected region.
-            var request = new ExportInitRequest(mapId, mapName, mapSetName, selectedTrackName, exportInterval, null);
+            var request = new ExportInitRequest(mapId, mapName, mapSetName, selectedTrackName, mapBounds, exportInterval);
             this.Show(request, customParent);
         }
 

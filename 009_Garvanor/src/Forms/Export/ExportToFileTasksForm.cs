@@ -214,11 +214,11 @@ namespace Garvanor.Forms.Export
                                         task.Preferences.ExportRequest.ExportSourceInfo.TrackName);
                     break;
                 case ExportSourceType.SINGLE_TRACK:
-                    // For "bp" maps the stored start and end are shifted up by one before being
-                    // handed to the export dialog; other distance units pass through unchanged.
-                    // E.g. bp start 0, end 99 becomes 1 to 100.
+                    // For "bp" maps the stored (1-based) start and end are shifted down by one to the
+                    // map's own coordinates, as the task's region; other distance units pass through
+                    // unchanged. E.g. bp start 1, end 100 becomes 0 to 99.
                     IntervalD range = exportLaunchData.TrackMapInfo.MapItem.DistanceUnit.Equals("bp")
-                                          ? new IntervalD(exportLaunchData.TrackMapInfo.MapItem.Start.Value + 1, exportLaunchData.TrackMapInfo.MapItem.End.Value + 1)
+                                          ? new IntervalD(exportLaunchData.TrackMapInfo.MapItem.Start.Value - 1, exportLaunchData.TrackMapInfo.MapItem.End.Value - 1)
                                           : new IntervalD(exportLaunchData.TrackMapInfo.MapItem.Start.Value, exportLaunchData.TrackMapInfo.MapItem.End.Value);
                     exportLauncher.Show(exportLaunchData.TrackMapInfo.MapItem.MapId,
                                         exportLaunchData.TrackMapInfo.MapItem.MapName,
