@@ -90,9 +90,6 @@ namespace Garvanor.Forms
                 case ScaffoldBpTrackModel scaffold:
                     yield return new CollapseScaffoldBpPanel(scaffold, container);
                     break;
-                case GenericBpTrackModel generic:
-                    yield return new CollapseGenericPanel(generic, container);
-                    break;
                 case BedGraphTrackModel bedGraph:
                     yield return new CollapseBedGraphPanel(bedGraph, container);
                     break;
