@@ -10,7 +10,7 @@ namespace Garvanor.Forms
     /// it loads, before its lists are filled in the background, so the selected indexes are held
     /// until <see cref="RestoreSelection"/> is called once the items are bound.
     /// </summary>
-    public class ListBoxEx : ListBox, ISavedStateProvider
+    public class ListBoxEx : DevExpress.XtraEditors.ListBoxControl, ISavedStateProvider
     {
         private static readonly char[] SEPARATORS = { ' ' };
         private int[] pendingSelection;
