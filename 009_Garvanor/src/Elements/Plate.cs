@@ -653,7 +653,18 @@ namespace Garvanor.Elements
             }
             using (var form = new CreateNewTrackForm(markerTrack.Model, trackModels))
             {
-                form.ShowDialog(DrawingControl);
+                if (form.ShowDialog(DrawingControl) != DialogResult.OK)
+                {
+                    return;
+                }
+                // the markers found make a new track of their own, shown beside the others
+                GenericBpTrackModel trackModel = Model.GetNewTrackModel(markerTrack);
+                trackModel.Name = form.TrackName;
+                trackModel.MergeTrackData(new NorveRel.Plate.GenericBpTrackData { Intervals = form.Results });
+                trackModel.IsLoaded = trackModel.IsShown = true;
+                Track track = TrackLoadUtils.CreateTrack(this, trackModel);
+                AddTrack(track);
+                PlateController.BuildElements(this, track);
             }
         }
 
