@@ -102,6 +102,9 @@ namespace Garvanor.Forms
                     yield return controller.ControlsPanel;
                     yield return controller.TreatmentsPanel;
                     break;
+                case GenericBpTrackModel generic when !Maps.IsMarkerTrack(generic.TrackType):
+                    yield return new CollapseGenericPanel(generic, container);
+                    break;
                 default:
                     if (Maps.IsMarkerTrack(model.TrackType))
                         yield return new CollapseMarkerPanel(model, container);
