@@ -23,7 +23,7 @@ namespace Garvanor.Forms
 				Dock = DockStyle.Fill,
 				Text = items == null ? string.Empty : string.Join(Environment.NewLine, items)
 			};
-			var bottom = new Panel { Dock = DockStyle.Bottom, Height = 36 };
+			var bottom = new Panel { Dock = DockStyle.Bottom, Height = 36, Width = ClientSize.Width };
 			var close = new Button { Text = "Close", DialogResult = DialogResult.OK, Anchor = AnchorStyles.Right | AnchorStyles.Top };
 			close.Location = new System.Drawing.Point(ClientSize.Width - close.Width - 8, 6);
 			bottom.Controls.Add(close);

@@ -148,8 +148,8 @@ namespace Garvanor.Tests.Garvanor
 
         private T Field<T>(string name) => (T)typeof(MainForm).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
 
-        /// <summary>Runs the action, closing the dialog it opens; returns the dialog's type.</summary>
-        private static Type ClosingDialog(Action action)
+        /// <summary>Runs the action, closing the dialog it opens (after look, if given); returns the dialog's type.</summary>
+        private static Type ClosingDialog(Action action, Action<Form> look = null)
         {
             Type shown = null;
             var timer = new Timer { Interval = 200 };
@@ -157,6 +157,7 @@ namespace Garvanor.Tests.Garvanor
             {
                 var dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal);
                 shown = dialog?.GetType() ?? shown;
+                if (dialog != null) look?.Invoke(dialog);
                 dialog?.Close();
             };
             timer.Start();
@@ -370,8 +371,8 @@ namespace Garvanor.Tests.Garvanor
         }
 
         /// <summary>
-        /// Export Marker Details: pasted names get their details, and the positions tab's tree
-        /// offers the map sets that hold them.
+        /// Export Marker Details: pasted names get their details, the names not found are listed (with
+        /// the list's Close button in view), and the positions tab's tree offers the map sets that hold them.
         /// </summary>
         [Fact]
         public void ExportMarkerDetailsFindsTheMarkersAndTheMapSetsThatHoldThem()
@@ -382,9 +383,18 @@ namespace Garvanor.Tests.Garvanor
                 {
                     tool.Show(form);
                     var names = WindowSteps.Field<Control>(tool, "keywordListNames");
-                    WindowSteps.Field<Control>(WindowSteps.Field<Control>(names, "textBox"), "memoEdit").Text = "At_snp_101\r\nBr_snp_501";
+                    WindowSteps.Field<Control>(WindowSteps.Field<Control>(names, "textBox"), "memoEdit").Text = "At_snp_101\r\nBr_snp_501\r\nNoSuch_1";
                     WindowSteps.Field<Button>(tool, "buttonGetDetails").PerformClick();
                     Assert.Equal(2, WindowSteps.Field<global::TorleNex.Grid.QuickSearchGridEx>(tool, "gridMarkerResults").GetDisplayedItems<global::NorveRel.Marker.MarkerDetailsRow>().Count);
+                    string listed = null; bool closeInView = false;
+                    ClosingDialog(WindowSteps.Field<Button>(tool, "buttonMissing").PerformClick, list =>
+                    {
+                        listed = list.Controls.OfType<TextBox>().Single().Text;
+                        var close = list.Controls.OfType<Panel>().Single().Controls.OfType<Button>().Single();
+                        closeInView = close.Parent.ClientRectangle.Contains(close.Bounds);
+                    });
+                    Assert.Equal("NoSuch_1", listed);
+                    Assert.True(closeInView);
                     var tree = WindowSteps.Field<global::LandaNor.MapSetTreeControl>(tool, "mapSetTreeControl");
                     Func<string[]> mapSets = () => ((System.Collections.IEnumerable)WindowSteps.Field<object>(tree, "treeView").GetType().GetProperty("Items").GetValue(WindowSteps.Field<object>(tree, "treeView")))
                         .Cast<global::NorveRel.CommonModels.MapSetTreeNode>().Where(n => n.MapSet != null).Select(n => n.DisplayName).ToArray();
