@@ -36,6 +36,7 @@ namespace Garvanor
 			this.barButtonFileManager = new DevExpress.XtraBars.BarButtonItem();
 			this.barButtonExit = new DevExpress.XtraBars.BarButtonItem();
 			this.barButtonSearch = new DevExpress.XtraBars.BarButtonItem();
+			this.barButtonTraitOntologyBrowser = new DevExpress.XtraBars.BarButtonItem();
 			this.barSubItemBookmarks = new DevExpress.XtraBars.BarSubItem();
 			this.barSubItemTools = new DevExpress.XtraBars.BarSubItem();
 			this.barButtonExportTasks = new DevExpress.XtraBars.BarButtonItem();
@@ -81,6 +82,7 @@ namespace Garvanor
 			this.barButtonFileManager,
 			this.barButtonExit,
 			this.barButtonSearch,
+			this.barButtonTraitOntologyBrowser,
 			this.barSubItemBookmarks,
 			this.barSubItemTools,
 			this.barButtonExportTasks,
@@ -96,6 +98,7 @@ namespace Garvanor
 			this.barMainMenu.LinksPersistInfo.AddRange(new DevExpress.XtraBars.LinkPersistInfo[] {
 			new DevExpress.XtraBars.LinkPersistInfo(this.barSubItemFile),
 			new DevExpress.XtraBars.LinkPersistInfo(this.barButtonSearch),
+			new DevExpress.XtraBars.LinkPersistInfo(this.barButtonTraitOntologyBrowser),
 			new DevExpress.XtraBars.LinkPersistInfo(this.barSubItemBookmarks),
 			new DevExpress.XtraBars.LinkPersistInfo(this.barSubItemTools),
 			new DevExpress.XtraBars.LinkPersistInfo(this.barSubItemHelp)});
@@ -134,6 +137,12 @@ namespace Garvanor
 			this.barButtonSearch.Caption = "&Search";
 			this.barButtonSearch.Name = "barButtonSearch";
 			this.barButtonSearch.ItemClick += new DevExpress.XtraBars.ItemClickEventHandler(this.barButtonSearch_ItemClick);
+			// 
+			// barButtonTraitOntologyBrowser
+			// 
+			this.barButtonTraitOntologyBrowser.Caption = "Trait Ontology Browser...";
+			this.barButtonTraitOntologyBrowser.Name = "barButtonTraitOntologyBrowser";
+			this.barButtonTraitOntologyBrowser.ItemClick += new DevExpress.XtraBars.ItemClickEventHandler(this.barButtonTraitOntologyBrowser_ItemClick);
 			// 
 			// barSubItemBookmarks
 			// 
@@ -325,6 +334,7 @@ namespace Garvanor
 		private DevExpress.XtraBars.BarButtonItem barButtonFileManager;
 		private DevExpress.XtraBars.BarButtonItem barButtonExit;
 		private DevExpress.XtraBars.BarButtonItem barButtonSearch;
+		private DevExpress.XtraBars.BarButtonItem barButtonTraitOntologyBrowser;
 		private DevExpress.XtraBars.BarSubItem barSubItemBookmarks;
 		private DevExpress.XtraBars.BarSubItem barSubItemTools;
 		private DevExpress.XtraBars.BarButtonItem barButtonExportTasks;

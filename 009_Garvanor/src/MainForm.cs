@@ -199,6 +199,11 @@ namespace Garvanor
 				form.ShowDialog(this);
 		}
 
+		private void barButtonTraitOntologyBrowser_ItemClick(object sender, ItemClickEventArgs e)
+		{
+			Hades.Get<TraitOntologyBrowserFormLauncher>().Show(null, this);
+		}
+
 		private void barButtonOpenFile_ItemClick(object sender, ItemClickEventArgs e)
 		{
 			GarvanorFileSourceForm.ShowOpenFileDialog(parent: this);

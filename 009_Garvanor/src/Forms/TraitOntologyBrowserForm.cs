@@ -11,7 +11,7 @@ namespace Garvanor.Forms
 {
     /// <summary>
     /// Shows the trait ontology tree, loaded through the QTL DAO, with a term picked; OK hands back
-    /// the term picked in the tree.
+    /// the term picked in the tree (as a dialog), OK and Cancel close it.
     /// </summary>
     public class TraitOntologyBrowserForm : XtraForm
     {
@@ -29,6 +29,9 @@ namespace Garvanor.Forms
             var buttonOk = new SimpleButton { Text = "OK", DialogResult = DialogResult.OK };
             buttons.Controls.Add(buttonCancel);
             buttons.Controls.Add(buttonOk);
+            // shown without ShowDialog (the menu's launcher) a button's DialogResult does not close the form
+            foreach (var button in new[] { buttonOk, buttonCancel })
+                button.Click += (s, e) => { if (!Modal) Close(); };
             Controls.Add(browser);
             Controls.Add(buttons);
             AcceptButton = buttonOk;

@@ -372,6 +372,25 @@ namespace Garvanor.Tests.Garvanor
         }
 
         /// <summary>
+        /// The main menu's Trait Ontology Browser, beside Search, opens the trait browser (through its
+        /// launcher, not as a dialog) with the seeded traits in its tree; its OK closes it.
+        /// </summary>
+        [Fact]
+        public void TheMainMenusTraitOntologyBrowserListsTheSeededTraitsAndOkClosesIt()
+        {
+            window.On(() =>
+            {
+                Field<Bar>("barMainMenu").ItemLinks.Select(l => l.Item).Single(i => i.Caption == "Trait Ontology Browser...").PerformClick();
+                var browser = Application.OpenForms.OfType<global::Garvanor.Forms.TraitOntologyBrowserForm>().Single();
+                var tree = WindowSteps.Field<global::TorleNex.Tree.QuickSearchTreeEx>(browser.Controls.Find("traitBrowser", true).Single(), "tree");
+                WindowSteps.WaitFor(() => (tree.Items as System.Collections.IList)?.Count == 3);
+                Assert.Equal(new[] { "plant trait", "plant height", "flowering time" }, ((System.Collections.IList)tree.Items).Cast<global::NorveRel.TO.TraitNode>().Select(n => n.Name));
+                browser.AcceptButton.PerformClick();
+                Assert.True(browser.IsDisposed);
+            });
+        }
+
+        /// <summary>
         /// On the Multi Map tab the Bookmarks menu is the multi-map stage's, and a multi-map bookmark
         /// (chr1's and A01's marker lines) opens its lines again.
         /// </summary>
