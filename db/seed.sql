@@ -365,6 +365,13 @@ INSERT INTO marker_relation (from_marker_id, to_marker_id, from_annot_id, to_ann
   (NULL, NULL, 4, 7, 'blastp', 1e-70, -70.0, 1, 1),
   (3, NULL, NULL, 5, 'marker-gene', 1e-60, -60.0, 1, 1);
 
+-- The orthologs above between the Genes tracks, one row a track pair (lower track id first) as the
+-- multi-map's ortholog counts read them: the pairs' count and their set as the program's ortholog
+-- codec encodes it (OrthCodec.Compress of the pairs, with its hashes).
+INSERT INTO multi_map_ortholog (from_track_id, to_track_id, ortholog_count, analysis, hash_from, hash_to, compressed_block) VALUES
+  (2, 8, 2, 'blastp', 6, 96, 0x4F525421020003000200000000000000080000000000000002000000060000000000000060000000000000001A000000600000000002020600F00100000001400404000000000000000510),
+  (5, 10, 1, 'blastp', 16, 128, 0x4F5254210200030005000000000000000A0000000000000001000000100000000000000080000000000000001800000060000000000404060001090090040000000000000007);
+
 INSERT INTO track_connector (track_connector_id, display_name, from_track_id, to_track_id, to_map_id, from_start_pos, from_end_pos, to_start_pos, to_end_pos, element_color) VALUES
   (1, 'chr1-A01 block', 2, 8, 3, 500, 3200, 600, 3300, '#9467BD');
 
