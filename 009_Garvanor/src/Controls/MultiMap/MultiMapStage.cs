@@ -523,6 +523,8 @@ namespace Garvanor.Controls.MultiMap
                     {
                         refLineElement.ZoomHighlightSpan = SelectedSpan;
                         ZoomInStage();
+                        // The zoom's animation replaces the layout one, which would end it where it began.
+                        doAnimation = false;
                     }
                 }
 
