@@ -2441,10 +2441,9 @@ public class QuickSearchTreeEx : XtraUserControl, TorleNex.Grid.IQuickSearchCont
 
       Qualara.GUI.QuickSearchGrid.FieldInfo.WidgetType widget = this.GetWidget(hitinfo.Node, field);
 
-      // Only the link-like widgets raise CellLinkClicked; label, check, none and progress cells do
-      // not.
+      // Link-like and check cells raise CellLinkClicked (the tree's editor is shown for combo boxes
+      // alone, so a check cell's owner toggles it); label, none and progress cells do not.
       if (widget == Qualara.GUI.QuickSearchGrid.FieldInfo.WidgetType.Text ||
-          widget == Qualara.GUI.QuickSearchGrid.FieldInfo.WidgetType.Checkbox ||
           widget == Qualara.GUI.QuickSearchGrid.FieldInfo.WidgetType.Unknown ||
           widget == Qualara.GUI.QuickSearchGrid.FieldInfo.WidgetType.Progress)
          return;

@@ -36,7 +36,8 @@ namespace DevExpress.XtraEditors.Repository
         public FormatInfo DisplayFormat { get; } = new FormatInfo();
         public FormatInfo EditFormat { get; } = new FormatInfo();
         public string NullText { get; set; } = "";
-        public string EditorTypeName => GetType().Name.Replace("RepositoryItem", "");
+        /// <summary>The name of the editor the item belongs to: ComboBoxEdit for a combo box, CheckEdit for a check edit.</summary>
+        public string EditorTypeName { get { var name = GetType().Name.Replace("RepositoryItem", ""); return name.EndsWith("Edit") ? name : name + "Edit"; } }
         public Control OwnerEdit { get; internal set; }
 
         public bool ReadOnly { get => readOnly; set { readOnly = value; OnPropertiesChanged(); } }

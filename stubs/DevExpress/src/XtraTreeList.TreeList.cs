@@ -20,7 +20,9 @@ namespace DevExpress.XtraTreeList
 {
     /// <summary>A TreeView of TreeListNodes. It shows no column headers, so CustomDrawColumnHeader
     /// and ColumnWidthChanged are not raised; CustomDrawNodeImages and CustomDrawNodeCheckBox are,
-    /// over the image and check box that the TreeView drew, while they have handlers.</summary>
+    /// over the image and check box that the TreeView drew, while they have handlers. A node's text
+    /// is its first visible column; the later ones are drawn beside it, sharing the tree's width by
+    /// their widths, and a click on one of their cells edits it.</summary>
     public class TreeList : TreeView, ISupportInitialize
     {
         public void BeginInit() => BeginUpdate();
@@ -97,14 +99,19 @@ namespace DevExpress.XtraTreeList
             remove { customDrawNodeImages -= value; UpdateDrawMode(); }
         }
 
-        private void UpdateDrawMode() =>
-            DrawMode = customDrawNodeImages != null || customDrawNodeCheckBox != null ? TreeViewDrawMode.OwnerDrawText : TreeViewDrawMode.Normal;
+        private void UpdateDrawMode()
+        {
+            var mode = customDrawNodeImages != null || customDrawNodeCheckBox != null || VisibleColumns.Count > 1 ? TreeViewDrawMode.OwnerDrawText : TreeViewDrawMode.Normal;
+            if (DrawMode != mode) DrawMode = mode;
+        }
 
         /// <summary>The TreeView draws the node; then the image left of the text, and the check box
         /// left of that, are handed to the custom draw events.</summary>
         protected override void OnDrawNode(DrawTreeNodeEventArgs e)
         {
             e.DrawDefault = true;
+            // Mono draws a focused tree's selected node in the highlight text colour with no highlight under it
+            if ((e.State & TreeNodeStates.Selected) != 0 && Focused) e.Graphics.FillRectangle(SystemBrushes.Highlight, e.Bounds);
             base.OnDrawNode(e);
             if (!(e.Node is TreeListNode node) || e.Bounds.IsEmpty) return;
             var cache = new GraphicsCache(e.Graphics);
@@ -127,6 +134,67 @@ namespace DevExpress.XtraTreeList
                 args = new CustomDrawNodeCheckBoxEventArgs(cache, rect, () => DrawNodeCheckBox(e.Graphics, node, rect, args.ObjectArgs.State), node);
                 customDrawNodeCheckBox(this, args);
             }
+            var columns = VisibleColumns;
+            for (int i = 1; i < columns.Count; i++)
+            {
+                var cell = CellBounds(columns, i, e.Bounds);
+                if (CellEdit(node, columns[i]) is RepositoryItemCheckEdit)
+                {
+                    var box = new Rectangle(cell.X + 2, cell.Y + (cell.Height - 13) / 2, 13, 13);
+                    var value = node.GetValue(columns[i]);
+                    if (value == null) ControlPaint.DrawMixedCheckBox(e.Graphics, box, ButtonState.Checked);
+                    else ControlPaint.DrawCheckBox(e.Graphics, box, value is true ? ButtonState.Checked : ButtonState.Normal);
+                }
+                else TextRenderer.DrawText(e.Graphics, GetNodeDisplayText(node, columns[i]), Font, cell, ForeColor, TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis);
+            }
+        }
+
+        /// <summary>The cell of the index'th visible column in a row: the columns share the tree's width by their widths.</summary>
+        private Rectangle CellBounds(IList<TreeListColumn> columns, int index, Rectangle row)
+        {
+            int total = Math.Max(1, columns.Sum(c => c.Width)), before = columns.Take(index).Sum(c => c.Width);
+            int left = ClientSize.Width * before / total, right = ClientSize.Width * (before + columns[index].Width) / total;
+            return new Rectangle(left, row.Y, right - left, row.Height);
+        }
+
+        private TreeListColumn ColumnAt(int x)
+        {
+            var columns = VisibleColumns;
+            for (int i = columns.Count - 1; i > 0; i--) if (x >= CellBounds(columns, i, Rectangle.Empty).X) return columns[i];
+            return columns.FirstOrDefault() ?? Columns.FirstOrDefault();
+        }
+
+        /// <summary>A cell's editor: its column's, or the one CustomNodeCellEdit gives.</summary>
+        private RepositoryItem CellEdit(TreeListNode node, TreeListColumn column)
+        {
+            if (CustomNodeCellEdit == null || column == null) return column?.ColumnEdit;
+            var e = new GetCustomNodeCellEditEventArgs(node, column, column.ColumnEdit);
+            CustomNodeCellEdit(this, e);
+            return e.RepositoryItem;
+        }
+
+        /// <summary>A click on a cell of a later column focuses its node and, unless ShowingEditor cancels,
+        /// shows a combo box editor over it, whose choice is the cell's value.</summary>
+        protected override void OnMouseDown(MouseEventArgs e)
+        {
+            base.OnMouseDown(e);
+            var hit = CalcHitInfo(e.Location);
+            var columns = VisibleColumns;
+            if (e.Button != MouseButtons.Left || hit.HitInfoType != HitInfoType.Cell || columns.IndexOf(hit.Column) < 1) return;
+            TreeListNode node = hit.Node;
+            TreeListColumn column = hit.Column;
+            FocusedNode = node;
+            FocusedColumn = column;
+            var c = new CancelEventArgs(!OptionsBehavior.Editable || OptionsBehavior.ReadOnly || !column.OptionsColumn.AllowEdit || column.OptionsColumn.ReadOnly);
+            ShowingEditor?.Invoke(this, c);
+            if (c.Cancel || !(CellEdit(node, column) is RepositoryItemComboBox edit)) return;
+            var combo = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Font = Font, Bounds = CellBounds(columns, columns.IndexOf(column), node.Bounds) };
+            combo.Items.AddRange(edit.Items.ToArray());
+            combo.SelectedItem = node.GetValue(column);
+            combo.SelectedIndexChanged += (s, a) => SetNodeValue(node, column, combo.SelectedItem);
+            combo.LostFocus += (s, a) => BeginInvoke((Action)(() => { Controls.Remove(combo); combo.Dispose(); }));
+            Controls.Add(combo);
+            combo.Focus();
         }
 
         private void DrawNodeImage(Graphics g, TreeListNode node, Rectangle rect)
@@ -348,25 +416,20 @@ namespace DevExpress.XtraTreeList
                 value = e.Value;
             }
             if (value is Image) return "";
-            var edit = column?.ColumnEdit;
-            if (CustomNodeCellEdit != null && column != null)
-            {
-                var e = new GetCustomNodeCellEditEventArgs(node, column, edit);
-                CustomNodeCellEdit(this, e);
-                edit = e.RepositoryItem;
-            }
+            var edit = CellEdit(node, column);
             if (edit != null && !(edit is RepositoryItemCheckEdit)) return edit.GetDisplayText(value);
             return column == null ? Convert.ToString(value) : column.Format.GetDisplayText(value);
         }
 
-        /// <summary>The node shows the texts of the visible columns.</summary>
+        /// <summary>The node shows the text of its first visible column; the later ones are drawn.</summary>
         private void ShowNode(TreeListNode node)
         {
             var columns = VisibleColumns;
             string text;
             if (columns.Count == 0) text = node.values != null ? string.Join("  ", node.values.Select(Convert.ToString)) : Convert.ToString(node.Record);
-            else text = string.Join("  ", columns.Select(c => GetNodeDisplayText(node, c)).Where(t => !string.IsNullOrEmpty(t)));
+            else text = GetNodeDisplayText(node, columns[0]) ?? "";
             if (node.Text != text) node.Text = text;
+            if (columns.Count > 1) Invalidate();
             if (NodeCellStyle != null && columns.Count > 0)
             {
                 var appearance = new AppearanceObject();
@@ -381,6 +444,7 @@ namespace DevExpress.XtraTreeList
         internal void RefreshTexts()
         {
             if (syncing && Nodes.Count == 0) return;
+            UpdateDrawMode();
             BeginUpdate();
             try { foreach (var n in TreeListNodesIterator.All(Nodes)) ShowNode(n); }
             finally { EndUpdate(); }
@@ -556,7 +620,7 @@ namespace DevExpress.XtraTreeList
             set { var n = GetNodeByVisibleIndex(value); if (n != null) TopNode = n; }
         }
 
-        /// <summary>What is at a point: the node's text is its cell, in the first visible column.</summary>
+        /// <summary>What is at a point: the node's text and the space right of it are cells, in the column at the point.</summary>
         public TreeListHitInfo CalcHitInfo(Point pt)
         {
             var hit = HitTest(pt);
@@ -566,7 +630,7 @@ namespace DevExpress.XtraTreeList
                 case TreeViewHitTestLocations.Label:
                 case TreeViewHitTestLocations.Image:
                 case TreeViewHitTestLocations.RightOfLabel:
-                    result.HitInfoType = HitInfoType.Cell; result.Column = VisibleColumns.FirstOrDefault() ?? Columns.FirstOrDefault(); break;
+                    result.HitInfoType = HitInfoType.Cell; result.Column = ColumnAt(pt.X); break;
                 case TreeViewHitTestLocations.StateImage: result.HitInfoType = HitInfoType.NodeCheckBox; break;
                 case TreeViewHitTestLocations.PlusMinus: result.HitInfoType = HitInfoType.Button; break;
                 case TreeViewHitTestLocations.Indent: result.HitInfoType = HitInfoType.Row; break;

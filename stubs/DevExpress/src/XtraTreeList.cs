@@ -1,7 +1,7 @@
 // Stand-in for the DevExpress WinForms suite (DevExpress.XtraTreeList): the TreeList is a TreeView
 // whose nodes are TreeListNodes, built from a data source through KeyFieldName and ParentFieldName
 // (or added by hand), with columns that give each node its values and text, check states, a
-// selection, sorting and filtering. A node shows the text of its visible columns.
+// selection, sorting and filtering. A node shows its visible columns' values, each in its column.
 using System;
 using System.Collections;
 using System.Collections.Generic;
