@@ -478,11 +478,12 @@ namespace Garvanor.Tiles
             }
 
             /// <summary>
-            /// Builds "ref:alleles", joined with '|' when phased and '/' otherwise.
+            /// Builds "ref:alleles", joined with '|' when phased and '/' otherwise; the reference
+            /// is lower-cased as the alleles are, so the export compares them.
             /// </summary>
             public KeyValuePair<GenotypeKey, string> ShowSnpAllelesInString(string referenceNuc)
             {
-                string snpString = referenceNuc + ":";
+                string snpString = referenceNuc.ToLower() + ":";
                 string seperator = (Snp.IsPhased ? '|' : '/').ToString();
 
                 if (!Snp.IsIndel)
