@@ -243,6 +243,8 @@ namespace Garvanor.Tests.NorveRel
             var snps = Assert.Single(tiles[new NumId(1L)]).DecodeAsStream().ToList();
             // the seeded positions 420, 1210, 2600, 3333 and 4100, 0-based
             Assert.Equal(new[] { 419, 1209, 2599, 3332, 4099 }, snps.Select(s => s.Pos));
+            // Ler-0's g/g, c/c... are homozygous calls off the reference
+            Assert.All(Assert.Single(tiles[new NumId(2L)]).DecodeAsStream(), s => Assert.Equal(global::NorveRel.SnpModels.SnpModel.DosageType.AntiReferenceAndSame, s.Dosage));
         }
 
         [Fact]
