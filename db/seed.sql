@@ -341,14 +341,14 @@ INSERT INTO inf_snp (lib_genome_pair_id, pos, var1, var2, is_reference) VALUES
   (2, 700, 'A', 'G', 1),
   (2, 1500, 'C', 'T', 1),
   (2, 2950, 'C', 'T', 1),
-  (3, 420, 'G', 'G', 0),
-  (3, 1210, 'G', 'G', 0),
-  (3, 2600, 'C', 'C', 0),
-  (3, 3333, 'G', 'G', 0),
-  (3, 4100, 'C', 'C', 0),
-  (4, 700, 'A', 'A', 0),
-  (4, 1500, 'C', 'C', 0),
-  (4, 2950, 'C', 'C', 0);
+  (3, 420, 'G', NULL, 0),
+  (3, 1210, 'G', NULL, 0),
+  (3, 2600, 'C', NULL, 0),
+  (3, 3333, 'G', NULL, 0),
+  (3, 4100, 'C', NULL, 0),
+  (4, 700, 'A', NULL, 0),
+  (4, 1500, 'C', NULL, 0),
+  (4, 2950, 'C', NULL, 0);
 
 -- The SNP tiles that the SNP view reads: one tile a library and sequence, the inf_snp rows above
 -- as the program's SNP loader encodes them (SnpDao.EncodeSnpTile: gzip of bin, count, nucleotide
@@ -356,8 +356,8 @@ INSERT INTO inf_snp (lib_genome_pair_id, pos, var1, var2, is_reference) VALUES
 INSERT INTO snp_bin (lib_genome_pair_id, pos, snp_count, block, sampled_block) VALUES
   (1, 1, 5, 0x1F8B08000000000000036360606538B798F19C18F3A93CD67377994EFD67020026F4841713000000, NULL),
   (2, 1, 3, 0x1F8B08000000000000036360606638B49BE99402F3A955AC00D7DE19C70D000000, NULL),
-  (3, 1, 5, 0x1F8B08000000000000036360606598B09871821873471EEB84BB4C1DFF9900DB9ADA1413000000, NULL),
-  (4, 1, 3, 0x1F8B08000000000000036360606668D8CDD4A1C0DCB18A15009F07F3060D000000, NULL);
+  (3, 1, 5, 0x1F8B08000000000000036360606598B298718A18736F1EEB94BB4CBDFF990075016D4A13000000, NULL),
+  (4, 1, 3, 0x1F8B08000000000000036360606668DBCDD4ABC0DCBB8A15004D2DEF230D000000, NULL);
 
 INSERT INTO marker_relation (from_marker_id, to_marker_id, from_annot_id, to_annot_id, analysis, pvalue, log10_pvalue, rank_no, rank_no_rev) VALUES
   (NULL, NULL, 1, 5, 'blastp', 1e-80, -80.0, 1, 1),

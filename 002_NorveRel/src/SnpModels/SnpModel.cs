@@ -593,14 +593,14 @@ namespace NorveRel.SnpModels
             NucByteDiploid = 0;
 
             // For old diploid bytes the dosage comes from the stored reference bit and the second
-            // allele: none, or the first again, is a homozygous call.
+            // allele.
             if (diploidFormat)
             {
                 NucByteDiploid = nucByte;
                 IsOldDiploidFormat = true;
                 if (IsReference)
                     Dosage = DosageType.Reference;
-                else if (Var2 == NULL_CHAR || Var2 == Var1)
+                else if (Var2 == NULL_CHAR)
                     Dosage = DosageType.AntiReferenceAndSame;
                 else
                     Dosage = DosageType.Mix;
