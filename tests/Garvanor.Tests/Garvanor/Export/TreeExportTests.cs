@@ -35,6 +35,18 @@ namespace Garvanor.Tests.Garvanor.Export
         static IEnumerable<Control> All(Control parent) =>
             parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
 
+        /// <summary>The seeded Arabidopsis map set's export form, open on the named tab.</summary>
+        static ExportForm OpenOnTab(string tab, out XtraTabPage page)
+        {
+            Hades.Get<ExportFormLauncher>().Show(new NumId(1L), "Arabidopsis genome");
+            var form = Application.OpenForms.OfType<ExportForm>().Single();
+            var tabs = (XtraTabControl)Field(form, "tabControlTrackModels");
+            Until(() => tabs.TabPages.Count > 0 && !((Control)Field(form, "spinner")).Visible);
+            page = tabs.TabPages.Single(p => p.Text == tab);
+            tabs.SelectedTabPage = page;
+            return form;
+        }
+
         [Fact]
         public void WritesEachTabsSeededRowsToTheChosenFile()
         {
@@ -78,13 +90,8 @@ namespace Garvanor.Tests.Garvanor.Export
             List<string> ticked;
             try
             {
-                Hades.Get<ExportFormLauncher>().Show(new NumId(1L), "Arabidopsis genome");
-                using (var form = Application.OpenForms.OfType<ExportForm>().Single())
+                using (OpenOnTab("Markers", out var page))
                 {
-                    var tabs = (XtraTabControl)Field(form, "tabControlTrackModels");
-                    Until(() => tabs.TabPages.Count > 0 && !((Control)Field(form, "spinner")).Visible);
-                    var page = tabs.TabPages.Single(p => p.Text == "Markers");
-                    tabs.SelectedTabPage = page;
                     var options = All(page).OfType<ExportOptionsControl>().Single();
                     Until(() => options.TotalRows > 0);
                     var tree = All(page).OfType<DevExpress.XtraTreeList.TreeList>().Single();
@@ -114,13 +121,8 @@ namespace Garvanor.Tests.Garvanor.Export
         [Fact]
         public void TheOptionsExampleRowsKeepEachColumnsValues()
         {
-            Hades.Get<ExportFormLauncher>().Show(new NumId(1L), "Arabidopsis genome");
-            using (var form = Application.OpenForms.OfType<ExportForm>().Single())
+            using (OpenOnTab("Genes", out var page))
             {
-                var tabs = (XtraTabControl)Field(form, "tabControlTrackModels");
-                Until(() => tabs.TabPages.Count > 0 && !((Control)Field(form, "spinner")).Visible);
-                var page = tabs.TabPages.Single(p => p.Text == "Genes");
-                tabs.SelectedTabPage = page;
                 var options = All(page).OfType<ExportOptionsControl>().Single();
                 var controller = (ExportController)Field(All(page).OfType<ExportTabControl>().Single(), "controller");
                 Until(() => options.TotalRows > 0);
@@ -152,13 +154,8 @@ namespace Garvanor.Tests.Garvanor.Export
             var file = Path.Combine(Path.GetTempPath(), "export-" + Guid.NewGuid() + ".csv");
             try
             {
-                Hades.Get<ExportFormLauncher>().Show(new NumId(1L), "Arabidopsis genome");
-                using (var form = Application.OpenForms.OfType<ExportForm>().Single())
+                using (OpenOnTab("Genes", out var page))
                 {
-                    var tabs = (XtraTabControl)Field(form, "tabControlTrackModels");
-                    Until(() => tabs.TabPages.Count > 0 && !((Control)Field(form, "spinner")).Visible);
-                    var page = tabs.TabPages.Single(p => p.Text == "Genes");
-                    tabs.SelectedTabPage = page;
                     var options = All(page).OfType<ExportOptionsControl>().Single();
                     var tree = All(page).OfType<DevExpress.XtraTreeList.TreeList>().Single();
                     DevExpress.XtraTreeList.Nodes.TreeListNode node = null;
@@ -184,13 +181,8 @@ namespace Garvanor.Tests.Garvanor.Export
         [Fact]
         public void WithNoColumnTickedTheExportSaysNoColumnsSelected()
         {
-            Hades.Get<ExportFormLauncher>().Show(new NumId(1L), "Arabidopsis genome");
-            using (var form = Application.OpenForms.OfType<ExportForm>().Single())
+            using (OpenOnTab("Markers", out var page))
             {
-                var tabs = (XtraTabControl)Field(form, "tabControlTrackModels");
-                Until(() => tabs.TabPages.Count > 0 && !((Control)Field(form, "spinner")).Visible);
-                var page = tabs.TabPages.Single(p => p.Text == "Markers");
-                tabs.SelectedTabPage = page;
                 var options = All(page).OfType<ExportOptionsControl>().Single();
                 Until(() => options.TotalRows > 0);
                 options.ExportFilePath = Path.Combine(Path.GetTempPath(), "export-" + Guid.NewGuid() + ".csv");
