@@ -81,19 +81,20 @@ namespace Garvanor.Elements
                 DrawingControl.Invalidate();
             };
             // A press on the ruler with Ctrl held, or in the horizontal view's selection mode,
-            // selects a region of the map (the ruler's balloon says so) instead of moving the plate.
+            // selects a region of the map (the ruler's balloon says so) instead of moving the plate,
+            // in whole bases as the ruler's sequence region takes it.
             MouseDown += (s, e) =>
             {
                 selectionStart = RulerTrack != null && RulerTrack.ScreenRect.Contains(e.Location) && !RulerTrack.SelectionRect.Contains(e.Location)
                     && ((Control.ModifierKeys & Keys.Control) != 0 || (DrawingControl as MapStage)?.HorizontalViewSelectionMode == true)
-                    ? RulerTrack.FromScreenToModelYd(e.Y) : (double?)null;
+                    ? (int)RulerTrack.FromScreenToModelYd(e.Y) : (double?)null;
                 IsDragAllowed = selectionStart == null;
             };
             ElementMoves += (s, e) =>
             {
                 if (selectionStart != null && StageControl.IsMouseDown)
                 {
-                    double at = RulerTrack.FromScreenToModelYd(e.Y);
+                    double at = (int)RulerTrack.FromScreenToModelYd(e.Y);
                     RulerTrack.SetSelectedRegion(new IntervalD(Math.Min(at, selectionStart.Value), Math.Max(at, selectionStart.Value)));
                 }
             };
