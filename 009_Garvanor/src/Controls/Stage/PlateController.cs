@@ -131,6 +131,10 @@ namespace Garvanor.Controls.Stage
                 trackModel.IsShown = args.MapStage.UserSettingsManager.IsTrackVisible(mapItem, trackModel.Name, true)
                     || info.ExtraTracks?.Contains(trackModel) == true
                     || (info.TracksToUnhide != null && trackModel.TrackId != null && info.TracksToUnhide.Contains(trackModel.TrackId.Value));
+                // the display mode the user chose for it (Define default tracks…); AUTO ("Default") keeps the track's own
+                DisplayMode displayMode = args.MapStage.UserSettingsManager.GetDisplayMode(mapItem, trackModel.Name, true);
+                if (displayMode != DisplayMode.AUTO)
+                    trackModel.DisplayMode = displayMode;
             }
 
             plate.CreateTrackPanel();
