@@ -52,9 +52,13 @@ namespace Garvanor.Launch
 			buttonCancel.Text = "Close";
 		}
 
+		/// <summary>
+		/// The controller's search calls this on its worker thread, maybe before Show has made this
+		/// form's handle; so it goes through the main window's thread, as ArgumentsHandler.Update does.
+		/// </summary>
 		public void Update(LaunchSearchStatus status)
 		{
-			this.UIThread(() =>
+			MainForm.MainFormInstance.UIThread(() =>
 			{
 				if (IsDisposed)
 					return;
