@@ -358,7 +358,7 @@ namespace Garvanor.Tests.Garvanor
         }
 
         [Fact]
-        public void TheMainMenuOpensTheSearchAndExportMarkerDetailsAndListsTheBookmarks()
+        public void TheMainMenuOpensTheSearchExportMarkerDetailsAndAboutAndListsTheBookmarks()
         {
             window.On(() =>
             {
@@ -366,6 +366,9 @@ namespace Garvanor.Tests.Garvanor
                 var search = menu.ItemLinks.Select(l => l.Item).Single(i => i.Caption == "&Search");
                 Assert.Equal(typeof(SearchForm), ClosingDialog(search.PerformClick));
                 Assert.Equal(typeof(global::Garvanor.Forms.Tools.ExportMarkerDetailsToolForm), ClosingDialog(Field<BarButtonItem>("barButtonExportMarkerDetails").PerformClick));
+                string notice = null;
+                Assert.Equal(typeof(global::Garvanor.Forms.AboutForm), ClosingDialog(Field<BarButtonItem>("barButtonAbout").PerformClick, about => notice = WindowSteps.Field<RichTextBox>(about, "richBoxLicense").Text));
+                Assert.Contains("log4net 2.0.12", notice);
                 var bookmarks = (BarSubItem)menu.ItemLinks.Select(l => l.Item).Single(i => i.Name == "Bookmarks");
                 Assert.Contains(bookmarks.ItemLinks, l => l.Caption == "Manage bookmarks...");
             });
