@@ -397,7 +397,7 @@ namespace LandaNor {
             // the old one.
             dataGridView.RowCount = 0;
             dataGridView.RowCount = _maps.Count;
-            dataGridView.RightAlignColumn("Length");
+            dataGridView.RightAlignColumn(columnLength.Name);
             dataGridView.SetSortGlyph(columnMapName, System.Windows.Forms.SortOrder.Ascending);
             ShowSearchBoxIfNeeded();
             // mapToSelect is set when SyncSelectedMap ran before any list was loaded. It is

@@ -290,6 +290,26 @@ namespace Garvanor.Tests.Garvanor
             });
         }
 
+        /// <summary>
+        /// A map set picked in the browser's tree lists its maps with their lengths, right-aligned in
+        /// the Length column (the lists' map cache is static, so an earlier test's list may have left
+        /// its own maps of set 1 there).
+        /// </summary>
+        [Fact]
+        public void AMapSetPickedInTheTreeListsItsMapsWithTheirLengthsRightAligned()
+        {
+            window.On(() =>
+            {
+                var tree = Find<global::LandaNor.MapSetTreeControl>("mapSetTreeControl").Controls.OfType<global::TorleNex.Tree.QuickSearchTreeEx>().Single();
+                WindowSteps.WaitFor(() => (tree.Items as System.Collections.IList)?.Count > 2);
+                tree.SelectKeys(((System.Collections.IEnumerable)tree.Items).Cast<MapSetTreeNode>().First(n => n.DisplayName == "Arabidopsis genome").NodeId);
+                var list = WindowSteps.Field<DataGridView>(Find<global::LandaNor.MapGridViewControl>("mapGridViewControl"), "dataGridView");
+                WindowSteps.WaitFor(() => list.Rows.Cast<DataGridViewRow>().Any(r => "chr1".Equals(r.Cells[1].FormattedValue) && ((string)r.Cells[2].FormattedValue).EndsWith(" bp")),
+                    () => string.Join(", ", list.Rows.Cast<DataGridViewRow>().Select(r => r.Cells[1].FormattedValue + " " + r.Cells[2].FormattedValue)));
+                Assert.Equal(DataGridViewContentAlignment.MiddleRight, list.Columns[2].DefaultCellStyle.Alignment);
+            });
+        }
+
         [Fact]
         public void TheMultiMapStageIsTheControllersViewAndExports()
         {
