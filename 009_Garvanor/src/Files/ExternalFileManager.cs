@@ -390,6 +390,9 @@ namespace Garvanor.Files
 			var matches = mapMatches?.ToList() ?? new List<KeyValuePair<string, NumId>>();
 			Func<FileRecordInfo, ITaskStatus, bool> work = (i, status) =>
 			{
+				// the match form hands the id alone: the name (stored, and listed under Map Set) is the tree's
+				if (mapSetName == null && mapSetId.IsValid)
+					mapSetName = TreeStore?.GetMapSetName(mapSetId);
 				bool updated = i.Importer.UpdateMapSet(i.Record, mapSetId, mapSetName, matches);
 				i.Record.MapSetId = mapSetId;
 				i.Record.MapSetName = mapSetName;

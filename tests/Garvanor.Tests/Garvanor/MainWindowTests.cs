@@ -276,6 +276,37 @@ namespace Garvanor.Tests.Garvanor
             });
         }
 
+        /// <summary>
+        /// A BED file dropped on the stage opens in the external file form; the map set picked in its
+        /// tree matches the file's chromosomes and names the file's map set in its list.
+        /// </summary>
+        [Fact]
+        public void ABedFileDroppedOnTheStageIsMatchedToTheMapSetPickedInItsForm()
+        {
+            window.On(() =>
+            {
+                string path = Path.Combine(Path.GetTempPath(), "main-window-" + Guid.NewGuid() + ".bed");
+                File.WriteAllText(path, "chr1\t100\t900\tfeatA\t0\t+\nchr2\t300\t1200\tfeatC\t0\t+\n");
+                var drop = new DragEventArgs(new DataObject(DataFormats.FileDrop, new[] { path }), 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy);
+                WindowSteps.Call(MainForm.MapStage, "MapStage_DragDrop", MainForm.MapStage, drop);
+                var open = Application.OpenForms.OfType<global::Garvanor.Forms.ExternalFile.ExternalFileForm>().Single();
+                try
+                {
+                    WindowSteps.WaitFor(() => open.Controller?.ParseResult?.IsComplete == true);
+                    WindowSteps.Field<global::Garvanor.Controls.MapSetMatchControl>(open, "mapSetMatchControl").TreeModel.SelectedMapSetId = new NumId(1L);
+                    var record = Hades.Get<ExternalFileManager>().GetFileRecord(path).Record;
+                    WindowSteps.WaitFor(() => record.MapSetName != null, () => record.MapSetId + " " + record.MapSetName);
+                    Assert.Equal(new[] { "chr1", "chr2" }, open.Controller.BestMatches.Select(m => m.MapItem.Map.MapName));
+                    Assert.Equal("Arabidopsis genome", record.MapSetName);
+                }
+                finally
+                {
+                    open.Close();
+                    Hades.Get<ExternalFileManager>().RemoveFile(path);
+                }
+            });
+        }
+
         [Fact]
         public void TheStagePinsAndSelectsThroughTheMapList()
         {
