@@ -416,7 +416,7 @@ namespace Garvanor.Files
 				handleSelection = true;
 
 				if(selectionChanged)
-					OnSelectionChanged();
+					grid_SelectionChanged(grid, EventArgs.Empty);
 			}
 		}
 

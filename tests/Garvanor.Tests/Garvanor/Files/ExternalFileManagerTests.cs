@@ -80,6 +80,30 @@ namespace Garvanor.Tests.Garvanor.Files
             GC.KeepAlive(handler);
         }
 
+        /// <summary>The list's path box follows the selection when the selected file is removed.</summary>
+        [Fact]
+        public void RemovingTheSelectedFileLeavesThePathBoxOnTheSelectionThatFollows()
+        {
+            var manager = new ExternalFileManager();
+            manager.RegisterImporter(new LineCountImporter());
+            foreach (string name in new[] { "a.lines", "b.lines" })
+            {
+                File.WriteAllText(Path.Combine(dir, name), "one");
+                manager.Open(Path.Combine(dir, name), true);
+            }
+            using (var list = new ExternalFileManagerControl { ExternalFileManager = manager })
+            {
+                string b = Path.Combine(dir, "b.lines");
+                Assert.True(list.SelectRecord(manager.GetFileRecord(b).Record));
+                var path = (Control)typeof(ExternalFileManagerControl).GetField("textBoxPath", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(list);
+                Assert.Equal(b, path.Text);
+
+                manager.RemoveFile(b);
+
+                Assert.Equal(list.GetSelectedRecord()?.Record.FilePath ?? "", path.Text);
+            }
+        }
+
         [Fact]
         public void AFailedParseIsListedAsAnError()
         {
