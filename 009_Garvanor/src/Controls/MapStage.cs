@@ -2467,7 +2467,7 @@ namespace Garvanor.Controls
 		/// </summary>
 		/// <param name="plate"></param>
 		/// <param name="trackList"></param>
-		private void ShowOnlyGivenTracksOnPlate(Plate plate, IList<NumId> trackList)
+		internal void ShowOnlyGivenTracksOnPlate(Plate plate, IList<NumId> trackList)
 		{
 			ITrackPanelController tpController = plate.TrackPanelController;
 			foreach (Track track in plate.TrackList)

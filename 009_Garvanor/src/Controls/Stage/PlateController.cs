@@ -166,6 +166,9 @@ namespace Garvanor.Controls.Stage
             }
             plate.ZoomTo(info.MapExtents);
             plate.ConfigureMapOptions(info);
+            // the tracks the bookmark showed, the others hidden
+            if (bookmarkState?.TrackList != null)
+                args.MapStage.ShowOnlyGivenTracksOnPlate(plate, bookmarkState.TrackList.Select(k => k.TrackId).ToList());
 
             foreach (Track track in plate.GetTracks().Where(t => t.Model != null && t.Model.HasValidTrackId() && !t.Model.IsLoaded))
             {
