@@ -145,6 +145,25 @@ namespace Garvanor.Tests.Garvanor.Export
         }
 
         /// <summary>
+        /// Fewer preview rows asked for (2 of the 4 markers, already loaded) show only those rows
+        /// in the preview, as the Preview Rows export writes them.
+        /// </summary>
+        [Fact]
+        public void FewerPreviewRowsShowOnlyThoseRows()
+        {
+            using (OpenOnTab("Markers", out var page))
+            {
+                var options = All(page).OfType<ExportOptionsControl>().Single();
+                var grid = All(page).OfType<DataGridView>().Single();
+                Until(() => options.TotalRows == 4 && grid.RowCount == 4);
+                ((DevExpress.XtraEditors.SpinEdit)Field(options, "spinEditNumRowsToShow")).Value = 2;
+                ((DevExpress.XtraEditors.SimpleButton)Field(options, "buttonUpdateRowsToDisplay")).PerformClick();
+                Until(() => grid.RowCount == 2);
+                Assert.Equal(new[] { "At_snp_101", "At_snp_102" }, Enumerable.Range(0, grid.RowCount).Select(r => grid.Rows[r].Cells.Cast<DataGridViewCell>().Select(c => Convert.ToString(c.Value)).Single(v => v.StartsWith("At_"))));
+            }
+        }
+
+        /// <summary>
         /// The qualifier columns found once the form is open (the genes' product) are offered
         /// under the column list's Qualifier node, and a ticked one is written.
         /// </summary>

@@ -106,6 +106,7 @@ namespace LandaNor.ExportEngine.UI.Controls
                                 preferences.ExportFormatOptions ?? new List<ExportFileOptions>());
 
             controller.ExportContextChanged += (s, e) => this.UIThread(UpdateRows);
+            controller.RequestedPreviewAlreadyAvailable += (s, e) => this.UIThread(UpdateRows);
             controller.ExportViewModelChanged += (s, e) => this.UIThread(UpdateFromModel);
             controller.BusyColumnsChanged += (s, e) => this.UIThread(() => columnManager.BusyColumns = controller.BusyColumns);
             controller.IsRetrievingColumnsChanged += (s, e) => this.UIThread(() => columnChooser.IsBusy = controller.IsRetrievingColumns);
