@@ -607,7 +607,7 @@ namespace Garvanor.Controls.Search
             // radioGroupSearchBy
             // 
             this.radioGroupSearchBy.Dock = System.Windows.Forms.DockStyle.Fill;
-            this.radioGroupSearchBy.EditValue = RADIO_TEXT_GDNA_ID;
+            this.radioGroupSearchBy.EditValue = RADIO_TEXT_GEN_DNA_ID;
             this.radioGroupSearchBy.Location = new System.Drawing.Point(2, 20);
             this.radioGroupSearchBy.Name = "radioGroupSearchBy";
             this.radioGroupSearchBy.Properties.Appearance.BackColor = System.Drawing.Color.Transparent;

@@ -524,6 +524,21 @@ namespace Garvanor.Tests.Garvanor.Forms
             }
         }
 
+        /// <summary>The Map tab opens on one of its searches: an ID typed and searched lists its map (db/seed.sql: genome DNA 3 is A01).</summary>
+        [Fact]
+        public void TheMapTabsSearchOfATypedIdListsItsMap()
+        {
+            using (var form = OpenSearch(3))
+            {
+                var map = Field<MapSearchControl>(form, "mapSearchControl1");
+                Field<TextEdit>(map, "textBoxValue").Text = "3";
+                Field<SimpleButton>(map, "buttonSearch").PerformClick();
+                var grid = Field<QuickSearchGridEx>(map, "grid");
+                WaitFor(() => (grid.Items as IList)?.Count > 0);
+                Assert.Equal("A01", Assert.IsType<global::NorveRel.Tree.MapGridViewItem>(Assert.Single((IList)grid.Items)).MapName);
+            }
+        }
+
         /// <summary>
         /// The QTL tab's search form lists the seeded study with the map set of its QTLs; Show Maps
         /// draws that map set's chromosomes in the tab.
