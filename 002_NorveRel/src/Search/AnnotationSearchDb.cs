@@ -185,7 +185,7 @@ namespace NorveRel.Search
 					var qb = CreateSqlQueryBaseAndWhereClauses(mapSetIds, organismId, specialQualifierName, canJoinTrackId, i);
 					if (!canUseContainsClause)
 					{
-						throw new NoResultException("Database does not support Oracle Text for Annotation Search");
+						throw new NoResultException("Database does not support Oracle Text for Annotation Search", null);
 					}
 					else
 					{

@@ -367,7 +367,7 @@ namespace NorveRel.Search
                 {
                     // A contains search needs text-search support in the database; without it the
                     // search throws instead of running.
-                    throw new NoResultException("Database does not support Oracle Text for Marker Search");
+                    throw new NoResultException("Database does not support Oracle Text for Marker Search", null);
                 }
 
                 if (mapNameClauseDefined)

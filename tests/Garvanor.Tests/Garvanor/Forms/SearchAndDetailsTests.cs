@@ -524,6 +524,27 @@ namespace Garvanor.Tests.Garvanor.Forms
             }
         }
 
+        /// <summary>
+        /// The Marker tab's "Also search in Qualifiers" needs the database's text search, which
+        /// MariaDB lacks: the search's error says why.
+        /// </summary>
+        [Fact]
+        public void AQualifierMarkerSearchWithoutTheDatabasesTextSearchSaysWhy()
+        {
+            using (var form = OpenSearch(0))
+            {
+                var view = Field<MarkerSearchControl>(form, "markerQtlSearchControl");
+                var field = Field<SearchField>(view, "searchField");
+                WaitFor(() => view.Enabled && field.Enabled && !field.Busy);
+                Field<CheckEdit>(view, "checkBoxSearchQual").Checked = true;
+                field.Keywords = new[] { "A/G" };
+                Field<SimpleButton>(field, "buttonSearch").PerformClick();
+                var errors = Field<global::TorleNex.ErrorMessageController.ErrorMessageController>(view, "errorMessageController");
+                WaitFor(() => errors.ErrorMessages.Count > 0);
+                Assert.Equal("Database does not support Oracle Text for Marker Search", errors.ErrorMessages.Single().Message);
+            }
+        }
+
         /// <summary>The Map tab opens on one of its searches: an ID typed and searched lists its map (db/seed.sql: genome DNA 3 is A01).</summary>
         [Fact]
         public void TheMapTabsSearchOfATypedIdListsItsMap()
