@@ -180,6 +180,9 @@ namespace Garvanor.Controls.Search
         {
           this.SetSelectedValues(selection, true);
         }
+        // The labels shown come from the items, so the text is written again even when the
+        // selection stays as it was (a restored selection equal to the default, say).
+        this.UpdateText();
       }
     }
 

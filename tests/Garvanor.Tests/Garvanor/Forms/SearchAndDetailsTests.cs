@@ -545,6 +545,23 @@ namespace Garvanor.Tests.Garvanor.Forms
             }
         }
 
+        /// <summary>
+        /// The search form opened again restores the Marker tab's type choices as they were left
+        /// ("Any"); their boxes show it once the types have loaded, not blank.
+        /// </summary>
+        [Fact]
+        public void TheSearchFormOpenedAgainShowsItsMarkerTypeChoice()
+        {
+            for (int opened = 0; opened < 2; opened++)
+                using (var form = OpenSearch(0))
+                {
+                    var types = Field<ListSelectionControl>(Field<MarkerSearchControl>(form, "markerQtlSearchControl"), "listSelectionMarkerType");
+                    WaitFor(() => Field<Control>(types, "TextBox").Text == "Any", () => "opened " + (opened + 1) + ": '" + Field<Control>(types, "TextBox").Text + "'");
+                    // its Close keeps the choices for the next time
+                    form.Close();
+                }
+        }
+
         /// <summary>The Map tab opens on one of its searches: an ID typed and searched lists its map (db/seed.sql: genome DNA 3 is A01).</summary>
         [Fact]
         public void TheMapTabsSearchOfATypedIdListsItsMap()
