@@ -525,6 +525,59 @@ namespace Garvanor.Tests.Garvanor.Forms
         }
 
         /// <summary>
+        /// The Marker tab's "Also search in Qualifiers" needs the database's text search, which
+        /// MariaDB lacks: the search's error says why.
+        /// </summary>
+        [Fact]
+        public void AQualifierMarkerSearchWithoutTheDatabasesTextSearchSaysWhy()
+        {
+            using (var form = OpenSearch(0))
+            {
+                var view = Field<MarkerSearchControl>(form, "markerQtlSearchControl");
+                var field = Field<SearchField>(view, "searchField");
+                WaitFor(() => view.Enabled && field.Enabled && !field.Busy);
+                Field<CheckEdit>(view, "checkBoxSearchQual").Checked = true;
+                field.Keywords = new[] { "A/G" };
+                Field<SimpleButton>(field, "buttonSearch").PerformClick();
+                var errors = Field<global::TorleNex.ErrorMessageController.ErrorMessageController>(view, "errorMessageController");
+                WaitFor(() => errors.ErrorMessages.Count > 0);
+                Assert.Equal("Database does not support Oracle Text for Marker Search", errors.ErrorMessages.Single().Message);
+            }
+        }
+
+        /// <summary>
+        /// The search form opened again restores the Marker tab's type choices as they were left
+        /// ("Any"); their boxes show it once the types have loaded, not blank.
+        /// </summary>
+        [Fact]
+        public void TheSearchFormOpenedAgainShowsItsMarkerTypeChoice()
+        {
+            for (int opened = 0; opened < 2; opened++)
+                using (var form = OpenSearch(0))
+                {
+                    var types = Field<ListSelectionControl>(Field<MarkerSearchControl>(form, "markerQtlSearchControl"), "listSelectionMarkerType");
+                    WaitFor(() => Field<Control>(types, "TextBox").Text == "Any", () => "opened " + (opened + 1) + ": '" + Field<Control>(types, "TextBox").Text + "'");
+                    // its Close keeps the choices for the next time
+                    form.Close();
+                }
+        }
+
+        /// <summary>The Map tab opens on one of its searches: an ID typed and searched lists its map (db/seed.sql: genome DNA 3 is A01).</summary>
+        [Fact]
+        public void TheMapTabsSearchOfATypedIdListsItsMap()
+        {
+            using (var form = OpenSearch(3))
+            {
+                var map = Field<MapSearchControl>(form, "mapSearchControl1");
+                Field<TextEdit>(map, "textBoxValue").Text = "3";
+                Field<SimpleButton>(map, "buttonSearch").PerformClick();
+                var grid = Field<QuickSearchGridEx>(map, "grid");
+                WaitFor(() => (grid.Items as IList)?.Count > 0);
+                Assert.Equal("A01", Assert.IsType<global::NorveRel.Tree.MapGridViewItem>(Assert.Single((IList)grid.Items)).MapName);
+            }
+        }
+
+        /// <summary>
         /// The QTL tab's search form lists the seeded study with the map set of its QTLs; Show Maps
         /// draws that map set's chromosomes in the tab.
         /// </summary>
