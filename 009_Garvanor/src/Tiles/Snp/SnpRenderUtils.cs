@@ -707,7 +707,7 @@ namespace Garvanor.Tiles.Snp {
 			using (Graphics gfx = Graphics.FromImage(bmp)) {
 				foreach (SnpPixelColor snp in pcs) {
 					int pos = snp.Pos;
-					int useful = snp.Reds + snp.Blues;
+					int useful = snp.Reds + snp.Blues + snp.Greens;
 
 					// by default, non-differential SNPs are light gray
 					if (snp.Grays > 0) {

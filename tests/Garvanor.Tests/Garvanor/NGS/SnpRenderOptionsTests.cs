@@ -36,5 +36,21 @@ namespace Garvanor.Tests.Garvanor.NGS
             Assert.True(before.DistanceMetricEquals(after));
             Assert.False(before.DistanceMetricEquals(Options(ColorMode.SelGenotype, 1, 2)));
         }
+
+        /// <summary>
+        /// On the Reference genome colouring a heterozygous call (a VCF sample's 0/1) is drawn in
+        /// its lane's right third in green, also where no reference or off-reference call shares its pixel row.
+        /// </summary>
+        [Fact]
+        public void AHeterozygousCallAloneInItsRowIsDrawnGreen()
+        {
+            using (var lane = new System.Drawing.Bitmap(30, 100))
+            {
+                var het = new global::NorveRel.SnpModels.SnpModel(50, 'a', 'g', @ref: 'a');
+                global::Garvanor.Tiles.Snp.SnpRenderUtils.PaintSnps(new[] { het }, null, null, null,
+                    new SnpRenderOptions { ColorMode = ColorMode.RefGenome }, false, 100, lane);
+                Assert.Equal(System.Drawing.Color.Green.ToArgb(), lane.GetPixel(25, 50).ToArgb());
+            }
+        }
     }
 }
