@@ -207,12 +207,11 @@ namespace Garvanor.Controls.NGS
             // Raised even when nothing is selected, so listeners can clear their view.
             OnContigsSelected(new ContigsSelectedEventArgs(SelectedContigs));
 
-            // Set the new contigs in the store, but no selection.
+            // Set the new contigs in the store with the selection shown, which may be the first
+            // contig picked above.
             if (Controller != null)
             {
-                // A null selection argument stores the new contigs while keeping the saved
-                // selection.
-                Controller.UpdateVariantConfigChromosomes(mapSetId, contigs, null);
+                Controller.UpdateVariantConfigChromosomes(mapSetId, contigs, SelectedContigs.Select(c => c.GenomeDnaId));
             }
         }
 

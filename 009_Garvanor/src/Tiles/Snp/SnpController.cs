@@ -185,7 +185,7 @@ namespace Garvanor.Tiles.Snp
 			config.DistanceCollector.Reset();
 			HashSet<NumId> distanceChromIds = new HashSet<NumId>(config.SelectedGenomeDnaIds);
 			foreach (var chromId in distanceChromIds)
-				foreach (NumId genoId in config.SelectedGenotypes.Select(gi => gi.Id))
+				foreach (NumId genoId in config.SelectedGenotypes?.Select(gi => gi.Id) ?? Enumerable.Empty<NumId>())
 					config.DistanceCollector.Request(new ChromLaneKey(chromId, genoId));
 			// Only views whose chromosome is among the selected chromosome ids contribute
 			// distances; views without a chromosome model are skipped.
