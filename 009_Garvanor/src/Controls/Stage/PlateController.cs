@@ -13,6 +13,7 @@ using NorveRel.Plate;
 using NorveRel.Plate.Link;
 using NorveRel.Sequence;
 using NorveRel.Session;
+using Garvanor.Controls.Bookmarks;
 using Garvanor.Elements;
 using Garvanor.Elements.Connector;
 using Garvanor.Elements.Tracks;
@@ -166,9 +167,18 @@ namespace Garvanor.Controls.Stage
             }
             plate.ZoomTo(info.MapExtents);
             plate.ConfigureMapOptions(info);
-            // the tracks the bookmark showed, the others hidden
+            // the tracks the bookmark showed, the others hidden, each at its bookmarked width once built (its build sets its own)
             if (bookmarkState?.TrackList != null)
+            {
                 args.MapStage.ShowOnlyGivenTracksOnPlate(plate, bookmarkState.TrackList.Select(k => k.TrackId).ToList());
+                for (int i = 0; i < Math.Min(bookmarkState.TrackList.Count, bookmarkState.TrackPropertiesList?.Count ?? 0); i++)
+                {
+                    TrackKey key = bookmarkState.TrackList[i];
+                    TrackProperties properties = bookmarkState.TrackPropertiesList[i];
+                    plate.GetTracks().FirstOrDefault(t => t.Model != null && (key.TrackId.IsValid ? Equals(t.Model.TrackId, key.TrackId) : t.Model.Name == key.CustomFileId))
+                        ?.WhenReady((t, e) => { properties.ApplyTrackProperties(t); plate.DistributeTracks(false); });
+                }
+            }
 
             foreach (Track track in plate.GetTracks().Where(t => t.Model != null && t.Model.HasValidTrackId() && !t.Model.IsLoaded))
             {
