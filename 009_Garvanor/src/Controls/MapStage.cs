@@ -2475,11 +2475,9 @@ namespace Garvanor.Controls
 				if (track.IsVisible == false)
 					continue;
 
-				bool isAmongTracks = false;
-				if (track.Model.TrackId != null)
-					isAmongTracks = trackList.Contains(track.Model.TrackId.Value);
+				// a track without a TrackId (a BLAST run track the bookmark brought back) is not on the list, and stays
+				bool isAmongTracks = track.Model.TrackId == null || trackList.Contains(track.Model.TrackId.Value);
 				
-				// Tracks without a TrackId are never on the list, so they get hidden as well.
 				if (isAmongTracks == false && tpController != null)
 				{
 					tpController.SetTrackVisible(track.Name, false);

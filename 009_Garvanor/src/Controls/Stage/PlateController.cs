@@ -164,6 +164,9 @@ namespace Garvanor.Controls.Stage
                 plate.IsInverted = bookmarkState.IsInverted;
                 // at the bookmarked place (the request's landing), the bookmarked zoom shows the range that was on screen
                 plate.ScaleY = bookmarkState.ScaleY;
+                // its BLAST run tracks, kept with their results, come back as the request's extra tracks
+                foreach (TrackModel blastTrack in bookmarkState.TrackPropertiesList?.Select(p => p.GetCustomTrackModel(plate.MapId)).Where(m => m != null) ?? Enumerable.Empty<TrackModel>())
+                    info.ExtraTracks.Add(blastTrack);
             }
             plate.ZoomTo(info.MapExtents);
             plate.ConfigureMapOptions(info);
