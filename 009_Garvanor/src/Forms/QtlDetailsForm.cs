@@ -367,9 +367,9 @@ namespace Garvanor.Forms
         {
             var qtmDetails = MappingId.IsValid ? PropertyStore.GetQtlDetails(MappingId) : QtlDetails;
 
-            var leftMarkerDetails = GetMarkerDetails(qtmDetails.LeftMarkerId, QtlDetails.LeftMarkerDetails);
-            var rightMarkerDetails = GetMarkerDetails(qtmDetails.RightMarkerId, QtlDetails.RightMarkerDetails);
-            var peakMarkerDetails = GetMarkerDetails(qtmDetails.PeakMarkerId, QtlDetails.PeakMarkerDetails);
+            var leftMarkerDetails = GetMarkerDetails(qtmDetails.LeftMarkerId, qtmDetails.MapId, QtlDetails.LeftMarkerDetails);
+            var rightMarkerDetails = GetMarkerDetails(qtmDetails.RightMarkerId, qtmDetails.MapId, QtlDetails.RightMarkerDetails);
+            var peakMarkerDetails = GetMarkerDetails(qtmDetails.PeakMarkerId, qtmDetails.MapId, QtlDetails.PeakMarkerDetails);
 
             var displayDetails = new DisplayQtlAndMarkerDetails(qtmDetails)
             {
@@ -389,7 +389,7 @@ namespace Garvanor.Forms
         /// Otherwise a clone is filled from the store and merged, so the caller's instance is never
         /// modified.
         /// </summary>
-        private MarkerDetails GetMarkerDetails(NumId? markerId, MarkerDetails markerDetails = null)
+        private MarkerDetails GetMarkerDetails(NumId? markerId, NumId mapId, MarkerDetails markerDetails = null)
         {
             if (!markerId.HasValue || !markerId.Value.IsValid)
             {
@@ -403,7 +403,13 @@ namespace Garvanor.Forms
                 // which the store uses to load the rest.
                 result = new MarkerDetails {MarkerId = markerId.Value};
             }
-            var loadedMarkerDetails = MarkerStore.PopulateMarkerDetails((MarkerDetails)result, MarkerLoadInfo.BasicDetails | MarkerLoadInfo.MarkerNames);
+            // The marker's mapping on the QTL's map, so its details show its place and score there.
+            if (!result.MappingId.IsValid)
+            {
+                result.MappingId = MarkerStore.GetMarkerLocationInfo(markerId.Value, NumId.INVALID_ID).Info.MarkerLocations
+                    .FirstOrDefault(l => l.MapId == mapId)?.MappingId ?? NumId.INVALID_ID;
+            }
+            var loadedMarkerDetails = MarkerStore.PopulateMarkerDetails((MarkerDetails)result, MarkerLoadInfo.BasicDetails | MarkerLoadInfo.MarkerNames | MarkerLoadInfo.MappingDetails);
             result.MergeMarkerDetails(loadedMarkerDetails);
 
             return result;

@@ -307,6 +307,30 @@ namespace Garvanor.Tests.Garvanor.Forms
         }
 
         /// <summary>
+        /// A QTL's Left Marker link opens the marker's details with its place on the QTL's map, as
+        /// a marker hit's details have it (db/seed.sql: At_snp_101 at 420 on chr1, score 95).
+        /// </summary>
+        [Fact]
+        public void AQtlsMarkerLinkOpensTheMarkersDetailsWithItsLocationAndScore()
+        {
+            using (var form = OpenSearch(2))
+            {
+                var view = Field<QtlSearchTabControl>(form, "qtlSearchTabControl");
+                Search(view, "qPH1.1");
+                using (var qtl = ClickLink<QtlDetailsForm>(view, "DisplayName"))
+                {
+                    var link = Field<HyperLinkEdit>(All(qtl).OfType<global::Garvanor.Controls.QtlBasicPropertiesControl>().Single(), "hyperLinkLeftMarker");
+                    WaitFor(() => link.Enabled && link.Text == "At_snp_101");
+                    link.ShowBrowser(link.Text);
+                    MarkerDetailsForm details = null;
+                    WaitFor(() => (details = Application.OpenForms.OfType<MarkerDetailsForm>().FirstOrDefault()) != null && Text(details, "textBoxLocation") != "", () => "no location");
+                    Assert.Equal("420 bp", Text(details, "textBoxLocation"));
+                    Assert.Equal(95.0.ToString(System.Globalization.CultureInfo.CurrentCulture), Text(details, "textBoxScore"));
+                }
+            }
+        }
+
+        /// <summary>
         /// The trait browser lays out a term's relations that have data inside its table, each grid with
         /// all its rows in view: plant trait's two children, then plant height's parent and synonym.
         /// </summary>
