@@ -2317,7 +2317,7 @@ namespace Garvanor.Forms.Annot
 					   {
 						   MapSetId = ortholog.MapSetId
 					   }
-				});
+				}) { ZoomRegion = new IntervalD(ortholog.StartPos, ortholog.EndPos) };
 			// The annot is highlighted only if the ortholog has a valid annot id. Otherwise just
 			// the map opens.
 			if (ortholog.AnnotId.IsValid)

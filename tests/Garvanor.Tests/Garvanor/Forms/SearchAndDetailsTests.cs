@@ -500,6 +500,35 @@ namespace Garvanor.Tests.Garvanor.Forms
             }
         }
 
+        /// <summary>
+        /// The gene details' Orthologs tab: Display Annotation shows the ortholog's map zoomed to
+        /// it, as a gene hit's Display does (db/seed.sql: AtGH1's ortholog on A01 at 600-1500).
+        /// </summary>
+        [Fact]
+        public void AnOrthologsDisplayAnnotationShowsItsMapZoomedToIt()
+        {
+            using (var form = OpenSearch(1))
+            {
+                var view = Field<AnnotationSearchControl>(form, "annotationSearchControl");
+                Search(view, "AtGH1");
+                using (var details = ClickLink<AnnotDetailsForm>(view, "QualifierValue"))
+                {
+                    typeof(AnnotDetailsForm).GetField("mapStage", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(details, new StageBehindTheCheck());
+                    Field<XtraTabControl>(details, "tabControlTop").SelectedTabPage = Field<XtraTabPage>(details, "xtraTabPageOrth");
+                    var orthologs = Field<QuickSearchGridEx>(details, "quickSearchOrthologs");
+                    WaitFor(() => (orthologs.Items as IList)?.Count > 0);
+                    orthologs.SelectedItems = new[] { ((IList)orthologs.Items)[0] };
+                    Field<SimpleButton>(details, "buttonDisplayAnnot").PerformClick();
+
+                    Plate plate = null;
+                    WaitFor(() => (plate = MainForm.MapStage.GetDisplayedPlates().SingleOrDefault()) != null && plate.IsLoaded);
+                    Assert.Equal("A01", plate.MapItem.MapName);
+                    var shown = plate.GetCurrentZoomInterval();
+                    Assert.True(shown.Start <= 600 && shown.End >= 1500 && shown.Length < plate.Model.MaxCoord - plate.Model.MinCoord, shown.ToString());
+                }
+            }
+        }
+
         /// <summary>A click on a marker, a QTL or a cytoband on the stage opens its details.</summary>
         [Theory]
         [InlineData(1L, "Markers", "At_ssr_201 - Marker Details")]
