@@ -146,7 +146,7 @@ namespace Garvanor.Controls.Search
 			if (!result.Success || result.Query.IsValid != true)
 			{
 				grid.Items = null;
-				labelResult.Text = result.Query.Message ?? "Search failed";
+				labelResult.Text = result.Query.Message ?? result.Message ?? "Search failed";
 			}
 			else
 			{

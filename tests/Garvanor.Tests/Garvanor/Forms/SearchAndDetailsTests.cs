@@ -599,6 +599,26 @@ namespace Garvanor.Tests.Garvanor.Forms
         }
 
         /// <summary>
+        /// A wildcard gene name needs the database's text search, which MariaDB lacks: the
+        /// Annotation tab's failed search says why, not only that it failed.
+        /// </summary>
+        [Fact]
+        public void AFailedGeneSearchSaysWhy()
+        {
+            using (var form = OpenSearch(1))
+            {
+                var view = Field<AnnotationSearchControl>(form, "annotationSearchControl");
+                var field = Field<SearchField>(view, "searchField");
+                WaitFor(() => view.Enabled && field.Enabled && !field.Busy);
+                field.Keywords = new[] { "AtGH*" };
+                Field<SimpleButton>(field, "buttonSearch").PerformClick();
+                var label = Field<Control>(view, "labelResult");
+                WaitFor(() => label.Text.Contains("Database") || label.Text.Contains("failed"), () => label.Text);
+                Assert.Equal("Database does not support Oracle Text for Annotation Search", label.Text);
+            }
+        }
+
+        /// <summary>
         /// The search form opened again restores the Marker tab's type choices as they were left
         /// ("Any"); their boxes show it once the types have loaded, not blank.
         /// </summary>
