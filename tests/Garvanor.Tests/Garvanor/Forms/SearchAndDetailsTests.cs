@@ -307,6 +307,30 @@ namespace Garvanor.Tests.Garvanor.Forms
         }
 
         /// <summary>
+        /// A QTL's Left Marker link opens the marker's details with its place on the QTL's map, as
+        /// a marker hit's details have it (db/seed.sql: At_snp_101 at 420 on chr1, score 95).
+        /// </summary>
+        [Fact]
+        public void AQtlsMarkerLinkOpensTheMarkersDetailsWithItsLocationAndScore()
+        {
+            using (var form = OpenSearch(2))
+            {
+                var view = Field<QtlSearchTabControl>(form, "qtlSearchTabControl");
+                Search(view, "qPH1.1");
+                using (var qtl = ClickLink<QtlDetailsForm>(view, "DisplayName"))
+                {
+                    var link = Field<HyperLinkEdit>(All(qtl).OfType<global::Garvanor.Controls.QtlBasicPropertiesControl>().Single(), "hyperLinkLeftMarker");
+                    WaitFor(() => link.Enabled && link.Text == "At_snp_101");
+                    link.ShowBrowser(link.Text);
+                    MarkerDetailsForm details = null;
+                    WaitFor(() => (details = Application.OpenForms.OfType<MarkerDetailsForm>().FirstOrDefault()) != null && Text(details, "textBoxLocation") != "", () => "no location");
+                    Assert.Equal("420 bp", Text(details, "textBoxLocation"));
+                    Assert.Equal(95.0.ToString(System.Globalization.CultureInfo.CurrentCulture), Text(details, "textBoxScore"));
+                }
+            }
+        }
+
+        /// <summary>
         /// The trait browser lays out a term's relations that have data inside its table, each grid with
         /// all its rows in view: plant trait's two children, then plant height's parent and synonym.
         /// </summary>
@@ -476,6 +500,35 @@ namespace Garvanor.Tests.Garvanor.Forms
             }
         }
 
+        /// <summary>
+        /// The gene details' Orthologs tab: Display Annotation shows the ortholog's map zoomed to
+        /// it, as a gene hit's Display does (db/seed.sql: AtGH1's ortholog on A01 at 600-1500).
+        /// </summary>
+        [Fact]
+        public void AnOrthologsDisplayAnnotationShowsItsMapZoomedToIt()
+        {
+            using (var form = OpenSearch(1))
+            {
+                var view = Field<AnnotationSearchControl>(form, "annotationSearchControl");
+                Search(view, "AtGH1");
+                using (var details = ClickLink<AnnotDetailsForm>(view, "QualifierValue"))
+                {
+                    typeof(AnnotDetailsForm).GetField("mapStage", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(details, new StageBehindTheCheck());
+                    Field<XtraTabControl>(details, "tabControlTop").SelectedTabPage = Field<XtraTabPage>(details, "xtraTabPageOrth");
+                    var orthologs = Field<QuickSearchGridEx>(details, "quickSearchOrthologs");
+                    WaitFor(() => (orthologs.Items as IList)?.Count > 0);
+                    orthologs.SelectedItems = new[] { ((IList)orthologs.Items)[0] };
+                    Field<SimpleButton>(details, "buttonDisplayAnnot").PerformClick();
+
+                    Plate plate = null;
+                    WaitFor(() => (plate = MainForm.MapStage.GetDisplayedPlates().SingleOrDefault()) != null && plate.IsLoaded);
+                    Assert.Equal("A01", plate.MapItem.MapName);
+                    var shown = plate.GetCurrentZoomInterval();
+                    Assert.True(shown.Start <= 600 && shown.End >= 1500 && shown.Length < plate.Model.MaxCoord - plate.Model.MinCoord, shown.ToString());
+                }
+            }
+        }
+
         /// <summary>A click on a marker, a QTL or a cytoband on the stage opens its details.</summary>
         [Theory]
         [InlineData(1L, "Markers", "At_ssr_201 - Marker Details")]
@@ -542,6 +595,26 @@ namespace Garvanor.Tests.Garvanor.Forms
                 var errors = Field<global::TorleNex.ErrorMessageController.ErrorMessageController>(view, "errorMessageController");
                 WaitFor(() => errors.ErrorMessages.Count > 0);
                 Assert.Equal("Database does not support Oracle Text for Marker Search", errors.ErrorMessages.Single().Message);
+            }
+        }
+
+        /// <summary>
+        /// A wildcard gene name needs the database's text search, which MariaDB lacks: the
+        /// Annotation tab's failed search says why, not only that it failed.
+        /// </summary>
+        [Fact]
+        public void AFailedGeneSearchSaysWhy()
+        {
+            using (var form = OpenSearch(1))
+            {
+                var view = Field<AnnotationSearchControl>(form, "annotationSearchControl");
+                var field = Field<SearchField>(view, "searchField");
+                WaitFor(() => view.Enabled && field.Enabled && !field.Busy);
+                field.Keywords = new[] { "AtGH*" };
+                Field<SimpleButton>(field, "buttonSearch").PerformClick();
+                var label = Field<Control>(view, "labelResult");
+                WaitFor(() => label.Text.Contains("Database") || label.Text.Contains("failed"), () => label.Text);
+                Assert.Equal("Database does not support Oracle Text for Annotation Search", label.Text);
             }
         }
 
