@@ -307,6 +307,41 @@ namespace Garvanor.Tests.Garvanor
             });
         }
 
+        /// <summary>A BED file's URL typed on the URL tab of Open File... is read from its server and opened.</summary>
+        [Fact]
+        public void ABedFileOpenedByItsUrlIsReadFromItsServer()
+        {
+            window.On(() =>
+            {
+                using (var server = new global::Garvanor.Tests.EvtaTo.LocalHttpServer(r => Tuple.Create(200, "text/plain", "chr1\t100\t900\tfeatA\t0\t+\nchr2\t300\t1200\tfeatC\t0\t+\n")))
+                {
+                    string url = server.BaseUrl + "/files/genes.bed";
+                    ClosingDialog(() => WindowSteps.Call(form, "barButtonOpenFile_ItemClick", null, null), dialog =>
+                    {
+                        var source = (global::Qualara.GUI.FileSource.FileSourceForm)dialog;
+                        source.SelectedFileSourceType = global::Qualara.GUI.FileSource.FileSourceControl.FileSourceType.Url;
+                        var control = typeof(global::Qualara.GUI.FileSource.FileSourceForm).GetField("fileSourceControl", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(source);
+                        WindowSteps.Field<TextBox>(control, "textBoxUrl").Text = url;
+                        source.AcceptButton.PerformClick();
+                    });
+                    var open = Application.OpenForms.OfType<global::Garvanor.Forms.ExternalFile.ExternalFileForm>().Single();
+                    try
+                    {
+                        var info = Hades.Get<ExternalFileManager>().GetFileRecord(url);
+                        WindowSteps.WaitFor(() => info.Status == global::NorveRel.Files.FileStatus.COMPLETE || info.Status == global::NorveRel.Files.FileStatus.ERROR, () => info.Status.ToString());
+                        Assert.Null(info.Exception);
+                        Assert.Equal(new[] { "chr1", "chr2" }, info.ParseResult.ExternalMaps.Select(m => m.MapName));
+                        Assert.Equal("GET /files/genes.bed", server.Requests.Select(r => r.Method + " " + r.PathAndQuery).First());
+                    }
+                    finally
+                    {
+                        open.Close();
+                        Hades.Get<ExternalFileManager>().RemoveFile(url);
+                    }
+                }
+            });
+        }
+
         [Fact]
         public void TheStagePinsAndSelectsThroughTheMapList()
         {
