@@ -125,6 +125,45 @@ namespace TorleNex.FileSource
 			{
 				new FieldInfo("Name", "File Name", typeof(string), true),
 			};
+			ListRemoteFiles();
+		}
+
+		/// <summary>
+		/// Lists the files of RemotePath in the background, the grid's spinner showing until they
+		/// come; a listing that fails is told in a message.
+		/// </summary>
+		private void ListRemoteFiles()
+		{
+			string path = this.RemotePath;
+			this.Loading = true;
+			System.Threading.Tasks.Task.Run(() =>
+			{
+				IList<FtpFileItem> files = null;
+				Exception error = null;
+				try
+				{
+					var request = System.Net.WebRequest.Create(path);
+					request.Method = System.Net.WebRequestMethods.Ftp.ListDirectory;
+					using (var response = request.GetResponse())
+					using (var reader = new System.IO.StreamReader(response.GetResponseStream()))
+					{
+						files = reader.ReadToEnd().Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries)
+							.Select(name => new FtpFileItem(name.Substring(name.LastIndexOf('/') + 1))).ToList();
+					}
+				}
+				catch (Exception ex)
+				{
+					error = ex;
+				}
+				this.BeginInvoke((Action)(() =>
+				{
+					this.Loading = false;
+					if (error != null)
+						MessageBox.Show(this, "Error listing " + path + ":\n" + Qualara.Common.ExceptionExtension.FullMessage(error), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+					else
+						this.Files = files;
+				}));
+			});
 		}
 
 		private void buttonOk_Click(object sender, EventArgs e)

@@ -342,6 +342,60 @@ namespace Garvanor.Tests.Garvanor
             });
         }
 
+        /// <summary>Browse... on Open File...'s URL tab lists an ftp directory; the file picked there opens from its server.</summary>
+        [Fact]
+        public void AFilePickedInAnFtpDirectoryOpensFromItsServer()
+        {
+            window.On(() =>
+            {
+                var files = new System.Collections.Generic.Dictionary<string, string> { { "genes.bed", "chr1\t100\t900\tfeatA\t0\t+\n" }, { "notes.txt", "-" } };
+                using (var server = new global::Garvanor.Tests.EvtaTo.LocalFtpServer(files))
+                {
+                    string url = null, listed = null;
+                    var timer = new Timer { Interval = 200 };
+                    timer.Tick += (s, e) =>
+                    {
+                        var source = Application.OpenForms.OfType<global::Qualara.GUI.FileSource.FileSourceForm>().FirstOrDefault(f => f.Modal);
+                        if (source == null) return;
+                        timer.Stop();
+                        try
+                        {
+                            source.SelectedFileSourceType = global::Qualara.GUI.FileSource.FileSourceControl.FileSourceType.Url;
+                            var control = typeof(global::Qualara.GUI.FileSource.FileSourceForm).GetField("fileSourceControl", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(source);
+                            WindowSteps.Field<TextBox>(control, "textBoxUrl").Text = server.BaseUrl + "/data/";
+                            WindowSteps.Field<Button>(control, "buttonBrowseUrl").PerformClick();
+                            var browser = Application.OpenForms.OfType<global::TorleNex.FileSource.FtpBrowseRemoteFileForm>().Single();
+                            WindowSteps.WaitFor(() => !browser.Loading && browser.SelectedFileName != null);
+                            listed = string.Join(" ", browser.Files.Select(f => f.Name)) + ": " + browser.SelectedFileName;
+                            WindowSteps.Call(browser, "buttonOk_Click", null, null);
+                            url = source.Path;
+                            source.AcceptButton.PerformClick();
+                        }
+                        finally
+                        {
+                            source.Close();
+                        }
+                    };
+                    timer.Start();
+                    WindowSteps.Call(form, "barButtonOpenFile_ItemClick", null, null);
+                    Assert.Equal("genes.bed notes.txt: genes.bed", listed);
+                    Assert.Equal(server.BaseUrl + "/data/genes.bed", url);
+                    var open = Application.OpenForms.OfType<global::Garvanor.Forms.ExternalFile.ExternalFileForm>().Single();
+                    try
+                    {
+                        var info = Hades.Get<ExternalFileManager>().GetFileRecord(url);
+                        WindowSteps.WaitFor(() => info.Status == global::NorveRel.Files.FileStatus.COMPLETE || info.Status == global::NorveRel.Files.FileStatus.ERROR, () => info.Status.ToString());
+                        Assert.Equal(new[] { "chr1" }, info.ParseResult.ExternalMaps.Select(m => m.MapName));
+                    }
+                    finally
+                    {
+                        open.Close();
+                        Hades.Get<ExternalFileManager>().RemoveFile(url);
+                    }
+                }
+            });
+        }
+
         [Fact]
         public void TheStagePinsAndSelectsThroughTheMapList()
         {

@@ -5,33 +5,34 @@ using System.Net;
 namespace Qualara.IO
 {
 	/// <summary>
-	/// Creates file sources for http and https urls: the file is the body the server sends for a
-	/// GET.
+	/// Creates file sources for http, https and ftp urls: the file is what the server sends for a
+	/// GET (RETR on ftp).
 	/// </summary>
 	[UrlProtocol("http")]
 	[UrlProtocol("https")]
-	public class HttpFileSourceLoader : IFileSourceLoader
+	[UrlProtocol("ftp")]
+	public class WebFileSourceLoader : IFileSourceLoader
 	{
 		public IFileSource CreateFileSource(string url)
 		{
-			return new HttpFileSource(url, null);
+			return new WebFileSource(url, null);
 		}
 
 		public IFileSource CreateFileSource(string url, ICredentials credentials)
 		{
-			return new HttpFileSource(url, credentials);
+			return new WebFileSource(url, credentials);
 		}
 	}
 
 	/// <summary>
-	/// One file read from a web server; its name is the last part of the url, its length the
+	/// One file read from a web or ftp server; its name is the last part of the url, its length the
 	/// server's Content-Length when it sends one.
 	/// </summary>
-	public class HttpFileSource : SingleStreamFileSource
+	public class WebFileSource : SingleStreamFileSource
 	{
 		private readonly WebResponse response;
 
-		public HttpFileSource(string url, ICredentials credentials)
+		public WebFileSource(string url, ICredentials credentials)
 		{
 			var request = WebRequest.Create(url);
 			if (credentials != null)
