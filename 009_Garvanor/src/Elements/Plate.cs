@@ -666,6 +666,7 @@ namespace Garvanor.Elements
                 Track track = TrackLoadUtils.CreateTrack(this, trackModel);
                 AddTrack(track);
                 PlateController.BuildElements(this, track);
+                (DrawingControl as MapStage)?.MovePlatesOutOfTheWay(this);
             }
         }
 
