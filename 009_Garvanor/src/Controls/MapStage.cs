@@ -529,8 +529,8 @@ namespace Garvanor.Controls
 				// selected map; the selected map stays on screen even when unpinned.
 				if (displayedPlates.TryGetValue(plateKey, out p)
 					&& e.IsPinned == false
-					&& mapListModel.SelectedMap != null
-					&& PlateKey.KeyFromMapItem(mapListModel.SelectedMap).Equals(plateKey) == false)
+					&& (mapListModel.SelectedMap == null
+						|| PlateKey.KeyFromMapItem(mapListModel.SelectedMap).Equals(plateKey) == false))
 					RemovePlate(plateKey, true, IsAutoArranged);
 			}
 		}
