@@ -1468,9 +1468,10 @@ namespace Garvanor.Tiles.Snp
 
 		private void CancelPaintCoverage(object key, SnpChromModel chromModel)
 		{
-			// Render tasks for the chromosome and key are cancelled, and progress for its lanes is
-			// cleared in every view, ahead of a coverage repaint.
-			Queue.CancelByArgs<SnpRenderBitmapArgs>(ChromKeyPredicate<SnpRenderBitmapArgs>(key, chromModel));
+			// Coverage render tasks for the chromosome and key are cancelled, and coverage progress
+			// for its lanes is cleared in every view, ahead of a coverage repaint.
+			Func<SnpRenderBitmapArgs, bool> chromKey = ChromKeyPredicate<SnpRenderBitmapArgs>(key, chromModel);
+			Queue.CancelByArgs<SnpRenderBitmapArgs>(a => chromKey(a) && Equals(a.Tag, LaneProgressTracker.COVERAGE_TAG));
 			IList<NumId> dnaLibIds;
 			using (chromModel.rwLock.AcquireRead("SnpController.CancelPaintCoverage"))
 				dnaLibIds = chromModel.Lanes.Values.Select(l => l.DnaLibId).ToList();
@@ -1478,7 +1479,7 @@ namespace Garvanor.Tiles.Snp
 			foreach (ISnpChromView view in chromViews)
 			{
 				foreach (NumId laneId in dnaLibIds)
-					laneProgress.Remove(view, laneId);
+					laneProgress.Remove(view, LaneProgressTracker.COVERAGE_TAG, laneId);
 			}
 		}
 
