@@ -18,6 +18,7 @@ using Garvanor.Forms.ShowHideTracks;
 using Garvanor.Forms.Synteny;
 using Garvanor.IoC;
 using Garvanor.Tracks;
+using Garvanor.UserSettings;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -336,13 +337,16 @@ namespace Garvanor.Common.Menu
             yield return displayModeItem;
         }
 
-        private static QualaraMenuItem CreateDisplayModeMenuItem(DisplayMode displayMode, TrackModel trackModel, int orderNo)
+        private QualaraMenuItem CreateDisplayModeMenuItem(DisplayMode displayMode, TrackModel trackModel, int orderNo)
         {
             void ClickHandler(object s, EventArgs e)
             {
                 if (trackModel != null)
                 {
                     trackModel.DisplayMode = displayMode;
+                    // kept for its map and view, as a shown map's tracks take it (PlateController.PopulatePlate)
+                    if (trackModel.MapModel?.MapItem != null)
+                        Hades.Get<UserSettingsManager>().SetDisplayMode(trackModel.MapModel.MapItem, trackModel.Name, displayMode, !IsInHorizontalView);
                 }
             }
 
