@@ -533,6 +533,7 @@ namespace EvtaTo.IoC {
             LOG?.Debug("Configuring utilities");
             Container.Register(QualaraConfig.Instance);
             Container.RegisterAutoWiredAs<SystemClock, IClock>().ReusedWithin(ReuseScope.Container);
+            FileSourceFactory.AddAssemblyToSearchForLoaders(GetType().Assembly);
             // The static sync context is only set when nothing has set it yet, so an earlier
             // environment or caller keeps its form.
             if (MainForm != null && QualaraTaskQueue.SyncContext == null) {

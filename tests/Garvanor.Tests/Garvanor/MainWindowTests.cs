@@ -259,6 +259,28 @@ namespace Garvanor.Tests.Garvanor
             });
         }
 
+        /// <summary>
+        /// An s3 URL in the External Data list is one the program's file sources handle (EvtaTo's s3
+        /// loader, which the start registers), so the list keeps it. No S3 server is asked.
+        /// </summary>
+        [Fact]
+        public void AnS3UrlInTheExternalDataListStaysListed()
+        {
+            window.On(() =>
+            {
+                const string url = "s3://seed-bucket/calls.vcf";
+                form.MapSetTreeModel.AddExternalDataItem(url);
+                try
+                {
+                    Assert.Contains(url, form.MapSetTreeModel.GetExternalDataItems());
+                }
+                finally
+                {
+                    form.MapSetTreeModel.RemoveExternalDataItem(url);
+                }
+            });
+        }
+
         /// <summary>A BLAST report dropped on the stage opens in the external BLAST form, which takes its hits.</summary>
         [Fact]
         public void ABlastFileDroppedOnTheStageOpensInTheExternalBlastForm()
