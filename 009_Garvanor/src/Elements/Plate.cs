@@ -452,7 +452,7 @@ namespace Garvanor.Elements
         /// <summary>
         /// Applies what a show-map request asks of an already loaded plate: the extra tracks it
         /// has not got yet (a second file's track), the zoom region, the tracks to unhide, the
-        /// region to select on the ruler and the items to select.
+        /// region to select on the ruler and the items to select, zoomed to when it gives no zoom region.
         /// </summary>
         public void ConfigureMapOptions(ShowMapInfo info)
         {
@@ -499,10 +499,19 @@ namespace Garvanor.Elements
             }
             if (info.SelectedItems != null)
             {
-                // a track selects among its elements, so once they are built
+                // a track selects among its elements, so once they are built; a request with no
+                // zoom region of its own zooms to what is selected (ZoomNeeded), within the map
                 foreach (Track track in GetTracks().Where(t => t.Model != null && t.Model.IsLoaded))
                 {
-                    track.WhenReady((t, e) => t.SelectItems(info.SelectedItems));
+                    track.WhenReady((t, e) =>
+                    {
+                        IntervalD selected = t.SelectItems(info.SelectedItems);
+                        if (info.ZoomNeeded && info.ZoomRegion?.IsValid != true && selected != null && selected.IsValid)
+                        {
+                            selected.TrimWithin(Model.MinCoord, Model.MaxCoord);
+                            ZoomTo(selected);
+                        }
+                    });
                 }
             }
             Invalidate();

@@ -8,6 +8,7 @@ using System.Windows.Forms;
 using DevExpress.XtraEditors;
 using DevExpress.XtraTab;
 using Qualara;
+using Qualara.Common;
 using Qualara.Config;
 using Qualara.Db;
 using NorveRel.CommonModels;
@@ -525,6 +526,39 @@ namespace Garvanor.Tests.Garvanor.Forms
                     Assert.Equal("A01", plate.MapItem.MapName);
                     var shown = plate.GetCurrentZoomInterval();
                     Assert.True(shown.Start <= 600 && shown.End >= 1500 && shown.Length < plate.Model.MaxCoord - plate.Model.MinCoord, shown.ToString());
+                }
+            }
+        }
+
+        /// <summary>
+        /// The marker details' Related Annotations tab: Display Map zooms the gene's shown map to the
+        /// gene, as the track gives it (db/seed.sql: At_ssr_201's related gene BrGH1 on A01 at
+        /// 600-1500; the gene track's margin of 10,000 makes that the whole of A01).
+        /// </summary>
+        [Fact]
+        public void ARelatedAnnotationsDisplayMapZoomsItsMapToTheGene()
+        {
+            Plate a01 = Show(3);
+            a01.ZoomTo(new IntervalD(3000, 4000));
+            using (var form = OpenSearch(0))
+            {
+                var view = Field<MarkerSearchControl>(form, "markerQtlSearchControl");
+                Search(view, "At_ssr_201");
+                using (var details = ClickLink<MarkerDetailsForm>(view, "DisplayName"))
+                {
+                    typeof(MarkerDetailsForm).GetProperty("MapStage", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(details, new StageBehindTheCheck());
+                    var related = Field<DataGridView>(details, "dataGridViewRelAnnots");
+                    WaitFor(() => related.RowCount == 1);
+                    var tabs = Field<XtraTabControl>(details, "tabControlGeneral");
+                    var opened = tabs.SelectedTabPage;
+                    tabs.SelectedTabPage = Field<XtraTabPage>(details, "tabPageRelatedAnnots");
+                    related.Rows[0].Selected = true;
+                    Field<SimpleButton>(details, "RelatedAnnotDisplayMapButton").PerformClick();
+                    // the next details open on the tab this one is left on
+                    tabs.SelectedTabPage = opened;
+
+                    var shown = a01.GetCurrentZoomInterval();
+                    Assert.True(shown.Start <= 600 && shown.End >= 1500, shown.ToString());
                 }
             }
         }
