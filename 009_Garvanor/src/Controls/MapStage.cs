@@ -682,7 +682,7 @@ namespace Garvanor.Controls
 					SelectMap(info.MapItem);
 					if (existingPlate.IsLoaded)
 					{
-						existingPlate.ConfigureMapOptions(info);
+						PlateController.LandBookmark(this, existingPlate, info);
 						CreatePlateConnectors(existingPlate);
 					
 						// record this map usage

@@ -151,6 +151,24 @@ namespace Garvanor.Controls.Stage
             if (!info.SuppressAutoArrange)
                 args.MapStage.AutoArrangeIfNeeded();
 
+            plate.ZoomTo(info.MapExtents);
+            LandBookmark(args.MapStage, plate, info);
+
+            foreach (Track track in plate.GetTracks().Where(t => t.Model != null && t.Model.HasValidTrackId() && !t.Model.IsLoaded))
+            {
+                LoadTrackAsync(plate, track, data);
+            }
+            BuildTracksThatCameWithData(plate);
+            // record this map usage (its map set goes first under Recently Used), as ShowMap does for a shown map
+            args.MapStage.UserSettingsManager.MapUsed(plate.MapId, mapItem.MapSetId);
+        }
+
+        /// <summary>
+        /// What a show-map request asks of a loaded plate, with the bookmark state waiting for its map
+        /// (RestoreBookmark): on a plate just loaded and on one the stage already showed.
+        /// </summary>
+        internal void LandBookmark(MapStage mapStage, Plate plate, ShowMapInfo info)
+        {
             PlateBookmarkState bookmarkState;
             lock (syncRoot)
             {
@@ -161,6 +179,9 @@ namespace Garvanor.Controls.Stage
             }
             if (bookmarkState != null)
             {
+                // a plate already shown moves to the bookmarked place as a new one lands there
+                if (!info.LandingPix.IsEmpty)
+                    plate.Location = info.LandingPix;
                 plate.IsInverted = bookmarkState.IsInverted;
                 // at the bookmarked place (the request's landing), the bookmarked zoom shows the range that was on screen
                 plate.ScaleY = bookmarkState.ScaleY;
@@ -168,12 +189,11 @@ namespace Garvanor.Controls.Stage
                 foreach (TrackModel blastTrack in bookmarkState.TrackPropertiesList?.Select(p => p.GetCustomTrackModel(plate.MapId)).Where(m => m != null) ?? Enumerable.Empty<TrackModel>())
                     info.ExtraTracks.Add(blastTrack);
             }
-            plate.ZoomTo(info.MapExtents);
             plate.ConfigureMapOptions(info);
             // the tracks the bookmark showed, the others hidden, each at its bookmarked width once built (its build sets its own)
             if (bookmarkState?.TrackList != null)
             {
-                args.MapStage.ShowOnlyGivenTracksOnPlate(plate, bookmarkState.TrackList.Select(k => k.TrackId).ToList());
+                mapStage.ShowOnlyGivenTracksOnPlate(plate, bookmarkState.TrackList.Select(k => k.TrackId).ToList());
                 for (int i = 0; i < Math.Min(bookmarkState.TrackList.Count, bookmarkState.TrackPropertiesList?.Count ?? 0); i++)
                 {
                     TrackKey key = bookmarkState.TrackList[i];
@@ -182,14 +202,6 @@ namespace Garvanor.Controls.Stage
                         ?.WhenReady((t, e) => { properties.ApplyTrackProperties(t); plate.DistributeTracks(false); });
                 }
             }
-
-            foreach (Track track in plate.GetTracks().Where(t => t.Model != null && t.Model.HasValidTrackId() && !t.Model.IsLoaded))
-            {
-                LoadTrackAsync(plate, track, data);
-            }
-            BuildTracksThatCameWithData(plate);
-            // record this map usage (its map set goes first under Recently Used), as ShowMap does for a shown map
-            args.MapStage.UserSettingsManager.MapUsed(plate.MapId, mapItem.MapSetId);
         }
 
         /// <summary>

@@ -77,7 +77,7 @@ namespace Garvanor.Tests.Garvanor.Forms
                 Stage.SelectMap(info.MapItem);
                 if (shown.IsLoaded)
                 {
-                    shown.ConfigureMapOptions(info);
+                    Call(Stage.PlateController, "LandBookmark", Stage, shown, info);
                     Call(Stage, "CreatePlateConnectors", shown);
                 }
                 return true;
