@@ -65,21 +65,25 @@ namespace Qualara.GUI.QuickSearchGrid
         }
 
         /// <summary>
-        /// A text cell that does not wrap draws its text on one line, clipped to the cell (Mono draws it
-        /// only where a whole line fits the cell less 4 px: none in a 15 px row at 8.25 pt).
+        /// A text or link cell that does not wrap draws its text on one line, clipped to the cell (Mono
+        /// draws it only where a whole line fits the cell less 4 px: none in a 15 px row at 8.25 pt); a
+        /// link in its link colour, underlined as its link behaviour asks.
         /// </summary>
         protected override void OnCellPainting(DataGridViewCellPaintingEventArgs e)
         {
             base.OnCellPainting(e);
-            if (e.Handled || e.RowIndex < 0 || e.ColumnIndex < 0 || !(this[e.ColumnIndex, e.RowIndex] is DataGridViewTextBoxCell) || e.CellStyle.WrapMode == DataGridViewTriState.True)
+            if (e.Handled || e.RowIndex < 0 || e.ColumnIndex < 0 || !(this[e.ColumnIndex, e.RowIndex] is DataGridViewTextBoxCell || this[e.ColumnIndex, e.RowIndex] is DataGridViewLinkCell) || e.CellStyle.WrapMode == DataGridViewTriState.True)
                 return;
+            var link = this[e.ColumnIndex, e.RowIndex] as DataGridViewLinkCell;
             e.Paint(e.ClipBounds, e.PaintParts & ~DataGridViewPaintParts.ContentForeground);
             int align = (int)e.CellStyle.Alignment;
             TextFormatFlags flags = TextFormatFlags.SingleLine | TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix
                 | ((align & 0x222) != 0 ? TextFormatFlags.HorizontalCenter : (align & 0x444) != 0 ? TextFormatFlags.Right : TextFormatFlags.Left);
             bool selected = (e.State & DataGridViewElementStates.Selected) != 0;
-            TextRenderer.DrawText(e.Graphics, e.FormattedValue as string, e.CellStyle.Font, Rectangle.Inflate(e.CellBounds, -2, 0),
-                selected ? e.CellStyle.SelectionForeColor : e.CellStyle.ForeColor, flags);
+            bool underline = link != null && link.LinkBehavior != LinkBehavior.NeverUnderline && link.LinkBehavior != LinkBehavior.HoverUnderline;
+            using (var linkFont = underline ? new Font(e.CellStyle.Font, FontStyle.Underline) : null)
+                TextRenderer.DrawText(e.Graphics, e.FormattedValue as string, linkFont ?? e.CellStyle.Font, Rectangle.Inflate(e.CellBounds, -2, 0),
+                    link != null ? (link.LinkVisited ? link.VisitedLinkColor : link.LinkColor) : selected ? e.CellStyle.SelectionForeColor : e.CellStyle.ForeColor, flags);
             e.Handled = true;
         }
     }

@@ -451,6 +451,22 @@ namespace Garvanor.Tests.Garvanor.Forms
             scatter.PerformClick();
             var scatterPlot = Field<global::Garvanor.Controls.Expression.ScatterPlotControl>(Application.OpenForms.OfType<global::Garvanor.Forms.NGS.MdsForm>().Single(), "scatterPlotControl");
             WaitFor(() => scatterPlot.Model?.Points.Count > 0);
+            // a lasso round the whole plot lists its genes, each row's ID drawn as a link
+            var chart = Field<Control>(scatterPlot, "xyChart");
+            var lasso = Field<global::Qualara.GUI.Lasso>(scatterPlot, "lasso");
+            lasso.Open(new Point(-20, -20));
+            lasso.AddPoint(new Point(chart.Width + 20, -20));
+            lasso.AddPoint(new Point(chart.Width + 20, chart.Height + 20));
+            lasso.Close(new Point(-20, chart.Height + 20));
+            var annots = Field<global::Qualara.GUI.QuickSearchGrid.QuickSearchGridView>(scatterPlot, "gridAnnots").DataGridMain;
+            WaitFor(() => annots.Enabled && annots.RowCount == 7);
+            var id = annots.GetCellDisplayRectangle(annots.Columns["AnnotId"].Index, 1, false);
+            using (var image = new Bitmap(annots.Width, annots.Height))
+            {
+                annots.DrawToBitmap(image, new Rectangle(Point.Empty, annots.Size));
+                Assert.Contains(Enumerable.Range(0, id.Width * id.Height), i => image.GetPixel(id.X + i % id.Width, id.Y + i / id.Width).ToArgb()
+                    == ((DataGridViewLinkColumn)annots.Columns["AnnotId"]).LinkColor.ToArgb());
+            }
 
             Field<SimpleButton>(control, "buttonShowMds").PerformClick();
             using (var mds = Application.OpenForms.OfType<global::Garvanor.Forms.NGS.MdsForm>().Single())
