@@ -551,7 +551,7 @@ namespace Garvanor.Controls.Collapse
                 else
                 {
                     nucRange = new Interval(Math.Max(region.Right - ExportSnpAssaysForm.PRELOADED_NUC_RANGE_RADIUS * 2, region.Left + 1), region.Right);
-                    nucSequence = ParentContainer.Sequence.SafeSubstring(ParentContainer.Sequence.Length - 1 - nucRange.Length, nucRange.Length);
+                    nucSequence = ParentContainer.Sequence.SafeSubstring(ParentContainer.Sequence.Length - nucRange.Length, nucRange.Length);
                 }
 
                 ExportSnpAssaysForm form = new ExportSnpAssaysForm(ptNuc, tileProvider,
