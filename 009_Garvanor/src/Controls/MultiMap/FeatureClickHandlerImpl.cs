@@ -41,11 +41,10 @@ namespace Garvanor.Controls.MultiMap
 
 		public override bool HandleLeftClick(IVarietyLine line, ILineFeature feature)
 		{
-			// Only the distance unit of the map set is filled in; the marker is identified by its
-			// mapping id and display name.
+			// The marker (its global id), its mapping and place on the line's map, and the map set.
 			MarkerDetailsForm.ShowForm(
-				new MarkerDetails { MappingId = feature.Id, PrimaryName = feature.DisplayName },
-				new MapItem { MapSet = new MapSetItem { DistanceUnit = Maps.ToString(line.DistanceUnit) } },
+				new MarkerDetails { MarkerId = feature.GlobalId, MappingId = feature.Id, PrimaryName = feature.DisplayName, MapId = line.MapId, StartPos = feature.Left, EndPos = feature.Right },
+				new MapItem { MapId = line.MapId ?? NumId.INVALID_ID, MapName = line.MapName, MapSet = new MapSetItem { MapSetId = line.MapSetId, DistanceUnit = Maps.ToString(line.DistanceUnit) } },
 				MapStage, this.Parent);
 
 			return true;
