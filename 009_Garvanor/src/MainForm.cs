@@ -262,7 +262,7 @@ namespace Garvanor
 		private void buttonRibbons_CheckedChanged(object sender, EventArgs e)
 		{
 			SyntenyTrack.RIBBONS_ARE_VISIBLE = buttonRibbons.Checked;
-			mapStage.ChooseNeighborConnectors(true);
+			mapStage.RefreshShownConnectors(true);
 		}
 
 		#endregion
