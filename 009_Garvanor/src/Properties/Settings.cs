@@ -15,6 +15,24 @@ namespace Garvanor.Properties
 
         public static Settings Default => defaultInstance;
 
+        /// <summary>
+        /// Mono's settings file writes a setting that still holds its default as an empty value,
+        /// which reads back as "" (a colour as Empty) at the next start: an empty stored value
+        /// reads as the setting's default, as one that was never stored.
+        /// </summary>
+        protected override void OnSettingsLoaded(object sender, SettingsLoadedEventArgs e)
+        {
+            base.OnSettingsLoaded(sender, e);
+            foreach (SettingsPropertyValue value in PropertyValues)
+            {
+                if (string.IsNullOrWhiteSpace(value.SerializedValue as string) && !string.IsNullOrEmpty(value.Property.DefaultValue as string))
+                {
+                    value.SerializedValue = value.Property.DefaultValue;
+                    value.Deserialized = false;
+                }
+            }
+        }
+
         // Connections and start
 
         [UserScopedSetting, DefaultSettingValue("")]

@@ -692,5 +692,20 @@ namespace Garvanor.Tests.Garvanor
                 form.Dispose();
             }
         }
+
+        /// <summary>
+        /// A setting left at its default comes back at its default after the settings are saved (as
+        /// Main's first start and the Settings form's OK save them) and read again at a new start:
+        /// the BLAST hits' identity colour stays white.
+        /// </summary>
+        [Fact]
+        public void ASettingLeftAtItsDefaultKeepsItAfterASaveAndANewStart()
+        {
+            var settings = (System.Configuration.ApplicationSettingsBase)typeof(MainForm).Assembly.GetType("Garvanor.Properties.Settings").GetProperty("Default").GetValue(null);
+            Assert.Equal(System.Drawing.Color.White, settings["BlastIdentityColorMin"]);
+            settings.Save();
+            settings.Reload();
+            Assert.Equal(System.Drawing.Color.White, settings["BlastIdentityColorMin"]);
+        }
     }
 }
