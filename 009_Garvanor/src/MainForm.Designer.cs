@@ -236,6 +236,8 @@ namespace Garvanor
 			// 
 			this.statusStrip.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
 			this.statusLabel});
+			// its height stays when the text is cleared (Mono's strip fits its items: an empty label has none)
+			this.statusStrip.AutoSize = false;
 			this.statusStrip.Location = new System.Drawing.Point(0, 778);
 			this.statusStrip.Name = "statusStrip";
 			this.statusStrip.Size = new System.Drawing.Size(1200, 22);

@@ -193,6 +193,24 @@ namespace Garvanor.Tests.Garvanor
             });
         }
 
+        /// <summary>
+        /// The status bar keeps its height when an element's text is cleared (the mouse leaves it),
+        /// so the stage above it does not change its size at each text.
+        /// </summary>
+        [Fact]
+        public void TheStatusBarKeepsItsHeightWhenItsTextIsCleared()
+        {
+            window.On(() =>
+            {
+                MainForm.SetStatusText("Marker At_snp_101: 420 bp");
+                Application.DoEvents();
+                var stage = MainForm.MapStage.Height;
+                MainForm.SetStatusText(null);
+                Application.DoEvents();
+                Assert.Equal(stage, MainForm.MapStage.Height);
+            });
+        }
+
         [Fact]
         public void StartUpArgumentsGetTheWindowsStageAndBrowser()
         {
