@@ -132,9 +132,8 @@ namespace TorleNex.Common
             if (checkBoxAspect.Checked)
             {
                 // Derive height from width. With AspectRatio 2, a width of 800 gives a height of
-                // 400. A ratio below 1 is treated as 1 here, so the height never exceeds the
-                // width.
-                SetAspect(textBoxWidth, textBoxHeight, 1.0 / Math.Max(1.0, Options.AspectRatio));
+                // 400; with 0.5, a width of 400 gives 800.
+                SetAspect(textBoxWidth, textBoxHeight, 1.0 / Options.AspectRatio);
             }
             ValidateOptions();
         }

@@ -109,6 +109,19 @@ namespace Garvanor.Tests.Garvanor.Forms
             File.Delete(file);
         }
 
+        /// <summary>A portrait plot's screenshot keeps its aspect when a width is typed: the height follows it.</summary>
+        [Fact]
+        public void APortraitScreenshotsHeightFollowsTheTypedWidth()
+        {
+            using (var form = new SaveScreenshotForm(ScreenshotOptions.FitToScreen(900, 1600)))
+            {
+                form.Show();
+                Application.DoEvents();
+                ((Control)Field(Field(form, "optionsControl"), "textBoxWidth")).Text = "450";
+                Assert.Equal(new[] { 450, 800 }, new[] { form.Options.WidthPix, form.Options.HeightPix });
+            }
+        }
+
         /// <summary>The About box's version link opens the latest version's form with its Close button in view.</summary>
         [Fact]
         public void TheLatestVersionFormShowsItsCloseButton()
