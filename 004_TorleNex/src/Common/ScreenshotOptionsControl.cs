@@ -162,10 +162,14 @@ namespace TorleNex.Common
             // The cast truncates toward zero, so 333.9 becomes 333.
             string s = ((int)(w * ratio)).ToString();
 
-            // Assign only on change. Setting the target fires its own handler, which resizes this
-            // box again, so unconditional writes could loop.
+            // Setting the target fires its own handler, which would size this box again from the
+            // truncated value (300 typed became 297): the handlers stay out while it is set.
             if (!object.Equals(s, targetBox.Text))
+            {
+                handleEvents = false;
                 targetBox.Text = s;
+                handleEvents = true;
+            }
         }
 
         public bool CollectControlState(out object state)

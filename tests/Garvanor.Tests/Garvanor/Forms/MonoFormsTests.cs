@@ -109,9 +109,9 @@ namespace Garvanor.Tests.Garvanor.Forms
             File.Delete(file);
         }
 
-        /// <summary>A portrait plot's screenshot keeps its aspect when a width is typed: the height follows it.</summary>
+        /// <summary>A portrait plot's screenshot keeps its aspect when a width or a height is typed: the other follows it.</summary>
         [Fact]
-        public void APortraitScreenshotsHeightFollowsTheTypedWidth()
+        public void APortraitScreenshotsSizeFollowsTheTypedWidthOrHeight()
         {
             using (var form = new SaveScreenshotForm(ScreenshotOptions.FitToScreen(900, 1600)))
             {
@@ -119,6 +119,9 @@ namespace Garvanor.Tests.Garvanor.Forms
                 Application.DoEvents();
                 ((Control)Field(Field(form, "optionsControl"), "textBoxWidth")).Text = "450";
                 Assert.Equal(new[] { 450, 800 }, new[] { form.Options.WidthPix, form.Options.HeightPix });
+                // a typed height stays as typed, the width follows it
+                ((Control)Field(Field(form, "optionsControl"), "textBoxHeight")).Text = "900";
+                Assert.Equal(new[] { 506, 900 }, new[] { form.Options.WidthPix, form.Options.HeightPix });
             }
         }
 
