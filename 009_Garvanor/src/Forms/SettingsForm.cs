@@ -388,6 +388,8 @@ namespace Garvanor.Forms {
 			}
 
 			QtlElement.ShowName = checkQtlNames.Checked;
+			// the shown maps are drawn again with the names as they are now
+			MainForm.MapStage.Invalidate();
 
 			object trackPanelStyle = comboBoxTrackPanel.SelectedItem;
 			if(trackPanelStyle != null) {
