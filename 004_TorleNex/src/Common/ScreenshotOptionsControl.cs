@@ -132,9 +132,8 @@ namespace TorleNex.Common
             if (checkBoxAspect.Checked)
             {
                 // Derive height from width. With AspectRatio 2, a width of 800 gives a height of
-                // 400. A ratio below 1 is treated as 1 here, so the height never exceeds the
-                // width.
-                SetAspect(textBoxWidth, textBoxHeight, 1.0 / Math.Max(1.0, Options.AspectRatio));
+                // 400; with 0.5, a width of 400 gives 800.
+                SetAspect(textBoxWidth, textBoxHeight, 1.0 / Options.AspectRatio);
             }
             ValidateOptions();
         }
@@ -163,10 +162,14 @@ namespace TorleNex.Common
             // The cast truncates toward zero, so 333.9 becomes 333.
             string s = ((int)(w * ratio)).ToString();
 
-            // Assign only on change. Setting the target fires its own handler, which resizes this
-            // box again, so unconditional writes could loop.
+            // Setting the target fires its own handler, which would size this box again from the
+            // truncated value (300 typed became 297): the handlers stay out while it is set.
             if (!object.Equals(s, targetBox.Text))
+            {
+                handleEvents = false;
                 targetBox.Text = s;
+                handleEvents = true;
+            }
         }
 
         public bool CollectControlState(out object state)

@@ -193,6 +193,24 @@ namespace Garvanor.Tests.Garvanor
             });
         }
 
+        /// <summary>
+        /// The status bar keeps its height when an element's text is cleared (the mouse leaves it),
+        /// so the stage above it does not change its size at each text.
+        /// </summary>
+        [Fact]
+        public void TheStatusBarKeepsItsHeightWhenItsTextIsCleared()
+        {
+            window.On(() =>
+            {
+                MainForm.SetStatusText("Marker At_snp_101: 420 bp");
+                Application.DoEvents();
+                var stage = MainForm.MapStage.Height;
+                MainForm.SetStatusText(null);
+                Application.DoEvents();
+                Assert.Equal(stage, MainForm.MapStage.Height);
+            });
+        }
+
         [Fact]
         public void StartUpArgumentsGetTheWindowsStageAndBrowser()
         {
@@ -691,6 +709,21 @@ namespace Garvanor.Tests.Garvanor
                 form.Close();
                 form.Dispose();
             }
+        }
+
+        /// <summary>
+        /// A setting left at its default comes back at its default after the settings are saved (as
+        /// Main's first start and the Settings form's OK save them) and read again at a new start:
+        /// the BLAST hits' identity colour stays white.
+        /// </summary>
+        [Fact]
+        public void ASettingLeftAtItsDefaultKeepsItAfterASaveAndANewStart()
+        {
+            var settings = (System.Configuration.ApplicationSettingsBase)typeof(MainForm).Assembly.GetType("Garvanor.Properties.Settings").GetProperty("Default").GetValue(null);
+            Assert.Equal(System.Drawing.Color.White, settings["BlastIdentityColorMin"]);
+            settings.Save();
+            settings.Reload();
+            Assert.Equal(System.Drawing.Color.White, settings["BlastIdentityColorMin"]);
         }
     }
 }
