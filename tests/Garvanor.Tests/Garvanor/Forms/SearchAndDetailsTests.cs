@@ -597,6 +597,8 @@ namespace Garvanor.Tests.Garvanor.Forms
         public void AGeneOnTheStageOpensItsDetailsWithItsSequence()
         {
             var genes = Show(1).GetTracks().Single(t => t.Model?.Name == "Genes");
+            // the track builds its genes once their data has come
+            WaitFor(() => Field<AnnotElement[]>(genes, "annotElements")?.Length > 0);
             ClickOn(Field<AnnotElement[]>(genes, "annotElements").First());
             AnnotDetailsForm details = null;
             WaitFor(() => (details = Application.OpenForms.OfType<AnnotDetailsForm>().FirstOrDefault()) != null && Text(details, "textBoxGeneName") == "AtGH1");
