@@ -68,7 +68,7 @@ namespace Garvanor.Controls.Collapse
           }
           else
           {
-            curColor = gradient.GetColorAtLinear(i);
+            curColor = gradient.GetColorAtLinear((float) i / (ALPHA_RANGE - 1));
           }
           if (fadeRect.IsEmpty)
           {
