@@ -13,6 +13,7 @@ using Qualara.Common.Excel;
 using Qualara.DataStore;
 using Qualara.GUI;
 using Qualara.GUI.QuickSearchGrid;
+using Qualara.IO;
 using Qualara.Threading;
 using NorveRel.SnpModels;
 using TorleNex.DevEx;
@@ -429,6 +430,12 @@ namespace Garvanor.Forms
                 return rtf.ToString();
             }
 
+            /// <summary>The text of an RTF cell made by PaintSnp: its header, footer and colour codes removed.</summary>
+            private static string ToText(string snp) => snp?.Replace(RTF_TABLECOLOR_HEADER, "").Replace(RTF_TABLECOLOR_FOOTER, "").Replace(COMMON_COLOR, "").Replace(REF_COLOR, "").Replace(ANTIREF_COLOR, "");
+
+            /// <summary>This row with its cells' text in place of their RTF, as the .tsv and .csv export writes it.</summary>
+            public SnpMarkerDataWrapper AsText() => new SnpMarkerDataRtfWrapper(snpMarkerData, showRefForSimpleSnp) { workingGenotypeSnps = workingGenotypeSnps.ToDictionary(kvp => kvp.Key, kvp => ToText(kvp.Value)) };
+
             private static XLColor COMMON_XLCOLOR = XLColor.FromColor(Color.Black);
             private static XLColor RTF_XLCOLOR = XLColor.FromColor(Color.Blue);
             private static XLColor ANTIREF_XLCOLOR = XLColor.FromColor(Color.Red);
@@ -444,7 +451,7 @@ namespace Garvanor.Forms
             public static void UpdateCellWithRtfString(string snp, ref IXLCell cell)
             {
                 var workingSnp = snp?.Replace(RTF_TABLECOLOR_HEADER, "").Replace(RTF_TABLECOLOR_FOOTER, "");
-                var tmp = workingSnp?.Replace(COMMON_COLOR, "").Replace(REF_COLOR, "").Replace(ANTIREF_COLOR, "");
+                var tmp = ToText(snp);
                 cell.SetValue(tmp);
 
                 if (string.IsNullOrEmpty(tmp))
@@ -825,7 +832,17 @@ namespace Garvanor.Forms
 
                 using (var writer = new StreamWriter(filePath))
                 {
-                    gridSnpData.ExportCsv(writer, includeHeaders: true, selectedItemsOnly: CopySaveRowOptions == CopySaveRowOptionsEnum.Selected, formatDescriptor: csvDescriptor);
+                    if (ViewFormatEnum.Rtf == ViewFormat)
+                    {
+                        // The Rtf view's cells hold RTF; the file gets their text, as the .xlsx does.
+                        var rows = CopySaveRowOptions == CopySaveRowOptionsEnum.Selected ? gridSnpData.GetSelectedItems<SnpMarkerDataRtfWrapper>() : ((IList<SnpMarkerDataWrapper>)gridSnpData.Items).OfType<SnpMarkerDataRtfWrapper>();
+                        using (var csvWriter = new QualaraCsvWriter(writer, false, csvDescriptor))
+                            csvWriter.WriteData(rows.Select(row => row.AsText()), gridSnpData.Fields, true);
+                    }
+                    else
+                    {
+                        gridSnpData.ExportCsv(writer, includeHeaders: true, selectedItemsOnly: CopySaveRowOptions == CopySaveRowOptionsEnum.Selected, formatDescriptor: csvDescriptor);
+                    }
                 }
 
                 return true;
