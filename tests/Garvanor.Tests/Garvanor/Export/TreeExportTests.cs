@@ -212,6 +212,42 @@ namespace Garvanor.Tests.Garvanor.Export
         }
 
         /// <summary>
+        /// The column groups ticked and unticked again (which unticks each of their columns), one
+        /// column ticked afterwards is offered for export: the hidden primary key stays selected.
+        /// </summary>
+        [Fact]
+        public void OneColumnTickedAfterTheGroupsWereUntickedCanBeExported()
+        {
+            using (OpenOnTab("Genes", out var page))
+            {
+                var options = All(page).OfType<ExportOptionsControl>().Single();
+                Until(() => options.TotalRows > 0);
+                options.ExportFilePath = Path.Combine(Path.GetTempPath(), "export-" + Guid.NewGuid() + ".csv");
+                var tree = All(page).OfType<DevExpress.XtraTreeList.TreeList>().Single();
+                tree.NodesIterator.DoOperation(n => { if (((ExportDataColumnNode)n.Record).Column == null) { ((TreeNode)n).Checked = true; ((TreeNode)n).Checked = false; } });
+                tree.NodesIterator.DoOperation(n => { if (n.Text == "Start") ((TreeNode)n).Checked = true; });
+                Assert.True(((Control)Field(options, "buttonStartOrCancelExport")).Enabled);
+            }
+        }
+
+        /// <summary>
+        /// The markers' FLANKING sequence column, found once the form is open, makes FASTA one of
+        /// the offered formats.
+        /// </summary>
+        [Fact]
+        public void TheMarkersFlankingSequenceOffersFasta()
+        {
+            using (OpenOnTab("Markers", out var page))
+            {
+                var tree = All(page).OfType<DevExpress.XtraTreeList.TreeList>().Single();
+                var flanking = false;
+                Until(() => { tree.NodesIterator.DoOperation(n => flanking |= n.Text == "FLANKING"); return flanking; });
+                var formats = ((DevExpress.XtraEditors.MRUEdit)Field(All(page).OfType<ExportOptionsControl>().Single(), "mruEditFileFormat")).Properties.Items;
+                Assert.Contains(formats.Cast<object>(), f => f.ToString() == "FASTA (fasta)");
+            }
+        }
+
+        /// <summary>
         /// A list of marker names (as the export form's identifier list takes them): the found
         /// markers' rows are read by their ids and written to the file.
         /// </summary>

@@ -244,14 +244,14 @@ namespace LandaNor.ExportEngine.UI.Controls
       if (!(e.NodeItem is ExportDataColumnNode exportDataColumnNode))
         return;
       // Ticking a grouping node applies the new state to each direct child column that holds a
-      // column; each change also flips that field info's Selected flag so the snapshot matches the
-      // selection.
+      // column, but the hidden primary key, which stays selected; each change also flips that
+      // field info's Selected flag so the snapshot matches the selection.
       if (exportDataColumnNode.Column == null)
       {
         foreach (object childNode in this.tree.GetChildNodes((object) exportDataColumnNode.NodeId))
         {
           ExportDataColumnNode childColumnNode = childNode as ExportDataColumnNode;
-          if (childColumnNode?.Column != null)
+          if (childColumnNode?.Column != null && !Equals(childColumnNode.Column, this.PrimaryKeyColumn))
           {
             if (e.NewCheckedValue)
             {

@@ -158,6 +158,7 @@ namespace LandaNor.ExportEngine.UI.Controls
             if (model.TotalRowCount >= 0) optionsControl.TotalRows = model.TotalRowCount;
             if (model.IsExportingToFile && model.Progress != null) optionsControl.Progress = model.Progress;
             columnManager.AllColumns = model.AllColumns;
+            optionsControl.AvailableColumns = model.AllColumns;
             UpdateRows();
         }
 
