@@ -662,6 +662,7 @@ namespace Garvanor.Controls.Collapse
                 int yOffset = CollapsedHeight / 4;
                 if (Lanes.Count > 0)
                 {
+                    UpdateExpressionLocalScaleIfNeeded(e, Lanes[0]);
                     Lanes[0].RenderHeatMap(e, new Point(0, yOffset), height, true);
                 }
             }
