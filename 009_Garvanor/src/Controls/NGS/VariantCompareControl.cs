@@ -1340,6 +1340,7 @@ namespace Garvanor.Controls.NGS
         private void gridViewGenotypes_GridSorted(object sender, EventArgs e)
         {
             UpdateGenotypeOrder();
+            TogglePromptLabels();
         }
 
         private void UpdateGenotypeOrder()
