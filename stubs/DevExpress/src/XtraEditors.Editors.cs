@@ -678,11 +678,30 @@ namespace DevExpress.XtraEditors
             }
         }
 
+        /// <summary>The checked item: the one picked by index among items of the same value (such as null), else the first of the value.</summary>
         public int SelectedIndex
         {
-            get => Properties.Items.GetItemIndexByValue(editValue);
-            set => EditValue = value >= 0 && value < Properties.Items.Count ? Properties.Items[value].Value : null;
+            get
+            {
+                int first = Properties.Items.GetItemIndexByValue(editValue);
+                return first >= 0 && pickedIndex > first && pickedIndex < Properties.Items.Count
+                    && EditorHelper.ValueEquals(Properties.Items[pickedIndex].Value, editValue) ? pickedIndex : first;
+            }
+            set
+            {
+                object item = value >= 0 && value < Properties.Items.Count ? Properties.Items[value].Value : null;
+                int oldIndex = SelectedIndex;
+                pickedIndex = value;
+                if (!EditorHelper.ValueEquals(editValue, item))
+                {
+                    EditValue = item;
+                    return;
+                }
+                CheckButtons();
+                if (SelectedIndex != oldIndex) SelectedIndexChanged?.Invoke(this, EventArgs.Empty);
+            }
         }
+        private int pickedIndex = -1;
 
         private void CheckButtons()
         {

@@ -496,6 +496,34 @@ namespace Garvanor.Tests.Garvanor.Forms
             Assert.True(expression.Width >= expression.Lanes.Max(l => l.X + l.Width), expression.Width.ToString());
         }
 
+        /// <summary>
+        /// The scatter plot's Display Mode MA, clicked, turns the plot to its MA form: the gene
+        /// list's X becomes the sum of the control's and treatment's values, its Y their difference.
+        /// </summary>
+        [Fact]
+        public void TheScatterPlotsDisplayModeMaTurnsThePlotAndItsGenesCoordinates()
+        {
+            using (var form = new global::Garvanor.Forms.NGS.MdsForm())
+            {
+                var scatterPlot = Field<global::Garvanor.Controls.Expression.ScatterPlotControl>(form, "scatterPlotControl");
+                form.Show();
+                scatterPlot.Model = new XYChartModel(new List<global::Qualara.GUI.NamedPoint>
+                    { new global::Qualara.GUI.NamedPoint { X = 4.7f, Y = 7.9f, Id = new NumId(1L) }, new global::Qualara.GUI.NamedPoint { X = 6.2f, Y = 9.4f, Id = new NumId(2L) } });
+                var lasso = Field<global::Qualara.GUI.Lasso>(scatterPlot, "lasso");
+                var chart = Field<Control>(scatterPlot, "xyChart");
+                lasso.Open(new Point(-20, -20));
+                lasso.AddPoint(new Point(chart.Width + 20, -20));
+                lasso.AddPoint(new Point(chart.Width + 20, chart.Height + 20));
+                lasso.Close(new Point(-20, chart.Height + 20));
+                var annots = Field<global::Qualara.GUI.QuickSearchGrid.QuickSearchGridView>(scatterPlot, "gridAnnots").DataGridMain;
+                WaitFor(() => annots.Enabled && annots.RowCount == 2);
+
+                Field<global::TorleNex.DevEx.RadioGroupEx>(scatterPlot, "radioGroupDisplayMode").Controls.OfType<RadioButton>().Single(b => b.Text == "MA").PerformClick();
+                Assert.Equal(XYChartModel.Modes.MA, scatterPlot.Model.Mode);
+                Assert.Equal(new[] { 12.6f, 3.2f }, new[] { "X", "Y" }.Select(h => (float)Math.Round(Convert.ToSingle(annots.Rows[0].Cells[annots.Columns.Cast<DataGridViewColumn>().Single(c => c.HeaderText == h).Index].Value), 1)));
+            }
+        }
+
         /// <summary>A gene hit's Display shows its map on the stage, zoomed to the gene.</summary>
         [Fact]
         public void AGeneHitsDisplayShowsItsMapZoomedToTheGene()
