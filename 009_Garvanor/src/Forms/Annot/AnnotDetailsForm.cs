@@ -2522,7 +2522,7 @@ namespace Garvanor.Forms.Annot
 
             var mapItem = new MapItem
             {
-                MapId = rm.MapId, MapSet = new MapSetItem { DistanceUnit = rm.DistanceUnit }
+                MapId = rm.MapId, MapName = rm.MapName, MapSet = new MapSetItem { MapSetId = rm.MapSetId, DistanceUnit = rm.DistanceUnit }
             };
 
             MarkerDetailsForm.ShowForm(md, mapItem, this.mapStage, this.mapStage as Control);

@@ -332,6 +332,30 @@ namespace Garvanor.Tests.Garvanor.Forms
         }
 
         /// <summary>
+        /// A gene's Related Markers link opens the marker's details with the map, map set and
+        /// organism of the row (db/seed.sql: BrGH1's At_ssr_201 on chr1 of Arabidopsis genome).
+        /// </summary>
+        [Fact]
+        public void ARelatedMarkersLinkOpensTheMarkersDetailsWithItsMapAndMapSet()
+        {
+            using (var form = OpenSearch(1))
+            {
+                var view = Field<AnnotationSearchControl>(form, "annotationSearchControl");
+                Search(view, "BrGH1");
+                using (var gene = ClickLink<AnnotDetailsForm>(view, "QualifierValue"))
+                {
+                    var related = Field<QuickSearchGridEx>(gene, "quickSearchRelMarkers");
+                    WaitFor(() => (related.Items as IList)?.Count == 2);
+                    typeof(QuickSearchGridEx).GetMethod("OnCellLinkClicked", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(related, new object[]
+                        { new global::TorleNex.Common.CellLinkClickedEventArgs(related.Fields.Cast<global::Qualara.GUI.QuickSearchGrid.FieldInfo>().First(f => f.IsLink), ((IList)related.Items)[0], 0) });
+                    MarkerDetailsForm details = null;
+                    WaitFor(() => (details = Application.OpenForms.OfType<MarkerDetailsForm>().FirstOrDefault()) != null && Text(details, "textBoxMapOrganism") != "", () => "no organism");
+                    Assert.Equal(new[] { "Arabidopsis thaliana (Col-0)", "Arabidopsis genome", "chr1" }, new[] { "textBoxMapOrganism", "textBoxMapSet", "textBoxMap" }.Select(n => Text(details, n)));
+                }
+            }
+        }
+
+        /// <summary>
         /// The trait browser lays out a term's relations that have data inside its table, each grid with
         /// all its rows in view: plant trait's two children, then plant height's parent and synonym.
         /// </summary>
