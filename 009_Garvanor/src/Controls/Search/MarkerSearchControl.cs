@@ -450,8 +450,8 @@ namespace Garvanor.Controls.Search
                 string giemsaType = MarkerDao.GetGiemsaStainFromMarkerId(hit.Id);
                 // Cast to int truncates coordinates, so 1234.9 becomes 1234. Missing start or end
                 // becomes 0.
-                int start = (int)(hit.Start ?? 0);
-                int stop = (int)(hit.End ?? 0);
+                int start = (int)(hit.DisplayStart ?? 0);
+                int stop = (int)(hit.DisplayEnd ?? 0);
                 NumId mapId = hit.MapId ?? NumId.INVALID_ID;
                 NumId mapping = hit.MappingId ?? NumId.INVALID_ID;
 

@@ -356,6 +356,23 @@ namespace Garvanor.Tests.Garvanor.Forms
         }
 
         /// <summary>
+        /// A cytoband hit's link opens the band's details at the place its row shows, as a click on
+        /// the band on the stage does (db/seed.sql: 2p11 at 1-1500 on chr2).
+        /// </summary>
+        [Fact]
+        public void ACytobandHitsLinkOpensItsDetailsAtTheHitsPlace()
+        {
+            using (var form = OpenSearch(0))
+            {
+                var view = Field<MarkerSearchControl>(form, "markerQtlSearchControl");
+                var hit = (global::NorveRel.Search.SearchHit)Search(view, "2p11")[0];
+                Assert.Equal((1.0, 1500.0), (hit.DisplayStart, hit.DisplayEnd));
+                using (var details = ClickLink<CytobandDetailsForm>(view, "DisplayName"))
+                    Assert.Equal("1 - 1,500 bp", Text(details, "textEditLocation"));
+            }
+        }
+
+        /// <summary>
         /// The trait browser lays out a term's relations that have data inside its table, each grid with
         /// all its rows in view: plant trait's two children, then plant height's parent and synonym.
         /// </summary>
