@@ -193,6 +193,9 @@ namespace DevExpress.XtraEditors
             }
         }
 
+        /// <summary>The selected item, or the value when no item stands for it (items refilled without it), as DevExpress's.</summary>
+        public new object SelectedItem { get => SelectedIndex >= 0 ? Items[SelectedIndex] : editValue; set => base.SelectedItem = value; }
+
         /// <summary>The item that stands for a value: the item itself here, the item with that Value in an image combo.</summary>
         protected virtual int IndexOfValue(object value)
         {

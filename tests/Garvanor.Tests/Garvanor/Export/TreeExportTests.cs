@@ -248,6 +248,39 @@ namespace Garvanor.Tests.Garvanor.Export
         }
 
         /// <summary>
+        /// FASTA options set in the Options dialog (a header column picked, OK) stay the chosen
+        /// format when the rows to export are changed afterwards (the formats list is refilled).
+        /// </summary>
+        [Fact]
+        public void TheFastaOptionsSetStayChosenWhenTheRowsToExportChange()
+        {
+            using (OpenOnTab("Genes", out var page))
+            {
+                var options = All(page).OfType<ExportOptionsControl>().Single();
+                Until(() => options.TotalRows > 0);
+                All(page).OfType<DevExpress.XtraTreeList.TreeList>().Single().NodesIterator.DoOperation(n => { if (n.Text == "Unspliced Sequence") ((TreeNode)n).Checked = true; });
+                var formats = (DevExpress.XtraEditors.MRUEdit)Field(options, "mruEditFileFormat");
+                formats.EditValue = formats.Properties.Items.Cast<object>().Single(f => f.ToString() == "FASTA (fasta)");
+                var timer = new Timer { Interval = 100 };
+                timer.Tick += (s, e) =>
+                {
+                    var dialog = Application.OpenForms.OfType<global::LandaNor.ExportEngine.UI.Forms.ExportFileOptionsForm>().FirstOrDefault();
+                    if (dialog == null || !dialog.Visible) return;
+                    timer.Stop();
+                    var fasta = All(dialog).OfType<FastaExportFileOptionsControl>().Single();
+                    fasta.SelectedHeaderColumns = fasta.AvailableHeaderColumns.Take(1).ToList();
+                    ((DevExpress.XtraEditors.SimpleButton)Field(dialog, "buttonOk")).PerformClick();
+                };
+                timer.Start();
+                ((DevExpress.XtraEditors.SimpleButton)Field(options, "buttonOptions")).PerformClick();
+                timer.Dispose();
+                var rows = (DevExpress.XtraEditors.MRUEdit)Field(options, "mruEditRowsToExport");
+                rows.EditValue = rows.Properties.Items.Cast<object>().Single(r => r.ToString() == "Preview Rows");
+                Assert.Single(Assert.IsType<global::NorveRel.Export.FastaExportFileOptions>(options.SelectedExportFileOptions).HeaderColumns);
+            }
+        }
+
+        /// <summary>
         /// A list of marker names (as the export form's identifier list takes them): the found
         /// markers' rows are read by their ids and written to the file.
         /// </summary>
