@@ -921,7 +921,7 @@ namespace LandaNor {
             this.columnPin.Name = "columnPin";
             this.columnPin.ReadOnly = true;
             this.columnPin.Resizable = System.Windows.Forms.DataGridViewTriState.False;
-            this.columnPin.SortMode = System.Windows.Forms.DataGridViewColumnSortMode.Automatic;
+            this.columnPin.SortMode = System.Windows.Forms.DataGridViewColumnSortMode.Programmatic;
             this.columnPin.Width = 30;
             // 
             // columnMapName
@@ -930,6 +930,7 @@ namespace LandaNor {
             this.columnMapName.HeaderText = "Map Name";
             this.columnMapName.Name = "columnMapName";
             this.columnMapName.ReadOnly = true;
+            this.columnMapName.SortMode = System.Windows.Forms.DataGridViewColumnSortMode.Programmatic;
             // 
             // columnLength
             // 
@@ -937,6 +938,7 @@ namespace LandaNor {
             this.columnLength.HeaderText = "Length";
             this.columnLength.Name = "columnLength";
             this.columnLength.ReadOnly = true;
+            this.columnLength.SortMode = System.Windows.Forms.DataGridViewColumnSortMode.Programmatic;
             // 
             // MapGridViewControl
             // 

@@ -1,4 +1,7 @@
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
 using LandaNor;
 using NorveRel.Tree;
 using Qualara.Db;
@@ -36,6 +39,30 @@ namespace Garvanor.Tests.LandaNor
 
             model.SetMapPinned(new NumId(2L), true);
             Assert.True(model.IsMapPinned(new NumId(2L)));
+        }
+    
+        /// <summary>A first click on the Length header lists the shortest map first, under an ascending glyph.</summary>
+        [Fact]
+        public void AFirstClickOnTheLengthHeaderListsTheShortestMapFirst()
+        {
+            var set = new NumId(1L);
+            var model = new LoadedMaps();
+            model.UpdateMapCache(set, new MapItemList
+            {
+                Maps = new List<MapGridViewItem> { new MapGridViewItem(new NumId(1L), "chr1", set, "genome", "bp", 0, 6000), new MapGridViewItem(new NumId(2L), "chr2", set, "genome", "bp", 0, 4000) },
+                TotalCount = 2,
+            });
+            using (var list = new MapGridViewControl { Model = model })
+            {
+                list.CreateControl();
+                list.SelectMapSet(set);
+                var grid = (DataGridView)typeof(MapGridViewControl).GetField("dataGridView", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(list);
+                typeof(DataGridView).GetMethod("OnColumnHeaderMouseClick", BindingFlags.Instance | BindingFlags.NonPublic)
+                    .Invoke(grid, new object[] { new DataGridViewCellMouseEventArgs(2, -1, 5, 5, new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0)) });
+
+                Assert.Equal(new[] { "chr2", "chr1" }, grid.Rows.Cast<DataGridViewRow>().Select(r => (string)r.Cells[1].FormattedValue));
+                Assert.Equal(SortOrder.Ascending, grid.Columns[2].HeaderCell.SortGlyphDirection);
+            }
         }
     }
 }
