@@ -827,7 +827,7 @@ namespace Garvanor.Forms.Bookmarks
         }
 
         /// <summary>
-        /// Custom sorter (because we're sorting by Date Added, but a string
+        /// Custom sorter (because we're sorting by Date Added and Date Modified, but strings
         /// </summary>        
         private int? grid_Sort(object gridItem1, object gridItem2, string fieldName)
         {
@@ -837,6 +837,11 @@ namespace Garvanor.Forms.Bookmarks
                 return DateTime.Compare(
                     (gridItem1 as BookmarkGridWrapper).Bookmark.CreationTime,
                     (gridItem2 as BookmarkGridWrapper).Bookmark.CreationTime);
+            }
+            if (String.Equals(fieldName, nameof(BookmarkGridWrapper.ModifiedTimeLabel)) &&
+                gridItem1 is BookmarkGridWrapper modified1 && gridItem2 is BookmarkGridWrapper modified2)
+            {
+                return Nullable.Compare(modified1.Bookmark.ModifiedTime, modified2.Bookmark.ModifiedTime);
             }
 
             //If we return null, means no custom sorter is required

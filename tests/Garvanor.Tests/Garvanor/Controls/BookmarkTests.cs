@@ -198,5 +198,31 @@ namespace Garvanor.Tests.Garvanor.Controls
                 }
             }
         }
+
+        /// <summary>Manage bookmarks sorted by Date Modified lists December 2026's before January 2027's.</summary>
+        [Fact]
+        public void ManageBookmarksSortsDateModifiedByDate()
+        {
+            Bookmark january = MultiMapBookmark(), december = MultiMapBookmark();
+            january.ModifiedTime = new DateTime(2027, 1, 5, 12, 0, 0, DateTimeKind.Utc);
+            december.ModifiedTime = new DateTime(2026, 12, 14, 12, 0, 0, DateTimeKind.Utc);
+            using (var controller = NewController())
+            {
+                controller.AddBookmark(december);
+                WaitIdle(controller);
+                Thread.Sleep(20);
+                controller.AddBookmark(january);
+                WaitIdle(controller);
+                using (var form = ManageBookmarksForm.Create(controller))
+                {
+                    form.BookmarkCategory = "MultiMap";
+                    form.Show();
+                    Application.DoEvents();
+                    var grid = (global::TorleNex.Grid.QuickSearchGridEx)typeof(ManageBookmarksForm).GetField("grid", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(form);
+                    grid.SortBy(new[] { new KeyValuePair<string, System.ComponentModel.ListSortDirection>("ModifiedTimeLabel", System.ComponentModel.ListSortDirection.Ascending) });
+                    Assert.Equal(new[] { december.Label, january.Label }, grid.GetDisplayedItems<object>().Select(row => (string)row.GetType().GetProperty("Label").GetValue(row)));
+                }
+            }
+        }
     }
 }
