@@ -154,8 +154,8 @@ namespace Garvanor.Controls.Collapse.Bed
 				}
 				else if( bedGraphTrackModel.DataSidePresent == BedGraphTrackDataSidePresent.NEGATIVE_SIDE_DATA_PRESENT )
 				{
-					mid = height * (Int32)((height) * 0.9);
-					drawWidth = (Int32)((height) * 0.09999999999999998) - 2;
+					mid = height - (Int32)((height) * 0.9);
+					drawWidth = (Int32)((height) * 0.9) - 2;
 				}
 
 				// draw the Mid Line
