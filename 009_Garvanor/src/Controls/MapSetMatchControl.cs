@@ -370,8 +370,9 @@ namespace Garvanor.Controls
 				ParseResult = Controller.ParseResult;
 			}
 			// Progress and parse-result updates are applied above; anything without the
-			// MatchCriteria bit stops here and leaves the help label and controls unchanged.
-			if ((updatedItems & ExternalFileItems.MatchCriteria) <= ExternalFileItems.None)
+			// AllMatches or MatchCriteria bit stops here and leaves the help label and controls
+			// unchanged.
+			if ((updatedItems & (ExternalFileItems.AllMatches | ExternalFileItems.MatchCriteria)) <= ExternalFileItems.None)
 			{
 				return;
 			}

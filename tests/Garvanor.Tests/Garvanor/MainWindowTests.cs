@@ -347,6 +347,35 @@ namespace Garvanor.Tests.Garvanor
             });
         }
 
+        /// <summary>
+        /// A BED file whose chromosomes the picked map set doesn't hold says "No Matches Found.
+        /// Click "Advanced Matching" to find the reasons." with Advanced Matching there to click.
+        /// </summary>
+        [Fact]
+        public void ABedFileMatchingNoMapOffersAdvancedMatching()
+        {
+            window.On(() =>
+            {
+                string path = Path.Combine(Path.GetTempPath(), "main-window-" + Guid.NewGuid() + ".bed");
+                File.WriteAllText(path, "chrX\t100\t900\tfeatA\t0\t+\n");
+                var drop = new DragEventArgs(new DataObject(DataFormats.FileDrop, new[] { path }), 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy);
+                WindowSteps.Call(MainForm.MapStage, "MapStage_DragDrop", MainForm.MapStage, drop);
+                var open = Application.OpenForms.OfType<global::Garvanor.Forms.ExternalFile.ExternalFileForm>().Single();
+                try
+                {
+                    WindowSteps.WaitFor(() => open.Controller?.ParseResult?.IsComplete == true);
+                    var match = WindowSteps.Field<global::Garvanor.Controls.MapSetMatchControl>(open, "mapSetMatchControl");
+                    match.TreeModel.SelectedMapSetId = new NumId(1L);
+                    WindowSteps.WaitFor(() => WindowSteps.Field<Label>(open, "labelNoMatches").Visible && WindowSteps.Field<CheckBox>(match, "AdvancedCheckBox").Enabled);
+                }
+                finally
+                {
+                    open.Close();
+                    Hades.Get<ExternalFileManager>().RemoveFile(path);
+                }
+            });
+        }
+
         /// <summary>A BED file's URL typed on the URL tab of Open File... is read from its server and opened.</summary>
         [Fact]
         public void ABedFileOpenedByItsUrlIsReadFromItsServer()
