@@ -299,10 +299,10 @@ namespace Garvanor.Forms.Export
             private string CreateSingleTrackExportInfo(IExportRequest request)
             {
                 TrackMapInfo info = trackStore.LoadTrackMapInfo(request.ExportSourceInfo.TrackId);
-                // Only the end gets +1 in the displayed region while the start is shown as stored.
-                // E.g. region 1000..1999 reads "from 1,000 to 2,000". With no region the suffix is
+                // The region is shown 1-based, as the export form's From and To show it. E.g.
+                // region 1000..1999 reads "from 1,001 to 2,000". With no region the suffix is
                 // empty.
-                string regionInfo = request.ExportSourceInfo.MapRegion == null ? string.Empty : $" from {request.ExportSourceInfo.MapRegion.Start:N0} to {request.ExportSourceInfo.MapRegion.End + 1:N0}";
+                string regionInfo = request.ExportSourceInfo.MapRegion == null ? string.Empty : $" from {request.ExportSourceInfo.MapRegion.Start + 1:N0} to {request.ExportSourceInfo.MapRegion.End + 1:N0}";
                 return info.MapItem.MapSetName + " - " + info.MapItem.MapName + " - " + info.TrackInfo.Name + regionInfo;
             }
 
