@@ -211,7 +211,7 @@ namespace TorleNex.Common
 
          buttonSave.Enabled = enabled;
          buttonSaveClose.Enabled = enabled;
-         spinner.Visible = false;
+         spinner.Visible = !enabled;
       }
 
       private void SaveScreenshotForm_Shown(object sender, EventArgs e)

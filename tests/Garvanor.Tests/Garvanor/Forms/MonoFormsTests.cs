@@ -125,6 +125,28 @@ namespace Garvanor.Tests.Garvanor.Forms
             }
         }
 
+        /// <summary>The screenshot form shows its "Saving..." spinner while a save runs, and hides it once the save is done.</summary>
+        [Fact]
+        public void TheScreenshotFormShowsItsSpinnerWhileItSaves()
+        {
+            using (var release = new ManualResetEventSlim())
+            using (var form = new SaveScreenshotForm(ScreenshotOptions.FitToScreen(900, 1600)) { SaveHandler = (o, s) => release.Wait(10000) })
+            {
+                form.Show();
+                Application.DoEvents();
+                var options = (Control)Field(form, "optionsControl");
+                ((Control)Field(options, "textBoxOutput")).Text = Path.Combine(Path.GetTempPath(), "shot-" + Guid.NewGuid() + ".png");
+                ((DevExpress.XtraEditors.SimpleButton)Field(form, "buttonSave")).PerformClick();
+                Application.DoEvents();
+                bool shownWhileSaving = ((Control)Field(form, "spinner")).Visible;
+                release.Set();
+                for (var until = DateTime.Now.AddSeconds(10); DateTime.Now < until && !options.Enabled;)
+                    Application.DoEvents();
+                Assert.True(shownWhileSaving);
+                Assert.False(((Control)Field(form, "spinner")).Visible);
+            }
+        }
+
         /// <summary>The About box's version link opens the latest version's form with its Close button in view.</summary>
         [Fact]
         public void TheLatestVersionFormShowsItsCloseButton()
