@@ -646,6 +646,9 @@ namespace Garvanor.Controls.Stage
                         {
                             pendingBookmarkStates[plateState.MapId] = plateState;
                         }
+                        // pinned, as the other openers of several maps pin theirs, so that the
+                        // next ShowMap does not remove it with the unpinned maps
+                        mapStage.SetMapPinned(mapItems[i].MapId, true);
                         mapStage.ShowMap(new ShowMapInfo(mapItems[i])
                         {
                             LandingPix = new PointF(plateState.StageRelativeLocation.X * visible.Width - visible.X,
