@@ -176,6 +176,21 @@ namespace Garvanor.Tests.Garvanor.Controls
             }
         }
 
+        /// <summary>The multi-map bookmarks' labels as Manage bookmarks lists them (sorted ascending by the field, if one is given).</summary>
+        static string[] ManagedLabels(BookmarkMgmtController controller, string sortBy = null)
+        {
+            using (var form = ManageBookmarksForm.Create(controller))
+            {
+                form.BookmarkCategory = "MultiMap";
+                form.Show();
+                Application.DoEvents();
+                var grid = (global::TorleNex.Grid.QuickSearchGridEx)typeof(ManageBookmarksForm).GetField("grid", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(form);
+                if (sortBy != null)
+                    grid.SortBy(new[] { new KeyValuePair<string, System.ComponentModel.ListSortDirection>(sortBy, System.ComponentModel.ListSortDirection.Ascending) });
+                return grid.GetDisplayedItems<object>().Select(row => (string)row.GetType().GetProperty("Label").GetValue(row)).ToArray();
+            }
+        }
+
         /// <summary>Manage bookmarks lists the newest first, by Date Added, whatever order the list holds them in.</summary>
         [Fact]
         public void ManageBookmarksListsTheNewestFirst()
@@ -188,14 +203,7 @@ namespace Garvanor.Tests.Garvanor.Controls
                 Thread.Sleep(20);
                 controller.AddBookmark(newer);
                 WaitIdle(controller);
-                using (var form = ManageBookmarksForm.Create(controller))
-                {
-                    form.BookmarkCategory = "MultiMap";
-                    form.Show();
-                    Application.DoEvents();
-                    var grid = (global::TorleNex.Grid.QuickSearchGridEx)typeof(ManageBookmarksForm).GetField("grid", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(form);
-                    Assert.Equal(new[] { newer.Label, older.Label }, grid.GetDisplayedItems<object>().Select(row => (string)row.GetType().GetProperty("Label").GetValue(row)));
-                }
+                Assert.Equal(new[] { newer.Label, older.Label }, ManagedLabels(controller));
             }
         }
 
@@ -213,15 +221,7 @@ namespace Garvanor.Tests.Garvanor.Controls
                 Thread.Sleep(20);
                 controller.AddBookmark(january);
                 WaitIdle(controller);
-                using (var form = ManageBookmarksForm.Create(controller))
-                {
-                    form.BookmarkCategory = "MultiMap";
-                    form.Show();
-                    Application.DoEvents();
-                    var grid = (global::TorleNex.Grid.QuickSearchGridEx)typeof(ManageBookmarksForm).GetField("grid", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(form);
-                    grid.SortBy(new[] { new KeyValuePair<string, System.ComponentModel.ListSortDirection>("ModifiedTimeLabel", System.ComponentModel.ListSortDirection.Ascending) });
-                    Assert.Equal(new[] { december.Label, january.Label }, grid.GetDisplayedItems<object>().Select(row => (string)row.GetType().GetProperty("Label").GetValue(row)));
-                }
+                Assert.Equal(new[] { december.Label, january.Label }, ManagedLabels(controller, "ModifiedTimeLabel"));
             }
         }
     }
