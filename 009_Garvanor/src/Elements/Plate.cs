@@ -82,7 +82,7 @@ namespace Garvanor.Elements
             };
             // A press on the ruler with Ctrl held, or in the horizontal view's selection mode,
             // selects a region of the map (the ruler's balloon says so) instead of moving the plate,
-            // in whole bases as the ruler's sequence region takes it.
+            // in whole bases as the ruler's sequence region takes it, its size on the status bar.
             MouseDown += (s, e) =>
             {
                 selectionStart = RulerTrack != null && RulerTrack.ScreenRect.Contains(e.Location) && !RulerTrack.SelectionRect.Contains(e.Location)
@@ -96,6 +96,7 @@ namespace Garvanor.Elements
                 {
                     double at = (int)RulerTrack.FromScreenToModelYd(e.Y);
                     RulerTrack.SetSelectedRegion(new IntervalD(Math.Min(at, selectionStart.Value), Math.Max(at, selectionStart.Value)));
+                    RulerTrack.SetSelectedSeqRegion(RulerTrack.SelectedSeqRegion);
                 }
             };
             MouseUp += (s, e) =>
