@@ -158,7 +158,6 @@ namespace LandaNor.ExportEngine.UI.Controls
             if (model.TotalRowCount >= 0) optionsControl.TotalRows = model.TotalRowCount;
             if (model.IsExportingToFile && model.Progress != null) optionsControl.Progress = model.Progress;
             columnManager.AllColumns = model.AllColumns;
-            optionsControl.AvailableColumns = model.AllColumns;
             UpdateRows();
         }
 
@@ -174,6 +173,8 @@ namespace LandaNor.ExportEngine.UI.Controls
         private void ColumnManager_ExportColumnFieldsChanged(object sender, ExportColumnFieldsChangedEventArgs e)
         {
             columnChooser.UpdateColumnFields(e.Fields);
+            // the formats offered follow the columns (FASTA once a sequence column comes)
+            optionsControl.AvailableColumns = controller.Model.AllColumns;
         }
 
         private void ColumnManager_ExportColumnFieldChanged(object sender, ExportColumnFieldChangedEventArgs e)
