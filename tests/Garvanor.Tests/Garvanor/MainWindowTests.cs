@@ -323,21 +323,33 @@ namespace Garvanor.Tests.Garvanor
         [Fact]
         public void ABedFileDroppedOnTheStageIsMatchedToTheMapSetPickedInItsForm()
         {
+            OnDroppedBed("chr1\t100\t900\tfeatA\t0\t+\nchr2\t300\t1200\tfeatC\t0\t+\n", (open, path) =>
+            {
+                WindowSteps.Field<global::Garvanor.Controls.MapSetMatchControl>(open, "mapSetMatchControl").TreeModel.SelectedMapSetId = new NumId(1L);
+                var record = Hades.Get<ExternalFileManager>().GetFileRecord(path).Record;
+                WindowSteps.WaitFor(() => record.MapSetName != null, () => record.MapSetId + " " + record.MapSetName);
+                Assert.Equal(new[] { "chr1", "chr2" }, open.Controller.BestMatches.Select(m => m.MapItem.Map.MapName));
+                Assert.Equal("Arabidopsis genome", record.MapSetName);
+            });
+        }
+
+        /// <summary>
+        /// A BED file of the text dropped on the stage: its external file form, once the file is
+        /// parsed, handed to the action with the file's path; then closed and the file removed.
+        /// </summary>
+        private void OnDroppedBed(string text, Action<global::Garvanor.Forms.ExternalFile.ExternalFileForm, string> act)
+        {
             window.On(() =>
             {
                 string path = Path.Combine(Path.GetTempPath(), "main-window-" + Guid.NewGuid() + ".bed");
-                File.WriteAllText(path, "chr1\t100\t900\tfeatA\t0\t+\nchr2\t300\t1200\tfeatC\t0\t+\n");
+                File.WriteAllText(path, text);
                 var drop = new DragEventArgs(new DataObject(DataFormats.FileDrop, new[] { path }), 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy);
                 WindowSteps.Call(MainForm.MapStage, "MapStage_DragDrop", MainForm.MapStage, drop);
                 var open = Application.OpenForms.OfType<global::Garvanor.Forms.ExternalFile.ExternalFileForm>().Single();
                 try
                 {
                     WindowSteps.WaitFor(() => open.Controller?.ParseResult?.IsComplete == true);
-                    WindowSteps.Field<global::Garvanor.Controls.MapSetMatchControl>(open, "mapSetMatchControl").TreeModel.SelectedMapSetId = new NumId(1L);
-                    var record = Hades.Get<ExternalFileManager>().GetFileRecord(path).Record;
-                    WindowSteps.WaitFor(() => record.MapSetName != null, () => record.MapSetId + " " + record.MapSetName);
-                    Assert.Equal(new[] { "chr1", "chr2" }, open.Controller.BestMatches.Select(m => m.MapItem.Map.MapName));
-                    Assert.Equal("Arabidopsis genome", record.MapSetName);
+                    act(open, path);
                 }
                 finally
                 {
@@ -354,25 +366,11 @@ namespace Garvanor.Tests.Garvanor
         [Fact]
         public void ABedFileMatchingNoMapOffersAdvancedMatching()
         {
-            window.On(() =>
+            OnDroppedBed("chrX\t100\t900\tfeatA\t0\t+\n", (open, path) =>
             {
-                string path = Path.Combine(Path.GetTempPath(), "main-window-" + Guid.NewGuid() + ".bed");
-                File.WriteAllText(path, "chrX\t100\t900\tfeatA\t0\t+\n");
-                var drop = new DragEventArgs(new DataObject(DataFormats.FileDrop, new[] { path }), 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy);
-                WindowSteps.Call(MainForm.MapStage, "MapStage_DragDrop", MainForm.MapStage, drop);
-                var open = Application.OpenForms.OfType<global::Garvanor.Forms.ExternalFile.ExternalFileForm>().Single();
-                try
-                {
-                    WindowSteps.WaitFor(() => open.Controller?.ParseResult?.IsComplete == true);
-                    var match = WindowSteps.Field<global::Garvanor.Controls.MapSetMatchControl>(open, "mapSetMatchControl");
-                    match.TreeModel.SelectedMapSetId = new NumId(1L);
-                    WindowSteps.WaitFor(() => WindowSteps.Field<Label>(open, "labelNoMatches").Visible && WindowSteps.Field<CheckBox>(match, "AdvancedCheckBox").Enabled);
-                }
-                finally
-                {
-                    open.Close();
-                    Hades.Get<ExternalFileManager>().RemoveFile(path);
-                }
+                var match = WindowSteps.Field<global::Garvanor.Controls.MapSetMatchControl>(open, "mapSetMatchControl");
+                match.TreeModel.SelectedMapSetId = new NumId(1L);
+                WindowSteps.WaitFor(() => WindowSteps.Field<Label>(open, "labelNoMatches").Visible && WindowSteps.Field<CheckBox>(match, "AdvancedCheckBox").Enabled);
             });
         }
 

@@ -21,17 +21,24 @@ namespace Garvanor.Tests.LandaNor
             public override MapGridViewItem GetMapItemAsync(NumId mapId) => null;
         }
 
-        /// <summary>A closed list (a form's, over the window's model) no longer answers the model's pins.</summary>
-        [Fact]
-        public void ADisposedListLeavesTheModelsPinsAlone()
+        /// <summary>The model with the map set's chr1 (6,000) and chr2 (4,000) loaded.</summary>
+        private static LoadedMaps TwoMaps(NumId set)
         {
-            var set = new NumId(1L);
             var model = new LoadedMaps();
             model.UpdateMapCache(set, new MapItemList
             {
                 Maps = new List<MapGridViewItem> { new MapGridViewItem(new NumId(1L), "chr1", set, "genome", "bp", 0, 6000), new MapGridViewItem(new NumId(2L), "chr2", set, "genome", "bp", 0, 4000) },
                 TotalCount = 2,
             });
+            return model;
+        }
+
+        /// <summary>A closed list (a form's, over the window's model) no longer answers the model's pins.</summary>
+        [Fact]
+        public void ADisposedListLeavesTheModelsPinsAlone()
+        {
+            var set = new NumId(1L);
+            var model = TwoMaps(set);
             var list = new MapGridViewControl { Model = model };
             list.CreateControl();
             list.SelectMapSet(set);
@@ -46,12 +53,7 @@ namespace Garvanor.Tests.LandaNor
         public void AFirstClickOnTheLengthHeaderListsTheShortestMapFirst()
         {
             var set = new NumId(1L);
-            var model = new LoadedMaps();
-            model.UpdateMapCache(set, new MapItemList
-            {
-                Maps = new List<MapGridViewItem> { new MapGridViewItem(new NumId(1L), "chr1", set, "genome", "bp", 0, 6000), new MapGridViewItem(new NumId(2L), "chr2", set, "genome", "bp", 0, 4000) },
-                TotalCount = 2,
-            });
+            var model = TwoMaps(set);
             using (var list = new MapGridViewControl { Model = model })
             {
                 list.CreateControl();
