@@ -155,9 +155,9 @@ namespace Qualara.GUI.QuickSearchGrid
                 }
                 else
                 {
-                    // Only string and numeric columns can be expressed; other column types stop
-                    // the whole filter build.
-                    throw new NotImplementedException("Unsupported column data type: " + column.DataType);
+                    // Only string and numeric columns can be expressed; a term against another
+                    // column type (a NumId, say) is left out of the filter too.
+                    continue; // drop this filter
                 }
                 filters.Add(filter);
             }

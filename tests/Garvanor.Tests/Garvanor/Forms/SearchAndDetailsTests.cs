@@ -547,22 +547,43 @@ namespace Garvanor.Tests.Garvanor.Forms
             using (var form = new global::Garvanor.Forms.NGS.MdsForm())
             {
                 var scatterPlot = Field<global::Garvanor.Controls.Expression.ScatterPlotControl>(form, "scatterPlotControl");
-                form.Show();
-                scatterPlot.Model = new XYChartModel(new List<global::Qualara.GUI.NamedPoint>
-                    { new global::Qualara.GUI.NamedPoint { X = 4.7f, Y = 7.9f, Id = new NumId(1L) }, new global::Qualara.GUI.NamedPoint { X = 6.2f, Y = 9.4f, Id = new NumId(2L) } });
-                var lasso = Field<global::Qualara.GUI.Lasso>(scatterPlot, "lasso");
-                var chart = Field<Control>(scatterPlot, "xyChart");
-                lasso.Open(new Point(-20, -20));
-                lasso.AddPoint(new Point(chart.Width + 20, -20));
-                lasso.AddPoint(new Point(chart.Width + 20, chart.Height + 20));
-                lasso.Close(new Point(-20, chart.Height + 20));
-                var annots = Field<global::Qualara.GUI.QuickSearchGrid.QuickSearchGridView>(scatterPlot, "gridAnnots").DataGridMain;
-                WaitFor(() => annots.Enabled && annots.RowCount == 2);
+                var annots = LassoRoundTwoGenes(form).DataGridMain;
 
                 Field<global::TorleNex.DevEx.RadioGroupEx>(scatterPlot, "radioGroupDisplayMode").Controls.OfType<RadioButton>().Single(b => b.Text == "MA").PerformClick();
                 Assert.Equal(XYChartModel.Modes.MA, scatterPlot.Model.Mode);
                 Assert.Equal(new[] { 12.6f, 3.2f }, new[] { "X", "Y" }.Select(h => (float)Math.Round(Convert.ToSingle(annots.Rows[0].Cells[annots.Columns.Cast<DataGridViewColumn>().Single(c => c.HeaderText == h).Index].Value), 1)));
             }
+        }
+
+        /// <summary>A name typed in the scatter plot's gene list search box finds its gene (the ID column is a NumId).</summary>
+        [Fact]
+        public void TheScatterPlotsGeneListSearchFindsAGeneByName()
+        {
+            using (var form = new global::Garvanor.Forms.NGS.MdsForm())
+            {
+                var grid = LassoRoundTwoGenes(form);
+                Field<TextBox>(grid, "textBoxSearch").Text = "AtGH1";
+                WaitFor(() => grid.DataGridMain.RowCount == 1);
+                Assert.Equal("AtGH1", grid.DataGridMain.Rows[0].Cells["Name"].Value);
+            }
+        }
+
+        /// <summary>Genes 1 and 2 (AtGH1 at 4.7, 7.9; AtFT1 at 6.2, 9.4) on the form's scatter plot, a lasso round them; their list.</summary>
+        private static global::Qualara.GUI.QuickSearchGrid.QuickSearchGridView LassoRoundTwoGenes(global::Garvanor.Forms.NGS.MdsForm form)
+        {
+            var scatterPlot = Field<global::Garvanor.Controls.Expression.ScatterPlotControl>(form, "scatterPlotControl");
+            form.Show();
+            scatterPlot.Model = new XYChartModel(new List<global::Qualara.GUI.NamedPoint>
+                { new global::Qualara.GUI.NamedPoint { X = 4.7f, Y = 7.9f, Id = new NumId(1L) }, new global::Qualara.GUI.NamedPoint { X = 6.2f, Y = 9.4f, Id = new NumId(2L) } });
+            var lasso = Field<global::Qualara.GUI.Lasso>(scatterPlot, "lasso");
+            var chart = Field<Control>(scatterPlot, "xyChart");
+            lasso.Open(new Point(-20, -20));
+            lasso.AddPoint(new Point(chart.Width + 20, -20));
+            lasso.AddPoint(new Point(chart.Width + 20, chart.Height + 20));
+            lasso.Close(new Point(-20, chart.Height + 20));
+            var grid = Field<global::Qualara.GUI.QuickSearchGrid.QuickSearchGridView>(scatterPlot, "gridAnnots");
+            WaitFor(() => grid.DataGridMain.Enabled && grid.DataGridMain.RowCount == 2);
+            return grid;
         }
 
         /// <summary>A gene hit's Display shows its map on the stage, zoomed to the gene.</summary>
