@@ -4,6 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Text;
 using NorveRel.Files;
+using Qualara.BrowserExtensibleData;
 
 namespace NorveRel.Bed
 {
@@ -52,6 +53,19 @@ namespace NorveRel.Bed
                         {
                             handler.GotHeader(new BedGraphMetaData());
                             continue;
+                        }
+                        if (line.StartsWith("fixedStep", StringComparison.Ordinal) || line.StartsWith("variableStep", StringComparison.Ordinal))
+                        {
+                            // A Wiggle file: WigReader reads the rest, 1-based, handed on as 0-based bedGraph lines.
+                            using (var wig = new WigReader(new MemoryStream(Encoding.ASCII.GetBytes(line + "\n" + reader.ReadToEnd()))))
+                                foreach (var section in wig.Read())
+                                    foreach (var item in section)
+                                    {
+                                        if (status != null && status.CancellationToken.IsCancellationRequested)
+                                            return;
+                                        handler.GotLine(section.Key, new BedGraphLine { Start = item.Start - 1, End = item.End - 1, Value = item.Value });
+                                    }
+                            break;
                         }
                         var fields = line.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
                         int start, end;
