@@ -789,7 +789,8 @@ namespace DevExpress.XtraGrid.Views.Base
         public object GetRow(int rowHandle) => GetListRow(GetDataSourceRowIndex(rowHandle));
         public object GetRowCellValue(int rowHandle, GridColumn column) => GetListSourceRowCellValue(GetDataSourceRowIndex(rowHandle), column);
         public object GetRowCellValue(int rowHandle, string fieldName) => GetListSourceRowCellValue(GetDataSourceRowIndex(rowHandle), fieldName);
-        public string GetRowCellDisplayText(int rowHandle, GridColumn column) => GetDisplayText(column, GetRowCellValue(rowHandle, column));
+        public string GetRowCellDisplayText(int rowHandle, GridColumn column) => GetCellEdit(rowHandle, column) is RepositoryItem edit && !(edit is RepositoryItemCheckEdit)
+            ? edit.GetDisplayText(GetRowCellValue(rowHandle, column)) : GetDisplayText(column, GetRowCellValue(rowHandle, column));
         public string GetRowCellDisplayText(int rowHandle, string fieldName) => GetRowCellDisplayText(rowHandle, Columns[fieldName]);
         public bool IsDataRow(int rowHandle) => rowHandle >= 0 && rowHandle < order.Length;
         public int GetVisibleIndex(int rowHandle) => IsDataRow(rowHandle) ? rowHandle : -1;
