@@ -704,6 +704,8 @@ namespace DevExpress.XtraGrid.Views.Base
             if (newFocused < 0 && order.Length > 0) newFocused = 0;
             bool focusChanged = newFocused != oldHandle || !ReferenceEquals(oldRow, GetRow(newFocused));
             SyncGrid(newFocused, focusChanged ? oldHandle : (int?)null);
+            // with multiple selection the row focused as the rows fill is selected too
+            if (focusChanged && selected.Count == 0 && OptionsSelection.MultiSelect) SelectRow(newFocused);
         }
 
         public void RefreshRow(int rowHandle) { if (grid != null && rowHandle >= 0 && rowHandle < grid.RowCount) grid.InvalidateRow(rowHandle); }

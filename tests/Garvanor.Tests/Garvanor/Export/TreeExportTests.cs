@@ -164,6 +164,37 @@ namespace Garvanor.Tests.Garvanor.Export
         }
 
         /// <summary>
+        /// "Selected Rows" with no preview row clicked writes the preview's first row, which the
+        /// grid focuses, and so selects, when it fills.
+        /// </summary>
+        [Fact]
+        public void SelectedRowsWithNoRowClickedWritesTheFocusedFirstRow()
+        {
+            var file = Path.Combine(Path.GetTempPath(), "export-" + Guid.NewGuid() + ".csv");
+            try
+            {
+                using (OpenOnTab("Genes", out var page))
+                {
+                    var options = All(page).OfType<ExportOptionsControl>().Single();
+                    var grid = All(page).OfType<DataGridView>().Single();
+                    Until(() => options.TotalRows > 0 && grid.RowCount > 0);
+                    var rows = (DevExpress.XtraEditors.MRUEdit)Field(options, "mruEditRowsToExport");
+                    rows.EditValue = rows.Properties.Items.Cast<object>().Single(r => r.ToString() == "Selected Rows");
+                    options.ExportFilePath = file;
+                    ((DevExpress.XtraEditors.SimpleButton)Field(options, "buttonStartOrCancelExport")).PerformClick();
+                    Until(() => File.Exists(file) && !options.IsExportingToFile);
+                }
+                var lines = File.ReadAllLines(file);
+                Assert.Equal(2, lines.Length);
+                Assert.Contains("\"500\",\"1400\",\"+\"", lines[1]);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        /// <summary>
         /// The qualifier columns found once the form is open (the genes' product) are offered
         /// under the column list's Qualifier node, and a ticked one is written.
         /// </summary>
