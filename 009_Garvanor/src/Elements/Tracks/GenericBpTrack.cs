@@ -28,6 +28,7 @@ using LandaNor.EngineLib;
 using JetBrains.Annotations;
 using static Qualara.GUI.GraphicsExtension;
 using Garvanor.Annotations;
+using Garvanor.Controls;
 using Garvanor.Controls.Collapse;
 using Garvanor.Elements.Bitmaps;
 using Garvanor.Forms;
@@ -831,6 +832,8 @@ namespace Garvanor.Elements.Tracks {
 			if (Parent is Plate plate) {
 				plate.Invalidate();
 				plate.DistributeTracks(true);
+				// its labels widen it: the plates right of it move out of its way
+				(plate.DrawingControl as MapStage)?.MovePlatesOutOfTheWay(plate);
 			}
 			DefineZoomThreshold();
 			Elements = newElements.List;
