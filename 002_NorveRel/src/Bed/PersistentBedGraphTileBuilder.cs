@@ -63,7 +63,7 @@ namespace NorveRel.Bed {
         }
 
         /// <summary>
-        /// Loads through the run-level query, which does not filter on map name or start position.
+        /// Loads through the run-level query, by file, map name and start position.
         /// </summary>
         protected override bool LoadBlock(string mapName, int startPos, out CompressedBedGraphTile result) {
             result = BedGraphDao.LoadBlock(quantRunId, originalFilePath, mapName, startPos);

@@ -365,7 +365,7 @@ namespace NorveRel.Bed {
             AND START_POS = :tileStartNucs")) {
         command.Parameters.AddWithValue("filePath", originalFileName);
         command.Parameters.AddWithValue("originalMapName", originalMapName);
-        command.Parameters.AddWithValue("tileStartNucs", tileStartNucs);
+        command.Parameters.AddWithValue("tileStartNucs", tileStartNucs + 1);
         using (SQLiteDataReader reader = command.ExecuteReader()) {
           // Only the first matching tile is returned, and null when none matches.
           if (reader.Read()) {
