@@ -82,8 +82,15 @@ namespace NorveRel.Bed {
             return new CompressedBedGraphTile(tile);
         }
 
+        /// <summary>
+        /// The tile keeps the limits it was saved with (NaN where it had no value), not the 0 that
+        /// decompressing starts from.
+        /// </summary>
         protected override BedGraphTile Decompress(string mapName, int tileStartNucs, CompressedBedGraphTile compressedBlock) {
-            return BedGraphTile.Decompress(tileStartNucs, compressedBlock.Buffer);
+            BedGraphTile tile = BedGraphTile.Decompress(tileStartNucs, compressedBlock.Buffer);
+            tile.MinValue = compressedBlock.MinValue;
+            tile.MaxValue = compressedBlock.MaxValue;
+            return tile;
         }
 
         protected override BedGraphTile CreateRawBlock(string mapName, int tileStartNucs) {
