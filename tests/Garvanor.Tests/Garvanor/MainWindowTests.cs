@@ -681,6 +681,28 @@ namespace Garvanor.Tests.Garvanor
             });
         }
 
+        /// <summary>
+        /// Export Marker Details' FASTA header preview follows the header option picked: from All
+        /// Marker Names to Marker Name it shows the marker's name alone.
+        /// </summary>
+        [Fact]
+        public void ExportMarkerDetailsFastaHeaderPreviewFollowsTheNameOptionPicked()
+        {
+            window.On(() =>
+            {
+                using (var tool = new global::Garvanor.Forms.Tools.ExportMarkerDetailsToolForm())
+                {
+                    tool.Show(form);
+                    WindowSteps.Field<Control>(WindowSteps.Field<Control>(WindowSteps.Field<Control>(tool, "keywordListNames"), "textBox"), "memoEdit").Text = "At_snp_101";
+                    WindowSteps.Field<Button>(tool, "buttonGetDetails").PerformClick();
+                    WindowSteps.Field<global::TorleNex.Grid.QuickSearchGridEx>(tool, "gridMarkerResults").SelectAll();
+                    WindowSteps.Field<RadioButton>(tool, "radioAllNames").Checked = true;
+                    WindowSteps.Field<RadioButton>(tool, "radioMarkerName").Checked = true;
+                    Assert.Equal(">At_snp_101", WindowSteps.Field<Control>(tool, "textBoxHeaderPreview").Text);
+                }
+            });
+        }
+
         [Fact]
         public void ARightClickOnAPlateOpensItsMenu()
         {

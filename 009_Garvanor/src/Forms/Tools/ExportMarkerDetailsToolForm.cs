@@ -779,6 +779,7 @@ namespace Garvanor.Forms.Tools
       this.radioMarkerName.TabIndex = 1;
       this.radioMarkerName.Text = "Marker Name";
       this.radioMarkerName.UseVisualStyleBackColor = true;
+      this.radioMarkerName.CheckedChanged += new System.EventHandler(this.radioOptions_CheckedChanged);
       // 
       // radioAllNames
       // 
@@ -790,6 +791,7 @@ namespace Garvanor.Forms.Tools
       this.radioAllNames.TabStop = true;
       this.radioAllNames.Text = "All Marker Names";
       this.radioAllNames.UseVisualStyleBackColor = true;
+      this.radioAllNames.CheckedChanged += new System.EventHandler(this.radioOptions_CheckedChanged);
       // 
       // label3
       // 
