@@ -2054,11 +2054,11 @@ public class QuickSearchTreeEx : XtraUserControl, TorleNex.Grid.IQuickSearchCont
          treeList.ApplyFindFilter(searchText);
          if (string.IsNullOrEmpty(searchText))
          {
-            // An empty search makes every node visible again. Expansion states are left as the
-            // search left them.
+            // An empty search makes every node visible again, but a masked one. Expansion states
+            // are left as the search left them.
             using (this.PerformUpdate())
             {
-               this.treeList.NodesIterator.DoOperation(node => node.Visible = true);
+               this.treeList.NodesIterator.DoOperation(node => node.Visible = this.maskedNodes == null || this.maskedNodes.Count == 0 || !this.OnMaskNode(node));
             }
          }
          else

@@ -262,6 +262,26 @@ namespace Garvanor.Tests.Garvanor.Export
         }
 
         /// <summary>
+        /// A search typed in the column list and cleared again leaves the hidden key columns (Id,
+        /// Annot ID) out of the list, as they were before the search.
+        /// </summary>
+        [Fact]
+        public void TheColumnListKeepsItsHiddenColumnsOutAfterASearchIsCleared()
+        {
+            using (OpenOnTab("Genes", out var page))
+            {
+                Until(() => All(page).OfType<ExportOptionsControl>().Single().TotalRows > 0);
+                var search = All(page).OfType<global::TorleNex.Tree.QuickSearchTreeEx>().Single();
+                search.SearchText = "Spliced";
+                search.SearchText = "";
+                var shown = new List<string>();
+                All(page).OfType<DevExpress.XtraTreeList.TreeList>().Single().NodesIterator.DoOperation(n => { if (n.Visible) shown.Add(n.Text); });
+                Assert.DoesNotContain("Id", shown);
+                Assert.DoesNotContain("Annot ID", shown);
+            }
+        }
+
+        /// <summary>
         /// The markers' FLANKING sequence column, found once the form is open, makes FASTA one of
         /// the offered formats.
         /// </summary>
