@@ -222,7 +222,7 @@ namespace Garvanor.Forms
                     {
                         markerDetails.MergeMarkerDetails(
                             this.MarkerStore.PopulateMarkerDetails(markerDetails,
-                                MarkerLoadInfo.BasicDetails | MarkerLoadInfo.MarkerQualifiers));
+                                MarkerLoadInfo.BasicDetails | MarkerLoadInfo.MarkerQualifiers | MarkerLoadInfo.MarkerNames));
 
                         // populate mapset name and organism when this is called
                         // from search or elsewhere

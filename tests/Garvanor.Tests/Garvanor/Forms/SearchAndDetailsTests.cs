@@ -210,6 +210,19 @@ namespace Garvanor.Tests.Garvanor.Forms
             }
         }
 
+        /// <summary>A marker hit's details name all the marker's names (db/seed.sql: At_snp_101 and its alias AT-SNP-101).</summary>
+        [Fact]
+        public void AMarkerHitsDetailsNameItsAliasToo()
+        {
+            using (var form = OpenSearch(0))
+            {
+                var view = Field<MarkerSearchControl>(form, "markerQtlSearchControl");
+                Search(view, "At_snp_101");
+                using (var details = ClickLink<MarkerDetailsForm>(view, "DisplayName"))
+                    WaitFor(() => Text(details, "textBoxNames").Contains("AT-SNP-101"), () => Text(details, "textBoxNames"));
+            }
+        }
+
         /// <summary>The Map Set tab's Search lists the map set of the name typed, with its organism.</summary>
         [Fact]
         public void TheMapSetTabsSearchListsTheMapSetWithItsOrganism()
