@@ -131,10 +131,11 @@ namespace Garvanor.Forms
             labelTotalSeqLength.Visible = isPhysical;
             textBoxTotalSeqLength.Visible = isPhysical;
 
-            // Example: 12 chromosome maps out of 48 gives "25.000%"; an empty set gives an empty
-            // box instead of dividing by zero.
-            textBoxChromPerc.Text = result.MapsCount > 0
-                ? $"{result.ChromosomeMapsCount * 100.0 / result.MapsCount:N3}%"
+            // The share of the sequence length in chromosome maps. Example: 3,000 bp of chromosomes
+            // out of 4,000 bp gives "75.000%"; no length gives an empty box instead of dividing by
+            // zero.
+            textBoxChromPerc.Text = result.MapsLength > 0
+                ? $"{result.ChromosomeMapsLength * 100.0 / result.MapsLength:N3}%"
                 : string.Empty;
             textBoxChromCount.Text = $"{result.ChromosomeMapsCount:N0}";
 

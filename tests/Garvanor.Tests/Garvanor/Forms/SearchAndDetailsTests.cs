@@ -223,6 +223,41 @@ namespace Garvanor.Tests.Garvanor.Forms
             }
         }
 
+        /// <summary>
+        /// A map set's Properties give the share of its sequence assembled into chromosomes: a
+        /// map set of a 3,000 bp chromosome and a 1,000 bp scaffold (kept inactive) has 75% of it.
+        /// </summary>
+        [Fact]
+        public void AMapSetsPropertiesGiveTheShareOfItsSequenceInChromosomes()
+        {
+            using (var conn = Hades.Get<global::Qualara.Db.Factory.IQualaraDbFactory>().OpenConnection(false))
+            {
+                var ids = new object[] { "ms", 9900L, "chrom", 9901L, "scaffold", 9902L };
+                conn.Db.BeginTransaction();
+                conn.Db.DmlB("insert into map_set (map_set_id, map_type, display_name, organism_id, distance_unit, run_id, is_active) values (:ms, 'Physical', 'share', 1, 'bp', 1, 0)", ids);
+                conn.Db.DmlB("insert into genome_dna (genome_dna_id, organism_id, seq_len, chromosome_id) values (:chrom, 1, 3000, 1), (:scaffold, 1, 1000, null)", ids);
+                conn.Db.DmlB("insert into mk_map (map_id, map_set_id, map_name, start_pos, end_pos, genome_dna_id) values (:chrom, :ms, 'c', 1, 3000, :chrom), (:scaffold, :ms, 's', 1, 1000, :scaffold)", ids);
+                conn.Db.Commit();
+                try
+                {
+                    using (var form = new MapSetPropertiesForm(new NumId(9900L), "share"))
+                    {
+                        form.Show(window);
+                        WaitFor(() => Text(form, "textBoxChromPerc") != "");
+                        Assert.Equal($"{75.0:N3}%", Text(form, "textBoxChromPerc"));
+                    }
+                }
+                finally
+                {
+                    conn.Db.BeginTransaction();
+                    conn.Db.DmlB("delete from mk_map where map_set_id = :ms", ids);
+                    conn.Db.DmlB("delete from genome_dna where genome_dna_id in (:chrom, :scaffold)", ids);
+                    conn.Db.DmlB("delete from map_set where map_set_id = :ms", ids);
+                    conn.Db.Commit();
+                }
+            }
+        }
+
         /// <summary>The Map Set tab's Search lists the map set of the name typed, with its organism.</summary>
         [Fact]
         public void TheMapSetTabsSearchListsTheMapSetWithItsOrganism()
