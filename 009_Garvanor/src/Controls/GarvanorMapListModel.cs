@@ -208,7 +208,7 @@ namespace Garvanor.Controls
                 IsValid = true
             };
 
-            // Hits built here carry a null accession, because null is passed through to every hit.
+            // Hits built here carry their map's own accession, because null is passed for every hit.
             var list = ToMapSearchHits(SearchMetadataDao.SearchMaps(null, null, arg.Keyword, arg.MapSetId, false), null);
 
             return new SearchResult
@@ -298,8 +298,7 @@ namespace Garvanor.Controls
         }
 
         /// <summary>
-        /// Each hit gets the accession argument, not the map's own value, so a null argument gives
-        /// null on all hits.
+        /// Each hit gets the accession argument, or the map's own where the argument is null.
         /// </summary>
         private IList ToMapSearchHits([CanBeNull] IEnumerable<MapGridViewItem> foundMaps, string mapSetAccession)
         {
@@ -314,7 +313,7 @@ namespace Garvanor.Controls
                 MapName = map.MapName,
                 MapSetId = map.MapSetId,
                 MapSetName = map.MapSetName,
-                MapSetAccession = mapSetAccession,
+                MapSetAccession = mapSetAccession ?? map.MapSetAccession,
                 DistanceUnit = map.DistanceUnit,
                 MapLength = map.LengthValue
             }).Cast<SearchHit>().ToList();

@@ -825,6 +825,18 @@ namespace Garvanor.Tests.Garvanor.Forms
                 }
         }
 
+        /// <summary>The map list's search opens the search form's Map tab with its maps and their map set's accession.</summary>
+        [Fact]
+        public void TheMapListsSearchListsItsMapsWithTheirMapSetsAccession()
+        {
+            string[] accessions = null;
+            WhenShown(f => f is SearchForm, f => accessions = Field<QuickSearchGridEx>(Field<MapSearchControl>(f, "mapSearchControl1"), "grid")
+                .GetDisplayedItems<global::NorveRel.Tree.MapGridViewItem>().Select(m => m.MapName + " " + m.MapSetAccession).ToArray());
+            window.MapListModel.SearchMaps(new NumId(1L), "*chr*");
+            WaitFor(() => accessions != null);
+            Assert.Equal(new[] { "chr1 AT-SEED-1", "chr2 AT-SEED-1" }, accessions.OrderBy(a => a));
+        }
+
         /// <summary>The Map tab opens on one of its searches: an ID typed and searched lists its map (db/seed.sql: genome DNA 3 is A01).</summary>
         [Fact]
         public void TheMapTabsSearchOfATypedIdListsItsMap()
