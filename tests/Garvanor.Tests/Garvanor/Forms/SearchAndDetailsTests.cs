@@ -210,6 +210,54 @@ namespace Garvanor.Tests.Garvanor.Forms
             }
         }
 
+        /// <summary>A marker hit's details name all the marker's names (db/seed.sql: At_snp_101 and its alias AT-SNP-101).</summary>
+        [Fact]
+        public void AMarkerHitsDetailsNameItsAliasToo()
+        {
+            using (var form = OpenSearch(0))
+            {
+                var view = Field<MarkerSearchControl>(form, "markerQtlSearchControl");
+                Search(view, "At_snp_101");
+                using (var details = ClickLink<MarkerDetailsForm>(view, "DisplayName"))
+                    WaitFor(() => Text(details, "textBoxNames").Contains("AT-SNP-101"), () => Text(details, "textBoxNames"));
+            }
+        }
+
+        /// <summary>
+        /// A map set's Properties give the share of its sequence assembled into chromosomes: a
+        /// map set of a 3,000 bp chromosome and a 1,000 bp scaffold (kept inactive) has 75% of it.
+        /// </summary>
+        [Fact]
+        public void AMapSetsPropertiesGiveTheShareOfItsSequenceInChromosomes()
+        {
+            using (var conn = Hades.Get<global::Qualara.Db.Factory.IQualaraDbFactory>().OpenConnection(false))
+            {
+                var ids = new object[] { "ms", 9900L, "chrom", 9901L, "scaffold", 9902L };
+                conn.Db.BeginTransaction();
+                conn.Db.DmlB("insert into map_set (map_set_id, map_type, display_name, organism_id, distance_unit, run_id, is_active) values (:ms, 'Physical', 'share', 1, 'bp', 1, 0)", ids);
+                conn.Db.DmlB("insert into genome_dna (genome_dna_id, organism_id, seq_len, chromosome_id) values (:chrom, 1, 3000, 1), (:scaffold, 1, 1000, null)", ids);
+                conn.Db.DmlB("insert into mk_map (map_id, map_set_id, map_name, start_pos, end_pos, genome_dna_id) values (:chrom, :ms, 'c', 1, 3000, :chrom), (:scaffold, :ms, 's', 1, 1000, :scaffold)", ids);
+                conn.Db.Commit();
+                try
+                {
+                    using (var form = new MapSetPropertiesForm(new NumId(9900L), "share"))
+                    {
+                        form.Show(window);
+                        WaitFor(() => Text(form, "textBoxChromPerc") != "");
+                        Assert.Equal($"{75.0:N3}%", Text(form, "textBoxChromPerc"));
+                    }
+                }
+                finally
+                {
+                    conn.Db.BeginTransaction();
+                    conn.Db.DmlB("delete from mk_map where map_set_id = :ms", ids);
+                    conn.Db.DmlB("delete from genome_dna where genome_dna_id in (:chrom, :scaffold)", ids);
+                    conn.Db.DmlB("delete from map_set where map_set_id = :ms", ids);
+                    conn.Db.Commit();
+                }
+            }
+        }
+
         /// <summary>The Map Set tab's Search lists the map set of the name typed, with its organism.</summary>
         [Fact]
         public void TheMapSetTabsSearchListsTheMapSetWithItsOrganism()
@@ -775,6 +823,18 @@ namespace Garvanor.Tests.Garvanor.Forms
                     // its Close keeps the choices for the next time
                     form.Close();
                 }
+        }
+
+        /// <summary>The map list's search opens the search form's Map tab with its maps and their map set's accession.</summary>
+        [Fact]
+        public void TheMapListsSearchListsItsMapsWithTheirMapSetsAccession()
+        {
+            string[] accessions = null;
+            WhenShown(f => f is SearchForm, f => accessions = Field<QuickSearchGridEx>(Field<MapSearchControl>(f, "mapSearchControl1"), "grid")
+                .GetDisplayedItems<global::NorveRel.Tree.MapGridViewItem>().Select(m => m.MapName + " " + m.MapSetAccession).ToArray());
+            window.MapListModel.SearchMaps(new NumId(1L), "*chr*");
+            WaitFor(() => accessions != null);
+            Assert.Equal(new[] { "chr1 AT-SEED-1", "chr2 AT-SEED-1" }, accessions.OrderBy(a => a));
         }
 
         /// <summary>The Map tab opens on one of its searches: an ID typed and searched lists its map (db/seed.sql: genome DNA 3 is A01).</summary>
