@@ -2231,7 +2231,7 @@ namespace Garvanor.Controls
 			if (e.Button != MouseButtons.Right)
 				return;
 			plateUnderMouse = GetDisplayedPlates().FirstOrDefault(p => p.ScreenRect.Contains(e.Location));
-			trackUnderMouse = plateUnderMouse?.GetTracks().FirstOrDefault(t => t.ScreenRect.Contains(e.Location));
+			trackUnderMouse = plateUnderMouse?.GetTracks().FirstOrDefault(t => t.IsVisible && t.ScreenRect.Contains(e.Location));
 			plateUnderMouse?.CrsContextMenu.ShowContextMenu(trackUnderMouse, this, e.X, e.Y);
 		}
 
