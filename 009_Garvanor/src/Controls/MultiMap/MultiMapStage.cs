@@ -1963,7 +1963,8 @@ namespace Garvanor.Controls.MultiMap
 
         private void ShowPopupMenu(Point location)
         {
-
+            // the check items' changes below are this line's own state, not a choice for the last menu's line
+            lineUnderMenu = null;
             barCheckShowName.Checked = lineUnderMouse.ShowName;
             barCheckInvert.Checked = lineUnderMouse.IsInverted;
             barButtonAlignFeature.Visibility = lineUnderMouse != null && featureUnderMouse != null ?
