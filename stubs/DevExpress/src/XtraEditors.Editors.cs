@@ -761,6 +761,8 @@ namespace DevExpress.XtraEditors
             properties.OwnerEdit = this;
             properties.PropertiesChanged += (s, e) => ApplyProperties();
             ApplyProperties();
+            // Mono's TrackBar raises ValueChanged without calling OnValueChanged
+            ValueChanged += (s, e) => OnTrackBarValueChanged();
         }
 
         protected virtual RepositoryItem CreateRepositoryItem() => new RepositoryItemTrackBar();
@@ -796,9 +798,8 @@ namespace DevExpress.XtraEditors
             AutoSize = properties.AutoSize;
         }
 
-        protected override void OnValueChanged(EventArgs e)
+        private void OnTrackBarValueChanged()
         {
-            base.OnValueChanged(e);
             if (base.Value >= properties.Minimum && base.Value <= properties.Maximum) requested = base.Value;
             EditValueChanged?.Invoke(this, EventArgs.Empty);
             properties.RaiseEditValueChanged(this, EventArgs.Empty);

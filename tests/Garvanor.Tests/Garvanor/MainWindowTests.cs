@@ -564,6 +564,19 @@ namespace Garvanor.Tests.Garvanor
             });
         }
 
+        /// <summary>The Multi Map tab's Collinearity slider sets the multi-map stage's slope sensitivity (-50..50 as -1..1).</summary>
+        [Fact]
+        public void TheMultiMapCollinearitySliderSetsTheStagesSlopeSensitivity()
+        {
+            window.On(() =>
+            {
+                var slope = WindowSteps.Field<DevExpress.XtraEditors.TrackBarControl>(Find<HeaderControl>("multiMapHeader"), "trackBarSlope");
+                slope.Value = 25;
+                try { Assert.Equal(0.5, form.MultiMapStage.ConnectorSlopeSensitivity, 3); }
+                finally { slope.Value = 0; }
+            });
+        }
+
         [Fact]
         public void TheMainMenuOpensTheSearchExportMarkerDetailsAndAboutAndListsTheBookmarks()
         {
