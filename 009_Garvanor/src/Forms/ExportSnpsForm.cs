@@ -469,10 +469,10 @@ namespace Garvanor.Forms
                     var refRtfs = alleleRtf.Split(new string[] { REF_COLOR }, StringSplitOptions.None);
                     for (int i = 0; i < refRtfs.Length; i++)
                     {
-                        // RemoveEmptyEntries keeps zero-length pieces from advancing the offset.
-                        // The split-off code strings themselves are not in the plain text, so only
-                        // piece lengths are added.
-                        var unRefRtfs = refRtfs[i].Split(new string[] { ANTIREF_COLOR }, StringSplitOptions.RemoveEmptyEntries);
+                        // Empty pieces are kept, so a piece after an anti-reference code has j>0
+                        // (PaintSnp starts each allele with a code). The split-off code strings
+                        // themselves are not in the plain text, so only piece lengths are added.
+                        var unRefRtfs = refRtfs[i].Split(new string[] { ANTIREF_COLOR }, StringSplitOptions.None);
                         for (int j = 0; j < unRefRtfs.Length; j++)
                         {
                             XLColor xlColor = COMMON_XLCOLOR;
@@ -501,7 +501,8 @@ namespace Garvanor.Forms
                             }
 
                             var substringLen = unRefRtfs[j].Length;
-                            cell.RichText.Substring(totalLength, substringLen).SetFontColor(xlColor);
+                            if (substringLen > 0)
+                                cell.RichText.Substring(totalLength, substringLen).SetFontColor(xlColor);
                             totalLength += substringLen;
                         }
                     }
