@@ -772,7 +772,7 @@ namespace Garvanor.Controls.Search
                 return;
             }
 
-            var testItem = new ShowMapInfo(new MapItem(hit.MapId.Value, hit.MapName) {MapSet = new MapSetItem() {MapSetId = (hit.MapSetId ?? NumId.INVALID_ID), DisplayName = hit.DisplayName, DistanceUnit = hit.DistanceUnit}})
+            var testItem = new ShowMapInfo(new MapItem(hit.MapId.Value, hit.MapName) {MapSet = new MapSetItem() {MapSetId = (hit.MapSetId ?? NumId.INVALID_ID), DisplayName = hit.MapSetName, DistanceUnit = hit.DistanceUnit}})
                 {
                     QtlsToShow = new List<NumId> {hit.Id}
 				};

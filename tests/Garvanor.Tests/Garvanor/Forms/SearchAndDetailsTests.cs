@@ -655,6 +655,23 @@ namespace Garvanor.Tests.Garvanor.Forms
             }
         }
 
+        /// <summary>A QTL hit's Display shows its map under its map set's name, not the QTL's, from the start.</summary>
+        [Fact]
+        public void AQtlHitsDisplayNamesItsMapByItsMapSet()
+        {
+            using (var form = OpenSearch(2))
+            {
+                var view = Field<QtlSearchTabControl>(form, "qtlSearchTabControl");
+                typeof(QtlSearchTabControl).GetProperty("MapStage", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(view, new StageBehindTheCheck());
+                Search(view, "qPH1.1");
+                var rows = All(Field<QuickSearchGridEx>(view, "grid")).OfType<DataGridView>().First();
+                rows.CurrentCell = rows.Rows[0].Cells.Cast<DataGridViewCell>().First(c => c.Visible);
+                Field<SimpleButton>(view, "buttonDisplay").PerformClick();
+                // the plate as ShowMap adds it, before its load comes back on this thread
+                Assert.Equal("Arabidopsis genome / chr1", MainForm.MapStage.GetDisplayedPlates().Single().FullName);
+            }
+        }
+
         /// <summary>
         /// The gene details' Orthologs tab: Display Annotation shows the ortholog's map zoomed to
         /// it, as a gene hit's Display does (db/seed.sql: AtGH1's ortholog on A01 at 600-1500).
