@@ -416,8 +416,8 @@ order by mt.type_name
 		{
 			if ( zoomRange != null )
 			{
-				hit.Start = zoomRange.Start;
-				hit.End = zoomRange.End;
+				hit.Start = ( (double?) zoomRange.Start ).ToZeroBased( hit.DistanceUnit );
+				hit.End = ( (double?) zoomRange.End ).ToZeroBased( hit.DistanceUnit );
 			}
 		}
 

@@ -96,6 +96,21 @@ namespace Garvanor.Tests.Garvanor.Launch
             Assert.Equal("0123abcd", bookmarkId);
         }
 
+        /// <summary>A start-up from/to is read as the ruler reads (1-based), as the search's other hits are.</summary>
+        [Fact]
+        public void AStartUpFromAndToZoomToTheRulersPositions()
+        {
+            MainWindowFixture.BehindTheChecks();
+            CrsDbSearchDao.SearchHandlers = null;
+            var dao = new CrsDbSearchDao { QualaraDbFactory = factory };
+            var query = new Handler().Parse("map_name=chr1&from=420&to=2000", out _);
+            Assert.True(SearchUtils.Validate(query));
+            var hit = (MapSearchHit)Assert.Single(dao.ExecuteSearch(query).Hits);
+            // the marker At_snp_101, at 420 bp on the ruler, is held at 419
+            Assert.Equal(419d, hit.Start);
+            Assert.Equal(1999d, hit.End);
+        }
+
         /// <summary>
         /// Two launches of Garvanor itself under Mono, beside the test host (another Mono program
         /// with Garvanor loaded): the first goes on with its start (to the demo check, which holds
