@@ -359,8 +359,8 @@ namespace NorveRel.Snp
         }
 
         /// <summary>
-        /// Detaches the parser, so the record is no longer busy. With an exception, the message
-        /// becomes "ERROR: " plus its text; without one, it is "ERROR".
+        /// Detaches the parser and ends the progress, so the record is no longer busy. With an
+        /// exception, the message becomes "ERROR: " plus its text; without one, it is "ERROR".
         /// </summary>
         public bool MarkError(VcfMetaRecord vcfMeta, Exception exception) {
             using (rwLock.AcquireWrite("VcfMetadataCache.MarkError")) {
@@ -369,6 +369,7 @@ namespace NorveRel.Snp
 
 				item.Dirty = true;
                 item.Parser = null;
+                item.VcfMeta.Progress = null;
                 if (exception != null)
                 {
                     item.VcfMeta.Exception = exception;

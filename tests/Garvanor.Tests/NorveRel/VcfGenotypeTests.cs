@@ -211,6 +211,41 @@ namespace Garvanor.Tests.NorveRel
             }
         }
 
+        /// <summary>
+        /// A VCF that fails part way through its indexing ends its progress with the error, so the
+        /// VCF form's contigs do not stay "Working..." beside it.
+        /// </summary>
+        [Fact]
+        public void AVcfThatFailsToParseEndsItsProgress()
+        {
+            var path = Path.Combine(Path.GetTempPath(), "fails-" + Guid.NewGuid().ToString("N") + ".vcf");
+            // past line 10000, where the tiler reports its progress, a line lacks a sample's column
+            File.WriteAllLines(path, File.ReadLines(VcfPath).Take(4).Concat(Enumerable.Range(1, 10000)
+                .Select(i => $"chr1\t{i}\t.\tA\tG\t50\tPASS\t.\tGT\t0/1\t1/1\t0/0")).Concat(new[] { "chr1\t20000\t.\tA\tG\t50\tPASS\t.\tGT\t0/1\t1/1" }));
+            var queue = new global::Qualara.Threading.QualaraTaskQueue(1);
+            var dao = new global::NorveRel.Ngs.VcfNgsDao { Queue = queue, FileBucket = queue.CreateBucket(1, "File", null), SQLiteDatabaseFactory = new global::NorveRel.SQLite.SQLiteDatabaseFactory() };
+            VcfMetaRecord failed = null;
+            var done = new System.Threading.ManualResetEventSlim();
+            dao.VcfsChanged += (s, e) =>
+            {
+                failed = e.Vcfs.Select(u => u.VcfMetaRecord).FirstOrDefault(r => r.FileKey == path && r.Exception != null);
+                if (failed != null)
+                    done.Set();
+            };
+            try
+            {
+                Assert.True(dao.AddVcfRecord(path));
+                Assert.True(done.Wait(TimeSpan.FromSeconds(60)));
+                Assert.Null(failed.Progress);
+            }
+            finally
+            {
+                queue.Cancel();
+                queue.Dispose();
+                File.Delete(path);
+            }
+        }
+
         [Fact]
         public void NotAVcfFile_OrNoSampleColumns_IsRejected()
         {
