@@ -1121,8 +1121,8 @@ namespace DevExpress.XtraEditors
     /// the size of the fixed panel (Panel1 unless FixedPanel is Panel2), applied once the control has room.</summary>
     public class SplitContainerControl : SplitContainer
     {
-        private readonly SplitGroupPanel panel1 = new SplitGroupPanel { Dock = DockStyle.Fill };
-        private readonly SplitGroupPanel panel2 = new SplitGroupPanel { Dock = DockStyle.Fill };
+        private readonly SplitGroupPanel panel1 = new SplitGroupPanel { Name = "Panel1", Dock = DockStyle.Fill };
+        private readonly SplitGroupPanel panel2 = new SplitGroupPanel { Name = "Panel2", Dock = DockStyle.Fill };
 
         public new SplitGroupPanel Panel1 => panel1;
         public new SplitGroupPanel Panel2 => panel2;
@@ -1139,6 +1139,8 @@ namespace DevExpress.XtraEditors
             Orientation = Orientation.Vertical;
             base.FixedPanel = System.Windows.Forms.FixedPanel.Panel1;
             SplitterMoved += OnMoved;
+            base.Panel1.Name = "Panel1";
+            base.Panel2.Name = "Panel2";
             base.Panel1.Controls.Add(panel1);
             base.Panel2.Controls.Add(panel2);
         }

@@ -332,6 +332,39 @@ namespace Garvanor.Tests.Garvanor.Export
         }
 
         /// <summary>
+        /// The FASTA options dialog keeps its state when it closes: a prefix set there comes back
+        /// when the dialog is opened from a new export form.
+        /// </summary>
+        [Fact]
+        public void TheFastaPrefixSetComesBackInANewExportFormsOptions()
+        {
+            string prefix = null, seen = null;
+            foreach (var set in new[] { "pre-" + Guid.NewGuid(), null })
+                using (OpenOnTab("Genes", out var page))
+                {
+                    var options = All(page).OfType<ExportOptionsControl>().Single();
+                    Until(() => options.TotalRows > 0);
+                    All(page).OfType<DevExpress.XtraTreeList.TreeList>().Single().NodesIterator.DoOperation(n => { if (n.Text == "Unspliced Sequence") ((TreeNode)n).Checked = true; });
+                    var formats = (DevExpress.XtraEditors.MRUEdit)Field(options, "mruEditFileFormat");
+                    formats.EditValue = formats.Properties.Items.Cast<object>().Single(f => f.ToString() == "FASTA (fasta)");
+                    var timer = new Timer { Interval = 100 };
+                    timer.Tick += (s, e) =>
+                    {
+                        var dialog = Application.OpenForms.OfType<global::LandaNor.ExportEngine.UI.Forms.ExportFileOptionsForm>().FirstOrDefault();
+                        if (dialog == null || !dialog.Visible) return;
+                        timer.Stop();
+                        var fasta = All(dialog).OfType<FastaExportFileOptionsControl>().Single();
+                        if (set != null) fasta.Prefix = prefix = set; else seen = fasta.Prefix;
+                        dialog.Close();
+                    };
+                    timer.Start();
+                    ((DevExpress.XtraEditors.SimpleButton)Field(options, "buttonOptions")).PerformClick();
+                    timer.Dispose();
+                }
+            Assert.Equal(prefix, seen);
+        }
+
+        /// <summary>
         /// A list of marker names (as the export form's identifier list takes them): the found
         /// markers' rows are read by their ids and written to the file.
         /// </summary>
