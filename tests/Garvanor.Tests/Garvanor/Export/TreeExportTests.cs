@@ -307,24 +307,11 @@ namespace Garvanor.Tests.Garvanor.Export
         {
             using (OpenOnTab("Genes", out var page))
             {
-                var options = All(page).OfType<ExportOptionsControl>().Single();
-                Until(() => options.TotalRows > 0);
-                All(page).OfType<DevExpress.XtraTreeList.TreeList>().Single().NodesIterator.DoOperation(n => { if (n.Text == "Unspliced Sequence") ((TreeNode)n).Checked = true; });
-                var formats = (DevExpress.XtraEditors.MRUEdit)Field(options, "mruEditFileFormat");
-                formats.EditValue = formats.Properties.Items.Cast<object>().Single(f => f.ToString() == "FASTA (fasta)");
-                var timer = new Timer { Interval = 100 };
-                timer.Tick += (s, e) =>
+                var options = OnFastaOptions(page, (dialog, fasta) =>
                 {
-                    var dialog = Application.OpenForms.OfType<global::LandaNor.ExportEngine.UI.Forms.ExportFileOptionsForm>().FirstOrDefault();
-                    if (dialog == null || !dialog.Visible) return;
-                    timer.Stop();
-                    var fasta = All(dialog).OfType<FastaExportFileOptionsControl>().Single();
                     fasta.SelectedHeaderColumns = fasta.AvailableHeaderColumns.Take(1).ToList();
                     ((DevExpress.XtraEditors.SimpleButton)Field(dialog, "buttonOk")).PerformClick();
-                };
-                timer.Start();
-                ((DevExpress.XtraEditors.SimpleButton)Field(options, "buttonOptions")).PerformClick();
-                timer.Dispose();
+                });
                 var rows = (DevExpress.XtraEditors.MRUEdit)Field(options, "mruEditRowsToExport");
                 rows.EditValue = rows.Properties.Items.Cast<object>().Single(r => r.ToString() == "Preview Rows");
                 Assert.Single(Assert.IsType<global::NorveRel.Export.FastaExportFileOptions>(options.SelectedExportFileOptions).HeaderColumns);
@@ -341,27 +328,37 @@ namespace Garvanor.Tests.Garvanor.Export
             string prefix = null, seen = null;
             foreach (var set in new[] { "pre-" + Guid.NewGuid(), null })
                 using (OpenOnTab("Genes", out var page))
-                {
-                    var options = All(page).OfType<ExportOptionsControl>().Single();
-                    Until(() => options.TotalRows > 0);
-                    All(page).OfType<DevExpress.XtraTreeList.TreeList>().Single().NodesIterator.DoOperation(n => { if (n.Text == "Unspliced Sequence") ((TreeNode)n).Checked = true; });
-                    var formats = (DevExpress.XtraEditors.MRUEdit)Field(options, "mruEditFileFormat");
-                    formats.EditValue = formats.Properties.Items.Cast<object>().Single(f => f.ToString() == "FASTA (fasta)");
-                    var timer = new Timer { Interval = 100 };
-                    timer.Tick += (s, e) =>
+                    OnFastaOptions(page, (dialog, fasta) =>
                     {
-                        var dialog = Application.OpenForms.OfType<global::LandaNor.ExportEngine.UI.Forms.ExportFileOptionsForm>().FirstOrDefault();
-                        if (dialog == null || !dialog.Visible) return;
-                        timer.Stop();
-                        var fasta = All(dialog).OfType<FastaExportFileOptionsControl>().Single();
                         if (set != null) fasta.Prefix = prefix = set; else seen = fasta.Prefix;
                         dialog.Close();
-                    };
-                    timer.Start();
-                    ((DevExpress.XtraEditors.SimpleButton)Field(options, "buttonOptions")).PerformClick();
-                    timer.Dispose();
-                }
+                    });
             Assert.Equal(prefix, seen);
+        }
+
+        /// <summary>
+        /// The Genes tab's Unspliced Sequence ticked and FASTA picked, then its Options dialog
+        /// opened: act gets the dialog and its FASTA options, and must close the dialog.
+        /// </summary>
+        static ExportOptionsControl OnFastaOptions(XtraTabPage page, Action<Form, FastaExportFileOptionsControl> act)
+        {
+            var options = All(page).OfType<ExportOptionsControl>().Single();
+            Until(() => options.TotalRows > 0);
+            All(page).OfType<DevExpress.XtraTreeList.TreeList>().Single().NodesIterator.DoOperation(n => { if (n.Text == "Unspliced Sequence") ((TreeNode)n).Checked = true; });
+            var formats = (DevExpress.XtraEditors.MRUEdit)Field(options, "mruEditFileFormat");
+            formats.EditValue = formats.Properties.Items.Cast<object>().Single(f => f.ToString() == "FASTA (fasta)");
+            var timer = new Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                var dialog = Application.OpenForms.OfType<global::LandaNor.ExportEngine.UI.Forms.ExportFileOptionsForm>().FirstOrDefault();
+                if (dialog == null || !dialog.Visible) return;
+                timer.Stop();
+                act(dialog, All(dialog).OfType<FastaExportFileOptionsControl>().Single());
+            };
+            timer.Start();
+            ((DevExpress.XtraEditors.SimpleButton)Field(options, "buttonOptions")).PerformClick();
+            timer.Dispose();
+            return options;
         }
 
         /// <summary>
