@@ -791,8 +791,7 @@ namespace DevExpress.XtraGrid.Views.Base
         public object GetRow(int rowHandle) => GetListRow(GetDataSourceRowIndex(rowHandle));
         public object GetRowCellValue(int rowHandle, GridColumn column) => GetListSourceRowCellValue(GetDataSourceRowIndex(rowHandle), column);
         public object GetRowCellValue(int rowHandle, string fieldName) => GetListSourceRowCellValue(GetDataSourceRowIndex(rowHandle), fieldName);
-        public string GetRowCellDisplayText(int rowHandle, GridColumn column) => GetCellEdit(rowHandle, column) is RepositoryItem edit && !(edit is RepositoryItemCheckEdit)
-            ? edit.GetDisplayText(GetRowCellValue(rowHandle, column)) : GetDisplayText(column, GetRowCellValue(rowHandle, column));
+        public string GetRowCellDisplayText(int rowHandle, GridColumn column) => GetDisplayText(column, GetCellEdit(rowHandle, column), GetRowCellValue(rowHandle, column));
         public string GetRowCellDisplayText(int rowHandle, string fieldName) => GetRowCellDisplayText(rowHandle, Columns[fieldName]);
         public bool IsDataRow(int rowHandle) => rowHandle >= 0 && rowHandle < order.Length;
         public int GetVisibleIndex(int rowHandle) => IsDataRow(rowHandle) ? rowHandle : -1;
@@ -819,6 +818,10 @@ namespace DevExpress.XtraGrid.Views.Base
             if (column.ColumnEdit != null && !(column.ColumnEdit is RepositoryItemCheckEdit)) return column.ColumnEdit.GetDisplayText(value);
             return column.DisplayFormat.GetDisplayText(value);
         }
+
+        /// <summary>The text a cell shows through the editor it shows (edit), else as GetDisplayText gives it.</summary>
+        private string GetDisplayText(GridColumn column, RepositoryItem edit, object value) =>
+            edit != null && !(edit is RepositoryItemCheckEdit) ? edit.GetDisplayText(value) : GetDisplayText(column, value);
 
         public int FocusedRowHandle
         {
@@ -1062,7 +1065,7 @@ namespace DevExpress.XtraGrid.Views.Base
             var column = grid.Columns[e.ColumnIndex].Tag as GridColumn;
             if (!(grid.Columns[e.ColumnIndex] is DataGridViewTextBoxColumn)) return;
             var edit = GetCellEdit(e.RowIndex, column);
-            e.Value = edit != null && !(edit is RepositoryItemCheckEdit) ? edit.GetDisplayText(e.Value) : GetDisplayText(column, e.Value);
+            e.Value = GetDisplayText(column, edit, e.Value);
             if (edit is RepositoryItemHyperLinkEdit link) e.CellStyle.ForeColor = link.LinkColor.IsEmpty ? Color.Blue : link.LinkColor;
             e.FormattingApplied = true;
         }
