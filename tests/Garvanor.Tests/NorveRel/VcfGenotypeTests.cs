@@ -246,6 +246,25 @@ namespace Garvanor.Tests.NorveRel
             }
         }
 
+        /// <summary>
+        /// A call naming an allele past the line's ALTs stops the tiling with the allele index's
+        /// error, not one from the clean-up that names the line's contig.
+        /// </summary>
+        [Fact]
+        public void AnAlleleNumberPastTheAlts_StopsTilingWithItsOwnError()
+        {
+            var path = Path.Combine(Path.GetTempPath(), "allele-" + Guid.NewGuid().ToString("N") + ".vcf");
+            File.WriteAllText(path, string.Join("\n", File.ReadLines(VcfPath).Take(3)) + "\n#CHROM\tPOS\tID\tREF\tALT\tQUAL\tFILTER\tINFO\tFORMAT\tS1\nchr1\t100\t.\tA\tG\t50\tPASS\t.\tGT\t0/2\n");
+            try
+            {
+                Assert.Throws<ArgumentOutOfRangeException>(() => Tile(path, out _));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
         [Fact]
         public void NotAVcfFile_OrNoSampleColumns_IsRejected()
         {

@@ -2764,7 +2764,7 @@ public IList<string> AllSampleNames => AllSampleIndexes.Keys.Select(s => s.ToStr
 
 		private ByteString GetChromName(int idx)
 		{
-			return ChromOrderNos.First(c => c.Value == idx).Key; 
+			return AllChromOrderNos.First(c => c.Value == idx).Key; 
 		}
 
 		/// <summary>
