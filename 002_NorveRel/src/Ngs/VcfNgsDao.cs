@@ -698,7 +698,7 @@ where
 					block = tiler.ReadTileBlockToMemory(chromNo, sampleNo, tileNo, false, TileBlockType.Snp);
 					isCensored = true;
 				}
-				int snpCount = tiler.GetTileSnpCount(chromNo, sampleNo, tileStart >= 0 ? tileStart : tileNo);
+				int snpCount = tiler.GetTileSnpCount(chromNo, sampleNo, tileNo);
 				var tile = new SnpTile(header, block, false)
 				{
 					DnaLibraryId = new NumId(dnaLibId),
