@@ -616,17 +616,16 @@ namespace Dao.Ngs
                         var tileCurrentNo = reader.ReadUInt16();
                         var tileSum = reader.ReadInt32();
                         var tileMax = reader.ReadInt32();
-                        // A tileNo of -1 adds up every tile, and the max returned is then the
-                        // total of the per-tile maxima. A tile number that is not present yields
-                        // (0, 0).
+                        // A tileNo of -1 gives the largest sum and the largest max of all
+                        // tiles. A tile number that is not present yields (0, 0).
                         if (tileNo != -1)
                         {
                             if (tileNo != tileCurrentNo)
                                 continue;
                             return Tuple.Create(tileSum, tileMax);
                         }
-                        sum += tileSum;
-                        max += tileMax;
+                        sum = Math.Max(sum, tileSum);
+                        max = Math.Max(max, tileMax);
                     }
                     return Tuple.Create(sum, max);
                 }
