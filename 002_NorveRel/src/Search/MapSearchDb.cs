@@ -146,11 +146,9 @@ namespace NorveRel.Search
 
             var genomeDnaId = rs.GetNumIdNullable("genome_dna_id");
 
-            // The item is built from the raw start_pos and end_pos columns, not from the shifted
-            // start and end above.
             var result = new MapGridViewItem(rs.GetNumId("map_id"), rs.GetString("map_name"),
-                rs.GetNumId("map_set_id"), rs.GetString("display_name"), distanceUnit, (decimal) rs.GetDouble("start_pos"),
-                (decimal?) rs.GetDoubleNullable("end_pos"))
+                rs.GetNumId("map_set_id"), rs.GetString("display_name"), distanceUnit, (decimal) start,
+                (decimal?) end)
             {
                 GenomeDnaId = genomeDnaId ?? NumId.INVALID_ID,
                 MapSet =

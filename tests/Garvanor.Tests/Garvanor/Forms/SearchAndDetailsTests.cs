@@ -854,7 +854,11 @@ namespace Garvanor.Tests.Garvanor.Forms
             Assert.Equal(new[] { "chr1 AT-SEED-1", "chr2 AT-SEED-1" }, accessions.OrderBy(a => a));
         }
 
-        /// <summary>The Map tab opens on one of its searches: an ID typed and searched lists its map (db/seed.sql: genome DNA 3 is A01).</summary>
+        /// <summary>
+        /// The Map tab opens on one of its searches: an ID typed and searched lists its map
+        /// (db/seed.sql: genome DNA 3 is A01), which its Display shows over the map's own
+        /// coordinates, as the map-set tree's map has them.
+        /// </summary>
         [Fact]
         public void TheMapTabsSearchOfATypedIdListsItsMap()
         {
@@ -865,7 +869,15 @@ namespace Garvanor.Tests.Garvanor.Forms
                 Field<SimpleButton>(map, "buttonSearch").PerformClick();
                 var grid = Field<QuickSearchGridEx>(map, "grid");
                 WaitFor(() => (grid.Items as IList)?.Count > 0);
-                Assert.Equal("A01", Assert.IsType<global::NorveRel.Tree.MapGridViewItem>(Assert.Single((IList)grid.Items)).MapName);
+                var hit = Assert.IsType<global::NorveRel.Tree.MapGridViewItem>(Assert.Single((IList)grid.Items));
+                Assert.Equal("A01", hit.MapName);
+
+                // Display shows the map as MapSearchControl.DisplayMap hands it to ShowMap
+                new StageBehindTheCheck().ShowMap(new ShowMapInfo(hit));
+                Plate plate = null;
+                WaitFor(() => (plate = MainForm.MapStage.GetDisplayedPlates().SingleOrDefault()) != null && plate.IsLoaded);
+                IMapItem tree = Hades.Get<PropertyStore>().GetMapItem(new NumId(3L));
+                Assert.Equal((tree.Start, tree.End), ((double?)plate.Model.MinCoord, (double?)plate.Model.MaxCoord));
             }
         }
 
