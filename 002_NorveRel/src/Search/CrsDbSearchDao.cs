@@ -210,6 +210,7 @@ order by mt.type_name
 					MapSearchHit hit = new MapSearchHit
 					{
 						MapId = query.Ids[0],
+						DistanceUnit = this.SearchMapsById( query.Ids[0], SearchTopic.ID ).FirstOrDefault()?.DistanceUnit,
 					};
 					SetZoomRange( hit, query.ZoomRange );
 					return new List<MapSearchHit> { hit };

@@ -96,14 +96,19 @@ namespace Garvanor.Tests.Garvanor.Launch
             Assert.Equal("0123abcd", bookmarkId);
         }
 
-        /// <summary>A start-up from/to is read as the ruler reads (1-based), as the search's other hits are.</summary>
-        [Fact]
-        public void AStartUpFromAndToZoomToTheRulersPositions()
+        /// <summary>
+        /// A start-up from/to is read as the ruler reads (1-based), as the search's other hits are,
+        /// whether the map is given by name or by id.
+        /// </summary>
+        [Theory]
+        [InlineData("map_name=chr1&from=420&to=2000")]
+        [InlineData("map_id=1&from=420&to=2000")]
+        public void AStartUpFromAndToZoomToTheRulersPositions(string args)
         {
             MainWindowFixture.BehindTheChecks();
             CrsDbSearchDao.SearchHandlers = null;
             var dao = new CrsDbSearchDao { QualaraDbFactory = factory };
-            var query = new Handler().Parse("map_name=chr1&from=420&to=2000", out _);
+            var query = new Handler().Parse(args, out _);
             Assert.True(SearchUtils.Validate(query));
             var hit = (MapSearchHit)Assert.Single(dao.ExecuteSearch(query).Hits);
             // the marker At_snp_101, at 420 bp on the ruler, is held at 419
