@@ -851,13 +851,16 @@ namespace Qualara.Common
         }
 
         /// <summary>
-        /// The names of a control and its parents, outermost first, joined with dots.
+        /// The names of a control and its named parents, outermost first, joined with dots. An
+        /// unnamed control (a split container's panel) is left out: GuiState finds each name among
+        /// all the controls under the one before it.
         /// </summary>
         public static string FullyQualifiedControlName(Control control)
         {
             var names = new List<string>();
             for (var c = control; c != null; c = c.Parent)
-                names.Add(string.IsNullOrEmpty(c.Name) ? c.GetType().Name : c.Name);
+                if (!string.IsNullOrEmpty(c.Name))
+                    names.Add(c.Name);
             names.Reverse();
             return string.Join(".", names);
         }

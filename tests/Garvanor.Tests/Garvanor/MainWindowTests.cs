@@ -716,6 +716,37 @@ namespace Garvanor.Tests.Garvanor
             });
         }
 
+        /// <summary>
+        /// Export Marker Details keeps its FASTA header suffix (its options lie in split containers'
+        /// unnamed panels) for the next time it opens.
+        /// </summary>
+        [Fact]
+        public void ExportMarkerDetailsKeepsItsFastaSuffixForTheNextOpen()
+        {
+            window.On(() =>
+            {
+                using (var tool = new global::Garvanor.Forms.Tools.ExportMarkerDetailsToolForm())
+                {
+                    tool.Show(form);
+                    WindowSteps.Field<TextBox>(tool, "textBoxSuffix").Text = "_kept";
+                    tool.Close();
+                }
+                using (var tool = new global::Garvanor.Forms.Tools.ExportMarkerDetailsToolForm())
+                {
+                    tool.Show(form);
+                    try
+                    {
+                        Assert.Equal("_kept", WindowSteps.Field<TextBox>(tool, "textBoxSuffix").Text);
+                    }
+                    finally
+                    {
+                        WindowSteps.Field<TextBox>(tool, "textBoxSuffix").Text = "";
+                        tool.Close();
+                    }
+                }
+            });
+        }
+
         [Fact]
         public void ARightClickOnAPlateOpensItsMenu()
         {
