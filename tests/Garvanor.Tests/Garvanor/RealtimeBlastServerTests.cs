@@ -235,4 +235,20 @@ namespace Garvanor.Tests.Garvanor
             Assert.False(Field<object>(hits, "helper").GetType().GetProperty("IsEmpty").GetValue(Field<object>(hits, "helper")) is true);
         }
     }
+
+    /// <summary>
+    /// The results form's HSP properties of a hit on an annotation (a protein subject, whose
+    /// name gives the annotation id, as BlastUtils reads a protein report) show its Annot ID.
+    /// </summary>
+    public class BlastHspPropertiesTests
+    {
+        [Fact]
+        public void AnAnnotationHitsHspShowsItsAnnotId()
+        {
+            var hit = new RealTimeBlastHitResult { Hit = new global::NorveRel.Plate.BlastHit { Id = new NumId(-4) }, AnnotId = new NumId(5), GeneName = "AtGH1" };
+            var hsp = new BlastHspResult { Parent = hit, HspBase = new global::NorveRel.Plate.BlastHsp { Id = new NumId(-5), GenomeSpan = new Interval(0, 59), EValue = 1e-30 } };
+            using (var grid = new HspPropertyGridControl { DataSource = hsp })
+                Assert.Equal("5", Field<Control>(grid, "textBoxAnnotId").Text);
+        }
+    }
 }

@@ -315,7 +315,7 @@ namespace Garvanor.Forms.BlastRun
 			// 
 			// textBoxAnnotId
 			// 
-			this.binderHsp.SetDataPropertyName(this.textBoxAnnotId, "Parent.Hit.GenomeDnaId");
+			this.binderHsp.SetDataPropertyName(this.textBoxAnnotId, "Parent.AnnotId");
 			this.textBoxAnnotId.Dock = System.Windows.Forms.DockStyle.Fill;
 			this.isInternalIdExtender.SetIsInternalIdControl(this.textBoxAnnotId, false);
 			this.textBoxAnnotId.Location = new System.Drawing.Point(56, 107);
