@@ -3406,6 +3406,7 @@ namespace Garvanor.Controls.MultiMap
             this.gdxPanel.MouseDown += new System.Windows.Forms.MouseEventHandler( this.MultiMapStage_MouseDown );
             this.gdxPanel.MouseMove += new System.Windows.Forms.MouseEventHandler( this.MultiMapStage_MouseMove );
             this.gdxPanel.MouseUp += new System.Windows.Forms.MouseEventHandler( this.MultiMapStage_MouseUp );
+            this.gdxPanel.KeyUp += new System.Windows.Forms.KeyEventHandler( this.MultiMapStage_KeyUp );
             // 
             // MultiMapStage
             // 
