@@ -427,7 +427,7 @@ namespace Garvanor.Elements.Tracks {
                         return;
                     }
 
-                    bool wholeUnits = Model.MapModel.DistanceUnitType != DistanceUnitTypes.BP_DU;
+                    bool wholeUnits = Model.MapModel.DistanceUnitType == DistanceUnitTypes.BP_DU;
                     // Ticks are spaced about five text heights apart on screen, converted to model
                     // units and then rounded to a readable step. Whole-unit maps never step below
                     // 1.
