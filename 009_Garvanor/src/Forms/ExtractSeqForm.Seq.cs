@@ -49,6 +49,13 @@ namespace Garvanor.Forms
             var scroll = new DevExpress.XtraEditors.XtraScrollableControl { Dock = DockStyle.Fill, AutoScroll = true };
             scroll.Controls.Add(container);
             Controls.Add(scroll);
+            // the container's status texts (the gene, marker or QTL under the mouse) on the form's status bar
+            var bars = new DevExpress.XtraBars.BarManager { Form = this };
+            var statusDock = new DevExpress.XtraBars.BarDockControl { Dock = DockStyle.Bottom };
+            Controls.Add(statusDock);
+            bars.DockControls.Add(statusDock);
+            container.StatusLabel = new DevExpress.XtraBars.BarStaticItem { Caption = "Ready" };
+            new DevExpress.XtraBars.Bar(bars, "Status") { DockStyle = DevExpress.XtraBars.BarDockStyle.Bottom }.ItemLinks.Add(container.StatusLabel);
             scroll.BringToFront();
 
             container.InitializeTracksPanel();
