@@ -69,6 +69,8 @@ namespace Garvanor.Forms
                         panel.Init(panel.Model);
                     }
             }
+            // the panels hidden in an earlier view of the map stay hidden, and the track list shows them so
+            container.HideHiddenPanels();
             container.CreateNodesForTrackPanel();
 
             Load += (s, e) => ExtractSequence(false);

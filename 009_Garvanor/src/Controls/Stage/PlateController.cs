@@ -128,7 +128,7 @@ namespace Garvanor.Controls.Stage
                 // the extra tracks (a SNP, expression or BLAST run track) come without their map and are shown;
                 // the others as the user last left them on the stage (IsShownFirst where the user changed nothing)
                 trackModel.MapModel = plate.Model;
-                args.MapStage.UserSettingsManager.AddDefaultDbVisibility(mapItem, trackModel.Name, trackModel.IsShownFirst);
+                args.MapStage.UserSettingsManager.AddDefaultDbVisibility(mapItem, trackModel.Name, trackModel.IsShownFirst || info.ExtraTracks?.Contains(trackModel) == true);
                 trackModel.IsShown = args.MapStage.UserSettingsManager.IsTrackVisible(mapItem, trackModel.Name, true)
                     || info.ExtraTracks?.Contains(trackModel) == true
                     || (info.TracksToUnhide != null && trackModel.TrackId != null && info.TracksToUnhide.Contains(trackModel.TrackId.Value));
