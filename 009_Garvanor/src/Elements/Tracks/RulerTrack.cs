@@ -181,9 +181,9 @@ namespace Garvanor.Elements.Tracks {
                 z = Math.Max(z, (int)Model.MapModel.MinCoord);
                 z = Math.Min(z, (int)Model.MapModel.MaxCoord);
 
-                // Non-Bp units are floored so the readout shows whole units. Bp readouts are left
-                // as they are.
-                if (Model.MapModel.DistanceUnitType != DistanceUnitTypes.BP_DU) {
+                // Bp readouts are floored to the base under the mouse, whole units as the ruler's
+                // ticks; other units are left as they are.
+                if (Model.MapModel.DistanceUnitType == DistanceUnitTypes.BP_DU) {
                     z = Math.Floor(z);
                 }
 
