@@ -181,9 +181,9 @@ namespace Garvanor.Elements.Tracks {
                 z = Math.Max(z, (int)Model.MapModel.MinCoord);
                 z = Math.Min(z, (int)Model.MapModel.MaxCoord);
 
-                // Non-Bp units are floored so the readout shows whole units. Bp readouts are left
-                // as they are.
-                if (Model.MapModel.DistanceUnitType != DistanceUnitTypes.BP_DU) {
+                // Bp readouts are floored to the base under the mouse, whole units as the ruler's
+                // ticks; other units are left as they are.
+                if (Model.MapModel.DistanceUnitType == DistanceUnitTypes.BP_DU) {
                     z = Math.Floor(z);
                 }
 
@@ -427,7 +427,7 @@ namespace Garvanor.Elements.Tracks {
                         return;
                     }
 
-                    bool wholeUnits = Model.MapModel.DistanceUnitType != DistanceUnitTypes.BP_DU;
+                    bool wholeUnits = Model.MapModel.DistanceUnitType == DistanceUnitTypes.BP_DU;
                     // Ticks are spaced about five text heights apart on screen, converted to model
                     // units and then rounded to a readable step. Whole-unit maps never step below
                     // 1.
