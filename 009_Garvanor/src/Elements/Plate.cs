@@ -485,6 +485,14 @@ namespace Garvanor.Elements
                     ShowHideTrack(track.Model, true);
                 }
             }
+            if (info.QtlsToShow != null)
+            {
+                // only the QTLs asked for (a QTL hit's, those the QTL tab shows) once a QTL track's elements are built
+                foreach (QtlTrack track in GetTracks().OfType<QtlTrack>())
+                {
+                    track.WhenReady((t, e) => ((QtlTrack)t).ShowOnlyTheseQtls(info.QtlsToShow));
+                }
+            }
             // the tracks it shows now widen it: the plates right of it move out of its way, each keeping its zoom
             if (Width != width && !info.SuppressAutoArrange)
             {

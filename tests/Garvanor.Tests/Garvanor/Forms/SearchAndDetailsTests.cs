@@ -900,5 +900,36 @@ namespace Garvanor.Tests.Garvanor.Forms
             WaitFor(() => chroms.Controls.Count == 2);
             search.Hide();
         }
+
+        /// <summary>
+        /// The QTL tab's Display Selected Maps shows its maps with the QTLs the tab shows: qPH1.1
+        /// hidden there (Hide QTLs' OK with qFT2.1 alone checked) is hidden on chr1's QTL track too.
+        /// </summary>
+        [Fact]
+        public void TheQtlTabsDisplaySelectedMapsShowsOnlyTheQtlsTheTabShows()
+        {
+            MainForm.ActivateQtlTab(true);
+            var graph = Field<QtlGraphControl>(window, "qtlGraphControl");
+            graph.QtlSearchForm.Controls.OfType<SimpleButton>().Single(b => b.Text == "Show Maps").PerformClick();
+            WaitFor(() => Field<Panel>(graph, "panelGraphs").Controls.Count == 2);
+            graph.QtlSearchForm.Hide();
+            graph.ShowOnlyTheseQtls(new[] { new NumId(2) });
+            var stage = graph.MapStage;
+            graph.MapStage = new StageBehindTheCheck();
+            try
+            {
+                Call(graph, "btnDisplayMaps_Click", null, EventArgs.Empty);
+            }
+            finally
+            {
+                graph.MapStage = stage;
+            }
+            var ready = typeof(global::Garvanor.Elements.Tracks.Track).GetProperty("IsReady", BindingFlags.Instance | BindingFlags.NonPublic);
+            List<global::Garvanor.Elements.Tracks.QtlTrack> tracks = null;
+            WaitFor(() => (tracks = MainForm.MapStage.GetDisplayedPlates().SelectMany(p => p.GetTracks().OfType<global::Garvanor.Elements.Tracks.QtlTrack>()).ToList()).Count == 2
+                          && tracks.All(t => t.Model.IsLoaded && (bool)ready.GetValue(t)));
+            var qtls = tracks.SelectMany(t => ((global::Garvanor.Tracks.QtlTrackModel)t.Model).QtlMapModel.Qtls, (t, m) => new { t, m.Qtl }).ToList();
+            Assert.Equal(new[] { "qFT2.1" }, qtls.Where(a => a.t.IsQtlVisible(a.Qtl)).Select(a => a.Qtl.QtlName));
+        }
     }
 }
