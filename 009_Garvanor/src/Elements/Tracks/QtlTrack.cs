@@ -68,8 +68,8 @@ namespace Garvanor.Elements.Tracks {
             DrawingControl.OnUiThread(DoCreateLowResElements);
         }
 
-        // Every mapping starts visible here; the level comes from the full MaxSpan, while Relevel
-        // later packs by Span only.
+        // Every mapping starts visible here; the level comes from the full MaxSpan, as Relevel
+        // later packs them.
         public void DoCreateLowResElements() {
             LevelDistributor ld = new LevelDistributor();
             IEnumerable<QtlInfo> sh = null;
@@ -163,8 +163,8 @@ namespace Garvanor.Elements.Tracks {
             LevelDistributor ld = new LevelDistributor();
             // Only visible elements take part, widest span first, so long regions claim the low
             // levels and short ones fill in beside them.
-            foreach (QtlElement qe in zList.OfType<QtlElement>().Where(q => q.IsVisible).OrderBy(q => -q.QtlMapping.Span.Length)) {
-                int level = ld.PlaceInterval(qe.QtlMapping.Span);
+            foreach (QtlElement qe in zList.OfType<QtlElement>().Where(q => q.IsVisible).OrderBy(q => -q.QtlMapping.MaxSpan.Length)) {
+                int level = ld.PlaceInterval(qe.QtlMapping.MaxSpan);
                 qe.X = CalculateXforLevel(level) + LabelWidth;
             }
         }
