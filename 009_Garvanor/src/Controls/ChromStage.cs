@@ -357,12 +357,11 @@ namespace Garvanor.Controls
 		public bool IsFiltered { get; set; }
 
 		/// <summary>
-		/// Reads the model flag rather than the element flag, which can differ after "Hide this
-		/// QTL".
+		/// Reads the element flag, which "Hide this QTL" sets without the model flag.
 		/// </summary>
 		public List<NumId> GetShownQtlIds()
 		{
-			return this.rootElement.zList.OfType<QtlElement>().Where(e => e.QtlMapping.Qtl.IsVisible).Select(e => e.QtlMapping.Qtl.QtlId).ToList();
+			return this.rootElement.zList.OfType<QtlElement>().Where(e => e.IsVisible).Select(e => e.QtlMapping.Qtl.QtlId).ToList();
 		}
 
 		public List<NumId> GetHiddenQtlMappingIds()

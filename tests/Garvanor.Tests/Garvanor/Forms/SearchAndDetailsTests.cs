@@ -908,12 +908,38 @@ namespace Garvanor.Tests.Garvanor.Forms
         [Fact]
         public void TheQtlTabsDisplaySelectedMapsShowsOnlyTheQtlsTheTabShows()
         {
+            var graph = QtlTabShowingMaps();
+            graph.ShowOnlyTheseQtls(new[] { new NumId(2) });
+            Assert.Equal(new[] { "qFT2.1" }, DisplaySelectedMaps(graph));
+        }
+
+        /// <summary>A QTL hidden by its Hide this QTL on the QTL tab stays hidden on the maps its Display Selected Maps shows.</summary>
+        [Fact]
+        public void AQtlHiddenByHideThisQtlStaysHiddenOnTheDisplayedMaps()
+        {
+            var graph = QtlTabShowingMaps();
+            var chr1 = Field<Panel>(graph, "panelGraphs").Controls.OfType<ChromStage>().Single(c => c.Map.MapName == "chr1");
+            // the menu's QTL, as DefineSelectedQtl takes the one under the mouse
+            var qtl = Field<global::LandaNor.EngineLib.BaseElement>(chr1, "rootElement").GetElementListCopy().OfType<QtlElement>().Single();
+            typeof(ChromStage).GetField("selectedQtlElement", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(chr1, qtl);
+            Call(chr1, "hideThisQTLToolStripMenuItem_Click", null, EventArgs.Empty);
+            Assert.Equal(new[] { "qFT2.1" }, DisplaySelectedMaps(graph));
+        }
+
+        /// <summary>The QTL tab with the seeded study's map set's chromosomes, as Show Maps of its search form draws them.</summary>
+        private QtlGraphControl QtlTabShowingMaps()
+        {
             MainForm.ActivateQtlTab(true);
             var graph = Field<QtlGraphControl>(window, "qtlGraphControl");
             graph.QtlSearchForm.Controls.OfType<SimpleButton>().Single(b => b.Text == "Show Maps").PerformClick();
             WaitFor(() => Field<Panel>(graph, "panelGraphs").Controls.Count == 2);
             graph.QtlSearchForm.Hide();
-            graph.ShowOnlyTheseQtls(new[] { new NumId(2) });
+            return graph;
+        }
+
+        /// <summary>The QTL tab's Display Selected Maps (ShowMap's steps after its check); the QTLs shown on the maps' QTL tracks once built.</summary>
+        private static IEnumerable<string> DisplaySelectedMaps(QtlGraphControl graph)
+        {
             var stage = graph.MapStage;
             graph.MapStage = new StageBehindTheCheck();
             try
@@ -928,8 +954,8 @@ namespace Garvanor.Tests.Garvanor.Forms
             List<global::Garvanor.Elements.Tracks.QtlTrack> tracks = null;
             WaitFor(() => (tracks = MainForm.MapStage.GetDisplayedPlates().SelectMany(p => p.GetTracks().OfType<global::Garvanor.Elements.Tracks.QtlTrack>()).ToList()).Count == 2
                           && tracks.All(t => t.Model.IsLoaded && (bool)ready.GetValue(t)));
-            var qtls = tracks.SelectMany(t => ((global::Garvanor.Tracks.QtlTrackModel)t.Model).QtlMapModel.Qtls, (t, m) => new { t, m.Qtl }).ToList();
-            Assert.Equal(new[] { "qFT2.1" }, qtls.Where(a => a.t.IsQtlVisible(a.Qtl)).Select(a => a.Qtl.QtlName));
+            return tracks.SelectMany(t => ((global::Garvanor.Tracks.QtlTrackModel)t.Model).QtlMapModel.Qtls, (t, m) => new { t, m.Qtl })
+                .Where(a => a.t.IsQtlVisible(a.Qtl)).Select(a => a.Qtl.QtlName).ToList();
         }
     }
 }
