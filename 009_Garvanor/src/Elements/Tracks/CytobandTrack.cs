@@ -629,9 +629,9 @@ namespace Garvanor.Elements.Tracks
 
         private void FindElementUnderMouse(object sender, MouseEventArgs args)
         {
-            // This requires strictly more than one visible band, unlike GetElementUnderMouse, so a
-            // single visible band gets no hover highlight.
-            if (bottomIndex > topIndex && bottomIndex < Elements.Count && topIndex >= 0)
+            // The visible range from the last render, as GetElementUnderMouse takes it, a single
+            // visible band included.
+            if (bottomIndex >= topIndex && bottomIndex < Elements.Count && topIndex >= 0)
             {
                 BaseElement element = GetElementUnderMouse(args.Location, AbstractBaseElement.HitTypes.MouseOver);
 

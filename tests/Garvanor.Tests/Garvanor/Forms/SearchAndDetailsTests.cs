@@ -747,6 +747,18 @@ namespace Garvanor.Tests.Garvanor.Forms
             WaitFor(() => Application.OpenForms.Cast<Form>().Any(f => f.Text == title));
         }
 
+        /// <summary>The mouse over chr2's one cytoband (2p11) on the stage gets the band's balloon.</summary>
+        [Fact]
+        public void TheMouseOverALoneCytobandGetsItsBalloon()
+        {
+            var track = (global::Garvanor.Elements.Tracks.CytobandTrack)Show(2).GetTracks().Single(t => t.Model?.Name == "Cytobands");
+            MainForm.MapStage.Refresh();
+            Rectangle r = track.Elements.Single().ScreenRect;
+            var at = new MouseEventArgs(MouseButtons.None, 0, r.Left + r.Width / 2, r.Top + r.Height / 2, 0);
+            typeof(StageControl).GetMethod("StageControl_MouseMove", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(MainForm.MapStage, new object[] { MainForm.MapStage, at });
+            Assert.NotNull(track.CreateBalloon(at.Location));
+        }
+
         /// <summary>A click on a gene on the stage opens its details, whose spliced sequence loads.</summary>
         [Fact]
         public void AGeneOnTheStageOpensItsDetailsWithItsSequence()
