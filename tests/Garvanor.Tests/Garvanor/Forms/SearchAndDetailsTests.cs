@@ -922,7 +922,14 @@ namespace Garvanor.Tests.Garvanor.Forms
         {
             var graph = QtlTabShowingMaps();
             graph.ShowOnlyTheseQtls(new[] { new NumId(2) });
-            Assert.Equal(new[] { "qFT2.1" }, DisplaySelectedMaps(graph));
+            try
+            {
+                Assert.Equal(new[] { "qFT2.1" }, DisplaySelectedMaps(graph));
+            }
+            finally
+            {
+                graph.ShowOnlyTheseQtls(new[] { new NumId(1), new NumId(2) });
+            }
         }
 
         /// <summary>A QTL hidden by its Hide this QTL on the QTL tab stays hidden on the maps its Display Selected Maps shows.</summary>
