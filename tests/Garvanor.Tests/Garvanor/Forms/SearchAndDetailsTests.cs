@@ -747,6 +747,18 @@ namespace Garvanor.Tests.Garvanor.Forms
             WaitFor(() => Application.OpenForms.Cast<Form>().Any(f => f.Text == title));
         }
 
+        /// <summary>The mouse over chr2's one cytoband (2p11) on the stage gets the band's balloon.</summary>
+        [Fact]
+        public void TheMouseOverALoneCytobandGetsItsBalloon()
+        {
+            var track = (global::Garvanor.Elements.Tracks.CytobandTrack)Show(2).GetTracks().Single(t => t.Model?.Name == "Cytobands");
+            MainForm.MapStage.Refresh();
+            Rectangle r = track.Elements.Single().ScreenRect;
+            var at = new MouseEventArgs(MouseButtons.None, 0, r.Left + r.Width / 2, r.Top + r.Height / 2, 0);
+            typeof(StageControl).GetMethod("StageControl_MouseMove", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(MainForm.MapStage, new object[] { MainForm.MapStage, at });
+            Assert.NotNull(track.CreateBalloon(at.Location));
+        }
+
         /// <summary>A click on a gene on the stage opens its details, whose spliced sequence loads.</summary>
         [Fact]
         public void AGeneOnTheStageOpensItsDetailsWithItsSequence()
@@ -899,6 +911,70 @@ namespace Garvanor.Tests.Garvanor.Forms
             var chroms = Field<Panel>(graph, "panelGraphs");
             WaitFor(() => chroms.Controls.Count == 2);
             search.Hide();
+        }
+
+        /// <summary>
+        /// The QTL tab's Display Selected Maps shows its maps with the QTLs the tab shows: qPH1.1
+        /// hidden there (Hide QTLs' OK with qFT2.1 alone checked) is hidden on chr1's QTL track too.
+        /// </summary>
+        [Fact]
+        public void TheQtlTabsDisplaySelectedMapsShowsOnlyTheQtlsTheTabShows()
+        {
+            var graph = QtlTabShowingMaps();
+            graph.ShowOnlyTheseQtls(new[] { new NumId(2) });
+            try
+            {
+                Assert.Equal(new[] { "qFT2.1" }, DisplaySelectedMaps(graph));
+            }
+            finally
+            {
+                graph.ShowOnlyTheseQtls(new[] { new NumId(1), new NumId(2) });
+            }
+        }
+
+        /// <summary>A QTL hidden by its Hide this QTL on the QTL tab stays hidden on the maps its Display Selected Maps shows.</summary>
+        [Fact]
+        public void AQtlHiddenByHideThisQtlStaysHiddenOnTheDisplayedMaps()
+        {
+            var graph = QtlTabShowingMaps();
+            var chr1 = Field<Panel>(graph, "panelGraphs").Controls.OfType<ChromStage>().Single(c => c.Map.MapName == "chr1");
+            // the menu's QTL, as DefineSelectedQtl takes the one under the mouse
+            var qtl = Field<global::LandaNor.EngineLib.BaseElement>(chr1, "rootElement").GetElementListCopy().OfType<QtlElement>().Single();
+            typeof(ChromStage).GetField("selectedQtlElement", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(chr1, qtl);
+            Call(chr1, "hideThisQTLToolStripMenuItem_Click", null, EventArgs.Empty);
+            Assert.Equal(new[] { "qFT2.1" }, DisplaySelectedMaps(graph));
+        }
+
+        /// <summary>The QTL tab with the seeded study's map set's chromosomes, as Show Maps of its search form draws them.</summary>
+        private QtlGraphControl QtlTabShowingMaps()
+        {
+            MainForm.ActivateQtlTab(true);
+            var graph = Field<QtlGraphControl>(window, "qtlGraphControl");
+            graph.QtlSearchForm.Controls.OfType<SimpleButton>().Single(b => b.Text == "Show Maps").PerformClick();
+            WaitFor(() => Field<Panel>(graph, "panelGraphs").Controls.Count == 2);
+            graph.QtlSearchForm.Hide();
+            return graph;
+        }
+
+        /// <summary>The QTL tab's Display Selected Maps (ShowMap's steps after its check); the QTLs shown on the maps' QTL tracks once built.</summary>
+        private static IEnumerable<string> DisplaySelectedMaps(QtlGraphControl graph)
+        {
+            var stage = graph.MapStage;
+            graph.MapStage = new StageBehindTheCheck();
+            try
+            {
+                Call(graph, "btnDisplayMaps_Click", null, EventArgs.Empty);
+            }
+            finally
+            {
+                graph.MapStage = stage;
+            }
+            var ready = typeof(global::Garvanor.Elements.Tracks.Track).GetProperty("IsReady", BindingFlags.Instance | BindingFlags.NonPublic);
+            List<global::Garvanor.Elements.Tracks.QtlTrack> tracks = null;
+            WaitFor(() => (tracks = MainForm.MapStage.GetDisplayedPlates().SelectMany(p => p.GetTracks().OfType<global::Garvanor.Elements.Tracks.QtlTrack>()).ToList()).Count == 2
+                          && tracks.All(t => t.Model.IsLoaded && (bool)ready.GetValue(t)));
+            return tracks.SelectMany(t => ((global::Garvanor.Tracks.QtlTrackModel)t.Model).QtlMapModel.Qtls, (t, m) => new { t, m.Qtl })
+                .Where(a => a.t.IsQtlVisible(a.Qtl)).Select(a => a.Qtl.QtlName).ToList();
         }
     }
 }
