@@ -850,7 +850,7 @@ namespace DevExpress.XtraGrid.Views.Base
                 catch (InvalidOperationException) { }
                 finally { syncing = false; }
             }
-            if (raise) FocusedRowChanged?.Invoke(this, new FocusedRowChangedEventArgs(prev, handle));
+            if (raise) { TellHeldSelection(); FocusedRowChanged?.Invoke(this, new FocusedRowChangedEventArgs(prev, handle)); }
         }
 
         private int FirstVisibleGridColumn()
@@ -876,7 +876,7 @@ namespace DevExpress.XtraGrid.Views.Base
 
         private void SelectionDone(CollectionChangeAction action, int handle)
         {
-            // a selection made while updating is told of once, when the update ends
+            // a selection made while updating is told of once, when the update ends or the focus moves
             if (IsUpdating) { selectedWhileUpdating = true; return; }
             SyncSelectionToGrid();
             SelectionChanged?.Invoke(this, new SelectionChangedEventArgs(action, handle));
@@ -888,7 +888,17 @@ namespace DevExpress.XtraGrid.Views.Base
         {
             RebuildGridColumns();
             SyncSelectionToGrid();
-            if (selectedWhileUpdating) { selectedWhileUpdating = false; SelectionChanged?.Invoke(this, new SelectionChangedEventArgs(CollectionChangeAction.Refresh, int.MinValue)); }
+            TellHeldSelection();
+        }
+
+        /// <summary>Tells of a selection not told yet before the focus moves (the grid's users take a
+        /// focus change in multiple selection as told by the selection event before it).</summary>
+        private void TellHeldSelection()
+        {
+            if (!selectedWhileUpdating) return;
+            selectedWhileUpdating = false;
+            SyncSelectionToGrid();
+            SelectionChanged?.Invoke(this, new SelectionChangedEventArgs(CollectionChangeAction.Refresh, int.MinValue));
         }
 
         private void SyncSelectionToGrid()
@@ -1006,7 +1016,7 @@ namespace DevExpress.XtraGrid.Views.Base
             finally { syncing = false; }
             focusedRowHandle = GridControl.InvalidRowHandle;
             SetFocusedRow(newFocused, true, false);
-            if (prevFocused != null) FocusedRowChanged?.Invoke(this, new FocusedRowChangedEventArgs(prevFocused.Value, newFocused));
+            if (prevFocused != null) { TellHeldSelection(); FocusedRowChanged?.Invoke(this, new FocusedRowChangedEventArgs(prevFocused.Value, newFocused)); }
             SyncSelectionToGrid();
         }
 
