@@ -263,7 +263,8 @@ namespace DevExpress.XtraEditors
         {
             base.OnTextChanged(e);
             if (syncing || DropDownStyle == ComboBoxStyle.DropDownList) return;
-            if (SelectedIndex >= 0 && Items[SelectedIndex]?.ToString() == Text) return;
+            // a text item's value is its text (the index Mono leaves on an item when the text is cleared does not stand for it)
+            if (SelectedIndex >= 0 && Items[SelectedIndex]?.ToString() == Text && !(Items[SelectedIndex] is string)) return;
             SetValueFromControl(Text);
         }
 
