@@ -2901,6 +2901,7 @@ namespace Garvanor.Controls.MultiMap
 
             var state = new MultiMapBookmarkState
             {
+                SelectedTrackType = GetSelectedTrackType(),
                 Options = CollectMultiMapOptions(),
                 StageOffsetX = OffsetX,
                 StageOffsetY = OffsetY,
