@@ -10,12 +10,13 @@ namespace Garvanor.Forms
     public partial class QtlFilterForm
     {
         /// <summary>
-        /// The QTLs of a track, only those that touch the sequence range when one is given. With
+        /// The QTLs of a track, only those whose reach (their confidence interval with them, as the
+        /// sequence view draws them) touches the sequence range when one is given. With
         /// no stage, OK acts on the track's model.
         /// </summary>
         public QtlFilterForm(QtlTrackModel trackModel, IShowHideQtl qtlStage, IntervalD seqRange, MapSetItem mapSetItem)
             : this((trackModel.QtlMapModel?.Qtls ?? new List<QtlMappingModel>())
-                    .Where(m => seqRange == null || (m.Span != null && m.Span.IsValid && seqRange.Touches(m.Span))),
+                    .Where(m => seqRange == null || (m.MaxSpan.IsValid && seqRange.Touches(m.MaxSpan))),
                 qtlStage ?? new QtlStageAdapter(trackModel), trackModel.QtlMapModel?.MapName, mapSetItem)
         {
         }
