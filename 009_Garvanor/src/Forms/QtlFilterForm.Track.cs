@@ -19,6 +19,10 @@ namespace Garvanor.Forms
                     .Where(m => seqRange == null || (m.MaxSpan.IsValid && seqRange.Touches(m.MaxSpan))),
                 qtlStage ?? new QtlStageAdapter(trackModel), trackModel.QtlMapModel?.MapName, mapSetItem)
         {
+            // the track's QTLs out of the range, not listed, stay as they are when OK shows the checked ones
+            shownOutOfList = (trackModel.QtlMapModel?.Qtls ?? new List<QtlMappingModel>())
+                .Where(m => seqRange != null && !(m.MaxSpan.IsValid && seqRange.Touches(m.MaxSpan)) && trackModel.IsQtlVisible(m.Qtl))
+                .Select(m => m.Qtl.QtlId).ToList();
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
+using Qualara.Db;
 using NorveRel.CommonModels;
 using NorveRel.QtlModels;
 using DevExpress.XtraEditors.Controls;
@@ -15,6 +16,7 @@ namespace Garvanor.Forms
     public partial class QtlFilterForm : DevExpress.XtraEditors.XtraForm
     {
         private readonly IShowHideQtl qtlStage;
+        private readonly IEnumerable<NumId> shownOutOfList = new NumId[0];
 
         public QtlFilterForm(IEnumerable<QtlMappingModel> qtls, IShowHideQtl qtlStage, string mapName, MapSetItem mapSetItem)
             : this(new Dictionary<string, IEnumerable<QtlMappingModel>> { { mapName ?? string.Empty, qtls } }, qtlStage, mapSetItem)
@@ -57,7 +59,7 @@ namespace Garvanor.Forms
         private void buttonOk_Click(object sender, EventArgs e)
         {
             var items = checkedListBoxQtls.Items;
-            qtlStage.ShowOnlyTheseQtls(items.Where(i => i.CheckState == CheckState.Checked).Select(i => ((QtlModel)i.Value).QtlId).ToList());
+            qtlStage.ShowOnlyTheseQtls(items.Where(i => i.CheckState == CheckState.Checked).Select(i => ((QtlModel)i.Value).QtlId).Concat(shownOutOfList).ToList());
             qtlStage.IsFiltered = items.Any(i => i.CheckState != CheckState.Checked);
             qtlStage.Relevel();
             DialogResult = DialogResult.OK;
