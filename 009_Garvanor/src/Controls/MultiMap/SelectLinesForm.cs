@@ -276,6 +276,8 @@ namespace Garvanor.Controls.MultiMap {
             // The first pre-selected line becomes the reference. An empty collection leaves
             // referenceLine null, and no selected row is marked IsNewReference.
             referenceLine = preSelectedLines.FirstOrDefault();
+            ShowTrackType(false);
+            SelectedTrackType = referenceLine?.TrackType ?? 0;
 
             gridAvailable.Items = new List<RelatedLinePair>();
             gridAvailable.SpinnerVisible = true;
@@ -667,7 +669,7 @@ namespace Garvanor.Controls.MultiMap {
                         break;
                     }
                 }
-                if (newIndex < 0 || newIndex > comboBoxTrackType.Properties.Items.Count) {
+                if (newIndex < 0 || newIndex >= comboBoxTrackType.Properties.Items.Count) {
                     newIndex = -1;
                 }
                 // When the index is unchanged, the column headers are not rewritten.
