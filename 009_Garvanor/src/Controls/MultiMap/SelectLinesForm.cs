@@ -276,8 +276,10 @@ namespace Garvanor.Controls.MultiMap {
             // The first pre-selected line becomes the reference. An empty collection leaves
             // referenceLine null, and no selected row is marked IsNewReference.
             referenceLine = preSelectedLines.FirstOrDefault();
-            ShowTrackType(false);
-            SelectedTrackType = referenceLine?.TrackType ?? 0;
+            if (referenceLine != null) {
+                ShowTrackType(false);
+                SelectedTrackType = referenceLine.TrackType;
+            }
 
             gridAvailable.Items = new List<RelatedLinePair>();
             gridAvailable.SpinnerVisible = true;
