@@ -40,42 +40,38 @@ namespace Garvanor.Tests.Garvanor
 
         private static Control StartTheWindowThread()
         {
-            // a start that fails (now and then seen as a run that hung before its first test, the
-            // thread gone) is told and tried again, and the run ends with it after three
-            for (var tries = 1; ; tries++)
+            Control made = null;
+            Exception failed = null;
+            var ready = new System.Threading.ManualResetEventSlim();
+            var ui = new System.Threading.Thread(() =>
             {
-                Control made = null;
-                Exception failed = null;
-                var ready = new System.Threading.ManualResetEventSlim();
-                var ui = new System.Threading.Thread(() =>
+                try
                 {
-                    try
-                    {
-                        made = new Control();
-                        made.CreateControl();
-                        // as Main has it, an exception that leaves a message's handler is reported (here on
-                        // the console) and the messages go on: without a handler Mono shows a dialog that
-                        // waits for a user, and ends the process on a second exception
-                        Application.ThreadException += (s, e) => Console.Error.WriteLine("The window's thread: " + e.Exception);
-                    }
-                    catch (Exception e)
-                    {
-                        failed = e;
-                        ready.Set();
-                        return;
-                    }
+                    made = new Control();
+                    made.CreateControl();
+                }
+                catch (Exception e)
+                {
+                    // (Mono's "Could not open display", seen when a run followed another on the same
+                    // display): the run ends with it, where the test host, which swallows an exception
+                    // on a thread, would wait for ever
+                    failed = e;
                     ready.Set();
-                    Application.Run();
-                }) { IsBackground = true };
-                ui.SetApartmentState(System.Threading.ApartmentState.STA);
-                ui.Start();
-                ready.Wait();
-                if (failed == null)
-                    return made;
-                Console.Error.WriteLine("The window's thread did not start (try " + tries + "): " + failed);
-                if (tries == 3)
-                    throw new InvalidOperationException("The window's thread did not start", failed);
-            }
+                    return;
+                }
+                // as Main has it, an exception that leaves a message's handler is reported (here on
+                // the console) and the messages go on: without a handler Mono shows a dialog that
+                // waits for a user, and ends the process on a second exception
+                Application.ThreadException += (s, e) => Console.Error.WriteLine("The window's thread: " + e.Exception);
+                ready.Set();
+                Application.Run();
+            }) { IsBackground = true };
+            ui.SetApartmentState(System.Threading.ApartmentState.STA);
+            ui.Start();
+            ready.Wait();
+            if (failed != null)
+                throw new InvalidOperationException("The window's thread did not start", failed);
+            return made;
         }
 
         /// <summary>Hands the steps to the window's thread, to run after the messages before them.</summary>
