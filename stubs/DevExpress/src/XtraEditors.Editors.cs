@@ -1190,18 +1190,24 @@ namespace DevExpress.XtraEditors
 
         private void ApplyCollapse()
         {
-            bool hide1 = panelVisibility == SplitPanelVisibility.Panel2 || (collapsed && collapsePanel == SplitCollapsePanel.Panel1);
-            bool hide2 = !hide1 && (panelVisibility == SplitPanelVisibility.Panel1 || (collapsed && collapsePanel == SplitCollapsePanel.Panel2));
+            bool hide1 = panelVisibility == SplitPanelVisibility.Panel2;
+            bool hide2 = !hide1 && panelVisibility == SplitPanelVisibility.Panel1;
             Panel1Collapsed = hide1;
             Panel2Collapsed = hide2;
+            ApplyPosition();
         }
 
         private int Extent => Orientation == Orientation.Vertical ? Width : Height;
 
+        /// <summary>A collapsed panel stays shown (its controls are created) but is sized to nothing.</summary>
         private void ApplyPosition()
         {
             int extent = Extent;
-            int distance = fixedPanel == SplitFixedPanel.Panel2 ? extent - splitterPosition - SplitterWidth : splitterPosition;
+            bool zero1 = collapsed && collapsePanel == SplitCollapsePanel.Panel1, zero2 = collapsed && collapsePanel == SplitCollapsePanel.Panel2;
+            try { Panel1MinSize = zero1 ? 0 : panel1.MinSize; Panel2MinSize = zero2 ? 0 : panel2.MinSize; }
+            catch (Exception) { }
+            IsSplitterFixed = zero1 || zero2;
+            int distance = zero1 ? 0 : zero2 ? extent - SplitterWidth : fixedPanel == SplitFixedPanel.Panel2 ? extent - splitterPosition - SplitterWidth : splitterPosition;
             int max = extent - Panel2MinSize - SplitterWidth;
             if (max < Panel1MinSize) return;
             distance = Math.Max(Panel1MinSize, Math.Min(max, distance));

@@ -141,6 +141,16 @@ namespace Garvanor.Tests.Garvanor
             Assert.Equal(shown.Max(h => h.Score), shown[0].Score);
         }
 
+        /// <summary>Two queries on a fresh results form: its Aligned Sequences list shows both (the panel opens once there are two).</summary>
+        [Fact]
+        public void TwoQueriesBothShowInTheAlignedSequencesList()
+        {
+            Blast(">one\n" + Cut(2, 1000, 300) + "\n>two\n" + Cut(1, 3000, 200));
+            FirstHit(h => true);
+            var grid = Field<QuickSearchGridEx>(Field<BlastSeqListControl>(Results, "seqListControl"), "grid");
+            WaitFor(() => grid.GetDisplayedItems<global::NorveRel.Plate.BlastAlignedSequence>().Count == 2);
+        }
+
         /// <summary>The hit's alignment under the results is drawn in its fixed-pitch font, so the match bars stand under their bases.</summary>
         [Fact]
         public void TheHitsAlignmentIsDrawnInAFixedPitchFont()
