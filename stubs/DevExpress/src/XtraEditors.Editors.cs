@@ -1206,7 +1206,6 @@ namespace DevExpress.XtraEditors
             bool zero1 = collapsed && collapsePanel == SplitCollapsePanel.Panel1, zero2 = collapsed && collapsePanel == SplitCollapsePanel.Panel2;
             try { Panel1MinSize = zero1 ? 0 : panel1.MinSize; Panel2MinSize = zero2 ? 0 : panel2.MinSize; }
             catch (Exception) { }
-            IsSplitterFixed = zero1 || zero2;
             int distance = zero1 ? 0 : zero2 ? extent - SplitterWidth : fixedPanel == SplitFixedPanel.Panel2 ? extent - splitterPosition - SplitterWidth : splitterPosition;
             int max = extent - Panel2MinSize - SplitterWidth;
             if (max < Panel1MinSize) return;
