@@ -850,7 +850,7 @@ namespace DevExpress.XtraGrid.Views.Base
                 catch (InvalidOperationException) { }
                 finally { syncing = false; }
             }
-            if (raise) { TellHeldSelection(); FocusedRowChanged?.Invoke(this, new FocusedRowChangedEventArgs(prev, handle)); }
+            if (raise) TellFocusMoved(prev, handle);
         }
 
         private int FirstVisibleGridColumn()
@@ -891,8 +891,15 @@ namespace DevExpress.XtraGrid.Views.Base
             TellHeldSelection();
         }
 
-        /// <summary>Tells of a selection not told yet before the focus moves (the grid's users take a
+        /// <summary>Tells of the focus move, after a selection not told yet (the grid's users take a
         /// focus change in multiple selection as told by the selection event before it).</summary>
+        private void TellFocusMoved(int prev, int handle)
+        {
+            TellHeldSelection();
+            FocusedRowChanged?.Invoke(this, new FocusedRowChangedEventArgs(prev, handle));
+        }
+
+        /// <summary>Tells of a selection made while updating, once.</summary>
         private void TellHeldSelection()
         {
             if (!selectedWhileUpdating) return;
@@ -1016,7 +1023,7 @@ namespace DevExpress.XtraGrid.Views.Base
             finally { syncing = false; }
             focusedRowHandle = GridControl.InvalidRowHandle;
             SetFocusedRow(newFocused, true, false);
-            if (prevFocused != null) { TellHeldSelection(); FocusedRowChanged?.Invoke(this, new FocusedRowChangedEventArgs(prevFocused.Value, newFocused)); }
+            if (prevFocused != null) TellFocusMoved(prevFocused.Value, newFocused);
             SyncSelectionToGrid();
         }
 
