@@ -72,7 +72,9 @@ namespace Garvanor.Elements
             var plate = this.Parent as Plate;
             if (plate != null)
             {
-                // Closes the plate only when the button sits directly on a Plate.
+                // Closes the plate only when the button sits directly on a Plate, unpinned first as
+                // the stage's RemoveAllPlates does, so the map list's Pin box unticks with it.
+                (plate.DrawingControl as Garvanor.Controls.MapStage)?.SetMapPinned(plate.MapId, false);
                 plate.ClosePlate(false, false);
             }
         }

@@ -63,6 +63,8 @@ namespace Garvanor.Elements
             MapType = mapType;
             MapItem = mapItem;
             AddChild(new PlateHeader(this), HEADER_Z_LEVEL);
+            // the close button in the square left of the header, at its level above the plate
+            AddChild(closeButton = new CloseButtonElement { RectInParent = new RectangleF(0, -24, 15, 15) }, HEADER_Z_LEVEL);
             // The stage hands a click to the plate it pressed; the element under it takes it on.
             LeftClick += (s, e) =>
             {
@@ -117,6 +119,14 @@ namespace Garvanor.Elements
         /// Where on the map the region being selected on the ruler began; null while none is.
         /// </summary>
         private double? selectionStart;
+
+        private readonly CloseButtonElement closeButton;
+
+        /// <summary>
+        /// The close button stands above the plate; a press on it is the plate's, so that the plate's
+        /// click reaches it.
+        /// </summary>
+        public override bool ContainsPoint(Point p) => base.ContainsPoint(p) || closeButton.ScreenRect.Contains(p);
 
         public event PlateTracksChangedHandler TracksChanged;
 
