@@ -1140,8 +1140,6 @@ namespace DevExpress.XtraEditors
             Orientation = Orientation.Vertical;
             base.FixedPanel = System.Windows.Forms.FixedPanel.Panel1;
             SplitterMoved += OnMoved;
-            base.Panel1.Name = "Panel1";
-            base.Panel2.Name = "Panel2";
             base.Panel1.Controls.Add(panel1);
             base.Panel2.Controls.Add(panel2);
         }

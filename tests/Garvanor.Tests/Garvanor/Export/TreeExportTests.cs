@@ -337,6 +337,24 @@ namespace Garvanor.Tests.Garvanor.Export
         }
 
         /// <summary>
+        /// The FASTA line length set in the Options dialog comes back when the dialog is opened
+        /// from a new export form, as its text boxes do.
+        /// </summary>
+        [Fact]
+        public void TheFastaLineLengthSetComesBackInANewExportFormsOptions()
+        {
+            var seen = 0;
+            foreach (var set in new[] { 50, 0 })
+                using (OpenOnTab("Genes", out var page))
+                    OnFastaOptions(page, (dialog, fasta) =>
+                    {
+                        if (set != 0) fasta.LineLength = set; else seen = fasta.LineLength;
+                        dialog.Close();
+                    });
+            Assert.Equal(50, seen);
+        }
+
+        /// <summary>
         /// The Genes tab's Unspliced Sequence ticked and FASTA picked, then its Options dialog
         /// opened: act gets the dialog and its FASTA options, and must close the dialog.
         /// </summary>
