@@ -126,6 +126,7 @@ namespace NorveRel.Blast
 					isVsDna = true;
 					blastData.BlastRun.SequenceType = SequenceType.Nucleotide;
 					break;
+				case Blast.BlastTypes.BlastX:
 				case Blast.BlastTypes.TblastX:
 					qFactor = 3;
 					isVsProt = true;

@@ -4,8 +4,9 @@
 // from the folder `path`, on the database `datafile` with the posted parameters and the sequence as its
 // query, and answers BLAST's own text report, or "Error: ..." (the client's CheckForBlastError) when the
 // program fails. At its start it builds one nucleotide BLAST database for each map set of the program's
-// database that has an accession, with the project's own exporter (WwwBlastDbExporter), named as the client
-// names it (map-set accession + "_N").
+// database that has an accession, and one protein database for each of its annotation methods, with the
+// project's own exporter (WwwBlastDbExporter), named as the client names them (map-set accession + "_N",
+// map-set accession + "_" + method + "_P").
 //   mono BlastServer.exe [port=8622] [database folder={TEMP}/garvanor-blastdb/] [connection string=GARVANOR_DB_CONNECTION]
 using System;
 using System.Diagnostics;
@@ -85,7 +86,9 @@ namespace BlastServer
         /// <summary>
         /// One nucleotide database a map set, named as the client names it (accession + "_N"), its
         /// sequences headed by map name as the client reads them (MapNameIncludedSeqHeaderParser),
-        /// written and indexed by the project's exporter (WwwBlastDbExporter's WriteFasta, RunMakeblastdb).
+        /// written and indexed by the project's exporter (WwwBlastDbExporter's WriteFasta, RunMakeblastdb);
+        /// and one protein database a map set's annotation method (accession + "_" + method + "_P"), its
+        /// proteins headed by gene number as BlastUtils reads them (ExportAnnotProteinToFastaFile).
         /// </summary>
         static void BuildDatabases(string dbFolder, string connection)
         {
@@ -94,6 +97,9 @@ namespace BlastServer
             {
                 var maps = env.Get<IWwwQualaraDbMapDao>();
                 var sequences = env.Get<SequenceStore>();
+                env.Container.RegisterAutoWiredAs<WwwCrsDbAnnotDao, IWwwQualaraDbAnnotDao>();
+                var annots = env.Get<IWwwQualaraDbAnnotDao>();
+                var exporter = new WwwBlastDbExporter { WwwQualaraDbMapDao = maps, WwwQualaraDbAnnotDao = annots, SequenceStore = sequences };
                 foreach (var mapSet in maps.GetMapSetItemList(false).Where(ms => !string.IsNullOrEmpty(ms.MapSetAccession)))
                 {
                     string fasta = Path.Combine(dbFolder, WwwBlastDao.GetBlastDbName(mapSet.MapSetAccession, false));
@@ -102,6 +108,12 @@ namespace BlastServer
                             WwwBlastDbExporter.WriteFasta(writer, map.MapName,
                                 sequences.GetSequenceFragment(map.GenomeDnaId, new Interval(0, map.Length - 1)).Sequence);
                     WwwBlastDbExporter.RunMakeblastdb(false, fasta, mapSet.MapSetName, "", dbFolder, null);
+                    foreach (string method in annots.GetAllMethods(mapSet.MapSetId))
+                    {
+                        fasta = Path.Combine(dbFolder, WwwBlastDao.GetBlastDbName(mapSet.MapSetAccession, true, method));
+                        if (exporter.ExportAnnotProteinToFastaFile(mapSet, fasta, method) > 0)
+                            WwwBlastDbExporter.RunMakeblastdb(true, fasta, mapSet.MapSetName + "_" + method, "", dbFolder, null);
+                    }
                 }
             }
         }

@@ -97,10 +97,13 @@ namespace Garvanor.Tests.Garvanor
                 return db.SelectScalarB<string>("select seq from genome_dna where genome_dna_id = :id", "id", genomeDnaId).Substring(start, length);
         }
 
-        /// <summary>The BLAST form comes up with the query and the first genome (db/seed.sql: AT-SEED-1); the user presses BLAST.</summary>
+        /// <summary>
+        /// The BLAST form comes up with the query and the first genome of the program's sequence type (db/seed.sql:
+        /// AT-SEED-1); the user presses BLAST, or Cancel where it lists none (BLAST would stop on its message box).
+        /// </summary>
         void Blast(string query, BlastProgram program = BlastProgram.BlastN)
         {
-            WhenShown<BlastForm>(f => { f.AcceptButton.PerformClick(); return true; });
+            WhenShown<BlastForm>(f => { (Field<ComboBox>(f, "comboGenome").Items.Count > 0 ? f.AcceptButton : f.CancelButton).PerformClick(); return true; });
             Hades.Get<BlastFormLauncher>().RunBlast(query, program, window);
         }
 
@@ -170,6 +173,23 @@ namespace Garvanor.Tests.Garvanor
             FirstHit(h => true);
             var hsp = Field<BlastHspListControl>(Results, "hitListControl").Items.Single(h => h.MapName == "chr1" && h.SubjectStart1 == 500);
             Assert.Equal("+2", hsp.Frame);
+        }
+
+        /// <summary>
+        /// AtGH1's protein (its Protein tab's first 60 residues) with BlastP, and its exons' DNA with BlastX, search
+        /// AT_GENES' protein database: each finds AtGH1, whose HSP properties show its Annot ID (db/seed.sql: 1).
+        /// </summary>
+        [Fact]
+        public void BlastPAndBlastXFindAtGH1WithItsAnnotId()
+        {
+            foreach (var run in new[] { (">AtGH1\nIRPTALHKSNLLPSSVIPIDCYDSKRLIGLRTCVS*SLICRVRVSSRRQAPVNDHLGCYQ", BlastProgram.BlastP),
+                                        (">AtGH1\n" + Cut(1, 499, 391) + Cut(1, 1009, 391), BlastProgram.BlastX) })
+            {
+                Blast(run.Item1, run.Item2);
+                Assert.Equal("AtGH1", ((RealTimeBlastHitResult)FirstHit(h => h.Parent is RealTimeBlastHitResult).Parent).GeneName);
+                Assert.Equal("1", Field<Control>(Field<HspPropertyGridControl>(Results, "hspPropertyGrid"), "textBoxAnnotId").Text);
+                Results.Close();
+            }
         }
 
         /// <summary>Export Results: the export form's Real-time BLAST tab writes the run's hits to a file.</summary>
