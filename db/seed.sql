@@ -429,11 +429,12 @@ INSERT INTO txp_prom_organ (gbname, organ, expr) VALUES
   ('AtFT1', 'flower', 9.4),
   ('AtFT1', 'leaf', 6.2);
 
+-- A protein genome for AT_GENES only: each BR_GENES gene meets a stop codon in its first residues, so the
+-- exporter keeps no Brassica protein and no protein database can be built for it.
 INSERT INTO blast_genome (organism_id, map_set_id, chrom_version, annot_method, seq_type, version_name, genome_dna_run_id) VALUES
   (1, 1, 1, 'AT_GENES', 'N', 'Arabidopsis seed v1', 1),
   (2, 2, 1, 'BR_GENES', 'N', 'Brassica seed v1', 1),
-  (1, 1, 1, 'AT_GENES', 'P', 'Arabidopsis seed v1', 1),
-  (2, 2, 1, 'BR_GENES', 'P', 'Brassica seed v1', 1);
+  (1, 1, 1, 'AT_GENES', 'P', 'Arabidopsis seed v1', 1);
 
 INSERT INTO data_version_category (data_category, description) VALUES
   ('MAPS', 'Maps and tracks');
