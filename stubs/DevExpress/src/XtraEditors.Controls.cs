@@ -74,7 +74,8 @@ namespace DevExpress.XtraEditors.Controls
     public class EditorButtonCollection : Collection<EditorButton>
     {
         public event CollectionChangeEventHandler CollectionChanged;
-        public void AddRange(EditorButton[] buttons) { foreach (var b in buttons) Add(b); }
+        /// <summary>A designer's list is the editor's whole list: it takes the place of the buttons the editor made itself.</summary>
+        public void AddRange(EditorButton[] buttons) { Clear(); foreach (var b in buttons) Add(b); }
         protected override void InsertItem(int index, EditorButton item) { base.InsertItem(index, item); Renumber(); CollectionChanged?.Invoke(this, new CollectionChangeEventArgs(CollectionChangeAction.Add, item)); }
         protected override void RemoveItem(int index) { var item = this[index]; base.RemoveItem(index); Renumber(); CollectionChanged?.Invoke(this, new CollectionChangeEventArgs(CollectionChangeAction.Remove, item)); }
         protected override void ClearItems() { base.ClearItems(); CollectionChanged?.Invoke(this, new CollectionChangeEventArgs(CollectionChangeAction.Refresh, null)); }

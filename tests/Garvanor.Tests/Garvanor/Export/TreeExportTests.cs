@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
+using DevExpress.XtraEditors.Controls;
 using DevExpress.XtraTab;
 using LandaNor.ExportEngine.UI;
 using LandaNor.ExportEngine.UI.Controls;
@@ -278,6 +279,25 @@ namespace Garvanor.Tests.Garvanor.Export
                 All(page).OfType<DevExpress.XtraTreeList.TreeList>().Single().NodesIterator.DoOperation(n => { if (n.Visible) shown.Add(n.Text); });
                 Assert.DoesNotContain("Id", shown);
                 Assert.DoesNotContain("Annot ID", shown);
+            }
+        }
+
+        /// <summary>
+        /// The column list's search box shows its Clear button and not Choose columns (the list
+        /// hides the ellipsis), and its Clear empties the search.
+        /// </summary>
+        [Fact]
+        public void TheColumnListsSearchBoxShowsClearAndNotChooseColumns()
+        {
+            using (OpenOnTab("Markers", out var page))
+            {
+                var search = All(page).OfType<global::TorleNex.Tree.QuickSearchTreeEx>().Single();
+                var box = All(search).OfType<DevExpress.XtraEditors.MRUEdit>().Single();
+                search.SearchText = "Primary";
+                var shown = box.Properties.Buttons.Where(b => b.Visible).ToList();
+                Assert.Equal(new[] { ButtonPredefines.Combo, ButtonPredefines.Delete }, shown.Select(b => b.Kind).ToArray());
+                box.PerformClick(shown[1]);
+                Assert.Equal("", search.SearchText);
             }
         }
 
