@@ -24,6 +24,9 @@ namespace DevExpress.XtraEditors.Controls
     /// <summary>A button of a ButtonEdit.</summary>
     public class EditorButton
     {
+        private bool enabled = true, visible = true;
+        internal event EventHandler Changed;
+
         public EditorButton() : this(ButtonPredefines.Ellipsis) { }
         public EditorButton(ButtonPredefines kind) { Kind = kind; }
         public EditorButton(ButtonPredefines kind, string caption, int width, bool enabled, bool visible, bool isLeft,
@@ -38,8 +41,8 @@ namespace DevExpress.XtraEditors.Controls
         public ButtonPredefines Kind { get; set; }
         public string Caption { get; set; } = "";
         public int Width { get; set; } = -1;
-        public bool Enabled { get; set; } = true;
-        public bool Visible { get; set; } = true;
+        public bool Enabled { get => enabled; set { if (enabled == value) return; enabled = value; Changed?.Invoke(this, EventArgs.Empty); } }
+        public bool Visible { get => visible; set { if (visible == value) return; visible = value; Changed?.Invoke(this, EventArgs.Empty); } }
         public bool IsLeft { get; set; }
         public ImageLocation ImageLocation { get; set; }
         public Image Image { get; set; }
@@ -50,10 +53,10 @@ namespace DevExpress.XtraEditors.Controls
         public AppearanceObject Appearance { get; } = new AppearanceObject();
         public int Index { get; internal set; }
 
-        /// <summary>The text shown on the button for its kind.</summary>
+        /// <summary>The text shown on the button for its kind; a Glyph button shows its Caption.</summary>
         internal string GetCaption()
         {
-            if (!string.IsNullOrEmpty(Caption)) return Caption;
+            if (!string.IsNullOrEmpty(Caption) && Kind == ButtonPredefines.Glyph) return Caption;
             switch (Kind)
             {
                 case ButtonPredefines.Combo: case ButtonPredefines.DropDown: case ButtonPredefines.Down: return "\u25BE";
@@ -76,9 +79,11 @@ namespace DevExpress.XtraEditors.Controls
         public event CollectionChangeEventHandler CollectionChanged;
         /// <summary>A designer's list is the editor's whole list: it takes the place of the buttons the editor made itself.</summary>
         public void AddRange(EditorButton[] buttons) { Clear(); foreach (var b in buttons) Add(b); }
-        protected override void InsertItem(int index, EditorButton item) { base.InsertItem(index, item); Renumber(); CollectionChanged?.Invoke(this, new CollectionChangeEventArgs(CollectionChangeAction.Add, item)); }
-        protected override void RemoveItem(int index) { var item = this[index]; base.RemoveItem(index); Renumber(); CollectionChanged?.Invoke(this, new CollectionChangeEventArgs(CollectionChangeAction.Remove, item)); }
-        protected override void ClearItems() { base.ClearItems(); CollectionChanged?.Invoke(this, new CollectionChangeEventArgs(CollectionChangeAction.Refresh, null)); }
+        protected override void InsertItem(int index, EditorButton item) { base.InsertItem(index, item); item.Changed += OnButtonChanged; Renumber(); CollectionChanged?.Invoke(this, new CollectionChangeEventArgs(CollectionChangeAction.Add, item)); }
+        protected override void RemoveItem(int index) { var item = this[index]; item.Changed -= OnButtonChanged; base.RemoveItem(index); Renumber(); CollectionChanged?.Invoke(this, new CollectionChangeEventArgs(CollectionChangeAction.Remove, item)); }
+        protected override void ClearItems() { foreach (var b in this) b.Changed -= OnButtonChanged; base.ClearItems(); CollectionChanged?.Invoke(this, new CollectionChangeEventArgs(CollectionChangeAction.Refresh, null)); }
+        /// <summary>A button shown or hidden, enabled or not, is a change of the list as the editor shows it.</summary>
+        private void OnButtonChanged(object sender, EventArgs e) => CollectionChanged?.Invoke(this, new CollectionChangeEventArgs(CollectionChangeAction.Refresh, sender));
         private void Renumber() { for (int i = 0; i < Count; i++) this[i].Index = i; }
     }
 

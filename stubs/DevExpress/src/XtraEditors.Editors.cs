@@ -149,6 +149,7 @@ namespace DevExpress.XtraEditors
     public class ComboBoxEdit : ComboBox
     {
         private readonly RepositoryItemComboBox properties;
+        private readonly List<Button> buttonControls = new List<Button>();
         private object editValue;
         private bool syncing;
         private bool applying;
@@ -243,7 +244,24 @@ namespace DevExpress.XtraEditors
                 else if (editValue != null && DropDownStyle != ComboBoxStyle.DropDownList) Text = properties.GetDisplayText(editValue);
             }
             finally { syncing = applying = false; }
+            ShowButtons();
         }
+
+        /// <summary>The buttons but Combo (the native arrow stands for it).</summary>
+        private void ShowButtons()
+        {
+            EditorHelper.ShowButtons(this, buttonControls, properties.Buttons, ButtonPredefines.Combo, PerformClick, null);
+            PlaceButtons();
+        }
+
+        /// <summary>The shown buttons, in the list's order, over the right of the text, left of the arrow.</summary>
+        private void PlaceButtons()
+        {
+            int right = ClientSize.Width - SystemInformation.VerticalScrollBarWidth;
+            foreach (var b in Enumerable.Reverse(buttonControls)) { b.Dock = DockStyle.None; right -= b.Width; b.SetBounds(right, 0, b.Width, ClientSize.Height); }
+        }
+
+        protected override void OnSizeChanged(EventArgs e) { base.OnSizeChanged(e); PlaceButtons(); }
 
         /// <summary>New items leave the value as it is, so they raise no SelectedValueChanged.</summary>
         protected override void OnSelectedValueChanged(EventArgs e)

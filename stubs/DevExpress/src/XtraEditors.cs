@@ -80,6 +80,43 @@ namespace DevExpress.XtraEditors
             h == HorzAlignment.Center ? HorizontalAlignment.Center : h == HorzAlignment.Far ? HorizontalAlignment.Right : HorizontalAlignment.Left;
 
         public static bool ValueEquals(object a, object b) => Equals(a, b) || (a != null && b != null && a.Equals(b));
+
+        /// <summary>
+        /// Shows an editor's visible buttons, but those of the kind it draws itself, as small buttons in it in place of
+        /// the ones shown before; a click on one calls click, a left press calls pressed.
+        /// </summary>
+        public static void ShowButtons(Control edit, List<Button> shown, EditorButtonCollection buttons, ButtonPredefines? drawn, Action<EditorButton> click, Action<EditorButton> pressed)
+        {
+            foreach (var b in shown) { edit.Controls.Remove(b); b.Dispose(); }
+            shown.Clear();
+            foreach (var editorButton in buttons)
+            {
+                if (!editorButton.Visible || editorButton.Kind == drawn) continue;
+                var eb = editorButton;
+                var caption = eb.Image == null ? eb.GetCaption() : "";
+                var b = new Button
+                {
+                    Image = eb.Image,
+                    Enabled = eb.Enabled,
+                    Dock = eb.IsLeft ? DockStyle.Left : DockStyle.Right,
+                    Width = eb.Width > 0 ? eb.Width : 18,
+                    FlatStyle = FlatStyle.Flat,
+                    TabStop = false,
+                    Cursor = Cursors.Default,
+                    AccessibleName = caption,
+                    Tag = eb
+                };
+                b.FlatAppearance.BorderSize = 0;
+                // Mono's Button draws no text in a box this small, so the caption is drawn here
+                b.Paint += (s, e) => TextRenderer.DrawText(e.Graphics, caption, b.Font, b.ClientRectangle, b.Enabled ? b.ForeColor : SystemColors.GrayText,
+                    TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.NoPadding);
+                b.MouseDown += (s, e) => { if (e.Button == MouseButtons.Left) pressed?.Invoke(eb); };
+                b.Click += (s, e) => click(eb);
+                if (!string.IsNullOrEmpty(eb.ToolTip)) SetToolTip(b, eb.ToolTip);
+                shown.Add(b);
+                edit.Controls.Add(b);
+            }
+        }
     }
 
     public static class XtraMessageBox
@@ -567,34 +604,7 @@ namespace DevExpress.XtraEditors
             SyncButtons(p);
         }
 
-        private void SyncButtons(RepositoryItemButtonEdit p)
-        {
-            foreach (var b in buttonControls) { Controls.Remove(b); b.Dispose(); }
-            buttonControls.Clear();
-            foreach (var editorButton in p.Buttons)
-            {
-                if (!editorButton.Visible) continue;
-                var eb = editorButton;
-                var b = new Button
-                {
-                    Text = eb.Image == null ? eb.GetCaption() : "",
-                    Image = eb.Image,
-                    Enabled = eb.Enabled,
-                    Dock = eb.IsLeft ? DockStyle.Left : DockStyle.Right,
-                    Width = eb.Width > 0 ? eb.Width : 18,
-                    FlatStyle = FlatStyle.Flat,
-                    TabStop = false,
-                    Cursor = Cursors.Default,
-                    Tag = eb
-                };
-                b.FlatAppearance.BorderSize = 0;
-                b.MouseDown += (s, e) => { if (e.Button == MouseButtons.Left) OnButtonPressed(eb); };
-                b.Click += (s, e) => PerformClick(eb);
-                if (!string.IsNullOrEmpty(eb.ToolTip)) EditorHelper.SetToolTip(b, eb.ToolTip);
-                buttonControls.Add(b);
-                Controls.Add(b);
-            }
-        }
+        private void SyncButtons(RepositoryItemButtonEdit p) => EditorHelper.ShowButtons(this, buttonControls, p.Buttons, null, PerformClick, OnButtonPressed);
 
         protected virtual void OnButtonPressed(EditorButton button)
         {

@@ -284,7 +284,7 @@ namespace Garvanor.Tests.Garvanor.Export
 
         /// <summary>
         /// The column list's search box shows its Clear button and not Choose columns (the list
-        /// hides the ellipsis), and its Clear empties the search.
+        /// hides the ellipsis), and a click on its Clear empties the search.
         /// </summary>
         [Fact]
         public void TheColumnListsSearchBoxShowsClearAndNotChooseColumns()
@@ -294,9 +294,9 @@ namespace Garvanor.Tests.Garvanor.Export
                 var search = All(page).OfType<global::TorleNex.Tree.QuickSearchTreeEx>().Single();
                 var box = All(search).OfType<DevExpress.XtraEditors.MRUEdit>().Single();
                 search.SearchText = "Primary";
-                var shown = box.Properties.Buttons.Where(b => b.Visible).ToList();
-                Assert.Equal(new[] { ButtonPredefines.Combo, ButtonPredefines.Delete }, shown.Select(b => b.Kind).ToArray());
-                box.PerformClick(shown[1]);
+                var shown = box.Controls.OfType<Button>().ToList();
+                Assert.Equal(new[] { ButtonPredefines.Delete }, shown.Select(b => ((EditorButton)b.Tag).Kind).ToArray());
+                shown[0].PerformClick();
                 Assert.Equal("", search.SearchText);
             }
         }
