@@ -410,8 +410,10 @@ namespace Garvanor.Files
 
 				grid.Items = newItems;
 
-				// If we couldn't re-select something, notify listeners of changed selection
-				bool selectionChanged = !SelectRecord(selected == null ? null : selected.Record);
+				// If we couldn't re-select something, or the grid took its first row where nothing
+				// was selected, notify listeners of changed selection
+				bool selectionChanged = !SelectRecord(selected == null ? null : selected.Record)
+					|| selected == null && GetSelectedRecord() != null;
 
 				handleSelection = true;
 

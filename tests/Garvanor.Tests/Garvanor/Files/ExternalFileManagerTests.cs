@@ -104,6 +104,26 @@ namespace Garvanor.Tests.Garvanor.Files
             }
         }
 
+        /// <summary>
+        /// The list shows the path of the file selected in it when that file is its first row,
+        /// which the grid takes as it fills (the External File form opening its first file).
+        /// </summary>
+        [Fact]
+        public void TheFileSelectedInTheFirstRowHasItsPathInThePathBox()
+        {
+            var manager = new ExternalFileManager();
+            manager.RegisterImporter(new LineCountImporter());
+            string a = Path.Combine(dir, "a.lines");
+            File.WriteAllText(a, "one");
+            manager.Open(a, true);
+            using (var list = new ExternalFileManagerControl { ExternalFileManager = manager })
+            {
+                Assert.True(list.SelectRecord(manager.GetFileRecord(a).Record));
+                var path = (Control)typeof(ExternalFileManagerControl).GetField("textBoxPath", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(list);
+                Assert.Equal(a, path.Text);
+            }
+        }
+
         [Fact]
         public void AFailedParseIsListedAsAnError()
         {
