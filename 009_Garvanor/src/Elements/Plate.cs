@@ -508,9 +508,10 @@ namespace Garvanor.Elements
             {
                 (DrawingControl as MapStage)?.MovePlatesOutOfTheWay(this);
             }
-            if (info.ZoomRegion != null)
+            // a range of sequence asked for (the search form's Map tab coordinates) is zoomed to as a zoom region is
+            if ((info.ZoomRegion ?? info.SeqRange) != null)
             {
-                ZoomTo(info.ZoomRegion);
+                ZoomTo(info.ZoomRegion ?? info.SeqRange);
             }
             if (info.SelectRegion != null)
             {

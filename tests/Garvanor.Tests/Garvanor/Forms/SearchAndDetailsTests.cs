@@ -894,6 +894,21 @@ namespace Garvanor.Tests.Garvanor.Forms
         }
 
         /// <summary>
+        /// The Map tab's Chromosome Coordinates zoom the map it displays to them: its Display hands
+        /// them to ShowMap as the map's sequence range (MapSearchControl.DisplayMap).
+        /// </summary>
+        [Fact]
+        public void TheMapTabsCoordinatesZoomTheMapItDisplays()
+        {
+            var hit = Hades.Get<PropertyStore>().GetMapItem(new NumId(1L));
+            new StageBehindTheCheck().ShowMap(new ShowMapInfo(hit) { SeqRange = new IntervalD(1000, 2000) });
+            Plate plate = null;
+            WaitFor(() => (plate = MainForm.MapStage.GetDisplayedPlates().SingleOrDefault()) != null && plate.IsLoaded);
+            WaitFor(() => plate.GetCurrentZoomInterval().Length < 2000, () => $"shown {plate.GetCurrentZoomInterval().Start} - {plate.GetCurrentZoomInterval().End}");
+            Assert.InRange(plate.GetCurrentZoomInterval().Start, 800, 1000);
+        }
+
+        /// <summary>
         /// The QTL tab's search form lists the seeded study with the map set of its QTLs; Show Maps
         /// draws that map set's chromosomes in the tab.
         /// </summary>
