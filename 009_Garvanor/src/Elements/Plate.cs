@@ -521,7 +521,7 @@ namespace Garvanor.Elements
             {
                 // a track selects among its elements, so once they are built; a request with no
                 // zoom region of its own zooms to what is selected (ZoomNeeded), within the map
-                foreach (Track track in GetTracks().Where(t => t.Model != null && t.Model.IsLoaded))
+                foreach (Track track in GetTracks().Where(t => t.Model != null))
                 {
                     track.WhenReady((t, e) =>
                     {

@@ -655,6 +655,25 @@ namespace Garvanor.Tests.Garvanor.Forms
             }
         }
 
+        /// <summary>A marker hit's Display shows its map with the marker selected on its track (db/seed.sql: At_ssr_201 on chr1).</summary>
+        [Fact]
+        public void AMarkerHitsDisplaySelectsTheMarkerOnItsMap()
+        {
+            using (var form = OpenSearch(0))
+            {
+                var view = Field<MarkerSearchControl>(form, "markerQtlSearchControl");
+                typeof(MarkerSearchControl).GetProperty("MapStage", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(view, new StageBehindTheCheck());
+                Search(view, "At_ssr_201");
+                var rows = All(Field<QuickSearchGridEx>(view, "grid")).OfType<DataGridView>().First();
+                rows.CurrentCell = rows.Rows[0].Cells.Cast<DataGridViewCell>().First(c => c.Visible);
+                Field<SimpleButton>(view, "buttonDisplay").PerformClick();
+
+                Plate plate = null;
+                WaitFor(() => (plate = MainForm.MapStage.GetDisplayedPlates().SingleOrDefault()) != null && plate.IsLoaded);
+                WaitFor(() => plate.GetTracks().Single(t => t.Model?.Name == "Markers").HasSelectedElements());
+            }
+        }
+
         /// <summary>A QTL hit's Display shows its map under its map set's name, not the QTL's, from the start.</summary>
         [Fact]
         public void AQtlHitsDisplayNamesItsMapByItsMapSet()
