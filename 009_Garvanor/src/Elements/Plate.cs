@@ -508,9 +508,10 @@ namespace Garvanor.Elements
             {
                 (DrawingControl as MapStage)?.MovePlatesOutOfTheWay(this);
             }
-            if (info.ZoomRegion != null)
+            // a range of sequence asked for (the search form's Map tab coordinates) is zoomed to as a zoom region is
+            if ((info.ZoomRegion ?? info.SeqRange) != null)
             {
-                ZoomTo(info.ZoomRegion);
+                ZoomTo(info.ZoomRegion ?? info.SeqRange);
             }
             if (info.SelectRegion != null)
             {
@@ -520,7 +521,7 @@ namespace Garvanor.Elements
             {
                 // a track selects among its elements, so once they are built; a request with no
                 // zoom region of its own zooms to what is selected (ZoomNeeded), within the map
-                foreach (Track track in GetTracks().Where(t => t.Model != null && t.Model.IsLoaded))
+                foreach (Track track in GetTracks().Where(t => t.Model != null))
                 {
                     track.WhenReady((t, e) =>
                     {

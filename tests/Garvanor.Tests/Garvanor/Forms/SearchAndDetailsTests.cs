@@ -655,6 +655,25 @@ namespace Garvanor.Tests.Garvanor.Forms
             }
         }
 
+        /// <summary>A marker hit's Display shows its map with the marker selected on its track (db/seed.sql: At_ssr_201 on chr1).</summary>
+        [Fact]
+        public void AMarkerHitsDisplaySelectsTheMarkerOnItsMap()
+        {
+            using (var form = OpenSearch(0))
+            {
+                var view = Field<MarkerSearchControl>(form, "markerQtlSearchControl");
+                typeof(MarkerSearchControl).GetProperty("MapStage", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(view, new StageBehindTheCheck());
+                Search(view, "At_ssr_201");
+                var rows = All(Field<QuickSearchGridEx>(view, "grid")).OfType<DataGridView>().First();
+                rows.CurrentCell = rows.Rows[0].Cells.Cast<DataGridViewCell>().First(c => c.Visible);
+                Field<SimpleButton>(view, "buttonDisplay").PerformClick();
+
+                Plate plate = null;
+                WaitFor(() => (plate = MainForm.MapStage.GetDisplayedPlates().SingleOrDefault()) != null && plate.IsLoaded);
+                WaitFor(() => plate.GetTracks().Single(t => t.Model?.Name == "Markers").HasSelectedElements());
+            }
+        }
+
         /// <summary>A QTL hit's Display shows its map under its map set's name, not the QTL's, from the start.</summary>
         [Fact]
         public void AQtlHitsDisplayNamesItsMapByItsMapSet()
@@ -891,6 +910,21 @@ namespace Garvanor.Tests.Garvanor.Forms
                 IMapItem tree = Hades.Get<PropertyStore>().GetMapItem(new NumId(3L));
                 Assert.Equal((tree.Start, tree.End), ((double?)plate.Model.MinCoord, (double?)plate.Model.MaxCoord));
             }
+        }
+
+        /// <summary>
+        /// The Map tab's Chromosome Coordinates zoom the map it displays to them: its Display hands
+        /// them to ShowMap as the map's sequence range (MapSearchControl.DisplayMap).
+        /// </summary>
+        [Fact]
+        public void TheMapTabsCoordinatesZoomTheMapItDisplays()
+        {
+            var hit = Hades.Get<PropertyStore>().GetMapItem(new NumId(1L));
+            new StageBehindTheCheck().ShowMap(new ShowMapInfo(hit) { SeqRange = new IntervalD(1000, 2000) });
+            Plate plate = null;
+            WaitFor(() => (plate = MainForm.MapStage.GetDisplayedPlates().SingleOrDefault()) != null && plate.IsLoaded);
+            WaitFor(() => plate.GetCurrentZoomInterval().Length < 2000, () => $"shown {plate.GetCurrentZoomInterval().Start} - {plate.GetCurrentZoomInterval().End}");
+            Assert.InRange(plate.GetCurrentZoomInterval().Start, 800, 1000);
         }
 
         /// <summary>
