@@ -32,6 +32,7 @@ namespace Garvanor.Forms
 			this.pictureBoxLogo = new DevExpress.XtraEditors.PictureEdit();
 			this.layoutMain = new System.Windows.Forms.TableLayoutPanel();
 			this.buttonOk = new DevExpress.XtraEditors.SimpleButton();
+			this.buttonUpdateLicense = new DevExpress.XtraEditors.SimpleButton();
 			this.richBoxLicense = new System.Windows.Forms.RichTextBox();
 			this.labelLicense = new DevExpress.XtraEditors.LabelControl();
 			this.textBoxLicense = new DevExpress.XtraEditors.MemoEdit();
@@ -66,6 +67,7 @@ namespace Garvanor.Forms
 			this.layoutMain.Controls.Add(this.labelLicense, 1, 0);
 			this.layoutMain.Controls.Add(this.textBoxLicense, 1, 1);
 			this.layoutMain.Controls.Add(this.linkVersion, 1, 2);
+			this.layoutMain.Controls.Add(this.buttonUpdateLicense, 1, 5);
 			this.layoutMain.Dock = System.Windows.Forms.DockStyle.Fill;
 			this.layoutMain.Location = new System.Drawing.Point(0, 0);
 			this.layoutMain.Name = "layoutMain";
@@ -75,7 +77,7 @@ namespace Garvanor.Forms
 			this.layoutMain.RowStyles.Add(new System.Windows.Forms.RowStyle());
 			this.layoutMain.RowStyles.Add(new System.Windows.Forms.RowStyle(System.Windows.Forms.SizeType.Percent, 100F));
 			this.layoutMain.RowStyles.Add(new System.Windows.Forms.RowStyle());
-			this.layoutMain.RowStyles.Add(new System.Windows.Forms.RowStyle(System.Windows.Forms.SizeType.Absolute, 20F));
+			this.layoutMain.RowStyles.Add(new System.Windows.Forms.RowStyle());
 			this.layoutMain.Size = new System.Drawing.Size(646, 762);
 			this.layoutMain.TabIndex = 1;
 			// 
@@ -89,6 +91,15 @@ namespace Garvanor.Forms
 			this.buttonOk.Size = new System.Drawing.Size(75, 26);
 			this.buttonOk.TabIndex = 2;
 			this.buttonOk.Text = "&Ok";
+			// 
+			// buttonUpdateLicense
+			// 
+			this.buttonUpdateLicense.Anchor = System.Windows.Forms.AnchorStyles.Right;
+			this.buttonUpdateLicense.Name = "buttonUpdateLicense";
+			this.buttonUpdateLicense.Size = new System.Drawing.Size(120, 26);
+			this.buttonUpdateLicense.TabIndex = 8;
+			this.buttonUpdateLicense.Text = "&Update License...";
+			this.buttonUpdateLicense.Click += new System.EventHandler(this.buttonUpdateLicense_Click);
 			// 
 			// richBoxLicense
 			// 
@@ -158,6 +169,7 @@ namespace Garvanor.Forms
 		private DevExpress.XtraEditors.PictureEdit pictureBoxLogo;
 		private System.Windows.Forms.TableLayoutPanel layoutMain;
 		private DevExpress.XtraEditors.SimpleButton buttonOk;
+		private DevExpress.XtraEditors.SimpleButton buttonUpdateLicense;
 		private System.Windows.Forms.RichTextBox richBoxLicense;
 		private DevExpress.XtraEditors.LabelControl labelLicense;
 		private DevExpress.XtraEditors.MemoEdit textBoxLicense;

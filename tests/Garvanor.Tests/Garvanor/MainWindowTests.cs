@@ -610,6 +610,23 @@ namespace Garvanor.Tests.Garvanor
         }
 
         /// <summary>
+        /// The About form's Update License... opens the licence form (left here with no licence).
+        /// </summary>
+        [Fact]
+        public void TheAboutFormsUpdateLicenseOpensTheLicenseForm()
+        {
+            window.On(() =>
+            {
+                using (var about = new global::Garvanor.Forms.AboutForm())
+                {
+                    about.Show(form);
+                    var update = about.Controls.Find("buttonUpdateLicense", true).Single();
+                    Assert.Equal(typeof(global::Garvanor.Forms.LicenseForm), ClosingDialog(((DevExpress.XtraEditors.SimpleButton)update).PerformClick));
+                }
+            });
+        }
+
+        /// <summary>
         /// The main menu's Trait Ontology Browser, beside Search, opens the trait browser (through its
         /// launcher, not as a dialog) with the seeded traits in its tree; its OK closes it.
         /// </summary>
