@@ -431,6 +431,8 @@ namespace Garvanor.Elements
             {
                 return;
             }
+            // where it stood is drawn again too (the stage behind it), as MoveTo does
+            Invalidate();
             ScaleY = (float)scaleY;
             double current = RulerTrack.FromLocalToScreenYd(sourceY);
             Y += (float)((targetScreenY - current) / ParentScaleY);
