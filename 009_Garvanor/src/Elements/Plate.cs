@@ -62,7 +62,7 @@ namespace Garvanor.Elements
             MapId = mapId;
             MapType = mapType;
             MapItem = mapItem;
-            AddChild(new PlateHeader(this), HEADER_Z_LEVEL);
+            AddChild(header = new PlateHeader(this), HEADER_Z_LEVEL);
             // the close button in the square left of the header, at its level above the plate
             AddChild(closeButton = new CloseButtonElement { RectInParent = new RectangleF(0, -24, 15, 15) }, HEADER_Z_LEVEL);
             // The stage hands a click to the plate it pressed; the element under it takes it on.
@@ -122,11 +122,14 @@ namespace Garvanor.Elements
 
         private readonly CloseButtonElement closeButton;
 
+        private readonly PlateHeader header;
+
         /// <summary>
-        /// The close button stands above the plate; a press on it is the plate's, so that the plate's
-        /// click reaches it.
+        /// The close button and the header (the plate's handle) stand above the plate; a press on
+        /// them is the plate's, so that the plate's click reaches the button and a drag of its
+        /// header moves the plate.
         /// </summary>
-        public override bool ContainsPoint(Point p) => base.ContainsPoint(p) || closeButton.ScreenRect.Contains(p);
+        public override bool ContainsPoint(Point p) => base.ContainsPoint(p) || closeButton.ScreenRect.Contains(p) || header.ScreenRect.Contains(p);
 
         public event PlateTracksChangedHandler TracksChanged;
 
