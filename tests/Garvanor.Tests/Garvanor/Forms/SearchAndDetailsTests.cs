@@ -157,6 +157,15 @@ namespace Garvanor.Tests.Garvanor.Forms
         }
 
         /// <summary>Types the keyword, clicks Search, and waits for the hits.</summary>
+        /// <summary>Searches the view for the keyword and presses Display on its first hit.</summary>
+        private static void DisplayFirstHit(Control view, string keyword)
+        {
+            Search(view, keyword);
+            var rows = All(Field<QuickSearchGridEx>(view, "grid")).OfType<DataGridView>().First();
+            rows.CurrentCell = rows.Rows[0].Cells.Cast<DataGridViewCell>().First(c => c.Visible);
+            Field<SimpleButton>(view, "buttonDisplay").PerformClick();
+        }
+
         private static IList Search(Control view, string keyword, string gridName = "grid")
         {
             var field = Field<SearchField>(view, "searchField");
@@ -642,10 +651,7 @@ namespace Garvanor.Tests.Garvanor.Forms
             {
                 var view = Field<AnnotationSearchControl>(form, "annotationSearchControl");
                 view.GetType().GetField("mapStage", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(view, new StageBehindTheCheck());
-                Search(view, "AtGH1");
-                var rows = All(Field<QuickSearchGridEx>(view, "grid")).OfType<DataGridView>().First();
-                rows.CurrentCell = rows.Rows[0].Cells.Cast<DataGridViewCell>().First(c => c.Visible);
-                Field<SimpleButton>(view, "buttonDisplay").PerformClick();
+                DisplayFirstHit(view, "AtGH1");
 
                 Plate plate = null;
                 WaitFor(() => (plate = MainForm.MapStage.GetDisplayedPlates().SingleOrDefault()) != null && plate.IsLoaded);
@@ -663,10 +669,7 @@ namespace Garvanor.Tests.Garvanor.Forms
             {
                 var view = Field<MarkerSearchControl>(form, "markerQtlSearchControl");
                 typeof(MarkerSearchControl).GetProperty("MapStage", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(view, new StageBehindTheCheck());
-                Search(view, "At_ssr_201");
-                var rows = All(Field<QuickSearchGridEx>(view, "grid")).OfType<DataGridView>().First();
-                rows.CurrentCell = rows.Rows[0].Cells.Cast<DataGridViewCell>().First(c => c.Visible);
-                Field<SimpleButton>(view, "buttonDisplay").PerformClick();
+                DisplayFirstHit(view, "At_ssr_201");
 
                 Plate plate = null;
                 WaitFor(() => (plate = MainForm.MapStage.GetDisplayedPlates().SingleOrDefault()) != null && plate.IsLoaded);
@@ -682,10 +685,7 @@ namespace Garvanor.Tests.Garvanor.Forms
             {
                 var view = Field<QtlSearchTabControl>(form, "qtlSearchTabControl");
                 typeof(QtlSearchTabControl).GetProperty("MapStage", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(view, new StageBehindTheCheck());
-                Search(view, "qPH1.1");
-                var rows = All(Field<QuickSearchGridEx>(view, "grid")).OfType<DataGridView>().First();
-                rows.CurrentCell = rows.Rows[0].Cells.Cast<DataGridViewCell>().First(c => c.Visible);
-                Field<SimpleButton>(view, "buttonDisplay").PerformClick();
+                DisplayFirstHit(view, "qPH1.1");
                 // the plate as ShowMap adds it, before its load comes back on this thread
                 Assert.Equal("Arabidopsis genome / chr1", MainForm.MapStage.GetDisplayedPlates().Single().FullName);
             }
