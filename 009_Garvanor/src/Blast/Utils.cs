@@ -154,9 +154,9 @@ namespace Garvanor.Blast
             {
                 foreach (Qualara.Blast.Blast blast in blastList)
                 {
-                    // Names are rewritten only for blasts the parser accepts; others keep their
-                    // original hit names.
-                    if (subjectSeqNameParser.Prepare(blast))
+                    // Names are rewritten only for blasts of nucleotide subjects that the parser accepts;
+                    // others keep their original hit names (a protein subject is its bare gene number).
+                    if (blast != null && blast.BlastType.ToBlastProgram().IsSubjectNuc() && subjectSeqNameParser.Prepare(blast))
                     {
                         foreach (BlastHspSet hspSet in blast.HspSetList)
                         {

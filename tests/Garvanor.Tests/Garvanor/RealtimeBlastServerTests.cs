@@ -176,18 +176,19 @@ namespace Garvanor.Tests.Garvanor
         }
 
         /// <summary>
-        /// AtGH1's protein (its Protein tab's first 60 residues) with BlastP, and its exons' DNA with BlastX, search
-        /// AT_GENES' protein database: each finds AtGH1, whose HSP properties show its Annot ID (db/seed.sql: 1).
+        /// AtCO2's protein (its Protein tab: the residues before its first stop) with BlastP, and its exons' DNA with
+        /// BlastX, search AT_GENES' protein database: each finds AtCO2, whose HSP properties show its Annot ID
+        /// (db/seed.sql: 4), and not the annotation whose id is the first digit of an unmatched map's "-1".
         /// </summary>
         [Fact]
-        public void BlastPAndBlastXFindAtGH1WithItsAnnotId()
+        public void BlastPAndBlastXFindAtCO2WithItsAnnotId()
         {
-            foreach (var run in new[] { (">AtGH1\nIRPTALHKSNLLPSSVIPIDCYDSKRLIGLRTCVS*SLICRVRVSSRRQAPVNDHLGCYQ", BlastProgram.BlastP),
-                                        (">AtGH1\n" + Cut(1, 499, 391) + Cut(1, 1009, 391), BlastProgram.BlastX) })
+            foreach (var run in new[] { (">AtCO2\nDLCTRGGEDLEKVYFLSGLHYRHYSMLTGATAGDDGMGVRPRYPVVP", BlastProgram.BlastP),
+                                        (">AtCO2\n" + Cut(2, 999, 541) + Cut(2, 1659, 541), BlastProgram.BlastX) })
             {
                 Blast(run.Item1, run.Item2);
-                Assert.Equal("AtGH1", ((RealTimeBlastHitResult)FirstHit(h => h.Parent is RealTimeBlastHitResult).Parent).GeneName);
-                Assert.Equal("1", Field<Control>(Field<HspPropertyGridControl>(Results, "hspPropertyGrid"), "textBoxAnnotId").Text);
+                Assert.Equal("AtCO2", ((RealTimeBlastHitResult)FirstHit(h => h.Parent is RealTimeBlastHitResult).Parent).GeneName);
+                Assert.Equal("4", Field<Control>(Field<HspPropertyGridControl>(Results, "hspPropertyGrid"), "textBoxAnnotId").Text);
                 Results.Close();
             }
         }
