@@ -196,6 +196,41 @@ namespace Garvanor.Tests.Garvanor.Export
         }
 
         /// <summary>
+        /// A column ticked after the preview filled (the markers' FLANKING), "Selected Rows" with
+        /// no row clicked writes the focused row with the new column's value.
+        /// </summary>
+        [Fact]
+        public void SelectedRowsWritesAColumnTickedAfterThePreviewFilled()
+        {
+            var file = Path.Combine(Path.GetTempPath(), "export-" + Guid.NewGuid() + ".csv");
+            try
+            {
+                using (OpenOnTab("Markers", out var page))
+                {
+                    var options = All(page).OfType<ExportOptionsControl>().Single();
+                    var controller = (ExportController)Field(All(page).OfType<ExportTabControl>().Single(), "controller");
+                    var tree = All(page).OfType<DevExpress.XtraTreeList.TreeList>().Single();
+                    DevExpress.XtraTreeList.Nodes.TreeListNode node = null;
+                    Until(() => { tree.NodesIterator.DoOperation(n => { if (n.Text == "FLANKING") node = n; }); return options.TotalRows > 0 && All(page).OfType<DataGridView>().Single().RowCount > 0 && node != null; });
+                    ((TreeNode)node).Checked = true;
+                    var name = ((ExportDataColumnNode)node.Record).Column.Name;
+                    Until(() => controller.ExportContext.Keys.Any(k => k.Name == name) && controller.GetPreviewRows().Count > 0);
+                    Application.DoEvents();
+                    var rows = (DevExpress.XtraEditors.MRUEdit)Field(options, "mruEditRowsToExport");
+                    rows.EditValue = rows.Properties.Items.Cast<object>().Single(r => r.ToString() == "Selected Rows");
+                    options.ExportFilePath = file;
+                    ((DevExpress.XtraEditors.SimpleButton)Field(options, "buttonStartOrCancelExport")).PerformClick();
+                    Until(() => File.Exists(file) && !options.IsExportingToFile);
+                }
+                Assert.Contains("\"GCCGAATTAATCTCTGGAATAAGTATCACCGCTTAGGGGCACCCTATATTCCTATTGTTGACTCATTATCACACTATGTAG\"", File.ReadAllLines(file)[1]);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        /// <summary>
         /// The qualifier columns found once the form is open (the genes' product) are offered
         /// under the column list's Qualifier node, and a ticked one is written.
         /// </summary>

@@ -149,6 +149,8 @@ namespace LandaNor.ExportEngine.UI.Controls
         {
             columnManager.UpdateExportContext(controller.ExportContext);
             gridManager.UpdateRowData(controller.GetPreviewRows(), columnManager.ColumnFields.Where(f => f.Selected).ToList());
+            // the replaced rows hold the new columns; the grid's selected row numbers stay the same, so it reports no change
+            GridManager_SelectedRowsChanged(this, EventArgs.Empty);
             optionsControl.UpdateSampleData(controller.ExportContext.Select(c => c.Key).ToList(), controller.GetPreviewRows(false));
         }
 
