@@ -961,8 +961,8 @@ namespace Qualara.GUI.QuickSearchGrid
 
         /// <summary>
         /// Columns are diffed by name rather than recreated, so existing columns keep their width
-        /// and sort. Stale columns are removed, new ones are appended, and the display order is
-        /// then reset from Fields.
+        /// and sort. Stale columns are removed, new ones are inserted at their field's place, and
+        /// the display order is then reset from Fields.
         /// </summary>
         private void RebuildColumns(DataGridViewColumnCollection columns)
         {
@@ -1042,7 +1042,8 @@ namespace Qualara.GUI.QuickSearchGrid
                     col.DefaultCellStyle.Format = field.ValueFormat;
                 }
 
-                columns.Add(col);
+                // at its field's place: Mono's DisplayIndex below cannot move a column before one added earlier
+                columns.Insert(dataSource.Fields.IndexOf(field), col);
                 // Mono's link column takes its link settings only once it is in a grid.
                 if (col is DataGridViewLinkColumn linkCol)
                 {
