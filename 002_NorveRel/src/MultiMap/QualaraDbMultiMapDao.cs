@@ -188,8 +188,8 @@ join organism o on o.id = ms.organism_id
       {
          var distanceUnit =
             Maps.DistanceUnitFromDbString(rs.GetString("distance_unit"));
-         // Base-pair maps are shifted to zero-based. Example: START_POS 1 and a length of 999 give
-         // 0 and 1000.
+         // Base-pair maps are shifted to zero-based, their length kept. Example: START_POS 1 and
+         // END_POS 1000 give 0 and 999 (the last base at 999), as the map stage's map model has it.
          var start = distanceUnit == DistanceUnitTypes.BP_DU ? 1 : 0;
 
          var item = new VarietyLine(
@@ -200,7 +200,7 @@ join organism o on o.id = ms.organism_id
             rs.GetString("map_name"),
             rs.GetString("track_name"),
             rs.GetDouble("start_pos") - start,
-            rs.GetDouble("map_len") + start)
+            rs.GetDouble("map_len"))
          {
             MapId = rs.GetNumId("map_id"),
             DistanceUnit = distanceUnit,
