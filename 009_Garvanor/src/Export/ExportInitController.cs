@@ -238,10 +238,12 @@ namespace Garvanor.Export
                         if (trackModels == null)
                         {
                             mapName = newInitRequest.MapName;
-                            // Otherwise the tracks are loaded and wrapped in models with a null
-                            // second argument. The map name then comes from the request.
+                            // Otherwise the tracks are loaded and wrapped in models of their track
+                            // types over the map's model, as a plate makes them. The map name then
+                            // comes from the request.
+                            var mapModel = Garvanor.Elements.TrackLoadUtils.CreateEmptyMapModel(Hades.Get<PropertyStore>().GetMapItem(newInitRequest.MapId));
                             trackModels = PlateStore.LoadMapTracks(newInitRequest.MapId).Select(
-                                    trackInfo => new Garvanor.Tracks.TrackModel(trackInfo, null)).ToList();
+                                    trackInfo => Garvanor.Elements.TrackLoadUtils.CreateTrackModel(trackInfo, mapModel)).Where(tm => tm != null).ToList();
                         }
 
                         foreach (var trackModel in trackModels)

@@ -36,10 +36,10 @@ namespace Garvanor.Tests.Garvanor.Export
         static IEnumerable<Control> All(Control parent) =>
             parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
 
-        /// <summary>The seeded Arabidopsis map set's export form, open on the named tab.</summary>
-        static ExportForm OpenOnTab(string tab, out XtraTabPage page)
+        /// <summary>The seeded Arabidopsis map set's export form (or the one show opens), open on the named tab.</summary>
+        static ExportForm OpenOnTab(string tab, out XtraTabPage page, Action show = null)
         {
-            Hades.Get<ExportFormLauncher>().Show(new NumId(1L), "Arabidopsis genome");
+            (show ?? (() => Hades.Get<ExportFormLauncher>().Show(new NumId(1L), "Arabidopsis genome")))();
             var form = Application.OpenForms.OfType<ExportForm>().Single();
             var tabs = (XtraTabControl)Field(form, "tabControlTrackModels");
             Until(() => tabs.TabPages.Count > 0 && !((Control)Field(form, "spinner")).Visible);
@@ -77,6 +77,33 @@ namespace Garvanor.Tests.Garvanor.Export
             finally
             {
                 files.ForEach(File.Delete);
+            }
+        }
+
+        /// <summary>
+        /// A map's export opened while the map is not on the stage (as an Export Tasks link reopens
+        /// a track's export) has its tracks' tabs, and the Markers tab writes chr1's markers.
+        /// </summary>
+        [Fact]
+        public void AMapsExportOpenedOffTheStageWritesItsTracksRows()
+        {
+            var file = Path.Combine(Path.GetTempPath(), "export-" + Guid.NewGuid() + ".csv");
+            try
+            {
+                using (OpenOnTab("Markers", out var page, () => Hades.Get<ExportFormLauncher>().Show(new NumId(1L), "chr1", "Arabidopsis genome", "Markers",
+                           new global::Qualara.Common.IntervalD(0, 5999), new global::Qualara.Common.IntervalD(0, 5999))))
+                {
+                    var options = All(page).OfType<ExportOptionsControl>().Single();
+                    Until(() => options.TotalRows > 0);
+                    options.ExportFilePath = file;
+                    ((DevExpress.XtraEditors.SimpleButton)Field(options, "buttonStartOrCancelExport")).PerformClick();
+                    Until(() => File.Exists(file) && !options.IsExportingToFile);
+                }
+                Assert.Equal(new[] { "At_snp_101", "At_snp_102", "At_ssr_201" }, File.ReadAllLines(file).Skip(1).Select(l => l.Split(',')[2].Trim('"')));
+            }
+            finally
+            {
+                File.Delete(file);
             }
         }
 
