@@ -86,9 +86,10 @@ namespace NorveRel.Export.QueryBuilder
         internal static readonly string TRACK_NAME_COLUMN_SELECT = TRACK_NAME_COLUMN;
 
         /// <summary>
-        /// whereClause to filter by region.
+        /// whereClause to filter by region (the placement's own positions: the joined maps have
+        /// start_pos and end_pos too).
         /// </summary>
-        private static readonly string TRACK_REGION_CLAUSE = $"and {BuildRangeClause(START_POSITION_COLUMN, END_POSITION_COLUMN, ":leftPos", ":rightPos")}";
+        private static readonly string TRACK_REGION_CLAUSE = $"and {BuildRangeClause("sm." + START_POSITION_COLUMN, "sm." + END_POSITION_COLUMN, ":leftPos", ":rightPos")}";
 
         /// <summary>
         /// Template for building sql for basic columns for a map set export source type.
@@ -171,8 +172,8 @@ order by sm.mapping_id".Trim();
                     return string.Format(SQL_BASIC_COLUMNS_MAP_SET, SqlColumnListString);
 
                 case ExportSourceType.SINGLE_TRACK:
-                    // The region filter compares the raw start_pos and end_pos with :leftPos and
-                    // :rightPos, not the aliased columns.
+                    // The region filter compares the placement's raw start_pos and end_pos with
+                    // :leftPos and :rightPos, not the aliased columns.
                     return string.Format(SQL_BASIC_COLUMNS_SINGLE_TRACK, SqlColumnListString, MapRegionIsSpecified ? TRACK_REGION_CLAUSE : string.Empty);
 
                 case ExportSourceType.ID_LIST:

@@ -82,16 +82,17 @@ namespace Garvanor.Tests.Garvanor.Export
 
         /// <summary>
         /// A map's export opened while the map is not on the stage (as an Export Tasks link reopens
-        /// a track's export) has its tracks' tabs, and the Markers tab writes chr1's markers.
+        /// a track's export) has its tracks' tabs, read from the database: the Scaffolds tab of
+        /// the region From 1,001 To 3,000 writes the scaffold placed there.
         /// </summary>
         [Fact]
-        public void AMapsExportOpenedOffTheStageWritesItsTracksRows()
+        public void AMapsExportOpenedOffTheStageWritesTheScaffoldInItsRegion()
         {
             var file = Path.Combine(Path.GetTempPath(), "export-" + Guid.NewGuid() + ".csv");
             try
             {
-                using (OpenOnTab("Markers", out var page, () => Hades.Get<ExportFormLauncher>().Show(new NumId(1L), "chr1", "Arabidopsis genome", "Markers",
-                           new global::Qualara.Common.IntervalD(0, 5999), new global::Qualara.Common.IntervalD(0, 5999))))
+                using (OpenOnTab("Scaffolds", out var page, () => Hades.Get<ExportFormLauncher>().Show(new NumId(1L), "chr1", "Arabidopsis genome", "Scaffolds",
+                           new global::Qualara.Common.IntervalD(0, 5999), new global::Qualara.Common.IntervalD(1000, 2999))))
                 {
                     var options = All(page).OfType<ExportOptionsControl>().Single();
                     Until(() => options.TotalRows > 0);
@@ -99,7 +100,7 @@ namespace Garvanor.Tests.Garvanor.Export
                     ((DevExpress.XtraEditors.SimpleButton)Field(options, "buttonStartOrCancelExport")).PerformClick();
                     Until(() => File.Exists(file) && !options.IsExportingToFile);
                 }
-                Assert.Equal(new[] { "At_snp_101", "At_snp_102", "At_ssr_201" }, File.ReadAllLines(file).Skip(1).Select(l => l.Split(',')[2].Trim('"')));
+                Assert.Equal("\"1201\",\"1800\",\"scf_1\"", File.ReadAllLines(file).Skip(1).Single());
             }
             finally
             {
