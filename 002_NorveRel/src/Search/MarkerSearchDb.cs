@@ -321,6 +321,7 @@ namespace NorveRel.Search
                         Id = rs.GetNumId("mapping_id"),
                         DistanceUnit = distanceUnit,
                         MapId = rs.GetNumIdNullable("map_id"),
+                        MapName = rs.GetString("map_name"),
                         MapSetId = rs.GetNumIdNullable("map_set_id"),
                         MapSetName = rs.GetString("map_set_name"),
                         OrganismName = rs.GetString("organism_name"),

@@ -92,6 +92,8 @@ namespace Garvanor.Tests.Garvanor.Launch
             Assert.Equal(new NumId(2L), mapSet.MapSetId);
             Assert.Equal(new[] { 1L, 2L, 10900L }, Run("map_keyword=chr2&mapset_name=Arabidopsis genome").Hits
                 .Cast<MapSearchHit>().Select(h => h.MapId.Value.Value).OrderBy(id => id));
+            // the map a mapping's plate is named by (db/seed.sql: mapping 1 is At_snp_101's on chr1)
+            Assert.Equal("chr1", ((MappingSearchHit)Assert.Single(Run("mapping_id=1").Hits)).MapName);
             Assert.Null(handler.Parse("bookmark=0123abcd", out string bookmarkId));
             Assert.Equal("0123abcd", bookmarkId);
         }
