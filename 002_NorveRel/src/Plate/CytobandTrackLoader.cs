@@ -27,6 +27,9 @@ namespace NorveRel.Plate {
             var models = new List<Cytoband>();
             if (trackInfo.TrackId.HasValue) {
                 MarkerDb.FillCytobandTrackModel(conn.Db, trackInfo.TrackId.Value, models);
+                // bp maps are 0-based once loaded, as the marker track's intervals are
+                if (Maps.DistanceUnitFromDbString(mapItem?.DistanceUnit) == Maps.DistanceUnitTypes.BP_DU)
+                    models.ForEach(band => band.MoveTo(band.Start - 1));
             }
             return new CytobandTrackData(models);
         }

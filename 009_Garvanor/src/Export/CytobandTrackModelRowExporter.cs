@@ -49,10 +49,10 @@ namespace Garvanor.Export
             return new Dictionary<IExportDataColumn, Func<TrackModel, Cytoband, object>>
             {
                 { RowExporter.ID_FIELD, (tm, c) => GetElementKey(c, tm) },
-                { RowExporter.START_FIELD_INT, (tm, mim) => mim.Start },
-                { RowExporter.END_FIELD_INT, (tm, mim) => mim.End },
-                { RowExporter.START_FIELD_DOUBLE, (tm, mim) => mim.Start },
-                { RowExporter.END_FIELD_DOUBLE, (tm, mim) => mim.End },
+                { RowExporter.START_FIELD_INT, (tm, mim) => tm.MapModel?.DistanceUnitType == DistanceUnitTypes.BP_DU ? mim.Start + 1 : mim.Start },
+                { RowExporter.END_FIELD_INT, (tm, mim) => tm.MapModel?.DistanceUnitType == DistanceUnitTypes.BP_DU ? mim.End + 1 : mim.End },
+                { RowExporter.START_FIELD_DOUBLE, (tm, mim) => tm.MapModel?.DistanceUnitType == DistanceUnitTypes.BP_DU ? mim.Start + 1 : mim.Start },
+                { RowExporter.END_FIELD_DOUBLE, (tm, mim) => tm.MapModel?.DistanceUnitType == DistanceUnitTypes.BP_DU ? mim.End + 1 : mim.End },
                 { MarkerRowExporter.MARKER_ID_FIELD, (tm, c) => c.MarkerId },
                 { MarkerRowExporter.MARKER_MAPPING_ID_FIELD, (tm, c) => c.MappingId },
                 { MarkerRowExporter.PRIMARY_NAME_FIELD, (tm, c) => c.MarkerName },

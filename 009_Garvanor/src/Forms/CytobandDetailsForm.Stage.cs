@@ -15,7 +15,7 @@ namespace Garvanor.Forms
         }
 
         public CytobandDetailsForm(Cytoband cytoband, IMapItem mapItem, IMapStage mapStage)
-            : this(cytoband, mapItem.MapSetName, mapItem.MapName)
+            : this(cytoband, mapItem.MapSetName, mapItem.MapName, Maps.DistanceUnitFromDbString(mapItem.DistanceUnit) == Maps.DistanceUnitTypes.BP_DU ? 1 : 0)
         {
         }
 

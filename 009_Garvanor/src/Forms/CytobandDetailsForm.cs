@@ -7,7 +7,7 @@ namespace Garvanor.Forms
     /// </summary>
     public partial class CytobandDetailsForm : DevExpress.XtraEditors.XtraForm
     {
-        private CytobandDetailsForm(Cytoband cytoband, string mapSetName, string mapName)
+        private CytobandDetailsForm(Cytoband cytoband, string mapSetName, string mapName, int bias = 0)
         {
             InitializeComponent();
             Text = "Cytoband " + cytoband.MarkerName;
@@ -16,7 +16,7 @@ namespace Garvanor.Forms
             textEditStain.Text = cytoband.GieStain.ToString();
             textEditOrganism.Text = cytoband.OrganismName;
             textEditMap.Text = mapSetName + " / " + mapName;
-            textEditLocation.Text = cytoband.Start.ToString("N0") + " - " + cytoband.End.ToString("N0") + " bp";
+            textEditLocation.Text = (cytoband.Start + bias).ToString("N0") + " - " + (cytoband.End + bias).ToString("N0") + " bp";
         }
     }
 }

@@ -41,9 +41,10 @@ namespace Garvanor.Tracks
                 string message = null;
                 if (cytoBandBalloonDto.CytobandElement != null) {
                     var cytoband = cytoBandBalloonDto.CytobandElement.Cytoband;
-                    message = cytoband.MarkerName + "\n" + cytoband.Start.ToString("N0", CultureInfo.CurrentCulture);
+                    int bias = MapModel?.DistanceUnitType == DistanceUnitTypes.BP_DU ? 1 : 0;
+                    message = cytoband.MarkerName + "\n" + (cytoband.Start + bias).ToString("N0", CultureInfo.CurrentCulture);
                     if (cytoband.End != cytoband.Start) {
-                        message += " to " + cytoband.End.ToString("N0", CultureInfo.CurrentCulture);
+                        message += " to " + (cytoband.End + bias).ToString("N0", CultureInfo.CurrentCulture);
                     }
                     message += " bp";
                 }
