@@ -90,10 +90,11 @@ namespace Garvanor.Blast
         {
             using (StringWriter sw = new StringWriter())
             {
-                // Both the plain and the parallel nucleotide search types count as BlastN for
-                // formatting.
+                // The plain and the parallel nucleotide search types and TBlastN (nucleotide subjects)
+                // count as BlastN for formatting.
                 bool blastN = model.BlastResultMeta.BlastType == Qualara.Blast.Blast.BlastTypes.BlastN ||
-                              model.BlastResultMeta.BlastType == Qualara.Blast.Blast.BlastTypes.BlastNParallel;
+                              model.BlastResultMeta.BlastType == Qualara.Blast.Blast.BlastTypes.BlastNParallel ||
+                              model.BlastResultMeta.BlastType == Qualara.Blast.Blast.BlastTypes.TBlastN;
 
                 // Null when the meta is not a multi-target meta or has no map set ids; a single
                 // target is treated like no target list.

@@ -175,6 +175,18 @@ namespace Garvanor.Tests.Garvanor
             Assert.Equal("+2", hsp.Frame);
         }
 
+        /// <summary>TBlastN searches chromosomes: its BLAST File tab names each subject as a map (chr1), not as an annotation.</summary>
+        [Fact]
+        public void ATBlastNsBlastFileNamesItsSubjectsAsMaps()
+        {
+            Blast(">AtGH1\nIRPTALHKSNLLPSSVIPIDCYDSKRLIGLRTCVS*SLICRVRVSSRRQAPVNDHLGCYQ", BlastProgram.TBlastN);
+            FirstHit(h => true);
+            Field<DevExpress.XtraTab.XtraTabControl>(Results, "tabControlAlignment").SelectedTabPage = Field<DevExpress.XtraTab.XtraTabPage>(Results, "tabPageBlastText");
+            var text = Field<Control>(Field<BlastFileTextControl>(Results, "blastFileTextControl"), "textBox");
+            WaitFor(() => text.Text.Contains("Query="));
+            Assert.Contains(">chr1 (GENOME_DNA_ID:1)", text.Text);
+        }
+
         /// <summary>
         /// AtCO2's protein (its Protein tab: the residues before its first stop) with BlastP, and its exons' DNA with
         /// BlastX, search AT_GENES' protein database: each finds AtCO2, whose HSP properties show its Annot ID
