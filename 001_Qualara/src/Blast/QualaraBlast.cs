@@ -458,8 +458,7 @@ namespace Qualara.Blast {
   /// </summary>
   public class BlastPHsp : BlastHsp {
     /// <summary>
-    /// Frame stays at -1 because ParseHeaderSpecific sets nothing; only the base class
-    /// UNKNOWN_FRAME maps to null.
+    /// Frame stays UNKNOWN_FRAME (no frame) because ParseHeaderSpecific sets nothing.
     /// </summary>
     private int frame;
     
@@ -468,7 +467,7 @@ namespace Qualara.Blast {
 
     public override int Frame { get { return frame; } }
 
-    internal BlastPHsp(BlastHspSet set) : base(set) { frame = -1; }
+    internal BlastPHsp(BlastHspSet set) : base(set) { frame = UNKNOWN_FRAME; }
 
     protected override void ParseHeaderSpecific(string[] vals) {    }
 

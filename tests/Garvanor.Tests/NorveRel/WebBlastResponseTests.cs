@@ -75,5 +75,18 @@ namespace Garvanor.Tests.NorveRel
             Assert.Equal(new Interval(139, 128), hsp.GenomeSpan);
             Assert.Equal(2, data.AllResults.Count);
         }
+
+        /// <summary>A BLASTP report has no frame line: its HSPs show no frame, as BLAST shows none.</summary>
+        [Fact]
+        public void AProteinSearchsHspsHaveNoFrame()
+        {
+            const string report = "BLASTP 2.12.0+\n\n\nDatabase: AT_GENES\n           2 sequences; 84 total letters\n\n\n" +
+                "Query= AtCO2\n\nLength=12\n\n>4\nLength=48\n\n" +
+                " Score = 25.0 bits (53),  Expect = 1e-05, Method: Compositional matrix adjust.\n" +
+                " Identities = 12/12 (100%), Positives = 12/12 (100%), Gaps = 0/12 (0%)\n\n" +
+                "Query  1  DLCTRGGEDLEK  12\n           DLCTRGGEDLEK\nSbjct  1  DLCTRGGEDLEK  12\n\n\n";
+            var data = BlastUtils.PartitionRealTimeBlast(BlastUtils.ParseBlastResponseString(report), null, out _, out _);
+            Assert.Null(Assert.Single(data.AllResults).Frame);
+        }
     }
 }
