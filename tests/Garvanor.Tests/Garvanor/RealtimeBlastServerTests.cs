@@ -187,6 +187,18 @@ namespace Garvanor.Tests.Garvanor
             Assert.Contains(">chr1 (GENOME_DNA_ID:1)", text.Text);
         }
 
+        /// <summary>A second run shown in the results form while its BLAST File tab is up: the tab shows the second run's report.</summary>
+        [Fact]
+        public void ANewRunShownOnTheBlastFileTabShowsItsReport()
+        {
+            Blast(">first\n" + Cut(2, 1000, 300));
+            FirstHit(h => true);
+            Field<DevExpress.XtraTab.XtraTabControl>(Results, "tabControlAlignment").SelectedTabPage = Field<DevExpress.XtraTab.XtraTabPage>(Results, "tabPageBlastText");
+            Blast(">second\n" + Cut(1, 3000, 200));
+            var text = Field<Control>(Field<BlastFileTextControl>(Results, "blastFileTextControl"), "textBox");
+            WaitFor(() => text.Text.Contains("Query= second"));
+        }
+
         /// <summary>
         /// AtCO2's protein (its Protein tab: the residues before its first stop) with BlastP, and its exons' DNA with
         /// BlastX, search AT_GENES' protein database: each finds AtCO2, whose HSP properties show its Annot ID

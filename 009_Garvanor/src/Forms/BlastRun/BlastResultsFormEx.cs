@@ -235,6 +235,11 @@ namespace Garvanor.Forms.BlastRun
 			}
 			buttonExportResults.Enabled = isExportAvailable;
 
+			// New results shown while the BLAST File tab is up load their text once their hits are in, as selecting the tab does.
+			if (loadedItems == BlastHitDetailsController.Items.All && Equals (tabControlAlignment.SelectedTabPage, tabPageBlastText)
+			    && !blastFileTextControl.HasText && controller.Model.AllResults?.Count > 0)
+				controller.LoadBlastFile ();
+
 			UpdateButtonSaveAvailability ();
 		}
 
