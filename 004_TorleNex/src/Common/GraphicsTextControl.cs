@@ -307,6 +307,7 @@ namespace TorleNex.Common
             {
                 isDirty = false;
                 AutosizeToTextWidth(e.Graphics);
+                Invalidate(); // drawn again at the new size: Mono drops what is drawn while the size changes
             }
 
             var gr = e.Graphics;

@@ -165,6 +165,23 @@ namespace Garvanor.Tests.Garvanor
                 Assert.True(global::Qualara.GUI.FontExtensions.IsMonoSpace(text.Font, g));
         }
 
+        /// <summary>
+        /// Another hit picked in the list: its alignment, sized to its own text as it is drawn, is drawn again at that
+        /// size (Mono drops what a control draws while its size changes, which left the first hit's rows on screen).
+        /// </summary>
+        [Fact]
+        public void AnotherHitsAlignmentIsDrawnAgainAtItsSize()
+        {
+            Blast(">AtGH1\n" + Cut(1, 499, 391) + Cut(1, 1009, 391));
+            FirstHit(h => true);
+            var text = Field<global::TorleNex.Common.GraphicsTextControl>(Field<HspAlignmentControl>(Results, "hspAlignmentControl"), "textControlAlignment");
+            int paints = 0;
+            text.Paint += (s, e) => paints++;
+            var grid = Field<QuickSearchGridEx>(Field<BlastHspListControl>(Results, "hitListControl"), "grid");
+            grid.SelectedItems = ((IEnumerable)grid.Items).Cast<BlastHspResult>().Where(h => h.Length < 100).Take(1).ToList();
+            WaitFor(() => paints >= 2);
+        }
+
         /// <summary>A protein query searched with TBlastN (db/seed.sql: AtGH1's first 60 residues, read in chr1's frame +2): its hit shows its frame.</summary>
         [Fact]
         public void AProteinQuerysHitShowsItsFrame()
