@@ -204,6 +204,22 @@ namespace Garvanor.Tests.Garvanor
             Assert.Contains(">chr1 (GENOME_DNA_ID:1)", text.Text);
         }
 
+        /// <summary>AtGH1's Spliced tab with its translation line on and nothing selected: Run BLAST takes its exons' bases, not the residue lines.</summary>
+        [Fact]
+        public void RunBlastOnTheSplicedTabWithItsTranslationLineTakesTheBasesOnly()
+        {
+            Hades.Get<global::Garvanor.Forms.Annot.AnnotDetailsFormLauncher>().Show(new NumId(1L), new NumId(1L), new NumId(1L), "AT_GENES", MainForm.MapStage, window);
+            using (var details = Application.OpenForms.OfType<global::Garvanor.Forms.Annot.AnnotDetailsForm>().Single())
+            {
+                Field<DevExpress.XtraTab.XtraTabControl>(details, "tabControlTop").SelectedTabPage = Field<DevExpress.XtraTab.XtraTabPage>(details, "xtraTabPageSpliced");
+                var button = Field<RunBlastButton>(details, "runBlastButton");
+                WaitFor(() => button.AnyTextBox.Text.StartsWith(">AtGH1"));
+                Field<DevExpress.XtraEditors.CheckEdit>(details, "checkBoxExTranslationLine").Checked = true;
+                WaitFor(() => button.AnyTextBox.Text.Contains("I  R  P"));
+                Assert.Equal(">AtGH1\n" + Cut(1, 499, 391) + Cut(1, 1009, 391), button.TextOverrideHandler(), true);
+            }
+        }
+
         /// <summary>A second run shown in the results form while its BLAST File tab is up: the tab shows the second run's report.</summary>
         [Fact]
         public void ANewRunShownOnTheBlastFileTabShowsItsReport()

@@ -767,9 +767,10 @@ namespace Garvanor.Forms.Annot
                 // The translation line is on, so the selection is mapped back to nucleotide
                 // positions and those bases are sent instead of the displayed text. One character
                 // is dropped from the interval length, so a selection interval of Left 10 and
-                // Length 31 yields 30 bases starting at index 10. An interval of length 0 or 1
-                // falls through to return null.
+                // Length 31 yields 30 bases starting at index 10. With nothing selected the whole
+                // shown sequence goes (the CDS only where the CDS region is ticked), under its header.
                 if (interval.Length > 1) return ((Seq)annotProperties.SplicedSeq).SeqBuf.Substring(interval.Left, interval.Length - 1);
+                return ShownSplicedSequence(checkBoxExCdsRegion.Enabled && checkBoxExCdsRegion.Checked);
             }
 
             if (ReferenceEquals(tabControlTop.SelectedTabPage, xtraTabPageCds) && checkBoxExCdsTranslationLine.Checked)
@@ -779,8 +780,17 @@ namespace Garvanor.Forms.Annot
                 // positions here are indexes into the spliced sequence, not into a CDS-only
                 // string.
                 if (interval.Length > 1) return ((Seq)annotProperties.SplicedSeq).SeqBuf.Substring(interval.Left, interval.Length - 1);
+                return ShownSplicedSequence(true);
             }
             return null;
+        }
+
+        /// <summary>The spliced sequence (or its CDS) as its tab shows it, without translation lines.</summary>
+        private string ShownSplicedSequence(bool cdsOnly)
+        {
+            var seq = annotProperties.SplicedSeq;
+            return ">" + FormatGeneName(annotProperties.GetName()) + "\n" + (cdsOnly && seq.IsSplicedCdsValid
+                ? seq.SeqBuf.Substring(seq.SplicedCdsStart.Value, seq.SplicedCdsEnd.Value - seq.SplicedCdsStart.Value + 1) : seq.SeqBuf);
         }
         
         private void tabControlTop_SelectedPageChanged(object sender, TabPageChangedEventArgs e)
