@@ -507,6 +507,10 @@ namespace NorveRel.Blast
 			{
 				string line = iLine.Substring(1).Trim();
 				NumId id = default;
+				// A database headed by map name (MapNameIncludedSeqHeaderParser) names the subject itself.
+				var named = friendlyInfo.dictNames.FirstOrDefault(kv => kv.Value == line.GetWordToSeparator(" \t"));
+				if (named.Value != null)
+					return string.Format(">{0} ({1}:{2})", named.Value, friendlyInfo.explainingLabel, named.Key);
 				// The first number that maps to a known name is used; otherwise the header only
 				// gets the label prefixed.
 				foreach (System.Text.RegularExpressions.Match ma in Regex.Matches(line, @"\d+"))

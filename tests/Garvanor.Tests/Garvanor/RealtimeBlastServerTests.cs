@@ -204,6 +204,19 @@ namespace Garvanor.Tests.Garvanor
             Assert.Contains(">chr1 (GENOME_DNA_ID:1)", text.Text);
         }
 
+        /// <summary>The Brassica genome (its database headed by map name; db/seed.sql: A01 is genome DNA 3): its BLAST File tab names the hit A01.</summary>
+        [Fact]
+        public void TheBlastFileNamesAHitOnTheBrassicaGenomeByItsMap()
+        {
+            WhenShown<BlastForm>(f => { Field<ComboBox>(f, "comboGenome").SelectedIndex = 1; f.AcceptButton.PerformClick(); return true; });
+            Hades.Get<BlastFormLauncher>().RunBlast(">cut\n" + Cut(3, 1000, 300), BlastProgram.BlastN, window);
+            FirstHit(h => true);
+            Field<DevExpress.XtraTab.XtraTabControl>(Results, "tabControlAlignment").SelectedTabPage = Field<DevExpress.XtraTab.XtraTabPage>(Results, "tabPageBlastText");
+            var text = Field<Control>(Field<BlastFileTextControl>(Results, "blastFileTextControl"), "textBox");
+            WaitFor(() => text.Text.Contains("Query="));
+            Assert.Contains(">A01 (GENOME_DNA_ID:3)", text.Text);
+        }
+
         /// <summary>AtGH1's Spliced tab with its translation line on and nothing selected: Run BLAST takes its exons' bases, not the residue lines.</summary>
         [Fact]
         public void RunBlastOnTheSplicedTabWithItsTranslationLineTakesTheBasesOnly()
