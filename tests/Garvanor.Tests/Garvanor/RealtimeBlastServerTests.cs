@@ -165,6 +165,23 @@ namespace Garvanor.Tests.Garvanor
                 Assert.True(global::Qualara.GUI.FontExtensions.IsMonoSpace(text.Font, g));
         }
 
+        /// <summary>
+        /// Another hit picked in the list: its alignment, sized to its own text as it is drawn, is drawn again at that
+        /// size (Mono drops what a control draws while its size changes, which left the first hit's rows on screen).
+        /// </summary>
+        [Fact]
+        public void AnotherHitsAlignmentIsDrawnAgainAtItsSize()
+        {
+            Blast(">AtGH1\n" + Cut(1, 499, 391) + Cut(1, 1009, 391));
+            FirstHit(h => true);
+            var text = Field<global::TorleNex.Common.GraphicsTextControl>(Field<HspAlignmentControl>(Results, "hspAlignmentControl"), "textControlAlignment");
+            int paints = 0;
+            text.Paint += (s, e) => paints++;
+            var grid = Field<QuickSearchGridEx>(Field<BlastHspListControl>(Results, "hitListControl"), "grid");
+            grid.SelectedItems = ((IEnumerable)grid.Items).Cast<BlastHspResult>().Where(h => h.Length < 100).Take(1).ToList();
+            WaitFor(() => paints >= 2);
+        }
+
         /// <summary>A protein query searched with TBlastN (db/seed.sql: AtGH1's first 60 residues, read in chr1's frame +2): its hit shows its frame.</summary>
         [Fact]
         public void AProteinQuerysHitShowsItsFrame()
@@ -173,6 +190,59 @@ namespace Garvanor.Tests.Garvanor
             FirstHit(h => true);
             var hsp = Field<BlastHspListControl>(Results, "hitListControl").Items.Single(h => h.MapName == "chr1" && h.SubjectStart1 == 500);
             Assert.Equal("+2", hsp.Frame);
+        }
+
+        /// <summary>TBlastN searches chromosomes: its BLAST File tab names each subject as a map (chr1), not as an annotation.</summary>
+        [Fact]
+        public void ATBlastNsBlastFileNamesItsSubjectsAsMaps()
+        {
+            Blast(">AtGH1\nIRPTALHKSNLLPSSVIPIDCYDSKRLIGLRTCVS*SLICRVRVSSRRQAPVNDHLGCYQ", BlastProgram.TBlastN);
+            FirstHit(h => true);
+            Field<DevExpress.XtraTab.XtraTabControl>(Results, "tabControlAlignment").SelectedTabPage = Field<DevExpress.XtraTab.XtraTabPage>(Results, "tabPageBlastText");
+            var text = Field<Control>(Field<BlastFileTextControl>(Results, "blastFileTextControl"), "textBox");
+            WaitFor(() => text.Text.Contains("Query="));
+            Assert.Contains(">chr1 (GENOME_DNA_ID:1)", text.Text);
+        }
+
+        /// <summary>The Brassica genome (its database headed by map name; db/seed.sql: A01 is genome DNA 3): its BLAST File tab names the hit A01.</summary>
+        [Fact]
+        public void TheBlastFileNamesAHitOnTheBrassicaGenomeByItsMap()
+        {
+            WhenShown<BlastForm>(f => { Field<ComboBox>(f, "comboGenome").SelectedIndex = 1; f.AcceptButton.PerformClick(); return true; });
+            Hades.Get<BlastFormLauncher>().RunBlast(">cut\n" + Cut(3, 1000, 300), BlastProgram.BlastN, window);
+            FirstHit(h => true);
+            Field<DevExpress.XtraTab.XtraTabControl>(Results, "tabControlAlignment").SelectedTabPage = Field<DevExpress.XtraTab.XtraTabPage>(Results, "tabPageBlastText");
+            var text = Field<Control>(Field<BlastFileTextControl>(Results, "blastFileTextControl"), "textBox");
+            WaitFor(() => text.Text.Contains("Query="));
+            Assert.Contains(">A01 (GENOME_DNA_ID:3)", text.Text);
+        }
+
+        /// <summary>AtGH1's Spliced tab with its translation line on and nothing selected: Run BLAST takes its exons' bases, not the residue lines.</summary>
+        [Fact]
+        public void RunBlastOnTheSplicedTabWithItsTranslationLineTakesTheBasesOnly()
+        {
+            Hades.Get<global::Garvanor.Forms.Annot.AnnotDetailsFormLauncher>().Show(new NumId(1L), new NumId(1L), new NumId(1L), "AT_GENES", MainForm.MapStage, window);
+            using (var details = Application.OpenForms.OfType<global::Garvanor.Forms.Annot.AnnotDetailsForm>().Single())
+            {
+                Field<DevExpress.XtraTab.XtraTabControl>(details, "tabControlTop").SelectedTabPage = Field<DevExpress.XtraTab.XtraTabPage>(details, "xtraTabPageSpliced");
+                var button = Field<RunBlastButton>(details, "runBlastButton");
+                WaitFor(() => button.AnyTextBox.Text.StartsWith(">AtGH1"));
+                Field<DevExpress.XtraEditors.CheckEdit>(details, "checkBoxExTranslationLine").Checked = true;
+                WaitFor(() => button.AnyTextBox.Text.Contains("I  R  P"));
+                Assert.Equal(">AtGH1\n" + Cut(1, 499, 391) + Cut(1, 1009, 391), button.TextOverrideHandler(), true);
+            }
+        }
+
+        /// <summary>A second run shown in the results form while its BLAST File tab is up: the tab shows the second run's report.</summary>
+        [Fact]
+        public void ANewRunShownOnTheBlastFileTabShowsItsReport()
+        {
+            Blast(">first\n" + Cut(2, 1000, 300));
+            FirstHit(h => true);
+            Field<DevExpress.XtraTab.XtraTabControl>(Results, "tabControlAlignment").SelectedTabPage = Field<DevExpress.XtraTab.XtraTabPage>(Results, "tabPageBlastText");
+            Blast(">second\n" + Cut(1, 3000, 200));
+            var text = Field<Control>(Field<BlastFileTextControl>(Results, "blastFileTextControl"), "textBox");
+            WaitFor(() => text.Text.Contains("Query= second"));
         }
 
         /// <summary>
