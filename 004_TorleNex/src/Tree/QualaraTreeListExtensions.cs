@@ -45,8 +45,8 @@ namespace TorleNex.Tree {
     }
 
     /// <summary>
-    /// Right-click on a node; carries the node's item and the raw mouse args so the handler can
-    /// place a menu.
+    /// Right-click on a node; carries the node's item and the mouse args (in the tree control's
+    /// coordinates) so the handler can place a menu.
     /// </summary>
     public class NodeRightClickEventArgs : NodeItemEventArgs {
         public readonly MouseEventArgs MouseEventArgs;

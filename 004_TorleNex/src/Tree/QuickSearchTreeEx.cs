@@ -2417,7 +2417,8 @@ public class QuickSearchTreeEx : XtraUserControl, TorleNex.Grid.IQuickSearchCont
       }
 
       // A right-click focuses the node with selection handling muted, so no SelectionChanged is
-      // raised before NodeRightClick.
+      // raised before NodeRightClick, whose mouse place is in this control's coordinates (the
+      // list lies below the search box), where a handler places its menu.
       if (e.Button == MouseButtons.Right)
       {
          this.handleTreeSelection = false;
@@ -2429,7 +2430,8 @@ public class QuickSearchTreeEx : XtraUserControl, TorleNex.Grid.IQuickSearchCont
          {
             this.handleTreeSelection = true;
          }
-         this.OnNodeRightClick(new NodeRightClickEventArgs(treeList.GetDataRecordByNode(hitinfo.Node), e));
+         var at = PointToClient(treeList.PointToScreen(e.Location));
+         this.OnNodeRightClick(new NodeRightClickEventArgs(treeList.GetDataRecordByNode(hitinfo.Node), new MouseEventArgs(e.Button, e.Clicks, at.X, at.Y, e.Delta)));
          return;
       }
 

@@ -512,6 +512,31 @@ namespace Garvanor.Tests.Garvanor
             });
         }
 
+        /// <summary>
+        /// A right-click on a map set in the browser's tree opens its menu (Define default tracks…,
+        /// Export, Properties...) where the mouse is, not a search box's height above it.
+        /// </summary>
+        [Fact]
+        public void ARightClickOnAMapSetInTheTreeOpensItsMenuAtTheMouse()
+        {
+            window.On(() =>
+            {
+                var list = (TreeView)Find<global::LandaNor.MapSetTreeControl>("mapSetTreeControl").Controls.Find("treeList", true).Single();
+                Func<TreeNodeCollection, System.Collections.Generic.IEnumerable<TreeNode>> all = null;
+                all = nodes => nodes.Cast<TreeNode>().SelectMany(n => new[] { n }.Concat(all(n.Nodes)));
+                WindowSteps.WaitFor(() => all(list.Nodes).Any(n => n.Text == "Brassica genome"));
+                list.ExpandAll();
+                var node = all(list.Nodes).First(n => n.Text == "Brassica genome").Bounds;
+                var click = new MouseEventArgs(MouseButtons.Right, 1, node.X + 5, node.Y + node.Height / 2, 0);
+                typeof(Control).GetMethod("OnMouseUp", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(list, new object[] { click });
+                var strips = (System.Collections.IEnumerable)typeof(ToolStripManager).GetField("toolstrips", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+                var menu = strips.Cast<WeakReference>().Select(w => w.Target).OfType<ContextMenuStrip>().Single(m => m.Visible);
+                menu.Close();
+                Assert.Equal("Properties...", menu.Items[menu.Items.Count - 1].Text);
+                Assert.Equal(list.PointToScreen(click.Location).Y, menu.Top);
+            });
+        }
+
         [Fact]
         public void TheMultiMapStageIsTheControllersViewAndExports()
         {
