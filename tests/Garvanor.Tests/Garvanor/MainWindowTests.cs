@@ -617,6 +617,32 @@ namespace Garvanor.Tests.Garvanor
             });
         }
 
+        /// <summary>
+        /// The Multi Map tab's ribbon density set after an Exit answered No is kept at the window's
+        /// next close, and a new start's tab comes back with it.
+        /// </summary>
+        [Fact]
+        public void TheMultiMapsRibbonDensitySetAfterAnExitAnsweredNoComesBackAtTheNextStart()
+        {
+            window.On(() =>
+            {
+                var header = Find<HeaderControl>("multiMapHeader");
+                Action<double> density = d => header.SetManualClusteringOptions(new MultiMapClusteringOptions { Version = 1, RibbonDensity = new System.Collections.Generic.Dictionary<Maps.TrackType, double> { { Maps.TrackType.ANNOT_TRACK, d } } });
+                MainForm.ActivateMultiMapTab();
+                WindowSteps.WaitFor(() => form.MultiMapStage.IsHandleCreated);
+                Application.DoEvents();
+                density(0.2);
+                ClosingDialog(Field<BarButtonItem>("barButtonExit").PerformClick);
+                density(0.456);
+                ClosingDialog(Field<BarButtonItem>("barButtonExit").PerformClick);
+                density(0.3);
+                global::Qualara.GUI.GuiState.RestoreState(form.MultiMapStage);
+                MainForm.ActivateMapAlignTab();
+                Assert.False(form.IsDisposed);
+                Assert.Equal(0.456, header.ManualClusteringOptions[Maps.TrackType.ANNOT_TRACK].SearchRadius);
+            });
+        }
+
         [Fact]
         public void TheMainMenuOpensTheSearchExportMarkerDetailsAndAboutAndListsTheBookmarks()
         {

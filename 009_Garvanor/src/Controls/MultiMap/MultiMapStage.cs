@@ -3160,7 +3160,8 @@ namespace Garvanor.Controls.MultiMap
         private void form_Closing( object sender, FormClosingEventArgs e )
         {
             Form f = sender as Form;
-            if( f != null ) f.FormClosing -= form_Closing;
+            // a close the user called off (Exit answered No) leaves the form open, to be kept at its real close
+            if( f != null && !e.Cancel ) f.FormClosing -= form_Closing;
             GuiState.SaveState( this );
         }
 
