@@ -512,6 +512,31 @@ namespace Garvanor.Tests.Garvanor
             });
         }
 
+        /// <summary>
+        /// A right-click on a map set in the browser's tree opens its menu (Define default tracks…,
+        /// Export, Properties...) where the mouse is, not a search box's height above it.
+        /// </summary>
+        [Fact]
+        public void ARightClickOnAMapSetInTheTreeOpensItsMenuAtTheMouse()
+        {
+            window.On(() =>
+            {
+                var list = (TreeView)Find<global::LandaNor.MapSetTreeControl>("mapSetTreeControl").Controls.Find("treeList", true).Single();
+                Func<TreeNodeCollection, System.Collections.Generic.IEnumerable<TreeNode>> all = null;
+                all = nodes => nodes.Cast<TreeNode>().SelectMany(n => new[] { n }.Concat(all(n.Nodes)));
+                WindowSteps.WaitFor(() => all(list.Nodes).Any(n => n.Text == "Brassica genome"));
+                list.ExpandAll();
+                var node = all(list.Nodes).First(n => n.Text == "Brassica genome").Bounds;
+                var click = new MouseEventArgs(MouseButtons.Right, 1, node.X + 5, node.Y + node.Height / 2, 0);
+                typeof(Control).GetMethod("OnMouseUp", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(list, new object[] { click });
+                var strips = (System.Collections.IEnumerable)typeof(ToolStripManager).GetField("toolstrips", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+                var menu = strips.Cast<WeakReference>().Select(w => w.Target).OfType<ContextMenuStrip>().Single(m => m.Visible);
+                menu.Close();
+                Assert.Equal("Properties...", menu.Items[menu.Items.Count - 1].Text);
+                Assert.Equal(list.PointToScreen(click.Location).Y, menu.Top);
+            });
+        }
+
         [Fact]
         public void TheMultiMapStageIsTheControllersViewAndExports()
         {
@@ -589,6 +614,32 @@ namespace Garvanor.Tests.Garvanor
                 slope.Value = 25;
                 try { Assert.Equal(0.5, form.MultiMapStage.ConnectorSlopeSensitivity, 3); }
                 finally { slope.Value = 0; }
+            });
+        }
+
+        /// <summary>
+        /// The Multi Map tab's ribbon density set after an Exit answered No is kept at the window's
+        /// next close, and a new start's tab comes back with it.
+        /// </summary>
+        [Fact]
+        public void TheMultiMapsRibbonDensitySetAfterAnExitAnsweredNoComesBackAtTheNextStart()
+        {
+            window.On(() =>
+            {
+                var header = Find<HeaderControl>("multiMapHeader");
+                Action<double> density = d => header.SetManualClusteringOptions(new MultiMapClusteringOptions { Version = 1, RibbonDensity = new System.Collections.Generic.Dictionary<Maps.TrackType, double> { { Maps.TrackType.ANNOT_TRACK, d } } });
+                MainForm.ActivateMultiMapTab();
+                WindowSteps.WaitFor(() => form.MultiMapStage.IsHandleCreated);
+                Application.DoEvents();
+                density(0.2);
+                ClosingDialog(Field<BarButtonItem>("barButtonExit").PerformClick);
+                density(0.456);
+                ClosingDialog(Field<BarButtonItem>("barButtonExit").PerformClick);
+                density(0.3);
+                global::Qualara.GUI.GuiState.RestoreState(form.MultiMapStage);
+                MainForm.ActivateMapAlignTab();
+                Assert.False(form.IsDisposed);
+                Assert.Equal(0.456, header.ManualClusteringOptions[Maps.TrackType.ANNOT_TRACK].SearchRadius);
             });
         }
 
