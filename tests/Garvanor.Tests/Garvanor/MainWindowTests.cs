@@ -643,6 +643,38 @@ namespace Garvanor.Tests.Garvanor
             });
         }
 
+        /// <summary>
+        /// The Multi Map tab's connector alpha, red/blue ratio and collinearity sliders, kept at the
+        /// window's close, come back at the next start.
+        /// </summary>
+        [Fact]
+        public void TheMultiMapsSlidersComeBackAtTheNextStart()
+        {
+            window.On(() =>
+            {
+                var header = Find<HeaderControl>("multiMapHeader");
+                var bars = new[] { "trackBarConnectorAlpha", "trackBarMarkerAlpha", "trackBarSlope" }.Select(n => WindowSteps.Field<DevExpress.XtraEditors.TrackBarControl>(header, n)).ToArray();
+                Action<int[]> set = v => { for (int i = 0; i < 3; i++) bars[i].Value = v[i]; };
+                MainForm.ActivateMultiMapTab();
+                WindowSteps.WaitFor(() => form.MultiMapStage.IsHandleCreated);
+                try
+                {
+                    set(new[] { 8, 3, 25 });
+                    ClosingDialog(Field<BarButtonItem>("barButtonExit").PerformClick);
+                    set(new[] { 5, 5, 0 });
+                    global::Qualara.GUI.GuiState.RestoreState(form.MultiMapStage);
+                    Assert.Equal(new[] { 8, 3, 25 }, bars.Select(b => b.Value));
+                    Assert.Equal(0.5, form.MultiMapStage.ConnectorSlopeSensitivity, 3);
+                }
+                finally
+                {
+                    set(new[] { 5, 5, 0 });
+                    ClosingDialog(Field<BarButtonItem>("barButtonExit").PerformClick);
+                    MainForm.ActivateMapAlignTab();
+                }
+            });
+        }
+
         [Fact]
         public void TheMainMenuOpensTheSearchExportMarkerDetailsAndAboutAndListsTheBookmarks()
         {

@@ -3108,8 +3108,11 @@ namespace Garvanor.Controls.MultiMap
 
             // next or any other load
             Header?.SetManualClusteringOptions( options );
-
+            oldOptions = options ?? oldOptions;
             RestoreOptions();
+            Header?.SetConnectorVisibility( connectorAlphaFactor );
+            Header?.SetRedBlueMarkerRatio( RedBlueRatio );
+            Header?.SetConnectorSlopeSensitivity( ConnectorSlopeSensitivity );
         }
 
         private TrackType GetSelectedTrackType()

@@ -429,6 +429,7 @@ namespace Garvanor.Controls.NGS
                     // events attached in this method in case this is called multiple times.
                     ParentForm.FormClosing += (s, e2) =>
                     {
+                        if (e2.Cancel) return; // a close called off (Exit answered No) leaves the tab working
                         VcfNgsDao.VcfsChanged -= vcfNgsDao_VcfsChanged;
                         VcfNgsDao.VcfsDeleted -= vcfNgsDao_VcfsDeleted;
                         VcfNgsDao.AllVcfsCleared -= vcfNgsDao_AllVcfsCleared;
