@@ -2374,10 +2374,11 @@ namespace Garvanor.Controls
 
 				Rectangle plateRect = plate.ScreenRect;
 				// Position and size are stored as fractions of the visible stage, e.g. a plate 200
-				// px wide on a 1000 px stage is saved as 0.2.
+				// px wide on a 1000 px stage is saved as 0.2; the position is the plate's place on
+				// the stage (its screen place less the stage's, dragged aside or not).
 				var location = new Point2DF(
-					(plateRect.X + visibleScreenRect.X) / (float)visibleScreenRect.Width,
-					(plateRect.Y + visibleScreenRect.Y) / (float)visibleScreenRect.Height);
+					(plateRect.X - visibleScreenRect.X) / (float)visibleScreenRect.Width,
+					(plateRect.Y - visibleScreenRect.Y) / (float)visibleScreenRect.Height);
 				var size = new Point2DF(
 					plateRect.Width / (float)visibleScreenRect.Width,
 					plateRect.Height / (float)visibleScreenRect.Height);
