@@ -349,14 +349,14 @@ namespace Garvanor.Tests.Garvanor
         }
 
         /// <summary>
-        /// A BED file of the text dropped on the stage: its external file form, once the file is
+        /// A BED file (or one of the extension given) of the text dropped on the stage: its external file form, once the file is
         /// parsed, handed to the action with the file's path; then closed and the file removed.
         /// </summary>
-        private void OnDroppedBed(string text, Action<global::Garvanor.Forms.ExternalFile.ExternalFileForm, string> act)
+        private void OnDroppedBed(string text, Action<global::Garvanor.Forms.ExternalFile.ExternalFileForm, string> act, string extension = ".bed")
         {
             window.On(() =>
             {
-                string path = Path.Combine(Path.GetTempPath(), "main-window-" + Guid.NewGuid() + ".bed");
+                string path = Path.Combine(Path.GetTempPath(), "main-window-" + Guid.NewGuid() + extension);
                 File.WriteAllText(path, text);
                 var drop = new DragEventArgs(new DataObject(DataFormats.FileDrop, new[] { path }), 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy);
                 WindowSteps.Call(MainForm.MapStage, "MapStage_DragDrop", MainForm.MapStage, drop);
@@ -372,6 +372,26 @@ namespace Garvanor.Tests.Garvanor
                     Hades.Get<ExternalFileManager>().RemoveFile(path);
                 }
             });
+        }
+
+        /// <summary>
+        /// A CSV file's marker over the last half of chr1 (3001..6000 of its 6,000 bp, red) is drawn
+        /// in the file form's preview of chr1, whose span the map gives 0-based.
+        /// </summary>
+        [Fact]
+        public void AFilesMarkerAtTheMapsLastBaseIsDrawnInThePreview()
+        {
+            OnDroppedBed("Map,Marker,Start,End,Track,Color\nchr1,mkEnd,3001,6000,T,Red\n", (open, path) =>
+            {
+                WindowSteps.Field<global::Garvanor.Controls.MapSetMatchControl>(open, "mapSetMatchControl").TreeModel.SelectedMapSetId = new NumId(1L);
+                var preview = WindowSteps.Field<global::Garvanor.Controls.BirdEye.BirdEyeChromosomesControl>(open, "birdEyeChromControl");
+                WindowSteps.WaitFor(() => preview.AllMaps.SingleOrDefault()?.Map.MapId == new NumId(1L));
+                using (var bitmap = new System.Drawing.Bitmap(preview.Width, preview.Height))
+                {
+                    preview.DrawToBitmap(bitmap, new System.Drawing.Rectangle(0, 0, bitmap.Width, bitmap.Height));
+                    Assert.Contains(Enumerable.Range(0, bitmap.Width * bitmap.Height), i => bitmap.GetPixel(i % bitmap.Width, i / bitmap.Width).ToArgb() == System.Drawing.Color.Red.ToArgb());
+                }
+            }, ".csv");
         }
 
         /// <summary>

@@ -137,6 +137,12 @@ namespace Garvanor.Controls.BirdEye
 
 		public override string DistanceUnit => null;
 
+		/// <summary>
+		/// A bp map's span is 0-based and the file's positions 1-based: they move down by one
+		/// against it, as the tracks' markers do (AddNewMarker).
+		/// </summary>
+		private double Shift => Map.DistanceUnit == "bp" ? 1 : 0;
+
 		protected override void RenderContents(Graphics gr, float xOffset)
 		{
 			int offsetX = TranslateScreenRect(ScreenRect).X;
@@ -146,10 +152,10 @@ namespace Garvanor.Controls.BirdEye
 				{
 					// Only markers lying wholly inside the map are drawn; Validate reports the
 					// rest.
-					if (MapSpan.Contains(mapping.StartPos) && MapSpan.Contains(mapping.EndPos))
+					if (MapSpan.Contains(mapping.StartPos - Shift) && MapSpan.Contains(mapping.EndPos - Shift))
 					{
-						int modelTopYInScreenY = ParentControl.ModelToScreenY(mapping.StartPos);
-						int modelBottomYInScreenY = ParentControl.ModelToScreenY(mapping.EndPos);
+						int modelTopYInScreenY = ParentControl.ModelToScreenY(mapping.StartPos - Shift);
+						int modelBottomYInScreenY = ParentControl.ModelToScreenY(mapping.EndPos - Shift);
 
 						Pen pen = BLACK_PEN;
 						Brush brush = GRAY_BRUSH;
@@ -186,7 +192,7 @@ namespace Garvanor.Controls.BirdEye
 		{
 			// A warning is raised when either end lies outside the map span, matching the drawing
 			// filter.
-			return mappings.Where(mapping => !MapSpan.Contains(mapping.StartPos) || !MapSpan.Contains(mapping.EndPos))
+			return mappings.Where(mapping => !MapSpan.Contains(mapping.StartPos - Shift) || !MapSpan.Contains(mapping.EndPos - Shift))
 				.Select(mapping => new FileParseMessage(mapping.LineNo, ErrorSeverity.Warning, "Feature \"{0}\" at {1}..{2} falls outside of map \"{3}\"", mapping.MappingName, mapping.StartPos, mapping.EndPos, mapping.MapName));
 		}
 
