@@ -1380,6 +1380,8 @@ namespace Garvanor.Controls.NGS
         private void dropParent_ItemChanged(object sender, DroppableItemEventArgs e)
         {
             UpdateSnpRenderOptions();
+            // The lane labels take the parents' colours.
+            UpdateLabels();
         }
 
         private void gridViewGenotypes_RowDragged(object sender, RowDraggedEventArgs e)
