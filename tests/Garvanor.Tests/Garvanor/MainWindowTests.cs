@@ -579,6 +579,10 @@ namespace Garvanor.Tests.Garvanor
             });
         }
 
+        /// <summary>
+        /// The SNP tab with the Arabidopsis genotypes added: a genotype made parent 2 from the grid's menu has its
+        /// lane label drawn in the parent's red at once, not at the next selection change.
+        /// </summary>
         [Fact]
         public void AParentPickedOnTheSnpTabColoursItsLaneLabel()
         {
