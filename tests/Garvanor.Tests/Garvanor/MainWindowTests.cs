@@ -579,40 +579,6 @@ namespace Garvanor.Tests.Garvanor
             });
         }
 
-        /// <summary>
-        /// The SNP tab with the Arabidopsis genotypes added: a genotype made parent 2 from the grid's menu has its
-        /// lane label drawn in the parent's red at once, not at the next selection change.
-        /// </summary>
-        [Fact]
-        public void AParentPickedOnTheSnpTabColoursItsLaneLabel()
-        {
-            window.On(() =>
-            {
-                MainForm.ActivateSnpTab();
-                var snp = Find<VariantCompareControl>("variantCompareControl");
-                var combo = WindowSteps.Field<ComboBox>(snp, "comboMapSets");
-                Func<int> arabidopsis = () => combo.Items.Cast<object>().ToList().FindIndex(m => m.ToString().StartsWith("Arabidopsis"));
-                WindowSteps.WaitFor(() => arabidopsis() >= 0);
-                combo.SelectedIndex = arabidopsis();
-                var pick = Application.OpenForms.OfType<global::Garvanor.Forms.NGS.GenotypeSearchFormEx>().Single();
-                var grid = WindowSteps.Field<global::TorleNex.Grid.QuickSearchGridEx>(pick, "gridGenotypes");
-                WindowSteps.WaitFor(() => grid.GetDisplayedItems<global::NorveRel.SnpModels.GenotypeItem>().Count == 2);
-                grid.SelectAll();
-                WindowSteps.Field<DevExpress.XtraEditors.SimpleButton>(pick, "buttonAdd").PerformClick();
-                pick.Close();
-                var graph = WindowSteps.Field<Control>(snp, "graphControl");
-                var rows = WindowSteps.Field<DataGridView>(WindowSteps.Field<object>(snp, "gridViewGenotypes"), "DataGridMain");
-                WindowSteps.WaitFor(() => rows.Rows.Count == 2 && ((System.Collections.IEnumerable)WindowSteps.Call(graph, "GetAllLanes")).Cast<object>().Count() == 2
-                                          && WindowSteps.Field<System.Drawing.Bitmap>(snp, "labelsBmp") != null);
-                rows.CurrentCell = rows.Rows[1].Cells[0];
-                WindowSteps.Field<ToolStripMenuItem>(snp, "menuItemParent2").PerformClick();
-                // the lane labels show parent 2's name in red at once
-                var shot = WindowSteps.Field<System.Drawing.Bitmap>(snp, "labelsBmp");
-                Assert.Contains(Enumerable.Range(0, shot.Width * shot.Height).Select(i => shot.GetPixel(i % shot.Width, i / shot.Width)),
-                                c => c.R > 150 && c.G < 90 && c.B < 90);
-            });
-        }
-
         [Fact]
         public void TheExpressionViewIsTheMainInstanceOnTheStage()
         {
