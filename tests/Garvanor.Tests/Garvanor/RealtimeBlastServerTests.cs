@@ -91,6 +91,15 @@ namespace Garvanor.Tests.Garvanor
             return hit();
         }
 
+        /// <summary>The results form's BLAST File tab, selected, once it holds a report.</summary>
+        static string BlastFileText()
+        {
+            Field<DevExpress.XtraTab.XtraTabControl>(Results, "tabControlAlignment").SelectedTabPage = Field<DevExpress.XtraTab.XtraTabPage>(Results, "tabPageBlastText");
+            var text = Field<Control>(Field<BlastFileTextControl>(Results, "blastFileTextControl"), "textBox");
+            WaitFor(() => text.Text.Contains("Query="));
+            return text.Text;
+        }
+
         static string Cut(long genomeDnaId, int start, int length)
         {
             using (var db = new QualaraDb(ConnectionString, true, QualaraDb.PROV_NAME_MYSQL))
@@ -198,10 +207,7 @@ namespace Garvanor.Tests.Garvanor
         {
             Blast(">AtGH1\nIRPTALHKSNLLPSSVIPIDCYDSKRLIGLRTCVS*SLICRVRVSSRRQAPVNDHLGCYQ", BlastProgram.TBlastN);
             FirstHit(h => true);
-            Field<DevExpress.XtraTab.XtraTabControl>(Results, "tabControlAlignment").SelectedTabPage = Field<DevExpress.XtraTab.XtraTabPage>(Results, "tabPageBlastText");
-            var text = Field<Control>(Field<BlastFileTextControl>(Results, "blastFileTextControl"), "textBox");
-            WaitFor(() => text.Text.Contains("Query="));
-            Assert.Contains(">chr1 (GENOME_DNA_ID:1)", text.Text);
+            Assert.Contains(">chr1 (GENOME_DNA_ID:1)", BlastFileText());
         }
 
         /// <summary>The Brassica genome (its database headed by map name; db/seed.sql: A01 is genome DNA 3): its BLAST File tab names the hit A01.</summary>
@@ -211,10 +217,7 @@ namespace Garvanor.Tests.Garvanor
             WhenShown<BlastForm>(f => { Field<ComboBox>(f, "comboGenome").SelectedIndex = 1; f.AcceptButton.PerformClick(); return true; });
             Hades.Get<BlastFormLauncher>().RunBlast(">cut\n" + Cut(3, 1000, 300), BlastProgram.BlastN, window);
             FirstHit(h => true);
-            Field<DevExpress.XtraTab.XtraTabControl>(Results, "tabControlAlignment").SelectedTabPage = Field<DevExpress.XtraTab.XtraTabPage>(Results, "tabPageBlastText");
-            var text = Field<Control>(Field<BlastFileTextControl>(Results, "blastFileTextControl"), "textBox");
-            WaitFor(() => text.Text.Contains("Query="));
-            Assert.Contains(">A01 (GENOME_DNA_ID:3)", text.Text);
+            Assert.Contains(">A01 (GENOME_DNA_ID:3)", BlastFileText());
         }
 
         /// <summary>AtGH1's Spliced tab with its translation line on and nothing selected: Run BLAST takes its exons' bases, not the residue lines.</summary>
