@@ -148,7 +148,7 @@ namespace Garvanor.Forms
 
         private void ShowSequence(SequenceFragment fragment)
         {
-            container.IsSequenceLoadedInverted = false;
+            container.IsSequenceLoadedInverted = !container.SeqRange.IsDir;
             container.Sequence = fragment.Sequence;
             container.SetStatusText(fragment.Exception != null ? fragment.Exception.Message : null);
         }
