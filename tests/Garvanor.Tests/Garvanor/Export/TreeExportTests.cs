@@ -36,6 +36,21 @@ namespace Garvanor.Tests.Garvanor.Export
         static IEnumerable<Control> All(Control parent) =>
             parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
 
+        /// <summary>Start Export of the options' rows to the file, and its end.</summary>
+        static void ExportTo(ExportOptionsControl options, string file)
+        {
+            options.ExportFilePath = file;
+            ((DevExpress.XtraEditors.SimpleButton)Field(options, "buttonStartOrCancelExport")).PerformClick();
+            Until(() => File.Exists(file) && !options.IsExportingToFile);
+        }
+
+        /// <summary>The Rows box's choice (Preview Rows, Selected Rows...).</summary>
+        static void PickRows(ExportOptionsControl options, string choice)
+        {
+            var rows = (DevExpress.XtraEditors.MRUEdit)Field(options, "mruEditRowsToExport");
+            rows.EditValue = rows.Properties.Items.Cast<object>().Single(r => r.ToString() == choice);
+        }
+
         /// <summary>The seeded Arabidopsis map set's export form (or the one show opens), open on the named tab.</summary>
         static ExportForm OpenOnTab(string tab, out XtraTabPage page, Action show = null)
         {
@@ -64,9 +79,8 @@ namespace Garvanor.Tests.Garvanor.Export
                         tabs.SelectedTabPage = page;
                         var options = All(page).OfType<ExportOptionsControl>().Single();
                         Until(() => options.TotalRows > 0);
-                        files.Add(options.ExportFilePath = Path.Combine(Path.GetTempPath(), "export-" + Guid.NewGuid() + ".csv"));
-                        ((DevExpress.XtraEditors.SimpleButton)Field(options, "buttonStartOrCancelExport")).PerformClick();
-                        Until(() => File.Exists(files.Last()) && !options.IsExportingToFile);
+                        files.Add(Path.Combine(Path.GetTempPath(), "export-" + Guid.NewGuid() + ".csv"));
+                        ExportTo(options, files.Last());
                     }
                 }
                 Assert.Contains("\"At_snp_101\"", File.ReadAllText(files[0]));
@@ -96,9 +110,7 @@ namespace Garvanor.Tests.Garvanor.Export
                 {
                     var options = All(page).OfType<ExportOptionsControl>().Single();
                     Until(() => options.TotalRows > 0);
-                    options.ExportFilePath = file;
-                    ((DevExpress.XtraEditors.SimpleButton)Field(options, "buttonStartOrCancelExport")).PerformClick();
-                    Until(() => File.Exists(file) && !options.IsExportingToFile);
+                    ExportTo(options, file);
                 }
                 Assert.Equal("\"1201\",\"1800\",\"scf_1\"", File.ReadAllLines(file).Skip(1).Single());
             }
@@ -128,9 +140,7 @@ namespace Garvanor.Tests.Garvanor.Export
                     tree.NodesIterator.DoOperation(n => { if (n.Visible && ((ExportDataColumnNode)n.Record).Column != null) columns.Add(n); });
                     ticked = columns.Where(n => ((TreeNode)n).Checked).Select(n => n.Text.Replace(" ", "")).ToList();
                     ((TreeNode)columns.Single(n => n.Text == "Primary Name")).Checked = false;
-                    options.ExportFilePath = file;
-                    ((DevExpress.XtraEditors.SimpleButton)Field(options, "buttonStartOrCancelExport")).PerformClick();
-                    Until(() => File.Exists(file) && !options.IsExportingToFile);
+                    ExportTo(options, file);
                 }
                 Assert.Contains("PrimaryName", ticked);
                 Assert.Equal(string.Join(",", ticked.Where(c => c != "PrimaryName").Select(c => "\"" + c + "\"")), File.ReadAllLines(file)[0]);
@@ -207,11 +217,8 @@ namespace Garvanor.Tests.Garvanor.Export
                     var options = All(page).OfType<ExportOptionsControl>().Single();
                     var grid = All(page).OfType<DataGridView>().Single();
                     Until(() => options.TotalRows > 0 && grid.RowCount > 0);
-                    var rows = (DevExpress.XtraEditors.MRUEdit)Field(options, "mruEditRowsToExport");
-                    rows.EditValue = rows.Properties.Items.Cast<object>().Single(r => r.ToString() == "Selected Rows");
-                    options.ExportFilePath = file;
-                    ((DevExpress.XtraEditors.SimpleButton)Field(options, "buttonStartOrCancelExport")).PerformClick();
-                    Until(() => File.Exists(file) && !options.IsExportingToFile);
+                    PickRows(options, "Selected Rows");
+                    ExportTo(options, file);
                 }
                 var lines = File.ReadAllLines(file);
                 Assert.Equal(2, lines.Length);
@@ -244,11 +251,8 @@ namespace Garvanor.Tests.Garvanor.Export
                     var name = ((ExportDataColumnNode)node.Record).Column.Name;
                     Until(() => controller.ExportContext.Keys.Any(k => k.Name == name) && controller.GetPreviewRows().Count > 0);
                     Application.DoEvents();
-                    var rows = (DevExpress.XtraEditors.MRUEdit)Field(options, "mruEditRowsToExport");
-                    rows.EditValue = rows.Properties.Items.Cast<object>().Single(r => r.ToString() == "Selected Rows");
-                    options.ExportFilePath = file;
-                    ((DevExpress.XtraEditors.SimpleButton)Field(options, "buttonStartOrCancelExport")).PerformClick();
-                    Until(() => File.Exists(file) && !options.IsExportingToFile);
+                    PickRows(options, "Selected Rows");
+                    ExportTo(options, file);
                 }
                 Assert.Contains("\"GCCGAATTAATCTCTGGAATAAGTATCACCGCTTAGGGGCACCCTATATTCCTATTGTTGACTCATTATCACACTATGTAG\"", File.ReadAllLines(file)[1]);
             }
@@ -276,9 +280,7 @@ namespace Garvanor.Tests.Garvanor.Export
                     Until(() => { tree.NodesIterator.DoOperation(n => { if (n.Text == "product") node = n; }); return options.TotalRows > 0 && node != null; });
                     Assert.Equal("Qualifier", node.ParentNode.Text);
                     ((TreeNode)node).Checked = true;
-                    options.ExportFilePath = file;
-                    ((DevExpress.XtraEditors.SimpleButton)Field(options, "buttonStartOrCancelExport")).PerformClick();
-                    Until(() => File.Exists(file) && !options.IsExportingToFile);
+                    ExportTo(options, file);
                 }
                 Assert.Contains("\"auxin response factor\"", File.ReadAllText(file));
             }
@@ -395,8 +397,7 @@ namespace Garvanor.Tests.Garvanor.Export
                     fasta.SelectedHeaderColumns = fasta.AvailableHeaderColumns.Take(1).ToList();
                     ((DevExpress.XtraEditors.SimpleButton)Field(dialog, "buttonOk")).PerformClick();
                 });
-                var rows = (DevExpress.XtraEditors.MRUEdit)Field(options, "mruEditRowsToExport");
-                rows.EditValue = rows.Properties.Items.Cast<object>().Single(r => r.ToString() == "Preview Rows");
+                PickRows(options, "Preview Rows");
                 Assert.Single(Assert.IsType<global::NorveRel.Export.FastaExportFileOptions>(options.SelectedExportFileOptions).HeaderColumns);
             }
         }
@@ -479,9 +480,7 @@ namespace Garvanor.Tests.Garvanor.Export
                     Until(() => tabs.TabPages.Count > 0 && !((Control)Field(form, "spinner")).Visible);
                     var options = All(tabs.TabPages.Single(p => p.Text == "Found Markers")).OfType<ExportOptionsControl>().Single();
                     Until(() => options.TotalRows > 0);
-                    options.ExportFilePath = file;
-                    ((DevExpress.XtraEditors.SimpleButton)Field(options, "buttonStartOrCancelExport")).PerformClick();
-                    Until(() => File.Exists(file) && !options.IsExportingToFile);
+                    ExportTo(options, file);
                 }
                 var lines = File.ReadAllLines(file);
                 Assert.Equal(3, lines.Length);
