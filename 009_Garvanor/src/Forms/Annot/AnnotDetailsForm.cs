@@ -770,7 +770,7 @@ namespace Garvanor.Forms.Annot
                 // Length 31 yields 30 bases starting at index 10. With nothing selected the whole
                 // shown sequence goes (the CDS only where the CDS region is ticked), under its header.
                 if (interval.Length > 1) return ((Seq)annotProperties.SplicedSeq).SeqBuf.Substring(interval.Left, interval.Length - 1);
-                return ShownSplicedSequence(checkBoxExCdsRegion.Enabled && checkBoxExCdsRegion.Checked);
+                return ShownSplicedSequence(_splicedTextBoxController);
             }
 
             if (ReferenceEquals(tabControlTop.SelectedTabPage, xtraTabPageCds) && checkBoxExCdsTranslationLine.Checked)
@@ -780,18 +780,14 @@ namespace Garvanor.Forms.Annot
                 // positions here are indexes into the spliced sequence, not into a CDS-only
                 // string.
                 if (interval.Length > 1) return ((Seq)annotProperties.SplicedSeq).SeqBuf.Substring(interval.Left, interval.Length - 1);
-                return ShownSplicedSequence(true);
+                return ShownSplicedSequence(_cdsTextBoxController);
             }
             return null;
         }
 
-        /// <summary>The spliced sequence (or its CDS) as its tab shows it, without translation lines.</summary>
-        private string ShownSplicedSequence(bool cdsOnly)
-        {
-            var seq = annotProperties.SplicedSeq;
-            return ">" + FormatGeneName(annotProperties.GetName()) + "\n" + (cdsOnly && seq.IsSplicedCdsValid
-                ? seq.SeqBuf.Substring(seq.SplicedCdsStart.Value, seq.SplicedCdsEnd.Value - seq.SplicedCdsStart.Value + 1) : seq.SeqBuf);
-        }
+        /// <summary>The spliced sequence (or its CDS) as the tab's box shows it, without translation lines.</summary>
+        private string ShownSplicedSequence(SplicedTextBoxController shown) =>
+            ">" + FormatGeneName(annotProperties.GetName()) + "\n" + shown.ShownNucs(annotProperties.SplicedSeq);
         
         private void tabControlTop_SelectedPageChanged(object sender, TabPageChangedEventArgs e)
         {

@@ -109,6 +109,9 @@ namespace Garvanor.Forms.Annot {
             }
         }
 
+        /// <summary>The bases of the sequence that the box shows (all of it, or its CDS), without translation lines.</summary>
+        public string ShownNucs(SplicedSeq splicedSequence) => splicedSequence.SeqBuf.Substring(splicedSeqStartOffset, splicedSeqLength);
+
         public Interval GetSelectedNucsInterval() {
             int selectionEnd = TextPositionToSplicedNucPos(_textBox.SelectionEnd);
             int selectionStart = TextPositionToSplicedNucPos(_textBox.SelectionStart);
