@@ -24,7 +24,8 @@ namespace Garvanor.Export
         protected override IntervalD GetInterval(ScaffoldBpMapping model)
         {
             // Uses the integer start and end, so the interval holds whole positions.
-            return new IntervalD(model.GetIntStart(), model.GetIntEnd());
+            // They are stored one-based and the export's region is zero-based.
+            return new IntervalD(model.GetIntStart() - 1, model.GetIntEnd() - 1);
         }
 
         /// <summary>

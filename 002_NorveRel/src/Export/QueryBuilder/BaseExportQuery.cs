@@ -6,6 +6,7 @@ using log4net;
 using Qualara.Collections.Generic;
 using Qualara.Common;
 using Qualara.Db;
+using static NorveRel.CommonModels.Maps;
 
 // ReSharper disable BuiltInTypeReferenceStyle
 
@@ -77,7 +78,10 @@ namespace NorveRel.Export.QueryBuilder
                     FilterByIdList(request.ExportSourceInfo.IdentifierList);
                     break;
                 case ExportSourceType.SINGLE_TRACK:
-                    FilterByTrackRegion(request.ExportSourceInfo.TrackId, request.ExportSourceInfo.MapRegion);
+                    // A bp map's region is zero-based, as the stage's positions are, while the
+                    // stored positions are one-based, so the region is shifted up by one.
+                    var mapRegion = request.ExportSourceInfo.MapRegion;
+                    FilterByTrackRegion(request.ExportSourceInfo.TrackId, request.ExportSourceInfo.DistanceUnit == DistanceUnitTypes.BP_DU && mapRegion != null && mapRegion.IsValid ? mapRegion.ShiftedBy(1) : mapRegion);
                     break;
                 default:
                     throw new ArgumentException("Unknown source type: " + request.ExportSourceInfo.SourceType);
