@@ -144,6 +144,8 @@ namespace Garvanor.Controls.Stage
             foreach (Track track in plate.GetTracks().Where(t => t != plate.RulerTrack))
             {
                 track.IsVisible = track.Model.IsShown;
+                if (track is GenericBpTrack bpTrack)
+                    bpTrack.SuppressAutoArrange = info.SuppressAutoArrange;
             }
             plate.DistributeTracks(false);
             plate.IsLoaded = true;

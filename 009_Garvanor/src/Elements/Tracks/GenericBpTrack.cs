@@ -68,6 +68,9 @@ namespace Garvanor.Elements.Tracks {
 
 		private const int BITMAP_HEIGHT = 1000;
 
+		/// <summary>Loaded with a plate whose show-map request asked for no arranging (a restored bookmark's).</summary>
+		internal bool SuppressAutoArrange { get; set; }
+
 		private struct CreateElementsArgs {
 			public IList<MarkerIntervalModel> Intervals { get; set; }
 			public double LogicalScaleY { get; set; }
@@ -832,8 +835,9 @@ namespace Garvanor.Elements.Tracks {
 			if (Parent is Plate plate) {
 				plate.Invalidate();
 				plate.DistributeTracks(true);
-				// its labels widen it: the plates right of it move out of its way
-				(plate.DrawingControl as MapStage)?.MovePlatesOutOfTheWay(plate);
+				// its labels widen it: the plates right of it move out of its way, unless its landing asked for no arranging
+				if (!SuppressAutoArrange)
+					(plate.DrawingControl as MapStage)?.MovePlatesOutOfTheWay(plate);
 			}
 			DefineZoomThreshold();
 			Elements = newElements.List;
