@@ -835,9 +835,10 @@ namespace Garvanor.Elements.Tracks {
 			if (Parent is Plate plate) {
 				plate.Invalidate();
 				plate.DistributeTracks(true);
-				// its labels widen it: the plates right of it move out of its way, unless its landing asked for no arranging
+				// its labels widen it: the plates right of it move out of its way, unless its landing asked for no arranging (its first build only)
 				if (!SuppressAutoArrange)
 					(plate.DrawingControl as MapStage)?.MovePlatesOutOfTheWay(plate);
+				SuppressAutoArrange = false;
 			}
 			DefineZoomThreshold();
 			Elements = newElements.List;
