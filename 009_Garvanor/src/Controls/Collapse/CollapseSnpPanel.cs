@@ -546,12 +546,12 @@ namespace Garvanor.Controls.Collapse
                 if (ptNuc + ExportSnpAssaysForm.PRELOADED_NUC_RANGE_RADIUS <= region.Right)
                 {
                     nucRange = new Interval(Math.Max(ptNuc - ExportSnpAssaysForm.PRELOADED_NUC_RANGE_RADIUS, region.Left), Math.Min(ptNuc + ExportSnpAssaysForm.PRELOADED_NUC_RANGE_RADIUS, region.Right));
-                    nucSequence = IntervalUtils.IntersectFragments(new KeyValuePair<Interval, string>(ParentContainer.SeqRange, ParentContainer.Sequence), nucRange).Value;
+                    nucSequence = IntervalUtils.IntersectFragments(new KeyValuePair<Interval, string>(ParentContainer.SeqRange, ParentContainer.DirectSequence), nucRange).Value;
                 }
                 else
                 {
                     nucRange = new Interval(Math.Max(region.Right - ExportSnpAssaysForm.PRELOADED_NUC_RANGE_RADIUS * 2, region.Left + 1), region.Right);
-                    nucSequence = ParentContainer.Sequence.SafeSubstring(ParentContainer.Sequence.Length - nucRange.Length, nucRange.Length);
+                    nucSequence = ParentContainer.DirectSequence.SafeSubstring(ParentContainer.DirectSequence.Length - nucRange.Length, nucRange.Length);
                 }
 
                 ExportSnpAssaysForm form = new ExportSnpAssaysForm(ptNuc, tileProvider,
