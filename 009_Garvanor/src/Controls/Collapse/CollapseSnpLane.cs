@@ -146,10 +146,10 @@ namespace Garvanor.Controls.Collapse
             // Returns no balloon unless the hairline landed on a highlightable variant, because
             // the position-change handler resets the highlight to an invalid SnpModel.
             if (!highlightedSnp.IsValid) return null;
-            // Old diploid records hold no reference base, so it is read from the loaded sequence
-            // at the hairline.
+            // Old diploid records hold no reference base, so it is read from the map's bases (the
+            // direct sequence) at the hairline.
             if (highlightedSnp.IsOldDiploidFormat)
-                highlightedSnp.Ref = ParentContainer.Sequence[ParentContainer.HairlineNuc - ParentContainer.NucOffset];
+                highlightedSnp.Ref = ParentContainer.DirectSequence[ParentContainer.HairlineNuc - ParentContainer.NucOffset];
             return BalloonExtensions.CreateMultiLineMessageBalloon(mouseLocation, new MultiLineMessageBalloonDto
             {
                 Title = highlightedSnp.IsIndel ? "Indel" : "Substitution",
