@@ -463,8 +463,8 @@ order by track_name", "annotId", annotId);
                     ret.Add(new ScaffoldBpMapping
                         {
                             TrackId = trackId,
-                            Start = rs.GetInt32("start_pos"),
-                            End = rs.GetInt32("end_pos"),
+                            Start = rs.GetInt32("start_pos") - 1,
+                            End = rs.GetInt32("end_pos") - 1,
                             MappingId = rs.GetNumId("scaffold_map_id"),
                             Name = mapsetName + "/" + rs.GetString("map_name"),
                         });

@@ -24,12 +24,11 @@ namespace Garvanor.Export
         protected override IntervalD GetInterval(ScaffoldBpMapping model)
         {
             // Uses the integer start and end, so the interval holds whole positions.
-            // They are stored one-based and the export's region is zero-based.
-            return new IntervalD(model.GetIntStart() - 1, model.GetIntEnd() - 1);
+            return new IntervalD(model.GetIntStart(), model.GetIntEnd());
         }
 
         /// <summary>
-        /// No bp shift is applied here, even though positions are base pairs. Only integer position
+        /// The zero-based positions are written one-based, as stored. Only integer position
         /// columns are offered.
         /// </summary>
         protected override IDictionary<IExportDataColumn, Func<TrackModel, ScaffoldBpMapping, object>> GetColumnValueExtractors()
@@ -40,8 +39,8 @@ namespace Garvanor.Export
                 {RowExporter.ID_FIELD, (tm, s) => GetElementKey(s, tm)},
                 {ScaffoldBpRowExporter.SCAFFOLD_MAP_ID_COLUMN, (tm, s) => s.MappingId},
                 {ScaffoldBpRowExporter.SCAFFOLD_MAP_NAME_COLUMN, (tm, s) => s.Name},
-                {RowExporter.START_FIELD_INT, (tm, s) => s.Start},
-                {RowExporter.END_FIELD_INT, (tm, s) => s.End}
+                {RowExporter.START_FIELD_INT, (tm, s) => s.Start + 1},
+                {RowExporter.END_FIELD_INT, (tm, s) => s.End + 1}
             };
         }
         /// <summary>

@@ -83,7 +83,7 @@ namespace Garvanor.Tracks {
 				Messages.Add(new BalloonMessage(genericBpBalloonDto.Label, null));
 			}
 			if(genericBpBalloonDto.Interval != null) {
-				Messages.Add(new BalloonMessage(ModelUtils.GetLocationText(genericBpBalloonDto.Interval.Start, genericBpBalloonDto.Interval.End, ""), null));
+				Messages.Add(new BalloonMessage(ModelUtils.GetLocationText(genericBpBalloonDto.Interval.Start, genericBpBalloonDto.Interval.End, MapModel.MapItem.DistanceUnit), null));
 			}
 			return BalloonExtensions.CreateMultiLineMessageBalloon(mouseLocation, new MultiLineMessageBalloonDto {
 				Title	 = genericBpBalloonDto.Title,
