@@ -665,7 +665,7 @@ namespace Garvanor.Tests.Garvanor
 
         /// <summary>
         /// The Multi Map tab's connector alpha, red/blue ratio and collinearity sliders, kept at the
-        /// window's close, come back at the next start.
+        /// window's close, come back at the next start (collinearity 29 as 29, kept as 0.58).
         /// </summary>
         [Fact]
         public void TheMultiMapsSlidersComeBackAtTheNextStart()
@@ -679,12 +679,12 @@ namespace Garvanor.Tests.Garvanor
                 WindowSteps.WaitFor(() => form.MultiMapStage.IsHandleCreated);
                 try
                 {
-                    set(new[] { 8, 3, 25 });
+                    set(new[] { 8, 3, 29 });
                     ClosingDialog(Field<BarButtonItem>("barButtonExit").PerformClick);
                     set(new[] { 5, 5, 0 });
                     global::Qualara.GUI.GuiState.RestoreState(form.MultiMapStage);
-                    Assert.Equal(new[] { 8, 3, 25 }, bars.Select(b => b.Value));
-                    Assert.Equal(0.5, form.MultiMapStage.ConnectorSlopeSensitivity, 3);
+                    Assert.Equal(new[] { 8, 3, 29 }, bars.Select(b => b.Value));
+                    Assert.Equal(0.58, form.MultiMapStage.ConnectorSlopeSensitivity, 3);
                 }
                 finally
                 {

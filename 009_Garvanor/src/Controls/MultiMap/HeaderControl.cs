@@ -386,7 +386,7 @@ namespace Garvanor.Controls.MultiMap
         public void SetConnectorSlopeSensitivity(double sensitivity)
         {
             handleEvents = false;
-            trackBarSlope.Value = (int)(sensitivity * trackBarSlope.Properties.Maximum);
+            trackBarSlope.Value = (int)Math.Round(sensitivity * trackBarSlope.Properties.Maximum);
             handleEvents = true;
         }
 
