@@ -755,7 +755,7 @@ namespace Garvanor.Controls.MultiMap {
                 }
             }
             if (update) {
-                UpdateViews(MultiMapUpdate.LineProperties);
+                UpdateViews(MultiMapUpdate.LineProperties | MultiMapUpdate.Inverted);
                 return true;
             }
             return false;
