@@ -77,8 +77,8 @@ namespace Garvanor.Controls.MultiMap
 
         private void FormatPointCount ()
         {
-            totalPointCount     = 0;
-            totalPointCountText = string.Empty;
+            totalPointCount     = MultiMapUtils.CalculateTotalPointCount ( _clusters, _points );
+            totalPointCountText = totalPointCount == 0 ? string.Empty : totalPointCount.ToString ( "N0" );
             textSize            = Size.Empty;
         }
 
