@@ -513,10 +513,11 @@ namespace Garvanor.Elements
             {
                 (DrawingControl as MapStage)?.MovePlatesOutOfTheWay(this);
             }
-            // a range of sequence asked for (the search form's Map tab coordinates) is zoomed to as a zoom region is
+            // a range of sequence asked for (the search form's Map tab coordinates, one-based on a bp map as its
+            // ruler reads them) is zoomed to as a zoom region is
             if ((info.ZoomRegion ?? info.SeqRange) != null)
             {
-                ZoomTo(info.ZoomRegion ?? info.SeqRange);
+                ZoomTo(info.ZoomRegion ?? (DistanceUnit == DistanceUnitTypes.BP_DU ? info.SeqRange.ShiftedBy(-1) : info.SeqRange));
             }
             if (info.SelectRegion != null)
             {

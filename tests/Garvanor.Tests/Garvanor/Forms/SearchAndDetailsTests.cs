@@ -928,6 +928,30 @@ namespace Garvanor.Tests.Garvanor.Forms
         }
 
         /// <summary>
+        /// The Map tab's coordinates are read as the ruler reads them, as a start-up's from/to are:
+        /// chr1 Start 420 End 2000 zooms as the hit of map_name=chr1&amp;from=420&amp;to=2000 (419..1999) does.
+        /// </summary>
+        [Fact]
+        public void TheMapTabsCoordinatesZoomAsTheStartUpsFromAndToDo()
+        {
+            var item = Hades.Get<PropertyStore>().GetMapItem(new NumId(1L));
+            var startUp = new ShowMapInfo(item);
+            startUp.SetZoomRegion(new global::NorveRel.Search.MapSearchHit { Start = 419, End = 1999 });
+            Assert.Equal(ZoomedStart(startUp), ZoomedStart(new ShowMapInfo(item) { SeqRange = new IntervalD(420, 2000) }), 3);
+        }
+
+        private static double ZoomedStart(ShowMapInfo info)
+        {
+            new StageBehindTheCheck().ShowMap(info);
+            Plate plate = null;
+            WaitFor(() => (plate = MainForm.MapStage.GetDisplayedPlates().SingleOrDefault()) != null && plate.IsLoaded && plate.GetCurrentZoomInterval().Length < 2000);
+            double start = plate.GetCurrentZoomInterval().Start;
+            MainForm.MapStage.SetMapPinned(plate.MapId, false);
+            Call(MainForm.MapStage, "RemoveUnpinnedMaps", true, true);
+            return start;
+        }
+
+        /// <summary>
         /// The QTL tab's search form lists the seeded study with the map set of its QTLs; Show Maps
         /// draws that map set's chromosomes in the tab.
         /// </summary>
