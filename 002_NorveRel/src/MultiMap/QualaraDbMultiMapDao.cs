@@ -2812,7 +2812,8 @@ where annot_id in (:ids<list(numid)>)",
          QualaraDb db, NumId referenceLineId, [NotNull] IntervalD mapRange)
       {
          // The interval test uses least/greatest, so reverse-strand groups compare correctly. The
-         // range is passed unshifted.
+         // range is zero-based as the view's and the stored positions one-based, so it is shifted
+         // up by one.
          using (var rs = db.SelectB(
             @"select distinct annot_id
     from (select 
@@ -2825,8 +2826,8 @@ where annot_id in (:ids<list(numid)>)",
        or (right_pos >= :leftEdge and right_pos <= :rightEdge)
        or (left_pos <= :leftEdge and right_pos >= :rightEdge)",
             "trackId", referenceLineId,
-            "leftEdge", mapRange.Left,
-            "rightEdge", mapRange.Right))
+            "leftEdge", mapRange.Left + 1,
+            "rightEdge", mapRange.Right + 1))
          {
             var results = new List<NumId>();
             while (rs.NextRow())

@@ -101,6 +101,20 @@ namespace Garvanor.Tests.NorveRel
             Assert.Equal(new[] { "4,100 - 4,124 bp", "4,000 - 4,024 bp" }, markers.Select(m => m.Position));
         }
 
+        /// <summary>
+        /// A multi-map line's genes in a map range (zero-based, as the view's) are those whose bases
+        /// it holds (db/seed.sql, chr1's Genes: AtGH1 at 500..1400, AtFT1 at 2000..3200): bases 1..500
+        /// hold AtGH1, bases 1,401..2,000 AtFT1 alone.
+        /// </summary>
+        [Fact]
+        public void TheGenesOfAMultiMapRangeAreThoseOnItsBases()
+        {
+            var dao = new global::NorveRel.MultiMap.QualaraDbMultiMapDao { QualaraDbFactory = factory };
+
+            Assert.Equal(new[] { new NumId(1L) }, dao.LoadFilteredAnnotFeatureIdsOnTrack(new NumId(2L), null, new IntervalD(0, 499)));
+            Assert.Equal(new[] { new NumId(2L) }, dao.LoadFilteredAnnotFeatureIdsOnTrack(new NumId(2L), null, new IntervalD(1400, 1999)));
+        }
+
         [Fact]
         public void GeneLabelCarriesTheConfiguredNameAndFunction()
         {
