@@ -141,7 +141,7 @@ namespace Garvanor.Controls.Search {
         query.Topic = SearchTopic.ACCESSION;
         query.MapSetAccession = query.Keywords;
       } else {
-        query.Topic = SearchTopic.NAME;
+        query.Topic = SearchTopic.KEYWORD;
         query.MapSetName = query.Keywords;
       }
       return query;

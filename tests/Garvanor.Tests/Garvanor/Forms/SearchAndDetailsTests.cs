@@ -282,6 +282,24 @@ namespace Garvanor.Tests.Garvanor.Forms
             }
         }
 
+        /// <summary>The Map Set tab's Search by name lists the map set of each name typed, as its search by accession does.</summary>
+        [Fact]
+        public void TheMapSetTabsSearchOfTwoNamesListsBothMapSets()
+        {
+            using (var form = new SearchForm(Field<global::LandaNor.MapBrowserControl>(window, "mapBrowserControl"), MainForm.MapStage))
+            {
+                form.ActivateTab(global::NorveRel.Search.SearchSubject.MAPSET);
+                form.Show(window);
+                var view = Field<MapSetSearchControl>(form, "mapSetSearchControl");
+                Search(view, "Arabidopsis genome", "gridResults");
+                var field = Field<SearchField>(view, "searchField");
+                field.Keywords = new[] { "Arabidopsis genome", "Brassica genome" };
+                Field<SimpleButton>(field, "buttonSearch").PerformClick();
+                var grid = Field<QuickSearchGridEx>(view, "gridResults");
+                WaitFor(() => (grid.Items as IList)?.Count == 2, () => Text(view, "labelResult"));
+            }
+        }
+
         [Fact]
         public void GeneNameSearchListsTheSeededGeneAndItsDetailsShowNameExpressionAndTheSamplesAnalysis()
         {
