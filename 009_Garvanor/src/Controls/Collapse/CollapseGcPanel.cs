@@ -180,8 +180,8 @@ namespace Garvanor.Controls.Collapse
 				{
 					bmp?.Dispose();
 					bmp = new Bitmap(InnerWidth, CollapsedHeight);
-					// lnt + 1 because GenerateBmp counts lastNuc - startNuc + 1 nucleotides.
-					GenerateBmp(fnt, lnt + 1,
+					// lnt - 1, the last shown nucleotide, because GenerateBmp counts lastNuc - startNuc + 1 nucleotides.
+					GenerateBmp(fnt, lnt - 1,
 								this.ParentContainer.DirectSequence, bmp, BRUSHES);
 					visibleInterval = new Interval(fnt, lnt);
 				}
@@ -324,7 +324,7 @@ namespace Garvanor.Controls.Collapse
 						// nucleotide spans at least one pixel.
 						double pixelPerNuc = (double)bitmap.Width / nucCount;
 						double prevX = 0;
-						for (int i = startNuc; i < lastNuc && i < seq.Length; i++)
+						for (int i = startNuc; i <= lastNuc && i < seq.Length; i++)
 						{
 							countGc = countN = 0;
 							ClassifyNuc(seq[i], ref countGc, ref countN);
