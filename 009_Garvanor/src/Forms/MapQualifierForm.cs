@@ -12,7 +12,9 @@ namespace Garvanor.Forms
             InitializeComponent();
             Text = mapping.Name;
             textEditName.Text = mapping.Name;
-            textEditLocation.Text = mapping.GetIntStart() + " - " + mapping.GetIntEnd();
+            // A bp scaffold's model is zero-based and shown one-based, as its balloon shows it.
+            var shift = mapping is ScaffoldBpMapping ? 1 : 0;
+            textEditLocation.Text = (mapping.GetIntStart() + shift) + " - " + (mapping.GetIntEnd() + shift);
             AddQualifiers(mapping);
         }
 

@@ -65,7 +65,8 @@ namespace Garvanor.Elements.Tracks
                     {
                         ParentTrack = this,
                         RectInParent = new RectangleF(lx, FromModelToLocalY(scStart), BARW,
-                            (float) (System.Math.Abs(scaffold.GetLength())*logicalScaleY)),
+                            // a bp scaffold spans its last base too, as genes do
+                            (float) ((System.Math.Abs(scaffold.GetLength()) + (scaffold is ScaffoldBpMapping ? 1 : 0))*logicalScaleY)),
                         Name = scaffold.Name,
                         Mapping = scaffold,
                         IsInverted = !scaffold.IsDir
