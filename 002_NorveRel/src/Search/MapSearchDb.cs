@@ -80,7 +80,7 @@ namespace NorveRel.Search
             var query = new SimpleQueryBuilder(QUERY_BASE);
             query.AddWhere("ms.is_active = 1");
             query.AddWhere(
-                query.CreateLikeStatement("nvl(ms.display_name, ms.accession_no)", mapSetKeywords));
+                query.CreateLikeStatement("nvl(ms.display_name, ms.accession_no)", mapSetKeywords, true));
 
             if (!string.IsNullOrEmpty(mapName))
             {

@@ -501,7 +501,7 @@ from map_set ms
          var queryBuilder = new SimpleQueryBuilder(MAP_SET_QUERY_RAW);
          // The keywords become a LIKE condition on the given column, combined with the active-set
          // filter.
-         queryBuilder.AddWhere(queryBuilder.CreateLikeStatement(column, keywords));
+         queryBuilder.AddWhere(queryBuilder.CreateLikeStatement(column, keywords, true));
          queryBuilder.AddWhere("ms.is_active = 1");
          var mapSets = new List<MapSetItem>();
          using(QualaraResultSet rs = db.SelectB(queryBuilder.BuildSql(), queryBuilder.BuildBindVars())) {

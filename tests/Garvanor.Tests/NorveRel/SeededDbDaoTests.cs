@@ -146,6 +146,48 @@ namespace Garvanor.Tests.NorveRel
         }
 
         /// <summary>
+        /// An inactive map set is listed by no search of several map set names or accessions, even
+        /// when typed first or last: the Map Set tab's by name and by accession, the maps of named map sets.
+        /// </summary>
+        [Fact]
+        public void AnInactiveMapSetIsListedByNoSearchOfSeveralNames()
+        {
+            CrsDbSearchDao.SearchHandlers = null;
+            var dao = new CrsDbSearchDao { QualaraDbFactory = factory };
+            var ids = new object[] { "ms", 9910L };
+            using (var conn = factory.OpenConnection(false))
+            {
+                conn.Db.BeginTransaction();
+                conn.Db.DmlB("insert into map_set (map_set_id, map_type, accession_no, display_name, organism_id, distance_unit, run_id, is_active) values (:ms, 'Physical', 'OFF-1', 'Inactive genome', 1, 'bp', 1, 0)", ids);
+                conn.Db.DmlB("insert into mk_map (map_id, map_set_id, map_name, order_no, start_pos, end_pos) values (:ms, :ms, 'off1', 1, 1, 100)", ids);
+                conn.Db.Commit();
+            }
+            try
+            {
+                long[] MapSets(SearchSubject subject, SearchTopic topic, params string[] keywords)
+                {
+                    var text = string.Join(", ", keywords);   // as the Map Set tab sends them
+                    var result = dao.ExecuteSearch(new SearchQuery { Subject = subject, Topic = topic, KeywordsArray = keywords, Keywords = text, MapSetName = text, MapSetAccession = text });
+                    Assert.True(result.Success, subject + ": " + result.Message + result.ErrorDetails?.FullMessage);
+                    return result.Hits.Cast<SearchHit>().Select(h => h.MapSetId.Value.Value).Distinct().ToArray();
+                }
+                Assert.Equal(new[] { 2L }, MapSets(SearchSubject.MAPSET, SearchTopic.KEYWORD, "Inactive genome", "Brassica genome"));
+                Assert.Equal(new[] { 2L }, MapSets(SearchSubject.MAPSET, SearchTopic.ACCESSION, "OFF-1", "BR-SEED-1"));
+                Assert.Equal(new[] { 2L }, MapSets(SearchSubject.MAP, SearchTopic.PARENT_KEYWORD, "Brassica genome", "Inactive genome"));
+            }
+            finally
+            {
+                using (var conn = factory.OpenConnection(false))
+                {
+                    conn.Db.BeginTransaction();
+                    conn.Db.DmlB("delete from mk_map where map_set_id = :ms", ids);
+                    conn.Db.DmlB("delete from map_set where map_set_id = :ms", ids);
+                    conn.Db.Commit();
+                }
+            }
+        }
+
+        /// <summary>
         /// The keyword search as CrsDbSearchDao wires it, past its Oracle Text probe (contains(),
         /// which MariaDB refuses): gene names match whole (any case), marker names by LIKE.
         /// </summary>
