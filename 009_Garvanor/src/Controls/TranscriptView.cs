@@ -1195,7 +1195,8 @@ namespace Garvanor.Controls
                 // always clears it.
                 isMouseWheelEventEnable = true;
                 mouseNucPos = 0;
-                ((HandledMouseEventArgs)e).Handled = true; // prevent container control to perform scrolling
+                if (e is HandledMouseEventArgs handledMouseEventArgs)
+                    handledMouseEventArgs.Handled = true; // prevent container control to perform scrolling
                 if (e.X > extraShiftXLeft + LeftPadding && e.X < extraShiftXLeft + LeftPadding + GeneRenderWidth)
                 {
                     int dx = 1;

@@ -497,8 +497,10 @@ namespace Garvanor.Controls.Collapse
 
             // Marking the event handled stops the scrollable parent from also scrolling
             // vertically.
-            var handledMouseEventArgs = (HandledMouseEventArgs) e;
-            handledMouseEventArgs.Handled = true;
+            if (e is HandledMouseEventArgs handledMouseEventArgs)
+            {
+                handledMouseEventArgs.Handled = true;
+            }
             var mouseWheelStep = 1;
             if (AbstractBaseElement.IsMouseWheelSpeedSensitive)
             {
