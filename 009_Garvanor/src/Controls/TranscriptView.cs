@@ -1031,7 +1031,7 @@ namespace Garvanor.Controls
                     {
                         balloonMessageList.Add(mainTranscript.GeneName);
                     }
-                    balloonMessageList.Add(String.Format("Position:             {0:N0} bp", mouseNucPos));
+                    balloonMessageList.Add(String.Format("Position:             {0:N0} bp", mouseNucPos + 1));
                     balloonMessageList.Add(String.Format("Unspliced Seq Length: {0:N0} bp", mainTranscript.Length));
                     balloonMessageList.Add(String.Format("Spliced Seq Length:   {0:N0} bp", mainTranscript.SplicedLength));
                     if (mainTranscript.CdsLength > 0)

@@ -812,6 +812,28 @@ namespace Garvanor.Tests.Garvanor.Forms
         }
 
         /// <summary>
+        /// The gene view's balloon names the base under the mouse 1-based, as its exon: on the first
+        /// base of AtGH1's first exon (500..890) it reads position 500.
+        /// </summary>
+        [Fact]
+        public void TheGeneViewsBalloonNamesTheBaseUnderTheMouseOneBased()
+        {
+            var genes = Show(1).GetTracks().Single(t => t.Model?.Name == "Genes");
+            WaitFor(() => Field<AnnotElement[]>(genes, "annotElements")?.Length > 0);
+            ClickOn(Field<AnnotElement[]>(genes, "annotElements").First());
+            AnnotDetailsForm details = null;
+            WaitFor(() => (details = Application.OpenForms.OfType<AnnotDetailsForm>().FirstOrDefault()) != null && Text(details, "textBoxGeneName") == "AtGH1");
+            Field<XtraTabControl>(details, "tabControlTop").SelectedTabPage = Field<XtraTabPage>(details, "xtraTabPageTranscriptView");
+            var view = Field<TranscriptView>(details, "transcriptView");
+            WaitFor(() => Field<bool>(view, "allCoordsComputed") && Field<IList>(view, "pseudoPxIntervals").Count > 0);
+            dynamic exon = Field<IList>(view, "pseudoPxIntervals")[0];
+            Call(view, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, (int)exon.PixelInterval.Start, Field<int>(view, "TopPadding") + 6, 0));
+            var lines = Field<List<string>>(view, "balloonMessageList");
+            Assert.Contains("Exon:               500..890 bp", lines.Select(l => l.Trim()));
+            Assert.Contains("Position:             500 bp", lines);
+        }
+
+        /// <summary>
         /// With no keyword the keyword tabs offer no search; the Map tab's search on an empty ID
         /// gets the form's own message.
         /// </summary>
