@@ -47,9 +47,8 @@ namespace Garvanor.Tracks.Bed
 				if (!ballon)
 				{
 					sb.Append("location: ");
-					// The end uses -2 against the start's -1, so the shown end is one less than
-					// MaxNuc.
-					sb.Append(ModelUtils.GetLocationText(MinNuc + (int)minCoord - 1, MaxNuc + (int)minCoord - 2, "bp"));
+					// MaxNuc is one past the last base, so the shown end is one less than MaxNuc.
+					sb.Append(ModelUtils.GetLocationText(MinNuc + (int)minCoord, MaxNuc + (int)minCoord - 1, "bp"));
 					sb.Append(": ");
 				}
 
