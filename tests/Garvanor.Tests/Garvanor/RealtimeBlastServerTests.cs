@@ -315,7 +315,8 @@ namespace Garvanor.Tests.Garvanor
 
         /// <summary>
         /// Display Map: the results' map with its BLAST run track, asked of the stage as the form asks it (ShowExternalMap),
-        /// shown by ShowMap's steps after its licence-session check; the whole chromosome, opened on the hit.
+        /// shown by ShowMap's steps after its licence-session check; the whole chromosome, opened on the hit, its
+        /// bar over all the hit's bases.
         /// </summary>
         [Fact]
         public void DisplayMapShowsTheRunsHitsOnTheirMap()
@@ -337,6 +338,14 @@ namespace Garvanor.Tests.Garvanor
             Assert.Equal(4999, plate.Model.MaxCoord); // db/seed.sql: chr2 ends at 4999
             Assert.InRange(plate.GetCurrentZoomInterval().Length, 300, 400);
             Assert.False(Field<object>(hits, "helper").GetType().GetProperty("IsEmpty").GetValue(Field<object>(hits, "helper")) is true);
+
+            // zoomed in to the hit's last base, 1,300: its bar covers it, down to where 1,301 begins
+            plate.ZoomTo(new IntervalD(1295, 1305));
+            using (var bitmap = new System.Drawing.Bitmap(MainForm.MapStage.Width, MainForm.MapStage.Height))
+            using (var g = System.Drawing.Graphics.FromImage(bitmap))
+                MainForm.MapStage.StageControl_Paint(MainForm.MapStage, new PaintEventArgs(g, MainForm.MapStage.ClientRectangle));
+            var bar = ((IEnumerable)Call(Field<object>(hits, "helper"), "GetElementsOnScreen")).Cast<VerticalBlastHspElement>().Single();
+            Assert.Equal((int)hits.FromModelToScreenY(1300), bar.ScreenRect.Bottom - 1);
         }
     }
 

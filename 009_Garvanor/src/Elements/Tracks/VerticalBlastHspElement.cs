@@ -62,12 +62,13 @@ namespace Garvanor.Elements.Tracks
 			get
 			{
 				int top, bottom;
+				// the span's last base is drawn whole: its bar reaches where the next base begins
 				if (!ParentTrack.IsInverted) {
 					top = (int)ParentTrack.FromModelToScreenY(NucSpan.Left);
-					bottom = (int)ParentTrack.FromModelToScreenY(NucSpan.Right);
+					bottom = (int)ParentTrack.FromModelToScreenY(NucSpan.Right + 1);
 				}
 				else {
-					top = (int)ParentTrack.FromModelToScreenY(NucSpan.Right);
+					top = (int)ParentTrack.FromModelToScreenY(NucSpan.Right + 1);
 					bottom = (int)ParentTrack.FromModelToScreenY(NucSpan.Left);
 				}
 				return new Rectangle((int)(parentOffset.X+RectInParent.Left), top,
