@@ -257,9 +257,10 @@ namespace Garvanor {
         /// <summary>
         /// Returns null when the bounds are too short to hold the interval shape, and a plain box
         /// is drawn instead. Otherwise it returns the start, peak and end points, with null for any
-        /// that is not known.
+        /// that is not known. With spansLastBase (a bp map) the bounds run one base past the end, to
+        /// the far edge of its last base, where the end bar ends.
         /// </summary>
-        public static Tuple<Point?, Point?, Point?> RenderQtl(this Graphics g, Rectangle bounds, Rectangle outerBounds, bool isVertical, bool isInverted, QtlMappingModel qtlMappingModel, Brush brush, Pen pen, bool isHighlighted) {
+        public static Tuple<Point?, Point?, Point?> RenderQtl(this Graphics g, Rectangle bounds, Rectangle outerBounds, bool isVertical, bool isInverted, QtlMappingModel qtlMappingModel, Brush brush, Pen pen, bool isHighlighted, bool spansLastBase = false) {
             if(isHighlighted){
                 g.FillRectangle(HIGHLIGHT_BRUSH, new Rectangle(outerBounds.X-1,outerBounds.Y-1,outerBounds.Width+2,outerBounds.Height+2));
             }
@@ -280,6 +281,7 @@ namespace Garvanor {
             // Span of the interval in model units, taking the first non-null bound on each side;
             // when only one bound exists the span becomes 0, and when all three are null it is 0.
             double originalWidth = (hasNoQtlEnd ?? originalQtlEnd ?? originalQtlStart) - (originalQtlStart ?? originalQtlEnd ?? hasNoQtlEnd) ?? 0;
+            double lastBase = spansLastBase ? 1 : 0;
             double extendedFirst = 0;
             double extendedSecond = 0;
             if (originalQtlStart != null) {
@@ -296,8 +298,8 @@ namespace Garvanor {
             double divider = 0;
             // A zero total span would divide by zero, so the divider stays 0 and totalLength is
             // zeroed; the bar then takes only the length of its open-end stubs, computed below.
-            if ((!QualaraUtil.DoublesEqual(originalWidth, 0) || !QualaraUtil.DoublesEqual(extendedFirst, 0) || !QualaraUtil.DoublesEqual(extendedSecond, 0))) {
-                divider = 1.0 / (originalWidth + extendedFirst + extendedSecond);
+            if ((!QualaraUtil.DoublesEqual(originalWidth + lastBase, 0) || !QualaraUtil.DoublesEqual(extendedFirst, 0) || !QualaraUtil.DoublesEqual(extendedSecond, 0))) {
+                divider = 1.0 / (originalWidth + extendedFirst + extendedSecond + lastBase);
             }
             else totalLength = 0;
             // Positions are fractions of the whole extended span, 0 to 1. Example: start 10, end
@@ -309,7 +311,7 @@ namespace Garvanor {
                     ? null
                     : (double?)(
                         (extendedFirst + (originalQtlEnd.Value - (originalQtlStart ?? originalQtlEnd).Value)) * divider);
-            double? thirdPosition = hasNoQtlEnd == null ? null : (double?)((extendedFirst + originalWidth) * divider);
+            double? thirdPosition = hasNoQtlEnd == null ? null : (double?)((extendedFirst + originalWidth + lastBase) * divider);
 
             // Inverting mirrors every fraction and swaps the two ends, so the start bar is drawn
             // from the old third position and the end bar from the old first.

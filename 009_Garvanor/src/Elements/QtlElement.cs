@@ -208,7 +208,7 @@ namespace Garvanor.Elements
       var scrRect = ScreenRect.SafeRectV(); // execute this just once
       var visibRect = VisibleScreenRect; // idem as above
       SetPenAndBrush();
-      GuiGraphicsExtensions.RenderQtl(gfx, scrRect, visibRect, true, IsInverted, QtlMapping, CurrentBrush, PenBorder, IsHighlighted || IsStickyHighlighted);
+      GuiGraphicsExtensions.RenderQtl(gfx, scrRect, visibRect, true, IsInverted, QtlMapping, CurrentBrush, PenBorder, IsHighlighted || IsStickyHighlighted, (Parent as QtlTrack)?.IsBp == true);
       if (ShowName)
       {
         gfx.DrawVerticalStringCentered(QtlMapping.Qtl.QtlName, QTL_NAME_FONT, Brushes.Black, visibRect.X + 6, visibRect.Y + visibRect.Height / 2);
@@ -234,7 +234,7 @@ namespace Garvanor.Elements
       var visibRect = scrRect.Height <= MIN_SIZE ? new Rectangle(scrRect.X, scrRect.Y, scrRect.Width, MIN_SIZE) : scrRect;
       var gfx = args.Graphics;
       SetPenAndBrush();
-      GuiGraphicsExtensions.RenderQtl(gfx, scrRect, visibRect, true, IsInverted, QtlMapping, CurrentBrush, PenBorder, IsHighlighted || IsStickyHighlighted);
+      GuiGraphicsExtensions.RenderQtl(gfx, scrRect, visibRect, true, IsInverted, QtlMapping, CurrentBrush, PenBorder, IsHighlighted || IsStickyHighlighted, (Parent as QtlTrack)?.IsBp == true);
       if (ShowName)
       {
         gfx.DrawVerticalStringCentered(QtlMapping.Qtl.QtlName, QTL_NAME_FONT, NAME_BRUSH, visibRect.X + 6, visibRect.Y + visibRect.Height / 2);

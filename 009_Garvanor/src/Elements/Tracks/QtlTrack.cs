@@ -85,7 +85,8 @@ namespace Garvanor.Elements.Tracks {
                 // the label width.
                 int l = CalculateXforLevel(ld.PlaceInterval(qmm.MaxSpan)) + LabelWidth;
                 QtlElement qe = new QtlElement {
-                   RectInParent = new RectangleF(l, FromModelToLocalY(qmm.MaxSpan.Left), (float) QtlElement.CalculateElementThicknessFromLod(qmm.Qtl.AvgLod), (float)(logicalScaleY * qmm.MaxSpan.Length)),
+                   // a bp QTL spans its last base too, as genes do
+                   RectInParent = new RectangleF(l, FromModelToLocalY(qmm.MaxSpan.Left), (float) QtlElement.CalculateElementThicknessFromLod(qmm.Qtl.AvgLod), (float)(logicalScaleY * (qmm.MaxSpan.Length + (IsBp ? 1 : 0)))),
                    BackBrush = new SolidBrush(QtlTrackModel.GetTraitColor(qmm)),
                    QtlMapping = qmm,
                    LocalStartPipY = FromModelToLocalY(qmm.Span.Left),
@@ -236,7 +237,7 @@ namespace Garvanor.Elements.Tracks {
                                 var fillBrush = highlighted ? Globals.QTL_HIGHLIGHT_BRUSH : colorSetGdi.GetSolidBrush(hardAssets, QtlTrackModel.GetTraitColor(qmm));
                                 var edgeColor = fillBrush.BrushColor().DarkerColor();
                                 var edgePen = colorSetGdi.GetThinPen(hardAssets, edgeColor);
-                                g.RenderQtl(qr, peakrect, true, qe.IsInverted, qmm, fillBrush, edgePen, highlighted);
+                                g.RenderQtl(qr, peakrect, true, qe.IsInverted, qmm, fillBrush, edgePen, highlighted, IsBp);
                                 if (QtlElement.ShowName) {
                                     g.DrawVerticalStringCentered(qmm.Qtl.QtlName, QtlElement.QTL_NAME_FONT, QtlElement.NAME_BRUSH, peakrect.X + 6, peakrect.Y + (peakrect.Height / 2));
                                 }
@@ -274,6 +275,8 @@ namespace Garvanor.Elements.Tracks {
                 base.IsInverted = value;
             }
         }
+
+        public bool IsBp => Model.MapModel.DistanceUnitType == DistanceUnitTypes.BP_DU;
 
         public static int GetLevelPitch() {
             if (QtlElement.ShowName) {
