@@ -294,8 +294,8 @@ INSERT INTO study_qualifier (study_id, qual_name, qual_value) VALUES
   (1, 'Year', '2023');
 
 INSERT INTO qtl (qtl_id, qtl_name, description, accession_no, study_id, term_id, trait_id, left_marker_id, right_marker_id, peak_pos, avg_lod) VALUES
-  (1, 'qPH1.1', 'plant height QTL on chr1', 'QTL-1', 1, 2, 2, 1, 2, 1500, 4.2),
-  (2, 'qFT2.1', 'flowering time QTL on chr2', 'QTL-2', 1, 3, 3, 4, 4, 1500, 6.8);
+  (1, 'qPH1.1', 'plant height QTL on chr1', 'QTL-1', 1, 2, 2, 1, 2, 0.4453125, 4.2),
+  (2, 'qFT2.1', 'flowering time QTL on chr2', 'QTL-2', 1, 3, 3, 4, 4, 0.4895833, 6.8);
 
 INSERT INTO qtl_qualifier (qualifier_id, qtl_id, qual_name, qual_value) VALUES
   (1, 1, 'R2', '0.18'),
