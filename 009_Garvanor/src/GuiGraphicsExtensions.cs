@@ -258,7 +258,8 @@ namespace Garvanor {
         /// Returns null when the bounds are too short to hold the interval shape, and a plain box
         /// is drawn instead. Otherwise it returns the start, peak and end points, with null for any
         /// that is not known. With spansLastBase (a bp map) the bounds run one base past the end, to
-        /// the far edge of its last base, where the end bar ends.
+        /// the far edge of its last base, where the end bar ends. The bounds are the whole QTL's, however
+        /// far off screen (the marks are placed over them); outerBounds is the drawable part.
         /// </summary>
         public static Tuple<Point?, Point?, Point?> RenderQtl(this Graphics g, Rectangle bounds, Rectangle outerBounds, bool isVertical, bool isInverted, QtlMappingModel qtlMappingModel, Brush brush, Pen pen, bool isHighlighted, bool spansLastBase = false) {
             if(isHighlighted){
@@ -366,19 +367,21 @@ namespace Garvanor {
                 g.DrawLine(pen, centerCoordinate, Math.Max(cr.Y, bounds.Y), centerCoordinate, Math.Min(cr.Bottom, bounds.Y + totalLength));
             else
                 g.DrawLine(pen, Math.Max(cr.X, bounds.X), centerCoordinate, Math.Min(cr.Right, bounds.X + totalLength), centerCoordinate);
+            // marks far off the clip are left out, as GDI+ fails on coordinates far outside the screen
+            var near = Rectangle.Inflate(cr, peakWidth, peakWidth);
             //If left end of the bar is bounded, create a bar for it
-            if (firstPoint != null)
+            if (firstPoint != null && near.Contains(firstPoint.Value))
                 g.DrawFilledRectangle(pen, brush, new Rectangle(firstPoint.Value.X - strokeThickness / 2,
                     firstPoint.Value.Y - strokeRunLength / 2,
                     strokeThickness,
                     strokeRunLength));
             //If the peak is known, draw a dot for it
-            if (secondPoint != null)
+            if (secondPoint != null && near.Contains(secondPoint.Value))
                 g.DrawFilledEllipse(pen, brush,
                     new Rectangle(secondPoint.Value.X - peakWidth / 2, secondPoint.Value.Y - peakWidth / 2, peakWidth,
                         peakWidth));
 
-            if (lastPoint != null) {
+            if (lastPoint != null && near.Contains(lastPoint.Value)) {
                 g.DrawFilledRectangle(pen, brush, new Rectangle(lastPoint.Value.X - strokeThickness / 2,
                     lastPoint.Value.Y - strokeRunLength / 2,
                     strokeThickness,

@@ -205,7 +205,7 @@ namespace Garvanor.Elements
     public override void Render(PaintEventArgs args)
     {
       var gfx = args.Graphics;
-      var scrRect = ScreenRect.SafeRectV(); // execute this just once
+      var scrRect = ScreenRect; // execute this just once; RenderQtl places the marks over it whole
       var visibRect = VisibleScreenRect; // idem as above
       SetPenAndBrush();
       GuiGraphicsExtensions.RenderQtl(gfx, scrRect, visibRect, true, IsInverted, QtlMapping, CurrentBrush, PenBorder, IsHighlighted || IsStickyHighlighted, (Parent as QtlTrack)?.IsBp == true);
@@ -229,9 +229,9 @@ namespace Garvanor.Elements
       // element is known to be on screen.
       if (!scrRect.IntersectsWith(parentScreenRect)) return; // not in this viewport
 
-      scrRect = scrRect.SafeRectV();
+      var safeRect = scrRect.SafeRectV();
       // determine the visible screen rectangle
-      var visibRect = scrRect.Height <= MIN_SIZE ? new Rectangle(scrRect.X, scrRect.Y, scrRect.Width, MIN_SIZE) : scrRect;
+      var visibRect = safeRect.Height <= MIN_SIZE ? new Rectangle(safeRect.X, safeRect.Y, safeRect.Width, MIN_SIZE) : safeRect;
       var gfx = args.Graphics;
       SetPenAndBrush();
       GuiGraphicsExtensions.RenderQtl(gfx, scrRect, visibRect, true, IsInverted, QtlMapping, CurrentBrush, PenBorder, IsHighlighted || IsStickyHighlighted, (Parent as QtlTrack)?.IsBp == true);

@@ -375,7 +375,7 @@ namespace Garvanor.Controls.Collapse
 
     protected void RenderExpanded(ColPanelPaintRequest e)
     {
-      GuiGraphicsExtensions.RenderQtl(e.Graphics, ScreenRect, VisibleScreenRect, false, false, QtlMapping, Brush, Pen, IsHighlighted);
+      GuiGraphicsExtensions.RenderQtl(e.Graphics, ScreenRectUnSafe, VisibleScreenRect, false, false, QtlMapping, Brush, Pen, IsHighlighted, true);
       // The last expanded rectangle is saved for DirtyRectangle; until the first expanded render
       // it is empty.
       _qtlRectangle = ScreenRect;

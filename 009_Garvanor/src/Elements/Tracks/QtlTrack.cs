@@ -229,10 +229,10 @@ namespace Garvanor.Elements.Tracks {
                             Rectangle qr = qe.ScreenRect;
                             QtlMappingModel qmm = qe.QtlMapping;
                             if (mod.IsQtlVisible(qmm.Qtl) && qr.IntersectsWith(visibleRect)) {
-                                qr = qr.SafeRectV();
+                                Rectangle sr = qr.SafeRectV();
                                 // Regions 3 pixels tall or less are stretched to 3 so the peak
                                 // stays visible.
-                                Rectangle peakrect = qr.Height <= 3 ? new Rectangle(qr.X, qr.Y, qr.Width, 3) : qr;
+                                Rectangle peakrect = sr.Height <= 3 ? new Rectangle(sr.X, sr.Y, sr.Width, 3) : sr;
                                 bool highlighted = qe.IsAnyHighlighted;
                                 var fillBrush = highlighted ? Globals.QTL_HIGHLIGHT_BRUSH : colorSetGdi.GetSolidBrush(hardAssets, QtlTrackModel.GetTraitColor(qmm));
                                 var edgeColor = fillBrush.BrushColor().DarkerColor();
