@@ -344,8 +344,8 @@ from map_set ms
       public static MapGridViewItem CreateMapGridViewItem(QualaraResultSet rs, bool useStorageConfig) {
          var genomeDnaId = rs.GetNumIdNullable("genome_dna_id");
          string distanceUnit = rs.GetString("distance_unit");
-         int startPos = rs.GetInt32("start_pos");
-         int? endPos = rs.GetInt32Nullable("end_pos");
+         decimal startPos = rs.GetDecimal("start_pos");
+         decimal? endPos = rs.GetDecimalNullable("end_pos");
          if ("bp".Equals( distanceUnit)) {
             // Values stored in "bp" units are 1-based and inclusive, so both ends move down by
             // one. A stored 1..100 becomes 0..99. Other distance units are passed through

@@ -187,6 +187,36 @@ namespace Garvanor.Tests.NorveRel
             }
         }
 
+        /// <summary>A map of a genetic map set keeps its cM ends: LG1 of 0..85.5 cM is 85.50 cM long.</summary>
+        [Fact]
+        public void AGeneticMapKeepsItsCentimorganEnds()
+        {
+            var ids = new object[] { "ms", 9920L };
+            using (var conn = factory.OpenConnection(false))
+            {
+                conn.Db.BeginTransaction();
+                conn.Db.DmlB("insert into map_set (map_set_id, map_type, accession_no, display_name, organism_id, distance_unit, run_id, is_active) values (:ms, 'Genetic', 'GEN-9920', 'Genetic 9920', 1, 'cM', 1, 1)", ids);
+                conn.Db.DmlB("insert into mk_map (map_id, map_set_id, map_name, order_no, start_pos, end_pos) values (:ms, :ms, 'LG1', 1, 0, 85.5)", ids);
+                conn.Db.Commit();
+            }
+            try
+            {
+                var map = new QualaraDbMapDao { QualaraDbFactory = factory }.GetMapItem(new NumId(9920L));
+                Assert.Equal(new double?[] { 0, 85.5 }, new[] { map.Start, map.End });
+                Assert.Equal("85.50", map.Length);
+            }
+            finally
+            {
+                using (var conn = factory.OpenConnection(false))
+                {
+                    conn.Db.BeginTransaction();
+                    conn.Db.DmlB("delete from mk_map where map_set_id = :ms", ids);
+                    conn.Db.DmlB("delete from map_set where map_set_id = :ms", ids);
+                    conn.Db.Commit();
+                }
+            }
+        }
+
         /// <summary>
         /// The keyword search as CrsDbSearchDao wires it, past its Oracle Text probe (contains(),
         /// which MariaDB refuses): gene names match whole (any case), marker names by LIKE.
