@@ -314,7 +314,7 @@ namespace NorveRel.Tracks
                     MapId = rs.GetNumId("map_id"),
                     End = rs.GetDoubleNullable("end_pos"),
                     Start = rs.GetDoubleNullable("start_pos"),
-                    GenomeDnaId = rs.GetNumId("genome_dna_id"),
+                    GenomeDnaId = rs.GetNumIdNullable("genome_dna_id") ?? NumId.INVALID_ID,
                     MapAccession = rs.GetString("map_accession_no"),
                     MapName = rs.GetString("map_name"),
                     OrderNo = rs.GetInt32("map_order_no"),
