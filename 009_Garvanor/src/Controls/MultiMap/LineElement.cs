@@ -1014,7 +1014,7 @@ namespace Garvanor.Controls.MultiMap
             if (checkBoxNei.ScreenRect.Contains(adjPoint))
                 return "Connect to neigbours below";
 
-            return (FromScreenToModel(adjPoint.X) + ((Parent?.ParentController as IMultiMapController)?.GetCoordinateBias() ?? 0)).ToString("N0");
+            return (FromScreenToModel(adjPoint.X) + (LineModel.DistanceUnit == DistanceUnitTypes.BP_DU ? 1 : 0)).ToString("N0");
         }
 
         private readonly HashSet<ILineFeature> detailedFeatures;
