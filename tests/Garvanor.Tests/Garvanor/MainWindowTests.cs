@@ -395,6 +395,31 @@ namespace Garvanor.Tests.Garvanor
         }
 
         /// <summary>
+        /// The preview rebuilt keeps to the maps Show Maps takes: chr2 clicked, then "Display all
+        /// maps" ticked, stays picked beside scf_1; the file's own chr2 clicked before a map set is
+        /// picked is no map of the set, so none is picked once the set's maps are shown.
+        /// </summary>
+        [Fact]
+        public void ThePreviewRebuiltShowsTheMapsShowMapsTakes()
+        {
+            OnDroppedBed("Map,Marker,Start,End,Track\nchr1,mk1,1001,2000,T\nchr2,mk2,501,900,T\n", (open, path) =>
+            {
+                var match = WindowSteps.Field<global::Garvanor.Controls.MapSetMatchControl>(open, "mapSetMatchControl");
+                var preview = WindowSteps.Field<global::Garvanor.Controls.BirdEye.BirdEyeChromosomesControl>(open, "birdEyeChromControl");
+                Func<string> picked = () => string.Join(",", open.Controller.SelectedMaps.Select(c => c.Name)) + "|" + string.Join(",", preview.SelectedMaps.Select(c => c.Name));
+                Action clickChr2 = () => WindowSteps.Call(preview, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, preview.AllMaps.Single(c => c.Name == "chr2").ScreenRect.X + 2, 40, 0));
+                WindowSteps.WaitFor(() => preview.AllMaps.Count == 2);
+                clickChr2();
+                match.TreeModel.SelectedMapSetId = new NumId(1L);
+                WindowSteps.WaitFor(() => preview.AllMaps.Any(c => c.Map.MapId == new NumId(2L)) && picked() == "|", picked);
+
+                clickChr2();
+                WindowSteps.Field<CheckBox>(match, "AllMapsCheckBox").Checked = true;
+                WindowSteps.WaitFor(() => preview.AllMaps.Count == 3 && picked() == "chr2|chr2", picked);
+            }, ".csv");
+        }
+
+        /// <summary>
         /// A BED file whose chromosomes the picked map set doesn't hold says "No Matches Found.
         /// Click "Advanced Matching" to find the reasons." with Advanced Matching there to click.
         /// </summary>

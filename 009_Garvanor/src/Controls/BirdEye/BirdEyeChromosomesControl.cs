@@ -352,6 +352,9 @@ namespace Garvanor.Controls.BirdEye
 				if (built != null)
 				{
 					DisplayChromosomes(built);
+					// The rebuilt maps keep the selection, and the controller (Show Maps) then holds them.
+					SelectMaps(controller.SelectedMaps?.Where(c => c?.Map != null).Select(c => c.Map.MapId));
+					controller.SelectedMaps = SelectedMaps;
 				}
 			}
 			if ((updatedItems & ExternalFileItems.SelectedMaps) != 0)
