@@ -60,6 +60,7 @@ namespace Qualara.Statistics.Clustering
                 // Time to make a cluster
                 var cluster = new PointCluster<T>((ICollection<T>) new List<T>(), clusters.Count);
                 cluster.Points.Add(sPt.Item);
+                sPt.ClusterNo = (short)cluster.ClusterNo;
 
                 // cur grows while it is walked; indexes prevents a point from being queued twice
                 // for the same seed.
@@ -85,9 +86,8 @@ namespace Qualara.Statistics.Clustering
                         }
                     }
 
-                    // The seed point is added above without being stamped with the cluster number,
-                    // so it can be added a second time here if it shows up in its own
-                    // neighbourhood.
+                    // The seed point is stamped above, so it is not added again here when it shows
+                    // up in its own neighbourhood.
                     if (sampPt.ClusterNo == -1)
                     {
                         sampPt.ClusterNo = (short)cluster.ClusterNo;
