@@ -154,15 +154,7 @@ namespace Garvanor.Tests.NorveRel
         {
             CrsDbSearchDao.SearchHandlers = null;
             var dao = new CrsDbSearchDao { QualaraDbFactory = factory };
-            var ids = new object[] { "ms", 9910L };
-            using (var conn = factory.OpenConnection(false))
-            {
-                conn.Db.BeginTransaction();
-                conn.Db.DmlB("insert into map_set (map_set_id, map_type, accession_no, display_name, organism_id, distance_unit, run_id, is_active) values (:ms, 'Physical', 'OFF-1', 'Inactive genome', 1, 'bp', 1, 0)", ids);
-                conn.Db.DmlB("insert into mk_map (map_id, map_set_id, map_name, order_no, start_pos, end_pos) values (:ms, :ms, 'off1', 1, 1, 100)", ids);
-                conn.Db.Commit();
-            }
-            try
+            WithAMapSet(9910, "'Physical', 'OFF-1', 'Inactive genome', 1, 'bp', 1, 0", "'off1', 1, 1, 100", () =>
             {
                 long[] MapSets(SearchSubject subject, SearchTopic topic, params string[] keywords)
                 {
@@ -174,6 +166,26 @@ namespace Garvanor.Tests.NorveRel
                 Assert.Equal(new[] { 2L }, MapSets(SearchSubject.MAPSET, SearchTopic.KEYWORD, "Inactive genome", "Brassica genome"));
                 Assert.Equal(new[] { 2L }, MapSets(SearchSubject.MAPSET, SearchTopic.ACCESSION, "OFF-1", "BR-SEED-1"));
                 Assert.Equal(new[] { 2L }, MapSets(SearchSubject.MAP, SearchTopic.PARENT_KEYWORD, "Brassica genome", "Inactive genome"));
+            });
+        }
+
+        /// <summary>
+        /// The steps run with a map set and its one map made for them, both with the id given (the
+        /// map set's type..is_active and the map's name..end_pos as SQL values); the rows are deleted after.
+        /// </summary>
+        private void WithAMapSet(long id, string mapSetValues, string mapValues, Action steps)
+        {
+            var ids = new object[] { "ms", id };
+            using (var conn = factory.OpenConnection(false))
+            {
+                conn.Db.BeginTransaction();
+                conn.Db.DmlB("insert into map_set (map_set_id, map_type, accession_no, display_name, organism_id, distance_unit, run_id, is_active) values (:ms, " + mapSetValues + ")", ids);
+                conn.Db.DmlB("insert into mk_map (map_id, map_set_id, map_name, order_no, start_pos, end_pos) values (:ms, :ms, " + mapValues + ")", ids);
+                conn.Db.Commit();
+            }
+            try
+            {
+                steps();
             }
             finally
             {
@@ -191,30 +203,12 @@ namespace Garvanor.Tests.NorveRel
         [Fact]
         public void AGeneticMapKeepsItsCentimorganEnds()
         {
-            var ids = new object[] { "ms", 9920L };
-            using (var conn = factory.OpenConnection(false))
-            {
-                conn.Db.BeginTransaction();
-                conn.Db.DmlB("insert into map_set (map_set_id, map_type, accession_no, display_name, organism_id, distance_unit, run_id, is_active) values (:ms, 'Genetic', 'GEN-9920', 'Genetic 9920', 1, 'cM', 1, 1)", ids);
-                conn.Db.DmlB("insert into mk_map (map_id, map_set_id, map_name, order_no, start_pos, end_pos) values (:ms, :ms, 'LG1', 1, 0, 85.5)", ids);
-                conn.Db.Commit();
-            }
-            try
+            WithAMapSet(9920, "'Genetic', 'GEN-9920', 'Genetic 9920', 1, 'cM', 1, 1", "'LG1', 1, 0, 85.5", () =>
             {
                 var map = new QualaraDbMapDao { QualaraDbFactory = factory }.GetMapItem(new NumId(9920L));
                 Assert.Equal(new double?[] { 0, 85.5 }, new[] { map.Start, map.End });
                 Assert.Equal("85.50", map.Length);
-            }
-            finally
-            {
-                using (var conn = factory.OpenConnection(false))
-                {
-                    conn.Db.BeginTransaction();
-                    conn.Db.DmlB("delete from mk_map where map_set_id = :ms", ids);
-                    conn.Db.DmlB("delete from map_set where map_set_id = :ms", ids);
-                    conn.Db.Commit();
-                }
-            }
+            });
         }
 
         /// <summary>
