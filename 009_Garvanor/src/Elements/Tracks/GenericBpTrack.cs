@@ -535,12 +535,13 @@ namespace Garvanor.Elements.Tracks {
 			var list = new List<MarkerElement>();
 			var tree = new RangeTree<double, MarkerElement>();
 			var shortList = new List<MarkerElement>();
+			// a bp marker spans its last base too, as genes do
+			int lastBase = args.Parent.Model.MapModel.DistanceUnitType == DistanceUnitTypes.BP_DU ? 1 : 0;
 
 			foreach (MarkerIntervalModel interval in args.Intervals) {
-				// a bp marker spans its last base too, as genes do
 				var element = new MarkerElement(
 						new RectangleF(args.AxisShift + 2f, args.FromModelToLocalY((float) interval.Left), 10f,
-								(float) ((interval.Length + (args.Parent.Model.MapModel.DistanceUnitType == DistanceUnitTypes.BP_DU ? 1 : 0))*args.LogicalScaleY)),
+								(float) ((interval.Length + lastBase)*args.LogicalScaleY)),
 						interval, args.ShowLabels, args.Parent);
 				element.LeftClick += (s, e) => ((MarkerElement) s).ShowMarkerDetails();
 				list.Add(element);
