@@ -23,9 +23,9 @@ namespace Qualara.Blast
       // never reopened.
       if (currentCluster == null || !currentCluster.Span.Touches(taggedInterval))
       {
-        // The first interval is used as the span and then added, so the span grows from its own
-        // bounds.
-        currentCluster = new Cluster {Span = taggedInterval};
+        // A copy of the first interval's bounds is used as the span and then the interval is added,
+        // so the span grows from its own bounds.
+        currentCluster = new Cluster {Span = new Common.Interval(taggedInterval.Start, taggedInterval.End)};
         currentCluster.AddInterval(taggedInterval);
         Clusters.Add(currentCluster);
         return;
