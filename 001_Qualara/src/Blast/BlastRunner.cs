@@ -75,9 +75,8 @@ namespace Qualara.Blast
         public void Run(string parameters)
         {
             var sb = new StringBuilder();
-            var username = System.Environment.GetEnvironmentVariable("username");
-            // Without a user name the request is not sent and webConnection stays unset, so a
-            // later GetResult call would fail.
+            var username = System.Environment.GetEnvironmentVariable("username") ?? System.Environment.UserName;
+            // Without the environment's user name the process's user name is sent.
             if (username == null)
             {
                 Console.WriteLine("Cannot read username from the environment");
