@@ -118,14 +118,16 @@ namespace Qualara.Blast
             }
           }
         }
-        // The last non-null score found going backward is the lowest-indexed unused node, not the
-        // highest score.
+        // Keeps the highest non-null score; walking backward lets the lower index win ties.
+        double? bestScore = null;
         for (var i = nodeList.Count - 1; i >= 0; i--)
         {
           var curHsp = nodeList[i];
-          if (curHsp.CalculatedScore != null)
+          var score = curHsp.CalculatedScore;
+          if (score != null && (bestScore == null || score >= bestScore))
           {
             bestHsp = curHsp;
+            bestScore = score;
           }
         }
 
