@@ -123,7 +123,7 @@ namespace Qualara.Blast
             strHsp.AppendFormat(" Frame = +{0}", Frame);
             strHsp.AppendLine();
 
-            strHsp.AppendLine().Append(base.ToString(1,1, 60));
+            strHsp.AppendLine().Append(base.ToString(QStep,SStep, 60));
             return strHsp.ToString();
         }
     }
