@@ -613,7 +613,7 @@ namespace Qualara.Blast {
           string.Format(
            @"insert into {0}
              (match_id, 
-              subj_name, query_name, score, e_value, log10_e_value, p_value, log10_p_value, pct_identity, consensus_length, frame, description,
+              query_name, subj_name, score, e_value, log10_e_value, p_value, log10_p_value, pct_identity, consensus_length, frame, description,
               query_start, query_end, query_length, subj_start, subj_end, subj_length, alignment)
            values
              ({1}.nextval, 
@@ -646,7 +646,7 @@ namespace Qualara.Blast {
           string.Format(
            @"insert into {0}
              (match_id, 
-              subj_name, query_name, score, e_value, log10_e_value, p_value, log10_p_value, pct_identity, consensus_length, frame, description,
+              query_name, subj_name, score, e_value, log10_e_value, p_value, log10_p_value, pct_identity, consensus_length, frame, description,
               query_start, query_end, query_length, subj_start, subj_end, subj_length)
            values
              ({1}.nextval, 
