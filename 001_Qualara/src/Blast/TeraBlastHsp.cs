@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Qualara.Common;
 using System;
+using System.Globalization;
 
 namespace Qualara.Blast
 {
@@ -65,7 +66,7 @@ namespace Qualara.Blast
 
         /// <summary>
         /// Lazily yields one HSP per non-empty row after skipping the header row, and needs at
-        /// least 43 columns. Number columns are parsed with the current culture.
+        /// least 43 columns. Decimal number columns are parsed with the invariant culture.
         /// </summary>
         public IEnumerable<TeraBlastHsp> Read()
         {
@@ -85,10 +86,10 @@ namespace Qualara.Blast
                     var targetAccession = fields[18];
                     var gdnaStart = int.Parse(fields[41]);
                     var gdnaEnd = int.Parse(fields[42]);
-                    var significance = double.Parse(fields[2]);
-                    var hspscore = double.Parse(fields[1]);
+                    var significance = double.Parse(fields[2], CultureInfo.InvariantCulture);
+                    var hspscore = double.Parse(fields[1], CultureInfo.InvariantCulture);
                     var length = int.Parse(fields[4]);
-                    var identity = double.Parse(fields[33]);
+                    var identity = double.Parse(fields[33], CultureInfo.InvariantCulture);
 
                     // A 44th column holds quoted, comma-separated alignment text: query, an unused
                     // third, match line and target. Without it the HSP has no alignment strings.
