@@ -346,7 +346,7 @@ namespace Qualara.BrowserExtensibleData
             string line;
             while ((line = sr.ReadLine()) != null)
             {
-                if (string.IsNullOrEmpty(line) || line.StartsWith("#")) continue;
+                if (string.IsNullOrWhiteSpace(line) || line.StartsWith("#")) continue;
 
                 // Splits on each single whitespace character, so a run of spaces or tabs produces
                 // empty fields and changes the count used below.
@@ -468,6 +468,7 @@ namespace Qualara.BrowserExtensibleData
                     default:
                         // Keeps every field after the third, unparsed.
                         var fieldCount = count - 3;
+                        if (fieldCount < 0) break;
                         var customFields = new string[fieldCount];
                         Array.Copy(data, 3, customFields, 0, fieldCount);
 
@@ -495,13 +496,13 @@ namespace Qualara.BrowserExtensibleData
         }
 
         /// <summary>
-        /// Seeks back only when something was already read, so a stream still at position 0 need
-        /// not support seeking. Buffered data is discarded so the reader does not return stale
+        /// Seeks back only when the stream supports seeking and something was already read.
+        /// Buffered data is discarded so the reader does not return stale
         /// characters.
         /// </summary>
         private void Reset()
         {
-            if (sr.BaseStream.Position <= 0) return;
+            if (!sr.BaseStream.CanSeek || sr.BaseStream.Position <= 0) return;
 
             sr.BaseStream.Seek(0, SeekOrigin.Begin);
             sr.DiscardBufferedData();
