@@ -274,7 +274,7 @@ namespace Qualara.BrowserExtensibleData.BigBinaryIndexed
 				}
 				else
 				{
-					if (magic != BbiStreamReader.BPlusTreeBigEndianMagic)
+					if (magic != BbiStreamReader.BPlusTreeLittleEndianMagic)
 					{
 						throw new Exception("B+tree header magic doesn't match BBI header magic.");
 					}
@@ -372,7 +372,7 @@ namespace Qualara.BrowserExtensibleData.BigBinaryIndexed
 					{
 						for (int i = 0; i < count; i++)
 						{
-							string key = new string(nodeReader.ReadChars(keySize));
+							string key = new string(nodeReader.ReadChars(keySize)).TrimEnd('\0');
 
 							if (isLeafNode)
 							{
@@ -431,7 +431,7 @@ namespace Qualara.BrowserExtensibleData.BigBinaryIndexed
 				}
 				else
 				{
-					if (magic != BbiStreamReader.RPlusTreeBigEndianMagic)
+					if (magic != BbiStreamReader.RPlusTreeLittleEndianMagic)
 					{
 						throw new Exception("R+tree header magic doesn't match BBI header magic.");
 					}
@@ -749,7 +749,7 @@ namespace Qualara.BrowserExtensibleData.BigBinaryIndexed
 
 				using (var reader = isLittleEndian ? new BinaryReader(stream) : new BigEndianBinaryReader(stream))
 				{
-					long remainingLength = rTreeNodeValue.Size;
+					long remainingLength = stream.Length;
 					var items = new List<IBigBedItem>();
 
 					int id = 0;
