@@ -28,9 +28,10 @@ namespace Qualara.BrowserExtensibleData.BigBinaryIndexed
             // (should it be spanning, the map index will not be a perfect match)
             int startMatch = this.Start.Index.CompareTo (indexedMapRegion.Index);
             int endMatch = this.End.Index.CompareTo (indexedMapRegion.Index);
-            if (startMatch < 0 && endMatch > 0)
+            if (startMatch <= 0 && endMatch >= 0)
             {
-                int positionMatch = 0;
+                // A side on another map reaches past the region, so it counts as -2 (start) or 2 (end).
+                int positionMatch = (startMatch == 0 ? 0 : -2) + (endMatch == 0 ? 0 : 2);
                 if (startMatch == 0)
                 {
                     positionMatch += Start.Position.CompareTo (indexedMapRegion.Start) + Start.Position.CompareTo (indexedMapRegion.End);
