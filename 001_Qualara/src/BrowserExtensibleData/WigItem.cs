@@ -180,8 +180,8 @@ namespace Qualara.BrowserExtensibleData
 
             foreach (var pair in startValuePairs)
             {
-                // Values here are formatted with the current culture.
-                sb.AppendFormat("{0}\t{1}\n", pair.Key, pair.Value);
+                // Values here are formatted with the invariant culture.
+                sb.AppendFormat(CultureInfo.InvariantCulture, "{0}\t{1}\n", pair.Key, pair.Value);
             }
 
             return sb.ToString();

@@ -221,7 +221,7 @@ namespace Qualara.BrowserExtensibleData
                                 // Starts are written as stored, with no adjustment for the
                                 // one-based shift applied on reading.
                                 foreach (var item in itemsPerSpan.OrderBy(x => x.Start))
-                                    sw.WriteLine("{0}\t{1}", new object[] { item.Start, item.Value.ToString(numberFormat) });
+                                    sw.WriteLine("{0}\t{1}", new object[] { item.Start, item.Value.ToString(numberFormat, System.Globalization.CultureInfo.InvariantCulture) });
                             }
                         }
                     }
