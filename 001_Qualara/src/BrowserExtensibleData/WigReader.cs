@@ -136,7 +136,7 @@ namespace Qualara.BrowserExtensibleData
                 // Progress output only. Dividing by the elapsed seconds can give infinity or NaN
                 // when less than a millisecond has passed.
                 if (linesCount % 1000 == 0) Console.WriteLine("\r{0,16:N0} lines,    {1,5:N2}", linesCount, linesCount / (sw.ElapsedMilliseconds / 1000f));
-                if (string.IsNullOrEmpty(line))
+                if (string.IsNullOrWhiteSpace(line))
                 {
                     line = sr.ReadLine();
                     continue;
@@ -368,7 +368,7 @@ namespace Qualara.BrowserExtensibleData
                         , (((float)lines/(float)1000)/(float)sw.ElapsedMilliseconds) ));
                 }
                 line = sr.ReadLine();
-                if (!string.IsNullOrEmpty(line))
+                if (!string.IsNullOrWhiteSpace(line))
                 {
                     words = line.Split(new char[] { }, StringSplitOptions.RemoveEmptyEntries);
                     // A line with leading whitespace gives an empty first word, so it will not
