@@ -160,8 +160,8 @@ namespace Qualara.BrowserExtensibleData
                             var sortedItems = itemsPerMap.OrderBy(x => x.Start).ToList();
                             var count = sortedItems.Count;
                             var fixedStepWigItems = new List<FixedStepWigItem>();
-                            WigItem next = null;
-                            var step = 0;
+                            WigItem next = count == 1 ? sortedItems[0] : null;
+                            var step = count == 1 ? (int)sortedItems[0].Length : 0;
                             // The step is the gap between an item's start and the next item's
                             // start. For example, starts 100, 150 and 200 give steps 50, 50 and
                             // then 50 for the last item.
@@ -173,17 +173,25 @@ namespace Qualara.BrowserExtensibleData
                                 fixedStepWigItems.Add(new FixedStepWigItem(current.MapName, current.Start, current.End, next.Start - current.Start, current.Value));
                             }
                             // The last item reuses the previous step. A map with a single item
-                            // keeps next as null and writes nothing.
+                            // uses its length as the step.
                             if (next != null)
                                 fixedStepWigItems.Add(new FixedStepWigItem(next.MapName, next.Start, next.End, step, next.Value));   // add last record
 
-                            // Items sharing a step and length form one section, even when they are
-                            // not contiguous. Each section is written from its lowest start, so
-                            // positions between gaps are not preserved.
-                            foreach (var section in fixedStepWigItems.GroupBy(x => new { x.Step, x.Length }))
+                            // Consecutive items sharing a step and length form one section. Each
+                            // section is written from its lowest start.
+                            var sections = new List<List<FixedStepWigItem>>();
+                            foreach (var fixedItem in fixedStepWigItems)
                             {
-                                step = section.Key.Step;
-                                var len = section.Key.Length;
+                                var last = sections.Count > 0 ? sections[sections.Count - 1] : null;
+                                if (last != null && last[0].Step == fixedItem.Step && last[0].Length == fixedItem.Length)
+                                    last.Add(fixedItem);
+                                else
+                                    sections.Add(new List<FixedStepWigItem> { fixedItem });
+                            }
+                            foreach (var section in sections)
+                            {
+                                step = section[0].Step;
+                                var len = section[0].Length;
 
                                 fixedStepWigItems = section.OrderBy(x => x.Start).ToList();
                                 var start = fixedStepWigItems[0].Start;   // first value
