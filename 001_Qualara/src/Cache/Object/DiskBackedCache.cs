@@ -1119,8 +1119,7 @@ namespace Qualara.Cache.Object
         if (CacheOverLimit())
         {
           // If the cache is still over its limits, entries are evicted in order of lowest usage
-          // count. This can include the entry being saved, and even then its block is still
-          // written below.
+          // count. This can include the entry being saved, and then its block is not written.
           var allEntries = entries.ToList();
           allEntries.Sort((kv1, kv2) => kv1.Value.UsageCount.CompareTo(kv2.Value.UsageCount));
           foreach (var entryToDelete in allEntries)
@@ -1130,6 +1129,8 @@ namespace Qualara.Cache.Object
               break;
           }
         }
+        if (!entries.ContainsKey(op.Key))
+          return;
         // Each save resets the expiration and counts as a use.
         entry.Expiration = now.Add(Config.DefaultExpiration);
         ++entry.UsageCount;
