@@ -222,8 +222,8 @@ namespace Qualara.Cache
             // Try to remove old item and add new
             if (overwrite)
             {
-                // Set counts size only for keys new to this dictionary, so replacing a key with a
-                // larger value leaves ActiveSize unchanged.
+                // Set counts a key new to this dictionary and, for a replaced key, adjusts
+                // ActiveSize by the difference in size.
                 dictionariesList[0].Set(key, newEntry);
                 return true;
             }
@@ -282,7 +282,11 @@ namespace Qualara.Cache
 
             public void Set(string key, CacheEntryWithSize value)
             {
-                if (!dictionary.ContainsKey(key))
+                if (dictionary.TryGetValue(key, out CacheEntryWithSize oldValue))
+                {
+                    ActiveSize += value.Size - oldValue.Size;
+                }
+                else
                 {
                     ++ActiveCount;
                     ActiveSize += value.Size;
