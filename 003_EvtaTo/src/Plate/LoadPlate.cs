@@ -293,7 +293,7 @@ namespace EvtaTo.Plate {
                 // If there is no dictionary yet, there is nothing to clear.
                 if (this.PlateData.TrackData != null) {
                     // ReSharper disable RedundantEnumerableCastCall - ReSharper is unhappy about ToArray because it believes there's an implicit cast here.
-                    foreach (var id in this.PlateData.TrackData.Where(kvp => kvp.Value is T).Select(kvp => kvp.Key).ToArray()) {
+                    foreach (var id in this.PlateData.TrackData.Where(kvp => kvp.Value?.GetType() == typeof(T)).Select(kvp => kvp.Key).ToArray()) {
                         // The keys are copied with ToArray first, because removing from the
                         // dictionary while enumerating it would throw.
                         this.PlateData.TrackData.Remove(id);

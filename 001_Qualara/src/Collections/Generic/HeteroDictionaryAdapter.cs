@@ -256,7 +256,7 @@ namespace Qualara.Collections.Generic
         public ICollection<TKey> Keys
         {
             get { return (from kvp in dict
-                where kvp.Value is TSub
+                where IsRelevant (kvp.Value)
                 select kvp.Key).ToList(); }
         }
 
@@ -266,8 +266,7 @@ namespace Qualara.Collections.Generic
         /// <returns>An <see cref="T:System.Collections.Generic.ICollection`1" /> containing the values in the object that implements <see cref="T:System.Collections.Generic.IDictionary`2" />.</returns>
         public ICollection<TSub> Values
         {
-            // OfType also includes values of derived types and skips nulls, like Keys above.
-            get { return dict.Values.OfType<TSub>().ToList(); }
+            get { return GetSubPairs().Select(kvp => kvp.Value).ToList(); }
         }
 
         #endregion
