@@ -95,6 +95,8 @@ namespace Qualara.Collections.Generic
             // Maps a filtered index to an underlying position. The item goes before the TSub
             // element at that index, so other elements between stay where they are.
             var shifted = GetListIndex(index);
+            if (shifted == -1 && index == Count)
+                shifted = list.Count;
             list.Insert(shifted, item);
         }
 
