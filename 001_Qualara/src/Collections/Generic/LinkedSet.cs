@@ -95,11 +95,8 @@ namespace Qualara.Collections.Generic
             var removedCount = 0;
             foreach (T item in items)
             {
-                if (set.Remove(item))
-                {
-                    list.Remove(item);
+                if (Remove(item))
                     removedCount++;
-                }
             }
             // The batched notification fires only when something was removed. Otherwise no event
             // is raised.
@@ -153,7 +150,14 @@ namespace Qualara.Collections.Generic
         public bool Remove(T item)
         {
             if (!set.Remove(item)) return false;
-            list.Remove(item);
+            for (var i = 0; i < list.Count; i++)
+            {
+                if (set.Comparer.Equals(list[i], item))
+                {
+                    list.RemoveAt(i);
+                    break;
+                }
+            }
             return true;
         }
 
@@ -191,9 +195,16 @@ namespace Qualara.Collections.Generic
         public T this[int index]
         {
             get { return list[index]; }
-            // Assigns straight into the list without updating the hash set, so membership and
-            // duplicates are not checked here.
-            set { list[index] = value; }
+            // Keeps the hash set in step with the list. A value already held elsewhere is ignored,
+            // as in Insert.
+            set
+            {
+                var old = list[index];
+                if (!set.Comparer.Equals(old, value) && set.Contains(value)) return;
+                set.Remove(old);
+                set.Add(value);
+                list[index] = value;
+            }
         }
 
         public void Sort()
@@ -343,9 +354,8 @@ namespace Qualara.Collections.Generic
 
         public void SymmetricExceptWith(IEnumerable<T> other)
         {
-            // A value that appears twice in other is added and then removed again, because each
-            // occurrence toggles membership.
-            foreach (var value in other)
+            // Each distinct value in other toggles membership once.
+            foreach (var value in other.Distinct(set.Comparer))
             {
                 if (Contains(value))
                     Remove(value);
@@ -372,10 +382,10 @@ namespace Qualara.Collections.Generic
                 return false;
             }
 
-            // Counts the elements of other, duplicates included. Reaching Count means other covers
+            // Counts the distinct elements of other. Reaching Count means other covers
             // at least as many as this set holds, so the answer is false.
             var numRemaining = 0;
-            foreach (var value in other)
+            foreach (var value in other.Distinct(set.Comparer))
             {
                 if(!Contains(value))
                     return false;
