@@ -109,6 +109,7 @@ namespace Qualara.Collections.Generic
         public void Clear ()
         {
             ClipIndexes();
+            int remaining = list.Count - Count;
             // When the slice covers the whole list, the list is cleared in one call instead of
             // element by element.
             if (StartIndex <= 0 && EndIndex >= list.Count - 1)
@@ -117,14 +118,14 @@ namespace Qualara.Collections.Generic
             {
                 // Elements after the slice are copied down over the slice's positions; e.g. list
                 // ABCDE with slice 1..2 becomes ADEDE before the tail is trimmed.
-                for (int i = StartIndex, j = EndIndex + 1; i <= EndIndex && j < list.Count; ++i, ++j)
+                for (int i = StartIndex, j = EndIndex + 1; j < list.Count; ++i, ++j)
                     list [i] = list [j];
             }
             // Setting EndIndex to StartIndex - 1 gives a Count of 0.
             EndIndex = StartIndex - 1;
-            // Removing from the end down to StartIndex drops everything from StartIndex on,
-            // including elements that were already copied down.
-            for (int i = list.Count - 1; i >= StartIndex; --i)
+            // Removing from the end down to the remaining length drops the leftover tail
+            // positions, whose elements were already copied down.
+            for (int i = list.Count - 1; i >= remaining; --i)
                 list.RemoveAt (i);
         }
 
