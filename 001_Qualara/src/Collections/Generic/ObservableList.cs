@@ -85,6 +85,7 @@ namespace Qualara.Collections.Generic
 
         public void AddRange(IEnumerable items)
         {
+            var wasEnabled = eventsEnabled;
             eventsEnabled = false;
             var oldCount = Count;
 
@@ -92,13 +93,14 @@ namespace Qualara.Collections.Generic
             // the whole batch.
             list.AddRange(items.Cast<T>());
 
-            eventsEnabled = true;
+            eventsEnabled = wasEnabled;
 
             if (Count > oldCount)
                 InvokeListChanged(ListChangedType.ItemAdded, oldCount);
         }
         public int RemoveRange(IEnumerable items)
         {
+            var wasEnabled = eventsEnabled;
             eventsEnabled = false;
             var oldCount = Count;
             var firstRemovedPos = -1;
@@ -118,7 +120,7 @@ namespace Qualara.Collections.Generic
                 removedCount++;
             }
 
-            eventsEnabled = true;
+            eventsEnabled = wasEnabled;
 
             if (Count < oldCount)
                 InvokeListChanged(ListChangedType.ItemDeleted, firstRemovedPos);
