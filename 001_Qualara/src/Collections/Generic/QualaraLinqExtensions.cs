@@ -94,7 +94,8 @@ namespace Qualara.Collections.Generic {
             // when enumeration starts, not when SplitSequence is called.
             if (chunkSize < 1) throw new ArgumentException("Chunksize must be >= 1", "chunkSize");
 
-            var subseq = new SubSequenceEnumerable<T>(sequence.GetEnumerator(), chunkSize);
+            using (var sourceIter = sequence.GetEnumerator()) {
+            var subseq = new SubSequenceEnumerable<T>(sourceIter, chunkSize);
 
             while (subseq.Any) {
                 // With buffering, each chunk is copied so the caller can keep it after the loop
@@ -106,6 +107,7 @@ namespace Qualara.Collections.Generic {
                 // This keeps the next chunk starting at the right element, whether the caller read
                 // all of the chunk, part of it or none.
                 subseq.SkipToNext();
+            }
             }
         }
 
