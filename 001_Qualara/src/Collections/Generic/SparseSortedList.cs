@@ -93,11 +93,13 @@ public class SparseSortedList<T> : IDictionary<int, T>, ISparseSortedList {
         bottomCoord += offset;
 
         if (offset > 0) {
+            topIndex = Math.Max(0, topIndex);
             while (topIndex < list.Count && list[topIndex].Key < topCoord)
                 topIndex++;
         }
         else if (offset < 0) {
             // topIndex can reach -1 here; the viewport readers clamp it to 0.
+            topIndex = Math.Min(topIndex, list.Count - 1);
             while (topIndex >= 0 && list[topIndex].Key > topCoord)
                 topIndex--;
         }
@@ -393,12 +395,12 @@ public class SparseSortedList<T> : IDictionary<int, T>, ISparseSortedList {
             return;
         }
 
-        int fromIndex = IndexOfKey(fromKey);
+        int fromIndex = IndexOfKey(Math.Min(fromKey, toKey));
 
         if (fromIndex < 0)
             fromIndex = ~fromIndex;
 
-        int toIndex = IndexOfKey(toKey);
+        int toIndex = IndexOfKey(Math.Max(fromKey, toKey));
 
         // An absent toKey maps to the last index below it. For example, with keys 10,20,30 and a
         // range of 15 to 25, fromIndex is 1 and toIndex is 1, so one item is removed.
