@@ -292,7 +292,7 @@ namespace Qualara.Common
 		{
 			// A null list always gives null. Bad indices or oldIndex == newIndex give a plain
 			// copy, or null if returnNullOnFailure is set.
-			if (list == null || oldIndex < 0 || oldIndex >= list.Count || newIndex < 0 || newIndex > list.Count || oldIndex == newIndex)
+			if (list == null || oldIndex < 0 || oldIndex >= list.Count || newIndex < 0 || newIndex >= list.Count || oldIndex == newIndex)
 			{
 				if (!returnNullOnFailure)
 				{
