@@ -54,7 +54,7 @@ namespace Qualara.Common
 				new ColorRGB("beige", 245, 245, 220),
 				new ColorRGB("bisque", 255, 228, 196),
 				new ColorRGB("black", 0, 0, 0),
-				new ColorRGB("blanchedalmond", 255, 255, 205),
+				new ColorRGB("blanchedalmond", 255, 235, 205),
 				new ColorRGB("blue", 0, 0, 255),
 				new ColorRGB("blueviolet", 138, 43, 226),
 				new ColorRGB("brown", 165, 42, 42),
@@ -74,6 +74,7 @@ namespace Qualara.Common
 				new ColorRGB("darkgreen", 0, 100, 0),
 				new ColorRGB("darkkhaki", 189, 183, 107),
 				new ColorRGB("darkmagena", 139, 0, 139),
+				new ColorRGB("darkmagenta", 139, 0, 139),
 				new ColorRGB("darkolivegreen", 85, 107, 47),
 				new ColorRGB("darkorange", 255, 140, 0),
 				new ColorRGB("darkorchid", 153, 50, 204),
@@ -92,6 +93,7 @@ namespace Qualara.Common
 				new ColorRGB("floralwhite", 255, 250, 240),
 				new ColorRGB("forestgreen", 34, 139, 34),
 				new ColorRGB("fuschia", 255, 0, 255),
+				new ColorRGB("fuchsia", 255, 0, 255),
 				new ColorRGB("gainsboro", 220, 220, 220),
 				new ColorRGB("ghostwhite", 248, 248, 255),
 				new ColorRGB("gold", 255, 215, 0),
@@ -103,7 +105,7 @@ namespace Qualara.Common
 				new ColorRGB("hotpink", 255, 105, 180),
 				new ColorRGB("indianred", 205, 92, 92),
 				new ColorRGB("indigo", 75, 0, 130),
-				new ColorRGB("ivory", 255, 240, 240),
+				new ColorRGB("ivory", 255, 255, 240),
 				new ColorRGB("khaki", 240, 230, 140),
 				new ColorRGB("lavender", 230, 230, 250),
 				new ColorRGB("lavenderblush", 255, 240, 245),
@@ -135,7 +137,7 @@ namespace Qualara.Common
 				new ColorRGB("mediumslateblue", 123, 104, 238),
 				new ColorRGB("mediumspringgreen", 0, 250, 154),
 				new ColorRGB("mediumturquoise", 72, 209, 204),
-				new ColorRGB("mediumvioletred", 199, 21, 112),
+				new ColorRGB("mediumvioletred", 199, 21, 133),
 				new ColorRGB("midnightblue", 25, 25, 112),
 				new ColorRGB("mintcream", 245, 255, 250),
 				new ColorRGB("mistyrose", 255, 228, 225),
@@ -153,7 +155,7 @@ namespace Qualara.Common
 				new ColorRGB("paleturquoise", 175, 238, 238),
 				new ColorRGB("palevioletred", 219, 112, 147),
 				new ColorRGB("papayawhip", 255, 239, 213),
-				new ColorRGB("peachpuff", 255, 218, 155),
+				new ColorRGB("peachpuff", 255, 218, 185),
 				new ColorRGB("peru", 205, 133, 63),
 				new ColorRGB("pink", 255, 192, 203),
 				new ColorRGB("plum", 221, 160, 221),
@@ -216,7 +218,11 @@ namespace Qualara.Common
 			// A linear scan over every entry, including cached hex ones. With shared values it
 			// returns whichever entry the dictionary enumerates first. No match gives the nameless
 			// default, hence the IsEmpty check.
-			ColorRGB res = lookup.Values.FirstOrDefault(c => c.R == r && c.G == g && c.B == b);
+			ColorRGB res;
+			lock (colorLock)
+			{
+				res = lookup.Values.FirstOrDefault(c => c.R == r && c.G == g && c.B == b);
+			}
 			if (!res.IsEmpty())
 			{
 				return res;
@@ -248,7 +254,12 @@ namespace Qualara.Common
 		{
 			name = name.ToLower();
 			ColorRGB rgb;
-			if (lookup.TryGetValue(name, out rgb))
+			bool found;
+			lock (colorLock)
+			{
+				found = lookup.TryGetValue(name, out rgb);
+			}
+			if (found)
 			{
 				if (!rgb.IsEmpty())
 				{
