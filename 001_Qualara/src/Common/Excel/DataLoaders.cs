@@ -47,9 +47,9 @@ namespace Qualara.Common.Excel
 			{
 				csv = CreateReader(file, format, firstRowHeaders);
 
-				// Headers come from the file when either the argument or the format asks for them;
+				// Headers come from the file when the argument and the format both ask for them;
 				// otherwise names are generated.
-				if (firstRowHeaders || format != null && format.Value.FirstRowHeaders)
+				if (firstRowHeaders && (format == null || format.Value.FirstRowHeaders))
 				{
 					foreach (string columnHeaderName in csv.GetFieldHeaders())
 					{
@@ -116,7 +116,7 @@ namespace Qualara.Common.Excel
 			{
 				var f = format.Value;
 				return new CsvReader(new StreamReader(file, Encoding.UTF8, true, 1024, true),
-					f.FirstRowHeaders, f.Delimeter, f.Quote, f.Escape, f.Comment, ValueTrimmingOptions.All);
+					firstRowHeaders && f.FirstRowHeaders, f.Delimeter, f.Quote, f.Escape, f.Comment, ValueTrimmingOptions.All);
 			}
 		}
 
@@ -310,10 +310,10 @@ namespace Qualara.Common.Excel
 					{
 						isFirst = false;
 						maxCol = workSheet.LastCol;
-						for (uint colIx = workSheet.FirstCol; colIx <= maxCol; colIx++)
+						for (uint colIx = 0; colIx <= maxCol; colIx++)
 						{
 							string colName = null;
-							ICell cell = row.GetCell(colIx);
+							ICell cell = colIx < workSheet.FirstCol ? null : row.GetCell(colIx);
 							if (cell != null)
 							{
 								colName = cell.GetFormattedValue();
