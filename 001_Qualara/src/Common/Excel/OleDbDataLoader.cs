@@ -14,12 +14,12 @@ namespace Qualara.Common.Excel {
         /// </summary>
         /// <param name="fileName"></param>
         /// <returns></returns>
-        protected abstract string GetConnectionString(string fileName);
+        protected abstract string GetConnectionString(string fileName, bool firstRowHeaders);
 
         public override DataTable LoadData(string fileName, string sheetName, bool firstRowHeaders) {
             // The connection is disposed once the adapter has filled the table; the returned table
             // stays usable after that.
-            using (var conn = OpenConnection(fileName, sheetName)) {
+            using (var conn = OpenConnection(fileName, sheetName, firstRowHeaders)) {
                 var adapter = new OleDbDataAdapter(conn.Command);
                 var dataSet = new DataSet();
                 adapter.Fill(dataSet);
@@ -31,7 +31,7 @@ namespace Qualara.Common.Excel {
         public override IQualaraExcelConnection StreamData(string fileName, [CanBeNull] string sheetName, bool firstRowHeaders) {
             // The caller owns the returned connection and must dispose it to close the OLE DB
             // connection.
-            return OpenConnection(fileName, sheetName);
+            return OpenConnection(fileName, sheetName, firstRowHeaders);
         }
 
         public override IQualaraExcelConnection StreamData(Stream file, string sheetName, bool firstRowHeaders) {
@@ -44,7 +44,7 @@ namespace Qualara.Common.Excel {
 
             // The returned connection owns the temporary copy, so disposing it removes the file;
             // until then the file stays on disk.
-            var connectionInfo = OpenConnection(tempPath, sheetName);
+            var connectionInfo = OpenConnection(tempPath, sheetName, firstRowHeaders);
             connectionInfo.TempFileName = tempPath;
             return connectionInfo;
         }
@@ -62,8 +62,8 @@ namespace Qualara.Common.Excel {
             }
         }
 
-        protected ConnectionInfo OpenConnection(string fileName, [CanBeNull] string sheetName) {
-            var conn = new OleDbConnection(GetConnectionString(fileName));
+        protected ConnectionInfo OpenConnection(string fileName, [CanBeNull] string sheetName, bool firstRowHeaders) {
+            var conn = new OleDbConnection(GetConnectionString(fileName, firstRowHeaders));
             conn.Open();
 
             // With no sheet named, the first table in the schema list is read; an empty list
@@ -125,8 +125,8 @@ namespace Qualara.Common.Excel {
         /// Data Loader for *.xslx files
         /// </summary>
         public class XlsxDataLoader : OleDbDataLoader {
-            protected override string GetConnectionString(string fileName) {
-                return "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + fileName + ";Extended Properties=\"Excel 12.0;HDR=Yes;IMEX=1\";";
+            protected override string GetConnectionString(string fileName, bool firstRowHeaders) {
+                return "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + fileName + ";Extended Properties=\"Excel 12.0;HDR=" + (firstRowHeaders ? "Yes" : "No") + ";IMEX=1\";";
             }
         }
 
@@ -134,8 +134,8 @@ namespace Qualara.Common.Excel {
         /// Data Loader for *.xls files
         /// </summary>
         public class XlsDataLoader : OleDbDataLoader {
-            protected override string GetConnectionString(string fileName) {
-                return "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + fileName + ";Extended Properties=Excel 8.0;";
+            protected override string GetConnectionString(string fileName, bool firstRowHeaders) {
+                return "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + fileName + ";Extended Properties=\"Excel 8.0;HDR=" + (firstRowHeaders ? "Yes" : "No") + "\";";
             }
         }
     }
