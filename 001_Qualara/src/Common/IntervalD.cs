@@ -139,15 +139,14 @@ namespace Qualara.Common
                 if (Ori == ORI.DIR)
                 {
                     Start = value - len / 2;
-                    // The "- 1" treats End as the start of the last pixel. For example, a DIR
-                    // interval 10..20 (Length 10) centred on 50 becomes 45..54, with Length 9, so
-                    // every call shortens the interval by one.
-                    End = Start + len - 1;
+                    // End is placed len after Start, so Length is kept. For example, a DIR
+                    // interval 10..20 (Length 10) centred on 50 becomes 45..55.
+                    End = Start + len;
                 }
                 else if (Ori == ORI.OPP)
                 {
                     Start = value + len / 2;
-                    End = Start - len + 1;
+                    End = Start - len;
                 }
                 else
                 {
@@ -226,9 +225,9 @@ namespace Qualara.Common
         {
             public int Compare(double x, double y)
             {
-                // The difference is truncated toward zero, so coordinates less than 1 apart
-                // compare as equal. For example, Compare(2.7, 2.1) returns 0.
-                return (int) (x - y);
+                // The coordinates are compared exactly. For example, Compare(2.7, 2.1) returns a
+                // positive value.
+                return x.CompareTo(y);
             }
         }
 
@@ -236,7 +235,7 @@ namespace Qualara.Common
         {
             public int Compare(double x, double y)
             {
-                return (int) (y - x);
+                return y.CompareTo(x);
             }
         }
 
@@ -251,15 +250,15 @@ namespace Qualara.Common
 
         public void MoveTo(double newStart)
         {
-            // Length is taken before Start moves because setting Start recomputes Ori. The "- 1" /
-            // "+ 1" follow the last-pixel convention, so, for example, a DIR interval of length 10
-            // moved to 0 ends at 9.
+            // Length and Ori are taken before Start moves because setting Start recomputes Ori.
+            // For example, a DIR interval of length 10 moved to 0 ends at 10.
             double oldLength = this.Length;
+            ORI oldOri = this.Ori;
             Start = newStart;
-            if (this.Ori == ORI.DIR)
-                End = Start + oldLength - 1;
+            if (oldOri == ORI.DIR)
+                End = Start + oldLength;
             else
-                End = Start - oldLength + 1;
+                End = Start - oldLength;
         }
 
         public IntervalD(double start, double end)
@@ -379,12 +378,12 @@ namespace Qualara.Common
 
         public IntervalD Intersection(IntervalD other)
         {
-            // The combined interval keeps this interval's orientation only. For a DIR interval,
-            // other is still read through its own Start and End, so other should share the
-            // orientation.
+            // The combined interval keeps this interval's orientation, or other's DIR when this is
+            // a point. For a DIR interval, other is still read through its own Start and End, so
+            // other should share the orientation.
             if (Touches(other))
             {
-                if (Ori == ORI.DIR)
+                if (Ori == ORI.DIR || (Ori == ORI.NO && other.Ori == ORI.DIR))
                 {
                     return new IntervalD(Math.Max(Start, other.Start),
                         Math.Min(End, other.End));
@@ -406,7 +405,7 @@ namespace Qualara.Common
         {
             if (Touches(other))
             {
-                if (Ori == ORI.DIR)
+                if (Ori == ORI.DIR || (Ori == ORI.NO && other.Ori == ORI.DIR))
                 {
                     return new IntervalD(Math.Min(Start, other.Start),
                         Math.Max(End, other.End));
@@ -631,8 +630,8 @@ namespace Qualara.Common
         /// </summary>
         public bool TrimLength(double maxLength)
         {
-            // The End written here is Start ± maxLength, which is one more than the last-pixel
-            // convention used by MoveTo and Center.
+            // The End written here is Start ± maxLength, the same placement used by MoveTo and
+            // Center.
             if (Length > maxLength)
             {
                 if (ori == ORI.DIR)
