@@ -139,18 +139,18 @@ namespace Qualara.Common
                 if (!IsValid)
                     throw new QualaraException("Interval is invalid");
 
-                // Length is captured first because setting Start recomputes Ori. The "- 1" / "+ 1"
-                // follow the last-pixel convention and shorten the interval by one each time.
+                // Length is captured first because setting Start recomputes Ori. End is placed len
+                // from Start, so Length is kept.
                 var len = Length;
                 if (Ori == ORI.DIR)
                 {
                     Start = value - len / 2;
-                    End   = Start + len - 1;
+                    End   = Start + len;
                 }
                 else if (Ori == ORI.OPP)
                 {
                     Start = value + len / 2;
-                    End   = Start - len + 1;
+                    End   = Start - len;
                 }
                 else
                 {
@@ -221,8 +221,8 @@ namespace Qualara.Common
         {
             public int Compare(float x, float y)
             {
-                // Truncation toward zero makes coordinates less than 1 apart compare as equal.
-                return (int) (x - y);
+                // Coordinates are compared by their exact float order.
+                return x.CompareTo(y);
             }
         }
 
@@ -230,20 +230,21 @@ namespace Qualara.Common
         {
             public int Compare(float x, float y)
             {
-                return (int) (y - x);
+                return y.CompareTo(x);
             }
         }
 
         public void MoveTo(float newStart)
         {
             float oldLength = this.Length;
-            // Length is read before Start changes because the setter recomputes Ori. For example,
-            // a DIR interval of length 10 moved to 0 ends at 9.
+            var oldOri = Ori;
+            // Length and Ori are read before Start changes because the setter recomputes Ori. For
+            // example, a DIR interval of length 10 moved to 0 ends at 10.
             Start = newStart;
-            if (Ori == ORI.DIR) {
-                End = Start + oldLength - 1;
+            if (oldOri == ORI.DIR) {
+                End = Start + oldLength;
             } else {
-                End = Start - oldLength + 1;
+                End = Start - oldLength;
             }
         }
 
@@ -357,11 +358,11 @@ namespace Qualara.Common
 
         public IntervalF Intersection(IntervalF other)
         {
-            // The result's orientation follows this interval. other's Start and End are compared
-            // as they stand.
+            // The result's orientation follows this interval, or other's DIR when this is a point.
+            // other's Start and End are compared as they stand.
             if (Touches(other))
             {
-                if (Ori == ORI.DIR)
+                if (Ori == ORI.DIR || (Ori == ORI.NO && other.Ori == ORI.DIR))
                 {
                     return new IntervalF(Math.Max(Start, other.Start),
                         Math.Min(End, other.End));
@@ -382,7 +383,7 @@ namespace Qualara.Common
         {
             if (Touches(other))
             {
-                if (Ori == ORI.DIR)
+                if (Ori == ORI.DIR || (Ori == ORI.NO && other.Ori == ORI.DIR))
                 {
                     return new IntervalF(Math.Min(Start, other.Start),
                         Math.Max(End, other.End));
