@@ -208,7 +208,7 @@ namespace Qualara.Common
                 bool concatenateAndReiterate = false;
 
                 // Neighbouring or overlapping
-                if (interval.Left < nm.Right)
+                if (interval.Left <= nm.Right)
                 {
                     if (!allowOverlaps) throw new ArgumentException($"Interval {interval} overlaps with other intervals, but allowOverlaps is false");
                     concatenateAndReiterate = true;
