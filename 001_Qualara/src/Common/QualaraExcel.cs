@@ -52,9 +52,9 @@ namespace Qualara.Common
 		{
 			this.fileName = fileName;
 			this.fileStream = fileStream;
-			// Loaders are resolved and the file checked here, so an unsupported or missing file
-			// fails at construction rather than at load.
-			this.dataLoaders = FindDataLoaders (fileName);
+			// Loaders are resolved and, when no stream is given, the file checked here, so an
+			// unsupported or missing file fails at construction rather than at load.
+			this.dataLoaders = FindDataLoaders (fileName, fileStream == null);
 		}
 
 		/// <summary>
@@ -172,6 +172,11 @@ namespace Qualara.Common
 
 		protected static List<IDataLoader> FindDataLoaders (string fileName)
 		{
+			return FindDataLoaders (fileName, true);
+		}
+
+		private static List<IDataLoader> FindDataLoaders (string fileName, bool checkFileExists)
+		{
 			// Lower-casing matches the keys stored by RegisterDataLoader.
 			var fileNameExtension = fileName.ToLowerInvariant ();
 			List<IDataLoader> dataLoaders = null;
@@ -200,7 +205,7 @@ namespace Qualara.Common
 			catch
 			{
 			}
-			if (nameIsValid && !File.Exists (fileName))
+			if (checkFileExists && nameIsValid && !File.Exists (fileName))
 			{
 				throw new QualaraExcelException (
 				                             "File " + fileName +
