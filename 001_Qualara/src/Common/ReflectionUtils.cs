@@ -784,9 +784,15 @@ namespace Qualara.Common
       {
         return false;
       }
-      // Only the type's own generic definition is tested here. Its base types and interfaces are
-      // not walked.
-      return definition.IsAssignableFrom(type.GetGenericTypeDefinition());
+      // The type's own generic definition, its base types and its interfaces are tested here.
+      for (var current = type; current != null; current = current.BaseType)
+      {
+        if (current.IsGenericType && current.GetGenericTypeDefinition() == definition)
+        {
+          return true;
+        }
+      }
+      return type.GetInterfaces().Any(i => i.IsGenericType && i.GetGenericTypeDefinition() == definition);
     }
 
     /// <summary>
@@ -1101,7 +1107,7 @@ namespace Qualara.Common
         {
           // Read-only properties are skipped. Indexed properties would need arguments that this
           // builder does not supply.
-          if (!prop.CanWrite)
+          if (!prop.CanWrite || prop.GetIndexParameters().Length > 0)
           {
             continue;
           }
@@ -1242,9 +1248,9 @@ namespace Qualara.Common
         // To Nullable, classes, or structs
         var isNullableValue = false;
         var valueType = propType;
-        // Class-typed members may be null, so they receive the null check below. Plain value types
-        // never do.
-        if (propType.IsClass)
+        // Reference-typed members may be null, so they receive the null check below. Plain value
+        // types never do.
+        if (!propType.IsValueType)
         {
           isNullableValue = true;
           valueType = propType;
@@ -1291,11 +1297,10 @@ namespace Qualara.Common
           }
           else
           {
-            // If a property/field does not even have a ToString method available, then
-            // we don't have any choice but to rely on the default "conversion" anyway.
-            convertedexpr = Expression.Call(CONVERT_CHANGE_TYPE_METHOD,
-                                            Expression.Convert(toStringInvokeArg, typeof(object)),
-                                          Expression.Constant(typeof(string)));
+            // If a property/field does not even have a ToString method available (e.g. an
+            // interface type), then the ToString inherited from object is called.
+            convertedexpr = Expression.Call(Expression.Convert(toStringInvokeArg, typeof(object)),
+                                            typeof(object).GetMethod("ToString", Type.EmptyTypes));
           }
         }
         // Popper nullification of the final string
