@@ -52,7 +52,7 @@ namespace Qualara.Common.SearchTree
         public BPlusTreeLeafNode<TKey, TValue> MinNode
         {
             // An empty tree has a leaf as its root, so this returns that leaf. After Clear the
-            // root is null, and this throws.
+            // root is again an empty leaf.
             get { return GetMinNode(this.RootNode); }
         }
 
@@ -354,7 +354,7 @@ namespace Qualara.Common.SearchTree
         /// </summary>
         public override void Clear()
         {
-            this.RootNode = null;
+            this.RootNode = new BPlusTreeLeafNode<TKey, TValue>();
         }
 
         /// <summary>
