@@ -100,7 +100,7 @@ namespace Qualara.Common.SearchTree
         }
 
         /// <summary>
-        /// Height is measured in nodes: a lone leaf root is 1. A null root, as left by Clear, is 0.
+        /// Height is measured in nodes: a lone leaf root is 1. A null root is 0.
         /// </summary>
         private static int GetHeight(BTreeNode<TKey> node)
         {
@@ -176,33 +176,36 @@ namespace Qualara.Common.SearchTree
                     if (key.CompareTo(keys[index]) < 0)
                         break;
                 }
+
+                keys.Insert(index, key);
             }
             else
             {
-                for (index = 0; index < node.N; index++)
+                for (index = 0; index <= node.N; index++)
                 {
-                    // Child node does not have keys, or 'key' is in subtree of child node
-                    if (index + 1 == node.N || key.CompareTo(keys[index + 1]) < 0)
+                    // Past the last key, or 'key' is in subtree of child node
+                    if (index == node.N || key.CompareTo(keys[index]) < 0)
                     {
-                        var newChild = Add(node.Children[index++], key);
+                        var newChild = Add(node.Children[index], key);
                         if (newChild == null)
                         {
                             return null;
                         }
 
-                        newNode = new BTreeNode<TKey>(new List<TKey>() { keys.First() }, new List<BTreeNode<TKey>>() { newChild });
+                        // The split child keeps the middle key first; move it up into this node.
+                        keys.Insert(index, node.Children[index].Keys.First());
+                        node.Children[index].Keys.RemoveAt(0);
+                        newNode = newChild;
                         break;
                     }
                 }
             }
 
-            for (int j = node.N; j > index; j--)
-            {
-                node.Children[j] = node.Children[j - 1];
-            }
-
             // Link with child node
-            node.Children[index] = newNode;
+            if (newNode != null)
+            {
+                node.Children.Insert(index, newNode);
+            }
 
             // A node is split only once it holds M or more keys. Otherwise null tells the caller
             // there is nothing to link in.
@@ -215,7 +218,19 @@ namespace Qualara.Common.SearchTree
             // first two children.
             var m = M / 2;
 
-            return new BTreeNode<TKey>(node.Keys.Take(m - 1).ToArray(), node.Children.Take(m).ToArray());
+            var keys = node.Keys.Take(m - 1).ToList();
+            var children = node.Children.Take(m).ToList();
+            for (var i = 0; i < keys.Count; i++)
+            {
+                node.Keys.RemoveAt(0);
+            }
+
+            for (var i = 0; i < children.Count; i++)
+            {
+                node.Children.RemoveAt(0);
+            }
+
+            return new BTreeNode<TKey>(keys, children);
         }
 
         /// <summary>
@@ -279,13 +294,19 @@ namespace Qualara.Common.SearchTree
 
         public void Add(TKey key)
         {
-            Add(RootNode, key);
+            var newNode = Add(RootNode, key);
+            if (newNode != null)
+            {
+                var separator = RootNode.Keys.First();
+                RootNode.Keys.RemoveAt(0);
+                RootNode = new BTreeNode<TKey>(new List<TKey>() { separator }, new List<BTreeNode<TKey>>() { newNode, RootNode });
+            }
         }
 
         public override void Clear()
         {
-            // Leaves RootNode null. Height and ToString handle that case.
-            RootNode = null;
+            // Leaves an empty leaf root so the tree can be used again.
+            RootNode = new BTreeNode<TKey>();
         }
 
         public bool Contains(TKey key)
