@@ -158,7 +158,7 @@ namespace Qualara.Common.SearchTree
 
             // Sorting is required because the balanced build picks the middle element of each
             // slice as the subtree root. OrderBy is stable, so duplicate keys keep their input
-            // order and all of them become nodes in the balanced build.
+            // order and the last of them is the one kept.
             var values = keyValuePairs
                 .OrderBy(x => x.Key)
                 .ToArray();
@@ -170,11 +170,14 @@ namespace Qualara.Common.SearchTree
             }
 
             // The balanced path builds nodes directly from the sorted array and never calls Add,
-            // so duplicate keys are not merged there.
+            // so duplicate keys are merged here, keeping the last value as Add would.
             if (isBalanced)
             {
+                var distinct = values
+                    .Where((x, i) => i == values.Length - 1 || x.Key.CompareTo(values[i + 1].Key) != 0)
+                    .ToArray();
                 return new BinarySearchTree<TKey, TValue>(
-                    BinarySearchTree<TKey, TValue>.GetRootNodeFromValues(values));
+                    BinarySearchTree<TKey, TValue>.GetRootNodeFromValues(distinct));
             }
 
             // The unbalanced path inserts keys in ascending order, so every node gets only a right
@@ -598,6 +601,11 @@ namespace Qualara.Common.SearchTree
 
         public override void Unvisit()
         {
+            if (this.RootNode == null)
+            {
+                return;
+            }
+
             this.Unvisit(this.RootNode);
         }
 
