@@ -90,6 +90,12 @@ namespace Qualara.Common.SearchTree
         /// <returns></returns>
         private static RTreeLeafNode<TKey, TValue> GetMinNode(RTreeNodeBase<TKey> node)
         {
+            // The empty root of a new or cleared tree has no children, whose Min() is then null.
+            if (node == null)
+            {
+                return null;
+            }
+
             // A leaf of another value type yields null from the as-cast.
             if (node.IsLeaf)
             {
@@ -121,6 +127,11 @@ namespace Qualara.Common.SearchTree
         /// <returns></returns>
         private static RTreeLeafNode<TKey, TValue> GetMaxNode(RTreeNodeBase<TKey> node)
         {
+            if (node == null)
+            {
+                return null;
+            }
+
             if (node.IsLeaf)
             {
                 return node as RTreeLeafNode<TKey, TValue>;
@@ -337,8 +348,8 @@ namespace Qualara.Common.SearchTree
         /// </summary>
         public override void Clear()
         {
-            // RootNode is null afterwards, and ToString reports an empty tree.
-            RootNode = null;
+            // Leaves an empty root, as a new tree has, so the tree can be used again.
+            RootNode = new RTreeInternalNode<TKey>(new Interval<TKey>(default(TKey), default(TKey)), new List<IInterval<TKey>>(), new List<RTreeNodeBase<TKey>>());
         }
 
         /// <summary>
