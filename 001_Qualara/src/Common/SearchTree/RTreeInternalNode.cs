@@ -69,7 +69,8 @@ namespace Qualara.Common.SearchTree
         /// </summary>
         public void Expand()
         {
-            if (this.IsExpanded)
+            // A node built with its children has no proxy and nothing to load.
+            if (this.IsExpanded || this.InternalNodeProxy == null)
             {
                 return;
             }
@@ -83,8 +84,8 @@ namespace Qualara.Common.SearchTree
         public override void ToString(ref System.Text.StringBuilder stringBuilder, int level)
         {
             stringBuilder.AppendFormat("{0}{1}", string.Concat(Enumerable.Repeat("  ", level).ToArray()), this.Bound);
-            // Children are printed only while the node is unexpanded.
-            if (!this.IsExpanded && this.Children.Count > 0)
+            // Children are printed when the node holds them: built with them, or expanded.
+            if (this.Children != null && this.Children.Count > 0)
             {
                 level += 1;
                 foreach (var child in this.Children)
