@@ -273,6 +273,8 @@ public static class StringExtension
         if (len == 0)
           for (var i = 0; i < indent; ++i)
             sb.Append(" ");
+
+        len = word.Length;
       }
 
       sb.Append(word);
