@@ -30,11 +30,10 @@ namespace Qualara.Common
 			for (int rightIndex = 1; rightIndex < sortedStyles.Count; rightIndex++)
 			{
 				var style = sortedStyles[rightIndex];
-				// Overlap is tested against the Right of the most recent style only, not the
-				// largest Right seen so far.
+				// Overlap is tested against the largest Right seen so far in the current run.
 				if (style.Left <= coord)
 				{
-					coord = style.Right;
+					coord = Math.Max(coord, style.Right);
 					continue;
 				}
 				// Для стиля style выполняется условие style.Left > coord.
