@@ -27,7 +27,7 @@ namespace Qualara.Config
 
 		public IEnumerable<string> GetKeys()
 		{
-			return elements.Select(el => el.Name).Distinct();
+			return this.Cast<StringElement>().Select(el => el.Name).Distinct();
 		}
 	}
 }
