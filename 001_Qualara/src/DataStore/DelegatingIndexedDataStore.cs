@@ -28,8 +28,8 @@ namespace Qualara.DataStore {
 
         public IDataStoreIndex CreateIndex(String name)
         {
-            // No need to resynchronize ourselves too much here, we always figure 0 to n-1 indexes remain consistent
-            IDataStoreIndex dsi = this.indexes.FirstOrDefault(idx => idx.Name == name);
+            IDataStoreIndex dsi;
+            lock (SyncRoot) { dsi = this.indexes.FirstOrDefault(idx => idx.Name == name); }
             if (dsi != null) {
                 return dsi;
             }
@@ -58,9 +58,9 @@ namespace Qualara.DataStore {
             this.CheckFaults(Object.Equals(value, default(TValue)));
             return value;
         }
-        public Boolean TryGetValue<TValue>(String key, out TValue value) => CheckFaults(dataStore.TryGetValue<TValue>(key, out value));
+        public Boolean TryGetValue<TValue>(String key, out TValue value) => !CheckFaults(!dataStore.TryGetValue<TValue>(key, out value));
         public bool Set<TValue>(String key, TValue value) => dataStore.Set<TValue>(key, value);
-        public bool Remove<TValue>(String key) => CheckFaults(dataStore.Remove<TValue>(key));
+        public bool Remove<TValue>(String key) => !CheckFaults(!dataStore.Remove<TValue>(key));
 
         public IEnumerable<String> RemoveAll<TValue>(IEnumerable<String> keys) => CheckFaults(dataStore.RemoveAll<TValue>(keys));
 
@@ -70,9 +70,9 @@ namespace Qualara.DataStore {
             this.CheckFaults(Object.Equals(value, default(TValue)));
             return value;
         }
-        public Boolean TryGetValue<TValue>(NumId key, out TValue value) => CheckFaults(dataStore.TryGetValue<TValue>(key, out value));
+        public Boolean TryGetValue<TValue>(NumId key, out TValue value) => !CheckFaults(!dataStore.TryGetValue<TValue>(key, out value));
         public bool Set<TValue>(NumId key, TValue value) => dataStore.Set<TValue>(key, value);
-        public bool Remove<TValue>(NumId key) => CheckFaults(dataStore.Remove<TValue>(key));
+        public bool Remove<TValue>(NumId key) => !CheckFaults(!dataStore.Remove<TValue>(key));
 
         public IEnumerable<NumId> RemoveAll<TValue>(IEnumerable<NumId> keys) => CheckFaults(dataStore.RemoveAll<TValue>(keys));
 
@@ -82,9 +82,9 @@ namespace Qualara.DataStore {
             this.CheckFaults(Object.Equals(value, default(TValue)));
             return value;
         }
-        public Boolean TryGetValue<TKey, TValue>(TKey key, out TValue value) => CheckFaults(dataStore.TryGetValue(key, out value));
+        public Boolean TryGetValue<TKey, TValue>(TKey key, out TValue value) => !CheckFaults(!dataStore.TryGetValue(key, out value));
         public bool Set<TKey, TValue>(TKey key, TValue value) => dataStore.Set(key, value);
-        public bool Remove<TKey, TValue>(TKey key) => CheckFaults(dataStore.Remove<TKey, TValue>(key));
+        public bool Remove<TKey, TValue>(TKey key) => !CheckFaults(!dataStore.Remove<TKey, TValue>(key));
 
 		#region IDataStoreIndex Cleaning
 		/// <summary>
