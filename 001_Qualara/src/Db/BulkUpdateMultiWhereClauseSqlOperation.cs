@@ -60,7 +60,11 @@ namespace Qualara.Db {
 					if (queryColumns.Count > 1)
 						lb.Append("(");
 
+					bool addOr = false;
 					foreach (IEnumerable<string> range in QueryUtils.SplitInClause(queryValues)) {
+						if (addOr)
+							lb.Append(" OR ");
+						addOr = true;
 						List<string> subset = range.ToList();
 						// For example with the default of 5, four values become "c=:b1 OR c=:b2 OR
 						// ...", six become "c IN (...)".
