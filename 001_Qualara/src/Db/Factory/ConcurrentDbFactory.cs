@@ -70,8 +70,9 @@ namespace Qualara.Db.Factory
         }
 
         /// <summary>
-        /// The lease taken here is returned only when the connection is auto-disposing; for a
-        /// thread-registered connection the thread-local factory releases it when the thread ends.
+        /// The lease taken here is returned at once when CreateDb throws; otherwise only when the
+        /// connection is auto-disposing, and for a thread-registered connection the thread-local
+        /// factory releases it when the thread ends.
         /// </summary>
         protected internal PooledCrsDbConnection OpenPooledConnection(bool readOnly, bool isThreadRegistered)
         {
@@ -80,7 +81,17 @@ namespace Qualara.Db.Factory
                 pool.Wait();
             // Thread-registered connections are not auto-disposing, so a caller's using block only
             // rolls back instead of closing the shared db.
-            return new PooledCrsDbConnection(CreateDb(readOnly), this, !isThreadRegistered);
+            QualaraDb db;
+            try
+            {
+                db = CreateDb(readOnly);
+            }
+            catch
+            {
+                pool?.Release();
+                throw;
+            }
+            return new PooledCrsDbConnection(db, this, !isThreadRegistered);
         }
 
         /// <summary>
