@@ -75,6 +75,7 @@ namespace Qualara.Db.Factory {
                     // check below.
                     AcquireWriteLock();
                     if (Interlocked.CompareExchange(ref currentLockHolderThreadId, threadId, -1) != -1) {
+                        Monitor.Exit(WriteLock);
                         throw new NestedWritableSessionException("Current thread already owns a writable session");
                     }
                 }
@@ -88,9 +89,9 @@ namespace Qualara.Db.Factory {
                     connections.Add(filePath, connection);
                 }
                 catch {
-                    // For a read-only open no lock was taken, so ReleaseWriteLock throws
-                    // NestedWritableSessionException here instead of the original exception.
-                    ReleaseWriteLock();
+                    // For a read-only open no lock was taken, so there is none to release.
+                    if (!readOnly)
+                        ReleaseWriteLock();
                     throw;
                 }
             }
@@ -100,13 +101,15 @@ namespace Qualara.Db.Factory {
                 // is replaced by a new writable connection.
                 if (   (db.ReadOnly && !readOnly)
                     || db.IsDisposed) {  // Really, this happens when we ask for a lock..
-                    // Throws unless the current thread already owns the write lock.
-                    ReleaseWriteLock();
+                    // Released only when the current thread already owns the write lock.
+                    if (currentLockHolderThreadId == threadId)
+                        ReleaseWriteLock();
                     if (!db.IsDisposed)
                         db.Dispose();
 
                     AcquireWriteLock();
                     if (Interlocked.CompareExchange(ref currentLockHolderThreadId, threadId, -1) != -1) {
+                        Monitor.Exit(WriteLock);
                         throw new NestedWritableSessionException("Current thread already owns a writable session");
                     }
                     try {
