@@ -45,8 +45,8 @@ namespace Qualara.Db.Factory
 
         public void Dispose()
         {
-            // Throws if no connection was ever created, because the field is still null.
-            connection.Dispose();
+            // Does nothing if no connection was ever created, because the field is still null.
+            connection?.Dispose();
         }
 
         public override bool CanOpenConnection()
