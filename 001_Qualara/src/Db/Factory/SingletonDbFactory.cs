@@ -55,10 +55,16 @@ namespace Qualara.Db.Factory
 
         public void Dispose()
         {
-            // The wrapper does not dispose the underlying Db, so it is disposed here first, and
-            // only if it is not already disposed.
-            if (!_connection.Db.IsDisposed) _connection.Db.Dispose();
-            _connection.Dispose();
+            lock (SyncRoot)
+            {
+                var connection = _connection;
+                if (connection == null) return;
+                // The wrapper does not dispose the underlying Db, so it is disposed here first, and
+                // only if it is not already disposed.
+                if (!connection.Db.IsDisposed) connection.Db.Dispose();
+                connection.Dispose();
+                _connection = null;
+            }
         }
 
         public override bool CanOpenConnection()
