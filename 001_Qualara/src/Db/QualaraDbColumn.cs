@@ -27,11 +27,11 @@ namespace Qualara.Db {
 
 		
 		/// <summary>
-		/// Lowercasing makes names that differ only in letter case hash alike, as Equals requires;
+		/// Invariant-culture case-insensitive hashing makes names that differ only in letter case hash alike, as Equals requires;
 		/// don't rename a reference held in a set.
 		/// </summary>
 		public override int GetHashCode() {
-			return TableName.ToLower().GetHashCode() ^ ColumnName.ToLower().GetHashCode();
+			return StringComparer.InvariantCultureIgnoreCase.GetHashCode(TableName) ^ StringComparer.InvariantCultureIgnoreCase.GetHashCode(ColumnName);
 		}
 
 		
