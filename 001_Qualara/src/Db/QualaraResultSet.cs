@@ -634,16 +634,16 @@ namespace Qualara.Db
       }
 
       /// <summary>
-      /// The result is always count characters long. If fewer are available, the rest of the buffer
-      /// stays '\0' because the number GetChars returns is ignored. Example: a count of 10 with
-      /// only 4 characters left gives 4 characters followed by 6 '\0'. A negative count throws when
+      /// The result holds at most count characters. If fewer are available, it is cut to the number
+      /// GetChars returns. Example: a count of 10 with
+      /// only 4 characters left gives 4 characters. A negative count throws when
       /// the array is allocated.
       /// </summary>
       public static string GetSubstring([NotNull] DbDataReader dbReader, int ordinal, int offset, int count)
       {
          char[] buffer = new char[count];
-         dbReader.GetChars(ordinal, offset, buffer, 0, count);
-         return new string(buffer);
+         long read = dbReader.GetChars(ordinal, offset, buffer, 0, count);
+         return new string(buffer, 0, (int) Math.Max(0, Math.Min(read, count)));
       }
 
       public TextReader GetTextReader(int ordinal)
