@@ -170,9 +170,10 @@ namespace Qualara.Db.Query {
 		private bool AppendKeywordComparison(StringBuilder sb, string joiner, string columnName, string bindVarName, string keyword) {
 			KeyValuePair<string, object> bindVariable;
 			var result = AppendKeywordComparison(sb, joiner, columnName, bindVarName, keyword, out bindVariable);
-			// This runs even when the keyword was skipped, so a default pair with a null key
-			// reaches the dictionary indexer.
-			SetBindVar(bindVariable.Key, bindVariable.Value);
+			// The bind value is stored only when the keyword produced a comparison.
+			if (result) {
+				SetBindVar(bindVariable.Key, bindVariable.Value);
+			}
 			return result;
 		}
 
@@ -262,9 +263,8 @@ namespace Qualara.Db.Query {
 
 		// Converts user input into % for wildcard characters.
 		public static string ToLikeFormat(string keyword) {
-			// The value is used as a bind variable, yet quotes are still doubled here, so "o'k" is
-			// bound as "o''k".
-			return keyword.Replace('*', '%').Replace("'", "''");
+			// The value is used as a bind variable, so quotes are left as they are.
+			return keyword.Replace('*', '%');
 		}
 
 		/* Takes a list of keywords, and for each keyword (stripped from whitespaces) 
