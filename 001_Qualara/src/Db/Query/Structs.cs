@@ -94,11 +94,11 @@ namespace Qualara.Db.Query {
 		}
 
 		public override int GetHashCode() {
-			// Left, op and right must be non-null, or this throws; passthrough and combo clauses
+			// Left, op and right may be null; passthrough and combo clauses
 			// are built with nulls.
-			int hash = left.GetHashCode();
-			hash = 29 * hash + op.GetHashCode();
-			hash = 29 * hash + right.GetHashCode();
+			int hash = left?.GetHashCode() ?? 0;
+			hash = 29 * hash + (op?.GetHashCode() ?? 0);
+			hash = 29 * hash + (right?.GetHashCode() ?? 0);
 			return hash;
 		}
 
