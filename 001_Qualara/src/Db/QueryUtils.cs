@@ -510,8 +510,10 @@ namespace Qualara.Db {
                             // Removing at i shifts the next enumerator into slot i, which this
                             // pass then skips; it is still seen on the next pass because the loop
                             // repeats while any row matched.
-                            if(!it.MoveNext())
+                            if(!it.MoveNext()) {
                                 iters.RemoveAt(i);
+                                it.Dispose();
+                            }
                             foundItems = true;
                         } else if(nextIdInitialized) {
                             if(compareIds(id, nextId) < 0)
