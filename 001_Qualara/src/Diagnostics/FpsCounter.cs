@@ -20,7 +20,7 @@ namespace Qualara.Diagnostics
 		/// </summary>
 		public double FpS => count > 0 ? 1000.0 * count / sum : double.NaN;
 
-		public double SpF => count > 0 ? 1000.0 * sum / count : double.NaN;
+		public double SpF => count > 0 ? sum / (1000.0 * count) : double.NaN;
 
 		public int Count => count;
 
