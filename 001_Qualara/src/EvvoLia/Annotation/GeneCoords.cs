@@ -95,7 +95,7 @@ namespace EvvoLia.Annotation
         }
         
         public GeneCoords(ICollection<Interval> exonPile, NumId geneNo, NumId genomeDnaId, string method,
-            Interval cdsSpan = null)
+            Interval cdsSpan = null) : this()
         {
             GeneNo = geneNo;
             GenomeDnaId = genomeDnaId;
@@ -667,9 +667,9 @@ namespace EvvoLia.Annotation
             for (; i < Exons.Count; i++)
             {
                 Exon exon = Exons[i];
-                // Uses >=, so a position equal to an exon's length maps to the base just beyond
-                // that exon. This is a boundary case for changes here.
-                if (exon.Length >= cLength)
+                // Uses >, so a position equal to an exon's length maps to the first base of the
+                // next exon. This is a boundary case for changes here.
+                if (exon.Length > cLength)
                 {
                     gcOpStart = exon.Start + (cLength * Span.Delta);
                     break;
@@ -688,7 +688,7 @@ namespace EvvoLia.Annotation
             for (; i < Exons.Count; i++)
             {
                 Exon exon = Exons[i];
-                if (exon.Length >= cLength)
+                if (exon.Length > cLength)
                 {
                     gcOpEnd = exon.Start + (cLength * Span.Delta);
                     break;
@@ -1297,8 +1297,8 @@ namespace EvvoLia.Annotation
                     if(cdsStart > exon.Start)
                     {
                         // In the first coding exon, only bases from cdsStart onward count. End -
-                        // cdsStart leaves out the End base itself.
-                        exonFrLength = (exon.End - cdsStart) / 3;
+                        // cdsStart + 1 includes the End base itself.
+                        exonFrLength = (exon.End - cdsStart + 1) / 3;
                     }
                     // Stops once every residue has been assigned.
                     if (exonFrPos >= aa.Length)
@@ -1312,7 +1312,7 @@ namespace EvvoLia.Annotation
                     int frAdj = exon.Length % 3;
                     if (cdsStart > exon.Start)
                     {
-                        frAdj = (exon.End - cdsStart) % 3;
+                        frAdj = (exon.End - cdsStart + 1) % 3;
                     }
                     if (frAdj > 0)
                     {
@@ -1339,7 +1339,7 @@ namespace EvvoLia.Annotation
                     int exonFrLength = exon.Length / 3;
                     if(cdsStart < exon.Start)
                     {
-                        exonFrLength = (cdsStart - exon.End) / 3;
+                        exonFrLength = (cdsStart - exon.End + 1) / 3;
                     }
                     if (exonFrPos >= aa.Length)
                     {
@@ -1352,7 +1352,7 @@ namespace EvvoLia.Annotation
                     int frAdj = exon.Length % 3;
                     if (cdsStart < exon.Start)
                     {
-                        frAdj = (cdsStart - exon.End) % 3;
+                        frAdj = (cdsStart - exon.End + 1) % 3;
                     }
                     if (frAdj > 0)
                     {
