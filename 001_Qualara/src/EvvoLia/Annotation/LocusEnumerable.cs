@@ -20,6 +20,7 @@ namespace EvvoLia.Annotation
         public delegate bool LocusMember(Locus locus, GeneCoords gc);
 
         IEnumerator<GeneCoords> gcEnum;
+        bool sourceDone;
 
         Locus current;
         public Locus Current { get { return current; } }
@@ -52,6 +53,12 @@ namespace EvvoLia.Annotation
         /// </summary>
         public bool MoveNext()
         {
+            if (sourceDone)
+            {
+                current = null;
+                return false;
+            }
+
             // A null current means enumeration has not started, or has finished, so the source is
             // advanced once to reach its first item.
             if (current == null)
@@ -78,7 +85,8 @@ namespace EvvoLia.Annotation
                 }
 
                 current.Add(gc);
-            } while (gcEnum.MoveNext());
+                sourceDone = !gcEnum.MoveNext();
+            } while (!sourceDone);
 
             // Reached once the source is exhausted, so the locus is empty and enumeration ends.
             if (current.IsEmpty())
@@ -103,6 +111,7 @@ namespace EvvoLia.Annotation
         public void Reset()
         {
             current = null;
+            sourceDone = false;
             gcEnum.Reset();
         }
 
