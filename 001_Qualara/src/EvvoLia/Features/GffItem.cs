@@ -140,7 +140,7 @@ namespace EvvoLia.Features
             set
             {
                 PosLenLink currentLineIndexStr;
-                if (TryGetAttribute(ATTR_LINE_INDEX, out currentLineIndexStr, false))
+                if (TryGetAttribute(ATTR_LINE_INDEX, out currentLineIndexStr, true))
                 {
                     // The setter never replaces the index. It appends ", " and the new value. On
                     // first use the value is prefixed with LineIndex, so LineIndex 5 set to "12"
@@ -172,7 +172,7 @@ namespace EvvoLia.Features
         protected const char ATTRIBUTE_SEPARATOR = ';';
 
 
-        protected PosLen[] keyValueAttributesArray;
+        protected PosLen[] keyValueAttributesArray = new PosLen[0];
         protected ByteString attributesByteString;
 
         /// <summary>
@@ -407,21 +407,10 @@ namespace EvvoLia.Features
                     break;
             }
 
-            // Any strand other than Positive swaps the interval ends, so Start takes interval.End
-            // and End takes interval.Start. An interval of [10, 20[ gives Start 20 and End 10, and
-            // Length is then -9.
-            if (Strand == StrandType.Positive)
-            {
-                Start = interval.Start;
-                End = interval.End;
-            }
-            else
-            {
-                // Strand "." and unknown strings are also mapped to Unknown here, so they take
-                // this swapped branch as well.
-                Start = interval.End;
-                End = interval.Start;
-            }
+            // Start takes interval.Start and End takes interval.End for every strand, so Start
+            // stays the minimum position.
+            Start = interval.Start;
+            End = interval.End;
 
             if (phase != null)
             {
@@ -474,7 +463,7 @@ namespace EvvoLia.Features
         {
             CreateAttributesAndBuildNewString(keyValues);
             // Id and Parents are cached copies of the attributes. Any method that rewrites the
-            // attributes without calling this leaves them stale. SetAttribute is one such method.
+            // attributes without calling this leaves them stale. SetAttribute refreshes them itself.
             UpdateIdAndParents();
         }
 
@@ -567,8 +556,7 @@ namespace EvvoLia.Features
         public bool TryGetAttribute(PosLenLink key, out PosLenLink value, bool urlDecodeValue = false)
         {
             // Scans from the last pair back to the first, so when a key occurs more than once the
-            // later entry wins. SetAttribute depends on this, because it appends a new pair and
-            // leaves the old one in place.
+            // later entry wins. SetAttribute keeps only one pair per key.
             for (int pos = keyValueAttributesArray.Length / 2 - 1; pos >= 0; --pos)
             {
                 PosLenLink attrKey = new PosLenLink(attributesByteString, keyValueAttributesArray[pos * 2]);
@@ -631,11 +619,11 @@ namespace EvvoLia.Features
                 return;
             }
             var attributes = GetAttributes(false);
-            // The new pair is appended and the old pair with the same key stays in the list.
-            // Lookups still return the new value because they search from the end, but
-            // GetAttributes and AttributesToString return both pairs.
+            // Any old pair with the same key is removed before the new pair is appended.
+            attributes = attributes.Where(kv => !kv.Key.Equals(key)).ToList();
             attributes.Add(new KeyValuePair<PosLenLink, PosLenLink>(key, value));
             CreateAttributesAndBuildNewString(attributes);
+            UpdateIdAndParents();
         }
 
 
@@ -1004,9 +992,16 @@ namespace EvvoLia.Features
                 attrStrBuilder.Append((string)new PosLenLink(attributesByteString, keyValueAttributesArray[pos * 2]));
                 attrStrBuilder.Append(ATTRIBUTE_KEYVALUE_SEPARATOR);
                 PosLenLink value = new PosLenLink(attributesByteString, keyValueAttributesArray[pos * 2 + 1]);
-                // Every value is URL encoded when written, including values that SetAttribute has
-                // already encoded. Keys are written as they are stored.
-                attrStrBuilder.Append(HttpUtility.UrlEncode((string)value));
+                // Values are stored in encoded form, so only values that still contain ';' or '='
+                // are URL encoded when written. Keys are written as they are stored.
+                if (value.IndexOf(ATTRIBUTE_SEPARATOR) != -1 || value.IndexOf(ATTRIBUTE_KEYVALUE_SEPARATOR) != -1)
+                {
+                    attrStrBuilder.Append(HttpUtility.UrlEncode((string)value));
+                }
+                else
+                {
+                    attrStrBuilder.Append((string)value);
+                }
             }
             return attrStrBuilder.ToString();
         }
