@@ -76,11 +76,11 @@ namespace EvvoLia.Features
                         _sw.WriteLine(">" + str);
                         int count;
                         Stream stream = sequenceHeaderStreamPairs[str];
-                        while ((count = stream.Read(fasBuffer, 0, FastaBufferSize)) > 0)
+                        while ((count = ReadChunk(stream, fasBuffer)) > 0)
                         {
                             // Bytes are decoded as UTF-16, so a chunk of 120 bytes gives a line of
-                            // 60 characters; a read with an odd count leaves a half character at
-                            // the end.
+                            // 60 characters; each chunk is filled before decoding, so a read with
+                            // an odd count does not split a character.
                             string fasLine = Encoding.Unicode.GetString(fasBuffer, 0, count);
                             _sw.WriteLine(fasLine);
                         }
@@ -129,7 +129,7 @@ namespace EvvoLia.Features
                     _sw.WriteLine(">" + str);
                     int count;
                     Stream stream = sequenceHeaderStreamPairs[str];
-                    while ((count = stream.Read(fasBuffer, 0, FastaBufferSize)) > 0)
+                    while ((count = ReadChunk(stream, fasBuffer)) > 0)
                     {
                         string fasLine = Encoding.Unicode.GetString(fasBuffer, 0, count);
                         _sw.WriteLine(fasLine);
@@ -137,6 +137,14 @@ namespace EvvoLia.Features
                     stream.Dispose();
                 }
             }
+        }
+
+        private static int ReadChunk(Stream stream, byte[] buffer)
+        {
+            int total = 0, n;
+            while (total < buffer.Length && (n = stream.Read(buffer, total, buffer.Length - total)) > 0)
+                total += n;
+            return total;
         }
 
         /// <summary>
