@@ -229,7 +229,7 @@ namespace EvvoLia.Features
 				builder.Append((string)new PosLenLink(attributesByteString, keyValueAttributesArray[valuesInd * 2]));
 				builder.Append(GTF_ATTRIBUTE_KEYVALUE_SEPARATOR);
 				// add attribute value (quote it if needed)
-				var attributeVal = HttpUtility.UrlEncode((string)new PosLenLink(attributesByteString, keyValueAttributesArray[valuesInd * 2 + 1]));
+				var attributeVal = (string)new PosLenLink(attributesByteString, keyValueAttributesArray[valuesInd * 2 + 1]);
 				// Values of zero or one character are written without quotes.
 				if (attributeVal.Length > 1)
 				{
