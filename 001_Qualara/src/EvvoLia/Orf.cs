@@ -137,8 +137,7 @@ namespace EvvoLia
             }
             else
             {
-                // Expects "id start : end (len) [orfLen] utr5 utr3"; orfLen is matched but never
-                // stored.
+                // Expects "id start : end (len) [orfLen] utr5 utr3".
                 Regex regex = new Regex(@"(?<id>\w+)+\s(?<start>[-\d]+)\s:\s(?<end>[-\d]+)\s\((?<len>\d+)\)\s\[(?<orfLen>\d+)\]\s(?<utr5>\w+)\s(?<utr3>\w+)");
                 Match match = regex.Match(orferOutput);
 
@@ -152,6 +151,7 @@ namespace EvvoLia
                                    OrfStart = int.Parse(match.Groups["start"].Value) - 1,
                                    OrfEnd = int.Parse(match.Groups["end"].Value) - 1,
                                    SeqLength = int.Parse(match.Groups["len"].Value),
+                                   OrfLength = int.Parse(match.Groups["orfLen"].Value),
                                    Cds5full = match.Groups["utr5"].Value == "Yes5",
                                    Cds3full = match.Groups["utr3"].Value == "Yes3",
                                };                
