@@ -28,7 +28,7 @@ namespace EvvoLia.Sequence
 
         /// <summary>
         /// ORs the base sets of the inputs to get the combined ambiguity code; e.g. 'a' and 'g'
-        /// give 1|4=5, 'r'. An unknown nuc3 or nuc4 returns -1 and forces index 15, 'n'.
+        /// give 1|4=5, 'r'. An unknown nuc3 or nuc4 returns -1, which gives 'n'.
         /// </summary>
         public static char MakeWild(char nuc1, char nuc2, char nuc3 = '\0', char nuc4 = '\0')
         {
@@ -41,7 +41,7 @@ namespace EvvoLia.Sequence
                     if (nuc4 > '\0')
                         nn |= NucToBits(char.ToLower(nuc4));
                 }
-                return wildNucs[nn];
+                return nn < 0 ? 'n' : wildNucs[nn];
             }
             return 'n';
         }
