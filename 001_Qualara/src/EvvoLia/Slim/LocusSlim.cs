@@ -24,7 +24,10 @@ namespace EvvoLia.Slim
             if (genes1.Count > 0)
             {
                 // With no genes, Span stays default.
-                Span = genes1[0].Coords.Span.Union(genes1.Last().Coords.Span);
+                IntervalStruct span = genes1[0].Coords.Span;
+                foreach (var g in genes1)
+                    span = span.Union(g.Coords.Span);
+                Span = span;
             }
         }
     }
