@@ -132,6 +132,9 @@ namespace Qualara.GUI
         public IList<TBrush> GetAlphaBrushes(int colorIndex)
         {
             var idx = GetColorIndex(colorIndex);
+            if(alphaBrushes == null) {
+                alphaBrushes = new TBrush[colors.Length + 1][];
+            }
             var brushes = alphaBrushes[idx];
             if(brushes == null) {
                 alphaBrushes[idx] = brushes = new TBrush[alphaLevels];
@@ -156,6 +159,9 @@ namespace Qualara.GUI
         public IList<TPen> GetAlphaPens(int colorIndex)
         {
             var idx = GetColorIndex(colorIndex);
+            if(alphaPens == null) {
+                alphaPens = new TPen[colors.Length + 1][];
+            }
             var pens = alphaPens[idx];
             if(pens == null) {
                 alphaPens[idx] = pens = new TPen[alphaLevels];
