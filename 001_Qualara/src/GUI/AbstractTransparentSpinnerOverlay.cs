@@ -109,6 +109,7 @@ namespace Qualara.GUI
             set
             {
                 autoCenter = value;
+                AutoCenterIfNeeded();
                 Invalidate();
             }
         }
@@ -477,10 +478,18 @@ namespace Qualara.GUI
                 : null;
         }
         /// <summary>
-        /// Only the flower is released here; the timer and buffer are not disposed by this method.
+        /// Releases the flower, timer and buffer, and detaches from the parent control.
         /// </summary>
         public void Dispose()
         {
+            visible = false;
+            timer.Stop();
+            timer.Tick -= timer_Tick;
+            timer.Dispose();
+            if (parentControl != null)
+                DetachEvents(parentControl);
+            parentControl = null;
+            ClearBuffer();
             flower?.Dispose();
             flower = null;
         }
