@@ -29,12 +29,14 @@ namespace Qualara.GUI.Animation {
         /// the start state but keeps the entry.
         /// </summary>
         public void Prepare(GUI.Animation.IAnimatable item) {
-            AnimatedItemInfo info;
-            if (!this.items.TryGetValue(item, out info)) {
-                info = new AnimatedItemInfo(item);
-                this.items[item] = info;
+            lock (this.items) {
+                AnimatedItemInfo info;
+                if (!this.items.TryGetValue(item, out info)) {
+                    info = new AnimatedItemInfo(item);
+                    this.items[item] = info;
+                }
+                info.StartState = item.GetAnimationState();
             }
-            info.StartState = item.GetAnimationState();
         }
 
         /// <summary>
@@ -42,62 +44,67 @@ namespace Qualara.GUI.Animation {
         /// caller must have applied the final layout before calling.
         /// </summary>
         public Boolean Animate(GUI.Animation.IAnimatable item, GUI.Animation.Animation animation, Boolean resetToStart = true) {
-            AnimatedItemInfo info;
-            if (!this.items.TryGetValue(item, out info)) {
-                return false;
-            }
-            info.EndState = item.GetAnimationState();
-            // When nothing changed, the item is dropped and AnimationOver is still raised, so
-            // listeners waiting for it are not left hanging.
-            if (Object.Equals(info.StartState, info.EndState)) {
-                RemoveItem(info);
-                if (AnimationOver != null) {
-                    syncContext.OnUiThread(
-                        delegate { 
-                            // Checked again because a handler can be removed before this delegate
-                            // runs on the UI thread.
-                            if (AnimationOver != null) AnimationOver(this, EventArgs.Empty);
-                        }
-                    );
+            lock (this.items) {
+                AnimatedItemInfo info;
+                if (!this.items.TryGetValue(item, out info)) {
+                    return false;
                 }
-            } else {
-                info.Animation = animation;
-                // For an item already running, only the animation is replaced. Its start time is
-                // kept, so the motion does not restart from zero.
-                if (!info.IsActive) {
-                    info.StartTimeMillis = watch.ElapsedMilliseconds;
-                    info.IsActive = true;
-                    // The item already shows its end state here, so it is put back to the start
-                    // before the first pulse draws.
-                    if (resetToStart) {
-                        // if the state changes without the animator realizing it, we must restore it to the real initial state
+                info.EndState = item.GetAnimationState();
+                // When nothing changed, the item is dropped and AnimationOver is still raised, so
+                // listeners waiting for it are not left hanging.
+                if (Object.Equals(info.StartState, info.EndState)) {
+                    RemoveItem(info);
+                    if (AnimationOver != null) {
                         syncContext.OnUiThread(
-                            delegate {
-                                info.Item.SetAnimationState(info.StartState);
+                            delegate { 
+                                // Checked again because a handler can be removed before this delegate
+                                // runs on the UI thread.
+                                if (AnimationOver != null) AnimationOver(this, EventArgs.Empty);
                             }
                         );
                     }
+                } else {
+                    info.Animation = animation;
+                    // For an item already running, only the animation is replaced. Its start time is
+                    // kept, so the motion does not restart from zero.
+                    if (!info.IsActive) {
+                        info.StartTimeMillis = watch.ElapsedMilliseconds;
+                        info.IsActive = true;
+                        // The item already shows its end state here, so it is put back to the start
+                        // before the first pulse draws.
+                        if (resetToStart) {
+                            // if the state changes without the animator realizing it, we must restore it to the real initial state
+                            syncContext.OnUiThread(
+                                delegate {
+                                    info.Item.SetAnimationState(info.StartState);
+                                }
+                            );
+                        }
+                    }
                 }
+                CheckTimer();
+                return true;
             }
-            CheckTimer();
-            return true;
         }
 
         public void Stop(GUI.Animation.IAnimatable item, Boolean snapToEnd) {
             AnimatedItemInfo info;
-            if (!this.items.TryGetValue(item, out info)) {
-                return;
+            lock (this.items) {
+                if (!this.items.TryGetValue(item, out info)) {
+                    return;
+                }
+                // Removed before CheckTimer so the timer stops once no active item remains.
+                this.items.Remove(info.Item);
+                CheckTimer();
             }
-            // Removed before CheckTimer so the timer stops once no active item remains.
-            RemoveItem(info);
-            if (snapToEnd) {
-                syncContext.OnUiThread(
-                    delegate {
+            syncContext.OnUiThread(
+                delegate {
+                    if (snapToEnd) {
                         info.Item.SetAnimationState(info.EndState);
                     }
-                );
-            }
-            CheckTimer();
+                    DisposeItemState(info);
+                }
+            );
             syncContext.OnUiThread(
                 delegate { 
                     if (AnimationOver != null) {
@@ -109,11 +116,14 @@ namespace Qualara.GUI.Animation {
         }
 
         public void StopAll(Boolean snapToEnd) {
-            List<KeyValuePair<GUI.Animation.IAnimatable, AnimatedItemInfo>> itemsToStop = this.items.ToList();
-            this.items.Clear();
-            CheckTimer();
-            foreach (var kvp in this.items) {
-                DisposeItemState(kvp.Value);
+            List<KeyValuePair<GUI.Animation.IAnimatable, AnimatedItemInfo>> itemsToStop;
+            lock (this.items) {
+                itemsToStop = this.items.ToList();
+                this.items.Clear();
+                CheckTimer();
+                foreach (var kvp in this.items) {
+                    DisposeItemState(kvp.Value);
+                }
             }
             if (snapToEnd) {
                 syncContext.OnUiThread(
@@ -160,7 +170,9 @@ namespace Qualara.GUI.Animation {
             return false;
         }
 
-        public bool IsAnimating => items.Values.Any(v => v.IsActive);
+        public bool IsAnimating {
+            get { lock (this.items) { return items.Values.Any(v => v.IsActive); } }
+        }
 
         public int TimerIntervalMillis {
             get { return (Int32)this.timer.Interval; }
@@ -185,39 +197,41 @@ namespace Qualara.GUI.Animation {
             List<AnimationPulseInfo> pulses = new List<AnimationPulseInfo>();
 
             Boolean toEnd = false;
-
-            // Copied with ToList because RemoveItem changes the dictionary inside the loop.
-            foreach (AnimatedItemInfo info in this.items.Values.Where(info => info.IsActive).ToList()) {
-                Int64 difference = currentTimeMillis - info.StartTimeMillis;
-                // This is the elapsed fraction of the duration, so 150 ms into a 300 ms animation
-                // gives 0.5. A duration of zero or less counts as 1 ms and ends on the first
-                // pulse, and negative fractions are clamped to 0.
-                Double value = Math.Max(0, difference / Math.Max((Double)info.Animation.DurationMillis, 1));
-
-                Double newPosition;
-                Boolean snapToEnd;
-                // Easing applies only below 1. The final pulse always sets the exact end state,
-                // whatever the function returns.
-                if (value < 1) {
-                    newPosition = info.Animation.Function == null
-                        ? value
-                        : info.Animation.Function(value);
-                    snapToEnd = false;
-                } else {
-                    newPosition = 1;
-                    snapToEnd = true;
-                }
-                // The pulse copies both states, so the UI delegate does not depend on info after
-                // RemoveItem.
-                pulses.Add(new AnimationPulseInfo(info.Item, info.StartState, info.EndState, newPosition, snapToEnd, info.Animation.CustomFunction));
-                if (snapToEnd) {
-                    RemoveItem(info);
-                    toEnd = true;
-                }
-            }
             Boolean animationOver = false;
-            if (toEnd) {
-                animationOver = CheckTimer();
+
+            lock (this.items) {
+                // Copied with ToList because items are removed from the dictionary inside the loop.
+                foreach (AnimatedItemInfo info in this.items.Values.Where(info => info.IsActive).ToList()) {
+                    Int64 difference = currentTimeMillis - info.StartTimeMillis;
+                    // This is the elapsed fraction of the duration, so 150 ms into a 300 ms animation
+                    // gives 0.5. A duration of zero or less counts as 1 ms and ends on the first
+                    // pulse, and negative fractions are clamped to 0.
+                    Double value = Math.Max(0, difference / Math.Max((Double)info.Animation.DurationMillis, 1));
+
+                    Double newPosition;
+                    Boolean snapToEnd;
+                    // Easing applies only below 1. The final pulse always sets the exact end state,
+                    // whatever the function returns.
+                    if (value < 1) {
+                        newPosition = info.Animation.Function == null
+                            ? value
+                            : info.Animation.Function(value);
+                        snapToEnd = false;
+                    } else {
+                        newPosition = 1;
+                        snapToEnd = true;
+                    }
+                    // The pulse copies both states, so the UI delegate does not depend on info after
+                    // it is removed.
+                    pulses.Add(new AnimationPulseInfo(info.Item, info.StartState, info.EndState, newPosition, snapToEnd, info.Animation.CustomFunction));
+                    if (snapToEnd) {
+                        this.items.Remove(info.Item);
+                        toEnd = true;
+                    }
+                }
+                if (toEnd) {
+                    animationOver = CheckTimer();
+                }
             }
             if (pulses.Count > 0) {
                 // While an earlier pulse is still queued on the UI thread, intermediate pulses are
@@ -238,6 +252,8 @@ namespace Qualara.GUI.Animation {
                                     }
                                 } else {
                                     pulse.Item.SetAnimationState(pulse.EndState);
+                                    (pulse.StartState as IDisposable)?.Dispose();
+                                    (pulse.EndState as IDisposable)?.Dispose();
                                 }
                             }
                             AfterPulse?.Invoke(this, EventArgs.Empty);
