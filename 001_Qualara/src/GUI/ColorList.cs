@@ -57,7 +57,7 @@ namespace Qualara.GUI
                 throw new ArgumentException("maxAlpha must be between 0 and 255", nameof(maxAlpha));
 
             var diff = maxAlpha - minAlpha;
-            var countMin1 = count - 1;
+            var countMin1 = Math.Max(count - 1, 1);
 
             for (var i = 0; i < count; i++)
             {
