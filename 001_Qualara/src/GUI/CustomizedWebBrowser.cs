@@ -22,7 +22,8 @@ namespace Qualara.GUI
 
         private void this_Navigated(object sender, WebBrowserNavigatedEventArgs e)
         {
-            OnContentSizeChanged();
+            if(ReadyState == WebBrowserReadyState.Complete)
+                OnContentSizeChanged();
         }
 
         protected override void OnDocumentCompleted(WebBrowserDocumentCompletedEventArgs e)
@@ -48,6 +49,8 @@ namespace Qualara.GUI
                     Document.Body.Style = style;
                 }
             }
+
+            OnContentSizeChanged();
         }
 
         private static void LinkClick(object sender, EventArgs e)
@@ -58,9 +61,10 @@ namespace Qualara.GUI
                 url = link.GetAttribute("href");
             }
 
-            if(url != null) {
-                // The href is handed to the shell, which opens it with the default handler for
-                // that URL.
+            if(url != null && Uri.TryCreate(url, UriKind.Absolute, out var uri)
+               && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps || uri.Scheme == Uri.UriSchemeFtp || uri.Scheme == Uri.UriSchemeMailto)) {
+                // Web, ftp and mail hrefs are handed to the shell, which opens them with the
+                // default handler for that URL.
                 Process.Start(url);
             }
         }
