@@ -211,7 +211,7 @@ namespace Qualara.GUI.FileSource
 
         private void checkBoxDownload_CheckedChanged(object sender, EventArgs e)
         {
-            if (LocalDownloadSelected)
+            if (checkBoxDownload.Checked)
                 ShowSaveFileDialog();
         }
 
