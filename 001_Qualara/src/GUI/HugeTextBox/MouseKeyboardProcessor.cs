@@ -114,7 +114,7 @@ namespace Qualara.GUI.HugeTextBox
 
             // At line end the cursor column is pulled back one so the scroll target stays on a
             // real character.
-            if (posInd == lineInfo.CharactersCount)
+            if (posInd == lineInfo.CharactersCount && posInd > 0)
                 posInd--; //cursor at end of string, not in visible area (on next line)
 
             if (hugeTextBoxCore.HorizontalScrollValue > posInd)
