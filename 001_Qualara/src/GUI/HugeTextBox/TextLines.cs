@@ -644,7 +644,7 @@ namespace Qualara.GUI.HugeTextBox
                             if (HideNewLineSymbols)
                             {
                                 endLineCharacters++;
-                                if (lastChar == '\n')
+                                if (lastChar == '\n' && i - 2 >= fromPos && t[i - 2 - fromPos] == '\r')
                                 {
                                     endLineCharacters++;
                                 }
