@@ -410,8 +410,10 @@ namespace Qualara.GUI
         /// <param name="e"></param>
         protected virtual void control_MouseDown(object sender, MouseEventArgs e)
         {
-            // Unlike the other handlers this does not check Enabled or the button, so any press
+            // Like the other handlers this checks Enabled and the button, so only a left press
             // clears the lasso and starts a new one.
+            if (!Enabled || (e.Button != MouseButtons.Left)) return;
+
             Open(e.Location);
 
             Refresh((Control)sender);
