@@ -22,7 +22,7 @@ namespace Qualara.GUI.QuickSearchGrid {
                 if(source == null) {
                     return null;
                 }
-                return source.GetRowColorSpec(this.OwningColumn.DataPropertyName ?? this.OwningColumn.Name);
+                return source.GetRowColorSpec(string.IsNullOrEmpty(this.OwningColumn.DataPropertyName) ? this.OwningColumn.Name : this.OwningColumn.DataPropertyName);
             }
         }
 
