@@ -304,7 +304,11 @@ namespace Qualara.GUI.QuickSearchGrid
         {
             if (DBNull.Value == value)
                 return null;
-            return (value == null) ? (double?) null : Convert.ToDouble(value);
+            if (value == null)
+                return null;
+            try { return Convert.ToDouble(value); }
+            catch (FormatException) { return null; }
+            catch (InvalidCastException) { return null; }
         }
     }
 
@@ -415,7 +419,7 @@ namespace Qualara.GUI.QuickSearchGrid
         private static NumericGradientValueColorProvider _create_numeric_provider(LinkedSet<object> values, IList<Color> uniqueColors)
         {
             return new NumericGradientValueColorProvider
-                (Convert.ToDouble(values[0]),
+                (Convert.ToDouble(values[0] ?? values[1]),
                     Convert.ToDouble(values[values.Count - 1]), uniqueColors[0],
                     uniqueColors[uniqueColors.Count - 1]) {AllItemsCount = values.Count};
         }
