@@ -327,7 +327,8 @@ namespace Qualara.GUI.QuickSearchGrid
         {
             // The clone has no Parent, keeps the same Weight instance, and does not copy the
             // caption override separately, since Caption is read through its getter.
-            return new FieldInfo(PropertyName, Caption, DataType, Visible){Weight = Weight,ValueFormat = ValueFormat, Widget = Widget, ToolTipPropertyName  = ToolTipPropertyName, ToolTipFormat = ToolTipFormat};
+            return new FieldInfo(PropertyName, Caption, DataType, Visible){Weight = Weight,ValueFormat = ValueFormat, Widget = Widget, ToolTipPropertyName  = ToolTipPropertyName, ToolTipFormat = ToolTipFormat,
+                OptionsList = OptionsList == null ? null : new List<string>(OptionsList), DefaultText = DefaultText, HAlignment = HAlignment, AutoFitColumnWidth = AutoFitColumnWidth, ToolTipDataType = ToolTipDataType};
         }
     }
 
