@@ -350,8 +350,8 @@ namespace Qualara.GUI.QuickSearchGrid
         {
             for (int i = 0; i < fields.Count; i++)
             {
-                // Writes from position 0 and ignores index.
-                array.SetValue(fields[i], i);
+                // Writes starting at position index.
+                array.SetValue(fields[i], index + i);
             }
         }
 
