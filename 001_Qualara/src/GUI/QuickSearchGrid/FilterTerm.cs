@@ -137,7 +137,7 @@ namespace Qualara.GUI.QuickSearchGrid
                 // For strings, disregard the DataType and match the term as a substring
                 if (typeof (string).IsAssignableFrom(column.DataType))
                 {
-                    // Escapes '*' and '%' by bracketing them so LIKE treats them literally, and
+                    // Escapes '*', '%', '[' and ']' by bracketing them so LIKE treats them literally, and
                     // doubles quotes so the term cannot end the string literal.
                     filter = String.Format("Convert([{0}], '{2}') LIKE '*{1}*'",
                         term.PropertyName, RX_LIKE.Replace(term.Term, "[$1]").Replace("'", "''"), typeof (string).FullName);
@@ -172,6 +172,6 @@ namespace Qualara.GUI.QuickSearchGrid
             return filters.JoinString(op);
         }
 
-        private static Regex RX_LIKE = new Regex("([\\*%])", RegexOptions.Compiled);
+        private static Regex RX_LIKE = new Regex("([\\*%\\[\\]])", RegexOptions.Compiled);
     }
 }
