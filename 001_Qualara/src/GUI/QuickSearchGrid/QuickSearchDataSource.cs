@@ -317,7 +317,7 @@ namespace Qualara.GUI.QuickSearchGrid {
         
         public  void ApplyFilter(QuickFilter quickFilter)
         {
-            dataView.RowFilter = quickFilter.ToRowFilter(this.Columns);
+            DataView.RowFilter = quickFilter.ToRowFilter(this.Columns);
         }
 
 
