@@ -747,12 +747,23 @@ namespace Qualara.GUI.QuickSearchGrid
                 (sender, args) => UpdateColumnVisibility(DataGridMain.Columns);
             DataGridMain.DataSourceChanged += (sender, e) => InvokeDataSourceChanged(e);
             DataGridMain.Paint += dataGridMain_Paint;
+            DataGridMain.MouseUp += (sender, args) => { if (!handleSelectionChanged) BeginInvoke((MethodInvoker)EndHeaderClick); };
 
             trackSortChanges = true;
             normalRowBackColor = null;
 
             // Filter when needed.
             QuickFilterChanged += (a, b) => ReFilterList();
+        }
+
+        private void EndHeaderClick()
+        {
+            // A header click that did not sort leaves forwarding paused; resume it here.
+            if (!handleSelectionChanged)
+            {
+                handleSelectionChanged = true;
+                savedSelectedItems = null;
+            }
         }
 
         private void DetachEvents(QuickSearchDataSource ds)
@@ -881,7 +892,7 @@ namespace Qualara.GUI.QuickSearchGrid
         {
             // RowIndex -1 is the header row, so this click may start a sort. The selection is
             // captured here, and forwarding of SelectionChanged is paused until
-            // dataGridMain_Sorted turns it back on.
+            // dataGridMain_Sorted, or the end of a click that did not sort, turns it back on.
             if (PreserveSelection && e.RowIndex == -1)
             {
                 // When we sort, preserve the selection.
