@@ -146,7 +146,7 @@ namespace Qualara.GenBank
 		            }
 		        }
 
-		        if (FindHeaderField(ORIGIN_TAG, out tmp))
+		        if (FindOriginInRecord())
 		        {
 		            handler.StartSequence(header.ExpectedLength);
 		            int actualLength = 0;
@@ -168,6 +168,23 @@ namespace Qualara.GenBank
 			// LOCUS line.
 			SkipToEnd();
 		    return true;
+		}
+
+		// moves to the ORIGIN line, but not past the '//' at the end of the locus
+		private bool FindOriginInRecord()
+		{
+			while (inf.ReadLine() != null)
+			{
+				if (inf.Line.StartsWith("//"))
+				{
+					return false;
+				}
+				if (inf.Line.StartsWith(ORIGIN_TAG))
+				{
+					return true;
+				}
+			}
+			return false;
 		}
 
 		// skips past the '//' at the end of a locus
@@ -499,9 +516,8 @@ namespace Qualara.GenBank
 			if (RX_GENE.IsMatch(f.FeatureLine))
 			{
 			    var gene = new Gene(ParseExons(f.FeatureLine, out isConsistent));
-				// A new Gene's number is increased by 1 here; the parser's own geneNo counter is
-				// not used.
-				gene.GeneCoords.GeneNo = new NumId(gene.GeneCoords.GeneNo.Value + 1L);
+				// Each new Gene takes the next value of the parser's own geneNo counter.
+				gene.GeneCoords.GeneNo = new NumId((long)++geneNo);
 				gene.GeneCoords.Method = f.Name;
 				gene.Qualifiers = f.Qualifiers;
 				return gene;
