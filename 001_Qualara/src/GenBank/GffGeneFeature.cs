@@ -86,7 +86,7 @@ namespace Qualara.GenBank
 
             // A "." score leaves Score at 0.
             if (strArray[5].Trim() != ".")
-                Score = System.Convert.ToDouble(strArray[5]);
+                Score = System.Convert.ToDouble(strArray[5], System.Globalization.CultureInfo.InvariantCulture);
             string tmp = strArray[6].Trim();
             // Strand text other than "+", "-" or "." leaves Strand at its default value.
             if (tmp == "+") Strand = ORI.DIR;
