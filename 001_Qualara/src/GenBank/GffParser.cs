@@ -171,8 +171,8 @@ namespace Qualara.GenBank
             {
                 var line = file.ReadLine();
 
-                // An empty line read from the file ends parsing just as the end of the file does.
-                if (string.IsNullOrEmpty(line))
+                // The end of the file ends parsing; empty lines are skipped below.
+                if (line == null)
                 {
                     break;
                 }
@@ -231,7 +231,7 @@ namespace Qualara.GenBank
             {
                 var line = inFile.ReadLine();
 
-                if (string.IsNullOrEmpty(line))
+                if (line == null)
                 {
                     break;
                 }
