@@ -168,6 +168,8 @@ namespace Qualara.GenBank {
 					curRna = new Gene(new GeneCoords());
 					inRna = true;
 					inFeatHeader = true;
+					if (!inTu)
+						headerQuals = new NameValueCollection();
 					goType = null;
 					goTerm = null;
 					break;
