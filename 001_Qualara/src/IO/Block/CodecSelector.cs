@@ -174,10 +174,9 @@ namespace Qualara.IO.Block {
                         codec.EncodeTileBytes = encodeTileBytes;
                     }
                 }
-                // Unlike the other slots, the header decoder is always assigned, so registering a
-                // version through this overload a second time always throws here, even when the
-                // first registration was serialization only.
-                if (codec.DecodeHeaderBytes != null) {
+                // The header decoder created by this overload is shared, so registering a version
+                // through this overload again keeps it; only a different header decoder throws.
+                if (codec.DecodeHeaderBytes != null && codec.DecodeHeaderBytes != createTile) {
                     throw new ArgumentException("A header decoder has already been registered for version " + versionNumber);
                 } else {
                     codec.DecodeHeaderBytes = createTile;
@@ -192,12 +191,12 @@ namespace Qualara.IO.Block {
                     }
                 }
             } else {
-                // The payload adapter is installed even when decodePayloadBytes is null, so a
-                // serializer-only registration fails only when decoding is attempted.
+                // The payload adapter is installed only when decodePayloadBytes is given, so a
+                // serializer-only registration leaves the payload decoder slot empty.
                 codec = new Codec(versionNumber) {
                     EncodeTileBytes = encodeTileBytes,
                     DecodeHeaderBytes = createTile,
-                    DecodePayloadBytes = (dummy, emptyTile, bytes, offset) => decodePayloadBytes(emptyTile, bytes, offset),
+                    DecodePayloadBytes = decodePayloadBytes == null ? (DecodePayloadBytes)null : (dummy, emptyTile, bytes, offset) => decodePayloadBytes(emptyTile, bytes, offset),
                 };
                 Codecs[versionNumber] = codec;
             }
