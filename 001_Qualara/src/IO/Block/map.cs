@@ -301,6 +301,8 @@ namespace Qualara.IO.Block
             isDirty = false;
         }
 
+        public override bool IsDirty { get { return isDirty; } protected set { isDirty = value; } }
+
         public override StoreSizeInfo GetSize()
         {
             return new StoreSizeInfo(storedBlocks.Count, usedSizeBytes, freeSizeBytes);
@@ -600,6 +602,7 @@ namespace Qualara.IO.Block
 
         public byte[] LoadBlock(TKey key)
         {
+            if (cache.ContainsKey(key)) return LoadBlock(key, 0, -1);
             // Only a whole-block read fills the cache. Partial reads leave it unchanged.
             var b = LoadBlock(key, 0, -1);
             if (b != null)
