@@ -210,6 +210,20 @@ namespace Qualara.IO
 				return false;
 			}
 
+			public override string Render()
+			{
+				var list = value as IList;
+				if ( list == null )
+					return null;
+				var sb = new StringBuilder();
+				foreach ( var item in list ) {
+					if ( sb.Length > 0 )
+						sb.Append( ' ' );
+					sb.Append( item );
+				}
+				return sb.ToString();
+			}
+
 			public override string RenderSample()
 			{
 				return string.Format("{0}1 {0}2 ...", Name);
@@ -406,7 +420,11 @@ namespace Qualara.IO
 		/// <returns>True if the key was present, else false.</returns>
 		public bool RemoveOption( string key )
 		{
-			return options.Remove( key );
+			if ( !options.Remove( key ) )
+				return false;
+			optionKeys.Remove( key );
+			maxArgs--;
+			return true;
 		}
 
 		/// <summary>
@@ -623,9 +641,8 @@ namespace Qualara.IO
 				var optStr = "-{0, -" + optMax + "}{1} : {2}";
 				foreach ( string key in optionKeys ) {
 					var opt = options[ key ];
-					// Moving the cursor needs a real console and can throw when output is
-					// redirected.
-					Console.CursorLeft = 2;
+					// Indents by writing spaces, which also works when output is redirected.
+					Console.Write( "  " );
 					Console.WriteLine( optStr,
 						opt.Name, opt.IsOptional ? " " : "*",
 						QualaraUtil.WordWrap( opt.Description, width, extraMargin, false ).Trim() );
