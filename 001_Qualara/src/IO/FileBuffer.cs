@@ -43,10 +43,10 @@ namespace Qualara.IO
                 this.outputStream.Dispose();
                 this.outputStream = null;
             }
-            else // If no data has been written, then create an empty array.
+            else if (this.bytes == null) // If no data has been written, then create an empty array.
             {
-                // Reading before any write yields an empty stream. Reading again after a read also
-                // resets the content to empty, because the write stream is already gone.
+                // Reading before any write yields an empty stream. Reading again after a read
+                // returns the content that was frozen by the first read.
                 this.bytes = new byte[0];
             }
             return new MemoryStream(this.bytes);
