@@ -147,6 +147,8 @@ namespace Qualara.IO
 	        ValidateDuplicatedKeyEntries(keys);
 	        foreach (string key in keys)
 	        {
+		        if (this[key] == null)
+			        continue;
 		        T value = GetValue<T>(key);
 		        if (value != null)
 			        return value;
