@@ -81,15 +81,21 @@ namespace Qualara.IO
     /// </summary>
     private static IEnumerable<string> DecompressFromRawStream(Stream inputStream, int count, Encoding encoding)
     {
-      BinaryReader reader = new BinaryReader(inputStream, encoding);
+      IEnumerator<char> reader = StringListCompressor.StreamToChars(inputStream, encoding).GetEnumerator();
       StringBuilder buf = new StringBuilder();
       char ch;
       for (int i = 0; i < count; ++i)
       {
         // One builder is reused; ToString copies it before the next string clears it.
         buf.Length = 0;
-        while ((ch = reader.ReadChar()) != char.MinValue)
+        while (true)
+        {
+          if (!reader.MoveNext())
+            throw new EndOfStreamException();
+          if ((ch = reader.Current) == char.MinValue)
+            break;
           buf.Append(ch);
+        }
         yield return buf.ToString();
       }
     }
@@ -108,14 +114,13 @@ namespace Qualara.IO
       {
         bytes[0] = (byte) byteCount;
         int charCount = decoder.GetCharCount(bytes, 0, 1);
-        if (charCount > 0)
-        {
-          if (charCount > chars.Length)
-            chars = new char[charCount];
-          int realCount = decoder.GetChars(bytes, 0, 1, chars, 0);
-          for (int i = 0; i < realCount; ++i)
-            yield return chars[i];
-        }
+        if (charCount > chars.Length)
+          chars = new char[charCount];
+        // Every byte goes to GetChars, even one that completes no character yet: only GetChars
+        // keeps the leading bytes of a multi-byte character in the decoder.
+        int realCount = decoder.GetChars(bytes, 0, 1, chars, 0);
+        for (int i = 0; i < realCount; ++i)
+          yield return chars[i];
       }
     }
 
