@@ -126,7 +126,10 @@ namespace NorveRel {
                 if (line.StartsWith(">")) {
                     int retId = int.Parse(line.Substring(1));
                     Orf tmp = ParseSingleOrf(inf);
-                    // ParseSingleOrf returns null for No_Orf, so tmp.AnnotId throws in that case.
+                    // ParseSingleOrf returns null for No_Orf; such entries are skipped.
+                    if (tmp == null) {
+                        continue;
+                    }
                     if (retId != tmp.AnnotId) {
                         throw new QualaraException("Malformed ORF file: annot_id does not match on line " + inf.LineNumber);
                     }
