@@ -82,7 +82,7 @@ namespace Qualara.Obo
                     // with no space added between them.
                     completeLineBuilder.Remove(completeLineBuilder.Length - 1, 1);
                 }
-                else if (line.Length > 0)
+                else if ((completeLineBuilder != null) || ((commSep == -1 ? line : line.Substring(0, commSep)).Trim().Length > 0))
                 {
                     // Normal line: Skip empty ones
                     if (commSep != -1)
