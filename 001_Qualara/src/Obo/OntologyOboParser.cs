@@ -292,22 +292,32 @@ namespace Qualara.Obo
             // The modifier words lie between the closing quote and the xref bracket, or run to the
             // end of the value when there is no list.
             var modifiersEnd = xrefsEnd == -1 ? value.Length - 1 : xrefsEnd - 1;
-            // The last unescaped space marks where the scope ends. With only one word after the
-            // name that word is followed by no space, so no scope is read from it.
-            var synTypeEnd = LastIndexOfUnEscaped(value, ' ', modifiersStart, modifiersEnd);
-            if (synTypeEnd != -1)
+            // The scope is the first word after the name; the first unescaped space after it
+            // marks where the scope ends.
+            var scopeStart = modifiersStart;
+            while (scopeStart <= modifiersEnd && value[scopeStart] == ' ')
             {
-                synonym.Scope = UnEscape(value.Substring(modifiersStart, synTypeEnd - modifiersStart).Trim());
+                scopeStart++;
+            }
 
-                // The type is whatever follows the next space after the one found above, up to the
-                // end of the modifier range.
-                synTypeEnd = IndexOfUnEscaped(value, ' ', synTypeEnd + 1, modifiersEnd);
-                if (synTypeEnd != -1)
+            if (scopeStart <= modifiersEnd)
+            {
+                var synTypeEnd = IndexOfUnEscaped(value, ' ', scopeStart, modifiersEnd);
+                if (synTypeEnd == -1)
                 {
-                    var len = modifiersEnd - synTypeEnd - 1;
-                    if (len > 0)
+                    synTypeEnd = modifiersEnd + 1;
+                }
+
+                synonym.Scope = UnEscape(value.Substring(scopeStart, synTypeEnd - scopeStart).Trim());
+
+                // The type is whatever follows the scope, up to the end of the modifier range.
+                var len = modifiersEnd - synTypeEnd + 1;
+                if (len > 0)
+                {
+                    var synType = UnEscape(value.Substring(synTypeEnd, len).Trim());
+                    if (synType.Length > 0)
                     {
-                        synonym.Type = UnEscape(value.Substring(synTypeEnd + 1, len).Trim());
+                        synonym.Type = synType;
                     }
                 }
             }
