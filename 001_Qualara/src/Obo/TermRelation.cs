@@ -24,10 +24,10 @@ namespace Qualara.Obo
         }
 
         /// <summary>
-        /// The comparison ignores case, unlike Equals. Only is_a and has_part count as parent
-        /// relations. part_of does not.
+        /// The comparison ignores case, unlike Equals. Only is_a and part_of count as parent
+        /// relations. has_part does not.
         /// </summary>
-        public bool IsParent => IS_A.Equals(Type, StringComparison.InvariantCultureIgnoreCase) || HAS_PART.Equals(Type, StringComparison.InvariantCultureIgnoreCase);
+        public bool IsParent => IS_A.Equals(Type, StringComparison.InvariantCultureIgnoreCase) || PART_OF.Equals(Type, StringComparison.InvariantCultureIgnoreCase);
 
         public bool Equals(TermRelation other)
         {
