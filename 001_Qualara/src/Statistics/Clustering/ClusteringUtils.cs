@@ -97,10 +97,10 @@ namespace Qualara.Statistics.Clustering {
 		public static Func<double[], double[], double> BuildEllipseDistanceMetric(Line2D line, double scaleRatio) {
 			if(line.IsVertical) {
 				return delegate(double[] p0, double[] p1) {
-						var dx = p1[0] - p0[0];
+						var dx = (p1[0] - p0[0]) / scaleRatio;
 						// For a vertical line the line runs along y, so the scaling is applied to
-						// dy instead.
-						var dy = (p1[1] - p0[1]) / scaleRatio;
+						// dx instead.
+						var dy = p1[1] - p0[1];
 						return Math.Sqrt(dx * dx + dy * dy);
 				};
 			}
