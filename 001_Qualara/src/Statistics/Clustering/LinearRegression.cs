@@ -85,10 +85,9 @@ namespace Qualara.Statistics.Clustering
                     // handle vertical
                     var xDiff = second.X - first.X;
                     double slope;
-                    // Pairs with the same x get an infinite slope, which stays in the median and
-                    // shifts it upward.
+                    // Pairs with the same x have no finite slope and are left out of the median.
                     if (Math.Abs(xDiff) < double.Epsilon)
-                        slope = double.PositiveInfinity;
+                        continue;
                     else
                     {
                         // calculate slopes between each pair of points
