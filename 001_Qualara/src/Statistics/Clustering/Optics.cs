@@ -217,11 +217,11 @@ namespace Qualara.Statistics.Clustering
                 neighbours.Length < minPointsPerCluster)
                 return double.NaN;
 
-            // return squared distance to the nearest other neighbour
+            // return squared distance to the MinPts-th neighbour, counting the point itself
             return neighbours
-                .Where(n => n.Item2 != p)
                 .Select(n => DistanceMetric(n.Item2.Coords, p.Coords))
-                .Min();
+                .OrderBy(d => d)
+                .ElementAt(Math.Max(0, minPointsPerCluster - 1));
         }
 
         /// <summary>
@@ -557,9 +557,8 @@ namespace Qualara.Statistics.Clustering
         public static ICollection<IPointCluster<T>> FlattenClusters(IList<IOrderedPoint<T>> reachPoints, IList<INestedPointCluster<IOrderedPoint<T>>> clusters)
         {
             var results = new List<IPointCluster<T>>();
-            // ClusterNo is set only by threshold extraction, so after Xi extraction every point
-            // still reads -1 and all of them land in this noise group as well.
-            var leftOvers = reachPoints.Where(p => p.ClusterNo == -1).ToList();
+            // Points outside every cluster's index range form the noise group.
+            var leftOvers = reachPoints.Where((p, i) => !clusters.Any(c => c.StartIndex <= i && i <= c.EndIndex)).ToList();
             if(leftOvers.Count>0)
                 results.Add(new PointCluster<T>((ICollection<T>) leftOvers.Select(p=>p.Item).ToList(),-1));
 
