@@ -23,8 +23,8 @@ namespace Qualara.Statistics.Clustering
 
         public PointCluster(IReadOnlyCollection<T> points, int clusterNo = 0)
         {
-            // If the collection does not implement ICollection<T>, Points becomes null.
-            this.Points = points as ICollection<T>;
+            // If the collection does not implement ICollection<T>, its items are copied into a new list.
+            this.Points = points as ICollection<T> ?? (points == null ? null : new List<T>(points));
             this.ClusterNo = clusterNo;
             this.ColorIndex = clusterNo;
         }
