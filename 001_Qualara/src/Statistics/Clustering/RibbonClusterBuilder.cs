@@ -102,11 +102,6 @@ namespace Qualara.Statistics.Clustering
                         pureDirect.Add(new RibbonCoords(rb.XEnd, rb.YEnd, rb.XStart, rb.YStart));
                 }
 
-                if ((rb.XEnd >= rb.XStart) == (rb.YEnd >= rb.YStart))
-                    pureDirect.Add(rb);
-                else
-                    pureOpposite.Add(rb);
-
                 if (rb.XStart < minX) minX = rb.XStart;
                 if (rb.XEnd < minX) minX = rb.XEnd;
 
@@ -167,6 +162,9 @@ namespace Qualara.Statistics.Clustering
             var t = dirPreparedRibbons.Count + oppPreparedRibbons.Count > MID_POINT_COUNT ? 
                 clusterGen.AsParallel().Select(DoCluster).ToList() : 
                 clusterGen.Select(DoCluster).ToList();
+
+            if (t[0] == null || t[1] == null)
+                return new List<RibbonCluster>();
 
             // Clusters numbered -1 from both sets are merged into one trailing cluster whose block
             // spans all of them; Flatten relies on it being last.
@@ -507,13 +505,13 @@ namespace Qualara.Statistics.Clustering
                 output.Add(cluster);
             }
 
-            // Blocks are computed only after every cluster is complete. Clusters whose first
-            // sub-ribbon is not direct get the block flipped in y.
+            // Blocks are computed only after every cluster is complete. The union is already
+            // inverted for a cluster of opposite ribbons, so it is used as it is.
             for (int i = 0; i < output.Count; i++)
             {
                 var clstr = output[i];
                 var block = ClusteringUtils.UnionAll(clstr.SubRibbons);
-                output[i] = new RibbonCluster(clstr.SubRibbons.First().IsDirect ? block : block.FlipY(), 
+                output[i] = new RibbonCluster(block, 
                     clstr.SubRibbons, 
                     clstr.ClusterNo);
             }
