@@ -74,6 +74,7 @@ namespace Qualara.Statistics
         private int binSize;
         private int totalCount;
         private bool isInitialized;
+        private bool startsInitialized;
 
         public int BinSize
         {
@@ -139,6 +140,7 @@ namespace Qualara.Statistics
         public Histogram(int binSize, bool isInitialized = false)
         {
             this.isInitialized = isInitialized;
+            this.startsInitialized = isInitialized;
             this.bins = new SafeDictionary<int, double>(0);
             this.binSize = binSize;
             Clear();
@@ -160,14 +162,19 @@ namespace Qualara.Statistics
         public void Clear()
         {
             bins.Clear();
+            totalCount = 0;
+            leftBin = 0;
+            rightBin = 0;
+            shortestBar = 0;
+            tallestBar = 0;
+            isInitialized = startsInitialized;
         }
 
         public int GetBin(double v)
         {
-            // Bins start at multiples of binSize. The cast truncates toward zero, so with binSize
-            // 10, 27.9 gives 20 but -3 gives 0, not -10, and bin 0 collects values from both sides
-            // of zero.
-            int index = ((int)v / binSize) * binSize;
+            // Bins start at multiples of binSize. Values are rounded down, so with binSize
+            // 10, 27.9 gives 20 and -3 gives -10.
+            int index = (int)Math.Floor(v / binSize) * binSize;
             return index;
         }
 
@@ -305,12 +312,11 @@ namespace Qualara.Statistics
                 j /= 10;
                 digitsBottom++;
             }
-            string pattern = "{0:" + digitsTop.ToString() + "}";
+            string pattern = "{0," + digitsTop.ToString() + "}";
             digitsTop += numberSuffix.Length;
             digitsBottom += numberSuffix.Length;
-            // Math.Min caps this at 1 before subtracting 1, so barWidth is 0 or negative and the
-            // loop below appends nothing.
-            int barWidth = Math.Min(screenWidth - digitsTop - digitsBottom, 1) - 1;
+            // Math.Max keeps this at least 1 before subtracting 1, so barWidth is never negative.
+            int barWidth = Math.Max(screenWidth - digitsTop - digitsBottom, 1) - 1;
             // Spans raw values, not bin counts; bar length is scaled by this span.
             int delta = rightBin - leftBin + 1;
             i = leftBin;
@@ -322,10 +328,10 @@ namespace Qualara.Statistics
                 for (j = 0; j < height * barWidth / delta; j++)
                 {
                     builder.Append("*");
-                    builder.Append(" ");
-                    builder.AppendLine(((int)(height / numberScale)).ToString());
-                    builder.AppendLine(numberSuffix);
                 }
+                builder.Append(" ");
+                builder.Append(((int)(height / numberScale)).ToString());
+                builder.AppendLine(numberSuffix);
                 i += binSize;
             }
             return builder.ToString();
