@@ -36,9 +36,8 @@ namespace Qualara.Statistics.StatisticalTest {
 		}
 
 		protected override double PointEstimate() {
-			// Unweighted mean of the group means; this equals the grand mean only when the groups
-			// are the same size.
-			var allMean = _means.Average();
+			// Grand mean over every value in every group.
+			var allMean = _samples.SelectMany(s => s).Average();
 			var ssd = 0d;
 			for(var i = 0; i <= _db; ++i) {
 				var sample = _samples[i];
