@@ -60,7 +60,9 @@ namespace Qualara.Threading
                     delayThread = new Thread(DoDelay) { IsBackground = true };
                     delayThread.Start();
                 }
-                startCount++;
+                // A run made here at once leaves the helper nothing to run again.
+                if (!runNow)
+                    startCount++;
                 // Interval 100, Run at t=0 and again at t=80: the helper's action fires no earlier
                 // than t=180.
                 watch.Restart(); // Set flag that the next auto-invoke should be delayed until it is truly idle for the interval
@@ -119,7 +121,7 @@ namespace Qualara.Threading
                             if (shutdown)
                                 return;
                         }
-                        startCount--;
+                        startCount = 0;
                         // Time still left until the caller has been quiet for a full interval. It
                         // can be 0 or negative, in which case there is no wait.
                         millis = (int)(DelayIntervalMillis - watch.ElapsedMilliseconds);
