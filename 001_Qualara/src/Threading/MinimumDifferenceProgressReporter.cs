@@ -109,7 +109,7 @@ namespace Qualara.Threading
                         return;
 
                     // reset delay watch
-                    watch.Reset();
+                    watch.Restart();
                 }
                 else
                 {
@@ -118,7 +118,7 @@ namespace Qualara.Threading
                 }
 
                 // cache where we are now
-                lastProgress = new ProgressInfo(status.Progress.Progress, status.Progress.Maximum);
+                lastProgress = new ProgressInfo(value.Progress, value.Maximum);
 
                 // report to originating status object
                 status.Progress = value;
