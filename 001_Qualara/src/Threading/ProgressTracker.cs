@@ -51,7 +51,7 @@ namespace Qualara.Threading
         {
             ProgressIntervalMillis = progressIntervalMillis;
             watch = new Stopwatch();
-            watch.Stop();
+            watch.Start();
 
             progressMap = new Dictionary<object, ProgressItemNode>();
             progressList = new LinkedList<ProgressItemNode>();
@@ -308,9 +308,8 @@ namespace Qualara.Threading
                 var complete = false;
                 using (rwLock.AcquireRead("ProgressTracker.OnProgressChanged"))
                 {
-                    // Counts as complete either at or past the maximum, or when no tasks remain.
-                    complete = progress.Progress >= progress.Maximum
-                               || progressMap.Count == 0;
+                    // Counts as complete at or past the maximum. RemoveTasks raises Complete when no tasks remain.
+                    complete = progress.Progress >= progress.Maximum;
                     report = complete || progress.Maximum == 1
                              || watch.ElapsedMilliseconds > ProgressIntervalMillis;
                 }
