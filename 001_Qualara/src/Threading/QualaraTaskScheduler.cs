@@ -86,7 +86,8 @@ namespace Qualara.Threading {
             task.AsyncOperation.PostOperationCompleted(s => { task.OnTaskCancelled(); }, null);
             break;
          default:
-            throw new InvalidOperationException("Unexpected task state: " + state);
+            // The task was skipped by this run (already started elsewhere); nothing to post.
+            break;
          }
       }
 
