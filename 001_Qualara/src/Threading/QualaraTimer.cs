@@ -52,17 +52,15 @@ namespace Qualara.Threading
                     if (enabled)
                     {
                         //
-                        // While we were blocking others to call Start(), we still need to verify the state of the thread.
+                        // A thread that is still alive here was signaled to exit by Stop. The new thread takes a
+                        // new generation, so the old one exits without clearing enabled.
                         //
-                        if ((thread == null) || (!thread.IsAlive))
-                        {
-                            // Reset before the thread starts. A gate left signaled by Stop would
-                            // otherwise make the new thread exit on its first wait.
-                            exitGate.Reset();
-                            thread = CreateNewThread();
-                            thread.IsBackground = true;
-                            thread.Start();
-                        }
+                        // Reset before the thread starts. A gate left signaled by Stop would
+                        // otherwise make the new thread exit on its first wait.
+                        exitGate.Reset();
+                        thread = CreateNewThread();
+                        thread.IsBackground = true;
+                        thread.Start();
                     }
                     else
                         exitGate.Set(); // Signal thread to exit, Enabled property is already reflecting the correct state.
@@ -80,6 +78,8 @@ namespace Qualara.Threading
 
         private readonly object syncRoot = new object();
         private bool enabled;
+        // Incremented under syncRoot for each new timer thread; older threads exit when it no longer matches.
+        private int generation;
 
         /// <summary>
         /// Constructor.
@@ -175,6 +175,8 @@ namespace Qualara.Threading
 
         private Thread CreateNewThread()
         {
+            // Called under syncRoot.
+            int myGeneration = ++generation;
             return new Thread(() =>
             {
                 // Ticks are aligned to multiples of Interval counted from this thread's start, not
@@ -193,7 +195,7 @@ namespace Qualara.Threading
                     long waitFor = Math.Max(millisInt >> 1, millisInt - (millis % millisInt)); // After expiry if busy, check again in half an interval
                     ManualResetEvent gate;
                     lock (syncRoot)
-                        if ((gate = exitGate) == null)
+                        if ((gate = exitGate) == null || myGeneration != generation)
                             break;
                     try
                     {
@@ -204,16 +206,20 @@ namespace Qualara.Threading
                     {
                         break;
                     }
+                    lock (syncRoot)
+                        if (myGeneration != generation)
+                            break;
                     // Runs on the timer thread; a slow handler delays the next tick. millis was
                     // read before the wait, so it is the total at the start of this wait, about 0
                     // on the first tick.
                     OnTimerElapsed(millis);
                 } while (AutoReset);
                 stopWatch.Stop();
-                // Cleared when the thread exits, so Enabled reads false after a one-shot, a Stop
+                // Cleared when the current thread exits, so Enabled reads false after a one-shot, a Stop
                 // or a Dispose.
                 lock (syncRoot)
-                    enabled = false;
+                    if (myGeneration == generation)
+                        enabled = false;
             });
         }
 
