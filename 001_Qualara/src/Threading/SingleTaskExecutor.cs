@@ -189,7 +189,7 @@ namespace Qualara.Threading {
                         // new task starts, and busyStateHandler is not called.
                         if (DataStore.TryGetValue(arg, out result)) {
                             // UI-thread invocation of the completion handler
-                            syncContext.OnUiThread(() => { completionHandler(arg, result); });
+                            syncContext.OnUiThread(() => { completionHandler?.Invoke(arg, result); });
                             return;
                         }
                     }
