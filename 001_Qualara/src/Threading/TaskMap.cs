@@ -102,8 +102,8 @@ namespace Qualara.Threading
                         UseCache = useCache
                     };
 
-                    // A new task gets completionHandler through its constructor, so it is not
-                    // added again below.
+                    // A new task gets completionHandler through its constructor; the removal
+                    // below keeps it to a single subscription.
                     tasks[key] = task;
                 }
                 else
@@ -138,6 +138,8 @@ namespace Qualara.Threading
                 {
                     // otherwise create a new worker to run the task
 
+                    task.TaskComplete -= completionHandler;
+                    task.TaskComplete += completionHandler;
                     task.CreateWorker();
                 }
             }
@@ -232,7 +234,7 @@ namespace Qualara.Threading
                         complete = true;
                     }
                 }
-                else if (!storedTask.Worker.IsBusy)
+                else if (storedTask.Worker != null && !storedTask.Worker.IsBusy)
                 {
                     run = true;
                     // The flags are taken under the lock, but handlers are called after it is
