@@ -300,12 +300,20 @@ namespace Qualara.Threading
             var daa = (DynamicTaskArgs)arg;
             var taskItem = daa.TaskItem;
             var argument = daa.Argument;
+            CancellationTokenSource runSource;
+            lock (tasks)
+            {
+                runSource = taskItem.CancellationTokenSource;
+            }
             var result = taskItem.WorkHandler(argument);
 
             // State is stored before the continuation runs, so OnTaskComplete reads Result from
             // the item instead of from the task.
             lock (tasks)
             {
+                // A job cleared while working leaves the item and the stored result alone.
+                if (runSource != taskItem.CancellationTokenSource)
+                    return daa;
                 taskItem.Result = result;
                 taskItem.IsRunning = false;
                 taskItem.Done = true;
@@ -455,7 +463,8 @@ namespace Qualara.Threading
 
                 // The map-wide token is cancelled first so no error continuation or new
                 // ExecuteAsync goes on.
-                cancellationTokenSource.Cancel();
+                if (!cancellationTokenSource.IsCancellationRequested)
+                    cancellationTokenSource.Cancel();
                 DoCancelAll();
 
                 // A later ExecuteAsync still reads IsCancellationRequested on this disposed source
