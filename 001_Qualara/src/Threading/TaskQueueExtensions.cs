@@ -103,7 +103,7 @@ namespace Qualara.Threading
                         }
                         finally
                         {
-                            gate.Set(); // Signal complete in any case
+                            SignalGate(gate); // Signal complete in any case
                         }
                     },
                     (a, e) =>
@@ -114,7 +114,7 @@ namespace Qualara.Threading
                         }
                         finally
                         {
-                            gate.Set(); // Signal complete in any case
+                            SignalGate(gate); // Signal complete in any case
                         }
                     },
                     task.SyncContext,
@@ -127,7 +127,7 @@ namespace Qualara.Threading
                         }
                         finally
                         {
-                            gate.Set(); // Signal complete in any case
+                            SignalGate(gate); // Signal complete in any case
                         }
                     }
                 );
@@ -141,6 +141,18 @@ namespace Qualara.Threading
                     return true;
                 }
                 return false;
+            }
+        }
+
+        private static void SignalGate(ManualResetEvent gate)
+        {
+            try
+            {
+                gate.Set();
+            }
+            catch (ObjectDisposedException)
+            {
+                // The waiting call has already returned and disposed the gate.
             }
         }
     }
