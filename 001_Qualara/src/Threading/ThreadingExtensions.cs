@@ -192,6 +192,7 @@ namespace Qualara.Threading
             /// </summary>
             public bool Wait(int timeoutMillis = 0)
             {
+                Thread t;
                 lock (SyncRoot)
                 {
                     if (thread == null)
@@ -202,17 +203,18 @@ namespace Qualara.Threading
                         }
                         return true;
                     }
+                    t = thread;
                 }
                 if (timeoutMillis > 0)
                 {
                     // The join happens outside the lock, so Cancel and the progress calls are not
                     // blocked while this waits.
-                    if (!thread.Join(timeoutMillis))
+                    if (!t.Join(timeoutMillis))
                         return false;
                 }
                 else
                 {
-                    thread.Join();
+                    t.Join();
                 }
                 lock (SyncRoot)
                 {
@@ -284,11 +286,13 @@ namespace Qualara.Threading
             // to wallIndex, which is its final sorted position.
             Swap(arr, low, middle);
             int wallIndex = low;
+            bool sendEqualLeft = false;
             for (int i = low + 1; i <= high; i++)
             {
-                // Only items strictly less than the pivot move left of the wall; items equal to it
-                // stay on the right.
-                if (arr[i].CompareTo(pivot) < 0)
+                // Items less than the pivot move left of the wall; items equal to it alternate
+                // between the two sides.
+                int cmp = arr[i].CompareTo(pivot);
+                if (cmp < 0 || (cmp == 0 && (sendEqualLeft = !sendEqualLeft)))
                 {
                     wallIndex++;
                     Swap(arr, i, wallIndex);
