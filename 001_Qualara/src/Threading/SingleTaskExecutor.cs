@@ -222,8 +222,10 @@ namespace Qualara.Threading {
                         completionHandler?.Invoke(arg, r);
                     }, b => {
                         // Busy is reported only while IsBusy is still true, so a cancelled or
-                        // finished run shows as idle.
-                        if (busyStateHandler != null) busyStateHandler(b && IsBusy);
+                        // finished run shows as idle; a run cancelled for a newer one that is still
+                        // busy leaves the busy state to that run.
+                        if (busyStateHandler != null && (b || !ct.IsCancellationRequested || !IsBusy))
+                            busyStateHandler(b && IsBusy);
                     }, (a, ex) => {
                         Action<TA, Exception> handler;
 

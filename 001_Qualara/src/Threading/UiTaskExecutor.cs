@@ -167,17 +167,16 @@ namespace Qualara.Threading
 
             if (onBusy != null)
             {
-                // Runs whether t succeeds, fails or is cancelled, but if token is cancelled first,
-                // this continuation is also cancelled and onBusy(false) never runs.
+                // Runs whether t succeeds, fails or is cancelled, including when token is cancelled.
                 s = t.ContinueWith(task => { onBusy(false); },
-                    token, TaskContinuationOptions.None, TaskScheduler);
+                    CancellationToken.None, TaskContinuationOptions.None, TaskScheduler);
             }
 
             if (onError != null)
             {
                 // task.Exception is an AggregateException that wraps the original error.
-                s = t.ContinueWith(task => { onError(arg, task.Exception); },
-                        token, TaskContinuationOptions.OnlyOnFaulted, TaskScheduler);
+                s = t.ContinueWith(task => { if (task.IsFaulted) onError(arg, task.Exception); },
+                        token, TaskContinuationOptions.None, TaskScheduler);
             }
             return s;
         }
