@@ -65,6 +65,9 @@ namespace Qualara.Threading
         // Abort pipeline on errors
         public bool AbortOnError { get; set; }
 
+        // First error that aborted the pipeline; Run throws it once every thread has ended
+        private volatile Exception abortError;
+
         protected UpdaterPipeline()
         {
             // Leaves one core for the loading thread; the Math.Max keeps at least one compute
@@ -91,6 +94,8 @@ namespace Qualara.Threading
 
         public virtual void Run(TArg arg)
         {
+            abortError = null;
+
             // First create the queues and threads
             if (computeHandler != null)
             {
@@ -137,6 +142,9 @@ namespace Qualara.Threading
             // joined.
             updateQueue.Dispose();
             computeQueue?.Dispose();
+
+            if (abortError != null)
+                throw new AggregateException(abortError.Message, abortError);
         }
 
         private void LoadWork(TArg arg)
@@ -149,8 +157,9 @@ namespace Qualara.Threading
             catch (Exception ex)
             {
                 ErrorLogger?.LogError("Error starting pipeline", ex);
-                // Rethrown without starting to enqueue, so the started threads stay blocked in
-                // Take and Run never returns.
+                // Rethrown after the queues are completed, so the started threads leave Take
+                // and finish.
+                CompleteQueues();
                 throw;
             }
 
@@ -162,7 +171,7 @@ namespace Qualara.Threading
                     long batchSizeBytes = 0;
                     List<TLoaded> batch = new List<TLoaded>();
 
-                    while(iter.MoveNext())
+                    while(abortError == null && iter.MoveNext())
                     {
                         var current = iter.Current;
 
@@ -206,14 +215,24 @@ namespace Qualara.Threading
             }
             catch (Exception ex)
             {
-                // If this throws before CompleteAdding, the consumer threads keep waiting in Take.
+                // The queues are completed here so the consumer threads do not keep waiting in Take.
                 ErrorLogger?.LogError("Error starting pipeline", ex);
+                CompleteQueues();
                 throw;
             }
             finally
             {
                 (loaded as IDisposable)?.Dispose();
             }
+        }
+
+        private void CompleteQueues()
+        {
+            computeQueue?.CompleteAdding();
+            if (computeThreads != null)
+                foreach (var thread in computeThreads)
+                    thread.Join();
+            updateQueue.CompleteAdding();
         }
 
         protected virtual void ComputeWork()
@@ -244,6 +263,11 @@ namespace Qualara.Threading
 
                     foreach (var loaded in computeList)
                     {
+                        // After an abort the batches left are only taken off the queue, so the
+                        // loader is not blocked
+                        if (abortError != null)
+                            break;
+
                         TComputed computed;
                         try
                         {
@@ -261,7 +285,10 @@ namespace Qualara.Threading
                         {
                             ErrorLogger?.LogError($"Error handling loaded item " + loaded, ex);
                             if (AbortOnError)
+                            {
+                                abortError = abortError ?? ex;
                                 break;
+                            }
                             continue;
                         }
 
@@ -304,6 +331,9 @@ namespace Qualara.Threading
 
                 foreach (var computed in updateList)
                 {
+                    if (abortError != null)
+                        break;
+
                     try
                     {
                         updateHandler(computed);
@@ -311,10 +341,13 @@ namespace Qualara.Threading
                     catch (Exception ex)
                     {
                         ErrorLogger?.LogError($"Error updating computed item " + computed, ex);
-                        // As with compute, this only skips the rest of the current batch; the next
-                        // batches are still updated.
+                        // As with compute, this aborts the pipeline: no further items are updated
+                        // and Run throws the error.
                         if (AbortOnError)
+                        {
+                            abortError = abortError ?? ex;
                             break;
+                        }
                     }
                 }
             }
