@@ -227,7 +227,9 @@ namespace Qualara.Tree
                 }
             }
 
-            this.Nodes.Remove(this.KeyExtractor(node.Data));
+            var key = this.KeyExtractor(node.Data);
+            this.Nodes.Remove(key);
+            this.Children.Remove(key);
         }
 
         public bool TryRemoveNode(TValue datum) {
@@ -257,20 +259,19 @@ namespace Qualara.Tree
                         if (!object.Equals(parentKey, this.RootKey))
                         {
                             this.Nodes.TryGetValue(parentKey, out var parent);
-                            if (parent == null)
-                            {
-                                throw new Exception("Parent node with non-root key should not be null.");
-                            }
                             // The parent is recomputed from its remaining children. A parent left
                             // with no children keeps its last state.
-                            parent.SetCheckedStateFromChildren();
+                            if (parent != null)
+                            {
+                                parent.SetCheckedStateFromChildren();
+                            }
                         }
                         return true;
                     }
                 }
             }
 
-            return true;
+            return node != null;
         }
 
         public void AddNodes<TNode>(IEnumerable<TValue> data) where TNode : Node<TKey, TValue>, new()
