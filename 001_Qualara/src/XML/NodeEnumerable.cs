@@ -49,6 +49,7 @@ namespace Qualara.XML {
                         return false;
                     }
                 }
+                this.needSkip = true;
                 switch (this.reader.NodeType) {
                     case XmlNodeType.Element:
                         if (this.elementName.Equals(this.reader.LocalName)
