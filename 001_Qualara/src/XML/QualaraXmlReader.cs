@@ -48,7 +48,15 @@ namespace Qualara.XML {
         }
 
         public virtual bool Read() {
-            if (!this.reader.Read()) {
+            bool more;
+            try {
+                more = this.reader.Read();
+            } catch {
+                this.reader.Close();
+                throw;
+            }
+            if (!more) {
+                this.reader.Close();
                 return false;
             }
             
