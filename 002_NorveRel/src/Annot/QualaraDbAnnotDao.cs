@@ -171,9 +171,8 @@ namespace NorveRel.Annot
                   }
 
                   Interval unsplicedCdsSpan = null;
-                  // Only IsCdsEndValid is tested here, so a span whose start is invalid still
-                  // reaches the arithmetic below.
-                  if (gc.IsCdsEndValid && gc.IsCdsEndValid)
+                  // Both CDS bounds must be valid before they reach the arithmetic below.
+                  if (gc.IsCdsStartValid && gc.IsCdsEndValid)
                   {
                      if (isPlus)
                      {
@@ -640,7 +639,7 @@ join mk_map m on m.genome_dna_id = gdna_annot.genome_dna_id
 join map_set ms on ms.map_set_id = m.map_set_id
 join organism_config oc
 on ((oc.map_set_id is not null and ms.map_set_id = oc.map_set_id) or
-(oc.map_set_id is null and (oc.genome_version is null or oc.genome_version = ms.chrom_version)))
+(oc.map_set_id is null and oc.organism_id = ms.organism_id and (oc.genome_version is null or oc.genome_version = ms.chrom_version)))
 where annot_id in (:ids<list(numid)>)
   and oc.app_feature = 'ANNOTATION_SEARCH' 
   and oc.config_key = 'GeneName'
