@@ -42,7 +42,7 @@ namespace NorveRel.Annot
 
         /// <summary>
         /// MySQL uses one multi-row VALUES list, and Oracle uses INSERT ALL inside a PL/SQL block.
-        /// Any other provider produces an empty string unless non-bulk mode is forced.
+        /// Any other provider falls back to separate INSERT statements.
         /// </summary>
         public string BuildSqlCommand(QualaraDbProvider provider = QualaraDbProvider.Oracle)
         {
@@ -79,8 +79,8 @@ namespace NorveRel.Annot
 
                             break;
                         }
-                    // This matches only the provider enum's default value.
-                    case default(QualaraDbProvider):
+                    // Every other provider uses separate INSERT statements.
+                    default:
                         {
                             AppendNonBulk(sqlBuilder);
                             break;
