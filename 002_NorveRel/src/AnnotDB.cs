@@ -269,10 +269,11 @@ JOIN mk_map using(map_id)
 WHERE genome_dna_id in (select genome_dna_id from gdna_annot where annot_id = :annotId)
 and track_type = 'ANNOT_TRACK'
 order by track_name", "annotId", annotId);
-            // The result set is read without a using block here.
+            // The result set is disposed once read.
             List<string> ret = new List<string>();
-            while (rs.NextRow())
-                ret.Add(rs.GetString(0));
+            using (rs)
+                while (rs.NextRow())
+                    ret.Add(rs.GetString(0));
 
             return ret;
         }
@@ -372,8 +373,8 @@ order by track_name", "annotId", annotId);
             }
             if (dnaSize > 0) {
                 // Integer division; e.g. 5,000,000 bp with 1000 bins gives 5000. A DNA shorter
-                // than binCount gives 0 and the SQL below would divide by zero.
-                binSize = dnaSize / binCount;
+                // than binCount gives a bin size of 1.
+                binSize = Math.Max(1, dnaSize / binCount);
 
                 // Each start is rounded to the nearest multiple of binSize, so a bin key is the
                 // bin centre point rather than its left edge; e.g. start 7600 with binSize 5000
@@ -907,8 +908,8 @@ group by qualifier", "mapSetId", mapSetId, "trackName", trackName)) {
             var ret = new NameValueCollection(qual.Count);
             foreach(var q in qual.AllKeys) {
                 var v = qual[q];
-                // Values of 3999 characters or more are dropped; null values would throw here.
-                if(v.Length < 3999)
+                // Values of 3999 characters or more are dropped; null values are kept.
+                if(v == null || v.Length < 3999)
                     ret.Add(q, v);
             }
             return ret;
@@ -998,7 +999,7 @@ group by qualifier", "mapSetId", mapSetId, "trackName", trackName)) {
                 InsertGdnaAnnotFrag(db, gc.GeneNo, ex);
 
             return QualaraDbHelper.DmlB(db, @"update gdna_annot set annot_start = :annotStart, annot_end = :annotEnd, method = :method
-                   where annot_id = :annotId", "annotStart", gc.Span.Start, "annotEnd", gc.Span.End, "method", gc.Method, "annotId", gc.GeneNo);
+                   where annot_id = :annotId", "annotStart", gc.Span.Start + 1, "annotEnd", gc.Span.End + 1, "method", gc.Method, "annotId", gc.GeneNo);
         }
 
         #endregion Insert/Delete
