@@ -80,9 +80,9 @@ namespace NorveRel.Bed
                 // here is that it's a very common scenario and this code is faster
                 // than the full code below.
                 lines.Add(item);
-                // LastPos is shared by both lists, so a start that is past the last max-line start
-                // can still land out of order in MinLines through this path.
-                LastPos = p;
+                // LastPos is shared by both lists and only grows, so a start at or past it is
+                // at or past every start in either list.
+                LastPos = Math.Max(LastPos, p);
             }
             else
             {
@@ -90,9 +90,9 @@ namespace NorveRel.Bed
                 int i = lines.Count - 1;
                 for (; i >= 0; i--)
                 {
-                    // Starting from the end, the loop stops at the first line that begins after p,
-                    // so equal starts go after existing ones and stable order is kept.
-                    if (p < lines[i].StartNuc)
+                    // Starting from the end, the loop stops at the first line that does not begin
+                    // after p, so equal starts go after existing ones and stable order is kept.
+                    if (p >= lines[i].StartNuc)
                     {
                         break;
                     }
