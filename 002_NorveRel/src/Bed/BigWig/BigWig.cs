@@ -111,6 +111,7 @@ namespace NorveRel.Bed.BigWig
         private RTreeHeader dataRTree = null;         /* Zoom R tree index */
         private ChromosomeInfo[] chromosomes;         /* Chromosome information */
         ZoomHeader[] ZoomHeaders;                     /* Zoom header information */
+        private long zoomHeadersOffset;               /* Stream offset of the zoom headers */
 
         /// <summary>
         /// Associates BigWig engine to the stream.
@@ -301,6 +302,7 @@ namespace NorveRel.Bed.BigWig
                 header.SummaryOffset = br.ReadInt64();               /* byte offset to summary record (or 0 if missing) */
                 header.CompressionBufferSize = br.ReadInt32();       /* decompression buffer size (uncompressed mode is 0) */
                 header.reserved = br.ReadInt64();                   /* for future expansion - all zeros for now */
+                zoomHeadersOffset = bigWigStream.Position;          /* zoom headers follow the main header */
 
                 if (header.SummaryOffset > 0)
                 {
@@ -404,7 +406,7 @@ namespace NorveRel.Bed.BigWig
                 BlockInfo[] val = (data.x_child.IsLeaf > 0) ? OverlapsLeaf(data.x_child, chromosomeId, start, end) :
                                          OverlapsNonLeaf(data.x_child, chromosomeId, start, end);
                 if (val == null)
-                    return null;
+                    continue;
 
                 /* Big WIG - segment expansion - use previous results */
                 if (res == null)
@@ -549,10 +551,10 @@ namespace NorveRel.Bed.BigWig
                             valueInterval = br.ReadSingle();
                             break;
                         case 3:
+                            blockStart += blockItemStep;
                             startInterval = blockStart;
                             endInterval = startInterval + blockSpan;
                             valueInterval = br.ReadSingle();
-                            blockStart += blockSpan;
                             break;
                         default:
                             continue;
@@ -696,6 +698,8 @@ namespace NorveRel.Bed.BigWig
         {
             if (ZoomHeaders != null)
                 return true;
+
+            bigWigStream.Seek(zoomHeadersOffset, SeekOrigin.Begin);
 
             using (var br = new BinaryReader(bigWigStream, Encoding.UTF8, true))
             {
