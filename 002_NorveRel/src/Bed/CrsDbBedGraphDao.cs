@@ -275,9 +275,11 @@ namespace NorveRel.Bed {
         }
 
         public NumId CreatePair(NumId quantRunId, NumId trackId, string originalMapName) {
-            // Opens a non-read-only connection but never commits here.
+            // Opens a non-read-only connection and commits the insert.
             using (var conn = OpenConnection(false)) {
-                return CreatePair(conn.Db, quantRunId, trackId, originalMapName);
+                NumId pairId = CreatePair(conn.Db, quantRunId, trackId, originalMapName);
+                conn.Commit();
+                return pairId;
             }
         }
 
@@ -317,9 +319,10 @@ namespace NorveRel.Bed {
             if (!runId.IsValid) {
                 throw new ArgumentException("Supplied process run id for creating Quant Run is invalid.", "model.RunId");
             }
-            // Opens a non-read-only connection but never commits here.
+            // Opens a non-read-only connection and commits the inserts.
             using (var conn = OpenConnection(false)) {
                 runId = CreateQuantRun(conn.Db, model, metaData);
+                conn.Commit();
             }
             return runId;
         }
