@@ -453,14 +453,13 @@ namespace NorveRel.Bed
         }
 
         /// <summary>
-        /// Tile i uses buckets i * 640 through i * 640 + 640. The last one belongs to the next
-        /// tile, so a value there also marks this tile.
+        /// Tile i uses buckets i * 640 through i * 640 + 639.
         /// </summary>
         private void CollectIsTileLoaded()
         {
             int scaleFactor = TileLength / DataScaleFactor;
 
-            var starti = 0; var endi = scaleFactor;
+            var starti = 0; var endi = scaleFactor - 1;
 
             loadedTilesCount = 0;
 
@@ -607,7 +606,7 @@ namespace NorveRel.Bed
             // nucRange.
             var resIndex = (start - nucRange.Start) / step;
 
-            for (var i = start; i < end; i += step)
+            for (var i = start; i < end && resIndex < result.Length; i += step)
             {
                 var curPos1 = i;
                 var curPos2 = i + step - 1;
@@ -630,10 +629,10 @@ namespace NorveRel.Bed
                     }
                     else
                     {
-                        // For an unloaded tile, the low-res value replaces whatever was collected
-                        // so far rather than being maxed with it.
-                        value = isPositive ? lowResPositiveQuantRectanglesList[tileNumber].Value
-                            : lowResNegativeQuantRectanglesList[tileNumber].Value;
+                        // For an unloaded tile, the low-res value is maxed with whatever was
+                        // collected so far.
+                        value = Math.Max(value, isPositive ? lowResPositiveQuantRectanglesList[tileNumber].Value
+                            : lowResNegativeQuantRectanglesList[tileNumber].Value);
                     }
                 }
 
