@@ -320,12 +320,12 @@ namespace NorveRel.Blast
 								}
 							}
 						}
+					}
 
-						/* update hsps from returned update.HitResults */
-						if (update.HitResults != null)
-						{
-							MergeMapHits(hitMaps, update.HitResults);
-						}
+					/* update hsps from returned update.HitResults */
+					if (update.HitResults != null)
+					{
+						MergeMapHits(hitMaps, update.HitResults);
 					}
 
 					if (update.MapSetMapList != null)
@@ -463,9 +463,8 @@ namespace NorveRel.Blast
 						curAnnotId = hit.AnnotId;
 						if (!rannots.TryGetValue(hit.AnnotId, out curAnnot))
 						{
-							// On an unknown annotId curAnnotId is still advanced but curAnnot
-							// keeps the previous value; later hits with the same id then skip the
-							// lookup.
+							// On an unknown annotId curAnnotId is still advanced and curAnnot is
+							// left null; later hits with the same id then skip the lookup.
 							continue;
 						}
 						if (!rmaps.TryGetValue(curAnnot.MapId, out curMap))
@@ -474,6 +473,11 @@ namespace NorveRel.Blast
 							// MapId is attached.
 							curMap = new T { MapId = curAnnot.MapId };
 						}
+					}
+					else
+					{
+						curAnnotId = hit.AnnotId;
+						curAnnot = null;
 					}
 				}
 				if (curAnnot != null)
