@@ -97,10 +97,10 @@ namespace NorveRel.Blast
         }
 
         /// <summary>
-        /// As with TimeoutMinutes, the default given by DefaultSettingValue is not what the
-        /// configuration system uses when the value is missing.
+        /// As with TimeoutMinutes, DefaultSettingValue is not what the configuration system uses
+        /// when the value is missing; the DefaultValue of 100 is.
         /// </summary>
-        [ConfigurationProperty("MaxMapsInTree")]
+        [ConfigurationProperty("MaxMapsInTree", DefaultValue = 100)]
         [DefaultSettingValue("100")]
         public int MaxMapsInTree
         {
@@ -141,8 +141,8 @@ namespace NorveRel.Blast
                 var element = this[speed.ToString()];
                 return element?.Value;
             }
-            // Add on an existing key appends to its value rather than replacing it.
-            set { Add(speed.ToString(), value); }
+            // Add on an existing key appends to its value, so any existing entry is removed first.
+            set { Remove(speed.ToString()); Add(speed.ToString(), value); }
         }
     }
 }
