@@ -147,7 +147,7 @@ namespace NorveRel.Blast
         public bool EqualsByContent(BlastVsMultipleTargetsResultMeta other)
         {
             // The comparison is order-sensitive, so the same ids in another order are unequal.
-            return MapSetIds.SequencesEqual(other.MapSetIds);
+            return base.EqualsByContent(other) && MapSetIds.SequencesEqual(other.MapSetIds);
         }
 
         protected bool Equals(BlastVsMultipleTargetsResultMeta other)
