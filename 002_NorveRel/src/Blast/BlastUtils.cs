@@ -114,7 +114,7 @@ namespace NorveRel.Blast
 			pendingAnnotIds = new HashSet<NumId>();
 			pendingGenomeDnaIds = new HashSet<NumId>();
 			// These factors are declared outside the loop, so once a search sets one to 3 it stays
-			// 3 for every later search in the list.
+			// 3 for every later search in the list, except that a BlastP search sets sFactor to 1.
 			int qFactor = 1, sFactor = 1;
 			foreach (Blast b in blastList.Where(b => b != null))
 			{
@@ -140,7 +140,7 @@ namespace NorveRel.Blast
 				case Blast.BlastTypes.BlastP:
 					isVsProt = true;
 					blastData.BlastRun.SequenceType = SequenceType.Protein;
-					sFactor = 3;
+					sFactor = 1;
 					isNcbi = true;
 					break;
 				}
