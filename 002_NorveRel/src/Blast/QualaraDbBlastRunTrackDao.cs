@@ -70,7 +70,7 @@ namespace NorveRel.Blast
         {
             using (IQualaraDbConnection connection = OpenConnection(true))
             {
-                using (var resultSet = connection.Db.SelectB("SELECT DISPLAY_NAME, DESCRIPTION, SEQ_TYPE, IS_PARTITIONED, aligned_seq_url FROM BLAST_RUN WHERE BLAST_RUN_ID = :runId",
+                using (var resultSet = connection.Db.SelectB("SELECT DISPLAY_NAME, DESCRIPTION, SEQ_TYPE, IS_PARTITIONED, aligned_seq_url, aligned_seq_view FROM BLAST_RUN WHERE BLAST_RUN_ID = :runId",
                                                              "runId", runId))
                 {
                     // Only the first row is used; no row gives null.
@@ -84,7 +84,8 @@ namespace NorveRel.Blast
                                            Description = rs.GetString("DESCRIPTION"),
                                            SequenceType = dbSequenceType == "N" ? SequenceType.Nucleotide : SequenceType.Protein,
                                            IsPartitioned = (rs.GetInt32("IS_PARTITIONED") == 1),
-                                           AlignedSeqUrl = rs.GetString("aligned_seq_url")
+                                           AlignedSeqUrl = rs.GetString("aligned_seq_url"),
+                                           AlignedSeqViewName = rs.GetString("aligned_seq_view")
                                        };
                     }
                 }
@@ -560,7 +561,7 @@ namespace NorveRel.Blast
 
         public string GetAlignedSequenceText(BlastRun blastRun, string alignedSequenceAccession)
         {
-            return GetAlignedSequenceText(null, blastRun.AlignedSeqViewName, alignedSequenceAccession);
+            return GetAlignedSequenceText(blastRun.AlignedSeqUrl, blastRun.AlignedSeqViewName, alignedSequenceAccession);
         }
 
         public string GetAlignedSequenceText(string url, string viewName, string seqAccession)

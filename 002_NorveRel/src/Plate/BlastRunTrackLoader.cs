@@ -43,7 +43,7 @@ namespace NorveRel.Plate {
 			NumId lastRunId = NumId.INVALID_ID;
 			blastRun = null;
 			using (var result = QualaraDbHelper.SelectB(db,
-				@"select /*+ first_rows*/ blast_run_id, display_name, description, seq_type, is_partitioned, aligned_seq_url "+
+				@"select /*+ first_rows*/ blast_run_id, display_name, description, seq_type, is_partitioned, aligned_seq_url, aligned_seq_view "+
 				 " from blast_run br "+
 				 " where exists(select 1 from blast_hit where track_id = :trackId and blast_run_id = br.blast_run_id)",
 				"trackId", trackId)) {
@@ -55,7 +55,8 @@ namespace NorveRel.Plate {
 						Description = result.GetString("DESCRIPTION"),
 						SequenceType = BlastRun.ParseSequenceType(result.GetString("SEQ_TYPE")),
 						IsPartitioned = result.GetBooleanNullable("IS_PARTITIONED") ?? true,
-						AlignedSeqUrl = result.GetString("aligned_seq_url")
+						AlignedSeqUrl = result.GetString("aligned_seq_url"),
+						AlignedSeqViewName = result.GetString("aligned_seq_view")
 					};
 				}
 			}
