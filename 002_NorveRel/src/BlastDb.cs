@@ -283,9 +283,9 @@ namespace NorveRel
             foreach (var r in annotInfos.Where(ba => !string.IsNullOrEmpty(ba.MapName)))
             {
                 NumId id = r.AnnotId;
-                // Hits with a null SubjectName match every info row, not only their own annot id.
+                // Hits match only the info rows with their own annot id.
                 // Once filled, SubjectName takes the gene name.
-                foreach (var br in blastResults.Where(br => br.AnnotId == id || br.SubjectName == null))
+                foreach (var br in blastResults.Where(br => br.AnnotId == id))
                 {
                     // Only hits matched by at least one info row reach the result. A hit matched
                     // several times is added once per match and keeps the last row's values.
