@@ -235,15 +235,15 @@ namespace NorveRel.CommandLine
 					};
 					// Parses only the JSON option first, because the JSON result replaces
 					// Parameters and would overwrite values the full parse had set.
-					jsonPreloadCmdLineParser.Parse(args);
+					jsonPreloadCmdLineParser.Parse(args ?? new string[0]);
 
 					if (!string.IsNullOrEmpty(jsonPath))
 					{
 						try
 						{
 							// CreateParametersFromJson may return default(TParameters), which is
-							// null for a class, when the source yields no file.
-							Parameters = CreateParametersFromJson(jsonPath);
+							// null for a class, when the source yields no file; the defaults are kept then.
+							Parameters = CreateParametersFromJson(jsonPath) ?? Parameters;
 						}
 						catch (FileNotFoundException)
 						{
