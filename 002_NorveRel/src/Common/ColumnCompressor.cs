@@ -58,13 +58,13 @@ namespace NorveRel.Common
                                 values.Add(column < row.Count ? row[column] : null);
                         }
                         if (column_spec.DataType == typeof (NumId))
-                            ListInt64Compressor.Compress(s, values.Cast<NumId>());
+                            ListInt64Compressor.Compress(s, values.Select(n => n == null ? default(NumId) : (NumId)n));
                         else if (column_spec.DataType.IsInteger())
-                            ListInt64Compressor.Compress(s, values.Select(n => (long)Convert.ChangeType(n, typeof(long))));
+                            ListInt64Compressor.Compress(s, values.Select(n => n == null ? 0L : (long)Convert.ChangeType(n, typeof(long))));
                         else if (column_spec.DataType.IsUnSignedInteger())
-                            ListInt64Compressor.Compress(s, values.Select(n => (ulong)Convert.ChangeType(n, typeof(ulong))));
+                            ListInt64Compressor.Compress(s, values.Select(n => n == null ? 0UL : (ulong)Convert.ChangeType(n, typeof(ulong))));
                         else if (column_spec.DataType.IsFloatingPoint())
-                            ListFloatCompressor.Compress(s, values.Select(n => (double)n), 4, true);
+                            ListFloatCompressor.Compress(s, values.Select(n => Convert.ToDouble(n)), 4, true);
                         else if (typeof (byte[]) == column_spec.DataType)
                         {
                             var blobs = values.Cast<byte[]>();
@@ -97,6 +97,9 @@ namespace NorveRel.Common
                     throw new InvalidDataException(string.Format("Invalid column count {0}", column_count));
                 if (row_count < 0)
                     throw new InvalidDataException(string.Format("Invalid row count {0}", row_count));
+                // A block with no rows is written without its column types.
+                if (row_count == 0)
+                    column_count = 0;
                 var columns = new ColumnSpec[column_count];
                 var rows = new IList<object>[row_count];
                 if (column_count > 0 && row_count > 0)
