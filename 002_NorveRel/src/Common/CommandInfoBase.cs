@@ -776,7 +776,7 @@ namespace NorveRel.Common
             if (unsupported.Any())
             {
                 string txt1 = "- These values from 'TranslationCode' ini section do not supported (for example)";
-                var msg = ToShortListString(unsupported.Select(v => v.ToString()).ToList(), MessageLogger.MaxLineLength - txt1.Length - 2, ", ", "...");
+                var msg = ToShortListString(unsupported.Select(v => v.ToString()).ToList(), (MessageLogger?.MaxLineLength ?? 0) - txt1.Length - 2, ", ", "...");
                 string txt = $"{txt1}: {msg}";
                 
                 if (testMode)
@@ -810,7 +810,7 @@ namespace NorveRel.Common
             if (notPresentInTheFile.Any())
             {
                 string txt1 = "- These values from 'TranslationCode' ini section do not exist in file (for example)";
-                string txt = $"{txt1}: {ToShortListString(notPresentInTheFile, MessageLogger.MaxLineLength - txt1.Length - 2, ", ", "...")}";
+                string txt = $"{txt1}: {ToShortListString(notPresentInTheFile, (MessageLogger?.MaxLineLength ?? 0) - txt1.Length - 2, ", ", "...")}";
                 
                 PrintWarning(txt);
             }
@@ -957,7 +957,7 @@ namespace NorveRel.Common
             }
 
             // ends with a file prefix (file:///pathA/pathB) - remove the file prefix
-            return uri.LocalPath.Replace("//", "/").Replace(@"\\", @"\");
+            return uri.IsUnc ? uri.LocalPath : uri.LocalPath.Replace("//", "/").Replace(@"\\", @"\");
         }
         
         private static bool IsLocalFile(string filePath)
@@ -1133,7 +1133,7 @@ namespace NorveRel.Common
             {
                 // The finally block runs on both paths, so a file that did not exist before the
                 // check is removed again, even after a failure.
-                if (!exists) File.Delete(fname);
+                if (!exists && File.Exists(fname)) File.Delete(fname);
             }
             return true;
         }
