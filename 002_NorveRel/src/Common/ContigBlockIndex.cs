@@ -202,7 +202,11 @@ namespace NorveRel.Common
       }
 
       // An existing entry for the same key is overwritten without freeing its old block, and
-      // storedBlockCount is not incremented here.
+      // storedBlockCount grows only when the key is new.
+      if (!idx.ContainsKey(blockKey.LaneIndex))
+      {
+        this.storedBlockCount++;
+      }
       idx[blockKey.LaneIndex] = block;
       this.usedSizeBytes += desiredLength;
 
