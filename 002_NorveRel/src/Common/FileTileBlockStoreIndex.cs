@@ -23,9 +23,9 @@ namespace NorveRel.Common
         {
             /// <summary>
             /// Bytes written by SaveIndexChunkHeader: four longs (8 bytes each) plus one int (4
-            /// bytes), so 4*8 + 4 = 28.
+            /// bytes), so 4*8 + 4 = 36.
             /// </summary>
-            public const long SIZE_BYTES = 28;
+            public const long SIZE_BYTES = 36;
 
             public readonly long CurrentChunkOffset;
             public readonly long PrevChunkOffset;
@@ -110,7 +110,7 @@ namespace NorveRel.Common
         /// </summary>
         public FileTileBlockStoreIndex(string indexFileName, bool deleteFile = true,
             int maxMemoryIndexCount = DEFAULT_MAX_ENTRY_COUNT)
-            : this(File.OpenWrite(indexFileName), true, maxMemoryIndexCount)
+            : this(File.Open(indexFileName, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None), true, maxMemoryIndexCount)
         {
             this.indexFileName = indexFileName;
             this.deleteFile = deleteFile;
@@ -218,7 +218,7 @@ namespace NorveRel.Common
             if (currentChunkHeader.Equals(latestChunkHeader))
             {
                 // The next chunk starts right after this one. For example, a chunk at offset 4
-                // with a 1000-byte body puts the next chunk at 4 + 28 + 1000 = 1032.
+                // with a 1000-byte body puts the next chunk at 4 + 36 + 1000 = 1040.
                 long nextChunkOffset = currentChunkHeader.CurrentChunkOffset + ChunkHeader.SIZE_BYTES +
                                        currentIndexChunk.CalculateBodySizeBytes();
                 // The tail is linked forward before it is saved, so the file chain never ends
@@ -299,7 +299,9 @@ namespace NorveRel.Common
             // With a single chunk, its header and body are copied to the stream as they stand.
             if (entireIndexLoaded)
             {
+                SaveCurrentIndexChunk();
                 SaveIndexChunkHeader(stream, currentChunkHeader);
+                currentIndexChunk.MarkDirty();
                 currentIndexChunk.SaveBody(stream);
                 return true;
             }
@@ -308,7 +310,7 @@ namespace NorveRel.Common
             var allContigNames = new System.Collections.Generic.HashSet<ByteString>();
             // Contig names are collected from every chunk, so the output can group each contig's
             // blocks together across chunk boundaries.
-            currentChunkHeader = firstChunkHeader;
+            currentChunkHeader = new ChunkHeader(NO_CHUNK, NO_CHUNK, firstChunkHeader.CurrentChunkOffset, 0, 0);
             foreach (var indexChunk in ScanIndexChunks(true, false))
             {
                 allContigNames.AddRange(indexChunk.GetAllContigNames());
@@ -323,7 +325,7 @@ namespace NorveRel.Common
             {
                 // Each contig restarts the scan from the first chunk so that all chunks are
                 // visited for it.
-                currentChunkHeader = firstChunkHeader;
+                currentChunkHeader = new ChunkHeader(NO_CHUNK, NO_CHUNK, firstChunkHeader.CurrentChunkOffset, 0, 0);
                 System.Collections.Generic.IDictionary<int, System.Collections.Generic.IDictionary<ushort, StoredBlock>> blocksByLane;
                 if (!chunkInProgress.StoredBlocks.TryGetValue(contigName, out BlocksByIndex blocksByIndex))
                 {
@@ -364,13 +366,15 @@ namespace NorveRel.Common
                                 chunkInProgress = new ContigBlockIndex();
                                 chunkInProgress.StoredBlocks[contigName] = new BlocksByIndex(blocksByLane);
                                 numCopied = 0;
+                                blocksByLaneIndex = new System.Collections.Generic.Dictionary<ushort, StoredBlock>();
+                                blocksByLane[blockIndex] = blocksByLaneIndex;
                             }
                         }
                     }
                 }
             }
 
-            currentChunkHeader = firstChunkHeader;
+            currentChunkHeader = new ChunkHeader(NO_CHUNK, NO_CHUNK, firstChunkHeader.CurrentChunkOffset, 0, 0);
             // Free blocks are counted apart from stored blocks, so each output header gets both
             // counts.
             int numCopiedInBlocks = numCopied;
@@ -390,7 +394,7 @@ namespace NorveRel.Common
                 }
             }
 
-            if (numCopied > 0)
+            if (numCopied > 0 || headerInProgress.PrevChunkOffset != NO_CHUNK)
             {
                 CopyChunkInProgress(stream, headerInProgress, chunkInProgress, 
                     numCopiedInBlocks, numCopied - numCopiedInBlocks);
@@ -406,16 +410,19 @@ namespace NorveRel.Common
         private ChunkHeader CopyChunkInProgress(Stream stream, ChunkHeader headerInProgress,
             ContigBlockIndex chunkInProgress, int storedBlockCount, int freeBlockCount)
         {
-            // The next offset is taken from the chunk currently loaded from the index file, not
-            // from the output stream.
-            long nextChunkOffset = currentChunkHeader.CurrentChunkOffset +
-                                   ChunkHeader.SIZE_BYTES + currentIndexChunk.CalculateBodySizeBytes();
+            // The next offset follows this chunk in the output stream. A chunk holding fewer
+            // than maxMemoryIndexCount entries is the last one and ends the chain.
+            long nextChunkOffset = storedBlockCount + freeBlockCount < maxMemoryIndexCount
+                ? NO_CHUNK
+                : headerInProgress.CurrentChunkOffset +
+                  ChunkHeader.SIZE_BYTES + chunkInProgress.CalculateBodySizeBytes();
             SaveIndexChunkHeader(stream, new ChunkHeader(headerInProgress.CurrentChunkOffset,
                 headerInProgress.PrevChunkOffset, nextChunkOffset,
                 storedBlockCount, freeBlockCount));
             chunkInProgress.SaveBody(stream);
 
-            return currentChunkHeader.PointToNext(nextChunkOffset);
+            return new ChunkHeader(nextChunkOffset, headerInProgress.CurrentChunkOffset,
+                NO_CHUNK, 0, 0);
         }
 
         public override void Load(Stream stream)
@@ -429,19 +436,28 @@ namespace NorveRel.Common
             ChunkHeader chunkHeader;
             ContigBlockIndex lastChunk = null;
             int chunkCount = 0;
+            long prevIndexChunkOffset = NO_CHUNK;
             do
             {
                 chunkHeader = LoadIndexChunkHeader(stream, stream.Position);
+
+                lastChunk = new ContigBlockIndex();
+                lastChunk.LoadBody(stream, chunkHeader.StoredBlockCount, 
+                    chunkHeader.FreeBlockCount);
+                long indexChunkOffset = indexStream.Position;
+                chunkHeader = new ChunkHeader(indexChunkOffset, prevIndexChunkOffset,
+                    chunkHeader.NextChunkOffset == NO_CHUNK ? NO_CHUNK
+                        : indexChunkOffset + ChunkHeader.SIZE_BYTES + lastChunk.CalculateBodySizeBytes(),
+                    chunkHeader.StoredBlockCount, chunkHeader.FreeBlockCount);
+                prevIndexChunkOffset = indexChunkOffset;
                 if (first)
                 {
                     first = false;
                     firstChunkHeader = chunkHeader;
                 }
 
-                lastChunk = new ContigBlockIndex();
-                lastChunk.LoadBody(stream, chunkHeader.StoredBlockCount, 
-                    chunkHeader.FreeBlockCount);
                 SaveIndexChunkHeader(indexStream, chunkHeader);
+                lastChunk.MarkDirty();
                 lastChunk.SaveBody(indexStream);
                 chunkCount++;
             } while (chunkHeader.NextChunkOffset != NO_CHUNK);
@@ -524,9 +540,9 @@ namespace NorveRel.Common
 
             // The header's own offset field on disk is ignored. The offset it was read from is
             // used instead.
-            return new ChunkHeader(chunkOffset, BitConverter.ToInt64(headerBuf, 0),
-                BitConverter.ToInt64(headerBuf, 8), BitConverter.ToInt64(headerBuf, 16),
-                BitConverter.ToInt32(headerBuf, 24));
+            return new ChunkHeader(chunkOffset, BitConverter.ToInt64(headerBuf, 8),
+                BitConverter.ToInt64(headerBuf, 16), BitConverter.ToInt64(headerBuf, 24),
+                BitConverter.ToInt32(headerBuf, 32));
         }
 
         private void LoadIndexChunk(ChunkHeader header)
@@ -543,8 +559,24 @@ namespace NorveRel.Common
                 currentChunkHeader.FreeBlockCount);
         }
 
+        private static long CountStoredBlocks(ContigBlockIndex chunk)
+        {
+            long count = 0;
+            foreach (var blocksByIndex in chunk.StoredBlocks.Values)
+            {
+                foreach (var blocksByLane in blocksByIndex.Blocks.Values)
+                {
+                    count += blocksByLane.Count;
+                }
+            }
+            return count;
+        }
+
         private void SaveCurrentIndexChunk()
         {
+            currentChunkHeader = new ChunkHeader(currentChunkHeader.CurrentChunkOffset,
+                currentChunkHeader.PrevChunkOffset, currentChunkHeader.NextChunkOffset,
+                CountStoredBlocks(currentIndexChunk), (int)currentIndexChunk.FreeBlocks.Count);
             indexStream.Seek(currentChunkHeader.CurrentChunkOffset, SeekOrigin.Begin);
             SaveIndexChunkHeader(indexStream, currentChunkHeader);
             currentIndexChunk.SaveBody(indexStream);
