@@ -57,8 +57,8 @@ namespace NorveRel.Common
         public static void WriteKey(Stream stream, IndexedBlockKey key)
         {
             stream.WriteByteString(key.ContigName);
-            // The lane is written as four bytes but read back as a ushort.
-            stream.WriteInt32(key.LaneIndex);
+            // The lane is written as two bytes, as ReadKey reads it.
+            stream.WriteUInt16(key.LaneIndex);
             stream.WriteInt32(key.BlockIndex);
         }
 
