@@ -136,9 +136,8 @@ namespace NorveRel.Common
         UpdateMaxContigBlocks();
         currentContigName = contigName;
         currentContigNameTrimmed = contigNameTrimmed;
-        // The dictionary is keyed by trimmed names while this lookup uses the untrimmed name, so
-        // it only matches when the name has no surrounding whitespace.
-        if (maxBlockIndexByContig.TryGetValue(contigName, out var contigBlockIndex))
+        // The dictionary is keyed by trimmed names, so the lookup uses the trimmed name too.
+        if (maxBlockIndexByContig.TryGetValue(contigNameTrimmed, out var contigBlockIndex))
         {
           // A contig seen before resumes with its highest known tile, and the target tile is
           // reloaded from the store so new items merge with saved ones.
