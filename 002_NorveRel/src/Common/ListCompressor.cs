@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using Qualara.Common;
 using Qualara.Common.ByteString;
+using Qualara.IO;
 using Qualara.IO.Block;
 using JetBrains.Annotations;
 using Qualara.Compression;
@@ -51,7 +52,7 @@ namespace NorveRel.Common
             }
 
             compressedData = new byte[ListCompressorHeader.Size + format.DataLength];
-            inStream.Read(compressedData, ListCompressorHeader.Size, format.DataLength);
+            inStream.ReadBuffer(compressedData, ListCompressorHeader.Size);
             using (MemoryStream ms = new MemoryStream(compressedData))
             {
                 format.Write(ms);
