@@ -174,7 +174,7 @@ namespace NorveRel.Common
             if (type == typeof(float))
             {
                 var bytes = new byte[4];
-                inStream.Read(bytes, 0, bytes.Length);
+                inStream.ReadBuffer(bytes);
                 return (T)Convert.ChangeType(BitConverter.ToSingle(bytes, 0), typeof(T));
             }
 
@@ -184,7 +184,7 @@ namespace NorveRel.Common
                 // into a larger buffer is not kept.
                 int dataLength = Read<int>(inStream);
                 var bytes = new byte[dataLength];
-                inStream.Read(bytes, 0, bytes.Length);
+                inStream.ReadBuffer(bytes);
                 return (T) Convert.ChangeType(new ByteString(bytes), typeof(T));
             }
 
@@ -192,7 +192,7 @@ namespace NorveRel.Common
             {
                 int dataLength = Read<int>(inStream);
                 var bytes = new byte[dataLength];
-                inStream.Read(bytes, 0, bytes.Length);
+                inStream.ReadBuffer(bytes);
                 return (T) Convert.ChangeType(new PosLenLink
                 {
                     Data = new ByteString(bytes),
