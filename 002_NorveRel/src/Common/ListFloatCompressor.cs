@@ -214,7 +214,7 @@ namespace NorveRel.Common
             // becomes 0 and the check always fails, so doubles are written.
             if (!allFloats)
             {
-                double limit = min * 1.0E-6;
+                double limit = doublesCollection.Select(d => Math.Abs(d)).DefaultIfEmpty(0).Min() * 1.0E-6;
                 allFloats = true;
                 using (var enDouble = doublesCollection.GetEnumerator())
                 using (var enFloat = floatsCollection.GetEnumerator())
@@ -324,15 +324,15 @@ namespace NorveRel.Common
                 return (IList<T>) (object) ints.Select(l => (double) l).ToList();
             }
 
-            // This is an int, unlike the long used in Compress. For example, fp = 2 gives 100, and
+            // This is a long, like the one used in Compress. For example, fp = 2 gives 100, and
             // 1234 is read back as 12.34. Rounding to fp digits removes division noise.
-            int multiplier = 1;
+            long multiplier = 1;
             for (int i = 0; i < fixedPoint; ++i)
             {
                 multiplier *= 10;
             }
 
-            doubles = ints.Select(l => Math.Round((double) l / multiplier, fixedPoint));
+            doubles = ints.Select(l => Math.Round((double) l / multiplier, Math.Min((int) fixedPoint, 15)));
             if (!returnDoubles)
             {
                 return (IList<T>) (object) doubles.Select(d => (float) d).ToList();
