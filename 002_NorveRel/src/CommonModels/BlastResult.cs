@@ -22,7 +22,7 @@ namespace NorveRel.CommonModels
         /// These constants must match the property names exactly, because binding looks columns up
         /// by name. Renaming a property without updating its constant breaks that lookup.
         /// </summary>
-        public const string IDENTITY = "IdentityPct";
+        public const string IDENTITY = "Identity";
         public const string QUERY_NAME = "QueryName";
         public const string QUERY_LENGTH_AS_STRING = "QueryLengthAsString";
         public const string ANNOT_ID = "AnnotId";
