@@ -69,13 +69,17 @@ namespace NorveRel.CommonModels
                 return true;
             }
 
-            // The type check guards the typed Equals, which dereferences other without a null
-            // check.
+            // The type check guards the typed Equals.
             return obj is DnaLibrary && Equals((DnaLibrary)obj);
         }
 
         public bool Equals(DnaLibrary other)
         {
+            if (ReferenceEquals(other, null))
+            {
+                return false;
+            }
+
             // Calling the static object.Equals makes each comparison null-tolerant for reference
             // fields.
             return Equals(DnaLibraryId, other.DnaLibraryId) &&
