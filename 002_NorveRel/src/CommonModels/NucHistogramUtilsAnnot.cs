@@ -46,12 +46,12 @@ namespace NorveRel.CommonModels
             var compressor = new NucHistogramCompressor();
             using (var memStream = new MemoryStream(bytes))
             {
-                int binSize;
+                int binSize, binSizeMinus;
                 var hist = compressor.Decompress(memStream, out binSize);
-                // Each strand records its own bin size, so the later value overwrites the earlier
-                // one. If the minus strand is empty, its zero count sets binSize to 0.
-                var histMinus = compressor.Decompress(memStream, out binSize);
-                return new AnnotHistogram { BinSize = binSize, HistogramPlus = hist, HistogramMinus = histMinus };
+                // Each strand records its own bin size; an empty strand records 0, so the plus
+                // strand's value is kept unless it is 0.
+                var histMinus = compressor.Decompress(memStream, out binSizeMinus);
+                return new AnnotHistogram { BinSize = binSize > 0 ? binSize : binSizeMinus, HistogramPlus = hist, HistogramMinus = histMinus };
             }
         }
     }
