@@ -85,10 +85,11 @@ namespace NorveRel.Config {
         /// </summary>
         internal InformedResource EnableResource(string name, bool enabled)
         {
+            InformedResource res;
+            IList<GatedResource> resourcesToSignal;
+
             lock (this)
             {
-                InformedResource res;
-
                 if (Resources.TryGetValue(name, out res))
                 {
                     if (res.Enabled != enabled)
@@ -99,9 +100,11 @@ namespace NorveRel.Config {
 
                 // With an unknown name res is null and the rebuild dereferences it, so callers
                 // pass only names already added.
-                RebuildFastResources(res);
-                return res;
+                resourcesToSignal = RebuildFastResources(res);
             }
+
+            SignalResources(resourcesToSignal);
+            return res;
         }
 
         /// <summary>
@@ -186,6 +189,7 @@ namespace NorveRel.Config {
             // consistent snapshot.
             var updatedResources = new ArrayListDictionary<Type, GatedResource>(originalResources);
             var resourceType = newResource.Resource.GetType();
+            var writableOnly = ReferenceEquals(originalResources, FastWritableResources);
 
             GatedResource updatedResource;
             var updateAllResourceOfType = true;
@@ -212,7 +216,7 @@ namespace NorveRel.Config {
                 // none is online, e.g. latencies 40 and 15 pick the 15 ms one.
                 foreach (var available in Resources.Values)
                 {
-                    if (available.Resource.GetType() != resourceType || !available.Enabled)
+                    if (available.Resource.GetType() != resourceType || !available.Enabled || (writableOnly && available.Resource.ReadOnly))
                     {
                         continue;
                     }
