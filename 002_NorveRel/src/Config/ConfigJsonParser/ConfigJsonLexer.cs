@@ -221,7 +221,7 @@ namespace NorveRel.Config.ConfigJsonParser
             if ((currentChar == '.'))
             {
                 currentToken = ConfigJsonToken.Double;
-                isNewDouble = true;
+                isNewDouble = false;
                 currentValue.Append(currentChar);
                 Advance();
                 return null;
@@ -337,9 +337,9 @@ namespace NorveRel.Config.ConfigJsonParser
             }
             else
             {
-                // Once the whole word is read, only a separator, a newline or a comment
-                // (optionally after whitespace) ends the Boolean. Any other character makes it a
-                // String.
+                // Once the whole word is read, a separator, a newline or a comment (optionally
+                // after whitespace) ends the Boolean. Other whitespace is skipped, and any other
+                // character makes it a String.
                 if (IsCurrentCharTokenSeparatorOrNewline())
                 {
                     return NextToken();
@@ -350,7 +350,14 @@ namespace NorveRel.Config.ConfigJsonParser
                     return NextToken();
                 }
 
+                if (CheckWhiteSpace())
+                {
+                    Advance();
+                    return null;
+                }
+
                 currentToken = ConfigJsonToken.String;
+                AppendSkippedWhiteSpace();
                 currentValue.Append(currentChar);
                 Advance();
                 return null;
@@ -375,6 +382,10 @@ namespace NorveRel.Config.ConfigJsonParser
             // for the next token.
             if (currentChar == ListStart || currentChar == ListEnd || currentChar == ListSeparator || currentChar == CloseObject ||
                 currentChar == OpenObject || currentChar == ValueSeparator || currentChar == '\r' || currentChar == '\n' )
+            {
+                return NextToken();
+            }
+            else if (CheckComment(char.IsWhiteSpace(currentChar)))
             {
                 return NextToken();
             }
@@ -528,7 +539,10 @@ namespace NorveRel.Config.ConfigJsonParser
                 if (commentStatus.IsMultiLine)
                 {
                     if (CheckCommentSyntax(MultiLineComment.CommentEnd))
+                    {
                         commentStatus = new CommentStatus(false, false);
+                        continue;
+                    }
                 }
                 else if (foundNewLine)
                     commentStatus = new CommentStatus(false, false);
