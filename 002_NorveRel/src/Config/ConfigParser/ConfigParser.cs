@@ -228,7 +228,7 @@ namespace NorveRel.Config.ConfigParser
 
                 var messages = new List<FileParseMessage>();
                 object instance = CreateInstance(instanceType);
-                PropertyBag propertyBag = ResolvePropertyBag(expectedType, instance);
+                PropertyBag propertyBag = ResolvePropertyBag(instanceType, instance);
 
                 foreach (KeyValuePair<string, Cons.IConfigJsonValue> kvp in obj)
                 {
@@ -264,6 +264,7 @@ namespace NorveRel.Config.ConfigParser
                         return new ConfigJsonResult(null, messages, true);
                     }
 
+                    propertyBag.Object = instance;
                     propertyBag.Set(kvp.Key, child.Value);
                 }
 
@@ -399,7 +400,7 @@ namespace NorveRel.Config.ConfigParser
 
             Type dict = genericIDictionaryType.MakeGenericType(types);
 
-            return dict == type;
+            return dict == type || genericDictionaryType.MakeGenericType(types) == type;
         }
 
         protected static ConfigJsonResult ResolveLiteral(Cons.ConfigJsonLiteral literal, Type expectedType)
