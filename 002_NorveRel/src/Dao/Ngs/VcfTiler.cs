@@ -1039,7 +1039,10 @@ public IList<string> AllSampleNames => AllSampleIndexes.Keys.Select(s => s.ToStr
 			foreach (var sampleNo in AllSampleIndexes.Values.ToList())
 			{
 				snpsInTileBySample[chromOrderNo][sampleNo] = new Dictionary<uint, int>();
-				snpsInSample[sampleNo] = 0;
+				if (!snpsInSample.ContainsKey(sampleNo))
+				{
+					snpsInSample[sampleNo] = 0;
+				}
 			}
 
 			foreach (var tileNVcf in snpsFromVcf[chromOrderNo])
@@ -1076,6 +1079,7 @@ public IList<string> AllSampleNames => AllSampleIndexes.Keys.Select(s => s.ToStr
 			// Tile files are still raw at this point, so reading must not decompress them until
 			// compression is switched back on.
 			fileManager.UseCompression = false;
+			snpsInSample.Clear();
 			foreach (int chromOrderNo in ChromOrderNos.Values)
 			{
 				foreach (KeyValuePair<uint, int> tileNVcf in snpsFromVcf[chromOrderNo])
@@ -1539,6 +1543,7 @@ public IList<string> AllSampleNames => AllSampleIndexes.Keys.Select(s => s.ToStr
 						{
 							first |= 1 << 6;
 							files[sampleNo].Write(first);
+							files[sampleNo].Write(alleles[0]);
 						}
 						else
 						{
@@ -1784,12 +1789,19 @@ public IList<string> AllSampleNames => AllSampleIndexes.Keys.Select(s => s.ToStr
 						{
 							first |= 1 << 6;
 							files[sampleNo].Write(first);
+							files[sampleNo].Write(alleles[0]);
 						}
 						else
 						{
 							files[sampleNo].Write(first);
 							files[sampleNo].Write(alleles[0]);
 						}
+					}
+					else
+					{
+						// Triploid and above four alleles cannot be encoded and stop the parse.
+						string haploidOrDiploid = "number of alleles=" + (alleleNo + 1);
+						throw new QualaraException($"Contig:{GetChromName(chromOrderNo)}. Position:{pos + 1}. Don't know how to handle {(alleleNo == 2 ? "triploids" : haploidOrDiploid)}");
 					}
 					lineSnps++;
 					}
@@ -2397,14 +2409,31 @@ public IList<string> AllSampleNames => AllSampleIndexes.Keys.Select(s => s.ToStr
 		                    byte lefta2;
 		                    byte righta2;
 
-		                    // Whole-byte records are read as four allele bytes here, while the
-		                    // encoder writes one, two or four.
+		                    // Whole-byte records hold one, two or four allele bytes, depending
+		                    // on the ploidy bits.
 		                    if ((first & BIT_WHOLEBYTE) == BIT_WHOLEBYTE)
 		                    {
-		                        lefta = decompressed[ic++];
-		                        righta = decompressed[ic++];
-		                        lefta2 = decompressed[ic++];
-		                        righta2 = decompressed[ic++];
+		                        if ((first & (BIT_DIPLOID | BIT_HAPLOID)) == BIT_TETRAPLOID)
+		                        {
+		                            lefta = decompressed[ic++];
+		                            righta = decompressed[ic++];
+		                            lefta2 = decompressed[ic++];
+		                            righta2 = decompressed[ic++];
+		                        }
+		                        else if ((first & (BIT_DIPLOID | BIT_HAPLOID)) == BIT_DIPLOID)
+		                        {
+		                            lefta = decompressed[ic++];
+		                            righta = decompressed[ic++];
+		                            lefta2 = 0;
+		                            righta2 = 0;
+		                        }
+		                        else // haploid
+		                        {
+		                            lefta = 0;
+		                            righta = decompressed[ic++];
+		                            lefta2 = 0;
+		                            righta2 = 0;
+		                        }
 		                    }
 		                    else
 		                    {
@@ -2577,9 +2606,10 @@ public IList<string> AllSampleNames => AllSampleIndexes.Keys.Select(s => s.ToStr
 							System.Buffer.BlockCopy(decompressed, ic++, tmpbuf, offs++, 1);
 							if ((first & BIT_WHOLEBYTE) == BIT_WHOLEBYTE)
 							{
-								System.Buffer.BlockCopy(decompressed, ic, tmpbuf, offs, 4);
-								ic += 4;
-								offs +=4;
+								int nBytes = (first & (BIT_DIPLOID | BIT_HAPLOID)) == BIT_TETRAPLOID ? 4 : (first & (BIT_DIPLOID | BIT_HAPLOID)) == BIT_DIPLOID ? 2 : 1;
+								System.Buffer.BlockCopy(decompressed, ic, tmpbuf, offs, nBytes);
+								ic += nBytes;
+								offs += nBytes;
 							}
 							else
 							{
@@ -3258,13 +3288,14 @@ public IList<string> AllSampleNames => AllSampleIndexes.Keys.Select(s => s.ToStr
 			if (flags == 0) {
 				return false;
 			}
-			// With 0x40 set, the four indices are stored as whole bytes. Otherwise they are packed
-			// two per byte, for example 0x12 gives ind0 = 1 and ind1 = 2.
+			// With 0x40 set, the indices are stored as whole bytes: four, two or one (ind1) by
+			// ploidy. Otherwise they are packed two per byte, for example 0x12 gives ind0 = 1 and
+			// ind1 = 2.
 			if ((flags & 0x40) == 0x40) {
-				ind0 = (byte)rawBytes[fpos++];
+				ind0 = (flags & 0x30) == 0x10 ? (byte)0 : (byte)rawBytes[fpos++];
 				ind1 = (byte)rawBytes[fpos++];
-				ind2 = (byte)rawBytes[fpos++];
-				ind3 = (byte)rawBytes[fpos++];
+				ind2 = (flags & 0x30) == 0x30 ? (byte)rawBytes[fpos++] : (byte)0;
+				ind3 = (flags & 0x30) == 0x30 ? (byte)rawBytes[fpos++] : (byte)0;
 			} else {
 				var val = (byte)rawBytes[fpos++];
 				ind1 = ((byte)(val & 0xF));
