@@ -217,9 +217,9 @@ namespace NorveRel.DataParsers
               }
             }
 
-            // This ends the whole enumeration after the first block with a known map, so later
-            // blocks are never read in this mode.
-            yield break;
+            // Move on to the next block; the parent-based processing below is not used in this
+            // mode.
+            continue;
           }
 
           IEnumerable<GffItem> parentItems;
