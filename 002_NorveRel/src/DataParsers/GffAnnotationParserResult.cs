@@ -105,7 +105,7 @@ namespace NorveRel.DataParsers
                         // with phase Second or Third means the start codon is cut off; CdsMin
                         // moves forward by 1 or 2 to the first full codon and the 5' end is
                         // flagged as truncated.
-                        var firstCdsItem = cdsList.FirstOrDefault();
+                        var firstCdsItem = filteredCdsList.FirstOrDefault();
                         switch (firstCdsItem?.Phase)
                         {
                         case FrameMode.Offset1:
@@ -123,7 +123,7 @@ namespace NorveRel.DataParsers
                         // Minus-strand genes are read from the highest coordinate down, so the
                         // truncation is taken from the last CDS item and CdsMax is moved back
                         // instead.
-                        var lastCdsItem = cdsList.LastOrDefault();
+                        var lastCdsItem = filteredCdsList.LastOrDefault();
                         switch (lastCdsItem?.Phase)
                         {
                         case FrameMode.Offset1:
@@ -223,7 +223,7 @@ namespace NorveRel.DataParsers
                         {
                         case AbuttingExonsType.Error:
                             WarnError(gffItem, isCdsList, $"(items overlap or contact (abut)) in line[{gffItem.LineIndexAttr}] and line[{previousGffItem.LineIndexAttr}]");
-                            break;
+                            continue;
                         case AbuttingExonsType.Merge:
                             ExpandExonByGffItem(previousGffItem, gffItem);
                             continue;
@@ -400,10 +400,8 @@ namespace NorveRel.DataParsers
                 i++;
                 j++;
             }
-            // ValidateExons returns a filtered list, but its result is not used here, so it only
-            // reports or throws.
-            ValidateExons(result);
-            return result;
+            // ValidateExons returns a filtered list, which is what is returned here.
+            return ValidateExons(result);
         }
 
         private void ExpandExonByGffItem(GffItem exon, GffItem gffItem)
