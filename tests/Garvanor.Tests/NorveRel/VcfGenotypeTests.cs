@@ -265,6 +265,42 @@ namespace Garvanor.Tests.NorveRel
             }
         }
 
+        /// <summary>
+        /// A call naming an ALT past the 15th is stored in whole bytes, a diploid's two and a
+        /// haploid's one; it reads back, and so do the calls after it in the sample's tile.
+        /// </summary>
+        [Fact]
+        public void ACallPastTheFifteenthAlt_ReadsBackWithTheCallsAfterIt()
+        {
+            var path = Path.Combine(Path.GetTempPath(), "many-alts-" + Guid.NewGuid().ToString("N") + ".vcf");
+            File.WriteAllText(path, string.Join("\n", File.ReadLines(VcfPath).Take(2)) +
+                "\n#CHROM\tPOS\tID\tREF\tALT\tQUAL\tFILTER\tINFO\tFORMAT\tS1\tS2" +
+                "\nchr1\t100\t.\tA\tC,G,T,AC,AG,AT,ACC,ACG,ACT,AGC,AGG,AGT,ATC,ATG,ATT,ACCC\t50\tPASS\t.\tGT\t0/16\t16" +
+                "\nchr1\t200\t.\tC\tT\t50\tPASS\t.\tGT\t0/1\t1\n");
+            try
+            {
+                Tile(path, out _);
+                var tiler = new VcfTiler(VcfFileDao.VcfRootDir);
+                Assert.True(tiler.ReadIndexFiles(path, true));
+                int chromNo = tiler.GetChromOrderNo("chr1");
+                Dictionary<int, SnpModel> Read(string sample) => tiler.AllSampleTileNos[chromNo]
+                    .Select(tileNo => new SnpTile(tiler.ReadHeadBlockToMemory(chromNo, tileNo, false),
+                        tiler.ReadTileBlockToMemory(chromNo, tiler.GetSampleOrderNo(sample), tileNo, false, TileBlockType.Snp), false))
+                    .SelectMany(t => t.DecodeAsStream()).ToDictionary(s => s.Pos);
+
+                var s1 = Read("S1");
+                Assert.True(s1[99].IsIndel);
+                Assert.Equal("ct", new string(s1[199].VariablesChar));
+                var s2 = Read("S2");
+                Assert.True(s2[99].IsIndel);
+                Assert.Equal("tt", new string(s2[199].VariablesChar));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
         [Fact]
         public void NotAVcfFile_OrNoSampleColumns_IsRejected()
         {
