@@ -40,6 +40,17 @@ namespace Garvanor.Tests.NorveRel
         }
 
         [Fact]
+        public void CommentsAfterValues_EndThemAndKeepWhatFollows()
+        {
+            var result = CreateParser().Parse("{\"a\": 1 /* one */, \"b\": null // none\n}");
+
+            Assert.False(result.IsError);
+            var root = Assert.IsType<ConfigJsonObject>(result.Result);
+            Assert.Equal(1, ((ConfigJsonLiteral) root["a"]).IntValue);
+            Assert.IsType<ConfigJsonNull>(root["b"]);
+        }
+
+        [Fact]
         public void MissingColon_IsReportedAtTheTokenWithWhatWasExpected()
         {
             var result = CreateParser().Parse("{\n  \"a\" 1\n}");
