@@ -92,6 +92,18 @@ namespace Garvanor.Tests.NorveRel
             Assert.Equal(EvvoLia.Sequence.Dna.Complement(GenomeSequence(1L).Substring(1999, 1201)), gene.UnsplicedSequence.UnsplicedDna.ToString().ToUpperInvariant());
         }
 
+        [Fact]
+        public void GeneDetailsListTheGenesTracksBesideItsSequence()
+        {
+            // AtGH1 on the Genes track of chr1; the track names and the sequence share one connection
+            var gene = new QualaraDbAnnotDao { QualaraDbFactory = factory }.LoadAnnotProperties(
+                LoadAnnotOptions.Exons | LoadAnnotOptions.AnnotTrackNames | LoadAnnotOptions.UnsplicedSequence | LoadAnnotOptions.UnsplicedSequenceDna,
+                LoadAnnotOptions.None, new NumId(1L));
+
+            Assert.Equal(new[] { "Genes" }, gene.AnnotTrackNames);
+            Assert.Equal(GenomeSequence(1L).Substring(499, 901), gene.UnsplicedSequence.UnsplicedDna.ToString().ToUpperInvariant());
+        }
+
         /// <summary>BrGH1's related marker At_ssr_201 is placed where its mappings are (4100..4124, 4000..4024).</summary>
         [Fact]
         public void RelatedMarkersOfAGeneShowTheirMappedPositions()
