@@ -26,9 +26,9 @@ namespace Garvanor.Tests.Qualara
             }
         }
 
-        static Box NewBox(string text)
+        static Box NewBox(string text, bool wordWrap = false)
         {
-            var box = new Box { WordWrap = false, Size = new Size(400, 300) };
+            var box = new Box { WordWrap = wordWrap, Size = new Size(400, 300) };
             box.CreateControl();
             box.SetText(text);
             box.Core.Refresh();
@@ -97,6 +97,19 @@ namespace Garvanor.Tests.Qualara
 
                 Assert.Equal(string.Join(Environment.NewLine, "CGTT", "AC", "GG"), Clipboard.GetText());
                 Assert.Contains(@"{\cf1\b CG}TT\line", (string)Clipboard.GetData(DataFormats.Rtf));
+            }
+        }
+
+        [Fact]
+        public void AWrappedLongTextWithLineFeedsKeepsTheLastCharacterOfEachLine()
+        {
+            // Past five million characters wrapped lines are counted from the text itself.
+            var text = new System.Text.StringBuilder().Insert(0, "ACGTT\n", 1000000).Append("GG").ToString();
+            using (var box = NewBox(text, true))
+            {
+                var lines = box.Core.TextLines;
+                Assert.Equal("ACGTT", lines.GetLineText(lines.GetLineInfoInCurrentView(0)));
+                Assert.Equal("ACGTT", lines.GetLineText(lines.GetLineInfoInCurrentView(1)));
             }
         }
 
