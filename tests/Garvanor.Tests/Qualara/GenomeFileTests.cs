@@ -49,6 +49,30 @@ namespace Garvanor.Tests.Qualara
         }
 
         [Fact]
+        public void GffBlankLinesAreSkippedNotTakenForTheEndOfTheFile()
+        {
+            const string gff =
+                "##gff-version 3\n" +
+                "\n" +
+                "chr1\tsrc\tmRNA\t100\t400\t.\t+\t.\tID=m1\n" +
+                "chr1\tsrc\texon\t100\t400\t.\t+\t.\tParent=m1\n" +
+                "\n" +
+                "chr2\tsrc\tmRNA\t10\t20\t.\t-\t.\tID=m2\n" +
+                "chr2\tsrc\texon\t10\t20\t.\t-\t.\tParent=m2\n";
+            foreach (var ordered in new[] { true, false })
+            {
+                var annot = new GenomeAnnot();
+                var parser = new GffParser(Text(gff), annot, GffParser.Strategy.Gff3) { ParseOrderedGene = ordered };
+
+                Assert.True(annot.ReadNextRecord(parser));
+                Assert.Equal("chr1", annot.Accession);
+                Assert.True(annot.ReadNextRecord(parser));
+                Assert.Equal("chr2", annot.Accession);
+                Assert.False(annot.ReadNextRecord(parser));
+            }
+        }
+
+        [Fact]
         public void GffLineKeepsItsColumnsAndSplitsAndDecodesItsAttributes()
         {
             var item = GffItem.CreateGffFromLine(new ByteString("chr7\tsrc\texon\t5\t9\t.\t-\t2\tID=x%3By;Parent=a,b;Note=\"q\""));
