@@ -181,6 +181,20 @@ namespace Garvanor.Tests.NorveRel
             });
         }
 
+        /// <summary>A map set whose name holds an apostrophe is found by that name on the Map Set tab.</summary>
+        [Fact]
+        public void AMapSetIsFoundByANameHoldingAnApostrophe()
+        {
+            CrsDbSearchDao.SearchHandlers = null;
+            var dao = new CrsDbSearchDao { QualaraDbFactory = factory };
+            WithAMapSet(9930, "'Physical', 'AP-1', 'Darwin''s genome', 1, 'bp', 1, 1", "'ap1', 1, 1, 100", () =>
+            {
+                var result = dao.ExecuteSearch(new SearchQuery { Subject = SearchSubject.MAPSET, Topic = SearchTopic.KEYWORD, KeywordsArray = new[] { "Darwin's genome" }, Keywords = "Darwin's genome" });
+                Assert.True(result.Success, result.Message + result.ErrorDetails?.FullMessage);
+                Assert.Equal(new[] { 9930L }, result.Hits.Cast<SearchHit>().Select(h => h.MapSetId.Value.Value).Distinct().ToArray());
+            });
+        }
+
         /// <summary>
         /// The steps run with a map set and its one map made for them, both with the id given (the
         /// map set's type..is_active and the map's name..end_pos as SQL values); the rows are deleted after.
