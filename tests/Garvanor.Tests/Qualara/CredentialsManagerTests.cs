@@ -1,6 +1,8 @@
+using System;
 using System.Configuration;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Qualara.Config;
 using Qualara.Db.Factory;
 using Xunit;
@@ -71,6 +73,19 @@ namespace Garvanor.Tests.Qualara
                 Assert.True(factory.CanOpenConnection());
             using (var factory = new ConcurrentDbFactory((string) null, 1, "MySql.Data.MySqlClient"))
                 Assert.False(factory.CanOpenConnection());
+        }
+
+        [Fact]
+        public void AFailedOpenGivesItsPoolLeaseBack()
+        {
+            // a database that refuses the connection, and a pool of one
+            using (var factory = new ConcurrentDbFactory("Server=localhost;Port=1;Database=garvanor;Uid=garvanor;Pwd=garvanor", 1, "MySql.Data.MySqlClient"))
+            {
+                Assert.ThrowsAny<Exception>(() => factory.OpenConnection());
+                // the second open fails the same way instead of waiting for the one lease for ever
+                var second = Task.Run(() => Assert.ThrowsAny<Exception>(() => factory.OpenConnection()));
+                Assert.True(second.Wait(TimeSpan.FromSeconds(10)));
+            }
         }
     }
 }
