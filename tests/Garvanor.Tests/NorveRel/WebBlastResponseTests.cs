@@ -88,5 +88,19 @@ namespace Garvanor.Tests.NorveRel
             var data = BlastUtils.PartitionRealTimeBlast(BlastUtils.ParseBlastResponseString(report), null, out _, out _);
             Assert.Null(Assert.Single(data.AllResults).Frame);
         }
+
+        /// <summary>A BLASTP hit's alignment, as its results show it, numbers the subject's residues one by one.</summary>
+        [Fact]
+        public void AProteinSearchsAlignmentNumbersTheSubjectsResidues()
+        {
+            const string report = "BLASTP 2.12.0+\n\n\nDatabase: AT_GENES\n           2 sequences; 84 total letters\n\n\n" +
+                "Query= AtCO2\n\nLength=12\n\n>4\nLength=48\n\n" +
+                " Score = 25.0 bits (53),  Expect = 1e-05, Method: Compositional matrix adjust.\n" +
+                " Identities = 12/12 (100%), Positives = 12/12 (100%), Gaps = 0/12 (0%)\n\n" +
+                "Query  1   DLCTRGGEDLEK  12\n            DLCTRGGEDLEK\nSbjct  21  DLCTRGGEDLEK  32\n\n\n";
+            var data = BlastUtils.PartitionRealTimeBlast(BlastUtils.ParseBlastResponseString(report), null, out _, out _);
+            var alignment = ((global::NorveRel.Plate.BlastHsp)Assert.Single(data.AllResults).HspBase).Alignment;
+            Assert.Contains("DLCTRGGEDLEK  32", alignment);
+        }
     }
 }
