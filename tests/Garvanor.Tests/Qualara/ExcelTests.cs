@@ -22,9 +22,10 @@ namespace Garvanor.Tests.Qualara
         }
 
         /// <summary>
-        /// Sheet "Markers": a header row of "Name", a blank and "Name" again, then ("m1", 12, "a") and ("m2", 340, "b").
+        /// Sheet "Markers": a header row of "Name", a blank and "Name" again, then ("m1", 12, "a") and ("m2", 340, "b"),
+        /// from column firstCol on.
         /// </summary>
-        static string WriteXlsx()
+        static string WriteXlsx(int firstCol = 0)
         {
             var path = TempFile(".xlsx");
             var book = new XSSFWorkbook();
@@ -35,8 +36,8 @@ namespace Garvanor.Tests.Qualara
                 var row = sheet.CreateRow(r);
                 for (int c = 0; c < rows[r].Length; c++)
                 {
-                    if (rows[r][c] is string s) row.CreateCell(c).SetCellValue(s);
-                    else if (rows[r][c] is double d) row.CreateCell(c).SetCellValue(d);
+                    if (rows[r][c] is string s) row.CreateCell(firstCol + c).SetCellValue(s);
+                    else if (rows[r][c] is double d) row.CreateCell(firstCol + c).SetCellValue(d);
                 }
             }
             using (var file = File.Create(path))
@@ -63,6 +64,22 @@ namespace Garvanor.Tests.Qualara
                 var table = new QualaraExcel(path).GetData();
                 Assert.Equal(new[] { "Name", "Column001", "Name002" }, Columns(table));
                 Assert.Equal(new[] { new[] { "m1", "12", "a" }, new[] { "m2", "340", "b" } }, Cells(table));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
+        public void XlsxWhoseCellsStartInTheSecondColumnKeepsTheFirstColumnEmpty()
+        {
+            var path = WriteXlsx(1);
+            try
+            {
+                var table = new QualaraExcel(path).GetData();
+                Assert.Equal(new[] { "Column000", "Name", "Column002", "Name003" }, Columns(table));
+                Assert.Equal(new[] { new[] { null, "m1", "12", "a" }, new[] { null, "m2", "340", "b" } }, Cells(table));
             }
             finally
             {
