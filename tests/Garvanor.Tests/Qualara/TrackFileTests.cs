@@ -60,5 +60,22 @@ namespace Garvanor.Tests.Qualara
                     items.Select(i => $"{i.MapName}:{i.Start}-{i.End}={i.Value.ToString(System.Globalization.CultureInfo.InvariantCulture)}"));
             }
         }
+
+        [Fact]
+        public void AWhitespaceOnlyLineAmongFourColumnLinesIsSkipped()
+        {
+            const string wig =
+                "chr1 0 10 1.5\n" +
+                " \t \n" +
+                "chr1 10 20 2\n" +
+                "\n";
+            using (var reader = new WigReader(Utf8(wig)))
+            {
+                var items = reader.Read().SelectMany(section => section.ToList()).ToList();
+
+                Assert.Equal(new[] { "chr1:1-11=1.5", "chr1:11-21=2" },
+                    items.Select(i => $"{i.MapName}:{i.Start}-{i.End}={i.Value.ToString(System.Globalization.CultureInfo.InvariantCulture)}"));
+            }
+        }
     }
 }
