@@ -146,5 +146,35 @@ namespace Garvanor.Tests.Qualara
             Assert.Equal(30, annot.DnaSeq.Length);
             Assert.Equal("acgtacgtacgtacgtacgtacgtacgtac", annot.DnaSeq.ToString());
         }
+
+        [Fact]
+        public void GenBankRecordWithoutSequenceLeavesTheNextRecordItsOwn()
+        {
+            const string gb =
+                "LOCUS       AB000001                  30 bp    DNA     linear   PLN 15-JAN-2001\n" +
+                "ACCESSION   AB000001\n" +
+                "FEATURES             Location/Qualifiers\n" +
+                "     CDS             3..8\n" +
+                "                     /gene=\"abc\"\n" +
+                "//\n" +
+                "LOCUS       AB000002                  10 bp    DNA     linear   PLN 15-JAN-2001\n" +
+                "ACCESSION   AB000002\n" +
+                "FEATURES             Location/Qualifiers\n" +
+                "     CDS             2..9\n" +
+                "                     /gene=\"def\"\n" +
+                "ORIGIN\n" +
+                "        1 ggggcccctt\n" +
+                "//\n";
+            var annot = new GenomeAnnot();
+            var parser = new GbParser(Text(gb), annot);
+
+            Assert.True(annot.ReadNextRecord(parser));
+            Assert.Equal("AB000001", annot.Accession);
+            Assert.Equal(0, annot.DnaSeq?.Length ?? 0);
+            Assert.True(annot.ReadNextRecord(parser));
+            Assert.Equal("AB000002", annot.Accession);
+            Assert.Equal("def", annot.GeneList.Single().Qualifiers["gene"]);
+            Assert.Equal("ggggcccctt", annot.DnaSeq.ToString());
+        }
     }
 }
