@@ -76,16 +76,22 @@ namespace Garvanor.Tests.NorveRel
             Assert.Equal(2, data.AllResults.Count);
         }
 
+        /// <summary>A BLASTP report of AtCO2 (12 residues) against subject 4 with one HSP of the given alignment rows, partitioned.</summary>
+        private static RealTimeBlastData AtCO2sBlastpHit(string alignment)
+        {
+            string report = "BLASTP 2.12.0+\n\n\nDatabase: AT_GENES\n           2 sequences; 84 total letters\n\n\n" +
+                "Query= AtCO2\n\nLength=12\n\n>4\nLength=48\n\n" +
+                " Score = 25.0 bits (53),  Expect = 1e-05, Method: Compositional matrix adjust.\n" +
+                " Identities = 12/12 (100%), Positives = 12/12 (100%), Gaps = 0/12 (0%)\n\n" +
+                alignment + "\n\n";
+            return BlastUtils.PartitionRealTimeBlast(BlastUtils.ParseBlastResponseString(report), null, out _, out _);
+        }
+
         /// <summary>A BLASTP report has no frame line: its HSPs show no frame, as BLAST shows none.</summary>
         [Fact]
         public void AProteinSearchsHspsHaveNoFrame()
         {
-            const string report = "BLASTP 2.12.0+\n\n\nDatabase: AT_GENES\n           2 sequences; 84 total letters\n\n\n" +
-                "Query= AtCO2\n\nLength=12\n\n>4\nLength=48\n\n" +
-                " Score = 25.0 bits (53),  Expect = 1e-05, Method: Compositional matrix adjust.\n" +
-                " Identities = 12/12 (100%), Positives = 12/12 (100%), Gaps = 0/12 (0%)\n\n" +
-                "Query  1  DLCTRGGEDLEK  12\n           DLCTRGGEDLEK\nSbjct  1  DLCTRGGEDLEK  12\n\n\n";
-            var data = BlastUtils.PartitionRealTimeBlast(BlastUtils.ParseBlastResponseString(report), null, out _, out _);
+            var data = AtCO2sBlastpHit("Query  1  DLCTRGGEDLEK  12\n           DLCTRGGEDLEK\nSbjct  1  DLCTRGGEDLEK  12\n");
             Assert.Null(Assert.Single(data.AllResults).Frame);
         }
 
@@ -93,12 +99,7 @@ namespace Garvanor.Tests.NorveRel
         [Fact]
         public void AProteinSearchsAlignmentNumbersTheSubjectsResidues()
         {
-            const string report = "BLASTP 2.12.0+\n\n\nDatabase: AT_GENES\n           2 sequences; 84 total letters\n\n\n" +
-                "Query= AtCO2\n\nLength=12\n\n>4\nLength=48\n\n" +
-                " Score = 25.0 bits (53),  Expect = 1e-05, Method: Compositional matrix adjust.\n" +
-                " Identities = 12/12 (100%), Positives = 12/12 (100%), Gaps = 0/12 (0%)\n\n" +
-                "Query  1   DLCTRGGEDLEK  12\n            DLCTRGGEDLEK\nSbjct  21  DLCTRGGEDLEK  32\n\n\n";
-            var data = BlastUtils.PartitionRealTimeBlast(BlastUtils.ParseBlastResponseString(report), null, out _, out _);
+            var data = AtCO2sBlastpHit("Query  1   DLCTRGGEDLEK  12\n            DLCTRGGEDLEK\nSbjct  21  DLCTRGGEDLEK  32\n");
             var alignment = ((global::NorveRel.Plate.BlastHsp)Assert.Single(data.AllResults).HspBase).Alignment;
             Assert.Contains("DLCTRGGEDLEK  32", alignment);
         }

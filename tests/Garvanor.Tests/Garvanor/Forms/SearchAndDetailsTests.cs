@@ -796,9 +796,8 @@ namespace Garvanor.Tests.Garvanor.Forms
             Assert.NotNull(track.CreateBalloon(at.Location));
         }
 
-        /// <summary>A click on a gene on the stage opens its details, whose spliced sequence loads.</summary>
-        [Fact]
-        public void AGeneOnTheStageOpensItsDetailsWithItsSequence()
+        /// <summary>Opens the details of AtGH1, chr1's first gene, by a click on it on the stage.</summary>
+        private static AnnotDetailsForm AtGH1sDetailsFromTheStage()
         {
             var genes = Show(1).GetTracks().Single(t => t.Model?.Name == "Genes");
             // the track builds its genes once their data has come
@@ -806,6 +805,14 @@ namespace Garvanor.Tests.Garvanor.Forms
             ClickOn(Field<AnnotElement[]>(genes, "annotElements").First());
             AnnotDetailsForm details = null;
             WaitFor(() => (details = Application.OpenForms.OfType<AnnotDetailsForm>().FirstOrDefault()) != null && Text(details, "textBoxGeneName") == "AtGH1");
+            return details;
+        }
+
+        /// <summary>A click on a gene on the stage opens its details, whose spliced sequence loads.</summary>
+        [Fact]
+        public void AGeneOnTheStageOpensItsDetailsWithItsSequence()
+        {
+            var details = AtGH1sDetailsFromTheStage();
             Field<XtraTabControl>(details, "tabControlTop").SelectedTabPage = Field<XtraTabPage>(details, "xtraTabPageSpliced");
             var spliced = Field<global::Qualara.GUI.HugeTextBox.HugeTextBox>(details, "hugeTextSplicedSequence");
             WaitFor(() => spliced.Core.GetText()?.StartsWith(">AtGH1") == true);
@@ -818,11 +825,7 @@ namespace Garvanor.Tests.Garvanor.Forms
         [Fact]
         public void TheGeneViewsBalloonNamesTheBaseUnderTheMouseOneBased()
         {
-            var genes = Show(1).GetTracks().Single(t => t.Model?.Name == "Genes");
-            WaitFor(() => Field<AnnotElement[]>(genes, "annotElements")?.Length > 0);
-            ClickOn(Field<AnnotElement[]>(genes, "annotElements").First());
-            AnnotDetailsForm details = null;
-            WaitFor(() => (details = Application.OpenForms.OfType<AnnotDetailsForm>().FirstOrDefault()) != null && Text(details, "textBoxGeneName") == "AtGH1");
+            var details = AtGH1sDetailsFromTheStage();
             Field<XtraTabControl>(details, "tabControlTop").SelectedTabPage = Field<XtraTabPage>(details, "xtraTabPageTranscriptView");
             var view = Field<TranscriptView>(details, "transcriptView");
             WaitFor(() => Field<bool>(view, "allCoordsComputed") && Field<IList>(view, "pseudoPxIntervals").Count > 0);
