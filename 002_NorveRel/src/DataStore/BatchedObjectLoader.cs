@@ -106,9 +106,18 @@ namespace NorveRel.DataStore
         /// </summary>
         private object load_Work(QueueKey arg, ITaskStatus status)
         {
+            try
+            {
             while (true)
             {
-                if (status.IsCancelled()) return false;
+                if (status.IsCancelled())
+                {
+                    lock (SyncRoot)
+                    {
+                        isRunning = false;
+                    }
+                    return false;
+                }
 
                 // A set, so keys asked for by several listeners are loaded once.
                 var pendingKeys = new HashSet<TKey>();
@@ -160,7 +169,8 @@ namespace NorveRel.DataStore
                     // The consumer may not need all the keys from this batch, keep just those we actually requested
                     var relevantItems = new List<KeyValuePair<TKey, TItem>>(results.Where(r => listener.Keys.Contains(r.Key)));
                     // Also wanted items can come from another batch, so keep them
-                    relevantItems.AddRange(workListener.LoadedItems);
+                    if (workListener.WaitForCompletion)
+                        relevantItems.AddRange(workListener.LoadedItems);
                     SyncContext.OnUiThread(() =>
                     {
                         listener.Handler(relevantItems);
@@ -184,6 +194,15 @@ namespace NorveRel.DataStore
                         node = next;
                     }
                 }
+            }
+            }
+            catch
+            {
+                lock (SyncRoot)
+                {
+                    isRunning = false;
+                }
+                throw;
             }
         }
 
