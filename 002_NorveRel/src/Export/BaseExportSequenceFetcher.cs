@@ -31,7 +31,7 @@ namespace NorveRel.Export
             if (fetchEnd > genomeDnaLength - 1) fetchEnd = genomeDnaLength - 1;
             // The check uses the end as requested, before clamping, so a request that runs past
             // the end of the genome always reloads the cache.
-            if (!new Interval(cachedStartPosition, cachedEndPosition).Intersection(requestInterval).Equals(requestInterval))
+            if (cachedSequence == null || !new Interval(cachedStartPosition, cachedEndPosition).Intersection(requestInterval).Equals(requestInterval))
             {
                 // reload the cache (using at least the minimum buffer size instead of just the requested length)
                 var bufferEnd = fetchStart + Math.Max(requestInterval.Length, MIN_BUFFER_SIZE);
