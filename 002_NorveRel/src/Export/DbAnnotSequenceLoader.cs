@@ -26,8 +26,8 @@ namespace NorveRel.Export {
 			if(currentGenomeDnaId == info.GenomeDnaId) {
 				return currentSequenceFetcher.FetchSequence(left, right);
 			}
-			currentGenomeDnaId = info.GenomeDnaId;
 			currentSequenceFetcher = GetSequenceFetcher(info);
+			currentGenomeDnaId = info.GenomeDnaId;
 			return currentSequenceFetcher.FetchSequence(left, right);
 			
 		}
@@ -38,7 +38,7 @@ namespace NorveRel.Export {
 			else { Enum.TryParse(info.StorageType, out type); }
 			var sInfo = new StorageInfo(type, info.StorageConfigValue);
 			
-			return new ExportSequenceFetcher(currentGenomeDnaId, info.GenomeDnaLength, SequenceStore.SequenceDaoFactory.GetStorageHandler(sInfo));
+			return new ExportSequenceFetcher(info.GenomeDnaId, info.GenomeDnaLength, SequenceStore.SequenceDaoFactory.GetStorageHandler(sInfo));
 		}
 	}
 }
