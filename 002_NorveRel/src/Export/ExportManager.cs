@@ -293,7 +293,7 @@ namespace NorveRel.Export
 
                 // Any existing file is deleted first. File.OpenWrite does not truncate, so without
                 // this a shorter export would leave old bytes at the end.
-                if (File.Exists(t.Preferences.ExportFileName)) File.Delete(t.Preferences.ExportFileName);
+                if (outputStream == null && File.Exists(t.Preferences.ExportFileName)) File.Delete(t.Preferences.ExportFileName);
 
                 // A caller-supplied stream belongs to the caller and is flushed but never closed.
                 // A stream this method opens is always disposed, even if writing throws.
@@ -747,7 +747,7 @@ namespace NorveRel.Export
             {
                 var task = tasks[i];
                 if (!predicate (task)) continue;
-                RemoveTask(tasks[i]);
+                tasks.RemoveAt(i);
                 cancelledTasks.Add(task);
                 Queue.CancelByArgs<ExportTask>(t => Equals(task, t));
             }
