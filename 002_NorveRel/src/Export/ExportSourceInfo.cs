@@ -150,9 +150,9 @@ namespace NorveRel.Export
 				switch (obj.SourceType)
 				{
 					case ExportSourceType.ID_LIST:
-						// Ordered hash while Matches compares lists by content; lists with the
-						// same elements in different order could hash differently.
-						hashCode = (hashCode * 397) ^ ((obj.IdentifierList == null) ? 0 : obj.IdentifierList.GetOrderedHashCode());
+						// Order-independent hash, since Matches compares lists by content
+						// regardless of element order.
+						hashCode = (hashCode * 397) ^ ((obj.IdentifierList == null) ? 0 : GetUnorderedHashCode(obj.IdentifierList));
 						break;
 					case ExportSourceType.MAP_SET:
 						hashCode = (hashCode * 397) ^ obj.MapSetId.GetHashCode();
@@ -166,6 +166,19 @@ namespace NorveRel.Export
 				}
 				return hashCode;
 			}
+		}
+		private static int GetUnorderedHashCode(IList<dynamic> list)
+		{
+			var seen = new HashSet<object>();
+			int hash = 0;
+			foreach (object item in list)
+			{
+				if (item != null && seen.Add(item))
+				{
+					hash = unchecked(hash + item.GetHashCode());
+				}
+			}
+			return hash;
 		}
 		/// <summary>
 		/// Throws InvalidOperationException on the first rule broken; an empty identifier list
