@@ -74,9 +74,8 @@ namespace NorveRel.Export {
 			unchecked {
 				var result = FileExtensions.GetUnorderedHashCode();
 				result = (result * 643) ^ SplitLines.GetHashCode ();
-				// Throws if Separator is null, which Validate reports as an error but does not
-				// prevent.
-				result = (result * 643) ^ Separator.GetHashCode ();
+				// A null Separator, which Validate accepts for a single header column, hashes as 0.
+				result = (result * 643) ^ (Separator != null ? Separator.GetHashCode() : 0);
 				result = (result * 643) ^ LineLength.GetHashCode ();
 				result = (result * 643) ^ (SequenceColumn != null ? SequenceColumn.GetHashCode() : 0);
 				result = (result * 643) ^ (HeaderColumns != null ? HeaderColumns.GetUnorderedHashCode() : 0);
