@@ -128,7 +128,8 @@ select {0}
 FROM gdna_annot ga
 INNER JOIN mk_map ON ga.genome_dna_id = mk_map.genome_dna_id 
 JOIN track USING(map_id, method)
-WHERE map_set_id = :mapSetId AND track_name= :trackName
+JOIN map_set ms on ms.map_set_id = mk_map.map_set_id
+WHERE mk_map.map_set_id = :mapSetId AND track_name= :trackName
 AND ga.is_active = 1 AND (ga.is_wrong is null or ga.is_wrong = 0)
 {1}", SqlColumnListString, sortClause).Trim();
                     } else {
