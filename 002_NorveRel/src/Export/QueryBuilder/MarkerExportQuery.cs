@@ -314,7 +314,7 @@ where marker_id in (:itemIds<list(numid)>)
             if (distinctNamesOnly)
             {
                 SelectClause = "distinct qual_name";
-                QualNameClause = string.Empty;
+                QualNameClause = "1 = 1 ";
                 SortClause = string.Empty;
             }
             else
