@@ -281,7 +281,7 @@ namespace NorveRel.Export
             // Columns are rebuilt from newColumnOrder without their Visible flags, so they take
             // the default of visible.
             this.columns.Clear();
-            this.columns.AddRange(newColumnOrder);
+            this.columns.AddRange(newColumnOrder.Select(c => new VisibleColumn(c)));
             this.rows.Clear();
             this.rows.AddRange(reorderedRows);
         }
@@ -294,7 +294,7 @@ namespace NorveRel.Export
 
         /// <summary>
         /// Null means all columns. Values are set to null through a wrapped row by column, using
-        /// the visible-column context.
+        /// the all-column context.
         /// </summary>
         public void ClearRowData(ICollection<IExportDataColumn> columnsToClear = null)
         {
@@ -323,7 +323,7 @@ namespace NorveRel.Export
                 return;
             }
 
-            var context = this.ExportContext;
+            var context = new ExportContext(available);
             foreach (var wrapped in this.rows.Select(context.WrapRow))
             {
                 foreach (var column in actualColumns)
@@ -454,13 +454,17 @@ namespace NorveRel.Export
                 Func<IIndexedRow, CompositeExportRowKey> getPk =
                     row => (CompositeExportRowKey)row[primaryKeyColumn];
 
-                // With no local rows every remote row is passed through as it is, without being
-                // mapped onto the merged column layout.
+                // With no local rows every remote row is copied onto the merged column layout.
                 if (!localIterator.MoveNext())
                 {
                     while (remoteIterator.MoveNext())
                     {
-                        yield return remoteIterator.Current.RowData;
+                        var mapped = context.CreateRow();
+                        foreach (var column in remoteColumns)
+                        {
+                            mapped[column] = remoteIterator.Current[column];
+                        }
+                        yield return mapped.RowData;
                     }
                     yield break;
                 }
@@ -481,6 +485,8 @@ namespace NorveRel.Export
                 bool iNextValid = true;
                 bool iNextNonNull = true;
                 bool iDoCompare = true;
+                // True while the last remote row has been read but not yet emitted or merged.
+                bool iNextPending = false;
 
                 // First phase: emit whichever side has the smaller key until the two keys meet or
                 // one side runs out. The non-short-circuit '&' evaluates all three flags, which
@@ -620,6 +626,7 @@ namespace NorveRel.Export
                         // create a row from the remote side, so the local row is still emitted
                         // later.
                         iNextNonNull = false;
+                        iNextPending = compare < 0;
                         if (!(compare > 0))
                         {
                             if (!localIterator.MoveNext())
@@ -673,8 +680,21 @@ namespace NorveRel.Export
                     {
                         IIndexedRow next = (IIndexedRow) localIterator.Current.Clone();
                         compare = localIterator.CurrentRowId.CompareTo(iNextId);
+                        // A pending remote row whose key falls before this local row is emitted
+                        // first, copied onto the merged column layout.
+                        if (iNextPending && compare > 0)
+                        {
+                            var between = context.CreateRow();
+                            foreach (var column in remoteColumns)
+                            {
+                                between[column] = iNext[column];
+                            }
+                            iNextPending = false;
+                            yield return between.RowData;
+                        }
                         if (compare == 0)
                         {
+                            iNextPending = false;
                             foreach (var column in remoteColumns)
                             {
                                 if (column.Equals(primaryKeyColumn))
@@ -692,13 +712,18 @@ namespace NorveRel.Export
                         }
                         yield return next.RowData;
                     } while (localIterator.MoveNext());
+                }
 
-                    // A remote row with a key greater than the last local row has not been emitted
-                    // yet, so it is appended at the end.
-                    if (iNextId != null && iNextId.CompareTo(localIterator.CurrentRowId) > 0)
+                // A remote row with a key greater than the last local row has not been emitted
+                // yet, so it is copied onto the merged column layout and appended at the end.
+                if (iNextPending)
+                {
+                    var last = context.CreateRow();
+                    foreach (var column in remoteColumns)
                     {
-                        yield return iNext.RowData;
+                        last[column] = iNext[column];
                     }
+                    yield return last.RowData;
                 }
             }
         }
