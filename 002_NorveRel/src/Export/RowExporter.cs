@@ -345,13 +345,13 @@ namespace NorveRel.Export
 
                     /* 
                      * None of the queries returned rows.
-                     * This is not returning any data.  Just quit.
+                     * This is not returning any data.  Move on to the next request.
                      */
                     if (mainCursor.ResultSet.RowNum == -1)
                     {
                         // A RowNum of -1 after the first NextRow means the main query returned
                         // nothing, so there is no row to attach qualifiers to.
-                        yield break;
+                        continue;
                     }
 
                     /* 
@@ -401,15 +401,15 @@ namespace NorveRel.Export
                                 isWithinKeyRange = request.IsStartIdInclusive;
                             }
                         }
-                        // Because ids ascend, the first id past EndId ends the whole current
+                        // Because ids ascend, the first id past EndId ends the current split
                         // request. For example, with EndId 9 exclusive, reaching id 9 stops
-                        // enumeration.
+                        // reading it.
                         if (request.EndId != null)
                         {
                             var endCompare = mainCursor.CurrentItemId.CompareTo(request.EndId);
                             if (endCompare > 0 || (endCompare == 0 && !request.IsEndIdInclusive))
                             {
-                                yield break;
+                                break;
                             }
                         }
 
@@ -778,6 +778,7 @@ namespace NorveRel.Export
         {
             ICollection<IDisposable> disposables = null;
             IList<System.Threading.Tasks.Task> tasks = null;
+            AggregateException failure = null;
             try
             {
                 disposables = new List<IDisposable>();
@@ -830,7 +831,17 @@ namespace NorveRel.Export
                     {
                         if (!task.IsCompleted)
                         {
-                            task.Wait();
+                            try
+                            {
+                                task.Wait();
+                            }
+                            catch (AggregateException)
+                            {
+                            }
+                        }
+                        if (task.IsFaulted && failure == null)
+                        {
+                            failure = task.Exception;
                         }
                         task.Dispose();
                     }
@@ -843,6 +854,15 @@ namespace NorveRel.Export
                         disposable.Dispose();
                     }
                 }
+            }
+
+            if (failure != null)
+            {
+                foreach (var disposable in disposables)
+                {
+                    disposable.Dispose();
+                }
+                throw failure;
             }
 
             return disposables;
