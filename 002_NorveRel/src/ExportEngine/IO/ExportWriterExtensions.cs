@@ -23,7 +23,7 @@ namespace NorveRel.ExportEngine.IO
 			ICancellableTask status = null) where T : ExportFileOptions
 		{
 			// delegate to more fundamental overload
-			using (var outputStream = File.OpenWrite(outputFilePath))
+			using (var outputStream = File.Create(outputFilePath))
 			{
 				exportWriter.WriteRows(outputStream, options, columns, rows, expectedRowCount, writeIdColumn, status);
 			}
