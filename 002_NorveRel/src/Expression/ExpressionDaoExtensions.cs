@@ -40,6 +40,9 @@ namespace NorveRel.Expression
                     }
                 }
             }
+            if (task != null && task.IsCancelled()) {
+                return null;
+            }
             return new MdsPointsResult() {
                 Points = points,
                 ControlAverages = controlSamples,
