@@ -163,14 +163,18 @@ namespace NorveRel.Files
 			if(data.Length <= dataLimitForMultiRecord)
 			{
 				GetMultiRecordFileForDirectory(dir, true).AddRecord(key, data);
+				string ownPath = Path.Combine(dir, GetRecordFileName(hash));
+				if(fileSystem.FileExists(ownPath))
+					fileSystem.DeleteFile(ownPath, true);
 				return;
 			}
 			string path = Path.Combine(dir, GetRecordFileName(hash));
+			GetMultiRecordFileForDirectory(dir, false)?.DeleteRecord(key);
 
-			// OpenOrCreate does not truncate. Overwriting a longer file with shorter data leaves
-			// old bytes at the end, and the reader counts them as data.
+			// OpenOrCreate does not truncate, so the file is cut to zero length before writing.
 			using(Stream stream = fileSystem.OpenWrite(path))
 			{
+				stream.SetLength(0);
 				RecordFileEncoding.WriteRecord(stream, new Record
 				{
 					Key = key,
@@ -188,8 +192,11 @@ namespace NorveRel.Files
 			CheckReadonlyMode();
 			CheckForHashCollision(key);
 			string path = GetRecordFilePath(key);
+			GetMultiRecordFileForDirectory(Path.GetDirectoryName(path), false)?.DeleteRecord(key);
 
-			return RecordFileEncoding.OpenStreamToAddRecord(fileSystem.OpenWrite(path), new Record
+			Stream fileStream = fileSystem.OpenWrite(path);
+			fileStream.SetLength(0);
+			return RecordFileEncoding.OpenStreamToAddRecord(fileStream, new Record
 			{
 				Key = key,
 			});
