@@ -118,13 +118,13 @@ namespace NorveRel.Files
                 if (!this.recordsChanged)
                     return;
 
-                // Cleared before writing; if the write throws, the change is no longer pending and
-                // a later Flush will not retry it.
-                this.recordsChanged = false;
+                // Cleared only after writing; if the write throws, the change stays pending and
+                // a later Flush will retry it.
                 // Opened read-write with no sharing and created if missing; the whole file is
                 // truncated and rewritten from the in-memory set.
                 using (FileEncoder file = this.OpenFile(true, false))
                     file.WriteRecords(this.records);
+                this.recordsChanged = false;
             }
         }
 
@@ -659,17 +659,15 @@ namespace NorveRel.Files
                 {
                     var records = ReadRecordsHeader(stream, out state);
 
-                    // Data is read in file order so the stream only moves forward; two records
-                    // with the same offset throw.
-                    var sortedRecordIdsByOffset = new SortedList<int,string>();
-                    foreach (var r in state.DataOffsets)
-                        sortedRecordIdsByOffset.Add(r.Value, r.Key);
+                    // Data is read in file order; records may share an offset when one of them
+                    // is empty.
+                    var sortedRecordIdsByOffset = state.DataOffsets.OrderBy(r => r.Value).Select(r => r.Key).ToList();
 
                     // skip empty space => start of data
                     stream.Seek(headerCapacity - state.HeaderSize, SeekOrigin.Current);
 
                     var currentOffset = 0;
-                    foreach (var rId in sortedRecordIdsByOffset.Values)
+                    foreach (var rId in sortedRecordIdsByOffset)
                     {
                         var newOffset = state.DataOffsets[rId];
                         if (newOffset != currentOffset)
