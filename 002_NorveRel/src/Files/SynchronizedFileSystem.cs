@@ -22,7 +22,7 @@ namespace NorveRel.Files
 
     /// <summary>
     /// Guards the fileLocks dictionary and the ID metadata; file locks themselves are taken outside
-    /// it except in DeleteDirectory and OpenStream.
+    /// it except in DeleteDirectory.
     /// </summary>
     readonly object syncRoot = new object();
 
@@ -89,6 +89,7 @@ namespace NorveRel.Files
       lock (syncRoot)
       {
         var locks = new List<KeyValuePair<string, ReaderWriterLock>>();
+        var acquired = 0;
         lock (syncRoot)
         {
           try
@@ -120,15 +121,15 @@ namespace NorveRel.Files
             locks.Sort((a, b) => String.Compare(a.Key, b.Key, StringComparison.InvariantCultureIgnoreCase));
 
             // acquire needed locks
-            foreach (var lck in locks)
-              lck.Value.AcquireWriterLock(TIMEOUT_MILLIS);
+            for (; acquired < locks.Count; acquired++)
+              locks[acquired].Value.AcquireWriterLock(TIMEOUT_MILLIS);
 
             return fileSystem.DeleteDirectory(path, inBackground, lenient);
           }
           finally
           {
             // release acquired locks
-            for (var i = locks.Count - 1; i >= 0; i--)
+            for (var i = acquired - 1; i >= 0; i--)
               locks[i].Value.ReleaseWriterLock();
           }
         }
@@ -163,7 +164,6 @@ namespace NorveRel.Files
       bool writeLock = (share & (FileShare.Write | FileShare.Delete)) != 0 || fileMode != FileMode.Open || (access & FileAccess.Write) > 0;
 
       var normPath = fileSystem.NormalizePath(path);
-      lock (syncRoot)
       {
         // The lock is held by the returned stream and only released when it is closed, so an
         // unclosed stream blocks that path until timeout.
@@ -242,6 +242,7 @@ namespace NorveRel.Files
     {
       private readonly Stream stream;
       private readonly IDisposable rwl;
+      private bool closed;
 
       public SynchronizedStream(Stream stream, IDisposable rwl)
       {
@@ -262,6 +263,9 @@ namespace NorveRel.Files
       public override void Close()
       {
         stream.Close();
+        if (closed)
+          return;
+        closed = true;
         rwl.Dispose();
       }
     }
