@@ -177,11 +177,21 @@ namespace NorveRel.Genome
         #region IEquatable<Chromosome> Members
         /// <summary>
         /// Equality is by Id only, so two chromosomes built without an id (-1) are equal whatever
-        /// their names. GetHashCode is not overridden to match.
+        /// their names. GetHashCode is overridden to match.
         /// </summary>
         public bool Equals(Chromosome other)
         {
             return other != null && Id.Equals(other.Id);
+        }
+
+        public override bool Equals(object obj)
+        {
+            return Equals(obj as Chromosome);
+        }
+
+        public override int GetHashCode()
+        {
+            return Id.GetHashCode();
         }
         #endregion
 
