@@ -109,11 +109,12 @@ namespace NorveRel.Mappings
           case AddMode.AddOrDie: throw new QualaraException(
             "The marker qualifier of " + qualifierName + " already exists.");
           case AddMode.AddOrUpdate:
-            // The WHERE clause binds the original-case name against LOWER(QUAL_NAME), so a
-            // mixed-case name may match no row.
+            // The WHERE clause binds the lowered name against LOWER(QUAL_NAME), as the existence
+            // check does.
             db.DmlB(
-              "UPDATE MAPPING_QUALIFIER SET QUAL_NAME=:qualifierName, QUAL_VALUE=:qualifierValue WHERE LOWER(QUAL_NAME)=:qualifierName AND MAPPING_ID=:mappingId",
-              "qualifierName", qualifierName, "qualifierValue", qualifierValue, "mappingId", mappingId);
+              "UPDATE MAPPING_QUALIFIER SET QUAL_NAME=:qualifierName, QUAL_VALUE=:qualifierValue WHERE LOWER(QUAL_NAME)=:qualifierNameLower AND MAPPING_ID=:mappingId",
+              "qualifierName", qualifierName, "qualifierValue", qualifierValue, "mappingId", mappingId,
+              "qualifierNameLower", qualifierName.ToLower());
             break;
         }
         // AddOrDie has already thrown; an existing qualifier is never inserted a second time.
@@ -282,14 +283,19 @@ FROM mk_mapping WHERE MARKER_ID IN (:markerIds<list(numid)>)", "markerIds", mark
       }
       // Child rows in QTL_CONFIDENCE_INTERVAL and MAPPING_QUALIFIER are deleted before MK_MAPPING
       // rows they reference.
-      db.DmlB(@"DELETE FROM QTL_CONFIDENCE_INTERVAL
-          WHERE MAPPING_ID IN (:mappingIds<list(numid)>)", "mappingIds", mappingIds);
-      db.DmlB(@"DELETE FROM MAPPING_QUALIFIER WHERE MAPPING_ID IN (:mappingIds<list(numid)>)",
-        "mappingIds", mappingIds);
-      // The whole list is bound in one IN clause here, without the 1000-id batching the select
-      // methods use.
-      return db.DmlB(@"DELETE FROM MK_MAPPING WHERE MAPPING_ID IN (:mappingIds<list(numid)>)",
-        "mappingIds", mappingIds);
+      var deleted = 0;
+      foreach (var mappingIdsPart in mappingIds.SplitSequence(1000))
+      {
+        var part = mappingIdsPart.ToList();
+        db.DmlB(@"DELETE FROM QTL_CONFIDENCE_INTERVAL
+          WHERE MAPPING_ID IN (:mappingIds<list(numid)>)", "mappingIds", part);
+        db.DmlB(@"DELETE FROM MAPPING_QUALIFIER WHERE MAPPING_ID IN (:mappingIds<list(numid)>)",
+          "mappingIds", part);
+        // Ids are bound in batches of 1000, as the select methods do.
+        deleted += db.DmlB(@"DELETE FROM MK_MAPPING WHERE MAPPING_ID IN (:mappingIds<list(numid)>)",
+          "mappingIds", part);
+      }
+      return deleted;
 
     }
   }
