@@ -547,13 +547,17 @@ ORDER BY o.name,
                         {
                             var mapSetId = rs.GetNumId("map_set_id");
 
-                            // Grouping relies on the query's order by map_set_id. A new list is
-                            // started each time the map set id changes from the previous row.
+                            // Grouping relies on the query's order by map_set_id. The map set's
+                            // list is looked up, or started if it has none yet, each time the map
+                            // set id changes from the previous row.
                             if (null == currentMapIds || !mapSetId.Equals(currentMapSetId))
                             {
                                 currentMapSetId = mapSetId;
-                                currentMapIds = new List<NumId>();
-                                mapIdsWithMarkers[mapSetId] = currentMapIds;
+                                if (!mapIdsWithMarkers.TryGetValue(mapSetId, out currentMapIds))
+                                {
+                                    currentMapIds = new List<NumId>();
+                                    mapIdsWithMarkers[mapSetId] = currentMapIds;
+                                }
 
                             }
                             currentMapIds.Add(rs.GetNumId("map_id"));
