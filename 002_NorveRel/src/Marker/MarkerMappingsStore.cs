@@ -247,7 +247,7 @@ namespace NorveRel.Marker
                 var key = new TrackPackKey(pack.Id, pack.MapSetId, pack.TrackName, pack.TrackMinId, pack.TrackMaxId);
                 // The key list is saved only when the store accepted the pack and the key was new.
                 // A duplicate key leaves the saved list unchanged.
-                if (dataStore.Set(key, pack.Clone()) && keyCollection.Add(key)) SaveCollection();
+                if (dataStore != null && dataStore.Set(key, pack.Clone()) && keyCollection.Add(key)) SaveCollection();
             }
         }
 
