@@ -21,8 +21,8 @@ namespace NorveRel.Match
 							mapSetId,
 							contigName,
 							criterion,
-							startPos == null ? "null" : startPos.Value.ToString( "0:00" ),
-							endPos == null ? "null" : endPos.Value.ToString( "0:00" ) );
+							startPos == null ? "null" : startPos.Value.ToString( "R" ),
+							endPos == null ? "null" : endPos.Value.ToString( "R" ) );
 		}
 
 		public string ToKeyString( )
