@@ -68,7 +68,7 @@ namespace NorveRel.Match
 			SyncRoot = new Object( );
 			matchExecutor = null;
 			busy = false;
-			matchExecutor = new SingleTaskExecutor<MatchArgs, IMapMatchResult>( arg => DoFindMatches( arg.Matcher, arg.OldResult, arg.Request ), UpdateMatches, SetBusy );
+			matchExecutor = new SingleTaskExecutor<MatchArgs, IMapMatchResult>( arg => DoFindMatches( arg.Matcher, arg.OldResult, ( IMapMatchRequest )arg.Request.Clone( ) ), UpdateMatches, SetBusy );
 		}
 
 		#region busy
@@ -147,7 +147,7 @@ namespace NorveRel.Match
 			}
 
 			// Handlers get clones, so changes they make do not reach the stored request or result.
-			OnMatchesFound( new MatchesFoundEventArgs( ( IMapMatchRequest )matchArgs.Request.Clone( ), ( IMapMatchResult )res.Clone( ) ) );
+			OnMatchesFound( new MatchesFoundEventArgs( ( IMapMatchRequest )matchArgs.Request.Clone( ), res == null ? null : ( IMapMatchResult )res.Clone( ) ) );
 		}
 
 		private static IMapMatchResult DoFindMatches( IMapMatcherBase matcher, IMapMatchResult oldResult, IMapMatchRequest req )
