@@ -69,7 +69,7 @@ namespace NorveRel.Match
             unchecked
             {
                 var hashCode = ((int)Criterion * 397) ^ (ExampleValue != null ? ExampleValue.GetHashCode() : 0);
-                return (hashCode * 397) ^ IsSelected.GetHashCode();
+                return hashCode;
             }
         }
 
@@ -172,7 +172,8 @@ namespace NorveRel.Match
                 return false;
             if (ReferenceEquals(this, other))
                 return true;
-            return ExternalContigs.Equals(other.ExternalContigs) && MapSetId.Equals(other.MapSetId) && string.Equals(MapSetAccession, other.MapSetAccession) && Equals(Overrides, other.Overrides);
+            return ExternalContigs.SequenceEqual(other.ExternalContigs) && MapSetId.Equals(other.MapSetId) && string.Equals(MapSetAccession, other.MapSetAccession)
+                   && (Overrides == null ? other.Overrides == null : other.Overrides != null && Overrides.SequenceEqual(other.Overrides));
         }
 
         public override bool Equals(object obj)
@@ -190,10 +191,10 @@ namespace NorveRel.Match
         {
             unchecked
             {
-                int hashCode = ExternalContigs.GetHashCode();
+                int hashCode = ExternalContigs.Count;
                 hashCode = (hashCode * 397) ^ MapSetId.GetHashCode();
                 hashCode = (hashCode * 397) ^ (MapSetAccession != null ? MapSetAccession.GetHashCode() : 0);
-                hashCode = (hashCode * 397) ^ (Overrides != null ? Overrides.GetHashCode() : 0);
+                hashCode = (hashCode * 397) ^ (Overrides != null ? Overrides.Count : 0);
                 return hashCode;
             }
         }
