@@ -1180,9 +1180,9 @@ namespace NorveRel.MultiMap
         private MultiConnectedTrackInfo LoadTrackRelationInfo(NumId refMapSetId, string refTrackName, NumId refTrackId, ICollection<NumId> otherMapSetIds = null)
         {
             MultiConnectedTrackInfo result;
-            // Cached summaries are keyed only by the reference track id. A later call with
-            // different mapSets therefore gets the cached, unfiltered summary.
-            if (DataStore.TryGetValue(refTrackId, out result)) return result;
+            // Cached summaries are keyed only by the reference track id, so only unfiltered
+            // summaries are read from or written to the cache.
+            if (otherMapSetIds == null && DataStore.TryGetValue(refTrackId, out result)) return result;
 
             result = new MultiConnectedTrackInfo
             {
@@ -1294,7 +1294,7 @@ namespace NorveRel.MultiMap
             }
 
             // Also index in the cache for future uses
-            if (result.ConnectedTracks.Count < SMALL_METADATA_COUNT) MultiMapStore.IndexMisc(refTrackId, result);
+            if (otherMapSetIds == null && result.ConnectedTracks.Count < SMALL_METADATA_COUNT) MultiMapStore.IndexMisc(refTrackId, result);
             return result;
         }
 
