@@ -141,7 +141,9 @@ namespace NorveRel.MultiMap {
                 {
                     if (_missingLines != null)
                     {
-                        newMissingLines.AddRange(_missingLines);
+                        newMissingLines.AddRange(_missingLines.Where(
+                            line => Equals(line, newReferenceLine) ||
+                                    (newConnectedLines != null && newConnectedLines.Contains(line))));
                     }
 
                     int newColumnCount = newConnectedLines?.Count ?? 0;
@@ -190,6 +192,7 @@ namespace NorveRel.MultiMap {
                         if (entryFromOldConnectedLines == -1)
                         {
                             newMissingLines.Add(newConnectedLine);
+                            shouldRebuildFromReference = true;
                         }
                         else
                         if (entryFromOldConnectedLines != i)
