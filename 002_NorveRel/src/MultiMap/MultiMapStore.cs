@@ -671,7 +671,9 @@ namespace NorveRel.MultiMap
                 return rawRelatedLines.Select(r => r.Pair).ToList();
             }
 
-            var relatedLinePairs = LoadIfNeeded(new LoadRelatedLinesKey(referenceLine, referenceDistanceUnit, organismNames, trackNames),
+            var relatedLinePairs = LoadIfNeeded(new LoadRelatedLinesKey(referenceLine,
+                    referenceDistanceUnit != DistanceUnitTypes.UNKNOWN_DU ? referenceDistanceUnit : referenceLine.DistanceUnit,
+                    organismNames, trackNames),
                 key => GetLoader(referenceLine.TrackType).LoadRelatedLines(key.ReferenceLine,
                         key.ReferenceDistanceUnit, key.OrganismNames, key.TrackNames, null, null, false, false).Select(r => r.Pair).ToList(),
                 (key, value) => IndexMisc(key, value));
@@ -1518,12 +1520,13 @@ namespace NorveRel.MultiMap
             }
 
             /// <summary>
-            /// ReferenceDistanceUnit is not part of Equals or GetHashCode. Two requests that differ
-            /// only by distance unit therefore match the same cached entry.
+            /// ReferenceDistanceUnit is part of Equals and GetHashCode. Two requests that differ
+            /// only by distance unit therefore match different cached entries.
             /// </summary>
             public bool Equals(LoadRelatedLinesKey other)
             {
                 return object.Equals(ReferenceLine, other.ReferenceLine) &&
+                       ReferenceDistanceUnit == other.ReferenceDistanceUnit &&
                        OrganismNames.ContainsSameElements(other.OrganismNames) &&
                        TrackNames.ContainsSameElements(other.TrackNames);
             }
@@ -1539,6 +1542,7 @@ namespace NorveRel.MultiMap
                 unchecked
                 {
                     var hashCode = ReferenceLine != null ? ReferenceLine.GetHashCode() : 0;
+                    hashCode = (hashCode * 397) ^ ReferenceDistanceUnit.GetHashCode();
                     hashCode = (hashCode * 397) ^
                                (OrganismNames != null ? OrganismNames.GetUnorderedHashCode() : 0);
                     hashCode = (hashCode * 397) ^
@@ -1551,6 +1555,8 @@ namespace NorveRel.MultiMap
             {
                 var builder = new StringBuilder(@"mmlk:ref=");
                 builder.Append(ReferenceLine.LineId);
+                builder.Append(@";du=");
+                builder.Append(ReferenceDistanceUnit);
                 builder.Append(@";org=[");
                 if (OrganismNames != null)
                 {
