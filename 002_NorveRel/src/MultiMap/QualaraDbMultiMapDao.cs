@@ -1451,7 +1451,7 @@ order by common_count desc",
             }
             using (var rs = sentry.Db.SelectB(sql, IdList.ToArray()))
             {
-               while (rs.NextResult())
+               while (rs.NextRow())
                {
                   // The reference track shares all of its own markers, so it is left out of the
                   // related lines.
@@ -2368,7 +2368,7 @@ and exists (select 1 from multi_map_ortholog where from_track_id = tr.track_id o
                      results = new Dictionary<VarietyLinePair, CompressedTrackRelationSet>();
 
                   //while legacyLoadTask is still running merge results from both loads
-                  var getNewCount = results.Where(kvp => kvp.Value.Count <= 0).Count();
+                  var getNewCount = results.Where(kvp => kvp.Value.Count > 0).Count();
                   if (getNewCount < oldPairs.Count)
                   {
                      // Legacy results only fill gaps. An existing LOB result with a non-zero count
