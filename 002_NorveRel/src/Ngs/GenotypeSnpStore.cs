@@ -256,7 +256,10 @@ namespace NorveRel.Ngs
 
 			var chromArray = chromosomes.OrderBy(c => c.Name).ToList();
 
-			return new FetchGenotypesResult(mapSetId, genotypes, chromArray, keptGenotypeNames);
+			return new FetchGenotypesResult(mapSetId, genotypes, chromArray, keptGenotypeNames)
+			{
+				FieldTree = fieldTree.Nodes?.Any() == true ? fieldTree : null
+			};
 		}
 
 		public void BeginFetchGenotypes<TPostProcess>(NumId mapSetId, Func<FetchGenotypesResult, int, TPostProcess> postProcessHandler, FetchGenotypesResultHandler<TPostProcess> completeHandler, ISynchronizeInvoke sync = null)
@@ -601,7 +604,7 @@ namespace NorveRel.Ngs
 					{
 						chunks = r;
 					}
-					else
+					else if (r != null)
 					{
 						chunks.AddRange(r);
 					}
@@ -1166,12 +1169,15 @@ namespace NorveRel.Ngs
 			/// </summary>
 			public bool IsDirty(NumId mapSetId)
 			{
-				if (!dirtyMap.TryGetValue(mapSetId, out var dirty))
+				lock (dirtyMap)
 				{
-					dirtyMap[mapSetId] = dirty = true;
-				}
+					if (!dirtyMap.TryGetValue(mapSetId, out var dirty))
+					{
+						dirtyMap[mapSetId] = dirty = true;
+					}
 
-				return dirty;
+					return dirty;
+				}
 			}
 
 			public void SetDirty(NumId mapSetId, bool dirty)
