@@ -169,7 +169,8 @@ namespace NorveRel.Ngs
 			List<NumId> selectedGenotypes = new List<NumId>();
 			using (rwLock.AcquireRead("SnpChromosomesStore.loadGenotypes_Work"))
 			{
-				selectedGenotypes.AddRange(args.Config.SelectedGenotypes);
+				using (args.Config.rwLock.AcquireRead("SnpChromosomesStore.loadGenotypes_Work_config"))
+					selectedGenotypes.AddRange(args.Config.SelectedGenotypes);
 			}
 			return this.GenotypeSnpStore.LoadContigsWithSnps(args.MapSetId, selectedGenotypes);
 		}
