@@ -75,9 +75,12 @@ namespace NorveRel.Ngs
                 // Array.Copy throws.
                 var offset = (nucSpan.Start - Start) / step;
                 var count = Math.Min(length, Count - offset);
-                Array.Copy(HistogramR, offset, result.HistogramR, 0, count);
-                Array.Copy(HistogramG, offset, result.HistogramG, 0, count);
-                Array.Copy(HistogramB, offset, result.HistogramB, 0, count);
+                if (count > 0)
+                {
+                    Array.Copy(HistogramR, offset, result.HistogramR, 0, count);
+                    Array.Copy(HistogramG, offset, result.HistogramG, 0, count);
+                    Array.Copy(HistogramB, offset, result.HistogramB, 0, count);
+                }
             }
             else
             {
