@@ -640,13 +640,14 @@ exists (
       and
       lgp.dna_library_id in (:dnaLibIds1<list(numid)>))",
                     "dnaLibIds1", dnaLibIds);
-                // This exists clause does not refer to the outer row, so for each map set it keeps
-                // either all VCF chromosomes or none of them.
+                // This exists clause keeps a VCF chromosome only when one of its line heads has a
+                // tile from a selected library.
                 secondQuery.AddWhere(@"
 exists (
    select 1
-   from vcf_tile vt
-   where vt.dna_library_id in (:dnaLibIds2<list(numid)>))",
+   from vcf_tile vt2
+   where vt2.head_id = vlh.head_id
+      and vt2.dna_library_id in (:dnaLibIds2<list(numid)>))",
                     "dnaLibIds2", dnaLibIds);
             }
             else
