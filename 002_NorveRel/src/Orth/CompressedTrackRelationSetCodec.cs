@@ -40,7 +40,7 @@ namespace NorveRel.Orth
 
 			RegisterSetCodec(
 				VERSION_ANALYSIS,
-				respectAnalysis: false,
+				respectAnalysis: true,
 				hasTag: true
 				);
 
