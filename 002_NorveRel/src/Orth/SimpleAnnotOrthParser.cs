@@ -41,8 +41,10 @@ namespace NorveRel.Orth
                 // Strips every leading '#', space and tab, so "## fromMap: X" gives the name
                 // "fromMap".
                 s = line.TrimStart(' ', '#', '\t');
-                // A directive line must contain a colon; without one IndexOf returns -1 and
-                // Substring throws ArgumentOutOfRangeException.
+                // A directive line must contain a colon; without one the whole trimmed line is
+                // returned as the name, so it is reported as an unknown directive.
+                if (s.IndexOf(':') < 0)
+                    return line.Trim();
                 string dir = s.Substring(0, s.IndexOf(':'));
                 dir = dir.TrimEnd(' ', ':', '\t');
                 // The value keeps everything after the first colon, so further colons stay in it:
