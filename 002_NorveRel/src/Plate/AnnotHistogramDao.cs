@@ -457,7 +457,7 @@ namespace NorveRel.Plate {
             IList<int> lengths = ListInt64Compressor.Decompress<int>(inputStream, count);
             for(int i = 0; i < count; i++) {
                 int start = starts[i];
-                setFunction(items[i], start, start + lengths[i]);
+                setFunction(items[i], start, lengths[i] >= 0 ? start + lengths[i] - 1 : start + lengths[i] + 1);
             }
         }
     }
