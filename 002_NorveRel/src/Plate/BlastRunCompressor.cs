@@ -100,6 +100,8 @@ namespace NorveRel.Plate
                 // Every id kind shares one width, so hit, HSP and sequence ids all go into the
                 // same distribution.
                 map5Distrib.AddPoint(idGrp - iidstart);
+                map5Distrib.AddPoint(hit.Id.Value - iidstart);
+                map5Distrib.AddPoint(hit.RunId.Value - iidstart);
                 if (hit.Hsps != null) {
                     foreach (var snp in hit.Hsps) {
                         map5Distrib.AddPoint(snp.Id.Value - iidstart);
