@@ -253,12 +253,12 @@ namespace NorveRel.Plate.Link
                 anySucceeded = IndexByMap(pair.Track2.MapId, key, value) || anySucceeded;
             else setAccession2 = pair.Track2.MapSetAccession;
 
-            // When a set accession was used, its result is returned in place of anySucceeded.
-            // Track2's set is skipped if Track1 already used a set, and it is also skipped when
-            // both accessions are equal.
-            if (!string.IsNullOrEmpty(setAccession1)) return IndexByMapSet(setAccession1, key, value);
+            // Set accessions are indexed too, and their results count toward anySucceeded.
+            // Track2's set is skipped when both accessions are equal.
+            if (!string.IsNullOrEmpty(setAccession1))
+                anySucceeded = IndexByMapSet(setAccession1, key, value) || anySucceeded;
             if (!string.IsNullOrEmpty(setAccession2) && !Equals(setAccession1, setAccession2))
-                return IndexByMapSet(setAccession2, key, value);
+                anySucceeded = IndexByMapSet(setAccession2, key, value) || anySucceeded;
             return anySucceeded;
         }
 
