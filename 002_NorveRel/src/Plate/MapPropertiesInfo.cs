@@ -43,7 +43,7 @@ namespace NorveRel.Plate
             TrackDescriptions = new Dictionary<NumId, PlateTrackInfo>();
         }
 
-        public MapPropertiesInfo(IMapItem mapItem)
+        public MapPropertiesInfo(IMapItem mapItem) : this()
         {
             MapSetName = mapItem.MapSetName;
             MapId = mapItem.MapId;
