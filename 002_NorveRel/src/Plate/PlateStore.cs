@@ -186,7 +186,7 @@ namespace NorveRel.Plate
             private readonly NumId trackId;
             private readonly Interval nucRange;
 
-            public SyntenyItemKey(NumId trackId, [NotNull] Interval nucRange)
+            public SyntenyItemKey(NumId trackId, [CanBeNull] Interval nucRange)
             {
                 this.trackId = trackId;
                 this.nucRange = nucRange;
@@ -194,7 +194,7 @@ namespace NorveRel.Plate
 
             public bool Equals(SyntenyItemKey other)
             {
-                return trackId.Equals(other.trackId) && nucRange.Equals(other.nucRange);
+                return trackId.Equals(other.trackId) && Equals(nucRange, other.nucRange);
             }
 
             public override bool Equals(object obj)
@@ -205,12 +205,12 @@ namespace NorveRel.Plate
 
             public override int GetHashCode()
             {
-                return (trackId.GetHashCode()*397) ^ nucRange.GetHashCode();
+                return (trackId.GetHashCode()*397) ^ (nucRange?.GetHashCode() ?? 0);
             }
 
             public string ToKeyString()
             {
-                return trackId + ":" + nucRange.Left;
+                return trackId + ":" + nucRange?.Left;
             }
         }
 
