@@ -164,9 +164,8 @@ namespace NorveRel.Plate {
 
                     if (needTrackMetadata) {
                         // The track list is reread only when some requested id is missing from the
-                        // cached items. trackIds must not be null here, because All is called on
-                        // it whenever TrackItems is already set.
-                        if (newData.TrackItems == null || !trackIds.All(trackId => newData.TrackItems.Any(tr => tr.TrackId.HasValue && tr.TrackId.Value == trackId))) {
+                        // cached items. A null trackIds asks for no ids, so cached items are kept.
+                        if (newData.TrackItems == null || (trackIds != null && !trackIds.All(trackId => newData.TrackItems.Any(tr => tr.TrackId.HasValue && tr.TrackId.Value == trackId)))) {
                             newData.TrackItems = MapDb.ListAllTracks(conn.Db, mapId);
                         }
                     }
