@@ -39,13 +39,13 @@ namespace NorveRel.Plate {
         }
 
         /// <summary>
-        /// This mirrors SetCells. When the clicked map has the higher id, its tracks are columns,
+        /// This mirrors SetCells. When the clicked map has the higher or equal id, its tracks are columns,
         /// so the column is read back.
         /// </summary>
         public void SetChecksInGrid(IEnumerable<TrackLinkItem> items, TrackLinkInfo execInfo)
         {
             foreach (var item1 in items) {
-                if (execInfo.ClickedMapItem1.MapId > execInfo.MapItem2.MapId) {
+                if (execInfo.ClickedMapItem1.MapId >= execInfo.MapItem2.MapId) {
                     foreach (var item2 in Cells.GetColumn(item1.TrackName)) {
                         item1.SetCheck(item2.Key,item2.Value,true);
                     }
