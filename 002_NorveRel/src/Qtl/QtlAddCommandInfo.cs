@@ -234,8 +234,9 @@ namespace NorveRel.Qtl
             // The pattern matches either a double-quoted field, with group 2 holding the text
             // inside the quotes, or a run of non-delimiter characters, each match starting at line
             // start or just after a delimiter. Delimiter characters go into a character class
-            // unescaped.
-            var regexPattern = $@"(?:^|{string.Concat(actualDelimiters)})(""(.*?)""|[^{string.Concat(actualDelimiters)}]*)";
+            // as \u escapes.
+            var delimiterClass = string.Concat(actualDelimiters.Select(c => $@"\u{(int)c:X4}"));
+            var regexPattern = $@"(?:^|[{delimiterClass}])(""(.*?)""|[^{delimiterClass}]*)";
             var regexDelimiters = new Regex(regexPattern, RegexOptions.Compiled);
 
             // Every key that starts with TextQtlQualifierIndex becomes a QTL qualifier, and each
