@@ -992,7 +992,17 @@ namespace NorveRel.Qtl
                 // ever written while validating.
                 if (CommandInfo.TestMode)
                 {
-                    // No Qtl row in test mode
+                    // No Qtl row in test mode, but the trait term is still resolved so that
+                    // unknown terms are reported.
+                    if (!string.IsNullOrEmpty(parsedLine.TraitTermName)
+                        && GetTraitTermIdFromName(parsedLine.TraitTermName) == null)
+                    {
+                        InvalidTraitTerms.Add(parsedLine.TraitTermName);
+                        InvalidQtlLines.Add(parsedLine.LineIndex);
+                        CommandInfo.MessageLogger?.WriteLine(
+                            MessageType.Warning, $"      invalid trait term at line {parsedLine.LineIndex}");
+                        success = false;
+                    }
                     return success;
                 }
 
