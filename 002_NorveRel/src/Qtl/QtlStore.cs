@@ -82,7 +82,7 @@ namespace NorveRel.Qtl
         /// <returns></returns>
         public QtlLocationInfo GetQtlLocationDetails(NumId qtlId, NumId? mapSetId)
         {
-            return LoadIfNeeded(new QtlKey(qtlId, mapSetId), k => QtlDao.GetQtlLocationDetails(k.QtlId, mapSetId), (k, v) => IndexByMapSet(k.MapSetId, k, v));
+            return LoadIfNeeded(new QtlLocationKey(qtlId, mapSetId), k => QtlDao.GetQtlLocationDetails(k.QtlId, mapSetId), (k, v) => IndexByMapSet(k.MapSetId, k, v));
         }
 
         public ITraitOntologyModel GetTraitOntologyModel()
@@ -188,6 +188,41 @@ namespace NorveRel.Qtl
             }
 
             #endregion Overrides
+        }
+
+        /// <summary>
+        ///     Cached key struct for QTL location details
+        /// </summary>
+        private struct QtlLocationKey : IItemKey, IEquatable<QtlLocationKey>
+        {
+            public readonly NumId QtlId;
+            public readonly NumId? MapSetId;
+
+            public QtlLocationKey(NumId qtlId, NumId? mapSetId = null)
+            {
+                QtlId = qtlId;
+                MapSetId = mapSetId;
+            }
+
+            public string ToKeyString()
+            {
+                return string.Format("qld{0}", QtlId);
+            }
+
+            public bool Equals(QtlLocationKey other)
+            {
+                return QtlId.Equals(other.QtlId);
+            }
+
+            public override bool Equals(object obj)
+            {
+                return obj is QtlLocationKey && Equals((QtlLocationKey)obj);
+            }
+
+            public override int GetHashCode()
+            {
+                return QtlId.GetHashCode();
+            }
         }
     }
 
