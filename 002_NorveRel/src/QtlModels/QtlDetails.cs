@@ -280,19 +280,19 @@ namespace NorveRel.QtlModels
             {
                 // With both ends open, only a peak remains, taken from StartPos and then EndPos if
                 // no peak exists.
-                if (!PrecisePeakPos.HasValue)
+                if (!_precisePeakPos.HasValue)
                 {
-                    PrecisePeakPos = StartPos ?? EndPos;
+                    PrecisePeakPos = PrecisePeakPos ?? StartPos ?? EndPos;
                 }
                 StartPos = null;
                 EndPos = null;
             }
             else if (OpenEnd == QtlModel.OpenEndType.OpenStart)
             {
-                // Missing bounds fall back to PeakPos. If start equals end there is no separate
+                // Missing bounds fall back to PrecisePeakPos. If start equals end there is no separate
                 // peak, e.g. 5 and 5 give peak null and end 5.
-                double? start = StartPos ?? PeakPos;
-                double? end = EndPos ?? PeakPos;
+                double? start = StartPos ?? PrecisePeakPos;
+                double? end = EndPos ?? PrecisePeakPos;
                 if (start.HasValue && end.HasValue && QualaraUtil.DoublesEqual(start.Value, end.Value))
                 {
                     start = null;
@@ -305,8 +305,8 @@ namespace NorveRel.QtlModels
             {
                 // Mirror of the open-start case: start is kept, and the peak is dropped when it
                 // would equal the start.
-                double? start = StartPos ?? PeakPos;
-                double? end = EndPos ?? PeakPos;
+                double? start = StartPos ?? PrecisePeakPos;
+                double? end = EndPos ?? PrecisePeakPos;
                 if (start.HasValue && end.HasValue && QualaraUtil.DoublesEqual(start.Value, end.Value))
                 {
                     end = null;
