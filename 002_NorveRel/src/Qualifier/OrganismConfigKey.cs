@@ -94,8 +94,8 @@ namespace NorveRel.Qualifier
       unchecked
       {
         int result = 17*23 + (MapSetId != null ? MapSetId.GetHashCode() : 0);
-        result = (result*23) + (OrganismId != null ? OrganismId.GetHashCode() : 0);
-        result = (result*23) + (GenomeVersion != null ? GenomeVersion.GetHashCode() : 0);
+        result = (result*23) + (MapSetId == null && OrganismId != null ? OrganismId.GetHashCode() : 0);
+        result = (result*23) + (MapSetId == null && OrganismId != null && GenomeVersion != null ? GenomeVersion.GetHashCode() : 0);
         return result;
       }
     }
