@@ -136,9 +136,9 @@ namespace NorveRel.Qualifier
         private static string FormatDefaultTable(IList<QualifierContent> qualifiers, IList<OrganismConfigRow> qualifierLinks)
         {
             var qualifierLinksParsed = OrganismConfigUtils.BuildQualifierLinks(qualifierLinks);
-            // Sized for one row per qualifier. A qualifier with several link batches writes
-            // several rows, which then overruns this array and throws IndexOutOfRangeException.
-            var cellValues = new string[qualifiers.Count, 2];
+            // Sized for one row per link batch, and one row for a qualifier without link batches.
+            var rowCount = qualifiers.Sum(q => qualifierLinksParsed?.FirstOrDefault(ql => Equals(ql.ConfigKey, q.Name))?.LinkBatches?.Count() ?? 1);
+            var cellValues = new string[rowCount, 2];
             var row = 0;
             foreach (var q in qualifiers)
             {
