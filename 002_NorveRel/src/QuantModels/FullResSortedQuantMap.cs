@@ -151,7 +151,7 @@ namespace NorveRel.QuantModels
                                                double maxSample,
                                                int maxHeightPixels)
         {
-            // Unlike GetBarsFlat, this path tolerates a map that was never populated or was
+            // Like GetBarsFlat, this path tolerates a map that was never populated or was
             // cleared.
             if (coverage == null)
             {
@@ -300,8 +300,12 @@ namespace NorveRel.QuantModels
                                                  double maxSample,
                                                  int maxHeightPixels)
         {
-            // This path does not check coverage for null, so it throws on a map that was never
-            // populated or was cleared.
+            // A map that was never populated or was cleared yields no bars.
+            if (coverage == null)
+            {
+                yield break;
+            }
+
             int startNuc = (int)nucOffset;
             int endNuc = (int)(dirtyRegionPix.Length / pixPerNuc + nucOffset);
 
@@ -314,9 +318,13 @@ namespace NorveRel.QuantModels
             int barLastNuc = -1;
             int height = 0;
 
-            // A zero or NaN range is not filtered here as it is in GetBarsDirect; height then
-            // comes from a division by zero.
+            // A zero or NaN range is filtered here as it is in GetBarsDirect, since height
+            // comes from a division by fullScale.
             double fullScale = maxSample - minSample;
+            if (double.IsNaN(fullScale) || Math.Abs(fullScale - 0) < 1e-10)
+            {
+                yield break;
+            }
 
             foreach (var p in coverage.GetPairsInViewport<T2>())
             {
