@@ -301,7 +301,7 @@ namespace NorveRel.QuantModels
                                     // sandwich
                                     Swap(ref lastBarStart, ref startCoord);
                                     int t = lastBarSpan;
-                                    lastBarSpan = endCoord - startCoord + 1;
+                                    lastBarSpan = endCoord - lastBarStart + 1;
                                     endCoord = t + startCoord - 1;
                                     Swap(ref lastBarSize, ref size);
                                     Swap(ref lastBarMagnitude, ref value);
