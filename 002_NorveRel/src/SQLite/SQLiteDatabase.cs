@@ -81,7 +81,10 @@ namespace NorveRel.SQLite
                 // Monitor locks can be re-entered, so a nested writable open on the same thread
                 // gets past Enter. This owner check turns that case into an exception.
                 if (Interlocked.CompareExchange(ref currentLockHolderThreadId, currentId, -1) != -1)
+                {
+                    Monitor.Exit(WriteLock);
                     throw new NestedWritableSessionException("Current thread already owns a writable session");
+                }
             }
 
             try
