@@ -31,7 +31,8 @@ namespace NorveRel.Search
 					+ "t.track_id,  "
 					+ "mm.map_name, "
 					+ "abs(mm.end_pos - mm.start_pos + 1) as map_length, "
-					+ "ms.display_name  "
+					+ "ms.display_name, "
+					+ "0 as c_score  "
 					+ "from map_set ms,  mk_map mm,  track t,  gdna_annot ga,  genbank_annot_qualifier gaq ";
 
 		private const string QUERY_BASE_WITH_SCORE_FMT =
@@ -284,7 +285,7 @@ namespace NorveRel.Search
 
 		/// <summary>
 		/// With a score index the select list adds score(n) so CONTAINS hits can be ranked;
-		/// exact-match queries pass no index and carry no score column.
+		/// exact-match queries pass no index and carry a constant zero score column.
 		/// </summary>
 		private static SimpleQueryBuilder CreateSqlQueryBaseAndWhereClauses(
 			IList<NumId> mapSetIds, NumId organismId, [CanBeNull] string specialQualifierName, bool canJoinTrackId, int? containsScoreIndex = null)
@@ -790,9 +791,9 @@ namespace NorveRel.Search
 					}
 
 					// Without organism config the name is guessed from any qualifier whose label
-					// contains "name", keeping the longest value; this throws if a row has a null
-					// qualifier from the outer join.
-					if (rs.GetString("qualifier").ToLower().Contains("name"))
+					// contains "name", keeping the longest value; a row with a null qualifier from
+					// the outer join is skipped here.
+					if (rs.GetString("qualifier")?.ToLower().Contains("name") == true)
 					{
 						var val = rs.GetString("value");
 						if (val != null)
