@@ -486,9 +486,9 @@ namespace NorveRel.Search
                         }
 
                         AnnotIndexItem parentItem;
-                        // The lookup uses the qualifier item's own ItemId against parent ids;
+                        // The lookup uses the qualifier item's ParentId against parent ids;
                         // qualifiers with no match produce no hit.
-                        if (subsetItems.TryGetValue(item.ItemId, out parentItem))
+                        if (subsetItems.TryGetValue(annotationItem.ParentId, out parentItem))
                         {
                             AnnotSearchHit hit = AnnotationSearchHitFromIndexItem(parentItem);
                             hit.QualifierName = annotationItem.Name;
