@@ -187,7 +187,7 @@ from marker mr
       left join map_set ms on (ms.map_set_id = m.map_set_id)
       left join organism o on (o.id = ms.organism_id)
       left join marker_name mn on (mn.marker_id = mr.marker_id)
-where NVL(ms.is_active, 1) = 1 order by mr.marker_id",
+where NVL(ms.is_active, 1) = 1 order by mr.marker_id, ms.map_set_id, mm.mapping_id",
                                              mapSets);
 
          return ProcessingUpdateIndex<MarkerIndexItem>(sql, searchIndex, cancellableTask, (BaseIndexItem indexItem, QualaraResultSet cursor, List<BaseIndexItem> listIndexItems) =>
@@ -198,11 +198,13 @@ where NVL(ms.is_active, 1) = 1 order by mr.marker_id",
             if (!cursor.IsDBNull("marker_type"))
                markerItem.MarkerType = cursor.GetString("marker_type");
 
+            markerItem.MappingId = cursor.GetNumIdNullable("mapping_id");
+
             bool sameRowAsLast = false;
-            // The marker query is ordered by marker_id, and the marker_name join repeats a mapping
-            // row once per alias. A row with the same item, map set and mapping as the last queued
-            // item is an alias row. Its names are merged into that item instead of adding a new
-            // document.
+            // The marker query is ordered by marker, map set and mapping, and the marker_name join
+            // repeats a mapping row once per alias. A row with the same item, map set and mapping as
+            // the last queued item is an alias row. Its names are merged into that item instead of
+            // adding a new document.
             if (listIndexItems.Count > 0)
             {
                // The list only ever holds MarkerIndexItem here, because this callback is only used
