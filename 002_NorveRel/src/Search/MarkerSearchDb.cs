@@ -27,7 +27,7 @@ namespace NorveRel.Search
             = "select /*+first_rows*/  o.name as organism_name, ms.display_name as map_set_name, map_id, track_id, " +
               "t.track_name, t.track_type, map_set_id,   m.map_name, mm.map_start_pos, mm.map_end_pos, ms.distance_unit, " +
               "marker_id, mm.score,   nvl(mm.display_name, mr.primary_name) as marker_display_name,   mr.marker_type as type_name, " +
-              "abs(m.start_pos - m.end_pos + 1) as map_length,   mm.mapping_id, " +
+              "abs(m.end_pos - m.start_pos) + 1 as map_length,   mm.mapping_id, " +
               "m.order_no as m_order_no,   100 as c_score " +
               "from marker mr " +
               "left join mk_mapping mm using(marker_id) " +
@@ -44,7 +44,7 @@ namespace NorveRel.Search
             = "select /*+first_rows*/  o.name as organism_name, ms.display_name as map_set_name, map_id, track_id, " +
               "t.track_name, t.track_type, map_set_id,   m.map_name, mm.map_start_pos, mm.map_end_pos, ms.distance_unit, " +
               "marker_id, mm.score,   nvl(mm.display_name, mr.primary_name) as marker_display_name,   mr.marker_type as type_name, " +
-              "abs(m.start_pos - m.end_pos + 1) as map_length,   mm.mapping_id, " +
+              "abs(m.end_pos - m.start_pos) + 1 as map_length,   mm.mapping_id, " +
               "m.order_no as m_order_no,   mark_score.c_score " +
               "from marker mr " +
               "left join mk_mapping mm using(marker_id) " +
