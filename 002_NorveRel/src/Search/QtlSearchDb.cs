@@ -203,7 +203,7 @@ namespace NorveRel.Search
             "  q.qtl_name, " +
             "  trt.display_name as trait_name, " +
             "  s.study_name, " +
-            "  abs(m.start_pos - m.end_pos + 1) as map_length ";
+            "  abs(m.end_pos - m.start_pos) + 1 as map_length ";
 
         /// <summary>
         /// Left joins keep QTLs that have no mapping, track, map or trait; those rows come back
