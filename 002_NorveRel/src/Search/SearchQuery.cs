@@ -87,6 +87,12 @@ namespace NorveRel.Search
                         // A duplicate ID is ignored so the list holds each map set only once.
                         return;
                     }
+                    else if (MapSetIds.Count > 0 && !MapSetIds[0].IsValid)
+                    {
+                        // An invalid first entry is replaced so the getter returns the new ID.
+                        MapSetIds[0] = value.Value;
+                        return;
+                    }
 
                     MapSetIds.Add(value.Value);
                 }
