@@ -483,8 +483,8 @@ where
         }
 
         /// <summary>
-        /// The query is not ordered. Rows of one marker are merged only while they arrive one after
-        /// another, and markers that end up with no names are never yielded.
+        /// Rows are ordered by marker and mapping, so the rows of one marker are merged as they
+        /// arrive one after another; markers that end up with no names are never yielded.
         /// </summary>
         public IEnumerable<MarkerSolrItem> GetMarkerSolrItems(ICollection<NumId> mapSetIds, ICollection<NumId> mapIds, ICollection<NumId> trackIds, ICollection<string> trackNames)
         {
@@ -527,8 +527,8 @@ from
 where
    (ms.is_active is null or ms.is_active = 1)
    {0}
--- order
---    by mr.marker_id, mm.mapping_id
+order
+   by mr.marker_id, mm.mapping_id
 ";
             var lastMarkerItem = default(MarkerSolrItem);
             foreach (var cursor in GetRecordsFromDb(query, mapSetIds, mapIds, trackIds, trackNames))
@@ -763,7 +763,7 @@ where
    (ms.is_active is null or ms.is_active = 1)
    {0}
 order 
-   by q.qtl_id, mm.mapping_id
+   by q.qtl_id, mm.mapping_id, qual_name
 ";
             foreach (var cursor in GetRecordsFromDb(query, mapSetIds, mapIds, trackIds, trackNames))
             {
@@ -811,7 +811,7 @@ order
                     {
                         if (lastQual.UniqueId == qual.UniqueId)
                         {
-                            lastQual.QualifierValues.Add(qual.QualifierValues.First());
+                            if (!lastQual.QualifierValues.Contains(qual.QualifierValues.First())) lastQual.QualifierValues.Add(qual.QualifierValues.First());
                         }
                         else
                         {
