@@ -15,14 +15,14 @@ namespace NorveRel.Search.SolrSearch
         public string StudyName { get; set; }
 
         /// <summary>
-        /// This concatenates ItemId and MappingId with no separator. For example, ItemId "1" and
-        /// MappingId "23" give "qt123", and so do ItemId "12" and MappingId "3".
+        /// This concatenates ItemId and MappingId with a "_" separator. For example, ItemId "1" and
+        /// MappingId "23" give "qt1_23", while ItemId "12" and MappingId "3" give "qt12_3".
         /// </summary>
         public override string UniqueId
         {
             get
             {
-                return "qt" + (System.String.IsNullOrWhiteSpace(ItemId) ? NULL_IN_UNIQUE_ID : ItemId.ToString()) +
+                return "qt" + (System.String.IsNullOrWhiteSpace(ItemId) ? NULL_IN_UNIQUE_ID : ItemId.ToString()) + "_" +
                        (System.String.IsNullOrWhiteSpace(MappingId) ? NULL_IN_UNIQUE_ID : MappingId.ToString());
             }
         }
