@@ -58,8 +58,8 @@ namespace NorveRel.Search.SolrSearch {
                    string.Equals( Class, other.Class ) &&
                    this.AutoGeneratePhraseQueries == other.AutoGeneratePhraseQueries &&
                    this.PositionIncrementGap == other.PositionIncrementGap &&
-                   this.IndexAnalyzer.Equals( other.IndexAnalyzer ) && 
-                   this.QueryAnalyzer.Equals( other.QueryAnalyzer ) &&
+                   ( this.IndexAnalyzer == null ? other.IndexAnalyzer == null : this.IndexAnalyzer.Equals( other.IndexAnalyzer ) ) && 
+                   ( this.QueryAnalyzer == null ? other.QueryAnalyzer == null : this.QueryAnalyzer.Equals( other.QueryAnalyzer ) ) &&
                    this.MultiValued == other.MultiValued &&
                    this.Indexed == other.Indexed &&
                    this.Stored == other.Stored &&
