@@ -194,7 +194,7 @@ namespace NorveRel.Sequence
 				"where mm.map_set_id=:mapSetId",
 				"mapSetId", mapSetId
 			)) {
-				while (rs.NextResult()) {
+				while (rs.NextRow()) {
 					var mapId = rs.GetNumId("map_id");
 					var genomeDnaId = rs.GetNumId("genome_dna_id");
 					GcHistogram histogram = null;
@@ -234,7 +234,7 @@ namespace NorveRel.Sequence
 							"ids", QualaraUtil.CastList<NumId>(ids)
 						)
 					) {
-						while (rs.NextResult()) {
+						while (rs.NextRow()) {
 							var mapId = rs.GetNumId("map_id");
 							var genomeDnaId = rs.GetNumId("genome_dna_id");
 							var histogram = ReadWholeStreamAndCreateGcHistogram(rs.GetBlob(DB_GC_HISTOGRAM_COLUMN), true);
