@@ -98,9 +98,9 @@ namespace NorveRel.Sequence
                         else if(storageFolder.StartsWith(replacement.Key))
                         {
                             // Example: key "D:\data" with value "E:\mirror" turns "D:\data\seq"
-                            // into Path.Combine("E:\mirror", "\seq"); because the rest begins with
-                            // a separator, Path.Combine returns "\seq" unchanged.
-                            storageFolder = Path.Combine(replacement.Value, storageFolder.Substring(replacement.Key.Length));
+                            // into Path.Combine("E:\mirror", "seq"); leading separators of the rest
+                            // are trimmed, so the result is "E:\mirror\seq".
+                            storageFolder = Path.Combine(replacement.Value, storageFolder.Substring(replacement.Key.Length).TrimStart(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar));
                         }
                     }
                 }
@@ -554,13 +554,15 @@ namespace NorveRel.Sequence
                 }
                 try
                 {
-                    // Errors while closing are ignored, so a commit that failed here still goes on
-                    // to delete the previous-version files.
+                    // Errors while closing are ignored unless committing, so a commit that failed
+                    // here does not delete the previous-version files.
                     stream.Close(commit);
                     stream.Dispose();
                 }
                 catch
                 {
+                    if (commit)
+                        throw;
                     // ignored
                 }
                 if (commit)
