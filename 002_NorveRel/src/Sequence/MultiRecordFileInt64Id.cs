@@ -79,8 +79,8 @@ namespace NorveRel.Sequence
         {
           records = Encoding.ReadHeaderAndMeta(fileStream, out fileEncodingVersion, out fileOriginalCapacity);
           // A larger stored capacity wins, since capacity never shrinks. A larger requested
-          // capacity means a bigger slot table, so the data is loaded now and the file is
-          // rewritten.
+          // capacity means a bigger slot table, so the data is loaded now and, in edit mode, the
+          // file is rewritten.
           if (fileOriginalCapacity > Capacity)
           {
             Capacity = fileOriginalCapacity;
@@ -89,7 +89,7 @@ namespace NorveRel.Sequence
           {
             GetRecordsData();
             UpdateFileLength();
-            rewriteFile = true;
+            rewriteFile = readWriteMode;
           }
           fileRead = true;
         }
