@@ -19,7 +19,7 @@ namespace NorveRel.Sequence
         public static void CompressDna(string dna, Stream outputStream, bool gzip = true)
         {
             var compressedOut = gzip
-                ? new DeflaterOutputStream(outputStream)
+                ? new DeflaterOutputStream(outputStream) { IsStreamOwner = false }
                 : outputStream;
 
             try
