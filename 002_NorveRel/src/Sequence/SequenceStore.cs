@@ -412,15 +412,15 @@ namespace NorveRel.Sequence {
                   ThrowIfNeeded(
                      $"Error loading sequence for GENOME_DNA_ID: {dnaId}, span: {span}, {seqResult.Exception.FullMessage()}", 
                      seqResult.Exception, lenient, logger);
-                  // One failed contig ends the whole enumeration, even in lenient mode. Results
-                  // already yielded stay with the caller.
-                  yield break;
+                  // In lenient mode a failed contig is skipped and the remaining contigs are still
+                  // loaded. Results already yielded stay with the caller.
+                  continue;
                }
 
                string seq = seqResult.Sequence;
                if (seq == null) {
                   ThrowIfNeeded($"Could not find sequence for GENOME_DNA_ID: {dnaId}, span: {span}", null, lenient, logger);
-                  yield break;
+                  continue;
                }
 
                foreach (GeneCoords annot in dnaAnnots) {
