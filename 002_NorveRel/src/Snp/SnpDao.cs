@@ -851,8 +851,8 @@ where vlh.genome_dna_id = :genomeDnaId
             }
             b.OrderBy = "pos";
 
-            // The Multiploid path reads is_high_res without checking lowRes, so that column must
-            // be in selectSql.
+            // With lowRes, is_high_res is read from each row, so that column must be in
+            // selectSql.
             using (var rs = QualaraDbHelper.SelectB(db
                 , b.BuildSql()
                 , b.BuildBindVars()
@@ -864,7 +864,7 @@ where vlh.genome_dna_id = :genomeDnaId
                     {
                         var tile = PopulateSnpTileMultiploid(rs, genomeDnaId, dnaLibId);
 
-                        tile.IsHighRes = rs.GetBoolean("is_high_res");
+                        tile.IsHighRes = !lowRes || rs.GetBoolean("is_high_res");
 
                         result.Add(tile);
                     }
