@@ -33,12 +33,12 @@ namespace NorveRel.Snp
         }
 
         /// <summary>
-        /// Returns true when the variants differ, not when they match; position is not compared.
+        /// Returns true when the variants match; position is not compared.
         /// </summary>
         protected override bool DataEquals(SnpModel a, SnpModel b)
         {
             // pos should always be the same
-            return a.Var1 != b.Var1 || a.Var2 != b.Var2;
+            return a.Var1 == b.Var1 && a.Var2 == b.Var2;
         }
     }
 
