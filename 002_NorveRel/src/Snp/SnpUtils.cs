@@ -126,6 +126,8 @@ namespace NorveRel.Snp
             
             // Now that we have threads enqueuing & dequeuing, add all Tiles to the queue
 
+            try
+            {
             foreach (var tile in snpTiles)
             {
                 var tileSize = tile.EstimatedSizeBytes;
@@ -141,11 +143,15 @@ namespace NorveRel.Snp
                 }
             }
 
-            lock (queue) // all DbSnpTiles were read
+            }
+            finally
+            {
+            lock (queue) // no more DbSnpTiles will be read
 			{
 				done = true;
 				Monitor.PulseAll(queue);
 			}
+            }
 
 			// Wait until consuming/decoding threads finish
 			for (var i = 0; i < processorCount; i++)
