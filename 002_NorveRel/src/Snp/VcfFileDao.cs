@@ -225,8 +225,8 @@ group by chrom_name", vcfId), db, txn))
                                                              bool lowRes) 
         {
             // The column name is chosen from two fixed literals, so the string formatting adds
-            // nothing from outside. length() of a NULL blob returns NULL, and the (long) cast
-            // below would then throw; a lowRes read of a tile saved with no sampled block hits
+            // nothing from outside. length() of a NULL blob returns NULL, and the read then
+            // returns no data; a lowRes read of a tile saved with no sampled block hits
             // this.
             using(var stmt = new SQLiteCommand(string.Format(@"select length({0}) len, {0} from snp_bin where vcf_id=:vcfId    
                and pair_id=:pairId 
@@ -236,6 +236,9 @@ group by chrom_name", vcfId), db, txn))
                 stmt.Parameters.AddWithValue("pos", tile.Pos);
                 using(var r = stmt.ExecuteReader()) {
                     if(r.Read()) {
+                        if(r.IsDBNull(0)) {
+                            return null;
+                        }
                         var len = (long)r["len"];
                         var bytes = new byte[len];
                         // GetBytes copies at most int.MaxValue bytes. A short read means the blob
@@ -246,7 +249,7 @@ group by chrom_name", vcfId), db, txn))
                         }
                         // ToArray forces the whole decode while the reader is still open, so the
                         // returned collection does not depend on the connection. A null return
-                        // means no row matched vcf_id, pair_id and pos.
+                        // means no row matched vcf_id, pair_id and pos, or the block is NULL.
                         return SnpDao.DecodeSnpTileAsStream(new SnpTile(bytes), null).ToArray();
                     }
                 }
@@ -477,7 +480,7 @@ where
                         var dnaLibId = (long) r["dna_library_id"];
                         // order_no is declared integer, so SQLite returns it as Int64. A direct
                         // (int) unbox of that value throws InvalidCastException.
-                        var ord = (int) r["order_no"];
+                        var ord = (int) (long) r["order_no"];
                         dnaLibIdsByGenotype[ord] = dnaLibId;
                     }                
                 }
