@@ -444,8 +444,8 @@ namespace NorveRel.Snp
 		/// parser is attached, so the caller knows whether to redo matching itself.
 		/// </summary>
 		public bool UpdateMapSetForVcf(ref VcfMetaRecord vcfMeta, NumId newMapSetId, string newMapSetName, out bool busy) {
-            // These are writes made under a read lock.
-            using (rwLock.AcquireRead("VcfMetadataCache.MatchMaps")) {
+            // These are writes made under the write lock.
+            using (rwLock.AcquireWrite("VcfMetadataCache.MatchMaps")) {
                 busy = false;
                 if (!fileCache.TryGetValue(vcfMeta.FileKey, out var item)) {
                     return false;
