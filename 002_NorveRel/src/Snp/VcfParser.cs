@@ -353,6 +353,7 @@ namespace NorveRel.Snp {
         /// <param name="pct">0-100 file parse completion</param>
         /// <param name="status">user status monitor</param>
         public ParseResult ParseSnpLine(ByteString line, int lineNo = 0, int pct = 0, ICancellableTask status = null) {
+            var chromOutOfOrder = false;
             try {
                 var idxs = line.SplitToIndices();
                 var buf = line.GetBuffer();
@@ -385,6 +386,7 @@ namespace NorveRel.Snp {
                 } else if (chromName != currentChromName) {
                     nextChromName = chromName.ToString();
                     if (!parsedChroms.Add(nextChromName)) {
+                        chromOutOfOrder = true;
                         throw new FormatException($"Line {lineNo:N0}: chromosomes out of order; cannot proceed.");
                     }
                     return ParseResult.NextChrom;
@@ -403,8 +405,8 @@ namespace NorveRel.Snp {
 
                     if (!szgts) {
                         gtOffset = -1;
-                        // gtFieldIndex is not reset before this search, so it builds on whatever
-                        // count is left from earlier lines.
+                        // gtFieldIndex is reset before this search and counts the fields before GT.
+                        gtFieldIndex = 0;
                         for (var i = 0; i < idxs[8].Length - 2; i++) {
                             if (line[gtfi + i] == 'G' && buf[gtfi + i + 1] == 'T') {
                                 gtOffset = i;
@@ -576,7 +578,7 @@ namespace NorveRel.Snp {
                         }
                     }
                 }
-            } catch {
+            } catch when (!chromOutOfOrder) {
                 return ParseResult.Error;
             }
 
