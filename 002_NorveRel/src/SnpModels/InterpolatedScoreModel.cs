@@ -62,14 +62,14 @@ namespace NorveRel.SnpModels
 
         public IEnumerable<KeyValuePair<int, float>> GetScoresInRegion(Interval region)
         {
-            using (rwLock.AcquireRead("InterpolatedScoreModel.GetScoresInRegion"))
+            using (rwLock.AcquireWrite("InterpolatedScoreModel.GetScoresInRegion"))
             {
                 if (Scores == null)
                 {
                     return null;
                 }
 
-                // Setting the viewport changes the shared list's state while only a read lock is
+                // Setting the viewport changes the shared list's state, so the write lock is
                 // held.
                 Scores.SetViewport(region.Left, region.Right);
                 // Copied with ToList so the result does not depend on the viewport after the lock
