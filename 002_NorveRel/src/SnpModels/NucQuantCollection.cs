@@ -57,9 +57,8 @@ namespace NorveRel.SnpModels
                 return Interval.IsNullOrEmpty(viewportNucs) ? coverageT : coverageT.Where(kvp => kvp.Key >= viewportNucs.Left && kvp.Key <= viewportNucs.Right);
             }
         
-            // Only a null viewport skips filtering here, unlike the same-type branch, which also
-            // skips it for an empty one.
-            var filtered = viewportNucs == null ? coverage : coverage.Where(kvp => kvp.Key >= viewportNucs.Left && kvp.Key <= viewportNucs.Right);
+            // A null or empty viewport skips filtering here, as in the same-type branch.
+            var filtered = Interval.IsNullOrEmpty(viewportNucs) ? coverage : coverage.Where(kvp => kvp.Key >= viewportNucs.Left && kvp.Key <= viewportNucs.Right);
             return filtered.Select(kvp => new KeyValuePair<int, T>(kvp.Key, (T) Convert.ChangeType(kvp.Value, t)));
         }
 
