@@ -401,7 +401,7 @@ namespace NorveRel.SnpModels
                 else
                 {
                     Flags &= NOT_SHOW_MASK;
-                    NucByteDiploid &= SHOW_MASK;
+                    NucByteDiploid &= NOT_SHOW_MASK;
                 }
             }
         }
@@ -509,7 +509,7 @@ namespace NorveRel.SnpModels
 
         #region CONSTRUCTORS
 
-        public SnpModel(int pos) : this(-1, NULL_CHAR)
+        public SnpModel(int pos) : this(pos, NULL_CHAR)
         {
         }
 
@@ -525,8 +525,8 @@ namespace NorveRel.SnpModels
 
         /// <summary>
         /// A later allele is stored only when all earlier ones were, so the count matches the
-        /// filled top bits. Dosage is computed before PloidFormat is set, while ploidy still reads
-        /// as 1.
+        /// filled top bits. Dosage is computed after PloidFormat is set, so all alleles are
+        /// counted.
         /// </summary>
         public SnpModel(int pos, char char1, char? char2 = null, char? char3 = null,
                 char? char4 = null, char? @ref = null)
@@ -559,13 +559,13 @@ namespace NorveRel.SnpModels
                 NucByte |= nucInd[char.ToLower(char4.Value)];
             }
 
+            PloidFormat = nSnp;
             if (@ref.HasValue && @ref != NULL_CHAR)
             {
                 Ref = @ref.Value;
                 RecalculateDosage();
             }
 
-            PloidFormat = nSnp;
             IsShown = true;
         }
 
@@ -636,12 +636,12 @@ namespace NorveRel.SnpModels
                 if (RefIndex == ind)
                     countRef++;
             }
-            // With four alleles, two reference copies are a mix; in old diploid format, two copies
-            // mean homozygous reference.
+            // With four alleles, two reference copies are a mix; in a diploid, two copies mean
+            // homozygous reference.
             switch (countRef)
             {
                 case 2:
-                    Dosage = IsOldDiploidFormat ? DosageType.Reference : DosageType.Mix;
+                    Dosage = IsOldDiploidFormat || PloidFormat == 2 ? DosageType.Reference : DosageType.Mix;
                     break;
                 case 4:
                     Dosage = DosageType.Reference;
