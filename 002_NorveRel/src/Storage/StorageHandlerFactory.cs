@@ -57,9 +57,8 @@ namespace NorveRel.Storage
         public TStorageHandler GetStorageHandler([NotNull] StorageInfo storageInfo)
         {
             TStorageHandler storageHandler;
-            // The cache is keyed by the storage info as passed in, but a new handler is stored
-            // under the mapped info. A remapped key therefore misses this check and goes to the
-            // lock each time.
+            // The cache is keyed by the storage info as passed in, and a new handler is stored
+            // under that same info, so a remapped key hits this check after the first call.
             if (!handlers.TryGetValue(storageInfo, out storageHandler))
             {
                 lock (writeLock)
@@ -72,6 +71,7 @@ namespace NorveRel.Storage
 
                         // Mapping is applied before the generator runs, so handlers are built from
                         // the remapped config.
+                        StorageInfo requestedInfo = storageInfo;
                         if (mapping != null)
                             storageInfo = mapping.Map(storageInfo);
 
@@ -82,7 +82,7 @@ namespace NorveRel.Storage
                         // Copy-on-write. Readers holding the old dictionary never see it change
                         // mid-lookup.
                         var newHandlers = new Dictionary<StorageInfo, TStorageHandler>(handlers);
-                        newHandlers[storageInfo] = storageHandler;
+                        newHandlers[requestedInfo] = storageHandler;
                         handlers = newHandlers;
                     }
                 }
