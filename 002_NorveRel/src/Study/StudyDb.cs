@@ -219,8 +219,9 @@ namespace NorveRel.Study
         /// <returns>Number of study records deleted</returns>
         public static int DeleteStudyByRunId(QualaraDb db, NumId runId)
         {
-            // Only STUDY rows are deleted here; any STUDY_QUALIFIER rows for these studies are
-            // left in place.
+            // STUDY_QUALIFIER rows for these studies are deleted first, when that table exists.
+            if (QualaraDbHelper.TablesExist(db, "STUDY_QUALIFIER"))
+                db.DmlB("DELETE FROM STUDY_QUALIFIER WHERE STUDY_ID IN (SELECT STUDY_ID FROM STUDY WHERE RUN_ID=:runId)", "runId", runId);
             return db.DmlB("DELETE FROM STUDY WHERE RUN_ID=:runId", "runId", runId);
         }
         #endregion Delete studies operations
