@@ -71,7 +71,7 @@ namespace NorveRel.Synteny {
             
             bool haveColor = HaveRibbonColor(db);
             // The per-row map column is read only when no target map was passed; otherwise every
-            // row takes toMapId as its target map.
+            // row takes toMapId, or in a map-pair query the map of its own to track.
             bool haveMapId = !toMapId.IsValid && HaveMapIdColumn(db);
                 
             bool haveFrom = fromTrackId.IsValid;
@@ -100,7 +100,8 @@ namespace NorveRel.Synteny {
             else {
                 // Both directions between the two maps are accepted, so one pair of maps yields
                 // ribbons stored either way round.
-                sql += "\nfrom track_connector t, track tr1, track tr2 where t.from_track_id = tr1.track_id" +
+                sql += ",\n  tr2.map_id as tr2_map_id" +
+                    "\nfrom track_connector t, track tr1, track tr2 where t.from_track_id = tr1.track_id" +
                     "   and t.to_track_id = tr2.track_id" +
                     "   and (" +
                     "    (tr1.map_id = :fromMapId and tr2.map_id = :toMapId) or " +
@@ -127,17 +128,16 @@ namespace NorveRel.Synteny {
                         // A null to track becomes INVALID_ID; such a list has no target track to
                         // resolve a map for.
                         NumId toTrackId = rs2.GetNumIdNullable("to_track_id") ?? NumId.INVALID_ID;
-                        NumId rowToMapId = haveMapId ? rs2.GetNumId("to_map_id") : toMapId;
+                        NumId rowToMapId = haveMapId ? rs2.GetNumId("to_map_id") : (haveFrom ? toMapId : rs2.GetNumId("tr2_map_id"));
                         // A valid target track with no known map is queued so its map can be
                         // looked up in the track table below.
                         if (toTrackId.IsValid && !rowToMapId.IsValid) {
                             otherTrackIds.Add(toTrackId);
                         }
-                        // With no from map given, the queued id is the fromTrackId parameter, not
-                        // this row's from track. For a call without a track that queues
-                        // INVALID_ID.
+                        // With no from map given, this row's from track is queued so its map can
+                        // be looked up below.
                         if (!fromMapId.IsValid) {
-                            otherTrackIds.Add(fromTrackId);
+                            otherTrackIds.Add(rowFromTrackId);
                         }
                         // FromMapId always starts invalid here and is filled, if at all, by the
                         // track lookup below.
