@@ -60,13 +60,13 @@ namespace NorveRel.TO
         public int Count => terms.Count;
 
         /// <summary>
-        /// This constructor leaves termChildren null, so GetChildren and KeepSelectedChildren fail
-        /// on a model built this way.
+        /// This constructor builds an empty model with empty term, parent and child maps.
         /// </summary>
         public MemoryTraitOntologyModel()
         {
             terms = new Dictionary<NumId, TraitTerm>();
             termParents = new Dictionary<NumId, ICollection<NumId>>();
+            termChildren = new Dictionary<NumId, ICollection<NumId>>();
         }
 
         public MemoryTraitOntologyModel(IDictionary<NumId, TraitTerm> terms, IDictionary<NumId, ICollection<NumId>> termParents)
@@ -201,11 +201,10 @@ namespace NorveRel.TO
                 {
                     foreach (var termId in termIds)
                     {
-                        // A cached true result stops the loop but leaves found false, so the item
-                        // is not yielded even though its term matched.
+                        // A cached true result stops the loop with found true, so the item
+                        // is yielded.
                         if (results.TryGetValue(termId, out found) && found)
                         {
-                            found = false; //Reset found variable
                             break;
                         }
                         found = FindRelation(termId, selectedSet, termRelations);
@@ -229,6 +228,7 @@ namespace NorveRel.TO
             var colorToTraitDict = new Dictionary<Color, TraitTerm>();
             var visited = new LinkedList<TraitTerm>(traitIds.Select(traitId => new {traitId, t = GetTerm(traitId) }).Where(a => a.t != null).Select(a => a.t));
             var currentNode = visited.First;
+            var queuedIds = new HashSet<NumId>();
             
             while (currentNode != null)
             {
@@ -237,7 +237,8 @@ namespace NorveRel.TO
                 foreach (var parent in GetParents(trait.TraitId).Where(p => Equals(p.Color, trait.Color)))
                 {
                     hasParent = true;
-                    visited.AddLast(parent);
+                    if (queuedIds.Add(parent.TraitId))
+                        visited.AddLast(parent);
                 }
                 if (!hasParent)
                     colorToTraitDict[trait.Color] = trait;
