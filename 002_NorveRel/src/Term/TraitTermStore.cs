@@ -14,6 +14,7 @@ namespace NorveRel.Term {
 
         private const string TRAIT_ONTOLOGY_MODEL_KEY = "TraitOntology";
         private const string SUPPORTS_TERM_XREFS_KEY = "SupportsTermXRefs";
+        private const string TRAIT_TERM_XREFS_KEY_PREFIX = "TraitTermWithXRefs:";
 
         #endregion
 
@@ -23,8 +24,13 @@ namespace NorveRel.Term {
         #region Reference data
 
         public TraitTermDetails GetTraitTermDetails(NumId traitTermId, bool loadXRefs) {
-            // The cache key is the term id alone, so details cached without cross-references can
-            // be returned later even when loadXRefs is true.
+            // Details with cross-references are cached under their own key, separate from the
+            // details cached by term id alone without cross-references.
+            if (loadXRefs) {
+                return LoadIfNeeded(TRAIT_TERM_XREFS_KEY_PREFIX + traitTermId,
+                    key => TraitTermDao.GetTraitTermDetails(traitTermId, true),
+                    (key, value) => IndexTraitData(key, value));
+            }
             return LoadIfNeeded(traitTermId,
                 tti => TraitTermDao.GetTraitTermDetails(tti, loadXRefs),
                 (key, value) => IndexTraitData(key, value));
