@@ -53,7 +53,7 @@ namespace NorveRel.Threading {
         protected override void UpdateWork() {
             // The writable connection is open only while this update pass runs.
             using (writableConn = (writableFactory ?? readOnlyFactory).OpenConnection(false))
-                base.ComputeWork();
+                base.UpdateWork();
         }
 
         #region Implementation of IDisposable
