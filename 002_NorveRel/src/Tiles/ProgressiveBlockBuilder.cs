@@ -279,7 +279,7 @@ namespace NorveRel.Tiles {
         protected virtual void UpdateCompressedBlock(string mapName, int tileStart, TCompressedBlock block) {
             // The current map list is used directly when it matches, so a reloaded block is stored
             // where SwapOut will later write over it.
-            var map = Equals(currentMapName, mapName) ? currentMap : GetCachedMap(mapName);
+            var map = Equals(currentMapName, mapName) && currentMap != null ? currentMap : GetCachedMap(mapName);
             int index = GetBlockIndex(tileStart);
             PadMap(map, index);
             map[index] = block;
