@@ -18,9 +18,9 @@ namespace NorveRel.Tracks
         {
             trackOptions = new List<SearchOptionsWithRegex>(System.Linq.Enumerable.Select(allTrackOptions, o => SearchOptionsWithRegex.FromOptions(o)));
             // sort by mapsetid, place nulls first
-            trackOptions.Sort((a, b) => a.MapSetId == null
-                ? b.MapSetId == null ? 0 : -1
-                : b.MapSetId == null ? 1 : 0);
+            trackOptions.Sort((a, b) => string.IsNullOrEmpty(a.MapSetId)
+                ? string.IsNullOrEmpty(b.MapSetId) ? 0 : -1
+                : string.IsNullOrEmpty(b.MapSetId) ? 1 : 0);
         }
 
         private static Regex trackNameWithWildcardValidChars = new Regex(@"[^a-zA-Z0-9_\.\*\-.]");
@@ -51,7 +51,7 @@ namespace NorveRel.Tracks
                         regexTrackName = regexTrackName.Replace("-", "\\-");
                         // replace * with .*
                         regexTrackName = regexTrackName.Replace("*", ".*");
-                        res.RegexTrackName = new Regex(regexTrackName);
+                        res.RegexTrackName = new Regex("^" + regexTrackName + "$");
                     }
                 }
                 return res;
