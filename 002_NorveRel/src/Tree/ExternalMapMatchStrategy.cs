@@ -113,7 +113,7 @@ namespace NorveRel.Tree
 					GetMapId,
 					mi => mi.OriginalId.HasValue ? mi.OriginalId.ToString() : null,
 					(mi, prop) => mi.OriginalId.HasValue && Equals(mi.OriginalId, prop),
-					"mp.map_id in (:" + ExternalMapMatcher.BIND_VAR + "<list(varchar)>)"
+					"mp.original_id in (:" + ExternalMapMatcher.BIND_VAR + "<list(varchar)>)"
 				)
 			};
 		}
