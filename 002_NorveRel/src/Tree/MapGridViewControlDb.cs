@@ -197,7 +197,7 @@ from map_set ms
          if (mapAccessions == null || mapAccessions.Count == 0) return maps;
 
          var sql = useStorageConfig ? QUERY_WITH_STORAGE_CONFIG : QUERY_BASE;
-         sql += " where accession_no in (:mapAccessions<list(string)>)";
+         sql += " where mk_map.accession_no in (:mapAccessions<list(string)>)";
          // Unlike the id lookup, the accessions are bound as a single list without batching.
          using (var rs = db.SelectB(sql, "mapAccessions", mapAccessions)) {
             while (rs.NextRow()) {
@@ -278,9 +278,9 @@ from map_set ms
             foreach (IEnumerable<string> batch in mapSetGroup.Value.Keys.ToList().SplitInClause()) {
                using (QualaraResultSet rs = db.SelectB(sql, "mapSetId", mapSetGroup.Key, "mapNames", batch.CastList<string>())) {
                   while (rs.NextRow()) {
-                     // The storage-config columns may be selected here, but the rows are built
-                     // without storage details, because the one-argument overload is used.
-                     MapGridViewItem item = CreateMapGridViewItem(rs);
+                     // The storage-config columns may be selected here, and the rows then carry
+                     // the storage details as well.
+                     MapGridViewItem item = CreateMapGridViewItem(rs, useStorageConfig);
                      IDictionary<string, MapIdentifier> matchingNames;
                      MapIdentifier ident;
                      if (mapSetIds.TryGetValue(item.MapSetId, out matchingNames) &&
@@ -384,10 +384,10 @@ from map_set ms
                item.SequenceInfo = new SequenceInfo(){StorageType = StorageType.Database, SequenceLength = seqLength.Value};
             }
 
-            // This assumes SequenceInfo was set just above, which needs either seq_len or both
-            // bounds. If neither is present, the item has no SequenceInfo to write the storage
-            // type into.
-            if(useStorageConfig) {
+            // Storage details are written only when SequenceInfo was set just above, which needs
+            // either seq_len or both bounds. If neither is present, the item has no SequenceInfo
+            // to write the storage type into.
+            if(useStorageConfig && item.SequenceInfo != null) {
                var stType = rs.GetString("storage_type");
                // A null storage_type comes from the left outer join finding no storage_config row.
                // That case falls back to Database, the same default used when the length was set.
