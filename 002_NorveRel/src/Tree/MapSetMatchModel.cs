@@ -764,10 +764,18 @@ namespace NorveRel.Tree
             foreach (var entry in overrides) {
                 // We aren't interested in processing any match overrides for maps which the user didn't pick.
                 ExternalMatchList matchList;
-                // Overrides are applied only to external maps that already have an entry in
-                // results. Overrides for other names still take those maps out of the remaining
-                // list below.
-                if (results.TryGetValue(entry.Key, out matchList)) {
+                // Overrides are applied to external maps that already have an entry in results or
+                // are still in the remaining list, which gets a new entry here. Overrides for other
+                // names still take those maps out of the remaining list below.
+                if (!results.TryGetValue(entry.Key, out matchList)) {
+                    var externalMap = externalMaps.FirstOrDefault(m => m.MapName == entry.Key);
+                    if (externalMap != null) {
+                        matchList = new ExternalMatchList(externalMap);
+                        results[entry.Key] = matchList;
+                    }
+                }
+                // A "not a match" override carries no real map id, so no map is assigned or loaded for it.
+                if (matchList != null && entry.Value.MapId.IsValid) {
                     IMapItem map;
                     if (!knownMaps.TryGetValue(entry.Value.MapId, out map)) {
                         map = new MapItem(entry.Value.MapId, null);
