@@ -75,7 +75,8 @@ namespace NorveRel.Tree
             {
                 Organism = rs.GetString("organism_name"),
                 MapSetId = rs.GetNumId("map_set_id"),
-                MapSetName = rs.GetString("display_name"),
+                OrganismId = rs.HasColumn("organism_id") ? rs.GetNumId("organism_id") : default,
+                MapSetName = rs.HasColumn("map_set_name") ? rs.GetString("map_set_name") : rs.GetString("display_name"),
                 MapType = rs.GetString("map_type"),
                 GenomeDnaRunId = rs.GetNumIdNullable("genome_dna_run_id"),
                 Description = rs.GetString("description")
@@ -249,7 +250,7 @@ namespace NorveRel.Tree
             ICollection<MapType> excludedTypes, string qualityQualifier = null)
         {
             string BASE_GET_ORGANISM_MAP_SETS_QUERY =
-                "select ms.display_name, o.name as organism_name, ms.map_set_id, ms.map_type, ms.genome_dna_run_id, ms.description " +
+                "select ms.display_name, o.name as organism_name, ms.map_set_id, ms.map_type, ms.genome_dna_run_id, ms.description, ms.organism_id " +
                 (qualityQualifier == null ? MS_QUALITY_SELECT_PLACEHOLDER : MS_QUALITY_SELECT) +
                 " from map_set ms inner join organism o on o.id = ms.organism_id " +
                 (qualityQualifier == null ? "" : JOIN_MS_QUALIFIER);
@@ -265,6 +266,16 @@ namespace NorveRel.Tree
                 foreach (QualaraResultSet row in rs)
                 {
                     MapSetTreeItem mapSet = CreateMapSetTreeItem(row);
+                    // Same rules as the tree filters: an empty include list keeps no map sets,
+                    // and maps of unknown type pass the type lists.
+                    if ((includedTypes != null && includedTypes.Count == 0) ||
+                        (mapSet.MapType != null &&
+                         ((includedTypes != null && !includedTypes.Any(t => t.ToString() == mapSet.MapType)) ||
+                          (excludedTypes != null && excludedTypes.Any(t => t.ToString() == mapSet.MapType)))))
+                    {
+                        continue;
+                    }
+
                     mapSets.Add(mapSet);
                     string quality = row.GetString("quality");
                     // A non-numeric quality value is ignored, not treated as an error.
@@ -345,7 +356,7 @@ namespace NorveRel.Tree
         }
 
         /// <summary>
-        /// Returns null when i is the last index. The recursive call's result is discarded.
+        /// Returns null when i is the last index. Direct matches are tried before the next level.
         /// </summary>
         public static NumId? FirstMapSetId(QualaraDb db, string[] nodes, int i)
         {
@@ -373,11 +384,9 @@ namespace NorveRel.Tree
                 {
                     return mapSetId.Value;
                 }
-
-                FirstMapSetId(db, nodes, i + 1);
             }
 
-            return null;
+            return mapSetIdList.Count > 0 ? FirstMapSetId(db, nodes, i + 1) : null;
         }
 
         /// <summary>
