@@ -39,9 +39,8 @@ namespace NorveRel.Tree
 
             foreach (GroupInfo mapSetTrackInfo in mapSetTrackInfos)
             {
-                // With ParentNodeId null, the Count clause only excludes the entry if some entry
-                // has a null NodeId, so such entries are never start nodes.
-                if (mapSetTrackInfo.ParentNodeId == null &&
+                // An entry is a start node if it has no parent or its parent is not in the list.
+                if (mapSetTrackInfo.ParentNodeId == null ||
                     mapSetTrackInfos.Count(i => Equals(i.NodeId, mapSetTrackInfo.ParentNodeId)) == 0)
                 {
                     startNodes.Add(mapSetTrackInfo);
