@@ -145,9 +145,8 @@ namespace NorveRel.Tree
 		public string GetMapSetQualifier(NumId mapSetId, string qualifier)
 		{
 			// A missing qualifier is stored as an empty string, so repeated lookups do not go back
-			// to the DAO. Any non-null result is cached under the map set id, whichever qualifier
-			// was asked for.
-			return LoadAndIndexByMapSetIfNeeded(mapSetId, mapSetId, id => MapDao.LoadMapSetQualifier(mapSetId, qualifier) ?? String.Empty);
+			// to the DAO. Each result is cached per map set and qualifier, indexed under the map set id.
+			return LoadAndIndexByMapSetIfNeeded(mapSetId, Tuple.Create(mapSetId, qualifier), id => MapDao.LoadMapSetQualifier(mapSetId, qualifier) ?? String.Empty);
 		}
 
 		public string GetMapSetName(NumId mapSetId)
