@@ -88,6 +88,13 @@ namespace NorveRel.VCF
 
         public void OpenSampledSnpFile(string path, bool append)
         {
+            if (_snpBuilder != null)
+            {
+                _snpBuilder.Dispose();
+                _snpBuilder = null;
+                // The builder closed the SNP file it owned, so that file is reopened to append.
+                _snpStream = new OutputStreamInfo(_snpStream.Path, true);
+            }
             if (_sampledSnpStream != null)
             {
                 _sampledSnpStream.Dispose();
@@ -708,6 +715,11 @@ namespace NorveRel.VCF
                 this._snpStream.Dispose();
                 this._snpStream = null;
             }
+            if (this._sampledSnpStream != null)
+            {
+                this._sampledSnpStream.Dispose();
+                this._sampledSnpStream = null;
+            }
             if (this._coverageStream != null)
             {
                 this._coverageStream.Dispose();
@@ -798,7 +810,7 @@ namespace NorveRel.VCF
             public OutputStreamInfo(string path, bool openExisting)
             {
                 Path = path;
-                OpenExisting = openExisting;
+                OpenExisting = openExisting && System.IO.File.Exists(path);
                 Stream = null;
                 SampleNames = null;
             }
