@@ -157,9 +157,11 @@ namespace NorveRel.VCF
         public override void Flush()
         {
             MemoryStream.Flush();
+            var endPos = MemoryStream.Position;
             MemoryStream.Seek(0, SeekOrigin.Begin);
             coverageCodec.WriteHeader(MemoryStream, (short)3, CompressionFormat.None);
             VcfCompression.WriteCoverageTileHeader(MemoryStream, new CoverageTileSlim(Count, sum, max));
+            MemoryStream.Seek(endPos, SeekOrigin.Begin);
         }
 
         protected override IEnumerable<CoverageRow> Decode(byte[] bytes = null)

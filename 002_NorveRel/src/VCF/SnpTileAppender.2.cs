@@ -112,6 +112,7 @@ namespace NorveRel.VCF
 
             //jump to the begining of the shared memory segment
             MemoryStream.Flush();
+            var endPos = MemoryStream.Position;
             // The header is written over the reserved space at offset 0, after the bins.
             MemoryStream.Seek(0, SeekOrigin.Begin);
             snpCodec.WriteHeader(
@@ -120,6 +121,7 @@ namespace NorveRel.VCF
                 CompressionFormat.None);
             //count
             MemoryStream.WriteBuffer(BitConverter.GetBytes(Count));
+            MemoryStream.Seek(endPos, SeekOrigin.Begin);
         }
 
         protected override IEnumerable<SnpModelSlim> Decode(byte []bytes=null)
