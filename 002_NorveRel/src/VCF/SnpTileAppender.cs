@@ -115,13 +115,9 @@ namespace NorveRel.VCF
             set => DecompressTileAdapter = value;
         }
 
-        /// <summary>
-        /// Typed as a decompress handler but cast back as a CreateTileHandler in DoCreateBuilder,
-        /// so both delegate types must agree.
-        /// </summary>
-        public LaneBlockBuilder<TTile, TItem>.DecompressHandler CreateTile
+        public LaneBlockBuilder<TTile, TItem>.CreateTileHandler CreateTile
         {
-            get => (LaneBlockBuilder<TTile, TItem>.DecompressHandler)CreateTileAdapter; 
+            get => (LaneBlockBuilder<TTile, TItem>.CreateTileHandler)CreateTileAdapter; 
             set => CreateTileAdapter = value;
         }
 
