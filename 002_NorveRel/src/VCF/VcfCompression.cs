@@ -99,6 +99,18 @@ namespace NorveRel.VCF
             
         }
 
+        private static int ReadFully(Stream stream, byte[] buffer, int count)
+        {
+            int total = 0;
+            while (total < count)
+            {
+                int n = stream.Read(buffer, total, count - total);
+                if (n <= 0) break;
+                total += n;
+            }
+            return total;
+        }
+
         public static IEnumerable<SnpModelSlim> ReadSnps(Stream inputStream, bool disposeWhenDone = true)
         {
             byte[] headBufer = new byte[4];
@@ -107,7 +119,7 @@ namespace NorveRel.VCF
             {
                 // A short read ends the sequence quietly, so a truncated final block is dropped
                 // and no error is raised.
-                if (inputStream.Read(headBufer, 0, 4) < 4) break;
+                if (ReadFully(inputStream, headBufer, 4) < 4) break;
 
                 ushort blockStart = BitConverter.ToUInt16(headBufer, 0);
                 ushort nSnpsInBin = BitConverter.ToUInt16(headBufer, 2);
@@ -117,7 +129,7 @@ namespace NorveRel.VCF
                 if (binBuffer == null || requiredLength > binBuffer.Length) {
                     binBuffer = new byte[requiredLength];
                 }
-                if (inputStream.Read(binBuffer, 0, requiredLength) < requiredLength) break;
+                if (ReadFully(inputStream, binBuffer, requiredLength) < requiredLength) break;
                 
                 int lastpos = (int) blockStart * 64000;
                 for (int i = 0, j = 0; i < nSnpsInBin; i++)
