@@ -235,7 +235,7 @@ namespace NorveRel.VCF
       }
       sampleInfo.Sort((si1, si2) => si1.Index.CompareTo(si2.Index));
       hasSamples = sampleInfo.Count > 0;
-      maxContentParts = sampleInfo[sampleInfo.Count - 1].Index + 1;
+      maxContentParts = hasSamples ? sampleInfo[sampleInfo.Count - 1].Index + 1 : -1;
     }
 
 
@@ -406,7 +406,7 @@ namespace NorveRel.VCF
           }
         }
         //DP
-        if (dpFieldIndex >= 0 && partsCount > dpFieldIndex)
+        if (dpFieldIndex >= 0 && partsCount > dpFieldIndex && buffer[fieldParts[dpFieldIndex].Pos] != '.')
         {
           record.Coverage = ConvertMultiDigitsToInt(buffer, fieldParts[dpFieldIndex].Pos);
         }
