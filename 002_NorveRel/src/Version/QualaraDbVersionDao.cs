@@ -134,13 +134,13 @@ namespace NorveRel.Version
 				var dbCategories = new List<string>();
 				using (var cursor = db.Select("select data_category from data_version_category"))
 				{
-					while (cursor.NextResult())
+					while (cursor.NextRow())
 					{
 						dbCategories.Add(cursor.GetString(0));
 					}
 				}
 
-				foreach (var notIncludedCategory in categories.Where(c => !dbCategories.Exists(d => d == c.ToString())))
+				foreach (var notIncludedCategory in categories.Distinct().Where(c => !dbCategories.Exists(d => d == c.ToString())))
 				{
 					// The description lookup needs every category to be present in
 					// DataVersionDescriptions. A missing one throws, and the catch turns that into
@@ -175,7 +175,7 @@ namespace NorveRel.Version
 			var dbCategories = new List<string>();
 			using (var cursor = db.Select("select data_category from data_version_category"))
 			{
-				while (cursor.NextResult())
+				while (cursor.NextRow())
 				{
 					dbCategories.Add(cursor.GetString(0));
 				}
