@@ -29,12 +29,10 @@ namespace EvtaTo.Annot
 	}
 	
 	/// <summary>
-	/// Declares the same routes as the single-name request, so path-based calls resolve to only one
-	/// of the two; the list form needs a body.
+	/// Declares its own route, apart from those of the single-name request, as WebAnnotDao's copy does.
 	/// </summary>
 	[Api("Fetches formatted annotation name for an annotation id.")]
-	[Route("/annot/name")]
-	[Route("/annot/name/{AnnotId}")]
+	[Route("/annots/names")]
 	[DataContract]
 	public class FetchAnnotNameList
 	{
