@@ -11,7 +11,7 @@ namespace EvtaTo.Bed
     /// Request mapping and response mapping classes for web LoadQuantBlocks service.
     /// </summary>
     [Route("/quant/tiles")]
-    [Route("/quant/tiles/{TrackId}/{TileStartNuc}")]
+    [Route("/quant/tiles/{TrackId}/{TileStartNucs}")]
     [DataContract]
     [Api("Loads a single compressed block for a QUANT_TRACK track.")]
     public class LoadQuantBlocks
