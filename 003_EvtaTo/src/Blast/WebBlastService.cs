@@ -11,11 +11,11 @@ using ServiceStack;
 
 namespace EvtaTo.Blast {
 	/// <summary>
-	/// The route segment {DbNameType} does not match the property name BlastDbNameType, so the path
-	/// value does not bind to it.
+	/// The route segment {BlastDbNameType} matches the property name BlastDbNameType, so the path
+	/// value binds to it.
 	/// </summary>
 	[Api("Loads a list of the BlastGenome items in real time.")]
-	[Route("/blast/genome/{DbNameType}")]
+	[Route("/blast/genome/{BlastDbNameType}")]
 	[DataContract]
 	public class GetBlastGenome {
 		[DataMember(Order = 1)]
