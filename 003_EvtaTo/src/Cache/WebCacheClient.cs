@@ -196,9 +196,9 @@ namespace EvtaTo.Cache
 
             try
             {
-                // Cache.Add keeps an existing entry and does not overwrite it, so Set and Replace
-                // with an expiry leave a present key unchanged.
-                _cache.Add(key, value, null, expiresAt, System.Web.Caching.Cache.NoSlidingExpiration, CacheItemPriority.Normal, null);
+                // Cache.Insert overwrites an existing entry, so Set and Replace with an expiry
+                // store the new value for a present key.
+                _cache.Insert(key, value, null, expiresAt, System.Web.Caching.Cache.NoSlidingExpiration, CacheItemPriority.Normal, null);
             }
             finally
             {
