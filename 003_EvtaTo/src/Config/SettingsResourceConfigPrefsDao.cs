@@ -105,10 +105,11 @@ namespace EvtaTo.Config
                 return result;
             }
 
-            // The first token is always taken as the selected group. If no group name was written
-            // but groups were, the first group token lands here instead.
-            result.SelectedGroupName = tokens[0];
-            for (int index = 1; index < tokens.Length; index++)
+            // The first token is the selected group, unless the string starts with the separator,
+            // which means no group name was written and every token is a group token.
+            bool hasSelectedGroup = !str.StartsWith(SEPARATOR, StringComparison.Ordinal);
+            result.SelectedGroupName = hasSelectedGroup ? tokens[0] : null;
+            for (int index = hasSelectedGroup ? 1 : 0; index < tokens.Length; index++)
             {
                 var token = tokens[index];
                 // Splits at the first "::" only, so later "::" stay in the resource names.
