@@ -414,7 +414,11 @@ namespace EvtaTo.DnaSequenceCache
                 if (GetMissingIntervals().Count == 0 && _intervals.Count > 1)
                 {
                     // склеиваем файл в один кусок
-                    isOk = WriteData(_maxInterval, ReadData(_maxInterval));
+                    byte[] fullData = ReadData(_maxInterval);
+                    if (fullData.Length > 0)
+                    {
+                        isOk = WriteData(_maxInterval, fullData);
+                    }
                 }
             }
 
