@@ -177,7 +177,7 @@ namespace EvtaTo.DnaSequenceCache
             {
                 if (fromInterval.Start < interval.Start)
                 {
-                    int endPos = interval.Start < fromInterval.End ? interval.Start - 1 : fromInterval.End;
+                    int endPos = interval.Start <= fromInterval.End ? interval.Start - 1 : fromInterval.End;
                     Interval tmp = new Interval();
                     tmp.Set(fromInterval.Start, endPos);
                     resList.Add(tmp);
