@@ -260,9 +260,8 @@ namespace EvtaTo.ExportEngine.Web
         /// <returns></returns>
         public object Clone()
         {
-            // The copying constructor produces a base wrapper, so a clone of a typed subclass
-            // loses its parameters and DisplayName.
-            return new ExportDataColumnWrapper(this);
+            // A shallow copy keeps the runtime type, so typed parameters and DisplayName are kept.
+            return MemberwiseClone();
         }
 
         /// <summary>
