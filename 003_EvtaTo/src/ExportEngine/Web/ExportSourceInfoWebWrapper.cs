@@ -227,9 +227,10 @@ namespace EvtaTo.ExportEngine.Web
             // make sure these get copied properly
 
             clone.NumIdIdentifiers = NumIdIdentifiers == null ? null : NumIdIdentifiers.ToList();
-            // Each identifier setter appends to the already copied IdentifierList, so the clone's
-            // list holds these identifiers again in addition to the copy.
+            // Each identifier setter appends to the already copied IdentifierList, so the list is
+            // copied again afterwards to hold each identifier once.
             clone.StringIdentifiers = StringIdentifiers == null ? null : StringIdentifiers.ToList();
+            clone.IdentifierList = IdentifierList == null ? null : IdentifierList.ToList();
             return clone;
         }
         
@@ -240,10 +241,10 @@ namespace EvtaTo.ExportEngine.Web
         /// <param name="identifierList">The identifier list.</param>
         public IExportSourceInfo ReplaceIdentifierList(IList<object> identifierList)
         {
-            // DistanceUnit is not copied, so the result keeps the enum default.
             return new ExportSourceInfoWebWrapper
             {
                 IdentifierList = identifierList,
+                DistanceUnit = DistanceUnit,
                 MapId = MapId,
                 MapRegion = MapRegion,
                 MapSetId = MapSetId,
