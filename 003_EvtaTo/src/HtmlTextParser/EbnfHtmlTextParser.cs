@@ -65,12 +65,22 @@ namespace EvtaTo.HtmlTextParser
         public HtmlTagElement InlineHtmlElement(
             Token<HtmlTextToken> openTag,
             Token<HtmlTextToken> tagName,
-            IList<HtmlTagAttribute> attributes,
+            IList<IHtmlTextElement> attributes,
             Token<HtmlTextToken> endElement,
             Token<HtmlTextToken> closeTag
         )
         {
-            return new HtmlTagElement(openTag, tagName, attributes, null);
+            var htmlAttributes = new List<HtmlTagAttribute>();
+
+            foreach (IHtmlTextElement element in attributes)
+            {
+                if (element is HtmlTagAttribute attribute)
+                {
+                    htmlAttributes.Add(attribute);
+                }
+            }
+
+            return new HtmlTagElement(openTag, tagName, htmlAttributes, null);
         }
 
         /// <summary>
