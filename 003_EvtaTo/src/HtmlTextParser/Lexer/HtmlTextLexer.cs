@@ -205,6 +205,7 @@ namespace EvtaTo.HtmlTextParser.Lexer
         {
             stringTokenBuffer.Clear();
             htmlTokenBuffer.Clear();
+            fullHtmlTagAutomaton.Reset();
             previousToken = null;
             currentSource = null;
         }
