@@ -221,7 +221,7 @@ namespace EvtaTo.IoC {
 			}
 			var dir = Path.GetDirectoryName(cacheConfig.CacheFileName);
 			if (!string.IsNullOrEmpty(dir)) {
-				Directory.Exists(dir);
+				Directory.CreateDirectory(dir);
 			}
 
 			container.AutoWire(memoryCache);
