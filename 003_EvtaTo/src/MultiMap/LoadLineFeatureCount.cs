@@ -14,7 +14,6 @@ namespace EvtaTo.MultiMap
     /// </summary>
     [Api("Loads feature counts for all the given lines")]
     [Route("/multimap/line/features/count")]
-    [Route("/multimap/line/features/count/{TrackIds}")]
     [DataContract]
     public class LoadLineFeatureCount
     {
