@@ -10,7 +10,7 @@ namespace EvtaTo.Plate {
     /// </summary>
     [Api("Retrieves a list of annotations that are linked between the two physical maps.")]
     [Route("/link/annot-annot")]
-    [Route("/link/annot-annot/{FromMapId}/{ToMapId}")]
+    [Route("/link/annot-annot/{FromTrackId}/{ToTrackId}")]
     [DataContract]
     public class GetLinkedAnnots  {
         /// <summary>
