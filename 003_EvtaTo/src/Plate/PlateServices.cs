@@ -13,7 +13,7 @@ namespace EvtaTo.Plate
 	/// </summary>
 	[DataContract]
 	[Route("/link/ribbons/details")]
-	[Route("/link/ribbons/details/{FromTrackId}/{ToTrackId}")]
+	[Route("/link/ribbons/details/{TrackConnectorId}")]
 	[Api("Retrieves any missing details for a track connector ribbon")]
 	public class UpdateTrackConnectorDetails
 	{
