@@ -37,7 +37,7 @@ namespace EvtaTo.Plate
 				NucRange = nucRange
 			};
 			// Starts empty and collects the required flags that still need a server call. If it
-			// stays 0, the cached data is simply cloned.
+			// stays 0 and no track has to be fetched, the cached data is simply cloned.
 			LoadPlateOptions newRequired = 0;
 
 			if((requiredItems & LoadPlateOptions.MapMetadata) != 0)
@@ -89,7 +89,7 @@ namespace EvtaTo.Plate
 			}
 
 			// Returns a clone, so the caller never gets back the same instance it passed in.
-			if(newRequired == 0)
+			if(newRequired == 0 && (request.TrackIds == null || request.TrackIds.Count == 0))
 				return (PlateData) oldData.Clone();
 
 			request.RequiredItems = newRequired;
