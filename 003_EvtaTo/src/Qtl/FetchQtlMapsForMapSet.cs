@@ -7,8 +7,7 @@ using System.Runtime.Serialization;
 namespace EvtaTo.Qtl
 {
 	/// <summary>
-	/// The second route also names a {Status} segment, but this DTO has no Status member to bind it
-	/// to.
+	/// The second route also names a {Status} segment, which binds to the Status member.
 	/// </summary>
 	[DataContract, Api("Fetches maps  for Qtl map sets.")]
 	[Route("/qtl/maps"), Route("/qtl/maps/{MapSetId}/{Status}")]
@@ -16,6 +15,9 @@ namespace EvtaTo.Qtl
 	{
 		[DataMember(Order = 1)]
 		public Qualara.Db.NumId MapSetId { get; set; }
+
+		[DataMember(Order = 2)]
+		public string Status { get; set; }
 	}
 
 	[DataContract]
