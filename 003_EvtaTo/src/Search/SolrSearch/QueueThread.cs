@@ -48,6 +48,11 @@ namespace EvtaTo.Search.SolrSearch
                         this.Queue.Add(i);
                     }
                 }
+                catch (System.InvalidOperationException)
+                {
+                    // Add throws once Dispose has completed or disposed the queue.
+                    if (this.IsDisposed == false) throw;
+                }
                 finally
                 {
                     // Skipped after Dispose because Dispose itself completes and then disposes the
@@ -92,8 +97,9 @@ namespace EvtaTo.Search.SolrSearch
             bool canBeDisposed = false;
             if (this.qualItemsThread != null)
             {
-                // Waits up to 5 seconds for the producer; if it is still blocked or enumerating,
-                // the queue is not completed and the source enumerable is not disposed.
+                // Completes adding so a producer blocked in Add is released, then waits up to 5 seconds
+                // for it; if it is still enumerating, the source enumerable is not disposed.
+                this.Queue.CompleteAdding();
                 if (this.qualItemsThread.Join(5000)) canBeDisposed = true;
                 else this.Logger?.WriteLine(MessageType.Error, "Thread with collecting qualifiers can not be stopped correctly.");
                 this.qualItemsThread = null;
