@@ -255,6 +255,10 @@ namespace EvtaTo.Search.SolrSearch
             };
 
             var response = postRequestToSolrServer<SolrSelectResponse, SolrSelectRequest>(request);
+            if (response == null || response.Response == null)
+            {
+                throw new Exception("Solr items count request failed.");
+            }
 
             // MaxRows of 1 is enough because only NumFound is read.
             return response.Response.NumFound;
@@ -449,9 +453,9 @@ namespace EvtaTo.Search.SolrSearch
             };
 
             var response = postRequestToSolrServer<SolrSelectResponse, SolrSelectRequest>(request);
-            // A null response from a server error is not checked here and throws
-            // NullReferenceException. A response with no facet section gives an empty list.
-            if (response.Facets == null)
+            // A null response from a server error or a response with no facet section gives an
+            // empty list.
+            if (response?.Facets == null)
             {
                 return new List<SolrFacetsBucketResponse>();
             }
@@ -523,8 +527,11 @@ namespace EvtaTo.Search.SolrSearch
                 MaxRows = 0,
             };
             var response = postRequestToSolrServer<SolrSelectResponse, SolrSelectRequest>(request);
-            // A null response from a server error is not checked here and throws
-            // NullReferenceException.
+            // A null response from a server error throws an exception.
+            if (response == null || response.Response == null)
+            {
+                throw new Exception("Solr documents count request failed.");
+            }
             return response.Response.NumFound;
         }
 
