@@ -155,7 +155,7 @@ namespace EvtaTo.Search.SolrSearch
                                     var block = Expression.Block(body);
 
                                     ConditionalExpression condition = Expression.IfThen(
-                                        Expression.NotEqual(propertyValue, Expression.Constant(null, typeof(object))),
+                                        Expression.NotEqual(Expression.Convert(propertyValue, typeof(object)), Expression.Constant(null, typeof(object))),
                                         block);
                                     lines.Add(condition);
                                 }
