@@ -337,9 +337,9 @@ namespace EvtaTo.Search.SolrSearch
 
                     bool isCorrectFiled = true;
 
-                    // Unlike the other flags, this compares for equality. A stored field that
-                    // should not be stored also counts as invalid.
-                    if (field.Stored != (existedField.Stored || existedFieldType.Stored))
+                    // Stored only needs to be present. A field stored through its type's default
+                    // is accepted.
+                    if (field.Stored && !(existedField.Stored || existedFieldType.Stored))
                     {
                         if (logReason)
                         {
