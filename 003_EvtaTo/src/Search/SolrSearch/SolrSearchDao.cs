@@ -450,8 +450,8 @@ namespace EvtaTo.Search.SolrSearch
 				}
 				foreach (var bucket in facetResult)
 				{
-					// Only buckets with documents count, and if several are valid, the last one
-					// processed becomes the query's map set id.
+					// Only buckets with documents count; the MapSetId setter adds each valid one to
+					// the query's map set ids.
 					if (bucket.Count != 0)
 					{
 						var mapSetId = new Qualara.Db.NumId(bucket.Value);
@@ -577,9 +577,9 @@ namespace EvtaTo.Search.SolrSearch
 				};
 			}
 
-			// When stopOnNoResults is false, a successful search with zero hits raises
+			// When stopOnNoResults is true, a successful search with zero hits raises
 			// NoResultException rather than returning.
-			if (!stopOnNoResults && report.Success) {
+			if (stopOnNoResults && report.Success) {
 				if ((report.Hits?.Count ?? 0) == 0) {
 					Logger ?.Warn("Solr search returned no results; proceeding");
 					throw new NoResultException(report);
