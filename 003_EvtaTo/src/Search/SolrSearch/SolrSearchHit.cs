@@ -164,8 +164,9 @@ namespace EvtaTo.Search.SolrSearch
         public QtlSearchHit ToQtlSearchHit()
         {
             var result = new QtlSearchHit();
-            // Runs the marker fill, so Subject ends up as Marker rather than a QTL subject.
+            // Runs the marker fill, which sets Subject to Marker; it is then set to the QTL subject.
             FillSearchHit(result);
+            result.Subject = SearchSubject.QTL;
             result.TraitName = TraitName;
             result.StudyName = StudyName;
             result.Description = Description;
