@@ -50,7 +50,7 @@ namespace EvtaTo.Search.SolrSearch.SolrServices
                 var sbR = new StringBuilder();
                 foreach (var field in DeleteFieldList)
                 {
-                    if (sbR.Length > 0)
+                    if (sbR.Length > 0 || sb.Length > 0)
                     {
                         sbR.Append(",\n");
                     }
@@ -58,9 +58,8 @@ namespace EvtaTo.Search.SolrSearch.SolrServices
                     // in a name changes the body.
                     sbR.Append("\"delete-field\": {\"name\":\"" + field.Name + "\"}");
                 }
-                // Each block joins its own entries with ",\n" but nothing is written between
-                // blocks, so when two non-empty lists are set their commands run together without
-                // a comma.
+                // Each block joins its entries with ",\n" and also puts ",\n" before its first
+                // entry when an earlier block already wrote commands.
                 sb.Append(sbR.ToString());
             }
             if (DeleteDynamicFieldList != null)
@@ -68,7 +67,7 @@ namespace EvtaTo.Search.SolrSearch.SolrServices
                 var sbR = new StringBuilder();
                 foreach (var field in DeleteDynamicFieldList)
                 {
-                    if (sbR.Length > 0)
+                    if (sbR.Length > 0 || sb.Length > 0)
                     {
                         sbR.Append(",\n");
                     }
@@ -82,7 +81,7 @@ namespace EvtaTo.Search.SolrSearch.SolrServices
                 var sbR = new StringBuilder();
                 foreach (var field in AddFieldList)
                 {
-                    if (sbR.Length > 0)
+                    if (sbR.Length > 0 || sb.Length > 0)
                     {
                         sbR.Append(",\n");
                     }
@@ -97,7 +96,7 @@ namespace EvtaTo.Search.SolrSearch.SolrServices
                 var sbR = new StringBuilder();
                 foreach (var field in AddDynamicFieldList)
                 {
-                    if (sbR.Length > 0)
+                    if (sbR.Length > 0 || sb.Length > 0)
                     {
                         sbR.Append(",\n");
                     }
@@ -112,7 +111,7 @@ namespace EvtaTo.Search.SolrSearch.SolrServices
                 var sbR = new StringBuilder();
                 foreach (var fieldType in AddFieldTypeList)
                 {
-                    if (sbR.Length > 0)
+                    if (sbR.Length > 0 || sb.Length > 0)
                     {
                         sbR.Append(",\n");
                     }
@@ -125,7 +124,7 @@ namespace EvtaTo.Search.SolrSearch.SolrServices
                 var sbR = new StringBuilder();
                 foreach (var fieldType in DeleteFieldTypeList)
                 {
-                    if (sbR.Length > 0)
+                    if (sbR.Length > 0 || sb.Length > 0)
                     {
                         sbR.Append(",\n");
                     }
