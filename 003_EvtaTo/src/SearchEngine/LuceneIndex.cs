@@ -203,9 +203,9 @@ namespace EvtaTo.SearchEngine
             else if (type == typeof(bool))
                 indexedValue = ((bool)value) ? BOOL_TRUE_VALUE : BOOL_FALSE_VALUE;
             else if (type == typeof(int) || type == typeof(int?) || type == typeof(short) || type == typeof(ushort))
-                indexedValue = ((int)value).ToString();
-            else if (type == typeof(long) || type == typeof(long?) || type == typeof(uint) || type == typeof(ulong))
-                indexedValue = ((long)value).ToString();
+                indexedValue = Convert.ToInt32(value).ToString();
+            else if (type == typeof(long) || type == typeof(long?) || type == typeof(uint))
+                indexedValue = Convert.ToInt64(value).ToString();
             else if (type == typeof(ulong))
                 indexedValue = ((ulong)value).ToString();
             else if (type == typeof(double) || type == typeof(double?))
@@ -221,14 +221,14 @@ namespace EvtaTo.SearchEngine
                 // beside the lowered text used for fuzzy
                 if (attribute.AnalyzingAsText == NorveRel.Search.SearchIndex.IndexFieldAttribute.Index.ANALYZED)
                 {
-                    if (attribute.StoreOriginalValue == NorveRel.Search.SearchIndex.IndexFieldAttribute.Store.NO)
+                    if (attribute.StoreOriginalValue == NorveRel.Search.SearchIndex.IndexFieldAttribute.Store.YES)
                     {
-                        // Analyzed fields get a second field, the name plus "_original", holding
+                        // Analyzed fields whose original value is stored get a second field, the name plus "_original", holding
                         // the value before lowercasing. DocumentToIndexItem reads analyzed
                         // properties back from this suffixed field, so the original case is
                         // returned instead of the lowered indexed text.
                         doc.Add(new Field(attribute.FieldNameInIndex + ORIGINAL_TEXT_FIELD_NAME_PREFIX, indexedValue, (Field.Store) attribute.StoreOriginalValue, (Field.Index) NorveRel.Search.SearchIndex.IndexFieldAttribute.Index.NO));
-                        storeType = NorveRel.Search.SearchIndex.IndexFieldAttribute.Store.YES;
+                        storeType = NorveRel.Search.SearchIndex.IndexFieldAttribute.Store.NO;
                     }
                     // The indexed copy is lowercased because GetQueryForKeyword lowercases every
                     // search term. Term and wildcard queries would not match mixed-case indexed
@@ -261,10 +261,10 @@ namespace EvtaTo.SearchEngine
                     foreach (PropertyInfo pInfo in iType.GetProperties())
                     {
                         var iAttrs = (IndexFieldAttribute)Attribute.GetCustomAttribute(pInfo, typeof(IndexFieldAttribute));
-                        // Only properties whose attribute has StoreOriginalValue NO are bound when
+                        // Only properties whose attribute has StoreOriginalValue YES are bound when
                         // converting back. Other indexed properties are left at their default
                         // values on the returned item.
-                        if (iAttrs != null && iAttrs.StoreOriginalValue == NorveRel.Search.SearchIndex.IndexFieldAttribute.Store.NO)
+                        if (iAttrs != null && iAttrs.StoreOriginalValue == NorveRel.Search.SearchIndex.IndexFieldAttribute.Store.YES)
                         {
                             iProps.Add(new SorlItemProperty()
                             {
