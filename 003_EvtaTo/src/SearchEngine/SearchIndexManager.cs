@@ -165,7 +165,7 @@ namespace EvtaTo.SearchEngine{
                 }
 
                 // If we have nothing from ConnectionGroupManager when it is defined and 
-                if (config == null) {
+                if (config == null || !_enabled) {
                     return null;
                 }
                 return GetOrCreateSearchIndex(type);
