@@ -130,7 +130,10 @@ namespace EvtaTo.Sequence
 
             // Commit flushes the rest and marks the last packet as final.
             if (commit)
+            {
                 Upload(true);
+                IsClosed = true;
+            }
             else
                 Cancel();
         }
