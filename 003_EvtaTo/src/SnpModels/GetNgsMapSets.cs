@@ -99,13 +99,12 @@ namespace EvtaTo.SnpModels
 */
     [Api("Loads a list of chromosome or scaffold metadata for specified GENOME_DNA_IDs")]
     [Route("/ngsseq")]
-    [Route("/ngsseq/{DnaLibraryIds}")]
+    [Route("/ngsseq/{GenomeDnaIds}")]
     [DataContract]
     public class LoadContigs
     {
         /// <summary>
-        /// The route names the segment DnaLibraryIds, which does not match this member, so the list
-        /// is only filled from the body or query.
+        /// Filled from the body, the query, or the route segment GenomeDnaIds.
         /// </summary>
         [DataMember(Order=1)]
         public IList<NumId> GenomeDnaIds { get; set; }
