@@ -29,6 +29,17 @@ namespace TorleNex.Chart
 		{
 			assets?.Dispose();
 			_style.Dispose();
+			if (parentControl != null)
+			{
+				if (parentControl is GraphicsDXControl gdxControl)
+				{
+					gdxControl.Render = null;
+				}
+				parentControl.SizeChanged -= host_SizeChanged;
+				parentControl.MouseMove -= host_MouseMove;
+				parentControl.MouseLeave -= host_MouseLeave;
+				parentControl = null;
+			}
 		}
 
 		public ChartModelNormalized Model
@@ -50,7 +61,10 @@ namespace TorleNex.Chart
 			{
 				// The old style's fonts are disposed here, so a caller must not keep using the
 				// previous ChartStyle. A null value is replaced with a default style.
-				_style.Dispose();
+				if (!ReferenceEquals(_style, value))
+				{
+					_style.Dispose();
+				}
 				_style = value ?? new ChartStyle();
 			}
 		}
