@@ -136,9 +136,16 @@ namespace TorleNex.Chart
 
         protected override void CalculateNormalization(ICollection<ChartModelValue<float>> collection)
         {
-            // The collection needs at least one nonzero value, because Min and Max throw
-            // InvalidOperationException on an empty sequence. Zeros are skipped as they have no
+            // Min and Max throw InvalidOperationException on an empty sequence, so a collection
+            // with no nonzero value uses the linear mode. Zeros are skipped as they have no
             // logarithm.
+            if (!collection.Any(x => x.Value != 0))
+            {
+                applyLog = false;
+                scaleNormalized = 1;
+                return;
+            }
+
             var minValue = collection.Where(x => x.Value != 0).Min(x=> Math.Abs(x.Value));
             var maxValue = collection.Where(x => x.Value != 0).Max(x => Math.Abs(x.Value));
 
