@@ -174,7 +174,7 @@ namespace TorleNex.Chart
 			}
 
 			float max = collection.Max(x => Math.Abs(x.Value));
-			normalizeCoefficient = 1 / max;
+			normalizeCoefficient = max == 0 ? 1 : 1 / max;
 		}
 
 		private float normalizeCoefficient;
