@@ -264,13 +264,12 @@ namespace TorleNex.Common
                 return item.Value;
             }
 
-            // Byte, short and long values are unboxed as int here, which throws
-            // InvalidCastException.
+            // Int, byte, short and long values are widened to long for the comparison.
             if (value is int || value is Byte || value is short || value is long)
             {
                 foreach (var itm in allEnumValues)
                 {
-                    if ((int)itm == (int)value)
+                    if ((int)itm == Convert.ToInt64(value))
                     {
                         return (T)itm;
                     }
@@ -317,9 +316,8 @@ namespace TorleNex.Common
 
         protected void CollectEnumValues()
         {
-            // The map is built only once per reset. Later collection changes do nothing until
-            // SetItems clears it.
-            if (indexToText != null) return;
+            // The map is rebuilt from the current items on every collection change.
+            indexToText = null;
             var items = ControlItems;
             if (items == null)
             {

@@ -57,7 +57,7 @@ namespace TorleNex.Common
 
         protected override void ControlAttachCollectionChanged(System.Action action)
         {
-            // This fires on every change, but CollectEnumValues returns early once its map exists.
+            // This fires on every change, and CollectEnumValues rebuilds its map each time.
             comboBox.Properties.Items.CollectionChanged += (s, e) => action();
         }
 
