@@ -33,14 +33,13 @@ namespace TorleNex.Common
 
         protected override void SetSmallChange(double value)
         {
-            // Steps are converted through ToInternal, so they include the Minimum offset, unlike
-            // DevExZoomBar.
-            Control.SmallChange = ToInternal(value);
+            // Steps are magnitudes, so no Minimum offset is applied, as in DevExZoomBar.
+            Control.SmallChange = ToInternalMagnitude(value);
         }
 
         protected override void SetLargeChange(double value)
         {
-            Control.LargeChange = ToInternal(value);
+            Control.LargeChange = ToInternalMagnitude(value);
         }
 
         protected override void AttachValueChanged(System.EventHandler handler)
@@ -140,20 +139,19 @@ namespace TorleNex.Common
 
         public override double Value
         {
-            // Value and the step sizes go straight to the control as integers, so fractions are
-            // truncated and no range mapping is applied.
-            get => Control.Value;
-            set => Control.Value = (int) value;
+            // Value is mapped into the native range, and the step sizes are mapped as magnitudes.
+            get => FromInternal(Control.Value);
+            set => Control.Value = ToInternal(value);
         }
 
         protected override void SetSmallChange(double value)
         {
-            Control.Properties.SmallChange = (int)value;
+            Control.Properties.SmallChange = ToInternalMagnitude(value);
         }
 
         protected override void SetLargeChange(double value)
         {
-            Control.Properties.LargeChange = (int)value;
+            Control.Properties.LargeChange = ToInternalMagnitude(value);
         }
 
         protected override void AttachValueChanged(System.EventHandler handler)
