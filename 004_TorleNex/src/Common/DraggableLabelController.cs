@@ -211,6 +211,9 @@ namespace TorleNex.Common
 				}
 			}
 
+			RearrangeLabelsInPanel(selectedPanel, selectedLabels);
+			RearrangeLabelsInPanel(unselectedPanel, unselectedLabels);
+
 			OnLabelsChanged();
 		}
 
@@ -702,6 +705,8 @@ namespace TorleNex.Common
 				{
 					throw new ArgumentException("Label doesn't exist in current list.");
 				}
+
+				labelIndex = draggableLabels.IndexOf(label);
 
 				if (newIndex > labelIndex)
 				{
