@@ -190,7 +190,7 @@ namespace TorleNex.Common
             foreach (var label in unselectedLandedLabels)
             {
                 landedLabels.Remove(label);
-                label.Dispose();
+                parkedLabels.Add(label);
             }
 
             int nextLandedX = 0;
@@ -323,7 +323,7 @@ namespace TorleNex.Common
                 // spacing. For example, if landingX is 100 and the strip already has labels, the
                 // label goes to X = 104.
                 labelInHand.Location = new Point(landingX - 1 + (landedLabels.Any() ? LABEL_BETWEEN_X : GAPX),
-                    panelLanding.Location.Y);
+                    landedLabels.FirstOrDefault(l => l.Bounds.Right == landingX)?.Location.Y ?? panelLanding.Location.Y);
                 landedLabels.Add(labelInHand);
                 RearrangeAllLabels();
                 // The event fires only when membership changes. Reordering inside the strip, or
@@ -367,7 +367,7 @@ namespace TorleNex.Common
             int parkY = RearrangeLabels(parkedLabels, LABEL_PARK_X, maxLandingY + GAPY);
 
             panelLanding.Invalidate();
-            Size = new Size(Width, maxLandingY + GAPY + parkY);
+            Size = new Size(Width, parkY);
         }
 
         /// <returns> Max Height Of The Labels </returns>
