@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using System.Drawing;
 using Qualara.Common;
 using Qualara.IO;
@@ -86,7 +87,8 @@ namespace TorleNex.Common
 			// refreshes once rather than after each step.
 			using (grid.PerformUpdate())
 			{
-				grid.Items = _status.Messages;
+				var level = SeverityLevel;
+				grid.Items = _status.Messages.Where(m => m.Severity >= level).ToList();
 				grid.AutoFitColumns();
 				// Sorting runs after the items are set, so every new status is shown in line order
 				// whatever the grid held before.
@@ -120,6 +122,7 @@ namespace TorleNex.Common
 					}
 				};
 			grid.CellStyleHandler = grid_CellStyle;
+			comboBoxFilter.EditValueChanged += (sender, e) => DisplayStatus();
 		}
 
 		private void grid_CellStyle(ICellStyleEventArgs cellStyle)
