@@ -69,6 +69,9 @@ namespace TorleNex.Common
             {
                 // Forgets the loaded file, so saved state falls back to text.
                 filePath = null;
+                fileTooLarge = false;
+                memoEdit.Enabled = true;
+                linkLabelClear.Visible = false;
                 memoEdit.Lines = value != null ? value.ToArray() : new string[0];
                 memoEdit.DeselectAll();
             }
@@ -359,10 +362,10 @@ namespace TorleNex.Common
         public bool CollectControlState(out object state)
         {
             // Only a truncated file is saved as a path. Typed text and fully loaded files are
-            // saved as the control's Text.
+            // saved as the memo's text.
             if (filePath == null || !fileTooLarge)
             {
-                state = this.Text;
+                state = memoEdit.Text;
             }
             else
             {
@@ -378,7 +381,7 @@ namespace TorleNex.Common
             string fileName = state as string;
             if (string.IsNullOrEmpty(fileName))
             {
-                this.Text = string.Empty;
+                memoEdit.Text = string.Empty;
             }
             else if (fileName.StartsWith(FILE_TOKEN))
             {
@@ -388,7 +391,7 @@ namespace TorleNex.Common
             }
             else
             {
-                this.Text = fileName;
+                memoEdit.Text = fileName;
             }
         }
 
