@@ -38,7 +38,7 @@ namespace TorleNex.Common {
                 {
                     controller.BufferChanged += Controller_BufferChanged;
                 }
-                DisplayLabels();
+                DisplayLabels(true);
             }
         }
 
