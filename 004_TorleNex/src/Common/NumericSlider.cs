@@ -211,6 +211,23 @@ namespace TorleNex.Common
 
             // The spin edit arrows step by the same amount as one trackbar notch.
             spinEdit.Properties.Increment = (decimal)scale;
+
+            // Keep the stored value inside the new range and move the thumb to match it.
+            double clamped = Math.Max(minValue, Math.Min(maxValue, value));
+            bool changed = Math.Abs(clamped - value) > double.Epsilon;
+
+            handleTextEvents = false;
+            handleSliderEvents = false;
+
+            value = clamped;
+            trackBar.Value = (int)((value - minValue) / scale);
+            spinEdit.Value = (decimal)value;
+
+            handleTextEvents = true;
+            handleSliderEvents = true;
+
+            if (changed)
+                OnValueChanged();
         }
 
         private void spinEdit_EditValueChanged(object sender, EventArgs e)
@@ -253,8 +270,8 @@ namespace TorleNex.Common
 
         protected virtual void OnValueChanged()
         {
-            // fireEvents starts false, so ValueChanged is never raised until the Value setter has
-            // run once and set it true.
+            // ValueChanged is raised only while fireEvents is true; the Value setter clears it
+            // during its own control updates.
             if (fireEvents)
                 ValueChanged?.Invoke(this, EventArgs.Empty);
         }
@@ -263,15 +280,16 @@ namespace TorleNex.Common
         {
             InitializeComponent();
 
-            // These defaults give a range of 1 but a Scale of 0.1 rather than 0.01, until MinValue
-            // or MaxValue is set and RescaleTrackBar runs.
-            scale = 0.1;
+            // These defaults give a range of 1 and a Scale of 0.01, matching what RescaleTrackBar
+            // computes once MinValue or MaxValue is set.
+            scale = 0.01;
 
             minValue = 0.0;
             maxValue = 1.0;
 
             handleTextEvents = true;
             handleSliderEvents = true;
+            fireEvents = true;
 
             layoutDirty = true;
 
@@ -444,7 +462,7 @@ namespace TorleNex.Common
             // 
             // trackBar
             // 
-            this.trackBar.EditValue = 100;
+            this.trackBar.EditValue = 0;
             this.trackBar.Location = new Point(6, 0);
             this.trackBar.Margin = new Padding(0);
             this.trackBar.Name = "trackBar";
@@ -454,7 +472,7 @@ namespace TorleNex.Common
             this.trackBar.Properties.TickFrequency = 10;
             this.trackBar.Size = new Size(121, 45);
             this.trackBar.TabIndex = 0;
-            this.trackBar.Value = 100;
+            this.trackBar.Value = 0;
             this.trackBar.EditValueChanged += new EventHandler(this.trackBar_EditValueChanged);
             // 
             // labelMin
