@@ -228,6 +228,7 @@ namespace TorleNex.Common
                // Initialize with a default
                var bounds = Screen.PrimaryScreen.Bounds;
                nextOptions = new ScreenshotOptions( bounds.Width, bounds.Height);
+               optionsControl.Options = nextOptions;
             }
          }
          else
