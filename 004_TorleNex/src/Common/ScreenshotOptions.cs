@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Windows.Forms;
 
 namespace TorleNex.Common
@@ -117,7 +118,7 @@ namespace TorleNex.Common
         /// </summary>
         public override string ToString()
         {
-            return $"{{\"{nameof(WidthPix)}\":{this.WidthPix},\"{nameof(HeightPix)}\":{this.HeightPix},\"{nameof(OutputPath)}\":\"{this.OutputPath}\",\"{nameof(PreserveAspectRatio)}\":{this.PreserveAspectRatio},\"{nameof(AspectRatio)}\":{this.AspectRatio}}}";
+            return $"{{\"{nameof(WidthPix)}\":{this.WidthPix},\"{nameof(HeightPix)}\":{this.HeightPix},\"{nameof(OutputPath)}\":\"{this.OutputPath}\",\"{nameof(PreserveAspectRatio)}\":{this.PreserveAspectRatio},\"{nameof(AspectRatio)}\":{this.AspectRatio.ToString(CultureInfo.InvariantCulture)}}}";
         }
 
         /// <summary>
@@ -187,7 +188,7 @@ namespace TorleNex.Common
 
                             break;
                         case "AspectRatio":
-                            if (double.TryParse(value, out var aspectRatio))
+                            if (double.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var aspectRatio))
                             {
                                 options.AspectRatio = aspectRatio;
                                 result = true;
