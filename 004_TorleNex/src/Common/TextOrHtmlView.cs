@@ -40,7 +40,7 @@ namespace TorleNex.Common {
 
         [Browsable(true), EditorBrowsable(EditorBrowsableState.Always), DesignerSerializationVisibility(DesignerSerializationVisibility.Visible), Bindable(true)]
         public override string Text {
-            get { return textBox.Text ?? webBrowser.DocumentText; }
+            get { return tabControl.SelectedTabPage == tabPageHTML ? webBrowser.DocumentText : textBox.Text; }
             set {
                 value = !string.IsNullOrEmpty(value) ? value : string.Empty;
                 if (RegexTag.IsMatch(value))
