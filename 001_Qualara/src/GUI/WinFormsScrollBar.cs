@@ -32,14 +32,13 @@ namespace TorleNex.Common
 
         protected override void SetSmallChange(double value)
         {
-            // ToInternal subtracts Minimum, so with a nonzero Minimum the step size is offset as
-            // well.
-            Control.SmallChange = ToInternal(value);
+            // Steps are magnitudes, so no Minimum offset is applied.
+            Control.SmallChange = ToInternalMagnitude(value);
         }
 
         protected override void SetLargeChange(double value)
         {
-            Control.LargeChange = ToInternal(value);
+            Control.LargeChange = ToInternalMagnitude(value);
         }
 
         protected override void AttachValueChanged(System.EventHandler handler)
