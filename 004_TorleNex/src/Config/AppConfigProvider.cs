@@ -285,7 +285,7 @@ namespace TorleNex.Config
             var appConfig = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).FilePath;
             var configMap = new ExeConfigurationFileMap
             {
-                MachineConfigFilename = fileName,
+                MachineConfigFilename = ConfigurationManager.OpenMachineConfiguration().FilePath,
                 RoamingUserConfigFilename = !string.IsNullOrEmpty(roamingConfig) ? roamingConfig : localConfig,
                 LocalUserConfigFilename = localConfig,
                 ExeConfigFilename = fileName,
