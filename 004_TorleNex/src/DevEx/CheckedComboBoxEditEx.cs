@@ -103,7 +103,7 @@ namespace TorleNex.DevEx
         public ICollection<T> GetCheckedItems<T>()
         {
             if (dataSource == null)
-                return checkedItemsCollection.OfType<T>().ToList();
+                return (checkedItemsCollection?.OfType<T>() ?? Enumerable.Empty<T>()).ToList();
             // Entries whose item is not a T are dropped.
             return Properties.Items.OfType<CheckedListBoxItem>().
                 Where(i => i.CheckState == CheckState.Checked).
