@@ -177,6 +177,7 @@ namespace TorleNex.DevEx {
         private void RebuildVisibleItems() {
             if (_allItems == null) {
                 checkedListBoxControl.DataSource = null;
+                checkedListBoxControl.Items.Clear();
                 return;
             }
 
