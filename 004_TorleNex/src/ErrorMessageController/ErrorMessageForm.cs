@@ -235,11 +235,13 @@ namespace TorleNex.ErrorMessageController
 
                 hugeTextSingleError.Visible = true;
                 tableLayoutMain.RowStyles[1].SizeType = SizeType.Percent;
+                tableLayoutMain.RowStyles[1].Height = 50F;
             }
             else
             {
                 errorInfoGridControl.Visible = true;
                 tableLayoutMain.RowStyles[0].SizeType = SizeType.Percent;
+                tableLayoutMain.RowStyles[0].Height = 50F;
 
                 hugeTextSingleError.Visible = false;
                 tableLayoutMain.RowStyles[1].SizeType = SizeType.Absolute;
