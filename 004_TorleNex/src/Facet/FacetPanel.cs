@@ -139,9 +139,10 @@ namespace TorleNex.Facet
 			}
 
 			// set the target index
-			flowLayout.Controls.SetChildIndex(box, _targetItemIndex);
+			int newIndex = flowLayout.Controls.GetChildIndex(box) > _targetItemIndex ? _targetItemIndex + 1 : _targetItemIndex;
+			flowLayout.Controls.SetChildIndex(box, newIndex);
 			flowLayout.Invalidate();
-            OnItemDropped(new ItemDroppedEventArgs(box, box.Tag as FacetListItem, ItemDockStyle, _targetItemIndex));
+            OnItemDropped(new ItemDroppedEventArgs(box, box.Tag as FacetListItem, ItemDockStyle, newIndex));
         }
 
 		private void flowLayout_DragLeave(object sender, EventArgs e)
@@ -181,11 +182,11 @@ namespace TorleNex.Facet
 				p.X -= 2;
 			} while (c == null && p.X >= 0);
 
-			// Running off the left edge means the drop goes at the front. A miss elsewhere keeps
-			// the previous index.
+			// Running off the left edge means the drop goes at the front (-1: before box 0). A miss
+			// elsewhere keeps the previous index.
 			if (p.X < 0)
 			{
-				_targetItemIndex = 0;
+				_targetItemIndex = -1;
 				return;
             }
 			if (c == null) return;
