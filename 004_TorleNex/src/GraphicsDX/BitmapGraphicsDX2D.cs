@@ -120,7 +120,7 @@ namespace TorleNex.GraphicsDX
         /// </summary>
         public System.Drawing.Bitmap ToGdiBitmap()
         {
-            var bitmap = new System.Drawing.Bitmap(Width, Height, PixelFormat.Format32bppArgb);
+            var bitmap = new System.Drawing.Bitmap(Width, Height, PixelFormat.Format32bppRgb);
             var stride = Width * 4;
             var pixelBuffer = new byte[stride * Height];
             wicBitmap.CopyPixels(pixelBuffer, stride);
