@@ -320,10 +320,9 @@ namespace TorleNex.GraphicsDX
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         private TAsset GetOrCreateOptionsAsset<TAsset, TOptions>(Color color, [NotNull] TOptions options)
         {
-            // The asset key is made from the colour and the options together. The asset type is
-            // not part of it, so two asset types sharing the same colour and equal options would
-            // collide.
-            var key = new ColorAssetKey(color, USE_OPTIONS, options);
+            // The asset key is made from the colour, the asset type and the options together, so
+            // two asset types sharing the same colour and equal options get separate entries.
+            var key = new ColorAssetKey(color, USE_OPTIONS, Tuple.Create(typeof(TAsset), options));
 
             var existing = FindAsset(key);
             if (existing != null)
