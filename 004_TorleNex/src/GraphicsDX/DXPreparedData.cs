@@ -376,7 +376,7 @@ public class Rectangles2DX : Prepared2DXData, IRectanglesDX
                 triangleResult = new Triangle[args.Count * 2];
 
                 // Outlines keep only their own culled copy when culling can drop items; otherwise
-                // the input array is reused.
+                // this worker's slice is copied below.
                 if (args.Outline && args.ScissorTest)
                     rectangleResult = new Rectangle[args.Count];
 
@@ -413,10 +413,13 @@ public class Rectangles2DX : Prepared2DXData, IRectanglesDX
                         Array.Resize(ref rectangleResult, added);
                 }
 
-                // Outlines without culling use every input rectangle, even outside this worker's
+                // Outlines without culling use every input rectangle in this worker's
                 // StartIndex..Count slice.
                 if (outline && rectangleResult == null)
-                    rectangleResult = rects;
+                {
+                    rectangleResult = new Rectangle[args.Count];
+                    Array.Copy(rects, args.StartIndex, rectangleResult, 0, args.Count);
+                }
             }
             else
             {
@@ -426,11 +429,12 @@ public class Rectangles2DX : Prepared2DXData, IRectanglesDX
                 {
                     if(scissorTest)
                     {
-                        // This branch walks the whole rects array, not just the slice given by
+                        // This branch walks only the slice of the rects array given by
                         // StartIndex and Count.
-                        rectangleResult = new Rectangle[rects.Length];
-                        foreach (var rect in rects)
+                        rectangleResult = new Rectangle[args.Count];
+                        for (int i = args.StartIndex; i < maxIndexInc; i++)
                         {
+                            Rectangle rect = rects[i];
                             if (rect.Left > width || rect.Top > height || rect.Right < 0 || rect.Bottom < 0)
                                 continue;
 
@@ -440,7 +444,8 @@ public class Rectangles2DX : Prepared2DXData, IRectanglesDX
                     }
                     else
                     {
-                        rectangleResult = rects;
+                        rectangleResult = new Rectangle[args.Count];
+                        Array.Copy(rects, args.StartIndex, rectangleResult, 0, args.Count);
                     }
                 }
             }
@@ -545,11 +550,13 @@ public class Rectangles2DX : Prepared2DXData, IRectanglesDX
     }
 
     /// <summary>
-    /// Only the mesh is released here; GeometryData is left as it is.
+    /// The mesh and GeometryData are both released here.
     /// </summary>
     public override void Dispose()
     {
         MeshData?.Dispose();
         MeshData = null;
+        GeometryData?.Dispose();
+        GeometryData = null;
     }
 }
