@@ -21,7 +21,7 @@ namespace TorleNex.GraphicsDX
         /// Direct2D result returned by EndDraw when the device was lost and the render target must
         /// be built again.
         /// </summary>
-        private const uint D2DERR_RECREATE_TARGET = 0x88990014;
+        private const uint D2DERR_RECREATE_TARGET = 0x8899000C;
         /// <summary>
         /// Added to stroke coordinates so 1-pixel lines fall on pixel centres instead of being
         /// spread over two pixels.
@@ -552,7 +552,7 @@ namespace TorleNex.GraphicsDX
             bool disposeImage = false;
             System.Drawing.Bitmap bmp = image as System.Drawing.Bitmap;
             System.Drawing.Imaging.BitmapData sourceArea = null;
-            if (bmp == null)
+            if (bmp == null || System.Drawing.Image.GetPixelFormatSize(bmp.PixelFormat) != 32)
             {
                 bmp = new System.Drawing.Bitmap(image);
                 disposeImage = true;
@@ -570,7 +570,7 @@ namespace TorleNex.GraphicsDX
 
                 // lock all pixels into memory
                 System.Drawing.Rectangle sourceRectangle = new System.Drawing.Rectangle(0, 0, bmp.Width, bmp.Height);
-                sourceArea = bmp.LockBits(sourceRectangle, System.Drawing.Imaging.ImageLockMode.ReadOnly, bmp.PixelFormat);
+                sourceArea = bmp.LockBits(sourceRectangle, System.Drawing.Imaging.ImageLockMode.ReadOnly, System.Drawing.Imaging.PixelFormat.Format32bppPArgb);
 
                 int bufferSize = bmp.Width * bmp.Height * bytesPerPixel;
                 System.IntPtr scan = sourceArea.Scan0;
@@ -593,8 +593,8 @@ namespace TorleNex.GraphicsDX
                 if (sourceArea != null)
                     bmp.UnlockBits(sourceArea);
 
-                // A temporary Bitmap is made only for non-Bitmap images, and only that copy is
-                // disposed here.
+                // A temporary Bitmap is made only for non-Bitmap images or bitmaps that are not
+                // 32 bpp, and only that copy is disposed here.
                 if (disposeImage)
                     bmp.Dispose();
             }
@@ -875,7 +875,7 @@ namespace TorleNex.GraphicsDX
         {
             if (ScissorTest)
             {
-                if (rect.X > Width || rect.Y > Height || rect.Right < 0 || rect.Top < 0)
+                if (rect.X > Width || rect.Y > Height || rect.Right < 0 || rect.Bottom < 0)
                     return;
             }
             if (brush != null)
