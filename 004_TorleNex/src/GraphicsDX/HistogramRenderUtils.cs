@@ -31,9 +31,9 @@ namespace TorleNex.GraphicsDX
                 for (int i = 0; i < histogram.Colors.Length; i++)
                 {
                     var color = histogram.Colors[i];
-                    // Multi-color brushes are not added to disposables, so they are not released
-                    // here.
+                    // Multi-color brushes are added to disposables, so they are released below.
                     multiColors[i] = g.CreateBrush(Color.FromArgb(colorAlpha, Color.FromArgb(color)));
+                    disposables.Add(multiColors[i]);
                 }
 
                 foreach (var kv in histogram.DefaultBinValues)
