@@ -23,6 +23,21 @@ namespace Garvanor.Tests.TorleNex
         }
 
         [Fact]
+        public void StepsAreSizesWhateverTheMinimum()
+        {
+            using (var native = new HScrollBar())
+            {
+                var bar = new WinFormsScrollBar(native) { Minimum = 100, Maximum = 300 };
+
+                bar.SmallChange = 2;
+                bar.LargeChange = 20;
+
+                Assert.Equal(10 * 1000, native.SmallChange);
+                Assert.Equal(100 * 1000, native.LargeChange);
+            }
+        }
+
+        [Fact]
         public void SuspendedEventsAreDroppedUntilDisposed()
         {
             using (var native = new HScrollBar())
