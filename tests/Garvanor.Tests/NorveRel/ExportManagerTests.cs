@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -61,6 +62,65 @@ namespace Garvanor.Tests.NorveRel
                 File.Delete(file);
             }
         }
+
+        [Fact]
+        public void AnExportToTheCallersStreamLeavesTheNamedFileAlone()
+        {
+            var file = Path.Combine(Path.GetTempPath(), "garvanor-export-" + Guid.NewGuid() + ".csv");
+            File.WriteAllText(file, "kept");
+            try
+            {
+                using (var factory = new ThreadLocalDbFactory(ConnectionString, provider: QualaraDb.PROV_NAME_MYSQL))
+                using (var manager = new ExportManager { Queue = new QualaraTaskQueue(1) })
+                using (var stream = new MemoryStream())
+                {
+                    var exporter = new AnnotRowExporter { QualaraDbFactory = factory };
+                    var source = ExportSourceInfo.ExportMapRegion(new NumId(2L));
+                    var columns = exporter.GetFixedColumns(source).Where(c => c.Name == "Id" || c.Name == "Start").ToList();
+                    var preferences = new ExportPreferences
+                    {
+                        ExportRequest = new ExportRequest { ExportSourceInfo = source, Columns = columns },
+                        ExportFileName = file,
+                        FileExportRows = ExportPreferences.ExportRowsOption.ALL_ROWS,
+                        SelectedExportFormatOptions = new CsvExportFileOptions(),
+                    };
+                    var finished = new ManualResetEventSlim();
+                    manager.TaskFinished += (s, e) => finished.Set();
+
+                    manager.ExportToFile("Genes", exporter, TrackType.ANNOT_TRACK, preferences, null, writeIdColumn: false, outputStream: stream);
+
+                    Assert.True(finished.Wait(TimeSpan.FromSeconds(60)));
+                    Assert.Equal("Start\r\n500\r\n3200\r\n3800\r\n", System.Text.Encoding.UTF8.GetString(stream.ToArray()).TrimStart('\uFEFF'));
+                    Assert.Equal("kept", File.ReadAllText(file));
+                }
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
+        public void MergedRowsKeepTheLastRemoteRowInItsOwnColumnAndPlace()
+        {
+            var id = new ExportDataColumn("Id", ExportDataColumnCategory.BASIC, typeof(CompositeExportRowKey));
+            var a = new ExportDataColumn("A", ExportDataColumnCategory.BASIC);
+            var b = new ExportDataColumn("B", ExportDataColumnCategory.BASIC);
+            var remote = new[] { new ExportRow(Key(1), "b1"), new ExportRow(Key(3), "b3") };
+            List<string> Merge(params ExportRow[] local)
+            {
+                var rows = RowBuffer.MergeOrderedRows(new[] { id, a }, local, new[] { id, b }, remote, out var columns, id);
+                var context = new ExportContext(columns);
+                return rows.Select(context.WrapRow).Select(r => (r[a] ?? "-") + "," + (r[b] ?? "-")).ToList();
+            }
+
+            Assert.Equal(new[] { "a1,b1", "a2,-", "-,b3" }, Merge(new ExportRow(Key(1), "a1"), new ExportRow(Key(2), "a2")));
+            // The last remote row falls between two local rows.
+            Assert.Equal(new[] { "a1,b1", "a2,-", "-,b3", "a4,-" },
+                Merge(new ExportRow(Key(1), "a1"), new ExportRow(Key(2), "a2"), new ExportRow(Key(4), "a4")));
+        }
+
+        private static TwoColumnExportRowKey Key(long id) => new TwoColumnExportRowKey(new NumId(id));
 
         /// <summary>
         /// The export form's controller reads its model under its own lock, and holds that lock
