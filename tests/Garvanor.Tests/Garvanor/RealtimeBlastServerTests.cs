@@ -363,5 +363,26 @@ namespace Garvanor.Tests.Garvanor
             using (var grid = new HspPropertyGridControl { DataSource = hsp })
                 Assert.Equal("5", Field<Control>(grid, "textBoxAnnotId").Text);
         }
+
+        /// <summary>A run's track, packed as the stage keeps it, comes back with its hits' and run's ids.</summary>
+        [Fact]
+        public void ARunsTrackKeepsItsHitAndRunIdsThroughItsCompression()
+        {
+            var seq = new global::NorveRel.Plate.BlastAlignedSequence { Id = new NumId(3), Name = "q", Length = 300 };
+            var track = new global::NorveRel.Plate.BlastRunTrackData
+            {
+                AlignedSequencesMap = new System.Collections.Generic.Dictionary<NumId, global::NorveRel.Plate.BlastAlignedSequence> { { seq.Id, seq } },
+                Hits = new[] { 1200L, 1201L }.Select(id => new global::NorveRel.Plate.BlastHit
+                {
+                    Id = new NumId(id), Name = "hit", AlignedSequenceId = seq.Id, RunId = new NumId(900),
+                    Hsps = new System.Collections.Generic.List<global::NorveRel.Plate.BlastHspBase> { new global::NorveRel.Plate.BlastHspBase { Id = new NumId(4), GenomeSpan = new Interval(1000, 1299), AlignedSequenceSpan = new Interval(10, 299) } }
+                }).ToList()
+            };
+
+            track.Compress();
+            track.Decompress();
+
+            Assert.Equal(new[] { "1200/900", "1201/900" }, track.Hits.Select(h => h.Id + "/" + h.RunId));
+        }
     }
 }
