@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using EvtaTo.SearchEngine;
 using NorveRel.Search;
@@ -38,6 +39,49 @@ namespace Garvanor.Tests.EvtaTo
             index.AddDocuments(new BaseIndexItem[] { Marker(2, "Waxy amylose") });
             Assert.Equal(2, index.NumberOfDocuments);
             Assert.Equal(1, Hits(index, "amylose"));
+        }
+
+        private sealed class Indexes : ISearchIndexManager
+        {
+            public readonly Dictionary<SearchIndexType, ISearchIndex> All = new Dictionary<SearchIndexType, ISearchIndex>();
+            public ISearchIndex GetSearchIndex(SearchIndexType type) => All[type];
+            public bool Enabled => true;
+            public bool RefreshEnabled() => true;
+        }
+
+        /// <summary>
+        /// A gene-name search in the local index finds the qualifier and reports its annotation,
+        /// looked up by the qualifier's parent id.
+        /// </summary>
+        [Fact]
+        public void AnAnnotationFoundByItsGeneNameInTheLocalIndexIsReportedWithThatName()
+        {
+            // Queries are validated against the pairs that the first database search DAO registers;
+            // they are put back afterwards so that a later test's DAO registers its own.
+            var handlers = CrsDbSearchDao.SearchHandlers;
+            try
+            {
+                if (handlers == null)
+                    new CrsDbSearchDao();
+                var indexes = new Indexes();
+                var annots = new SearchIndex(Path.Combine(root, "annot"), SearchIndexType.ANNOTATION) { UpdateMode = UpdateMode.APPEND };
+                var quals = new SearchIndex(Path.Combine(root, "qual"), SearchIndexType.ANNOTATION_QUALIFIER) { UpdateMode = UpdateMode.APPEND };
+                indexes.All[SearchIndexType.ANNOTATION] = annots;
+                indexes.All[SearchIndexType.ANNOTATION_QUALIFIER] = quals;
+                annots.AddDocuments(new BaseIndexItem[] { new AnnotIndexItem { ItemId = new NumId(5), MapSetId = new NumId(1), Name = "AT1G65480", MapName = "chr1" } });
+                quals.AddDocuments(new BaseIndexItem[] { new AnnotationQualifierIndexItem { ItemId = new NumId(50), ParentId = new NumId(5), MapSetId = new NumId(1), Name = "gene", Value = "FT", IsName = true } });
+
+                var result = new CrsDbSearchIndexDao { SearchIndexManager = indexes }.ExecuteSearch(
+                    new SearchQuery { Subject = SearchSubject.ANNOT, Topic = SearchTopic.NAME, KeywordsArray = new[] { "FT" } });
+
+                var hit = Assert.IsType<AnnotSearchHit>(Assert.Single(result.Hits));
+                Assert.Equal(new NumId(5), hit.Id);
+                Assert.Equal("FT", hit.QualifierValue);
+            }
+            finally
+            {
+                CrsDbSearchDao.SearchHandlers = handlers;
+            }
         }
 
         public void Dispose()
