@@ -263,6 +263,23 @@ namespace Garvanor.Tests.NorveRel
             Assert.Equal(new[] { "A01", "chr1" }, markers.Select(h => h.MapName).OrderBy(n => n));
         }
 
+        /// <summary>
+        /// A keyword with a wildcard goes to the LIKE clause, so it finds the marker on both maps.
+        /// </summary>
+        [Fact]
+        public void AWildcardKeywordFindsTheMarkerByItsAlias()
+        {
+            var markerQuery = new MarkerSearchQuery { Subject = SearchSubject.MARKER, Topic = SearchTopic.KEYWORD, KeywordsArray = new[] { "at-ssr-2*" } };
+
+            var markers = CombinedSearch<MarkerSearchQuery, MarkerSearchHit>.SearchByKeywords(factory, markerQuery,
+                MarkerSearchDb.CreateQueryById,
+                (wildCard, exact, query, filter) => MarkerSearchDb.CreateQueryByKeywords(wildCard, exact, query, filter, false),
+                MarkerSearchDb.BuildSearchHitList,
+                () => QueryUtils.ResolveSqlContainsFilter(factory.ProviderName)).ToList();
+
+            Assert.Equal(new[] { "A01", "chr1" }, markers.Select(h => h.MapName).OrderBy(n => n));
+        }
+
         [Fact]
         public void QtlDetailsJoinStudyTraitFlankingMarkersAndInterval()
         {
