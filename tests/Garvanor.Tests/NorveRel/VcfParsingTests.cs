@@ -102,5 +102,44 @@ namespace Garvanor.Tests.NorveRel
             Assert.False(check.VcfTestResult.AllSnpInOrder);
             Assert.True(check.VcfTestResult.AllContigsInOrder);
         }
+
+        [Fact]
+        public void ASampleFilterMatchingNoSample_StillReadsTheLines()
+        {
+            var handler = Parse(new VcfFormatParser { SampleNames = new List<string> { "s9" }, Lenient = true });
+
+            Assert.Empty(handler.Header.Samples);
+            Assert.Equal(new[] { 9, 19, 14, 11 }, handler.Lines.Select(l => l.Pos).ToArray());
+        }
+
+        [Fact]
+        public void AMissingDepth_IsUnknownCoverage()
+        {
+            var text = "##fileformat=VCFv4.1\n#CHROM\tPOS\tID\tREF\tALT\tQUAL\tFILTER\tINFO\tFORMAT\ts1\n" +
+                       "chr1\t10\t.\tA\tG\t.\t.\t.\tGT:DP\t0/1:.\n";
+            var handler = new CollectingHandler();
+            using (var stream = new MemoryStream(System.Text.Encoding.ASCII.GetBytes(text)))
+                new VcfFormatParser { Lenient = true }.Parse(stream, handler);
+
+            Assert.Equal(VcfRawSnp.UNKNOWN_COVERAGE, Assert.Single(handler.Lines).SnpArray[0].Coverage);
+        }
+
+        [Fact]
+        public void RowsAddedAfterATileIsRead_AreKept()
+        {
+            var coverage = new CoverageTileAppender();
+            coverage.Clear(0);
+            coverage.Add(new CoverageRow(10, 5));
+            coverage.GetBytes();
+            coverage.Add(new CoverageRow(20, 6));
+            Assert.Equal(new[] { 10, 20 }, coverage.GetItems().Select(r => r.Pos).ToArray());
+
+            var snps = new SnpTileAppender();
+            snps.Clear(0);
+            snps.Add(new SnpModelSlim(10, 1));
+            snps.GetBytes();
+            snps.Add(new SnpModelSlim(20, 2));
+            Assert.Equal(new[] { 10, 20 }, snps.GetItems().Select(r => r.Pos).ToArray());
+        }
     }
 }
