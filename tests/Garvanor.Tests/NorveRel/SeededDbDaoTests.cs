@@ -389,6 +389,19 @@ namespace Garvanor.Tests.NorveRel
         }
 
         [Fact]
+        public void RibbonsSeenFromTheirToSideCarryTheMapsOfTheirOwnTracks()
+        {
+            var plate = new QualaraDbPlateDao { QualaraDbFactory = factory };
+
+            // The seeded ribbon runs from track 2 (chr1, map 1) to track 8 (A01, map 3).
+            var flipped = Assert.Single(plate.LoadSyntenyTrack(new NumId(8L)));
+            var byMaps = Assert.Single(plate.GetTrackConnectors(new NumId(3L), new NumId(1L)));
+
+            Assert.Equal(new NumId(1L), flipped.ToMapId);
+            Assert.Equal(new NumId(3L), byMaps.ToMapId);
+        }
+
+        [Fact]
         public void SessionLogIsWrittenForASessionAndNoSessionStartsWithoutALicence()
         {
             var dao = new CrsDbSessionDao { QualaraDbFactory = factory };
