@@ -84,6 +84,19 @@ namespace Garvanor.Tests.EvtaTo
             }
         }
 
+        [Fact]
+        public void AMarkerFoundInTheLocalIndexComesBackWithItsIdAndItsNameAsGiven()
+        {
+            var index = new SearchIndex(root, SearchIndexType.MARKER) { UpdateMode = UpdateMode.APPEND };
+            index.AddDocuments(new BaseIndexItem[] { Marker(2, "Waxy") });
+
+            int hits = 0;
+            var query = new MarkerSearchQuery { Subject = SearchSubject.MARKER, Topic = SearchTopic.KEYWORD, KeywordsArray = new[] { "waxy" } };
+            var marker = Assert.IsType<MarkerIndexItem>(Assert.Single(index.SearchDocuments(query, ref hits)));
+            Assert.Equal(new NumId(2), marker.ItemId);
+            Assert.Equal("Waxy", marker.Name);
+        }
+
         public void Dispose()
         {
             if (Directory.Exists(root))
