@@ -16,5 +16,14 @@ namespace Garvanor.Tests.EvtaTo
             Assert.Equal("Gene ABC1 on chr1 " + Environment.NewLine + " see link", HtmlTextConverter.HtmlToPlainText(html));
             Assert.Equal("a < b", HtmlTextConverter.HtmlToPlainText("a < b"));
         }
+
+        [Fact]
+        public void ATextEndingInsideATagLeavesTheNextTextsTagsToBeRead()
+        {
+            var converter = new HtmlTextConverter();
+
+            Assert.Equal("see <b", converter.RemoveHtmlTags("see <b"));
+            Assert.Equal("x y", converter.RemoveHtmlTags("<i>x</i> y"));
+        }
     }
 }
