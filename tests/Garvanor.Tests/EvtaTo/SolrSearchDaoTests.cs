@@ -1,5 +1,6 @@
 using System;
 using EvtaTo.Search.SolrSearch;
+using NorveRel;
 using NorveRel.Search;
 using NorveRel.Search.SolrSearch;
 using Xunit;
@@ -40,6 +41,33 @@ namespace Garvanor.Tests.EvtaTo
                     Assert.Equal(99, hit.Start);
                     Assert.Equal("/garvanor/select", server.Requests[0].PathAndQuery);
                     Assert.Contains("waxy", server.Requests[0].Body);
+                }
+            }
+            finally
+            {
+                CrsDbSearchDao.SearchHandlers = handlers;
+            }
+        }
+
+        [Fact]
+        public void ASearchWithNoHitsStopsWithNoResultExceptionUnlessTheCallerAsksToGoOn()
+        {
+            var answer = "{\"responseHeader\": {\"status\": 0}, \"response\": {\"numFound\": 0, \"start\": 0, \"docs\": []}}";
+            var handlers = CrsDbSearchDao.SearchHandlers;
+            try
+            {
+                if (handlers == null)
+                    new CrsDbSearchDao();
+                using (var server = new LocalHttpServer(r => Tuple.Create(200, "application/json", answer)))
+                {
+                    var loader = new SolrSearchConfigLoader();
+                    loader.SetConfig(new SolrSearchResourceConfig { Name = "Solr.local", ServerUrl = server.BaseUrl, CoreName = "garvanor" });
+                    var dao = new SolrSearchDao { ConfigLoader = loader };
+
+                    Assert.Throws<NoResultException>(() => dao.ExecuteSearch(new SearchQuery { Subject = SearchSubject.ANNOT, Topic = SearchTopic.NAME, Keywords = "waxy" }));
+                    var result = dao.ExecuteSearch(new SearchQuery { Subject = SearchSubject.ANNOT, Topic = SearchTopic.NAME, Keywords = "waxy" }, stopOnNoResults: false);
+                    Assert.True(result.Success);
+                    Assert.Empty(result.Hits);
                 }
             }
             finally
