@@ -38,5 +38,18 @@ namespace Garvanor.Tests.TorleNex
             Assert.Equal(0.5f, model.OriginalValueToNormalized(2.5f), 4);
             Assert.Equal(5f, model.NormalizedValueToOriginal(1), 4);
         }
+
+        [Fact]
+        public void AllZeroValuesGiveZeroRangesOnBothScales()
+        {
+            var zeros = new List<ChartModelValue<float>> { new ChartModelValue<float>(new NumId(1L), 0), new ChartModelValue<float>(new NumId(2L), 0) };
+            var log = new ChartModelLogarithmicNormalized(zeros);
+            var linear = new ChartModelLinearNormalized(zeros);
+
+            Assert.Equal(0f, log.NormalizedValueMax);
+            Assert.Equal(0f, log.NormalizedValueMin);
+            Assert.Equal(0f, linear.NormalizedValueMax);
+            Assert.Equal(0f, linear.NormalizedValueMin);
+        }
     }
 }
