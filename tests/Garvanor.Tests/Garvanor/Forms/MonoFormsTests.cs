@@ -125,6 +125,24 @@ namespace Garvanor.Tests.Garvanor.Forms
             }
         }
 
+        /// <summary>Screenshot options kept as text read their aspect ratio back where the decimal mark is a comma.</summary>
+        [Fact]
+        public void ScreenshotOptionsReadBackTheirAspectRatioUnderACommaCulture()
+        {
+            var culture = Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                var options = ScreenshotOptions.FitToScreen(900, 1600);
+                Assert.True(ScreenshotOptions.TryParse(options.ToString(), out var read));
+                Assert.Equal(options.AspectRatio, read.AspectRatio, 6);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
         /// <summary>The screenshot form shows its "Saving..." spinner while a save runs, and hides it once the save is done.</summary>
         [Fact]
         public void TheScreenshotFormShowsItsSpinnerWhileItSaves()
