@@ -453,18 +453,23 @@ namespace NorveRel.Export
             {
                 Func<IIndexedRow, CompositeExportRowKey> getPk =
                     row => (CompositeExportRowKey)row[primaryKeyColumn];
+                // A remote row is copied onto the merged column layout.
+                IIndexedRow ToMergedLayout(IIndexedRow remote)
+                {
+                    var mapped = context.CreateRow();
+                    foreach (var column in remoteColumns)
+                    {
+                        mapped[column] = remote[column];
+                    }
+                    return mapped;
+                }
 
                 // With no local rows every remote row is copied onto the merged column layout.
                 if (!localIterator.MoveNext())
                 {
                     while (remoteIterator.MoveNext())
                     {
-                        var mapped = context.CreateRow();
-                        foreach (var column in remoteColumns)
-                        {
-                            mapped[column] = remoteIterator.Current[column];
-                        }
-                        yield return mapped.RowData;
+                        yield return ToMergedLayout(remoteIterator.Current).RowData;
                     }
                     yield break;
                 }
@@ -507,11 +512,7 @@ namespace NorveRel.Export
                     }
                     else
                     {
-                        next = context.CreateRow();
-                        foreach (var column in remoteColumns)
-                        {
-                            next[column] = iNext[column];
-                        }
+                        next = ToMergedLayout(iNext);
 
                         if (!remoteIterator.MoveNext())
                         {
@@ -559,11 +560,7 @@ namespace NorveRel.Export
                     }
                     else if (compare > 0)
                     {
-                        next = context.CreateRow();
-                        foreach (var column in remoteColumns)
-                        {
-                            next[column] = iNext[column];
-                        }
+                        next = ToMergedLayout(iNext);
                     }
                     else
                     {
@@ -684,13 +681,8 @@ namespace NorveRel.Export
                         // first, copied onto the merged column layout.
                         if (iNextPending && compare > 0)
                         {
-                            var between = context.CreateRow();
-                            foreach (var column in remoteColumns)
-                            {
-                                between[column] = iNext[column];
-                            }
                             iNextPending = false;
-                            yield return between.RowData;
+                            yield return ToMergedLayout(iNext).RowData;
                         }
                         if (compare == 0)
                         {
@@ -718,12 +710,7 @@ namespace NorveRel.Export
                 // yet, so it is copied onto the merged column layout and appended at the end.
                 if (iNextPending)
                 {
-                    var last = context.CreateRow();
-                    foreach (var column in remoteColumns)
-                    {
-                        last[column] = iNext[column];
-                    }
-                    yield return last.RowData;
+                    yield return ToMergedLayout(iNext).RowData;
                 }
             }
         }
