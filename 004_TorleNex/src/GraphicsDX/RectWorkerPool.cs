@@ -55,7 +55,10 @@ namespace TorleNex.GraphicsDX
 
 				foreach (RectWorker worker in this.workers)
 				{
-					worker.BeginWork(new RectWorkerArgs(rects, points, radius, start, count, pendingCount, scissorTest, width, height, fill, outline));
+					// The last worker also takes any items left over after the even slices.
+					int workerCount = (worker == this.workers[this.workers.Length - 1] ? Math.Max(count, totalCount - start) : count);
+
+					worker.BeginWork(new RectWorkerArgs(rects, points, radius, start, workerCount, pendingCount, scissorTest, width, height, fill, outline));
 
 					start += count;
 				}
