@@ -44,6 +44,8 @@ namespace TorleNex.Grid
             this.NodeCheckedChanged += this_NodeCheckedChanged;
             // refresh node state after whole table is reloaded, e.g. due to sorting.
             this.treeList.NodesReloaded += (s, e) => this.CheckNodes();
+            // Unhook from the grid's field list when this chooser goes away.
+            this.Disposed += (s, e) => this.DetachFieldEvents(this.gridColumnsList);
         }
 
         public void PopulateFlat(FieldList fieldList)
