@@ -57,6 +57,7 @@ namespace TorleNex.Grid
 
                 this.DetachEvents(this.items);
                 this.items = value;
+                this.rowColorCache.Clear();
                 // With no known item type, the type is taken from the first item. An empty list or
                 // a null first item leaves it as object.
                 if (this.itemType == null || this.itemType == typeof(object)) {
@@ -137,6 +138,7 @@ namespace TorleNex.Grid
                 // Colour sources are only watched when they are also an IList.
                 this.DetachEvents(this.rowColorSource);
                 this.rowColorSource = value;
+                this.rowColorCache.Clear();
                 this.AttachEvents(value);
             }
         }
