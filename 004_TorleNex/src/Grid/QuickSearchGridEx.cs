@@ -272,8 +272,8 @@ namespace TorleNex.Grid
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
 		public int SelectedItemCount
 		{
-			// Reports 1 whenever MultiSelect is off, without consulting the grid.
-			get { return MultiSelect ? gridView.SelectedRowsCount : 1; }
+			// When MultiSelect is off, reports the number of rows the grid reports as selected.
+			get { return MultiSelect ? gridView.SelectedRowsCount : gridView.GetSelectedRows().Length; }
 		}
 
 		/// <summary>
@@ -1391,7 +1391,6 @@ namespace TorleNex.Grid
 			{
 				return;
 			}
-			gridView.Columns.Clear();
 			var nonMaskedFields = GridUtils.GetNonMaskedFields(dataSource.Fields, dataSource.OgnlExpressions, maskedFields);
 			if (nonMaskedFields == null)
 			{
