@@ -195,7 +195,7 @@ namespace TorleNex.MatrixChart
             // arrays are aligned, so index pi pairs a pixel with its item.
             if (!forceOffScreen && _highlightPointUnderMouse)
             {
-                int totalPointCount = _clusters.Select(c => c.Points?.Count ?? 0).Sum();
+                int totalPointCount = _clusters.Select(c => c?.Points?.Count ?? 0).Sum();
                 int pi = 0;
                 var treeArgs = new int[totalPointCount][];
                 var treeItems = new T[totalPointCount];
@@ -206,7 +206,7 @@ namespace TorleNex.MatrixChart
                     ci++;
                     // ci is advanced before the skip, so preparedPoints stays indexed by cluster
                     // position even for null or empty clusters.
-                    if (points == null || points.Count == 0) continue;
+                    if (points == null || points.Count == 0) { preparedPoints[ci] = null; continue; }
 
                     Point[] localPix = preparedPoints[ci];
                     if (localPix == null || localPix.Length != points.Count)
@@ -236,7 +236,7 @@ namespace TorleNex.MatrixChart
                 {
                     var points = cluster?.Points;
                     ci++;
-                    if (points == null || points.Count == 0) continue;
+                    if (points == null || points.Count == 0) { preparedPoints[ci] = null; continue; }
 
                     Point[] localPix = preparedPoints[ci];
                     if (localPix == null || localPix.Length != points.Count)
@@ -262,8 +262,8 @@ namespace TorleNex.MatrixChart
                 int ci = 0;
                 foreach (var cluster in _clusters)
                 {
-                    // Empty clusters keep an array from an earlier render in preparedPoints. That
-                    // array can still be drawn here if the cluster had points before.
+                    // Empty or null clusters have no array in preparedPoints and are skipped
+                    // here.
                     Point[] localPix = preparedPoints[ci++];
                     if (localPix == null || localPix.Length == 0)
                         continue;
