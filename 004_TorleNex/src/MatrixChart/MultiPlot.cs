@@ -538,9 +538,9 @@ namespace TorleNex.MatrixChart
                             colInvIconUnderMouse == c ? InversionIconMode.Highlighted : InversionIconMode.Normal);
                     }
 
-                    // Rows may be shorter than the column count from layout. A null row skips its
-                    // cells, but a short non-null row would be indexed past its end here.
-                    PlotCellInfo cInfo = row == null ? null : row[c];
+                    // Rows may be shorter than the column count from layout. A null row, or a
+                    // column past the end of a short row, skips its cells.
+                    PlotCellInfo cInfo = row == null || c >= row.Count ? null : row[c];
                     if (cInfo == null)
                         continue;
 
@@ -1280,14 +1280,15 @@ namespace TorleNex.MatrixChart
                 _showAxisShadows = value;
                 if (_showAxisShadows)
                 {
-                    topMargin = 5;
-                    leftMargin = 5;
+                    topMargin = headerFontSize.Height + 5;
+                    leftMargin = headerFontSize.Height + 5;
                 }
                 else
                 {
-                    topMargin = 0;
-                    leftMargin = 0;
+                    topMargin = headerFontSize.Height;
+                    leftMargin = headerFontSize.Height;
                 }
+                headerFontSize = Size.Empty;
                 DoLayout(refresh: true, autoResize: true);
             }
         }
