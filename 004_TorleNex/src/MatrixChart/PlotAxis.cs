@@ -36,11 +36,11 @@ namespace TorleNex.MatrixChart
             Length = MaxValue - MinValue;
             Invert = invert;
             // A bp axis counts both ends. For example, min 0 and max 9 give Length 10. Sign keeps
-            // the direction of a reversed range, and a zero range stays 0.
+            // the direction of a reversed range, and a zero range gives 1.
             if (isBpAxis)
             {
                 // Assumes axis is in Base Pair, so Length must also match that dimension and be unit-spaced.
-                Length += Math.Sign(Length);
+                Length += Length < 0 ? -1 : 1;
             }
         }
 
