@@ -319,7 +319,7 @@ namespace TorleNex.MatrixChart
             bitmapDirty = false;
 
             // Only the newest render may complete. The older token is cancelled, so its
-            // continuation does not run.
+            // continuation discards its bitmap.
             renderTokenSource?.Cancel();
             renderTokenSource?.Dispose();
             renderTokenSource = new CancellationTokenSource();
@@ -372,9 +372,6 @@ namespace TorleNex.MatrixChart
             var continuationTask = renderTask
                 .ContinueWith(t =>
                 {
-                    // This flag is reset to false unconditionally, which also discards a dirty
-                    // mark set by InvalidateBitmap while the render ran.
-                    bitmapDirty = false;
                     RenderPlotResult result;
                     try
                     {
@@ -392,6 +389,12 @@ namespace TorleNex.MatrixChart
                         return;
                     }
 
+                    if (token.IsCancellationRequested)
+                    {
+                        result.Bitmap.Dispose();
+                        return;
+                    }
+
                     // The previous bitmap is disposed only here, on the UI thread, so Paint never
                     // draws a disposed bitmap.
                     if (backingBitmap != null)
@@ -405,7 +408,7 @@ namespace TorleNex.MatrixChart
                     // OnRenderComplete and Updated handlers.
                     OnRenderComplete(result.CustomResult, false);
                     OnUpdated();
-                }, token, TaskContinuationOptions.OnlyOnRanToCompletion,
+                }, CancellationToken.None, TaskContinuationOptions.OnlyOnRanToCompletion,
                 // This is critical. Other options cause random deadlocks or jams.
                 // ReSharper disable once PossibleNullReferenceException
                 UiTaskScheduler);
