@@ -277,6 +277,7 @@ END;";
             string tmpTableName = seqName + "_ID_T";
             CreateTemporaryTable(db, tmpTableName, "id_value number(20)");
             string scriptCommand = $@"begin
+    delete from {tmpTableName};
     FOR i IN 1 .. {count}
     LOOP
       insert into {tmpTableName} (id_value) values ({seqName}.nextval);
@@ -352,6 +353,7 @@ begin
             }
 
             scriptCommand.Append(@"  end loop; 
+    delete from lob_aggregate;
     insert into lob_aggregate(agg_block) values (agg_blob);
 end;");
 
