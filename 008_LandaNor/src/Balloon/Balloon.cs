@@ -138,7 +138,8 @@ namespace LandaNor.Balloon
 
                 // The previous item is disposed when replaced, so the balloon owns whatever item
                 // it holds.
-                renderableItem?.Dispose();
+                if (!ReferenceEquals(renderableItem, value))
+                    renderableItem?.Dispose();
 
                 renderableItem = value;
             }
