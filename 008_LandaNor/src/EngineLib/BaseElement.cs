@@ -253,10 +253,10 @@ namespace LandaNor.EngineLib
     {
       foreach (AbstractBaseElement child in zList)
       {
-        // The first hidden child ends the whole walk, so children after it in zList are not
-        // collected either.
+        // A hidden child is skipped together with its subtree; children after it in zList are
+        // still collected.
         if (!child.IsVisible)
-          return;
+          continue;
         else if (child.AlwaysOnTop)
           elements.Add(child);
         else
