@@ -73,6 +73,8 @@ namespace LandaNor.EngineLib.PanZoom
                     return;
                 _parentScaleX = value;
                 foreach (var c in zList) c.ParentScaleX = ScaleX * ParentScaleX;
+                var sl = ScreenRect.Location;
+                foreach (var c in zList) c.ParentOffset = sl;
             }
         }
 
@@ -85,6 +87,8 @@ namespace LandaNor.EngineLib.PanZoom
                     return;
                 _parentScaleY = value;
                 foreach (var c in zList) c.ParentScaleY = ScaleY * ParentScaleY;
+                var sl = ScreenRect.Location;
+                foreach (var c in zList) c.ParentOffset = sl;
             }
         }
 
