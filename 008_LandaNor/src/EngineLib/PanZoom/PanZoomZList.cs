@@ -42,10 +42,11 @@ namespace LandaNor.EngineLib.PanZoom
             {
                 if (cacheZ == null)
                     cacheZ = zDictionary.Keys.ToArray();
-                var total = cacheZ.Length;
+                var keys = cacheZ;
+                var total = keys.Length;
                 for (var z = total - 1; z >= 0; z--)
                 {
-                    var list = zDictionary[cacheZ[z]];
+                    var list = zDictionary[keys[z]];
                     var count = list.Count;
                     for (var i = count - 1; i >= 0; i--)
                         yield return list[i];
@@ -67,7 +68,10 @@ namespace LandaNor.EngineLib.PanZoom
 
         public IEnumerable<TType> GetZlist<TType>()
         {
-            return zDictionary.SelectMany(pair => pair.Value.OfType<TType>()).ToList();
+            lock (Locker)
+            {
+                return zDictionary.SelectMany(pair => pair.Value.OfType<TType>()).ToList();
+            }
         }
 
         /// <summary>
