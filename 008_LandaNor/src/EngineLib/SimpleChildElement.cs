@@ -70,13 +70,15 @@ namespace LandaNor.EngineLib
         }
 
         /// <summary>
-        /// Запрещает устанавливать z координаты для существующего родителя
+        /// Z-depth within the parent's list
         /// </summary>
         public override int ZIndex
         {
-            // Children always report depth 0, whatever ZIndex the list assigned when adding them.
-            get { return 0; }
-            set { }
+            // Children report the ZIndex the list assigned when adding them.
+            get { return zIndex; }
+            set { zIndex = value; }
         }
+
+        private int zIndex;
     }
 }
