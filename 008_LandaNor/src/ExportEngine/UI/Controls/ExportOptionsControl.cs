@@ -85,8 +85,7 @@ namespace LandaNor.ExportEngine.UI.Controls
             set
             {
                 // A null value means no total has arrived yet, and the read-only editor shows
-                // "Loading...". The first total only sets the preview cap and returns without
-                // running validation.
+                // "Loading...". The first total sets the preview cap and runs validation.
                 if (textTotalRows.EditValue == null)
                 {
                     textTotalRows.EditValue = value;
@@ -94,6 +93,7 @@ namespace LandaNor.ExportEngine.UI.Controls
                     // example, a total of 250 gives a cap of 250, and a total of 2,000,000 gives a
                     // cap of 100000.
                     spinEditNumRowsToShow.Properties.MaxValue = Math.Min(value, 100000);
+                    CheckEnableExportButton();
                     return;
                 }
 
@@ -490,7 +490,8 @@ namespace LandaNor.ExportEngine.UI.Controls
             // only records its path.
             using (var openFileDialog = new SaveFileDialog {CheckFileExists = false, CheckPathExists = false, OverwritePrompt = false})
             {
-                openFileDialog.Filter = CreateFileFilter(SelectedExportFileOptions);
+                if (SelectedExportFileOptions != null)
+                    openFileDialog.Filter = CreateFileFilter(SelectedExportFileOptions);
 
 
                 if (openFileDialog.ShowDialog(this) == DialogResult.OK)
@@ -510,6 +511,8 @@ namespace LandaNor.ExportEngine.UI.Controls
 
         private void buttonOptions_Click(object sender, EventArgs e)
         {
+            if (exportFileOptionsModel.ExportFileOptions == null)
+                return;
             using (var form = new ExportFileOptionsForm(exportFileOptionsModel)
             {
                 ExportWriterFactory = exportWriterFactory,
