@@ -490,11 +490,12 @@ namespace LandaNor.ExportEngine.UI
                         }
                     }
 
-                    // With the ids already known, rows load at once and the changed event is not
-                    // raised on this path.
+                    // With the ids already known, rows load at once and the changed event is
+                    // raised straight away on this path.
                     if (startIdEndIdKnown)
                     {
                         LoadPreviewRowsAsync();
+                        NumberOfPreviewRowsChanged?.Invoke(this, EventArgs.Empty);
                         return;
                     }
 
@@ -841,7 +842,7 @@ namespace LandaNor.ExportEngine.UI
 
                 context = (ExportContext) exportContext.Clone();
 
-                visibleColumns = model.Preferences.ExportRequest.Columns;
+                visibleColumns = new List<IExportDataColumn>(model.Preferences.ExportRequest.Columns);
             }
 
             // Columns that the current context cannot map yet are dropped, so wrapping a row never
@@ -1462,7 +1463,7 @@ namespace LandaNor.ExportEngine.UI
                 if (longColumns.Count > 0)
                 {
                     //update selected columns to remove the retrieve option for long columns
-                    var newSelectedColumns = SelectedColumns;
+                    var newSelectedColumns = new List<IExportDataColumn>(SelectedColumns);
                     newSelectedColumns.AddRange(longColumns);
 
                     SelectedColumns = newSelectedColumns;
