@@ -172,12 +172,14 @@ namespace LandaNor.ExportEngine.UI
         }
 
         /// <summary>
-        /// Replaces all column fields with a single Name field; the next UpdateGridFields will not
-        /// find the old keys in fieldList.
+        /// Replaces all column fields with a single Name field; the next UpdateGridFields adds the
+        /// column fields again.
         /// </summary>
         public void SetMissingNamesMode([NotNull] IList<object> missingNames)
         {
             fieldList.Clear();
+            currentFields.Clear();
+            columnFieldIndexes.Clear();
             fieldList.Add(new FieldInfo("MissingName", "Name", typeof(string), true, null));
 
             gridRows.Items = missingNames;
@@ -187,6 +189,12 @@ namespace LandaNor.ExportEngine.UI
 
         private void UpdateGridFields(IList<ExportColumnFieldInfo> gridFields)
         {
+            // With no column fields yet, the list may still hold the missing-names Name field.
+            if (currentFields.Count == 0)
+            {
+                fieldList.Clear();
+            }
+
             // Goes backwards so that removals do not shift the indexes still to be visited. Drops
             // fields whose column is no longer passed in.
             for (int i = currentFields.Count - 1; i >= 0; i--)
