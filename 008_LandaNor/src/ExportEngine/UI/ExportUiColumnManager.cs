@@ -250,9 +250,13 @@ namespace LandaNor.ExportEngine.UI
 
 			OnExportColumnFieldsChanged();
 			OnSelectedColumnsChanged();
-			// Set last, so BusyColumns writes made during the events above are still stored for a
-			// later Init.
-			init = true;
+			// Set last, so BusyColumns writes made during the first Init's events above are stored,
+			// then applied here.
+			if (!init)
+			{
+				init = true;
+				BusyColumns = busyColumnsOnInit;
+			}
 		}
 
 		public void UpdateExportContext(ExportContext newContext)
