@@ -379,8 +379,8 @@ namespace LandaNor.ExportEngine.UI
                 var additionsDefaultMapTrack = new List<IExportDataColumn>();
                 foreach (var column in columns)
                 {
-                    // Registered column nodes get no caption here; only the nodes created below
-                    // for unregistered columns are given one.
+                    // Registered column nodes are captioned the same way as the nodes created
+                    // below for unregistered columns.
                     if (!nodes.TryGetValue(ExportUtils.GetColumnCode(column), out var columnNode))
                     {
                         if (column.Category == ExportDataColumnCategory.QUALIFIER)
@@ -396,6 +396,7 @@ namespace LandaNor.ExportEngine.UI
                     {
                         returnNodes.Add(new ExportDataColumnNode()
                         {
+                            Caption = GetCaption(column),
                             NodeId = columnNode.NodeId,
                             ParentId = columnNode.ParentId,
                             Column = column
