@@ -150,7 +150,7 @@ namespace LandaNor.ExportEngine.UI.Forms
 
 			using (var memoryStream = new StringStream())
 			{
-				exportWriter.WriteRows(memoryStream, exportFileOptions, Model.AvailableColumns, rowsToExport, rowsToExport.Count, false, null);
+				exportWriter.WriteRows(memoryStream, exportFileOptions, Model.AvailableColumns, rowsToExport ?? Array.Empty<ExportRow>(), rowsToExport?.Count ?? 0, false, null);
 				memoEditExample.Text = NewlineWithoutReturnRegex.Replace(memoryStream.ToString(), "\r\n");
 			}
 		}
