@@ -403,6 +403,9 @@ namespace LandaNor
 
         private void AdjustSequenceLength()
         {            
+            // Read before the limits change so the same length can be kept under the new Maximum.
+            int initialSeqLength = SequenceLength;
+
             // The track bar limits are set before clipping, because ClipRange reads the new
             // Maximum.
             rangeSeqLength.Properties.Minimum = 0;
@@ -411,11 +414,7 @@ namespace LandaNor
             // The spin box limit follows the slider maximum so typed values cannot go past it.
             textBoxLength.Properties.MaxValue = _maxSequenceLengthNucs;
 
-            TrackBarRange clippedRange;
-            if (ClipRange(rangeSeqLength.Value, out clippedRange))
-            {
-                rangeSeqLength.Value = clippedRange;
-            }
+            SequenceLength = Math.Min(initialSeqLength, _maxSequenceLengthNucs);
         }
 
         private void textBoxLength_EditValueChanged(object sender, EventArgs e)
