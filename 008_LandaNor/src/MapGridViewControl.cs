@@ -67,9 +67,10 @@ namespace LandaNor {
                     return NumId.INVALID_ID;
                 }
                 // Returns INVALID_ID when no row is selected or the selected row has no
-                // MapGridViewItem bound to it.
-                if (selection[0].DataBoundItem is MapGridViewItem i) {
-                    return i.MapId;
+                // entry in the map list.
+                var index = selection[0].Index;
+                if (_maps != null && index >= 0 && index < _maps.Count && _maps[index] != null) {
+                    return _maps[index].MapId;
                 }
                 return NumId.INVALID_ID;
             }
@@ -178,9 +179,10 @@ namespace LandaNor {
 
         #region Async
         LoadMapsResult loadMaps_execute(LoadMapsArg arg) {
-            // When a cached list was passed in, it is used as is and the Model is not queried.
-            // GetMapsForMapSet runs only when CachedMaps is null.
-            return new LoadMapsResult(arg.CachedMaps ?? Model.GetMapsForMapSet(arg.MapSetId, arg.MaxMapsInList), arg.MaxMapsInList);
+            // When a cached list with Maps was passed in, it is used as is and the Model is not queried.
+            // GetMapsForMapSet runs only when CachedMaps or its Maps is null.
+            var cached = arg.CachedMaps != null && arg.CachedMaps.Maps != null ? arg.CachedMaps : null;
+            return new LoadMapsResult(cached ?? Model.GetMapsForMapSet(arg.MapSetId, arg.MaxMapsInList), arg.MaxMapsInList);
         }
         void loadMaps_complete(LoadMapsArg arg, LoadMapsResult result) {
             // A result is shown only if its map set is still the current one. A load for a set the
