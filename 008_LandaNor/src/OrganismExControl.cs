@@ -40,8 +40,9 @@ namespace LandaNor
             {
                 // RunWorkerCompleted runs on the thread that called RunWorkerAsync, so the lookup
                 // can be bound here when PopulateAsync is called from the UI thread. If
-                // LoadOrganisms threw, reading ee.Result rethrows that error.
-                PopulateLookup((IList<OrganismLookupItem>)ee.Result);
+                // LoadOrganisms threw, the lookup is left unbound.
+                if (ee.Error == null)
+                    PopulateLookup((IList<OrganismLookupItem>)ee.Result);
             };
             bgw.RunWorkerAsync();
 

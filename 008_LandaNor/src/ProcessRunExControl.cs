@@ -64,8 +64,8 @@ namespace LandaNor
                         case ProcessTypes.Annots:
                             ee.Result = LoadRuns(db, "LOAD GDNA", "LOAD ANNOT");
                             break;
-                        // An unknown type throws on the worker; the exception reaches
-                        // RunWorkerCompleted, where reading Result rethrows it.
+                        // An unknown type throws on the worker, and the grid then gets no data
+                        // source.
                         default:
                             throw new ArgumentOutOfRangeException(nameof(type));
                     }
@@ -74,8 +74,8 @@ namespace LandaNor
             bgw.RunWorkerCompleted += (s, ee) =>
             {
                 // The as-cast leaves the grid with a null source rather than throwing if the
-                // worker produced no data source.
-                quickSearchGridEx1.DataSource = ee.Result as QuickSearchDataSourceEx;
+                // worker failed or produced no data source.
+                quickSearchGridEx1.DataSource = ee.Error == null ? ee.Result as QuickSearchDataSourceEx : null;
                 transparentSpinnerControl1.Visible = false;
                 textBoxUsername.Text = Environment.UserName;
             };

@@ -38,7 +38,7 @@ namespace LandaNor
         {
             // Result is null or not a list when nothing was loaded, and the combo is then left
             // unchanged.
-            IList<string> sources = e.Result as IList<string>;
+            IList<string> sources = e.Error == null ? e.Result as IList<string> : null;
             if (sources != null)
                 foreach (string s in sources)
                     comboBoxEditEx1.Items.Add(s);
