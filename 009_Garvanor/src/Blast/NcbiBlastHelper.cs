@@ -107,6 +107,10 @@ namespace Garvanor.Blast
                     // An extra blank line separates the reports of consecutive queries.
                     sb.Append('\n');
                     crsHttp.CloseResponseStream();
+
+                    // Stop posting further queries once the task is canceled.
+                    if (this.IsCanceled(asyncOp.UserSuppliedState))
+                        break;
                 }
             }
             catch (Exception ex)

@@ -113,6 +113,10 @@ namespace Garvanor.Blast
 
                     // replace genome_viewer queries with a friendlier name
                     sb.Append(result.Replace("from genome viewer", kvp.Key));
+
+                    // Stop posting further queries once the task is canceled.
+                    if (this.IsCanceled(asyncOp.UserSuppliedState))
+                        break;
                 }
             }
             catch (Exception ex)
