@@ -44,9 +44,12 @@ namespace Garvanor.Common
 				}
 			}
 			string value;
-			if (_resourceMap.TryGetValue(key, out value))
+			lock (_sync)
 			{
-				return value;
+				if (_resourceMap.TryGetValue(key, out value))
+				{
+					return value;
+				}
 			}
 			return null;
 		}
