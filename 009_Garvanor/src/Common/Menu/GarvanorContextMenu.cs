@@ -384,8 +384,8 @@ namespace Garvanor.Common.Menu
         private void DisplayShowHideTracksForm(object sender, EventArgs e)
         {
             var model = mapModel.GetTargetOrNull();
-            // Dereferences the map model without a null check, unlike the other handlers.
-            var mapItem = model.MapItem;
+            // A collected map model leaves mapItem null, so nothing is shown.
+            var mapItem = model?.MapItem;
 
             ITrackPanelController tpc = trackPanelController.GetTargetOrNull();
             if (mapItem != null && tpc != null)
