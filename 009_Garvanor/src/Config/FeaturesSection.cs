@@ -257,7 +257,7 @@ namespace Garvanor.Config
 
 		/// <summary>
 		/// Hides disabled children and returns them. Children of a hidden item are not visited, and
-		/// of a visible item only the grandchildren are walked, as roots.
+		/// those of a visible item are walked in turn.
 		/// </summary>
 		private IList<object> ConfigureRecursive<TParent, TChild>(TParent parent, Func<TParent, IEnumerable<TChild>> getParentChild,
 				Func<TChild, IEnumerable<TChild>> getChildChild,
@@ -270,11 +270,8 @@ namespace Garvanor.Config
 				var childItem = wrapChild(child);
 				if (IsEnabled(parentForm, childItem, defaultEnabled))
 				{
-					foreach (TChild grandChild in getChildChild(child))
-					{
-						invisibleChildren.AddRange(ConfigureRecursive(grandChild, getChildChild, getChildChild, wrapChild,
-							parentForm, defaultEnabled));
-					}
+					invisibleChildren.AddRange(ConfigureRecursive(child, getChildChild, getChildChild, wrapChild,
+						parentForm, defaultEnabled));
 				}
 				else
 				{
