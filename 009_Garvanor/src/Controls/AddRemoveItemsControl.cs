@@ -24,6 +24,8 @@ namespace Garvanor.Controls
 
 		private int desiredButtonWidth;
 
+		private bool showRemoveButton = true;
+
 		private IContainer components;
 
 		private global::DevExpress.XtraEditors.SimpleButton buttonRemove;
@@ -38,12 +40,13 @@ namespace Garvanor.Controls
 		{
 			get
 			{
-				return buttonRemove.Visible;
+				return showRemoveButton;
 			}
 			set
 			{
-				if (buttonRemove.Visible != value)
+				if (showRemoveButton != value)
 				{
+					showRemoveButton = value;
 					buttonRemove.Visible = value;
 					ConfigureButtons();
 				}
