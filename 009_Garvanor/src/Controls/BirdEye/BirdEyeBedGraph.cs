@@ -106,7 +106,7 @@ namespace Garvanor.Controls.BirdEye
                 maxMapEnd = Math.Max(maxMapEnd, tile.End);
             }
 
-            mapStart = (int)(Map.Start != null ? Map.Start.Value : maxMapEnd);
+            mapStart = (int)(Map.Start != null ? Map.Start.Value : 0);
             mapEnd = (int)(Map.End != null ? Map.End.Value : (maxMapEnd + 1));
 
             // Bin width that keeps the number of bins near MAX_BINS. A span of 3000 gives
