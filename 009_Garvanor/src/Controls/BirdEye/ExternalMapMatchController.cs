@@ -302,10 +302,9 @@ namespace Garvanor.Controls.BirdEye
 				CriteriaMapMatcher = Hades.Get<CriteriaMapMatcher>()
 			};
 			MatchingController.MatchingComplete += MatchingComplete_Handler;
-			// The loader reads selectedMapSetId, not its argument, so it loads whatever set is
-			// selected when it runs.
+			// The loader reads its argument, so it loads the set that was requested.
 			loadMapsExecutor = new SingleTaskExecutor<NumId, IList<IMapItem>>(mapSetId => {
-				var mapsResult = PlateStore.GetMapsForMapSet(selectedMapSetId);
+				var mapsResult = PlateStore.GetMapsForMapSet(mapSetId);
 				if (mapsResult?.Maps != null)
 					return mapsResult.Maps.CastList<IMapItem>();
 				return null;
