@@ -190,11 +190,11 @@ namespace Garvanor.Controls.BirdEye
                     if (args.DoMatching)
                         result = CriteriaMapMatcher.FindMatches(args.Request);
 
-                    // The id carried by the request is written back here, so the controller
-                    // reports the map set the finished task worked on.
-                    mapSetId = args.MapSetId;
-                    string mapSetName = mapSetId.IsValid ? TreeStore.GetMapSetName(mapSetId) : "";
-                    MapItemList maps = PlateStore.GetMapsForMapSet(mapSetId, MATCH_LIMIT, false);
+                    // The id carried by the request is used here, so the task loads the map set
+                    // it was started for.
+                    NumId taskMapSetId = args.MapSetId;
+                    string mapSetName = taskMapSetId.IsValid ? TreeStore.GetMapSetName(taskMapSetId) : "";
+                    MapItemList maps = PlateStore.GetMapsForMapSet(taskMapSetId, MATCH_LIMIT, false);
                     return new PerformMatchResults(result, mapSetName, maps);
                 },
                 (args, performMatchResults) =>
