@@ -164,7 +164,7 @@ namespace Garvanor.Controls.BirdEye
             // turns "chr 1" into "1" but leaves "scaffold2" as is.
             if (listNamesOrg.Any(name => name != null) && CurrentPrefix != null)
                 foreach (string name in listNamesOrg)
-                    NoPrefixList.Add(name.StartsWith(CurrentPrefix)
+                    NoPrefixList.Add(name != null && name.StartsWith(CurrentPrefix)
                     ? name.Substring(CurrentPrefix.Length).Trim()
                     : name);
 
