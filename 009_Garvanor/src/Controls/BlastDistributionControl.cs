@@ -134,6 +134,7 @@ namespace Garvanor.Controls
             }
 
             LastSelectedBlastRes = FirstSelectedBlastRes;
+            BlastDistributionControl_SizeChanged(this, EventArgs.Empty);
         }
 
         private int OrientQuery(int y)
@@ -273,7 +274,7 @@ namespace Garvanor.Controls
                     }
                 }
 
-            if (selectedResult != null)
+            if (selectedResult != null && selectedResult.HspQRect != null)
                 DrawAlignmentLines(gr, selectedResult);
         }
 
