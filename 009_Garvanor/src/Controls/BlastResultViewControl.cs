@@ -62,6 +62,8 @@ namespace Garvanor.Controls
 
         private NumId organismId;
 
+        private NumId genomeDnaRunId;
+
         private const int MARGIN = 15;
 
         private readonly StringFormat chromTextFormat = new StringFormat();
@@ -233,14 +235,15 @@ namespace Garvanor.Controls
 
         public void SetOrganismId(NumId id, NumId genomeDnaRunId)
         {
-            // Returns early when the organism id matches the current one, whatever genomeDnaRunId
-            // is passed.
-            if (id == this.organismId)
+            // Returns early when both the organism id and the genome DNA run id match the current
+            // ones.
+            if (id == this.organismId && genomeDnaRunId == this.genomeDnaRunId)
             {
                 return;
             }
 
             this.organismId = id;
+            this.genomeDnaRunId = genomeDnaRunId;
             var args = new OrganismArgs(this.organismId, genomeDnaRunId);
             if (ChromosomeCache.TryGetValue(args, out this.chromInfoList))
             {
