@@ -106,7 +106,7 @@ namespace Garvanor.Controls
                     {
                         FileName = file_name;
                         // Parsing is posted with BeginInvoke so it runs after the drop operation
-                        // returns; any exception it throws is not caught by the try block here.
+                        // returns; ParseBreedersFile reports its own read errors.
                         this.BeginInvoke(this.ParseBreedersFileEvent, new object[] { file_name });
                     }
                 }
@@ -124,13 +124,21 @@ namespace Garvanor.Controls
             if (FileName == null)
                 return;
 
-            QualaraExcel qualaraExcel = new QualaraExcel(FileName);
-            label1.Text = "Reading " + FileName + "...";
-            // The prompt label is hidden before the data loads, so the "Reading" text set above is
-            // never shown.
-            label1.Visible = false;
+            try
+            {
+                QualaraExcel qualaraExcel = new QualaraExcel(FileName);
+                label1.Text = "Reading " + FileName + "...";
+                // The prompt label is hidden before the data loads, so the "Reading" text set above is
+                // never shown.
+                label1.Visible = false;
 
-            excelData = qualaraExcel.GetData();
+                excelData = qualaraExcel.GetData();
+            }
+            catch (Exception err)
+            {
+                MessageBox.Show(err.Message);
+                return;
+            }
 
             GenerateLeftBmp();
             if (!GenerateTopBmp())
@@ -151,7 +159,7 @@ namespace Garvanor.Controls
             leftPadding = w;
             // Height is one ROWH per data row, so row y in this bitmap lines up with row y in the
             // main grid.
-            var bmp = new Bitmap(w, excelData.Rows.Count * ROWH);
+            var bmp = new Bitmap(Math.Max(1, w), Math.Max(1, excelData.Rows.Count * ROWH));
             bmp.SetResolution(96, 96);
 
             using (Graphics gr = Graphics.FromImage(bmp))
@@ -231,7 +239,7 @@ namespace Garvanor.Controls
 
             int markerNameIndex = markerNameColumn.Ordinal + 1;
 
-            var bmp = new Bitmap((excelData.Columns.Count - markerNameIndex + 1) * COLW, excelData.Rows.Count * ROWH);
+            var bmp = new Bitmap((excelData.Columns.Count - markerNameIndex + 1) * COLW, Math.Max(1, excelData.Rows.Count * ROWH));
             bmp.SetResolution(96, 96);
             using (Graphics gr = Graphics.FromImage(bmp))
             {
@@ -242,7 +250,7 @@ namespace Garvanor.Controls
                 foreach (DataRow r in excelData.Rows)
                 {
                     int x = 0;
-                    string targetAllele = r.Field<string>(TARGET_ALLELE_COLUMN);
+                    string targetAllele = excelData.Columns.Contains(TARGET_ALLELE_COLUMN) ? r.Field<string>(TARGET_ALLELE_COLUMN) : null;
                     for (int i = markerNameIndex; i < excelData.Columns.Count; i++)
                     {
                         // Reads genotype cells by ordinal; a cell value that is not a string (for
