@@ -230,11 +230,12 @@ namespace Garvanor.Controls
 						{
 							var qtl = child as QtlElement;
 							// Only the height and Y are rescaled. X keeps its level from Relevel,
-							// and the peak position stays in the coordinates of the old scale.
+							// and the peak position is rescaled with them.
 							child.Height = (float) (qtl.QtlMapping.MaxSpan.Length*this.logicalScale);
 							child.Y = (float) (qtl.QtlMapping.MaxSpan.Left - this.Map.Start)*this.logicalScale + PADDING_Y;
 							qtl.LocalStartPipY = (float) (qtl.Span.Start - this.Map.Start)*this.logicalScale + PADDING_Y;
 							qtl.LocalEndPipY = (float) (qtl.Span.End - this.Map.Start)*this.logicalScale + PADDING_Y;
+							qtl.LocalPeakPosY = qtl.QtlMapping.PrecisePeakPos.HasValue ? (qtl.QtlMapping.PrecisePeakPos.Value - this.Map.Start) * this.logicalScale + PADDING_Y : (double?)null;
 						}
 					}
 				}
