@@ -247,12 +247,15 @@ namespace Garvanor.Controls.Collapse
                 BlastModel.CalculateColors();
             }
             if (hits != null)
+            {
+                zList.Clear();
                 Helper.SetElements(
                     hits
                         .SelectMany(hit => hit.Hsps, (hit, hsp) => new { hit, hsp })
                         .Where(a => a.hsp.GenomeSpan.Touches(range))
                         .Select(a => CreateCollapseBlastHspElement(a.hsp, a.hit)),
                     true);
+            }
         }
 
         private CollapseBlastHspElement CreateCollapseBlastHspElement(BlastHspBase hsp, BlastHit set)
