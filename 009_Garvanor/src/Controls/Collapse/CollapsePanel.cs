@@ -429,8 +429,7 @@ namespace Garvanor.Controls.Collapse
 		{
 			get { return busy; }
 			// BusyStateHandler, and with it the elementsCreated callbacks, runs while busyLock is
-			// held. Callbacks are not removed after running, so they fire again on every later
-			// change to not busy until Dispose.
+			// held. Callbacks are removed before running, so each one fires only once.
 			set
 			{
 				lock (busyLock)
@@ -734,7 +733,9 @@ namespace Garvanor.Controls.Collapse
 
 			if (!busy && elementsCreated != null)
 			{
-				this.elementsCreated();
+				var callbacks = this.elementsCreated;
+				this.elementsCreated = null;
+				callbacks();
 			}
 		}
 
