@@ -310,7 +310,7 @@ namespace Garvanor.Controls.Collapse
 			{
 				if (selectedSpanPix != null)
 				{
-					var r = GraphicsExtension.SafeRectH(new Rectangle(selectedSpanPix.Left, e.HairLinePoint.Y, selectedSpanPix.Length, Height - 1));
+					var r = GraphicsExtension.SafeRectH(new Rectangle(selectedSpanPix.Left, ScreenOffset.Y, selectedSpanPix.Length, Height - 1));
 					g.FillRectangle(CollapseContainerControl.SELECTION_BRUSH, r);
 				}
 				g.DrawLine(e.HairPen, hair, ScreenOffset.Y, hair, ZeroLine - 1);
