@@ -172,7 +172,8 @@ namespace Garvanor.Controls.Collapse
     {
       // Only asks the model to load the new range; elements are rebuilt later when
       // LoadedNucRangeChanged fires.
-      scaffoldBpTrackModel.UpdateNucRange(ParentContainer.SeqRange);
+      if (scaffoldBpTrackModel != null)
+        scaffoldBpTrackModel.UpdateNucRange(ParentContainer.SeqRange);
     }
 
     /// <inheritdoc />
