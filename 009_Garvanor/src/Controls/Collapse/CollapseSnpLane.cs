@@ -247,11 +247,15 @@ namespace Garvanor.Controls.Collapse
             bool isGap = false;
             int ri = 0;
             int ai = 0;
-            // The loop keeps going while either string has input left, but only the allele is
-            // indexed without a bound check.
+            // The loop keeps going while either string has input left; an allele that ends first
+            // (a deletion) is padded with '-'.
             while (ri < reference.Length || ai < allele.Length)
             {
-                if (allele[ai] == '[')
+                if (ai >= allele.Length && !isGap)
+                {
+                    aBuilder.Append('-');
+                }
+                else if (allele[ai] == '[')
                 {
                     isGap = true;
                     ai++;
@@ -566,19 +570,20 @@ namespace Garvanor.Controls.Collapse
                 {
                     foreach (int xx in notPhasedSnps)
                     {
+                        if (xx > xEnd) break;
                         e2 = xx;
                         if (e2 - x >= pixPerNuc)
-                            g.FillRectangle(brush, new Rectangle(x, 0, e2 - x, phaseLineHeight));
+                            g.FillRectangle(brush, new Rectangle(x, offsetY, e2 - x, phaseLineHeight));
                         x = xx + pixPerNuc;
                     }
                 }
                 e2 = xEnd + pixPerNuc;
-                g.FillRectangle(brush, new Rectangle(x, 0, e2 - x, phaseLineHeight));
+                g.FillRectangle(brush, new Rectangle(x, offsetY, e2 - x, phaseLineHeight));
             }
             else
             {
                 if (x != -1)
-                    g.FillRectangle(brush, new Rectangle(x, 0, e2 - x, phaseLineHeight));
+                    g.FillRectangle(brush, new Rectangle(x, offsetY, e2 - x, phaseLineHeight));
             }
         }
     }
