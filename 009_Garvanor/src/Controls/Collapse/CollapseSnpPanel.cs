@@ -427,11 +427,12 @@ namespace Garvanor.Controls.Collapse
                 else
                 {
                     XtraMessageBox.Show(@"The sequence has not yet been updated. You must update the sequence before you can export SNPs.");
+                    return;
                 }
             }
 
-            // This part still runs when the user declines the update or when no ExtractSeqForm is
-            // available, so the form may open while the sequence is still null.
+            // This part still runs after a sequence update has been requested, so the form may
+            // open while the sequence is still null.
             List<TrackModel> trackModels = new List<TrackModel>();
             foreach (TrackModel trackModel in ParentContainer.GetVisibleTrackModels())
             {
