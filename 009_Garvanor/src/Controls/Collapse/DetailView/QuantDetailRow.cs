@@ -137,7 +137,7 @@ namespace Garvanor.Controls.Collapse.DetailView
 			// Variants are fetched over five times the visible width (two widths each side) so
 			// phasing blocks that start or end off screen can still be joined into lines. Example:
 			// visible 1000..1100 gives 800..1300.
-			var chromRange = new Interval( visibleRangeNucs.Left - 2 * visibleRangeNucs.Length,
+			var chromRange = visibleRangeNucs == null ? null : new Interval( visibleRangeNucs.Left - 2 * visibleRangeNucs.Length,
 										   visibleRangeNucs.Right + 2 * visibleRangeNucs.Length );
 
 			//draw the contents of the graph, if data has been received
