@@ -43,10 +43,14 @@ namespace Garvanor.Controls.Collapse
     public void BuildBrushes(TwoToneGradient gradient, Color color, Rectangle fadeRect)
     {
       var brushes = gradient != null ? gradientBrushes[gradient] : solidBrushes[color];
-      // The fade rectangle is global, not per key, so a change rebuilds the array that is now
-      // being built; other keys keep brushes made for the old rectangle.
+      // The fade rectangle is global, not per key, so a change frees every cached array and
+      // rebuilds the one now being built; other keys are rebuilt when they are next built.
       if (!Equals(fadeRect, lastFadeRect))
       {
+        foreach (var cached in gradientBrushes.Values)
+          DisposeBrushes(cached);
+        foreach (var cached in solidBrushes.Values)
+          DisposeBrushes(cached);
         DisposeBrushes(brushes);
       }
       // Slot 0 marks a built array: DisposeBrushes nulls every slot and building fills every slot.
