@@ -291,6 +291,7 @@ namespace Garvanor.Controls.Db
                                 row.Enabled = prefs?.GetEnabled( _group.GroupName, conn.Name ) ?? conn.Enabled;
                                 row.Latency = conn.LatencyMillis;
                                 row.Error = conn.Error;
+                                row.Warning = conn.Warning;
                             }
                             else
                             {

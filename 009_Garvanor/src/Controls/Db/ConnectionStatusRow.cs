@@ -57,7 +57,16 @@ namespace Garvanor.Controls.Db {
 			}
 		}
 		public string ErrorName { get; private set; }
-		public string Warning { get; private set; }
+		private string _warning;
+		public string Warning {
+			get { return _warning; }
+			set {
+				if (!Equals(_warning, value)) {
+					_warning = value;
+					OnPropertyChanged();
+				}
+			}
+		}
 		/// <summary>
 		/// An error takes precedence. A null or empty error name falls back to the warning.
 		/// </summary>
