@@ -94,7 +94,7 @@ namespace Garvanor.Controls.Db
 				// EditValue can hold a plain string, such as the designer's initial " ", so it is
 				// matched by group name; an unmatched string gives null.
 				if ( value is string )
-					return Items.FirstOrDefault( it => Equals( it.GroupName, value ) );
+					return Items.Where( it => Equals( it.GroupName, value ) ).Select( it => ( ConnectionGroupStatus? ) it ).FirstOrDefault();
 
 				return value as ConnectionGroupStatus?;
 			}
@@ -110,7 +110,7 @@ namespace Garvanor.Controls.Db
 			set
 			{
 				comboBox.EditValue = !String.IsNullOrEmpty( value )
-					? Items?.FirstOrDefault( it => Equals( it.GroupName, value ) )
+					? Items?.Where( it => Equals( it.GroupName, value ) ).Select( it => ( ConnectionGroupStatus? ) it ).FirstOrDefault()
 					: null;
 
 				// Raised even while busy, so rebuilds and Load also notify listeners.
