@@ -480,10 +480,10 @@ namespace Garvanor.Controls.Db
 			{
 				//The disabled item has been chosen, clear credentials. 
 				if (_allowDisabledItem &&
-                    AutoSetSelectedConnection &&
 					ReferenceEquals(_disabledItem, creds))
                 {
-                    CredentialsManager.ClearCredentials("", ConnectionKind);
+                    if (AutoSetSelectedConnection)
+                        CredentialsManager.ClearCredentials("", ConnectionKind);
                     OnSelectedConnectionChanged(new SelectedConnectionChangedEventArgs(null));
 				}
 				else if (creds.IsOnline)
@@ -639,6 +639,11 @@ namespace Garvanor.Controls.Db
 
         protected override void Dispose(bool disposing)
         {
+            if (disposing && _credentialsManager != null)
+            {
+                _credentialsManager.CredentialsChanged -= credentialsManager_CredentialsChanged;
+                _credentialsManager.LatencyChanged -= credentialsManager_LatencyChanged;
+            }
             if (disposing && components != null)
             {
                 components.Dispose();
@@ -701,7 +706,7 @@ namespace Garvanor.Controls.Db
             this.comboBox.Properties.DisplayMember = "Label";
             this.comboBox.Properties.PopupSizeable = false;
             this.comboBox.Properties.ShowFooter = false;
-            this.comboBox.Properties.ValueMember = "Name";
+            this.comboBox.Properties.ValueMember = "";
             this.comboBox.Properties.View = this.comboBoxView;
             this.comboBox.Size = new Size(160, 20);
             this.comboBox.TabIndex = 2;
