@@ -42,6 +42,7 @@ namespace Garvanor.Controls.Expression {
       }
 
       private void addRemoveItemsControl_AddButtonClicked(object sender, EventArgs e) {
+         Dirty = true;
          if (sampleSearchForm == null) {
             sampleSearchForm = new Forms.Expression.SampleSearchForm {
                Fields = experimentsControl.QuickSearchGridSamples.Fields,
@@ -64,6 +65,7 @@ namespace Garvanor.Controls.Expression {
       private void addRemoveItemsControl_RemoveButtonClicked(object sender, EventArgs e) {
          // Removal goes through the model; the grid is bound to Model.PickedSamples.
          Model.UnPickSamples(experimentsControl.SelectedItems);
+         Dirty = true;
       }
 
       /// <summary> Close button click. </summary>
