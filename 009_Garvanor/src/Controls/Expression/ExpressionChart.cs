@@ -97,6 +97,8 @@ namespace Garvanor.Controls.Expression
             AdjustScale();
             if(UseCategoryBrushes && !String.IsNullOrEmpty(category))
             {
+                // New items may carry new category values, so the brushes are always rebuilt here.
+                lastCategory = null;
                 CreateCategoryBrushes(category);
             }
             else
@@ -159,8 +161,11 @@ namespace Garvanor.Controls.Expression
                 }
                 else
                 {
-                    // Every item has the same value, so that value alone sets the scale.
-                    ScaleX = chartAreaWidth / maxVal;
+                    // Every item has the same value, so the size of that value alone sets the scale.
+                    if (maxVal != 0)
+                        ScaleX = chartAreaWidth / Math.Abs(maxVal);
+                    else
+                        ScaleX = 1f;
                 }
                 var minValue = Items.Min(p => p.ExprValue);
                 // With a negative minimum the axis moves right by the width of the longest
