@@ -478,7 +478,7 @@ namespace Garvanor.Controls.Expression
                 return;
             }
 
-            if (e.Result == null)
+            if (e.Error == null && e.Result == null)
             {
                 UseWaitCursor = false;
                 workerExpression = null;
@@ -486,7 +486,7 @@ namespace Garvanor.Controls.Expression
                 return;
             }
 
-            var results = (FetchExpressionResults) e.Result;
+            var results = e.Error == null ? (FetchExpressionResults) e.Result : null;
             if (e.Error == null)
             {
                 exprChromsGraphControl.Model = results.ExprChromsModel;
@@ -498,6 +498,8 @@ namespace Garvanor.Controls.Expression
             else
             {
                 UseWaitCursor = false;
+                workerExpression = null;
+                EnableExpressionButtons(true);
                 throw e.Error;
             }
 
