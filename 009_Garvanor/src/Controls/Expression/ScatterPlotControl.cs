@@ -179,6 +179,7 @@ namespace Garvanor.Controls.Expression {
 				gridAnnots.Enabled = false;
 				labelTooMany.Visible = true;
 				labelTooMany.BringToFront();
+				loadItemsWorker = null;
 
 				SetBusyField( false );
 
@@ -186,7 +187,7 @@ namespace Garvanor.Controls.Expression {
 				return;
 			}
 			// A running worker is only asked to cancel, and its completion handler stays attached.
-			// Its result can still reach the grid after the new worker has been started.
+			// Its result is ignored once a new worker has been started.
 			if ( loadItemsWorker != null && loadItemsWorker.IsBusy ) {
 				loadItemsWorker.CancelAsync();
 			}
@@ -207,7 +208,11 @@ namespace Garvanor.Controls.Expression {
 			// This runs back on the UI thread. It restores the grid, clears the busy marker and
 			// ends the performance tracking begun when the lasso closed.
 			loadItemsWorker.RunWorkerCompleted += delegate( object s, RunWorkerCompletedEventArgs we ) {
-				gridAnnots.Items = ( IEnumerable )we.Result;
+				if ( s != loadItemsWorker ) {
+					SessionLogger.EndTrackPerformance( Logger, tracker );
+					return;
+				}
+				if ( we.Error == null ) gridAnnots.Items = ( IEnumerable )we.Result;
 				gridAnnots.Enabled = true;
 				SetBusyField( false );
 				SessionLogger.EndTrackPerformance( Logger, tracker );
