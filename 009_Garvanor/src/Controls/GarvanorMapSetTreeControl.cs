@@ -86,6 +86,8 @@ namespace Garvanor.Controls
             {
                 newModel.IncludedMapTypes = includedMapTypes;
                 newModel.ExcludedMapTypes = excludedMapTypes;
+                this.includedMapTypes = null;
+                this.excludedMapTypes = null;
             }
         }
 
