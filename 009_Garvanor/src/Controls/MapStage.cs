@@ -157,7 +157,7 @@ namespace Garvanor.Controls {
 				}
 
 				// We'll still need to add the messages
-				allMessages.AddRange(result.Messages.Select(m => {
+				allMessages.AddRange((result.Messages ?? Enumerable.Empty<FileParseMessage>()).Select(m => {
 					return new FileParseMessage(m.LineNo, m.Severity, currentParserType + $" parser: " + m.Message);
 				}));
 			}
