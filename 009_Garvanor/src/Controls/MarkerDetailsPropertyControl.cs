@@ -137,6 +137,10 @@ namespace Garvanor.Controls
                 // The score is formatted in the user's current culture.
                 GuiUtils.SetTextOrDisable(textBoxScore, details.Score.Value.ToString(System.Globalization.CultureInfo.CurrentCulture));
             }
+            else
+            {
+                GuiUtils.SetTextOrDisable(textBoxScore, null);
+            }
 
             // The button is shown only for a marker with a primary name whose colour is editable.
             buttonColor.Visible = !String.IsNullOrEmpty(details.PrimaryName) && details.ColorIsEditable;
