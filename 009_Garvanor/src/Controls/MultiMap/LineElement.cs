@@ -112,11 +112,10 @@ namespace Garvanor.Controls.MultiMap
         {
             double clickedPosInModel = FromScreenToModel(clickX);
             // Mirrors the offset around the clicked model position, so the point under the cursor
-            // stays put after the flip. This runs even when isChecked equals IsInverted, so
-            // calling it with an unchanged state still moves the line.
-            XOffsetUnits = -XOffsetUnits + (LineModel.Length - 2 * clickedPosInModel);
+            // stays put after the flip. This runs only when isChecked differs from IsInverted.
             if (IsInverted != isChecked)
             {
+                XOffsetUnits = -XOffsetUnits + (LineModel.Length - 2 * (clickedPosInModel - LineModel.MinCoord));
                 IsInverted = isChecked;
                 // The cached bitmap holds features drawn in the old direction, so it is dropped
                 // and rebuilt on the next render.
