@@ -303,6 +303,7 @@ namespace Garvanor.Controls.MultiMap
 			if (!Equals(ribbon, PinnedRibbon))
 			{
 				PinnedRibbon = ribbon;
+				PinnedCell = FindCell(ribbon?.Lines);
 
 				SignalPinnedRibbon(ribbon);
 			}
