@@ -1099,10 +1099,10 @@ namespace Garvanor.Controls.MultiMap {
                 var featCountB = b.FeatureCount ?? int.MaxValue;
                 return featCountA.CompareTo(featCountB);
             });
-            // Finds the last map that has a known feature count; the sort puts maps without one
-            // (counted as int.MaxValue) at the end, so ptr is the top of the counted range.
-            var ptr = availableFeats.Count - 1;
-            while (ptr >= 0 && !availableFeats[ptr].FeatureCount.HasValue) ptr--;
+            // Collects the known feature counts in ascending order; maps without one are left
+            // out, so ptr is the top of the counted range.
+            var counts = availableFeats.Where(m => m?.FeatureCount != null).Select(m => m.FeatureCount.Value).OrderBy(c => c).ToList();
+            var ptr = counts.Count - 1;
             // Used as the assumed size of any map whose feature count is unknown, so such maps
             // still count toward the per-batch limit.
             var featuresPerCluster = reasonableFeatureCount;
@@ -1113,9 +1113,9 @@ namespace Garvanor.Controls.MultiMap {
                 // within ptr for every ptr >= 0.
                 var index = ptr / 2;
                 if (index % 2 == 1) {
-                    featuresPerCluster = (availableFeats[index].FeatureCount.Value + availableFeats[index + 1].FeatureCount.Value) / 2;
+                    featuresPerCluster = (counts[index] + counts[index + 1]) / 2;
                 } else {
-                    featuresPerCluster = availableFeats[index].FeatureCount.Value;
+                    featuresPerCluster = counts[index];
                 }
             }
 
