@@ -240,7 +240,7 @@ namespace Garvanor.Controls.MultiMap
                     {
                         // add noise
                         ribbonPointClusters.Add(
-                            new PointCluster<ILineConnector>(set.NoiseConnectors, -1)
+                            new PointCluster<ILineConnector>(FlipIfNeeded(set.NoiseConnectors, flip), -1)
                                 {
                                 });
                     }
@@ -275,8 +275,8 @@ namespace Garvanor.Controls.MultiMap
                 }
                 else
                 {
-                    // ribbons not computed, so default to non-ribbon clusters, which also show any ungrouped noise connectors of the set
-                    ribbonPointClusters.Add(new PointCluster<ILineConnector>(set.NoiseConnectors ?? set.Connectors, -1));
+                    // ribbons not computed, so default to non-ribbon clusters, which show all connectors of the set
+                    ribbonPointClusters.Add(new PointCluster<ILineConnector>(FlipIfNeeded(set.Connectors, flip), -1));
                 }
                 plot.ClusterColors = clusterColors.PackedColorList;
                 plot.Clusters = ribbonPointClusters;
@@ -502,9 +502,9 @@ namespace Garvanor.Controls.MultiMap
                     outerHeight = s;
                 }
 
-                // In this branch dx and dy are the leftover space, not rect.Left or rect.Top.
-                dx = rect.Width - s;
-                dy = rect.Height - s;
+                // In this branch dx and dy are rect.Left and rect.Top shifted by the leftover space.
+                dx = rect.Left + rect.Width - s;
+                dy = rect.Top + rect.Height - s;
             }
             else
             {
