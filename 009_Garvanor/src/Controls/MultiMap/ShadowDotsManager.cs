@@ -111,16 +111,22 @@ namespace Garvanor.Controls.MultiMap {
                 var toKey = new VarietyLineKey(connSet.ToLine, false);
                 ICollection<NumId> fromConns;
                 ICollection<NumId> toConns;
-                // A set counts only when both of its lines need rebuilding; if either end already
-                // has dots, its connectors are skipped, even for the side that is being rebuilt.
-                if (newFeatures.TryGetValue(fromKey, out fromConns) && newFeatures.TryGetValue(toKey, out toConns)) {
+                // Each end that needs rebuilding records its connectors, even when the other end
+                // already has dots.
+                var hasFrom = newFeatures.TryGetValue(fromKey, out fromConns);
+                var hasTo = newFeatures.TryGetValue(toKey, out toConns);
+                if (hasFrom || hasTo) {
                     foreach (var conn in connSet.Connectors) {
                         // Both the global id and the local id are recorded, so a feature counts as
                         // connected when either of its ids appears in a connector.
-                        fromConns.Add(conn.FromFeature.GlobalId);
-                        fromConns.Add(conn.FromFeature.Id);
-                        toConns.Add(conn.ToFeature.GlobalId);
-                        toConns.Add(conn.ToFeature.Id);
+                        if (hasFrom) {
+                            fromConns.Add(conn.FromFeature.GlobalId);
+                            fromConns.Add(conn.FromFeature.Id);
+                        }
+                        if (hasTo) {
+                            toConns.Add(conn.ToFeature.GlobalId);
+                            toConns.Add(conn.ToFeature.Id);
+                        }
                     }
                 }
                 // Cancellation is polled at most about once per DELAY_MILLIS, not on every set, so
