@@ -289,8 +289,9 @@ namespace Garvanor.Controls.MultiMap {
 					var yMap = yMaps[yIndex];
 					var key = new LinePairKey(xMap, yMap);
 					// An existing cell is reused unless its maps differ in id, name, length, start
-					// or unit.
-					if (!this.cells.TryGetValue(key, out var cell) || RelevantMapPropertiesChanged(cell, xMap, yMap)) {
+					// or unit, or its plot kind no longer fits the display mode and position.
+					if (!this.cells.TryGetValue(key, out var cell) || RelevantMapPropertiesChanged(cell, xMap, yMap) ||
+					    (cell.Cell is ConnectorCountPlot) != (displayMode != MatrixDisplayMode.Full && xIndex > yIndex)) {
 						IRelatedLineCell plot;
 						// Outside Standard mode the area to the right of the diagonal shows
 						// connector counts and the rest shows dot plots.
