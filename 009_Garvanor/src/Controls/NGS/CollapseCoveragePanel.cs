@@ -69,6 +69,7 @@ namespace Garvanor.Controls.NGS
             // The initial lane order follows the key order of the chromosome model's lanes.
             orderedLaneIds = trackModel.SnpChromModel.Lanes.Keys.ToList();
             CreateLanes(orderedLaneIds);
+            CoverageLaneManager = this;
             Controller = trackModel.Controller;
 
             Log.WriteLine("Coverage panel created, attaching view");
