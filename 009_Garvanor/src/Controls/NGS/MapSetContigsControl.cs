@@ -111,6 +111,8 @@ namespace Garvanor.Controls.NGS
             {
                 return;
             }
+            var wasEnabled = eventsEnabled;
+            eventsEnabled = false;
             // Batching the per-row SetSelected calls avoids redrawing the list once per row.
             listBox.BeginUpdate();
             try
@@ -125,6 +127,7 @@ namespace Garvanor.Controls.NGS
             finally
             {
                 listBox.EndUpdate();
+                eventsEnabled = wasEnabled;
             }
         }
 
