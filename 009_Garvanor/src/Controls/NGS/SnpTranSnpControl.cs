@@ -126,7 +126,7 @@ namespace Garvanor.Controls.NGS {
                     var snp = panel.NearestSnp(pos, 10);
                     // The hand cursor, tip and exon highlight appear only for a valid SNP within
                     // 10 of the pointer inside an exon of the selected annotation.
-                    if (model.SelectedAnnot.Exons.Any(ex => ex.Contains(pos)) && snp.IsValid) {
+                    if (model.SelectedAnnot != null && model.SelectedAnnot.Exons.Any(ex => ex.Contains(pos)) && snp.IsValid) {
                         //pointer hand over exons to suggest pos selection
                         Cursor.Current = Cursors.Hand;
 
