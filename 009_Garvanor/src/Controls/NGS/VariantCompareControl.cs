@@ -357,6 +357,11 @@ namespace Garvanor.Controls.NGS
         {
             Disposed -= control_Disposed;
             UserLookAndFeel.Default.StyleChanged -= Default_StyleChanged;
+            if (GenotypeSnpStore != null)
+            {
+                GenotypeSnpStore.MapSetInvalidated -= genotypeSnpStore_MapSetInvalidated;
+                GenotypeSnpStore.GenotypesRemoved -= genotypeSnpStore_GenotypesRemoved;
+            }
         }
 
         private void Default_StyleChanged(object sender, EventArgs e)
@@ -1611,7 +1616,7 @@ namespace Garvanor.Controls.NGS
             // The ruler underlay is shown only while association is both enabled and checked.
             graphControl.RulerUnderlayEnabled = checkBoxAssociation.Enabled &&
                                                 checkBoxAssociation.Checked;
-            return new QualifierInfo(fieldName, dataType);
+            return new QualifierInfo(fieldName ?? string.Empty, dataType);
         }
 
         private void UpdateChromosomes()
