@@ -349,7 +349,7 @@ namespace Garvanor.Controls.NGS
 			// buttonErrorDetails
 			// 
 			this.buttonErrorDetails.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)));
-			this.buttonErrorDetails.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+			this.buttonErrorDetails.DialogResult = System.Windows.Forms.DialogResult.None;
 			this.buttonErrorDetails.Location = new System.Drawing.Point(418, 342);
 			this.buttonErrorDetails.Margin = new System.Windows.Forms.Padding(3, 3, 12, 3);
 			this.buttonErrorDetails.Name = "buttonErrorDetails";
