@@ -177,7 +177,7 @@ namespace Garvanor.Controls.NGS
 		/// <summary>
 		/// Merges the incoming records into the grid's existing list by FileKey: a matching row is
 		/// replaced in place and a new key is appended. Rows whose key is missing from vcfs are
-		/// never removed here; only dao_VcfsDeleted removes them. handleVcfSelection stays false
+		/// never removed here; only dao_VcfsDeleted and dao_AllVcfsCleared remove them. handleVcfSelection stays false
 		/// until the finally block, so the grid's focus changes during the merge do not reach
 		/// UpdateSelectedVcf.
 		/// </summary>
@@ -320,11 +320,22 @@ namespace Garvanor.Controls.NGS
 
 		private void dao_AllVcfsCleared(object sender, EventArgs e)
 		{
-			// Null until Load has run, so a clear that arrives before then is ignored.
-			if (loadVcfsExecutor != null)
-			{
-				loadVcfsExecutor.Execute("", false);
-			}
+			this.UIThread(() =>
+			              {
+				              var vcfs = gridControlVcfs.DataSource as IList<VcfUpdate>;
+				              if (vcfs != null)
+				              {
+					              vcfs.Clear();
+					              gridControlVcfs.RefreshDataSource();
+					              UpdateSelectedVcf(true);
+				              }
+
+				              // Null until Load has run, so a clear that arrives before then is ignored.
+				              if (loadVcfsExecutor != null)
+				              {
+					              loadVcfsExecutor.Execute("", false);
+				              }
+			              });
 		}
 
 		/// <summary>
