@@ -127,7 +127,10 @@ namespace Garvanor.Controls.QTL
                     }
 
                     // Load or display the map sets of the selected studies
-                    CheckStudyMapSets();
+                    if (studyDetailsControl.Model != null)
+                    {
+                        CheckStudyMapSets();
+                    }
 
                     // Restore the map set selection of the new model
                     if (selectedMapSetId.IsValid && studyDetailsControl.Model != null)
