@@ -356,7 +356,7 @@ namespace Garvanor.Controls.QTL
             using (tree.PerformUpdate())
             {
                 // A null from a failed load is stored as is. FilterNodes passes it through, and
-                // SelectChildNode would then throw on it.
+                // SelectChildNode then returns false.
                 treeNodes = nodes;
                 tree.Items = FilterNodes();
                 tree.SortBy(SORT_KEY, ListSortDirection.Ascending);
@@ -446,7 +446,8 @@ namespace Garvanor.Controls.QTL
         {
             // The parent's TraitId can appear at several places in the tree. The child is accepted
             // only when it sits directly under one of them, so a child that has another parent is
-            // not picked by mistake. This assumes treeNodes is already loaded.
+            // not picked by mistake. It returns false while treeNodes is not loaded.
+            if (treeNodes == null) return false;
             var parentTnWithMatchingTraitId = treeNodes.Where(tn => Equals(tn.TraitId, parentTraitId));
             var parentNodeIds = parentTnWithMatchingTraitId.Select(tn => tn.NodeId).ToList();
 
@@ -510,9 +511,9 @@ namespace Garvanor.Controls.QTL
         /// </summary>
         public void Reset()
         {
-            // This sets the field directly, so the FilteredParents setter and its refilter are
-            // skipped. The visible rows stay as they are until the next filter or load.
-            filteredParents = null;
+            // This goes through the FilteredParents setter, so an active filter is cleared and
+            // the tree is refiltered to show every node.
+            FilteredParents = null;
             tree.SelectKeys();
         }
 
