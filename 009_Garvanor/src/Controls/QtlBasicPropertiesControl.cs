@@ -682,6 +682,7 @@ namespace Garvanor.Controls
 				return;
 			}
 
+			e.Handled = true;
 			MarkerDetailsForm.ShowForm(markerDetails, mapItem, this.mapStage, MainForm.MainFormInstance);
 		}
 

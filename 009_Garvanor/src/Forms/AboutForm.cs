@@ -133,6 +133,7 @@ namespace Garvanor.Forms
 		/// </summary>
 		private void linkVersion_OpenLink(object sender, OpenLinkEventArgs e)
 		{
+			e.Handled = true;
 			using (var form = new VersionInfoForm(this.latestVersion))
 			{
 				form.ShowDialog(this);

@@ -145,6 +145,7 @@ namespace Garvanor.Forms
 
         private void linkOrgName_OpenLink(object sender, OpenLinkEventArgs e)
         {
+            e.Handled = true;
             if (!string.IsNullOrEmpty(formattedOrganismLink))
             {
                 System.Diagnostics.Process.Start(formattedOrganismLink);
