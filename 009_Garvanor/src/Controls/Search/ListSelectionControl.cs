@@ -161,11 +161,11 @@ namespace Garvanor.Controls.Search
           return;
         }
         List<object> selection = null;
-        if (this.allItems != null && this.labelsToRestore == null)
+        if (value != null && this.labelsToRestore == null)
         {
           selection =
             this.GetSelectedValues<object>()
-              .Where(v => this.allItems.Any(item => object.Equals(item.Value, v)))
+              .Where(v => value.Any(item => object.Equals(item.Value, v)))
               .ToList();
         }
         this.allItems = value;
@@ -453,6 +453,7 @@ namespace Garvanor.Controls.Search
           this.SelectedValues.Add(this.DefaultValue);
         }
         this.UpdateText();
+        this.labelsToRestore = null;
         return;
       }
       // Matching is by label, not value, so a saved state survives a reload where the value
@@ -461,7 +462,7 @@ namespace Garvanor.Controls.Search
                                    .Select(item => (object)item.Value)
                                    .ToList<object>();
       this.SetSelectedValues(selectedValues, true);
-      // Cleared only after a successful match, so a later Items change keeps the current selection
+      // Cleared once applied, so a later Items change keeps the current selection
       // instead of restoring again.
       this.labelsToRestore = null;
     }
