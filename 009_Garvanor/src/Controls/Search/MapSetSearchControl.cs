@@ -76,9 +76,11 @@ namespace Garvanor.Controls.Search {
         if (result.ErrorDetails != null) errorMessageController.AddErrors(new ErrorDetails[] { result.ErrorDetails });
         gridResults.Items = null;
       } else {
+        EnableSearchResults(true);
         gridResults.Items = result.Hits;
         SearchControlUtils.AutoFitColumns(gridResults);
         this.buttonCopy.Enabled = (result.Hits != null && result.Hits.Count > 0);
+        gridResults_SelectionChanged(gridResults, EventArgs.Empty);
         // A null hit list counts as zero hits in the label.
         int totalHits = result.Hits == null ? 0 : result.Hits.Count;
         this.labelResult.Text = SearchControlUtils.FormatResultsLabel(totalHits, result.Query.Keywords, MarkerSearchDb.MAX_ROWS, result.TotalHits, result.SearchTimeMillisec);
