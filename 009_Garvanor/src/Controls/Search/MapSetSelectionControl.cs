@@ -193,11 +193,15 @@ namespace Garvanor.Controls.Search
             foreach (NumId item in newSelectedValues)
             {
                 NumIdDropdownItem menuItem;
-                // Labels already loaded are kept. Only unseen ids get a placeholder and are queued
-                // for lookup. The insertion order of the input is preserved.
+                // Labels already loaded are kept. Unseen ids get a placeholder, and they and ids still
+                // showing a placeholder are queued for lookup. The insertion order of the input is preserved.
                 if (selectedValues.TryGetValue(item, out menuItem))
                 {
                     newValues[item] = menuItem;
+                    if (menuItem.LabelText == UNKNOWN_LABEL)
+                    {
+                        partialIds.Add(item);
+                    }
                 }
                 else
                 {
