@@ -40,8 +40,8 @@ namespace Garvanor.Controls.SearchHitSummary
 
 		protected virtual Brush CreateElementBrush()
 		{
-			// The default element brush is a shared static, and Dispose still disposes it, so a
-			// subclass that returns a shared brush here must be aware of that.
+			// The default element brush is a shared static, which Dispose leaves alone; any other
+			// brush returned here is disposed with the control.
 			return BirdEyeChromosome.BLACK_BRUSH;
 		}
 
@@ -79,7 +79,10 @@ namespace Garvanor.Controls.SearchHitSummary
 		{
 			base.Dispose();
 			selectionBrush?.Dispose();
-			elementBrush?.Dispose();
+			if (!ReferenceEquals( elementBrush, BirdEyeChromosome.BLACK_BRUSH ))
+			{
+				elementBrush?.Dispose();
+			}
 		}
 
 
