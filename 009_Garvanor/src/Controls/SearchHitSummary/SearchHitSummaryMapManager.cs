@@ -453,6 +453,7 @@ namespace Garvanor.Controls.SearchHitSummary
             foreach(var map in maps)
             {
                 map.Left = relativeMapLeft;
+                map.Top = top;
                 relativeMapLeft += map.Width + mapMargin;
             }
         }
