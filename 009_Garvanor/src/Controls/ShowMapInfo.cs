@@ -89,9 +89,8 @@ namespace Garvanor.Controls
             QtlsToShow = null;
             HighlightMapNode = true;
             MapItem = mapItem;
-            // The extents start as a default interval rather than null, so callers that treat null
-            // as the whole map do not see null unless it is set.
-            MapExtents = new IntervalD();
+            // The extents start as null, so the whole map is shown unless extents are set.
+            MapExtents = null;
         }
     }
 }
