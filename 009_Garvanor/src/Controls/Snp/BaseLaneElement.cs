@@ -142,7 +142,7 @@ namespace Garvanor.Controls.Snp
         { 
             // Only level 0 is checked, because the stack holds a single bitmap.
             get
-            { return bitmapStack != null && bitmapStack.GetBitmapAt(0).IsReady; }
+            { lock (SyncRoot) { return bitmapStack != null && bitmapStack.GetBitmapAt(0).IsReady; } }
         }
 
         /// <summary>
@@ -164,12 +164,15 @@ namespace Garvanor.Controls.Snp
         /// </summary>
         public void DiscardBitmap()
         {
-            if (bitmapStack != null)
+            lock (SyncRoot)
             {
-                // The stack is disposed and cleared, so the next BitmapStack access builds a new
-                // one.
-                bitmapStack.Dispose();
-                bitmapStack = null;
+                if (bitmapStack != null)
+                {
+                    // The stack is disposed and cleared, so the next BitmapStack access builds a new
+                    // one.
+                    bitmapStack.Dispose();
+                    bitmapStack = null;
+                }
             }
         }
 
