@@ -41,7 +41,7 @@ namespace Garvanor.Controls.Stage
           alpha = value;
 
           // Kill off local assets
-          localAssets.Dispose();
+          localAssets.ForceDispose();
           localAssets = default(MiniMapAssets);
         }
       }
@@ -255,9 +255,8 @@ namespace Garvanor.Controls.Stage
             if (innerHeight >= BODY_VISIBLE_WIDTH_PIX)
             {
               g.FillRectangle(assets.TitleBrushes[(int)plate.DistanceUnit], left, top, width, HANDLE_WIDTH_PIX);
-              // This branch indexes BodyBrushes without the negative-index clamp used in the
-              // vertical branch.
-              g.FillRectangle(assets.BodyBrushes[selectionIndex], left, top + HANDLE_WIDTH_PIX, width, innerHeight);
+              // This branch uses the same clamped body brush as the vertical branch.
+              g.FillRectangle(brushToUse, left, top + HANDLE_WIDTH_PIX, width, innerHeight);
             }
             else
             {
