@@ -91,9 +91,9 @@ namespace Garvanor.Controls.Stage
       {
         if (prefs == null)
         {
-          // If no load has happened yet, an update starts an empty table, and later reads then
-          // never load the stored table.
-          prefs = new LinkPreferenceTable();
+          // If no load has happened yet, the stored table is loaded first so an update keeps the
+          // existing preferences.
+          prefs = LinkSettingsDao.LoadLinkPreferences() ?? new LinkPreferenceTable();
         }
         prefs.SetMapPreferences(newPrefs.RowMapId, newPrefs.ColumnMapId, newPrefs);
         fp = prefs;
