@@ -660,6 +660,7 @@ namespace Garvanor.Controls.Stage
                 // not overlap.
                 var nextNodeId = INITIAL_NODE_ID;
                 var missingParents = new HashSet<NumId>();
+                var visitedParents = new HashSet<NumId>();
 
                 foreach (var trackInfo in trackInfos)
                 {
@@ -683,7 +684,7 @@ namespace Garvanor.Controls.Stage
                 {
                     var nodeId = missingParents.First();
                     missingParents.Remove(nodeId);
-                    if (groups.TryGetValue(nodeId, out GroupInfo info))
+                    if (visitedParents.Add(nodeId) && groups.TryGetValue(nodeId, out GroupInfo info))
                     {
                         rci.Add(new TrackMapTreeNode
                         {
