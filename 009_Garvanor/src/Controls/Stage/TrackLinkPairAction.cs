@@ -89,7 +89,7 @@ namespace Garvanor.Controls.Stage
                 return true;
             }
 
-            if (obj.GetType() != typeof(TrackLinkPair))
+            if (!(obj is TrackLinkPair))
             {
                 return false;
             }
