@@ -121,6 +121,7 @@ namespace Garvanor.Controls.SyntenyMatrix
             if ((newSelectedMaps != null && newSelectedMaps.Count == 0) ||
                 (newSelectedMaps == null && selectedMaps.Count == 0))
             {
+                selectedMaps.Clear();
                 SetItems(gridAvailable, allMaps);
                 gridSelected.Items = null;
                 return;
