@@ -30,8 +30,8 @@ namespace Garvanor.Controls.SyntenyMatrix
 		{
 			InitializeComponent();
 			drawControl = drawControl1;
-			synMatEditMapNameControlH.Init(drawControl.OrigMapNamesX, drawControl.AxisTitleX);
-			synMatEditMapNameControlV.Init(drawControl.OrigMapNamesY, drawControl.AxisTitleY);
+			synMatEditMapNameControlH.Init(drawControl.OrigMapNamesX, drawControl.MapLabelsX, drawControl.AxisTitleX);
+			synMatEditMapNameControlV.Init(drawControl.OrigMapNamesY, drawControl.MapLabelsY, drawControl.AxisTitleY);
 		}
 
 		/// <summary>

@@ -39,15 +39,15 @@ namespace Garvanor.Controls.SyntenyMatrix
 			Name = "SynMatEditMapNameControl";
 		}
 
-		/// <summary>Shows the axis title and one row per map, its label starting as its name.</summary>
-		public void Init(List<string> mapNames, string title)
+		/// <summary>Shows the axis title and one row per map: its name and its current label.</summary>
+		public void Init(List<string> mapNames, List<string> labels, string title)
 		{
 			originalNames = mapNames != null ? new List<string>(mapNames) : new List<string>();
 			TextBoxTitle.Text = title ?? string.Empty;
 			gridLabels.Rows.Clear();
-			foreach (var name in originalNames)
+			for (int i = 0; i < originalNames.Count; i++)
 			{
-				gridLabels.Rows.Add(name, name);
+				gridLabels.Rows.Add(originalNames[i], labels[i]);
 			}
 		}
 
