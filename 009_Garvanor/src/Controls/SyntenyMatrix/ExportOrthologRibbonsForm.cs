@@ -363,6 +363,12 @@ namespace Garvanor.Controls.SyntenyMatrix
 				// both the grid and the export are disabled.
 				if (controller.EnableRibbons)
 				{
+					if (!progressController.Enabled)
+					{
+						grid.Enabled = true;
+						progressController.Enabled = true;
+						DoPreview();
+					}
 					if ((updates & MultiMapUpdate.Progress) != MultiMapUpdate.None)
 					{
 						var prog = controller.Progress;
