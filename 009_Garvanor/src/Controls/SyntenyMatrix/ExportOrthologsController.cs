@@ -997,7 +997,7 @@ namespace Garvanor.Controls.SyntenyMatrix
                 {
                     // Load the qualifiers of both tracks.
                     var qualifiers = new[] { a.Selection.X, a.Selection.Y }
-                        .AsParallel()
+                        .AsParallel().AsOrdered()
                         .Select(LoadSortedQualifiers)
                         .Cast<IList<string>>()
                         .ToList();
@@ -1303,7 +1303,7 @@ namespace Garvanor.Controls.SyntenyMatrix
                 {
                     // The temp file is reused across loads and deleted in Dispose.
                     tempFileName = Path.GetTempFileName();    // Scratch, deleted on Dispose.
-                    annotDnaCache = new AnnotDnaCache(File.OpenWrite(tempFileName));
+                    annotDnaCache = new AnnotDnaCache(File.Open(tempFileName, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None));
                 }
 
                 return annotDnaCache;
