@@ -74,7 +74,7 @@ namespace Garvanor.Controls.SyntenyMatrix
 					// The file picker is re-enabled only while idle, so the target path cannot
 					// change mid-export.
 					fileControl.Enabled = value && exportButton.Text == defaultButtonText;
-					exportButton.Enabled = value;
+					exportButton.Enabled = value && (fileControl.IsReady || exportButton.Text != defaultButtonText);
 				}
 			}
 		}
