@@ -168,9 +168,11 @@ namespace Garvanor.Controls.SyntenyMatrix
 			{
 				foreach (var kvp in allColumns)
 				{
-					// find the column (node) corresponding to the given kvp, check/uncheck as necessary
-					var node = nodes.FirstOrDefault(n => Equals(n.FieldName, kvp.Key.Name));
-					if (node != null) { tree.SetItemChecked(node.NodeId, kvp.Value); }
+					// find the column (nodes) corresponding to the given kvp, check/uncheck as necessary
+					foreach (var node in nodes.Where(n => Equals(n.FieldName, kvp.Key.Name)).ToList())
+					{
+						tree.SetItemChecked(node.NodeId, kvp.Value);
+					}
 				}
 			}
 			handleTreeEvents = true;
