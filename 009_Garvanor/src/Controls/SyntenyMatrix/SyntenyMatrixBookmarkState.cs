@@ -131,7 +131,7 @@ namespace Garvanor.Controls.SyntenyMatrix {
             // MemberwiseClone copies references, so the animation state is cloned on its own to
             // keep the copies apart. The line id lists and the control state are still shared with
             // the original.
-            ret.MultiPlotState = (AnimationState)this.MultiPlotState.Clone();
+            ret.MultiPlotState = (AnimationState)this.MultiPlotState?.Clone();
             return ret;
         }
         #endregion
