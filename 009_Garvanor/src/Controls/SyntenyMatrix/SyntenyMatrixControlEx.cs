@@ -154,7 +154,7 @@ namespace Garvanor.Controls.SyntenyMatrix {
             // parallel. A null result for either axis is passed through as null, which the
             // completion step treats as "cannot plot".
             loadAxesExecutor = new SingleTaskExecutor<TrackSelectionArgs, LoadAxesResult>(a => {
-                List<List<IVarietyLine>> maps = new[] { a.Selection.X, a.Selection.Y }.AsParallel().Select(s => {
+                List<List<IVarietyLine>> maps = new[] { a.Selection.X, a.Selection.Y }.AsParallel().AsOrdered().Select(s => {
                     var lines = MultiMapStore.LoadAvailableLines(s.MapSetId, new[] { s.TrackName }, s.TrackType, true);
                     if (lines == null) return null;
                     var ordered = lines.OrderBy(v => v, VARIETY_LINE_ORDER_COMPARER);
