@@ -450,7 +450,7 @@ namespace Garvanor.Controls.SyntenyMatrix
         {
             isRootDragAllowed = true;
 
-            if (!zoomRect.IsEmpty)
+            if (zoomRect.Width > 0 && zoomRect.Height > 0)
             {
                 // Converts the box's top-left corner from screen space to unscaled content space
                 // using the scale and offset in effect before the zoom.
