@@ -229,8 +229,7 @@ namespace Garvanor.Controls.SyntenyMatrix {
             try {
                 // Raising a selection without a track first tells listeners the old track no
                 // longer applies.
-                _selection = new SyntenyTrackSelection(e.MapSetId, e.DisplayText, null);
-                HandleTrackSelectionChanged(_selection);
+                HandleTrackSelectionChanged(new SyntenyTrackSelection(e.MapSetId, e.DisplayText, null));
 
                 if (e.MapSetId.IsValid) {
                     // true asks the executor to replace any load still running, so only the latest
