@@ -160,9 +160,9 @@ namespace Garvanor.Controls {
 			buttonShowInQtlBrowser.Enabled = traitTermDetails.IsStudyTrait;
 			// Name, accession and description come from the term itself, not from the fetched
 			// details.
-			textName.Text = traitTerm.Name;
-			textAccession.Text = traitTerm.AccessionNo;
-			memoEditDescription.Text = traitTerm.Description;
+			textName.Text = term.Name;
+			textAccession.Text = term.AccessionNo;
+			memoEditDescription.Text = term.Description;
 
 			SpinnerVisible = false;
 		}
@@ -223,14 +223,14 @@ namespace Garvanor.Controls {
 					// Determines whether IsStudyTrait is true by checking if this trait has any child traits with data in this study
 					// This is done because the By Trait tab initially shows its own trait's data plus data for child traits, so this
 					// page should show the same way, instead of just traits with data.
-					if (studyTraits.Contains(traitTerm.TraitId))
+					if (studyTraits.Contains(term.TraitId))
 					{
 						traitTermDetails.IsStudyTrait = true;
 						return traitTermDetails;
 					}
 					
 					// if the exact trait was not a StudyTrait, then look for a child trait with study data
-					traitTermDetails.IsStudyTrait = this.Model.GetChildren(traitTerm.TraitId).Any(tc => studyTraits.Contains(tc.TraitId));
+					traitTermDetails.IsStudyTrait = this.Model.GetChildren(term.TraitId).Any(tc => studyTraits.Contains(tc.TraitId));
 				}
             }
 			catch(Exception e) {
