@@ -163,11 +163,11 @@ namespace Garvanor.Controls
 
         public bool CdsEquals(Transcript other)
         {
-            // Different coding lengths differ at once; with no coding length the whole exon lists
-            // are compared instead.
+            // Different coding lengths differ at once; with no coding length, or no valid CDS span
+            // on either side, the whole exon lists are compared instead.
             if (CdsLength != other.CdsLength)
                 return false;
-            if (CdsLength == 0)
+            if (CdsLength == 0 || CdsSpan is null || !CdsSpan.IsValid || other.CdsSpan is null || !other.CdsSpan.IsValid)
                 return Exons.SequenceEqual(other.Exons);
 
             return CdsExons().SequenceEqual(other.CdsExons());
