@@ -1091,7 +1091,7 @@ namespace Garvanor.Controls
                 TopPadding = Math.Min(extraShiftYTop, TopPadding);
                 // update height of content and scroll bar visibility
                 geneRenderHeight = TopPadding + (visibleTranscriptCount * transcriptRenderY) + 20 + SystemInformation.VerticalScrollBarWidth;
-                if (geneRenderHeight + TopPadding < Height)
+                if (geneRenderHeight < Height)
                 {
                     TopPadding += Height - geneRenderHeight;
                 }
