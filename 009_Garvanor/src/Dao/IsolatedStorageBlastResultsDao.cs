@@ -208,6 +208,9 @@ namespace Garvanor.Dao {
             using (var store = IOUtils.GetIsolatedFileStorage()) {
                 // Only the result files are removed; meta.jsv stays in place.
                 if (store.DirectoryExists(RESULTS_PATH)) {
+                    foreach (var fileName in store.GetFileNames(Path.Combine(RESULTS_PATH, "*"))) {
+                        store.DeleteFile(Path.Combine(RESULTS_PATH, fileName));
+                    }
                     store.DeleteDirectory(RESULTS_PATH);
                 }
             }
