@@ -60,7 +60,7 @@ namespace Garvanor.Elements
 
 			    return _alwaysShowOrf;
 		    }
-		    set { _alwaysShowOrf = _alwaysShowOrfSet = value; }
+		    set { _alwaysShowOrf = value; _alwaysShowOrfSet = true; }
 	    }
 
 	    public bool ShowExons
