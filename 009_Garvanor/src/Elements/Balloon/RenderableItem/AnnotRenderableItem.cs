@@ -80,7 +80,7 @@ namespace Garvanor.Elements.Balloon.RenderableItem
                 // An empty or null list clears the list but keeps the old first and pixPerNuc.
                 if (genecoords == null || genecoords.Count == 0)
                 {
-                    geneList = null;
+                    geneList = genecoords;
                 }
                 else
                 {
@@ -227,7 +227,8 @@ namespace Garvanor.Elements.Balloon.RenderableItem
             MergeAllExons(gene, out IList<Interval> mergedExons, out Interval geneInterval);
 
             // Cast brush to textured brush
-            if (brush is TextureBrush textureBrush)
+            TextureBrush textureBrush = brush as TextureBrush;
+            if (brush != null)
             {
                 // Make TextureBrush respond the gene display direction.
                 float X = xLoc;
@@ -239,7 +240,7 @@ namespace Garvanor.Elements.Balloon.RenderableItem
                 // Connect translated image to TextureBrush, paint the exons
                 foreach (Interval exon in mergedExons)
                 {
-                    textureBrush.ResetTransform();
+                    textureBrush?.ResetTransform();
                     // The texture is anchored at the exon's right or left end depending on
                     // direction and inversion, so its pattern follows the strand.
                     int offset = IsInverted ^ exon.IsDir
@@ -247,11 +248,11 @@ namespace Garvanor.Elements.Balloon.RenderableItem
                                          : exon.Left + EXON_WIDTH / 2 + 2;
                     // Axes are swapped with orientation because the drawing calls swap x and y
                     // when not vertical.
-                    if (IsVertical) textureBrush.TranslateTransform(X, offset);
-                    else textureBrush.TranslateTransform(offset, X);
+                    if (IsVertical) textureBrush?.TranslateTransform(X, offset);
+                    else textureBrush?.TranslateTransform(offset, X);
 
                     // Paint the exon with scaffold image
-                    graphics.FillRectangle(textureBrush, xLoc, exon.Left, EXON_WIDTH,
+                    graphics.FillRectangle(brush, xLoc, exon.Left, EXON_WIDTH,
                         exon.Length, !IsVertical);                    
                     // One pixel smaller so the outline lands on the filled area's edge pixels.
                     graphics.DrawRectangle(pen, xLoc, exon.Left, EXON_WIDTH - 1,
