@@ -116,15 +116,15 @@ namespace Garvanor.Elements.Balloon.RenderableItem {
         }
 
         /// <summary>
-        /// Every instance of this type compares equal to every other, so at most one can sit in an
-        /// equality-based collection.
+        /// Instances compare equal when they draw the same bedgraph track model, so at most one per
+        /// track can sit in an equality-based collection.
         /// </summary>
         public bool Equals(BedGraphRenderableItem other) {
-            return true;
+            return other != null && ReferenceEquals(BedGraphTrackModel, other.BedGraphTrackModel);
         }
 
         public override int GetHashCode() {
-            return base.GetHashCode();
+            return BedGraphTrackModel != null ? BedGraphTrackModel.GetHashCode() : 0;
         }
 
         public Control DrawingControl { get; set; }
