@@ -48,6 +48,9 @@ namespace Garvanor.Elements.Bitmaps
 		{
 			bitmaps = new BitmapInfo[numBitmaps];
 			IsInverted = false;
+			Width = width;
+			Height = height;
+			ScalingFactor = scalingFactor;
 			InitBitmaps(width, height, scalingFactor);
 		}
 
@@ -92,14 +95,14 @@ namespace Garvanor.Elements.Bitmaps
 					if (bitmap.Bitmap == null)
 						bitmap.InitBitmap();
 
-					RenderBitmap(bitmap);
+					var rendered = RenderBitmap(bitmap);
 					if (IsInverted) {
 						// Rotate180FlipX mirrors top to bottom, so an inverted stack keeps every
 						// rendered bitmap flipped.
 						bitmap.Bitmap.RotateFlip(RotateFlipType.Rotate180FlipX);
 					}
 
-					bitmap.IsReady = true;
+					bitmap.IsReady = rendered;
 				}
 			}
 		}
@@ -216,17 +219,23 @@ namespace Garvanor.Elements.Bitmaps
 					return;
 				
 				bitmap.IsBusy = true;
+				try
+				{
+					if (bitmap.Bitmap == null)
+						bitmap.InitBitmap();
 
-				if (bitmap.Bitmap == null)
-					bitmap.InitBitmap();
+					var rendered = RenderBitmap(bitmap);
+					if (IsInverted) {
+						bitmap.Bitmap.RotateFlip(RotateFlipType.Rotate180FlipX);
+					}
 
-				RenderBitmap(bitmap);
-				if (IsInverted) {
-					bitmap.Bitmap.RotateFlip(RotateFlipType.Rotate180FlipX);
+					bitmap.IsReady = rendered;
 				}
-
-				bitmap.IsBusy = false;
-				bitmap.IsReady = true;
+				finally
+				{
+					bitmap.IsBusy = false;
+					Monitor.PulseAll(bitmap);
+				}
 			}
 		}
 
