@@ -35,7 +35,7 @@ namespace Garvanor.Elements.Collapse
 
     public class StackedElementDistributor : IElementDistributor
     {
-        protected readonly LevelDistributorForSorted LevelDistributor;
+        protected LevelDistributorForSorted LevelDistributor;
 
         public virtual bool IgnorePointElements { get; set; }
 
@@ -48,6 +48,7 @@ namespace Garvanor.Elements.Collapse
         public virtual bool ArrangeElements(IEnumerable<IStackableElement> elements, int start, int pitch, out int maxOffset)
         {
             bool didchange = false;
+            LevelDistributor = new LevelDistributorForSorted();
             // Point elements (length 1 or less) are skipped by default, so their coordinates stay
             // unchanged.
             IEnumerable<IStackableElement> relevantElements = IgnorePointElements ? elements.Where(el => el.Span.Length > 1) : elements;
@@ -67,8 +68,7 @@ namespace Garvanor.Elements.Collapse
                 }
             }
 
-            // LastLevel comes from the shared distributor and includes levels placed in earlier
-            // calls.
+            // LastLevel comes from the distributor and covers only levels placed in this call.
             maxOffset = LevelDistributor.LastLevel * pitch + start;
             NLevels = LevelDistributor.LastLevel + 1;
             return didchange;
