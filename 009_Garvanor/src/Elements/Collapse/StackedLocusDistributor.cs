@@ -36,6 +36,8 @@ namespace Garvanor.Elements.Collapse
 			// NLevels only grows within one call, so it is reset here and then raised by each
 			// locus.
 			NLevels = 0;
+			lastLocusElements.Clear();
+			lastLocusSpan = null;
 
 			var filteredElements = IgnorePointElements ? elements.Where(el => el.Span.Length > 1) : elements;
 
