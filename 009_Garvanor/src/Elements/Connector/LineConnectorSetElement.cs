@@ -83,7 +83,10 @@ public class LineConnectorSetElement : ConnectorSetElement<LineConnectorSet, Con
         // The old pens are disposed only when LinePen exists, because both are created together.
         if (LinePen != null)
         {
-            LinePen.Dispose();
+            if (LinePen != ConnectorElement.PenUnHighlighted)
+            {
+                LinePen.Dispose();
+            }
             if (pens != null)
             {
                 foreach (var pen in pens)
@@ -194,8 +197,19 @@ public class LineConnectorSetElement : ConnectorSetElement<LineConnectorSet, Con
     {
         if (LinePen != null)
         {
-            LinePen.Dispose();
+            if (LinePen != ConnectorElement.PenUnHighlighted)
+            {
+                LinePen.Dispose();
+            }
             LinePen = null;
+        }
+        if (pens != null)
+        {
+            foreach (var pen in pens)
+            {
+                pen.Dispose();
+            }
+            pens = null;
         }
         base.Dispose();
     }
@@ -215,9 +229,8 @@ public class LineConnectorSetElement : ConnectorSetElement<LineConnectorSet, Con
             li = new LineInfo[Connectors.Count]; // The amount of lines only can shrink while connectors can grow;
         }
 
-        // The previous order is reused as input, so the list being sorted is usually already close
-        // to sorted.
-        var connectors = sortedConnectors ?? Connectors;
+        // The current connector list is sorted on every render.
+        var connectors = Connectors;
 
         // Sorting places coinciding lines next to each other, so a merge only has to compare each
         // line with the one before it.
