@@ -219,7 +219,9 @@ namespace Garvanor.Elements.Connector
 					// ribbons are not drawn twice.
 					byColor.Remove( color );
 
-					builders[ color ].Prepare( raw.Select( r => new RibbonCoords( r.FromSpan.Start, r.ToSpan.Start, r.FromSpan.End, r.ToSpan.End ) ), a.Map1, a.Map2 );
+					RibbonClusterBuilder builder = new RibbonClusterBuilder();
+					builders[ color ] = builder;
+					builder.Prepare( raw.Select( r => new RibbonCoords( r.FromSpan.Start, r.ToSpan.Start, r.FromSpan.End, r.ToSpan.End ) ), a.Map1, a.Map2 );
 					if ( clusterExecutor.IsCancelled() )
 						return null;
 				}
@@ -883,7 +885,7 @@ namespace Garvanor.Elements.Connector
 			get
 			{
 				int top = Math.Min( plateScreenRect.Plate1.Y, plateScreenRect.Plate2.Y );
-				int bot = Math.Min( plateScreenRect.Plate1.Bottom, plateScreenRect.Plate2.Bottom );
+				int bot = Math.Max( plateScreenRect.Plate1.Bottom, plateScreenRect.Plate2.Bottom );
 				return Rectangle.FromLTRB( leftEdge, top, rightEdge, bot );
 			}
 		}
