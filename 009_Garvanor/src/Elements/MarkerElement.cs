@@ -55,7 +55,7 @@ namespace Garvanor.Elements
 		{
 			// Returns 0 when there is no label, so callers that lay out labels get a neutral
 			// position for unlabeled markers.
-			get { return (RectInParent.Y + Height / 2f) * ScaleY * ParentScaleY + Label?.Y ?? 0; }
+			get { return Label != null ? (Y + Label.Y) * ParentScaleY + Label.Height / 2f : 0; }
 			set
 			{
 				if (Label != null)
