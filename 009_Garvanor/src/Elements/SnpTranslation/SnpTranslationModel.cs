@@ -244,7 +244,7 @@ namespace Garvanor.Elements.SnpTranslation
 		{
 			get
 			{
-				return SelectedLane.Snps;
+				return SelectedLane?.Snps;
 			}
 		}
 
