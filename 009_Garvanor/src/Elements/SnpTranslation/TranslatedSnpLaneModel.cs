@@ -183,8 +183,8 @@ namespace Garvanor.Elements.SnpTranslation
                         }
                         else
                             if (indexStart - i >= 0)
-                                SeqArray[indexStart + i] = new TransNuc(SeqArray[indexStart + i].Pos, alt[i],
-                                    SeqArray[indexStart + i].IsOddExon,
+                                SeqArray[indexStart - i] = new TransNuc(SeqArray[indexStart - i].Pos, alt[i],
+                                    SeqArray[indexStart - i].IsOddExon,
                                     !snp.IsHighDossageAlleleChecked);
                     }
                 }
