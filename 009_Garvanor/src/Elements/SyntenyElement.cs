@@ -44,9 +44,9 @@ namespace Garvanor.Elements
         public SyntenyElement(RectangleF rect, TrackConnectorRibbon synteny, NumId toTrackId, NumId toMapId)
             : base(rect)
         {
-	        // With an empty source span the element is left bare: Model stays null, no mouse
-	        // handlers are attached and highlighting stays off. Name still reads Model, so it
-	        // needs a non-null model.
+	        // With an empty source span the element is left bare: Model stays at its default, no
+	        // mouse handlers are attached and highlighting stays off. Name returns an empty string
+	        // while Model is the default.
 	        if (synteny.FromSpan.IsEmpty)
 		        return;
 
@@ -75,7 +75,7 @@ namespace Garvanor.Elements
             {
                 // An empty source span yields an empty name instead of the connector's display
                 // name.
-                return Model.FromSpan.IsEmpty
+                return Model.Equals(default(TrackConnectorRibbon)) || Model.FromSpan.IsEmpty
                     ? String.Empty
                     : Model.DisplayName;
             }
