@@ -626,6 +626,7 @@ namespace Garvanor.Elements.TrackPanels {
             IList<string> checkedTrackList = checkedTracks.CastList<string>();
 
             var trackPanelInfoList = new List<TrackPanelNodeInfo>();
+            var includedGroups = new HashSet<NumId>();
             foreach (TrackModel trackModel in trackModels) {
                 // Only tracks with a bubble get a node.
                 if (!trackModel.HasBubble) {
@@ -655,7 +656,7 @@ namespace Garvanor.Elements.TrackPanels {
                 trackPanelInfoList.Add(trackInfo);
 
                 // The track's chain of ancestor groups is added after it.
-                AddGroups(trackPanelInfoList, trackInfo.ParentNodeId, groups);
+                AddGroups(trackPanelInfoList, trackInfo.ParentNodeId, groups, includedGroups);
             }
 
             return trackPanelInfoList;
@@ -706,8 +707,8 @@ namespace Garvanor.Elements.TrackPanels {
                     break;
                 }
 
-                // The set is created for each call, so a group shared by several tracks is added
-                // again for each of them. Within one walk, the set only stops cycles in the parent
+                // The caller may pass one set for all tracks, so a group shared by several tracks
+                // is added only once. Within one walk, the set also stops cycles in the parent
                 // chain.
                 if (includedGroups != null && includedGroups.Contains(potentialGroupId)) { //already included
                     break;
