@@ -214,7 +214,7 @@ namespace Garvanor.Elements.TrackPanels {
                     // afterwards.
                     var parentId = targetNode.Data.ParentNodeId;
                     if (trackTree.TryRemoveNode(targetNode.Data)) {
-                        listNodes.RemoveWhere(n => n.Data.TrackName.Equals(trackName));
+                        listNodes.Remove(targetNode);
                         nRemoved++;
                     }
                     while (parentId.HasValue) {
