@@ -36,6 +36,10 @@ namespace Garvanor.Elements.TrackPanels {
             return Equals((TrackPanelNodeInfo)obj);
         }
 
+        public override int GetHashCode() {
+            return TrackName == null ? 0 : StringComparer.Ordinal.GetHashCode(TrackName);
+        }
+
         public override string ToString() {
             return $"[ID:{ParentNodeId}/{NodeId} Name: \"{DisplayName}\" Track: \"{TrackName}\" Chk={CheckState} ISF={IsShownFirst}]";
         }
