@@ -222,10 +222,11 @@ namespace Garvanor.Elements.TrackPanels
             isVertical = style == TrackPanelStyle.Top;
             if (isVertical) Controller.HeaderWidth = TopTrackPanelWidth;
             Rectangle sr = plate.ScreenRect;
-            // Calls the base directly so the controller's location is not recomputed here.
+            // Calls the base directly; the controller's location is recomputed after the style is set.
             base.SetParentOffset(new PointF(sr.X, sr.Y)); // sr is fetched from plate
-            // Style is set last, after HeaderWidth, for the new orientation.
+            // Style is set after HeaderWidth, for the new orientation.
             Controller.Style = style;
+            SetLocationFromPlate(new PointF(sr.X, sr.Y));
         }
         #endregion
 
