@@ -1135,9 +1135,8 @@ namespace Garvanor.Elements.Tracks
 		{
 			if (IsOrthSubtrackVisible)
 			{
-				// Points to the right of the gene columns fall in the ortholog panel; LabelWidth
-				// is not added here.
-				if (mouseLocation.X > ScreenRect.X + DEFAULT_TRACK_WIDTH + ORTH_SHADOWS_PANEL_OFFSET)
+				// Points to the right of the label and gene columns fall in the ortholog panel.
+				if (mouseLocation.X > ScreenRect.X + LabelWidth + DEFAULT_TRACK_WIDTH + ORTH_SHADOWS_PANEL_OFFSET)
 				{
 					return mouseLocation.CreateMessageBalloon(new MessageBalloonDto { Title = Name, Message = "Orthologs" }, balloon);
 				}
