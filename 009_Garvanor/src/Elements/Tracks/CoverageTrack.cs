@@ -104,6 +104,7 @@ namespace Garvanor.Elements.Tracks
             if (Model != null)
             {
                 Model.LabelChanged -= OnLabelChanged;
+                ((CoverageTrackModel)Model).TileProvider.AnyTileReady -= tileProvider_anyTileReady;
             }
         }
 
