@@ -232,7 +232,7 @@ namespace Garvanor.Elements.Tracks
             }
             // Overrides whatever the loop chose for the last band, including None for a trailing
             // stalk.
-            elementType[count - 1] = CytobandElement.CytobandElementType.Bottom;
+            if (count > 0) { elementType[count - 1] = CytobandElement.CytobandElementType.Bottom; }
             return elementType;
         }
 
@@ -490,15 +490,15 @@ namespace Garvanor.Elements.Tracks
             // Is track loaded?
             if (!Model.IsLoaded) { return; }
 
-            // Must run before the scan below, which starts from topIndex.
-            float topCoord = FromScreenToModelY(0);
-            DefineTopNode(topCoord);
-            bottomIndex = Elements.Count - 1;
             // Keeps topIndex in range after the element list shrinks.
             if (topIndex >= Elements.Count && Elements.Count > 0)
             {
                 topIndex = Elements.Count - 1;
             }
+            // Must run before the scan below, which starts from topIndex.
+            float topCoord = FromScreenToModelY(0);
+            DefineTopNode(topCoord);
+            bottomIndex = Elements.Count - 1;
 
             // Called before elements get their scale and offset in the loop below.
             ReadjustConnectedElements(r);
