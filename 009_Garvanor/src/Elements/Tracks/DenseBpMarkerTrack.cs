@@ -39,7 +39,7 @@ namespace Garvanor.Elements.Tracks
 
         private readonly BitmapRenderer highResRenderer;
 
-        private readonly ITileViewPort tileViewPort;
+        private ITileViewPort tileViewPort;
         private ITrackFeature ElementUnderMouse { get; set; }
 
         public DenseBpMarkerTrack(RectangleF rect,
@@ -322,7 +322,8 @@ namespace Garvanor.Elements.Tracks
         protected internal override void AfterPlateClosed(Plate parentPlate)
         {
             highResRenderer.Dispose();
-            tileViewPort.Dispose();
+            tileViewPort?.Dispose();
+            tileViewPort = null;
         }
 
         public override bool IsVisible
@@ -334,7 +335,12 @@ namespace Garvanor.Elements.Tracks
                 if (!value)
                 {
                     // Hiding the track releases its tile viewport.
-                    tileViewPort.Dispose();
+                    tileViewPort?.Dispose();
+                    tileViewPort = null;
+                }
+                else if (tileViewPort == null && Model is DenseBpMarkerTrackModel trackModel)
+                {
+                    tileViewPort = trackModel.TileProvider.CreateViewPort();
                 }
             }
         }
