@@ -272,11 +272,14 @@ namespace Garvanor.Elements.Tracks
                                                                                   null, 
                                                                                   (arg, result) =>
                                                                                   {
-                                                                                      // A null result means no histogram, but a cancelled
-                                                                                      // task also returns null and sets this flag.
+                                                                                      // A null result means no histogram, unless a cancelled
+                                                                                      // visible-range task returned it after the base step was known.
                                                                                       if (result == null) 
                                                                                       {
-                                                                                          gcContentIsNotAvailable = true;
+                                                                                          if (args.IsWholeMap || gcHistogramBaseStep == 0)
+                                                                                          {
+                                                                                              gcContentIsNotAvailable = true;
+                                                                                          }
                                                                                       }
                                                                                       else
                                                                                       {
