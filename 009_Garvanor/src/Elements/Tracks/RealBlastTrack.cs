@@ -135,7 +135,7 @@ namespace Garvanor.Elements.Tracks {
                     p++;
                     mapCum[p] += above;
                     //Handle extra scores
-                    if (above > 0) {
+                    if (mapCum[p] > 510) {
                         mapCum[p] = 510;
                     }
                 }
@@ -156,6 +156,7 @@ namespace Garvanor.Elements.Tracks {
         }
         public void SetBlastResult(BlastResult blast, Qualara.Db.NumId mapId) {
             BlastResult = blast;
+            bmp = null;
             // Clears the existing hit elements before the hits for this map are added.
             zList.Clear();
             if (blast != null) {
