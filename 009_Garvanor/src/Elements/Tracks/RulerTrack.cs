@@ -202,9 +202,8 @@ namespace Garvanor.Elements.Tracks {
                 if (kind != null) {
                     mapItem = kind.MapItem;
                 }
-                // This reads kind.Groups even when Parent is not a Plate, so it needs the ruler to
-                // sit inside a Plate.
-                ExtractSeqForm extractSeqForm = new ExtractSeqForm(Model.MapModel.MapId, this, mapItem, kind.Groups);
+                // When Parent is not a Plate, the groups are passed as null, like mapItem.
+                ExtractSeqForm extractSeqForm = new ExtractSeqForm(Model.MapModel.MapId, this, mapItem, kind?.Groups);
                 if (DrawingControl != null) {
                     extractSeqForm.Show(DrawingControl.FindForm());
                 } else {
