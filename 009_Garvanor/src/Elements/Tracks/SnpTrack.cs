@@ -205,15 +205,14 @@ namespace Garvanor.Elements.Tracks
         public void ArrangeLanes(IList<NumId> orderedLaneIds)
         {
             TrackLoadUtils.ArrangeLanes(lanes, orderedLaneIds);
-            // Each lane sits one label width to the right of the previous lane, so the layout is
-            // label, lane, label, lane and so on. With a label width of 20 and lanes 15 wide,
-            // lanes start at 20, 55 and 90.
-            float offsetX = LabelWidth;
+            // Each lane sits directly to the right of the previous lane. With lanes 15 wide,
+            // lanes start at 0, 15 and 30.
+            float offsetX = 0;
 
             foreach (var lane in lanes)
             {
                 lane.Value.X = offsetX;
-                offsetX += lane.Value.Width + LabelWidth;
+                offsetX += lane.Value.Width;
             }
 
             // The width comes from the chrom model's lane count, not from the offsets computed
