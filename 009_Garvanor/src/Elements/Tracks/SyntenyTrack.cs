@@ -111,8 +111,17 @@ namespace Garvanor.Elements.Tracks
 
 		private readonly Point[] pointBuffer;
 
+		private static SyntenyTrackModel WithMapModel(SyntenyTrackModel model, MapModel mapModel)
+		{
+			if (model.MapModel == null && mapModel != null)
+			{
+				model.MapModel = mapModel;
+			}
+			return model;
+		}
+
 		public SyntenyTrack(RectangleF rect, SyntenyTrackModel model, MapModel mapModel)
-			: this(rect, model)
+			: this(rect, WithMapModel(model, mapModel))
 		{
 			// The main map must have a positive length, because the Y scale divides by it.
 			if (mapModel == null || mapModel.Length <= 0)
