@@ -99,7 +99,7 @@ namespace Garvanor.Export
 				},
 				{
 					AnnotRowExporter.SPLICED_SEQ_LENGTH_FIELD,
-					(tm, gc) => gc.Exons.Sum(e => e.Length)
+					(tm, gc) => gc.Exons?.Sum(e => e.Length) ?? 0
 				}
 			};
 		}
