@@ -145,13 +145,14 @@ namespace Garvanor.Export
           {
             if (other.ResolvedElementsBySubjectType == null)
               return false;
-            // With equal key flags, the indexer lookup below finds every key in the other
+            // Equal key flags do not imply equal key sets, so each key is looked up in the other
             // dictionary.
-            if (SubjectTypes != other.SubjectTypes)
+            if (SubjectTypes != other.SubjectTypes || ResolvedElementsBySubjectType.Count != other.ResolvedElementsBySubjectType.Count)
               return false;
             foreach (var kvp in ResolvedElementsBySubjectType)
             {
-              var otherElements = other.ResolvedElementsBySubjectType[kvp.Key];
+              if (!other.ResolvedElementsBySubjectType.TryGetValue(kvp.Key, out var otherElements))
+                return false;
               if (kvp.Value.Count != otherElements.Count)
                 return false;
               // Counts are compared first, so the element check only runs on collections of the
@@ -195,9 +196,11 @@ namespace Garvanor.Export
           hashCode = (hashCode * 397) ^ MapSetId.GetHashCode();
           break;
         case ExportSourceType.ID_LIST:
-          // Uses the collection's own hash, not its contents, so equal identifier requests can
-          // hash differently; resolved-element requests all get the same value per SourceType.
-          hashCode = (hashCode * 397) ^ (Identifiers?.GetHashCode() ?? 0);
+          // Combines the identifiers' hashes in order, matching Equals; resolved-element
+          // requests all get the same value per SourceType.
+          if (Identifiers != null)
+            foreach (var id in Identifiers)
+              hashCode = (hashCode * 397) ^ (id?.GetHashCode() ?? 0);
           break;
       }
       return hashCode;
