@@ -34,9 +34,8 @@ namespace Garvanor.Export
       {
         throw new ArgumentException($"Type {controlType} does not have a parameterless constructor");
       }
-      // Searches for a property whose index parameter types are TValue, not one whose value type
-      // is TValue.
-      var propInfo = controlType.GetProperty(valuePropertyName, new[] {typeof(TValue)});
+      // Searches for a property whose value type is TValue.
+      var propInfo = controlType.GetProperty(valuePropertyName, typeof(TValue));
       if (propInfo == null)
       {
         throw new ArgumentException($"Type {controlType} does not have a property named {valuePropertyName} of type {typeof(TValue)}");
