@@ -51,6 +51,12 @@ namespace Garvanor.Export
                     else 
                         regularRequestedColumns.Add(c);
 
+            // A request served by one side alone is passed on whole, so its columns keep the requested order.
+            if (modelRequestedColumns.Count == 0 || !TrackIdValid && regularRequestedColumns.Count > 0)
+                return TrackIdValid ? exporter.GetRows(request, status) : null;
+            if (regularRequestedColumns.Count == 0)
+                return GetLocalRows(request, status);
+
             var modelCancellableTask = new SimpleCancellableTask();
             var regularCancellableTask = new SimpleCancellableTask();
             SimpleCancellableTaskAggregator allCancellableTasks = null;
@@ -71,8 +77,8 @@ namespace Garvanor.Export
                 modelExportedRows = GetLocalRows(modelRequest, modelCancellableTask);
             }
 
-            // Non-local columns are dropped when the track has no valid id, so only local rows are
-            // returned in that case.
+            // Non-local columns are only requested when the track has a valid id; otherwise the
+            // request has already been answered above.
             if (regularRequestedColumns.Count > 0 && TrackIdValid)
             {
                 regularRequestedColumns.Insert(0, primaryKeyColumn);
@@ -123,18 +129,22 @@ namespace Garvanor.Export
             {
                 // try to resolve on our own first - if someone provided a map name, we can't do that without looking it up ourselves
                 var resolved = ResolveIds(names, status, out var missingNames);
-                // Names are not looked up in the database for a loaded track. If nothing resolves,
-                // the result is an empty list, not null.
-                if (resolved == null || resolved.Count == 0)
+                // Names the local model cannot resolve are looked up in the database.
+                var dbResolved = missingNames != null && missingNames.Count > 0 && (status == null || !status.IsCancelled())
+                    ? exporter.ResolveIds(missingNames) : null;
+                // If nothing resolves, the result is an empty list, not null.
+                if ((resolved == null || resolved.Count == 0) && dbResolved == null)
                     return new List<KeyValuePair<string, object>>();
-                var newNames = new List<RowExporter.ResolvedNameData>(resolved);
-                // Results are ordered by their sort key and not by the input order of the names.
+                var newNames = new List<RowExporter.ResolvedNameData>(resolved ?? new List<RowExporter.ResolvedNameData>());
+                // Local results are ordered by their sort key and not by the input order of the names;
+                // names resolved from the database follow them.
                 newNames.Sort((obj1, obj2) => obj1.SortKey.CompareTo(obj2.SortKey));
-                return newNames.Select(obj => new KeyValuePair<string, object>(obj.Name, obj.ResolvedId)).ToList();
+                return newNames.Select(obj => new KeyValuePair<string, object>(obj.Name, obj.ResolvedId))
+                    .Concat(dbResolved ?? Enumerable.Empty<KeyValuePair<string, object>>()).ToList();
             }
             if (status != null && status.IsCancelled())
                 return null;
-            // Names are looked up in the database only when the track is not yet loaded.
+            // When the track is not yet loaded, all names are looked up in the database.
             return exporter.ResolveIds(names);
         }
         protected abstract int CountRows([NotNull] IExportRequest exportRequest, [CanBeNull] IntervalD mapRegion, ICancellableTask status = null);
