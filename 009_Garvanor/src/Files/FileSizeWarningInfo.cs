@@ -8,9 +8,9 @@ namespace Garvanor.Files
 		public FileSizeWarningInfo(long uncompressedFileSizeWarningLimit, float compressionRatio = 0.1f)
 		{
 			UncompressedFileSizeWarningLimit = uncompressedFileSizeWarningLimit;
-			// Dividing by the ratio makes the compressed limit larger, e.g. 100 MB at 0.1 gives
-			// 1000 MB; a ratio of zero gives an undefined result.
-			CompressedFileSizeWarningLimit = (long)(uncompressedFileSizeWarningLimit / compressionRatio);
+			// Multiplying by the ratio makes the compressed limit smaller, e.g. 100 MB at 0.1 gives
+			// 10 MB; a ratio of zero gives a limit of zero.
+			CompressedFileSizeWarningLimit = (long)(uncompressedFileSizeWarningLimit * compressionRatio);
 		}
 
 		public FileSizeWarningInfo(long uncompressedFileSizeWarningLimit, long compressedFileSizeWarningLimit)
