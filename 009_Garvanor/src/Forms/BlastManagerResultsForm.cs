@@ -42,9 +42,9 @@ namespace Garvanor.Forms
                     {
                         // Each entry becomes ">key value" (or just "value" when the key is empty)
                         // with newlines removed, and entries are joined by ", ". With null Queries
-                        // the join gets a null sequence.
+                        // the join gets an empty sequence.
                         _querySingleLineString = string.Join(", ",
-                            BlastResultMeta.Queries?.Select(kv => (kv.Key.Length > 0 ? ">" + kv.Key + " " : "") + kv.Value.Replace("\n", "")));
+                            BlastResultMeta.Queries?.Select(kv => (kv.Key.Length > 0 ? ">" + kv.Key + " " : "") + kv.Value.Replace("\n", "")) ?? Enumerable.Empty<string>());
                     }
 
                     return _querySingleLineString;
