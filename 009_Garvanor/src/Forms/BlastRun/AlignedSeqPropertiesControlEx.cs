@@ -117,7 +117,7 @@ namespace Garvanor.Forms.BlastRun {
 					int rowHeight = layoutMain.GetRowHeights().Take(2).Sum();
 					splitterSeqText.SplitterPosition = rowHeight + 8;
 				} else {
-					splitterSeqText.SplitterPosition = splitterDescription.Height / 2;
+					splitterSeqText.SplitterPosition = splitterSeqText.Height / 2;
 				}
 			}
 		}
