@@ -202,7 +202,7 @@ namespace Garvanor.Forms.BlastRun
         {
             if (_selectedHitInfo != null) 
             {
-                if (_details.Hits != null)
+                if (_details?.Hits != null)
                 {
                     // When the new details lack this map, the old hit info is kept rather than
                     // cleared.
