@@ -37,7 +37,7 @@ namespace Garvanor.Forms.BlastRun {
 			// The placeholder counts as no text, so callers can tell real content from the cleared
 			// state.
 			get {
-				string curText = textBox.Text;
+				string curText = textBox.EditText;
 				return !string.IsNullOrEmpty(curText) && !Equals(BlastFileTextControl.PLACEHOLDER_TEXT, curText);
 			}
 		}
