@@ -327,15 +327,15 @@ namespace Garvanor.Forms.BlastRun
         public Interval AlignedSeqToScreen(Interval span)
         {
             // Uses 64-bit products so long sequences times the pixel width do not overflow; the
-            // reverse branch below uses plain int arithmetic.
+            // reverse branch below does the same.
             if (AlignedSeqSpan.IsDir)
                 return new Interval(
                     (int)(((long)span.Start * this.alignedSeqRect.Width) / AlignedSeqSpan.Length + this.alignedSeqRect.Left),
                     (int)(((long)span.End * this.alignedSeqRect.Width) / AlignedSeqSpan.Length + this.alignedSeqRect.Left));
             else
                 return new Interval(
-                    this.alignedSeqRect.Right - span.Start * this.alignedSeqRect.Width / AlignedSeqSpan.Length,
-                    this.alignedSeqRect.Right - span.End * this.alignedSeqRect.Width / AlignedSeqSpan.Length);
+                    this.alignedSeqRect.Right - (int)(((long)span.Start * this.alignedSeqRect.Width) / AlignedSeqSpan.Length),
+                    this.alignedSeqRect.Right - (int)(((long)span.End * this.alignedSeqRect.Width) / AlignedSeqSpan.Length));
         }
 
         public Interval GenomeToScreen(Interval span)
