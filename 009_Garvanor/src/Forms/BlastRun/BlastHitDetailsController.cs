@@ -420,7 +420,7 @@ namespace Garvanor.Forms.BlastRun {
                 },
                 SyncContext,
                 true,
-                null
+                req => req.Dispose()
             );
 
             // This load goes to a null bucket, unlike the detail loads that use DbBucket.
@@ -493,8 +493,12 @@ namespace Garvanor.Forms.BlastRun {
                     var dataUpdate = BlastStore.LoadBlastDetails(req, loadItems);
                     // The store's map list is merged with the one built above before it replaces
                     // the update; RequestedMapSetId and MapSetMapList from that local object are
-                    // not copied over.
+                    // copied over when a map set list was fetched.
                     dataUpdate.MapList = MapItemList.Merge(dataUpdate.MapList, update.MapList);
+                    if (update.MapSetMapList != null) {
+                        dataUpdate.RequestedMapSetId = update.RequestedMapSetId;
+                        dataUpdate.MapSetMapList = update.MapSetMapList;
+                    }
                     update = dataUpdate;
                 }
 
