@@ -176,7 +176,7 @@ namespace Garvanor.Forms.BlastRun {
 				// the prefix is present.
 				string[] seqs = alignment.Split( new[] { '\r' } );
 				// There should be two prefixed sequences (query and target) followed by the alignment itself.
-				if ( seqs.Length > 1 ) {
+				if ( seqs.Length > 1 && ! seqs[ 1 ].StartsWith( "\n" ) ) {
 					// After splitting on CR, index 0 is the target and index 1 the query; anything
 					// after them is dropped and the display is rebuilt from these two alone.
 					string targetSeq = seqs[ 0 ];
@@ -261,6 +261,8 @@ namespace Garvanor.Forms.BlastRun {
 				AlignedSequence = result.AlignedSequence ?? Model.Details.AlignedSequence,
 				AlignedSequenceQualifiers = result.AlignedSequenceQualifiers ?? Model.Details.AlignedSequenceQualifiers,
 				Hits = result.Hits ?? Model.Details.Hits,
+				AlignedSequenceText = result.AlignedSequenceText ?? Model.Details.AlignedSequenceText,
+				CompressedHspAlignments = result.CompressedHspAlignments ?? Model.Details.CompressedHspAlignments,
 			};
 			// An invalid map set id in the result keeps the one already known rather than
 			// overwriting it.
