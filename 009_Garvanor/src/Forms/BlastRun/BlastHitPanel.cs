@@ -490,7 +490,7 @@ namespace Garvanor.Forms.BlastRun {
                 Invalidate();
             } else {
                 hspBuilder.MouseMove(e);
-                RaiseMouseOverAlignment(e.X);
+                RaiseMouseOverAlignment(IsHorizontal ? e.X : e.Y);
             }
         }
 
