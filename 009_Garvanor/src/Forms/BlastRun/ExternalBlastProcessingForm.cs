@@ -164,9 +164,9 @@ namespace Garvanor.Forms.BlastRun {
                 return;
             }  
 
-            // The unfriendly path bypasses map set selection and leaves DialogResult unchanged, so
-            // unless it was already OK the closed handler removes the blast file after the results
-            // form is shown.
+            // The unfriendly path bypasses map set selection and sets DialogResult to OK so the
+            // closed handler keeps the blast file that the results form is shown for.
+            DialogResult = DialogResult.OK;
             ShowBlastResultsForm();
             Close();
         }
