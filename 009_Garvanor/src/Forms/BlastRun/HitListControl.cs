@@ -197,9 +197,9 @@ namespace Garvanor.Forms.BlastRun
       // Format the text, using good old C#
       SpanStartText = $"{GenomeSpan.Start:N0} bp";
       SpanEndText = $"{GenomeSpan.End:N0} bp";
-      // Both ends switch together so the two columns share a unit. A start of 100 gives "100 bp",
-      // which is 6 characters, so 1,234,567 is then shown as "1.2346 M bp".
-      if(SpanStartText.Length > 5 || SpanEndText.Length > 5)
+      // Both ends switch together so the two columns share a unit. The number without its unit
+      // may be 5 characters at most, so 1,234,567 is then shown as "1.2346 M bp".
+      if(SpanStartText.Length > 5 + " bp".Length || SpanEndText.Length > 5 + " bp".Length)
       {
         // Format using Mbp instead
         SpanStartText = $"{GenomeSpan.Start / 1000000.0:G5} M bp";
