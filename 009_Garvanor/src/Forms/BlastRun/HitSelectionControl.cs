@@ -231,7 +231,7 @@ namespace Garvanor.Forms.BlastRun {
 
 		void buttonNext_Click(object sender, EventArgs e) {
 			int i = GetSelectedHitIndex();
-			if (i >= 0 && i < elements.Count - 1) {
+			if (i < elements.Count - 1) {
 				Model.SelectedHit = elements[i + 1].Hit;
 			}
 		}
