@@ -148,7 +148,7 @@ namespace Garvanor.Forms.BlastRun
 			}
 			else
 			{
-				return (int)((ModelEnd + ModelScrollOffset) - ((pix - ScreenEndPix) * NucPerPix));
+				return (int)((ModelEnd + ModelScrollOffset) - ((pix - ScreenStartPix) * NucPerPix));
 			}
 		}
 
@@ -210,7 +210,7 @@ namespace Garvanor.Forms.BlastRun
 			PixPerNuc *= factor;
 
 			int afterScroll = ScreenToModel(pix);
-			ModelScrollOffset += (afterScroll - beforeScroll);
+			ModelScrollOffset += (beforeScroll - afterScroll);
 		}
 
 		/// <summary>
