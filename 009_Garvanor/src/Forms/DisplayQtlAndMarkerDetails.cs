@@ -21,7 +21,7 @@ namespace Garvanor.Forms
 
 		/// <summary> If <paramref name="MapItem"/> is <c>null</c>, then this is
 		/// the QTL's map name. Else, it's the <paramref name="MapItem"/>'s map name </summary>
-		public string MapName => base.MapName ?? MapItem?.MapName;
+		public string MapName => (MapItem == null) ? base.MapName : MapItem.MapName;
 
 		/// <summary>
 		/// The QTL's own value wins and the map item's fills in only when it is null, the reverse
