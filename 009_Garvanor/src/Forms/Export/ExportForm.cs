@@ -190,7 +190,7 @@ namespace Garvanor.Forms.Export
                     {
                         // Existing pages are matched on Name, which has its spaces removed, while
                         // further down they are matched on Text, which keeps the spaces.
-                        var exportTab = uniqueTabs.FirstOrDefault(t => t.Name.Equals(tabPage.Name));
+                        var exportTab = uniqueTabs.FirstOrDefault(t => t.Name.Replace(" ", string.Empty).Equals(tabPage.Name));
                         if (exportTab == null)
                         {
                             tabsToRemove.Add(tabPage);
