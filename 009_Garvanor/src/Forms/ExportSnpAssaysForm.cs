@@ -910,6 +910,7 @@ namespace Garvanor.Forms
         private void RetrieveSnpAssayData_Error(RetrieveSnpAssayDataArgs a, Exception ex)
         {
             SessionLogger.LogExceptionAsync(Logger, ex, "Error loading SNP assay data: " + ex.FullMessage());
+            isRetrievingData = false;
             richTextBoxSeq.Text = string.Empty;
             errorMessageController.AddError(ex);
         }
@@ -1014,7 +1015,8 @@ namespace Garvanor.Forms
                 // the shifted position starts a new fetch centred on it.
                 if (lengthDiff != 0)
                 {
-                    snpFoundEventArgs = new SnpFoundEventArgs(clickedSnpPos + lengthDiff);
+                    clickedSnpPos += lengthDiff;
+                    snpFoundEventArgs = new SnpFoundEventArgs(clickedSnpPos);
                 }
 
                 return new GenerateSnpAssayResult(assay, snpFoundEventArgs);
