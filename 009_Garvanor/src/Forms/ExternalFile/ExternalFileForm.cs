@@ -364,7 +364,7 @@ namespace Garvanor.Forms.ExternalFile
                     // If any marker map carries its own colors, auto coloring is disabled and the
                     // note about file colors is shown.
                     var markerMapsPresent = mapData.Any(m => m is ExternalMarkerMapInfo);
-                    var markerMapsWithColors = markerMapsPresent && mapData.Select(m => m as ExternalMarkerMapInfo).Any(mm => mm.Mappings.Any(mapping => mapping.Color != null));
+                    var markerMapsWithColors = markerMapsPresent && mapData.OfType<ExternalMarkerMapInfo>().Any(mm => mm.Mappings.Any(mapping => mapping.Color != null));
                     this.autoColorCheckbox.Visible = markerMapsPresent;
                     this.autoColorCheckbox.Enabled = !markerMapsWithColors;
                     this.labelColorsPresent.Visible = markerMapsPresent && markerMapsWithColors;
@@ -488,9 +488,9 @@ namespace Garvanor.Forms.ExternalFile
         public void UpdateProgress(IExternalFileRecord record, ProgressInfo progress, ParsedMapFileResult result,
             FileRecordEventArgs.EventType flags)
         {
-            // Progress for any file other than the one on show is ignored. Record must be non-null
-            // here whenever Controller is set.
-            if (Controller == null || !object.Equals(Record.FilePath, record.FilePath))
+            // Progress for any file other than the one on show is ignored, as is progress that
+            // arrives while no record is on show.
+            if (Controller == null || Record == null || !object.Equals(Record.FilePath, record.FilePath))
             {
                 return;
             }
