@@ -367,7 +367,7 @@ namespace Garvanor.Forms
             // model.
             chartBinToolTipLabels.Clear();
 
-            if (statistics?.MapItemList != null)
+            if (statistics?.MapItemList != null && statistics.MapItemList.Maps.Count > 0)
             {
                 var minLengthInUnits = statistics.MapItemList.Maps.Min(m => m.GetLength());
                 var maxLengthInUnits = statistics.MapItemList.Maps.Max(m => m.GetLength());
