@@ -175,8 +175,11 @@ namespace Garvanor.Forms.NGS {
                 Debug.Assert (treatmentsIds.Count > 0);
                 if (treatmentsIds.Count < 1)
                     return;
-                ChartModel = new XYChartModel ();
-                ChartModel.Populate (ExpressionDao.LoadExpressionPlot (controlIds, treatmentsIds, task));
+                XYChartModel chartModel = new XYChartModel ();
+                chartModel.Populate (ExpressionDao.LoadExpressionPlot (controlIds, treatmentsIds, task));
+                if (task?.IsCancelled () == true)
+                    return;
+                ChartModel = chartModel;
                 if (task != null)
                     task.Progress = new Qualara.Threading.ProgressInfo (100, 100);
             }
