@@ -212,8 +212,11 @@ namespace Garvanor.Forms
         {
             if (seqWorker != null && seqWorker.IsBusy)
             {
-                seqWorker.CancelAsync();
-                Core.ClearHighlightingRanges();
+                lock (busyLock)
+                {
+                    seqWorker.CancelAsync();
+                    Core.ClearHighlightingRanges();
+                }
             }
 
             // Only index 0 starts a full search; a non-zero index reuses the hits already found
@@ -299,61 +302,72 @@ namespace Garvanor.Forms
                     // hit lists before any painting is finished.
                     worker.ReportProgress(50, new MotifsFoundEventArgs(resultsDir, resultsOpp, null, 0, -1, true));
 
-                    // Written from the worker thread; the UI thread reads this array when stepping
-                    // through hits and when pulsing.
-                    motifs = GetMotifs(resultsDir, resultsOpp);
+                    IntLightInterval motifInterval;
+                    bool isDir;
+                    CurrentMotif motif;
 
-                    if (motifs == null)
+                    // Held so that once the UI thread has cancelled this run it can no longer
+                    // store or paint hits.
+                    lock (busyLock)
                     {
-                        return;
-                    }
+                        if (worker.CancellationPending) return;
 
-                    var motif = GetMotifByIndex(ref index);
-                    if (motif == null)
-                    {
-                        return;
-                    }
+                        // Written from the worker thread; the UI thread reads this array when stepping
+                        // through hits and when pulsing.
+                        motifs = GetMotifs(resultsDir, resultsOpp);
+
+                        if (motifs == null)
+                        {
+                            return;
+                        }
+
+                        motif = GetMotifByIndex(ref index);
+                        if (motif == null)
+                        {
+                            return;
+                        }
 
 
-                    IntLightInterval motifInterval = motif.Interval;
-                    bool isDir = motif.IsDir;
-                    int rangeLengh = SequenceRange.Length;
+                        motifInterval = motif.Interval;
+                        isDir = motif.IsDir;
+                        int rangeLengh = SequenceRange.Length;
 
-                    //translate motif pos
-                    if (!SequenceRange.IsDir)
-                        motifInterval = new IntLightInterval(rangeLengh - motifInterval.Start, rangeLengh - motifInterval.End);
-
-                    //repaint
-                    foreach (var item in motifs)
-                    {
-                        var start = item.Interval.Start;
-                        var end = item.Interval.End + 1;
-
+                        //translate motif pos
                         if (!SequenceRange.IsDir)
-                        {
-                            start = rangeLengh - start;
-                            end = rangeLengh - end;
-                        }
+                            motifInterval = new IntLightInterval(rangeLengh - motifInterval.Start, rangeLengh - motifInterval.End);
 
-                        Color color;
-                        Color bgcolor;
-                        // A hit gets complement colours when its strand differs from the strand
-                        // shown in the box.
-                        if ((!item.IsDir && SequenceRange.IsDir) || (item.IsDir && !SequenceRange.IsDir))
+                        //repaint
+                        foreach (var item in motifs)
                         {
-                            color = MotifComplementTextColor;
-                            bgcolor = MotifComplementBGColor;
-                        }
-                        else
-                        {
-                            color = MotifTextColor;
-                            bgcolor = MotifBGColor;
-                        }
+                            var start = item.Interval.Start;
+                            var end = item.Interval.End + 1;
 
-                        // Text offsets include the FASTA header line, so every sequence offset is
-                        // shifted by its length.
-                        Core.AddHighlightingRange(start + fastaHeaderOffset, end + fastaHeaderOffset, color, bgcolor,
-                                                     FontStyle.Regular);
+                            if (!SequenceRange.IsDir)
+                            {
+                                start = rangeLengh - start;
+                                end = rangeLengh - end;
+                            }
+
+                            Color color;
+                            Color bgcolor;
+                            // A hit gets complement colours when its strand differs from the strand
+                            // shown in the box.
+                            if ((!item.IsDir && SequenceRange.IsDir) || (item.IsDir && !SequenceRange.IsDir))
+                            {
+                                color = MotifComplementTextColor;
+                                bgcolor = MotifComplementBGColor;
+                            }
+                            else
+                            {
+                                color = MotifTextColor;
+                                bgcolor = MotifBGColor;
+                            }
+
+                            // Text offsets include the FASTA header line, so every sequence offset is
+                            // shifted by its length.
+                            Core.AddHighlightingRange(start + fastaHeaderOffset, end + fastaHeaderOffset, color, bgcolor,
+                                                         FontStyle.Regular);
+                        }
                     }
 
                     //hairline - scroll to center of motif
@@ -378,7 +392,7 @@ namespace Garvanor.Forms
 
                 // A run replaced by a newer search is ignored entirely, leaving the busy state for
                 // the newer run to clear.
-                if (!e.Cancelled && !seqWorker.CancellationPending)
+                if (!e.Cancelled && s == seqWorker && !seqWorker.CancellationPending)
                 {
                     handleSelection = true;
                     HighlightText();
@@ -657,6 +671,9 @@ namespace Garvanor.Forms
             //skip to the shortest next one distance wise
             var original = GetMotifByIndex(index - 1);
             var found = GetMotifByIndex(ref index);
+
+            if (original == null || found == null)
+                return found;
 
             if (original.Interval.Equals(found.Interval)) {
                 index = index + 1;
