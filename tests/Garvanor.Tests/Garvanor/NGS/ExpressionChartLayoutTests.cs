@@ -48,6 +48,21 @@ namespace Garvanor.Tests.Garvanor.NGS
             }
         }
 
+        /// <summary>Samples loaded after an empty list of the same category get its colours.</summary>
+        [Fact]
+        public void SamplesAfterAnEmptyListGetTheirCategorysColours()
+        {
+            using (var chart = new ExpressionChart { Width = 410 })
+            {
+                chart.SetItems("Tissue", new List<SampleItem>());
+                var root = Sample(1, "root", 1);
+                var leaf = Sample(2, "leaf", 2);
+                chart.SetItems("Tissue", new List<SampleItem> { root, leaf });
+
+                Assert.NotSame(chart.GetPaintInfo(root), chart.GetPaintInfo(leaf));
+            }
+        }
+
         /// <summary>The Differential Expression form's dropdown beside "Control:" holds the control cluster.</summary>
         [Fact]
         public void TheControlDropdownStandsBesideItsLabel()
