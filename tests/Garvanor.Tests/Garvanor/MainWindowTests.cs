@@ -331,6 +331,29 @@ namespace Garvanor.Tests.Garvanor
             });
         }
 
+        /// <summary>A BLAST report with a hit named by a number opens its results at once, and its file stays listed.</summary>
+        [Fact]
+        public void ABlastFileWithANumberedHitKeepsItsFileWhenItsResultsOpen()
+        {
+            window.On(() =>
+            {
+                string path = Path.Combine(Path.GetTempPath(), "main-window-" + Guid.NewGuid() + ".blast");
+                File.WriteAllText(path, File.ReadAllText("Data/Qualara/blastn_small.txt").Replace("chr2", "42 chr2"));
+                var drop = new DragEventArgs(new DataObject(DataFormats.FileDrop, new[] { path }), 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy);
+                WindowSteps.Call(MainForm.MapStage, "MapStage_DragDrop", MainForm.MapStage, drop);
+                WindowSteps.WaitFor(() => Application.OpenForms.OfType<global::Garvanor.Forms.BlastRun.BlastResultsFormEx>().Any());
+                try
+                {
+                    Assert.NotNull(Hades.Get<ExternalFileManager>().GetFileRecord(path));
+                }
+                finally
+                {
+                    Application.OpenForms.OfType<global::Garvanor.Forms.BlastRun.BlastResultsFormEx>().ToList().ForEach(f => f.Close());
+                    Hades.Get<ExternalFileManager>().RemoveFile(path);
+                }
+            });
+        }
+
         /// <summary>
         /// A BED file dropped on the stage opens in the external file form; the map set picked in its
         /// tree matches the file's chromosomes and names the file's map set in its list.
