@@ -73,8 +73,7 @@ namespace LandaNor.EngineLib.PanZoom
                     return;
                 _parentScaleX = value;
                 foreach (var c in zList) c.ParentScaleX = ScaleX * ParentScaleX;
-                var sl = ScreenRect.Location;
-                foreach (var c in zList) c.ParentOffset = sl;
+                PassScreenCornerToChildren();
             }
         }
 
@@ -87,8 +86,7 @@ namespace LandaNor.EngineLib.PanZoom
                     return;
                 _parentScaleY = value;
                 foreach (var c in zList) c.ParentScaleY = ScaleY * ParentScaleY;
-                var sl = ScreenRect.Location;
-                foreach (var c in zList) c.ParentOffset = sl;
+                PassScreenCornerToChildren();
             }
         }
 
@@ -102,13 +100,18 @@ namespace LandaNor.EngineLib.PanZoom
                 _parentOffset = value;
                 if (zList.Count <= 0)
                     return;
-                // Children get this element's screen corner, which is already scaled, not the raw
-                // offset.
-                var sl = ScreenRect.Location;
-                foreach (var c in zList)
-                    // for child in the zList
-                    c.ParentOffset = sl;
+                PassScreenCornerToChildren();
             }
+        }
+
+        /// <summary>
+        /// Children get this element's screen corner, which is already scaled, not the raw offset.
+        /// </summary>
+        private void PassScreenCornerToChildren()
+        {
+            var sl = ScreenRect.Location;
+            foreach (var c in zList)
+                c.ParentOffset = sl;
         }
         #endregion
 

@@ -94,7 +94,7 @@ namespace Garvanor.Controls.Db
 				// EditValue can hold a plain string, such as the designer's initial " ", so it is
 				// matched by group name; an unmatched string gives null.
 				if ( value is string )
-					return Items.Where( it => Equals( it.GroupName, value ) ).Select( it => ( ConnectionGroupStatus? ) it ).FirstOrDefault();
+					return GroupNamed( value );
 
 				return value as ConnectionGroupStatus?;
 			}
@@ -110,7 +110,7 @@ namespace Garvanor.Controls.Db
 			set
 			{
 				comboBox.EditValue = !String.IsNullOrEmpty( value )
-					? Items?.Where( it => Equals( it.GroupName, value ) ).Select( it => ( ConnectionGroupStatus? ) it ).FirstOrDefault()
+					? GroupNamed( value )
 					: null;
 
 				// Raised even while busy, so rebuilds and Load also notify listeners.
@@ -174,6 +174,12 @@ namespace Garvanor.Controls.Db
 				IList<ConnectionGroupStatus> items = this.comboBox.Properties.DataSource as IList<ConnectionGroupStatus>;
 				return items ?? EMPTY_ITEMS;
 			}
+		}
+
+		/// <summary>The listed group of the given name, or null when none has it.</summary>
+		private ConnectionGroupStatus? GroupNamed( object name )
+		{
+			return Items.Where( it => Equals( it.GroupName, name ) ).Select( it => ( ConnectionGroupStatus? ) it ).FirstOrDefault();
 		}
 
 		private void connectionGroupManager_SelectedGroupChanged( object sender, EventArgs e )
