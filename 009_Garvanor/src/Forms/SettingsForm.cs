@@ -155,7 +155,7 @@ namespace Garvanor.Forms {
 			} else {
 				// Token updates may arrive off the UI thread, so the label refresh is marshalled
 				// onto the form's thread.
-				AuthClient.AccessTokenUpdated += () => this.UIThreadInvoke(UpdateAuthInfo);
+				AuthClient.AccessTokenUpdated += AuthClient_AccessTokenUpdated;
 				UpdateAuthInfo();
 			}
 
@@ -175,14 +175,21 @@ namespace Garvanor.Forms {
 		}
 
 		/// <summary>
-		/// The handler detaches itself and the latency subscription so the closed form is not kept
-		/// alive or called again.
+		/// The handler detaches itself and the latency and token subscriptions so the closed form is
+		/// not kept alive or called again.
 		/// </summary>
 		private void this_FormClosed(object sender, FormClosedEventArgs e) {
 			this.FormClosed -= this_FormClosed;
+			if(AuthClient != null) {
+				AuthClient.AccessTokenUpdated -= AuthClient_AccessTokenUpdated;
+			}
 			if(ConnectionGroupManager != null) {
 				ConnectionGroupManager.ActiveLatencyChanged -= ConnectionGroupManager_ActiveLatencyChanged;
 			}
+		}
+
+		private void AuthClient_AccessTokenUpdated() {
+			this.UIThreadInvoke(UpdateAuthInfo);
 		}
 
 		private void ConnectionGroupManager_ActiveLatencyChanged(object sender, EventArgs e) {
