@@ -263,7 +263,7 @@ namespace Garvanor.Forms.ShowHideTracks
         // A track type with no display modes has nothing to choose, so its mode is blank.
         if (isDisplayModeNone)
         {
-          displayModeLabel = null;
+          displayModeLabel = "";
         }
         else if (displayModeLabel != DIFFERENT_DISPLAY_MODE_IDENTIFICATOR)
         {
