@@ -144,6 +144,8 @@ namespace Garvanor.Forms.Synteny {
                     PerformanceTracker tracker = SessionLogger.BeginTrack("FindSyntenyFormEx.LoadConnectedTracks", parentId);
                     TrackInfo foundParentTrack = (string.IsNullOrEmpty(trackId.ParentTrack?.Name))
                         ? PlateStore.LoadTrackInfo(parentId) : trackId.ParentTrack;
+                    TrackType foundParentTrackType = foundParentTrack != null
+                        ? TrackTypeFromString(foundParentTrack.TrackType) : TrackType.Unknown;
                     IMapItem foundParentMap;
                     Task<IMapItem> loadParentMapTask = null;
                     // The parent map lookup starts here in parallel with the connector count query
@@ -207,7 +209,7 @@ namespace Garvanor.Forms.Synteny {
                                 trackName = foundTrack.Name;
                                 // A track with no type string takes the parent track's type.
                                 trackType = string.IsNullOrEmpty(foundTrack.TrackType)
-                                    ? parentTrackType
+                                    ? foundParentTrackType
                                     : TrackTypeFromString(foundTrack.TrackType);
                             }
                             else {
@@ -235,9 +237,11 @@ namespace Garvanor.Forms.Synteny {
                         }
                     }
 
-                    // Prefers the parent track record returned with the connector names. The out
-                    // variable is left alone when no entry exists.
-                    names?.Tracks?.TryGetValue(parentId, out foundParentTrack);
+                    // Prefers the parent track record returned with the connector names. The
+                    // loaded record is kept when no entry exists.
+                    if (names?.Tracks != null && names.Tracks.TryGetValue(parentId, out TrackInfo namedParentTrack)) {
+                        foundParentTrack = namedParentTrack;
+                    }
 
                     if (loadParentMapTask != null) {
                         // Blocks the worker until the parallel map lookup finishes. An exception
@@ -246,8 +250,8 @@ namespace Garvanor.Forms.Synteny {
                     }
 
                     bool canShowMultiMap = isMultiMapEnabled && foundParentMap?.MapSet != null && !string.IsNullOrEmpty(foundParentTrack?.Name);
-                    if (canShowMultiMap && multiMapConfig != null && multiMapConfig.CanDisplay(foundParentMap.MapSet.OrganismName, foundParentTrack.Name)) {
-                        canShowMultiMap = true;
+                    if (canShowMultiMap && multiMapConfig != null && !multiMapConfig.CanDisplay(foundParentMap.MapSet.OrganismName, foundParentTrack.Name)) {
+                        canShowMultiMap = false;
                     }
 
                     return new LoadConnectedTracksResult {
