@@ -292,7 +292,7 @@ namespace Garvanor
 				rects[index] = Rectangle.FromLTRB((int)left, y, (int)interval.End, y + height);
 
 				// arrows
-				if (arrowDirectionInRects != ORI.NO)
+				if (arrowDirectionInRects != ORI.NO && halfHeight > 0)
 				{
 					int startWithOfset = 1;
 					var arrowSign = arrowDirectionInRects == ORI.OPP ? -halfHeight : halfHeight;
@@ -412,7 +412,7 @@ namespace Garvanor
 				}
 
 				// arrows
-				if (rPx.End > 0d && arrowDirectionInRects != ORI.NO)
+				if (rPx.End > 0d && arrowDirectionInRects != ORI.NO && halfHeight > 0)
 				{
 					int startWithOfset = 1;
 					var arrowSign = arrowDirectionInRects == ORI.OPP ? -halfHeight : halfHeight;
