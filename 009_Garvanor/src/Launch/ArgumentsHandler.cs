@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Diagnostics;
+using System.Globalization;
 using System.Linq;
 using System.Windows.Forms;
 using NorveRel.Search;
@@ -321,9 +322,9 @@ namespace Garvanor.Launch
 			}
 
 			double d;
-			// This overload parses with the current culture, so how "," and "." in from/to are
-			// read depends on the user's locale.
-			if (!double.TryParse(val, out d))
+			// Parsed with the invariant culture, so "." is the decimal point in from/to whatever
+			// the user's locale.
+			if (!double.TryParse(val, NumberStyles.Float, CultureInfo.InvariantCulture, out d))
 			{
 				return (double?) null;
 			}
