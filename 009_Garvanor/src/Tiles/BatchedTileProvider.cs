@@ -191,8 +191,8 @@ namespace Garvanor.Tiles
 		}
 		
 		/// <summary>
-		/// Flushes whatever is waiting even below BatchSize; these tiles are not recorded in
-		/// busyBatch.
+		/// Flushes whatever is waiting even below BatchSize; these tiles are recorded in
+		/// busyBatch like a full batch.
 		/// </summary>
 		public void OnTimerElapsed(object sender, ElapsedEventArgs e)
 		{
@@ -200,6 +200,10 @@ namespace Garvanor.Tiles
 			lock (SyncRoot)
 			{
 				doLoad = batch.Values.ToList();
+				foreach (var t in doLoad)
+				{
+					busyBatch[GetTileStart(t.NucRange)] = t;
+				}
 				batch.Clear();
 			}
 			if (doLoad.Count > 0) DoLoadBatch(doLoad);
