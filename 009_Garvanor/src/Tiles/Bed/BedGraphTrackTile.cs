@@ -77,7 +77,8 @@ namespace Garvanor.Tiles.Bed
                 InitializeFromCompressedBlock(block);
                 // Decompression uses the stored block, since InitializeFromCompressedBlock skips
                 // blocks with no buffer.
-                RawBlock = BedGraphTile.Decompress(NucRange.Start, CompressedBlock.Buffer);
+                if (CompressedBlock != null)
+                    RawBlock = BedGraphTile.Decompress(NucRange.Start, CompressedBlock.Buffer);
             }
         }
 
