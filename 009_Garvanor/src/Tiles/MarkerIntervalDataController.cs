@@ -86,6 +86,13 @@ namespace Garvanor.Tiles {
             }
             markerTileProvider.AnyTileReady += markerTileProvider_AnyTileReady;
           }
+        } else {
+          lock (markerTileProviderSync) {
+            if (markerTileProvider != null) {
+              markerTileProvider.AnyTileReady -= markerTileProvider_AnyTileReady;
+              markerTileProvider = null;
+            }
+          }
         }
         RetrieveMarkerData();
       }
@@ -278,19 +285,29 @@ namespace Garvanor.Tiles {
         }
       }
 
-      // If no ready tile has markers in range, no task runs and no coverage is recorded.
-      if (markersInRange.Count > 0) {
+      // If no tile is ready, no task runs and no coverage is recorded.
+      if (readyTileRanges.Count > 0) {
         Queue.EnqueueTask(loadMarkerDataTask, new RetrieveMarkerNameArgs(overallSequenceRange, markersInRange, readyTileRanges));
       }
     }
 
     private void UpdateMarkerData(IDictionary<int, ICollection<string>> markerNamesByPosition) {
       lock (markerNamePositionDataSync) {
-        markerNamePositionData.Clear();
         if ((markerNamesByPosition != null) && (markerNamesByPosition.Count > 0)) {
-          // The whole set is replaced, not merged. Each completed task overwrites whatever the
-          // previous task stored.
-          markerNamePositionData.AddRange(markerNamesByPosition);
+          // Results are merged. Each completed task adds its names to whatever earlier tasks
+          // stored.
+          foreach (var entry in markerNamesByPosition) {
+            if (markerNamePositionData.ContainsKey(entry.Key)) {
+              var names = markerNamePositionData[entry.Key];
+              foreach (var name in entry.Value) {
+                if (!names.Contains(name)) {
+                  names.Add(name);
+                }
+              }
+            } else {
+              markerNamePositionData[entry.Key] = entry.Value;
+            }
+          }
         }
       }
     }
