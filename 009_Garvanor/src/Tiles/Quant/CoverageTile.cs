@@ -64,6 +64,7 @@ namespace Garvanor.Tiles.Quant
             if (loadCount == count && prototype != null && count == prototype.GenotypeLanes.Count)
             {
                 PeakLane = new CoverageSubLane(NumId.INVALID_ID, "Peaks");
+                PeakScale = prototype.PeakScale;
                 if (CopyLane(PeakLane, prototype.PeakLane, discard))
                     Status = TileStatus.READY;
             }
