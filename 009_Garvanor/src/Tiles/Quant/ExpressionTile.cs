@@ -54,6 +54,8 @@ namespace Garvanor.Tiles.Quant
                 ControlPeakLane = prototype.ControlPeakLane;
 
                 template = MergeLanes(TreatementLanes, treatments, prototype.TreatementLanes);
+                if (ControlMeanLane == null && TreatementLanes.Count > 0)
+                    ControlPeakScale = null;
             }
             // Leaving a peak scale null makes Load rebuild that side.
             if (!template)
@@ -142,7 +144,7 @@ namespace Garvanor.Tiles.Quant
                         (SparseSortedList<float>)lane.Coverage.RawCoverage as
                             SparseSortedList<float>;
                     foreach (GeneExpressionFeature feature in parent.GetGeneExpression(lane.SampleItem.SampleId)
-                        .Where(f => NucRange.Contains(f.Start) || NucRange.Contains(f.End)))
+                        .Where(f => Math.Min(f.Start, f.End) <= NucRange.Right && Math.Max(f.Start, f.End) >= NucRange.Left))
                     {
                         float value = feature.Expression;
                         int minNuc = Math.Max(NucRange.Left, Math.Min(feature.Start, feature.End));
