@@ -51,6 +51,9 @@ namespace Garvanor.Tiles.Quant
             controlPeakScale = null;
             treatmentPeakScale = null;
             isDirty = false;
+            // Any newly ready tile can widen the local scales, so the cached range is dropped and
+            // the scales rebuilt on the next request.
+            AnyTileReady += (s, e) => { localScaleRange = null; };
         }
 
         internal IEnumerable<GeneExpressionFeature> GetGeneExpression(NumId sampleId)
@@ -114,8 +117,8 @@ namespace Garvanor.Tiles.Quant
                     return null;
 
                 Interval clipRange = ClipRange(nucRange);
-                // Recomputed only when the clipped range changes; tiles that load later do not
-                // refresh this cache until MarkDirty or a new range.
+                // Recomputed when the clipped range changes, a tile becomes ready or the lanes
+                // change.
                 if (localScaleRange == null || !localScaleRange.Equals(clipRange))
                 {
                     localScaleRange = clipRange;
@@ -151,6 +154,7 @@ namespace Garvanor.Tiles.Quant
             if (!isDirty)
                 return;
             ReplaceTiles();
+            localScaleRange = null;
             isDirty = false;
         }
 
