@@ -163,9 +163,9 @@ namespace Garvanor.Tiles.Snp {
             if (stack == null)
                 return;
 
-            // The key uses the bitmap stack as its tag, so it matches only entries added with that
-            // same object as tag.
-            var key = new LaneManagerKey(view, stack, laneId);
+            // The key's tag is the one the view's manager is added and painted with.
+            var tag = manager == view.SnpLaneManager ? SNP_TAG : manager == view.CoverageLaneManager ? COVERAGE_TAG : ASSOCIATION_TAG;
+            var key = new LaneManagerKey(view, tag, laneId);
             using (ThreadingExt.AcquireWrite(rwLock, "LaneProgressTracker.InvalidateBitmap")) {
                 if (progress.TryGetValue(key, out var info) && info.Progress > 0) {
                     progress[key] = new ProgressInfo(0, info.Maximum);
