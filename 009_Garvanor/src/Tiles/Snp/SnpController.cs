@@ -145,7 +145,10 @@ namespace Garvanor.Tiles.Snp
 					ClearAssociation(key);
 				}
 				else if (options.ShowAssociation && oldOptions.ShowAssociation && !Equals(oldOptions.AssociationQualifier, options.AssociationQualifier))
+				{
+					CancelCalculateAssociation(key);
 					RepaintAssociation(key);
+				}
 			}
 			// The event fires outside the write lock so handlers can call back into the controller
 			// without holding it.
@@ -218,7 +221,7 @@ namespace Garvanor.Tiles.Snp
 		{
 			// The copy is returned so callers can read distances while collectors keep updating
 			// the live map.
-			using (rwLock.AcquireRead("SnpController.GetLaneDistanceMap"))
+			using (rwLock.AcquireWrite("SnpController.GetLaneDistanceMap"))
 				return new Dictionary<NumId, float>(CreateConfig(key).ComboDistanceMap);
 		}
 
@@ -228,6 +231,8 @@ namespace Garvanor.Tiles.Snp
 		/// </summary>
 		private RenderConfig CreateConfig(object key)
 		{
+			if (key == null)
+				key = DEFAULT_KEY;
 			RenderConfig config;
 			if (!configs.TryGetValue(key, out config))
 			{
@@ -549,7 +554,7 @@ namespace Garvanor.Tiles.Snp
 			using (rwLock.AcquireRead("SnpController.GetVariantConfig"))
 			{
 				RenderConfig config;
-				if (configs.TryGetValue(key, out config))
+				if (configs.TryGetValue(key ?? DEFAULT_KEY, out config))
 				{
 					return new VariantConfig
 					{
@@ -567,7 +572,7 @@ namespace Garvanor.Tiles.Snp
 			using (rwLock.AcquireWrite("SnpController.GetVariantConfig"))
 			{
 				RenderConfig config;
-				if (configs.TryGetValue(key, out config))
+				if (configs.TryGetValue(key ?? DEFAULT_KEY, out config))
 				{
 					if (chromosomes != null)
 					{
