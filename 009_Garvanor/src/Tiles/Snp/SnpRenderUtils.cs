@@ -373,8 +373,8 @@ namespace Garvanor.Tiles.Snp {
 				return;
 			}
 
-			// maxScore can be 0 when every bin is empty, and the gradient divisions below then run
-			// only when the counts are positive, which the non-empty bins guarantee.
+			// maxScore can be 0 when every bin scores 0, and the gradient divisions below are then
+			// skipped.
 			int maxScore = histogram.ScoreByPos.Select(b => Math.Abs(b.Score)).Max();
 			int startx = padding, stopx = Math.Max(startx + 1, bmp.Width - padding);
 			int width = Math.Max(1, bmp.Width - (padding * 2));
@@ -394,7 +394,7 @@ namespace Garvanor.Tiles.Snp {
 							blueVal = 255;
 						} else {
 							redVal = 255;
-							blueVal = bin.Blue > 0 ? 255 * (maxScore - bin.Score) / maxScore : 0;
+							blueVal = bin.Blue > 0 ? (maxScore > 0 ? 255 * (maxScore - bin.Score) / maxScore : 255) : 0;
 						}
 						alpha = maxDensity > 0 ? 255 * bin.Count / maxDensity : 0;
 					} else if (bin.Score < 0) {
@@ -571,7 +571,7 @@ namespace Garvanor.Tiles.Snp {
 				}
 
 				curLaneModel = laneModel;
-			} else if (!laneModel.ChromModel.Lanes.TryGetValue(dnaLibId.Value, out curLaneModel)) {
+			} else if (!laneModel.ChromModel.Lanes.TryGetValue(dnaLibId.Value, out curLaneModel) || curLaneModel.LowResChunks == null) {
 				return null;
 			}
 
