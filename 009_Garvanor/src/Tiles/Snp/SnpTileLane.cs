@@ -59,6 +59,9 @@ namespace Garvanor.Tiles.Snp
                 // past Left.
                 if (idx < 0)
                     idx = ~idx;
+                else
+                    while (idx > 0 && COORD_COMPARER.Compare(Snps[idx - 1], searchKey) == 0)
+                        idx--;
 
                 while (idx < Snps.Length)
                 {
