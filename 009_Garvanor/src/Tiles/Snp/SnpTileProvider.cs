@@ -56,7 +56,7 @@ namespace Garvanor.Tiles.Snp
             }
             SnpChromModel.LanesChanged += snpChromModel_LanesChanged;
             foreach (var l in Lanes)
-                l.WhenLowResChunksLoaded((s, e) => lanesToCache.Add(((SnpChromLaneModel)s).DnaLibId));
+                l.WhenLowResChunksLoaded((s, e) => { lock (SyncRoot) lanesToCache.Add(((SnpChromLaneModel)s).DnaLibId); });
 
             controller.SnpRenderOptionsChanged += controller_SnpRenderOptionsChanged;
         }
@@ -73,7 +73,15 @@ namespace Garvanor.Tiles.Snp
                         if (!SnpChromModel.Lanes.ContainsKey(id))
                             cachedChunks.Remove(id);
                     }
+                    var oldLanes = Lanes;
                     Lanes = SnpChromModel.Lanes.Values.ToList();
+                    foreach (var l in Lanes.Except(oldLanes).ToList())
+                    {
+                        lanesToCache.Add(l.DnaLibId);
+                        l.WhenLowResChunksLoaded((s, ev) => { lock (SyncRoot) lanesToCache.Add(((SnpChromLaneModel)s).DnaLibId); });
+                        // The next request for the same range prepares it again and queues its tiles.
+                        PreparedNucRange = null;
+                    }
                 }
 
                 // Existing tiles are copied against the new lane list; this runs under SyncRoot so
@@ -145,17 +153,17 @@ namespace Garvanor.Tiles.Snp
             // Update the cached chunk map
             IDictionary<NumId, IDictionary<int, SnpTile>> result;
             var lanes = new List<SnpChromLaneModel>();
+            // The model's read lock is taken before SyncRoot, in the order of LanesChanged, which
+            // is raised under the model's write lock.
+            using (SnpChromModel.rwLock.AcquireRead("SnpTileProvider.PrepareAsync"))
             lock (SyncRoot)
             {
                 result = new Dictionary<NumId, IDictionary<int, SnpTile>>(cachedChunks);
-                lock (SnpChromModel)
+                foreach (var id in lanesToCache)
                 {
-                    foreach (var id in lanesToCache)
-                    {
-                        SnpChromLaneModel lane;
-                        if (SnpChromModel.Lanes.TryGetValue(id, out lane))
-                            lanes.Add(lane);
-                    }
+                    SnpChromLaneModel lane;
+                    if (SnpChromModel.Lanes.TryGetValue(id, out lane))
+                        lanes.Add(lane);
                 }
                 // The queue is cleared while still under SyncRoot, so a lane reported later is
                 // queued for the next cycle rather than lost.
@@ -176,6 +184,11 @@ namespace Garvanor.Tiles.Snp
                     if (!result.TryGetValue(lane.DnaLibId, out chunks))
                     {
                         chunks = new Dictionary<int, SnpTile>();
+                        result[lane.DnaLibId] = chunks;
+                    }
+                    else
+                    {
+                        chunks = new Dictionary<int, SnpTile>(chunks);
                         result[lane.DnaLibId] = chunks;
                     }
                     foreach (var chunk in model.Tiles)
