@@ -164,6 +164,7 @@ namespace Garvanor.Tiles.Snp
             if (lanesToLoad.Count > 0)
             {
                 LoadCompressedChunks(lanesToLoad, tileProvider, token);
+                if (token.IsCancelled()) return;
             }
 
             //ReSharper disable once PossibleMultipleEnumeration
