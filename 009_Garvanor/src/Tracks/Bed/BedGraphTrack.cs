@@ -389,8 +389,8 @@ namespace Garvanor.Tracks.Bed
 
         private void DrawSelection(Graphics gr, QuantRectangle values)
         {
-            // The negative triangle is shown when the minimum value is not negative; this follows
-            // the code as written.
+            // MinValue holds the magnitude of the negative values (NaN when there are none), so the
+            // negative triangle is shown when it is set.
             if (values.MinValue >= 0)
             {
                 gr.FillTriangle(helper.NegativeBrush,
@@ -468,8 +468,7 @@ namespace Garvanor.Tracks.Bed
 
             base.Dispose();
 
-            // The viewport is disposed last; it may also already have been disposed when the track
-            // was hidden.
+            // The viewport is disposed last.
             tileViewPort.Dispose();
         }
 
@@ -480,10 +479,10 @@ namespace Garvanor.Tracks.Bed
             {
                 base.IsVisible = value;
 
-                // Hiding the track releases its viewport.
+                // Hiding the track clears its viewport range; the next paint sets it again.
                 if (!value)
                 {
-                    tileViewPort.Dispose();
+                    tileViewPort.NucRange = null;
                 }
             }
         }
