@@ -370,7 +370,7 @@ namespace Garvanor.Tracks.Bed
                     if (curBar.Size != 0)
                     {
                         currentBar = curBar;
-                        CurPixHeight = orientation ? fixedCoord + curBar.Size : fixedCoord;
+                        CurPixHeight = orientation ? fixedCoord + Math.Abs(curBar.Size) : fixedCoord;
 
                         if (QuantRendering != null)
                         {
@@ -527,7 +527,7 @@ namespace Garvanor.Tracks.Bed
                                 }
 
                                 currentBar = curPt.CurBar;
-                                CurPixHeight = renderInfo.IsVertical ? y2 : x2;
+                                CurPixHeight = renderInfo.IsVertical ? x2 : y2;
 
                                 // Zero-length segments are neither drawn nor reported.
                                 if (x1 != x2 || y1 != y2)
