@@ -41,7 +41,7 @@ namespace Garvanor.Tracks.Colors
             // then receives only the names it does not define itself.
             if (newClient.TrackModelId != null && siblingClients.Any(c => c.TrackModelId == newClient.TrackModelId))
             {
-                var allColors = CollectColorsFromClients(siblingClients);
+                var allColors = CollectColorsFromClients(siblingClients.Where(c => c.TrackModelId == newClient.TrackModelId));
                 if (newClient.IsColorProvider)
                 {
                     var newClientColors = newClient.GetUsedColors();
@@ -49,7 +49,7 @@ namespace Garvanor.Tracks.Colors
                     {
                         allColors.Remove(key);
                     }
-                    UpdateColorsForClients(siblingClients, newClientColors);
+                    UpdateColorsForClients(siblingClients.Where(c => c.TrackModelId == newClient.TrackModelId), newClientColors);
                 }
 
                 newClient.UpdateColors(allColors);
@@ -76,9 +76,9 @@ namespace Garvanor.Tracks.Colors
             {
                 if (client.TrackModelId != null && siblingClients.Any(c => c.TrackModelId == client.TrackModelId))
                 {
-                    var colors = CollectColorsFromClients(siblingClients);
+                    var colors = CollectColorsFromClients(siblingClients.Where(c => c.TrackModelId == client.TrackModelId));
 
-                    ResetColorsForClients(siblingClients, colors);
+                    ResetColorsForClients(siblingClients.Where(c => c.TrackModelId == client.TrackModelId), colors);
                 }
             }
         }
