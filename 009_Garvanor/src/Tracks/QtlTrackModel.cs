@@ -40,8 +40,11 @@ namespace Garvanor.Tracks {
 				if(qtlMapModel == value) {
 					return;
 				}
-				qtlMapModel = value;
-				var changedQtls = UpdateHiddenQtls();
+				IList<QtlVisibilityInfo> changedQtls;
+				lock(SyncRoot) {
+					qtlMapModel = value;
+					changedQtls = UpdateHiddenQtls();
+				}
 				OnQtlVisibilityChanged(changedQtls);
 			}
 		}
@@ -169,9 +172,9 @@ namespace Garvanor.Tracks {
 			lock (SyncRoot) {
 				foreach(var qmm in QtlMapModel.Qtls) {
 					var qtl = qmm.Qtl;
-					// Only the first mapping with this id is handled; the comparison uses the
-					// QTL's own IsVisible, not the hidden set.
-					if(qtl.QtlId == qtlModel.QtlId && qtl.IsVisible != toShow) {
+					// Only the first mapping with this id is handled; the comparison uses both
+					// IsVisible and the hidden set.
+					if(qtl.QtlId == qtlModel.QtlId && IsQtlVisible(qtl) != toShow) {
 						if(toShow) {
 							hiddenQtls.Remove(qtl.QtlId);
 						} else {
