@@ -34,8 +34,8 @@ namespace Garvanor.Tracks.Quant {
         public override Balloon CreateBalloon(System.Drawing.Point mouseLocation, object dto, Balloon currentBalloon) {
             var qld = dto as CoverageBalloonDto;
             if (qld != null) {
-                // The coverage balloon is shown, but the base balloon is still what gets returned.
-                mouseLocation.CreateMessageBalloon(new MessageBalloonDto {
+                // The coverage balloon is shown and returned in place of the base balloon.
+                return mouseLocation.CreateMessageBalloon(new MessageBalloonDto {
                     Title = qld.Title,
                     Message = qld.QuantLaneModel.Name
                 }, currentBalloon);
@@ -120,8 +120,8 @@ namespace Garvanor.Tracks.Quant {
 
         public override void DiscardNucRange(Interval nucRange) {
             lock (SyncRoot) {
-                // ComboModel must not be null here, unlike the checks in the other methods.
-                ComboModel.DiscardNucRange(nucRange);
+                // ComboModel may be null here, as in the other methods.
+                if (ComboModel != null) ComboModel.DiscardNucRange(nucRange);
                 foreach (var lane in LaneModels) {
                     lane.DiscardNucRange(nucRange);
                 }
