@@ -42,9 +42,8 @@ namespace Garvanor.Tracks.Snp {
         }
 
         public override void Dispose() {
-            // Reading TileProvider creates the provider if none exists yet, so disposing can build
-            // one just to dispose it.
-            var disposable = TileProvider as IDisposable;
+            // Read the field directly so that disposing never builds a provider just to dispose it.
+            var disposable = tileProvider as IDisposable;
             if (disposable != null) disposable.Dispose();
         }
 
