@@ -39,9 +39,12 @@ namespace Garvanor.Tracks
 		public SyntenyMapDetails GetMapDetails(NumId mapId)
 		{
 			// first check cache
-			if (mapDetailsDict != null && mapDetailsDict.TryGetValue(mapId, out var mapDetails))
+			lock (dataLocker)
 			{
-				return mapDetails;
+				if (mapDetailsDict != null && mapDetailsDict.TryGetValue(mapId, out var mapDetails))
+				{
+					return mapDetails;
+				}
 			}
 
 			// load async if not found
