@@ -68,8 +68,8 @@ namespace Garvanor.Tracks
 				{
 					Syntenys = syntenyData.Syntenys;
 				}
-				// Throws if Syntenys has never been set, i.e. the first merge carried a NucRange.
-				ElementCount = Syntenys.Count;
+				// Unknown (null) while Syntenys has never been set, i.e. the first merge carried a NucRange.
+				ElementCount = Syntenys?.Count;
 			}
 		}
 
