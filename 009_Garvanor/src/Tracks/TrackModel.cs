@@ -588,7 +588,7 @@ namespace Garvanor.Tracks
       var dirty = false;
       foreach (var m in Intervals)
       {
-        if (colorPerElement.TryGetValue(m.Name, out var color) && m.Color != color)
+        if (m.Name != null && colorPerElement.TryGetValue(m.Name, out var color) && m.Color != color)
         {
           m.Color = color;
           dirty = true;
@@ -610,7 +610,7 @@ namespace Garvanor.Tracks
       var dirty = false;
       foreach (var m in Intervals)
       {
-        if (!colorPerElement.TryGetValue(m.Name, out var color)) color = Color.Empty;
+        if (m.Name == null || !colorPerElement.TryGetValue(m.Name, out var color)) color = Color.Empty;
         if (m.Color != color)
         {
           m.Color = color;
