@@ -303,6 +303,10 @@ namespace WwwShared.Blast {
         process.Close();
       }
 
+      if (errorStr.Length > 0) {
+        return errorStr;
+      }
+
       using (Process process = new Process()) {
         process.StartInfo.FileName = Path.Combine(blastBinDir, "makeblastdb");
 
@@ -333,8 +337,6 @@ namespace WwwShared.Blast {
         int exitCode = process.ExitCode;
 
         if (exitCode != 0) {
-          // Overwrites any error text from the blastdbcmd step, so a failure in both steps reports
-          // only this one.
           errorStr = string.Format("makeblastdb executing error, exitCode:{0}\n error output: {1}", exitCode, errorOutput);
           if (logger != null) ((Qualara.IO.IErrorLogger)logger).LogError(errorStr);
 
@@ -649,6 +651,7 @@ namespace WwwShared.Blast {
         if (exportProtein) {
           // With no method given, every method of the map set gets its own database file.
           IEnumerable<string> methods = method == null ? WwwQualaraDbAnnotDao.GetAllMethods(mapSetItem.MapSetId).ToArray() : new[] {method};
+          bool built = true;
 
           foreach (string m in methods) {
             string fileName = GetBlastDbFileName(mapSetItem.MapSetId.ToString(), true, m);
@@ -662,13 +665,23 @@ namespace WwwShared.Blast {
             // Empty outputs are not indexed, and their FASTA file is kept even when KeepFasta is
             // false.
             if (processed != 0) {
-              RunMakeblastdb(true, fileName,
+              string makeError = RunMakeblastdb(true, fileName,
                              mapSetItem.MapSetName + "_" + m,
                              BlastBinDirectory, OutputDirectory,
                              Logger);
 
+              if (makeError != null) {
+                built = false;
+                continue;
+              }
+
               if (!KeepFasta) File.Delete(fileName);
             }
+          }
+
+          // A makeblastdb failure of one method yields false once the other methods are built.
+          if (!built) {
+            return false;
           }
         }
         else {
@@ -687,16 +700,20 @@ namespace WwwShared.Blast {
                                                      mapSetItem);
 
             if (processed == 0) { // error or no sequences loaded
+              if (File.Exists(fileName)) File.Delete(fileName);
               return false;
             }
           }
 
-          // The return value of makeblastdb is not checked, so its failure still yields true and
-          // the FASTA may be deleted.
-          RunMakeblastdb(false, fileName,
+          // A makeblastdb failure yields false and keeps the FASTA file.
+          string makeError = RunMakeblastdb(false, fileName,
                          mapSetItem.MapSetName,
                          BlastBinDirectory, OutputDirectory,
                          Logger);
+
+          if (makeError != null) {
+            return false;
+          }
 
           if (!KeepFasta)
             File.Delete(fileName);
