@@ -204,7 +204,7 @@ where
                         if (dict.TryGetValue(annotId, out var annot))
                         {
                             // Only the ortholog path asks for the track id, because its details
-                            // objects start with just an AnnotId. A null track_id leaves the
+                            // objects start as placeholders. A null track_id leaves the
                             // existing value.
                             if (fillTrackId)
                             {
@@ -364,10 +364,10 @@ order by o.name, mr.rank_no, mr.rank_no_rev, mr.annot_id", "annotId", annotId))
             {
                 return;
             }
-            // Placeholder details carrying only the id are enough here, because Fill adds the
-            // track, name and function.
-            var annots = orthologs.Select(o => o.AnnotId).Distinct()
-                .Select(aid => new WwwAnnotDetails() { AnnotId = aid }).ToList();
+            // Placeholder details carrying the id and the ortholog's track id are enough here,
+            // because Fill adds the name and function and may update the track.
+            var annots = orthologs.GroupBy(o => o.AnnotId)
+                .Select(g => new WwwAnnotDetails() { AnnotId = g.Key, TrackId = g.First().TrackId }).ToList();
 
             FillAnnotTrackAndNameAndFunction(db, annots, true);
 
@@ -376,8 +376,8 @@ order by o.name, mr.rank_no, mr.rank_no_rev, mr.annot_id", "annotId", annotId))
             {
                 if (annotDict.TryGetValue(o.AnnotId, out var annot))
                 {
-                    // Orthologs whose annotation has no track in the name query get
-                    // NumId.INVALID_ID rather than null.
+                    // Orthologs whose annotation has no track in the name query keep their own
+                    // track id, and get NumId.INVALID_ID rather than null when they have none.
                     o.TrackId = annot.TrackId ?? NumId.INVALID_ID;
                     o.GeneName = annot.Name;
                     o.GeneFunction = annot.Function;
