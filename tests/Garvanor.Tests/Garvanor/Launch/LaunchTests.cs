@@ -118,6 +118,24 @@ namespace Garvanor.Tests.Garvanor.Launch
             Assert.Equal(1999d, hit.End);
         }
 
+        /// <summary>A start-up from/to written with a decimal point keeps its range where the locale's decimal mark is a comma.</summary>
+        [Fact]
+        public void AStartUpFromAndToWithADecimalPointKeepTheirRangeInACommaLocale()
+        {
+            MainWindowFixture.BehindTheChecks();
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                var query = new Handler().Parse("map_name=chr1&from=420.5&to=2000.5", out _);
+                Assert.Equal(new global::Qualara.Common.IntervalD(420.5, 2000.5), query.ZoomRange);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
         /// <summary>
         /// Two launches of Garvanor itself under Mono, beside the test host (another Mono program
         /// with Garvanor loaded): the first goes on with its start (to the demo check, which holds
