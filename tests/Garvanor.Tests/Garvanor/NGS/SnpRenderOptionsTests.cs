@@ -52,5 +52,22 @@ namespace Garvanor.Tests.Garvanor.NGS
                 Assert.Equal(System.Drawing.Color.Green.ToArgb(), lane.GetPixel(25, 50).ToArgb());
             }
         }
+
+        /// <summary>
+        /// In the sliding window with the gradient, a lane whose reference and off-reference calls
+        /// balance in every window is drawn: their shared pixel row comes out in both red and blue.
+        /// </summary>
+        [Fact]
+        public void ABalancedLaneIsDrawnInTheGradientWindow()
+        {
+            using (var lane = new System.Drawing.Bitmap(30, 100))
+            {
+                var snps = new[] { new global::NorveRel.SnpModels.SnpModel(100, 'a', 'a', @ref: 'a'), new global::NorveRel.SnpModels.SnpModel(101, 'g', 'g', @ref: 'a') };
+                global::Garvanor.Tiles.Snp.SnpRenderUtils.CalcAndRenderSnpHistogram(snps, null, null, null,
+                    new SnpRenderOptions { ColorMode = ColorMode.RefGenome, SlidingWindow = true, UseGradient = true }, false, 200, 2, lane, 2);
+                var row = lane.GetPixel(20, 50);
+                Assert.True(row.R > 0 && row.B > 0, row.ToString());
+            }
+        }
     }
 }
