@@ -56,9 +56,14 @@ namespace Garvanor.Tiles.Snp
             }
             SnpChromModel.LanesChanged += snpChromModel_LanesChanged;
             foreach (var l in Lanes)
-                l.WhenLowResChunksLoaded((s, e) => { lock (SyncRoot) lanesToCache.Add(((SnpChromLaneModel)s).DnaLibId); });
+                l.WhenLowResChunksLoaded(lane_LowResChunksLoaded);
 
             controller.SnpRenderOptionsChanged += controller_SnpRenderOptionsChanged;
+        }
+
+        private void lane_LowResChunksLoaded(object sender, EventArgs e)
+        {
+            lock (SyncRoot) lanesToCache.Add(((SnpChromLaneModel)sender).DnaLibId);
         }
 
         private void snpChromModel_LanesChanged(object sender, EventArgs e)
@@ -78,7 +83,7 @@ namespace Garvanor.Tiles.Snp
                     foreach (var l in Lanes.Except(oldLanes).ToList())
                     {
                         lanesToCache.Add(l.DnaLibId);
-                        l.WhenLowResChunksLoaded((s, ev) => { lock (SyncRoot) lanesToCache.Add(((SnpChromLaneModel)s).DnaLibId); });
+                        l.WhenLowResChunksLoaded(lane_LowResChunksLoaded);
                         // The next request for the same range prepares it again and queues its tiles.
                         PreparedNucRange = null;
                     }
