@@ -66,9 +66,9 @@ namespace Qualara.GUI
 
         /// <summary>
         /// Shows the form of the key. A new form is made by create (else by the constructor's factory,
-        /// else by T's parameterless constructor). The form is initialized by InitForm, then by init (else
-        /// by the constructor's handler), moved to location when given, and shown owned by formParent
-        /// (else by this controller's parent).
+        /// else by T's parameterless constructor), with its window. The form is initialized by InitForm,
+        /// then by init (else by the constructor's handler), moved to location when given, and shown
+        /// owned by formParent (else by this controller's parent).
         /// </summary>
         public T Show(object key, Func<T> create, FormInitHandler init, Control formParent = null, Point? location = null)
         {
@@ -84,6 +84,10 @@ namespace Qualara.GUI
                         forms.Remove(key);
                 };
                 isNew = true;
+                // The window is made before the form is initialized: a load the init starts reports
+                // back through the form (UIThread), and a form without a window would take that report
+                // on the loading thread.
+                _ = form.Handle;
             }
 
             InitForm(form, isNew);

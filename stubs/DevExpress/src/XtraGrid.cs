@@ -687,9 +687,11 @@ namespace DevExpress.XtraGrid.Views.Base
 
         public object GetListSourceRowCellValue(int listIndex, string fieldName) => GetListSourceRowCellValue(listIndex, Columns[fieldName] ?? new GridColumn { FieldName = fieldName });
 
-        /// <summary>Reads the data source again, then filters and sorts its rows.</summary>
+        /// <summary>Reads the data source again, then filters and sorts its rows; a call off the grid's
+        /// thread is handed to that thread.</summary>
         public virtual void RefreshData()
         {
+            if (grid != null && grid.InvokeRequired) { grid.BeginInvoke((Action)RefreshData); return; }
             var focusedListIndex = GetDataSourceRowIndex(focusedRowHandle);
             int oldHandle = focusedRowHandle;
             var oldRow = GetListRow(focusedListIndex);
