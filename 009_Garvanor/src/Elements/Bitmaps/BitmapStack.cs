@@ -92,19 +92,28 @@ namespace Garvanor.Elements.Bitmaps
 				var bitmap = bitmaps[i];
 				lock (bitmap)
 				{
-					if (bitmap.Bitmap == null)
-						bitmap.InitBitmap();
-
-					var rendered = RenderBitmap(bitmap);
-					if (IsInverted) {
-						// Rotate180FlipX mirrors top to bottom, so an inverted stack keeps every
-						// rendered bitmap flipped.
-						bitmap.Bitmap.RotateFlip(RotateFlipType.Rotate180FlipX);
-					}
-
-					bitmap.IsReady = rendered;
+					RenderInOrientation(bitmap);
 				}
 			}
+		}
+
+		/// <summary>
+		/// Renders the bitmap (made first when missing) in the stack's orientation; it is ready only
+		/// when it was rendered.
+		/// </summary>
+		private void RenderInOrientation(BitmapInfo bitmap)
+		{
+			if (bitmap.Bitmap == null)
+				bitmap.InitBitmap();
+
+			var rendered = RenderBitmap(bitmap);
+			if (IsInverted) {
+				// Rotate180FlipX mirrors top to bottom, so an inverted stack keeps every
+				// rendered bitmap flipped.
+				bitmap.Bitmap.RotateFlip(RotateFlipType.Rotate180FlipX);
+			}
+
+			bitmap.IsReady = rendered;
 		}
 
 		public void FlipVertical()
@@ -221,15 +230,7 @@ namespace Garvanor.Elements.Bitmaps
 				bitmap.IsBusy = true;
 				try
 				{
-					if (bitmap.Bitmap == null)
-						bitmap.InitBitmap();
-
-					var rendered = RenderBitmap(bitmap);
-					if (IsInverted) {
-						bitmap.Bitmap.RotateFlip(RotateFlipType.Rotate180FlipX);
-					}
-
-					bitmap.IsReady = rendered;
+					RenderInOrientation(bitmap);
 				}
 				finally
 				{
