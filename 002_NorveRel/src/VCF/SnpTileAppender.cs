@@ -1,135 +1,151 @@
+using Qualara.Common;
+using Qualara.IO;
 using Qualara.IO.Block;
 using NorveRel.Common;
-using NorveRel.Tiles;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Text;
 
 namespace NorveRel.VCF
 {
     /// <summary>
-    /// Slim SNP tile; SnpCount can be set without Snps, so a header-only decode carries just the
-    /// count.
+    /// Buffers SNPs in 64000-nucleotide bins and writes each finished bin as delta-encoded records.
     /// </summary>
-    public struct SnpTileSlim : INucDataTile<SnpModelSlim>
+    public class SnpTileAppender : CompressedTileAppender<SnpModelSlim>
     {
-        public int SnpCount;
-        public IList<SnpModelSlim> Snps;
 
-        public SnpTileSlim (int snpCount)
+        public SnpTileAppender() : base(SnpCodec.V_LITE_HEADER_LENGTH)
         {
-            SnpCount = snpCount;
-            Snps = null;
+            bin = new List<SnpModelSlim>();
+            Clear();
+            snpCodec = new SnpCodec();
         }
 
-        public SnpTileSlim(IList<SnpModelSlim> snps)
+        public override void Clear(int newTileStart = -1)
         {
-            // Zero every field first so the struct is fully assigned on both branches.
-            this = default(SnpTileSlim);
-            if (snps != null)
+            base.Clear(newTileStart);
+            lastBinIndex = 0;
+            lastBinStart = 0;
+            nextBinStart = 64000;
+            bin.Clear();
+            lastpos = -1;
+        }
+
+        private int lastBinIndex;
+        private int lastBinStart;
+        private int nextBinStart;
+        private readonly IList<SnpModelSlim> bin;//actuallly circular
+        private int lastpos;
+        private readonly SnpCodec snpCodec;
+
+        public override AddItemResult Add(SnpModelSlim snp)
+        {
+            var pos = snp.Pos;
+            if (pos == lastpos)
             {
-                SnpCount = snps.Count;
-                Snps = snps;
+                return AddItemResult.DUPLICATE;
+            }
+
+            if (pos < lastpos)
+            {
+                // Late SNPs still inside the open bin go into the in-memory list; anything earlier
+                // needs a full rebuild.
+                if (pos >= lastBinStart)
+                {
+                    //out of order our bin so binary search it
+                    return InsertIntoList(bin, snp);
+                }
+                return RecompressAndInsert(snp);//slow but not expected to happen frequently
+            }
+
+            // Crossing a bin boundary writes out the current bin before the new one starts.
+            if (pos >= nextBinStart)
+            {
+                if (bin.Count > 0)
+                {
+                    //save previous bin snps
+                    SaveBinSnps();
+                }
+                //go to that bin
+                lastBinIndex = pos / 64000;
+                lastBinStart = lastBinIndex * 64000;
+                nextBinStart = lastBinStart + 64000;
+            }
+
+            bin.Add(snp);
+            lastpos = snp.Pos;
+            Count++;
+            return AddItemResult.OK;
+        }
+
+        /// <summary>
+        /// Bin layout: 2-byte bin index, 2-byte count, then per SNP one nuc byte and a 2-byte gap
+        /// from the previous one.
+        /// </summary>
+        private void SaveBinSnps()
+        {
+            //bin position index
+            MemoryStream.Write(BitConverter.GetBytes(lastBinIndex), 0, sizeof(ushort));
+            //bin count
+            MemoryStream.Write(BitConverter.GetBytes((ushort)bin.Count), 0, sizeof(ushort));
+            //bin records
+            lastpos = lastBinStart;
+            foreach (var line in bin)
+            {
+                MemoryStream.WriteByte(line.NucByte);
+                // Gaps stay under 64000 because every SNP lies inside its bin, so they fit a
+                // ushort.
+                MemoryStream.Write(BitConverter.GetBytes((ushort)(line.Pos - lastpos)), 0, sizeof(ushort));
+                lastpos = line.Pos;
+            }
+            bin.Clear();
+        }
+
+        public override void Flush()
+        {
+            if (bin.Count > 0)
+            {
+                //save previous bin snps
+                SaveBinSnps();
+            }
+
+            //jump to the begining of the shared memory segment
+            MemoryStream.Flush();
+            var endPos = MemoryStream.Position;
+            // The header is written over the reserved space at offset 0, after the bins.
+            MemoryStream.Seek(0, SeekOrigin.Begin);
+            snpCodec.WriteHeader(
+                MemoryStream,
+                SnpCodec.VERSION_LEGACY_HEADER,
+                CompressionFormat.None);
+            //count
+            MemoryStream.WriteBuffer(BitConverter.GetBytes(Count));
+            MemoryStream.Seek(endPos, SeekOrigin.Begin);
+        }
+
+        protected override IEnumerable<SnpModelSlim> Decode(byte []bytes=null)
+        {
+            Stream stream;
+            if (bytes == null)
+            {
+                Flush();
+                stream = MemoryStream as Stream;
             }
             else
             {
-                SnpCount = 0;
-                Snps = null;
+                stream = new MemoryStream(bytes);
             }
+            // The payload starts right after the fixed header, which sets HeaderLength.
+            stream.Seek(HeaderLength, SeekOrigin.Begin);
+            return VcfCompression.ReadSnps(stream, false);
         }
 
-        public IList<SnpModelSlim> DataList { get => Snps; set => Snps = value; }
-    }
-
-    // 9 bytes total tile header
-    public struct CoverageTileSlim : INucDataTile<CoverageRow>
-    {
-        /// <summary>
-        /// 9 bytes: Count (4) + Sum (4) + Max (1).
-        /// </summary>
-        public const int HEADER_SIZE_BYTES = 9;
-        public int Count;
-        public int Sum;
-        public byte Max;
-        
-        public IList<CoverageRow> Coverage;
-
-        public CoverageTileSlim(int count, int sum, byte max)
+        public override bool IsCompatibleWith(short versionNo)
         {
-            this = default(CoverageTileSlim);
-            Count = count;
-            Sum = sum;
-            Max = max;
-            Coverage = null;
-        }
-
-        public IList<CoverageRow> DataList { get => Coverage; set => Coverage = value; }
-    }
-
-    // used for both snp and coverage because multi tile format is used for snp batches
-    public class BaseVcfBlockConfig
-    {
-        public Stream OutputStream { get; set; }
-        public bool StreamOwner { get; set; }
-        public int TileSizeNucs { get; set; }
-        public long MemoryCacheSizeBytes { get; set; }
-
-        protected object CompressTileAdapter { get; set; }
-        protected object CreateTileAdapter { get; set; }
-        protected object DecompressTileAdapter { get; set; }
-        protected object ExtractItemsAdapter { get; set; }
-
-
-        protected LaneBlockBuilder<TTile, TItem> DoCreateBuilder<TTile, TItem>(int sampleCount) 
-            where TTile : INucDataTile<TItem> 
-            where TItem : INucData
-        {
-
-            // An adapter set for another TTile/TItem throws InvalidCastException here.
-            return new LaneBlockBuilder<TTile, TItem>(
-                        sampleCount,
-                        OutputStream,
-                        TileSizeNucs,
-                        (LaneBlockBuilder<TTile, TItem>.CompressHandler)CompressTileAdapter,
-                        (LaneBlockBuilder<TTile, TItem>.DecompressHandler)DecompressTileAdapter,
-                        (LaneBlockBuilder<TTile, TItem>.CreateTileHandler)CreateTileAdapter,
-                        false,
-                        MemoryCacheSizeBytes,
-                        StreamOwner);
-        }
-    }
-
-    public class VcfBlockConfig<TTile, TItem> : BaseVcfBlockConfig
-        where TTile : INucDataTile<TItem>
-        where TItem : INucData
-    {
-        public LaneBlockBuilder<TTile, TItem>.CompressHandler CompressTile
-        {
-            get => (LaneBlockBuilder<TTile, TItem>.CompressHandler)CompressTileAdapter; 
-            set => CompressTileAdapter = value;
-        }
-
-        public LaneBlockBuilder<TTile, TItem>.DecompressHandler DecompressTile
-        {
-            get => (LaneBlockBuilder<TTile, TItem>.DecompressHandler)DecompressTileAdapter; 
-            set => DecompressTileAdapter = value;
-        }
-
-        public LaneBlockBuilder<TTile, TItem>.CreateTileHandler CreateTile
-        {
-            get => (LaneBlockBuilder<TTile, TItem>.CreateTileHandler)CreateTileAdapter; 
-            set => CreateTileAdapter = value;
-        }
-
-        public Func<VcfLine, IEnumerable<TItem>> ExtractItems
-        {
-            get => (Func<VcfLine, IEnumerable<TItem>>)ExtractItemsAdapter;
-            set => ExtractItemsAdapter = value;
-        }
-
-        public LaneBlockBuilder<TTile, TItem> CreateBuilder(int sampleCount)
-        {
-            return DoCreateBuilder<TTile, TItem>(sampleCount);
+            return
+                versionNo == SnpCodec.VERSION_LITE ||
+                versionNo == SnpCodec.VERSION_LEGACY_HEADER;
         }
     }
 
