@@ -1,43 +1,78 @@
-using System.Collections.Generic;
-using Qualara.Db;
-using NorveRel.CommonModels;
+using System;
+using JetBrains.Annotations;
 
 namespace NorveRel.Qualifier
 {
-    /// <summary>
-    /// Information about qualifier links for a configKey.
-    /// </summary>
-    public class QualifierLinkInfo
-    {
-        public readonly string ConfigKey;
-        public readonly IList<QualifierLinkBatch> LinkBatches;
+  public struct QualifierLink : IEquatable<QualifierLink>
+  {
+    public const char URL_REGEX_DELIMITER = '|';
+    
+    public readonly string LinkTemplate;
+    public readonly string LinkLabel;
 
-        /// <summary>
-        /// The batch list is kept by reference, not copied.
-        /// </summary>
-        public QualifierLinkInfo(string configKey, IList<QualifierLinkBatch> linkBatches)
-        {
-            this.ConfigKey = configKey;
-            this.LinkBatches = linkBatches;
-        }
+    public QualifierLink(string linkTemplate, string linkLabel)
+    {
+      LinkTemplate = linkTemplate;
+      LinkLabel    = linkLabel;
     }
 
     /// <summary>
-    /// Qualifier links for a key.
+    /// Splits at the first '|', so the pattern may itself hold '|': "a|b|c" gives link "a", pattern
+    /// "b|c". With no delimiter, or one in first or last position, the whole template is the link
+    /// and the pattern is null.
     /// </summary>
-    public class QualifierLinkBatch
+    public static void SplitLinkRegex(string template, out string link, out string regexStr)
     {
-        public readonly string KeyLabel;
-        public readonly IList<QualifierLink> Links;
-
-        /// <summary>
-        /// KeyLabel null or empty makes the row label fall back to the qualifier's encoded
-        /// DisplayText. Links null or empty shows the value without links.
-        /// </summary>
-        public QualifierLinkBatch(string keyLabel, IList<QualifierLink> links)
+      if(!string.IsNullOrWhiteSpace(template))
+      {
+        int pos = template.IndexOf(URL_REGEX_DELIMITER);
+        if(pos > 0 && pos < template.Length-1)
         {
-            KeyLabel = keyLabel;
-            Links = links;
+          link     = template.Substring(0, pos);
+          regexStr = template.Substring(pos+1);
+          return;
         }
+      }
+      
+      link     = template;
+      regexStr = null;
     }
+
+    /// <summary>
+    /// A blank pattern returns url unchanged. The result splits back the same only when url has no
+    /// '|'.
+    /// </summary>
+    public static string CombineLinkRegex(string url, [CanBeNull] string regexStr)
+    {
+      if(string.IsNullOrWhiteSpace(regexStr))
+      {
+        return url;
+      }
+      
+      return $"{url}{URL_REGEX_DELIMITER}{regexStr}";
+    }
+
+    public bool Equals(QualifierLink other)
+    {
+      return LinkTemplate == other.LinkTemplate && LinkLabel == other.LinkLabel;
+    }
+
+    public override bool Equals(object obj)
+    {
+      if(obj is QualifierLink link)
+      {
+        return Equals(link);
+      }
+
+      return false;
+    }
+
+    public override int GetHashCode()
+    {
+      unchecked
+      {
+        return (LinkTemplate != null ? LinkTemplate.GetHashCode() : 0) * 397 ^ (LinkLabel != null ? LinkLabel.GetHashCode() : 0);
+      }
+    }
+  }
 }
