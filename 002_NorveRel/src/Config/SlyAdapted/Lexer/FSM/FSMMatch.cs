@@ -1,24 +1,17 @@
-using System;
-
 namespace NorveRel.Config.SlyAdapted.Lexer.FSM
 {
     /// <summary>
-    /// Represents an node action
+    /// What a lexer's state machine found at a position: whether it matched, and the token.
     /// </summary>
-    /// <param name="value">String to analyse</param>
-    public delegate string NodeAction(string value);
+    public class FSMMatch<IN>
+    {
+        public bool IsSuccess { get; }
+        public Token<IN> Result { get; }
 
-    /// <summary>
-    /// Optional callback which is called after a certain FSM node
-    /// has been visited.
-    /// </summary>
-    /// <typeparam name="IN"></typeparam>
-    /// <param name="node"></param>
-    public delegate FSMMatch<IN> NodeCallback<IN>(FSMMatch<IN> node);
-
-    /// <summary>
-    /// Conditional Delegate for FSM transition
-    /// </summary>
-    /// <param name="value">String to analyse</param>
-    public delegate bool TransitionPrecondition(String value);
+        public FSMMatch(bool isSuccess, Token<IN> result = null)
+        {
+            IsSuccess = isSuccess;
+            Result = result;
+        }
+    }
 }
