@@ -21,31 +21,31 @@ namespace Qualara.IO
     {
       Type type = typeof (T);
       if (type == typeof (string))
-        return (Action<Stream, T>) ((s, v) => SerializationUtils.WriteString(s, (object) v));
+        return (s, v) => SerializationUtils.WriteString(s, v);
       if (type == typeof (NumId))
-        return (Action<Stream, T>) ((s, v) => SerializationUtils.WriteNumId(s, (object) v));
+        return (s, v) => SerializationUtils.WriteNumId(s, v);
       if (type == typeof (byte))
-        return (Action<Stream, T>) ((s, v) => SerializationUtils.WriteByte(s, (object) v));
+        return (s, v) => SerializationUtils.WriteByte(s, v);
       if (type == typeof (bool))
-        return (Action<Stream, T>) ((s, v) => SerializationUtils.WriteBool(s, (object) v));
+        return (s, v) => SerializationUtils.WriteBool(s, v);
       if (type == typeof (short))
-        return (Action<Stream, T>) ((s, v) => SerializationUtils.WriteInt16(s, (object) v));
+        return (s, v) => SerializationUtils.WriteInt16(s, v);
       if (type == typeof (ushort))
-        return (Action<Stream, T>) ((s, v) => SerializationUtils.WriteUInt16(s, (object) v));
+        return (s, v) => SerializationUtils.WriteUInt16(s, v);
       if (type == typeof (int))
-        return (Action<Stream, T>) ((s, v) => SerializationUtils.WriteInt32(s, (object) v));
+        return (s, v) => SerializationUtils.WriteInt32(s, v);
       if (type == typeof (uint))
-        return (Action<Stream, T>) ((s, v) => SerializationUtils.WriteUInt32(s, (object) v));
+        return (s, v) => SerializationUtils.WriteUInt32(s, v);
       if (type == typeof (long))
-        return (Action<Stream, T>) ((s, v) => SerializationUtils.WriteInt64(s, (object) v));
+        return (s, v) => SerializationUtils.WriteInt64(s, v);
       if (type == typeof (ulong))
-        return (Action<Stream, T>) ((s, v) => SerializationUtils.WriteUInt64(s, (object) v));
+        return (s, v) => SerializationUtils.WriteUInt64(s, v);
       if (type == typeof (double))
-        return (Action<Stream, T>) ((s, v) => SerializationUtils.WriteDouble(s, (object) v));
+        return (s, v) => SerializationUtils.WriteDouble(s, v);
       if (type == typeof (Type))
-        return (Action<Stream, T>) ((s, v) => SerializationUtils.WriteType(s, (object) v));
+        return (s, v) => SerializationUtils.WriteType(s, v);
       // Types with no entry get null rather than an exception, so callers must check for it.
-      return type == typeof (ByteString) ? (Action<Stream, T>) ((s, v) => SerializationUtils.WriteByteString(s, (object) v as ByteString)) : (Action<Stream, T>) null;
+      return type == typeof (ByteString) ? (s, v) => SerializationUtils.WriteByteString(s, (object) v as ByteString) : null;
     }
 
     /// <summary>
@@ -82,7 +82,7 @@ namespace Qualara.IO
         return new Action<Stream, object>(SerializationUtils.WriteDouble);
       if (type == typeof (Type))
         return new Action<Stream, object>(SerializationUtils.WriteType);
-      return type == typeof (ByteString) ? (Action<Stream, object>) ((s, v) => SerializationUtils.WriteByteString(s, v as ByteString)) : (Action<Stream, object>) null;
+      return type == typeof (ByteString) ? (s, v) => SerializationUtils.WriteByteString(s, v as ByteString) : null;
     }
 
     public static Func<Stream, object> GetByteReader<T>()
@@ -99,32 +99,32 @@ namespace Qualara.IO
       if (type == typeof (string))
         return new Func<Stream, object>(SerializationUtils.ReadString);
       if (type == typeof (NumId))
-        return (Func<Stream, object>) (s => (object) SerializationUtils.ReadNumId(s));
+        return s => SerializationUtils.ReadNumId(s);
       if (type == typeof (byte))
-        return (Func<Stream, object>) (s => (object) SerializationUtils.ReadByte(s));
+        return s => SerializationUtils.ReadByte(s);
       if (type == typeof (char))
-        return (Func<Stream, object>) (s => (object) SerializationUtils.ReadChar(s));
+        return s => SerializationUtils.ReadChar(s);
       if (type == typeof (bool))
-        return (Func<Stream, object>) (s => (object) SerializationUtils.ReadBool(s));
+        return s => SerializationUtils.ReadBool(s);
       if (type == typeof (short))
-        return (Func<Stream, object>) (s => (object) SerializationUtils.ReadInt16(s));
+        return s => SerializationUtils.ReadInt16(s);
       if (type == typeof (ushort))
-        return (Func<Stream, object>) (s => (object) SerializationUtils.ReadUInt16(s));
+        return s => SerializationUtils.ReadUInt16(s);
       if (type == typeof (int))
-        return (Func<Stream, object>) (s => (object) SerializationUtils.ReadInt32(s));
+        return s => SerializationUtils.ReadInt32(s);
       if (type == typeof (uint))
-        return (Func<Stream, object>) (s => (object) SerializationUtils.ReadUInt32(s));
+        return s => SerializationUtils.ReadUInt32(s);
       if (type == typeof (long))
-        return (Func<Stream, object>) (s => (object) SerializationUtils.ReadInt64(s));
+        return s => SerializationUtils.ReadInt64(s);
       if (type == typeof (ulong))
-        return (Func<Stream, object>) (s => (object) SerializationUtils.ReadUInt64(s));
+        return s => SerializationUtils.ReadUInt64(s);
       if (type == typeof (float))
-        return (Func<Stream, object>) (s => (object) SerializationUtils.ReadFloat(s));
+        return s => SerializationUtils.ReadFloat(s);
       if (type == typeof (double))
-        return (Func<Stream, object>) (s => (object) SerializationUtils.ReadDouble(s));
+        return s => SerializationUtils.ReadDouble(s);
       if (type == typeof (Type))
         return new Func<Stream, object>(SerializationUtils.ReadType);
-      return type == typeof (ByteString) ? new Func<Stream, object>(SerializationUtils.ReadByteString) : (Func<Stream, object>) null;
+      return type == typeof (ByteString) ? new Func<Stream, object>(SerializationUtils.ReadByteString) : null;
     }
 
     /// <summary>
@@ -227,7 +227,7 @@ namespace Qualara.IO
       stream.ReadBuffer(buffer);
       int length = BitConverter.ToInt32(buffer, 0);
       if (length == 0)
-        return (string) null;
+        return null;
       // A negative count, or one larger than the seekable stream holds, throws before any buffer
       // is allocated.
       byte[] bytes = SerializationUtils.ReadPrefixedBytes(stream, length);
@@ -243,7 +243,7 @@ namespace Qualara.IO
       stream.ReadBuffer(buffer);
       int count = BitConverter.ToInt32(buffer, 0);
       if (count == 0)
-        return (ByteString) null;
+        return null;
       byte[] buf = SerializationUtils.ReadPrefixedBytes(stream, count);
       return new ByteString(buf);
     }
@@ -373,7 +373,7 @@ namespace Qualara.IO
 
     public static void WriteDateTime(this Stream stream, DateTime obj)
     {
-      SerializationUtils.WriteInt64(stream, (object) obj.ToBinary());
+      SerializationUtils.WriteInt64(stream, obj.ToBinary());
     }
 
     /// <summary>
@@ -408,11 +408,11 @@ namespace Qualara.IO
     {
       if (bytes == null || bytes.Length == 0)
       {
-        SerializationUtils.WriteInt32(stream, (object) 0);
+        SerializationUtils.WriteInt32(stream, 0);
       }
       else
       {
-        SerializationUtils.WriteInt32(stream, (object) bytes.Length);
+        SerializationUtils.WriteInt32(stream, bytes.Length);
         stream.WriteBuffer(bytes);
       }
     }
@@ -421,7 +421,7 @@ namespace Qualara.IO
     {
       int length = SerializationUtils.ReadInt32(stream);
       if (length == 0)
-        return (byte[]) null;
+        return null;
       return SerializationUtils.ReadPrefixedBytes(stream, length);
     }
 
@@ -432,7 +432,7 @@ namespace Qualara.IO
     private static byte[] ReadPrefixedBytes(Stream stream, int length)
     {
       if (length < 0)
-        throw new InvalidDataException(string.Format("Invalid length prefix {0}", (object) length));
+        throw new InvalidDataException(string.Format("Invalid length prefix {0}", length));
       // On seekable streams a length beyond the bytes left fails early with EndOfStreamException.
       if (stream.CanSeek && length > stream.Length - stream.Position)
         throw new EndOfStreamException();

@@ -9,7 +9,7 @@ namespace Qualara.IO
   public class SimpleDoubleSerializer : SimpleTemplateTypeSerializer<double>
   {
     public SimpleDoubleSerializer()
-      : base((Func<Stream, double>) (stream => SerializationUtils.ReadDouble(stream)), (Action<double, Stream>) ((doubleObj, stream) => SerializationUtils.WriteDouble(stream, (object) doubleObj)))
+      : base(stream => SerializationUtils.ReadDouble(stream), (doubleObj, stream) => SerializationUtils.WriteDouble(stream, doubleObj))
     {
     }
   }

@@ -9,7 +9,7 @@ namespace Qualara.IO
   public class SimpleIntSerializer : SimpleTemplateTypeSerializer<int>
   {
     public SimpleIntSerializer()
-      : base((Func<Stream, int>) (stream => SerializationUtils.ReadInt32(stream)), (Action<int, Stream>) ((intObj, stream) => SerializationUtils.WriteInt32(stream, (object) intObj)))
+      : base(stream => SerializationUtils.ReadInt32(stream), (intObj, stream) => SerializationUtils.WriteInt32(stream, intObj))
     {
     }
   }

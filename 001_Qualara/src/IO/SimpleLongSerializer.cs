@@ -9,7 +9,7 @@ namespace Qualara.IO
   public class SimpleLongSerializer : SimpleTemplateTypeSerializer<long>
   {
     public SimpleLongSerializer()
-      : base((Func<Stream, long>) (stream => SerializationUtils.ReadInt64(stream)), (Action<long, Stream>) ((longObj, stream) => SerializationUtils.WriteInt64(stream, (object) longObj)))
+      : base(stream => SerializationUtils.ReadInt64(stream), (longObj, stream) => SerializationUtils.WriteInt64(stream, longObj))
     {
     }
   }

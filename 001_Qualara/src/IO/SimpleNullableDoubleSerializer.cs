@@ -10,7 +10,7 @@ namespace Qualara.IO
   public class SimpleNullableDoubleSerializer : SimpleTemplateTypeSerializer<double?>
   {
     public SimpleNullableDoubleSerializer()
-      : base((Func<Stream, double?>) (stream => new double?(SerializationUtils.ReadDouble(stream))), (Action<double?, Stream>) ((doubleObj, stream) => SerializationUtils.WriteDouble(stream, (object) doubleObj)))
+      : base(stream => new double?(SerializationUtils.ReadDouble(stream)), (doubleObj, stream) => SerializationUtils.WriteDouble(stream, doubleObj))
     {
     }
   }

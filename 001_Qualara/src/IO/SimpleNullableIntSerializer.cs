@@ -9,7 +9,7 @@ namespace Qualara.IO
   public class SimpleNullableIntSerializer : SimpleTemplateTypeSerializer<int?>
   {
     public SimpleNullableIntSerializer()
-      : base((Func<Stream, int?>) (stream => new int?(SerializationUtils.ReadInt32(stream))), (Action<int?, Stream>) ((intObj, stream) => SerializationUtils.WriteInt32(stream, (object) intObj)))
+      : base(stream => new int?(SerializationUtils.ReadInt32(stream)), (intObj, stream) => SerializationUtils.WriteInt32(stream, intObj))
     {
     }
   }

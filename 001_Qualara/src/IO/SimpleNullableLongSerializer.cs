@@ -9,7 +9,7 @@ namespace Qualara.IO
   public class SimpleNullableLongSerializer : SimpleTemplateTypeSerializer<long?>
   {
     public SimpleNullableLongSerializer()
-      : base((Func<Stream, long?>) (stream => new long?(SerializationUtils.ReadInt64(stream))), (Action<long?, Stream>) ((longObj, stream) => SerializationUtils.WriteInt64(stream, (object) longObj)))
+      : base(stream => new long?(SerializationUtils.ReadInt64(stream)), (longObj, stream) => SerializationUtils.WriteInt64(stream, longObj))
     {
     }
   }

@@ -9,7 +9,7 @@ namespace Qualara.IO
   public class SimpleNullableShortSerializer : SimpleTemplateTypeSerializer<short?>
   {
     public SimpleNullableShortSerializer()
-      : base((Func<Stream, short?>) (stream => new short?(SerializationUtils.ReadInt16(stream))), (Action<short?, Stream>) ((shortObj, stream) => SerializationUtils.WriteInt16(stream, (object) shortObj)))
+      : base(stream => new short?(SerializationUtils.ReadInt16(stream)), (shortObj, stream) => SerializationUtils.WriteInt16(stream, shortObj))
     {
     }
   }

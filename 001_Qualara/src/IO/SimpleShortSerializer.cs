@@ -9,7 +9,7 @@ namespace Qualara.IO
   public class SimpleShortSerializer : SimpleTemplateTypeSerializer<short>
   {
     public SimpleShortSerializer()
-      : base((Func<Stream, short>) (stream => SerializationUtils.ReadInt16(stream)), (Action<short, Stream>) ((shortObj, stream) => SerializationUtils.WriteInt16(stream, (object) shortObj)))
+      : base(stream => SerializationUtils.ReadInt16(stream), (shortObj, stream) => SerializationUtils.WriteInt16(stream, shortObj))
     {
     }
   }

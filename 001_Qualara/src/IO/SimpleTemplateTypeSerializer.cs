@@ -11,11 +11,11 @@ namespace Qualara.IO
     /// nullable T can get a string.
     /// </summary>
     public SimpleTemplateTypeSerializer(Func<Stream, T> readStream, Action<T, Stream> writeStream)
-      : base(typeof (T), (Func<Stream, object>) (stream =>
+      : base(typeof (T), stream =>
       {
         T obj = readStream(stream);
-        return (object) obj != null ? (object) obj : (object) string.Empty;
-      }), (Action<object, Stream>) ((obj, stream) => writeStream((T) obj, stream)))
+        return obj != null ? obj : string.Empty;
+      }, (obj, stream) => writeStream((T) obj, stream))
     {
     }
   }
