@@ -53,11 +53,11 @@ namespace Qualara.IO
 				CurrentFileReadBytes = CurrentFilePosition,
 				CurrentFileTotalBytes = CurrentFileInfo?.FileLength,
 				ReadFilesCount = OpenedFilesCount,
-				TotalFilesCount = fileCount > 0 ? fileCount : (int?) null,
+				TotalFilesCount = fileCount > 0 ? fileCount : null,
 				ReadRawBytes = AggregatePosition,
 				TotalRawBytes = total,
 				ReadRawFilesCount = OpenedFilesCount,
-				TotalRawFilesCount = fileCount > 0 ? fileCount : (int?) null
+				TotalRawFilesCount = fileCount > 0 ? fileCount : null
 			};
 		}
 	}
@@ -111,7 +111,7 @@ namespace Qualara.IO
 
 		public override StreamFileInfo? CurrentFileInfo => index >= 0 && index < files.Length
 			? new StreamFileInfo {FileName = files[index].Name, FileLength = files[index].Length, ModificationTime = files[index].LastWriteTime, CreationTime = files[index].CreationTime}
-			: (StreamFileInfo?) null;
+			: null;
 
 		public override long CurrentFilePosition => stream?.Position ?? 0;
 		public override long AggregatePosition => previousFilesLength + CurrentFilePosition;

@@ -34,7 +34,7 @@ namespace Qualara.IO
 
     public override void Dispose()
     {
-      ((Stream) this.BackStream).Dispose();
+      this.BackStream.Dispose();
     }
 
     protected void SetBackStream(Stream stream)
@@ -54,11 +54,11 @@ namespace Qualara.IO
       }
     }
 
-    public override long CurrentFilePosition => !this.openedOnce ? 0L : ((Stream) this.BackStream).Position;
+    public override long CurrentFilePosition => !this.openedOnce ? 0L : this.BackStream.Position;
 
-    public override Stream CurrentFileStream => !this.openedOnce ? (Stream) null : (Stream) this.BackStream;
+    public override Stream CurrentFileStream => !this.openedOnce ? null : this.BackStream;
 
-    public override long AggregatePosition => ((Stream) this.BackStream).Position;
+    public override long AggregatePosition => this.BackStream.Position;
 
     protected override bool PrepareNextFile()
     {
@@ -73,6 +73,6 @@ namespace Qualara.IO
     /// A seekable stream reports its real length; otherwise the length given in the file info is
     /// used, which may be null.
     /// </summary>
-    protected override long? TotalFilesSizeInBytes => ((Stream) this.BackStream).CanSeek ? new long?(((Stream) this.BackStream).Length) : this.FileInfo.FileLength;
+    protected override long? TotalFilesSizeInBytes => this.BackStream.CanSeek ? new long?(this.BackStream.Length) : this.FileInfo.FileLength;
   }
 }

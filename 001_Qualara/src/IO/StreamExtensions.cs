@@ -14,7 +14,7 @@ namespace Qualara.IO
       if (length <= 0)
         length = buffer.Length - offset;
       else if (offset + length > buffer.Length)
-        throw new ArgumentException(string.Format("Asked to read {0} bytes at offset {1}, but the buffer can only hold {2} bytes", (object) length, (object) offset, (object) buffer.Length), nameof (length));
+        throw new ArgumentException(string.Format("Asked to read {0} bytes at offset {1}, but the buffer can only hold {2} bytes", length, offset, buffer.Length), nameof (length));
       int count;
       for (; length > 0; length -= count)
       {

@@ -20,7 +20,7 @@ namespace Qualara.IO
     /// Each string ends with a NUL, so strings that contain '\0' split apart when read back.
     /// </summary>
     private const char TERMINATOR_CHAR = '\0';
-    private static readonly string TERMINATOR_STR = '\0'.ToString((IFormatProvider) CultureInfo.InvariantCulture);
+    private static readonly string TERMINATOR_STR = '\0'.ToString(CultureInfo.InvariantCulture);
 
     public static int CompressToStream(Stream outputStream, IEnumerable<string> strings, Encoding encoding = null, bool compressStream = false)
     {
@@ -32,7 +32,7 @@ namespace Qualara.IO
         {
           // The compressing stream must be disposed before ToArray so its final block is flushed
           // into the memory stream.
-          using (Stream stream = QualaraUtil.CompressBinaryStream((Stream) memoryStream))
+          using (Stream stream = QualaraUtil.CompressBinaryStream(memoryStream))
             num = StringListCompressor.CompressToStream(stream, strings, encoding, false);
           memoryStream.Flush();
           byte[] array = memoryStream.ToArray();
@@ -69,7 +69,7 @@ namespace Qualara.IO
       {
         // A zero length prefix reads as null and is treated as an empty payload.
         byte[] data = SerializationUtils.ReadBytesWithLengthPrefix(inputStream) ?? new byte[0];
-        Stream stream = QualaraUtil.DecompressBinaryStream((Stream) new MemoryStream(data));
+        Stream stream = QualaraUtil.DecompressBinaryStream(new MemoryStream(data));
         return StringListCompressor.DecompressFromRawStream(stream, count, encoding);
       }
       return StringListCompressor.DecompressFromRawStream(inputStream, count, encoding);
@@ -131,7 +131,7 @@ namespace Qualara.IO
       int num = 0;
       using (MemoryStream memoryStream = new MemoryStream())
       {
-        using (BinaryWriter binaryWriter = new BinaryWriter((Stream) memoryStream, encoding, true))
+        using (BinaryWriter binaryWriter = new BinaryWriter(memoryStream, encoding, true))
         {
           // The count is written first and strings is enumerated a second time, so it must give
           // the same items on each pass.
@@ -163,17 +163,17 @@ namespace Qualara.IO
       encoding = encoding ?? StringListCompressor.DEFAULT_ENCODING;
       using (MemoryStream memoryStream = new MemoryStream(src))
       {
-        using (BinaryReader binaryReader1 = new BinaryReader((Stream) memoryStream, encoding, true))
+        using (BinaryReader binaryReader1 = new BinaryReader(memoryStream, encoding, true))
         {
           int num1 = binaryReader1.ReadInt32();
           if (num1 < 0)
-            throw new InvalidDataException(string.Format("Invalid string count {0}", (object) num1));
+            throw new InvalidDataException(string.Format("Invalid string count {0}", num1));
           // Capacity is capped by the payload size, so a corrupt count cannot force a huge
           // allocation before reading fails.
           List<string> stringList = new List<string>(Math.Min(num1, src.Length));
           for (int index = 0; index < num1; ++index)
             stringList.Add(binaryReader1.ReadString());
-          return (IEnumerable<string>) stringList;
+          return stringList;
         }
       }
     }

@@ -23,7 +23,7 @@ namespace Qualara.IO
 
     public override void Dispose()
     {
-      ((Stream) this.tarStream).Dispose();
+      this.tarStream.Dispose();
       this.streamWrapper?.Dispose();
     }
 
@@ -33,7 +33,7 @@ namespace Qualara.IO
     /// The wrapper is created once over the tar stream and reused for every entry, since the tar
     /// stream itself moves to each entry's data.
     /// </summary>
-    public override Stream CurrentFileStream => this.currentEntry == null ? (Stream) null : this.streamWrapper ?? (Stream) (this.streamWrapper = (Stream) new IndisposableWithReadStatisticsStreamWrapper((Stream) this.tarStream));
+    public override Stream CurrentFileStream => this.currentEntry == null ? null : this.streamWrapper ?? (this.streamWrapper = new IndisposableWithReadStatisticsStreamWrapper(this.tarStream));
 
     public override StreamFileInfo? CurrentFileInfo => this.currentEntryInfo;
 
@@ -69,6 +69,6 @@ namespace Qualara.IO
     /// Only the archive's total length is known, and only when it is seekable, so this includes
     /// header and padding bytes.
     /// </summary>
-    protected override long? TotalFilesSizeInBytes => ((Stream) this.tarStream).CanSeek ? new long?(((Stream) this.tarStream).Length) : new long?();
+    protected override long? TotalFilesSizeInBytes => this.tarStream.CanSeek ? new long?(this.tarStream.Length) : new long?();
   }
 }

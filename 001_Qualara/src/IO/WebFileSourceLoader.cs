@@ -49,7 +49,7 @@ namespace Qualara.IO
 			FileInfo = new StreamFileInfo
 			{
 				FileName = Uri.UnescapeDataString(response.ResponseUri.Segments.Last()),
-				FileLength = response.ContentLength >= 0 ? response.ContentLength : (long?) null
+				FileLength = response.ContentLength >= 0 ? response.ContentLength : null
 			};
 			SetBackStream(response.GetResponseStream());
 		}

@@ -242,7 +242,7 @@ namespace NorveRel {
             MemoryStream memBuf = new MemoryStream();
             if (seqStream != null) {
                 using (seqStream) {
-                    while (reader.ReadLine() != (ByteString)null) {
+                    while (reader.ReadLine() != null) {
                         if (reader.Line.Length > 0) {
                             if (reader.Line[0] == '>') {
                                 // The next header is pushed back so the caller can read the
@@ -299,7 +299,7 @@ namespace NorveRel {
             MemoryStream memBuf = new MemoryStream();
             if (seqStream != null) {
                 using (seqStream) {
-                    while (reader.ReadLine() != (ByteString)null) {
+                    while (reader.ReadLine() != null) {
                         if (reader.Line.Length > 0) {
                             if (reader.Line[0] == '>') {
                                 reader.UnReadLine();

@@ -196,7 +196,7 @@ namespace Qualara.IO.Block {
                 codec = new Codec(versionNumber) {
                     EncodeTileBytes = encodeTileBytes,
                     DecodeHeaderBytes = createTile,
-                    DecodePayloadBytes = decodePayloadBytes == null ? (DecodePayloadBytes)null : (dummy, emptyTile, bytes, offset) => decodePayloadBytes(emptyTile, bytes, offset),
+                    DecodePayloadBytes = decodePayloadBytes == null ? null : (dummy, emptyTile, bytes, offset) => decodePayloadBytes(emptyTile, bytes, offset),
                 };
                 Codecs[versionNumber] = codec;
             }

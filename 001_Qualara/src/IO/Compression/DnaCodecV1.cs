@@ -90,38 +90,38 @@ namespace Qualara.IO.Compression
                 EncodingTable[i] = MakeCode(15, DotBit);                     // base code = 15 and flag = 0b00000100
             }
 
-            EncodingTable[(int)'a'] = MakeCode(0, AcgtBit | LowercaseBit);  // base code = 0 and flag = 0b00010001
-            EncodingTable[(int)'c'] = MakeCode(1, AcgtBit | LowercaseBit);  // base code = 1 and flag = 0b00010001
-            EncodingTable[(int)'g'] = MakeCode(2, AcgtBit | LowercaseBit);  // base code = 2 and flag = 0b00010001
+            EncodingTable['a'] = MakeCode(0, AcgtBit | LowercaseBit);  // base code = 0 and flag = 0b00010001
+            EncodingTable['c'] = MakeCode(1, AcgtBit | LowercaseBit);  // base code = 1 and flag = 0b00010001
+            EncodingTable['g'] = MakeCode(2, AcgtBit | LowercaseBit);  // base code = 2 and flag = 0b00010001
             // 'u' shares the 't' code, so decoding always yields 't'.
-            EncodingTable[(int)'t'] = EncodingTable[(int)'u'] = MakeCode(3, AcgtBit | LowercaseBit);
-            EncodingTable[(int)'r'] = MakeCode(4, ExtendedBit | LowercaseBit);
-            EncodingTable[(int)'y'] = MakeCode(5, ExtendedBit | LowercaseBit);
-            EncodingTable[(int)'s'] = MakeCode(6, ExtendedBit | LowercaseBit);
-            EncodingTable[(int)'w'] = MakeCode(7, ExtendedBit | LowercaseBit);
-            EncodingTable[(int)'k'] = MakeCode(8, ExtendedBit | LowercaseBit);
-            EncodingTable[(int)'m'] = MakeCode(9, ExtendedBit | LowercaseBit);
-            EncodingTable[(int)'b'] = MakeCode(10, ExtendedBit | LowercaseBit);
-            EncodingTable[(int)'d'] = MakeCode(11, ExtendedBit | LowercaseBit);
-            EncodingTable[(int)'h'] = MakeCode(12, ExtendedBit | LowercaseBit);
-            EncodingTable[(int)'v'] = MakeCode(13, ExtendedBit | LowercaseBit);
-            EncodingTable[(int)'n'] = MakeCode(14, NBit | LowercaseBit);
+            EncodingTable['t'] = EncodingTable['u'] = MakeCode(3, AcgtBit | LowercaseBit);
+            EncodingTable['r'] = MakeCode(4, ExtendedBit | LowercaseBit);
+            EncodingTable['y'] = MakeCode(5, ExtendedBit | LowercaseBit);
+            EncodingTable['s'] = MakeCode(6, ExtendedBit | LowercaseBit);
+            EncodingTable['w'] = MakeCode(7, ExtendedBit | LowercaseBit);
+            EncodingTable['k'] = MakeCode(8, ExtendedBit | LowercaseBit);
+            EncodingTable['m'] = MakeCode(9, ExtendedBit | LowercaseBit);
+            EncodingTable['b'] = MakeCode(10, ExtendedBit | LowercaseBit);
+            EncodingTable['d'] = MakeCode(11, ExtendedBit | LowercaseBit);
+            EncodingTable['h'] = MakeCode(12, ExtendedBit | LowercaseBit);
+            EncodingTable['v'] = MakeCode(13, ExtendedBit | LowercaseBit);
+            EncodingTable['n'] = MakeCode(14, NBit | LowercaseBit);
 
-            EncodingTable[(int)'A'] = MakeCode(0, AcgtBit | UppercaseBit);
-            EncodingTable[(int)'C'] = MakeCode(1, AcgtBit | UppercaseBit);
-            EncodingTable[(int)'G'] = MakeCode(2, AcgtBit | UppercaseBit);
-            EncodingTable[(int)'T'] = EncodingTable[(int)'U'] = MakeCode(3, AcgtBit | UppercaseBit);
-            EncodingTable[(int)'R'] = MakeCode(4, ExtendedBit | UppercaseBit);
-            EncodingTable[(int)'Y'] = MakeCode(5, ExtendedBit | UppercaseBit);
-            EncodingTable[(int)'S'] = MakeCode(6, ExtendedBit | UppercaseBit);
-            EncodingTable[(int)'W'] = MakeCode(7, ExtendedBit | UppercaseBit);
-            EncodingTable[(int)'K'] = MakeCode(8, ExtendedBit | UppercaseBit);
-            EncodingTable[(int)'M'] = MakeCode(9, ExtendedBit | UppercaseBit);
-            EncodingTable[(int)'B'] = MakeCode(10, ExtendedBit | UppercaseBit);
-            EncodingTable[(int)'D'] = MakeCode(11, ExtendedBit | UppercaseBit);
-            EncodingTable[(int)'H'] = MakeCode(12, ExtendedBit | UppercaseBit);
-            EncodingTable[(int)'V'] = MakeCode(13, ExtendedBit | UppercaseBit);
-            EncodingTable[(int)'N'] = MakeCode(14, NBit | UppercaseBit);
+            EncodingTable['A'] = MakeCode(0, AcgtBit | UppercaseBit);
+            EncodingTable['C'] = MakeCode(1, AcgtBit | UppercaseBit);
+            EncodingTable['G'] = MakeCode(2, AcgtBit | UppercaseBit);
+            EncodingTable['T'] = EncodingTable['U'] = MakeCode(3, AcgtBit | UppercaseBit);
+            EncodingTable['R'] = MakeCode(4, ExtendedBit | UppercaseBit);
+            EncodingTable['Y'] = MakeCode(5, ExtendedBit | UppercaseBit);
+            EncodingTable['S'] = MakeCode(6, ExtendedBit | UppercaseBit);
+            EncodingTable['W'] = MakeCode(7, ExtendedBit | UppercaseBit);
+            EncodingTable['K'] = MakeCode(8, ExtendedBit | UppercaseBit);
+            EncodingTable['M'] = MakeCode(9, ExtendedBit | UppercaseBit);
+            EncodingTable['B'] = MakeCode(10, ExtendedBit | UppercaseBit);
+            EncodingTable['D'] = MakeCode(11, ExtendedBit | UppercaseBit);
+            EncodingTable['H'] = MakeCode(12, ExtendedBit | UppercaseBit);
+            EncodingTable['V'] = MakeCode(13, ExtendedBit | UppercaseBit);
+            EncodingTable['N'] = MakeCode(14, NBit | UppercaseBit);
 
             for (int i = 0; i < BlockTypeTable.Length; i++)
             {
