@@ -49,8 +49,8 @@ namespace Qualara.Config
 			try
 			{
 				using (QualaraDb db = string.IsNullOrEmpty(this.ProviderName)
-					? new QualaraDb(this.ConnectionString, false, "Oracle.ManagedDataAccess.Client", (SqlCommandCache)null, false)
-					: new QualaraDb(this.ConnectionString, false, this.ProviderName, (SqlCommandCache)null, false))
+					? new QualaraDb(this.ConnectionString, false, "Oracle.ManagedDataAccess.Client", null, false)
+					: new QualaraDb(this.ConnectionString, false, this.ProviderName, null, false))
 				{
 					return Poll(db, this.Name);
 				}

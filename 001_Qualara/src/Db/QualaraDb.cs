@@ -910,7 +910,7 @@ namespace Qualara.Db
                     newParameter.DbType = listElementType;
                     // NumId elements are unwrapped to a long[] so the provider receives raw
                     // numbers. Any other collection is passed through as is.
-                    newParameter.Value = isNumId ? collectionValue.Cast<NumId>().Select(x => x.Value).ToArray() : (ICollection)collectionValue;
+                    newParameter.Value = isNumId ? collectionValue.Cast<NumId>().Select(x => x.Value).ToArray() : collectionValue;
                     commandToBeReparsed.Parameters.Add(newParameter);
                     // :SOMESTEXT<list(DbType)> (the only match in text)
                     commandToBeReparsed.CommandText = regexCollectionType.Replace(tempCommandText, $"{bindVariablePrefix}{collectionName}");
@@ -1477,7 +1477,7 @@ namespace Qualara.Db
 
         public IQualaraResultSet SelectWithInClauseB<T>(string commandText, string inClauseParamName, IEnumerable<T> inClauseValues, params object[] otherInParameters)
         {
-            return SelectWithInClauseB((CommandOptions)null, commandText, inClauseParamName, inClauseValues, otherInParameters);
+            return SelectWithInClauseB(null, commandText, inClauseParamName, inClauseValues, otherInParameters);
         }
 
         private void SplitUpQueryWithInClause<T>(string commandText, string inClauseParamName

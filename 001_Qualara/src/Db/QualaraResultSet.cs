@@ -394,7 +394,7 @@ namespace Qualara.Db
       {
          try
          {
-            return Reader.IsDBNull(ordinal) ? null : (DateTime?) Reader.GetDateTime(ordinal);
+            return Reader.IsDBNull(ordinal) ? null : Reader.GetDateTime(ordinal);
          }
          catch (Exception)
          {
@@ -421,7 +421,7 @@ namespace Qualara.Db
 
       public decimal? GetDecimalNullable(int ordinal)
       {
-         return Reader.IsDBNull(ordinal) ? null : (decimal?) Reader.GetDecimal(ordinal);
+         return Reader.IsDBNull(ordinal) ? null : Reader.GetDecimal(ordinal);
       }
 
       public decimal? GetDecimalNullable(string name)
@@ -443,7 +443,7 @@ namespace Qualara.Db
 
       public double? GetDoubleNullable(int ordinal)
       {
-         return Reader.IsDBNull(ordinal) ? null : (double?) Reader.GetDouble(ordinal);
+         return Reader.IsDBNull(ordinal) ? null : Reader.GetDouble(ordinal);
       }
 
       public double? GetDoubleNullable(string name)
@@ -457,7 +457,7 @@ namespace Qualara.Db
       public double? GetPowerOf10ValueNullable(int i)
       {
          double? v = GetDoubleNullable(i);
-         return v == null ? (double?) null : QualaraDbHelper.ToPow10(v.Value);
+         return v == null ? null : QualaraDbHelper.ToPow10(v.Value);
       }
 
       public double? GetPowerOf10ValueNullable(string columnName)
@@ -479,7 +479,7 @@ namespace Qualara.Db
 
       public float? GetFloatNullable(int ordinal)
       {
-         return Reader.IsDBNull(ordinal) ? null : (float?) Reader.GetFloat(ordinal);
+         return Reader.IsDBNull(ordinal) ? null : Reader.GetFloat(ordinal);
       }
 
       public float? GetFloatNullable(string name)
@@ -501,7 +501,7 @@ namespace Qualara.Db
 
       public Guid? GetGuidNullable(int ordinal)
       {
-         return Reader.IsDBNull(ordinal) ? null : (Guid?) Reader.GetGuid(ordinal);
+         return Reader.IsDBNull(ordinal) ? null : Reader.GetGuid(ordinal);
       }
 
       public Guid? GetGuidNullable(string name)
@@ -523,7 +523,7 @@ namespace Qualara.Db
 
       public Int16? GetInt16Nullable(int ordinal)
       {
-         return Reader.IsDBNull(ordinal) ? null : (Int16?) Reader.GetInt16(ordinal);
+         return Reader.IsDBNull(ordinal) ? null : Reader.GetInt16(ordinal);
       }
 
       public Int16? GetInt16Nullable(string name)
@@ -545,7 +545,7 @@ namespace Qualara.Db
 
       public Int32? GetInt32Nullable(int ordinal)
       {
-         return Reader.IsDBNull(ordinal) ? null : (Int32?) Reader.GetInt32(ordinal);
+         return Reader.IsDBNull(ordinal) ? null : Reader.GetInt32(ordinal);
       }
 
       public Int32? GetInt32Nullable(string name)
@@ -567,7 +567,7 @@ namespace Qualara.Db
 
       public Int64? GetInt64Nullable(int ordinal)
       {
-         return Reader.IsDBNull(ordinal) ? null : (Int64?) Reader.GetInt64(ordinal);
+         return Reader.IsDBNull(ordinal) ? null : Reader.GetInt64(ordinal);
       }
 
       public Int64? GetInt64Nullable(string name)
@@ -673,7 +673,7 @@ namespace Qualara.Db
 
       public NumId? GetNumIdNullable(int ordinal)
       {
-         return Reader.IsDBNull(ordinal) ? null : (NumId?) new NumId(Reader.GetInt64(ordinal));
+         return Reader.IsDBNull(ordinal) ? null : new NumId(Reader.GetInt64(ordinal));
       }
 
       public NumId? GetNumIdNullable(string name)
