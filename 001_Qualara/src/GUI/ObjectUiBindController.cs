@@ -289,7 +289,7 @@ namespace Qualara.GUI
             if (type == typeof(CheckState))
                 return state;
             if (state == CheckState.Indeterminate)
-                return type == typeof(bool) ? (object) false : null;
+                return type == typeof(bool) ? false : null;
             return state == CheckState.Checked;
         }
 

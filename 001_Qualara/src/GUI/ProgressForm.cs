@@ -26,7 +26,7 @@ namespace Qualara.GUI
             progressBar1.Maximum = nMax;
             // The background becomes the caption colour with each RGB channel halved and alpha
             // kept, so 153,180,209 becomes 76,90,104.
-            BackColor = Color.FromArgb((int) SystemColors.ActiveCaption.A, SystemColors.ActiveCaption.R / 2,
+            BackColor = Color.FromArgb(SystemColors.ActiveCaption.A, SystemColors.ActiveCaption.R / 2,
                 SystemColors.ActiveCaption.G / 2, SystemColors.ActiveCaption.B / 2);
         }
 

@@ -63,7 +63,7 @@ namespace Qualara.GUI.FileSource
         public FileSourceForm()
         {
             InitializeComponent();
-            this.downloadExecutor = new Qualara.Threading.SingleTaskExecutor<DownloadArgs, string>(download_Work, download_Complete, download_Error, download_Busy, this, (Qualara.DataStore.IDataStore)null)
+            this.downloadExecutor = new Qualara.Threading.SingleTaskExecutor<DownloadArgs, string>(download_Work, download_Complete, download_Error, download_Busy, this, null)
             {
                  AlwaysExecute = true
             };
@@ -72,7 +72,7 @@ namespace Qualara.GUI.FileSource
 
         private string download_Work(DownloadArgs a)
         {
-            using (var source = FileSourceFactory.GetFileSource(a.RemoteUrl, (ICredentials)null))
+            using (var source = FileSourceFactory.GetFileSource(a.RemoteUrl, null))
             {
                 // Only the first file at the location is downloaded.
                 if (!source.NextFile())

@@ -308,8 +308,8 @@ namespace Qualara.GUI.HugeTextBox
                 var next = i < text.Length ? GetStyle(start + i, ranges) : null;
                 if (next != null && SameStyle(next, style)) continue;
                 string escaped = text.Substring(runStart, i - runStart).Replace("\\", "\\\\").Replace("{", "\\{").Replace("}", "\\}");
-                builder.Append(escaped, style.TextColor.ToArgb() == ForeColor.ToArgb() ? (Color?)null : style.TextColor,
-                    style.BgColor.ToArgb() == BackColor.ToArgb() ? (Color?)null : style.BgColor, style.FontStyle);
+                builder.Append(escaped, style.TextColor.ToArgb() == ForeColor.ToArgb() ? null : style.TextColor,
+                    style.BgColor.ToArgb() == BackColor.ToArgb() ? null : style.BgColor, style.FontStyle);
                 runStart = i;
                 style = next;
             }

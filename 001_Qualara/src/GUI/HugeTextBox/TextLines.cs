@@ -143,8 +143,8 @@ namespace Qualara.GUI.HugeTextBox
                 {
                     // This is the general case: rebuild three pages of characters on each side of
                     // the estimated position, then look for the line that contains it.
-                    ReCalculateVirtualLinesInfos((int)positionPercent - VisibleLinesCount * CALCULATING_PAGES_FORWARD * CharactersInRow,
-                        (int)positionPercent + VisibleLinesCount * CALCULATING_PAGES_FORWARD * CharactersInRow);
+                    ReCalculateVirtualLinesInfos(positionPercent - VisibleLinesCount * CALCULATING_PAGES_FORWARD * CharactersInRow,
+                        positionPercent + VisibleLinesCount * CALCULATING_PAGES_FORWARD * CharactersInRow);
                     topLineInVirtual = -1;
                     for (int i = 0; i < _virtualLinesInfo.Count; i++)
                     {

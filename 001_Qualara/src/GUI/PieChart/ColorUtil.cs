@@ -12,9 +12,9 @@ namespace Qualara.GUI.PieChart
             if (correctionFactor == 0)
                 return color;
 
-            float red = (float)color.R;
-            float green = (float)color.G;
-            float blue = (float)color.B;
+            float red = color.R;
+            float green = color.G;
+            float blue = color.B;
 
             if (correctionFactor < 0)
             {

@@ -162,7 +162,7 @@ namespace Qualara.GUI.QuickSearchGrid
                 if (key == null)
                     return null;
                 Color color;
-                return (colors.TryGetValue(key, out color)) ? (Color?)color : null;
+                return (colors.TryGetValue(key, out color)) ? color : null;
             }
 
             set

@@ -73,7 +73,7 @@ namespace Qualara.GUI.QuickSearchGrid {
 		public void RestoreControlState(object inState) {
 			// Kept even when no item is set yet, so that assigning Item later applies it.
 			this.state = inState;
-			(this.item as ISavedStateProvider)?.RestoreControlState(this.state);
+			this.item?.RestoreControlState(this.state);
 		}
 
 		protected override void Dispose(bool disposing) {

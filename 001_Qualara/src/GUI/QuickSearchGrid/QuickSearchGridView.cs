@@ -813,7 +813,7 @@ namespace Qualara.GUI.QuickSearchGrid
             }
 
             Color color = row.DefaultCellStyle.BackColor;
-            return color == Color.Empty ? (Color?)null : color;
+            return color == Color.Empty ? null : color;
         }
 
         private void dataGridSearch_ColumnWidthChanged(object sender, DataGridViewColumnEventArgs e)
@@ -1629,7 +1629,7 @@ namespace Qualara.GUI.QuickSearchGrid
             {
                 case SortOrder.Ascending: return ListSortDirection.Ascending;
                 case SortOrder.Descending : return ListSortDirection.Descending;
-                default: return (ListSortDirection?) null;
+                default: return null;
             }
         }
 
