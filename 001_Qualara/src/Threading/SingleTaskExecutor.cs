@@ -84,14 +84,14 @@ namespace Qualara.Threading {
         /// Constructor - initializes the task with the handlers that provide task's functionality.
         /// </summary>
         public SingleTaskExecutor([NotNull] Func<TA, TR> backgroundOperation, [CanBeNull] Action<TA, TR> completionHandler, Action<bool> busyStateHandler, [CanBeNull] IComponent parentControl = null, IDataStore dataStore = null)
-            : this(backgroundOperation, completionHandler, (Action<TA, Exception>) null, busyStateHandler, parentControl, dataStore) {
+            : this(backgroundOperation, completionHandler, null, busyStateHandler, parentControl, dataStore) {
         }
 
         /// <summary>
         /// Constructor - initializes the task with the handlers that provide task's functionality.
         /// </summary>
         public SingleTaskExecutor([NotNull] Func<TA, TR> backgroundOperation, [CanBeNull] Action<TA, TR> completionHandler, Control spinner, [CanBeNull] IComponent parentControl = null, IDataStore dataStore = null)
-            : this(backgroundOperation, completionHandler, (Action<TA, Exception>) null, v => spinner.Visible = v, parentControl, dataStore) {
+            : this(backgroundOperation, completionHandler, null, v => spinner.Visible = v, parentControl, dataStore) {
         }
 
         /// <summary>
@@ -99,14 +99,14 @@ namespace Qualara.Threading {
         /// Automatically shows/hides the spinner while the task is running.
         /// </summary>
         public SingleTaskExecutor([NotNull] Func<TA, TR> backgroundOperation, [CanBeNull] Action<TA, TR> completionHandler, TransparentSpinnerOverlay spinner, [CanBeNull] IComponent parentControl = null, IDataStore dataStore = null)
-            : this(backgroundOperation, completionHandler, (Action<TA, Exception>) null, v => spinner.Visible = v, parentControl, dataStore) {
+            : this(backgroundOperation, completionHandler, null, v => spinner.Visible = v, parentControl, dataStore) {
         }
 
         /// <summary>
         /// Constructor - initializes the task with minimal information
         /// </summary>
         public SingleTaskExecutor([NotNull] Func<TA, TR> backgroundOperation, [CanBeNull] Action<TA, TR> completionHandler, [CanBeNull] IComponent parentControl = null, IDataStore dataStore = null)
-            : this(backgroundOperation, completionHandler, (Action<TA, Exception>) null, null, parentControl, dataStore) {
+            : this(backgroundOperation, completionHandler, null, null, parentControl, dataStore) {
         }
 
         /// <summary>

@@ -98,13 +98,13 @@ namespace Qualara.Threading
 
                 var t = new StoredTaskItem(key)
                 {
-                    PreRunHandler = task.PreRunHandler == null ? (Func<object, bool>)null : a => task.PreRunHandler((TArg)a),
+                    PreRunHandler = task.PreRunHandler == null ? null : a => task.PreRunHandler((TArg)a),
                     WorkHandler = o => task.WorkHandler((TArg)o),
                     Argument = task.Argument,
-                    ArgumentHandler = task.ArgumentHandler == null ? (Func<object>)null : () => task.ArgumentHandler(),
-                    CompletionHandler = task.CompletionHandler == null ? (Action<object, object>)null : (a, r) => task.CompletionHandler((TArg)a, (TResult)r),
-                    ErrorHandler = task.ErrorHandler == null ? (Action<object, Exception>)null : (arg, ex) => task.ErrorHandler((TArg)arg, ex),
-                    TrySetCachedResult = task.CanCacheReuslt ? (ds, k, v) => { if (ds != null) ds.Set<TArg, TResult>((TArg)k, (TResult)v); } : (Action<IDataStore, object, object>)null,
+                    ArgumentHandler = task.ArgumentHandler == null ? null : () => task.ArgumentHandler(),
+                    CompletionHandler = task.CompletionHandler == null ? null : (a, r) => task.CompletionHandler((TArg)a, (TResult)r),
+                    ErrorHandler = task.ErrorHandler == null ? null : (arg, ex) => task.ErrorHandler((TArg)arg, ex),
+                    TrySetCachedResult = task.CanCacheReuslt ? (ds, k, v) => { if (ds != null) ds.Set<TArg, TResult>((TArg)k, (TResult)v); } : null,
                     TryGetCachedResult = task.CanCacheReuslt ? ds => 
                     {
                         TResult r;
@@ -112,8 +112,8 @@ namespace Qualara.Threading
                         // ArgumentHandler, so a dynamic argument may get a stored result computed
                         // for a different input.
                         return ds != null && ds.TryGetValue(task.Argument, out r) ? new TaskMapEx.CachedResult(true, r) : new TaskMapEx.CachedResult(false, null);
-                    } : (Func<IDataStore, CachedResult>)null,
-                    ClearCachedResult = task.CanCacheReuslt ? (ds, a) => { if (ds != null) ds.Remove<TArg, TResult>((TArg)a); } : (Action<IDataStore, object>)null,
+                    } : null,
+                    ClearCachedResult = task.CanCacheReuslt ? (ds, a) => { if (ds != null) ds.Remove<TArg, TResult>((TArg)a); } : null,
                     AlwaysRunCompletionHandler = task.AlwaysRunCompletionHandler,
                     PerformanceOperation = task.PerformanceOperation,
                     PerformanceUserText = task.PerformanceUserText ?? (task.Argument == null ? null : task.Argument.ToString()),

@@ -89,13 +89,13 @@ namespace Qualara.Threading
             // Wrappers stay null when the handler is null, so the queue sees the absence of a
             // handler. The casts throw InvalidCastException for an argument of another type, and
             // NullReferenceException when unboxing null to a value-type TArg.
-            _progressHandler = progressHandler == null ? (Action<object, ProgressInfo>)null : (o, p) => ProgressHandler((TArg)o, p);
+            _progressHandler = progressHandler == null ? null : (o, p) => ProgressHandler((TArg)o, p);
             CompleteHandler = completeHandler;
-            _completeHandler = completeHandler == null ? (Action<object, object>)null : (o, r) => CompleteHandler((TArg)o, (TResult)r);
+            _completeHandler = completeHandler == null ? null : (o, r) => CompleteHandler((TArg)o, (TResult)r);
             ErrorHandler = errorHandler;
-            _errorHandler = errorHandler == null ? (Action<object, Exception>)null : (o, e) => ErrorHandler((TArg)o, e);
+            _errorHandler = errorHandler == null ? null : (o, e) => ErrorHandler((TArg)o, e);
             CancelHandler = cancelHandler;
-            _cancelHandler = cancelHandler == null ? (Action<object>)null : o => CancelHandler((TArg)o);
+            _cancelHandler = cancelHandler == null ? null : o => CancelHandler((TArg)o);
             SyncContext = syncContext;
         }
 
