@@ -52,7 +52,7 @@ namespace Qualara.Blast
       {
         level.PlaceInterval(new IntervalD(hsp.CdnaSpan), true);
       }
-      return level.SavedClusters.Sum(clust => clust.Length) / (double)cdnaLength;
+      return level.SavedClusters.Sum(clust => clust.Length) / cdnaLength;
     }
 
     public int CompareTo(HspChain<T> other)

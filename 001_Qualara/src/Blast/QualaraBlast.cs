@@ -222,7 +222,7 @@ namespace Qualara.Blast {
       // An empty alignment would divide by zero, so the assertion guards the ratio below. Note
       // that it runs after the loop.
       Trace.Assert(Alignment.Length > 0);
-      return ((double)identical / (double)Alignment.Length);
+      return ((double)identical / Alignment.Length);
     }
 
     /// <summary>

@@ -32,7 +32,7 @@ namespace Qualara.BrowserExtensibleData
 
             // Map names are compared ordinally, so names differing only in case make the regions
             // unequal.
-            return base.Equals((IInterval<int>)other) && MapName.Equals(other.MapName);
+            return base.Equals(other) && MapName.Equals(other.MapName);
         }
         public override bool Equals(object other)
         {

@@ -364,8 +364,8 @@ namespace Qualara.BrowserExtensibleData
                 lines += line.Length;
                 if (lineCount % 1000000 == 0)
                 {
-                    Console.Write(string.Format("\r{0,16} lines,   {1,5:N2}  lines/sec     {2,5:N2}  Mb/sec     ", lineCount, (lineCount / (( (float)sw.ElapsedMilliseconds / (float)1000.0)))
-                        , (((float)lines/(float)1000)/(float)sw.ElapsedMilliseconds) ));
+                    Console.Write(string.Format("\r{0,16} lines,   {1,5:N2}  lines/sec     {2,5:N2}  Mb/sec     ", lineCount, (lineCount / (( sw.ElapsedMilliseconds / (float)1000.0)))
+                        , (((float)lines/1000)/sw.ElapsedMilliseconds) ));
                 }
                 line = sr.ReadLine();
                 if (!string.IsNullOrWhiteSpace(line))

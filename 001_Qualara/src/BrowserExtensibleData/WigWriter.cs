@@ -161,7 +161,7 @@ namespace Qualara.BrowserExtensibleData
                             var count = sortedItems.Count;
                             var fixedStepWigItems = new List<FixedStepWigItem>();
                             WigItem next = count == 1 ? sortedItems[0] : null;
-                            var step = count == 1 ? (int)sortedItems[0].Length : 0;
+                            var step = count == 1 ? sortedItems[0].Length : 0;
                             // The step is the gap between an item's start and the next item's
                             // start. For example, starts 100, 150 and 200 give steps 50, 50 and
                             // then 50 for the last item.

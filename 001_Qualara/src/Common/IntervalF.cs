@@ -412,7 +412,7 @@ namespace Qualara.Common
             if (!i.IsValid)
                 throw new QualaraException("The passed interval is not valid");
             // The bounds are narrowed to float, which can round large or fine-grained coordinates.
-            return Touches((float) i.Left, (float) i.Right);
+            return Touches(i.Left, i.Right);
         }
 
         public virtual bool Touches(float left, float right)

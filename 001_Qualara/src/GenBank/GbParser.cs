@@ -231,7 +231,7 @@ namespace Qualara.GenBank
                         parts = value.Split(VERSION_SEP, StringSplitOptions.RemoveEmptyEntries);
                         // For example, "NC_000001.11 GI:12345" splits into NC_000001, 11, GI,
                         // 12345. When there is no GI part, Gi becomes null.
-                        head.Gi = parts.Length < 4 ? null : (int?)int.Parse(parts[3]);
+                        head.Gi = parts.Length < 4 ? null : int.Parse(parts[3]);
 						head.Version = int.Parse(parts[1]);
 						break;
 					case "ACCESSION":
@@ -517,7 +517,7 @@ namespace Qualara.GenBank
 			{
 			    var gene = new Gene(ParseExons(f.FeatureLine, out isConsistent));
 				// Each new Gene takes the next value of the parser's own geneNo counter.
-				gene.GeneCoords.GeneNo = new NumId((long)++geneNo);
+				gene.GeneCoords.GeneNo = new NumId(++geneNo);
 				gene.GeneCoords.Method = f.Name;
 				gene.Qualifiers = f.Qualifiers;
 				return gene;

@@ -169,7 +169,7 @@ namespace Qualara.Statistics
             // Numerator of the density, Sqrt((d1 x)^d1 d2^d2 / (d1 x + d2)^(d1 + d2)); the density
             // is this divided by x B(d1/2, d2/2). For d1 = d2 = 2 it reduces to 1 / (x + 1)^2, so
             // x = 1 gives 0.25.
-            double a = Exp( 0.5 * (_d1 * Log( _d1 * value ) + _d2 * Log( (double)_d2 ) - ((double)_d1 + _d2) * Log( _d1 * value + _d2 )) );
+            double a = Exp( 0.5 * (_d1 * Log( _d1 * value ) + _d2 * Log( _d2 ) - ((double)_d1 + _d2) * Log( _d1 * value + _d2 )) );
             double b = value * Beta( _d1 / 2.0, _d2 / 2.0 );
 
             // The negated comparison also catches NaN, so NaN, zero and negative inputs give 0 and

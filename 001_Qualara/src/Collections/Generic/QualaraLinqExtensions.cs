@@ -630,7 +630,7 @@ namespace Qualara.Collections.Generic {
 
             var lset = items as LinkedSet<T>;
             if (lset != null)
-                return RemoveWhere((IList<T>)lset, predicate);
+                return RemoveWhere(lset, predicate);
 
             var list = items as IList<T>;
             if (list != null)

@@ -96,7 +96,7 @@ namespace Qualara.Common.Excel
 
 		public override IQualaraExcelConnection StreamData(Stream file, [CanBeNull] String sheetName, Boolean firstRowHeaders)
 		{
-			return StreamData(file, (CsvFormatDescriptor?) null, firstRowHeaders);
+			return StreamData(file, null, firstRowHeaders);
 		}
 
 		public IQualaraExcelConnection StreamData(Stream file, CsvFormatDescriptor? format = null, Boolean firstRowHeaders = true)
@@ -186,7 +186,7 @@ namespace Qualara.Common.Excel
 				}
 			}
 			// Returns null when no delimiter produced any field.
-			return bestCount > 0 ? best : (CsvFormatDescriptor?) null;
+			return bestCount > 0 ? best : null;
 		}
 
 		/// <summary>
