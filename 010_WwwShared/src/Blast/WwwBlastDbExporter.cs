@@ -280,7 +280,7 @@ namespace WwwShared.Blast {
         if (logger != null) logger.WriteLine("Command: " + process.StartInfo.FileName + " " + process.StartInfo.Arguments);
 
         if (!process.Start()) {
-          if (logger != null) ((Qualara.IO.IErrorLogger)logger).LogError("Cannot start " + process.StartInfo.FileName);
+          if (logger != null) logger.LogError("Cannot start " + process.StartInfo.FileName);
         }
 
         string errorOutput = process.StandardError.ReadToEnd();
@@ -289,10 +289,10 @@ namespace WwwShared.Blast {
 
         if (exitCode != 0) {
           errorStr = string.Format("blastdbcmd executing error, exitCode:{0}\n error output: {1}", exitCode, errorOutput);
-          if (logger != null) ((Qualara.IO.IErrorLogger)logger).LogError(errorStr);
+          if (logger != null) logger.LogError(errorStr);
 
           string stepStr = "error output: " + process.StandardError.ReadToEnd();
-          if (logger != null) ((Qualara.IO.IErrorLogger)logger).LogError(stepStr);
+          if (logger != null) logger.LogError(stepStr);
           errorStr += stepStr;
 
           stepStr = "Tried to run: " + process.StartInfo.FileName + " " + process.StartInfo.Arguments;
@@ -329,7 +329,7 @@ namespace WwwShared.Blast {
         if (logger != null) logger.WriteLine("Command: " + process.StartInfo.FileName + " " + process.StartInfo.Arguments);
 
         if (!process.Start()) {
-          if (logger != null) ((Qualara.IO.IErrorLogger)logger).LogError("Cannot start " + process.StartInfo.FileName);
+          if (logger != null) logger.LogError("Cannot start " + process.StartInfo.FileName);
         }
 
         string errorOutput = process.StandardError.ReadToEnd();
@@ -338,10 +338,10 @@ namespace WwwShared.Blast {
 
         if (exitCode != 0) {
           errorStr = string.Format("makeblastdb executing error, exitCode:{0}\n error output: {1}", exitCode, errorOutput);
-          if (logger != null) ((Qualara.IO.IErrorLogger)logger).LogError(errorStr);
+          if (logger != null) logger.LogError(errorStr);
 
           string stepStr = "error output: " + process.StandardError.ReadToEnd();
-          if (logger != null) ((Qualara.IO.IErrorLogger)logger).LogError(stepStr);
+          if (logger != null) logger.LogError(stepStr);
           errorStr += stepStr;
 
           stepStr = "Tried to run: " + process.StartInfo.FileName + " " + process.StartInfo.Arguments;
