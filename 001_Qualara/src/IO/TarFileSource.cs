@@ -69,6 +69,6 @@ namespace Qualara.IO
     /// Only the archive's total length is known, and only when it is seekable, so this includes
     /// header and padding bytes.
     /// </summary>
-    protected override long? TotalFilesSizeInBytes => this.tarStream.CanSeek ? new long?(this.tarStream.Length) : new long?();
+    protected override long? TotalFilesSizeInBytes => this.tarStream.CanSeek ? new long?(this.tarStream.Length) : null;
   }
 }
