@@ -206,10 +206,10 @@ namespace Qualara.IO
     /// </summary>
     public static byte ReadByte(this Stream s)
     {
-      int num = s.ReadByte();
-      if (num < 0)
+      int value = s.ReadByte();
+      if (value < 0)
         throw new EndOfStreamException();
-      return (byte) num;
+      return (byte) value;
     }
 
     public static NumId ReadNumId(this Stream s)

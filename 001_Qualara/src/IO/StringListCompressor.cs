@@ -25,7 +25,7 @@ namespace Qualara.IO
     public static int CompressToStream(Stream outputStream, IEnumerable<string> strings, Encoding encoding = null, bool compressStream = false)
     {
       encoding = encoding ?? StringListCompressor.DEFAULT_ENCODING;
-      int num = 0;
+      int count = 0;
       if (compressStream)
       {
         using (MemoryStream memoryStream = new MemoryStream())
@@ -33,12 +33,12 @@ namespace Qualara.IO
           // The compressing stream must be disposed before ToArray so its final block is flushed
           // into the memory stream.
           using (Stream stream = QualaraUtil.CompressBinaryStream(memoryStream))
-            num = StringListCompressor.CompressToStream(stream, strings, encoding, false);
+            count = StringListCompressor.CompressToStream(stream, strings, encoding, false);
           memoryStream.Flush();
-          byte[] array = memoryStream.ToArray();
+          byte[] compressedArray = memoryStream.ToArray();
           BinaryWriter binaryWriter = new BinaryWriter(outputStream);
-          binaryWriter.Write(array.Length);
-          binaryWriter.Write(array);
+          binaryWriter.Write(compressedArray.Length);
+          binaryWriter.Write(compressedArray);
           binaryWriter.Flush();
         }
       }
@@ -48,14 +48,14 @@ namespace Qualara.IO
         foreach (string str in strings)
         {
           // A null string is written as empty and reads back as "".
-          byte[] numArray = str == null ? new byte[0] : encoding.GetBytes(str);
-          outputStream.Write(numArray, 0, numArray.Length);
+          byte[] stringBytes = str == null ? new byte[0] : encoding.GetBytes(str);
+          outputStream.Write(stringBytes, 0, stringBytes.Length);
           outputStream.Write(bytes, 0, bytes.Length);
-          ++num;
+          ++count;
         }
       }
       outputStream.Flush();
-      return num;
+      return count;
     }
 
     /// <summary>
@@ -109,10 +109,10 @@ namespace Qualara.IO
       Decoder decoder = encoding.GetDecoder();
       byte[] bytes = new byte[1];
       char[] chars = new char[2];
-      int byteCount;
-      while ((byteCount = inputStream.ReadByte()) != -1)
+      int nextByte;
+      while ((nextByte = inputStream.ReadByte()) != -1)
       {
-        bytes[0] = (byte) byteCount;
+        bytes[0] = (byte) nextByte;
         int charCount = decoder.GetCharCount(bytes, 0, 1);
         if (charCount > chars.Length)
           chars = new char[charCount];
@@ -128,7 +128,7 @@ namespace Qualara.IO
     {
       encoding = encoding ?? StringListCompressor.DEFAULT_ENCODING;
       byte[] plainArray;
-      int num = 0;
+      int count = 0;
       using (MemoryStream memoryStream = new MemoryStream())
       {
         using (BinaryWriter binaryWriter = new BinaryWriter(memoryStream, encoding, true))
@@ -141,20 +141,20 @@ namespace Qualara.IO
             // BinaryWriter prefixes each string with its byte length, so any character, including
             // '\0', round-trips; a null string throws.
             binaryWriter.Write(str);
-            ++num;
+            ++count;
           }
         }
         memoryStream.Flush();
         plainArray = memoryStream.ToArray();
       }
-      byte[] numArray = LZ4Utils.CompressLZ4(plainArray);
+      byte[] compressedArray = LZ4Utils.CompressLZ4(plainArray);
       // Output is an Int32 length then the LZ4 bytes, which is the layout DecompressLZ4FromStream
       // reads.
-      BinaryWriter binaryWriter1 = new BinaryWriter(outputStream);
-      binaryWriter1.Write(numArray.Length);
-      binaryWriter1.Write(numArray);
-      binaryWriter1.Flush();
-      return num;
+      BinaryWriter outputWriter = new BinaryWriter(outputStream);
+      outputWriter.Write(compressedArray.Length);
+      outputWriter.Write(compressedArray);
+      outputWriter.Flush();
+      return count;
     }
 
     public static IEnumerable<string> DecompressLZ4FromStream(Stream inputStream, Encoding encoding = null)
@@ -163,16 +163,16 @@ namespace Qualara.IO
       encoding = encoding ?? StringListCompressor.DEFAULT_ENCODING;
       using (MemoryStream memoryStream = new MemoryStream(src))
       {
-        using (BinaryReader binaryReader1 = new BinaryReader(memoryStream, encoding, true))
+        using (BinaryReader binaryReader = new BinaryReader(memoryStream, encoding, true))
         {
-          int num1 = binaryReader1.ReadInt32();
-          if (num1 < 0)
-            throw new InvalidDataException(string.Format("Invalid string count {0}", num1));
+          int count = binaryReader.ReadInt32();
+          if (count < 0)
+            throw new InvalidDataException(string.Format("Invalid string count {0}", count));
           // Capacity is capped by the payload size, so a corrupt count cannot force a huge
           // allocation before reading fails.
-          List<string> stringList = new List<string>(Math.Min(num1, src.Length));
-          for (int index = 0; index < num1; ++index)
-            stringList.Add(binaryReader1.ReadString());
+          List<string> stringList = new List<string>(Math.Min(count, src.Length));
+          for (int index = 0; index < count; ++index)
+            stringList.Add(binaryReader.ReadString());
           return stringList;
         }
       }
