@@ -42,12 +42,12 @@ namespace Qualara.Threading {
             } catch (AggregateException ex) {
                 // Only the first inner failure is kept, unwrapped at most one nested level and
                 // wrapped in QualaraException; any further failures are dropped.
-                var ex2 = ex.InnerExceptions.FirstOrDefault();
-                if (ex2 == null)
+                var first = ex.InnerExceptions.FirstOrDefault();
+                if (first == null)
                     throw;
-                if (ex2 is AggregateException ex3)
-                    ex2 = ex3.InnerExceptions.FirstOrDefault() ?? ex2;
-                throw new QualaraException(ex2.Message, ex2);
+                if (first is AggregateException nested)
+                    first = nested.InnerExceptions.FirstOrDefault() ?? first;
+                throw new QualaraException(first.Message, first);
             }
             return true;
         }

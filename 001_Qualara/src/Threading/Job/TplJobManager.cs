@@ -86,40 +86,40 @@ namespace Qualara.Threading.Job
                 // closure.
                 Task task = new Task(o =>   // we refer to variables on-demand, so don't pass it
                 {
-                    var job1 = (JobItem) o;
+                    var jobItem = (JobItem) o;
 
                     lock (SyncRoot)
                     {
-                        job1.Job.StartTime = Clock.UtcNow;
-                        job1.Job.Status = JobStatus.Running;
+                        jobItem.Job.StartTime = Clock.UtcNow;
+                        jobItem.Job.Status = JobStatus.Running;
                     }
 
                     // Cancellation requested before start marks the job Cancelled, but the handler
                     // still runs and sets the status again afterwards.
-                    if (job1.Token.IsCancellationRequested)
+                    if (jobItem.Token.IsCancellationRequested)
                         lock (SyncRoot)
                         {
-                            EndJob(job1.Job, JobStatus.Cancelled);
+                            EndJob(jobItem.Job, JobStatus.Cancelled);
                         }
                     
                     try
                     {
                         // The handler gets the JobItem as its ICancellableTask, so it polls
                         // IsCancelled and reports through Progress.
-                        job1.Job.Handler(job1);
+                        jobItem.Job.Handler(jobItem);
 
-                        if (job1.Token.IsCancellationRequested)
+                        if (jobItem.Token.IsCancellationRequested)
                         {
                             lock (SyncRoot)
                             {
-                                EndJob(job1.Job, JobStatus.Cancelled);
+                                EndJob(jobItem.Job, JobStatus.Cancelled);
                             }
                         }
                         else
                         {
                             lock (SyncRoot)
                             {
-                                EndJob(job1.Job, JobStatus.Complete);
+                                EndJob(jobItem.Job, JobStatus.Complete);
                             }
                         }
                     }
@@ -127,8 +127,8 @@ namespace Qualara.Threading.Job
                     {
                         lock (SyncRoot)
                         {
-                            job1.Job.Error = ex;
-                            EndJob(job1.Job, JobStatus.Failed);
+                            jobItem.Job.Error = ex;
+                            EndJob(jobItem.Job, JobStatus.Failed);
                         }
                     }
                 }, item, item.TokenSource.Token, TaskCreationOptions.LongRunning | TaskCreationOptions.HideScheduler);
@@ -137,11 +137,11 @@ namespace Qualara.Threading.Job
                 // Cancel directly if not already running by task scheduler if cancellation is requested
                 task.ContinueWith((t, o) =>
                 {
-                    var item2 = (JobItem) o;
+                    var jobItem = (JobItem) o;
 
                     lock (SyncRoot)
                     {
-                        EndJob(item2.Job, JobStatus.Cancelled);
+                        EndJob(jobItem.Job, JobStatus.Cancelled);
                     }
                 }, item, CancellationToken.None,
                     TaskContinuationOptions.NotOnRanToCompletion
@@ -152,12 +152,12 @@ namespace Qualara.Threading.Job
                 // Fault if faulted
                 task.ContinueWith((t, o) =>
                     {
-                        var item2 = (JobItem) o;
+                        var jobItem = (JobItem) o;
 
                         lock (SyncRoot)
                         {
-                            item2.Job.Error = t.Exception;
-                            EndJob(item2.Job, JobStatus.Failed);
+                            jobItem.Job.Error = t.Exception;
+                            EndJob(jobItem.Job, JobStatus.Failed);
                         }
                     }, item, CancellationToken.None,
                     TaskContinuationOptions.NotOnRanToCompletion
