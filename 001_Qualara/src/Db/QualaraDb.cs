@@ -1738,10 +1738,10 @@ namespace Qualara.Db
             // appear exactly as a parameter name in inParameters.
             var inParamaterIndex =
                 Array.IndexOf(inParameters, checkColumnValueName) + 1;
-            if (TrySelectScalarB<T>(selectCommand, out var obj, checkColumnValueName,
+            if (TrySelectScalarB<T>(selectCommand, out var existing, checkColumnValueName,
                 inParameters[inParamaterIndex]))
             {
-                return obj;
+                return existing;
             }
 
             return InsertScalarB<T>(commandText, inParameters);

@@ -73,31 +73,31 @@ namespace Qualara.GenBank
             if (string.IsNullOrEmpty(record)) return;
             // GenomicScaffold241	MIPS	CDS_predicted	5612	5861	0.683599	-	2	ID=1.015.chr4.1.20.CDS_predicted.2;Parent=1.015.chr4.1
             const char delim = '\t';
-            string[] strArray = record.Split(delim);
-            if (strArray.Length < 9) return;
-            SeqName = strArray[0];
-            Source = strArray[1];
-            Feature = strArray[2];
+            string[] fields = record.Split(delim);
+            if (fields.Length < 9) return;
+            SeqName = fields[0];
+            Source = fields[1];
+            Feature = fields[2];
             // Start and End stay 1-based and inclusive, as written in the file. GetGeneCoords does
             // the 0-based conversion. A non-numeric field throws FormatException.
-            Start = System.Convert.ToInt32(strArray[3]);
-            End = System.Convert.ToInt32(strArray[4]);
+            Start = System.Convert.ToInt32(fields[3]);
+            End = System.Convert.ToInt32(fields[4]);
 
 
             // A "." score leaves Score at 0.
-            if (strArray[5].Trim() != ".")
-                Score = System.Convert.ToDouble(strArray[5], System.Globalization.CultureInfo.InvariantCulture);
-            string tmp = strArray[6].Trim();
+            if (fields[5].Trim() != ".")
+                Score = System.Convert.ToDouble(fields[5], System.Globalization.CultureInfo.InvariantCulture);
+            string tmp = fields[6].Trim();
             // Strand text other than "+", "-" or "." leaves Strand at its default value.
             if (tmp == "+") Strand = ORI.DIR;
             else if (tmp == "-") Strand = ORI.OPP;
             else if (tmp == ".") Strand = ORI.NO;
             // A "." frame leaves Frame at 0, which cannot be told apart from a real frame 0.
-            if (strArray[7].Trim() != ".")
-                Frame = System.Convert.ToInt32(strArray[7]);
+            if (fields[7].Trim() != ".")
+                Frame = System.Convert.ToInt32(fields[7]);
 
 
-            attributeMap = ParseAttributes(strArray[8]);
+            attributeMap = ParseAttributes(fields[8]);
 
         }
 

@@ -47,7 +47,7 @@ namespace NorveRel
 					Match match = RX_TSEQ_GI.Match(line);
 					if (match.Success)
 					{
-						int num = int.Parse(match.Groups[1].Value);
+						int gi = int.Parse(match.Groups[1].Value);
 
 						do
 						{
@@ -58,7 +58,7 @@ namespace NorveRel
 							match = RX_TSEQ_ORGNAME.Match(line);
 						}
 						while (!match.Success);
-						namesByGi.Add(num, match.Groups[1].Value);
+						namesByGi.Add(gi, match.Groups[1].Value);
 						progressReport.Mark();
 					}
 				}
@@ -185,10 +185,10 @@ namespace NorveRel
 				}
 				else
 				{
-					string text = RX_ORG_NAME.Match(name).Groups[0].Value.Trim() + "%";
+					string descPattern = RX_ORG_NAME.Match(name).Groups[0].Value.Trim() + "%";
 
 					using (QualaraResultSet qualaraResultSet = QualaraDbHelper.SelectB(db, @"select id from organism where lower(name) like :descPattern
-                        order by lower(name)", new object[] { "descPattern", text }))
+                        order by lower(name)", new object[] { "descPattern", descPattern }))
 					{
 						if (qualaraResultSet.NextRow())
 						{

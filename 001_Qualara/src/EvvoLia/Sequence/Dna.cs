@@ -125,15 +125,15 @@ namespace EvvoLia.Sequence
             if (seq == null) {
                 return null;
             }
-            var str = new char[seq.Length];
+            var chars = new char[seq.Length];
             int i = 0;
             int j = seq.Length - 1;
             while (i < seq.Length) {
-                str[i] = complementNucs[seq[j]];
+                chars[i] = complementNucs[seq[j]];
                 i++;
                 j--;
             }
-            return new string(str);
+            return new string(chars);
         }
 
         public void MakeSelfComplement() { SeqBuf = Complement(SeqBuf); }
