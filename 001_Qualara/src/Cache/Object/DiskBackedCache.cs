@@ -751,7 +751,7 @@ namespace Qualara.Cache.Object
       if (type != null && typeof (IStreamSerializable).IsAssignableFrom(type))
       {
         var serializable = (IStreamSerializable) Activator.CreateInstance(type);
-        using (var memoryStream = new System.IO.MemoryStream(bytes, 4 + 8 + 4 + 4 + 8, bytes.Length - CacheEntry.HEADER_METADATA_SIZE))
+        using (var memoryStream = new System.IO.MemoryStream(bytes, CacheEntry.HEADER_METADATA_SIZE, bytes.Length - CacheEntry.HEADER_METADATA_SIZE))
         {
           serializable.ReadBytes(memoryStream);
         }
@@ -762,7 +762,7 @@ namespace Qualara.Cache.Object
         var byteReader = SerializationUtils.GetByteReader(type);
         if (byteReader == null)
           throw new ArgumentException("Don't know how to deserialize a value of type " + type?.FullName);
-        using (var memoryStream = new System.IO.MemoryStream(bytes, 4 + 8 + 4 + 4 + 8, bytes.Length - CacheEntry.HEADER_METADATA_SIZE))
+        using (var memoryStream = new System.IO.MemoryStream(bytes, CacheEntry.HEADER_METADATA_SIZE, bytes.Length - CacheEntry.HEADER_METADATA_SIZE))
           return byteReader(memoryStream);
       }
     }

@@ -274,7 +274,7 @@ namespace Qualara.IO.Block
             // 12 bytes fits one StoredBlock record, so the buffer is shared with StoredBlock.Read.
             var buf = new byte[12];
             // Counts are read with a single Read call. A short read is treated as end of stream.
-            if (stream.Read(buf, 0, 4) < 4)
+            if (stream.Read(buf, 0, INT_BYTES) < INT_BYTES)
                 throw new EndOfStreamException("Could not read index block count");
 
             var count = BitConverter.ToInt32(buf, 0);
@@ -287,7 +287,7 @@ namespace Qualara.IO.Block
                 usedSizeBytes += sb.Length;
             }
 
-            if (stream.Read(buf, 0, 4) < 4)
+            if (stream.Read(buf, 0, INT_BYTES) < INT_BYTES)
                 throw new EndOfStreamException("Could not read index free block count");
             count = BitConverter.ToInt32(buf, 0);
 
