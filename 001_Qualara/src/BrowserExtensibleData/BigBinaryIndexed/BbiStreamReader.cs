@@ -343,8 +343,8 @@ namespace Qualara.BrowserExtensibleData.BigBinaryIndexed
 
 				this.input.Seek(offset, SeekOrigin.Begin);
 
-				var buffer = new byte[4];
-				input.Read(buffer, 0, 4);
+				var buffer = new byte[BbiStreamReader.BPlusTreeNodeFormatSize];
+				input.Read(buffer, 0, BbiStreamReader.BPlusTreeNodeFormatSize);
 
 				var stream = new MemoryStream(buffer);
 
@@ -504,8 +504,8 @@ namespace Qualara.BrowserExtensibleData.BigBinaryIndexed
 
 				this.input.Seek(offset, SeekOrigin.Begin);
 
-				var buffer = new byte[4];
-				input.Read(buffer, 0, 4);
+				var buffer = new byte[BbiStreamReader.RPlusTreeNodeFormatSize];
+				input.Read(buffer, 0, BbiStreamReader.RPlusTreeNodeFormatSize);
 
 				var stream = new MemoryStream(buffer);
 

@@ -798,13 +798,13 @@ namespace EvvoLia.Features
         /// </remarks>
         protected static PosLenLink[] SplitToColumns(ByteString line)
         {
-            PosLenLink[] columnsData = new PosLenLink[9];
+            PosLenLink[] columnsData = new PosLenLink[N_GFF_COLUMNS];
 
             int colCount = 0;
             bool found9th = false;
             int pos = 0;
 
-            while (colCount < 9)
+            while (colCount < N_GFF_COLUMNS)
             {
                 // Each separator ends one column. The ninth column is the rest of the line, taken
                 // when no further tab is found.
@@ -822,7 +822,7 @@ namespace EvvoLia.Features
 
             // Too few tabs throws this exception. Extra tabs also throw, because the loop stops at
             // nine columns before it reaches the end of the line, so found9th stays false.
-            if (colCount < 9 || !found9th)
+            if (colCount < N_GFF_COLUMNS || !found9th)
                 throw new FormatException(string.Format("The GFF line does not have {0} columns delimited by TAB", N_GFF_COLUMNS));
 
             return columnsData;
