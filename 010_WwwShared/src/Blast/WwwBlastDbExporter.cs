@@ -450,7 +450,7 @@ namespace WwwShared.Blast {
     /// with padding 10000, spans 0-100 and 5000-6000 merge into 0-6000, but 20000-21000 starts a
     /// new contig.
     /// </summary>
-    public static List<Interval> CalculateDnaContigs(IEnumerable<Interval> annotsSpan, int padding = 10000) {
+    public static List<Interval> CalculateDnaContigs(IEnumerable<Interval> annotsSpan, int padding = PADDING_FOR_CONTIGS) {
       List<Interval> res = new List<Interval>();
 
       var sortedSpans = annotsSpan
