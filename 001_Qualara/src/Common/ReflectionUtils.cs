@@ -212,8 +212,7 @@ namespace Qualara.Common
      Type type, Type attributeType, object attributeInstance, PropertyInfo property)
     {
 
-      var att = new TypeAttributeValue(type, attributeType, property.GetValue(attributeInstance));
-      return att;
+      return new TypeAttributeValue(type, attributeType, property.GetValue(attributeInstance));
     }
 
     /// <summary>

@@ -57,8 +57,7 @@ namespace Qualara.IO
                 // Silently return null (or default if Type is a value type, e.g. int, double)
                 if (value == null)
                 {
-                    T ret = default;
-                    return ret;
+                    return default;
                 }
 
                 // The first attempt is IConvertible. If that throws InvalidCastException, a
@@ -343,15 +342,13 @@ namespace Qualara.IO
                 var value = this[key];
                 if (value == null)
                 {
-                    int? ret = null;
-                    return ret;
+                    return null;
                 }
                 // Only string values are parsed, using the current culture. Any other stored type
                 // throws InvalidCastException, and that is not wrapped.
                 if (int.TryParse((string)value, out int i))
                 {
-                    int? ret = i;
-                    return ret;
+                    return i;
                 }
 
                 throw new QualaraException($"Cannot convert {value} to int");

@@ -30,8 +30,7 @@ namespace Qualara.Threading {
       }
 
       public QualaraTask CreateTask(DoWorkHandler workHandler, Object args = null) {
-         var task = new QualaraTask(this, workHandler, args, false);
-         return task;
+         return new QualaraTask(this, workHandler, args, false);
       }
 
       /// <summary>
