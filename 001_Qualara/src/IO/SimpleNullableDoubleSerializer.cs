@@ -10,7 +10,7 @@ namespace Qualara.IO
   public class SimpleNullableDoubleSerializer : SimpleTemplateTypeSerializer<double?>
   {
     public SimpleNullableDoubleSerializer()
-      : base(stream => new double?(SerializationUtils.ReadDouble(stream)), (doubleObj, stream) => SerializationUtils.WriteDouble(stream, doubleObj))
+      : base(stream => SerializationUtils.ReadDouble(stream), (doubleObj, stream) => SerializationUtils.WriteDouble(stream, doubleObj))
     {
     }
   }

@@ -9,7 +9,7 @@ namespace Qualara.IO
   public class SimpleNullableIntSerializer : SimpleTemplateTypeSerializer<int?>
   {
     public SimpleNullableIntSerializer()
-      : base(stream => new int?(SerializationUtils.ReadInt32(stream)), (intObj, stream) => SerializationUtils.WriteInt32(stream, intObj))
+      : base(stream => SerializationUtils.ReadInt32(stream), (intObj, stream) => SerializationUtils.WriteInt32(stream, intObj))
     {
     }
   }

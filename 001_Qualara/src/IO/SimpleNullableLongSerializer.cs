@@ -9,7 +9,7 @@ namespace Qualara.IO
   public class SimpleNullableLongSerializer : SimpleTemplateTypeSerializer<long?>
   {
     public SimpleNullableLongSerializer()
-      : base(stream => new long?(SerializationUtils.ReadInt64(stream)), (longObj, stream) => SerializationUtils.WriteInt64(stream, longObj))
+      : base(stream => SerializationUtils.ReadInt64(stream), (longObj, stream) => SerializationUtils.WriteInt64(stream, longObj))
     {
     }
   }

@@ -9,7 +9,7 @@ namespace Qualara.IO
   public class SimpleNullableShortSerializer : SimpleTemplateTypeSerializer<short?>
   {
     public SimpleNullableShortSerializer()
-      : base(stream => new short?(SerializationUtils.ReadInt16(stream)), (shortObj, stream) => SerializationUtils.WriteInt16(stream, shortObj))
+      : base(stream => SerializationUtils.ReadInt16(stream), (shortObj, stream) => SerializationUtils.WriteInt16(stream, shortObj))
     {
     }
   }

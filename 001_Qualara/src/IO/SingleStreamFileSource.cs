@@ -73,6 +73,6 @@ namespace Qualara.IO
     /// A seekable stream reports its real length; otherwise the length given in the file info is
     /// used, which may be null.
     /// </summary>
-    protected override long? TotalFilesSizeInBytes => this.BackStream.CanSeek ? new long?(this.BackStream.Length) : this.FileInfo.FileLength;
+    protected override long? TotalFilesSizeInBytes => this.BackStream.CanSeek ? this.BackStream.Length : this.FileInfo.FileLength;
   }
 }

@@ -59,8 +59,8 @@ namespace Qualara.IO
       this.currentEntryInfo = new StreamFileInfo?(new StreamFileInfo()
       {
         FileName = this.currentEntry.Name,
-        FileLength = new long?(this.currentEntry.Size),
-        ModificationTime = new DateTime?(this.currentEntry.ModTime)
+        FileLength = this.currentEntry.Size,
+        ModificationTime = this.currentEntry.ModTime
       });
       return true;
     }
@@ -69,6 +69,6 @@ namespace Qualara.IO
     /// Only the archive's total length is known, and only when it is seekable, so this includes
     /// header and padding bytes.
     /// </summary>
-    protected override long? TotalFilesSizeInBytes => this.tarStream.CanSeek ? new long?(this.tarStream.Length) : null;
+    protected override long? TotalFilesSizeInBytes => this.tarStream.CanSeek ? this.tarStream.Length : null;
   }
 }
