@@ -338,11 +338,11 @@ namespace Qualara.IO
       }
       else
       {
-        byte[] bytes1 = Encoding.UTF8.GetBytes(s);
+        byte[] utf8Bytes = Encoding.UTF8.GetBytes(s);
         // The prefix is the UTF-8 byte count, not the char count; "é" gives 2.
-        byte[] bytes2 = BitConverter.GetBytes(bytes1.Length);
-        stream.WriteBuffer(bytes2);
-        stream.WriteBuffer(bytes1);
+        byte[] lengthBytes = BitConverter.GetBytes(utf8Bytes.Length);
+        stream.WriteBuffer(lengthBytes);
+        stream.WriteBuffer(utf8Bytes);
       }
     }
 
