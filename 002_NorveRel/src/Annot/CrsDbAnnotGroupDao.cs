@@ -459,7 +459,7 @@ left outer join genbank_annot_qualifier gaq on (gaq.annot_id = ga.annot_id" +
                             conn.Db.CommitAndBegin();
                             // The command text cache is flushed after each batch commit.
                             conn.Db.CommandTextCache.FlushAll();
-                            if ((object)status != null) {
+                            if (status != null) {
                                 if (status.IsCancelled()) return;
                                 var currentTime = stopwatch.ElapsedMilliseconds;
                                 if (currentTime - lastLogTime > PROGRESS_UPDATE_DELAY_MILLIS) {
@@ -605,7 +605,7 @@ left outer join genbank_annot_qualifier gaq on (gaq.annot_id = ga.annot_id" +
                             });
                         }
 
-                        if ((object)status != null) {
+                        if (status != null) {
                             var currentTime = stopwatch.ElapsedMilliseconds;
                             if (currentTime - lastLogTime > PROGRESS_UPDATE_DELAY_MILLIS) {
                                 // Cancellation here is only checked after at least
@@ -637,7 +637,7 @@ left outer join genbank_annot_qualifier gaq on (gaq.annot_id = ga.annot_id" +
                                     if (!readOnly)
                                         StoreGroupsToDb(annotationGroups, ref result, ref lastLogTime, stopwatch, status);
                                     else
-                                        if ((object)status != null) {
+                                        if (status != null) {
                                             result.ReportProgress(status);
                                         }
                                     annotationGroups.Clear();
@@ -652,7 +652,7 @@ left outer join genbank_annot_qualifier gaq on (gaq.annot_id = ga.annot_id" +
                             }
 
                             
-                            if ((object)status != null) {
+                            if (status != null) {
                                 var currentTime = stopwatch.ElapsedMilliseconds;
                                 if (currentTime - lastLogTime > PROGRESS_UPDATE_DELAY_MILLIS) {
                                     if (status.IsCancelled()) break;
@@ -662,7 +662,7 @@ left outer join genbank_annot_qualifier gaq on (gaq.annot_id = ga.annot_id" +
                                 }
                             }
                         }
-                        if ((object)status != null && status.IsCancelled()) break;
+                        if (status != null && status.IsCancelled()) break;
                     }
 
                     // The group still open after both strands of a track is closed here, so a
@@ -671,14 +671,14 @@ left outer join genbank_annot_qualifier gaq on (gaq.annot_id = ga.annot_id" +
                         AddGroup(curGroup, annotationGroups, groupNames, lenient, ref result);
                         curGroup = new AnnotationGroup(geneNameQualifiers, groupNameQualifier, ErrorLogger);
                     }
-                    if ((object)status != null && status.IsCancelled()) break;
+                    if (status != null && status.IsCancelled()) break;
                 }
 
                 // Remaining groups are stored once per map set, but only when the run was not
                 // cancelled. A cancelled run therefore drops up to 499 pending groups instead of
                 // writing them.
                 if (annotationGroups.Count > 0)
-                    if (!(((object)status != null) && status.IsCancelled())) 
+                    if (!((status != null) && status.IsCancelled())) 
                         if (!readOnly)
                              StoreGroupsToDb(annotationGroups, ref result, ref lastLogTime, stopwatch, status);
                         else

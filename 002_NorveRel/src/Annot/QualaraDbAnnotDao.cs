@@ -839,11 +839,11 @@ where annot_id in (:ids<list(numid)>)
             // An invalid or missing CDS bound yields null. A mapped value of -1 is also turned
             // into null below.
             int? cdsStart = gene.GeneCoords.CdsSpan == null || !gene.GeneCoords.CdsSpan.IsStartValid
-                               ? (int?)null
+                               ? null
                                : gene.GeneCoords.MapGenomeCoordinateToTranscript(
                                   gene.GeneCoords.CdsSpan.Start, GeneCoords.TranscriptPositionRoundMode.ROUND_TO_PREV_EXON_END);
             int? cdsEnd = gene.GeneCoords.CdsSpan == null || !gene.GeneCoords.CdsSpan.IsEndValid
-                             ? (int?)null
+                             ? null
                              : gene.GeneCoords.MapGenomeCoordinateToTranscript(
                                 gene.GeneCoords.CdsSpan.End, GeneCoords.TranscriptPositionRoundMode.ROUND_TO_PREV_EXON_END);
             var seq = new SplicedSeq

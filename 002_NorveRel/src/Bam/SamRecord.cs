@@ -426,7 +426,7 @@ namespace NorveRel.Bam
             {
                 return 0f;
             }
-            return (float) count / (float) (count + mismatch);
+            return (float) count / (count + mismatch);
         }
         public Interval GetSequenceSpan()
         {

@@ -140,7 +140,7 @@ namespace NorveRel.Bed
                 {
                     // Min lines are negated back so one signed list can be split again by sign in
                     // Decompress.
-                    allLines.AddRange(MinLines.Select(r => new BedRectangle((int)r.NucMin, (int)r.NucMax, -r.Value)));
+                    allLines.AddRange(MinLines.Select(r => new BedRectangle(r.NucMin, r.NucMax, -r.Value)));
                 }
 
                 // The subtraction is safe from overflow because NucMin is a ushort.
@@ -368,7 +368,7 @@ namespace NorveRel.Bed
                 start = s + l;
                 // Casting through ushort wraps values of 65536 and above back into the tile's
                 // offset range.
-                result.Add(new BedRectangle((int)(ushort)s, (int)(ushort)start, value));
+                result.Add(new BedRectangle((ushort)s, (ushort)start, value));
             }
             return result;
         }

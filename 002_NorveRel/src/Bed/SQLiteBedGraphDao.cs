@@ -386,8 +386,8 @@ namespace NorveRel.Bed {
       // Both stored positions come back one lower than on disk, undoing the +1 applied in
       // InsertBlocks. A NULL minimum or maximum becomes NaN rather than 0.
       return new CompressedBedGraphTile(
-        (int)reader.GetInt32(0) - 1,
-        (int)reader.GetInt32(1) - 1,
+        reader.GetInt32(0) - 1,
+        reader.GetInt32(1) - 1,
         reader.IsDBNull(2) ? double.NaN : reader.GetDouble(2),
         reader.IsDBNull(3) ? double.NaN : reader.GetDouble(3),
         buffer);
@@ -662,8 +662,8 @@ namespace NorveRel.Bed {
       ExternalFileRecord record = base.PopulateExternalFileRecord(reader);
       // The queries in this class wrap column 4 in ifnull, so an unset map set arrives as id 0,
       // not NULL.
-      record.MapSetId = reader.IsDBNull(4) ? NumId.INVALID_ID : new NumId((long)reader.GetInt64(4));
-      record.MapSetName = reader.IsDBNull(5) ? null : (string)reader.GetString(5);
+      record.MapSetId = reader.IsDBNull(4) ? NumId.INVALID_ID : new NumId(reader.GetInt64(4));
+      record.MapSetName = reader.IsDBNull(5) ? null : reader.GetString(5);
       return record;
     }
 
