@@ -209,14 +209,14 @@ namespace NorveRel.Blast
         public string BottomAlignmentLine { get; set; }
         public string Frame { get; set; }
         // main coordinates on the genome
-        public int? SubjectStart1 => HspBase?.GenomeSpan == null ? (int?) null : HspBase.GenomeSpan.Start + 1;
-        public int? SubjectEnd1 => HspBase?.GenomeSpan == null ? (int?) null : HspBase.GenomeSpan.End + 1;
+        public int? SubjectStart1 => HspBase?.GenomeSpan == null ? null : HspBase.GenomeSpan.Start + 1;
+        public int? SubjectEnd1 => HspBase?.GenomeSpan == null ? null : HspBase.GenomeSpan.End + 1;
         // for alignment display
         public int? QueryStart1 => HspBase?.AlignedSequenceSpan == null
-                                ? (int?) null
+                                ? null
                                 : HspBase.AlignedSequenceSpan.Start + 1;
 
-        public int? QueryEnd1 => HspBase?.AlignedSequenceSpan == null ? (int?) null : HspBase.AlignedSequenceSpan.End + 1;
+        public int? QueryEnd1 => HspBase?.AlignedSequenceSpan == null ? null : HspBase.AlignedSequenceSpan.End + 1;
 
         // main result values
         public double PercentIdentity => HspBase?.PercentIdentity ?? 0.0;
@@ -226,7 +226,7 @@ namespace NorveRel.Blast
         /// Score rounded to nearest integer for display, e.g. 87.5 gives 88 under banker's
         /// rounding, 86.5 gives 86.
         /// </summary>
-        public int? ScoreInt => Hsp?.Score == null ? (int?) null : (int) System.Math.Round(Hsp.Score.Value);
+        public int? ScoreInt => Hsp?.Score == null ? null : (int) System.Math.Round(Hsp.Score.Value);
         public string QueryName => Parent?.Seq?.Name;
         public int? QueryLength => Parent?.Seq?.Length;
 

@@ -41,8 +41,8 @@ namespace NorveRel.Bookmarks
             // The copy gets its own image, so disposing one bookmark's image leaves the other's
             // intact.
             if(Image != null) clonedBkm.Image = (Image) Image.Clone();
-            // The state must implement ICloneable, or this cast throws InvalidCastException.
-            if(BookmarkState != null) clonedBkm.BookmarkState = (IBookmarkState) ((ICloneable) BookmarkState).Clone();
+            // The state's Clone must return an IBookmarkState, or this cast throws InvalidCastException.
+            if(BookmarkState != null) clonedBkm.BookmarkState = (IBookmarkState) BookmarkState.Clone();
             return clonedBkm;
         }
 

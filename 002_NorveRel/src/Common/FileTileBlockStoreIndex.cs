@@ -576,7 +576,7 @@ namespace NorveRel.Common
         {
             currentChunkHeader = new ChunkHeader(currentChunkHeader.CurrentChunkOffset,
                 currentChunkHeader.PrevChunkOffset, currentChunkHeader.NextChunkOffset,
-                CountStoredBlocks(currentIndexChunk), (int)currentIndexChunk.FreeBlocks.Count);
+                CountStoredBlocks(currentIndexChunk), currentIndexChunk.FreeBlocks.Count);
             indexStream.Seek(currentChunkHeader.CurrentChunkOffset, SeekOrigin.Begin);
             SaveIndexChunkHeader(indexStream, currentChunkHeader);
             currentIndexChunk.SaveBody(indexStream);

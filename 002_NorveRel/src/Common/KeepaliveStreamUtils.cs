@@ -96,7 +96,7 @@ namespace NorveRel.Common
                 {
                     var payload = getPayload();
                     // A null payload becomes a null action, so only the begin token is written.
-                    return payload == null ? null : (Action<Stream>)(s => s.Write(payload, 0, payload.Length));
+                    return payload == null ? null : s => s.Write(payload, 0, payload.Length);
                 },
                 keepAliveIntervalMillis);
         }

@@ -300,7 +300,7 @@ namespace NorveRel.Common
         Func<int, CompressedTileAppender<TDataItem>, byte[]> compressAppender =
           compressEncodedBytes != null
             ? (ts, app) => compressEncodedBytes(app.GetBytes())
-            : (Func<int, CompressedTileAppender<TDataItem>, byte[]>)((ts, app) => Compress(tileStart, CreateTile(tileStart, QualaraUtil.CastList<TDataItem>(app.GetItems()))));
+            : (ts, app) => Compress(tileStart, CreateTile(tileStart, QualaraUtil.CastList<TDataItem>(app.GetItems())));
         if (sampledStore == null)
           somethingSaved = CompressThenSave(nonEmptyAppenders, tileStart, compressAppender,
             app => app.Count);

@@ -359,7 +359,7 @@ namespace NorveRel.Common
             {
                 // The element count read above is not used here; the PosLenLink section carries
                 // its own lengths list.
-                return Array.ConvertAll(ReadArrayPosLenLink(inStream), (Converter<PosLenLink, T>) (i => (T) Convert.ChangeType(i, typeof(T))));
+                return Array.ConvertAll(ReadArrayPosLenLink(inStream), i => (T) Convert.ChangeType(i, typeof(T)));
             }
             if(type == typeof(ByteString))
             {
@@ -369,7 +369,7 @@ namespace NorveRel.Common
                     list[i] = Read<ByteString>(inStream);
                 }
 
-                return Array.ConvertAll(list, (Converter<ByteString, T>)(i => (T)Convert.ChangeType(i, typeof(T))));
+                return Array.ConvertAll(list, i => (T)Convert.ChangeType(i, typeof(T)));
             }
 
             throw new ArgumentException(ERROR_MESSAGE_TYPE_IS_NOT_VALID + typeof(T).Name);

@@ -95,7 +95,7 @@ namespace NorveRel.Common
                 // right away.
                 doublesCollection = (object) numbers as ICollection<double>
                                     ?? (forceBuffer
-                                        ? (ICollection<double>) ((IEnumerable<double>) (object) numbers).ToList()
+                                        ? ((IEnumerable<double>) (object) numbers).ToList()
                                         : new EnumerableCollection<double>((IEnumerable<double>) (object) numbers));
                 floatsCollection = new SelectingCollection<float, double>(doublesCollection, d => (float) d);
             }
@@ -192,8 +192,8 @@ namespace NorveRel.Common
                     // Casts straight from float when T is float, to avoid a float-to-double
                     // detour.
                     longs = typeParamType != typeof(double)
-                        ? (ICollection<long>) new SelectingCollection<long, float>(floatsCollection, f => (long) f)
-                        : (ICollection<long>) new SelectingCollection<long, double>(doublesCollection, d => (long) d);
+                        ? new SelectingCollection<long, float>(floatsCollection, f => (long) f)
+                        : new SelectingCollection<long, double>(doublesCollection, d => (long) d);
                 }
                 else if (!forceBuffer)
                 {

@@ -55,14 +55,14 @@ namespace NorveRel.Common
             var bd = new DeltaBitDistribution(true, true);
             foreach (var i in nums)
             {
-                ((FlatBitDistribution) bd).AddPoint(i);
+                bd.AddPoint(i);
             }
 
             // находим минимумальное кол-во бит, которые достаточны для записи чисел
-            var maxBits = (byte) ((FlatBitDistribution) bd).GetMaximumBits();
+            var maxBits = (byte) bd.GetMaximumBits();
 
             // находим минимумальное кол-вол бит, которые покроют 70% чисел
-            var optBits = (byte) ((FlatBitDistribution) bd).GetOptimumBits(0.7);
+            var optBits = (byte) bd.GetOptimumBits(0.7);
             // A flag bit costs one bit. When the short form would save one bit or less, every
             // value uses maxBits with no flag.
             if (optBits + 1 >= maxBits)
