@@ -168,16 +168,16 @@ namespace NorveRel.CommonModels
             }
 
             char band;
-            Band = char.TryParse(grp["band"].Value, out band) ? band : (char?)null;
+            Band = char.TryParse(grp["band"].Value, out band) ? band : null;
 
             byte section;
-            Section = byte.TryParse(grp["section"].Value, out section) ? section : (byte?)null;
+            Section = byte.TryParse(grp["section"].Value, out section) ? section : null;
 
             byte subBand;
-            SubBand = byte.TryParse(grp["subBand"].Value, out subBand) ? subBand : (byte?)null;
+            SubBand = byte.TryParse(grp["subBand"].Value, out subBand) ? subBand : null;
 
             byte subSubBand;
-            SubSubBand = byte.TryParse(grp["subSubBand"].Value, out subSubBand) ? subSubBand : (byte?)null;
+            SubSubBand = byte.TryParse(grp["subSubBand"].Value, out subSubBand) ? subSubBand : null;
         }
 
         /// <summary>

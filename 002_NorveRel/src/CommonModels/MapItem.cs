@@ -120,7 +120,7 @@ namespace NorveRel.CommonModels
                 return false;
             }
 
-            return Equals((IMapItem)(MapItem)obj);
+            return Equals((MapItem)obj);
         }
 
         public override int GetHashCode()

@@ -60,13 +60,13 @@ namespace NorveRel.CommonModels
         public int BpLeft
         {
             get { return (int)Start; }
-            set { Start = (double)value; }
+            set { Start = value; }
         }
 
         public int BpRight
         {
             get { return (int)End; }
-            set { End = (double)value; }
+            set { End = value; }
         }
 
         public int BpLength

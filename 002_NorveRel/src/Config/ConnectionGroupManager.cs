@@ -113,7 +113,7 @@ namespace NorveRel.Config
 		public ConnectionGroupStatus? SelectedGroup {
 			get {
 				var selected = this.selectedGroup;
-				return selected == null ? (ConnectionGroupStatus?) null : CreateConnectionGroupStatus(selected);
+				return selected == null ? null : CreateConnectionGroupStatus(selected);
 			}
 		}
 

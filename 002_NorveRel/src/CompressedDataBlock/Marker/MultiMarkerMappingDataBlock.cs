@@ -106,7 +106,7 @@ namespace NorveRel.CompressedDataBlock.Marker
                 throw new Exception(typeof(MultiMarkerMappingDataBlock).Name + ": mappings collection is null");
             }
 
-            CompressedFields cf = (CompressedFields) 0;
+            CompressedFields cf = 0;
             // A zero TrackId is not written. The decoder restores it as NumId(0).
             if (source.TrackId.Value != 0) cf |= CompressedFields.TrackId;
 
@@ -316,7 +316,7 @@ namespace NorveRel.CompressedDataBlock.Marker
                 
                 scores = new List<double?>(vs.Count);
                 // A flag of 0 turns the 0.0 placeholder back into a null score.
-                for (int i = 0; i < vs.Count; i++) scores.Add(flags[i] ? vs[i] : (double?) null);
+                for (int i = 0; i < vs.Count; i++) scores.Add(flags[i] ? vs[i] : null);
             }
 
             for (int i = 0; i < ids.Count; i++)

@@ -119,7 +119,7 @@ namespace NorveRel.CompressedDataBlock.Marker
 			int markerDuplicatesWithinTrack = 0;
 
 			// Fields serialized to stream
-			CompressedFields serialized = (CompressedFields)0;
+			CompressedFields serialized = 0;
 			// A zero TrackId is left out, and the decoder restores it as NumId(0).
 			if (source.TrackId.Value != 0)
 				serialized |= CompressedFields.TrackId;

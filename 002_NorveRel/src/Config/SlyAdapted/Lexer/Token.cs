@@ -55,11 +55,11 @@ namespace NorveRel.Config.SlyAdapted.Lexer
             }
         }
 
-        public int? IntValue => int.TryParse(Value, NumberStyles.Integer, CultureInfo.InvariantCulture, out var v) ? v : (int?) null;
+        public int? IntValue => int.TryParse(Value, NumberStyles.Integer, CultureInfo.InvariantCulture, out var v) ? v : null;
 
-        public double? DoubleValue => double.TryParse(Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var v) ? v : (double?) null;
+        public double? DoubleValue => double.TryParse(Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var v) ? v : null;
 
-        public bool? BoolValue => bool.TryParse(Value, out var v) ? v : (bool?) null;
+        public bool? BoolValue => bool.TryParse(Value, out var v) ? v : null;
 
         public override string ToString() => $"{TokenId} [{Value}] at {Position}";
     }

@@ -105,7 +105,7 @@ namespace NorveRel.Config.SlyAdapted.Parser.Generator
                 var name = item.TrimEnd('*', '+');
                 IClause<IN> clause = Enum.IsDefined(typeof(IN), name)
                     ? new TerminalClause<IN>((IN) Enum.Parse(typeof(IN), name))
-                    : (IClause<IN>) new NonTerminalClause<IN>(name);
+                    : new NonTerminalClause<IN>(name);
                 if (item.EndsWith("*"))
                     clause = new ManyClause<IN>(clause, false);
                 else if (item.EndsWith("+"))
