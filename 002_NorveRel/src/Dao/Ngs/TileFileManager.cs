@@ -775,7 +775,7 @@ namespace Dao.Ngs
                     // Each entry has its own try, so one locked file does not stop the rest, and
                     // anything left behind is retried the next time a manager is built for this
                     // root.
-                    Task.Run((Action)(() =>
+                    Task.Run(() =>
                     {
                         var dir = new DirectoryInfo(DeleteDirPath);
                         foreach (var file in dir.EnumerateFiles())
@@ -798,7 +798,7 @@ namespace Dao.Ngs
                             {
                             }
                         };
-                    }));
+                    });
                 }
                 catch
                 {

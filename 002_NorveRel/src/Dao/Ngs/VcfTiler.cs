@@ -104,11 +104,11 @@ namespace Dao.Ngs
 		public const byte IS_REF             = DOSAGE_MASK;
 
 		// homozygous
-		private const byte IS_HOMO           = (byte) 0;
+		private const byte IS_HOMO           = 0;
 		// heterozygous. 'ref' is a reference allele
-		private const byte IS_HETERO_REF     = (byte) 2;
+		private const byte IS_HETERO_REF     = 2;
 		// heterozygous. 'ref' is not a reference allele
-		private const byte IS_HETERO_DIF     = (byte) 1;
+		private const byte IS_HETERO_DIF     = 1;
 
 		private const byte NO_DATA           = 0;
 
@@ -619,7 +619,7 @@ public IList<string> AllSampleNames => AllSampleIndexes.Keys.Select(s => s.ToStr
 									throw new OperationCanceledException();
 								}
 								int progress = CalculateProgress(fs);
-								status.Progress = ParseProgress.Signal(progress, (int) bsr.LineNumber);
+								status.Progress = ParseProgress.Signal(progress, bsr.LineNumber);
 								status.Progress = ParseProgress.SignalContigUpdated(progress, chromName.ToString(), totalSnps);
 								// Progress reports carry the SNP count since the previous report,
 								// so the counter restarts after each one.
@@ -637,7 +637,7 @@ public IList<string> AllSampleNames => AllSampleIndexes.Keys.Select(s => s.ToStr
 						{
 							tilesInChrom[chromNo] = new List<uint>() {tileNo};
 						}
-						status.Progress = ParseProgress.Signal(CalculateProgress(fs), (int)bsr.LineNumber, "Encoding...");
+						status.Progress = ParseProgress.Signal(CalculateProgress(fs), bsr.LineNumber, "Encoding...");
 						status.Progress = ParseProgress.SignalContigUpdated(CalculateProgress(fs), "End of parsing.", totalSnps);
 
 						EncodeAndPackAllChroms();
@@ -2908,7 +2908,7 @@ public IList<string> AllSampleNames => AllSampleIndexes.Keys.Select(s => s.ToStr
 					int pos = r.ReadInt32();
 					// is pos only?
 					if ((pos & 0x80000000L) > 0) {
-						pos = (int)(pos & 0x7FFFFFFF);
+						pos = pos & 0x7FFFFFFF;
 						var posAl = new VcfPosAlleles() { Pos = pos };
 						byte numAlleles = r.ReadByte();
 						posAl.Ref = new ByteString(r.ReadString());
@@ -3284,7 +3284,7 @@ public IList<string> AllSampleNames => AllSampleIndexes.Keys.Select(s => s.ToStr
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
 		private static bool ReadNextPos(byte[] rawBytes, ref int fpos, ref byte flags, ref byte ind0, ref byte ind1, ref byte ind2, ref byte ind3)
 		{
-			flags = (byte)rawBytes[fpos++];
+			flags = rawBytes[fpos++];
 			if (flags == 0) {
 				return false;
 			}
@@ -3292,17 +3292,17 @@ public IList<string> AllSampleNames => AllSampleIndexes.Keys.Select(s => s.ToStr
 			// ploidy. Otherwise they are packed two per byte, for example 0x12 gives ind0 = 1 and
 			// ind1 = 2.
 			if ((flags & 0x40) == 0x40) {
-				ind0 = (flags & 0x30) == 0x10 ? (byte)0 : (byte)rawBytes[fpos++];
-				ind1 = (byte)rawBytes[fpos++];
-				ind2 = (flags & 0x30) == 0x30 ? (byte)rawBytes[fpos++] : (byte)0;
-				ind3 = (flags & 0x30) == 0x30 ? (byte)rawBytes[fpos++] : (byte)0;
+				ind0 = (flags & 0x30) == 0x10 ? (byte)0 : rawBytes[fpos++];
+				ind1 = rawBytes[fpos++];
+				ind2 = (flags & 0x30) == 0x30 ? rawBytes[fpos++] : (byte)0;
+				ind3 = (flags & 0x30) == 0x30 ? rawBytes[fpos++] : (byte)0;
 			} else {
-				var val = (byte)rawBytes[fpos++];
+				var val = rawBytes[fpos++];
 				ind1 = ((byte)(val & 0xF));
 				ind0 = ((byte)((val >> 4) & 0xF));
 				// read the second tuple only for tetraploid positions
 				if ((flags & 0x30) == 0x30) {
-					val = (byte)rawBytes[fpos++];
+					val = rawBytes[fpos++];
 					ind3 = ((byte)(val & 0xF));
 					ind2 = ((byte)((val >> 4) & 0xF));
 				} else {
