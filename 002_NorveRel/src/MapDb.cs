@@ -596,7 +596,7 @@ where t0.track_id=:trackIdX and t1.track_id=:trackIdY
    and mm1.map_id=t1.map_id";
             using (var rs = db.SelectB(sql, "trackIdX", trackIdX, "trackIdY", trackIdY))
                 while (rs.NextRow())
-                    coords.Add((Point)new Point(rs.GetInt32(0), rs.GetInt32(1)));
+                    coords.Add(new Point(rs.GetInt32(0), rs.GetInt32(1)));
             // When no pairs come back in the given direction, the same query runs again with the
             // tracks swapped. The columns are then flipped back, so X stays the first track's
             // coordinate.

@@ -1423,13 +1423,13 @@ namespace NorveRel.DataStore
                     mapSet = TreeStore.LoadMapSet(mapSet.MapSetId) ?? mapSet; 
                 }
                 ocKey = new OrganismConfigKey(mapSet.MapSetId,
-                                mapSet.OrganismId.IsValid ? mapSet.OrganismId : (NumId?) null,
+                                mapSet.OrganismId.IsValid ? mapSet.OrganismId : null,
                                 mapSet.ChromVersion);
             }
             else
             {
                 ocKey = new OrganismConfigKey(null,
-                    mapSet.OrganismId.IsValid ? mapSet.OrganismId : (NumId?) null,
+                    mapSet.OrganismId.IsValid ? mapSet.OrganismId : null,
                     mapSet.ChromVersion);
             }
               

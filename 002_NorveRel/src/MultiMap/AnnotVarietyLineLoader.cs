@@ -399,7 +399,7 @@ namespace NorveRel.MultiMap
 
                 var sets = new List<Tuple<ITrackRelationInfo, TrackRelationSetResult>>();
                 sets.AddRange(!skipLoadingPairs
-                    ? res.ExtractSets(refTrackId).Select(res2 => Tuple.Create((ITrackRelationInfo)res2.Info, res2))
+                    ? res.ExtractSets(refTrackId).Select(res2 => Tuple.Create(res2.Info, res2))
                     : res.GetTrackRelationInfos(refTrackId).Select(info => Tuple.Create(info, (TrackRelationSetResult)null)));
 
                 if (sets.Count == 0)

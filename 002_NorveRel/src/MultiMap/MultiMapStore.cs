@@ -1463,7 +1463,7 @@ namespace NorveRel.MultiMap
                 }
                 // TrackType value 0 adds no ":type=" segment, so the key string stays short for
                 // the default.
-                if ((int) TrackType != 0)
+                if (TrackType != 0)
                 {
                     builder.Append(@":type=").Append(TrackType);
                 }

@@ -92,7 +92,7 @@ namespace NorveRel.MultiMap
                 var partialLineFeaturesKey = new MultiMapStore.PartialLineFeaturesKey(boxed.Line);
                 // Results with feature names are keyed by the line itself, and results without
                 // them by a partial key, so the two variants are stored apart.
-                object cacheKey = loadFeatureNames ? boxed.Line : (object)partialLineFeaturesKey;
+                object cacheKey = loadFeatureNames ? boxed.Line : partialLineFeaturesKey;
                 if (cacheable != null)
                 {
                     var mapId = cacheable.MapId; //results are persisted on disk

@@ -142,9 +142,7 @@ namespace NorveRel.Ngs
         /// </summary>
         public IDictionary<NumId, ICollection<SnpTile>> LoadSnpTilesInRegion(NumId genomeDnaId, Interval region, ICollection<NumId> dnaLibsToSkip = null)
         {
-            // These calls cast to INgsDao, so every chained DAO has to implement INgsDao as well;
-            // otherwise the cast throws InvalidCastException.
-            return Execute(d => ((INgsDao)d).LoadSnpTilesInRegion(genomeDnaId, region, dnaLibsToSkip));
+            return Execute(d => d.LoadSnpTilesInRegion(genomeDnaId, region, dnaLibsToSkip));
         }
 
         /// <summary>
@@ -154,7 +152,7 @@ namespace NorveRel.Ngs
         {
             // The lazy sequence is returned by whichever DAO Execute picks, so errors during
             // enumeration happen after the chain has already made its choice.
-            return Execute(d => ((INgsDao)d).StreamSnpTilesInRegion(genomeDnaId, region, dnaLibsToSkip));
+            return Execute(d => d.StreamSnpTilesInRegion(genomeDnaId, region, dnaLibsToSkip));
         }
 
         /// <summary>
@@ -166,7 +164,7 @@ namespace NorveRel.Ngs
         /// </summary>
         public IDictionary<int, ICollection<string>> ExtractVariantsInRegion(NumId genomeDnaId, Interval region, ICollection<NumId> dnaLibsToSkip = null, char deletionSymbol = '-')
         {
-            return Execute(d => ((INgsDao)d).ExtractVariantsInRegion(genomeDnaId, region, dnaLibsToSkip, deletionSymbol));
+            return Execute(d => d.ExtractVariantsInRegion(genomeDnaId, region, dnaLibsToSkip, deletionSymbol));
         }
 
         /// <summary>
@@ -184,7 +182,7 @@ namespace NorveRel.Ngs
         /// </summary>
         public IList<NgsBaseChromModel> GetChromosomesForMapSet(NumId mapSetId, ICollection<NumId> dnaLibIds = null)
         {
-            return Execute(d => ((INgsDao)d).GetChromosomesForMapSet(mapSetId, dnaLibIds));
+            return Execute(d => d.GetChromosomesForMapSet(mapSetId, dnaLibIds));
         }
 
         /// <summary>

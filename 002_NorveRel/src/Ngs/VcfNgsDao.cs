@@ -274,7 +274,7 @@ namespace NorveRel.Ngs
 		{
 			// If a queued parse was cancelled, its finally block deletes the rows, so direct
 			// deletion only happens when nothing was cancelled.
-			if (Queue.CancelByArgs<VcfFile>(((VcfFile)vcfMeta).Equals) == 0 && IsAvailable)
+			if (Queue.CancelByArgs<VcfFile>(vcfMeta.Equals) == 0 && IsAvailable)
 			{
 				using (var session = SQLiteDatabase.OpenSession(false))
 				{
