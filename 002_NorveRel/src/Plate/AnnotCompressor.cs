@@ -86,8 +86,8 @@ namespace NorveRel.Plate
             // them, so Analyze has to run over the same genes first.
             foreach (var gene in genes)
             {
-                ((FlatBitDistribution)idDist).AddPoint(gene.GeneNo.Value);
-                ((FlatBitDistribution)geneDist).AddPoint(gene.Span.Left);
+                idDist.AddPoint(gene.GeneNo.Value);
+                geneDist.AddPoint(gene.Span.Left);
                 exonCountDist.AddPoint(gene.Exons.Count);
                 // The appended 0 gives a gene with no exons a maximum of 0 rather than an empty
                 // sequence.
@@ -134,8 +134,8 @@ namespace NorveRel.Plate
         {
             // The +1 on the id width makes room for a sign bit, since id deltas can be negative.
             // GetBitCount then caps widths at 64 bits for ids and 32 bits otherwise.
-            byte _idBits = GetBitCount(((FlatBitDistribution)idDist).GetOptimumBits(RATIO) + 1, isLong: true),
-                _geneBits = GetBitCount(((FlatBitDistribution)geneDist).GetOptimumBits(RATIO) + 1),
+            byte _idBits = GetBitCount(idDist.GetOptimumBits(RATIO) + 1, isLong: true),
+                _geneBits = GetBitCount(geneDist.GetOptimumBits(RATIO) + 1),
                 _exonBits = GetBitCount(exonDist.GetOptimumBits(RATIO)),
                 _exonCountBits = GetBitCount(exonCountDist.GetOptimumBits(RATIO) + 1),
                 _idMaxBits = GetBitCount(idMaxDist.GetMaximumBits(), isLong: true),
@@ -226,10 +226,10 @@ namespace NorveRel.Plate
                             isSmall = false;
                         }
                     }
-                    var dir = (byte)(gene.Span.IsDir ? DIR_STRAND : OPP_STRAND);
+                    var dir = gene.Span.IsDir ? DIR_STRAND : OPP_STRAND;
                     // A gene that starts where the previous one did omits its coordinate; the
                     // decoder then reuses the previous coordinate.
-                    var locus = (byte)(coordDelta == 0 ? OMIT_COORD : INCLUDE_COORD);
+                    var locus = coordDelta == 0 ? OMIT_COORD : INCLUDE_COORD;
                     // Every record starts with three flag bits in this order: size, strand, locus.
                     bits.WriteBit(isSmall ? SMALL_RECORD : LARGE_RECORD);
                     bits.WriteBit(dir);
@@ -344,7 +344,7 @@ namespace NorveRel.Plate
                         var orientationType = bits.ReadBit();
                         if (orientationType == -1)
                             throw new EndOfStreamException();
-                        isDir = (byte)orientationType == (byte)DIR_STRAND;
+                        isDir = (byte)orientationType == DIR_STRAND;
                         var locusType = bits.ReadBit();
                         if (locusType == -1)
                             throw new EndOfStreamException();

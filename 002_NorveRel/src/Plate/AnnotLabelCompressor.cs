@@ -133,7 +133,7 @@ namespace NorveRel.Plate
             outputStream.WriteBytesWithLengthPrefix( allFuncs );
          }
 
-         encode = useAsciiNames ? (Func<String, Byte[]>) Encoding.ASCII.GetBytes : Encoding.UTF8.GetBytes;
+         encode = useAsciiNames ? Encoding.ASCII.GetBytes : Encoding.UTF8.GetBytes;
          Action<Stream, Int32> writeIndex;
          // The index width depends on the table size, so the reader picks the same width from the
          // same count. For example, 300 distinct functions give 2-byte indices.

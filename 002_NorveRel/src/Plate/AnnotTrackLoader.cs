@@ -127,7 +127,7 @@ JOIN gdna_annot_frag gaf ON GAF.ANNOT_ID = GA.ANNOT_Id");
 					DataStore.Set(nameof(AnnotMethod), methods);
 				}
 				var method = methods?.FirstOrDefault(m => Equals(m.Method, methodName));
-				return method != null ? !method.IsCdna : (bool?)null;
+				return method != null ? !method.IsCdna : null;
 			}
 		}
 

@@ -24,7 +24,7 @@ namespace NorveRel.Plate
         public virtual double HspScore => 0.0;
         public virtual double HspComplexity => 0.0;
         public double HspIdentityPct => PercentIdentity;
-        public int HspConsensusLength => (int) GenomeSpan.Length;
+        public int HspConsensusLength => GenomeSpan.Length;
     }
 
     /// <summary>

@@ -26,7 +26,7 @@ namespace NorveRel.Plate
       {
          get { return frame; }
          // The value -999999 is stored as null, meaning no frame.
-         set { frame = value == -999999 ? (Int32?) null : value; }
+         set { frame = value == -999999 ? null : value; }
       }
 
       public override Double HspScore

@@ -94,7 +94,7 @@ namespace NorveRel.Plate
                 // span.
                 var isShortMarker = !(Math.Abs(markerMappigSimple.StartPos - markerMappigSimple.EndPos) > Double.Epsilon);
                 LightMarkerIntervalModel interval = !isShortMarker
-                    ? (LightMarkerIntervalModel)new LongBpMarker((int)markerMappigSimple.StartPos - 1, (int)markerMappigSimple.EndPos - 1)
+                    ? new LongBpMarker((int)markerMappigSimple.StartPos - 1, (int)markerMappigSimple.EndPos - 1)
                     : new ShortBpMarker((int)markerMappigSimple.StartPos - 1);
                 interval.MarkerId = markerMappigSimple.MarkerId;
                 interval.MappingId = markerMappigSimple.MappingId;
