@@ -213,10 +213,10 @@ namespace NorveRel.Qtl
 			// This applies the same bp shift as in the details query: a stored start of 1001
 			// becomes 1000. The end position is shifted only when present.
 			int offset = (object.Equals("bp", distanceUnit) ? 1 : 0);
-			startPos -= (double)offset;
+			startPos -= offset;
 			if (endPos.HasValue)
 			{
-				endPos = endPos - (double)offset;
+				endPos = endPos - offset;
 			}
 			return new QtlLocation
 			{

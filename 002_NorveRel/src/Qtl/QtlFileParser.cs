@@ -354,7 +354,7 @@ namespace NorveRel.Qtl
 					// The task is started only once, on the first line that carries a trait term
 					// name, and only while no terms have been loaded; GetTraitTermIdFromName waits
 					// on it before reading the dictionary.
-					traitLoadTask = Task.Run((Action)LoadTraitTerms);
+					traitLoadTask = Task.Run(LoadTraitTerms);
 				}
 			}
 
@@ -639,7 +639,7 @@ namespace NorveRel.Qtl
 				}
 
 				double newStartPos = startPos + this.CoordinateOffset;
-				double? newEndPos = endPos.HasValue ? endPos.Value + this.CoordinateOffset : (double?)null;
+				double? newEndPos = endPos.HasValue ? endPos.Value + this.CoordinateOffset : null;
 				var mappingId = new NumId(nextMappingId--);
 				var mappingModel = new QtlMappingModel()
 				{

@@ -142,8 +142,8 @@ namespace NorveRel.QtlModels
 				end = peak = start = null;
 				return;
 			}
-			start = _span.IsStartValid ? _span.Start : (double?)null;
-			end = _span.IsEndValid ? _span.End : (double?)null;
+			start = _span.IsStartValid ? _span.Start : null;
+			end = _span.IsEndValid ? _span.End : null;
 			// PeakPos is a fraction of the span length. For example, start 100, length 50 and
 			// PeakPos 0.4 give a peak at 120. A null PeakPos gives a null peak.
 			peak = _span.IsValid ? _span.Start + (Qtl.PeakPos * _span.Length) : null;

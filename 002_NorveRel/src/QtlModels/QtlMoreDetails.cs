@@ -62,8 +62,8 @@ namespace NorveRel.QtlModels
 			QtlId = qtlMappingModel.Qtl.QtlId;
 			QtlName = qtlMappingModel.Qtl.QtlName;
 			QtlDescription = qtlMappingModel.Qtl.Description;
-			StartPos = qtlMappingModel.Span.IsStartValid ? qtlMappingModel.Span.Start : (double?)null;
-			EndPos = qtlMappingModel.Span.IsEndValid ? qtlMappingModel.Span.End : (double?)null;
+			StartPos = qtlMappingModel.Span.IsStartValid ? qtlMappingModel.Span.Start : null;
+			EndPos = qtlMappingModel.Span.IsEndValid ? qtlMappingModel.Span.End : null;
 			LeftMarker = qtlMappingModel.Qtl.LeftMarkerName;
 			LeftMarkerId = qtlMappingModel.Qtl.LeftMarkerId;
 			RightMarker = qtlMappingModel.Qtl.RightMarkerName;
@@ -75,12 +75,12 @@ namespace NorveRel.QtlModels
 			// stay null.
 			if (qtlMappingModel.ExtensionSpan != null)
 			{
-				ExtStartPos = qtlMappingModel.ExtensionSpan.IsStartValid ? qtlMappingModel.ExtensionSpan.Start : (double?)null;
-				ExtEndPos = qtlMappingModel.ExtensionSpan.IsEndValid ? qtlMappingModel.ExtensionSpan.End : (double?)null;
+				ExtStartPos = qtlMappingModel.ExtensionSpan.IsStartValid ? qtlMappingModel.ExtensionSpan.Start : null;
+				ExtEndPos = qtlMappingModel.ExtensionSpan.IsEndValid ? qtlMappingModel.ExtensionSpan.End : null;
 			}
 			double? lod = qtlMappingModel.GetLod();
 			// Narrows the double LOD to float, which can lose precision, and keeps null as null.
-			Lod = lod != null ? (float?)lod.Value : (float?)null;
+			Lod = lod != null ? (float?)lod.Value : null;
 			LodCode = qtlMappingModel.LodCode;
 			PeakPos = qtlMappingModel.Qtl.PeakPos;
 			PrecisePeakPos = qtlMappingModel.PrecisePeakPos;

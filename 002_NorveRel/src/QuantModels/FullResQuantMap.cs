@@ -16,7 +16,7 @@ namespace NorveRel.QuantModels {
             get { return 1; }
         }
 
-        public FullResQuantMap() : this( (IComparer<double>)null ) {
+        public FullResQuantMap() : this( null ) {
         }
 
         public FullResQuantMap( IComparer<double> valueComparer ) : base( valueComparer ) {
@@ -42,7 +42,7 @@ namespace NorveRel.QuantModels {
             // starts. Nucleotides without a value give no sample.
             if( pixPerNuc >= 1d ) {
                 for( int nuc = nucLeft; nuc <= nucRight; nuc++ ) {
-                    if( ( (INucQuantLookup)coverage ).TryGetValue<double>( nuc, out value ) ) {
+                    if( coverage.TryGetValue<double>( nuc, out value ) ) {
                         int pix = (int)( ( nuc - nucOffset ) * pixPerNuc );
                         if( pix > pixRight ) {
                             break;
@@ -61,7 +61,7 @@ namespace NorveRel.QuantModels {
                     // The end is exclusive, so neighbouring pixels never read the same nucleotide.
                     int nucEnd = (int)( ( pix + 1 ) / pixPerNuc + nucOffset );
                     for( int nuc = nucStart; nuc < nucEnd; nuc++ ) {
-                        if( ( (INucQuantLookup)coverage ).TryGetValue<double>( nuc, out value ) ) {
+                        if( coverage.TryGetValue<double>( nuc, out value ) ) {
                             if( !found || ValueComparer.Compare( value, maxValue ) > 0 ) {
                                 maxValue = value;
                             }

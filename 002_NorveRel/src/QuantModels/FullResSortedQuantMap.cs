@@ -25,7 +25,7 @@ namespace NorveRel.QuantModels
             coverage = null;
         }
 
-        public FullResSortedQuantMap() : this((IComparer<double>)null)
+        public FullResSortedQuantMap() : this(null)
         {
         }
 

@@ -28,7 +28,7 @@ namespace NorveRel.QuantModels {
 
         public void Populate( INucQuantCollection coverage, Interval spanNucs ) {
             double existing = 0;
-            foreach( KeyValuePair<int, double> item in ( (INucQuantLookup)coverage ).GetCoverage<double>( spanNucs ) ) {
+            foreach( KeyValuePair<int, double> item in coverage.GetCoverage<double>( spanNucs ) ) {
                 // Example with bin size 100: nucleotide 250 falls in bin 2. Integer division
                 // truncates toward zero, so positions -99..-1 share bin 0 with 0..99.
                 int bin = item.Key / BinSizeNucs;
