@@ -25,9 +25,7 @@ namespace NorveRel.Search {
 			if (!SearchUtils.Validate(query)) {
 				return new SearchResult { Query = query, Success = false };
 			}
-			// The cast assumes each metadata source also implements ISearchDao, otherwise it
-			// throws InvalidCastException.
-			var result = Execute(d => ((ISearchDao)d).ExecuteSearch(query, status, maxHits, stopOnNoResults));
+			var result = Execute(d => d.ExecuteSearch(query, status, maxHits, stopOnNoResults));
 			if (status != null && status.IsCancelled()) {
 				return null;
 			}

@@ -658,7 +658,7 @@ where ms.map_type in ('Physical', 'Scaffold') and ms.is_active = 1 and t.track_t
 			SearchResultBindingList results = new SearchResultBindingList();
 			using ( IQualaraDbConnection conn = this.QualaraDbFactory.OpenConnection( false ) )
 			{
-				using ( var resultSet = QualaraDbHelper.SelectB( conn.Db, query.BuildSql(), (object[])query.BuildBindVars() ) )
+				using ( var resultSet = QualaraDbHelper.SelectB( conn.Db, query.BuildSql(), query.BuildBindVars() ) )
 				{
 					foreach ( QualaraResultSet rs in resultSet )
 					{

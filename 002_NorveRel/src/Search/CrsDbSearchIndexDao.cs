@@ -111,8 +111,8 @@ namespace NorveRel.Search
                 Id = annotationItem.ItemId,
                 DisplayName = annotationItem.Name,
                 ChromosomeName = annotationItem.MapName,
-                Start = annotationItem.Start.HasValue ? (double) (annotationItem.Start.Value - 1) : (double?) null,
-                End = annotationItem.End.HasValue ? (double) (annotationItem.End.Value - 1) : (double?) null,
+                Start = annotationItem.Start.HasValue ? (double) (annotationItem.Start.Value - 1) : null,
+                End = annotationItem.End.HasValue ? (double) (annotationItem.End.Value - 1) : null,
                 MapId = annotationItem.MapId,
                 MapSetId = annotationItem.MapSetId,
                 MapName = annotationItem.MapName,
@@ -125,7 +125,7 @@ namespace NorveRel.Search
             if (annotationItem.End != null && annotationItem.Start != null)
             {
                 // Length counts both ends inclusively, e.g. start 10 and end 19 gives 10.
-                hit.MapLength = (decimal)(System.Math.Abs(annotationItem.End.Value - annotationItem.Start.Value) + 1);
+                hit.MapLength = System.Math.Abs(annotationItem.End.Value - annotationItem.Start.Value) + 1;
             }
             return hit;
         }

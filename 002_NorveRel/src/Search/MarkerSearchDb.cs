@@ -182,7 +182,7 @@ namespace NorveRel.Search
                 CreateSqlQueryCommon(
                     searchQuery, canUseContainsClause, true, makerNameClause, containsList.Count > 0
                         ? 0
-                        : (int?)null);
+                        : null);
 
             if (nameBindings != null)
             {

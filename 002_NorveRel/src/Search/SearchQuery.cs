@@ -71,7 +71,7 @@ namespace NorveRel.Search
         public NumId? MapSetId
         {
             // Returns the first entry of MapSetIds, or null when the list is null or empty.
-            get => MapSetIds != null && MapSetIds.Count > 0 ? MapSetIds[0] : (NumId?) null;
+            get => MapSetIds != null && MapSetIds.Count > 0 ? MapSetIds[0] : null;
             set
             {
                 // Assigning a value appends to MapSetIds rather than replacing it, so repeated
