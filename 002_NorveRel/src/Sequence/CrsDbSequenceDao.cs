@@ -71,10 +71,10 @@ namespace NorveRel.Sequence
 						// sequence ends up with Left > Right and is left out of the result.
 						var iv = new Interval(Math.Max(interval.Start, 0), Math.Min(interval.End, seqLen - 1));
 						if (iv.Left <= iv.Right) {
-							var seq = rs.GetSubstring("seq", (int) iv.Left, (int) iv.Length);
+							var seq = rs.GetSubstring("seq", iv.Left, iv.Length);
 							// A short or null substring is treated as an error so the caller falls
 							// back to slow mode instead of getting truncated data.
-							if (seq == null || seq.Length != (int) iv.Length)
+							if (seq == null || seq.Length != iv.Length)
 								throw new CrsDbException(String.Format("Failed to load sequence for genomeDnaId = {0}, interval = {1}", genomeDnaId, iv));
 							result.Add(new KeyValuePair<Interval, string>(iv, seq));
 						}

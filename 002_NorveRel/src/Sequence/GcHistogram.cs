@@ -357,7 +357,7 @@ namespace NorveRel.Sequence
         {
             if (polyNPercentage < 1 || polyNPercentage > MAX_POLYN_PERC)
                 throw new ArgumentOutOfRangeException(
-                    string.Format("Poly-N percentage must be in 1-{0} range", (int) MAX_POLYN_PERC));
+                    string.Format("Poly-N percentage must be in 1-{0} range", MAX_POLYN_PERC));
 
             if (histogramStep < 1 || histogramStep > MAX_STEP)
                 throw new ArgumentOutOfRangeException(string.Format("Histogram step must be in 1-{0} range",
@@ -448,7 +448,7 @@ namespace NorveRel.Sequence
 
         private static void InitOldVersionHeader(GcHistogram result)
         {
-            result.Step = (byte) V0_DEFAULT_STEP;
+            result.Step = V0_DEFAULT_STEP;
             result.PolyNPercentage = V0_DEFAULT_NPERC;
             result.MapStart = 0;
             result.MapLength = 0;

@@ -104,7 +104,7 @@ namespace NorveRel.Sequence
         {
             // Letters other than G, C and N, case-insensitive, still advance the position but
             // count toward neither total.
-            byte ind = GCTable[(int) b];
+            byte ind = GCTable[b];
 
             if (ind == (byte) LETTER_INDICATOR.GC_INDICATOR)
                 ++this.gcCount;

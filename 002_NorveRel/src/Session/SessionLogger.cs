@@ -328,7 +328,7 @@ namespace NorveRel.Session
         {
             if(logger != null && logger.PerformanceLoggingEnabled)
             {
-                ((IPerformanceTrackerFactory)logger).EndTrack(tracker);
+                logger.EndTrack(tracker);
             }
         }
 

@@ -30,7 +30,7 @@ namespace NorveRel.Synteny
         public SyntenyCodec()
             : base(TAG)
         {
-            RegisterCodec((short)VERSION_RIBBON, 
+            RegisterCodec(VERSION_RIBBON, 
                 data => {
                     // Ribbons are written uncompressed here. Compression is applied by the
                     // compressor built in the static constructor.
@@ -151,7 +151,7 @@ namespace NorveRel.Synteny
         static SyntenyCodec()
         {
             instance = new SyntenyCodec();
-            Compress = instance.BuildCompressor((short) VERSION_RIBBON, CompressionFormat.LZ4);
+            Compress = instance.BuildCompressor(VERSION_RIBBON, CompressionFormat.LZ4);
             var baseDecompress = instance.BuildDecompressor(true);
             // Decompress always starts reading at offset 0 of the given bytes.
             Decompress = bytes => baseDecompress(0, bytes);

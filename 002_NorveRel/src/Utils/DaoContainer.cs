@@ -35,7 +35,7 @@ namespace NorveRel.Utils
         {
             if (Factory != null)
             {
-                ((ConcurrentDbFactory)Factory).Dispose();
+                Factory.Dispose();
                 // Nulling the fields makes a repeated call, such as from the finalizer, skip work
                 // already done.
                 Factory = null;

@@ -171,7 +171,7 @@ namespace NorveRel.VCF
             {
                 // With no bytes given, the live buffer is flushed first so its header is current.
                 Flush();
-                stream = MemoryStream as Stream;
+                stream = MemoryStream;
             }
             else
             {

@@ -44,13 +44,13 @@ namespace NorveRel.VCF
 
         static SnpModelSlim()
         {
-            NUC_IND[(int)'a'] = 0;
-            NUC_IND[(int)'c'] = 1;
-            NUC_IND[(int)'g'] = 2;
-            NUC_IND[(int)'t'] = 3;
-            NUC_IND[(int)'-'] = 4;
-            NUC_IND[(int)'+'] = 5;
-            NUC_IND[(int)'n'] = 6;
+            NUC_IND['a'] = 0;
+            NUC_IND['c'] = 1;
+            NUC_IND['g'] = 2;
+            NUC_IND['t'] = 3;
+            NUC_IND['-'] = 4;
+            NUC_IND['+'] = 5;
+            NUC_IND['n'] = 6;
             unchecked
             {
                 var ind = 0;
@@ -71,7 +71,7 @@ namespace NorveRel.VCF
             {
                 var val = POSSIBLE_VAR2_VALUES[NucByte & INDEX_MASK];
                 // 'n' in the second slot means no second allele, which reads as homozygous.
-                return val == NULL_CHAR ? null : (char?)val;
+                return val == NULL_CHAR ? null : val;
             }
         }
 

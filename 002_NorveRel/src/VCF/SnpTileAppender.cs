@@ -130,7 +130,7 @@ namespace NorveRel.VCF
             if (bytes == null)
             {
                 Flush();
-                stream = MemoryStream as Stream;
+                stream = MemoryStream;
             }
             else
             {

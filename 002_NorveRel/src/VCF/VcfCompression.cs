@@ -284,7 +284,7 @@ namespace NorveRel.VCF
                         }
                         else
                         {
-                            outputStream.WriteByte((byte)cov);
+                            outputStream.WriteByte(cov);
                         }
                     }
                 }
