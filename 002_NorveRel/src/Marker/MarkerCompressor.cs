@@ -202,20 +202,20 @@ namespace NorveRel.Marker
                 var duplicateMarkerIds = FindDuplicateMarkers(markersList);
                 // A list of fewer than 100 duplicate IDs is written with CompressionFormat.None.
                 // Larger lists use the caller's format.
-                var binaryCompressionFormat2 = duplicateMarkerIds.Count < SMALL_MARKER_COUNT ? CompressionFormat.None : binaryCompressionFormat;
+                var duplicatesCompressionFormat = duplicateMarkerIds.Count < SMALL_MARKER_COUNT ? CompressionFormat.None : binaryCompressionFormat;
                 // The duplicate count is written even when it is zero, because the reader reads it
                 // whenever HAS_DUPLICATES is set. The block that follows exists only when the
                 // count is positive.
                 SerializationUtils.WriteInt32(outStream, duplicateMarkerIds.Count);
                 if (duplicateMarkerIds.Count > 0)
                 {
-                    CompressionUtils.WriteCompressedBlock(outStream, binaryCompressionFormat2, s =>
+                    CompressionUtils.WriteCompressedBlock(outStream, duplicatesCompressionFormat, s =>
                     {
                         using (var wr = new BinaryWriter(s, Encoding.UTF8, true))
                         {
-                            foreach (var num in duplicateMarkerIds)
+                            foreach (var markerId in duplicateMarkerIds)
                             {
-                                wr.Write(num.Value);
+                                wr.Write(markerId.Value);
                             }
                             wr.Flush();
                         }
@@ -1136,13 +1136,13 @@ namespace NorveRel.Marker
                         // invalid.
                         if (allMarkerIdsInvalid)
                         {
-                            LightMarkerIntervalModel item2;
+                            LightMarkerIntervalModel lightMarker;
                             if (item.BpLength == 0)
-                                item2 = new ShortBpMarker(item.MappingId, item.BpLeft);
+                                lightMarker = new ShortBpMarker(item.MappingId, item.BpLeft);
                             else
-                                item2 = new LongBpMarker(item.MappingId, item.BpLeft, item.BpRight);
-                            item2.Name = item.Name;
-                            listToReturn.Add(item2);
+                                lightMarker = new LongBpMarker(item.MappingId, item.BpLeft, item.BpRight);
+                            lightMarker.Name = item.Name;
+                            listToReturn.Add(lightMarker);
                         }
                     }
                 }
