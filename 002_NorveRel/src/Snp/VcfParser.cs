@@ -455,11 +455,11 @@ namespace NorveRel.Snp {
                     }
 
                     var may = false;
-                    var num = -1;
-                    // num counts kept samples in order and is the genotype order number handed on,
+                    var genotypeOrderNo = -1;
+                    // genotypeOrderNo counts kept samples in order and is the genotype order number handed on,
                     // not the column number.
                     foreach (var i in sampleIdColumnIndices) {
-                        num++;
+                        genotypeOrderNo++;
                         var items = new ByteString(line, idxs[i]).Split((byte) ':');
                         var gt = items[gtFieldIndex];
                         // A no-call ('.') for this sample adds no SNP.
@@ -564,7 +564,7 @@ namespace NorveRel.Snp {
                             {
                                 // may is true once a warning has come for this line, so later
                                 // samples on the same line do not show the warning again.
-                                may = AddContigSnp(Vcf, currentChromName, num, snp, pct, lineNo, !may, status);
+                                may = AddContigSnp(Vcf, currentChromName, genotypeOrderNo, snp, pct, lineNo, !may, status);
                             }
                         }
                         else {
@@ -572,7 +572,7 @@ namespace NorveRel.Snp {
                             if (allele1 != -1) {
                                 snp.Var1 = allele1 == 0 ? refCodeStr : altCodes[allele1 - 1];
                                 if (snp.IsRef || refCodeStr.Length <= 1 && snp.Var1Length <= 1 && snp.Var2Length <= 1) {
-                                    may = AddContigSnp(Vcf, currentChromName, num, snp, pct, lineNo, !may, status);
+                                    may = AddContigSnp(Vcf, currentChromName, genotypeOrderNo, snp, pct, lineNo, !may, status);
                                 }
                             }
                         }
@@ -714,9 +714,9 @@ namespace NorveRel.Snp {
                 if (kvp.Key == ID_KEY) {
                     id = kvp.Value.ToString();
                 } else if (kvp.Key == "length") {
-                    int num;
-                    if (int.TryParse(kvp.Value.ToString(), out num)) {
-                        length = num;
+                    int parsedLength;
+                    if (int.TryParse(kvp.Value.ToString(), out parsedLength)) {
+                        length = parsedLength;
                     } else {
                         Trace.TraceError("Contig length is not a number");
                         // -1 marks a length that is not a number.
