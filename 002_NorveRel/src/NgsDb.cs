@@ -120,7 +120,7 @@ where map_set_id = :mapSetId";
             {
                 return genotypes;
             }
-            GenotypeItem item0 = iterator.Current;
+            GenotypeItem currentGenotype = iterator.Current;
             //Get props//
             foreach (var ids in QueryUtils.SplitInClause(genotypes.Select(g => g.Id)))
             {
@@ -155,7 +155,7 @@ where map_set_id = :mapSetId";
                         // one pass. Once a row's id is past the current genotype, the cursor moves
                         // ahead and never goes back. This only works if both orderings agree on
                         // the same ids.
-                        while (item0.Id != dnaLibId)
+                        while (currentGenotype.Id != dnaLibId)
                         {
                             // Running past the end of the genotype list stops the whole method.
                             // Any qualifier rows left in this chunk, and any chunks still to come,
@@ -164,11 +164,11 @@ where map_set_id = :mapSetId";
                             {
                                 return genotypes;
                             }
-                            item0 = iterator.Current;
+                            currentGenotype = iterator.Current;
                         }
                         // A qualifier name repeated for the same library overwrites the earlier
                         // value, so the last row wins.
-                        item0.Qualifiers[result.GetString(1)] = result.GetString(2);
+                        currentGenotype.Qualifiers[result.GetString(1)] = result.GetString(2);
                     }
                 }
             }

@@ -73,17 +73,17 @@ namespace NorveRel.Auth
                                         "\r\nReply was:\r\n" + configRaw);
             }
 
-            var obj = JSONParser.FromJson<ProviderMetaReply>(configRaw);
-            if (obj == null)
+            var providerMeta = JSONParser.FromJson<ProviderMetaReply>(configRaw);
+            if (providerMeta == null)
             {
                 throw new OAuthException("Failed to parse json from Provider public config");
             }
-            if (string.IsNullOrEmpty(obj.authorization_endpoint) || string.IsNullOrEmpty(obj.token_endpoint))
+            if (string.IsNullOrEmpty(providerMeta.authorization_endpoint) || string.IsNullOrEmpty(providerMeta.token_endpoint))
             {
                 throw new OAuthException("Failed to get 'authorization_endpoint' or 'token_endpoint' from public configuration");
             }
-            AuthEndpoint = obj.authorization_endpoint;
-            TokenEndpoint = obj.token_endpoint;
+            AuthEndpoint = providerMeta.authorization_endpoint;
+            TokenEndpoint = providerMeta.token_endpoint;
             
             // Both endpoints must be set before the auth request is built, because that request is
             // sent to AuthEndpoint.

@@ -23,14 +23,14 @@ namespace NorveRel.Plate {
         /// </summary>
         public void SetCells(IEnumerable<TrackLinkItem> items)
         {
-            foreach (var item1 in items) {
-                foreach (var item2 in item1.TrackChecks) {
+            foreach (var linkItem in items) {
+                foreach (var check in linkItem.TrackChecks) {
                     // Null checks mean "not set" and are left out of the matrix.
-                    if (item2.Value != null) {
+                    if (check.Value != null) {
                         if (MapItem1.MapId < MapItem2.MapId) {
-                            Cells.Set(item1.TrackName, item2.Key, item2.Value.Value);
+                            Cells.Set(linkItem.TrackName, check.Key, check.Value.Value);
                         } else {
-                            Cells.Set( item2.Key,item1.TrackName, item2.Value.Value);
+                            Cells.Set( check.Key,linkItem.TrackName, check.Value.Value);
                         }
                     }
 
@@ -44,14 +44,14 @@ namespace NorveRel.Plate {
         /// </summary>
         public void SetChecksInGrid(IEnumerable<TrackLinkItem> items, TrackLinkInfo execInfo)
         {
-            foreach (var item1 in items) {
+            foreach (var linkItem in items) {
                 if (execInfo.ClickedMapItem1.MapId >= execInfo.MapItem2.MapId) {
-                    foreach (var item2 in Cells.GetColumn(item1.TrackName)) {
-                        item1.SetCheck(item2.Key,item2.Value,true);
+                    foreach (var cell in Cells.GetColumn(linkItem.TrackName)) {
+                        linkItem.SetCheck(cell.Key,cell.Value,true);
                     }
                 } else {
-                    foreach (var item2 in Cells.GetRow(item1.TrackName)) {
-                        item1.SetCheck(item2.Key, item2.Value, true);
+                    foreach (var cell in Cells.GetRow(linkItem.TrackName)) {
+                        linkItem.SetCheck(cell.Key, cell.Value, true);
                     }
                 }
             }

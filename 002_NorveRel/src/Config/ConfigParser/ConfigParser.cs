@@ -185,7 +185,7 @@ namespace NorveRel.Config.ConfigParser
                 Type listType = genericListType.MakeGenericType(elementType);
 
                 var messages = new List<FileParseMessage>();
-                object obj = CreateInstance(listType);
+                object list = CreateInstance(listType);
 
                 foreach (var item in jsonList)
                 {
@@ -197,10 +197,10 @@ namespace NorveRel.Config.ConfigParser
                         return new ConfigJsonResult(null, messages, true);
                     }
 
-                    listType.InvokeMember("Add", System.Reflection.BindingFlags.InvokeMethod, null, obj, new object[] { result.Value });
+                    listType.InvokeMember("Add", System.Reflection.BindingFlags.InvokeMethod, null, list, new object[] { result.Value });
                 }
 
-                return new ConfigJsonResult(obj, messages, false);
+                return new ConfigJsonResult(list, messages, false);
             }
             catch (Exception ex)
             {
