@@ -252,22 +252,22 @@ namespace NorveRel.Study
             {
                 while (reader.Read())
                 {
-                    var tempId1 = reader.GetNumIdNullable("physical_map_set_id");
+                    var physicalId = reader.GetNumIdNullable("physical_map_set_id");
                     // A NULL column becomes INVALID_ID, so the IsValid checks below drop it.
-                    var mapSetId1 = tempId1 != null ? tempId1.GetValueOrDefault() : NumId.INVALID_ID;
-                    var tempId2 = reader.GetNumIdNullable("consensus_map_set_id");
-                    var mapSetId2 = tempId2 != null ? tempId2.GetValueOrDefault() : NumId.INVALID_ID;
-                    var tempId3 = reader.GetNumIdNullable("original_map_set_id");
-                    var mapSetId3 = tempId3 != null ? tempId3.GetValueOrDefault() : NumId.INVALID_ID;
+                    var physicalMapSetId = physicalId != null ? physicalId.GetValueOrDefault() : NumId.INVALID_ID;
+                    var consensusId = reader.GetNumIdNullable("consensus_map_set_id");
+                    var consensusMapSetId = consensusId != null ? consensusId.GetValueOrDefault() : NumId.INVALID_ID;
+                    var originalId = reader.GetNumIdNullable("original_map_set_id");
+                    var originalMapSetId = originalId != null ? originalId.GetValueOrDefault() : NumId.INVALID_ID;
 
-                    if (mapSetId1.IsValid)
-                        list.Add(mapSetId1);
+                    if (physicalMapSetId.IsValid)
+                        list.Add(physicalMapSetId);
 
-                    if (mapSetId2.IsValid)
-                        list.Add(mapSetId2);
+                    if (consensusMapSetId.IsValid)
+                        list.Add(consensusMapSetId);
 
-                    if (mapSetId3.IsValid)
-                        list.Add(mapSetId3);
+                    if (originalMapSetId.IsValid)
+                        list.Add(originalMapSetId);
                 }
             }
 
