@@ -35,15 +35,13 @@ namespace NorveRel.Sequence
             var fragments = GetSequenceFragments(dao, genomeDnaId, intervals);
             // An empty fragment list gives a default pair whose value is null.
             var fragment = fragments.FirstOrDefault();
-            var result = fragment.Value;
-            return result;
+            return fragment.Value;
         }
 
         public static string GetSequenceFragment(this ISequenceDao dao, NumId genomeDnaId, int start, int length)
         {
             var interval = new Interval(start, start + length - 1, ORI.DIR);
-            var result = GetSequenceFragment(dao, genomeDnaId, interval);
-            return result;
+            return GetSequenceFragment(dao, genomeDnaId, interval);
         }
 
         private static ICollection<Interval> PrepareItervals(ICollection<Interval> intervals, int overhead)

@@ -41,8 +41,7 @@ namespace NorveRel.VCF
 
         public override int GetHashCode()
         {
-            int num = (LibGenomePairId.GetHashCode() * 397 ^ DnaLibraryId.GetHashCode()) * 397 ^ GenomeDnaId.GetHashCode();
-            return num;
+            return (LibGenomePairId.GetHashCode() * 397 ^ DnaLibraryId.GetHashCode()) * 397 ^ GenomeDnaId.GetHashCode();
         }
 
         public override string ToString()
