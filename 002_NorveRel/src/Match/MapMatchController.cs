@@ -107,7 +107,7 @@ namespace NorveRel.Match
 
 		public IMapMatchResult FindMatches( IMapMatchRequest req )
 		{
-			IMapMatchResult result2;
+			IMapMatchResult matchResult;
 			lock ( SyncRoot )
 			{
 				request = req;
@@ -116,11 +116,11 @@ namespace NorveRel.Match
 				req = ( IMapMatchRequest )req.Clone( );
 				// The whole match runs while holding the lock, so Busy and the async path wait on
 				// it until matching ends.
-				result = result2 = DoFindMatches( Matcher, result, req );
+				result = matchResult = DoFindMatches( Matcher, result, req );
 			}
 
-			OnMatchesFound( new MatchesFoundEventArgs( req, result2 ) );
-			return result2;
+			OnMatchesFound( new MatchesFoundEventArgs( req, matchResult ) );
+			return matchResult;
 		}
 
 		// triggers MatchesFound event

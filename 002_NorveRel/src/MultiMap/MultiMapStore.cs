@@ -782,14 +782,14 @@ namespace NorveRel.MultiMap
 
                 if (loadedResults != null)
                 {
-                    foreach (var result2 in loadedResults)
+                    foreach (var loadedResult in loadedResults)
                     {
                         // Loaded pairs are removed from missingPairs, leaving only the pairs no
                         // loader returned; those are absent from the result.
-                        missingPairs.Remove(result2.Key);
+                        missingPairs.Remove(loadedResult.Key);
 
-                        IndexMisc(new LineConnectorsKey(result2.Key.FromLine, result2.Key.ToLine), result2.Value);
-                        result[result2.Key] = result2.Value;
+                        IndexMisc(new LineConnectorsKey(loadedResult.Key.FromLine, loadedResult.Key.ToLine), loadedResult.Value);
+                        result[loadedResult.Key] = loadedResult.Value;
                     }
                 }
             }

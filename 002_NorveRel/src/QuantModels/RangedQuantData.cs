@@ -151,7 +151,7 @@ namespace NorveRel.QuantModels
                 int lastBarSpan;
                 int lastBarStart;
                 int lastBarSize;
-                double value2;
+                double signedValue;
 
                 int startNuc;
                 int endNuc;
@@ -162,7 +162,7 @@ namespace NorveRel.QuantModels
                     if (!iterPos.MoveNext()) {
                         iterPos = null;
                     }
-                    value2=nextBar.Value;
+                    signedValue=nextBar.Value;
                     lastBarSpan = lastPosBarSpan;
                     lastBarStart = lastPosBarStart;
                     lastBarSize = lastPosBarSize;
@@ -204,7 +204,7 @@ namespace NorveRel.QuantModels
                     }
                     // Negative strand values are negated so the shared merge logic sees signed
                     // magnitudes.
-                    value2 = -nextBar.Value;
+                    signedValue = -nextBar.Value;
                     lastBarSpan = lastNegBarSpan;
                     lastBarStart = lastNegBarStart;
                     lastBarSize = lastNegBarSize;
@@ -234,11 +234,11 @@ namespace NorveRel.QuantModels
                         lastPosBarEndNuc = 0;
                     }
                 }
-                double dSize = value2 * heightScale;
+                double dSize = signedValue * heightScale;
                 // Clamps the scaled height so the int cast cannot overflow on large values.
                 int size = (dSize < int.MaxValue) ? (int)dSize : int.MaxValue;
                 bool bSameSize = (bMerge && size == lastBarSize);
-                double value = value2;
+                double value = signedValue;
                 // we can only merge if new and old bar are contiguous (most importantly nuc, value don't matter in deciding kerning)
                 if (lastBarSpan <= 0 || ((startCoord <= lastBarStart + lastBarSpan) && bSameSize)) {
                     // extend
@@ -253,7 +253,7 @@ namespace NorveRel.QuantModels
                     int span = endCoord - startCoord + 1;
                     if (lastBarStart != startCoord || lastBarSpan != span) {
                         // A merged bar keeps the larger absolute magnitude and its height.
-                        if (Math.Abs(value2) <= Math.Abs(lastBarMagnitude)) {
+                        if (Math.Abs(signedValue) <= Math.Abs(lastBarMagnitude)) {
                             value = lastBarMagnitude;
                             size = lastBarSize;
                         }
@@ -282,7 +282,7 @@ namespace NorveRel.QuantModels
                         // it, taking the larger magnitude.
                         if (startCoord == lastBarStart && endCoord == (lastBarStart + lastBarSpan - 1)) {
                             // subsume
-                            if (Math.Abs(value2) <= Math.Abs(lastBarMagnitude)) {
+                            if (Math.Abs(signedValue) <= Math.Abs(lastBarMagnitude)) {
                                 value = lastBarMagnitude;
                                 size = lastBarSize;
                             }
@@ -290,7 +290,7 @@ namespace NorveRel.QuantModels
                             bOutputLast = false;
                         } else if (startCoord <= (lastBarStart + lastBarSpan - 1)) {
                             // overlap
-                            if (Math.Abs(value2) > Math.Abs(lastBarMagnitude)) {
+                            if (Math.Abs(signedValue) > Math.Abs(lastBarMagnitude)) {
                                 // new wins
                                 if (endCoord >= (lastBarStart + lastBarSpan - 1)) {
                                     // trim back
