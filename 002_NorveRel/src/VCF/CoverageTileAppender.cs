@@ -159,7 +159,7 @@ namespace NorveRel.VCF
             MemoryStream.Flush();
             var endPos = MemoryStream.Position;
             MemoryStream.Seek(0, SeekOrigin.Begin);
-            coverageCodec.WriteHeader(MemoryStream, (short)3, CompressionFormat.None);
+            coverageCodec.WriteHeader(MemoryStream, CoverageCodec.VERSION_SPARSE, CompressionFormat.None);
             VcfCompression.WriteCoverageTileHeader(MemoryStream, new CoverageTileSlim(Count, sum, max));
             MemoryStream.Seek(endPos, SeekOrigin.Begin);
         }
@@ -183,7 +183,7 @@ namespace NorveRel.VCF
 
         public override bool IsCompatibleWith(short versionNo)
         {
-            return versionNo == 3;
+            return versionNo == CoverageCodec.VERSION_SPARSE;
         }
     }
 }
