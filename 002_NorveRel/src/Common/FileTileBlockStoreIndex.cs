@@ -198,14 +198,14 @@ namespace NorveRel.Common
             {
                 // A failed allocation may still have added an entry, so the chunk is checked for
                 // spilling here.
-                SaveCurrentIndexChunkIfNeeed();
+                SaveCurrentIndexChunkIfNeeded();
                 return false;
             }
 
             return true;
         }
 
-        private void SaveCurrentIndexChunkIfNeeed()
+        private void SaveCurrentIndexChunkIfNeeded()
         {
             // A chunk spills only once it holds more entries than maxMemoryIndexCount, not when it
             // reaches that count.

@@ -89,16 +89,16 @@ namespace NorveRel.Plate
             dataBlock.Decompress();
             var markerIntervalModels = new List<LightMarkerIntervalModel>();
             var hiResHistogram = new SafeDictionary<int, int>();
-            foreach (var markerMappigSimple in dataBlock) {
+            foreach (var markerMappingSimple in dataBlock) {
                 // Start and end that are equal give a point marker, and any other pair gives a
                 // span.
-                var isShortMarker = !(Math.Abs(markerMappigSimple.StartPos - markerMappigSimple.EndPos) > Double.Epsilon);
+                var isShortMarker = !(Math.Abs(markerMappingSimple.StartPos - markerMappingSimple.EndPos) > Double.Epsilon);
                 LightMarkerIntervalModel interval = !isShortMarker
-                    ? new LongBpMarker((int)markerMappigSimple.StartPos - 1, (int)markerMappigSimple.EndPos - 1)
-                    : new ShortBpMarker((int)markerMappigSimple.StartPos - 1);
-                interval.MarkerId = markerMappigSimple.MarkerId;
-                interval.MappingId = markerMappigSimple.MappingId;
-                interval.Name = markerMappigSimple.Name;
+                    ? new LongBpMarker((int)markerMappingSimple.StartPos - 1, (int)markerMappingSimple.EndPos - 1)
+                    : new ShortBpMarker((int)markerMappingSimple.StartPos - 1);
+                interval.MarkerId = markerMappingSimple.MarkerId;
+                interval.MappingId = markerMappingSimple.MappingId;
+                interval.Name = markerMappingSimple.Name;
                 markerIntervalModels.Add(interval);
 
                 // Integer division floors Left to its bin start, for example 23456 goes to 20000

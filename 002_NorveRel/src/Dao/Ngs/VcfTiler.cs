@@ -246,7 +246,7 @@ public IList<string> AllSampleNames => AllSampleIndexes.Keys.Select(s => s.ToStr
 
 		public SafeDictionary<ByteString, SafeDictionary<ByteString, SafeDictionary<uint, VcfTileCodecNew.TileStatistics>>> ChromSampleStatisctics { get; set; } = new SafeDictionary<ByteString, SafeDictionary<ByteString, SafeDictionary<uint, VcfTileCodecNew.TileStatistics>>>();
 
-		private readonly object statiscticsSync = new object();
+		private readonly object statisticsSync = new object();
 
         public int PloidNumber { get; set; }
 
@@ -2197,7 +2197,7 @@ public IList<string> AllSampleNames => AllSampleIndexes.Keys.Select(s => s.ToStr
 				return null;
 
 			var ts = VcfTileCodecNew.GetTileStatistics(newHead, newFormatV0Copy, false);
-			lock (statiscticsSync)
+			lock (statisticsSync)
 			{
 				ChromSampleStatisctics[chromName][sampleName][tileN] = ts;
 			}
