@@ -83,7 +83,7 @@ namespace NorveRel.ExportEngine.IO
                     csv.WriteHeader(columnHeaders);
                 }
 
-                int i2 = 0;
+                int rowsWritten = 0;
                 foreach (var row in rows)
                 {
                     var record = new List<string>();
@@ -99,14 +99,14 @@ namespace NorveRel.ExportEngine.IO
 
                     csv.WriteLine(record);
 
-                    i2++;
+                    rowsWritten++;
                     // Cancellation is only checked every PROGRESS_REPORT_RECORDS rows, so up to
                     // that many rows may still be written after a cancel.
-                    if (reporter != null && i2 % ExportWriterProgressReporter.PROGRESS_REPORT_RECORDS == 0 && i2 != 1)
+                    if (reporter != null && rowsWritten % ExportWriterProgressReporter.PROGRESS_REPORT_RECORDS == 0 && rowsWritten != 1)
                     {
                         if (reporter.IsCancelled())
                             break;
-                        reporter.Report(new Qualara.Threading.ProgressInfo(i2, expectedRowCount));
+                        reporter.Report(new Qualara.Threading.ProgressInfo(rowsWritten, expectedRowCount));
                     }
                 }
             }
