@@ -14,13 +14,13 @@ namespace EvtaTo.Config
         private int PollIntervalMinutesValue => (int) this["PollIntervalMinutes"];
 
         /// <summary>Null when the section does not set it.</summary>
-        public int? PollIntervalMinutes => PollIntervalMinutesValue > 0 ? PollIntervalMinutesValue : (int?) null;
+        public int? PollIntervalMinutes => PollIntervalMinutesValue > 0 ? PollIntervalMinutesValue : null;
 
         [ConfigurationProperty("PoolSize", DefaultValue = 0)]
         private int PoolSizeValue => (int) this["PoolSize"];
 
         /// <summary>Null when the section does not set it.</summary>
-        public int? PoolSize => PoolSizeValue > 0 ? PoolSizeValue : (int?) null;
+        public int? PoolSize => PoolSizeValue > 0 ? PoolSizeValue : null;
 
         [ConfigurationProperty("SystemConnection")]
         public string SystemConnection => (string) this["SystemConnection"];

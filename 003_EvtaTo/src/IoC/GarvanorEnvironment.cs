@@ -457,7 +457,7 @@ namespace EvtaTo.IoC {
             }
             // Created before any Configure step, because ConfigureCache, ConfigureDao and
             // ConfigureStores pass it on to report reflection and registration errors.
-            setupErrorLogger = LOG != null ? (IErrorLogger) new WebErrorLogger(LOG) : new ConsoleErrorLogger();
+            setupErrorLogger = LOG != null ? new WebErrorLogger(LOG) : new ConsoleErrorLogger();
             var stopwatch = new Stopwatch();
             stopwatch.Start();
             LOG?.Info("Configuring IoC container, version \"" + ApplicationVersion + "\"");
@@ -1278,7 +1278,7 @@ namespace EvtaTo.IoC {
             LOG?.Debug("Configuring Stores");
 
             // configure 'generic' stores.
-            MethodInfo containerRegisterAutoWired = ((object) Container).GetType().GetMethod("RegisterAutoWired");
+            MethodInfo containerRegisterAutoWired = Container.GetType().GetMethod("RegisterAutoWired");
             var assemblies = ReflectionUtils.CollectAssemblies(GetType(), typeof(CrsDbDao));
             var storeTypes = ReflectionUtils.GetAllSubclasses(typeof(CacheBackedStore), false, setupErrorLogger, assemblies).Where(t => !t.IsAbstract);
             foreach (var storeClass in storeTypes) {

@@ -47,7 +47,7 @@ namespace EvtaTo.Util {
 				} while (remainder > 0 && cnt > 0);
 				// A stream that ends inside a label throws instead of returning a truncated
 				// string.
-				if (position < (long)len) throw new EndOfStreamException();
+				if (position < len) throw new EndOfStreamException();
 				value = ENCODING.GetString(STR_BUFFER);
 			}
 			return new KeyValuePair<NumId, string>(id, value);

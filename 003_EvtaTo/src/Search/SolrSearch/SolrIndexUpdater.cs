@@ -568,7 +568,7 @@ namespace EvtaTo.Search.SolrSearch
                         QualifierParent mappingParent;
                         if (mappingDict.TryGetValue(qual.ParentId, out mappingParent))
                             return (KeyValuePair<ISolrQualifierParent, SimpleSolrQualifier>?)new KeyValuePair<ISolrQualifierParent, SimpleSolrQualifier>(mappingParent, qual);
-                        return (KeyValuePair<ISolrQualifierParent, SimpleSolrQualifier>?)null;
+                        return null;
                     })
                     .Where(q => q.HasValue)
                     .Select(q => q.Value);
@@ -663,7 +663,7 @@ namespace EvtaTo.Search.SolrSearch
                         QualifierParent qualParent;
                         if (annotDict.TryGetValue(qual.ParentId, out qualParent))
                             return (KeyValuePair<ISolrQualifierParent, SimpleSolrQualifier>?)new KeyValuePair<ISolrQualifierParent, SimpleSolrQualifier>(qualParent, qual);
-                        return (KeyValuePair<ISolrQualifierParent, SimpleSolrQualifier>?)null;
+                        return null;
                     })
                     .Where(q => q.HasValue)
                     .Select(q => q.Value);
@@ -1349,7 +1349,7 @@ namespace EvtaTo.Search.SolrSearch
             var solrOnlySets = new FragmentedHashSetLong(256);
             var dbOnlySets = new FragmentedHashSetLong(256);
             // The total is widened to long so that two large counts cannot overflow int.
-            calc.SetItemsCount(((long)solrCount) + (long)dbCount);
+            calc.SetItemsCount((long)solrCount + dbCount);
             int notSkipped = 0;
             while (hasDbNext || hasSolrNext)
             {

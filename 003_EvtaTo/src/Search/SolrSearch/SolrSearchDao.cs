@@ -357,10 +357,10 @@ namespace EvtaTo.Search.SolrSearch
 			// function flag. Nearest searches are not narrowed this way.
 			if (query.Subject == SearchSubject.ANNOT && query.Topic != SearchTopic.KEYWORD) {
 					if (query.Topic == SearchTopic.NAME) {
-					qparts.Add("(" + QualifierSolrItem.FIELD_NAME_IS_NAME + ":" + (int) 1 + ")");
+					qparts.Add("(" + QualifierSolrItem.FIELD_NAME_IS_NAME + ":" + 1 + ")");
 				}
 				else if (query.Topic == SearchTopic.FUNCTION) {
-					qparts.Add("(" + QualifierSolrItem.FIELD_NAME_IS_FUNCTION + ":" + (int) 1 + ")");
+					qparts.Add("(" + QualifierSolrItem.FIELD_NAME_IS_FUNCTION + ":" + 1 + ")");
 				}
 			}
 
@@ -989,8 +989,8 @@ namespace EvtaTo.Search.SolrSearch
 					Name = annotationItem.Names?.FirstOrDefault(),
 					ChromosomeName = annotationItem.MapName,
 					Method = annotationItem.Method,
-					Start = (annotationItem.Start == null) ? null :(double?)(annotationItem.Start.Value - 1),
-					End = (annotationItem.End == null) ? null :(double?)(annotationItem.End.Value - 1),
+					Start = (annotationItem.Start == null) ? null :(annotationItem.Start.Value - 1),
+					End = (annotationItem.End == null) ? null :(annotationItem.End.Value - 1),
 					MapId = annotationItem.MapId,
 					MapSetId = annotationItem.MapSetId,
 					MapName = annotationItem.MapName,
@@ -1002,7 +1002,7 @@ namespace EvtaTo.Search.SolrSearch
 				// Length is computed from the unshifted values and counts both ends. For example,
 				// start 100 and end 150 give 51, and the order of the ends does not matter.
 				if (annotationItem.End != null && annotationItem.Start != null) {
-					a.MapLength = (decimal)(Math.Abs(annotationItem.End.Value - annotationItem.Start.Value) + 1);
+					a.MapLength = Math.Abs(annotationItem.End.Value - annotationItem.Start.Value) + 1;
 				}
 			}
 			catch(Exception) {
