@@ -60,7 +60,7 @@ namespace TorleNex.Common
             }
 
             // Enum or number value from SimpleDropdownItem or Dictionary item
-            return selectedValue != null ? ToEnumValue(selectedValue) : (object) null;
+            return selectedValue != null ? ToEnumValue(selectedValue) : null;
         }
 
         private void SetObjectValue(object value)

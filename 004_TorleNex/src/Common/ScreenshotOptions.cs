@@ -49,7 +49,7 @@ namespace TorleNex.Common
             this.PreserveAspectRatio = true;
             // Floating-point division does not throw: a height of 0 gives Infinity, and 0 by 0
             // gives NaN.
-            this.AspectRatio = (double)this.WidthPix / (double)this.HeightPix;
+            this.AspectRatio = (double)this.WidthPix / this.HeightPix;
         }
 
         public ScreenshotOptions() : this(1920, 1080) { }

@@ -94,7 +94,7 @@ namespace TorleNex.DevEx
             // Returns a new list of unwrapped items. Only fully Checked entries count.
             return Properties.Items.OfType<CheckedListBoxItem>().
                 Where(i => i.CheckState == CheckState.Checked).
-                Select(i => ((ListBoxItem)i).Value).
+                Select(i => i.Value).
                 OfType<ItemWrapper>().
                 Select(w => w.Item).
                 ToList();
@@ -107,7 +107,7 @@ namespace TorleNex.DevEx
             // Entries whose item is not a T are dropped.
             return Properties.Items.OfType<CheckedListBoxItem>().
                 Where(i => i.CheckState == CheckState.Checked).
-                Select(i => ((ListBoxItem)i).Value).
+                Select(i => i.Value).
                 OfType<ItemWrapper>().
                 Select(w => w.Item).
                 OfType<T>().
@@ -123,7 +123,7 @@ namespace TorleNex.DevEx
             if (!BeginCheckingItems(checkedItems))
                 return;
             foreach (CheckedListBoxItem item in Properties.Items)
-                item.CheckState = checkedItems != null && checkedItems.OfType<object>().Contains(((ItemWrapper)((ListBoxItem)item).Value).Item) ? CheckState.Checked : CheckState.Unchecked;
+                item.CheckState = checkedItems != null && checkedItems.OfType<object>().Contains(((ItemWrapper)item.Value).Item) ? CheckState.Checked : CheckState.Unchecked;
             CompleteCheckedItems();
         }
         public void SetCheckedItems<T>(ICollection<T> checkedItems)
@@ -131,7 +131,7 @@ namespace TorleNex.DevEx
             if (!BeginCheckingItems(checkedItems))
                 return;
             foreach (CheckedListBoxItem item in Properties.Items)
-                item.CheckState = checkedItems.Contains((T)((ItemWrapper)((ListBoxItem)item).Value).Item) ? CheckState.Checked : CheckState.Unchecked;
+                item.CheckState = checkedItems.Contains((T)((ItemWrapper)item.Value).Item) ? CheckState.Checked : CheckState.Unchecked;
             CompleteCheckedItems();
         }
 

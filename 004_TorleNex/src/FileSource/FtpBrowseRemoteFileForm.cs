@@ -155,14 +155,14 @@ namespace TorleNex.FileSource
 				{
 					error = ex;
 				}
-				this.BeginInvoke((Action)(() =>
+				this.BeginInvoke(() =>
 				{
 					this.Loading = false;
 					if (error != null)
 						MessageBox.Show(this, "Error listing " + path + ":\n" + Qualara.Common.ExceptionExtension.FullMessage(error), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
 					else
 						this.Files = files;
-				}));
+				});
 			});
 		}
 

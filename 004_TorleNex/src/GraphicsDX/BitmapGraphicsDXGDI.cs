@@ -41,7 +41,7 @@ namespace TorleNex.GraphicsDX
         public static GraphicsDX ForPlatform(int width, int height, int imageDpi = 96)
         {
             return System.Environment.OSVersion.Platform == System.PlatformID.Win32NT
-                ? (GraphicsDX)new BitmapGraphicsDX2D(width, height, imageDpi)
+                ? new BitmapGraphicsDX2D(width, height, imageDpi)
                 : new BitmapGraphicsDXGDI(width, height);
         }
 

@@ -153,7 +153,7 @@ namespace TorleNex.GraphicsDX
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         internal static DXColor4 c2c(System.Drawing.Color color)
         {
-            return new DXColor4((float)color.R / 255f, (float)color.G / 255f, (float)color.B / 255f, (float)color.A / 255f);
+            return new DXColor4(color.R / 255f, color.G / 255f, color.B / 255f, color.A / 255f);
         }
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         internal static System.Drawing.Color c2c(DXColor4 color)

@@ -346,7 +346,7 @@ namespace TorleNex.GraphicsDX
 
         public override IPenDX CreateGradientPen(Point pointStart, Point pointEnd, Color colorStart, Color colorEnd, float width = 1)
         {
-            return new PenDXGDI((IBrushDXGDI)new GradientBrushDxgdi(pointStart, pointEnd, colorStart, colorEnd), width);
+            return new PenDXGDI(new GradientBrushDxgdi(pointStart, pointEnd, colorStart, colorEnd), width);
         }
 
         public override IBrushDX CreateBrush(Color color)

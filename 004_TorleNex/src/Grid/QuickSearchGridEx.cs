@@ -1382,7 +1382,7 @@ namespace TorleNex.Grid
 
 		private DrawElementInfo GetSortGlyph(GridColumnInfoArgs info)
 		{
-			return ((IEnumerable) info.InnerElements).Cast<DrawElementInfo>().FirstOrDefault(item => item.ElementPainter is SortedShapeObjectPainter);
+			return info.InnerElements.Cast<DrawElementInfo>().FirstOrDefault(item => item.ElementPainter is SortedShapeObjectPainter);
 		}
 
 		private void CreateColumns()

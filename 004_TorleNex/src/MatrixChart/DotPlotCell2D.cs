@@ -324,7 +324,7 @@ namespace TorleNex.MatrixChart
                             return new KDTree<int, T>(2, a.PixPoints, a.Items, EuclideanDistanceSquared);
                         },
                         (a, r) => pointTree = r,
-                        this.HostControl, (IDataStore)null);
+                        this.HostControl, null);
             }
 
             treeExecutor.Execute(tree.Value);

@@ -1486,7 +1486,7 @@ public class QuickSearchTreeEx : XtraUserControl, TorleNex.Grid.IQuickSearchCont
                comboBox.TextEditStyle = DevExpress.XtraEditors.Controls.TextEditStyles.DisableTextEditor;
 
                if (field.OptionsList != null)
-                  comboBox.Items.AddRange((System.Collections.ICollection)field.OptionsList);
+                  comboBox.Items.AddRange(field.OptionsList);
             }
          }
       }
