@@ -53,7 +53,7 @@ namespace LandaNor
 
         private long? ParseTaxNum()
         {
-            return long.TryParse(textBoxTaxNum.Text.Trim(), out var taxNum) && taxNum > 0 ? taxNum : (long?)null;
+            return long.TryParse(textBoxTaxNum.Text.Trim(), out var taxNum) && taxNum > 0 ? taxNum : null;
         }
 
         private void AddOrganismForm_FormClosing(object sender, FormClosingEventArgs e)

@@ -297,7 +297,7 @@ namespace LandaNor {
                 CommonName = org.CommonName,
                 Name = org.Name,
                 OrganismId = org.Id,
-                TaxNum = new NumId((long)org.TaxonomyId)
+                TaxNum = new NumId(org.TaxonomyId)
               };
             }
           }

@@ -207,9 +207,9 @@ namespace LandaNor
 
       private void mapGridViewControl_MapSpacePressed(object sender, MapSpacePressedEventArgs e)
       {
-         // Space flips the current pin state. e.Map must be a MapItem for the cast to succeed.
+         // Space flips the current pin state.
          if (MapListModel != null) 
-            MapListModel.SetMapPinned(((MapItem)e.Map).MapId, !e.Map.IsPinned);
+            MapListModel.SetMapPinned(e.Map.MapId, !e.Map.IsPinned);
       }
 
       #endregion

@@ -1617,7 +1617,7 @@ namespace LandaNor
             }
 
             // Isolated check
-            currentNode.ChangeCheckStateAndUpdateCollectiveChildrenCheckState(checkMandatoryIsolatedCheck ? CheckState.Checked : (CheckState?)null);
+            currentNode.ChangeCheckStateAndUpdateCollectiveChildrenCheckState(checkMandatoryIsolatedCheck ? CheckState.Checked : null);
             if (dir == CheckDir.Up || dir == CheckDir.UpDown)
             {
                 var parentNode = GetParentNode(currentNode);
@@ -1659,7 +1659,7 @@ namespace LandaNor
             }
 
             // Isolated uncheck
-            currentNode.ChangeCheckStateAndUpdateCollectiveChildrenCheckState(checkMandatoryIsolatedUnCheck ? CheckState.Unchecked : (CheckState?)null);
+            currentNode.ChangeCheckStateAndUpdateCollectiveChildrenCheckState(checkMandatoryIsolatedUnCheck ? CheckState.Unchecked : null);
             if (dir == CheckDir.Up || dir == CheckDir.UpDown)
             {
                 var parentNode = GetParentNode(currentNode);

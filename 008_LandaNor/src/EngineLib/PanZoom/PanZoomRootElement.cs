@@ -37,8 +37,8 @@ namespace LandaNor.EngineLib.PanZoom
             {
                 // Scales to fit the control: a 400-wide control over an OriginalSize width of 200
                 // gives ScaleX 2; a zero original size gives infinity.
-                ScaleX = (float) DrawingControl.Width / (float) OriginalSize.Width;
-                ScaleY = (float) DrawingControl.Height / (float) OriginalSize.Height;
+                ScaleX = (float) DrawingControl.Width / OriginalSize.Width;
+                ScaleY = (float) DrawingControl.Height / OriginalSize.Height;
             }
         }
 

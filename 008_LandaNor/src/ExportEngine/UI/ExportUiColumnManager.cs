@@ -37,7 +37,7 @@ namespace LandaNor.ExportEngine.UI
 
 		public IList<IExportDataColumn> AllColumns
 		{
-			get => columnFields.Select(c => ((ICloneable)c.Column).Clone() as IExportDataColumn).ToList();
+			get => columnFields.Select(c => c.Column.Clone() as IExportDataColumn).ToList();
 			set
 			{
 				var isSelectedColumnChanged = false;
@@ -64,7 +64,7 @@ namespace LandaNor.ExportEngine.UI
 
 				foreach (var newColumn in newColumnsSet)
 				{
-					var found = columnFields.FirstOrDefault(c => ((IEquatable<IExportDataColumn>)c.Column).Equals(newColumn));
+					var found = columnFields.FirstOrDefault(c => c.Column.Equals(newColumn));
 					if (found == null)
 					{
 						// The primary key column is always selected and masked when it is added
@@ -244,7 +244,7 @@ namespace LandaNor.ExportEngine.UI
 				columnFields.Add(new ExportColumnFieldInfo(
 					newColumn, UNKNOWN_COLUMN_INDEX, exportUiFactory.GetCaption(newColumn), newColumn.ValueType,
 					this.selectedColumns.Contains(newColumn),
-					((IEquatable<IExportDataColumn>)newColumn).Equals(primaryKeyColumn) || (!showInternalIds && this.internalColumns.Contains(newColumn)),
+					newColumn.Equals(primaryKeyColumn) || (!showInternalIds && this.internalColumns.Contains(newColumn)),
 					busyColumns.Contains(newColumn)));
 			}
 
@@ -286,7 +286,7 @@ namespace LandaNor.ExportEngine.UI
 
 		public void UpdateColumnParameter(IExportDataColumn column)
 		{
-			var index = columnFields.IndexOf(c => ((IEquatable<IExportDataColumn>)c.Column).Equals(column));
+			var index = columnFields.IndexOf(c => c.Column.Equals(column));
 			if (index == -1)
 			{
 				return;
@@ -345,7 +345,7 @@ namespace LandaNor.ExportEngine.UI
 
 		public ExportColumnFieldInfo(IExportDataColumn column, int columnIndex, string caption, Type dataType, bool selected, bool masked, bool isBusy)
 		{
-			this.column = ((ICloneable)column).Clone() as IExportDataColumn;
+			this.column = column.Clone() as IExportDataColumn;
 			ColumnIndex = columnIndex;
 			Caption = caption;
 			DataType = dataType;
@@ -386,7 +386,7 @@ namespace LandaNor.ExportEngine.UI
 		{
 			// Cloned again, because setting Parameters would otherwise change the column held by
 			// this field.
-			var newColumn = ((ICloneable)Column).Clone() as IExportDataColumn;
+			var newColumn = Column.Clone() as IExportDataColumn;
 			newColumn.Parameters = parameters;
 			return new ExportColumnFieldInfo(newColumn, ColumnIndex, exportUiFactory.GetCaption(newColumn), DataType, Selected, Masked, IsBusy);
 		}

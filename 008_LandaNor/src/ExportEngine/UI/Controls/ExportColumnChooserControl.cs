@@ -75,9 +75,8 @@ namespace LandaNor.ExportEngine.UI.Controls
     [Description("The selected columns.")]
     public IList<IExportDataColumn> SelectedColumns
     {
-      // Returns clones, so callers can edit the result without changing this control's selection;
-      // every column must implement ICloneable or the cast throws.
-      get => this.selectedColumns.Select(c => ((ICloneable) c).Clone() as IExportDataColumn).ToList();
+      // Returns clones, so callers can edit the result without changing this control's selection.
+      get => this.selectedColumns.Select(c => c.Clone() as IExportDataColumn).ToList();
     }
 
     /// <summary>
@@ -168,7 +167,7 @@ namespace LandaNor.ExportEngine.UI.Controls
         // Check states and masks are applied by NodeId after Items is set, since the keys only
         // exist once the new nodes are loaded.
         this.tree.SetNodesCheckedByKey<int>(nodeStates);
-        this.tree.MaskedNodeKeys = (IList) maskedFields;
+        this.tree.MaskedNodeKeys = maskedFields;
         this.tree.ExpandAll();
         this.currentFieldInfos.Clear();
         // Clones are stored so later edits by the caller do not change what FieldsChanged compares
@@ -180,7 +179,7 @@ namespace LandaNor.ExportEngine.UI.Controls
     public void UpdateColumnField(ExportColumnFieldInfo field)
     {
       // Fields whose column is not currently shown are ignored.
-      int index = this.currentFieldInfos.IndexOf((Func<ExportColumnFieldInfo, bool>) (f => f.Column.Equals(field.Column)));
+      int index = this.currentFieldInfos.IndexOf(f => f.Column.Equals(field.Column));
       if (index < 0)
         return;
       if (!this.FieldChanged(index, field))
@@ -188,7 +187,7 @@ namespace LandaNor.ExportEngine.UI.Controls
       // Copies the current list with one entry swapped, then reuses the full rebuild path.
       List<ExportColumnFieldInfo> list = this.currentFieldInfos.Select(f => f.Clone() as ExportColumnFieldInfo).ToList();
       list[index] = field;
-      this.UpdateColumnFields((IList<ExportColumnFieldInfo>) list);
+      this.UpdateColumnFields(list);
     }
 
     /// <summary>
@@ -200,7 +199,7 @@ namespace LandaNor.ExportEngine.UI.Controls
       for (int index = 0; index < this.currentFieldInfos.Count; ++index)
       {
         ExportColumnFieldInfo existingField = this.currentFieldInfos[index];
-        int num = newFields.IndexOf((Func<ExportColumnFieldInfo, bool>) (f => f.Column.Equals(existingField.Column)));
+        int num = newFields.IndexOf(f => f.Column.Equals(existingField.Column));
         if (num == -1)
           return true;
         ExportColumnFieldInfo newField = newFields[num];
@@ -212,7 +211,7 @@ namespace LandaNor.ExportEngine.UI.Controls
       foreach (ExportColumnFieldInfo columnFieldInfo in newFields)
       {
         ExportColumnFieldInfo newField = columnFieldInfo;
-        if (this.currentFieldInfos.IndexOf((Func<ExportColumnFieldInfo, bool>) (f => f.Column.Equals(newField.Column))) < 0)
+        if (this.currentFieldInfos.IndexOf(f => f.Column.Equals(newField.Column)) < 0)
           return true;
       }
       return false;
@@ -248,7 +247,7 @@ namespace LandaNor.ExportEngine.UI.Controls
       // field info's Selected flag so the snapshot matches the selection.
       if (exportDataColumnNode.Column == null)
       {
-        foreach (object childNode in this.tree.GetChildNodes((object) exportDataColumnNode.NodeId))
+        foreach (object childNode in this.tree.GetChildNodes(exportDataColumnNode.NodeId))
         {
           ExportDataColumnNode childColumnNode = childNode as ExportDataColumnNode;
           if (childColumnNode?.Column != null && !Equals(childColumnNode.Column, this.PrimaryKeyColumn))
@@ -260,14 +259,14 @@ namespace LandaNor.ExportEngine.UI.Controls
                 this.selectedColumns.Add(childColumnNode.Column);
                 // The Contains check above keeps the flip from running twice for an
                 // already-selected column, which would invert the flag back.
-                int index = this.currentFieldInfos.IndexOf((Func<ExportColumnFieldInfo, bool>) (c => c.Column.Equals(childColumnNode.Column)));
+                int index = this.currentFieldInfos.IndexOf(c => c.Column.Equals(childColumnNode.Column));
                 this.currentFieldInfos[index] = this.currentFieldInfos[index].InvertSelected();
               }
             }
             else if (this.selectedColumns.Contains(childColumnNode.Column))
             {
               this.selectedColumns.Remove(childColumnNode.Column);
-              int index = this.currentFieldInfos.IndexOf((Func<ExportColumnFieldInfo, bool>) (c => c.Column.Equals(childColumnNode.Column)));
+              int index = this.currentFieldInfos.IndexOf(c => c.Column.Equals(childColumnNode.Column));
               this.currentFieldInfos[index] = this.currentFieldInfos[index].InvertSelected();
             }
           }
@@ -278,14 +277,14 @@ namespace LandaNor.ExportEngine.UI.Controls
         if (!this.selectedColumns.Contains(exportDataColumnNode.Column))
         {
           this.selectedColumns.Add(exportDataColumnNode.Column);
-          int index = this.currentFieldInfos.IndexOf((Func<ExportColumnFieldInfo, bool>) (c => c.Column.Equals(exportDataColumnNode.Column)));
+          int index = this.currentFieldInfos.IndexOf(c => c.Column.Equals(exportDataColumnNode.Column));
           this.currentFieldInfos[index] = this.currentFieldInfos[index].InvertSelected();
         }
       }
       else if (this.selectedColumns.Contains(exportDataColumnNode.Column))
       {
         this.selectedColumns.Remove(exportDataColumnNode.Column);
-        int index = this.currentFieldInfos.IndexOf((Func<ExportColumnFieldInfo, bool>) (c => c.Column.Equals(exportDataColumnNode.Column)));
+        int index = this.currentFieldInfos.IndexOf(c => c.Column.Equals(exportDataColumnNode.Column));
         this.currentFieldInfos[index] = this.currentFieldInfos[index].InvertSelected();
       }
       // Raised for every handled check, even when no column actually changed.
@@ -312,7 +311,7 @@ namespace LandaNor.ExportEngine.UI.Controls
       {
         // Nothing is reported when the dialog is cancelled or the parameters compare equal to
         // their value before editing.
-        if (editParamsForm.ShowDialog((IWin32Window) this) != DialogResult.OK || object.Equals(parameters, rowItem.Column.Parameters))
+        if (editParamsForm.ShowDialog(this) != DialogResult.OK || object.Equals(parameters, rowItem.Column.Parameters))
           return;
         int index = this.selectedColumns.IndexOf(rowItem.Column);
         if (index >= 0)
@@ -323,7 +322,7 @@ namespace LandaNor.ExportEngine.UI.Controls
 
     private void OnColumnParametersChanged(IExportDataColumn column)
     {
-      int index = this.currentFieldInfos.IndexOf((Func<ExportColumnFieldInfo, bool>) (fi => fi.Column.Equals(column)));
+      int index = this.currentFieldInfos.IndexOf(fi => fi.Column.Equals(column));
       // Refreshes the stored field info from the new parameters, which may change caption or
       // masking and so rebuild the tree, before listeners are told.
       ExportColumnFieldInfo columnFieldInfo = this.currentFieldInfos[index].UpdateColumnParameter(column.Parameters, this.ExportUiFactory);
@@ -331,7 +330,7 @@ namespace LandaNor.ExportEngine.UI.Controls
       EventHandler<ExportDataColumnEventArgs> columnParametersChanged = this.ColumnParametersChanged;
       if (columnParametersChanged == null)
         return;
-      columnParametersChanged((object) this, new ExportDataColumnEventArgs(column));
+      columnParametersChanged(this, new ExportDataColumnEventArgs(column));
     }
 
     private void ExportColumnChooserControl_Load(object sender, EventArgs e)
@@ -341,9 +340,9 @@ namespace LandaNor.ExportEngine.UI.Controls
       // "TreeNode." prefixed ones.
       this.tree.Fields = new FieldList()
       {
-        new FieldInfo("Caption", "Column", typeof (string), true, (FieldWeight) null),
-        new FieldInfo("NodeId", "NodeId", typeof (int), false, (FieldWeight) null),
-        new FieldInfo("ParentId", "ParentId", typeof (int), false, (FieldWeight) null)
+        new FieldInfo("Caption", "Column", typeof (string), true, null),
+        new FieldInfo("NodeId", "NodeId", typeof (int), false, null),
+        new FieldInfo("ParentId", "ParentId", typeof (int), false, null)
       };
       this.tree.KeyFieldName = "NodeId";
       this.tree.ParentFieldName = "ParentId";
@@ -359,7 +358,7 @@ namespace LandaNor.ExportEngine.UI.Controls
     {
       // Repaints before notifying so listeners see the current tick state drawn.
       this.Refresh();
-      this.SelectedColumnsChanged?.Invoke((object) this, EventArgs.Empty);
+      this.SelectedColumnsChanged?.Invoke(this, EventArgs.Empty);
     }
 
     /// <summary>

@@ -36,7 +36,7 @@ namespace LandaNor.ExportEngine.UI.Controls
 
     protected void FireExportFileOptionsChangedEvent()
     {
-      this.ExportFileOptionsChanged?.Invoke((object) this, EventArgs.Empty);
+      this.ExportFileOptionsChanged?.Invoke(this, EventArgs.Empty);
     }
   }
 }

@@ -38,7 +38,7 @@ namespace LandaNor.ExportEngine.UI.Controls
       {
         // Assigning equal options skips the update; new options are synced with any source already
         // set.
-        if (object.Equals((object) this.options, (object) value))
+        if (object.Equals(this.options, value))
           return;
         this.options = value;
         if (this.sourceInfo != null)
@@ -54,7 +54,7 @@ namespace LandaNor.ExportEngine.UI.Controls
       {
         this.availableColumns.Clear();
         if (value != null)
-          this.availableColumns.AddRange(value.Select(c => ((ICloneable) c).Clone() as IExportDataColumn));
+          this.availableColumns.AddRange(value.Select(c => c.Clone() as IExportDataColumn));
         if (this.ExportFileOptions is GenbankExportFileOptions)
           (this.ExportFileOptions as GenbankExportFileOptions).AvailableColumns = this.availableColumns;
         if (!(this.ExportFileOptions is FastaExportFileOptions))
@@ -86,17 +86,17 @@ namespace LandaNor.ExportEngine.UI.Controls
     {
       // Returns a copy, so editing the result does not alter the stored rows or raise
       // DemoRowsChanged.
-      get => (IList<ExportRow>) this.demoRows.ToList<ExportRow>();
+      get => this.demoRows.ToList<ExportRow>();
       set
       {
         this.demoRows.Clear();
         // Null clears the rows; the event fires on every assignment, even unchanged ones.
         if (value != null)
-          this.demoRows.AddRange((IEnumerable<ExportRow>) value);
+          this.demoRows.AddRange(value);
         EventHandler<EventArgs> demoRowsChanged = this.DemoRowsChanged;
         if (demoRowsChanged == null)
           return;
-        demoRowsChanged((object) this, EventArgs.Empty);
+        demoRowsChanged(this, EventArgs.Empty);
       }
     }
 
@@ -104,8 +104,8 @@ namespace LandaNor.ExportEngine.UI.Controls
 
     public ExportFileOptionsModel()
     {
-      this.availableColumns = (IList<IExportDataColumn>) new List<IExportDataColumn>();
-      this.demoRows = (IList<ExportRow>) new List<ExportRow>();
+      this.availableColumns = new List<IExportDataColumn>();
+      this.demoRows = new List<ExportRow>();
     }
   }
 }
