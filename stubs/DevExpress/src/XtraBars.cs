@@ -62,7 +62,7 @@ namespace DevExpress.XtraBars
         /// <summary>The ToolStripItem that shows a link of this item.</summary>
         internal virtual ToolStripItem CreateToolStripItem(BarItemLink link, bool inMenu)
         {
-            ToolStripItem item = inMenu ? new ToolStripMenuItem() : (ToolStripItem)new ToolStripButton();
+            ToolStripItem item = inMenu ? new ToolStripMenuItem() : new ToolStripButton();
             item.Click += (s, e) => OnClick(link);
             return item;
         }
@@ -135,7 +135,7 @@ namespace DevExpress.XtraBars
 
         internal override ToolStripItem CreateToolStripItem(BarItemLink link, bool inMenu)
         {
-            ToolStripItem item = inMenu ? new ToolStripMenuItem() : (ToolStripItem)new ToolStripButton();
+            ToolStripItem item = inMenu ? new ToolStripMenuItem() : new ToolStripButton();
             item.Click += (s, e) => { Checked = !Checked; OnClick(link); };
             return item;
         }
@@ -187,7 +187,7 @@ namespace DevExpress.XtraBars
 
         internal override ToolStripItem CreateToolStripItem(BarItemLink link, bool inMenu)
         {
-            ToolStripDropDownItem item = inMenu ? new ToolStripMenuItem() : (ToolStripDropDownItem)new ToolStripDropDownButton();
+            ToolStripDropDownItem item = inMenu ? new ToolStripMenuItem() : new ToolStripDropDownButton();
             item.DropDownOpening += (s, e) => { Popup?.Invoke(this, EventArgs.Empty); ItemLinks.Fill(item.DropDownItems, true); };
             ItemLinks.Fill(item.DropDownItems, true);
             return item;

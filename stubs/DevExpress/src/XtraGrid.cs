@@ -691,7 +691,7 @@ namespace DevExpress.XtraGrid.Views.Base
         /// thread is handed to that thread.</summary>
         public virtual void RefreshData()
         {
-            if (grid != null && grid.InvokeRequired) { grid.BeginInvoke((Action)RefreshData); return; }
+            if (grid != null && grid.InvokeRequired) { grid.BeginInvoke(RefreshData); return; }
             var focusedListIndex = GetDataSourceRowIndex(focusedRowHandle);
             int oldHandle = focusedRowHandle;
             var oldRow = GetListRow(focusedListIndex);
@@ -705,7 +705,7 @@ namespace DevExpress.XtraGrid.Views.Base
             int newFocused = GetRowHandle(focusedListIndex);
             if (newFocused < 0 && order.Length > 0) newFocused = 0;
             bool focusChanged = newFocused != oldHandle || !ReferenceEquals(oldRow, GetRow(newFocused));
-            SyncGrid(newFocused, focusChanged ? oldHandle : (int?)null);
+            SyncGrid(newFocused, focusChanged ? oldHandle : null);
             // with multiple selection the row focused as the rows fill is selected too
             if (focusChanged && selected.Count == 0 && OptionsSelection.MultiSelect) SelectRow(newFocused);
         }
@@ -964,7 +964,7 @@ namespace DevExpress.XtraGrid.Views.Base
                     var type = c.ColumnType;
                     DataGridViewColumn gc = c.ColumnEdit is RepositoryItemCheckEdit || (c.ColumnEdit == null && type == typeof(bool))
                         ? new DataGridViewCheckBoxColumn()
-                        : c.ColumnEdit == null && typeof(Image).IsAssignableFrom(type) ? new DataGridViewImageColumn() : (DataGridViewColumn)new DataGridViewTextBoxColumn();
+                        : c.ColumnEdit == null && typeof(Image).IsAssignableFrom(type) ? new DataGridViewImageColumn() : new DataGridViewTextBoxColumn();
                     gc.Name = string.IsNullOrEmpty(c.Name) ? c.FieldName : c.Name;
                     gc.HeaderText = c.OptionsColumn.ShowCaption ? c.GetCaption() : "";
                     gc.Tag = c;
@@ -1034,7 +1034,7 @@ namespace DevExpress.XtraGrid.Views.Base
             var column = grid.Columns[e.ColumnIndex].Tag as GridColumn;
             var value = GetRowCellValue(e.RowIndex, column);
             if (grid.Columns[e.ColumnIndex] is DataGridViewCheckBoxColumn)
-                e.Value = value is bool ? value : column?.ColumnEdit is RepositoryItemCheckEdit ce ? (object)EditorsEquals(value, ce.ValueChecked) : false;
+                e.Value = value is bool ? value : column?.ColumnEdit is RepositoryItemCheckEdit ce ? EditorsEquals(value, ce.ValueChecked) : false;
             else if (grid.Columns[e.ColumnIndex] is DataGridViewImageColumn) e.Value = value as Image;
             else e.Value = value;
         }

@@ -192,7 +192,7 @@ namespace DevExpress.XtraTreeList
             combo.Items.AddRange(edit.Items.ToArray());
             combo.SelectedItem = node.GetValue(column);
             combo.SelectedIndexChanged += (s, a) => SetNodeValue(node, column, combo.SelectedItem);
-            combo.LostFocus += (s, a) => BeginInvoke((Action)(() => { Controls.Remove(combo); combo.Dispose(); }));
+            combo.LostFocus += (s, a) => BeginInvoke(() => { Controls.Remove(combo); combo.Dispose(); });
             Controls.Add(combo);
             combo.Focus();
         }
@@ -345,7 +345,7 @@ namespace DevExpress.XtraTreeList
             return TypeDescriptor.GetProperties(first).Find(field.Split('.')[0], false) != null;
         }
 
-        private object KeyOf(TreeListNode node) => node.Record != null && HasField(KeyFieldName) ? XtraEditors.Repository.DataMembers.GetValue(node.Record, KeyFieldName) : (object)node.Id;
+        private object KeyOf(TreeListNode node) => node.Record != null && HasField(KeyFieldName) ? XtraEditors.Repository.DataMembers.GetValue(node.Record, KeyFieldName) : node.Id;
 
         public void PopulateColumns()
         {
@@ -503,7 +503,7 @@ namespace DevExpress.XtraTreeList
         {
             var owner = node.Owner;
             var view = node.ParentNode != null ? ((TreeNode)node.ParentNode).Nodes : base.Nodes;
-            if (owner == null || node.TreeView == this || (node.ParentNode != null && ((TreeNode)node).Parent == node.ParentNode)) return;
+            if (owner == null || node.TreeView == this || (node.ParentNode != null && node.Parent == node.ParentNode)) return;
             int index = 0;
             foreach (var sibling in owner) { if (sibling == node) break; if (sibling.Visible) index++; }
             view.Insert(Math.Min(index, view.Count), node);
@@ -512,7 +512,7 @@ namespace DevExpress.XtraTreeList
         internal void OnNodeVisibilityChanged(TreeListNode node)
         {
             if (node.Visible) InsertVisual(node);
-            else ((TreeNode)node).Remove();
+            else node.Remove();
         }
 
         internal void ShowCheck(TreeListNode node)

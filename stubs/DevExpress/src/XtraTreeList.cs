@@ -174,7 +174,7 @@ namespace DevExpress.XtraTreeList.Nodes
         internal void Sort(Comparison<TreeListNode> comparison) { items.Sort(comparison); }
         internal List<TreeListNode> Items => items;
 
-        internal TreeNodeCollection View => (TreeNodeCollection)(owner != null ? ((TreeNode)owner).Nodes : Tree?.BaseNodes);
+        internal TreeNodeCollection View => owner != null ? ((TreeNode)owner).Nodes : Tree?.BaseNodes;
 
         public IEnumerator<TreeListNode> GetEnumerator() => items.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => items.GetEnumerator();

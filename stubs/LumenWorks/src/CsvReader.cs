@@ -334,7 +334,7 @@ namespace LumenWorks.Framework.IO.Csv
         public int GetOrdinal(string name) => GetFieldIndex(name);
         public string GetDataTypeName(int i) => typeof(string).FullName;
         public Type GetFieldType(int i) => typeof(string);
-        public object GetValue(int i) => IsDBNull(i) ? (object) DBNull.Value : this[i];
+        public object GetValue(int i) => IsDBNull(i) ? DBNull.Value : this[i];
 
         public int GetValues(object[] values)
         {
