@@ -71,7 +71,7 @@ namespace Garvanor.Tests.Qualara
         {
             using (var factory = new ConcurrentDbFactory("Server=localhost", 1, "MySql.Data.MySqlClient"))
                 Assert.True(factory.CanOpenConnection());
-            using (var factory = new ConcurrentDbFactory((string) null, 1, "MySql.Data.MySqlClient"))
+            using (var factory = new ConcurrentDbFactory(null, 1, "MySql.Data.MySqlClient"))
                 Assert.False(factory.CanOpenConnection());
         }
 
