@@ -12,29 +12,29 @@ namespace EvtaTo.Bookmarks
     {
         public override void Configure(RuntimeTypeModel model)
         {
-            var metaType = model.Add(typeof(Bookmark), true);
-            metaType.AddField(1, "BookmarkFullHashId").IsRequired = false;
+            var bookmarkMetaType = model.Add(typeof(Bookmark), true);
+            bookmarkMetaType.AddField(1, "BookmarkFullHashId").IsRequired = false;
             // CreationTime and Label are required: protobuf-net always writes them and will not
             // read data that lacks them.
-            metaType.AddField(2, "CreationTime").IsRequired = true;
-            metaType.AddField(3, "Label").IsRequired = true;
-            metaType.AddField(4, "Description").IsRequired = false;
-            metaType.AddField(5, "Category").IsRequired = false;
-            metaType.AddField(6, "StateVersion").IsRequired = false;
-            metaType.AddField(7, "ModifiedTime").IsRequired = false;
+            bookmarkMetaType.AddField(2, "CreationTime").IsRequired = true;
+            bookmarkMetaType.AddField(3, "Label").IsRequired = true;
+            bookmarkMetaType.AddField(4, "Description").IsRequired = false;
+            bookmarkMetaType.AddField(5, "Category").IsRequired = false;
+            bookmarkMetaType.AddField(6, "StateVersion").IsRequired = false;
+            bookmarkMetaType.AddField(7, "ModifiedTime").IsRequired = false;
 
             // Registers Bookmark as the subtype of the interface, so values typed as IBookmark, as
             // in UpdateBookmark, serialize and deserialize as Bookmark.
-            var metaType2 = model.Add(typeof(IBookmark), true);
-            metaType2.AddSubType(1, typeof(Bookmark));
-            var metaType3 = model.Add(typeof(BookmarkData), true);
-            metaType3.AddField(1, "Bookmark").IsRequired = false;
-            metaType3.AddField(2, "StateData").IsRequired = false;
-            metaType3.AddField(3, "ImageData").IsRequired = false;
+            var iBookmarkMetaType = model.Add(typeof(IBookmark), true);
+            iBookmarkMetaType.AddSubType(1, typeof(Bookmark));
+            var bookmarkDataMetaType = model.Add(typeof(BookmarkData), true);
+            bookmarkDataMetaType.AddField(1, "Bookmark").IsRequired = false;
+            bookmarkDataMetaType.AddField(2, "StateData").IsRequired = false;
+            bookmarkDataMetaType.AddField(3, "ImageData").IsRequired = false;
 
-            var metaType4 = model.Add(typeof(BookmarkDaoStatus), true);
+            var bookmarkDaoStatusMetaType = model.Add(typeof(BookmarkDaoStatus), true);
             // Required, so a status is never read without this flag.
-            metaType4.AddField(1, "Available").IsRequired = true;
+            bookmarkDaoStatusMetaType.AddField(1, "Available").IsRequired = true;
         }
     }
 }

@@ -22,45 +22,45 @@ namespace EvtaTo.Common
         {
             // Members are named as strings, so a rename on the type only fails when the model is
             // built or used, not at compile time.
-            var metaType = model.Add(typeof(GeneCoords), true);
-            metaType.AddField(1, "exons").IsRequired = false;
-            metaType.AddField(2, "span").IsRequired = false;
-            metaType.AddField(3, "geneNo").IsRequired = false;
-            metaType.AddField(4, "gdna").IsRequired = false;
-            metaType.AddField(5, "method").IsRequired = false;
-            var metaType1 = model.Add(typeof(Exon), true);
-            metaType1.AddField(1, "Start").IsRequired = false;
-            metaType1.AddField(2, "End").IsRequired = false;
-            metaType1.AddField(3, "Name").IsRequired = false;
+            var geneCoordsMetaType = model.Add(typeof(GeneCoords), true);
+            geneCoordsMetaType.AddField(1, "exons").IsRequired = false;
+            geneCoordsMetaType.AddField(2, "span").IsRequired = false;
+            geneCoordsMetaType.AddField(3, "geneNo").IsRequired = false;
+            geneCoordsMetaType.AddField(4, "gdna").IsRequired = false;
+            geneCoordsMetaType.AddField(5, "method").IsRequired = false;
+            var exonMetaType = model.Add(typeof(Exon), true);
+            exonMetaType.AddField(1, "Start").IsRequired = false;
+            exonMetaType.AddField(2, "End").IsRequired = false;
+            exonMetaType.AddField(3, "Name").IsRequired = false;
 
             // The three interval types share one field layout (Start=1, End=2, Name=3), as Exon
             // does.
-            var metaType2 = model.Add(typeof(Interval), true);
-            metaType2.AddField(1, "Start").IsRequired = false;
-            metaType2.AddField(2, "End").IsRequired = false;
-            metaType2.AddField(3, "Name").IsRequired = false;
-            var metaType3 = model.Add(typeof(IntervalF), true);
-            metaType3.AddField(1, "Start").IsRequired = false;
-            metaType3.AddField(2, "End").IsRequired = false;
-            metaType3.AddField(3, "Name").IsRequired = false;
-            var metaType4 = model.Add(typeof(IntervalD), true);
-            metaType4.AddField(1, "Start").IsRequired = false;
-            metaType4.AddField(2, "End").IsRequired = false;
-            metaType4.AddField(3, "Name").IsRequired = false;
+            var intervalMetaType = model.Add(typeof(Interval), true);
+            intervalMetaType.AddField(1, "Start").IsRequired = false;
+            intervalMetaType.AddField(2, "End").IsRequired = false;
+            intervalMetaType.AddField(3, "Name").IsRequired = false;
+            var intervalFMetaType = model.Add(typeof(IntervalF), true);
+            intervalFMetaType.AddField(1, "Start").IsRequired = false;
+            intervalFMetaType.AddField(2, "End").IsRequired = false;
+            intervalFMetaType.AddField(3, "Name").IsRequired = false;
+            var intervalDMetaType = model.Add(typeof(IntervalD), true);
+            intervalDMetaType.AddField(1, "Start").IsRequired = false;
+            intervalDMetaType.AddField(2, "End").IsRequired = false;
+            intervalDMetaType.AddField(3, "Name").IsRequired = false;
 
             // Protein and Dna share one layout: Name is field 1 and the sequence buffer is field
             // 2.
-            var metaType6 = model.Add(typeof(Protein), true);
-            metaType6.AddField(1, "Name").IsRequired = false;
-            metaType6.AddField(2, "SeqBuf").IsRequired = false;
-            var metaType8 = model.Add(typeof(Dna), true);
-            metaType8.AddField(1, "Name").IsRequired = false;
-            metaType8.AddField(2, "SeqBuf").IsRequired = false;
+            var proteinMetaType = model.Add(typeof(Protein), true);
+            proteinMetaType.AddField(1, "Name").IsRequired = false;
+            proteinMetaType.AddField(2, "SeqBuf").IsRequired = false;
+            var dnaMetaType = model.Add(typeof(Dna), true);
+            dnaMetaType.AddField(1, "Name").IsRequired = false;
+            dnaMetaType.AddField(2, "SeqBuf").IsRequired = false;
 
             // Point is registered here so types holding one can be serialized through this model.
-            var metaType10 = model.Add(typeof(System.Drawing.Point), true);
-            metaType10.AddField(1, "X").IsRequired = false;
-            metaType10.AddField(2, "Y").IsRequired = false;
+            var pointMetaType = model.Add(typeof(System.Drawing.Point), true);
+            pointMetaType.AddField(1, "X").IsRequired = false;
+            pointMetaType.AddField(2, "Y").IsRequired = false;
         }
     }
 }
