@@ -13,11 +13,11 @@ namespace EvtaTo.Search.SolrSearch
     /// </summary>
     public class SolrFilter
     {
-        private ICollection<IQualifierFilter> _filers;
+        private ICollection<IQualifierFilter> _filters;
         private IDictionary<QualifierParentType, Func<string, string, bool>> funcDicts;
 
         public SolrFilter(ICollection<IQualifierFilter> filters) {
-            _filers = filters;
+            _filters = filters;
             funcDicts = new Dictionary<QualifierParentType, Func<string, string, bool>>();
         }
 
@@ -26,30 +26,30 @@ namespace EvtaTo.Search.SolrSearch
         /// built once per type.
         /// </summary>
         public Func<string, string, bool> GetIsValidFunc(QualifierParentType type) {
-            if (_filers == null || _filers.Count == 0) return null;
+            if (_filters == null || _filters.Count == 0) return null;
             if (!funcDicts.TryGetValue(type, out var result)) {
                 // With filters present but none matching this type, everything passes.
                 result = (a, b) => true;
                 // Filters of type Unspecified apply to every parent type. They keep their order
                 // relative to the type-specific filters.
-                var filterList = _filers.Where(f => f.Type == QualifierParentType.ANY || f.Type == type).ToList();
+                var filterList = _filters.Where(f => f.Type == QualifierParentType.ANY || f.Type == type).ToList();
 
                 if (filterList.Count > 0) {
                     //parameters
                     var name = Expression.Parameter(typeof(string), "name");
                     var value = Expression.Parameter(typeof(string), "value");
-                    var result2 = Expression.Variable(typeof(bool), "result");
+                    var resultVariable = Expression.Variable(typeof(bool), "result");
                     var test1 = Expression.Variable(typeof(int), "test1");
                     var test2 = Expression.Variable(typeof(double), "test2");
                     //build statements
                     var statements = new List<Expression>();
                     // The default is true, and filters run in list order. The last filter that
                     // matches sets the result, so a later filter overrides an earlier one.
-                    statements.Add(Expression.Assign(result2, Expression.Constant(true)));
+                    statements.Add(Expression.Assign(resultVariable, Expression.Constant(true)));
                     foreach (var f in filterList) {
                         // Only filters whose Indexing value differs from the current result are
                         // tested. This skips filters that would not change anything.
-                        var expr1 = Expression.NotEqual(result2, Expression.Constant(f.Indexing));
+                        var expr1 = Expression.NotEqual(resultVariable, Expression.Constant(f.Indexing));
                         if (!String.IsNullOrWhiteSpace(f.Name)) {
                             var methodInfo1 = typeof(string).GetMethod("ToLower", new Type[0]);
                             var exprMethodLower = Expression.Call(name, methodInfo1);
@@ -79,12 +79,12 @@ namespace EvtaTo.Search.SolrSearch
                         }
 
                         statements.Add(Expression.IfThen(expr1,
-                            Expression.Assign(result2, Expression.Constant(f.Indexing))));
+                            Expression.Assign(resultVariable, Expression.Constant(f.Indexing))));
                     }
 
-                    statements.Add(result2);
+                    statements.Add(resultVariable);
                     result = Expression.Lambda<Func<String, String, bool>>(
-                        Expression.Block(new[] {result2, test1, test2}, statements),
+                        Expression.Block(new[] {resultVariable, test1, test2}, statements),
                         name, value).Compile();
                 }
                 funcDicts[type] = result;
