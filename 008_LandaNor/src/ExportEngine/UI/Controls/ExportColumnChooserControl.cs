@@ -199,18 +199,17 @@ namespace LandaNor.ExportEngine.UI.Controls
       for (int index = 0; index < this.currentFieldInfos.Count; ++index)
       {
         ExportColumnFieldInfo existingField = this.currentFieldInfos[index];
-        int num = newFields.IndexOf(f => f.Column.Equals(existingField.Column));
-        if (num == -1)
+        int newIndex = newFields.IndexOf(f => f.Column.Equals(existingField.Column));
+        if (newIndex == -1)
           return true;
-        ExportColumnFieldInfo newField = newFields[num];
+        ExportColumnFieldInfo newField = newFields[newIndex];
         if (existingField.Masked != newField.Masked)
           return true;
         if (!existingField.Caption.Equals(newField.Caption))
           return true;
       }
-      foreach (ExportColumnFieldInfo columnFieldInfo in newFields)
+      foreach (ExportColumnFieldInfo newField in newFields)
       {
-        ExportColumnFieldInfo newField = columnFieldInfo;
         if (this.currentFieldInfos.IndexOf(f => f.Column.Equals(newField.Column)) < 0)
           return true;
       }
@@ -327,10 +326,7 @@ namespace LandaNor.ExportEngine.UI.Controls
       // masking and so rebuild the tree, before listeners are told.
       ExportColumnFieldInfo columnFieldInfo = this.currentFieldInfos[index].UpdateColumnParameter(column.Parameters, this.ExportUiFactory);
       this.UpdateColumnField(columnFieldInfo);
-      EventHandler<ExportDataColumnEventArgs> columnParametersChanged = this.ColumnParametersChanged;
-      if (columnParametersChanged == null)
-        return;
-      columnParametersChanged(this, new ExportDataColumnEventArgs(column));
+      this.ColumnParametersChanged?.Invoke(this, new ExportDataColumnEventArgs(column));
     }
 
     private void ExportColumnChooserControl_Load(object sender, EventArgs e)

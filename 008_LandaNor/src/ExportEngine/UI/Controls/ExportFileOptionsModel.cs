@@ -74,11 +74,11 @@ namespace LandaNor.ExportEngine.UI.Controls
           return;
         // A sequence column no longer available is cleared; otherwise it takes the parameters of
         // the matching available column.
-        int index1 = this.availableColumns.IndexOf(exportFileOptions.SequenceColumn);
-        if (index1 < 0)
+        int sequenceIndex = this.availableColumns.IndexOf(exportFileOptions.SequenceColumn);
+        if (sequenceIndex < 0)
           exportFileOptions.SequenceColumn = null;
         else if (exportFileOptions.SequenceColumn.SupportsParameters)
-          exportFileOptions.SequenceColumn.Parameters = this.availableColumns[index1].Parameters;
+          exportFileOptions.SequenceColumn.Parameters = this.availableColumns[sequenceIndex].Parameters;
       }
     }
 
@@ -93,10 +93,7 @@ namespace LandaNor.ExportEngine.UI.Controls
         // Null clears the rows; the event fires on every assignment, even unchanged ones.
         if (value != null)
           this.demoRows.AddRange(value);
-        EventHandler<EventArgs> demoRowsChanged = this.DemoRowsChanged;
-        if (demoRowsChanged == null)
-          return;
-        demoRowsChanged(this, EventArgs.Empty);
+        this.DemoRowsChanged?.Invoke(this, EventArgs.Empty);
       }
     }
 
