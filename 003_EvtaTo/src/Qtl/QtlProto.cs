@@ -124,9 +124,9 @@ namespace EvtaTo.Qtl
 
 			// OrganismItem is registered with false and with the fields listed explicitly, in the
 			// same way as QtlMapInfo.
-			var metaEnum9 = model.Add(typeof(OrganismItem), false);
-			metaEnum9.AddField(1, "OrganismName").IsRequired = false;
-			metaEnum9.AddField(2, "OrganismId").IsRequired = false;
+			var organismItemMetaType = model.Add(typeof(OrganismItem), false);
+			organismItemMetaType.AddField(1, "OrganismName").IsRequired = false;
+			organismItemMetaType.AddField(2, "OrganismId").IsRequired = false;
 
 			// GenotypeId is required. The parents appear both as ids (fields 4 and 5) and as
 			// values (fields 8 and 9).
