@@ -10,7 +10,7 @@ using System.Drawing;
 using Matrix = System.Drawing.Drawing2D.Matrix;
 using System.Drawing.Text;
 using SharpDX.DXGI;
-using DXGIFacrory = SharpDX.DXGI.Factory2;
+using DXGIFactory = SharpDX.DXGI.Factory2;
 
 namespace TorleNex.GraphicsDX
 {
