@@ -214,8 +214,8 @@ namespace TorleNex.Grid
         /// </summary>
         protected override bool OnMaskNode(TreeListNode node)
         {
-            object obj = this.treeList.GetDataRecordByNode(node);
-            var fldNode = obj as FieldNode;
+            object record = this.treeList.GetDataRecordByNode(node);
+            var fldNode = record as FieldNode;
             if (fldNode != null) {
                 // Group nodes have no FieldName and are never masked here.
                 if (fldNode.FieldName != null && this.MaskedNodeKeys.Contains(fldNode.FieldName)) {
@@ -224,7 +224,7 @@ namespace TorleNex.Grid
                 }
             }
             else {
-                var fldInfo = obj as FieldInfo;
+                var fldInfo = record as FieldInfo;
                 if (fldInfo != null && this.MaskedNodeKeys.Contains(fldInfo.PropertyName)) {
                     node.Visible = false;
                     return true;
