@@ -41,7 +41,7 @@ namespace EvtaTo.Search.SolrSearch
         /// </summary>
         private const int PAGINATION_LENGTH = 5000000;
         /// <summary>
-        /// Used both as the progress log interval in the diff and as the pause after the final
+        /// Used both as the progress log interval and as the pause after the final
         /// commit in sync.
         /// </summary>
         private const int PROGRESS_UPDATE_DELAY_MILLISECONDS = 1000;
@@ -497,7 +497,7 @@ namespace EvtaTo.Search.SolrSearch
                     markerDict[markerId].Add(markerParent);
                     // If two rows share a mapping id, the last one wins.
                     mappingDict[new NumId(marker.MappingId)] = markerParent;
-                    if (calc.OnUpdate(1000))
+                    if (calc.OnUpdate(PROGRESS_UPDATE_DELAY_MILLISECONDS))
                     {
                         if (Logger != null)
                             Logger.Write(calc.GetLogString("\r    Loading markers: {0,8:N0}, {5,5:N2}{6} mappings/sec  "));
@@ -626,7 +626,7 @@ namespace EvtaTo.Search.SolrSearch
                     var parent = createParentUsingDictStringCache(annotStringsCache, annot);
                     // If an annotation id repeats, its parent is replaced by the later row.
                     annotDict[annotId] = parent;
-                    if (calc.OnUpdate(1000))
+                    if (calc.OnUpdate(PROGRESS_UPDATE_DELAY_MILLISECONDS))
                     {
                         if (Logger != null)
                             Logger.Write(calc.GetLogString("\r    Loading features: {0,8:N0}   {3,5:N2}{4} features/sec  "));
@@ -707,7 +707,7 @@ namespace EvtaTo.Search.SolrSearch
             foreach (var trackItem in ItemDao.GetTracks(mapSetIds, mapIds, trackIds, trackNames))
             {
                 calc.AddItem(1);
-                if (withLogger && calc.OnUpdate(1000))
+                if (withLogger && calc.OnUpdate(PROGRESS_UPDATE_DELAY_MILLISECONDS))
                 {
                     if (Logger != null)
                         Logger.Write(calc.GetLogString("\r    Processed {0,8:N0}, {1,6:N2}%, {3,5:N2}{4} items/sec, ETA: {2}     "));
@@ -758,7 +758,7 @@ namespace EvtaTo.Search.SolrSearch
                     mapSetsDict[mapItem.MapSetId]++;
                 else
                     mapSetsDict[mapItem.MapSetId] = 1;
-                if (withLogger && calc.OnUpdate(1000))
+                if (withLogger && calc.OnUpdate(PROGRESS_UPDATE_DELAY_MILLISECONDS))
                 {
                     if (Logger != null)
                         Logger.Write(calc.GetLogString("\r    Processed {0,8:N0}, {1,6:N2}%, {3,5:N2}{4} items/sec, ETA: {2}     "));
@@ -802,7 +802,7 @@ namespace EvtaTo.Search.SolrSearch
                     msItem.MapsCount = mapSetsDict[msItem.MapSetId];
                 else
                     msItem.MapsCount = 0;
-                if (withLogger && calc.OnUpdate(1000))
+                if (withLogger && calc.OnUpdate(PROGRESS_UPDATE_DELAY_MILLISECONDS))
                 {
                     if (Logger != null)
                         Logger.Write(calc.GetLogString("\r    Processed {0,8:N0}, {1,6:N2}%, {3,5:N2}{4} items/sec, ETA: {2}     "));
@@ -861,7 +861,7 @@ namespace EvtaTo.Search.SolrSearch
                 // items against the count from GetItemsCount.
                 if (!(item is QualifierSolrItem))
                     calc.AddItem(1);
-                if (calc.OnUpdate(1000))
+                if (calc.OnUpdate(PROGRESS_UPDATE_DELAY_MILLISECONDS))
                 {
                     if (Logger != null)
                         Logger.Write(calc.GetLogString("\r    Processed {0,8:N0}, {1,6:N2}%, {3,5:N2}{4} items/sec, ETA: {2}     "));
@@ -926,7 +926,7 @@ namespace EvtaTo.Search.SolrSearch
                 yield return CrsDbSolrItemDao.CreateQualifierItem(data.Key, data.Value);
                 exit:
                 calc.AddSize(1);
-                if (calc.OnUpdate(1000))
+                if (calc.OnUpdate(PROGRESS_UPDATE_DELAY_MILLISECONDS))
                 {
                     if (Logger != null)
                         Logger.Write(calc.GetLogString("\r    Loading " + qualLabel + " quals: {7,8:N0}, {1,5:N2}%, {5,3:N2}{6} quals/sec, " +
@@ -1175,7 +1175,7 @@ namespace EvtaTo.Search.SolrSearch
                         var trackIdList = itemType == SolrItemType.TRACK ? (ICollection<string>)deleteListAsList : null;
                         SolrClient.DeleteItems(null, null, mapSetIdList, mapIdList, trackIdList, null);
                         psc.AddItem(deleteListAsList.Count());
-                        if (psc.OnUpdate(1000))
+                        if (psc.OnUpdate(PROGRESS_UPDATE_DELAY_MILLISECONDS))
                         {
                             Logger?.Write(psc.GetLogString("\r      Deleted {0,8:N0}, {1,6:N2}%, {3,5:N2}{4} items/sec, ETA: {2}     "));
                             if (status != null)
