@@ -389,7 +389,7 @@ namespace EvtaTo.Search.SolrSearch
 		/// <param name="sortFields">SOLR result sorting by field specification, e.g. desc(score), name</param>
 		/// <returns>solr index items</returns>
 		private IEnumerable<BaseSolrItem> SearchDocumentsWithSolrClient(ServiceClientBase serviceClient, string query, ref int totalHits, string coreName = null,
-			int maxHits = 10000, ICollection<string> fieldsFilter = null, ICollection<string> sortFields = null)
+			int maxHits = MAX_SEARCH_HITS, ICollection<string> fieldsFilter = null, ICollection<string> sortFields = null)
 		{
 			if (solrCoreClient == null) {
 				totalHits = 0;
@@ -502,7 +502,7 @@ namespace EvtaTo.Search.SolrSearch
 		/// <param name="maxHits"></param>
 		/// <param name="stopOnNoResults">raises exception or returns null if no search hits are found</param>
 		/// <returns></returns>
-		public SearchResult ExecuteSearch(SearchQuery query, ICancellableTask status = null, int maxHits = 10000, bool stopOnNoResults = true)
+		public SearchResult ExecuteSearch(SearchQuery query, ICancellableTask status = null, int maxHits = MAX_SEARCH_HITS, bool stopOnNoResults = true)
         {
 			// Runs the search for the query's subject and wraps the hits, the total and the
 			// elapsed time in a result. An unsupported subject raises NoResultException, which is
