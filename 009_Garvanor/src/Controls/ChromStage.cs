@@ -131,7 +131,7 @@ namespace Garvanor.Controls
 						QtlMapping = qtl,
 						LocalStartPipY = (float) (qtl.Span.Start - this.Map.Start) * this.logicalScale + PADDING_Y,
 						LocalEndPipY = (float) (qtl.Span.End - this.Map.Start) * this.logicalScale + PADDING_Y,
-						LocalPeakPosY = qtl.PrecisePeakPos.HasValue ? (qtl.PrecisePeakPos.Value - this.Map.Start) * this.logicalScale + PADDING_Y : (double?)null
+						LocalPeakPosY = qtl.PrecisePeakPos.HasValue ? (qtl.PrecisePeakPos.Value - this.Map.Start) * this.logicalScale + PADDING_Y : null
 					};
 				qtlElem.HitType |= AbstractBaseElement.HitTypes.MouseOver | AbstractBaseElement.HitTypes.LeftClick;
 				// Captures a per-iteration local so that each handler refers to its own element.
@@ -235,7 +235,7 @@ namespace Garvanor.Controls
 							child.Y = (float) (qtl.QtlMapping.MaxSpan.Left - this.Map.Start)*this.logicalScale + PADDING_Y;
 							qtl.LocalStartPipY = (float) (qtl.Span.Start - this.Map.Start)*this.logicalScale + PADDING_Y;
 							qtl.LocalEndPipY = (float) (qtl.Span.End - this.Map.Start)*this.logicalScale + PADDING_Y;
-							qtl.LocalPeakPosY = qtl.QtlMapping.PrecisePeakPos.HasValue ? (qtl.QtlMapping.PrecisePeakPos.Value - this.Map.Start) * this.logicalScale + PADDING_Y : (double?)null;
+							qtl.LocalPeakPosY = qtl.QtlMapping.PrecisePeakPos.HasValue ? (qtl.QtlMapping.PrecisePeakPos.Value - this.Map.Start) * this.logicalScale + PADDING_Y : null;
 						}
 					}
 				}

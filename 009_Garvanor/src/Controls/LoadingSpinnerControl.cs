@@ -75,7 +75,7 @@ namespace Garvanor.Controls
 				CreateParams parms = base.CreateParams;
 				// Sets the transparent extended window style so that the windows beneath paint
 				// first and show through.
-				parms.ExStyle |= (int) 0x20; // Turn on WS_EX_TRANSPARENT
+				parms.ExStyle |= 0x20; // Turn on WS_EX_TRANSPARENT
 				return parms;
 			}
 		}

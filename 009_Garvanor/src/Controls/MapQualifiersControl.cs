@@ -33,7 +33,7 @@ namespace Garvanor.Controls
 {
 // A null result is replaced with an empty list, so the table is cleared instead of keeping the
 // previous map's rows.
-UpdateData(qualifiers ?? new System.Collections.Generic.List<NorveRel.Qualifier.QualifierContent>(), (System.Collections.Generic.IList<NorveRel.Qualifier.OrganismConfigRow>)null, (System.Collections.Generic.IDictionary<string, NorveRel.CommonModels.QualifierInfo>)null);
+UpdateData(qualifiers ?? new System.Collections.Generic.List<NorveRel.Qualifier.QualifierContent>(), null, null);
 }, (System.ComponentModel.IComponent)null, null);
         }
 

@@ -1476,10 +1476,10 @@ namespace Garvanor.Controls
 		private void plateController_ConnectorsCreated(object sender, ConnectorsCreatedEventArgs e)
 		{
 			// handle heat map
-			UpdateHeatMap((Track)e.FromTrack, (Track)e.ToTrack, e.Connectors);
+			UpdateHeatMap(e.FromTrack, e.ToTrack, e.Connectors);
 
 			// add line connector elements
-			AddConnectorElements((Track)e.FromTrack, (Track)e.ToTrack, e.Connectors);
+			AddConnectorElements(e.FromTrack, e.ToTrack, e.Connectors);
 
 			RefreshShownConnectors(true);
 		}

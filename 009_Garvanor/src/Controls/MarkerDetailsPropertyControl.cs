@@ -82,7 +82,7 @@ namespace Garvanor.Controls
         /// <summary>
         /// This is the share of a hidden tab control's height that is added to the top panel.
         /// </summary>
-        private const float COLLAPSED_HEIGHT_FACTOR = (float)0.6666667F;
+        private const float COLLAPSED_HEIGHT_FACTOR = 0.6666667F;
         private const int MAX_POSITION_PADDING = 5;
 
         private bool handleSplitterPositionChanged = true;
@@ -348,11 +348,11 @@ namespace Garvanor.Controls
         private void UpdateMainSplitRatio() {
             // The ratio is taken against the whole control height, which matches the Resize
             // handler.
-            mainSplitRatio = (double)splitterMain.SplitterPosition / (double)this.Height;
+            mainSplitRatio = (double)splitterMain.SplitterPosition / this.Height;
         }
 
         private void UpdateQualifiersSplitRatio() {
-            qualifiersSplitRatio = (double)splitterQualifiers.SplitterPosition / (double)splitterQualifiers.Height;
+            qualifiersSplitRatio = (double)splitterQualifiers.SplitterPosition / splitterQualifiers.Height;
         }
 
         #endregion Private Methods

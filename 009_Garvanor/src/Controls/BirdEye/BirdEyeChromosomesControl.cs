@@ -341,7 +341,7 @@ namespace Garvanor.Controls.BirdEye
 		{
 			if (InvokeRequired)
 			{
-				BeginInvoke((Action)(() => Update(updatedItems)));
+				BeginInvoke(() => Update(updatedItems));
 				return;
 			}
 			if (controller == null) return;

@@ -310,7 +310,7 @@ namespace Garvanor.Controls.BirdEye
 						}
 						AnnotHistogram histogram = new AnnotHistogram
 						{
-							BinSize = (int)((double)totalMapLength.Value / (double)ANNOT_BIN_COUNT),
+							BinSize = (int)(totalMapLength.Value / ANNOT_BIN_COUNT),
 							HistogramPlus = histogramPlus,
 							HistogramMinus = histogramMinus,
 						};

@@ -583,9 +583,9 @@ namespace Garvanor.Controls.Collapse
                                 && qualityIndices.TryGetValue(element.GeneCoords.GeneNo, out qualityLevel)) {
 
                                 qualityAssets = new AnnotElement.QualityColorAssets {
-                                    Brush = _qualityColorAssets.GetAssets().GetBrush((byte)qualityLevel),
-                                    Pen = _qualityColorAssets.GetAssets().GetPen((byte)qualityLevel),
-                                    DarkPen = _qualityColorDarkerAssets.GetAssets().GetPen((byte)qualityLevel)
+                                    Brush = _qualityColorAssets.GetAssets().GetBrush(qualityLevel),
+                                    Pen = _qualityColorAssets.GetAssets().GetPen(qualityLevel),
+                                    DarkPen = _qualityColorDarkerAssets.GetAssets().GetPen(qualityLevel)
                                 };
 
                             }

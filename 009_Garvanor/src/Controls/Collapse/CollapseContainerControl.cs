@@ -2485,7 +2485,7 @@ namespace Garvanor.Controls.Collapse
 
             var selectionMenuItems = new List<ICrsMenuItem>
             {
-                new QualaraMenuItem("Set Left Edge(" + ModelUtils.GetLocationText((double) nucPosition, distanceUnit, true)
+                new QualaraMenuItem("Set Left Edge(" + ModelUtils.GetLocationText(nucPosition, distanceUnit, true)
                                 + ")", "LeftSelection",
                     null,
                     (sender, args) =>
@@ -2493,7 +2493,7 @@ namespace Garvanor.Controls.Collapse
                         SetSelectionLeft(nucPosition);
                         Refresh();
                     }, 0) {Enabled = !selection.IsValid || nucPosition <= selection.End},
-                new QualaraMenuItem("Set Right Edge (" + ModelUtils.GetLocationText((double) nucPosition, distanceUnit, true)
+                new QualaraMenuItem("Set Right Edge (" + ModelUtils.GetLocationText(nucPosition, distanceUnit, true)
                                 + ")", "RightSelection",
                     null,
                     (sender, args) =>

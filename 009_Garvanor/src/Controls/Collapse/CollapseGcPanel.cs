@@ -159,7 +159,7 @@ namespace Garvanor.Controls.Collapse
 					if (motherBmp != null)
 					{
 						g.DrawImage(motherBmp,
-									(float)e.ScrollOffsetX, 0,
+									e.ScrollOffsetX, 0,
 									(float)(SeqRange.Length * pixPerNuc), motherBmp.Height);
 					}
 					else

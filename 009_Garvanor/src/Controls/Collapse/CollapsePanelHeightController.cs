@@ -145,7 +145,7 @@ namespace Garvanor.Controls.Collapse
 		public int? MaxPanelHeight =>
 			maxNumberOfLevels.HasValue
 				? Math.Max(minPanelHeight, shelfTopPadding + maxNumberOfLevels.Value * ShelfPitch + bottomPadding)
-				: (int?)null;
+				: null;
 
 		public void Update(HeightControllerProperties properties)
 		{

@@ -276,7 +276,7 @@ namespace Garvanor.Controls.Collapse
             }
             // If the rows come out unequal, the raw strings are shown unaligned. Both branches
             // report "differs from reference".
-            if (((ByteString)vBuilder).Length != ((ByteString)aBuilder).Length) return Tuple.Create(new[] { reference, allele }, false);
+            if (vBuilder.Length != aBuilder.Length) return Tuple.Create(new[] { reference, allele }, false);
             return Tuple.Create(new ByteString[] { vBuilder, aBuilder }, false);
         }
 

@@ -99,7 +99,7 @@ namespace Garvanor.Controls.Db {
 			_enabled = enabled;
 			TypeCode = typeCode;
 			// This is the same rule as the Latency setter: no latency while offline.
-			_latency = isOnline ? latency : (long?)null;
+			_latency = isOnline ? latency : null;
 			Error = exception;
 			ErrorName = exception?.GetShortExceptionName();
 			Warning = warning;

@@ -304,7 +304,7 @@ namespace Garvanor.Controls.Expression
                 }
 
                 addRemoveItemsControl.Enabled = true;
-                loadSamplesExecutor.Execute(new LoadSamplesArgs(item, Logger.TrackPerformance("ExpressionControl.LoadSamples", (object) item)));
+                loadSamplesExecutor.Execute(new LoadSamplesArgs(item, Logger.TrackPerformance("ExpressionControl.LoadSamples", item)));
 
                 ShowSampleSearchForm();
             }

@@ -40,7 +40,7 @@ namespace Garvanor.Controls.Expression
 			// bracketed as one update of the available list.
 			this.AvailableSamples.BeginUpdate();
 			this.AvailableSamples.Clear();
-			this.AvailableSamples.AddRange((System.Collections.IEnumerable)newSamples);
+			this.AvailableSamples.AddRange(newSamples);
 			this.AvailableSamples.EndUpdate();
 		}
 

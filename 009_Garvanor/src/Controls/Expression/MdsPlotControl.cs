@@ -102,7 +102,7 @@ namespace Garvanor.Controls.Expression
             // Nothing is recoloured when there is no lasso, but the plot is still refreshed.
             if (selSamples != null) {
                 foreach (var smp in selSamples)
-                    smp.Cluster = currCluster >= 0 ? currCluster : (int?)null;
+                    smp.Cluster = currCluster >= 0 ? currCluster : null;
             }
 
             Points3DControl.Refresh();
@@ -123,7 +123,7 @@ namespace Garvanor.Controls.Expression
             // the plot. A negative cluster becomes null.
             foreach (var pt in pts) {
                 var smp = (SampleItem)pt.Tag;
-                smp.Cluster = pt.Cluster >= 0 ? pt.Cluster : (int?)null;
+                smp.Cluster = pt.Cluster >= 0 ? pt.Cluster : null;
             }
             OnSamplesSelected(e);
         }

@@ -97,7 +97,7 @@ namespace Garvanor.Controls.MultiMap
 		{
 			if (InvokeRequired)
 			{
-				BeginInvoke((Action)(() => uiController.Update(updates)));
+				BeginInvoke(() => uiController.Update(updates));
 				return;
 			}
 			uiController.Update(updates);

@@ -473,8 +473,8 @@ namespace Garvanor.Controls.MultiMap
                 zoomAlpha.NumFeatures = LineModel.Features.Count;
 
             int defaultAlpha = zoomAlpha.CalculateAlpha(Parent.OffsetX);
-            int blueAlpha = (int) (zoomAlpha.TrimAlpha((int) (defaultAlpha * Parent.RedBlueRatio)));
-            int redAlpha = (int) (zoomAlpha.TrimAlpha((int) (defaultAlpha * (1.0 - Parent.RedBlueRatio))));
+            int blueAlpha = zoomAlpha.TrimAlpha((int) (defaultAlpha * Parent.RedBlueRatio));
+            int redAlpha = zoomAlpha.TrimAlpha((int) (defaultAlpha * (1.0 - Parent.RedBlueRatio)));
 
             // Details and mouse hit-testing are enabled only when each visible feature has more
             // than five pixels on average.

@@ -1774,7 +1774,7 @@ namespace Garvanor.Controls.MultiMap {
 
             // Settings connector view options
             if (state?.Options != null) {
-                var ribbonDensities = ((MultiMapClusteringOptions)state.Options).RibbonDensity;
+                var ribbonDensities = state.Options.RibbonDensity;
                 var clusterOptions = new ConnectorClusteringOptions();
                 if (ribbonDensities != null) {
                     var trackType = state.SelectedTrackType;
@@ -1793,7 +1793,7 @@ namespace Garvanor.Controls.MultiMap {
                     }
                 }
 
-                update |= DoSetRibbonOptions(((MultiMapClusteringOptions)state.Options).EnableRibbons, clusterOptions);
+                update |= DoSetRibbonOptions(state.Options.EnableRibbons, clusterOptions);
             } else {
                 update |= DoSetRibbonOptions(false, null);
             }

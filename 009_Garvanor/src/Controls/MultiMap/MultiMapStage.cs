@@ -1147,7 +1147,7 @@ namespace Garvanor.Controls.MultiMap
                 }
                 finally
                 {
-                    if( cas != null ) ( (IDisposable)cas ).Dispose();
+                    if( cas != null ) cas.Dispose();
                 }
             }
         }
@@ -1193,7 +1193,7 @@ namespace Garvanor.Controls.MultiMap
 
             if (changed)
             {
-                if( polygon != null ) ( (IDisposable)polygon ).Dispose();
+                if( polygon != null ) polygon.Dispose();
                 polygon = g.PreparePolygon( points );
             }
 
@@ -2942,7 +2942,7 @@ namespace Garvanor.Controls.MultiMap
                 {
                     Category = this.BookmarkCategory,
                     Label = sb.ToString(),
-                    Description = QualaraUtil.JoinString((IEnumerable)names, "\r\n"),
+                    Description = QualaraUtil.JoinString(names, "\r\n"),
                     Image = RenderScreenshot(),
                     BookmarkState = state
                 }, null);

@@ -333,7 +333,7 @@ namespace Garvanor.Controls.MultiMap {
                 allMaps?.TryGetValue(m.LineId, out m1);
                 // Returns clones, preferring the cached copy of a map when there is one, so
                 // callers cannot change the shared state.
-                var m2 = (ICloneable)m1 ?? (ICloneable)m;
+                var m2 = (ICloneable)m1 ?? m;
                 r.Add((IVarietyLine)m2?.Clone());
             }
             return r;

@@ -189,7 +189,7 @@ namespace Garvanor.Controls.MultiMap {
         private void AutoSetTrackType() {
             // Only the first displayed line sets the track type. All displayed lines are treated
             // as sharing one track type, so the dropdown is locked while any are shown.
-            IList<IVarietyLine> displayedLines = (_parentController as IMultiMapController)?.DisplayedLines;
+            IList<IVarietyLine> displayedLines = _parentController?.DisplayedLines;
             if (displayedLines == null || displayedLines.Count == 0) {
                 // With nothing displayed, the track type can be changed only in EditLines mode.
                 ShowTrackType(mode == DisplayMode.EditLines);
@@ -725,7 +725,7 @@ namespace Garvanor.Controls.MultiMap {
             if ((updates & MultiMapUpdate.Reference) > 0) {
                 // The new reference comes from the controller. Sorting and common-feature counts
                 // both depend on it.
-                referenceLine = (_parentController as IMultiMapController)?.ReferenceLine;
+                referenceLine = _parentController?.ReferenceLine;
                 AutoSortGrids();
                 // New reference line affects common features counts
                 UpdateCommonConnectorCount();

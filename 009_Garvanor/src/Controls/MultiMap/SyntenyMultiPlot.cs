@@ -119,7 +119,7 @@ namespace Garvanor.Controls.MultiMap {
 				// if it was the only flag the method returns.
 				updates &= ~MultiMapUpdate.PinnedRibbons;
 			}
-			if (updates == (MultiMapUpdate)0) return;
+			if (updates == MultiMapUpdate.None) return;
 			if (updateWatch.ElapsedMilliseconds >= UPDATE_INTERVAL_MILLIS) DoUpdate(updates);
 			else {
 				pendingUpdates |= updates;
@@ -205,7 +205,7 @@ namespace Garvanor.Controls.MultiMap {
 				if ((updates & MultiMapUpdate.Busy) != 0) {
 					var busy = ParentController.Busy;
 					MultiPlot.SpinnerVisible = busy;
-					MultiPlot.OverlayLabelText = busy || !controller.IsEmpty ? (string)null : "No data";
+					MultiPlot.OverlayLabelText = busy || !controller.IsEmpty ? null : "No data";
 					repaint = true;
 				}
 
@@ -368,7 +368,7 @@ namespace Garvanor.Controls.MultiMap {
 					// With ribbons a cell holds one cluster more than the ribbon count; it is
 					// skipped only when its colored ribbon bounds match the set's ribbons in
 					// order, with direction ignored.
-					if ((plot.Clusters?.Count ?? 0) == set.Ribbons.Count + 1 && ((plot.Clusters as IReadOnlyCollection<IPointCluster<ILineConnector>>)?.OfType<RibbonPointCluster<ILineConnector>>()
+					if ((plot.Clusters?.Count ?? 0) == set.Ribbons.Count + 1 && (plot.Clusters?.OfType<RibbonPointCluster<ILineConnector>>()
 					                                                                .Where(c => c.ColorIndex != -1).Select(c => c.RibbonBounds) ?? new RibbonCoords[0])
 							                                                                .SafeSequenceEqual(set.Ribbons.Select(c => c.Bounds),
 								                                                                RibbonCoords.EqualsSymmetrical)) continue;

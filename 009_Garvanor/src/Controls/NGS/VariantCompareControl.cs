@@ -1483,8 +1483,8 @@ namespace Garvanor.Controls.NGS
                 ShowAssociation = checkBoxAssociation.Checked,
                 UseGradient = checkMultiColor.Checked,
                 SlidingWindow = checkSlidingWindow.Checked,
-                Parent1Id = dropParent1.Item == null ? (NumId?) null : (NumId?) dropParent1.Item.Tag,
-                Parent2Id = dropParent2.Item == null ? (NumId?) null : (NumId?) dropParent2.Item.Tag
+                Parent1Id = dropParent1.Item == null ? null : (NumId?) dropParent1.Item.Tag,
+                Parent2Id = dropParent2.Item == null ? null : (NumId?) dropParent2.Item.Tag
             };
             // This must run before ColorMode is read, because it may force the reference genome
             // radio when the current mode lacks the parents it needs.

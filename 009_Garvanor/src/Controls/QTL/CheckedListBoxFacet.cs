@@ -53,8 +53,8 @@ namespace Garvanor.Controls.QTL
             // multiValue picks a facet that matches items on any of several values of the property
             // path; otherwise items are matched on a single value.
             var view = new CheckedListBoxFacet(multiValue ?
-                (IFacet)new MultiValueOgnlFacet<TItem, TValue>(propertyPath) :
-                (IFacet)new SingleValueOgnlFacet<TItem, TValue>(propertyPath));
+                new MultiValueOgnlFacet<TItem, TValue>(propertyPath) :
+                new SingleValueOgnlFacet<TItem, TValue>(propertyPath));
             // A null displayMember leaves DisplayMember at its existing setting.
             if (displayMember != null)
                 view.DisplayMember = displayMember;

@@ -225,7 +225,7 @@ namespace Garvanor.Controls.QTL
                 }
                 else
                 {
-                    itemSource = (IEnumerable)filteredItems;
+                    itemSource = filteredItems;
                 }
                 // Case-insensitive substring match on display text; blank or whitespace-only text
                 // shows the whole filtered list.

@@ -459,7 +459,7 @@ namespace Garvanor.Controls.Search
       // Matching is by label, not value, so a saved state survives a reload where the value
       // objects differ; duplicate labels select every item that carries them.
       var selectedValues = this.allItems.Where(item => this.labelsToRestore.Contains(item.Label))
-                                   .Select(item => (object)item.Value)
+                                   .Select(item => item.Value)
                                    .ToList<object>();
       this.SetSelectedValues(selectedValues, true);
       // Cleared once applied, so a later Items change keeps the current selection

@@ -90,7 +90,7 @@ namespace Garvanor.Controls.Search
 
         public MapSetSelectionControl()
         {
-            ((TransparentControl) Spinner).BackgroundControl = TextBox;
+            Spinner.BackgroundControl = TextBox;
             Spinner.AutoCenter = true;
 
             // The worker lookup may return null, and then no labels change. On completion only ids

@@ -85,7 +85,7 @@ namespace Garvanor.Controls.Search
         /// Write-only: the keyword box derives the popup title and prompt from this name.
         /// </summary>
         [Description("Set this property to auto-generate English-language PopupFormTitle and PopupFormPrompt.")]
-        [DefaultValue((string)null)]
+        [DefaultValue(null)]
         public string PopupShortItemName
         {
             set

@@ -74,7 +74,7 @@ namespace Garvanor.Controls.SearchHitSummary
         private const int MARGIN_LEFT = 5;
         private const int MARGIN_RIGHT = 5;
         private const int NUMBER_OF_RULER_TICKS = 7;
-        private static readonly Font DEFAULT_FONT = new Font("Microsoft Sans Serif", 6.75f, FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
+        private static readonly Font DEFAULT_FONT = new Font("Microsoft Sans Serif", 6.75f, FontStyle.Regular, GraphicsUnit.Point, 0);
         
         private Point clickPoint = Point.Empty;
 

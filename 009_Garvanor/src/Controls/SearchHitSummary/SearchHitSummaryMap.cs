@@ -19,7 +19,7 @@ namespace Garvanor.Controls.SearchHitSummary
 															  6.75F,
 															  FontStyle.Regular,
 															  GraphicsUnit.Point,
-															  ( (byte)( 0 ) ) );
+															  0 );
 
 		private const int DEFAULT_MAP_MARGIN_BOTTOM = 5;
 		private const int DEFAULT_MAP_NAME_HEIGHT = 10;

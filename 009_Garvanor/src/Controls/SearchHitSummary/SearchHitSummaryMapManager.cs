@@ -293,7 +293,7 @@ namespace Garvanor.Controls.SearchHitSummary
         private const int DEFAULT_MAP_WIDTH = 15;
         private const int DEFAULT_MAP_MARGIN = 5;
         private const int DEFAULT_MIN_MAP_MARGIN = 5;
-        private static readonly Font DEFAULT_FONT = new Font("Microsoft Sans Serif", 6.75f, FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
+        private static readonly Font DEFAULT_FONT = new Font("Microsoft Sans Serif", 6.75f, FontStyle.Regular, GraphicsUnit.Point, 0);
         private readonly IList<HitMapSummary> mapSummaries;
         private readonly IList<SearchHitSummaryMap> maps;
         private bool renderDebuggingInfo;

@@ -118,7 +118,7 @@ namespace Garvanor.Controls.Stage
                 // Name matching works on the displayed elements, so it needs both tracks ready;
                 // duplicate names give one connector per matching pair.
                 return link.BothTracksReady
-                           ? link.FromTrack.GetMarkerElements().Join(link.ToTrack.GetMarkerElements(), m1 => ((AbstractBaseElement)m1).Name, m2 => ((AbstractBaseElement)m2).Name, (m1, m2) => new ConnectorElement(m1, m2)).ToList()
+                           ? link.FromTrack.GetMarkerElements().Join(link.ToTrack.GetMarkerElements(), m1 => m1.Name, m2 => m2.Name, (m1, m2) => new ConnectorElement(m1, m2)).ToList()
                            : null;
             }
             // Turned into a set so that lookups do not repeat ids.

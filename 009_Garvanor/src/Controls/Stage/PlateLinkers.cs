@@ -95,8 +95,8 @@ namespace Garvanor.Controls.Stage
             if (fromTrackTypes.Contains(link.FromTrackModel.TrackType)
                 && toTrackTypes.Contains(link.ToTrackModel.TrackType))
             {
-                link.FromTrack = link.FromTrack ?? (Track)link.FromPlate.GetTrack(link.FromTrackModel);
-                link.ToTrack = link.ToTrack ?? (Track)link.ToPlate.GetTrack(link.ToTrackModel);
+                link.FromTrack = link.FromTrack ?? link.FromPlate.GetTrack(link.FromTrackModel);
+                link.ToTrack = link.ToTrack ?? link.ToPlate.GetTrack(link.ToTrackModel);
                 return true;
             }
             // Here the models match in reverse, so the link's tracks are swapped so FromTrack has
@@ -109,8 +109,8 @@ namespace Garvanor.Controls.Stage
                 Track fromTrack = link.ToTrack;
                 Track toTrack = link.FromTrack;
 
-                link.FromTrack = fromTrack ?? (Track)link.ToPlate.GetTrack(link.ToTrackModel);
-                link.ToTrack = toTrack ?? (Track)link.FromPlate.GetTrack(link.FromTrackModel);
+                link.FromTrack = fromTrack ?? link.ToPlate.GetTrack(link.ToTrackModel);
+                link.ToTrack = toTrack ?? link.FromPlate.GetTrack(link.FromTrackModel);
                 return true;
             }
             return false;

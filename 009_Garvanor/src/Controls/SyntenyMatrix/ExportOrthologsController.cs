@@ -882,7 +882,7 @@ namespace Garvanor.Controls.SyntenyMatrix
                     },
 
                     HandleTaskError<TArg>,
-                    (ISynchronizeInvoke)null,
+                    null,
                     true,
 
                     // Cancellation.

@@ -7,8 +7,8 @@ namespace Garvanor.Controls.SyntenyMatrix {
     /// </summary>
     internal class VarietyLineOrderComparer : System.Collections.Generic.IComparer<IVarietyLine> {
         public int Compare(IVarietyLine x, IVarietyLine y) {
-            if ((object)x == null) return (object)y != null ? 1 : 0;
-            if ((object)y == null) return -1;
+            if (x == null) return y != null ? 1 : 0;
+            if (y == null) return -1;
             int? xOrder = x.OrderNo;
             int? yOrder = y.OrderNo;
             if (!xOrder.HasValue)
@@ -24,7 +24,7 @@ namespace Garvanor.Controls.SyntenyMatrix {
         {
             // Starts with an empty density map so callers can add per-track-type entries without a
             // null check.
-            RibbonDensity = (System.Collections.Generic.IDictionary<NorveRel.CommonModels.Maps.TrackType, double>) new System.Collections.Generic.Dictionary<NorveRel.CommonModels.Maps.TrackType, double>();
+            RibbonDensity = new System.Collections.Generic.Dictionary<NorveRel.CommonModels.Maps.TrackType, double>();
         }
     }
 }

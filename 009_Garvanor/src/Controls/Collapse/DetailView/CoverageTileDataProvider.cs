@@ -56,7 +56,7 @@ public class CoverageTileDataProvider : IQuantDataProvider {
           CoverageSubLane lane = (CoverageSubLane)tile.GetLane(laneId);
           // A tile without this lane, or without data at the key, passes the lookup on to the next
           // tile.
-          if (lane != null && ((INucQuantLookup)lane.Coverage).TryGetValue(key, out value)) return true;
+          if (lane != null && lane.Coverage.TryGetValue(key, out value)) return true;
         }
       }
       value = default;
@@ -72,7 +72,7 @@ public class CoverageTileDataProvider : IQuantDataProvider {
           if (lane != null) {
             // The tile's coverage is copied into a list while the lock is held, so the yield below
             // runs with no lock held and callers never pause inside one.
-            coverage = ((INucQuantLookup)lane.Coverage).GetCoverage<T>(viewportNucs).ToList();
+            coverage = lane.Coverage.GetCoverage<T>(viewportNucs).ToList();
           }
         }
         if (coverage != null) {
