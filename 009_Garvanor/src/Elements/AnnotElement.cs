@@ -247,7 +247,7 @@ namespace Garvanor.Elements
 							// The texture origin is moved to the exon so the pattern sits at its
 							// top or bottom edge and does not scroll with the track.
 							textureBrush.ResetTransform();
-                            textureBrush.TranslateTransform(exonRect.X, (float)(isTopUp ? (exonRect.Y + (exonRect.Height - 7 - 2)) : (exonRect.Y - 6)));
+                            textureBrush.TranslateTransform(exonRect.X, isTopUp ? (exonRect.Y + (exonRect.Height - 7 - 2)) : (exonRect.Y - 6));
 							g.FillRectangle(textureBrush, exonRect);
 						}
 

@@ -113,7 +113,7 @@ namespace Garvanor.Elements
 
 		public override Brush HighlightBrush
 		{
-			get { return ((AbstractBaseElement)parentHost).HighlightBrush; }
+			get { return parentHost.HighlightBrush; }
 			set { }
 		}
 

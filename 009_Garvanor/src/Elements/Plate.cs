@@ -89,7 +89,7 @@ namespace Garvanor.Elements
             {
                 selectionStart = RulerTrack != null && RulerTrack.ScreenRect.Contains(e.Location) && !RulerTrack.SelectionRect.Contains(e.Location)
                     && ((Control.ModifierKeys & Keys.Control) != 0 || (DrawingControl as MapStage)?.HorizontalViewSelectionMode == true)
-                    ? (int)RulerTrack.FromScreenToModelYd(e.Y) : (double?)null;
+                    ? (int)RulerTrack.FromScreenToModelYd(e.Y) : null;
                 IsDragAllowed = selectionStart == null;
             };
             ElementMoves += (s, e) =>
@@ -636,7 +636,7 @@ namespace Garvanor.Elements
             {
                 return;
             }
-            float width = track.Width + (float)(args.X - stage.PreviousMouseLocation.X);
+            float width = track.Width + (args.X - stage.PreviousMouseLocation.X);
             track.Width = Math.Max(ResizableTrack.MIN_RESIZABLE_WIDTH, width);
             DistributeTracks(false);
         }

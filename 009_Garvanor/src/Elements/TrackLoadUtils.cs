@@ -312,7 +312,7 @@ namespace Garvanor.Elements
 
             QualaraTaskQueue queue = Hades.Get<QualaraTaskQueue>();
             Action<RenderBitmapArgs, bool> on_complete = completeHandler == null
-                ? (Action<RenderBitmapArgs, bool>)null
+                ? null
                 : ((RenderBitmapArgs a, bool r) => { completeHandler(a.Level, inBackground); });
             if (queue != null)
                 return queue.EnqueueUiTask(

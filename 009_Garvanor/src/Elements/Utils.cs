@@ -47,10 +47,9 @@ namespace Garvanor.Elements
 					method = annotTrackModel.Method;
 				}
 
-				// The cast assumes any map item here implements IMapSetIndexable. Without a map
-				// item, a null map set id is passed on.
+				// Without a map item, a null map set id is passed on.
 				var mapSetId = annotTrackModel.MapModel.MapItem != null
-					? (NumId?)((IMapSetIndexable)annotTrackModel.MapModel.MapItem).MapSetId
+					? (NumId?)annotTrackModel.MapModel.MapItem.MapSetId
 					: null;
 
 				AnnotDetailsForm.ShowForm(gene.GeneNo, annotTrackModel.MapModel.MapId, mapSetId,

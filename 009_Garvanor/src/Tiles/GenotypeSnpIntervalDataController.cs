@@ -513,7 +513,7 @@ namespace Garvanor.Tiles
 
                     // For indels the prefix is the lane's reference indel text, lower-cased with
                     // the alleles, in place of the passed nucleotide.
-                    snpString = Lane.Indels[this.Snp.Pos][(int) Snp.RefIndex].ToString().ToLower() + ":";
+                    snpString = Lane.Indels[this.Snp.Pos][Snp.RefIndex].ToString().ToLower() + ":";
 
                     return new KeyValuePair<GenotypeKey,string>(this.Lane.LaneKey,
                         snpString + sb.ToString().ToLower());

@@ -259,7 +259,7 @@ namespace Garvanor.Elements.Collapse
                             if (midDir > 0) midDir += w - 1; else midDir += 2;
                         }
                         else midDir += 2;
-                        tb.TranslateTransform(15 + midDir, (float)(sr.Y + (MAX_ELEMENT_H + h) / 2));
+                        tb.TranslateTransform(15 + midDir, sr.Y + (MAX_ELEMENT_H + h) / 2);
                         g.FillRectangle(isOcdnaQualityBlast ? brsuhPaleOcdna : tb, rect);
 
                         // structure border

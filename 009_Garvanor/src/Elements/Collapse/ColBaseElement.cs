@@ -79,8 +79,8 @@ namespace Garvanor.Elements.Collapse
         {
             //Element inside container takes in account the offsets
 
-            X = (double)((NucSpan.Left - Container.NucOffset) * Container.PixPerNucUnzoomed);
-            Width = (double)(NucSpan.Length * Container.PixPerNucUnzoomed);
+            X = (NucSpan.Left - Container.NucOffset) * Container.PixPerNucUnzoomed;
+            Width = NucSpan.Length * Container.PixPerNucUnzoomed;
         }
 
         public override string ToString()

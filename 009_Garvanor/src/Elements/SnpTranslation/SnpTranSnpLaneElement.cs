@@ -44,13 +44,13 @@ namespace Garvanor.Elements.SnpTranslation
         void SnpTranSnpElement_MouseLeave(object sender, MouseEventArgs e)
         {
             IsHighlighted = false;
-            ((Control)parent).Invalidate(ScreenRectangle);
+            parent.Invalidate(ScreenRectangle);
         }
 
         void SnpTranSnpElement_MouseEnter(object sender, MouseEventArgs e)
         {
             IsHighlighted = true;
-            ((Control)parent).Invalidate(ScreenRectangle);
+            parent.Invalidate(ScreenRectangle);
         }
 
         public override void Render(PaintEventArgs e)

@@ -148,7 +148,7 @@ namespace Garvanor.Elements.SnpTranslation
 				{
 					g.FillRectangle(Brushes.DarkRed, xn, mainY,CharSize+2, CHARH);
 				}
-				g.DrawString(tn[i].Nuc.ToString(),Globals.FontSeq, p.IsDifNuc ? Brushes.White : p.IsOddCodon ? (Brush)brush : Brushes.Blue, xn,mainY);
+				g.DrawString(tn[i].Nuc.ToString(),Globals.FontSeq, p.IsDifNuc ? Brushes.White : p.IsOddCodon ? brush : Brushes.Blue, xn,mainY);
 				if (p.InFramePos == 0)
 				{
 					if (p.IsDifAa)

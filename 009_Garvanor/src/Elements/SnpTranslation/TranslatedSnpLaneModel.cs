@@ -491,7 +491,7 @@ namespace Garvanor.Elements.SnpTranslation
         private static readonly byte[] nucInd;
         private static readonly char[] nucs;
 
-        public char Nuc { get { return nucs[(int)nucByte]; } }
+        public char Nuc { get { return nucs[nucByte]; } }
         public bool IsOddExon { get { return (bits & ODD_EXON_MASK) > 0; } set { if (value) bits |= ODD_EXON_MASK; else bits &= unchecked((byte)~ODD_EXON_MASK); } }
         public bool IsChanged { get { return (bits & SNP_IS_CHANGED_MASK) > 0; } set { if (value) bits |= SNP_IS_CHANGED_MASK; else bits &= unchecked((byte)~SNP_IS_CHANGED_MASK); } }
         public bool HasMultiAlleles { get { return (bits & SNP_HAS_DIFF_ALLELES_MASK) > 0; } set { if (value) bits |= SNP_HAS_DIFF_ALLELES_MASK; else bits &= unchecked((byte)~SNP_HAS_DIFF_ALLELES_MASK); } }

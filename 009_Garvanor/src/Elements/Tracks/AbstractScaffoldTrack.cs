@@ -52,8 +52,8 @@ namespace Garvanor.Elements.Tracks
                 {
                     // Segments are stacked by their scaled interval, so two segments that touch go
                     // to different columns, and each column's x comes from its level index.
-                    int lyIndex = DefineLevel(new Interval((int) (scaffold.GetIntStart()*resolutionMultiplier),
-                        (int) (scaffold.GetIntEnd()*resolutionMultiplier)));
+                    int lyIndex = DefineLevel(new Interval(scaffold.GetIntStart()*resolutionMultiplier,
+                        scaffold.GetIntEnd()*resolutionMultiplier));
                     int lx = DefineLevelX(lyIndex);
 
                     float scStart;

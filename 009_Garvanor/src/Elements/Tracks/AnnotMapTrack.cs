@@ -104,8 +104,8 @@ namespace Garvanor.Elements.Tracks
 					this.Invalidate();
 				},
 				BusyStateHandler,
-				(System.ComponentModel.IComponent)null,
-				(IDataStore)null)
+				null,
+				null)
 			{
 				ProgressTracker = Hades.Get<ProgressTracker>()
 			};

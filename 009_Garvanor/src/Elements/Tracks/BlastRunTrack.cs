@@ -874,7 +874,7 @@ namespace Garvanor.Elements.Tracks
             foreach (BlastHspBase hsp in newlySelectedItems)
             {
                 // The zoom region grows to cover every selected segment regardless of strand.
-                regionToShow.GrowOri(new IntervalD((int) hsp.GenomeSpan.Left, (int) hsp.GenomeSpan.Right));
+                regionToShow.GrowOri(new IntervalD(hsp.GenomeSpan.Left, hsp.GenomeSpan.Right));
             }
 
             return regionToShow;

@@ -600,7 +600,7 @@ namespace Garvanor.Elements.Tracks
             if (bottomIndex >= topIndex && bottomIndex < Elements.Count && topIndex >= 0)
             {
                 AbstractBaseElement.ChildHitArgs args = new AbstractBaseElement.ChildHitArgs(hitType, false, false);
-                return (BaseElement)Elements.GetRange(topIndex, bottomIndex - topIndex + 1).FirstOrDefault(me => me.IsChildHit(location, args));
+                return Elements.GetRange(topIndex, bottomIndex - topIndex + 1).FirstOrDefault(me => me.IsChildHit(location, args));
             }
             return null;
         }

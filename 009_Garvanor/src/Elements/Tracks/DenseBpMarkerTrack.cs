@@ -128,7 +128,7 @@ namespace Garvanor.Elements.Tracks
                 StartPos = m.Left,
                 EndPos = m.Right,
                 PrimaryName = m.Name,
-                MapId = ((IMapSetIndexable)mapItem).MapId
+                MapId = mapItem.MapId
             },
                 mapItem, DrawingControl as MapStage, DrawingControl);
         }

@@ -458,7 +458,7 @@ namespace Garvanor.Elements.Tracks
             // this histogram is not more compact than number of pixel on screen
             var count = extNucSpan.Length / step;
             
-            return allGcContent.GetPart(extNucSpan, count, (int)allGcContent.PolyNPercentage);
+            return allGcContent.GetPart(extNucSpan, count, allGcContent.PolyNPercentage);
         } 
         
         #endregion

@@ -198,7 +198,7 @@ namespace Garvanor.Elements.Tracks {
 			}
 			var tp = Parent as Plate;
 			if (tp != null) {
-				var tm = (NorveRel.CommonModels.IMapItem)tp.MapItem;
+				var tm = tp.MapItem;
 				if (tm != null) {
 					var markerDetails = new MarkerDetails(element.Model){
 						MapId = tm.MapId

@@ -86,12 +86,12 @@ namespace Garvanor.Elements.Tracks {
                 int l = CalculateXforLevel(ld.PlaceInterval(qmm.MaxSpan)) + LabelWidth;
                 QtlElement qe = new QtlElement {
                    // a bp QTL spans its last base too, as genes do
-                   RectInParent = new RectangleF(l, FromModelToLocalY(qmm.MaxSpan.Left), (float) QtlElement.CalculateElementThicknessFromLod(qmm.Qtl.AvgLod), (float)(logicalScaleY * (qmm.MaxSpan.Length + (IsBp ? 1 : 0)))),
+                   RectInParent = new RectangleF(l, FromModelToLocalY(qmm.MaxSpan.Left), QtlElement.CalculateElementThicknessFromLod(qmm.Qtl.AvgLod), (float)(logicalScaleY * (qmm.MaxSpan.Length + (IsBp ? 1 : 0)))),
                    BackBrush = new SolidBrush(QtlTrackModel.GetTraitColor(qmm)),
                    QtlMapping = qmm,
                    LocalStartPipY = FromModelToLocalY(qmm.Span.Left),
                    LocalEndPipY = FromModelToLocalY(qmm.Span.Right),
-                   LocalPeakPosY = qmm.PrecisePeakPos == null ? (double?) null : FromModelToLocalY((float) qmm.PrecisePeakPos)
+                   LocalPeakPosY = qmm.PrecisePeakPos == null ? null : FromModelToLocalY((float) qmm.PrecisePeakPos)
                 };
                 // The lambda captures this iteration's element, so each click opens the details
                 // for its own mapping.

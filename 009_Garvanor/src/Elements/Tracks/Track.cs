@@ -75,7 +75,7 @@ namespace Garvanor.Elements.Tracks
                     // over a map length of 100000 gives 0.005, so one pixel covers 200 positions.
                     // It is computed from the current height only when the model is assigned, so
                     // later height changes do not update it.
-                    this.logicalScaleY = (double) (RectInParent.Height / value.MapModel.Length);
+                    this.logicalScaleY = RectInParent.Height / value.MapModel.Length;
                 }
 
                 this.model = value;
@@ -272,7 +272,7 @@ namespace Garvanor.Elements.Tracks
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public double FromScreenSizeToModelSizeD ( int size )
         {
-            return ( double ) size / ( this.logicalScaleY * ScaleY * ParentScaleY );
+            return size / ( this.logicalScaleY * ScaleY * ParentScaleY );
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -749,7 +749,7 @@ namespace Garvanor.Elements.Tracks
             // both edges of the rectangle.
             double y1d = (double) rect.Top - parentOffset.Y;
             double y2d = (double) rect.Bottom - parentOffset.Y;
-            double logScaleAll = (double) this.ScaleY * ( double ) ParentScaleY;
+            double logScaleAll = (double) this.ScaleY * ParentScaleY;
             double y1 = y1d / logScaleAll - RectInParent.Y;
             double y2 = y2d / logScaleAll - RectInParent.Y;
             // When inverted, the top screen edge maps to the larger coordinate. Padding always

@@ -141,8 +141,7 @@ namespace Garvanor.Tiles.Quant
                 {
                     lane.Coverage = new SortedNucExpression();
                     SparseSortedList<float> coverage =
-                        (SparseSortedList<float>)lane.Coverage.RawCoverage as
-                            SparseSortedList<float>;
+                        (SparseSortedList<float>)lane.Coverage.RawCoverage;
                     foreach (GeneExpressionFeature feature in parent.GetGeneExpression(lane.SampleItem.SampleId)
                         .Where(f => Math.Min(f.Start, f.End) <= NucRange.Right && Math.Max(f.Start, f.End) >= NucRange.Left))
                     {

@@ -437,7 +437,7 @@ namespace Garvanor.Tiles.Snp {
 					g.FillRectangle(brush, rect);
 				}
 
-				rect = new Rectangle((int)(stopx - 2), 0, 2, bmp.Height);
+				rect = new Rectangle(stopx - 2, 0, 2, bmp.Height);
 				using (LinearGradientBrush brush = new(rect, Color.FromArgb(32, Color.Black), Color.FromArgb(128, Color.Black), LinearGradientMode.Horizontal)) {
 					g.FillRectangle(brush, rect);
 				}

@@ -215,7 +215,7 @@ namespace Garvanor.Tracks.Annot
         public Color? GetAnnotationQualityColor(EvvoLia.Annotation.GeneCoords gene)
         {
             var index = GetAnnotationQualityIndex(gene);
-            return (index == INVALID_INDEX) ? (Color?)null : QualityColors[index];
+            return (index == INVALID_INDEX) ? null : QualityColors[index];
         }
 
         public IDictionary<Qualara.Db.NumId, byte> GetLoadedQualityIndices(Interval nucRange = null)

@@ -248,7 +248,7 @@ namespace Garvanor.Tracks.Annot
                         TrySetBalloonMessage(gene.GeneNo, out text);
                         // A colored bubble is shown even with empty text once a quality color
                         // exists; with no quality, an empty name adds no line.
-                        var quality = QualityProvider.IsReady ? QualityProvider.GetAnnotationQualityColor(gene) : (Color?)null;
+                        var quality = QualityProvider.IsReady ? QualityProvider.GetAnnotationQualityColor(gene) : null;
                         if (quality.HasValue)
                         {
                             mles.Add(new BalloonMessageWithColoredBubble(text ?? string.Empty, quality.Value));

@@ -113,10 +113,10 @@ namespace Garvanor.Tracks.Bed
 			// An unset or empty style color falls back to red for positive bars and blue for
 			// negative ones.
 			var posColor = style?.ElementColor is { IsEmpty: false }
-				? (Color)style.ElementColor
+				? style.ElementColor
 				: DEFAULT_ELEMENT_BRUSH;
 			var negColor = style?.AltElementColor is { IsEmpty: false }
-				? (Color)style.AltElementColor
+				? style.AltElementColor
 				: DEFAULT_ALTELEMENT_BRUSH;
 
 			CreateBrushes(posColor, negColor);

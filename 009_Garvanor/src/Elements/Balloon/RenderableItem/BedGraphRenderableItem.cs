@@ -146,8 +146,8 @@ namespace Garvanor.Elements.Balloon.RenderableItem {
             if (min > nucRange.End || max < nucRange.Start) { return; }
 
             // paint a 'ribbon track' wide enough to encompass the track as well as its value rectangles
-            var start = (int)((min - nucRange.Start) / nucRange.Length * WIDTH) + (width - WIDTH) / 2;
-            var stop = (int)((max - min + 1) / nucRange.Length * WIDTH) + 2;
+            var start = (min - nucRange.Start) / nucRange.Length * WIDTH + (width - WIDTH) / 2;
+            var stop = (max - min + 1) / nucRange.Length * WIDTH + 2;
             Rectangle rect = IsVertical ?
                 new Rectangle(dirtyValueRect.X, dirtyValueRect.Y + start + TEXT_HEIGHT, WIDTH, stop) :
                 new Rectangle(dirtyValueRect.X + start, dirtyValueRect.Y + TEXT_HEIGHT, stop, WIDTH);
