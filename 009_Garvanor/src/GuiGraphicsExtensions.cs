@@ -306,21 +306,21 @@ namespace Garvanor {
             // Positions are fractions of the whole extended span, 0 to 1. Example: start 10, end
             // 20, extension from 5 to 30 gives a total span of 25, a first position of 0.2 and a
             // third of 0.8.
-            double? firstPosition = originalQtlStart == null ? null : (double?)(extendedFirst * divider);
+            double? firstPosition = originalQtlStart == null ? null : extendedFirst * divider;
             double? secondPosition =
                 originalQtlEnd == null
                     ? null
-                    : (double?)(
+                    : (
                         (extendedFirst + (originalQtlEnd.Value - (originalQtlStart ?? originalQtlEnd).Value)) * divider);
-            double? thirdPosition = hasNoQtlEnd == null ? null : (double?)((extendedFirst + originalWidth + lastBase) * divider);
+            double? thirdPosition = hasNoQtlEnd == null ? null : (extendedFirst + originalWidth + lastBase) * divider;
 
             // Inverting mirrors every fraction and swaps the two ends, so the start bar is drawn
             // from the old third position and the end bar from the old first.
             if (isInverted) {
                 var previousFirstPosition = firstPosition;
-                firstPosition = thirdPosition == null ? (double?)null : 1 - thirdPosition;
-                secondPosition = secondPosition == null ? (double?)null : 1 - secondPosition;
-                thirdPosition = previousFirstPosition == null ? (double?)null : 1 - previousFirstPosition;
+                firstPosition = thirdPosition == null ? null : 1 - thirdPosition;
+                secondPosition = secondPosition == null ? null : 1 - secondPosition;
+                thirdPosition = previousFirstPosition == null ? null : 1 - previousFirstPosition;
             }
             // Only an open end (a null position) reserves leading space: 2 plus the peak width
             // when the peak is known, otherwise 2 plus 2. A bounded end reserves nothing.

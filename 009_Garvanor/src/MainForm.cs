@@ -58,7 +58,7 @@ namespace Garvanor
 			// the menu makes and lists the bookmarks of the stage on the tab shown
 			tabControlMain.SelectedPageChanged += (s, e) =>
 			{
-				bookmarkMenu.ChangeActiveHost(e.Page == tabPageMultiMap ? (IBookmarkHost)MultiMapStage : mapStage);
+				bookmarkMenu.ChangeActiveHost(e.Page == tabPageMultiMap ? MultiMapStage : mapStage);
 				bookmarkMenu.UpdateBookmarksMenu();
 			};
 			bookmarks.AttachView(bookmarkMenu);

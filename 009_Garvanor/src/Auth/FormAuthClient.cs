@@ -389,7 +389,7 @@ namespace Garvanor.Auth
                     secondsBeforeExpiration -= 10;
                 }
                 // One-shot timer; each refresh schedules the next one through this method.
-                refreshTokenTimer = new QualaraTimer((long)(secondsBeforeExpiration * 1000), "Refresh access token") {AutoReset = false};
+                refreshTokenTimer = new QualaraTimer(secondsBeforeExpiration * 1000, "Refresh access token") {AutoReset = false};
                 refreshTokenTimer.Elapsed += RefreshTokenTimerElapsed;
                 refreshTokenTimer.Start();
             }

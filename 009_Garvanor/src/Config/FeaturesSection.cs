@@ -67,7 +67,7 @@ namespace Garvanor.Config
 			lock (SyncRoot)
 			{
 				Feature feature;
-				return features.TryGetValue(name, out feature) ? (bool?)feature.Enabled : defaultEnabled;
+				return features.TryGetValue(name, out feature) ? feature.Enabled : defaultEnabled;
 			}
 		}
 

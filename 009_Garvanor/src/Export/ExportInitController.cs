@@ -229,7 +229,7 @@ namespace Garvanor.Export
                             if (p.Model.MapId == newInitRequest.MapId)
                             {
                                 trackModels = p.Model.GetTrackModels();
-                                mapName = ((IMapSortable)p.MapItem).MapName;
+                                mapName = p.MapItem.MapName;
                                 break;
                             }
                         }

@@ -123,8 +123,8 @@ namespace Garvanor.Export
         {
             return new Dictionary<IExportDataColumn, Func<TrackModel, TModel, object>>
             {
-                {RowExporter.MAP_NAME_FIELD, (tm, e) => ((IMapSortable) tm.MapModel.MapItem).MapName},
-                {RowExporter.MAPSET_NAME_FIELD, (tm, e) => ((IMapSortable) tm.MapModel.MapItem).MapName},
+                {RowExporter.MAP_NAME_FIELD, (tm, e) => tm.MapModel.MapItem.MapName},
+                {RowExporter.MAPSET_NAME_FIELD, (tm, e) => tm.MapModel.MapItem.MapName},
                 {RowExporter.TRACK_NAME_FIELD, (tm, e) => tm.Name},
             };
         }

@@ -41,7 +41,7 @@ namespace Garvanor.Files
 		public ProgressInfo Progress { get; internal set; }
 
 		[UsedImplicitly]
-		public int? ProgressValue => Progress != null && ParseResult?.IsComplete != true ? Progress.Progress : (int?)null;
+		public int? ProgressValue => Progress != null && ParseResult?.IsComplete != true ? Progress.Progress : null;
 
 		[UsedImplicitly]
 		public string TimeStampText

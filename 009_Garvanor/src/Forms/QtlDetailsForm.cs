@@ -89,7 +89,7 @@ namespace Garvanor.Forms
             // of its own, so entering it does nothing here.
             foreach (var tabPage in tabControl.TabPages)
             {
-                ((XtraTabPage)tabPage).Enter += delegate { taskMap.Execute(tabPage); };
+                tabPage.Enter += delegate { taskMap.Execute(tabPage); };
             }
             // The two qualifier tasks are keyed by control, not by page, so they run only when
             // this page is entered, after the page's own task.
@@ -409,7 +409,7 @@ namespace Garvanor.Forms
                 result.MappingId = MarkerStore.GetMarkerLocationInfo(markerId.Value, NumId.INVALID_ID).Info.MarkerLocations
                     .FirstOrDefault(l => l.MapId == mapId)?.MappingId ?? NumId.INVALID_ID;
             }
-            var loadedMarkerDetails = MarkerStore.PopulateMarkerDetails((MarkerDetails)result, MarkerLoadInfo.BasicDetails | MarkerLoadInfo.MarkerNames | MarkerLoadInfo.MappingDetails);
+            var loadedMarkerDetails = MarkerStore.PopulateMarkerDetails(result, MarkerLoadInfo.BasicDetails | MarkerLoadInfo.MarkerNames | MarkerLoadInfo.MappingDetails);
             result.MergeMarkerDetails(loadedMarkerDetails);
 
             return result;

@@ -136,7 +136,7 @@ namespace Garvanor.Forms {
 			this.checkQuanitativePreview.Checked = settings.ShowQuantitativePreview;
 			// The number is formatted with the invariant culture so the box shows plain digits,
 			// such as "50", which the TextChanged guard accepts.
-			this.textBoxMaxAnnots.Text = settings.MaxAnnotationsInPreview.ToString((IFormatProvider)CultureInfo.InvariantCulture);
+			this.textBoxMaxAnnots.Text = settings.MaxAnnotationsInPreview.ToString(CultureInfo.InvariantCulture);
 			this.checkBoxSyntenyAutoColor.Checked = settings.AutoColorSyntenyTrackElements;
 			this.checkEditShowInternalIds.Checked = settings.ShowInternalIds;
 			checkDynamicallyScaleBedGraphValues.Checked = settings.DynamicallyScaleBedGraphValues;

@@ -139,7 +139,7 @@ namespace Garvanor.Forms {
 				loadSeq_execute, loadSeq_complete, loadSpinner, this, null);
 			// A directSeq, when given, takes the place of reading the region from the sequence
 			// store.
-			loadSeqExecutor.Execute(new LoadSeqArgs(((ChromosomeItem)ChromModel).MapId, translationRegion, Model.SelectedAnnot, directSeq));
+			loadSeqExecutor.Execute(new LoadSeqArgs(ChromModel.MapId, translationRegion, Model.SelectedAnnot, directSeq));
 		}
 
 		private void ShowOptionsButton_Click(object sender, EventArgs e) {
@@ -359,7 +359,7 @@ namespace Garvanor.Forms {
 
 		public void RecalculateScale() {
 			if (snpAnnotPanel != null && Model != null && Model.TranslationRegion != null)
-				Model.PixPerNuc = (double)(snpAnnotPanel.Width - RIGHT_PADDING - 150) / (double)(Model.TranslationRegion.Length);
+				Model.PixPerNuc = (double)(snpAnnotPanel.Width - RIGHT_PADDING - 150) / Model.TranslationRegion.Length;
 		}
 
 		public SnpTranAnnotControl GetAnnotPanel => snpAnnotPanel;

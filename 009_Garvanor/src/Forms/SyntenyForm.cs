@@ -164,7 +164,7 @@ namespace Garvanor.Forms
             // Set here rather than in the constructor because Logger is only guaranteed wired once
             // the form loads.
             organismTaskMap.PerformanceTrackerFactory = Logger;
-            this.loadOrganismsExecutor.Execute(new LoadOrganismsArgs(MapId, GenomeDnaId.IsValid ? GenomeDnaId : (NumId?)null));
+            this.loadOrganismsExecutor.Execute(new LoadOrganismsArgs(MapId, GenomeDnaId.IsValid ? GenomeDnaId : null));
             Text = MapName + " - Synteny";
 
             var fields = new FieldList

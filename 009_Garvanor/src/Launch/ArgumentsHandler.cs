@@ -301,13 +301,13 @@ namespace Garvanor.Launch
 			string val;
 			if (!argsMap.TryGetValue(key, out val))
 			{
-				return (NumId?) null;
+				return null;
 			}
 
 			NumId numId;
 			if (!NumId.TryParse(val, out numId))
 			{
-				return (NumId?) null;
+				return null;
 			}
 
 			return numId;
@@ -318,7 +318,7 @@ namespace Garvanor.Launch
 			string val;
 			if (!argsMap.TryGetValue(key, out val))
 			{
-				return (double?) null;
+				return null;
 			}
 
 			double d;
@@ -326,7 +326,7 @@ namespace Garvanor.Launch
 			// the user's locale.
 			if (!double.TryParse(val, NumberStyles.Float, CultureInfo.InvariantCulture, out d))
 			{
-				return (double?) null;
+				return null;
 			}
 			return d;
 		}

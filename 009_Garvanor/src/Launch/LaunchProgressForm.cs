@@ -85,7 +85,7 @@ namespace Garvanor.Launch
 					// has updated all its views, since closing leaves the controller.
 					searchSeen = false;
 					if (IsHandleCreated)
-						BeginInvoke((Action)CloseWhenEnabled);
+						BeginInvoke(CloseWhenEnabled);
 					else
 						Dispose();
 				}

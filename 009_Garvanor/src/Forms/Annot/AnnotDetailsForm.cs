@@ -496,7 +496,7 @@ namespace Garvanor.Forms.Annot
             // InitTabHandlers registers handlers on it.
             taskMap = new TaskMapEx(this) 
             {
-                DataStore = ((CacheBackedStore)PropertyStore).DataStore,
+                DataStore = PropertyStore.DataStore,
                 ErrorLogger = Logger,
                 PerformanceTrackerFactory = Logger
             };
@@ -769,7 +769,7 @@ namespace Garvanor.Forms.Annot
                 // is dropped from the interval length, so a selection interval of Left 10 and
                 // Length 31 yields 30 bases starting at index 10. With nothing selected the whole
                 // shown sequence goes (the CDS only where the CDS region is ticked), under its header.
-                if (interval.Length > 1) return ((Seq)annotProperties.SplicedSeq).SeqBuf.Substring(interval.Left, interval.Length - 1);
+                if (interval.Length > 1) return annotProperties.SplicedSeq.SeqBuf.Substring(interval.Left, interval.Length - 1);
                 return ShownSplicedSequence(_splicedTextBoxController);
             }
 
@@ -779,7 +779,7 @@ namespace Garvanor.Forms.Annot
                 // The CDS tab maps its selection onto the spliced sequence buffer, so interval
                 // positions here are indexes into the spliced sequence, not into a CDS-only
                 // string.
-                if (interval.Length > 1) return ((Seq)annotProperties.SplicedSeq).SeqBuf.Substring(interval.Left, interval.Length - 1);
+                if (interval.Length > 1) return annotProperties.SplicedSeq.SeqBuf.Substring(interval.Left, interval.Length - 1);
                 return ShownSplicedSequence(_cdsTextBoxController);
             }
             return null;
@@ -2713,7 +2713,7 @@ namespace Garvanor.Forms.Annot
 
             Hades.Get<SelectLinesFormLauncher>().ShowReplacementLines(focusedLine, allOrthologLines,
                 $"Maps related to annotation \"{name}\" on \"{row.MapName}\" of \"{row.MapSetName}\"",
-                new AnnotInfo(this.AnnotId, this.mapId.IsValid ? this.mapId : (NumId?)null), visibleInterval);
+                new AnnotInfo(this.AnnotId, this.mapId.IsValid ? this.mapId : null), visibleInterval);
         }
 
         private List<Transcript> LoadTranscripts()
@@ -3010,8 +3010,8 @@ namespace Garvanor.Forms.Annot
         {
             // Negative extra values are clamped to 0 before the cast to uint, which would
             // otherwise wrap them to huge values.
-            this.geneCompactView.Extra5 = extra5 >= 0 ? (uint)extra5 : (uint)0;
-            this.geneCompactView.Extra3 = extra3 >= 0 ? (uint)extra3 : (uint)0;
+            this.geneCompactView.Extra5 = extra5 >= 0 ? (uint)extra5 : 0;
+            this.geneCompactView.Extra3 = extra3 >= 0 ? (uint)extra3 : 0;
         }
 
         private void OnProteinTextSelectionChanged(object sender, EventArgs args)

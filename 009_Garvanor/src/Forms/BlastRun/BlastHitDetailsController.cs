@@ -470,12 +470,12 @@ namespace Garvanor.Forms.BlastRun {
                                 // carry a Chromosome are kept, and the MapSet flag is dropped, so
                                 // the store will not load the whole set. Example: 250 maps in the
                                 // set, of which 12 have a Chromosome: the update lists those 12.
-                                update.MapSetMapList.Maps = update.MapSetMapList.Maps.Where(m => ((MapItem)m).Chromosome != null).ToList();  // don't encumber the front end with a big just ignored list
+                                update.MapSetMapList.Maps = update.MapSetMapList.Maps.Where(m => m.Chromosome != null).ToList();  // don't encumber the front end with a big just ignored list
                                 if (req.MapIds?.Any()==true) {
                                     // Map ids already present in the trimmed list are taken out of
                                     // the request so the store does not load them again.
                                     // RemoveWhere changes the caller's collection in place.
-                                    req.MapIds.RemoveWhere(id => update.MapSetMapList.Maps.Any(m => ((MapItem)m).MapId == id));
+                                    req.MapIds.RemoveWhere(id => update.MapSetMapList.Maps.Any(m => m.MapId == id));
                                 }
                                 loadItems &= ~BlastDetailsRequest.Item.MapSetMetadata;
                             }

@@ -182,7 +182,7 @@ namespace Garvanor.Forms.BlastRun
 		{
 			// Both lengths count their ends inclusively. Example: pixels 0..799 and nucleotides
 			// 1..400 give 2 px per nucleotide.
-			PixPerNuc = ((double)ScreenLength) / ((double)ModelLength);
+			PixPerNuc = ((double)ScreenLength) / ModelLength;
 			ModelScrollOffset = 0;
 		}
 
@@ -192,7 +192,7 @@ namespace Garvanor.Forms.BlastRun
 		/// <param name="modelRegion">the model region to fit on the screen</param>
 		public void ZoomToModelRegion(Interval modelRegion)
 		{
-			PixPerNuc = ((double)ScreenLength) / ((double)modelRegion.Length);
+			PixPerNuc = ((double)ScreenLength) / modelRegion.Length;
 			// The offset is clamped to at least 0 and at most ModelEnd minus the region length.
 			ModelScrollOffset = Math.Max(0, Math.Min(ModelEnd - modelRegion.Length, modelRegion.Left));
 		}

@@ -489,9 +489,9 @@ namespace Garvanor.Forms.Bookmarks
                 // spaces alone do not count as an edit. The description is compared untrimmed
                 // because it is saved untrimmed.
                 keepTitle = textBoxTitle.Text.Trim().Equals(bookmark.Label) ?
-                    (string) null : textBoxTitle.Text;
+                    null : textBoxTitle.Text;
                 keepDescription = textBoxDescription.Text.Equals(bookmark.Description) ?
-                    (string) null : textBoxDescription.Text;
+                    null : textBoxDescription.Text;
             }
             using (grid.PreserveSelection())
             {

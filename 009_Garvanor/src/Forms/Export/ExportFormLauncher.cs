@@ -32,7 +32,7 @@ namespace Garvanor.Forms.Export
             var mapBounds = new IntervalD(mapModel.MinCoord, mapModel.MaxCoord);
 
             var request = new ExportInitRequest(mapModel.MapId,
-                                                ((NorveRel.CommonModels.IMapSortable)mapModel.MapItem).MapName, 
+                                                mapModel.MapItem.MapName, 
                                                 mapModel.MapItem.MapSetName, 
                                                  trackName,
                                                 mapBounds, selectedMapRegion);

@@ -29,7 +29,7 @@ namespace Garvanor.Forms.ExternalFile
         /// <returns>The form showing the record</returns>
         public override Control DisplayUserInterface(IExternalFileRecord record, ParsedMapFileResult result = null)
         {
-            ((Form)MainForm.MainFormInstance).Activate();
+            MainForm.MainFormInstance.Activate();
             // The main window is brought to the front first, so the reused external file form
             // opens over it.
             return Hades.Get<ExternalFileLauncher>().ShowForm(record, this, result);

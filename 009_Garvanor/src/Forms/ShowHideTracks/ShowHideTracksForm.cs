@@ -478,7 +478,7 @@ namespace Garvanor.Forms.ShowHideTracks
           if (row.CollapsedState == null)
             row.CollapsedState = true;
           else
-            row.CollapsedState = (row.CollapsedState == null) ? null : (bool?)!row.CollapsedState;
+            row.CollapsedState = (row.CollapsedState == null) ? null : !row.CollapsedState;
 
           row.OnPropertyChanged(args.Field.PropertyName);
 

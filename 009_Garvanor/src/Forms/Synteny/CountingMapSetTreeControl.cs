@@ -25,7 +25,7 @@ namespace Garvanor.Forms.Synteny
 			var fl = base.GetTreeFieldList();
 			// The column path only gives a value when the node's MapSet is a MapSetTreeItemCount.
 			// N0 shows whole numbers with group separators.
-			fl.Add(new FieldInfo("MapSet.ConnectorCount","# Connectors",typeof(int),true,(FieldWeight)null) { ValueFormat = "N0" });
+			fl.Add(new FieldInfo("MapSet.ConnectorCount","# Connectors",typeof(int),true,null) { ValueFormat = "N0" });
 			return fl;
 		}
 	}
