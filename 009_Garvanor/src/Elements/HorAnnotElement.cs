@@ -21,15 +21,15 @@ namespace Garvanor.Elements
         private readonly Pen pen;
         private readonly TextureBrush brush;
 
-        public HorAnnotElement(HorStageControl parent, GeneCoords geneCoords, Pen pen1, TextureBrush brush1)
+        public HorAnnotElement(HorStageControl parent, GeneCoords geneCoords, Pen pen, TextureBrush brush)
         {
             this.DrawingControl = parent;
             this.GeneCoords = geneCoords;
             this.AdjustScale();
             this.Y = 0;
             this.Height = BARH;
-            this.pen = pen1;
-            this.brush = brush1;
+            this.pen = pen;
+            this.brush = brush;
         }
 
         public override void Render(PaintEventArgs args)
@@ -80,16 +80,16 @@ namespace Garvanor.Elements
         /// </summary>
         public static TextureBrush CreateTexture(Color methodColor)
         {
-            int num = BARH;
-            var bitmap1 = new Bitmap(num, num);
+            int size = BARH;
+            var bitmap = new Bitmap(size, size);
             using (var pen = new Pen(methodColor.DarkerColor()))
-            using (Graphics graphics1 = Graphics.FromImage(bitmap1))
+            using (Graphics graphics = Graphics.FromImage(bitmap))
             {
-                int num5 = num / 2;
-                graphics1.Clear(methodColor);
-                graphics1.DrawLine(pen, 0, 0, num5, num5);
-                graphics1.DrawLine(pen, 0, num, num5, num5);
-                return new TextureBrush(bitmap1);
+                int centre = size / 2;
+                graphics.Clear(methodColor);
+                graphics.DrawLine(pen, 0, 0, centre, centre);
+                graphics.DrawLine(pen, 0, size, centre, centre);
+                return new TextureBrush(bitmap);
             }
         }
     }

@@ -407,10 +407,10 @@ public class LineConnectorSetElement : ConnectorSetElement<LineConnectorSet, Con
 
         // The base alpha falls from 255 toward 5 as the line count nears 1000. For example, 500
         // lines gives 255 - 250 * 0.5 = 130.
-        var num1 = 5;
+        var baseAlpha = 5;
         if (nInfo <= 1000)
         {
-            num1 = (int) (255f - (255f - num1) * nInfo / 1000f);
+            baseAlpha = (int) (255f - (255f - baseAlpha) * nInfo / 1000f);
         }
 
         // The draft decision is frozen while the mouse is held down, so the rendering style does
@@ -434,8 +434,8 @@ public class LineConnectorSetElement : ConnectorSetElement<LineConnectorSet, Con
             // Weight is the clip alpha times coats over j. For example, alpha 255, 5 coats and j
             // 10 give 127.
             var weight = (byte) Math.Min(255f, (float) li[index].Alpha * li[index].Coats / j);
-            // Maps the weight into the range num1..255.
-            li[index].Alph = (byte) (num1 + (255f - num1) / 255f * weight);
+            // Maps the weight into the range baseAlpha..255.
+            li[index].Alph = (byte) (baseAlpha + (255f - baseAlpha) / 255f * weight);
         }
 
         var max1 = li.Max(x => x.Alph);
@@ -462,26 +462,26 @@ public class LineConnectorSetElement : ConnectorSetElement<LineConnectorSet, Con
                 if (!clipRectangle.ClipLine(start1, stop1, ref clipStart, ref clipStop)) 
                     continue;
 
-                int num3;
+                int alpha;
 
                 if (draft)
                 {
                     // Draft lines use one fixed alpha.
-                    num3 = 180;
+                    alpha = 180;
                 }
                 else
                 {
-                    num3 = (int) (lineInfo.Alph * maxFactor * lineInfo.Alpha / 255f);
+                    alpha = (int) (lineInfo.Alph * maxFactor * lineInfo.Alpha / 255f);
                     // Clamped so the value stays a valid index into pens.
-                    if (num3 >= 255)
+                    if (alpha >= 255)
                     {
-                        num3 = 255;
-                        g.DrawLine(pens[num3], lineInfo.X1, lineInfo.Y1, lineInfo.X2, lineInfo.Y2);
+                        alpha = 255;
+                        g.DrawLine(pens[alpha], lineInfo.X1, lineInfo.Y1, lineInfo.X2, lineInfo.Y2);
                         continue;
                     }
                 }
 
-                g.DrawLine(pens[num3], lineInfo.X1, lineInfo.Y1, lineInfo.X2, lineInfo.Y2);
+                g.DrawLine(pens[alpha], lineInfo.X1, lineInfo.Y1, lineInfo.X2, lineInfo.Y2);
             }
         }
     }
