@@ -79,8 +79,8 @@ namespace Garvanor.Forms.ExternalFile
 			{
 				throw new QualaraException("BedGraphDao was not injected properly");
 			}
-			bool flag = false;
-			IList<FileParseMessage> list;
+			bool alreadyExisted = false;
+			IList<FileParseMessage> messages;
 			using (IFileSourceWithDecompression fileSourceWithDecompression = Qualara.IO.FileSourceFactory.GetFileSource(record.FilePath))
 			{
 				NumId numId = NumId.INVALID_ID;
@@ -88,7 +88,7 @@ namespace Garvanor.Forms.ExternalFile
 				// anew.
 				if (SQLiteBedGraphDao != null)
 				{
-					bool alreadyExisted;
+					bool created;
 					numId = SQLiteBedGraphDao.CreateQuantRunIfNeeded(new QuantRun
 					{
 						DisplayName = record.FileName, 
@@ -101,20 +101,20 @@ namespace Garvanor.Forms.ExternalFile
 							AltElementColor = System.Drawing.Color.Blue
 						}, 
 						Description = record.FilePath
-					}, record, out alreadyExisted);
-					// flag is true when the run already existed, so its stored maps and messages
+					}, record, out created);
+					// alreadyExisted is true when the run already existed, so its stored maps and messages
 					// are reused instead of parsing again.
-					flag = !alreadyExisted;
+					alreadyExisted = !created;
 				}
-				if (flag)
+				if (alreadyExisted)
 				{
-					list = null;
+					messages = null;
 					if (SQLiteBedGraphDao != null)
 					{
-						list = SQLiteBedGraphDao.GetFileParseMessages(record.FilePath, null);
+						messages = SQLiteBedGraphDao.GetFileParseMessages(record.FilePath, null);
 					}
 					List<ExternalMapInfo> maps = BedGraphDao.GetBedGraphMaps(NumId.INVALID_ID, record.FilePath, out loadedMatches).Cast<ExternalMapInfo>().ToList();
-					return new ParsedMapFileResult(maps, list, record.FilePath, true, loadedMatches == null ? null : new LoadedMatches(record.MapSetId, loadedMatches));
+					return new ParsedMapFileResult(maps, messages, record.FilePath, true, loadedMatches == null ? null : new LoadedMatches(record.MapSetId, loadedMatches));
 				}
 				ProgressReportingBedGraphParseHandler progressReportingBedGraphParseHandler = new ProgressReportingBedGraphParseHandler(status, fileSourceWithDecompression, record.FilePath, numId, BedGraphDao);
 				BedGraphParser bedGraphParser = new BedGraphParser(progressReportingBedGraphParseHandler);
