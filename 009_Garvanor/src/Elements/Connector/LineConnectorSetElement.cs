@@ -33,7 +33,7 @@ public class LineConnectorSetElement : ConnectorSetElement<LineConnectorSet, Con
     private Point firstConnector;
     private Point lastConnector;
     private List<ConnectorElement> sortedConnectors;
-    private LineInfo[] li;
+    private LineInfo[] lineInfos;
     private bool draft;
 
     public bool DraftMode { get; set; }
@@ -223,10 +223,10 @@ public class LineConnectorSetElement : ConnectorSetElement<LineConnectorSet, Con
 
         CreatePenIfNeeded();
 
-        if (li == null || li.Length != Connectors.Count)
+        if (lineInfos == null || lineInfos.Length != Connectors.Count)
         {
             // Merged lines never outnumber connectors, so one slot per connector is always enough.
-            li = new LineInfo[Connectors.Count]; // The amount of lines only can shrink while connectors can grow;
+            lineInfos = new LineInfo[Connectors.Count]; // The amount of lines only can shrink while connectors can grow;
         }
 
         // The current connector list is sorted on every render.
@@ -261,7 +261,7 @@ public class LineConnectorSetElement : ConnectorSetElement<LineConnectorSet, Con
         var g = args.Graphics;
         var i = 0;
 
-        var j = 1;
+        var maxCoats = 1;
         // Parity of the first connector's Y values. It aligns the even-pair bucketing used when
         // merging.
         var odd1 = Connectors[0].StartLocation.Y & 1;
@@ -361,19 +361,19 @@ public class LineConnectorSetElement : ConnectorSetElement<LineConnectorSet, Con
                     && prevStart.X == aX1
                     && prevStop.X == aX2)
                 {
-                    var lineInfo = li[i];
+                    var lineInfo = lineInfos[i];
 
-                    // Coats is a byte and stops at 255. j tracks the highest coat count seen.
+                    // Coats is a byte and stops at 255. maxCoats tracks the highest coat count seen.
                     if (lineInfo.Coats < 255)
                     {
                         ++lineInfo.Coats;
 
-                        if (lineInfo.Coats > j)
-                            j = lineInfo.Coats;
+                        if (lineInfo.Coats > maxCoats)
+                            maxCoats = lineInfo.Coats;
                     }
 
                     lineInfo.IsRepresentative |= c.IsRepresentative;
-                    li[i] = lineInfo;
+                    lineInfos[i] = lineInfo;
                     continue;
                 }
                 
@@ -381,7 +381,7 @@ public class LineConnectorSetElement : ConnectorSetElement<LineConnectorSet, Con
                 ++i;
             }
 
-            var lineInfo2 = li[i];
+            var lineInfo2 = lineInfos[i];
 
             lineInfo2.X1 = (short) aX1;
             lineInfo2.Y1 = (short) aY1;
@@ -391,18 +391,18 @@ public class LineConnectorSetElement : ConnectorSetElement<LineConnectorSet, Con
             lineInfo2.Alpha = (byte) (255f * factor);
             lineInfo2.IsHighlighted = c.IsHighlighted;
             lineInfo2.IsRepresentative = c.IsRepresentative;
-            li[i] = lineInfo2;
+            lineInfos[i] = lineInfo2;
             prevStart = new Point(aX1, lineInfo2.Y1 - odd1 & 0xFFFE);
             prevStop = new Point(aX2, lineInfo2.Y2 - odd2 & 0xFFFE);
         }
 
-        // The number of distinct (merged) lines written to li.
+        // The number of distinct (merged) lines written to lineInfos.
         var nInfo = i + 1;
 
-        // Capping j at 20 means any line with 20 or more coats reaches full weight.
-        if (j > 20)
+        // Capping maxCoats at 20 means any line with 20 or more coats reaches full weight.
+        if (maxCoats > 20)
         {
-            j = 20;
+            maxCoats = 20;
         }
 
         // The base alpha falls from 255 toward 5 as the line count nears 1000. For example, 500
@@ -431,20 +431,20 @@ public class LineConnectorSetElement : ConnectorSetElement<LineConnectorSet, Con
 
         for (var index = 0; index < nInfo; index++)
         {
-            // Weight is the clip alpha times coats over j. For example, alpha 255, 5 coats and j
+            // Weight is the clip alpha times coats over maxCoats. For example, alpha 255, 5 coats and maxCoats
             // 10 give 127.
-            var weight = (byte) Math.Min(255f, (float) li[index].Alpha * li[index].Coats / j);
+            var weight = (byte) Math.Min(255f, (float) lineInfos[index].Alpha * lineInfos[index].Coats / maxCoats);
             // Maps the weight into the range baseAlpha..255.
-            li[index].Alph = (byte) (baseAlpha + (255f - baseAlpha) / 255f * weight);
+            lineInfos[index].Alph = (byte) (baseAlpha + (255f - baseAlpha) / 255f * weight);
         }
 
-        var max1 = li.Max(x => x.Alph);
+        var maxAlph = lineInfos.Max(x => x.Alph);
         // Rescales so the strongest line reaches full opacity.
-        var maxFactor = 255f / max1;
+        var maxFactor = 255f / maxAlph;
 
         for (var l = 0; l < nInfo; l++)
         {
-            var lineInfo = li[l];
+            var lineInfo = lineInfos[l];
 
             if (lineInfo.IsHighlighted)
             {
