@@ -1478,7 +1478,7 @@ namespace Garvanor.Controls.NGS
             var renderOptions = new SnpRenderOptions()
             {
                 VariantsOnly = checkVariantsOnly.Checked,
-                HideReference = checkHideReference.Checked,//ticket:2350
+                HideReference = checkHideReference.Checked,
                 ShowCoverage = checkBoxCoverage.Checked,
                 ShowAssociation = checkBoxAssociation.Checked,
                 UseGradient = checkMultiColor.Checked,

@@ -1736,7 +1736,7 @@ namespace Garvanor.Forms.Annot
 
             AnnotationValidator.Validate(annotProperties, out var annotErrors);
 
-            // for TRDEP-2214: Allow to display intron PolyN variation count in the tooltip after hovering over PolyN stretch.
+            // Allow to display intron PolyN variation count in the tooltip after hovering over PolyN stretch.
             // Calculate positions of polyN stretches here, so the results are stored together on SequenceResult and cached along other results
             IList<Interval> polyN = null;
             // PolyN stretches are only computed on request and when unspliced DNA exists; a null
