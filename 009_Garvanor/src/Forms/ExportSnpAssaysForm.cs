@@ -819,16 +819,16 @@ namespace Garvanor.Forms
 
             // The three lookups run in parallel and are joined when their Result values are read.
             // If any one of them throws, the whole retrieval fails and goes to the error handler.
-            var task1 = new Task<IList<Interval>>((a) =>
+            var exonsTask = new Task<IList<Interval>>((a) =>
             {
                 var args1 = (RetrieveSnpAssayDataArgs)a;
                 return args1.ShowUppercaseExons ? 
                     MergeExonRanges(GetExonsInRange(args1.SearchRange)) :
                     new List<Interval>();
             }, args);
-            task1.Start();
+            exonsTask.Start();
 
-            var task2 = new Task<string>((a) =>
+            var sequenceTask = new Task<string>((a) =>
             {
                 var args1 = (RetrieveSnpAssayDataArgs)a;
 
@@ -842,9 +842,9 @@ namespace Garvanor.Forms
                 }
                 return SequenceStore.GetSequenceFragment(genomeDnaId, args1.SearchRange).Sequence;
             }, args, TaskCreationOptions.LongRunning);
-            task2.Start();
+            sequenceTask.Start();
 
-            var task3 = new Task<IDictionary<int, ICollection<string>>>((a) =>
+            var variantsTask = new Task<IDictionary<int, ICollection<string>>>((a) =>
             {
                 var args1 = (RetrieveSnpAssayDataArgs)a;
 
@@ -881,9 +881,9 @@ namespace Garvanor.Forms
                 }
                 return cachedSnps;
             }, args, TaskCreationOptions.LongRunning);
-            task3.Start();
+            variantsTask.Start();
 
-            return new RetrieveSnpAssayDataResult(task1.Result, task2.Result, task3.Result);
+            return new RetrieveSnpAssayDataResult(exonsTask.Result, sequenceTask.Result, variantsTask.Result);
         }
         private void RetrieveSnpAssayData_Complete(RetrieveSnpAssayDataArgs args, RetrieveSnpAssayDataResult result)
         {
