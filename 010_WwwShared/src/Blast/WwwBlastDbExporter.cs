@@ -405,14 +405,14 @@ namespace WwwShared.Blast {
           Logger.Log(string.Format("{0,4}/{1} Export sequence {2}, length {3:N0}",
                                    ++processed, mapItems.Count, GetDebugName(mapItem), mapItem.Length));
 
-          int overla = mapItem.Length;
+          int remaining = mapItem.Length;
           int size;
           int start = 0;
           bool firstFragment = true;
 
           // Sequences are loaded in chunks of at most 60,000,000 bases; e.g. length 130,000,000
           // loads 60M, 60M then 10M.
-          while ((size = Math.Min(overla, 60000000)) > 0) {
+          while ((size = Math.Min(remaining, 60000000)) > 0) {
             // Interval ends are inclusive, so a chunk covers start to start + size - 1.
             SequenceFragment sf = SequenceStore.GetSequenceFragment(mapItem.GenomeDnaId, new Interval(start, start + size - 1));
 
@@ -427,7 +427,7 @@ namespace WwwShared.Blast {
 
             firstFragment = false;
             start += size;
-            overla -= size;
+            remaining -= size;
             GC.Collect(); // otherwise out of memory error
           }
 
@@ -563,14 +563,14 @@ namespace WwwShared.Blast {
               contig.Start = 0;
             }
 
-            SequenceFragment gi = SequenceStore.GetSequenceFragment(dnaId, contig);
+            SequenceFragment fragment = SequenceStore.GetSequenceFragment(dnaId, contig);
 
-            if (gi.Exception != null) {
-              Logger.LogError(string.Format("Could not read sequence for GENOME_DNA_ID:{0}, span:{1}, {2}", dnaId, contig, gi.Exception.Message));
+            if (fragment.Exception != null) {
+              Logger.LogError(string.Format("Could not read sequence for GENOME_DNA_ID:{0}, span:{1}, {2}", dnaId, contig, fragment.Exception.Message));
               return 0;
             }
 
-            var seq = gi.Sequence;
+            var seq = fragment.Sequence;
 
             if (seq == null) {
               Logger.LogError(string.Format("Could not read sequence for GENOME_DNA_ID:{0}, span:{1}", dnaId, contig));
