@@ -204,10 +204,10 @@ namespace Qualara.GUI
 		public static bool RestoreState([NotNull] Control controlToRestore)
 		{
 			var controlName = QualaraUtil.FullyQualifiedControlName(controlToRestore);
-			var readAllStates1 = ReadAllStates();
-			if (readAllStates1 != null)
+			var allStates = ReadAllStates();
+			if (allStates != null)
 			{
-				ChildControlStates mytree = readAllStates1.AllControlStates.FirstOrDefault(s => s.AnchorControlName == controlName);
+				ChildControlStates mytree = allStates.AllControlStates.FirstOrDefault(s => s.AnchorControlName == controlName);
 				if (mytree != null)
 				{
 					foreach (OneControlState contrstate in mytree.States)

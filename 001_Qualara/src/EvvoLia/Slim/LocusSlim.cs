@@ -17,15 +17,15 @@ namespace EvvoLia.Slim
         /// </summary>
         public LocusSlim(IEnumerable<GeneSlim> genes)
         {
-            var genes1 = genes.ToList();
-            Name = genes1.FirstOrDefault(g => g.Name != null)?.Name;
-            genes1.Sort((x, y) => x.Coords.Span.Left - y.Coords.Span.Left);
-            Genes = genes1;
-            if (genes1.Count > 0)
+            var geneList = genes.ToList();
+            Name = geneList.FirstOrDefault(g => g.Name != null)?.Name;
+            geneList.Sort((x, y) => x.Coords.Span.Left - y.Coords.Span.Left);
+            Genes = geneList;
+            if (geneList.Count > 0)
             {
                 // With no genes, Span stays default.
-                IntervalStruct span = genes1[0].Coords.Span;
-                foreach (var g in genes1)
+                IntervalStruct span = geneList[0].Coords.Span;
+                foreach (var g in geneList)
                     span = span.Union(g.Coords.Span);
                 Span = span;
             }
