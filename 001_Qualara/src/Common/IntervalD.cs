@@ -495,10 +495,10 @@ namespace Qualara.Common
             if (o == null)
                 return false;
 
-            IntervalD orie = o as IntervalD;
-            if (orie == null)
+            IntervalD other = o as IntervalD;
+            if (other == null)
                 return false;
-            return Equals(orie);
+            return Equals(other);
         }
 
         public static bool SafeEquals(IntervalD i1, IntervalD i2)

@@ -472,10 +472,10 @@ namespace Qualara.Common
             if (o == null)
                 return false;
 
-            IntervalF orie = o as IntervalF;
-            if (orie == null)
+            IntervalF other = o as IntervalF;
+            if (other == null)
                 return false;
-            return Equals(orie);
+            return Equals(other);
         }
 
         public override int GetHashCode()
