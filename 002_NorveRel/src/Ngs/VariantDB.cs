@@ -130,7 +130,7 @@ namespace NorveRel.Ngs {
 				foreach (var tileN in tiler.AllSampleTileNos[chromOrderNo]) {
 					// Each tile covers 6,400,000 positions, so tile 2 starts at 12,800,000 (0
 					// based) and its head ends at 19,199,999.
-					var pos = tileN * 6400000;
+					var pos = tileN * VcfTiler.TILE_SNP_SIZE;
 					var headBlock = tiler.ReadHeadBlockToMemory(chromOrderNo, tileN, false);
 
 					var headV0 = VcfTilerCodec.DecodeHead(TileFileManager.DecompressBytes(headBlock));
@@ -148,7 +148,7 @@ namespace NorveRel.Ngs {
 					headBlock = headNew.EncodeToBytes();
 					var headNewSampledIndices = headV0.GetSampledPosIndex().ToArray();
 
-					var headId = InsertOrSelectVcfLineHead(db, vcfId, pos, (pos + 6400000 - 1), headBlock, genomeDnaId).Value;
+					var headId = InsertOrSelectVcfLineHead(db, vcfId, pos, (pos + VcfTiler.TILE_SNP_SIZE - 1), headBlock, genomeDnaId).Value;
 
 					//do not open connection per sample uint when updating SNP blocks
 					var blockPerSample = new ConcurrentDictionary<NumId, SnpTileBlock>();

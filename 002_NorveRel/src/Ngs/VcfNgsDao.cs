@@ -680,9 +680,9 @@ where
 				return list;
 			// Tile numbers are bytes and each covers 6400000 bases, so a tile start filters to the
 			// single tile whose base position equals it.
-			foreach (byte tileNo in tiler.AllSampleTileNos[chromNo].Where(tileNo => tileStart < 0 || tileNo * 6400000 == tileStart))
+			foreach (byte tileNo in tiler.AllSampleTileNos[chromNo].Where(tileNo => tileStart < 0 || tileNo * VcfTiler.TILE_SNP_SIZE == tileStart))
 			{
-				int pos = tileNo * 6400000;
+				int pos = tileNo * VcfTiler.TILE_SNP_SIZE;
 				byte[] header = tiler.ReadHeadBlockToMemory(chromNo, tileNo, false);
 				byte[] block = null;
 				bool isCensored = true;
@@ -925,7 +925,7 @@ where
 			var retval = new List<SnpTile>();
 			// Rounds down to the start of the tile holding the position, as tiles span 6400000
 			// bases. Example: 13000000 / 6400000 = 2, times 6400000 gives 12800000.
-			int startPos = tileStartPos / 6400000 * 6400000;
+			int startPos = tileStartPos / VcfTiler.TILE_SNP_SIZE * VcfTiler.TILE_SNP_SIZE;
 			foreach (var id in dnaLibIds)
 			{
 				bool isHighRes;

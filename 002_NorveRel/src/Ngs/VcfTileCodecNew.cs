@@ -447,7 +447,7 @@ namespace NorveRel.Ngs {
 					};
 				}
 
-				return Create(headPosition + 1, headPosition + 6400000, ploidNum, headEntries);
+				return Create(headPosition + 1, headPosition + VcfTiler.TILE_SNP_SIZE, ploidNum, headEntries);
 			}
 			
 			private static void EncodeHeadToStreamV1(Stream stream, VcfTileHead head, int version) {

@@ -225,7 +225,7 @@ namespace Dao.Ngs
             {
                 // Each sample's block starts with the tile's start position, tile number × 64000.
                 // For example, tile 3 gives 192000.
-                filesCoverage[smpl].Write(((int)tileCoverageNo) * 64000);
+                filesCoverage[smpl].Write(((int)tileCoverageNo) * VcfTiler.TILE_COVERAGE_SIZE);
                 // covDataList holds one array per position, indexed by sample number. Rows with
                 // zero CovLog are dropped, so only covered positions are stored.
                 var covRowsList = covDataList.Select(covRows => covRows[smpl]).Where(cov => cov.CovLog > 0);
@@ -652,7 +652,7 @@ namespace Dao.Ngs
                         var tileMax = reader.ReadInt32();
                         // The first item is the tile's start position rather than its number. For
                         // example, tile 2 gives 128000.
-                        lstRes.Add(Tuple.Create(tileCurrentNo * 64000, tileSum, tileMax));
+                        lstRes.Add(Tuple.Create(tileCurrentNo * VcfTiler.TILE_COVERAGE_SIZE, tileSum, tileMax));
                         
                     }                  
                 }
