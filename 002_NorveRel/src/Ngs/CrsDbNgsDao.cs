@@ -352,7 +352,7 @@ join lib_genome_pair lgp on sb.lib_genome_pair_id=lgp.lib_genome_pair_id where g
             List<object> param = new List<object>
             {
                "genomeDnaId", genomeDnaId, "startPos", region.Left + 1, "endPos", region.Right + 1,
-               "tileSize", 6400000
+               "tileSize", SnpDao.SNP_TILE_SIZE
             };
             if (dnaLibsToSkip != null && dnaLibsToSkip.Count > 0)
             {
@@ -383,7 +383,7 @@ join lib_genome_pair lgp on sb.lib_genome_pair_id=lgp.lib_genome_pair_id where g
                List<object> ploidParams = new List<object>
                {
                   "genomeDnaId", genomeDnaId, "startPos", region.Left + 1, "endPos", region.Right + 1,
-                  "tileSize", 6400000
+                  "tileSize", SnpDao.SNP_TILE_SIZE
                };
                if (dnaLibsToSkip != null && dnaLibsToSkip.Count > 0)
                {

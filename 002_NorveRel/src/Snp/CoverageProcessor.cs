@@ -61,7 +61,7 @@ namespace NorveRel.Snp
             inStream = new MemoryStream();
             binStart = SnpDao.GetBinCoordinate(pos);
             // Bin width is fixed at 64000, so the 2-byte chunk offset always fits in a short.
-            nextBinStart = binStart + 64000;
+            nextBinStart = binStart + SnpDao.BINSIZE;
             sum = 0;
             max = 0;
         }

@@ -9,7 +9,7 @@ namespace NorveRel.Snp {
     /// </summary>
     public class CoverageTileBuilder : BlockListBuilder<CoverageRow, CoverageBlock, CompressedCoverageBlock> {
         public CoverageTileBuilder()
-            : base(64000) {
+            : base(SnpDao.BINSIZE) {
         }
 
         protected override CompressedCoverageBlock Compress(string mapName, int tileStartNucs, CoverageBlock rawBlock) {

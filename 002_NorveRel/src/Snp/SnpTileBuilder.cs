@@ -11,7 +11,7 @@ namespace NorveRel.Snp
     public class SnpTileBuilder : BlockListBuilder<SnpModel, SnpListBlock, SnpTile>
     {
 
-        public SnpTileBuilder() : base(6400000)
+        public SnpTileBuilder() : base(SnpDao.SNP_TILE_SIZE)
         {
         }
         
