@@ -12,6 +12,7 @@ using Qualara.IO;
 using Qualara.IO.Block;
 using Qualara.Threading;
 using NorveRel.Common;
+using NorveRel.CommonModels;
 using NorveRel.Tiles;
 
 namespace NorveRel.VCF
@@ -514,7 +515,7 @@ namespace NorveRel.VCF
             this._snpStream.HeaderLength = this._snpCodec.GetHeaderLength(snpHeader.Version, true);
             // 6400000 is the SNP tile size in nucleotides. rawPosition in LoadSnpTiles is derived
             // from it.
-            var newBuilder = new LaneBlockBuilder<SnpTileSlim, SnpModelSlim>(this._snpStream.SampleNames.Count, snpStream, 6400000,
+            var newBuilder = new LaneBlockBuilder<SnpTileSlim, SnpModelSlim>(this._snpStream.SampleNames.Count, snpStream, Snps.SNP_TILE_SIZE,
                 (int tileStart, SnpTileSlim tile) => snpCompressor(tile),
                 snpDecompressor.Invoke,
                 (int tileStart, IList<SnpModelSlim> items) => new SnpTileSlim(items) {SnpCount = items.Count},
@@ -558,7 +559,7 @@ namespace NorveRel.VCF
             this._coverageHeaderDecompressor = this._coverageCodec.BuildDecompressor(coverageHeader.Version, coverageHeader.Format, false);
             this._coverageStream.HeaderLength = this._coverageCodec.GetHeaderLength(coverageHeader.Version, true);
             // Coverage tiles span 64000 nucleotides, so BlockIndex 3 starts at position 192000.
-            this._coverageBuilder = new LaneBlockBuilder<CoverageTileSlim, CoverageRow>(this._coverageStream.SampleNames.Count, coverageStream, 64000,
+            this._coverageBuilder = new LaneBlockBuilder<CoverageTileSlim, CoverageRow>(this._coverageStream.SampleNames.Count, coverageStream, Snps.COVERAGE_BIN_SIZE,
                 (int tileStart, CoverageTileSlim tile) => coverageCompressor(tile),
                 coverageDecompressor.Invoke,
                 (int tileStart, IList<CoverageRow> items) => VcfCompression.ComputeStatistics(new CoverageTileSlim() {Coverage = items}),

@@ -2,6 +2,7 @@ using Qualara.Common;
 using Qualara.IO;
 using Qualara.IO.Block;
 using NorveRel.Common;
+using NorveRel.CommonModels;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -27,7 +28,7 @@ namespace NorveRel.VCF
             base.Clear(newTileStart);
             lastBinIndex = 0;
             lastBinStart = 0;
-            nextBinStart = 64000;
+            nextBinStart = Snps.SNP_BIN_SIZE;
             bin.Clear();
             lastpos = -1;
         }
@@ -68,9 +69,9 @@ namespace NorveRel.VCF
                     SaveBinSnps();
                 }
                 //go to that bin
-                lastBinIndex = pos / 64000;
-                lastBinStart = lastBinIndex * 64000;
-                nextBinStart = lastBinStart + 64000;
+                lastBinIndex = pos / Snps.SNP_BIN_SIZE;
+                lastBinStart = lastBinIndex * Snps.SNP_BIN_SIZE;
+                nextBinStart = lastBinStart + Snps.SNP_BIN_SIZE;
             }
 
             bin.Add(snp);

@@ -1,5 +1,6 @@
 using Qualara.Common.ByteString;
 using Qualara.IO;
+using NorveRel.CommonModels;
 using System;
 using System.Collections.Generic;
 using System.Data.Common;
@@ -48,7 +49,7 @@ namespace NorveRel.VCF
             int currentBlockStart = 0;
             // Blocks are aligned to multiples of 64000; a SNP at 130500 falls in block code 2,
             // which starts at 128000.
-            int currentBlockEnd = 64000;
+            int currentBlockEnd = Snps.SNP_BIN_SIZE;
             List<SnpModelSlim> currentBlockSnps = new List<SnpModelSlim>();
 
             foreach (var snp in snps) {
@@ -76,9 +77,9 @@ namespace NorveRel.VCF
                         currentBlockSnps.Clear();
                     }
                     // Empty blocks between SNPs are skipped rather than written out.
-                    currentBlockCode = snp.Pos / 64000;
-                    currentBlockStart = currentBlockCode * 64000;
-                    currentBlockEnd = currentBlockStart + 64000;
+                    currentBlockCode = snp.Pos / Snps.SNP_BIN_SIZE;
+                    currentBlockStart = currentBlockCode * Snps.SNP_BIN_SIZE;
+                    currentBlockEnd = currentBlockStart + Snps.SNP_BIN_SIZE;
                 }
                 currentBlockSnps.Add(snp);
             }
@@ -88,7 +89,7 @@ namespace NorveRel.VCF
             {
                 outputStream.Write(BitConverter.GetBytes(currentBlockCode), 0, 2);
                 outputStream.Write(BitConverter.GetBytes((ushort)currentBlockSnps.Count), 0, 2);
-                int lastModelPos = currentBlockCode * 64000;
+                int lastModelPos = currentBlockCode * Snps.SNP_BIN_SIZE;
                 foreach (var vcfModel in currentBlockSnps)
                 {
                     outputStream.WriteByte(vcfModel.NucByte);
@@ -131,7 +132,7 @@ namespace NorveRel.VCF
                 }
                 if (ReadFully(inputStream, binBuffer, requiredLength) < requiredLength) break;
                 
-                int lastpos = (int) blockStart * 64000;
+                int lastpos = (int) blockStart * Snps.SNP_BIN_SIZE;
                 for (int i = 0, j = 0; i < nSnpsInBin; i++)
                 {
                     byte nucl = binBuffer[j++];
@@ -252,8 +253,8 @@ namespace NorveRel.VCF
                 var cov = row.CovLog;
                 if (lastbyte == -1)
                 {
-                    cbyte = (pos / 64000) * 64000;
-                    lastbyte = cbyte + 64000;
+                    cbyte = (pos / Snps.COVERAGE_BIN_SIZE) * Snps.COVERAGE_BIN_SIZE;
+                    lastbyte = cbyte + Snps.COVERAGE_BIN_SIZE;
                     outputStream.Write(BitConverter.GetBytes((short)(pos - cbyte)), 0, 2);
                     outputStream.WriteByte(cov);
                 }
