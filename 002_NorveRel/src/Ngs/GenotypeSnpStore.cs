@@ -851,8 +851,8 @@ namespace NorveRel.Ngs
             // Tiles span 6400000 nucleotides; a region from 6000000 to 13000000 covers tile
             // indexes 0 to 2, so a library needs three cached tile positions touching the region
             // before it is skipped.
-            var firstRedundantTile = region.Left / 6400000;
-            var redundantTileRange = region.Right / 6400000 - firstRedundantTile + 1;
+            var firstRedundantTile = region.Left / Snps.SNP_TILE_SIZE;
+            var redundantTileRange = region.Right / Snps.SNP_TILE_SIZE - firstRedundantTile + 1;
 
             if (cachedChunks != null)
             {
@@ -871,7 +871,7 @@ namespace NorveRel.Ngs
                     {
                         // A tile is kept only when its span touches the region; null tiles and
                         // tiles outside it are dropped rather than added to the result.
-                        if (tile != null && new Interval(tile.Pos, tile.Pos + 6400000).Touches(region))
+                        if (tile != null && new Interval(tile.Pos, tile.Pos + Snps.SNP_TILE_SIZE).Touches(region))
                         {
                             cachedTilePositions.Add(tile.Pos);
                             results[dnaLibId].Add(tile);

@@ -96,7 +96,7 @@ namespace NorveRel.Snp
 
 						// Assumes a tile spans 6400000 bp from its Pos; tiles outside the region
 						// are skipped without decoding.
-						if (!new Interval(tile.Pos, tile.Pos + 6400000).Touches(region))
+						if (!new Interval(tile.Pos, tile.Pos + Snps.SNP_TILE_SIZE).Touches(region))
 							continue;
 
 						if (tile.PloidFormat == SnpPloidFormat.OldDiploidOnly)

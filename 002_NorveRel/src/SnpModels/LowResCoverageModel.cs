@@ -1,4 +1,5 @@
 using Qualara.Db;
+using NorveRel.CommonModels;
 using NorveRel.QuantModels;
 
 namespace NorveRel.SnpModels
@@ -11,7 +12,7 @@ namespace NorveRel.SnpModels
         /// 64000 is passed to the base model as a fixed argument for every coverage built this way;
         /// the empty constructor passes 0.
         /// </summary>
-        public LowResCoverageModel(NumId dnaLibraryId, System.Collections.Generic.Dictionary<int, SumMaxBin> coverage) : base(coverage, 64000)
+        public LowResCoverageModel(NumId dnaLibraryId, System.Collections.Generic.Dictionary<int, SumMaxBin> coverage) : base(coverage, Snps.COVERAGE_BIN_SIZE)
         {
             DnaLibraryId = dnaLibraryId;
         }
