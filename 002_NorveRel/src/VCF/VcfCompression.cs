@@ -132,7 +132,7 @@ namespace NorveRel.VCF
                 }
                 if (ReadFully(inputStream, binBuffer, requiredLength) < requiredLength) break;
                 
-                int lastpos = (int) blockStart * Snps.SNP_BIN_SIZE;
+                int lastpos = blockStart * Snps.SNP_BIN_SIZE;
                 for (int i = 0, j = 0; i < nSnpsInBin; i++)
                 {
                     byte nucl = binBuffer[j++];
