@@ -207,7 +207,7 @@ namespace TorleNex.Common
             // The track always spans 100 steps, so Scale is one hundredth of the range; MinValue 0
             // and MaxValue 1 give 0.01. If MinValue equals MaxValue, Scale becomes zero and the
             // position divisions in Value and spinEdit_EditValueChanged divide by zero.
-            scale = (maxValue - minValue) / (double)100.0;
+            scale = (maxValue - minValue) / 100.0;
 
             // The spin edit arrows step by the same amount as one trackbar notch.
             spinEdit.Properties.Increment = (decimal)scale;
