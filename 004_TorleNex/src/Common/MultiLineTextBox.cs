@@ -340,7 +340,7 @@ namespace TorleNex.Common
             labelFileNote.Location = new System.Drawing.Point((Width - labelFileNote.Width) / 2, (Height - labelFileNote.Height) / 2);
             // Sits 5px in from the top right and clear of the vertical scrollbar. A 261px-wide
             // memo with a 25px link and a 17px scrollbar gives x = 214.
-            linkLabelClear.Location = new System.Drawing.Point(memoEdit.Right - linkLabelClear.Width - 5 - SystemInformation.VerticalScrollBarWidth, memoEdit.Top + 5);
+            linkLabelClear.Location = new System.Drawing.Point(memoEdit.Right - linkLabelClear.Width - CLEAR_BUTTON_PADDING - SystemInformation.VerticalScrollBarWidth, memoEdit.Top + CLEAR_BUTTON_PADDING);
         }
 
         private void MultiLineTextBox_SizeChanged(object sender, EventArgs e)
