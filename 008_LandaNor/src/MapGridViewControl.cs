@@ -77,7 +77,7 @@ namespace LandaNor {
         }
 
         [Description("The maximum number of maps to be displayed in the map list.")]
-        [DefaultValue(100)]
+        [DefaultValue(MAX_MAPS_IN_LIST)]
         public int MaxMapsInList { get; set; }
 
         #region LoadMapsResult
