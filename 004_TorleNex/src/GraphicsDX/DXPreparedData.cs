@@ -459,9 +459,9 @@ public class Rectangles2DX : Prepared2DXData, IRectanglesDX
             int diameter = args.Radius;
             triangleResult = new Triangle[args.Count * 2];
 
-            for (int i1 = args.StartIndex; i1 < maxIndexInc; i1++)
+            for (int i = args.StartIndex; i < maxIndexInc; i++)
             {
-                Point p = points[i1];
+                Point p = points[i];
                 int left = p.X - r;
                 int top = p.Y - r;
                 int right = left + diameter;
