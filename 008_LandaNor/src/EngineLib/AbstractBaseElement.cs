@@ -409,13 +409,13 @@ namespace LandaNor.EngineLib
 			else return null;
 		}
 
-		public AbstractBaseElement FindParentOfType(Type type1)
+		public AbstractBaseElement FindParentOfType(Type type)
 		{
 			var element = Parent;
 			while (element != null)
 			{
-				// Exact type match: an instance of a subclass of type1 is not returned.
-				if (element.GetType() == type1)
+				// Exact type match: an instance of a subclass of type is not returned.
+				if (element.GetType() == type)
 					return element;
 
 				element = element.Parent;
