@@ -176,15 +176,15 @@ namespace Garvanor.Controls
 		/// </summary>
 		private void ConfigureButtons()
 		{
-			bool flag = base.Enabled;
-			bool flag2 = base.Enabled;
+			bool addEnabled = base.Enabled;
+			bool removeEnabled = base.Enabled;
 			if (!ShowRemoveButton && availableItems != null)
 			{
-				flag &= availableItems.Count > 0;
+				addEnabled &= availableItems.Count > 0;
 			}
 			if (pickedItems != null)
 			{
-				flag2 &= pickedItems.Count > 0;
+				removeEnabled &= pickedItems.Count > 0;
 			}
 			if (grid != null)
 			{
@@ -193,21 +193,21 @@ namespace Garvanor.Controls
 				int selectedRowCount = grid.SelectedRowCount;
 				if (ShowRemoveButton)
 				{
-					flag2 &= selectedRowCount > 0;
+					removeEnabled &= selectedRowCount > 0;
 					SetButtonText(buttonRemove, "Remove", selectedRowCount, false);
 				}
 				else
 				{
 					// With AddButtonNotDependOnSelectedItems set, Add stays enabled with nothing
 					// selected.
-					flag &= (AddButtonNotDependOnSelectedItems || selectedRowCount > 0);
+					addEnabled &= (AddButtonNotDependOnSelectedItems || selectedRowCount > 0);
 					SetButtonText(buttonAdd, "Add", selectedRowCount, true);
 				}
 			}
-			buttonAdd.Enabled = flag;
+			buttonAdd.Enabled = addEnabled;
 			if (ShowRemoveButton)
 			{
-				buttonRemove.Enabled = flag2;
+				buttonRemove.Enabled = removeEnabled;
 			}
 			// Widths only grow here, so the wider caption sets the width of both buttons.
 			SetButtonWidth(Math.Max(desiredButtonWidth, Math.Max(buttonAdd.Width, buttonRemove.Width)));
