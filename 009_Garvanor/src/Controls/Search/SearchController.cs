@@ -169,20 +169,20 @@ namespace Garvanor.Controls.Search
 
         private void form_Closing(object sender, FormClosingEventArgs e)
         {
-            var control2 = control as Form;
-            if (null != control2)
+            var form = control as Form;
+            if (null != form)
             {
-                control2.FormClosing -= form_Closing;
+                form.FormClosing -= form_Closing;
             }
             Dispose();
         }
 
         private void control_Disposed(object sender, EventArgs e)
         {
-            var control2 = control as Control;
-            if (null != control2)
+            var c = control as Control;
+            if (null != c)
             {
-                control2.Disposed -= control_Disposed;
+                c.Disposed -= control_Disposed;
             }
             Dispose();
         }
