@@ -246,13 +246,13 @@ namespace Garvanor.Controls.NGS
           // matching coverage lane.
           if (el.Value != null)
           {
-            var rignt = highlightedLane.ScreenRect;
-            var start = rignt.X + 17;
-            var end = rignt.Bottom + 7;
-            var rignt2 = el.Value.ScreenRect;
-            var start2 = rignt2.X + PADDING;
-            g.DrawLine(Pens.Black, start, rignt.Bottom, start, end);
-            g.DrawLine(Pens.Black, start2, rignt2.Bottom, start2, end);
+            var highlightedRect = highlightedLane.ScreenRect;
+            var start = highlightedRect.X + 17;
+            var end = highlightedRect.Bottom + 7;
+            var coverageRect = el.Value.ScreenRect;
+            var start2 = coverageRect.X + PADDING;
+            g.DrawLine(Pens.Black, start, highlightedRect.Bottom, start, end);
+            g.DrawLine(Pens.Black, start2, coverageRect.Bottom, start2, end);
             g.DrawLine(Pens.Black, start, end, start2, end);
           }
         }
