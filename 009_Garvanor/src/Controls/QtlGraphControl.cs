@@ -671,9 +671,9 @@ namespace Garvanor.Controls {
 
             var cs = ChromStages;
             if (cs != null) {
-                foreach (var cs2 in cs) {
-                    cs2.SpreadQtlElements();
-                    cs2.Invalidate();
+                foreach (var chromStage in cs) {
+                    chromStage.SpreadQtlElements();
+                    chromStage.Invalidate();
                 }
             }
         }

@@ -218,11 +218,11 @@ namespace Garvanor.Controls
                 // label; with none, every exon end gets one.
                 if (highlightedIntervals.Count > 0)
                 {
-                    foreach (var int1 in highlightedIntervals)
+                    foreach (var highlightedInterval in highlightedIntervals)
                     {
-                        if (int1.Start == exon.Left || int1.End == exon.Left)
+                        if (highlightedInterval.Start == exon.Left || highlightedInterval.End == exon.Left)
                             AccumulateLabels(exon.Left, IsSelected, pseudoPxIntervals, nucLocationDict);
-                        if (int1.End == exon.Right || int1.Start == exon.Right)
+                        if (highlightedInterval.End == exon.Right || highlightedInterval.Start == exon.Right)
                             AccumulateLabels(exon.Right, IsSelected, pseudoPxIntervals, nucLocationDict);
                     }
                     // Skips the unconditional labelling below for this exon.

@@ -34,10 +34,10 @@ namespace Garvanor.Controls.Collapse
     /// <summary>
     /// Constructor
     /// </summary>
-    public PanelInHand(CollapsePanel panel1)
+    public PanelInHand(CollapsePanel panel)
     {
-      Panel = panel1;
-      ScreenRect = panel1.ScreenRect;
+      Panel = panel;
+      ScreenRect = panel.ScreenRect;
 
       // The panel is copied from the screen, so it must be visible and on top when the drag
       // begins.

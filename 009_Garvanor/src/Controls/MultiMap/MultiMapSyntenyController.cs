@@ -558,14 +558,14 @@ namespace Garvanor.Controls.MultiMap {
             for (var i = 0; i < oldMaps.Count; i++) {
                 var oldMap = oldMaps[i];
 
-                if (!newMapsD.TryGetValue(oldMap.LineId, out var newMap2)) {
+                if (!newMapsD.TryGetValue(oldMap.LineId, out var newMap)) {
                     anyMapsRemoved = true;
                     return MultiMapUpdate.AvailableAxisMaps;
                 }
-                if (newMap2.Item2 != i) {
+                if (newMap.Item2 != i) {
                     orderChanged = true;
                 }
-                if (newMap2.Item1.Inverted != oldMap.Inverted) {
+                if (newMap.Item1.Inverted != oldMap.Inverted) {
                     invertChanged = true;
                 }
             }

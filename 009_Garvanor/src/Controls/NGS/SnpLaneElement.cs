@@ -84,17 +84,17 @@ namespace Garvanor.Controls.NGS
                 gr.FillRectangle(brush, screenRect);
             }
 
-            BitmapInfo bmp1 = BitmapStack.GetBitmapAt(0);
+            BitmapInfo bitmapInfo = BitmapStack.GetBitmapAt(0);
             // Until the bitmap exists and is ready, a construction pattern stands in and false is
             // returned so the caller knows the lane is incomplete.
-            if (bmp1 == null || !bmp1.IsReady)
+            if (bitmapInfo == null || !bitmapInfo.IsReady)
             {
                 gr.FillConstructionRectangle(screenRect);
                 retVal = false;
             }
             else
             {
-                gr.DrawImage(bmp1.Bitmap, screenRect);
+                gr.DrawImage(bitmapInfo.Bitmap, screenRect);
                 retVal = true;
             }
             // The border is drawn last so neither the image nor the loading pattern covers it.
