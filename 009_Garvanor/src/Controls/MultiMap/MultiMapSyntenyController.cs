@@ -967,17 +967,16 @@ namespace Garvanor.Controls.MultiMap {
             }
             
             foreach (var cs in loadedConnectorSets) {
-                var s1 = cs;
-                var connectorSet = s1.Set;
+                var connectorSet = cs.Set;
                 if (connectorSet == null) {
                     // Next tries the host's connectors for the same pair. Only pairs that neither
                     // source has are fetched from the store.
-                    connectorSet = _hostController?.GetConnectorsBetween(s1.Key.FromLine, s1.Key.ToLine);
+                    connectorSet = _hostController?.GetConnectorsBetween(cs.Key.FromLine, cs.Key.ToLine);
                 }
                 if (connectorSet?.Connectors != null) {
-                    connectorSets[s1.Key] = connectorSet;
+                    connectorSets[cs.Key] = connectorSet;
                 } else {
-                    loadedConnectorSetKeys.Add(s1.Key);
+                    loadedConnectorSetKeys.Add(cs.Key);
                 }
             }
             var dictToCells = new Dictionary<VarietyLinePair, ConnectorSetKey>();

@@ -71,11 +71,10 @@ namespace Garvanor.Elements.Tracks
                         Mapping = scaffold,
                         IsInverted = !scaffold.IsDir
                     };
-                    // The closure captures se1, so each click handler opens the map for its own
+                    // The closure captures se, so each click handler opens the map for its own
                     // segment.
-                    var se1 = se;
                     se.LeftClick +=
-                        (s2, e) => OpenLinkedMap(se1);
+                        (s2, e) => OpenLinkedMap(se);
                     AddChild(se,lyIndex);
                 }
             }
