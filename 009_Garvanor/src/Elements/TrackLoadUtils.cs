@@ -219,8 +219,8 @@ namespace Garvanor.Elements
             if (objs.Length < 1)
             {
                 Trace.TraceWarning("Could not find a [DefaultWidth] attribute on class {0}; assuming {1}",
-                   info.TrackSubclass.Name, 20);
-                width = 20;
+                   info.TrackSubclass.Name, Track.DEFAULT_TRACK_WIDTH);
+                width = Track.DEFAULT_TRACK_WIDTH;
             }
             else
             {

@@ -25,7 +25,7 @@ namespace Garvanor.Elements.Tracks
     /// <summary>
     /// A column of data - genes, oligos, etc.
     /// </summary>
-    [DefaultWidth(20)]
+    [DefaultWidth(DEFAULT_TRACK_WIDTH)]
     public abstract class Track : SimpleContainerElement, IBalloonEnabled, ICrsContextMenuProvider
     {
         public const int DEFAULT_TRACK_WIDTH = 20;
