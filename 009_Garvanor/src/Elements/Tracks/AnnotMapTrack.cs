@@ -1041,7 +1041,7 @@ namespace Garvanor.Elements.Tracks
 				var track = ScreenRect;
 				// The shadow sits 3 pixels right of the axis for direct-strand genes and 3 pixels
 				// left for reverse-strand genes.
-				int sx = track.X + LabelWidth + 20 - 1 + (element.Gene.Span.IsDir ? 3 : -3);
+				int sx = track.X + LabelWidth + STRAND_WIDTH - 1 + (element.Gene.Span.IsDir ? 3 : -3);
 				var shape = element.ScreenRect;
 				// A gene less than a pixel high is drawn as a 3-pixel line instead of a rectangle.
 				if (shape.Height < 1)
@@ -1061,7 +1061,7 @@ namespace Garvanor.Elements.Tracks
 			Graphics g = args.Graphics;
 			var viewport = ExpandedScreenRect.SafeRectV();
 			g.FillRectangle(BackBrush ?? System.Drawing.Brushes.White, viewport);
-			var zoneOne = new Rectangle(track.X + 20 - 1 + LabelWidth, track.Y, 3, track.Height);
+			var zoneOne = new Rectangle(track.X + STRAND_WIDTH - 1 + LabelWidth, track.Y, AXIS_WIDTH, track.Height);
 			zoneOne = Rectangle.Intersect(zoneOne, Rectangle.Round(g.VisibleClipBounds));
 			g.FillRectangle(System.Drawing.Brushes.Black, zoneOne);
 
