@@ -310,11 +310,11 @@ namespace Garvanor.Forms.BlastRun {
                 var mapEnd = (int)(map.End ?? mapStart + 1);
                 this.hsps = mapHsps.Hsps;
                 // A new PlotImpl is made for every map, so the animator must be recreated against
-                // it. The ruler reads GenomeCoords through avf at call time, so it follows the
+                // it. The ruler reads GenomeCoords through GenomeModelToScreen at call time, so it follows the
                 // replacement.
                 GenomeCoords = new PlotImpl(new Interval(mapStart, mapEnd), 1, MIN_HSP_THICKNESS);
                 GenomeCoords.ChangeMagnitudeScale(0, 100);
-                ruler.ModelToScreen = avf;
+                ruler.ModelToScreen = GenomeModelToScreen;
                 if (genomeAxisAnimator != null) genomeAxisAnimator.Dispose();
                 genomeAxisAnimator = new AxisAnimator(GenomeCoords, this.genomeAxis_Tick, timerAnimation);
                 if (this.hsps == null) {
@@ -821,7 +821,7 @@ namespace Garvanor.Forms.BlastRun {
         /// Reads the field on every call, so the ruler keeps working after Rebuild replaces
         /// GenomeCoords.
         /// </summary>
-        private double avf(double c) {
+        private double GenomeModelToScreen(double c) {
             return GenomeCoords.ModelToScreen(c);
         }
 
