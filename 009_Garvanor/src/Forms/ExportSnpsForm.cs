@@ -451,10 +451,10 @@ namespace Garvanor.Forms
             public static void UpdateCellWithRtfString(string snp, ref IXLCell cell)
             {
                 var workingSnp = snp?.Replace(RTF_TABLECOLOR_HEADER, "").Replace(RTF_TABLECOLOR_FOOTER, "");
-                var tmp = ToText(snp);
-                cell.SetValue(tmp);
+                var plainText = ToText(snp);
+                cell.SetValue(plainText);
 
-                if (string.IsNullOrEmpty(tmp))
+                if (string.IsNullOrEmpty(plainText))
                 {
                     return;
                 }
