@@ -156,9 +156,9 @@ namespace Garvanor
                 }
 
                 // The same lower limit as TOPOFFSET, applied again after re-centring.
-                if (block.Top < 7)
+                if (block.Top < Block.TOPOFFSET)
                 {
-                    block.Top = 7;
+                    block.Top = Block.TOPOFFSET;
                     block.Bottom = block.Top + block.DesiredHeight - 1;
                 }
             }
