@@ -423,7 +423,7 @@ namespace Garvanor {
                         {
                             new Point(left, top),
                             new Point(right, top),
-                            new Point(right, bottom - 5),
+                            new Point(right, bottom - VERTICAL_ARROWBAR_WIDTH),
                             new Point(left, bottom),
                             new Point(left, top)
                         };
@@ -433,7 +433,7 @@ namespace Garvanor {
                     points = new[]
                         {
                             new Point(left, top),
-                            new Point(right, top + 5),
+                            new Point(right, top + VERTICAL_ARROWBAR_WIDTH),
                             new Point(right, bottom),
                             new Point(left, bottom),
                             new Point(left, top)
