@@ -307,13 +307,12 @@ namespace Garvanor.Forms.BlastRun
             this.genomeWidthPix = genomeRightX - genomeLeftX;
 
             int alSeqLeft = c;
-            int alSeqLeft2 = alSeqLeft;
 
             int alSeqRight = width - alSeqLeft;
 
             int alSeqHeight = Math.Min(AL_SEQ_MARGIN_V, Math.Max(BlastDetailsHspElement.MIN_ELEMENT_HEIGHT, tenth));
 
-            this.alignedSeqRect = new Rectangle(alSeqLeft2, AL_SEQ_MARGIN_V, alSeqRight-alSeqLeft2+1, alSeqHeight);
+            this.alignedSeqRect = new Rectangle(alSeqLeft, AL_SEQ_MARGIN_V, alSeqRight-alSeqLeft+1, alSeqHeight);
 
             // Without a run or map, only the frame is laid out, and elements keep their old
             // rectangles.
