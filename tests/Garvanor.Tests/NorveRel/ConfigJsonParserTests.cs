@@ -1,8 +1,11 @@
 using System.Linq;
+using NorveRel.Config;
 using NorveRel.Config.ConfigJsonParser;
 using NorveRel.Config.ConfigJsonParser.ConfigJsonModel;
+using NorveRel.Config.ConfigParser;
 using NorveRel.Config.SlyAdapted.Parser.Generator;
 using NorveRel.Config.SlyAdapted.Parser.Parser;
+using Qualara.Config;
 using Xunit;
 
 namespace Garvanor.Tests.NorveRel
@@ -60,6 +63,18 @@ namespace Garvanor.Tests.NorveRel
             Assert.Equal("1", error.UnexpectedToken.Value);
             Assert.Equal(1, error.Line);
             Assert.Equal(new[] { ConfigJsonToken.ValueSeperator }, error.ExpectedTokens.ToArray());
+        }
+
+        [Fact]
+        public void AFullTypeNameIsReadOnlyForARegisteredType()
+        {
+            var parser = new ConfigParser<object>();
+            parser.RegisterType(new TypeCodeInfo("Db", typeof(DbResourceConfig).FullName, typeof(DbResourceConfig)));
+
+            Assert.IsType<DbResourceConfig>(parser.Parse("{\"__type\": \"NorveRel.Config.DbResourceConfig\"}").Result);
+            var unregistered = parser.Parse("{\"__type\": \"System.Text.StringBuilder\"}");
+            Assert.True(unregistered.Error);
+            Assert.Null(unregistered.Result);
         }
     }
 }

@@ -366,8 +366,6 @@ namespace NorveRel.Config.ConfigParser
                 return fullTypeName;
             }
 
-            fullTypeName = Type.GetType(fullTypeValue.StringValue);
-
             if (null == fullTypeName)
             {
                 throw new QualaraException($"Unable to find type '{fullTypeValue.StringValue}'. {GenerateTokenPositionMessage(fullTypeValue.StartToken.Position)}");
