@@ -56,6 +56,17 @@ namespace NorveRel.Config
 
 
 		[CanBeNull] public T Get<T>(bool readOnly = true) where T : class, IResourceConfig {
+			if (!configLoaded) {
+				lock (SyncRoot) {
+					if (!configLoaded) {
+		#if DEBUG
+						Console.WriteLine("Waiting for config to load");
+		#endif
+						System.Threading.Monitor.Wait(SyncRoot, TimeoutMillis );
+					}
+				}
+			}
+
 			if (selectedGroup == null)
 				return null;
 			var resourceType = typeof(T);
@@ -75,17 +86,6 @@ namespace NorveRel.Config
 			GatedResource gated;
 			if (resources == null || !resources.TryGetValue(resourceType, out gated))
 				return null;
-
-			if (!configLoaded) {
-				lock (SyncRoot) {
-					if (!configLoaded) {
-		#if DEBUG
-						Console.WriteLine("Waiting for config to load");
-		#endif
-						System.Threading.Monitor.Wait(SyncRoot, TimeoutMillis );
-					}
-				}
-			}
 
 			if (logActiveLatency)
 				gated.WaitForResource(TimeoutMillis);

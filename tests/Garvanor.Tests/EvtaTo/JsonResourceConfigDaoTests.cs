@@ -1,5 +1,7 @@
 using System.IO;
 using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using EvtaTo.Config;
 using EvtaTo.IoC;
 using NorveRel.Config;
@@ -38,6 +40,24 @@ namespace Garvanor.Tests.EvtaTo
         public void AFileThatDoesNotParseIsAnError()
         {
             Assert.Throws<QualaraException>(() => Dao().LoadConfigFile(Text("{\"Groups\": [ {\"Name\": ")));
+        }
+
+        [Fact]
+        public void AConnectionAskedForBeforeTheFileIsLoadedComesOnceItIs()
+        {
+            var file = Dao().LoadConfigFile(Text(
+                "{\"Groups\": [{\"Name\": \"Default\", \"Connections\": [" +
+                "{\"type\": \"Db\", \"Name\": \"DB.local\", \"ConnectionString\": \"Server=localhost\"}]}]}"));
+            using (var manager = new WebConnectionGroupManager())
+            using (var asking = new ManualResetEventSlim())
+            {
+                var asked = Task.Run(() => { asking.Set(); return manager.Get<DbResourceConfig>(); });
+                asking.Wait();
+                Thread.Sleep(200);
+                manager.LoadConfig(file);
+
+                Assert.Equal("DB.local", asked.Result?.Name);
+            }
         }
     }
 }
