@@ -114,10 +114,12 @@ namespace NorveRel.QtlModels
         public static List<GenotypeModel> ReadAll(QualaraDb db)
         {
             List<GenotypeModel> list = new List<GenotypeModel>();
-            using (var crs = QualaraDbHelper.SelectB(db, @"select G.GENOTYPE_ID, G.GENOTYPE_NAME, G.DESCRIPTION, ORGANISM_id, 
-            G.MALE_PARENT, G.FEMALE_PARENT, O.GENOTYPE, O.NAME
+            using (var crs = QualaraDbHelper.SelectB(db, @"select G.GENOTYPE_ID, G.GENOTYPE_NAME, G.DESCRIPTION, G.ORGANISM_id, 
+            G.MALE_PARENT, G.FEMALE_PARENT, O.GENOTYPE, O.NAME, FG.GENOTYPE_NAME as mother, MG.GENOTYPE_NAME as father
             from genotype g
-            join organism o on g.ORGANISM_ID=O.ID "))
+            join organism o on g.ORGANISM_ID=O.ID
+            left join genotype fg on g.FEMALE_PARENT=FG.GENOTYPE_ID
+            left join genotype mg on g.MALE_PARENT=MG.GENOTYPE_ID "))
             {
                 while (crs.NextRow())
                     list.Add(new GenotypeModel(crs));

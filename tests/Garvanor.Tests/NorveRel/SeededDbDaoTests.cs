@@ -6,6 +6,7 @@ using NorveRel.Export;
 using NorveRel.Ngs;
 using NorveRel.Plate;
 using NorveRel.Qtl;
+using NorveRel.QtlModels;
 using NorveRel.Search;
 using NorveRel.Session;
 using NorveRel.Synteny;
@@ -321,6 +322,18 @@ namespace Garvanor.Tests.NorveRel
 
                 Assert.Equal(new[] { "flowering time", "plant height" }, model.GetChildren(new NumId(1L)).Select(t => t.Name).OrderBy(n => n));
                 Assert.Equal("plant trait", Assert.Single(model.GetParents(new NumId(3L))).Name);
+            }
+        }
+
+        [Fact]
+        public void GenotypesComeBackWithTheirParentsNames()
+        {
+            using (var conn = factory.OpenConnection(true))
+            {
+                var ril = GenotypeModel.ReadAll(conn.Db).Single(g => g.GenotypeName == "Col x Ler RIL");
+
+                Assert.Equal("Col-0", ril.FemaleParent);
+                Assert.Equal("Ler-0", ril.MaleParent);
             }
         }
 
