@@ -117,12 +117,14 @@ namespace NorveRel
                     INTO ORGANISM (ID, TAXONOMY_NUM, NAME, COMMON_NAME)
                     VALUES (ID_SEQ.NEXTVAL, :taxonomyId, :name, :commonName)";
 
-            // Opens a writable connection, but no commit is issued here, unlike InsertOrganism.
+            // Opens a writable connection and commits the rows, as InsertOrganism does.
             using (var connection = OpenConnection(false))
             {
                 foreach (Organism organism in organisms)
                     i += QualaraDbHelper.DmlB(connection.Db, sql, "taxonomyId", organism.TaxonomyId, "name", 
                         organism.Name, "commonName", organism.CommonName);
+
+                connection.Db.Commit();
             }
             return i;
         }
