@@ -273,8 +273,8 @@ namespace Qualara.Blast
     /// </summary>
     public void AttachToChain(HspChain<T> chain)
     {
-      Used = true;
       chain.Add(this);
+      Used = true;
       if (bestNext != null)
       {
         bestNext.AttachToChain(chain);

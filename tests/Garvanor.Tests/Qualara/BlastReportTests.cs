@@ -56,6 +56,19 @@ namespace Garvanor.Tests.Qualara
             Assert.Matches(@"Sbjct\s+530\s+" + minus.SAlign + @"\s+501", minus.ToString());
         }
 
+        /// <summary>HSPs chained as a search's own query onto a subject: the chain carries their score.</summary>
+        [Fact]
+        public void AChainOfTheReportsHspCarriesItsScore()
+        {
+            var blast = new NcbiBlastN();
+            using (var inf = new QualaraInFile(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, Report)))
+                Assert.True(blast.Parse(inf));
+            var chains = new ChainManager<BlastHsp>();
+            chains.AddChains(new BlastExonHspSet(blast.HspSetList[0], CdnaIs.DnaMultiplesOfThree), 0, 1, 0);
+
+            Assert.Equal(124, Assert.Single(chains.AllChains).Score);
+        }
+
         [Fact]
         public void QueryRowWithoutItsSubjectRowIsRejected()
         {
