@@ -116,9 +116,8 @@ namespace Qualara.BrowserExtensibleData
 
         /// <summary>
         /// Lazily yields one section per fixedStep or variableStep header, and one section per map
-        /// name for each run of four-column lines. The field holding the current line is shared
-        /// with the section readers, so each section's values must be consumed before the next one
-        /// is requested.
+        /// name for each run of four-column lines. Each section's values are read before it is
+        /// yielded, so a caller may take all sections before enumerating their values.
         /// </summary>
         public IEnumerable<WigItemSectionBase> Read()
         {
@@ -160,10 +159,9 @@ namespace Qualara.BrowserExtensibleData
                 {
                     case "browser":
                     case "track":
-                        // The fixedStep and variableStep branches do not advance the line
-                        // themselves. Their value enumerators leave the current line on the first
-                        // line that is not a value, which becomes the next line dispatched here,
-                        // but only once the caller has enumerated them.
+                        // The fixedStep and variableStep branches read their values and leave the
+                        // current line on the first line that is not a value, which becomes the
+                        // next line dispatched here.
                         line = sr.ReadLine();
                         break;
                     case "fixedStep":
@@ -266,9 +264,8 @@ namespace Qualara.BrowserExtensibleData
                     span = int.Parse(kvp.Substring(5, kvp.Length - 5));
             }
 
-            // The values are passed lazily, so they are read from the shared reader only when the
-            // section is enumerated.
-            return new FixedStepWigItemSection(mapName, start, step, span, this.GetValues());
+            // The values are read now, so the section does not depend on the shared reader.
+            return new FixedStepWigItemSection(mapName, start, step, span, this.GetValues().ToList());
         }
 
         /// <summary>
@@ -306,7 +303,7 @@ namespace Qualara.BrowserExtensibleData
                     span = int.Parse(kvp.Substring(5, kvp.Length - 5));
             }
 
-            return new VariableStepWigItemSection(mapName, span, this.GetStartValuePairs());
+            return new VariableStepWigItemSection(mapName, span, this.GetStartValuePairs().ToList());
         }
 
         /// <summary>

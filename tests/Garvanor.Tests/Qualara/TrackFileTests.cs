@@ -61,6 +61,24 @@ namespace Garvanor.Tests.Qualara
             }
         }
 
+        /// <summary>All sections taken before their values are read: each header gives one section.</summary>
+        [Fact]
+        public void WigSectionsTakenFirstKeepTheirValues()
+        {
+            const string wig =
+                "fixedStep chrom=chr1 start=100 step=10\n" +
+                "1.5\n" +
+                "variableStep chrom=chr2\n" +
+                "7 0.25\n";
+            using (var reader = new WigReader(Utf8(wig)))
+            {
+                var sections = reader.Read().Take(3).ToList();
+
+                Assert.Equal(new[] { "chr1:100=1.5", "chr2:7=0.25" },
+                    sections.SelectMany(section => section).Select(i => $"{i.MapName}:{i.Start}={i.Value.ToString(System.Globalization.CultureInfo.InvariantCulture)}"));
+            }
+        }
+
         [Fact]
         public void AWhitespaceOnlyLineAmongFourColumnLinesIsSkipped()
         {
