@@ -106,8 +106,8 @@ namespace Qualara.Collections.Generic
         /// </summary>
         public MultiHashedSet()
         {
-            // Neither indexes nor a plain list exist yet, so Add and Contains return false until
-            // key paths are set.
+            // Until key paths are set the elements are kept in a plain list.
+            elementList = new List<T>();
             Count = 0;
         }
         
@@ -146,6 +146,7 @@ namespace Qualara.Collections.Generic
                 if (elementList == null)
                     return false;
                 elementList.Add (element);
+                ++Count;
                 return true;
             }
             
@@ -274,9 +275,10 @@ namespace Qualara.Collections.Generic
         {
             if (dictList == null)
             {
-                if (elementList == null)
+                if (elementList == null || !elementList.Remove (element))
                     return false;
-                return elementList.Remove (element);
+                --Count;
+                return true;
             }
             IList<T> objs;
             object key = extractors[0].Getter (element);
