@@ -49,6 +49,11 @@ namespace Qualara.XML {
 
         public virtual bool Read() {
             bool more;
+            // An XmlReader reports no Document node, so the document starts at the first Read and
+            // ends when a Read finds the end of the input.
+            if (this.reader.ReadState == ReadState.Initial) {
+                this.handler.StartDocument();
+            }
             try {
                 more = this.reader.Read();
             } catch {
@@ -56,6 +61,9 @@ namespace Qualara.XML {
                 throw;
             }
             if (!more) {
+                if (this.reader.ReadState == ReadState.EndOfFile) {
+                    this.handler.EndDocument();
+                }
                 this.reader.Close();
                 return false;
             }
