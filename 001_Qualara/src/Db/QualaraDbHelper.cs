@@ -141,9 +141,8 @@ namespace Qualara.Db
                 d = double.NaN;
                 return false;
             }
-            // The cast unboxes, so the value must already be a boxed double. Any other numeric
-            // type, such as decimal, throws InvalidCastException here.
-            d = (double)o;
+            // Convert.ToDouble accepts any IConvertible database numeric type, such as decimal.
+            d = Convert.ToDouble(o);
             return true;
         }
 

@@ -80,6 +80,17 @@ namespace Garvanor.Tests.Db
             }
         }
 
+        /// <summary>A whole-number column is read as a double: chr2's order number on the seed is 2.</summary>
+        [Fact]
+        public void ANumberColumnIsReadAsADouble()
+        {
+            using (var db = OpenMariaDb())
+            {
+                Assert.True(QualaraDbHelper.SelectScalarDoubleB(db, "select order_no from mk_map where map_id = :mapId", out double order, "mapId", 2L));
+                Assert.Equal(2d, order);
+            }
+        }
+
         private static QualaraDb OpenMariaDb()
         {
             var connectionString = Environment.GetEnvironmentVariable("GARVANOR_DB_CONNECTION")
