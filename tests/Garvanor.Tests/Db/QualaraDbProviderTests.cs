@@ -91,6 +91,18 @@ namespace Garvanor.Tests.Db
             }
         }
 
+        /// <summary>
+        /// Oracle's contains filter keeps a '%' typed in a keyword literal and turns '*' into the
+        /// wildcard.
+        /// </summary>
+        [Fact]
+        public void OraclesContainsFilterKeepsAPercentLiteral()
+        {
+            var filter = QueryUtils.ResolveSqlContainsFilter(QualaraDb.PROV_NAME_MANAGED_ORACLE);
+            filter.AddKeyword("a%b*");
+            Assert.Equal(@"a\%b%", Assert.Single(filter.FilteredKeywords));
+        }
+
         private static QualaraDb OpenMariaDb()
         {
             var connectionString = Environment.GetEnvironmentVariable("GARVANOR_DB_CONNECTION")

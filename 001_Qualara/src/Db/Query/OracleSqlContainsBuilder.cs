@@ -58,6 +58,11 @@ namespace Qualara.Db.Query
         {
             // Special 'INPATH' queries are not handled by this code.
 
+            // Escape all special characters first, so the backslash added for '%' below is not
+            // escaped again.
+            foreach (char specialChar in SPECIAL_CHARS)
+                keyword = keyword.Replace(string.Format("{0}", specialChar), string.Format(@"\{0}", specialChar));
+
             // Escape any instances of '%' and replace any instances of '*' with '%' to make the query do a partial
             // search. Need to do '%' first, otherwise all '*' characters will be escaped.
             keyword = keyword.Replace("%", "\\%");
@@ -65,9 +70,6 @@ namespace Qualara.Db.Query
             // literal, so "a%b*" gives "a\%b%".
             keyword = keyword.Replace("*", "%");
 
-            // Escape all special characters and keywords.
-            foreach (char specialChar in SPECIAL_CHARS)
-                keyword = keyword.Replace(string.Format("{0}", specialChar), string.Format(@"\{0}", specialChar));
             // Words are braced only when bounded by start, end, whitespace or a special char, so
             // "and" gives "{and}" while "candy" is left as is.
             foreach (string keywordChar in SPECIAL_KEYWORDS)
