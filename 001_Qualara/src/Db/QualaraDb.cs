@@ -693,10 +693,12 @@ namespace Qualara.Db
 
             outParameters = translatedCommand.OutParameters;
 
-            // A cached command is reused with only its values rebound. BindDbCommand assumes a
+            // A cached command is reused with only its values rebound, in the current transaction
+            // (a commit since it was made has ended the one it had). BindDbCommand assumes a
             // parameter of the same name already exists for every scalar value.
             if (commandCache.TryGetValue(translatedCommand.CommandText, out var rtn))
             {
+                rtn.Transaction = transaction;
                 return BindDbCommand(rtn, inParameters);
             }
             rtn = CreateDbCommand(translatedCommand.CommandText, inParameters, translatedCommand.OutParameters);
