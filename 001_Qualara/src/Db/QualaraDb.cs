@@ -695,14 +695,15 @@ namespace Qualara.Db
 
             // A cached command is reused with only its values rebound, in the current transaction
             // (a commit since it was made has ended the one it had). BindDbCommand assumes a
-            // parameter of the same name already exists for every scalar value.
-            if (commandCache.TryGetValue(translatedCommand.CommandText, out var rtn))
+            // parameter of the same name already exists for every scalar value, and rebinds through
+            // the command helper, so without a helper no command is cached, as for an INSERT.
+            if (CommandHelper != null && commandCache.TryGetValue(translatedCommand.CommandText, out var rtn))
             {
                 rtn.Transaction = transaction;
                 return BindDbCommand(rtn, inParameters);
             }
             rtn = CreateDbCommand(translatedCommand.CommandText, inParameters, translatedCommand.OutParameters);
-            if (!isInsertCommand)
+            if (!isInsertCommand && CommandHelper != null)
             {
                 commandCache.Add(translatedCommand.CommandText, rtn);
             }

@@ -32,6 +32,12 @@ namespace Garvanor.Tests.Db
                         Assert.Equal("eight", rs.GetString(0));
                         Assert.False(rs.NextRow());
                     }
+                    // the same query again, with another value
+                    using (var rs = db.SelectB("select name from probe where id = :id", "id", 7))
+                    {
+                        Assert.True(rs.NextRow());
+                        Assert.Equal("seven", rs.GetString(0));
+                    }
                 }
                 Assert.True(new FileInfo(file).Length > 0);
             }
