@@ -153,6 +153,7 @@ namespace Qualara.Threading {
             pipeName = GetPipeName(guid);
             AutoBringToFront = true;
             lenient = true;
+            arguments = new NameValueCollection();
             watcher = null;
             isDisposed = false;
         }

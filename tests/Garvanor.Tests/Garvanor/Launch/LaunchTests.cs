@@ -136,6 +136,14 @@ namespace Garvanor.Tests.Garvanor.Launch
             }
         }
 
+        /// <summary>A controller that has received no arguments yet gives none.</summary>
+        [Fact]
+        public void NoArgumentsAreReadBeforeAnyAreReceived()
+        {
+            var controller = new global::Qualara.Threading.SingleInstanceController(Guid.NewGuid(), null);
+            Assert.Empty(controller.Arguments);
+        }
+
         /// <summary>
         /// Two launches of Garvanor itself under Mono, beside the test host (another Mono program
         /// with Garvanor loaded): the first goes on with its start (to the demo check, which holds
