@@ -13,6 +13,11 @@ namespace Qualara.Threading
         Action<object, object> CompleteHandler { get; }
         Action<object, Exception> ErrorHandler { get; }
         Action<object> CancelHandler { get; }
+        /// <summary>
+        /// The handlers as the job was given them, in the order work, progress, complete, error,
+        /// cancel; the queue tells jobs apart by their methods.
+        /// </summary>
+        Delegate[] Handlers { get; }
         ISynchronizeInvoke SyncContext { get; }
         bool Unique { get; }
         string DisplayName { get; }

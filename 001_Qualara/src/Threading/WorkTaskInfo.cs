@@ -52,6 +52,12 @@ namespace Qualara.Threading
         Action<object> IWorkTaskInfo.CancelHandler => _cancelHandler;
 
         /// <summary>
+        /// The typed originals, since the wrappers share their methods with every task of these
+        /// type arguments.
+        /// </summary>
+        Delegate[] IWorkTaskInfo.Handlers => new Delegate[] { WorkHandler, ProgressHandler, CompleteHandler, ErrorHandler, CancelHandler };
+
+        /// <summary>
         /// The work argument passed in by the caller.
         /// </summary>
         public TArg Args { get; internal set; }

@@ -146,21 +146,14 @@ namespace Qualara.Threading {
          }
 
          // Only delegate methods are compared, not targets, so the same handler on different
-         // instances counts as equal.
-         if (!object.Equals(this.Task.CancelHandler?.Method, task.CancelHandler?.Method))
-            return false;
-
-         if (!object.Equals(this.Task.CompleteHandler?.Method, task.CompleteHandler?.Method))
-            return false;
-
-         if (!object.Equals(this.Task.ErrorHandler?.Method, task.ErrorHandler?.Method))
-            return false;
-
-         if (!object.Equals(this.Task.WorkHandler?.Method, task.WorkHandler?.Method))
-            return false;
-
-         if (!object.Equals(this.Task.ProgressHandler?.Method, task.ProgressHandler?.Method))
-            return false;
+         // instances counts as equal. The handlers as given are compared: the object-typed
+         // wrappers that the queue calls share one method for every task of the same types.
+         var handlers = this.Task.Handlers;
+         var otherHandlers = task.Handlers;
+         for (int i = 0; i < handlers.Length; i++) {
+            if (!object.Equals(handlers[i]?.Method, otherHandlers[i]?.Method))
+               return false;
+         }
 
          if (!object.Equals(this.Task.SyncContext, task.SyncContext))
             return false;
