@@ -207,23 +207,24 @@ namespace Qualara
             Action onComplete,
             Control spinner)
         {
-            // Both use the types bool and bool, so every call of this overload on one control
-            // shares the same executor.
-            control.SingleTaskAsync((bool a) =>
+            // Every call of this overload on one control shares the same executor, which keeps the
+            // handlers of the first call, so the operation and completion of each call are passed
+            // as its argument; a call with other ones runs them.
+            control.SingleTaskAsync((Tuple<Action, Action> a) =>
             {
-                backgroundOperation();
+                a.Item1();
                 return true;
             }, (a, r) =>
             {
-                if (onComplete != null)
-                    onComplete();
+                if (a.Item2 != null)
+                    a.Item2();
             }, (b) =>
             {
                 if (spinner != null)
                 {
                     spinner.Visible = b;
                 }
-            }, onProgress: null, arg: true);
+            }, onProgress: null, arg: Tuple.Create(backgroundOperation, onComplete));
         }
 
         private struct SingleTaskKey : IEquatable<SingleTaskKey>
