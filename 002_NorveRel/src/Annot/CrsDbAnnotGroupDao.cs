@@ -681,7 +681,7 @@ left outer join genbank_annot_qualifier gaq on (gaq.annot_id = ga.annot_id" +
                     if (!((status != null) && status.IsCancelled())) 
                         if (!readOnly)
                              StoreGroupsToDb(annotationGroups, ref result, ref lastLogTime, stopwatch, status);
-                        else
+                        else if (status != null)
                             result.ReportProgress(status);
             }
 
