@@ -569,7 +569,7 @@ left outer join genbank_annot_qualifier gaq on (gaq.annot_id = ga.annot_id" +
 					// Each track is walked twice, forward strand first (ori 0) and then reverse
 					// (ori 1), so a group never mixes strands.
 					for (var ori = 0; ori < 2; ++ori) {
-                        var positions = GetAnnotationsWithNamesForTrack(trackId, ori == 1 ? ORI.OPP : ORI.DIR, allQualNames.ToList()).ToList();
+                        var positions = GetAnnotationsWithNamesForTrack(trackId, ori == 1 ? ORI.OPP : ORI.DIR, allQualNames.ToList(), !replace).ToList();
 
                         if (positions.Count == 0)
                             continue;

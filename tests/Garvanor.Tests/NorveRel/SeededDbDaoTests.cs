@@ -447,5 +447,35 @@ namespace Garvanor.Tests.NorveRel
                 }
             }
         }
+
+        /// <summary>
+        /// Grouping again with replace takes the gene models that are in groups already: the four
+        /// of the Arabidopsis assembly, put in their seeded groups for the run, are all grouped
+        /// anew (read only, so nothing is written).
+        /// </summary>
+        [Fact]
+        public void GroupingAgainWithReplaceTakesGeneModelsAlreadyInGroups()
+        {
+            using (var conn = factory.OpenConnection(false))
+            {
+                conn.Db.DmlB("update gdna_annot set group_id = annot_id + 10900 where annot_id <= 4");
+                conn.Db.Commit();
+            }
+            try
+            {
+                var result = new CrsDbAnnotGroupDao { QualaraDbFactory = factory }.UpdateGroups(new[] { "gene" }, mapSetAccession: "AT-SEED-1", replace: true, readOnly: true);
+
+                Assert.Equal(4, result.TotalItems);
+                Assert.Equal(4, result.ProcessedItems);
+            }
+            finally
+            {
+                using (var conn = factory.OpenConnection(false))
+                {
+                    conn.Db.DmlB("update gdna_annot set group_id = null where annot_id <= 4");
+                    conn.Db.Commit();
+                }
+            }
+        }
     }
 }
