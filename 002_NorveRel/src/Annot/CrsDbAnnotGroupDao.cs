@@ -676,13 +676,14 @@ left outer join genbank_annot_qualifier gaq on (gaq.annot_id = ga.annot_id" +
 
                 // Remaining groups are stored once per map set, but only when the run was not
                 // cancelled. A cancelled run therefore drops up to 499 pending groups instead of
-                // writing them.
+                // writing them. The next map set starts with an empty list.
                 if (annotationGroups.Count > 0)
                     if (!((status != null) && status.IsCancelled())) 
                         if (!readOnly)
                              StoreGroupsToDb(annotationGroups, ref result, ref lastLogTime, stopwatch, status);
                         else if (status != null)
                             result.ReportProgress(status);
+                annotationGroups.Clear();
             }
 
             result.Success = true;
