@@ -967,8 +967,8 @@ namespace NorveRel.Marker
                         }
 
                         bws.WriteBits(d1, mappingBits);
-                        // When a width is 0 the field is skipped, and the reader treats a missing
-                        // length as zero.
+                        // When a width is 0 the field is skipped, and the reader repeats the
+                        // previous length for a missing one.
                         if (anyMarkerId && markerIdBits > 0)
                         {
                             bws.WriteBits(d2, markerIdBits);
@@ -1236,9 +1236,10 @@ namespace NorveRel.Marker
                     int left = leftActual + dleft;
                     leftActual = left;
 
-                    int length = 0;
-                    // A zero width means no length was stored, so the length is 0 and the marker
-                    // is a point.
+                    int length = lengthActual;
+                    // A zero width means no length was stored: a delta row then repeats the
+                    // previous length, as the writer picks it only then, and with no length in
+                    // the stream at all every marker stays a point.
                     if (lengthBits > 0)
                     {
                         var dlength = br.ReadBitsSigned(lengthBits);
