@@ -41,6 +41,20 @@ namespace Garvanor.Tests.EvtaTo
             Assert.Equal(1, Hits(index, "amylose"));
         }
 
+        [Fact]
+        public void MarkersWhoseIdAndMapSetRunTogetherAlikeAreTwoDocuments()
+        {
+            var index = new SearchIndex(root, SearchIndexType.MARKER) { UpdateMode = UpdateMode.APPEND };
+
+            index.AddDocuments(new BaseIndexItem[]
+            {
+                new MarkerIndexItem { ItemId = new NumId(12), MapSetId = new NumId(3), Name = "Waxy" },
+                new MarkerIndexItem { ItemId = new NumId(1), MapSetId = new NumId(23), Name = "Waxy" },
+            });
+
+            Assert.Equal(2, index.NumberOfDocuments);
+        }
+
         private sealed class Indexes : ISearchIndexManager
         {
             public readonly Dictionary<SearchIndexType, ISearchIndex> All = new Dictionary<SearchIndexType, ISearchIndex>();

@@ -197,13 +197,13 @@ namespace NorveRel.Search.SearchIndex {
         // custom from object parts
         public override string UniqueId {
             get {
-                // Parts are joined with no separator in the order group key, item id, map set id,
-                // mapping id. Example: group "m", item 12, map set 3 and no mapping give "m123-1".
+                // Parts are joined with "_" in the order group key, item id, map set id, mapping
+                // id. Example: group "m", item 12, map set 3 and no mapping give "m_12_3_-1".
                 // Changing the order or the parts changes the id of every existing document.
                 return
-                    ( string.IsNullOrEmpty( GroupKey ) ? "" : GroupKey ) +
-                    ( NumId.IsNullOrInvalid( ItemId ) ? NULL_IN_UNIQUE_ID : ItemId.ToString() ) +
-                    ( NumId.IsNullOrInvalid( MapSetId ) ? NULL_IN_UNIQUE_ID : MapSetId.ToString() ) +
+                    ( string.IsNullOrEmpty( GroupKey ) ? "" : GroupKey ) + "_" +
+                    ( NumId.IsNullOrInvalid( ItemId ) ? NULL_IN_UNIQUE_ID : ItemId.ToString() ) + "_" +
+                    ( NumId.IsNullOrInvalid( MapSetId ) ? NULL_IN_UNIQUE_ID : MapSetId.ToString() ) + "_" +
                     ( NumId.IsNullOrInvalid( MappingId ) ? NULL_IN_UNIQUE_ID : MappingId.ToString() )
                     ;
             }
@@ -245,9 +245,9 @@ namespace NorveRel.Search.SearchIndex {
                 // Qualifier ids put the parent id before the map set id, unlike marker ids, which
                 // end with the mapping id.
                 return
-                    ( string.IsNullOrEmpty( GroupKey ) ? "" : GroupKey ) +
-                    ( NumId.IsNullOrInvalid( ItemId ) ? NULL_IN_UNIQUE_ID : ItemId.ToString() ) +
-                    ( NumId.IsNullOrInvalid( ParentId ) ? NULL_IN_UNIQUE_ID : ParentId.ToString() ) +
+                    ( string.IsNullOrEmpty( GroupKey ) ? "" : GroupKey ) + "_" +
+                    ( NumId.IsNullOrInvalid( ItemId ) ? NULL_IN_UNIQUE_ID : ItemId.ToString() ) + "_" +
+                    ( NumId.IsNullOrInvalid( ParentId ) ? NULL_IN_UNIQUE_ID : ParentId.ToString() ) + "_" +
                     ( NumId.IsNullOrInvalid( MapSetId ) ? NULL_IN_UNIQUE_ID : MapSetId.ToString() );
             }
         }
@@ -298,9 +298,9 @@ namespace NorveRel.Search.SearchIndex {
                 // Annotation ids end with the organism id where marker ids end with the mapping
                 // id.
                 return
-                    ( string.IsNullOrEmpty( GroupKey ) ? "" : GroupKey ) +
-                    ( NumId.IsNullOrInvalid( ItemId ) ? NULL_IN_UNIQUE_ID : ItemId.ToString() ) +
-                    ( NumId.IsNullOrInvalid( MapSetId ) ? NULL_IN_UNIQUE_ID : MapSetId.ToString() ) +
+                    ( string.IsNullOrEmpty( GroupKey ) ? "" : GroupKey ) + "_" +
+                    ( NumId.IsNullOrInvalid( ItemId ) ? NULL_IN_UNIQUE_ID : ItemId.ToString() ) + "_" +
+                    ( NumId.IsNullOrInvalid( MapSetId ) ? NULL_IN_UNIQUE_ID : MapSetId.ToString() ) + "_" +
                     ( NumId.IsNullOrInvalid( OrganismId ) ? NULL_IN_UNIQUE_ID : OrganismId.ToString() )
                     ;
             }
@@ -329,12 +329,12 @@ namespace NorveRel.Search.SearchIndex {
             get {
                 // The name is lowercased, so names that differ only in case give the same id; an
                 // empty name becomes "-1". Example: group "g", item 5, name "ABC", parent 7, map
-                // set 2 give "g5abc72".
+                // set 2 give "g_5_abc_7_2".
                 return
-                    ( string.IsNullOrEmpty( GroupKey ) ? "" : GroupKey ) +
-                    ( NumId.IsNullOrInvalid( ItemId ) ? NULL_IN_UNIQUE_ID : ItemId.ToString() ) +
-                    ( string.IsNullOrEmpty( Name ) ? NULL_IN_UNIQUE_ID : Name.ToLower() ) +
-                    ( NumId.IsNullOrInvalid( ParentId ) ? NULL_IN_UNIQUE_ID : ParentId.ToString() ) +
+                    ( string.IsNullOrEmpty( GroupKey ) ? "" : GroupKey ) + "_" +
+                    ( NumId.IsNullOrInvalid( ItemId ) ? NULL_IN_UNIQUE_ID : ItemId.ToString() ) + "_" +
+                    ( string.IsNullOrEmpty( Name ) ? NULL_IN_UNIQUE_ID : Name.ToLower() ) + "_" +
+                    ( NumId.IsNullOrInvalid( ParentId ) ? NULL_IN_UNIQUE_ID : ParentId.ToString() ) + "_" +
                     ( NumId.IsNullOrInvalid( MapSetId ) ? NULL_IN_UNIQUE_ID : MapSetId.ToString() );
             }
         }
