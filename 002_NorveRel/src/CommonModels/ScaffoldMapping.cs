@@ -15,10 +15,9 @@ namespace NorveRel.CommonModels
         public NumId MappingId { get; set; }
 
         /// <summary>
-        /// True only when End is below Start. Both come from the anchor, so this holds only for a
-        /// negative offset.
+        /// True when End is above Start, as for ordinary non-negative offsets around the anchor.
         /// </summary>
-        public bool IsDir => End < Start;
+        public bool IsDir => End > Start;
 
         public double GenAnchor { get; set; }
         public int DistToStart { get; set; }

@@ -8,7 +8,7 @@ namespace Garvanor.Tests.NorveRel
 {
     /// <summary>
     /// The map model's coordinate rules: a map's length by its unit, the order maps are shown in,
-    /// and how the database's unit and track type texts are read.
+    /// how the database's unit and track type texts are read, and a scaffold's orientation.
     /// </summary>
     public class MapModelTests
     {
@@ -58,6 +58,15 @@ namespace Garvanor.Tests.NorveRel
             Assert.Equal(Maps.TrackType.ANNOT_TRACK, Maps.TrackTypeFromString("ANNOT_TRACK"));
             Assert.Equal(Maps.TrackType.Unknown, Maps.TrackTypeFromString("annot_track"));
             Assert.Equal(Maps.TrackType.Unknown, Maps.TrackTypeFromString(null));
+        }
+
+        [Fact]
+        public void AScaffoldAroundItsAnchorRunsForwardAsABpScaffoldFromStartToEnd()
+        {
+            var scaffold = new ScaffoldMapping { GenAnchor = 10, DistToStart = 250000, DistToEnd = 250000 };
+
+            Assert.True(scaffold.IsDir);
+            Assert.True(new ScaffoldBpMapping { Start = 100, End = 200 }.IsDir);
         }
     }
 }
