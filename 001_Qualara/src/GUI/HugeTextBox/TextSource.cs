@@ -22,6 +22,9 @@ namespace Qualara.GUI.HugeTextBox
         System.Threading.Thread taskGetText;
         [Browsable(false)]
         string buffer = "";
+        // The worker thread merges fetched text into buffer and textRange while the UI thread reads
+        // them; both sides change or read them only under this lock.
+        readonly object bufferLock = new object();
         readonly HugeTextBoxCore hugeTextBox;
 
         public TextSource(HugeTextBoxCore hugeTextBox)
@@ -43,20 +46,26 @@ namespace Qualara.GUI.HugeTextBox
 
         public void SetText(string text)
         {
-            Init();
-            textLength = text.Length;
+            lock (bufferLock)
+            {
+                Init();
+                textLength = text.Length;
 
-            textRange.Start = 0;
-            textRange.Length = textLength;
+                textRange.Start = 0;
+                textRange.Length = textLength;
 
-            buffer = text;
+                buffer = text;
+            }
         }
 
         public void SetText(ITextProvider textProvider)
         {
-            Init();
-            this.textProvider = textProvider;
-            textLength = this.textProvider.TextLength;
+            lock (bufferLock)
+            {
+                Init();
+                this.textProvider = textProvider;
+                textLength = this.textProvider.TextLength;
+            }
         }
 
 
@@ -80,29 +89,32 @@ namespace Qualara.GUI.HugeTextBox
                 return false;
             }
 
-            if (start == 0 && length == TextLength && ContainAllText())
+            lock (bufferLock)
             {
-                dest = buffer;
-                return true;
-            }
+                if (start == 0 && length == TextLength && ContainAllText())
+                {
+                    dest = buffer;
+                    return true;
+                }
 
-            if (start >= textRange.Start && length + start <= textRange.End)
-            {
-                dest = buffer.Substring(start - textRange.Start, length);
-                return true;
-            }
+                if (start >= textRange.Start && length + start <= textRange.End)
+                {
+                    dest = buffer.Substring(start - textRange.Start, length);
+                    return true;
+                }
             
-            dest = "";
-            // While the range is already on order, false is returned without issuing a second
-            // request.
-            if (start >= requestedRange.Start && start + length <= requestedRange.End)
-            {
+                dest = "";
+                // While the range is already on order, false is returned without issuing a second
+                // request.
+                if (start >= requestedRange.Start && start + length <= requestedRange.End)
+                {
+                    return false;
+                }
+
+                // Asks for a buffer centred on the middle of the missing range.
+                NewRequest(start + length / 2);
                 return false;
             }
-
-            // Asks for a buffer centred on the middle of the missing range.
-            NewRequest(start + length / 2);
-            return false;
         }
 
         private void NewRequest(int centerPos)
@@ -175,44 +187,50 @@ namespace Qualara.GUI.HugeTextBox
                 return;
             }
 
-            if (range.Equals(requestedRange))
+            lock (bufferLock)
             {
-                textRange.Start = requestedRange.Start;
-                textRange.End = requestedRange.End;
-                buffer = text;
-            }
-            else if (range.Start == requestedRange.Start && range.End == textRange.Start)
-            {
-                if (text.Length + buffer.Length > requestedRange.Length)
+                if (range.Equals(requestedRange))
                 {
-                    buffer = text + buffer.Remove(requestedRange.Length - text.Length);
+                    textRange.Start = requestedRange.Start;
+                    textRange.End = requestedRange.End;
+                    buffer = text;
                 }
-                else
+                else if (range.Start == requestedRange.Start && range.End == textRange.Start)
                 {
-                    buffer = text + buffer;
-                }
+                    if (text.Length + buffer.Length > requestedRange.Length)
+                    {
+                        buffer = text + buffer.Remove(requestedRange.Length - text.Length);
+                    }
+                    else
+                    {
+                        buffer = text + buffer;
+                    }
 
-                textRange.Start = requestedRange.Start;
-                textRange.Length = buffer.Length;
-            }
-            else
-            {
-                if (buffer.Length + text.Length > requestedRange.Length)
-                {
-                    buffer = buffer.Substring(buffer.Length + text.Length - requestedRange.Length) + text;
+                    textRange.Start = requestedRange.Start;
+                    textRange.Length = buffer.Length;
                 }
                 else
                 {
-                    buffer += text;
+                    if (buffer.Length + text.Length > requestedRange.Length)
+                    {
+                        buffer = buffer.Substring(buffer.Length + text.Length - requestedRange.Length) + text;
+                    }
+                    else
+                    {
+                        buffer += text;
+                    }
+                    textRange.End = range.End;
+                    textRange.Start = range.End - buffer.Length;
                 }
-                textRange.End = range.End;
-                textRange.Start = range.End - buffer.Length;
             }
         }
 
         public bool ContainAllText()
         {
-            return textRange.Start == 0 && (textRange.Length == TextLength);
+            lock (bufferLock)
+            {
+                return textRange.Start == 0 && (textRange.Length == TextLength);
+            }
         }
 
         public string GetText()
