@@ -1,5 +1,8 @@
 using System.IO;
+using System.Linq;
 using Qualara.Cache.Object;
+using Qualara.Db;
+using Qualara.IO.Block;
 using Xunit;
 
 namespace Garvanor.Tests.Qualara
@@ -65,6 +68,25 @@ namespace Garvanor.Tests.Qualara
             finally
             {
                 File.Delete(file);
+            }
+        }
+
+        [Fact]
+        public void AContigBlockStoreOpenedOnSavedBlocksListsAndDeletesThem()
+        {
+            var stream = new MemoryStream();
+            using (var store = new ContigBlockStore(stream, 1000, disposeStream: false))
+            {
+                store.SaveBlock("chr1", new NumId(7L), 0, new byte[] { 1, 2 });
+                store.SaveBlock("chr1", new NumId(7L), 1, new byte[] { 3 });
+            }
+
+            stream.Position = 0;
+            using (var store = new ContigBlockStore(stream, 1000, disposeStream: false, loadExisting: true))
+            {
+                Assert.Equal(new[] { 0, 1 }, store.LoadOrderedBlocks("chr1", new NumId(7L)).Select(b => b.Key.BlockIndex));
+                Assert.Equal(new byte[] { 3 }, store.LoadAllBlocks().Last().Value);
+                Assert.Equal(2, store.DeleteBlocks("chr1"));
             }
         }
     }

@@ -34,14 +34,16 @@ namespace Qualara.IO.Block {
         /// underlying storage mechanism.
         /// </summary>
         public ContigBlockStore(IBlockStore<BlockId> store, int blockSizeNucs) {
-            // The index starts empty even when the underlying store already holds blocks, so
-            // blocks saved before this instance existed are not returned by LoadOrderedBlocks or
-            // LoadAllBlocks and are not removed by DeleteBlocks(string).
             this.store = store;
             this.BlockSizeNucs = blockSizeNucs;
             // The natural string comparer orders map names as people would read them, so
             // LoadAllBlocks visits them in that order rather than by ordinal character codes.
             allBlocks = new SortedDictionary<string, SortedDictionary<NumId, SortedSet<int>>>(QualaraUtil.NATURAL_STRING_COMPARER);
+            // Blocks the underlying store already holds (an existing store that was loaded) are
+            // indexed too.
+            foreach (BlockId key in store.GetAllKeys()) {
+                AddToIndex(key);
+            }
         }
 
 
