@@ -104,8 +104,8 @@ namespace NorveRel {
                     if (nCount > SPACERSIZE) {
                         SliceFragment(dna, retList, fragStart, fragEnd, minGdnaSize, maxGdnaSize, overlap, gdnaDiscardThreshold);
                         fragStart = i;
-                        fragEnd = -1;
                     }
+                    fragEnd = -1;
                     nCount = 0;
                 }
             }

@@ -176,5 +176,13 @@ namespace Garvanor.Tests.Qualara
             Assert.Equal("def", annot.GeneList.Single().Qualifiers["gene"]);
             Assert.Equal("ggggcccctt", annot.DnaSeq.ToString());
         }
+
+        [Fact]
+        public void CuttingAtALongRunOfNKeepsTheBasesAfterAnEarlierShortRun()
+        {
+            string seq = new string('a', 100) + new string('n', 5) + new string('c', 100) + new string('n', 60) + new string('g', 100);
+            var pieces = global::NorveRel.GdnaDao.Cut(new EvvoLia.Sequence.Dna(seq), 10);
+            Assert.Equal(new[] { seq.Substring(0, 205), seq.Substring(265) }, pieces.Select(p => p.SeqBuf));
+        }
     }
 }
