@@ -122,10 +122,6 @@ namespace NorveRel.Files {
                   DoDeleteDirectory(path);
                   return true;
                }
-               // The count is raised under the lock before the task starts, so Dispose's wait
-               // cannot miss this task.
-               dirDeleteCount++;
-
                // Explicitly move the directory before spawning the thread
                // in order to avoid the nasty side effect of active directories 
                // becoming temporarily unavailable
@@ -133,6 +129,11 @@ namespace NorveRel.Files {
                // The move happens synchronously. When this returns true, the original path is
                // already free, and a failed move throws to the caller.
                Directory.Move(path, tempPath);
+
+               // The count is raised under the lock before the task starts, so Dispose's wait
+               // cannot miss this task. It is raised only once the move has succeeded, so a failed
+               // move leaves no count that no task would lower.
+               dirDeleteCount++;
 
                // Try to ensure that this works, but do it in the background
                Task.Factory.StartNew(() => {
