@@ -1194,8 +1194,8 @@ namespace Garvanor.Controls
 				if (!exactMatch)
 				{
 					//remove all connectors that touch either of these plates
-					RemoveConnectors(fromPlate, null, false, true); // preserve ribbons as we calc ribbon order once for all plate pairs
-					RemoveConnectors(toPlate, null, false, true);
+					RemoveConnectors(cs => cs.Plate1 == fromPlate || cs.Plate2 == fromPlate, true); // preserve ribbons as we calc ribbon order once for all plate pairs
+					RemoveConnectors(cs => cs.Plate1 == toPlate || cs.Plate2 == toPlate, true);
 				}
 				else
 				{
