@@ -440,6 +440,7 @@ namespace Garvanor.Controls.SearchHitSummary
 		private void OnMapSetDisplayIntervalChanged()
 		{
 			CalculateMapRectangle();
+			CalculateHitPositions();
 		}
 
 		/// <summary>
@@ -507,11 +508,14 @@ namespace Garvanor.Controls.SearchHitSummary
 		}
 
 		/// <summary>
-		/// Positions use current sizes; with no display interval set, scaling would fail when there
-		/// are hits.
+		/// Positions use current sizes; with no valid display interval, hits keep their positions
+		/// (new hits stay unplaced) until one is set.
 		/// </summary>
 		private void CalculateHitPositions()
 		{
+			if (mapSetDisplayInterval == null || !mapSetDisplayInterval.IsValid)
+				return;
+
 			for (int i = 0; i < searchHits.Count; i++)
 			{
 				SearchHitRenderable shr = searchHits[ i ];

@@ -1,0 +1,41 @@
+using System.Collections.Generic;
+using System.Drawing;
+using System.Windows.Forms;
+using global::Garvanor.Controls.SearchHitSummary;
+using NorveRel.Search;
+using Qualara.Common;
+using Xunit;
+
+namespace Garvanor.Tests.Garvanor.Controls
+{
+    /// <summary>
+    /// One map's column of the hit summary: a hit is drawn as a line across the map, scaled in the
+    /// map set's display interval below the map's name.
+    /// </summary>
+    public class SearchHitSummaryMapTests
+    {
+        /// <summary>
+        /// Hits given before the display interval wait for it: at 500 of 0..1000, in 90 pixels
+        /// (110 less the name's 10, its margin 5 and the bottom 5), the line is 45 below the
+        /// name's 15.
+        /// </summary>
+        [Fact]
+        public void HitsGivenBeforeTheDisplayIntervalAreDrawnOnceItIsSet()
+        {
+            var map = new SearchHitSummaryMap { MapName = "chr1", Height = 110, Width = 15, MapInterval = new IntervalD(0, 1000) };
+            map.SearchHits = new List<SearchHit> { new SearchHit { Start = 500 } };
+            map.MapSetDisplayInterval = new IntervalD(0, 1000);
+
+            using (var bitmap = new Bitmap(20, 120))
+            {
+                using (var graphics = Graphics.FromImage(bitmap))
+                {
+                    graphics.Clear(Color.White);
+                    map.Render(new PaintEventArgs(graphics, new Rectangle(0, 0, 20, 120)));
+                }
+                Assert.Equal(Color.Black.ToArgb(), bitmap.GetPixel(7, 60).ToArgb());
+                Assert.Equal(Color.Plum.ToArgb(), bitmap.GetPixel(7, 55).ToArgb());
+            }
+        }
+    }
+}
