@@ -214,21 +214,25 @@ namespace Garvanor.Controls.Stage
     {
       this.MiniMap = newMiniMap;
       // An empty plate set drops highlights too; otherwise only stale rectangles are pruned and
-      // highlights for vanished plates are kept.
-      if (this.MiniMap.Plates == null || this.MiniMap.Plates.Count == 0)
+      // highlights for vanished plates are kept. The caches are changed under the lock that
+      // drawing and hit testing take, as a worker may call this.
+      lock (plateToRect)
       {
-        // Empty the cache
-        plateToRect.Clear();
-        manualHighlights.Clear();
-      }
-      else
-      {
-        // Prune out plates that aren't in the current set
-        foreach (NumId id in plateToRect.Keys.ToList())
+        if (this.MiniMap.Plates == null || this.MiniMap.Plates.Count == 0)
         {
-          if (!this.MiniMap.Plates.Any(p => object.Equals(id, p.PlateId)))
+          // Empty the cache
+          plateToRect.Clear();
+          manualHighlights.Clear();
+        }
+        else
+        {
+          // Prune out plates that aren't in the current set
+          foreach (NumId id in plateToRect.Keys.ToList())
           {
-            plateToRect.Remove(id);
+            if (!this.MiniMap.Plates.Any(p => object.Equals(id, p.PlateId)))
+            {
+              plateToRect.Remove(id);
+            }
           }
         }
       }
@@ -352,11 +356,14 @@ namespace Garvanor.Controls.Stage
     /// </summary>
     public NumId FindPlate(Point mouseLocation)
     {
-      foreach (var kvp in this.plateToRect)
+      lock (plateToRect)
       {
-        if (kvp.Value.Contains(mouseLocation))
+        foreach (var kvp in this.plateToRect)
         {
-          return kvp.Key;
+          if (kvp.Value.Contains(mouseLocation))
+          {
+            return kvp.Key;
+          }
         }
       }
 
@@ -411,16 +418,19 @@ namespace Garvanor.Controls.Stage
         bounds = new Rectangle(0, 0, g.Width, g.Height);
       }
 
-      this.renderer.RenderMiniMap(g, bounds, miniMap, plateToRect, manualHighlights, manualLinks);
-
-      // And draw the selection status
-      if (!mouseOverLocation.IsEmpty && !object.Equals(AnchorPlateId, Qualara.Db.NumId.INVALID_ID) &&
-          plateToRect.TryGetValue(AnchorPlateId, out Rectangle selectRect))
+      lock (plateToRect)
       {
-        var assets = this.renderer.GetAssets(g);
-        Point selPoint = selectRect.Center();
-        // The last link pen is used for the line from the anchor plate to the cursor.
-        g.DrawLine(assets.LinkPens[assets.LinkPens.Length - 1], selPoint, mouseOverLocation);
+        this.renderer.RenderMiniMap(g, bounds, miniMap, plateToRect, manualHighlights, manualLinks);
+
+        // And draw the selection status
+        if (!mouseOverLocation.IsEmpty && !object.Equals(AnchorPlateId, Qualara.Db.NumId.INVALID_ID) &&
+            plateToRect.TryGetValue(AnchorPlateId, out Rectangle selectRect))
+        {
+          var assets = this.renderer.GetAssets(g);
+          Point selPoint = selectRect.Center();
+          // The last link pen is used for the line from the anchor plate to the cursor.
+          g.DrawLine(assets.LinkPens[assets.LinkPens.Length - 1], selPoint, mouseOverLocation);
+        }
       }
     }
 
