@@ -300,13 +300,15 @@ namespace Garvanor.Controls.Collapse {
         }
 
         protected override void CreateElements(IEnumerable<MarkerIntervalModel> intervals) {
+            var attached = itemHighlightManager != null;
             itemHighlightManager = Hades.Get<IItemHighlightManager>();
             IEnumerable<MarkerInfo> highlightedNames = null;
             if (itemHighlightManager != null) {
                 highlightedNames                               =  itemHighlightManager.GetHighlightedItems<MarkerInfo>();
-                // A handler is attached on every call, so repeated CreateElements calls add extra
-                // handlers that each run ToggleMarkerHighlight.
-                itemHighlightManager.ItemHighlightChanged += (s, e) => ToggleMarkerHighlight(e.Item as MarkerInfo, e.IsHighlighted);
+                // The handler is attached on the first call only; the calls for each new loaded
+                // range keep using it.
+                if (!attached)
+                    itemHighlightManager.ItemHighlightChanged += (s, e) => ToggleMarkerHighlight(e.Item as MarkerInfo, e.IsHighlighted);
             }
 
             trackRenderInfo = TrackLoadUtils.GetTrackRenderInfo(Model, false);
