@@ -397,12 +397,12 @@ namespace TorleNex.GraphicsDX
         /// </summary>
         public virtual void DrawFilledRectangle([CanBeNull] IPenDX pen, [CanBeNull] IBrushDX brush, Rectangle rect)
         {
-            // Either pen or brush may be null, which skips that part. The outline is drawn before
-            // the fill, so the fill covers the inner half of the stroke.
-            if (pen != null)
-                drawRectangle(pen, rect.X, rect.Y, rect.Width, rect.Height);
+            // Either pen or brush may be null, which skips that part. The fill is drawn before the
+            // outline, so the whole stroke stays on top of it.
             if (brush != null)
                 fillRectangle(brush, rect.X, rect.Y, rect.Width, rect.Height);
+            if (pen != null)
+                drawRectangle(pen, rect.X, rect.Y, rect.Width, rect.Height);
         }
 
         /// <summary>

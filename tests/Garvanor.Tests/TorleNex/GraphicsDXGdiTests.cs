@@ -41,6 +41,25 @@ namespace Garvanor.Tests.TorleNex
             }
         }
 
+        /// <summary>A filled rectangle's outline stands whole over its fill, on every side.</summary>
+        [Fact]
+        public void AFilledRectanglesOutlineIsDrawnOverItsFill()
+        {
+            using (var b = Draw(g =>
+            {
+                using (var pen = g.CreatePen(Color.Red, 3))
+                using (var brush = g.CreateBrush(Color.Blue))
+                    g.DrawFilledRectangle(pen, brush, new Rectangle(5, 5, 10, 10));
+            }))
+            {
+                Assert.True(IsRed(b, 5, 10));
+                Assert.True(IsRed(b, 10, 5));
+                Assert.True(IsRed(b, 14, 10));
+                Assert.True(IsRed(b, 10, 14));
+                Assert.False(IsRed(b, 10, 10));
+            }
+        }
+
         [Fact]
         public void ClipHoldsOnlyUntilItsBlockEnds()
         {
