@@ -92,18 +92,16 @@ namespace NorveRel.Snp
                     InitChunk(pos);
                 }
 
-                if (cov > max) max = cov;
-                sum += cov;
-
-                // The crossing row's coverage is written into the old bin, then written again into
-                // the new one. The sum and max of the old bin already include this row.
+                // The crossing row opens the new bin; it is written and counted there only.
                 if (pos >= nextBinStart)
                 {
-                    WriteCoverage(cov);
                     SaveBin();
                     InitBin(pos);
                     InitChunk(pos);
                 }
+
+                if (cov > max) max = cov;
+                sum += cov;
 
                 // Any gap ends the chunk, and a new chunk restarts with a raw value at the new
                 // offset.
