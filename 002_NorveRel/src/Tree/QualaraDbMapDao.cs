@@ -778,10 +778,10 @@ from map_set ms
                         RunSelectMapGridViewItemsQuery(queryWithNoInClause, orClauses, conn.Db, results);
                         inClauseTermsCount = 0;
                         orClauseBlockCount = 0;
-                        // Reuses baseQuery itself, not a copy, so bind variables and where clauses
-                        // added to it in RunSelectMapGridViewItemsQuery stay on the builder for
-                        // later blocks.
-                        queryWithNoInClause = baseQuery;
+                        // A new builder with only the map set condition, so the where clauses and
+                        // bind variables of the block just run stay off the later blocks.
+                        queryWithNoInClause = new SimpleQueryBuilder(SelectMapGridViewItems);
+                        queryWithNoInClause.AddWhere("map_set_id = :mapSetId", "mapSetId", selectedMapSetId);
                         orClauses = new List<string>();
                     }
                 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using NorveRel.Annot;
+using NorveRel.CommonModels;
 using NorveRel.Export;
 using NorveRel.Ngs;
 using NorveRel.Plate;
@@ -57,6 +58,21 @@ namespace Garvanor.Tests.NorveRel
             // the map spans its whole sequence (0-based ends), which the database holds
             Assert.Equal(6000, maps[0].SequenceInfo.SequenceLength);
             Assert.Equal(5999d, maps[0].End);
+        }
+
+        [Fact]
+        public void MatchingMoreExternalMapsThanOneQueryTakesFindsTheMapsOfEveryBlock()
+        {
+            var dao = new QualaraDbMapDao { QualaraDbFactory = factory, Strategy = new ExternalMapMatchStrategy() };
+            // 600 names give three lists of 600 terms (map name, accession, chromosome name),
+            // asked in blocks of 500 terms.
+            var names = Enumerable.Range(0, 600).Select(i => "contig_" + i).ToList();
+            names[50] = "chr1";
+            names[300] = "SEED_chr2";
+
+            var found = dao.FindMatchingMaps(new NumId(1L), names.Select(n => new ExternalMapInfo { MapName = n }).ToList(), null);
+
+            Assert.Equal(new[] { "chr1", "chr2" }, found.Values.Select(m => m.MapName).OrderBy(n => n));
         }
 
         [Fact]
