@@ -757,8 +757,8 @@ from map_set ms
                     }
                     else
                     {
-                        // Room left in the current block under the 500-term limit; always at least
-                        // 1 here because the previous entry fitted or the block was just reset.
+                        // Room left in the current block under the 500-term limit; 0 when the
+                        // entries before filled the block exactly.
                         int remainingTerms = 500 - inClauseTermsCount;
                         int termsCnt = inClauseTermsList[inClauseTermsListIndex].Value.Count;
                         IList<object> remainingList = new List<object>();
@@ -770,7 +770,12 @@ from map_set ms
                             remainingList.Add(inClauseTermsList[inClauseTermsListIndex].Value[j]);
                             inClauseTermsList[inClauseTermsListIndex].Value.RemoveAt(j);
                         }
-                        queryWithNoInClause.SetBindVar(bindVarName, remainingList);
+                        // With no room left, this matcher's group goes to the next block instead
+                        // of running here with an empty list.
+                        if (remainingTerms > 0)
+                            queryWithNoInClause.SetBindVar(bindVarName, remainingList);
+                        else
+                            orClauses.RemoveAt(orClauses.Count - 1);
 
                         // The current block is full, so it runs now and the builder state is
                         // reset; orClauseBlockCount restarts so bind variable names begin again at

@@ -76,6 +76,20 @@ namespace Garvanor.Tests.NorveRel
         }
 
         [Fact]
+        public void MatchingExternalMapsWhoseTermsFillAQueryExactlyFindsTheirMaps()
+        {
+            var dao = new QualaraDbMapDao { QualaraDbFactory = factory, Strategy = new ExternalMapMatchStrategy() };
+            // 250 names give three lists of 250 terms: the first two fill a block of 500 exactly.
+            var names = Enumerable.Range(0, 250).Select(i => "contig_" + i).ToList();
+            names[50] = "chr1";
+            names[200] = "SEED_chr2";
+
+            var found = dao.FindMatchingMaps(new NumId(1L), names.Select(n => new ExternalMapInfo { MapName = n }).ToList(), null);
+
+            Assert.Equal(new[] { "chr1", "chr2" }, found.Values.Select(m => m.MapName).OrderBy(n => n));
+        }
+
+        [Fact]
         public void GeneModelComesBackWithNameExonsQualifiersExpressionAndSequence()
         {
             var dao = new QualaraDbAnnotDao { QualaraDbFactory = factory };
