@@ -444,12 +444,11 @@ where
 				sql = sql.Replace("genome_dna_vw", "genome_dna");
 			}
 			List<WwwMapItem> ret = new List<WwwMapItem>();
-			// Paging is used only when a start or a limit is given. The unpaged call binds just
-			// mapSetId, so the nameFilter argument is not passed on that path. A maxCount of 0
+			// Paging is used only when a start or a limit is given. A maxCount of 0
 			// with an offset means a limit of 100000 rows, and a negative fromOrderNumber is
 			// clamped to 0. The offset is applied to the rows in map_id order before SortMapItems
 			// reorders them.
-			using (QualaraResultSet rs = (maxCount == 0 && fromOrderNumber == 0) ? db.SelectB(sql, "mapSetId", mapSetId) :
+			using (QualaraResultSet rs = (maxCount == 0 && fromOrderNumber == 0) ? db.SelectB(sql, args.ToArray()) :
 				db.SelectB(maxCount == 0 ? 100000 : maxCount, Math.Max(fromOrderNumber, 0), sql, args.ToArray())
 			)
 			{
