@@ -68,18 +68,25 @@ namespace NorveRel.Common
 
             thread.Start();
 
-            // If waitThenWrite throws, done is never set and the keepalive thread keeps writing.
-            var lastWriteFinalData = waitThenWrite.Invoke();
-
-            lock(syncObject)
+            // If waitThenWrite throws, done is still set and the keepalive thread ends before the
+            // exception goes on.
+            Action<Stream> lastWriteFinalData;
+            try
             {
-                done = true;
-                Monitor.PulseAll(syncObject);
+                lastWriteFinalData = waitThenWrite.Invoke();
             }
+            finally
+            {
+                lock(syncObject)
+                {
+                    done = true;
+                    Monitor.PulseAll(syncObject);
+                }
 
-            // Joining makes sure BEGIN_TOKEN is fully written before the payload, so the client
-            // sees the marker first.
-            thread.Join();
+                // Joining makes sure BEGIN_TOKEN is fully written before the payload, so the client
+                // sees the marker first.
+                thread.Join();
+            }
 
             // A null action still produces the begin marker, followed by no payload.
             lastWriteFinalData?.Invoke(outputStream);
