@@ -92,11 +92,12 @@ namespace LandaNor {
       var selectedItems = mapSetTree.GetSelectedItems<MapSetTreeNode>();
       if (selectedItems.Count > 0) {
         // While a preview node exists, clicks only record lastNode; the parent stays fixed so the
-        // preview keeps a valid ParentId.
+        // preview keeps a valid ParentId. A click on the preview node records nothing, as Undo
+        // removes that node.
         if (addedNode == null) {
           ParentNode = selectedItems[0];
           this.textBoxParentNode.Text = ParentNode.DisplayName;
-        } else {
+        } else if (selectedItems[0] != addedNode) {
           lastNode = selectedItems[0];
         }
       }
@@ -203,6 +204,7 @@ namespace LandaNor {
       // Restores the node clicked during the preview as parent, or null if nothing was clicked,
       // which leaves IsReady false.
       ParentNode = lastNode;
+      lastNode = null;
       this.textBoxParentNode.Text = ParentNode != null ? ParentNode.DisplayName : "<none>";
       CheckReady();
     }
