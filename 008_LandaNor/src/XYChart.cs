@@ -373,11 +373,6 @@ namespace LandaNor
             {
               rulerX = GraphUtil.CalcTicks(minX, fullX, chartWidth, false);
             }
-            if (rulerY == null)
-            {
-              rulerY = GraphUtil.CalcTicks(minY, fullY, chartHeight, true);
-            }
-
             if (maPoints != null)
             {
               // Subtracts a trailing running mean of Y over the points sorted by X, using a window
@@ -385,6 +380,7 @@ namespace LandaNor
               // points 501 to 1500. Below 1000 points it averages everything so far.
               float sum = 0;
               List<PointFPair> points = maPoints.OrderBy(o => o.TranslatedPoint.X).ToList();
+              float[] detrendedY = new float[points.Count];
               for (int i = 0; i < points.Count; i++)
               {
                 PointFPair pp = points[i];
@@ -398,10 +394,19 @@ namespace LandaNor
                 else n = i + 1;
 
                 float averageY = sum / n;
-                yield return new PointPair(
-                  new Point(ModelToScreenX(pp.TranslatedPoint.X), ModelToScreenY(pp.TranslatedPoint.Y - averageY)),
-                  pp.ModelPoint);
+                detrendedY[i] = pp.TranslatedPoint.Y - averageY;
               }
+              // The Y axis spans the detrended values that are drawn, not the raw differences.
+              minY = detrendedY.Min();
+              fullY = detrendedY.Max() - minY;
+              if (rulerY == null)
+              {
+                rulerY = GraphUtil.CalcTicks(minY, fullY, chartHeight, true);
+              }
+              for (int i = 0; i < points.Count; i++)
+                yield return new PointPair(
+                  new Point(ModelToScreenX(points[i].TranslatedPoint.X), ModelToScreenY(detrendedY[i])),
+                  points[i].ModelPoint);
             }
           }
         }

@@ -1,0 +1,33 @@
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using LandaNor;
+using NorveRel.CommonModels;
+using Qualara.Db;
+using Qualara.GUI;
+using Xunit;
+
+namespace Garvanor.Tests.LandaNor
+{
+    public class XYChartTests
+    {
+        /// <summary>
+        /// An MA-plot of genes whose treatment is above control (every difference 2 to 3): the
+        /// detrended differences, near zero, are drawn inside the plot's frame (3 to 182 of 212).
+        /// </summary>
+        [Fact]
+        public void AnMAPlotOfRaisedTreatmentsDrawsEveryPointInsideThePlot()
+        {
+            var points = new[] { (1f, 3f), (2f, 4.5f), (3f, 5f), (4f, 7f), (5f, 7.5f), (6f, 9f) }
+                .Select((p, i) => new NamedPoint { X = p.Item1, Y = p.Item2, Id = new NumId(i + 1L) }).ToList();
+            using (var chart = new XYChart { Size = new Size(328, 212) })
+            {
+                chart.Model = new XYChartModel(points);
+                chart.Model.Mode = XYChartModel.Modes.MA;
+                var screen = chart.ScreenPoints().Select(p => p.ScreenPoint.Y).ToList();
+                Assert.Equal(6, screen.Count);
+                Assert.All(screen, y => Assert.InRange(y, 3, 212 - 30));
+            }
+        }
+    }
+}
