@@ -186,7 +186,7 @@ namespace Garvanor.Controls
                 qualifierModel.GetSortedQualifiersListForTab(null, qualifiersTabsInfo,
                     NorveRel.Common.QualifierTables.MARKER_QUALIFIER, mapSetId), qualifierModel.QualifierLinks);
 
-            UpdateQualifierTabs(tabControlQualifiers, qualifierModel, qualifiersTabsInfo, mapSetId);
+            UpdateQualifierTabs(tabControlQualifiers, qualifierModel, qualifiersTabsInfo, NorveRel.Common.QualifierTables.MARKER_QUALIFIER, mapSetId);
 
         }
 
@@ -198,9 +198,9 @@ namespace Garvanor.Controls
             }
             tableMappingQualifier.UpdateData(
                 qualifierModel.GetSortedQualifiersListForTab(null, qualifiersTabsInfo,
-                    NorveRel.Common.QualifierTables.MARKER_QUALIFIER, mapSetId), qualifierModel.QualifierLinks);
+                    NorveRel.Common.QualifierTables.MAPPING_QUALIFIER, mapSetId), qualifierModel.QualifierLinks);
 
-            UpdateQualifierTabs(tabControlMappingQualifiers, qualifierModel, qualifiersTabsInfo, mapSetId);
+            UpdateQualifierTabs(tabControlMappingQualifiers, qualifierModel, qualifiersTabsInfo, NorveRel.Common.QualifierTables.MAPPING_QUALIFIER, mapSetId);
         }
  
         public void HideMarkerQualifiers()
@@ -289,7 +289,7 @@ namespace Garvanor.Controls
             return y + MAX_POSITION_PADDING;
         }
        
-        private void UpdateQualifierTabs(DevExpress.XtraTab.XtraTabControl tabControl, NorveRel.Qualifier.QualifierFormattingModel qualifierModel, NorveRel.Qualifier.QualifierTabConfig qualifiersTabsInfo, Qualara.Db.NumId? mapSetId)
+        private void UpdateQualifierTabs(DevExpress.XtraTab.XtraTabControl tabControl, NorveRel.Qualifier.QualifierFormattingModel qualifierModel, NorveRel.Qualifier.QualifierTabConfig qualifiersTabsInfo, NorveRel.Common.QualifierTables qualifierTable, Qualara.Db.NumId? mapSetId)
         {                       
             // This keeps only the first page, which the designer creates, and removes every page
             // after it. Four pages give three removals at index 1.
@@ -300,7 +300,7 @@ namespace Garvanor.Controls
             if (qualifiersTabsInfo?.Tabs != null) {
                 foreach (var tab in qualifiersTabsInfo.Tabs)
                 {
-                    var qualifiers = qualifierModel.GetSortedQualifiersListForTab(tab.Value.TabId, qualifiersTabsInfo, NorveRel.Common.QualifierTables.MARKER_QUALIFIER, mapSetId);
+                    var qualifiers = qualifierModel.GetSortedQualifiersListForTab(tab.Value.TabId, qualifiersTabsInfo, qualifierTable, mapSetId);
                     // A tab with no qualifiers gets no page.
                     if (qualifiers.Count > 0)
                     {
