@@ -46,6 +46,8 @@ namespace Garvanor.Controls
 		public StudyPropertiesControl()
 		{
 			InitializeComponent();
+			// Created after InitializeComponent because it lies over the study group.
+			spinnerQualifiers = GuiUtils.CreateSpinnerOverlay(groupControlStudy, this);
             // The feature item must exist before anything touches parentsFeature; it starts hidden
             // so the parent fields stay off unless a FeatureManager turns them on.
             parentsFeature = new ParentsFeatureItem(this);
