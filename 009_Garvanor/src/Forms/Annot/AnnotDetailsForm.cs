@@ -2401,7 +2401,7 @@ namespace Garvanor.Forms.Annot
 				textBoxIdentity.Text = record.GetIdentity().ToString("N3");
 				textBoxTranscriptId.Text = record.TranscriptID;
 				// An OCDNA record reports reverse orientation, while the older info reports a
-				// complement flag. The two map to the labels in opposite ways.
+				// complement flag. Either one reads Opposite.
 				textBoxComplement.Text = record.IsReverse ? "Opposite" : "Direct";
 				alignmentText = OcdnaInfo.OCDNARecord.ToOCDNAText(charsPerTranscriptLine);
 			}
@@ -2410,7 +2410,7 @@ namespace Garvanor.Forms.Annot
 				textBoxIdentity.Text = OcdnaInfo.Identity.ToString("N3");
 				textBoxTranscriptId.Text = OcdnaInfo.TranscriptId.ToString();
 				textBoxTranscriptType.Text = OcdnaInfo.TranscriptType;
-				textBoxComplement.Text = OcdnaInfo.IsTranscriptComplement ? "Direct" : "Opposite";
+				textBoxComplement.Text = OcdnaInfo.IsTranscriptComplement ? "Opposite" : "Direct";
 				OcdnaAlignment ocdnaAlignment = OcdnaInfo.OcdnaAlignment;
 				if (ocdnaAlignment != null)
 				{

@@ -819,6 +819,20 @@ namespace Garvanor.Tests.Garvanor.Forms
         }
 
         /// <summary>
+        /// A gene's alignment to a transcript kept in the older form, with no SAM record, that marks
+        /// the transcript as its complement reads Opposite, as a reverse SAM record does.
+        /// </summary>
+        [Fact]
+        public void AnOlderAlignmentToAComplementTranscriptReadsOpposite()
+        {
+            var details = AtGH1sDetailsFromTheStage();
+            WaitFor(() => Field<global::NorveRel.Annot.AnnotProperties>(details, "annotProperties").AnnotDetails != null);
+            details.OcdnaInfo = new OcdnaInfo { Identity = 0.98, TranscriptId = new NumId(7L), TranscriptType = "mRNA", IsTranscriptComplement = true };
+            Call(details, "ShowOcdnaAlignment");
+            Assert.Equal("Opposite", Field<Control>(details, "textBoxComplement").Text);
+        }
+
+        /// <summary>
         /// The gene view's balloon names the base under the mouse 1-based, as its exon: on the first
         /// base of AtGH1's first exon (500..890) it reads position 500.
         /// </summary>
