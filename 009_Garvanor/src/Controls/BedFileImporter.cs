@@ -36,12 +36,12 @@ namespace Garvanor.Controls {
 
         /// <summary>
         /// Builds one chromosome per map and pairs it with the external BED info of the first match
-        /// on the same MapId; with no match, or a non-BED match, that info is null.
+        /// on the same MapId; with no match, or a non-BED match, that info is empty (no records).
         /// </summary>
         public override IList<BirdEyeChromosome> CreateChromosomes(IList<MapMatch> matches, IEnumerable<IMapItem> maps) {
             return maps.Select(map => new BirdEyeBed(map,
                                                         matches.FirstOrDefault(match =>
-                                                            match.MapItem?.Map?.MapId == map.MapId)?.ExternalMap as ExternalBedMapInfo) {
+                                                            match.MapItem?.Map?.MapId == map.MapId)?.ExternalMap as ExternalBedMapInfo ?? new ExternalBedMapInfo()) {
                 X = 0,
                 Y = 0,
                 Height = 10,
