@@ -133,7 +133,7 @@ namespace Garvanor.Export
         {
             missingNames = new List<string>();
 
-            var ids = new SortedSet<NumId>();
+            var ids = new Dictionary<NumId, CompositeExportRowKey>();
             var mapNameToData = new Dictionary<string, RowExporter.ResolvedNameData>();
             // Names are resolved against the whole track extent, not the request region.
             var searchInterval = GetSearchInterval(null);
@@ -141,7 +141,7 @@ namespace Garvanor.Export
             {
                 var elemId = GetElementId(elem);
                 var elemKey = GetElementKey(elem, trackModel);
-                ids.Add(elemId);
+                ids[elemId] = elemKey;
                 var lower = GetName(elem).ToLower();
                 // Add throws on duplicates, so two elements whose names differ only in case make
                 // resolution fail.
@@ -157,12 +157,12 @@ namespace Garvanor.Export
             foreach (var name in names)
             {
                 var found = false;
-                // A numeric id counts only if some element has that id. The lookup then uses the
-                // raw input string as a name key.
+                // A numeric id counts only if some element has that id; it resolves under the
+                // name as given, with that element's key.
                 if (NumId.TryParse(name, out numId))
-                    if (ids.Contains(numId))
+                    if (ids.ContainsKey(numId))
                     {
-                        resolved.Add(mapNameToData[name]);
+                        resolved.Add(new RowExporter.ResolvedNameData(name, ids[numId], numId));
                         found = true;
                     }
                 var nameLower = name.ToLower();

@@ -1,0 +1,50 @@
+using System.Collections.Generic;
+using System.Linq;
+using NorveRel.CommonModels;
+using NorveRel.Export;
+using NorveRel.Tree;
+using Qualara.Db;
+using global::Garvanor.Elements;
+using global::Garvanor.Export;
+using global::Garvanor.IoC;
+using global::Garvanor.Tracks;
+using Xunit;
+using static NorveRel.CommonModels.Maps;
+
+namespace Garvanor.Tests.Garvanor.Export
+{
+    /// <summary>
+    /// A shown track's own exporter, as the export form wires it (ExportInitController: the track's
+    /// model, the store's exporter behind it), naming the track's elements by their names or ids.
+    /// </summary>
+    [Collection(global::Garvanor.Tests.Garvanor.Controls.BehindTheChecksLast.Name)]
+    public class TrackModelRowExporterTests
+    {
+        /// <summary>chr1's Markers track as the stage loads it (db/seed.sql, 0-based positions).</summary>
+        private static GenericBpTrackModel ChrOneMarkers()
+        {
+            var mapModel = TrackLoadUtils.CreateEmptyMapModel(new MapGridViewItem(new NumId(1L), "chr1", new NumId(1L), "Arabidopsis genome", "bp", 0, 5999));
+            var info = new TrackInfo { TrackId = new NumId(1L), MapId = new NumId(1L), Name = "Markers", TrackType = "MARKER_TRACK", OrderNo = 1 };
+            var model = new GenericBpTrackModel(info, mapModel, new List<MarkerIntervalModel>
+            {
+                new MarkerIntervalModel(new NumId(1L), 419, 419, null) { Name = "At_snp_101", MappingId = new NumId(1L) },
+                new MarkerIntervalModel(new NumId(2L), 2599, 2599, null) { Name = "At_snp_102", MappingId = new NumId(2L) },
+                new MarkerIntervalModel(new NumId(3L), 4099, 4123, null) { Name = "At_ssr_201", MappingId = new NumId(3L) },
+            });
+            model.IsLoaded = true;
+            return model;
+        }
+
+        [Fact]
+        public void AMarkersIdAndAnotherMarkersNameResolveToTheirMarkers()
+        {
+            MainWindowFixture.BehindTheChecks();
+            var exporter = new GenericTrackModelRowExporter { Exporter = new GarvanorRowExporter(Hades.Get<ExportStore>(), TrackType.MARKER_TRACK) };
+            exporter.TrackModel = ChrOneMarkers();
+
+            var resolved = exporter.ResolveIds(new List<string> { "2", "at_snp_101" });
+
+            Assert.Equal(new[] { "at_snp_101=1", "2=2" }, resolved.Select(kv => kv.Key + "=" + kv.Value));
+        }
+    }
+}
