@@ -116,11 +116,11 @@ namespace Garvanor.UserSettings
 					if (!mapSetsDict.TryGetValue(mapSetAccession, out mapSetPool))
 					{
 						mapSetPool = new MapSetSettingsPool<TrackUserSettings>();
-						// The pool is added before loading, so if LoadFromDao throws, the empty
-						// pool stays cached and later calls do not retry the load.
-						mapSetsDict.Add(mapSetAccession, mapSetPool);
-
+						// The pool is added only after loading, so if LoadFromDao throws, no empty
+						// pool is cached and a later call retries the load.
 						mapSetPool.LoadFromDao(mapSetAccession, UserSettingsDao, UseCompression);
+
+						mapSetsDict.Add(mapSetAccession, mapSetPool);
 					}
 				}
 			}
