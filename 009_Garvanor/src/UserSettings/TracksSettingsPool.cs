@@ -45,14 +45,13 @@ namespace Garvanor.UserSettings
         public TTrackSettings GetSettingsForMap(string mapAccession = null)
         {
             TTrackSettings settings;
-            // A null accession, or one with nothing saved, falls back to the default settings. The
-            // default is created and stored the first time it is needed.
+            // A null accession, or one with nothing saved, falls back to the default settings, or
+            // to new settings, not stored, while no default has been saved.
             if (mapAccession == null || !mapsDict.TryGetValue(mapAccession, out settings))
             {
                 if (!mapsDict.TryGetValue(DEFAULT_SETTINGS_KEY, out settings))
                 {
                     settings = new TTrackSettings();
-                    mapsDict.Add(DEFAULT_SETTINGS_KEY, settings);
                 }
             }
 

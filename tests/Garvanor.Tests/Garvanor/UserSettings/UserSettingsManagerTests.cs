@@ -69,5 +69,20 @@ namespace Garvanor.Tests.Garvanor.UserSettings
 
             Assert.False(Manager(store).IsTrackVisible("AT-SEED-1", "chr1", "Genes", true));
         }
+
+        /// <summary>
+        /// A track that the database shows hidden at first stays hidden on the set's maps when its
+        /// display mode was read before its default was registered (as the stage registers it).
+        /// </summary>
+        [Fact]
+        public void ATrackHiddenAtFirstStaysHiddenWhenItsDisplayModeWasReadBefore()
+        {
+            var settings = Manager(new Store());
+            settings.GetDisplayMode("AT-SEED-1", "chr1", "QTLs", true);
+
+            settings.AddDefaultDbVisibility("AT-SEED-1", "QTLs", false);
+
+            Assert.False(settings.IsTrackVisible("AT-SEED-1", "chr2", "QTLs", true));
+        }
     }
 }
