@@ -77,8 +77,9 @@ namespace Garvanor.Tracks
 
             if (bpTrackData.HasHighRes) {
                 lock (SyncRoot) {
-                    // True only when the map measures in bases; only range merges then adjust
-                    // intervals through AdjustForBp.
+                    // True only when the map measures in bases. The loaders hand over intervals
+                    // already adjusted through AdjustForBp, so neither full nor range merges adjust
+                    // them again.
                     var doMegabaseConversion = MapModel?.DistanceUnitType == DistanceUnitTypes.BP_DU;
                     
                     // Full data replaces Intervals outright; both branches do the same thing.
@@ -95,7 +96,7 @@ namespace Garvanor.Tracks
                         var intervals = bpTrackData.Intervals;
                         if (intervals != null) {
                             foreach (var jj in intervals) {
-                                intervalSet.Add(doMegabaseConversion ? jj.AdjustForBp() : jj);
+                                intervalSet.Add(jj);
                             }
                         }
                         Intervals = intervalSet.ToList();
