@@ -143,9 +143,9 @@ namespace Garvanor.Export
                 var elemKey = GetElementKey(elem, trackModel);
                 ids[elemId] = elemKey;
                 var lower = GetName(elem).ToLower();
-                // Add throws on duplicates, so two elements whose names differ only in case make
-                // resolution fail.
-                mapNameToData.Add(lower, new RowExporter.ResolvedNameData(lower, elemKey, elemId));
+                // A later element of the same name in any case, such as a marker mapped twice,
+                // takes the place of the earlier one.
+                mapNameToData[lower] = new RowExporter.ResolvedNameData(lower, elemKey, elemId);
             }
             // Partial results are discarded when the task was cancelled during the scan.
             if (status != null && status.IsCancelled())

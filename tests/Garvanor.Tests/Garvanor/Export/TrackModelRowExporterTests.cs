@@ -21,7 +21,7 @@ namespace Garvanor.Tests.Garvanor.Export
     public class TrackModelRowExporterTests
     {
         /// <summary>chr1's Markers track as the stage loads it (db/seed.sql, 0-based positions).</summary>
-        private static GenericBpTrackModel ChrOneMarkers()
+        private static GenericBpTrackModel ChrOneMarkers(params MarkerIntervalModel[] more)
         {
             var mapModel = TrackLoadUtils.CreateEmptyMapModel(new MapGridViewItem(new NumId(1L), "chr1", new NumId(1L), "Arabidopsis genome", "bp", 0, 5999));
             var info = new TrackInfo { TrackId = new NumId(1L), MapId = new NumId(1L), Name = "Markers", TrackType = "MARKER_TRACK", OrderNo = 1 };
@@ -30,7 +30,7 @@ namespace Garvanor.Tests.Garvanor.Export
                 new MarkerIntervalModel(new NumId(1L), 419, 419, null) { Name = "At_snp_101", MappingId = new NumId(1L) },
                 new MarkerIntervalModel(new NumId(2L), 2599, 2599, null) { Name = "At_snp_102", MappingId = new NumId(2L) },
                 new MarkerIntervalModel(new NumId(3L), 4099, 4123, null) { Name = "At_ssr_201", MappingId = new NumId(3L) },
-            });
+            }.Concat(more).ToList());
             model.IsLoaded = true;
             return model;
         }
@@ -45,6 +45,19 @@ namespace Garvanor.Tests.Garvanor.Export
             var resolved = exporter.ResolveIds(new List<string> { "2", "at_snp_101" });
 
             Assert.Equal(new[] { "at_snp_101=1", "2=2" }, resolved.Select(kv => kv.Key + "=" + kv.Value));
+        }
+
+        /// <summary>A marker mapped twice on the track (two mappings, one name) resolves by its name.</summary>
+        [Fact]
+        public void AMarkerMappedTwiceOnTheTrackResolvesByItsName()
+        {
+            MainWindowFixture.BehindTheChecks();
+            var exporter = new GenericTrackModelRowExporter { Exporter = new GarvanorRowExporter(Hades.Get<ExportStore>(), TrackType.MARKER_TRACK) };
+            exporter.TrackModel = ChrOneMarkers(new MarkerIntervalModel(new NumId(3L), 5099, 5123, null) { Name = "At_ssr_201", MappingId = new NumId(12L) });
+
+            var resolved = exporter.ResolveIds(new List<string> { "At_ssr_201" });
+
+            Assert.Equal(new[] { "at_ssr_201=3" }, resolved.Select(kv => kv.Key + "=" + kv.Value));
         }
     }
 }
