@@ -142,10 +142,12 @@ namespace Garvanor.Export
                 var elemId = GetElementId(elem);
                 var elemKey = GetElementKey(elem, trackModel);
                 ids[elemId] = elemKey;
-                var lower = GetName(elem).ToLower();
-                // A later element of the same name in any case, such as a marker mapped twice,
-                // takes the place of the earlier one.
-                mapNameToData[lower] = new RowExporter.ResolvedNameData(lower, elemKey, elemId);
+                var lower = GetName(elem)?.ToLower();
+                // An element without a name (genes carry none on their track) resolves by its id
+                // alone. A later element of the same name in any case, such as a marker mapped
+                // twice, takes the place of the earlier one.
+                if (lower != null)
+                    mapNameToData[lower] = new RowExporter.ResolvedNameData(lower, elemKey, elemId);
             }
             // Partial results are discarded when the task was cancelled during the scan.
             if (status != null && status.IsCancelled())

@@ -1,7 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
 using NorveRel.CommonModels;
+using NorveRel.DataStore;
 using NorveRel.Export;
+using NorveRel.Plate;
 using NorveRel.Tree;
 using Qualara.Db;
 using global::Garvanor.Elements;
@@ -58,6 +60,26 @@ namespace Garvanor.Tests.Garvanor.Export
             var resolved = exporter.ResolveIds(new List<string> { "At_ssr_201" });
 
             Assert.Equal(new[] { "at_ssr_201=3" }, resolved.Select(kv => kv.Key + "=" + kv.Value));
+        }
+
+        /// <summary>chr1's Genes track, loaded as the stage loads it, resolves a gene by its id (its genes carry no names).</summary>
+        [Fact]
+        public void AGenesIdResolvesToItsGeneOnTheGenesTrack()
+        {
+            MainWindowFixture.BehindTheChecks();
+            var item = Hades.Get<PropertyStore>().GetMapItem(new NumId(1L));
+            var info = Hades.Get<PlateStore>().LoadMapTracks(new NumId(1L)).Single(t => t.Name == "Genes");
+            var genes = TrackLoadUtils.CreateTrackModel(info, TrackLoadUtils.CreateEmptyMapModel(item));
+            var data = Hades.Get<PlateStore>().RefinePlateData(new PlateData { MapItem = item }, new[] { info.TrackId.Value },
+                LoadPlateOptions.HighResTracks, LoadPlateOptions.None, null, null);
+            genes.MergeTrackData(data.TrackData[info.TrackId.Value]);
+            genes.IsLoaded = true;
+            var exporter = new AnnotTrackModelRowExporter { Exporter = new GarvanorRowExporter(Hades.Get<ExportStore>(), TrackType.ANNOT_TRACK) };
+            exporter.TrackModel = genes;
+
+            var resolved = exporter.ResolveIds(new List<string> { "2" });
+
+            Assert.Equal(new[] { "2=2" }, resolved.Select(kv => kv.Key + "=" + kv.Value));
         }
     }
 }
