@@ -99,8 +99,8 @@ namespace Garvanor.Blast
             }
             catch (TimeoutException exception)
             {
-                // Timeouts get their own status; every other failure, including HTTP errors from
-                // the post, becomes UnknownError.
+                // Timeouts get their own status; every other thrown failure becomes Error. An
+                // answer, an HTTP error page included, is judged by PollWebBlast.
                 return new ResourcePollResult(ResourcePollResult.Status.Timeout, exception);
             }
             catch (Exception exception)
@@ -111,7 +111,8 @@ namespace Garvanor.Blast
 
         /// <summary>
         /// Posts a small test search using sequence "n" against "test.db" and blocks on the result;
-        /// a thrown exception is the only way Poll sees a failure.
+        /// an answer that does not mention "test.db" reports Offline, and a thrown exception reaches
+        /// Poll.
         /// </summary>
         private static ResourcePollResult.Status PollWebBlast(BlastResourceConfig config)
         {
@@ -143,7 +144,7 @@ namespace Garvanor.Blast
                 var contentString = postResponse.Content.ReadAsStringAsync().Result;
                 var available = contentString.Contains("test.db");
 
-                return ResourcePollResult.Status.Online;
+                return available ? ResourcePollResult.Status.Online : ResourcePollResult.Status.Offline;
             }
         }
     }
