@@ -72,10 +72,12 @@ namespace Garvanor.Controls.MultiMap {
 
         public void LoadConfig(Action<IMultiMapControllerConfig> completionHandler = null) {
             if (config != null) {
+                completionHandler?.Invoke(config);
                 return;
             }
             lock (SyncRoot) {
                 if (config != null) {
+                    completionHandler?.Invoke(config);
                     return;
                 }
 
@@ -84,8 +86,10 @@ namespace Garvanor.Controls.MultiMap {
                     (arg, result) => {
                         lock (SyncRoot) {
                             config = result;
-                            return MultiMapUpdate.Config;
                         }
+
+                        completionHandler?.Invoke(result);
+                        return MultiMapUpdate.Config;
                     },
                     new LoadConfigTask(),
                     true
