@@ -1,5 +1,6 @@
 using System;
 using EvtaTo.Search.SolrSearch;
+using EvtaTo.Search.SolrSearch.SolrServices;
 using NorveRel;
 using NorveRel.Search;
 using NorveRel.Search.SolrSearch;
@@ -41,6 +42,44 @@ namespace Garvanor.Tests.EvtaTo
                     Assert.Equal(99, hit.Start);
                     Assert.Equal("/garvanor/select", server.Requests[0].PathAndQuery);
                     Assert.Contains("waxy", server.Requests[0].Body);
+                }
+            }
+            finally
+            {
+                CrsDbSearchDao.SearchHandlers = handlers;
+            }
+        }
+
+        /// <summary>
+        /// Another select request made while a search waits for its reply (as a second search makes
+        /// one, before its serializer is given) leaves that reply's documents read as hits.
+        /// </summary>
+        [Fact]
+        public void ASelectRequestMadeWhileASearchWaitsForItsReplyLeavesItsHitsRead()
+        {
+            var doc = "{\"" + BaseSolrItem.FIELD_NAME_ITEM_TYPE + "\": 1, \"" + BaseSolrItem.FIELD_NAME_ITEM_ID + "\": \"42\", \""
+                      + BaseSolrItem.FIELD_NAME_NAMES + "\": [\"waxy\"], \"" + BaseSolrItem.FIELD_NAME_MAP_ID + "\": \"7\", \""
+                      + AnnotSolrItem.FIELD_NAME_START + "\": 100, \"" + AnnotSolrItem.FIELD_NAME_END + "\": 200}";
+            var answer = "{\"responseHeader\": {\"status\": 0}, \"response\": {\"numFound\": 1, \"start\": 0, \"docs\": [" + doc + "]}}";
+            var handlers = CrsDbSearchDao.SearchHandlers;
+            try
+            {
+                if (handlers == null)
+                    new CrsDbSearchDao();
+                using (var server = new LocalHttpServer(r =>
+                {
+                    new SolrSelectRequest { SearchQuery = "other" };
+                    return Tuple.Create(200, "application/json", answer);
+                }))
+                {
+                    var loader = new SolrSearchConfigLoader();
+                    loader.SetConfig(new SolrSearchResourceConfig { Name = "Solr.local", ServerUrl = server.BaseUrl, CoreName = "garvanor" });
+                    var dao = new SolrSearchDao { ConfigLoader = loader };
+
+                    var result = dao.ExecuteSearch(new SearchQuery { Subject = SearchSubject.ANNOT, Topic = SearchTopic.NAME, Keywords = "waxy" });
+
+                    Assert.True(result.Success, result.Message + " " + result.ErrorDetails?.FullMessage);
+                    Assert.Equal("waxy", Assert.IsType<AnnotSearchHit>(Assert.Single(result.Hits)).Name);
                 }
             }
             finally

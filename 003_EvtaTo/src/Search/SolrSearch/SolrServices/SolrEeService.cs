@@ -201,12 +201,18 @@ namespace EvtaTo.Search.SolrSearch.SolrServices
     [DataContract]
     public class SolrSelectRequest : SolrCoreNameRequest
     {
+        /// <summary>
+        /// Reads the documents of every select reply. The BaseSolrItem deserializer is one hook for
+        /// the whole process, so it reads with this shared serializer rather than with the
+        /// JsonIndexSerializer of whichever request was created last.
+        /// </summary>
+        private static readonly SolrItemJsonSerializer ReplyItemSerializer = new SolrItemJsonSerializer();
+
         public SolrSelectRequest()
         {
-            // Set on every construction, so the BaseSolrItem deserializer registered globally is
-            // the one from the most recently created request; JsonIndexSerializer is read only
-            // when a reply is parsed, so it must be set by then.
-            JsConfig<BaseSolrItem>.RawDeserializeFn = json => JsonIndexSerializer.FromJson(json);
+            // Set on every construction; every request sets the same reader, so a request created
+            // while another waits for its reply leaves that reply's parsing as it was.
+            JsConfig<BaseSolrItem>.RawDeserializeFn = json => ReplyItemSerializer.FromJson(json);
         }
         static SolrSelectRequest()
         {
