@@ -17,6 +17,7 @@ using Qualara.Common;
 using Qualara.Db;
 using Qualara.Db.Factory;
 using static NorveRel.CommonModels.Maps;
+using WwwShared.Dao;
 using Xunit;
 
 namespace Garvanor.Tests.NorveRel
@@ -505,6 +506,18 @@ namespace Garvanor.Tests.NorveRel
                     conn.Db.DmlB("update gdna_annot set group_id = null where annot_id <= 4");
                     conn.Db.Commit();
                 }
+            }
+        }
+
+        /// <summary>The web DAO's map list of a map set, with a name filter and no paging.</summary>
+        [Fact]
+        public void TheMapListOfAMapSetKeepsOnlyTheMapsWhoseNameHoldsTheFilter()
+        {
+            using (var conn = factory.OpenConnection(true))
+            {
+                var maps = WwwCrsDbMapDao.GetMapItemListForMapSetId(conn.Db, new NumId(1L), nameFilter: "scf");
+
+                Assert.Equal(new[] { "scf_1" }, maps.Select(m => m.MapName));
             }
         }
     }
