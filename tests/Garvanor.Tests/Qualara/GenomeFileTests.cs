@@ -93,6 +93,18 @@ namespace Garvanor.Tests.Qualara
         }
 
         [Fact]
+        public void GffItemsReadFromTheSameLineAreEqual()
+        {
+            const string line = "chr7\tsrc\texon\t5\t9\t.\t-\t2\tID=x";
+            var item = GffItem.CreateGffFromLine(new ByteString(line));
+            var same = GffItem.CreateGffFromLine(new ByteString(line));
+
+            Assert.True(item.Equals(same));
+            Assert.Equal(item.GetHashCode(), same.GetHashCode());
+            Assert.False(item.Equals(GffItem.CreateGffFromLine(new ByteString("chr7\tsrc\texon\t5\t10\t.\t-\t2\tID=x"))));
+        }
+
+        [Fact]
         public void FastaRecordsGiveTheirNameAndWholeSequence()
         {
             var annot = new GenomeAnnot();

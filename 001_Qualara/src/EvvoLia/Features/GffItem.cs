@@ -710,10 +710,11 @@ namespace EvvoLia.Features
                 return true;
             }
 
-            // base.Equals is reference equality from object, and the ReferenceEquals check above
-            // has already handled that case. So this returns true only for the same instance.
+            // Distinct instances are equal when their columns are, the attributes aside.
             return
-                base.Equals(other) &&
+                MapName == other.MapName &&
+                Start == other.Start &&
+                End == other.End &&
                 Source == other.Source &&
                 Type == other.Type &&
                 Score == other.Score &&
@@ -737,9 +738,9 @@ namespace EvvoLia.Features
 
         public override int GetHashCode()
         {
-            // This mixes in object's identity hash, which keeps the hash consistent with Equals.
+            // Built from the columns Equals compares, so equal items hash alike.
             return
-                base.GetHashCode() ^
+                MapName.GetHashCode() ^ Start ^ End ^
                 Source.GetHashCode() ^
                 Type.GetHashCode() ^
                 (Score?.GetHashCode() ?? 0) ^
