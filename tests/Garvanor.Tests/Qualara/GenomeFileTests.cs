@@ -196,5 +196,12 @@ namespace Garvanor.Tests.Qualara
             var pieces = global::NorveRel.GdnaDao.Cut(new EvvoLia.Sequence.Dna(seq), 10);
             Assert.Equal(new[] { seq.Substring(0, 205), seq.Substring(265) }, pieces.Select(p => p.SeqBuf));
         }
+
+        [Fact]
+        public void AnNInAMotifMatchesAnyBase()
+        {
+            var found = EvvoLia.Sequence.Dna.FindMotifs("ttgacgaagtcc", "gnc");
+            Assert.Equal(new[] { "gac", "gtc" }, found.Cast<System.Text.RegularExpressions.Match>().Select(m => m.Value));
+        }
     }
 }

@@ -98,8 +98,8 @@ namespace EvvoLia.Sequence
         }
 
         /// <summary>
-        /// Accepts only letters in the ambiguity alphabet; 'n' stays a literal 'n' and is not
-        /// expanded, and options is not applied.
+        /// Accepts only letters in the ambiguity alphabet; 'n' stands for any of a, c, g and t,
+        /// and options is passed on to the regex.
         /// </summary>
         public static Regex BuildMotifRegex(string motif, RegexOptions options)
         {
@@ -130,8 +130,9 @@ namespace EvvoLia.Sequence
             bld = bld.Replace("h", "[act]");
             bld = bld.Replace("d", "[agt]");
             bld = bld.Replace("b", "[cgt]");
+            bld = bld.Replace("n", "[acgt]");
             motif = bld.ToString();
-            return new Regex(motif);
+            return new Regex(motif, options);
         }
 
         /// <summary>
