@@ -49,8 +49,8 @@ namespace Qualara.Statistics.Clustering
                     indexes.Add(pt.Index);
                 }
 
-                // A point that is not a core point is recorded as noise now, even if it later
-                // joins a cluster as a border point, so it can appear in both groups.
+                // A point that is not a core point is recorded as noise now; should it later join
+                // a cluster as a border point, it is taken out of the noise there.
                 if (cur.Count < minPointsPerCluster)
                 {
                     noiseList.Add(sPt.Item);
@@ -84,6 +84,11 @@ namespace Qualara.Statistics.Clustering
                                 }
                             }
                         }
+                    }
+                    else if (sampPt.ClusterNo == -1)
+                    {
+                        // Handled before yet in no cluster, so it was recorded as noise.
+                        noiseList.Remove(sampPt.Item);
                     }
 
                     // The seed point is stamped above, so it is not added again here when it shows
