@@ -150,6 +150,7 @@ namespace NorveRel.Bed
         private readonly IFileSource fileSource;
         private ParsedMapFileResult parsedMapFileResult;
         private readonly string fileName;
+        private readonly List<FileParseMessage> messages = new List<FileParseMessage>();
 
         public ParsedMapFileResult Result => parsedMapFileResult;
 
@@ -173,7 +174,7 @@ namespace NorveRel.Bed
         {
             return new ParsedMapFileResult(
                 maps.Select(kvp => (ExternalMapInfo)kvp.Value).ToList(),
-                new List<FileParseMessage>(),
+                messages.ToList(),
                 isComplete: complete
             );
         }
@@ -232,6 +233,16 @@ namespace NorveRel.Bed
                     MaxValue = b.MaxValue
                 })
             );
+        }
+
+        /// <summary>
+        /// A bad line or a failed read goes into the result's messages as an error, so the result
+        /// no longer reads as a clean load.
+        /// </summary>
+        public override void GotException(Exception exception)
+        {
+            messages.Add(new FileParseMessage(0, ErrorSeverity.Error, exception.Message));
+            parsedMapFileResult = CreateResult(parsedMapFileResult.IsComplete);
         }
 
         public override void ParsingComplete()
