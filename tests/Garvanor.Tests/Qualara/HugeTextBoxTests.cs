@@ -113,6 +113,41 @@ namespace Garvanor.Tests.Qualara
             }
         }
 
+        /// <summary>A text provider that holds its fetch until Release is set.</summary>
+        class HeldText : ITextProvider
+        {
+            private readonly string text;
+            public readonly ManualResetEventSlim Fetching = new ManualResetEventSlim(), Release = new ManualResetEventSlim();
+            public HeldText(string text) { this.text = text; }
+            public int TextLength => text.Length;
+            public string GetSubString(int start, int length)
+            {
+                Fetching.Set();
+                Release.Wait(5000);
+                return text.Substring(start, length);
+            }
+        }
+
+        [Fact]
+        public void AFetchOfTheOldTextThatEndsLateLeavesTheNewTextAlone()
+        {
+            var source = new TextSource(new HugeTextBoxCore());
+            HeldText old = new HeldText("AAAA"), fresh = new HeldText("CCCC");
+            fresh.Release.Set();
+            source.SetText(old);
+            source.TryGet(0, 4, out string text);
+            Assert.True(old.Fetching.Wait(5000));
+
+            source.SetText(fresh);
+            for (int i = 0; i < 250 && !source.TryGet(0, 4, out text); i++)
+                Thread.Sleep(20);
+            old.Release.Set();
+            Thread.Sleep(300);
+
+            Assert.True(source.TryGet(0, 4, out text));
+            Assert.Equal("CCCC", text);
+        }
+
         [Fact]
         public void AFileShorterThanARowIsLoadedInTheBackgroundAndSplitIntoItsLines()
         {

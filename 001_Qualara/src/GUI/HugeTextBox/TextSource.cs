@@ -17,7 +17,7 @@ namespace Qualara.GUI.HugeTextBox
         public int TextLength => textLength;
         public int BufferLength = 5000000;
         readonly TextRange textRange = new TextRange();
-        readonly TextRequest textRequest = new TextRequest();
+        TextRequest textRequest = new TextRequest();
         readonly TextRange requestedRange = new TextRange();
         System.Threading.Thread taskGetText;
         [Browsable(false)]
@@ -42,6 +42,9 @@ namespace Qualara.GUI.HugeTextBox
                 taskGetText.Abort();
                 taskGetText = null;
             }
+            // A fetch still running for the old text is no longer the current request, so its
+            // result is dropped.
+            textRequest = new TextRequest();
         }
 
         public void SetText(string text)
@@ -150,6 +153,9 @@ namespace Qualara.GUI.HugeTextBox
             }
 
             BackgroundWorker bw = new BackgroundWorker();
+            // Each request has its own object, so an earlier fetch still running keeps its own
+            // range and provider and PutRequestedText can tell its result from this one's.
+            textRequest = new TextRequest();
             textRequest.TextProvider = textProvider;
             textRequest.TextRange = sending;
             textRequest.PutRequestedText = PutRequestedText;
@@ -165,10 +171,10 @@ namespace Qualara.GUI.HugeTextBox
         }
 
         /// <summary>
-        /// Merges fetched text into the buffer. Results whose length does not match their range are
-        /// dropped. Text that starts at the requested start and ends where the buffer begins is
-        /// prepended. Anything else is appended, trimming the buffer from the opposite side to the
-        /// requested length.
+        /// Merges fetched text into the buffer. Results of a request that is no longer the current
+        /// one, and results whose length does not match their range, are dropped. Text that starts
+        /// at the requested start and ends where the buffer begins is prepended. Anything else is
+        /// appended, trimming the buffer from the opposite side to the requested length.
         /// </summary>
         public void PutRequestedText(TextRange range, string text)
         {
@@ -189,6 +195,11 @@ namespace Qualara.GUI.HugeTextBox
 
             lock (bufferLock)
             {
+                if (range != textRequest.TextRange)
+                {
+                    return;
+                }
+
                 if (range.Equals(requestedRange))
                 {
                     textRange.Start = requestedRange.Start;
