@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.ExceptionServices;
 using System.Threading;
 using Qualara.Common.ByteString;
 
@@ -40,30 +41,40 @@ namespace NorveRel.Common
         {
             object syncObject = new object();
             bool done = false;
+            ExceptionDispatchInfo writeError = null;
 
             // The background thread owns all writes until it ends, so the stream is never written
             // from two threads at once.
             Thread thread = new Thread(
                 () =>
                 {
-                    while(true)
+                    // A failed write (the client gone) ends the thread and is thrown again on the
+                    // calling thread, so it fails the request instead of the process.
+                    try
                     {
-                        // A token is written before the done flag is checked, so at least one
-                        // keepalive always comes before BEGIN_TOKEN.
-                        outputStream.Write(KEEPALIVE_TOKEN, 0, KEEPALIVE_TOKEN.Length);
-                        lock(syncObject)
+                        while(true)
                         {
-                            if(done)
+                            // A token is written before the done flag is checked, so at least one
+                            // keepalive always comes before BEGIN_TOKEN.
+                            outputStream.Write(KEEPALIVE_TOKEN, 0, KEEPALIVE_TOKEN.Length);
+                            lock(syncObject)
                             {
-                                break;
-                            }
+                                if(done)
+                                {
+                                    break;
+                                }
 
-                            // Waiting on the monitor lets PulseAll end the interval early instead
-                            // of sleeping the full period.
-                            Monitor.Wait(syncObject, keepAliveIntervalMillis);
+                                // Waiting on the monitor lets PulseAll end the interval early
+                                // instead of sleeping the full period.
+                                Monitor.Wait(syncObject, keepAliveIntervalMillis);
+                            }
                         }
+                        outputStream.Write(BEGIN_TOKEN, 0, BEGIN_TOKEN.Length);
                     }
-                    outputStream.Write(BEGIN_TOKEN, 0, BEGIN_TOKEN.Length);
+                    catch(Exception e)
+                    {
+                        writeError = ExceptionDispatchInfo.Capture(e);
+                    }
                 });
 
             thread.Start();
@@ -87,6 +98,8 @@ namespace NorveRel.Common
                 // sees the marker first.
                 thread.Join();
             }
+
+            writeError?.Throw();
 
             // A null action still produces the begin marker, followed by no payload.
             lastWriteFinalData?.Invoke(outputStream);

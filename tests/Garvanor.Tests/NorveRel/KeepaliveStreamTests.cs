@@ -61,5 +61,22 @@ namespace Garvanor.Tests.NorveRel
                 stream.Stopped = true;
             }
         }
+
+        private class ClosedStream : MemoryStream
+        {
+            public override void Write(byte[] buffer, int offset, int count) => throw new IOException("client gone");
+        }
+
+        [Fact]
+        public void AClientThatHasGoneFailsTheWriteInsteadOfTheProcess()
+        {
+            // No payload, so only the keepalive thread writes to the stream.
+            Func<byte[]> payload = () =>
+            {
+                Thread.Sleep(30);
+                return null;
+            };
+            Assert.Throws<IOException>(() => KeepaliveStreamUtils.WriteKeepAlive(new ClosedStream(), payload, 10));
+        }
     }
 }
