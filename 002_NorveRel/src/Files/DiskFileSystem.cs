@@ -62,9 +62,10 @@ namespace NorveRel.Files {
       [MethodImpl(MethodImplOptions.AggressiveInlining)]
       public Stream OpenStream(string path, FileMode fileMode, FileAccess access, FileShare share) {
          path = NormalizePath(path);
-         // Parent folders are created only for CreateNew and OpenOrCreate, so Create and the other
-         // modes need an existing folder.
-         if (fileMode == FileMode.CreateNew || fileMode == FileMode.OpenOrCreate) {
+         // Parent folders are created for the modes that may create the file, so only Open and
+         // Truncate need an existing folder.
+         if (fileMode == FileMode.CreateNew || fileMode == FileMode.OpenOrCreate
+             || fileMode == FileMode.Create || fileMode == FileMode.Append) {
             DirectoryInfo info = Directory.GetParent(path);
             if (!info.Exists) {
                Directory.CreateDirectory(info.ToString());

@@ -30,5 +30,23 @@ namespace Garvanor.Tests.NorveRel
                 Directory.Delete(root, true);
             }
         }
+
+        [Fact]
+        public void CreatingAFileInAFolderNotYetThereMakesTheFolder()
+        {
+            string root = Path.Combine(Path.GetTempPath(), "dfs-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(root);
+            try
+            {
+                using (var fileSystem = new DiskFileSystem(root))
+                using (var stream = fileSystem.OpenStream("tiles/a.bin", FileMode.Create, FileAccess.Write, FileShare.None))
+                    stream.WriteByte(1);
+                Assert.Equal(new byte[] { 1 }, File.ReadAllBytes(Path.Combine(root, "tiles", "a.bin")));
+            }
+            finally
+            {
+                Directory.Delete(root, true);
+            }
+        }
     }
 }
