@@ -1514,6 +1514,7 @@ namespace Qualara.Db
                 // the values. Batch sizing is left to SplitToSubRanges.
                 var ranges = QueryUtils.SplitIntoRanges(type == typeof(NumId) ?
                     inClauseValues.OfType<NumId>().Select(v => v.Value) :
+                    type == typeof(int) ? inClauseValues.Cast<int>().Select(i => (long)i) :
                     inClauseValues.Cast<long>(), int.MaxValue, 3, int.MaxValue);
 
 

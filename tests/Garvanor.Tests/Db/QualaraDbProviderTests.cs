@@ -86,6 +86,22 @@ namespace Garvanor.Tests.Db
             }
         }
 
+        /// <summary>An IN-clause select given a list of ints: the seed's maps 1, 2 and 4.</summary>
+        [Fact]
+        public void AnInClauseSelectTakesAListOfInts()
+        {
+            var maps = new List<string>();
+            using (var db = OpenMariaDb())
+            using (var rs = db.SelectWithInClauseB("select map_name from mk_map where map_id in (:ids<list(long)>) order by map_id", "ids", new List<int> { 1, 2, 4 }))
+            {
+                while (rs.NextRow())
+                {
+                    maps.Add(rs.GetString(0));
+                }
+            }
+            Assert.Equal(new[] { "chr1", "chr2", "A02" }, maps);
+        }
+
         /// <summary>A whole-number column is read as a double: chr2's order number on the seed is 2.</summary>
         [Fact]
         public void ANumberColumnIsReadAsADouble()
