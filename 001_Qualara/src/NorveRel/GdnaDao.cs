@@ -94,7 +94,7 @@ namespace NorveRel {
                     nCount++;
                     // fragEnd marks the last base before the first N of the current run, so a long
                     // run ends the stretch there.
-                    if (fragEnd == -1) {
+                    if (nCount == 1) {
                         fragEnd = i - 1;
                     }
                 }
@@ -138,7 +138,7 @@ namespace NorveRel {
                     char ch = dna.SeqBuf[i];
                     if (ch == 'n' || ch == 'N') {
                         nCount++;
-                        if (fragEnd == -1) {
+                        if (nCount == 1) {
                             fragEnd = i - 1;
                         }
                     }
@@ -147,8 +147,8 @@ namespace NorveRel {
                             SliceInterval(retList, fragStart, fragEnd, minGdnaSize, maxGdnaSize, overlap);
                             fragStart = i;
                         }
-                        // Resetting fragEnd on every non-N base means a short run of Ns does not
-                        // pin the end of the stretch.
+                        // fragEnd is taken again at the first N of every run, so a short run of Ns
+                        // does not pin the end of the stretch.
                         fragEnd = -1;
                         nCount = 0;
                     }

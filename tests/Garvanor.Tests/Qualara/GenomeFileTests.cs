@@ -203,5 +203,13 @@ namespace Garvanor.Tests.Qualara
             var found = EvvoLia.Sequence.Dna.FindMotifs("ttgacgaagtcc", "gnc");
             Assert.Equal(new[] { "gac", "gtc" }, found.Cast<System.Text.RegularExpressions.Match>().Select(m => m.Value));
         }
+
+        [Fact]
+        public void CuttingASequenceThatBeginsWithALongRunOfNGivesNoPieceOfN()
+        {
+            string seq = new string('n', 60) + new string('g', 100);
+            var pieces = global::NorveRel.GdnaDao.Cut(new EvvoLia.Sequence.Dna(seq), 0);
+            Assert.Equal(new[] { seq.Substring(60) }, pieces.Select(p => p.SeqBuf));
+        }
     }
 }
