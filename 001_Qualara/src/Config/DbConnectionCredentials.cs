@@ -48,8 +48,10 @@ namespace Qualara.Config
 		{
 			try
 			{
+				// Only the user name and password constructor leaves ProviderName unset; it gives no
+				// connection string, so the connection is made from the user name, password and schema.
 				using (QualaraDb db = string.IsNullOrEmpty(this.ProviderName)
-					? new QualaraDb(this.ConnectionString, false, "Oracle.ManagedDataAccess.Client", null, false)
+					? new QualaraDb(this.UserName, this.Password, this.Schema, false, "Oracle.ManagedDataAccess.Client", null, false)
 					: new QualaraDb(this.ConnectionString, false, this.ProviderName, null, false))
 				{
 					return Poll(db, this.Name);
