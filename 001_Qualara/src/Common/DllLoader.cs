@@ -50,11 +50,14 @@ namespace Qualara.Common
 			foreach (string fileName in fileNames)
 			{
 				// Files load in list order. A null base path combines to just the file name, which
-				// is then resolved against the deployment location.
-				string path = DeploymentUtil.GetDeploymentFilePath(System.IO.Path.Combine(basePath ?? string.Empty, fileName));
+				// is then resolved against the assembly directory, where the native loader can read it.
+				string path = DeploymentUtil.GetDeploymentFilePath(System.IO.Path.Combine(basePath ?? string.Empty, fileName), false, true);
 				try
 				{
-					LoadLibrary(path);
+					if (LoadLibrary(path) == IntPtr.Zero)
+					{
+						throw new System.ComponentModel.Win32Exception(Marshal.GetLastWin32Error());
+					}
 				}
 				catch
 				{
