@@ -66,7 +66,7 @@ namespace TorleNex.GraphicsDX
             currentColorPen = new Pen(DEFAULT_LINE_COLOR);
         }
 
-        public GraphicsDXGDI(Graphics frameGraphics):base(null)
+        public GraphicsDXGDI(Graphics frameGraphics) : this((Control)null)
         {
             FrameGraphics = frameGraphics;
         }

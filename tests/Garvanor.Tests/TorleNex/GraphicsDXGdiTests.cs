@@ -60,6 +60,17 @@ namespace Garvanor.Tests.TorleNex
             }
         }
 
+        /// <summary>A surface made from a Graphics fills by a color as one made for a control does.</summary>
+        [Fact]
+        public void AFillByAColorOnASurfaceMadeFromAGraphicsTakesThatColor()
+        {
+            using (var b = Draw(g => g.FillRectangle(Color.Red, new Rectangle(5, 5, 10, 10))))
+            {
+                Assert.True(IsRed(b, 10, 10));
+                Assert.False(IsRed(b, 2, 2));
+            }
+        }
+
         [Fact]
         public void ClipHoldsOnlyUntilItsBlockEnds()
         {
