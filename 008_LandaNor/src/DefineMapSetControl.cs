@@ -85,6 +85,10 @@ namespace LandaNor {
         new FieldInfo("Description", "Description", typeof(string), false, null),
       };
       this.mapSetTree.ToolTipFieldName = "Description";
+      if (e.Error != null) {
+        MessageBox.Show(e.Error.Message);
+        return;
+      }
       this.mapSetTree.Items = e.Result;
     }
 

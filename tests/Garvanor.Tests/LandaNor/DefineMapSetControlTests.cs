@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using LandaNor;
@@ -56,6 +57,32 @@ namespace Garvanor.Tests.LandaNor
                 Press(control, "buttonAdd");
                 var items = (ObservableList<MapSetTreeNode>)Field<QuickSearchTreeEx>(control, "mapSetTree").Items;
                 Assert.Contains(items, n => n.NodeId == control.GetSelectedNode().ParentId);
+            }
+        }
+
+        /// <summary>A tree load that failed on the worker, as with the database out of reach, is told in a message.</summary>
+        [Fact]
+        public void AFailedTreeLoadIsToldInAMessage()
+        {
+            using (var form = new Form())
+            using (var timer = new Timer { Interval = 100 })
+            {
+                var control = new DefineMapSetControl { Dock = DockStyle.Fill };
+                form.Controls.Add(control);
+                form.Show();
+                object[] texts = null;
+                timer.Tick += (s, e) =>
+                {
+                    var box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.GetType().Name == "MessageBoxForm");
+                    if (box == null) return;
+                    timer.Stop();
+                    texts = box.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic).Select(x => x.GetValue(box)).ToArray();
+                    box.Close();
+                };
+                timer.Start();
+                typeof(DefineMapSetControl).GetMethod("PopulateMapSet_complete", BindingFlags.Instance | BindingFlags.NonPublic)
+                    .Invoke(control, new object[] { control, new RunWorkerCompletedEventArgs(null, new System.Exception("Unable to connect"), false) });
+                Assert.Contains("Unable to connect", texts);
             }
         }
     }
