@@ -146,10 +146,9 @@ namespace LandaNor.ExportEngine.UI.Controls
         private void UpdateRangeControl() {
             // The slider and spin boxes show 1-based positions while intervalBounds and mapRegion
             // are 0-based, so every value shown is the stored value plus one and every value read
-            // back is minus one. Maximum gets a further +1, so with bounds 0..999 the slider runs
-            // 1..1001.
+            // back is minus one, so with bounds 0..999 the slider runs 1..1000, as the To box does.
             rangeControlInterval.Properties.Minimum = (intervalBounds != null) ? (int)intervalBounds.Left + 1 : DEFAULT_RANGE_CONTROL_MIN + 1;
-            rangeControlInterval.Properties.Maximum = ((intervalBounds != null) ? (int)intervalBounds.Right + 1 : DEFAULT_RANGE_CONTROL_MAX) + 1;
+            rangeControlInterval.Properties.Maximum = (intervalBounds != null) ? (int)intervalBounds.Right + 1 : DEFAULT_RANGE_CONTROL_MAX + 1;
             // Tick spacing is a power of ten two orders below the bounds length, never less than
             // 10: length 50000 gives log10 4.7, minus 1 is 3.7, truncated to 3, so ticks every
             // 1000. intervalBounds is dereferenced here with no null check, unlike the lines
