@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using Qualara.Collections.Generic;
 using Qualara.GUI;
 
@@ -17,13 +18,14 @@ namespace Garvanor.Files
 		/// We need this because the EventHandler that gets called is a WeakEventHandler.
 		/// We must keep track of this so that we can pass the proper actual EventHandler
 		/// back to <see cref="ExternalFileManager"/>.  This way the eventhandler
-		/// can be unregistered properly.
+		/// can be unregistered properly.  The mappings are kept per handler target, held
+		/// weakly, so the actual EventHandler does not keep its target alive.
 		/// </summary>
-		private readonly IDictionary<EventHandler<FileRecordEventArgs>, EventHandler<FileRecordEventArgs>> handlers;
+		private readonly ConditionalWeakTable<object, Dictionary<EventHandler<FileRecordEventArgs>, EventHandler<FileRecordEventArgs>>> handlers;
 
 		public FileEventWrapper()
 		{
-			handlers = new Dictionary<EventHandler<FileRecordEventArgs>, EventHandler<FileRecordEventArgs>>();
+			handlers = new ConditionalWeakTable<object, Dictionary<EventHandler<FileRecordEventArgs>, EventHandler<FileRecordEventArgs>>>();
 		}
 
 		/// <summary>
@@ -45,16 +47,17 @@ namespace Garvanor.Files
 				recordsChanged += weakHandler;
 
 				// Store the weak handler mapped to the actual handler.
-				handlers[value] = weakHandler;
+				handlers.GetOrCreateValue(value.Target)[value] = weakHandler;
 			}
 			remove
 			{
+				Dictionary<EventHandler<FileRecordEventArgs>, EventHandler<FileRecordEventArgs>> targetHandlers;
 				EventHandler<FileRecordEventArgs> weakHandler;
 				// If actual handler is located in the dictionary, unregister the weak handler.
-				if(handlers.TryGetValue(value, out weakHandler))
+				if(handlers.TryGetValue(value.Target, out targetHandlers) && targetHandlers.TryGetValue(value, out weakHandler))
 				{
 					recordsChanged -= weakHandler;
-					handlers.Remove(value);
+					targetHandlers.Remove(value);
 				}
 			}
 		}

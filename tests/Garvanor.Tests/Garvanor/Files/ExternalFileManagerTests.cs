@@ -80,6 +80,28 @@ namespace Garvanor.Tests.Garvanor.Files
             GC.KeepAlive(handler);
         }
 
+        /// <summary>A view closed without unsubscribing is not kept alive by the manager, which lives on.</summary>
+        [Fact]
+        public void AViewLeftSubscribedIsNotKeptAliveByTheManager()
+        {
+            var manager = new ExternalFileManager();
+            WeakReference view = SubscribeView(manager);
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            GC.Collect();
+
+            Assert.False(view.IsAlive);
+            GC.KeepAlive(manager);
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static WeakReference SubscribeView(ExternalFileManager manager)
+        {
+            var events = new List<FileRecordEventArgs.EventType>();
+            manager.SubscribeFile("a.lines", (s, e) => events.Add(e.Events));
+            return new WeakReference(events);
+        }
+
         /// <summary>The list's path box follows the selection when the selected file is removed.</summary>
         [Fact]
         public void RemovingTheSelectedFileLeavesThePathBoxOnTheSelectionThatFollows()
