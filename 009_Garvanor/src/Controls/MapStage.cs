@@ -617,13 +617,14 @@ namespace Garvanor.Controls
 				HighlightMapNode = false,
 				ZoomRegion = zoomRegion ?? new IntervalD(),
 				ExtraTracks = new List<TrackModel>(),
+				TracksToUnhide = new List<NumId>(),
 				MapExtents = span
 			};
 
 			foreach (TrackModel t in models)
 			{
 				if (t.TrackId != null)
-					showMapInfo.TracksToUnhide = new List<NumId> {t.TrackId.Value};
+					showMapInfo.TracksToUnhide.Add(t.TrackId.Value);
 				showMapInfo.ExtraTracks.Add(t);
 			}
 
