@@ -113,8 +113,8 @@ namespace NorveRel.Search
                 result = new SortedSet<TResult>();
             }
 
-            // The loop ends when a round has no keyword chunk left, so ID chunks beyond the last
-            // keyword chunk are never queried.
+            // The loop ends when a round has neither an ID chunk nor a keyword chunk left; a round
+            // with IDs but no keywords queries the IDs alone.
             while (true)
             {
                 IList<NumId> ids = idsEnumerator != null && idsEnumerator.MoveNext()
@@ -136,7 +136,13 @@ namespace NorveRel.Search
                 if ((wildKeywords == null || wildKeywords.Count == 0) &&
                     (noWildKeywords == null || noWildKeywords.Count == 0))
                 {
-                    break;
+                    if (idsQuery == null)
+                    {
+                        break;
+                    }
+
+                    tasks.Add(new SearchTask(dbFactory, idsQuery, searchQuery));
+                    continue;
                 }
 
                 // Creates a search query from the keyword(s).

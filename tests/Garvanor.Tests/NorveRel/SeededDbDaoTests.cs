@@ -312,6 +312,21 @@ namespace Garvanor.Tests.NorveRel
             Assert.Equal(new[] { "A01", "chr1" }, markers.Select(h => h.MapName).OrderBy(n => n));
         }
 
+        /// <summary>A search by ids alone, with no keywords, finds the marker of its id on both maps.</summary>
+        [Fact]
+        public void AnIdSearchWithoutKeywordsFindsTheMarkerOfItsId()
+        {
+            var markerQuery = new MarkerSearchQuery { Subject = SearchSubject.MARKER, Topic = SearchTopic.ID, KeywordsArray = new string[0], Ids = new List<NumId> { new NumId(3L) } };
+
+            var markers = CombinedSearch<MarkerSearchQuery, MarkerSearchHit>.SearchByKeywords(factory, markerQuery,
+                MarkerSearchDb.CreateQueryById,
+                (wildCard, exact, query, filter) => MarkerSearchDb.CreateQueryByKeywords(wildCard, exact, query, filter, false),
+                MarkerSearchDb.BuildSearchHitList,
+                () => QueryUtils.ResolveSqlContainsFilter(factory.ProviderName)).ToList();
+
+            Assert.Equal(new[] { "A01", "chr1" }, markers.Select(h => h.MapName).OrderBy(n => n));
+        }
+
         [Fact]
         public void QtlDetailsJoinStudyTraitFlankingMarkersAndInterval()
         {
