@@ -403,6 +403,45 @@ namespace Garvanor.Tests.NorveRel
             Assert.Equal(2700d, Convert.ToDouble(values["ConfidenceIntervalEnd"]));
         }
 
+        /// <summary>
+        /// An id-list export of QTLs with no track column gives each QTL once: qA with two
+        /// mappings and qB with none.
+        /// </summary>
+        [Fact]
+        public void AQtlIdListExportWithoutTrackColumnsGivesEachQtlOnce()
+        {
+            var dao = new CrsDbExportDao
+            {
+                QualaraDbFactory = factory,
+                RowExporterFactory = new ReflectionRowExporterFactory<RowExporter> { AssembliesToLookIn = new[] { typeof(RowExporter).Assembly }, QualaraDbFactory = factory },
+            };
+            var source = ExportSourceInfo.ExportIdList(new NumId(9967L), new NumId(9968L));
+            var columns = dao.GetFixedColumns(TrackType.QTL_TRACK, source).Where(c => c.Name == "QtlName").ToList();
+            using (var conn = factory.OpenConnection(false))
+            {
+                conn.Db.BeginTransaction();
+                conn.Db.DmlB("insert into qtl (qtl_id, qtl_name) values (9967, 'qA'), (9968, 'qB')");
+                conn.Db.DmlB("insert into mk_mapping (mapping_id, qtl_id, track_id, map_start_pos, map_end_pos) values (9967, 9967, 9967, 10, 20), (9968, 9967, 9967, 30, 40)");
+                conn.Db.Commit();
+            }
+            try
+            {
+                var rows = dao.GetRows(TrackType.QTL_TRACK, new ExportRequest { ExportSourceInfo = source, Columns = columns });
+
+                Assert.Equal(new[] { "qA", "qB" }, rows.Select(r => (string)r.ColumnValues[0]).OrderBy(n => n));
+            }
+            finally
+            {
+                using (var conn = factory.OpenConnection(false))
+                {
+                    conn.Db.BeginTransaction();
+                    conn.Db.DmlB("delete from mk_mapping where qtl_id = 9967");
+                    conn.Db.DmlB("delete from qtl where qtl_id in (9967, 9968)");
+                    conn.Db.Commit();
+                }
+            }
+        }
+
         [Fact]
         public void GenotypedLibrariesOfAMapSetComeBackWithTheirSequences()
         {

@@ -187,17 +187,15 @@ WHERE nvl(is_active, 1) = 1 AND q.qtl_id IN (:itemIds<list(numid)>)
                     }
                     else
                     {
-                        // The inner join to mk_mapping still repeats a QTL once per mapping, and a
-                        // QTL with no mapping is left out.
+                        // Without mapping columns no mapping is joined, so each listed QTL is
+                        // returned once, with or without a mapping.
                         return $@"
 select {SqlColumnListString}
 FROM qtl q
-JOIN mk_mapping mk on mk.qtl_id = q.qtl_id
 LEFT JOIN marker m1 ON m1.marker_id=left_marker_id
 LEFT JOIN marker m2 ON m2.marker_id=right_marker_id
 LEFT JOIN trait_term tt on tt.term_id = q.term_id
 LEFT JOIN study using (study_id)
-LEFT JOIN qtl_confidence_interval qtli ON qtli.mapping_id = mk.mapping_id
 WHERE q.qtl_id IN (:itemIds<list(numid)>)
 {orderAndGroupingString}".Trim();
                     }
