@@ -82,9 +82,9 @@ namespace EvtaTo.Plate {
             // Null means no range limit, as described above.
             get { return _nucRange; }
             set {
-                // A SEQ_ORIGIN range of length 0 or 1 is stored as null, for example a length 1
-                // range becomes "no range" and loads all data.
-                if (value != null && value.Ori == ORI.NO && value.Length <= 1) {
+                // A SEQ_ORIGIN range of length 0 is stored as null; a length 1 range is kept, so
+                // it loads that one position.
+                if (value != null && value.Ori == ORI.NO && value.Length < 1) {
                     _nucRange = null;
                     return;
                 }

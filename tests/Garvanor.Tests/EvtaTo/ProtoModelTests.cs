@@ -2,9 +2,11 @@ using System;
 using System.IO;
 using System.Linq;
 using EvtaTo.Db;
+using EvtaTo.Plate;
 using EvtaTo.Rest;
 using EvtaTo.Util;
 using ProtoBuf.Meta;
+using Qualara.Common;
 using ServiceStack;
 using Xunit;
 
@@ -44,6 +46,23 @@ namespace Garvanor.Tests.EvtaTo
             }).Select(t => t.FullName).ToList();
 
             Assert.Empty(failing);
+        }
+
+        /// <summary>
+        /// A plate request for one position travels with that position as its range, so the server
+        /// loads that position and not the whole plate.
+        /// </summary>
+        [Fact]
+        public void APlateRequestForOnePositionKeepsItsRangeOnTheWire()
+        {
+            var model = RuntimeTypeModel.Create();
+            new AutoProtoConfigurator(new[] { typeof(DbProto).Assembly }).Configure(model);
+            using (var stream = new MemoryStream())
+            {
+                model.Serialize(stream, new LoadPlate { NucRange = new Interval(100, 100) });
+                stream.Position = 0;
+                Assert.Equal(new Interval(100, 100), ((LoadPlate) model.Deserialize(stream, null, typeof(LoadPlate))).NucRange);
+            }
         }
     }
 }
