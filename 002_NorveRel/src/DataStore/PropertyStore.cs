@@ -2196,8 +2196,19 @@ namespace NorveRel.DataStore
                     {
                         missingMapIds[item.MapId] = item;
                     }
-                    // A cached map list means the map part is not sent to the DAO. The collected
-                    // items are not attached to hits here.
+                    // A cached map list means the map part is not sent to the DAO. Hits held
+                    // already take their maps from the list; hits loaded below look theirs up.
+                    if (retVal.Hits != null)
+                    {
+                        foreach (var hit in retVal.Hits)
+                        {
+                            IMapItem mapItem;
+                            if (hit.MapItem != null && missingMapIds.TryGetValue(hit.MapItem.MapId, out mapItem))
+                            {
+                                hit.MapItem = mapItem;
+                            }
+                        }
+                    }
                     requestItems &= ~BlastHitDetails.Items.Maps; // Remove map result, since it will be loaded
                 }
             }
