@@ -284,16 +284,20 @@ namespace Garvanor.Tests.NorveRel
             {
                 genes = AnnotationSearchDb.SearchMapSet(conn.Db, geneQuery, false);
             }
-            var markers = CombinedSearch<MarkerSearchQuery, MarkerSearchHit>.SearchByKeywords(factory, markerQuery,
-                MarkerSearchDb.CreateQueryById,
-                (wildCard, exact, query, filter) => MarkerSearchDb.CreateQueryByKeywords(wildCard, exact, query, filter, false),
-                MarkerSearchDb.BuildSearchHitList,
-                () => QueryUtils.ResolveSqlContainsFilter(factory.ProviderName)).ToList();
+            var markers = SearchMarkers(markerQuery);
 
             Assert.Equal(new[] { "AtFT1", "BrFT1" }, genes.Select(h => h.QualifierValue).OrderBy(v => v));
             // the marker is placed on chr1 and on A01
             Assert.Equal(new[] { "A01", "chr1" }, markers.Select(h => h.MapName).OrderBy(n => n));
         }
+
+        /// <summary>The marker search as the program runs it over the seeded database.</summary>
+        private List<MarkerSearchHit> SearchMarkers(MarkerSearchQuery markerQuery) =>
+            CombinedSearch<MarkerSearchQuery, MarkerSearchHit>.SearchByKeywords(factory, markerQuery,
+                MarkerSearchDb.CreateQueryById,
+                (wildCard, exact, query, filter) => MarkerSearchDb.CreateQueryByKeywords(wildCard, exact, query, filter, false),
+                MarkerSearchDb.BuildSearchHitList,
+                () => QueryUtils.ResolveSqlContainsFilter(factory.ProviderName)).ToList();
 
         /// <summary>
         /// A keyword with a wildcard goes to the LIKE clause, so it finds the marker on both maps.
@@ -303,11 +307,7 @@ namespace Garvanor.Tests.NorveRel
         {
             var markerQuery = new MarkerSearchQuery { Subject = SearchSubject.MARKER, Topic = SearchTopic.KEYWORD, KeywordsArray = new[] { "at-ssr-2*" } };
 
-            var markers = CombinedSearch<MarkerSearchQuery, MarkerSearchHit>.SearchByKeywords(factory, markerQuery,
-                MarkerSearchDb.CreateQueryById,
-                (wildCard, exact, query, filter) => MarkerSearchDb.CreateQueryByKeywords(wildCard, exact, query, filter, false),
-                MarkerSearchDb.BuildSearchHitList,
-                () => QueryUtils.ResolveSqlContainsFilter(factory.ProviderName)).ToList();
+            var markers = SearchMarkers(markerQuery);
 
             Assert.Equal(new[] { "A01", "chr1" }, markers.Select(h => h.MapName).OrderBy(n => n));
         }
@@ -318,11 +318,7 @@ namespace Garvanor.Tests.NorveRel
         {
             var markerQuery = new MarkerSearchQuery { Subject = SearchSubject.MARKER, Topic = SearchTopic.ID, KeywordsArray = new string[0], Ids = new List<NumId> { new NumId(3L) } };
 
-            var markers = CombinedSearch<MarkerSearchQuery, MarkerSearchHit>.SearchByKeywords(factory, markerQuery,
-                MarkerSearchDb.CreateQueryById,
-                (wildCard, exact, query, filter) => MarkerSearchDb.CreateQueryByKeywords(wildCard, exact, query, filter, false),
-                MarkerSearchDb.BuildSearchHitList,
-                () => QueryUtils.ResolveSqlContainsFilter(factory.ProviderName)).ToList();
+            var markers = SearchMarkers(markerQuery);
 
             Assert.Equal(new[] { "A01", "chr1" }, markers.Select(h => h.MapName).OrderBy(n => n));
         }
