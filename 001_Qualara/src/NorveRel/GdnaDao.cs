@@ -105,7 +105,6 @@ namespace NorveRel {
                         SliceFragment(dna, retList, fragStart, fragEnd, minGdnaSize, maxGdnaSize, overlap, gdnaDiscardThreshold);
                         fragStart = i;
                     }
-                    fragEnd = -1;
                     nCount = 0;
                 }
             }
@@ -147,9 +146,6 @@ namespace NorveRel {
                             SliceInterval(retList, fragStart, fragEnd, minGdnaSize, maxGdnaSize, overlap);
                             fragStart = i;
                         }
-                        // fragEnd is taken again at the first N of every run, so a short run of Ns
-                        // does not pin the end of the stretch.
-                        fragEnd = -1;
                         nCount = 0;
                     }
                 }

@@ -201,22 +201,14 @@ namespace EvtaTo.Search.SolrSearch.SolrServices
     [DataContract]
     public class SolrSelectRequest : SolrCoreNameRequest
     {
-        /// <summary>
-        /// Reads the documents of every select reply. The BaseSolrItem deserializer is one hook for
-        /// the whole process, so it reads with this shared serializer rather than with the
-        /// JsonIndexSerializer of whichever request was created last.
-        /// </summary>
-        private static readonly SolrItemJsonSerializer ReplyItemSerializer = new SolrItemJsonSerializer();
-
-        public SolrSelectRequest()
-        {
-            // Set on every construction; every request sets the same reader, so a request created
-            // while another waits for its reply leaves that reply's parsing as it was.
-            JsConfig<BaseSolrItem>.RawDeserializeFn = json => ReplyItemSerializer.FromJson(json);
-        }
         static SolrSelectRequest()
         {
             JsConfig<SolrSelectRequest>.RawSerializeFn = obj => obj.ToJson();
+            // The BaseSolrItem deserializer is one hook for the whole process, so every select reply
+            // is read with one shared serializer, set once, and not with the JsonIndexSerializer of
+            // whichever request was created last.
+            var replyItemSerializer = new SolrItemJsonSerializer();
+            JsConfig<BaseSolrItem>.RawDeserializeFn = json => replyItemSerializer.FromJson(json);
         }
 
         public string SearchQuery { get; set; }
