@@ -558,6 +558,7 @@ namespace Qualara.Db
             {
                 using (QualaraResultSet rs = db.SelectB(string.Format("select {0} as testNumber from dual", 1234)))
                 {
+                    rs.NextRow();
                     int onlineTestNumber = rs.GetInt32("testNumber");
                     return 1234 == onlineTestNumber;
                 }

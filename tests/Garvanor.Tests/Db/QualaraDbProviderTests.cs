@@ -113,6 +113,16 @@ namespace Garvanor.Tests.Db
             }
         }
 
+        /// <summary>The local MariaDB, reachable, reports itself online.</summary>
+        [Fact]
+        public void AReachableDatabaseIsOnline()
+        {
+            using (var db = OpenMariaDb())
+            {
+                Assert.True(db.IsOnline());
+            }
+        }
+
         /// <summary>
         /// Oracle's contains filter keeps a '%' typed in a keyword literal and turns '*' into the
         /// wildcard.
