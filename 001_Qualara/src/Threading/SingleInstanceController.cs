@@ -30,6 +30,8 @@ namespace Qualara.Threading {
         private FileSystemWatcher watcher;
         private readonly IApplicationArgumentsProvider argsProvider;
         private bool isDisposed;
+        // The last write of the control file whose message was received.
+        private DateTime receivedWrite;
 
         /// <summary>
         /// Whether no other process of this application (same module name and file version) is running
@@ -387,6 +389,7 @@ namespace Qualara.Threading {
             try {
                 if (File.Exists(e.FullPath)) {
                     NameValueCollection args;
+                    var written = File.GetLastWriteTimeUtc(e.FullPath);
                     var builder = new StringBuilder();
                     // A writer may still hold the file open at this point; the resulting IO error
                     // is passed to ThrowIfNeeded, which traces it when Lenient is true.
@@ -407,6 +410,10 @@ namespace Qualara.Threading {
                     }
 
                     lock (SyncRoot) {
+                        // One send can raise Changed more than once, so a write whose message was
+                        // received already is not received again.
+                        if (written == receivedWrite) return;
+                        receivedWrite = written;
                         // Arguments are replaced, not merged, so only the most recent message is
                         // kept.
                         arguments = args;
