@@ -430,11 +430,11 @@ namespace Garvanor.Controls.SearchHitSummary
 		}
 
 		/// <summary>
-		/// Width changes do not recompute the rectangle, which keeps the old width until something
-		/// else triggers a recalculation.
+		/// Only the rectangle takes the width; hit positions are vertical and do not change.
 		/// </summary>
 		private void OnWidthChanged()
 		{
+			CalculateMapRectangle();
 		}
 
 		private void OnMapSetDisplayIntervalChanged()

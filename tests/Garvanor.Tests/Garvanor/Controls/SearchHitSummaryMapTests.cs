@@ -37,5 +37,23 @@ namespace Garvanor.Tests.Garvanor.Controls
                 Assert.Equal(Color.Plum.ToArgb(), bitmap.GetPixel(7, 55).ToArgb());
             }
         }
+
+        /// <summary>A width given after both intervals widens the map's box too, not just its hit lines.</summary>
+        [Fact]
+        public void AWidthGivenLastWidensTheMapsBox()
+        {
+            var map = new SearchHitSummaryMap { MapName = "chr1", Height = 110, MapInterval = new IntervalD(0, 1000), MapSetDisplayInterval = new IntervalD(0, 1000) };
+            map.Width = 15;
+
+            using (var bitmap = new Bitmap(20, 120))
+            {
+                using (var graphics = Graphics.FromImage(bitmap))
+                {
+                    graphics.Clear(Color.White);
+                    map.Render(new PaintEventArgs(graphics, new Rectangle(0, 0, 20, 120)));
+                }
+                Assert.Equal(Color.Plum.ToArgb(), bitmap.GetPixel(7, 55).ToArgb());
+            }
+        }
     }
 }
