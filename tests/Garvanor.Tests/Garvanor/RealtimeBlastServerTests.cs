@@ -364,6 +364,17 @@ namespace Garvanor.Tests.Garvanor
                 Assert.Equal("5", Field<Control>(grid, "textBoxAnnotId").Text);
         }
 
+        /// <summary>A span of bases given to a box that showed centimorgans is shown in bases, one-based.</summary>
+        [Fact]
+        public void AnIntervalBoxShowsASpanInBasesAfterCentimorgans()
+        {
+            using (var box = new IntervalBoxControl { DistanceUnit = global::NorveRel.CommonModels.Maps.DistanceUnitTypes.CM_DU })
+            {
+                box.Interval = new Interval(0, 9);
+                Assert.Equal("1 bp", Field<Control>(box, "textBoxStart").Text);
+            }
+        }
+
         /// <summary>A run's track, packed as the stage keeps it, comes back with its hits' and run's ids.</summary>
         [Fact]
         public void ARunsTrackKeepsItsHitAndRunIdsThroughItsCompression()

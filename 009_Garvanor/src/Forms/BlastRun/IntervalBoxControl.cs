@@ -95,7 +95,7 @@ namespace Garvanor.Forms.BlastRun
 				if (value != null)
 				{
 					// Integer intervals are taken as base coordinates.
-					distanceUnit = DistanceUnitTypes.BP_DU;
+					DistanceUnit = DistanceUnitTypes.BP_DU;
 					DataSource = value.ToIntervalD();
 				}
 				else
