@@ -495,11 +495,13 @@ namespace Garvanor.Controls.SearchHitSummary
 		private void OnMapNameMarginChanged()
 		{
 			CalculateMapRectangle();
+			CalculateHitPositions();
 		}
 
 		private void OnMapMarginBottomChanged()
 		{
 			CalculateMapRectangle();
+			CalculateHitPositions();
 		}
 
 		private void OnSearchHitsChanged()

@@ -38,6 +38,29 @@ namespace Garvanor.Tests.Garvanor.Controls
             }
         }
 
+        /// <summary>
+        /// A bottom margin of 25 given after the hits leaves 70 pixels, so the hit at 500 moves up
+        /// with its box to 35 below the name's 15.
+        /// </summary>
+        [Fact]
+        public void ABottomMarginGivenAfterTheHitsMovesTheirLines()
+        {
+            var map = new SearchHitSummaryMap { MapName = "chr1", Height = 110, Width = 15, MapInterval = new IntervalD(0, 1000), MapSetDisplayInterval = new IntervalD(0, 1000) };
+            map.SearchHits = new List<SearchHit> { new SearchHit { Start = 500 } };
+            map.MapMarginBottom = 25;
+
+            using (var bitmap = new Bitmap(20, 120))
+            {
+                using (var graphics = Graphics.FromImage(bitmap))
+                {
+                    graphics.Clear(Color.White);
+                    map.Render(new PaintEventArgs(graphics, new Rectangle(0, 0, 20, 120)));
+                }
+                Assert.Equal(Color.Black.ToArgb(), bitmap.GetPixel(7, 50).ToArgb());
+                Assert.Equal(Color.Plum.ToArgb(), bitmap.GetPixel(7, 60).ToArgb());
+            }
+        }
+
         /// <summary>A width given after both intervals widens the map's box too, not just its hit lines.</summary>
         [Fact]
         public void AWidthGivenLastWidensTheMapsBox()
