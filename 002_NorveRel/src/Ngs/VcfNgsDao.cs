@@ -843,7 +843,6 @@ group by dna_library_id", mapSetId.Value, QualaraUtil.JoinString(idsInClause, ",
 		private void UpdateSnpCountsFromIndexFile(NumId mapSetId, IList<NumId> dnaLibIds, ref Dictionary<NumId, int> dict)
 		{
 			Dictionary<string, List<Tuple<string, NumId>>> filenameVsLibs = new Dictionary<string, List<Tuple<string, NumId>>>();
-			int i = 0;
 			var sortedDnaLibIds = dnaLibIds.OrderBy(id => id).ToArray();
 			using (SQLiteSession session = SQLiteDatabase.OpenSession(true))
 			{
@@ -853,6 +852,7 @@ group by dna_library_id", mapSetId.Value, QualaraUtil.JoinString(idsInClause, ",
 select
    vm.original_path
    , lib_name
+   , dl.dna_library_id
 from
    dna_library dl
    join vcf_meta vm on (vm.vcf_id = dl.vcf_id)
@@ -871,11 +871,7 @@ where
 								{
 									filenameVsLibs.Add(origPath, new List<Tuple<string, NumId>>());
 								}
-								// The counter pairs each returned row with the next sorted id, so
-								// it assumes rows come back in ascending library id order with
-								// exactly one row per id; a skipped or extra row shifts every
-								// later pairing.
-								filenameVsLibs[origPath].Add(Tuple.Create(libName, sortedDnaLibIds[i++]));
+								filenameVsLibs[origPath].Add(Tuple.Create(libName, new NumId((long)reader["dna_library_id"])));
 							}
 						}
 					}

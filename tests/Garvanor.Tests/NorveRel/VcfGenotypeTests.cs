@@ -9,6 +9,7 @@ using NorveRel.Snp;
 using NorveRel.SnpModels;
 using Qualara.Common;
 using Qualara.Common.ByteString;
+using Qualara.Db;
 using Qualara.Exceptions;
 using Qualara.IO;
 using Xunit;
@@ -160,6 +161,48 @@ namespace Garvanor.Tests.NorveRel
             finally
             {
                 File.Delete(Path.Combine(Path.GetTempPath(), name));
+            }
+        }
+
+        /// <summary>
+        /// SNP counts read from a VCF's index files stay with their own genotype, also when another
+        /// genotype asked for has no row in the VCF index.
+        /// </summary>
+        [Fact]
+        public void SnpCountsFromTheIndexFilesStayWithTheirOwnGenotypes()
+        {
+            var tiler = Tiled.Value;
+            var factory = new global::NorveRel.SQLite.SQLiteDatabaseFactory();
+            var db = factory.CreateDatabase(VcfFileDao.VCF_INDEX_DB);
+            if (db.CreateDataFile())
+                using (var session = db.OpenSession(false))
+                    VcfFileDao.CreateTables(session.Db, session.Txn);
+            void Run(string sql)
+            {
+                using (var session = db.OpenSession(false))
+                {
+                    using (var cmd = session.CreateCommand(sql))
+                    {
+                        cmd.Parameters.AddWithValue("path", VcfPath);
+                        cmd.ExecuteNonQuery();
+                    }
+                    session.Commit();
+                }
+            }
+            // genotype 987651 has no row; S2, genotype 987652, has one in a VCF of map set 987650
+            Run("insert into vcf_meta(vcf_id, original_path, map_set_id, version) values(987650, :path, 987650, 1);" +
+                "insert into dna_library(dna_library_id, vcf_id, lib_name) values(987652, 987650, 'S2')");
+            try
+            {
+                var dao = new global::NorveRel.Ngs.VcfNgsDao { SQLiteDatabaseFactory = factory };
+                var counts = dao.GetSnpCounts(new NumId(987650L), new[] { new NumId(987651L), new NumId(987652L) });
+                var count = Assert.Single(counts);
+                Assert.Equal(new NumId(987652L), count.Key);
+                Assert.Equal(tiler.GetSampleSnpCount(tiler.GetSampleOrderNo("S2")), count.Value);
+            }
+            finally
+            {
+                Run("delete from dna_library where vcf_id = 987650; delete from vcf_meta where vcf_id = 987650");
             }
         }
 
