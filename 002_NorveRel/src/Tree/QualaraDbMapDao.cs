@@ -228,7 +228,7 @@ from mk_map mp
                 string suffix = " IN (:kw<list(varchar)>)";
                 string accessionClause = null, nameClause = null;
                 if (byAccession)
-                    accessionClause = prefix + " AND ACCESSION_NO " + suffix;
+                    accessionClause = prefix + " AND mk_map.ACCESSION_NO " + suffix;
                 if (byName)
                     nameClause = prefix + " AND MAP_NAME " + suffix;
                 int blockSize;

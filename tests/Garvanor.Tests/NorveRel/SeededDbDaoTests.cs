@@ -91,6 +91,16 @@ namespace Garvanor.Tests.NorveRel
         }
 
         [Fact]
+        public void AnExactMatchByAccessionFindsTheMapOfThatAccession()
+        {
+            var dao = new QualaraDbMapDao { QualaraDbFactory = factory };
+
+            var found = dao.FindExactMatchingMaps(new NumId(1L), new[] { "SEED_chr2" }, true, false);
+
+            Assert.Equal("chr2", Assert.Single(found).MapName);
+        }
+
+        [Fact]
         public void GeneModelComesBackWithNameExonsQualifiersExpressionAndSequence()
         {
             var dao = new QualaraDbAnnotDao { QualaraDbFactory = factory };
