@@ -539,7 +539,7 @@ public class QuickSearchTreeEx : XtraUserControl, TorleNex.Grid.IQuickSearchCont
    {
       // Only the advanced path uses maskedFields and showSpinner; its widths are applied in
       // autoFitColumnsExecutor_Complete. The simple path stores the best-fit widths as field
-      // weights keyed by column Name.
+      // weights keyed by field name.
       if (UseAdvancedColumnAutoFit)
       {
          this.showSpinnerOnAutoSize = showSpinner;
@@ -551,7 +551,7 @@ public class QuickSearchTreeEx : XtraUserControl, TorleNex.Grid.IQuickSearchCont
          this.treeList.BestFitColumns();
          foreach (TreeListColumn treeListColumn in this.treeList.Columns)
          {
-            fieldWeights[treeListColumn.Name] = treeListColumn.Width;
+            fieldWeights[treeListColumn.FieldName] = treeListColumn.Width;
          }
 
          gridFieldList.SetFieldWeights(fieldWeights);

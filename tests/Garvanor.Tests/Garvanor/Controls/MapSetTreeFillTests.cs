@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using LandaNor;
 using NorveRel.CommonModels;
 using NorveRel.Tree;
+using Qualara.GUI.QuickSearchGrid;
 using Qualara.Db;
 using Qualara.Db.Factory;
 using TorleNex.Tree;
@@ -68,6 +69,44 @@ namespace Garvanor.Tests.Garvanor.Controls
                 Assert.Equal(new NumId(2L), recent.MapSet.MapSetId);
                 // the copy has its own key, so the map set's own node stays under its group
                 Assert.NotEqual(nodes.Single(n => n.DisplayName == "Brassica genome" && n.ParentId == roots[1].NodeId).NodeId, recent.NodeId);
+            }
+        }
+
+        public class Row
+        {
+            public int NodeId { get; set; }
+            public int ParentId { get; set; }
+            public string Name { get; set; }
+            public string Description { get; set; }
+        }
+
+        /// <summary>
+        /// A weighted tree's columns auto-fitted (the simple way, as the map set tree fits its
+        /// columns) keep their best-fit shares when the tree is widened: the column with the long
+        /// caption stays the wider.
+        /// </summary>
+        [Fact]
+        public void AutoFittedColumnsKeepTheirBestFitSharesWhenTheTreeIsWidened()
+        {
+            using (var form = new Form { Width = 500 })
+            {
+                var tree = new QuickSearchTreeEx { Dock = DockStyle.Fill, KeyFieldName = "NodeId", ParentFieldName = "ParentId" };
+                form.Controls.Add(tree);
+                tree.Fields = new FieldList
+                {
+                    new FieldInfo("Name", "Id", typeof(string), true, new FieldWeight()),
+                    new FieldInfo("Description", "A long description of the row", typeof(string), true, new FieldWeight())
+                };
+                tree.Items = new List<Row> { new Row { NodeId = 1, Name = "a", Description = "b" } };
+                form.Show();
+                Application.DoEvents();
+
+                tree.AutoFitColumns();
+                form.Width = 700;
+                Application.DoEvents();
+
+                var columns = tree.Controls.OfType<Control>().SelectMany(c => c.Controls.OfType<DevExpress.XtraTreeList.TreeList>()).Single().Columns;
+                Assert.True(columns["Description"].Width > 2 * columns["Name"].Width);
             }
         }
     }
