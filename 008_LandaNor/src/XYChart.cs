@@ -141,6 +141,9 @@ namespace LandaNor
         {
           _model = value;
           _model.ModeChanged += Model_ModeChanged;
+          maPoints = null;
+          _model.IsMazCalculated = false;
+          rulerX = null; rulerY = null; // Force recalculation
           Refresh();
         }
       }

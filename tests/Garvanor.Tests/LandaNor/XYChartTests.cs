@@ -29,5 +29,24 @@ namespace Garvanor.Tests.LandaNor
                 Assert.All(screen, y => Assert.InRange(y, 3, 212 - 30));
             }
         }
+
+        /// <summary>
+        /// An MA-plot given another model draws the new model's points, not the last model's.
+        /// </summary>
+        [Fact]
+        public void AnMAPlotGivenANewModelDrawsTheNewPoints()
+        {
+            List<NamedPoint> Points(long firstId) => Enumerable.Range(0, 4)
+                .Select(i => new NamedPoint { X = i + 1, Y = i + 3, Id = new NumId(firstId + i) }).ToList();
+            using (var chart = new XYChart { Size = new Size(328, 212) })
+            {
+                chart.Model = new XYChartModel(Points(1L));
+                chart.Model.Mode = XYChartModel.Modes.MA;
+                Assert.Equal(4, chart.ScreenPoints().Count());
+
+                chart.Model = new XYChartModel(Points(11L)) { Mode = XYChartModel.Modes.MA };
+                Assert.Equal(new[] { 11L, 12L, 13L, 14L }, chart.ScreenPoints().Select(p => p.ModelPoint.Id.Value).ToArray());
+            }
+        }
     }
 }
