@@ -1420,15 +1420,15 @@ namespace Garvanor.Controls.MultiMap {
 
         /// <summary>
         /// Returns true when no task is needed or one was queued. It queues only for a loaded,
-        /// connector-enabled line other than the reference, against a loaded reference. If
-        /// _referenceLine is null, the IsLoaded call on it throws once the other checks pass.
+        /// connector-enabled line other than the reference, against a loaded reference. With no
+        /// reference no task is needed; the connectors follow when a reference is set.
         /// </summary>
         private bool QueueFindConnectorsToReference(ChosenVarietyLine newLine) {
             if (newLine == null) {
                 return true;
             }
 
-            if (!Equals(newLine, _referenceLine) && newLine.Line.EnableConnectors && newLine.Line.IsLoaded() && _referenceLine.Line.IsLoaded()) {
+            if (!Equals(newLine, _referenceLine) && newLine.Line.EnableConnectors && newLine.Line.IsLoaded() && _referenceLine?.Line.IsLoaded() == true) {
                 return QueueFindConnectorsBetween(_referenceLine?.Line, newLine.Line, true, false);
             }
             return true;
