@@ -380,9 +380,13 @@ namespace Garvanor.Controls.MultiMap
             try
             {
                 // Overwrites any existing file. The writer is disposed by DoExport, even when it
-                // is cancelled.
+                // is cancelled, or by a cancel that comes before DoExport starts; here when no
+                // export was queued.
                 StreamWriter writer = new StreamWriter(filePath, false);
-                return BeginExport(writer, format);
+                if (BeginExport(writer, format))
+                    return true;
+                writer.Dispose();
+                return false;
             }
             catch(Exception e)
             {
@@ -397,14 +401,16 @@ namespace Garvanor.Controls.MultiMap
                     return false;
             // Only one export per model runs at a time; any earlier one is cancelled first.
             CancelFileExport();
+            // The writer goes to whichever comes first: DoExport, or a cancel before it starts.
+            int writerTaken = 0;
             return Queue.EnqueueTask(
-                       new WorkTaskInfo<MultiMapFileExportArgs, bool>((a, s) => DoExport(a.Model, a.Writer, a.Format, s),
+                       new WorkTaskInfo<MultiMapFileExportArgs, bool>((a, s) => Interlocked.Exchange(ref writerTaken, 1) == 0 && DoExport(a.Model, a.Writer, a.Format, s),
                        (a,p) => OnExportProgress(p, false, null),
                        (a, r) => OnExportProgress(null, true, null), 
                        (a, ex) => OnExportProgress(null, false, ex),
                        null,
                        true,
-                       null), 
+                       a => { if (Interlocked.Exchange(ref writerTaken, 1) == 0) a.Writer.Dispose(); }), 
                        new MultiMapFileExportArgs(Model, writer, format),
                        true,
                        Queue?.CreateBucket(1, "MultiMap.Export"));
