@@ -519,8 +519,10 @@ namespace Garvanor.Controls.MultiMap
 
         protected virtual void OnModelChanged([CanBeNull] Exception ex)
         {
-            // Model is read when the event fires, so this needs a non-null Model at that time.
-            ModelChanged?.Invoke(this, new ModelChangedEventArgs(Model.IsBusy, ex));
+            // Model is read when the event fires. An update that ends after the model was let go
+            // (no controller or no reference any more) raises nothing.
+            if (Model is { } model)
+                ModelChanged?.Invoke(this, new ModelChangedEventArgs(model.IsBusy, ex));
         }
 
         protected virtual void OnExportProgress(ProgressInfo progress, bool complete, Exception error)
