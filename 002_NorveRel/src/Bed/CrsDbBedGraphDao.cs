@@ -79,8 +79,8 @@ namespace NorveRel.Bed {
         }
 
         /// <summary>
-        /// Matches on quant_run_id only, so it returns the first tile row of that run whatever the
-        /// file name, map name or tile start. Throws when quantRunId is invalid instead of
+        /// Matches on quant_run_id, the original map name and the 1-based tile start; the file name
+        /// is not used, as the run id names the file. Throws when quantRunId is invalid instead of
         /// returning null.
         /// </summary>
         public static CompressedBedGraphTile LoadBlock(QualaraDb db, NumId quantRunId, string originalFileName, string originalMapName, int tileStartNucs) {
@@ -89,8 +89,8 @@ namespace NorveRel.Bed {
             }
             using (QualaraResultSet rs = db.SelectB(
                 $"{SELECT_TILE_BASE}join quant_run_pair using (quant_pair_id) " +
-                $"where quant_run_id = :quantRunId",
-                "quantRunId", quantRunId)) {
+                $"where quant_run_id = :quantRunId and original_map_name = :mapName and start_pos = :tileStart",
+                "quantRunId", quantRunId, "mapName", originalMapName, "tileStart", tileStartNucs + 1)) {
                 if (rs.NextRow()) {
                     return CreateTile(rs);
                 }

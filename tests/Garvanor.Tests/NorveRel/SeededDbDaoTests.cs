@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using NorveRel.Annot;
+using NorveRel.Bed;
 using NorveRel.CommonModels;
 using NorveRel.Export;
 using NorveRel.Ngs;
@@ -566,6 +567,25 @@ namespace Garvanor.Tests.NorveRel
                     conn.Db.DmlB("update gdna_annot set group_id = null where annot_id <= 4");
                     conn.Db.Commit();
                 }
+            }
+        }
+
+        /// <summary>A tile of a stored run of several tiles comes back by its map and start (nothing is committed).</summary>
+        [Fact]
+        public void ATileOfARunComesBackByItsMapAndStart()
+        {
+            using (var conn = factory.OpenConnection(false))
+            {
+                conn.Db.BeginTransaction();
+                var run = new NumId(9800L);
+                CrsDbBedGraphDao.InsertBlocks(conn.Db, CrsDbBedGraphDao.CreatePair(conn.Db, run, NumId.INVALID_ID, "chr2"),
+                    new[] { new CompressedBedGraphTile(100000, 199999, 1, 1, new byte[] { 2 }) });
+                CrsDbBedGraphDao.InsertBlocks(conn.Db, CrsDbBedGraphDao.CreatePair(conn.Db, run, NumId.INVALID_ID, "chr1"),
+                    new[] { new CompressedBedGraphTile(0, 99999, 1, 1, new byte[] { 1 }), new CompressedBedGraphTile(100000, 199999, 1, 1, new byte[] { 3 }) });
+
+                var tile = CrsDbBedGraphDao.LoadBlock(conn.Db, run, "", "chr1", 100000);
+
+                Assert.Equal(new byte[] { 3 }, tile.Buffer);
             }
         }
 
