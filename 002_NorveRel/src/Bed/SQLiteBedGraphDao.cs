@@ -328,14 +328,14 @@ namespace NorveRel.Bed {
       command.Parameters.AddWithValue("elementColor", elementColor);
       command.Parameters.AddWithValue("altElementColor", altElementColor);
       object result = command.ExecuteScalar();
-      return new NumId(result == null ? CreateTrackStyle(session) : new NumId(result));
+      return new NumId(result == null ? CreateTrackStyle(session, elementColor, altElementColor) : new NumId(result));
     }
 
-    private NumId CreateTrackStyle(SQLiteSession session) {
+    private NumId CreateTrackStyle(SQLiteSession session, string elementColor, string altElementColor) {
       using (SQLiteCommand command = session.CreateCommand(
         @"INSERT INTO TRACK_STYLE(ELEMENT_COLOR, ALT_ELEMENT_COLOR) VALUES (:elementColor, :altElementColor)")) {
-        command.Parameters.AddWithValue("elementColor", "Red");
-        command.Parameters.AddWithValue("altElementColor", "Blue");
+        command.Parameters.AddWithValue("elementColor", elementColor);
+        command.Parameters.AddWithValue("altElementColor", altElementColor);
         command.ExecuteNonQuery();
       }
 
