@@ -1483,9 +1483,9 @@ namespace NorveRel.DataStore
                 }
             }
 
-            if (organismKey != null)
+            if (mapSetKey == null && organismKey != null)
             {
-                // If that fails, Try current cache : organims filtered by organism and version
+                // Without a map set, try current cache : organims filtered by organism and version
                 if (DataStore.TryGetValue(organismKey, out retVal))
                 {
                     return retVal;

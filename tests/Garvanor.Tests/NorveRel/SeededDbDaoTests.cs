@@ -4,17 +4,21 @@ using System.Linq;
 using NorveRel.Annot;
 using NorveRel.Bed;
 using NorveRel.CommonModels;
+using NorveRel.DataStore;
 using NorveRel.Export;
 using NorveRel.Ngs;
 using NorveRel.Plate;
 using NorveRel.Qtl;
 using NorveRel.QtlModels;
+using NorveRel.Qualifier;
 using NorveRel.Search;
 using NorveRel.Session;
 using NorveRel.Synteny;
 using NorveRel.Term;
 using NorveRel.Tree;
+using Qualara.Cache;
 using Qualara.Common;
+using Qualara.DataStore;
 using Qualara.Db;
 using Qualara.Db.Factory;
 using static NorveRel.CommonModels.Maps;
@@ -586,6 +590,37 @@ namespace Garvanor.Tests.NorveRel
                 var tile = CrsDbBedGraphDao.LoadBlock(conn.Db, run, "", "chr1", 100000);
 
                 Assert.Equal(new byte[] { 3 }, tile.Buffer);
+            }
+        }
+
+        /// <summary>
+        /// A map set's configuration rows come with its organism's, also when the organism's rows
+        /// alone were asked (and cached) first, as the search index update asks them.
+        /// </summary>
+        [Fact]
+        public void AMapSetsConfigRowsComeAfterItsOrganismsRowsWereCached()
+        {
+            using (var conn = factory.OpenConnection(false))
+            {
+                conn.Db.DmlB("insert into organism_config (organism_id, map_set_id, app_feature, config_key, config_value) values (1, 1, 'ANNOTATION_SEARCH', 'GeneName', 'locus_tag')");
+                conn.Db.Commit();
+            }
+            try
+            {
+                var store = new PropertyStore { QualifierDao = new CrsDbQualifierDao { QualaraDbFactory = factory }, DataStore = new CacheDataStore { Cache = new GenericCache() } };
+                store.GetOrganismConfigItems("ANNOTATION_SEARCH", new OrganismConfigKey(new NumId(1L), null));
+
+                var rows = store.GetOrganismConfigItems("ANNOTATION_SEARCH", new OrganismConfigKey(new NumId(1L), new NumId(1L), null));
+
+                Assert.Contains(rows, r => r.ConfigValue == "locus_tag");
+            }
+            finally
+            {
+                using (var conn = factory.OpenConnection(false))
+                {
+                    conn.Db.DmlB("delete from organism_config where config_value = 'locus_tag'");
+                    conn.Db.Commit();
+                }
             }
         }
 
