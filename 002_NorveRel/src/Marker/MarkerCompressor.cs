@@ -787,7 +787,7 @@ namespace NorveRel.Marker
             int counter = 0;
             using (var outputStream = outStream.CompressBinaryStream())
             {
-                using (var bw = new BinaryWriter(outputStream))
+                using (var bw = new BinaryWriter(outputStream, Encoding.UTF8, true))
                 {
                     foreach (var mapping in markers)
                     {
