@@ -371,7 +371,7 @@ namespace NorveRel.Marker
                         wr.Write(mk.MarkerId.Value);
                     }
                     wr.Write(mk.MappingId.Value);
-                    wr.Write(mk.Name);
+                    wr.Write(mk.Name ?? string.Empty);
                     if (integerCoords)
                     {
                         // In integer mode each coordinate is an Int32; otherwise it is a double.
@@ -795,7 +795,7 @@ namespace NorveRel.Marker
                         bw.Write(mapping.MarkerId.Value);
                         bw.Write(mapping.BpLeft);
                         bw.Write(mapping.BpRight);
-                        bw.Write(mapping.Name);
+                        bw.Write(mapping.Name ?? string.Empty);
                         ++counter;
                     }
                 }

@@ -49,5 +49,17 @@ namespace Garvanor.Tests.NorveRel
 
             Assert.Equal(markers.Select(m => m.BpRight), read.Select(m => m.BpRight));
         }
+
+        [Fact]
+        public void AMarkerWithoutANameIsWrittenInPlainGzip()
+        {
+            var markers = new[] { new MarkerIntervalModel(new NumId(1L), 100, 100) { MappingId = new NumId(1L) } };
+            var stream = new MemoryStream();
+
+            MarkerCompressor.CompressBpMappings(stream, markers, MarkerCompressor.CompressionMethod.PLAIN_GZ_WITH_MARKER_ID);
+            stream.Position = 0;
+
+            Assert.Equal(100, Assert.Single(MarkerCompressor.DecompressBpMappings(stream)).BpLeft);
+        }
     }
 }
