@@ -1439,8 +1439,8 @@ namespace NorveRel.DataStore
 
         /// <summary>
         /// Returns global rows plus rows matching the map set and the organism or genome version.
-        /// The result is cached under the map set key, or the organism key when there is no map
-        /// set.
+        /// The result is cached under the feature with the map set key, or with the organism key
+        /// when there is no map set.
         /// </summary>
         public ICollection<OrganismConfigRow> GetOrganismConfigItems([NotNull]string feature, OrganismConfigKey ocKey)
         {
@@ -1477,7 +1477,7 @@ namespace NorveRel.DataStore
             if (mapSetKey != null)
             {
                 // Try current cache : first try mapset filtered by organism and genome version, then only mapset
-                if (DataStore.TryGetValue(mapSetKey, out retVal))
+                if (DataStore.TryGetValue(feature + mapSetKey.ToKeyString(), out retVal))
                 {
                     return retVal;
                 }
@@ -1486,7 +1486,7 @@ namespace NorveRel.DataStore
             if (mapSetKey == null && organismKey != null)
             {
                 // Without a map set, try current cache : organims filtered by organism and version
-                if (DataStore.TryGetValue(organismKey, out retVal))
+                if (DataStore.TryGetValue(feature + organismKey.ToKeyString(), out retVal))
                 {
                     return retVal;
                 }
@@ -1555,7 +1555,7 @@ namespace NorveRel.DataStore
                 if (mapSetKey != null || organismKey != null) 
                 {
                     // An empty result is not cached, so the next call loads and filters again.
-                    IndexMisc(mapSetKey ?? organismKey, retVal);
+                    IndexMisc(feature + (mapSetKey ?? organismKey).ToKeyString(), retVal);
                 }
                 return retVal;
             }

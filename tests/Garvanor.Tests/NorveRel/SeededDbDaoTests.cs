@@ -624,6 +624,17 @@ namespace Garvanor.Tests.NorveRel
             }
         }
 
+        /// <summary>A map set's cached rows of one feature are not given for another feature.</summary>
+        [Fact]
+        public void AMapSetsCachedRowsOfOneFeatureAreNotGivenForAnother()
+        {
+            var store = new PropertyStore { QualifierDao = new CrsDbQualifierDao { QualaraDbFactory = factory }, DataStore = new CacheDataStore { Cache = new GenericCache() } };
+            var key = new OrganismConfigKey(new NumId(1L), new NumId(1L), null);
+            Assert.NotEmpty(store.GetOrganismConfigItems("ANNOTATION_SEARCH", key));
+
+            Assert.Empty(store.GetOrganismConfigItems("QUALIFIER_LINK", key));
+        }
+
         /// <summary>The web DAO's map list of a map set, with a name filter and no paging.</summary>
         [Fact]
         public void TheMapListOfAMapSetKeepsOnlyTheMapsWhoseNameHoldsTheFilter()
