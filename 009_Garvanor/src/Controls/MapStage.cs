@@ -944,10 +944,10 @@ namespace Garvanor.Controls
 				}
 				else if (firstTrack.Intervals.Count > 0)
 				{
-					// When the map item has no Start/End, this branch uses MapExtents widened by
-					// 1% on each side, e.g. 100..200 becomes 99..202.
-					plate.Model.MinCoord = (float)(showMapInfo.MapExtents.Start * 0.99);
-					plate.Model.MaxCoord = (float)(showMapInfo.MapExtents.End * 1.01);
+					// When the map item has no Start/End, this branch uses the first track's
+					// intervals widened by 1% on each side, e.g. 100..200 becomes 99..202.
+					plate.Model.MinCoord = (float)(firstTrack.Intervals.Min(i => i.Left) * 0.99);
+					plate.Model.MaxCoord = (float)(firstTrack.Intervals.Max(i => i.Right) * 1.01);
 				}
 				else
 				{
