@@ -870,8 +870,8 @@ namespace Garvanor.Forms
                 var col = 0;
                 var keyToCol = new Dictionary<string, int>();
                 // Column indexes are assigned only to visible fields, in field order, so a hidden
-                // column leaves no gap. Position and Ref are looked up unconditionally, so both
-                // must be visible whenever this runs.
+                // column leaves no gap. Position is looked up unconditionally, so it must be
+                // visible whenever this runs; Ref is hidden without a reference sequence.
                 foreach (var field in gridSnpData.Fields)
                 {
                     if (!field.Visible)
@@ -881,6 +881,7 @@ namespace Garvanor.Forms
                     keyToCol[field.PropertyName] = col++;
                 }
 
+                var hasRefField = keyToCol.ContainsKey(REFERENCE_NUC_PROPERTY_NAME);
                 var hasAltField = keyToCol.ContainsKey(ALT_NUC_PROPERTY_NAME);
                 var hasMarkerField = keyToCol.ContainsKey(MARKER_PROPERTY_NAME);
 
@@ -892,7 +893,10 @@ namespace Garvanor.Forms
                     if (items[row] != null)
                     {
                         worksheet.Cell(row + 1, keyToCol[POSITION_NUC_PROPERTY_NAME] + 1).SetValue(items[row].PositionDisplay);
-                        worksheet.Cell(row + 1, keyToCol[REFERENCE_NUC_PROPERTY_NAME] + 1).SetValue(items[row].Reference);
+                        if (hasRefField)
+                        {
+                            worksheet.Cell(row + 1, keyToCol[REFERENCE_NUC_PROPERTY_NAME] + 1).SetValue(items[row].Reference);
+                        }
 
                         if (hasAltField)
                         {
