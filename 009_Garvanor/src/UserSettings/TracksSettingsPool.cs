@@ -96,9 +96,9 @@ namespace Garvanor.UserSettings
 
                 if (!mapsDict.ContainsKey(mapAccession))
                 {
-                    // Stores the caller's object itself, not a copy, so later edits to it change
-                    // the stored settings.
-                    mapsDict.Add(mapAccession, settings);
+                    // Stores a copy, as GetSettingsForMap hands one out, so later edits to the
+                    // caller's object are found changed when it is put again.
+                    mapsDict.Add(mapAccession, DeSerializeSettings(SerializeSettings(settings)));
                 }
                 else if (SerializeSettings(mapsDict[mapAccession]) == SerializeSettings(settings))
                 {
@@ -106,7 +106,7 @@ namespace Garvanor.UserSettings
                 }
                 else
                 {
-                    mapsDict[mapAccession] = settings;
+                    mapsDict[mapAccession] = DeSerializeSettings(SerializeSettings(settings));
                 }
             }
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using NorveRel.Blast;
+using NorveRel.Tracks;
 using NorveRel.UserSettings;
 using Qualara.Db;
 using Qualara.IO;
@@ -83,6 +84,18 @@ namespace Garvanor.Tests.Garvanor.UserSettings
             settings.AddDefaultDbVisibility("AT-SEED-1", "QTLs", false);
 
             Assert.False(settings.IsTrackVisible("AT-SEED-1", "chr2", "QTLs", true));
+        }
+
+        /// <summary>A track's setting put, then edited and put again, is found changed the second time.</summary>
+        [Fact]
+        public void ASettingEditedAfterItWasPutIsChangedWhenPutAgain()
+        {
+            var pool = new TracksSettingsPool<TrackUserSettings>();
+            var settings = new TrackUserSettings { Visibility = true };
+            pool.PutSettingsForMap("chr1", settings);
+            settings.Visibility = false;
+
+            Assert.True(pool.PutSettingsForMap("chr1", settings));
         }
     }
 }
