@@ -345,10 +345,10 @@ namespace Garvanor.Forms
                                         if (!string.IsNullOrEmpty(fieldInfo.ToString()))
                                         {
                                             // ValueFormat is spliced into a composite format item.
-                                            // For example, a ValueFormat of "N0" gives "{0: N0}".
+                                            // For example, a ValueFormat of "N0" gives "{0:N0}".
                                             string value = string.IsNullOrEmpty(fieldInfo.ValueFormat) ?
                                                                             prefix.ToString() :
-                                                                            string.Format("{0: " + fieldInfo.ValueFormat + "}", prefix);
+                                                                            string.Format("{0:" + fieldInfo.ValueFormat + "}", prefix);
 
                                             info.Info.MappingQualifiers.Add(new MappingQualifier(fieldInfo.PropertyName, value,
                                                                                                  fieldInfo.Caption,
