@@ -26,13 +26,8 @@ namespace Garvanor.Tests.Garvanor.Controls
             map.SearchHits = new List<SearchHit> { new SearchHit { Start = 500 } };
             map.MapSetDisplayInterval = new IntervalD(0, 1000);
 
-            using (var bitmap = new Bitmap(20, 120))
+            using (var bitmap = Render(map))
             {
-                using (var graphics = Graphics.FromImage(bitmap))
-                {
-                    graphics.Clear(Color.White);
-                    map.Render(new PaintEventArgs(graphics, new Rectangle(0, 0, 20, 120)));
-                }
                 Assert.Equal(Color.Black.ToArgb(), bitmap.GetPixel(7, 60).ToArgb());
                 Assert.Equal(Color.Plum.ToArgb(), bitmap.GetPixel(7, 55).ToArgb());
             }
@@ -49,13 +44,8 @@ namespace Garvanor.Tests.Garvanor.Controls
             map.SearchHits = new List<SearchHit> { new SearchHit { Start = 500 } };
             map.MapMarginBottom = 25;
 
-            using (var bitmap = new Bitmap(20, 120))
+            using (var bitmap = Render(map))
             {
-                using (var graphics = Graphics.FromImage(bitmap))
-                {
-                    graphics.Clear(Color.White);
-                    map.Render(new PaintEventArgs(graphics, new Rectangle(0, 0, 20, 120)));
-                }
                 Assert.Equal(Color.Black.ToArgb(), bitmap.GetPixel(7, 50).ToArgb());
                 Assert.Equal(Color.Plum.ToArgb(), bitmap.GetPixel(7, 60).ToArgb());
             }
@@ -68,15 +58,21 @@ namespace Garvanor.Tests.Garvanor.Controls
             var map = new SearchHitSummaryMap { MapName = "chr1", Height = 110, MapInterval = new IntervalD(0, 1000), MapSetDisplayInterval = new IntervalD(0, 1000) };
             map.Width = 15;
 
-            using (var bitmap = new Bitmap(20, 120))
+            using (var bitmap = Render(map))
             {
-                using (var graphics = Graphics.FromImage(bitmap))
-                {
-                    graphics.Clear(Color.White);
-                    map.Render(new PaintEventArgs(graphics, new Rectangle(0, 0, 20, 120)));
-                }
                 Assert.Equal(Color.Plum.ToArgb(), bitmap.GetPixel(7, 55).ToArgb());
             }
+        }
+
+        private static Bitmap Render(SearchHitSummaryMap map)
+        {
+            var bitmap = new Bitmap(20, 120);
+            using (var graphics = Graphics.FromImage(bitmap))
+            {
+                graphics.Clear(Color.White);
+                map.Render(new PaintEventArgs(graphics, new Rectangle(0, 0, 20, 120)));
+            }
+            return bitmap;
         }
     }
 }
